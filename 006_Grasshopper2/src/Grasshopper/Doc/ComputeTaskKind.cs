@@ -1,0 +1,11 @@
+namespace Grasshopper.Doc
+{
+    /// <summary>
+    /// Cold and Hot kinds of compute task.
+    /// </summary>
+    public enum ComputeTaskKind
+    {
+        Cold,
+        Hot
+    }
+}

@@ -1,0 +1,13 @@
+namespace Grasshopper.Doc
+{
+    /// <summary>
+    /// AlreadyRegistered means nothing was added; the two success values show whether a renamed
+    /// entry was used.
+    /// </summary>
+    public enum GlobalAdditionResult
+    {
+        AlreadyRegistered,
+        SuccessOriginalName,
+        SuccessNewName
+    }
+}

@@ -1,0 +1,8 @@
+namespace Grasshopper.Doc
+{
+    public enum ObjectRelevance
+    {
+        Primary,
+        Auxiliary,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Grasshopper.Doc
+{
+    /// <summary>
+    /// What lies under a point on the canvas.
+    /// </summary>
+    public enum Pick
+    {
+        None,
+        Wire,
+        Inlet,
+        Outlet,
+        BackgroundObject,
+        ForegroundObject
+    }
+}

@@ -1,0 +1,16 @@
+using Grasshopper.Data;
+using GrasshopperIO;
+
+namespace Grasshopper.Types.SpreadSheet
+{
+  /// <summary>
+  /// Empty placeholder with only a parameterless constructor and no state yet.
+  /// </summary>
+  public class CellLocation
+  {
+    public CellLocation()
+    {
+
+    }
+  }
+}

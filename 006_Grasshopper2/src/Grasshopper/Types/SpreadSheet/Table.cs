@@ -1,0 +1,13 @@
+namespace Grasshopper.Types.SpreadSheet
+{
+  /// <summary>
+  /// Empty placeholder with only a parameterless constructor and no state yet.
+  /// </summary>
+  public class Table
+  {
+    public Table()
+    {
+      
+    }
+  }
+}

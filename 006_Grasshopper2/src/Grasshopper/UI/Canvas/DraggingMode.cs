@@ -1,0 +1,13 @@
+namespace Grasshopper.UI.Canvas
+{
+    /// <summary>
+    /// Constraint applied while dragging.
+    /// </summary>
+    public enum DraggingMode
+    {
+        Default,
+        Planar,
+        Ortho,
+        Normal
+    }
+}

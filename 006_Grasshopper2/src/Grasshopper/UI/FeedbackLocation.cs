@@ -1,0 +1,13 @@
+namespace Grasshopper.UI
+{
+    /// <summary>
+    /// Where feedback is shown.
+    /// </summary>
+    public enum FeedbackLocation
+    {
+        Nowhere,
+        Centre,
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,11 @@
+namespace Grasshopper.Undo
+{
+  /// <summary>
+  /// Which way an undo step runs.
+  /// </summary>
+  public enum State
+  {
+    Undo,
+    Redo
+  }
+}

@@ -1,0 +1,14 @@
+using Grasshopper2.Dependencies;
+using Grasshopper2.Elements;
+using Grasshopper2.Types;
+using GrasshopperIO;
+
+namespace Grasshopper2.Doc;
+
+public partial class Document
+{
+  /// <summary>
+  /// Global values scoped to this document.
+  /// </summary>
+  public GlobalServer Globals { get; }
+}

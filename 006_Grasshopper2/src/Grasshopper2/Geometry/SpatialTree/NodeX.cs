@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using Grasshopper2.Geometry.Extensions;
+using static Grasshopper2.Utilities.Maths;
+
+namespace Grasshopper2.Geometry.SpatialTree
+{
+  /// <summary>
+  /// Splits a region into three slabs along X. Children are ordered 0, 1, 2 from low X to high X.
+  /// </summary>
+  internal sealed class NodeX : Nodes
+  {
+    readonly double _x1, _x2;
+
+    internal NodeX(ISpatialTree tree, OrthogonalBox region, int[] indices) : base(tree, region, 3)
+    {
+      if (indices is null)
+        throw new ArgumentNullException(nameof(indices));
+
+      var weight = tree.Mean(indices);
+      // Each cut is pulled two thirds of the way toward the mean. For example, with X0 = 0, X1 = 9
+      // and mean 3, the cuts fall at 2 and 5, so slabs follow the data rather than the box.
+      _x1 = OneThirds * region.X0 + TwoThirds * weight.X;
+      _x2 = OneThirds * region.X1 + TwoThirds * weight.X;
+
+      DistributeIndices(indices);
+    }
+
+    internal override int NodeIndex(Locus locus)
+    {
+      // Points exactly on a cut go into the lower slab.
+      if (locus.X <= _x1) return 0;
+      if (locus.X <= _x2) return 1;
+      return 2;
+    }
+
+    internal override OrthogonalBox RegionAt(int index) => index switch
+    {
+      0 => new OrthogonalBox(Region.X0, Region.Y0, Region.Z0, _x1, Region.Y1, Region.Z1),
+      1 => new OrthogonalBox(_x1, Region.Y0, Region.Z0, _x2, Region.Y1, Region.Z1),
+      2 => new OrthogonalBox(_x2, Region.Y0, Region.Z0, Region.X1, Region.Y1, Region.Z1),
+      _ => throw new IndexOutOfRangeException("index must be larger than or equal to zero and smaller than NodeCount")
+    };
+
+    /// <summary>
+    /// Each row lists slabs from nearest to furthest relative to the slab the query falls in. The
+    /// far search reads the row backwards.
+    /// </summary>
+    private static readonly int[][] _order =
+    {
+      new[] { 0, 1, 2 },
+      new[] { 1, 0, 2 },
+      new[] { 2, 1, 0 }
+    };
+
+    internal override IEnumerable<int> NearSearchOrder(Locus locus)
+    {
+      int idx = NodeIndex(locus);
+      for (int i = 0; i < NodeCount; i++)
+        yield return _order[idx][i];
+    }
+
+    internal override IEnumerable<int> FarSearchOrder(Locus locus)
+    {
+      int idx = NodeIndex(locus);
+      for (int i = NodeCount - 1; i >= 0; i--)
+        yield return _order[idx][i];
+    }
+  }
+}

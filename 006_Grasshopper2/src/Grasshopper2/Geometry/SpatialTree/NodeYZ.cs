@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using static Grasshopper2.Utilities.Maths;
+
+namespace Grasshopper2.Geometry.SpatialTree
+{
+  /// <summary>
+  /// Splits a region into four quadrants in Y and Z at the mean of its items. X is not divided.
+  /// </summary>
+  internal sealed class NodeYz : Nodes
+  {
+    readonly Locus _centre;
+
+    internal NodeYz(ISpatialTree tree, OrthogonalBox region, int[] indices) : base(tree, region, 4)
+    {
+      if (indices is null)
+        throw new ArgumentNullException(nameof(indices));
+
+      _centre = tree.Mean(indices);
+
+      DistributeIndices(indices);
+    }
+
+    internal override int NodeIndex(Locus locus)
+    {
+      // Points on a split plane fall into the lower side.
+      bool y = locus.Y <= _centre.Y;
+      bool z = locus.Z <= _centre.Z;
+      return NodeIndex(y, z);
+    }
+
+    private static int NodeIndex(bool y, bool z) => DoubleIf(y, z, 0, 3, 1, 2);
+
+    internal override OrthogonalBox RegionAt(int index) => index switch
+    {
+      0 => new OrthogonalBox(Region.X0, Region.Y0, Region.Z0, Region.X1, _centre.Y, _centre.Z),
+      1 => new OrthogonalBox(Region.X0, _centre.Y, Region.Z0, Region.X1, Region.Y1, _centre.Z),
+      2 => new OrthogonalBox(Region.X0, _centre.Y, _centre.Z, Region.X1, Region.Y1, Region.Z1),
+      3 => new OrthogonalBox(Region.X0, Region.Y0, _centre.Z, Region.X1, _centre.Y, Region.Z1),
+      _ => throw new IndexOutOfRangeException("index must be larger than or equal to zero and smaller than NodeCount")
+    };
+
+    /// <summary>
+    /// Each row starts with the query's own quadrant, then its two edge neighbours, and ends with
+    /// the diagonal quadrant. These indices must match RegionAt.
+    /// </summary>
+    private static readonly int[][] _order =
+    {
+      new[] { 0, 1, 3, 2 },
+      new[] { 1, 0, 2, 3 },
+      new[] { 2, 1, 3, 0 },
+      new[] { 3, 0, 2, 1 }
+    };
+
+    internal override IEnumerable<int> NearSearchOrder(Locus locus)
+    {
+      int idx = NodeIndex(locus);
+      for (int i = 0; i < NodeCount; i++)
+        yield return _order[idx][i];
+    }
+
+    internal override IEnumerable<int> FarSearchOrder(Locus locus)
+    {
+      int idx = NodeIndex(locus);
+      for (int i = NodeCount - 1; i >= 0; i--)
+        yield return _order[idx][i];
+    }
+  }
+}

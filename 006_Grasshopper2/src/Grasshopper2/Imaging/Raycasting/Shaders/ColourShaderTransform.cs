@@ -1,0 +1,26 @@
+using Eto.Drawing;
+
+namespace Grasshopper2.Imaging.Raycasting.Shaders
+{
+    public sealed class ColourShaderTransform : ColourShaderModifier
+    {
+        private readonly Transform2D _transform;
+
+        public ColourShaderTransform(ColourShader basisShader, Transform2D transform)
+            : base(basisShader)
+        {
+            _transform = transform;
+        }
+
+        /// <summary>
+        /// The transform is applied as given, not inverted, to the ray coordinates. The pixel index
+        /// is kept unchanged.
+        /// </summary>
+        public override Color ColourAt(Ray ray, IObjectStack stack)
+        {
+            _transform.Apply(ray.X, ray.Y, out double x, out double y);
+
+            return _basis.ColourAt(new Ray(x, y, ray.Index), stack);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace Grasshopper2.Parameters.Standard;
+
+using Data.Meta;
+
+/// <summary>
+/// Parameter for meta names, the textual keys that look up single values inside meta data.
+/// </summary>
+[IoId("00000000-2F1B-499F-A37D-391EB2F90375")]
+[Author("MiriamK")]
+public class MetaNameParameter : Parameter<MetaName>
+{
+  public MetaNameParameter()
+    : base(new("Meta Name",
+      info: "Meta name. A textual key identifying a specific meta value in a collection of meta data.",
+      category: "Params", subCategory: "Data", order: 3, rank: Rank.Obscure))
+  { }
+
+  public MetaNameParameter(Nomen nomen, Access access = Access.Tree) : base(nomen, access) { }
+
+  public MetaNameParameter(string name, string userName, string info, Access access = Access.Tree)
+    : base(name, userName, info, access) { }
+
+  public MetaNameParameter(IReader reader) : base(reader) { }
+
+  protected override IIcon IconInternal => StandardIcons.Parameters.MetaName;
+}

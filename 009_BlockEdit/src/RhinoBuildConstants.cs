@@ -1,0 +1,44 @@
+using System;
+
+static class RhinoBuildConstants
+{
+  /// <summary>
+  /// These version strings and numbers are separate literals, so a version change must update each
+  /// one by hand to keep them in agreement.
+  /// </summary>
+  public const string VERSION_STRING = "9.3.26326.06001";
+  public const string MAJOR_MINOR_VERSION_STRING = "9.3";
+  public const string MAJOR_VERSION_STRING = "9";
+  public const int MAJOR_VERSION = 9;
+  public const int MINOR_VERSION = 3;
+  public const int YEAR = 2026;
+  public const int MONTH = 11;
+  public const int DAY_OF_MONTH = 22;
+  public const int HOUR = 6;
+  public const int MINUTE = 0;
+  public const bool PRE_RELEASE = false;
+  public const bool USE_COMMERCIAL_LICENSE = true;
+  public const string GoogleAnalyticsRhinoTrackingID = "YOUR_GA_TRACKING_ID";
+
+  public static string RegistryRoot
+  {
+    get
+    {
+      // Only the major version is used, so version 9 gives "Software\TelteRa\Rhinoceros\9.0" and
+      // every minor release shares one registry root.
+      return string.Format(@"Software\TelteRa\Rhinoceros\{0}.0", MAJOR_VERSION);
+    }
+  }
+
+  public static readonly System.Guid LICENSE_GUID_V7_COMMERCIAL = new System.Guid("59FF75C9-9C71-4EF8-A290-6B590F3FC63A");
+  public static readonly System.Guid LICENSE_GUID_V8_COMMERCIAL = new System.Guid("868C63F5-3760-4A45-8600-5399CC57B47C");
+  public static readonly System.Guid LICENSE_GUID_V9_COMMERCIAL = new System.Guid("953A29B7-895D-4389-9374-F5106F10D17D");
+  public static readonly System.Guid LICENSE_GUID_V6_WIP = new System.Guid("06BB1079-5A56-47A1-AD6D-0B45183D894B");
+
+  /// <summary>
+  /// These must move with MAJOR_VERSION. The current version points to the V9 entry and the
+  /// previous version points to V8.
+  /// </summary>
+  public static readonly System.Guid LICENSE_GUID_THIS_VERSION = LICENSE_GUID_V9_COMMERCIAL;
+  public static readonly System.Guid LICENSE_GUID_PREV_VERSION = LICENSE_GUID_V8_COMMERCIAL;
+}

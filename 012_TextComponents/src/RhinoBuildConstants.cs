@@ -1,0 +1,47 @@
+using System;
+
+// SERVER BUILD SYSTEM - THIS FILE IS GENERATED DURING THE DAILY SERVER BUILD
+// This file is overwritten with the correct information by the daily server
+// build process. It is not meant to be used by others or outside
+// the build process.
+
+internal static class RhinoBuildConstants
+{
+  /// <summary>
+  /// These values are replaced wholesale by the server build, so hand edits here do not last.
+  /// </summary>
+  public const string VERSION_STRING = "9.3.26326.06001";
+  public const string MAJOR_MINOR_VERSION_STRING = "9.3";
+  public const string MAJOR_VERSION_STRING = "9";
+  public const int MAJOR_VERSION = 9;
+  public const int MINOR_VERSION = 3;
+  public const int YEAR = 2026;
+  public const int MONTH = 11;
+  public const int DAY_OF_MONTH = 22;
+  public const int HOUR = 6;
+  public const int MINUTE = 0;
+  public const bool PRE_RELEASE = false;
+
+  /// <summary>
+  /// The registry key only carries the major version, so every minor release of one major version
+  /// shares the same root, e.g. major 9 gives a key ending in 9.0.
+  /// </summary>
+  public static string RegistryRoot => String.Format("Software\\TelteRa\\Rhinoceros\\{0}.0", RhinoBuildConstants.MAJOR_VERSION);
+
+#pragma warning disable CA1416 // This call site is reachable on all platforms. '{0}' is unsupported on: '{1}'
+
+
+  public const bool USE_COMMERCIAL_LICENSE = true;
+  public static readonly Guid LICENSE_GUID_V7_COMMERCIAL = new Guid("59FF75C9-9C71-4EF8-A290-6B590F3FC63A");
+  public static readonly Guid LICENSE_GUID_V8_COMMERCIAL = new Guid("868C63F5-3760-4A45-8600-5399CC57B47C");
+  public static readonly Guid LICENSE_GUID_V9_COMMERCIAL = new Guid("953A29B7-895D-4389-9374-F5106F10D17D");
+  public static readonly Guid LICENSE_GUID_V6_WIP = new Guid("06BB1079-5A56-47A1-AD6D-0B45183D894B");
+  /// <summary>
+  /// Licence checks for this build and the one before it are picked by these two aliases, so moving
+  /// to a new major version means updating both together.
+  /// </summary>
+  public static readonly Guid LICENSE_GUID_THIS_VERSION = LICENSE_GUID_V9_COMMERCIAL;
+  public static readonly Guid LICENSE_GUID_PREV_VERSION = LICENSE_GUID_V8_COMMERCIAL;
+
+  public const string GoogleAnalyticsRhinoTrackingID = "UA-000000-00";
+}

@@ -1,0 +1,7 @@
+internal static class Import
+{
+    /// <summary>
+    /// Native library name that the interop declarations bind to.
+    /// </summary>
+    internal const string lib = "IgesCoreLib";
+}

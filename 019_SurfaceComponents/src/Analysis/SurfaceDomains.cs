@@ -1,0 +1,75 @@
+using Grasshopper2.Components;
+using Grasshopper2.Extensions;
+using Grasshopper2.Parameters.Standard;
+using Grasshopper2.UI;
+using GrasshopperIO;
+
+// ReSharper disable CommentTypo
+
+namespace SurfaceComponents.Analysis
+{
+	/// <summary>
+	/// Extract the U and V domains of a surface.
+	/// </summary>
+	[IoId("00000000-0b12-46f8-acc4-5e9227e7677a")]
+	[Author("ComponentAuthor")]
+	public sealed class SurfaceDomains : Component
+	{
+		/// <summary>
+		/// Initialises a new instance of the <see cref="SurfaceDomains"/> class.
+		/// </summary>
+		public SurfaceDomains() : base(new Nomen("Surface Domains", "Extract the U and V domains of a surface.", category: "Surface", subCategoryName: "Analysis",
+		                                         setNumber: 20, rank: Rank.SuperUltra))
+		{
+		}
+
+		/// <summary>
+		/// Serialisation constructor, do not use.
+		/// </summary>
+		/// <param name="reader">The IO reader.</param>
+		public SurfaceDomains(IReader reader) : base(reader)
+		{
+		}
+
+		/// <summary>
+		/// Allows the component to add its inputs in a strongly-typed way.
+		/// </summary>
+		/// <param name="inputs">The input adder.</param>
+		protected override void AddInputs(InputAdder inputs)
+		{
+			inputs.AddSurface("Surface", "Sf", "Surface for domain extraction.");
+		}
+
+		/// <summary>
+		/// Allows the component to add its outputs in a strongly-typed way.
+		/// </summary>
+		/// <param name="outputs">The output adder.</param>
+		protected override void AddOutputs(OutputAdder outputs)
+		{
+			outputs.AddInterval("U Domain", "Du", "Parameter domain in the surface U direction.");
+			outputs.AddInterval("V Domain", "Dv", "Parameter domain in the surface V direction.");
+		}
+
+		/// <summary>
+		/// Logic which is invoked when run.
+		/// </summary>
+		/// <param name="access">A wrapper for input- and output data access.</param>
+		protected override void Process(IDataAccess access)
+		{
+			access.GetItem(0, out object surface);
+			// An input that converts with a warning still produces domains when a surface comes
+			// back.
+			Rhino.Geometry.Surface ns = SurfaceBroker.ToSurface(surface, out string warning);
+			if (!string.IsNullOrWhiteSpace(warning))
+				access.AddError($"The '{access.NameIn(0)}' input contains invalid data.", warning);
+
+			if (ns != null)
+			{
+				// Direction 0 is U and 1 is V; these are the raw parameter ranges, not normalised
+				// to 0..1.
+				access.SetItem(0, ns.Domain(0));
+				access.SetItem(1, ns.Domain(1));
+			}
+		}
+	}
+}

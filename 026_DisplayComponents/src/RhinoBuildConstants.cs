@@ -1,0 +1,38 @@
+/// <summary>
+/// Build stamp and licence identifiers shared by the plugin; values are compile-time constants, so
+/// consumers bake them in at build time.
+/// </summary>
+internal static class RhinoBuildConstants
+{
+    public const string VERSION_STRING = "9.3.26326.06001";
+    public const string MAJOR_MINOR_VERSION_STRING = "9.3";
+    public const string MAJOR_VERSION_STRING = "9";
+    public const int MAJOR_VERSION = 9;
+    public const int MINOR_VERSION = 3;
+    public const int YEAR = 2026;
+    public const int MONTH = 11;
+    public const int DAY_OF_MONTH = 22;
+    public const int HOUR = 6;
+    public const int MINUTE = 0;
+    public const bool PRE_RELEASE = false;
+    public const bool USE_COMMERCIAL_LICENSE = true;
+    public const string GoogleAnalyticsRhinoTrackingID = "YOUR_TRACKING_ID";
+
+    public static string RegistryRoot
+    {
+        // The key path embeds only the major version, so every minor release of one major shares
+        // one registry root.
+        get { return string.Format("Software\\TelteRa\\Rhinoceros\\{0}.0", MAJOR_VERSION); }
+    }
+
+    public static readonly System.Guid LICENSE_GUID_V7_COMMERCIAL = new System.Guid("00000000-0000-0000-0000-000000000007");
+    public static readonly System.Guid LICENSE_GUID_V8_COMMERCIAL = new System.Guid("00000000-0000-0000-0000-000000000008");
+    public static readonly System.Guid LICENSE_GUID_V9_COMMERCIAL = new System.Guid("00000000-0000-0000-0000-000000000009");
+    public static readonly System.Guid LICENSE_GUID_V6_WIP = new System.Guid("00000000-0000-0000-0000-000000000006");
+    /// <summary>
+    /// Current and previous licence ids alias the versioned entries above; change these two
+    /// together when the major version moves.
+    /// </summary>
+    public static readonly System.Guid LICENSE_GUID_THIS_VERSION = LICENSE_GUID_V9_COMMERCIAL;
+    public static readonly System.Guid LICENSE_GUID_PREV_VERSION = LICENSE_GUID_V8_COMMERCIAL;
+}

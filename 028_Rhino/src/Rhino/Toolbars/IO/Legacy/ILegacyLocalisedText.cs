@@ -1,0 +1,10 @@
+namespace Rhino.Toolbars.IO.Legacy
+{
+    /// <summary>
+    /// Anything with a localised name.
+    /// </summary>
+    internal interface ILegacyLocalisedText
+    {
+        LegacyLocaleText Name { get; set; }
+    }
+}

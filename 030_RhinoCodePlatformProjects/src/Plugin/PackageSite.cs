@@ -1,0 +1,16 @@
+#pragma warning disable 0169, 0649
+
+using System.IO.Compression;
+using Rhino;
+using Rhino.Runtime.Code.Serialization.IGH;
+
+namespace RhinoCodePlatform.Projects.Plugin;
+
+/// <summary>
+/// Names where a file goes in the package: root, libs or shared.
+/// </summary>
+enum PackageSite {
+    root,
+    libs,
+    shared
+}

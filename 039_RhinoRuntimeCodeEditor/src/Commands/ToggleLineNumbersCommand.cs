@@ -1,0 +1,33 @@
+namespace Rhino.Runtime.Code.Editor.Commands;
+
+using Code.Editor.Aspects;
+using Code.Editing;
+
+/// <summary>
+/// Line number toggle; ShowLineNumbers is the override and LineNumbers the per-language value.
+/// </summary>
+public abstract class ToggleLineNumbersCommand<TEditor> : ToggleOptionOverrideCommand<TEditor>
+where TEditor : IEditor
+{
+    public override void Bind(TEditor editor)
+    {
+        base.Bind(editor);
+        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowLineNumbers));
+    }
+
+    protected override bool? GetOption()
+    {
+        return m_editor.Options.ShowLineNumbers;
+    }
+
+    protected override bool? GetOption(EditorOptions options)
+    {
+        // An unset language value counts as false.
+        return options.LineNumbers.GetValueOrDefault();
+    }
+
+    protected override void SetOption(bool? value)
+    {
+        m_editor.Options.ShowLineNumbers = value;
+    }
+}

@@ -1,0 +1,33 @@
+namespace Rhino.Runtime.Code.Editor.Commands;
+
+using Code.Editor.Aspects;
+using Code.Editing;
+
+/// <summary>
+/// Nested completion toggle; the override falls back to CompleteOptions.Nested of the language.
+/// </summary>
+public abstract class ToggleNestedCompleteCommand<TEditor> : ToggleOptionOverrideCommand<TEditor>
+where TEditor : IEditor
+{
+    public override void Bind(TEditor editor)
+    {
+        base.Bind(editor);
+        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowNestedCompletion));
+    }
+
+    protected override bool? GetOption()
+    {
+        return m_editor.Options.ShowNestedCompletion;
+    }
+
+    protected override bool? GetOption(EditorOptions options)
+    {
+        // An unset language value counts as false.
+        return options.CompleteOptions.Nested.GetValueOrDefault();
+    }
+
+    protected override void SetOption(bool? value)
+    {
+        m_editor.Options.ShowNestedCompletion = value;
+    }
+}

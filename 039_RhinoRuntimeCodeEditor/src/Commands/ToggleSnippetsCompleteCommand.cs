@@ -1,0 +1,33 @@
+namespace Rhino.Runtime.Code.Editor.Commands;
+
+using Code.Editor.Aspects;
+using Code.Editing;
+
+/// <summary>
+/// Snippet completion toggle; the override falls back to CompleteOptions.Snippets of the language.
+/// </summary>
+public abstract class ToggleSnippetsCompleteCommand<TEditor> : ToggleOptionOverrideCommand<TEditor>
+where TEditor : IEditor
+{
+    public override void Bind(TEditor editor)
+    {
+        base.Bind(editor);
+        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowSnippetsCompletion));
+    }
+
+    protected override bool? GetOption()
+    {
+        return m_editor.Options.ShowSnippetsCompletion;
+    }
+
+    protected override bool? GetOption(EditorOptions options)
+    {
+        // An unset language value counts as false.
+        return options.CompleteOptions.Snippets.GetValueOrDefault();
+    }
+
+    protected override void SetOption(bool? value)
+    {
+        m_editor.Options.ShowSnippetsCompletion = value;
+    }
+}

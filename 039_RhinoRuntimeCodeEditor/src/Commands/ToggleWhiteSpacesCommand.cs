@@ -1,0 +1,33 @@
+namespace Rhino.Runtime.Code.Editor.Commands;
+
+using Code.Editor.Aspects;
+using Code.Editing;
+
+/// <summary>
+/// White space toggle; ShowWhiteSpaces is the override and WhiteSpaces the per-language value.
+/// </summary>
+public abstract class ToggleWhiteSpacesCommand<TEditor> : ToggleOptionOverrideCommand<TEditor>
+where TEditor : IEditor
+{
+    public override void Bind(TEditor editor)
+    {
+        base.Bind(editor);
+        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowWhiteSpaces));
+    }
+
+    protected override bool? GetOption()
+    {
+        return m_editor.Options.ShowWhiteSpaces;
+    }
+
+    protected override bool? GetOption(EditorOptions options)
+    {
+        // An unset language value counts as false.
+        return options.WhiteSpaces.GetValueOrDefault();
+    }
+
+    protected override void SetOption(bool? value)
+    {
+        m_editor.Options.ShowWhiteSpaces = value;
+    }
+}

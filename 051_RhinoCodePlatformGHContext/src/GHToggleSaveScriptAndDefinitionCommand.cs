@@ -1,0 +1,70 @@
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Editor;
+using Rhino.Runtime.Code.Editor.Commands;
+using Rhino.Runtime.Code.Editor.Display;
+using Rhino.Runtime.Code.Editor.Models;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+
+namespace RhinoCodePlatform.GH.Context
+{
+  [CommandIdentity("gh1Editor.saveScriptAndDef", default(CommandExposure))]
+
+  public class GHToggleSaveScriptAndDefinitionCommand : EditorToggleCommand<ScriptEditorVM>
+  {
+    public GHToggleSaveScriptAndDefinitionCommand()
+      : base(false)
+    {
+      Title = "Save Both Script and GH Definition";
+      Description = "Save both script and Grasshopper definition when saving or running modified script.";
+      CanExecute = true;
+    }
+
+    public override void Bind(ScriptEditorVM editor)
+    {
+      base.Bind(editor);
+
+      // Mode follows the stored option, so changes made elsewhere keep the menu check in sync.
+      base.Bind(OnModelChanged, editor.Options.GeneralOptionsAspect, nameof(GHGeneralOptionsVM.SaveScriptAndDefinition));
+    }
+
+    public override Task Switch(bool mode, CancellationToken token)
+    {
+      try
+      {
+        // Writes happen only while the editor is shown; a switch on a hidden editor leaves the
+        // stored option unchanged.
+        if (m_editor.Visible)
+        {
+          m_editor.Options.GeneralOptionsAspect.SaveScriptAndDefinitionAspect.Value = mode;
+          // The aspect value is only staged until ApplyChanges commits it to the stored options.
+          m_editor.Options.GeneralOptionsAspect.ApplyChanges();
+        }
+
+      }
+      catch (Exception e)
+      {
+        RhinoCode.Logger.Error($"Error toggling gh save-both | {e}");
+
+        // Failures are logged and shown in the editor rather than thrown, so the returned task
+        // always completes.
+        m_editor.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
+      }
+
+      return Task.CompletedTask;
+    }
+
+    protected virtual void OnModelChanged()
+    {
+      Mode = m_editor.Options.GeneralOptionsAspect.SaveScriptAndDefinition;
+    }
+
+    protected override string GetErrorMessage()
+    {
+      return "Error Toggling Save Both";
+    }
+  }
+
+}

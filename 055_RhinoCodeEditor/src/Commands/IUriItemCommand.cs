@@ -1,0 +1,14 @@
+using System;
+using Rhino.Runtime.Code.Editor.Commands;
+
+namespace RhinoCodeEditor.Commands;
+
+public interface IUriItemCommand : ICommand
+{
+  /// <summary>
+  /// UriString gives the same target as text for display.
+  /// </summary>
+  Uri Uri { get; }
+  string UriString { get; }
+
+}

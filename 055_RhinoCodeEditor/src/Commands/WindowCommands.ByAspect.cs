@@ -1,0 +1,29 @@
+using Eto.Drawing;
+using Eto.Forms;
+
+using Rhino.Runtime.Code;
+using RCG = Rhino.Runtime.Code.Global;
+
+using RCEA = Rhino.Runtime.Code.Editor.Aspects;
+using RCEC = Rhino.Runtime.Code.Editor.Commands;
+using RCES = Rhino.Runtime.Code.Editor.Services;
+using RCED = Rhino.Runtime.Code.Editor.Documents;
+using ALF = Rhino.Runtime.Code.Editor.Reactives.AspectLifeCycleFailedReason;
+using RhinoCodeEditor.Aspects;
+
+namespace RhinoCodeEditor.Commands
+{
+    /// <summary>
+    /// Base for commands run against a window, passing the given window on as the default arguments
+    /// to AspectCommand.
+    /// </summary>
+    public abstract class WindowCommand<TAspect> : RCEC.AspectCommand<TAspect, Window>, IWindowCommand
+        where TAspect : RCEA.IAspect
+    {
+        #region Constructors
+        protected WindowCommand(Window defaultArgs) : base(defaultArgs)
+        {
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,73 @@
+using Eto.Drawing;
+using Eto.Forms;
+using RhinoCodeEditor.Aspects;
+using RhinoCodeEditor.UI;
+namespace RhinoCodeEditor.Components
+{
+	/// <summary>
+	/// Hover card for a tip: a bold single-line header above a word-wrapped message.
+	/// </summary>
+	public class ControlBoardTipCard : MessageCard<IEditorAspectCard, TipCardLayout>
+	{
+		protected Font m_headerFont = SystemFonts.Default();
+		protected Font m_msgFont = SystemFonts.Default();
+		protected FormattedText m_headerFmt = new FormattedText();
+		protected FormattedText m_msgFmt = new FormattedText();
+		protected int m_border = 1;
+		public ControlBoardTipCard(Window owner)
+			: base(owner)
+		{
+		}
+		protected override void OnThemeChanged()
+		{
+			base.OnThemeChanged();
+			m_headerFont = Theme.FontPrimary.WithStyle(FontStyle.Bold);
+			m_msgFont = Theme.FontMedium;
+		}
+		protected override void OnCardChanged()
+		{
+			// Old formatted texts are disposed before they are replaced, so each card change frees
+			// the previous ones.
+			m_headerFmt?.Dispose();
+			m_msgFmt?.Dispose();
+			IEditorAspectCard model = GetModel();
+			m_headerFmt = FormatHeader(model?.Header ?? string.Empty);
+			m_msgFmt = FormatMessage(model?.Message ?? string.Empty);
+			base.OnCardChanged();
+		}
+		protected override TipCardLayout LayoutCard(Rectangle bounds)
+		{
+			Size size = (Size)m_headerFmt.Measure();
+			Point margin = new Point(m_padding.Left, m_padding.Top);
+			// The message starts below the measured header height plus the spacing.
+			Point spacing = new Point(m_padding.Left, m_padding.Top + size.Height + m_spacing.Height);
+			return new TipCardLayout(bounds, margin, spacing, Point.Empty);
+		}
+		protected FormattedText FormatHeader(string header)
+		{
+			// Widths come from the current client size and are clamped at zero, so the card must
+			// be sized before its content changes.
+			int num = base.ClientSize.Width - m_padding.Horizontal;
+			num = ((num >= 0) ? num : 0);
+			return new FormattedText
+			{
+				Text = header,
+				MaximumWidth = num,
+				Wrap = FormattedTextWrapMode.None,
+				Font = m_headerFont
+			};
+		}
+		protected FormattedText FormatMessage(string message)
+		{
+			int num = base.ClientSize.Width - m_padding.Horizontal;
+			num = ((num >= 0) ? num : 0);
+			return new FormattedText
+			{
+				Text = message,
+				MaximumWidth = num,
+				Wrap = FormattedTextWrapMode.Word,
+				Font = m_msgFont
+			};
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using RhinoCodeEditor.Aspects;
+
+namespace RhinoCodeEditor.Components
+{
+  public class MainEditorPanel : BasePanel
+  {
+    protected readonly EditorVM m_model;
+
+    public MainEditorPanel(EditorVM model)
+    {
+      m_model = model;
+    }
+  }
+}

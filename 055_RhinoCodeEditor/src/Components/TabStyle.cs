@@ -1,0 +1,14 @@
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editor.Components;
+
+namespace RhinoCodeEditor.Components;
+
+/// <summary>
+/// Values are stored as numbers, so keep them when adding styles.
+/// </summary>
+public enum TabStyle
+{
+  IconOnly = 0,
+  IconAndText = 1,
+  TextOnly = 2
+}

@@ -1,0 +1,33 @@
+using Eto.Drawing;
+using Eto.Forms;
+using Rhino.Commands;
+using RhinoCodeEditor.UI;
+
+namespace RhinoCodeEditor.Controls
+{
+  using AppKit;
+  public abstract class BaseTreeGridView : TreeGridView, IThemeable
+  {
+    public BaseTreeGridView() : base()
+    {
+      #region Mac11 workaround https://github.com/picoe/Eto/issues/2162
+      // see also: https://developer.apple.com/documentation/appkit/nsoutlineview/1527669-indentationpermarkdown
+      // should remain a const. value regardless of UI size.
+      if (this.ToNative() is NSScrollView scroll
+        && scroll.DocumentView is NSOutlineView outline)
+      {
+        outline.IndentationPerLevel = 8;
+      }
+      #endregion Mac11 workaround https://github.com/picoe/Eto/issues/2162
+    }
+
+    /// <summary>
+    /// Read-only through this type. Setting the colour requires a base-type reference.
+    /// </summary>
+    public new Color BackgroundColor => base.BackgroundColor;
+
+    public virtual void UpdateTheme()
+    {
+    }
+  }
+}

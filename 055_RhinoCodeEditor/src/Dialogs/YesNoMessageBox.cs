@@ -1,0 +1,10 @@
+using RhinoCodeEditor.UI;
+
+using Eto.Drawing;
+using Eto.Forms;
+
+using System.Linq.Expressions;
+
+namespace RhinoCodeEditor.Dialogs
+{
+}

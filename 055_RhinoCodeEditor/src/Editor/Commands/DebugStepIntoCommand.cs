@@ -1,0 +1,54 @@
+namespace RhinoCodeEditor.Editor.Commands;
+
+[CommandId("editor.debugStepInto", Keys.F11, false)]
+internal sealed class DebugStepIntoCommand : WithDebugCodeCommand
+{
+#region Constructors
+
+    public DebugStepIntoCommand()
+    {
+        Title = Localization.LocalizeString("Step Into", 11);
+        Description = Localization.LocalizeString("Step into function/method call", 12);
+    }
+
+#endregion
+
+    public override Task ExecuteWith(RCE rce)
+    {
+        var item = rce.GetModel().Codes.Current;
+
+        if (item is not null)
+        {
+            var code = item.Code;
+
+            if (code.HasDebugControls)
+            {
+                // With locked contexts, the step is applied only to them.
+                if (item.LockedContexts.Count > 0)
+                {
+                    code.DebugControls.StepInWith(item.LockedContexts);
+                }
+                else
+                {
+                    code.DebugControls.StepIn();
+                }
+            }
+        }
+
+        return Task.CompletedTask;
+    }
+
+    public override void UpdateState(RCE rce)
+    {
+        base.UpdateState(rce);
+
+        // Stepping is blocked once the frame reports Completed; when there is no frame, the base
+        // result stands.
+        var frame = rce.ActiveState.CurrentChange.Code.DebuggerFrame;
+
+        if (frame is not null)
+        {
+            Enabled &= frame.Event != Rhino.Runtime.Code.Execution.ExecEvent.Completed;
+        }
+    }
+}

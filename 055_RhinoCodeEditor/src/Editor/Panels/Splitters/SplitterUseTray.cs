@@ -1,0 +1,5 @@
+using RhinoCodeEditor.Controls;
+
+namespace RhinoCodeEditor.Editor.Panels.Splitters
+{
+}

@@ -1,0 +1,11 @@
+using Eto.Drawing;
+using Eto.Forms;
+using Rhino.Runtime.Code.Editor.Properties;
+using Rhino.Runtime.Code.Editor.Theming;
+
+namespace RhinoCodeEditor.UI;
+
+/// <summary>
+/// Carries no arguments, so handlers must query the registry for the new active theme.
+/// </summary>
+internal delegate void ThemeRegistryActiveThemeHandler();

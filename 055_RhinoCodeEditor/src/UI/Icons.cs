@@ -1,0 +1,102 @@
+using Rhino.Runtime.Code.Display;
+using Rhino.Runtime.Code.References;
+
+namespace RhinoCodeEditor.UI;
+
+/// <summary>
+/// Members have implicit sequential values, so inserting one in the middle changes every later
+/// value.
+/// </summary>
+public enum Icons
+{
+  /// <summary>
+  /// Empty stays first so that the default value, 0, means no icon.
+  /// </summary>
+  Empty,
+  Add,
+  Browse,
+  Cancel,
+  ChangeDir,
+  Clear,
+  ClearDir,
+  Collapse,
+  Copy,
+  Copyright,
+  Edit,
+  Help,
+  HelpLink,
+  Lock,
+  Next,
+  Open,
+  Paste,
+  Prev,
+  Preview,
+  Relink,
+  Remove,
+  Reveal,
+  Toggle,
+  /// <summary>
+  /// The groups that follow cover breakpoints, expressions, folders, debug frames, tasks and tests.
+  /// </summary>
+  BreakpointActive,
+  BreakpointContext,
+  BreakpointOff,
+  BreakpointToggle,
+  Environ,
+  ExprErrored,
+  ExprErroredPinned,
+  ExprMissing,
+  ExprMissingPinned,
+  ExprModified,
+  ExprPin,
+  ExprPinned,
+  ExprPinnedModified,
+  ExprUnpin,
+  Folder,
+  FolderErrored,
+  FolderGitRepo,
+  FolderLanguageLibrary,
+  FolderNew,
+  FolderProjectLibraries,
+  FolderProjectResources,
+  FrameAwaiting,
+  FrameCompleted,
+  FrameCompletedErrored,
+  FrameDisconnected,
+  FramePaused,
+  FramePausedOnBreakPoint,
+  FrameStack,
+  FrameStopped,
+  OptionsGeneral,
+  OptionsKeys,
+  Platform,
+  Project,
+  ProjectServer,
+  ScopeGlobal,
+  ScopePrivate,
+  ScopeStatic,
+  StorageSite,
+  TabClose,
+  TabErrored,
+  TabExpired,
+  TabMenu,
+  TabSelector,
+  TaskAwaiting,
+  TaskCompleted,
+  TaskCompletedErrored,
+  TaskDisconnected,
+  TaskLockActive,
+  TaskLockOff,
+  TaskPaused,
+  TaskPausedOnBreakPoint,
+  TaskStopped,
+  TestCase,
+  TestCaseClear,
+  TestCaseFailed,
+  TestCasePassed,
+  TestFolder,
+  TestRunGroup,
+  TestRunCase,
+  TipToggle,
+  WatchToggle
+}

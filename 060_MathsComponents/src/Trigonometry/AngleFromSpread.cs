@@ -1,0 +1,55 @@
+#region Headers
+
+using Grasshopper2;
+using Grasshopper2.Components;
+using Grasshopper2.Parameters;
+using Grasshopper2.Parameters.Standard;
+using Grasshopper2.Types.Numeric;
+using Grasshopper2.UI;
+
+using GrasshopperIO;
+
+#endregion
+
+namespace MathsComponents.Trigonometry;
+
+/// <summary>
+///   <para>This component generates an angle using rational spread.</para>
+/// </summary>
+[IoId("00000000-6690-405D-BA02-252FDE72B394"), Author("ObleDor")]
+public sealed class AngleFromSpread : Component
+{
+  /// <summary>
+  ///   Public constructor, used by Grasshopper for deserialization.
+  /// </summary>
+  public AngleFromSpread()
+    : base(new Nomen("Angle Spread", "Create an angle using rational spread.", "Maths", "Trig", 0,
+      Rank.Defender))
+  {
+  }
+
+  /// <inheritdoc />
+  public AngleFromSpread(IReader reader) : base(reader) { }
+
+  /// <inheritdoc />
+  protected override void AddInputs(InputAdder inputs)
+  {
+    inputs.AddNumber("Spread", "Sp", "Spread metric for the angle.").Set(2.0);
+  }
+
+  /// <inheritdoc />
+  protected override void AddOutputs(OutputAdder outputs)
+  {
+    outputs.AddAngle("Angle", "φ", "Angle based on spread.");
+  }
+
+  /// <inheritdoc />
+  protected override void Process(IDataAccess access)
+  {
+    // An absent spread leaves the output empty.
+    if (!access.GetItem(0, out double v))
+      return;
+    // The default spread is 2.0, handed to the angle type as it stands.
+    _ = access.SetItem(0, Angle.FromSpread(v));
+  }
+}

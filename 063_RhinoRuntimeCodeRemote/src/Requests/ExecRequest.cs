@@ -1,0 +1,6 @@
+namespace Rhino.Runtime.Code.Remote.Requests
+{
+  public abstract class ExecRequest : RemoteRequest
+  {
+  }
+}

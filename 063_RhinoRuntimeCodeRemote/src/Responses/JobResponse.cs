@@ -1,0 +1,16 @@
+using System;
+using System.Text.Json.Serialization;
+
+namespace Rhino.Runtime.Code.Remote.Responses
+{
+  public class JobResponse : ExecResponse
+  {
+    public override string GetTypeTag()
+    {
+      return "exec";
+    }
+
+    [JsonPropertyName("jobId")]
+    public string JobId { get; } = Guid.NewGuid().ToString().ToLower();
+  }
+}

@@ -1,0 +1,33 @@
+using Rhino.Runtime.Code.Editor;
+using Rhino.Runtime.Code.Editor.Aspects;
+
+namespace RhinoCodePlugin.Aspects;
+
+/// <summary>
+/// Represents an observable vm instance to store and access scripts from.
+/// </summary>
+public class ScriptGarageVM : GarageAspect, IScriptGarage
+{
+  /// <summary>
+  /// Initializes a new <see cref="ScriptGarageVM"/> instance.
+  /// </summary>
+  public ScriptGarageVM()
+  {
+  }
+
+  #region members
+
+  ICodesAspect? IGarage.Scripts
+  {
+    // Explicit implementations forward to the base aspect so both interfaces share one storage.
+    get => base.Scripts;
+    set => base.Scripts = value;
+  }
+  ICodesAspect? IGarage.EditorScripts
+  {
+    get => base.EditorScripts;
+    set => base.EditorScripts = value;
+  }
+
+  #endregion
+}
