@@ -116,7 +116,7 @@ namespace RhinoInstallRepair
                 }
                 catch { return null; }
                 foreach (var msi in msis)
-                    if (MsiDatabase.Validate(msi, productCode).State == PackageState.Ok)
+                    if (MsiDatabase.Validate(msi, productCode).State == MsiPackageState.Ok)
                         return new PackageLocation { Directory = Path.GetDirectoryName(msi),
                                                      FileName = Path.GetFileName(msi) };
             }

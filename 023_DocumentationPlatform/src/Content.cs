@@ -195,7 +195,7 @@ public abstract class Content
                css = CssBuilder.Standard(new(), new()).ToString();
           }
 
-          HtmlBuilder builder = new(bodyOnly: true);
+          HtmlBuilder builder = new(includeHtmlCode: true);
 
           using (builder.BeginHtml())
           {

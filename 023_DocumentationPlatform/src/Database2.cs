@@ -279,6 +279,35 @@ namespace DocumentationPlatform
 		_autoTopics = args.AddedTopics;
 	}
 
+	/// <summary>Requests that the embedding application merge a colour JPEG and its alpha JPEG into a PNG.</summary>
+	public event EventHandler<JpegMergeWithAlphaEventArgs> JpegMergeWithAlphaRequired;
+
+	/// <summary>Asks the databases in turn until one produces a merged file newer than the colour file.</summary>
+	internal static bool CombineJpegChannels(string colourFile, string alphaFile, string combinedFile)
+		{
+			lock(_instances)
+				foreach(var weak in _instances)
+					if(weak.TryGetTarget(out var db))
+					{
+						var handler = db.JpegMergeWithAlphaRequired;
+						if(handler == null)
+							continue;
+
+						try
+						{
+							handler(db, new JpegMergeWithAlphaEventArgs(colourFile, alphaFile, combinedFile));
+						}
+						catch
+						{
+						}
+
+						if(System.IO.File.GetLastWriteTime(combinedFile) >= System.IO.File.GetLastWriteTime(colourFile))
+							return true;
+					}
+
+			return false;
+		}
+
 		#endregion
 
 	}

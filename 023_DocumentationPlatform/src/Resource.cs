@@ -9,7 +9,7 @@ namespace DocumentationPlatform
         /// Initialises a new instance of the <see cref="Resource"/> class with the specified URI.
         /// </summary>
         /// <param name="uri">The URI to reference this resource with.</param>
-        public Resource(string uri) : base(string.Empty, string.Empty, ProcessState.Finished) => Uri = uri;
+        public Resource(string uri) : base(string.Empty, string.Empty, ProcessState.Finished, null, null) => Uri = uri;
 
         /// <summary>Gets the URI to reference this resource with.</summary>
         public string Uri { get; }

@@ -290,7 +290,7 @@ namespace DocumentationPlatform
                 // The template only holds {{{...}}} placeholders; InjectHtml replaces them with
                 // rendered content afterwards.
                 HtmlBuilder builder = new HtmlBuilder(
-                    sectionDivs: false);
+                    includeHtmlCode: false);
                 #region Title
 
                 using (builder.SingleSpan("div",
@@ -577,7 +577,7 @@ namespace DocumentationPlatform
                     ?? Array.Empty<ImageHotSpot>();
             }
 
-            HtmlBuilder builder = new HtmlBuilder(sectionDivs: false);
+            HtmlBuilder builder = new HtmlBuilder(includeHtmlCode: false);
             // append each image
             for (int i = 0; i < images.Length; i++)
             {

@@ -152,7 +152,7 @@ namespace DocumentationPlatform
         {
             get
             {
-                var html = new HtmlBuilder(omitOuterFrameAndHtmlTags: false);
+                var html = new HtmlBuilder(includeHtmlCode: false);
 
                 using (html.SingleSpan("div", ("class", "topic-title")))
                     html.Append("{{{title}}}");

@@ -61,5 +61,12 @@ namespace DocumentationPlatform.Display
     /// </summary>
     internal sealed class FormulaBlockRenderer : HtmlObjectRenderer<Markdig.Extensions.Mathematics.MathBlock>
     {
+        protected override void Write(HtmlRenderer renderer, Markdig.Extensions.Mathematics.MathBlock node)
+        {
+            // The lines between the fences make up the formula; the math element is its own block.
+            renderer.EnsureLine();
+            renderer.Write(FormulaMarkup.Convert(node.Lines.ToString(), FormulaStyle.Block));
+            renderer.WriteLine();
+        }
     }
 }
