@@ -1,0 +1,169 @@
+// Stand-in for the widget handlers of an Eto.Forms platform package: one proxy serves every handler
+// interface. It keeps property values (Enabled and Visible start true), raises the widget callbacks a
+// platform raises (On<Property>Changed on a change; Run: Initialized; Show: LoadComplete, Shown;
+// Close: Closing, Closed), runs Invoke/AsyncInvoke at once, never lays out and draws nothing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
+using Eto.Drawing;
+
+namespace Eto.Headless
+{
+  // Public: the proxy types that DispatchProxy makes derive from it.
+  public class Handler : DispatchProxy
+  {
+    // Values a platform starts with where the type's default would be wrong.
+    static readonly Dictionary<string, object> startValues = new Dictionary<string, object>
+    {
+      { "Enabled", true }, { "Visible", true }, { "RecurseToChildren", true }, { "LogicalPixelSize", 1f },
+      { "Opacity", 1.0 }, { "PointsPerPixel", 0.75f }, { "Zoom", 1f }, { "MinimumZoom", 1f }, { "MaximumZoom", 1f },
+      { "Increment", 1.0 }, { "MinValue", double.MinValue }, { "MaxValue", double.MaxValue }, { "Interval", 1.0 },
+    };
+
+    internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+    protected override object Invoke(MethodInfo method, object[] args)
+    {
+      var name = method.Name.Substring(method.Name.LastIndexOf('.') + 1);
+      return Call(name, method, args ?? new object[0]);
+    }
+
+    protected virtual object Call(string name, MethodInfo method, object[] args)
+    {
+      if (name == "get_VisualControls" && Values.TryGetValue("Widget", out var widget) && widget is Eto.Forms.Container container)
+        return container.Controls; // a container's children are in the visual tree (their Load events follow)
+      if (name.StartsWith("get_"))
+        return Get(Key(name.Substring(4), args, args.Length), method.ReturnType);
+      if (name.StartsWith("set_"))
+      {
+        Set(Key(name.Substring(4), args, args.Length - 1), args[args.Length - 1]);
+        return null;
+      }
+      switch (name)
+      {
+        case "Invoke":
+        case "AsyncInvoke":
+          if (args.Length == 1 && args[0] is Action action)
+            action();
+          break;
+        case "Create":
+          if (args.Length >= 2 && args[0] is int width && args[1] is int height)
+            Values["Size"] = new Size(width, height);
+          else if (args.Length == 1 && args[0] is string text)
+            Values["Name"] = text; // FontFamily.Create(familyName)
+          break;
+        case "PointToScreen":
+        case "PointFromScreen":
+          return args[0]; // nothing is laid out: control and screen coordinates are the same
+        case "Run":
+          Raise("OnInitialized", EventArgs.Empty);
+          break;
+        case "Quit":
+          Raise("OnTerminating", new CancelEventArgs());
+          break;
+        case "Show":
+        case "ShowModal":
+        case "ShowModalAsync":
+          Set("Visible", true);
+          if (!Values.ContainsKey("Shown"))
+          {
+            Values["Shown"] = true;
+            Raise("OnLoadComplete", EventArgs.Empty);
+          }
+          Raise("OnShown", EventArgs.Empty);
+          break;
+        case "Close":
+          var closing = new CancelEventArgs();
+          Raise("OnClosing", closing);
+          if (!closing.Cancel)
+          {
+            Set("Visible", false);
+            Raise("OnClosed", EventArgs.Empty);
+          }
+          break;
+      }
+      return Default(method.ReturnType, false);
+    }
+
+    static string Key(string name, object[] args, int count)
+    {
+      if (count <= 0)
+        return name;
+      var index = new object[count];
+      Array.Copy(args, index, count);
+      return name + "[" + string.Join(",", index) + "]";
+    }
+
+    object Get(string key, Type type)
+    {
+      if (Values.TryGetValue(key, out var value) && (value == null ? !type.IsValueType : type.IsInstanceOfType(value)))
+        return value;
+      if (startValues.TryGetValue(key, out value) && value.GetType() == type)
+        return value;
+      value = Default(type, true);
+      if (value is IList)
+        Values[key] = value; // a collection the caller fills keeps its items
+      return value;
+    }
+
+    void Set(string key, object value)
+    {
+      var changed = !Values.TryGetValue(key, out var old) || !Equals(old, value);
+      Values[key] = value;
+      if (changed && key != "Widget" && key.IndexOf('[') < 0)
+        Raise("On" + key + "Changed", EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Calls the widget callback's method of that name, as a platform does when its native control raises an event.
+    /// </summary>
+    protected void Raise(string name, EventArgs e)
+    {
+      var widget = Values.TryGetValue("Widget", out var value) ? value as Widget : null;
+      var callback = widget == null ? null : ((ICallbackSource)widget).Callback;
+      if (callback == null)
+        return;
+      foreach (var face in callback.GetType().GetInterfaces())
+      {
+        foreach (var method in face.GetMethods())
+        {
+          var parameters = method.GetParameters();
+          if (method.Name != name || parameters.Length != 2 || !parameters[0].ParameterType.IsInstanceOfType(widget) || !parameters[1].ParameterType.IsInstanceOfType(e))
+            continue;
+          try { method.Invoke(callback, new object[] { widget, e }); }
+          catch (TargetInvocationException ex) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
+          return;
+        }
+      }
+    }
+
+    static object Default(Type type, bool property)
+    {
+      if (type == typeof(void))
+        return null;
+      if (type == typeof(string))
+        return property ? "" : null;
+      if (type.IsValueType)
+        return Activator.CreateInstance(type);
+      if (type.IsArray)
+        return Array.CreateInstance(type.GetElementType(), 0);
+      if (type == typeof(Task))
+        return Task.FromResult(0);
+      if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+        return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, new[] { Default(type.GetGenericArguments()[0], false) });
+      if (type == typeof(IEnumerable))
+        return new List<object>();
+      if (type.IsInterface && type.IsGenericType && type.GetGenericArguments().Length == 1)
+      {
+        var list = typeof(List<>).MakeGenericType(type.GetGenericArguments());
+        if (type.IsAssignableFrom(list))
+          return Activator.CreateInstance(list);
+      }
+      return null;
+    }
+  }
+}
