@@ -339,7 +339,7 @@ namespace GrasshopperIO
     #region Type members
     public override string ToString()
     {
-      string separator = Path.DirectorySeparatorChar.ToString();
+      string separator = System.IO.Path.DirectorySeparatorChar.ToString();
       return ToString(separator, separator);
     }
 

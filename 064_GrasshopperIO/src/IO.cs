@@ -257,7 +257,7 @@ namespace GrasshopperIO
     #endregion
 
     #region IWriter / IReader support
-    public static byte[] WriteNodeToByteArray(IWriter node, string pathHint)
+    public static byte[] WriteNodeToByteArray(IWriter node, string pathHint = null)
     {
       using (var ms = new MemoryStream())
       {
@@ -306,7 +306,7 @@ namespace GrasshopperIO
       WriteNodeToStream(ns, writer, context);
     }
 
-    public static IReader ReadNodeFromByteArray(byte[] array, string pathHint)
+    public static IReader ReadNodeFromByteArray(byte[] array, string pathHint = null)
     {
       if (array == null || array.Length == 0)
         throw new ArgumentNullException("array");

@@ -8,7 +8,7 @@ namespace GrasshopperIO.DataBase {
     /// <summary>
     /// A true return is taken to mean the walk continues, with childToken passed on to children.
     /// </summary>
-    public delegate bool SharedMethod(SharedStorage storage, Object parentToken, 
+    internal delegate bool SharedMethod(SharedStorage storage, Object parentToken, 
         out Object childToken);
 
     public delegate bool SharedNodeMethod(System.Guid key, Node node, 

@@ -3,18 +3,6 @@ using System.Numerics;
 
 namespace GrasshopperIO.DataBase
 {
-  #region operators
-
-  /// <summary>
-  /// Returning false from the callback stops the walk into this node's items and children; the
-  /// outgoing token is passed to every item and child of this node.
-  /// </summary>
-  public delegate bool NodeMethod(Node node, object incomingToken, out object outgoingToken);
-
-  public delegate void ItemMethod(Item item, object incomingToken);
-
-  #endregion
-
   partial class Node
   {
     byte[] _serialised;
