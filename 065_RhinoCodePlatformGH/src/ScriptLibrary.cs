@@ -17,7 +17,7 @@ namespace RhinoCodePlatform.GH;
 /// Represents a collection of <see cref="SourceCode"/>.
 /// </summary>
 public abstract class ScriptLibrary
-  : Library<SourceCode>, IScriptType
+  : Library<SourceCode>, IScriptType, IEnumerable<SourceCode>
 {
   protected ILanguageLibrary? m_library;
 

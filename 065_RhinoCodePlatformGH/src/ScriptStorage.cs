@@ -1,7 +1,6 @@
 using System;
 
 using Rhino.Runtime.Code.Storage;
-using Rhino.Runtime.Code.Template;
 
 namespace RhinoCodePlatform.GH
 {

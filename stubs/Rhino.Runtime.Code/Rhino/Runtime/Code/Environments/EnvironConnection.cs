@@ -1,0 +1,27 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): EnvironConnection<TEnviron>, a connection to a package source for an environment; finds nothing unless overridden.
+
+namespace Rhino.Runtime.Code.Environments;
+
+public abstract class EnvironConnection<TEnviron> : IDisposable
+{
+  protected EnvironConnection(TEnviron environ, ConnectionContext context)
+  {
+    Environ = environ;
+    Context = context;
+  }
+
+  public TEnviron Environ { get; }
+  public ConnectionContext Context { get; }
+
+  public virtual IEnumerable<IPackageInfo> QueryLocal(CancellationToken token) => Enumerable.Empty<IPackageInfo>();
+  public virtual IEnumerable<IPackageInfo> QueryLocal(IEnumerable<PackageSpec> specs, CancellationToken token) => Enumerable.Empty<IPackageInfo>();
+  public virtual IEnumerable<IPackageInfo> Query(IEnumerable<PackageSpec> specs, EnvironQueryOptions options, CancellationToken token) => Enumerable.Empty<IPackageInfo>();
+
+  public void Dispose()
+  {
+    Dispose(true);
+    GC.SuppressFinalize(this);
+  }
+
+  protected virtual void Dispose(bool disposing) { }
+}

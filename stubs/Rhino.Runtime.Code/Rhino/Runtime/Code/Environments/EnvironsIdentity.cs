@@ -1,0 +1,17 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): identity of a kind of package environments.
+
+namespace Rhino.Runtime.Code.Environments;
+
+public sealed class EnvironsIdentity
+{
+  public EnvironsIdentity(string name, string id)
+  {
+    Name = name;
+    Id = id;
+  }
+
+  public string Name { get; }
+  public string Id { get; }
+
+  public override string ToString() => Id;
+}

@@ -1,0 +1,14 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): names a kind of package environments (e.g. "wheel").
+
+namespace Rhino.Runtime.Code.Environments;
+
+public sealed class EnvironsSpec
+{
+  public EnvironsSpec(string id) { Id = id; }
+
+  public string Id { get; }
+
+  public bool Matches(EnvironsSpec other) => other is not null && string.Equals(Id, other.Id, StringComparison.OrdinalIgnoreCase);
+
+  public override string ToString() => Id;
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a kind of package environments (with its shared environment).
+
+namespace Rhino.Runtime.Code.Environments;
+
+public interface IEnvirons
+{
+  EnvironsIdentity Id { get; }
+  IEnviron Shared { get; }
+  IEnumerable<string> SearchPaths { get; }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the package specs a script asks for from one kind of environments.
+
+namespace Rhino.Runtime.Code.Environments;
+
+public sealed class PackageSpecSet
+{
+  public PackageSpecSet(EnvironsSpec environsSpec, params PackageSpec[] specs)
+  {
+    EnvironsSpec = environsSpec;
+    Specs = specs;
+  }
+
+  public EnvironsSpec EnvironsSpec { get; }
+  public PackageSpec[] Specs { get; }
+}

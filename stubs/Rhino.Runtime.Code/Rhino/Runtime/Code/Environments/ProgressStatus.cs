@@ -1,0 +1,39 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): ProgressStatus<T>, the initialisation progress of a language or runtime.
+
+namespace Rhino.Runtime.Code.Environments;
+
+public sealed class ProgressStatus<T>
+{
+  readonly object m_lock = new object();
+  bool m_initializing;
+
+  /// <summary>True unless initialisation is under way or failed.</summary>
+  public bool IsReady { get { lock (m_lock) return !m_initializing && Error is null; } }
+
+  public string Message { get; private set; } = string.Empty;
+  public float Progress { get; private set; }
+  public Exception Error { get; private set; }
+
+  /// <summary>The question initialisation waits on (nobody answers it in the stand-in).</summary>
+  public object Query { get; private set; }
+
+  public void BeginQuery<TChoice>(Query<TChoice> query)
+  {
+    lock (m_lock) { m_initializing = true; Query = query; Message = query.Message; }
+  }
+
+  public void BeginStep(string message, float progress)
+  {
+    lock (m_lock) { m_initializing = true; Message = message; Progress = progress; }
+  }
+
+  public void EndInit()
+  {
+    lock (m_lock) { m_initializing = false; Query = null; Error = null; Message = string.Empty; Progress = 1; }
+  }
+
+  public void EndInit(string message, Exception error)
+  {
+    lock (m_lock) { m_initializing = false; Query = null; Error = error; Message = message; Progress = 1; }
+  }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): how a variable of a traced run is accessed.
+
+namespace Rhino.Runtime.Code.Execution;
+
+[Flags]
+public enum ExecSlotAccess
+{
+  Variable = 0,
+  Instrumentation = 1,
+  ImplicatedPython = 2,
+}

@@ -1,0 +1,23 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a line of an execution trace (stack trace).
+
+namespace Rhino.Runtime.Code.Execution;
+
+public sealed class ExecuteTraceLine
+{
+  ExecuteTraceLine(string text, CodeReference reference, bool isSystem)
+  {
+    Text = text;
+    Reference = reference;
+    IsSystem = isSystem;
+  }
+
+  public static ExecuteTraceLine FromException(string text, string errorType, string message) => new ExecuteTraceLine(text, null, false);
+  public static ExecuteTraceLine FromSourceLink(string text, string frame, CodeReference reference, bool isSystem) => new ExecuteTraceLine(text, reference, isSystem);
+  public static ExecuteTraceLine FromText(string text) => new ExecuteTraceLine(text, null, false);
+
+  public string Text { get; }
+  public CodeReference Reference { get; }
+  public bool IsSystem { get; }
+
+  public override string ToString() => Text;
+}

@@ -1,0 +1,21 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): base of the converters of collections of parameter values.
+
+namespace Rhino.Runtime.Code.Execution;
+
+public abstract class ParamValueCollectionConverter : IParamValueMarshaller
+{
+  protected ParamValueCollectionConverter(ParamConverterIdentity id, ParamType targetType, ParamType sourceType)
+  {
+    Id = id;
+    TargetType = targetType;
+    SourceType = sourceType;
+  }
+
+  public ParamConverterIdentity Id { get; }
+  public ParamType TargetType { get; }
+  public ParamType SourceType { get; }
+  public string Category { get; protected set; } = string.Empty;
+  public string Description { get; protected set; } = string.Empty;
+
+  public abstract bool Cast(ConvertDirection direction, object data, out object target);
+}

@@ -1,0 +1,96 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a code's text, language and parameters kept without a language.
+using Rhino.Runtime.Code.Serialization;
+using Rhino.Runtime.Code.Storage;
+
+namespace Rhino.Runtime.Code.Execution;
+
+public class SourceCode : ICode, ISerializable
+{
+  public SourceCode() { }
+
+  public SourceCode(string text) { Text = text; }
+
+  public SourceCode(Uri uri)
+  {
+    Uri = uri;
+    Title = System.IO.Path.GetFileName(uri.IsAbsoluteUri ? uri.LocalPath : uri.OriginalString);
+    if (uri.IsAbsoluteUri && uri.IsFile && File.Exists(uri.LocalPath))
+      Text = File.ReadAllText(uri.LocalPath);
+  }
+
+  public SourceCode(IStorage storage)
+  {
+    Uri = storage.Uri;
+    Text = StorageCharData.GetCharacters(storage.Load().Data);
+  }
+
+  public SourceCode(ICode code)
+  {
+    Id = code.Id;
+    Uri = code.Uri;
+    Title = code.Title;
+    Text = code.Text;
+    LanguageSpec = code.LanguageSpec;
+    Inputs = code.Inputs.ToArray();
+    Outputs = code.Outputs.ToArray();
+  }
+
+  public Guid Id { get; set; }
+  public Uri Uri { get; set; }
+  public virtual string Title { get; set; }
+  public virtual string Text { get; set; } = string.Empty;
+  public LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
+  public IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
+  public IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
+
+  /// <summary>Creates code with the language that fits this source's spec, and gives it this source's text, title and parameters.</summary>
+  public virtual Code CreateCode()
+  {
+    if (!RhinoCode.Languages.TryResolveLanguage(LanguageSpec, out var language))
+      throw new LanguageMissingException(LanguageSpec);
+
+    var code = language.CreateCode();
+    code.Text.Set(Text);
+    code.Title = Title;
+    code.Inputs.Set(Inputs);
+    code.Outputs.Set(Outputs);
+    return code;
+  }
+
+  /// <summary>Sets the spec from the registered language whose specifiers claim this source's location.</summary>
+  public void SetLanguageSpec()
+  {
+    if (Uri is not null && RhinoCode.Languages.TrySpecify(Uri, out var spec))
+      LanguageSpec = spec;
+  }
+
+  public virtual void Read(IReader reader)
+  {
+    if (reader.TryReadString("title", out var title)) Title = title;
+    if (reader.TryReadString("text", out var text)) Text = text;
+  }
+
+  public virtual void Write(IWriter writer)
+  {
+    if (!string.IsNullOrEmpty(Title)) writer.WriteString("title", Title);
+    writer.WriteString("text", Text);
+  }
+
+  public void ReadId(IReader reader, string name) => Id = reader.ReadGuid(name);
+  public void WriteId(IWriter writer, string name) => writer.WriteGuid(name, Id);
+
+  protected virtual void ReadInputs(IReader reader, string name)
+  {
+    if (reader.TryReadArray<Param>(name, out var inputs)) Inputs = inputs;
+  }
+
+  protected virtual void ReadOutputs(IReader reader, string name)
+  {
+    if (reader.TryReadArray<Param>(name, out var outputs)) Outputs = outputs;
+  }
+
+  protected virtual void WriteInputs(IWriter writer, string name) => writer.WriteArray(name, Inputs);
+  protected virtual void WriteOutputs(IWriter writer, string name) => writer.WriteArray(name, Outputs);
+
+  public override string ToString() => Title;
+}

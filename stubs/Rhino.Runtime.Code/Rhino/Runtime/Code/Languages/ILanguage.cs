@@ -1,0 +1,23 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a scripting language registered with the core.
+using Rhino.Runtime.Code.Environments;
+
+namespace Rhino.Runtime.Code.Languages;
+
+public interface ILanguage : IEquatable<ILanguage>
+{
+  LanguageIdentity Id { get; }
+  ProgressStatus<ILanguage> Status { get; }
+  LanguageCapabilities Capabilities { get; }
+  IEnumerable<ILanguageSpecifier> Specifiers { get; }
+  IRuntime Runtime { get; }
+  IEnvirons Environs { get; }
+  ISupport Support { get; }
+
+  Code CreateCode();
+  Code CreateCode(string text);
+  LanguageStoredLibrary CreateLibrary(Uri uri);
+  LanguageSourceLibrary CreateLibrary(string name);
+
+  /// <summary>Asks the language's specifiers for the spec of <paramref name="code"/>.</summary>
+  bool TryQuerySpecs(ICode code, out LanguageSpec spec);
+}

@@ -1,0 +1,13 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the editor support of a language that has none.
+
+namespace Rhino.Runtime.Code.Languages;
+
+public sealed class NoSupport : ISupport
+{
+  public static NoSupport None { get; } = new NoSupport();
+
+  NoSupport() { }
+
+  public SupportCapabilities Capabilities => SupportCapabilities.None;
+  public LanguageSyntax Syntax { get; } = new LanguageSyntax(Array.Empty<string>());
+}

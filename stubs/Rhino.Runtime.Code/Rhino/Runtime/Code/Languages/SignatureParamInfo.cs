@@ -1,0 +1,15 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a parameter of a signature help item.
+
+namespace Rhino.Runtime.Code.Languages;
+
+public sealed class SignatureParamInfo
+{
+  public SignatureParamInfo(string label, string description)
+  {
+    Label = label;
+    Description = description;
+  }
+
+  public string Label { get; }
+  public string Description { get; }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): specifies a language by the file extension of a script.
+
+namespace Rhino.Runtime.Code.Languages;
+
+public sealed class StorageExtensionLanguageSpecifier : ILanguageSpecifier
+{
+  public static IEnumerable<ILanguageSpecifier> CSharpSpecifiers { get; } = new[] { new StorageExtensionLanguageSpecifier("C# (*.cs)", "cs", LanguageSpec.CSharp) };
+  public static IEnumerable<ILanguageSpecifier> VisualBasicSpecifiers { get; } = new[] { new StorageExtensionLanguageSpecifier("Visual Basic (*.vb)", "vb", LanguageSpec.VisualBasic) };
+  public static IEnumerable<ILanguageSpecifier> Python2Specifiers { get; } = new[] { new StorageExtensionLanguageSpecifier("Python 2 (*.py)", "py", LanguageSpec.Python2) };
+  public static IEnumerable<ILanguageSpecifier> Python3Specifiers { get; } = new[] { new StorageExtensionLanguageSpecifier("Python 3 (*.py)", "py", LanguageSpec.Python3) };
+
+  public StorageExtensionLanguageSpecifier(string description, string extension, LanguageSpec spec)
+  {
+    Description = description;
+    Extension = extension.TrimStart('.');
+    Spec = spec;
+  }
+
+  public string Description { get; }
+  public string Extension { get; }
+  public LanguageSpec Spec { get; }
+
+  public bool TrySpecify(Uri uri, out LanguageSpec spec)
+  {
+    spec = null;
+    if (uri is null) return false;
+    var ext = System.IO.Path.GetExtension(uri.IsAbsoluteUri ? uri.AbsolutePath : uri.OriginalString).TrimStart('.');
+    if (!string.Equals(ext, Extension, StringComparison.OrdinalIgnoreCase)) return false;
+    spec = Spec;
+    return true;
+  }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a request to a language's editor support, which can be cancelled.
+
+namespace Rhino.Runtime.Code.Languages;
+
+public sealed class SupportRequest
+{
+  public SupportRequest() : this(CancellationToken.None) { }
+
+  public SupportRequest(CancellationToken token) { Token = token; }
+
+  public CancellationToken Token { get; }
+
+  /// <summary>Runs <paramref name="action"/> unless the request was cancelled; true when it ran.</summary>
+  public bool TryInvoke(Action action)
+  {
+    if (Token.IsCancellationRequested) return false;
+    action();
+    return true;
+  }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): identity of a host program.
+
+namespace Rhino.Runtime.Code.Platform;
+
+public sealed class PlatformIdentity
+{
+  public PlatformIdentity(string name, Version version)
+  {
+    Name = name;
+    Version = version;
+  }
+
+  public string Name { get; }
+  public Version Version { get; }
+}

@@ -1,0 +1,89 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the scripting core's entry point, with its language registry, logger and script runner.
+using Rhino.Runtime.Code.Registry;
+using Rhino.Runtime.Code.Storage;
+
+namespace Rhino.Runtime.Code;
+
+public static class RhinoCode
+{
+  static string s_directory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhinocode");
+
+  /// <summary>Log of the scripting core; what is written can be read back from <see cref="Logger.Text"/>.</summary>
+  public static Logger Logger { get; } = new Logger();
+
+  /// <summary>Languages registered with the core.</summary>
+  public static LanguageRegistry Languages { get; } = new LanguageRegistry();
+
+  /// <summary>Storage sites (none are registered in the stand-in).</summary>
+  public static StorageSiteRegistry StorageSites { get; } = new StorageSiteRegistry();
+
+  /// <summary>Platforms (host programs) that add references to builds.</summary>
+  public static PlatformRegistry Platforms { get; } = new PlatformRegistry();
+
+  public static TargetOS TargetOS { get; } =
+    System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows) ? TargetOS.Windows :
+    System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.OSX) ? TargetOS.Mac :
+    TargetOS.Linux;
+
+  public static TargetRuntime TargetRuntime { get; } =
+    System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription.StartsWith(".NET Framework") ? TargetRuntime.FullFramework : TargetRuntime.CoreClr;
+
+  /// <summary>The .NET Core framework of the running process.</summary>
+  public static TargetFramework PreferredNETCoreFramework { get; } =
+    new TargetFramework(TargetFrameworkKind.NETCore, Environment.Version.Major, Environment.Version.Minor, Environment.Version.Build);
+
+  /// <summary>The framework builds target by default: the one the process runs on.</summary>
+  public static TargetFramework GetPreferredTargetFramework()
+    => TargetRuntime == TargetRuntime.FullFramework ? TargetFramework.LatestNETFramework : PreferredNETCoreFramework;
+
+  public static TargetArchitecture TargetArchitecture { get; } =
+    System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture == System.Runtime.InteropServices.Architecture.Arm64 ? TargetArchitecture.Arm64 : TargetArchitecture.X64;
+
+  public static string UserProfile => Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+
+  /// <summary>Editor settings.</summary>
+  public static bool CompleteBeforeTyping { get; set; }
+  public static bool CompleteFittingKeywords { get; set; } = true;
+  public static bool DetailedEditorDocsCSharp { get; set; }
+
+  public static StagingArea Stage { get; } = new StagingArea();
+
+  /// <summary>Whether the web can be reached; the stand-in has no web access.</summary>
+  public static bool IsWebAccessible() => false;
+
+  /// <summary>Data directory of the scripting core (under the temp directory here).</summary>
+  public static string Directory
+  {
+    get
+    {
+      System.IO.Directory.CreateDirectory(s_directory);
+      return s_directory;
+    }
+  }
+
+  /// <summary>Base uri of the core's own storage.</summary>
+  public static Uri Base => new Uri(Directory + System.IO.Path.DirectorySeparatorChar);
+
+  /// <summary>
+  /// Creates code for the script at <paramref name="uri"/> with the language whose specifiers
+  /// claim the storage, loads the script and runs it in <paramref name="context"/>.
+  /// </summary>
+  public static Code RunScript(Uri uri, RunContext context)
+  {
+    var code = CreateCode(uri);
+    code.Run(context);
+    return code;
+  }
+
+  /// <summary>Creates code for the script stored at <paramref name="uri"/>.</summary>
+  public static Code CreateCode(Uri uri)
+  {
+    var storage = uri.GetStorage();
+    if (!Languages.TryResolveLanguage(storage, out var language))
+      throw new LanguageMissingException(LanguageSpec.Any);
+
+    var code = language.CreateCode();
+    code.Load(storage);
+    return code;
+  }
+}

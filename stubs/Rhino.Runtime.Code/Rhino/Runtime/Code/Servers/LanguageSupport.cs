@@ -1,0 +1,19 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): LanguageSupport<TCode>, base of the languages' editor support: offers nothing unless overridden.
+using Rhino.Runtime.Code.Editing;
+
+namespace Rhino.Runtime.Code.Servers;
+
+public abstract class LanguageSupport<TCode> : ISupport where TCode : Code
+{
+  public virtual SupportCapabilities Capabilities => SupportCapabilities.None;
+  public virtual LanguageSyntax Syntax { get; } = new LanguageSyntax(Array.Empty<string>());
+
+  public virtual void BeginSupport(TCode code) { }
+  public virtual void EndSupport(TCode code) { }
+
+  public virtual EditorLibrary GetLibrary() => null;
+  public virtual EditorLibrary GetLibrary(string libraryName) => null;
+
+  public virtual IEnumerable<Diagnostic> Diagnose(SupportRequest request, TCode code, DiagnoseOptions options) => Array.Empty<Diagnostic>();
+  public virtual IEnumerable<SignatureInfo> CompleteSignature(SupportRequest request, TCode code, int position, CompleteSignatureOptions options) => Array.Empty<SignatureInfo>();
+}

@@ -1,0 +1,7 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a library a storage site holds.
+
+namespace Rhino.Runtime.Code.Storage;
+
+public interface IStorageSiteLibrary : ILibrary
+{
+}

@@ -1,0 +1,40 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): path helpers for strings.
+
+namespace Rhino.Runtime.Code.Storage;
+
+public static class PathExtensions
+{
+  /// <summary>The full path with '/' separators.</summary>
+  public static string ToNormPath(this string path) => string.IsNullOrEmpty(path) ? path : System.IO.Path.GetFullPath(path).Replace('\\', '/');
+
+  public static string ToNormPath(this Uri uri) => uri.IsFile ? uri.LocalPath.ToNormPath() : uri.ToString();
+
+  public static void EnsureDirectory(this string path) => System.IO.Directory.CreateDirectory(path);
+
+  /// <summary>Deletes the files and folders in <paramref name="path"/>; with <paramref name="self"/> the folder too.</summary>
+  public static void DeleteContents(this string path, bool self)
+  {
+    if (!System.IO.Directory.Exists(path)) return;
+    if (self)
+    {
+      System.IO.Directory.Delete(path, true);
+      return;
+    }
+    foreach (var dir in System.IO.Directory.GetDirectories(path)) System.IO.Directory.Delete(dir, true);
+    foreach (var file in System.IO.Directory.GetFiles(path)) File.Delete(file);
+  }
+
+  public static bool WaitPathExists(this string path, TimeSpan timeout) => Wait(() => System.IO.Directory.Exists(path) || File.Exists(path), timeout);
+  public static bool WaitPathNotExists(this string path, TimeSpan timeout) => Wait(() => !System.IO.Directory.Exists(path) && !File.Exists(path), timeout);
+
+  static bool Wait(Func<bool> done, TimeSpan timeout)
+  {
+    var end = DateTime.UtcNow + timeout;
+    while (!done())
+    {
+      if (DateTime.UtcNow > end) return false;
+      Thread.Sleep(10);
+    }
+    return true;
+  }
+}

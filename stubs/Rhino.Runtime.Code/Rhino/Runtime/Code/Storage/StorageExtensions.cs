@@ -1,0 +1,42 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): storage helpers for uris and paths.
+using Rhino.Runtime.Code.Storage.Local;
+
+namespace Rhino.Runtime.Code.Storage;
+
+public static class StorageExtensions
+{
+  public static Uri EmptyUri { get; } = new Uri("memory:///");
+
+  /// <summary>The storage of a file uri.</summary>
+  public static IStorage GetStorage(this Uri uri)
+  {
+    if (uri is not null && uri.IsAbsoluteUri && uri.IsFile)
+      return new FileStorage(uri.LocalPath);
+    throw new StorageSiteException($"No storage site for {uri}", uri);
+  }
+
+  /// <summary>A uri from an absolute path or uri string; null when the string is neither.</summary>
+  public static Uri ToUri(this string path)
+  {
+    if (string.IsNullOrWhiteSpace(path)) return null;
+    if (System.IO.Path.IsPathRooted(path)) return new Uri(System.IO.Path.GetFullPath(path));
+    return Uri.TryCreate(path, UriKind.Absolute, out var uri) ? uri : null;
+  }
+
+  /// <summary>A uri of <paramref name="kind"/> from a path or uri string; relative uris resolve against <paramref name="baseUri"/> when given; null when the string is neither.</summary>
+  public static Uri ToUri(this string path, UriKind kind, Uri baseUri)
+  {
+    if (path.ToUri() is { } absolute) return absolute;
+    if (kind == UriKind.Absolute || !Uri.TryCreate(path, UriKind.Relative, out var relative)) return null;
+    return baseUri is null ? relative : new Uri(baseUri, relative);
+  }
+
+  /// <summary>The last segment of the uri, without a trailing separator.</summary>
+  public static string GetNameWithoutSeparator(this Uri uri)
+    => uri.IsAbsoluteUri ? uri.Segments.Last().TrimEnd('/', '\\') : uri.OriginalString.TrimEnd('/', '\\');
+
+  public static string TrimStartingPathSeparator(this string path) => path.TrimStart('/', '\\');
+
+  /// <summary>The path with '/' separators and one trailing '/'.</summary>
+  public static string ToNormDirectoryPath(this string path) => path.Replace('\\', '/').TrimEnd('/') + "/";
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): helpers of tasks.
+
+namespace Rhino.Runtime.Code;
+
+public static class TaskExtensions
+{
+  /// <summary>Runs an asynchronous function to its end on the thread pool and answers its result.</summary>
+  public static T RunSync<T>(Func<Task<T>> function) => Task.Run(function).GetAwaiter().GetResult();
+}

@@ -1,0 +1,66 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): text helpers (lines, positions and indices).
+
+namespace Rhino.Runtime.Code.Text;
+
+public static class TextExtensions
+{
+  static readonly string[] s_newLines = { "\r\n", "\n", "\r" };
+
+  /// <summary>The lines of the text, trimmed when <paramref name="trim"/>.</summary>
+  public static string[] ToLines(this string text, bool trim)
+    => text.ToLinesLazy(trim, trim).ToArray();
+
+  public static IEnumerable<string> ToLinesLazy(this string text, bool trimStart, bool trimEnd)
+  {
+    using var reader = new StringReader(text ?? string.Empty);
+    string line;
+    while ((line = reader.ReadLine()) is not null)
+    {
+      if (trimStart) line = line.TrimStart();
+      if (trimEnd) line = line.TrimEnd();
+      yield return line;
+    }
+  }
+
+  /// <summary>The line ending the text uses ("\r\n" or "\n").</summary>
+  public static string GetLineEnding(this string text) => (text ?? string.Empty).Contains("\r\n") ? "\r\n" : "\n";
+
+  public static bool TryGetCharacter(this string text, int index, out char character)
+  {
+    var found = text is not null && index >= 0 && index < text.Length;
+    character = found ? text[index] : default;
+    return found;
+  }
+
+  /// <summary>The line and column of a character index.</summary>
+  public static bool TryGetPosition(this string text, int index, out TextPosition position)
+  {
+    position = TextPosition.None;
+    if (text is null || index < 0 || index > text.Length) return false;
+    int line = 1, column = 1;
+    for (int i = 0; i < index; i++)
+    {
+      if (text[i] == '\n') { line++; column = 1; }
+      else column++;
+    }
+    position = new TextPosition(line, column);
+    return true;
+  }
+
+  /// <summary>The character index of a line and column.</summary>
+  public static bool TryGetIndex(this string text, TextPosition position, out int index)
+  {
+    index = -1;
+    if (text is null || position.LineNumber < 1 || position.ColumnNumber < 1) return false;
+    int line = 1, i = 0;
+    while (line < position.LineNumber)
+    {
+      i = text.IndexOf('\n', i);
+      if (i < 0) return false;
+      i++;
+      line++;
+    }
+    index = i + position.ColumnNumber - 1;
+    return index <= text.Length;
+  }
+}
