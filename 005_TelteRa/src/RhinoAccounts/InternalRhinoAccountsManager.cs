@@ -200,7 +200,7 @@ namespace TelteRa.RhinoAccounts
         {
           // If the data folder cannot be resolved, the path falls back to the roaming application
           // data folder, which can lead to a different cache file.
-          return Path.Combine(ApplicationSettings.FileSettings.GetDataFolder(true), "ra_cache.txt");
+          return Path.Combine(Rhino.ApplicationSettings.FileSettings.GetDataFolder(true), "ra_cache.txt");
         }
         catch
         {
@@ -1318,7 +1318,7 @@ namespace TelteRa.RhinoAccounts
         // is swallowed.
         request.Timeout = 5000;
 
-        var culture = new CultureInfo(ApplicationSettings.AppearanceSettings.LanguageIdentifier);
+        var culture = new CultureInfo(Rhino.ApplicationSettings.AppearanceSettings.LanguageIdentifier);
         request.Headers["Accept-Language"] = culture.Name;
 
         using (var streamWriter = new StreamWriter(request.GetRequestStream()))

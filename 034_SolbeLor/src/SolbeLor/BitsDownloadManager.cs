@@ -93,7 +93,7 @@ namespace SolbeLor
           }
           else if (s.DownloadStatus == DownloadStatus.Downloaded &&
                    s.ValidateDigitalSignature &&
-                   s.DigitalSignatureStatus == DigitalSignatureStatus.NotValidated)
+                   s.DigitalSignatureStatus == DigitalSignatureStatus.Unknown)
           {
             // To prevent an attack on the system by replacing the downloaded msi with
             // a malicious one sitting in the cache

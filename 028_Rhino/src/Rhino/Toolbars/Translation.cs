@@ -20,16 +20,14 @@ namespace Rhino.Toolbars
       }
       newFile = new RuiFile(legacyFile.OriginalPath);
 
-      for (var i = 0; i < legacyFile.ToolbarGroupsRegister.Count; ++i)
+      foreach (var group in legacyFile.ToolbarGroupsRegister)
       {
-        var group = legacyFile.ToolbarGroupsRegister[i];
         var newGroup = new ToolbarGroupData(group.Id)
         {
           Name = group.Name.FromLegacy(),
         };
-        for (var j = 0; j < group.Children.Count; ++j)
+        foreach (var child in group.Children)
         {
-          var child = group.Children[j];
           // A child whose toolbar reference did not resolve is logged and skipped, and its group
           // is still added.
           if (child.Toolbar == null)
@@ -39,9 +37,8 @@ namespace Rhino.Toolbars
           }
           var tb = child.Toolbar.Value;
           var newToolbar = new Rhino.Toolbars.IO.Structures.Toolbar(tb.Id);
-          for (var k = 0; k < tb.Count; ++k)
+          foreach (var item in tb)
           {
-            var item = tb[k];
             var newItem = Translate(item);
             if (newToolbar.TryAdd(newItem) == false)
             {

@@ -309,7 +309,7 @@ namespace Rhino.Toolbars
       protected override void OnPaint(PaintEventArgs e)
       {
         base.OnPaint(e);
-        var area = RectangleF.ToRectangle(Bounds);
+        var area = Rectangle.Truncate(Bounds);
         // Insetting by one pixel keeps the border line inside the bounds.
         area.Inset(1);
         e.Graphics.FillRectangle(Fill, area);

@@ -21,6 +21,7 @@ namespace Rhino.Toolbars.IO.Legacy
     public LegacyMenu Menu { get; set; }
     public LegacyXmlFilePlatform Platforms { get; set; }
     private List<LegacyMenuItem> Items { get; set; } = new List<LegacyMenuItem>();
+    public IReadOnlyList<LegacyMenuItem> Children => Items;
     /// <summary>
     /// Null items are refused and return false. Duplicates are not checked.
     /// </summary>

@@ -12,7 +12,7 @@ namespace Rhino.Toolbars.IO.Legacy
     /// icon size while the document is read. After the whole document is read, they are cut into
     /// single icons and linked to macros and toolbar buttons.
     /// </summary>
-    internal class LegacyRuiFileSerializer : LegacyRhinoXmlFileSerializer<LegacyRuiFile>
+    internal partial class LegacyRuiFileSerializer : LegacyRhinoXmlFileSerializer<LegacyRuiFile>
     {
         /// <summary>
         /// Decoded strip images keyed by icon size, so each strip is decoded once and then reused
@@ -57,7 +57,7 @@ namespace Rhino.Toolbars.IO.Legacy
                 // and minor versions are separate attributes, and each one keeps the other's part,
                 // so their order in the file does not matter.
                 DeserializeWithInstructions(toolbarNode,
-                    attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                    attribs: new Dictionary<string, Action<XmlAttribute>>
                     {
                         { "major_ver", n => { file.Version = GetMajorVersion(file, n); } },
                         { "minor_ver", n => { file.Version = GetMinorVersion(file, n); } },
@@ -69,7 +69,7 @@ namespace Rhino.Toolbars.IO.Legacy
                         { "dpi_scale", n => { file.DpiScale = n.GetInt(100); } },
                     },
 
-                    elementInst: new Dictionary<string, Action<XmlNode>>
+                    properties: new Dictionary<string, Action<XmlNode>>
                     {
                         { "extend_rhino_menus", n => ExtendedMenuRegister(file, n) },
                         { "menus", n => MenuRegister(file, n) },
@@ -81,7 +81,7 @@ namespace Rhino.Toolbars.IO.Legacy
                         { "tool_bar_groups", n => ToolbarGroupRegister(file, n) },
                     },
 
-                    skip: new[] { "bitmaps", "macros" });
+                    ordered: new[] { "bitmaps", "macros" });
 
                 // Must run before ResolveMacroBitmaps, which reads the Image that this step sets
                 // on each size entry.
@@ -292,7 +292,7 @@ namespace Rhino.Toolbars.IO.Legacy
             var link = new LegacyLink();
 
             DeserializeWithInstructions(node,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>()
+                attribs: new Dictionary<string, Action<XmlAttribute>>()
                 {
                     { "guid", a => { link.Id = a.GetGuid("guid"); } },
                     { "modified", a => { link.Modified = a.GetBool("modified"); } },
@@ -306,7 +306,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void ExtendedMenuRegister(LegacyRuiFile ruiFile, XmlNode manyMenusNode)
         {
             DeserializeWithInstructions(manyMenusNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "menu", n => LoadExtendedMenu(n, ruiFile) },
                 });
@@ -326,7 +326,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void MenuRegister(LegacyRuiFile ruiFile, XmlNode manyMenusNode)
         {
             DeserializeWithInstructions(manyMenusNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "menu", n => LoadMenu(n, ruiFile) },
                 });
@@ -347,14 +347,14 @@ namespace Rhino.Toolbars.IO.Legacy
         {
             var menu = new LegacyMenu();
             DeserializeWithInstructions(menuNode,
-                        attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                        attribs: new Dictionary<string, Action<XmlAttribute>>
                         {
                             { "guid", a => { menu.Id = a.GetGuid("guid"); } },
                             { "platforms", a => { menu.Platforms = a.GetEnum<LegacyXmlFilePlatform>(); } },
                             { "ExtendRhinoMenu", a => { menu.ExtendRhinoMenu = a.Value?.ToString() ?? string.Empty; } },
                         },
 
-                        elementInst: new Dictionary<string, Action<XmlNode>>
+                        properties: new Dictionary<string, Action<XmlNode>>
                         {
                             { "text", a => { menu.Name = a.GetLocaleText(); } },
                             { "menu", a => { menu.Menu = DeserializeMenu(a); } },
@@ -378,14 +378,14 @@ namespace Rhino.Toolbars.IO.Legacy
             var item = new LegacyMenuItem();
 
             DeserializeWithInstructions(itemNode,
-                        attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                        attribs: new Dictionary<string, Action<XmlAttribute>>
                         {
                             { "guid", a => { item.Id = a.GetGuid("guid"); } },
                             { "platforms", a => { item.Platforms = a.GetEnum<LegacyXmlFilePlatform>(); } },
                             { "item_type", a => { item.ItemType = a.GetEnum<LegacyToolbarMenuItemType>(); } },
                             { "ExtendRhinoMenu", a => { item.ExtendRhinoMenu = a.Value?.ToString() ?? string.Empty; } },
                         },
-                        elementInst: new Dictionary<string, Action<XmlNode>>
+                        properties: new Dictionary<string, Action<XmlNode>>
                         {
                             { "text", a => { item.Name = a.GetLocaleText(); } },
                             { "macro_id", a => { item.Macro = a.GetGuid(); } },
@@ -398,7 +398,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void IconRegister(LegacyRuiFile ruiFile, XmlNode manyIconsNode)
         {
             DeserializeWithInstructions(manyIconsNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "icon", n => LoadIcon(n, ruiFile) },
                 });
@@ -411,7 +411,7 @@ namespace Rhino.Toolbars.IO.Legacy
         {
             var icon = new LegacyToolbarSvgIcon();
             DeserializeWithInstructions(iconNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { icon.Id = a.GetGuid("guid"); } },
                     { "source_guid", a => { icon.SourceGuid = a.GetGuid("guid"); } },
@@ -419,7 +419,7 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "name", a => { icon.SvgName = a.InnerText; } },
                 },
 
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "dark_svg", a => { icon.DarkSvg = a.InnerText ?? string.Empty; } },
                     { "light_svg", a => { icon.LightSvg = a.InnerText ?? string.Empty; } },
@@ -454,7 +454,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void BitmapRegister(LegacyRuiFile ruiFile, XmlNode node)
         {
             DeserializeWithInstructions(node,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "small_bitmap", n => DeserializeBitmaps(ruiFile, n, 16, 16) },
                     { "medium_bitmap", n => DeserializeBitmaps(ruiFile, n, 24, 24) },
@@ -470,7 +470,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void DeserializeBitmaps(LegacyRuiFile file, XmlNode iconNode, int width, int height)
         {
             DeserializeWithInstructions(iconNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "bitmap_item", n => LoadBitmapItem(file, n, width, height) },
                     { "bitmap", n => LoadBitmapBytes(file, n, width, height) },
@@ -491,7 +491,7 @@ namespace Rhino.Toolbars.IO.Legacy
             };
 
             DeserializeWithInstructions(bitmapItemNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { icon.Id = a.GetGuid("guid"); } },
                     { "index", a => { size.Index = a.GetInt("index", -1); } },
@@ -525,7 +525,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void ToolbarRegister(LegacyRuiFile ruiFile, XmlNode toolbarsNode)
         {
             DeserializeWithInstructions(toolbarsNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "tool_bar", toolbarNode => LoadToolbar(ruiFile, toolbarNode) },
                 });
@@ -539,7 +539,7 @@ namespace Rhino.Toolbars.IO.Legacy
         {
             var toolbarElement = new LegacyToolbar();
             DeserializeWithInstructions(toolbarNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { toolbarElement.Id = a.GetGuid(); } },
                     { "modified", a => { toolbarElement.Modified = a.GetBool(); } },
@@ -552,7 +552,7 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "ImportedFromFileGuid", a => { toolbarElement.ImportedFromFileGuid = a.GetGuid(); } },
                     { "ImportedFromItemGuid", a => { toolbarElement.ImportedFromItemGuid = a.GetGuid(); } },
                 },
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "text", toolbarItemNode => { toolbarElement.Name = toolbarItemNode.GetLocaleText(); } },
                     { "deleted_items", n => { } },
@@ -571,7 +571,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void LoadToolbarItems(LegacyToolbar toolbar, XmlNode toolbarItemsNode)
         {
             DeserializeWithInstructions(toolbarItemsNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "tool_bar_item", toolbarItemNode => LoadToolbarItem(toolbar, toolbarItemNode) },
                 });
@@ -585,7 +585,7 @@ namespace Rhino.Toolbars.IO.Legacy
             var toolbarItem = new LegacyToolbarItem();
 
             DeserializeWithInstructions(toolbarItemNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { toolbarItem.Id = a.GetGuid("guid"); } },
                     { "modified", a => { toolbarItem.Modified = a.GetBool("modified"); } },
@@ -596,7 +596,7 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "platforms", a => { toolbarItem.Platforms = a.GetEnum<LegacyXmlFilePlatform>(); } },
                     { "button_style", a => { toolbarItem.ButtonStyle = a.GetEnum<LegacyButtonStyle>(); } },
                 },
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "left_macro", toolbarItemMacro => LoadToolbarMacro(toolbarItem, toolbarItemMacro, left: true) },
                     { "right_macro", toolbarItemMacro => LoadToolbarMacro(toolbarItem, toolbarItemMacro, left: false) },
@@ -613,7 +613,7 @@ namespace Rhino.Toolbars.IO.Legacy
         {
             var macroItem = new LegacyToolbarMacro();
             DeserializeWithInstructions(toolbarItemMacro,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { macroItem.Id = a.GetGuid("guid"); } },
                     { "modified", a => { macroItem.Modified = a.GetBool("modified"); } },
@@ -627,7 +627,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void MacroRegister(LegacyRuiFile ruiFile, XmlNode macrosNode)
         {
             DeserializeWithInstructions(macrosNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "macro_item", n => LoadMacro(n, ruiFile) },
                     { "macro", n => LoadMacro(n, ruiFile) },
@@ -637,7 +637,7 @@ namespace Rhino.Toolbars.IO.Legacy
         private void ScriptRegister(LegacyRuiFile file, XmlNode macrosNode)
         {
             DeserializeWithInstructions(macrosNode,
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                 });
         }
@@ -645,10 +645,10 @@ namespace Rhino.Toolbars.IO.Legacy
         private void ToolbarGroupRegister(LegacyRuiFile ruiFile, XmlNode registerNode)
         {
             DeserializeWithInstructions(registerNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                 },
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "tool_bar_group", n => ToolbarGroup(ruiFile, n) },
                 });
@@ -662,7 +662,7 @@ namespace Rhino.Toolbars.IO.Legacy
         {
             var groupElement = new LegacyToolbarGroup();
             DeserializeWithInstructions(groupNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { groupElement.Id = a.GetGuid(); } },
                     { "modified", a => { groupElement.Modified = a.GetBool(); } },
@@ -674,7 +674,7 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "hide_single_tab", a => { groupElement.HideSingleTab = a.GetBool(); } },
                     { "point_floating", a => { groupElement.PointFloating = a.GetPointF(); } },
                 },
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "text", n => { groupElement.Name = n.GetLocaleText(); } },
                     { "tool_bar_group_item", n => LoadToolbarGroupItem(groupElement, n) },
@@ -695,7 +695,7 @@ namespace Rhino.Toolbars.IO.Legacy
             var dockBarInfo = new LegacyDockBarInfo();
 
             DeserializeWithInstructions(infoNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "dpi_scale", n => { dockBarInfo.DpiScale = n.GetInt(-1); } },
                     { "dock_bar", n => { dockBarInfo.DockBar = n.GetBool(); } },
@@ -713,7 +713,7 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "dock_location", n => { dockBarInfo.DockLocation = n.GetPointF(); } },
                     { "float_size", n => { dockBarInfo.FloatSize = n.GetSize(); } },
                 },
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                 });
 
@@ -729,7 +729,7 @@ namespace Rhino.Toolbars.IO.Legacy
             var groupItem = new LegacyToolbarGroupItem();
 
             DeserializeWithInstructions(itemNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { groupItem.Id = a.GetGuid(); } },
                     { "modified", a => { groupItem.Modified = a.GetBool(); } },
@@ -737,7 +737,7 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "major_version", a => { groupItem.Version = a.GetVersion(); } },
                     { "minor_version", a => { groupItem.Version = a.GetVersion(); } },
                 },
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "text", n => { groupItem.Name = n.GetLocaleText(); } },
                     { "tool_bar_id", n => { groupItem.Toolbar = n.GetGuid(); } },
@@ -758,7 +758,7 @@ namespace Rhino.Toolbars.IO.Legacy
         {
             var macroElement = new LegacyToolbarMacro();
             DeserializeWithInstructions(macroNode,
-                attributeInst: new Dictionary<string, Action<XmlAttribute>>
+                attribs: new Dictionary<string, Action<XmlAttribute>>
                 {
                     { "guid", a => { macroElement.Id = a.GetGuid(); } },
                     { "modified", a => { macroElement.Modified = a.GetBool(); } },
@@ -769,7 +769,7 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "ImportedFromFileGuid", a => { macroElement.ImportedFromFileGuid = a.GetGuid(); } },
                     { "ImportedFromItemGuid", a => { macroElement.ImportedFromItemGuid = a.GetGuid(); } },
                 },
-                elementInst: new Dictionary<string, Action<XmlNode>>
+                properties: new Dictionary<string, Action<XmlNode>>
                 {
                     { "text", n => { macroElement.Name = n.GetLocaleText(); } },
                     { "script", n => { macroElement.Script = n.InnerText; } },

@@ -1,4 +1,4 @@
-using Rhino.Toolbars.Elements;
+using Rhino.Toolbars.IO.Legacy;
 
 namespace Rhino.Toolbars.IO.Legacy
 {

@@ -1,5 +1,5 @@
 using Eto.Drawing;
-using Rhino.Toolbars.IO.Legacy.Elements;
+using Rhino.Toolbars.IO.Legacy;
 using Rhino.UI;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Xml;
 
 namespace Rhino.Toolbars.IO.Legacy
 {
-    internal class LegacyWorkspaceFileSerializer : LegacyRhinoXmlFileSerializer<LegacyWorkspaceFile>
+    internal partial class LegacyWorkspaceFileSerializer : LegacyRhinoXmlFileSerializer<LegacyWorkspaceFile>
     {
         public override bool TryDeserialize(XmlDocument doc, out LegacyWorkspaceFile workspaceFile)
         {

@@ -34,7 +34,7 @@ namespace Rhino.Toolbars.IO.Structures
 
             for (int i = 0; i < bands.Length; i++)
             {
-                if (Copier.TryReturnCopy(bands[i], recursive, out var band))
+                if (Copier.TryReturnCopy(bands[i], recursive, out BandContainerData band))
                 {
                     copy.TryAdd(band!, i);
                 }

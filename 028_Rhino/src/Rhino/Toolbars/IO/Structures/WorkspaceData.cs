@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Rhino.Toolbars.IO.Collections;
-using Rhino.Toolbars.IO.Constants;
 using Rhino.Toolbars.IO.Helpers;
 
 namespace Rhino.Toolbars.IO.Structures

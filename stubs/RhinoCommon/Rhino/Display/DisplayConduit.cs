@@ -1,0 +1,46 @@
+// Stand-in for the host SDK: Rhino.Display.DisplayConduit, a plug-in's hook into view drawing. While
+// enabled, every view redraw calls its members in the host's order.
+using System.Collections.Generic;
+
+namespace Rhino.Display
+{
+  public abstract class DisplayConduit
+  {
+    static readonly List<DisplayConduit> g_enabled = new List<DisplayConduit>();
+    bool m_enabled;
+
+    protected DisplayConduit() { }
+
+    public bool Enabled
+    {
+      get => m_enabled;
+      set
+      {
+        if (m_enabled == value)
+          return;
+        m_enabled = value;
+        if (value)
+          g_enabled.Add(this);
+        else
+          g_enabled.Remove(this);
+      }
+    }
+
+    protected virtual void CalculateBoundingBox(CalculateBoundingBoxEventArgs e) { }
+    protected virtual void PreDrawObjects(DrawEventArgs e) { }
+    protected virtual void PostDrawObjects(DrawEventArgs e) { }
+    protected virtual void DrawForeground(DrawEventArgs e) { }
+    protected virtual void DrawOverlay(DrawEventArgs e) { }
+
+    internal static void DrawAll(DisplayPipeline display)
+    {
+      var box = new CalculateBoundingBoxEventArgs(display);
+      foreach (var c in g_enabled.ToArray()) c.CalculateBoundingBox(box);
+      var e = new DrawEventArgs(display);
+      foreach (var c in g_enabled.ToArray()) c.PreDrawObjects(e);
+      foreach (var c in g_enabled.ToArray()) c.PostDrawObjects(e);
+      foreach (var c in g_enabled.ToArray()) c.DrawForeground(e);
+      foreach (var c in g_enabled.ToArray()) c.DrawOverlay(e);
+    }
+  }
+}

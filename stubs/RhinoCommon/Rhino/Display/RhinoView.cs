@@ -1,0 +1,23 @@
+// Stand-in for the host SDK: Rhino.Display.RhinoView, a view of a document. There is no window:
+// Redraw runs the enabled display conduits on a pipeline that draws nothing.
+using System;
+using Rhino.Geometry;
+
+namespace Rhino.Display
+{
+  public class RhinoView
+  {
+    internal RhinoView(RhinoDoc doc, string name, Point3d cameraLocation, Vector3d cameraDirection, bool parallel)
+    {
+      Document = doc;
+      MainViewport = new RhinoViewport(this, name, cameraLocation, cameraDirection, parallel);
+    }
+
+    public RhinoDoc Document { get; }
+    public RhinoViewport MainViewport { get; }
+    public RhinoViewport ActiveViewport => MainViewport;
+    public Guid ActiveViewportID => MainViewport.Id;
+
+    public void Redraw() => DisplayConduit.DrawAll(new DisplayPipeline(ActiveViewport));
+  }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host SDK: Rhino.DocObjects.CoordinateSystem, the space a size or point is given in.
+namespace Rhino.DocObjects
+{
+  public enum CoordinateSystem
+  {
+    World = 0,
+    Camera = 1,
+    Screen = 4
+  }
+}

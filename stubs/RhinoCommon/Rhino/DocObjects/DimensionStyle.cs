@@ -1,0 +1,13 @@
+// Stand-in for the host SDK: Rhino.DocObjects.DimensionStyle, how text and dimensions are drawn.
+using System;
+
+namespace Rhino.DocObjects
+{
+  public class DimensionStyle
+  {
+    public DimensionStyle() { }
+
+    public Guid Id { get; internal set; } = Guid.NewGuid();
+    public string Name { get; set; } = string.Empty;
+  }
+}

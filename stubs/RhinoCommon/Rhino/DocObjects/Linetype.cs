@@ -1,0 +1,15 @@
+// Stand-in for the host SDK: Rhino.DocObjects.Linetype, a named dash pattern. Index -1 is the built-in
+// "Continuous" linetype.
+namespace Rhino.DocObjects
+{
+  public class Linetype
+  {
+    public Linetype() { }
+
+    public int Index { get; internal set; } = -1;
+    public string Name { get; set; } = string.Empty;
+    public bool IsDeleted { get; internal set; }
+
+    public Linetype DuplicateLinetype() => new Linetype { Name = Name };
+  }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host SDK: Rhino.DocObjects.ObjectMaterialSource, where an object's material comes from.
+namespace Rhino.DocObjects
+{
+  public enum ObjectMaterialSource
+  {
+    MaterialFromLayer = 0,
+    MaterialFromObject = 1
+  }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the host SDK: Rhino.Geometry.Collections.MeshTopologyVertexList, the welded vertices of a
+// Mesh (mesh vertices at one location share a topology vertex).
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Rhino.Geometry.Collections
+{
+  public class MeshTopologyVertexList : IEnumerable<Point3f>
+  {
+    readonly Mesh _mesh;
+    internal MeshTopologyVertexList(Mesh mesh) { _mesh = mesh; }
+
+    public int Count => _mesh.Topo.TopoPoints.Count;
+
+    public Point3f this[int topologyVertexIndex]
+    {
+      get { var p = _mesh.Topo.TopoPoints[topologyVertexIndex]; return new Point3f((float)p.X, (float)p.Y, (float)p.Z); }
+    }
+
+    public int TopologyVertexIndex(int vertexIndex) => _mesh.Topo.VertexToTopo[vertexIndex];
+    public int[] MeshVertexIndices(int topologyVertexIndex) => _mesh.Topo.TopoToVertices[topologyVertexIndex].ToArray();
+    public int[] ConnectedEdges(int topologyVertexIndex) => _mesh.Topo.TopoEdges[topologyVertexIndex].ToArray();
+
+    public int[] ConnectedTopologyVertices(int topologyVertexIndex)
+    {
+      var t = _mesh.Topo;
+      return t.TopoEdges[topologyVertexIndex].Select(e => t.Edges[e].a == topologyVertexIndex ? t.Edges[e].b : t.Edges[e].a).ToArray();
+    }
+
+    public int[] ConnectedTopologyVertices(int topologyVertexIndex, bool sorted) => ConnectedTopologyVertices(topologyVertexIndex);
+
+    public int[] ConnectedFaces(int topologyVertexIndex)
+    {
+      var t = _mesh.Topo;
+      return t.TopoEdges[topologyVertexIndex].SelectMany(e => t.EdgeFaces[e]).Distinct().OrderBy(f => f).ToArray();
+    }
+
+    public IEnumerator<Point3f> GetEnumerator()
+    {
+      for (int i = 0; i < Count; i++) yield return this[i];
+    }
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+}

@@ -1,0 +1,70 @@
+// Stand-in for the host SDK: Rhino.Geometry.PointCloud, a list of points with optional colours.
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+
+namespace Rhino.Geometry
+{
+  public class PointCloud : GeometryBase
+  {
+    readonly List<Point3d> _points = new List<Point3d>();
+    readonly List<Color> _colors = new List<Color>();
+
+    public PointCloud() { }
+    public PointCloud(IEnumerable<Point3d> points) { _points.AddRange(points); }
+
+    public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.PointSet;
+    public int Count => _points.Count;
+    public bool ContainsColors => _colors.Count == _points.Count && _colors.Count > 0;
+
+    public void Add(Point3d point) => _points.Add(point);
+    public void Add(Point3d point, Color color)
+    {
+      while (_colors.Count < _points.Count) _colors.Add(Color.Black);
+      _points.Add(point);
+      _colors.Add(color);
+    }
+    public void AddRange(IEnumerable<Point3d> points) => _points.AddRange(points);
+    public void Merge(PointCloud other)
+    {
+      if (other == null) return;
+      if (ContainsColors || other.ContainsColors)
+      {
+        while (_colors.Count < _points.Count) _colors.Add(Color.Black);
+        _colors.AddRange(other.ContainsColors ? other._colors : Enumerable.Repeat(Color.Black, other.Count));
+      }
+      _points.AddRange(other._points);
+    }
+
+    public Point3d[] GetPoints() => _points.ToArray();
+    public Color[] GetColors() => ContainsColors ? _colors.ToArray() : new Color[0];
+
+    public int ClosestPoint(Point3d testPoint)
+    {
+      int best = -1;
+      double d = double.MaxValue;
+      for (int i = 0; i < _points.Count; i++)
+      {
+        var di = _points[i].DistanceToSquared(testPoint);
+        if (di < d) { d = di; best = i; }
+      }
+      return best;
+    }
+
+    public override bool Transform(Transform xform)
+    {
+      for (int i = 0; i < _points.Count; i++) { var p = _points[i]; p.Transform(xform); _points[i] = p; }
+      return true;
+    }
+
+    public override BoundingBox GetBoundingBox(bool accurate) => _points.Count == 0 ? BoundingBox.Empty : new BoundingBox(_points);
+
+    public override GeometryBase Duplicate()
+    {
+      var dup = new PointCloud(_points);
+      dup._colors.AddRange(_colors);
+      CopyUserStrings(dup);
+      return dup;
+    }
+  }
+}

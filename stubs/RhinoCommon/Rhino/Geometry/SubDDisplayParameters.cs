@@ -1,0 +1,13 @@
+// Stand-in for the host SDK: Rhino.Geometry.SubDDisplayParameters, the density of a SubD's display
+// mesh (kept as a plain value; SubD meshing itself is a plain stand-in in Mesh).
+namespace Rhino.Geometry
+{
+  public class SubDDisplayParameters
+  {
+    SubDDisplayParameters(uint displayDensity) { DisplayDensity = displayDensity; }
+
+    public static SubDDisplayParameters CreateFromAbsoluteDisplayDensity(uint absoluteDisplayDensity) => new SubDDisplayParameters(absoluteDisplayDensity);
+    public static SubDDisplayParameters Fine() => new SubDDisplayParameters(5);
+    public uint DisplayDensity { get; }
+  }
+}

@@ -1,0 +1,55 @@
+// Stand-in for the host SDK: Rhino.Geometry.TextEntity, a text annotation on a plane. Text is kept as
+// plain data; turning text into surfaces needs font outlines and is a plain stand-in returning null.
+using System;
+
+namespace Rhino.Geometry
+{
+  public class TextEntity : GeometryBase
+  {
+    public TextEntity() { }
+
+    public Plane Plane { get; set; } = Plane.WorldXY;
+    public string PlainText { get; set; } = string.Empty;
+    public double TextHeight { get; set; } = 1.0;
+    public bool MaskEnabled { get; set; }
+    public Guid DimensionStyleId { get; set; }
+
+    public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.Annotation;
+
+    /// <summary>Approximate extent: 0.6 of the height per character on the longest line.</summary>
+    public double TextModelWidth => 0.6 * TextHeight * MaxLine();
+
+    int MaxLine()
+    {
+      var max = 0;
+      foreach (var l in (PlainText ?? string.Empty).Split('\n')) max = Math.Max(max, l.TrimEnd('\r').Length);
+      return max;
+    }
+
+    public override bool Transform(Transform xform)
+    {
+      var pl = Plane;
+      var ok = pl.Transform(xform);
+      Plane = pl;
+      return ok;
+    }
+
+    /// <summary>The style's scaling rules need the host's text engine: the text plane is transformed.</summary>
+    public bool Transform(Transform xform, DocObjects.DimensionStyle dimstyle) => Transform(xform);
+
+    public override BoundingBox GetBoundingBox(bool accurate)
+    {
+      var lines = Math.Max(1, (PlainText ?? string.Empty).Split('\n').Length);
+      var w = TextModelWidth; var h = TextHeight * lines * 1.2;
+      return new BoundingBox(new[] { Plane.PointAt(0, 0), Plane.PointAt(w, 0), Plane.PointAt(w, -h + TextHeight), Plane.PointAt(0, -h + TextHeight) });
+    }
+
+    public override GeometryBase Duplicate()
+    {
+      var dup = new TextEntity { Plane = Plane, PlainText = PlainText, TextHeight = TextHeight, MaskEnabled = MaskEnabled, DimensionStyleId = DimensionStyleId };
+      CopyUserStrings(dup);
+      return dup;
+    }
+
+  }
+}

@@ -1,0 +1,83 @@
+// Stand-in for the host SDK: Rhino.Input.Custom.GetPoint, asks for a point ("x,y,z" or "x,y"). A point
+// given is moved to (OnMouseMove) and drawn (OnDynamicDraw) before Get returns, as when it is picked.
+using System;
+using System.Globalization;
+using System.Linq;
+using Rhino.Display;
+using Rhino.Geometry;
+
+namespace Rhino.Input.Custom
+{
+  public class GetPoint : GetBaseClass
+  {
+    Point3d m_base_point = Point3d.Unset;
+    Plane? m_plane;
+    Line? m_line;
+
+    public GetPoint() { }
+
+    public event EventHandler<GetPointDrawEventArgs> DynamicDraw;
+    public event EventHandler<GetPointMouseEventArgs> MouseMove;
+
+    protected virtual void OnDynamicDraw(GetPointDrawEventArgs e) => DynamicDraw?.Invoke(this, e);
+    protected virtual void OnMouseMove(GetPointMouseEventArgs e) => MouseMove?.Invoke(this, e);
+
+    public void SetBasePoint(Point3d basePoint, bool showDistanceInStatusBar) => m_base_point = basePoint;
+    public bool TryGetBasePoint(out Point3d basePoint)
+    {
+      basePoint = m_base_point;
+      return m_base_point.IsValid;
+    }
+
+    public void DrawLineFromPoint(Point3d startPoint, bool showDistanceInStatusBar) { }
+    public void EnableDrawLineFromPoint(bool enable) { }
+
+    /// <summary>Points given later are projected onto the plane.</summary>
+    public bool Constrain(Plane plane, bool allowElevator)
+    {
+      m_plane = plane;
+      m_line = null;
+      return true;
+    }
+
+    /// <summary>Points given later are moved to the closest point of the (infinite) line.</summary>
+    public bool Constrain(Line line)
+    {
+      m_line = line;
+      m_plane = null;
+      return true;
+    }
+
+    public void ClearConstraints()
+    {
+      m_plane = null;
+      m_line = null;
+    }
+
+    public RhinoView View() => RhinoDoc.ActiveDoc?.Views.ActiveView;
+
+    public GetResult Get() => Read();
+    public GetResult Get(bool onMouseUp) => Read();
+
+    internal override GetResult? Interpret(string answer)
+    {
+      var parts = answer.Split(',');
+      if (parts.Length < 2 || parts.Length > 3)
+        return null;
+      var xyz = new double[3];
+      for (int i = 0; i < parts.Length; i++)
+        if (!TryParseNumber(parts[i].Trim(), out xyz[i]))
+          return null;
+      var point = new Point3d(xyz[0], xyz[1], xyz[2]);
+      if (m_plane.HasValue)
+        point = m_plane.Value.ClosestPoint(point);
+      else if (m_line.HasValue)
+        point = m_line.Value.ClosestPoint(point, false);
+      m_point = point;
+      var viewport = View()?.ActiveViewport;
+      OnMouseMove(new GetPointMouseEventArgs(this, viewport, point));
+      OnDynamicDraw(new GetPointDrawEventArgs(this, new DisplayPipeline(viewport), point));
+      return GetResult.Point;
+    }
+  }
+}

@@ -1,0 +1,161 @@
+// Stand-in for the host SDK: Rhino.PlugIns.PlugIn, the base of every plug-in. The host example
+// loads a plug-in assembly through HostLoad, which constructs the plug-in and its commands and
+// calls OnLoad, as the host does.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+using Rhino.Commands;
+using Rhino.FileIO;
+using Rhino.UI;
+
+namespace Rhino.PlugIns
+{
+  public abstract class PlugIn
+  {
+    static readonly List<PlugIn> g_loaded = new List<PlugIn>();
+    internal static PlugIn LoadingPlugIn { get; private set; }
+    readonly List<Command> m_commands = new List<Command>();
+
+    protected PlugIn() { }
+
+    public Assembly Assembly => GetType().Assembly;
+    public string Name => Assembly.GetName().Name;
+    public string Version => Assembly.GetName().Version?.ToString() ?? string.Empty;
+
+    public Guid Id
+    {
+      get
+      {
+        var attr = Assembly.GetCustomAttribute<GuidAttribute>();
+        if (attr != null)
+          return new Guid(attr.Value);
+        // No assembly Guid: a stable id from the assembly name.
+        using (var md5 = MD5.Create())
+          return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(Name)));
+      }
+    }
+
+    public PersistentSettings Settings => PersistentSettings.FromPlugInId(Id);
+    public PersistentSettings WindowPositionSettings => Settings.AddChild("WindowPositions");
+    public void SaveSettings() { }
+
+    public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
+
+    protected virtual LoadReturnCode OnLoad(ref string errorMessage) => LoadReturnCode.Success;
+    protected virtual void OnShutdown() { }
+    public virtual object GetPlugInObject() => null;
+    protected virtual void OptionsDialogPages(List<OptionsDialogPage> pages) { }
+    protected virtual void ObjectPropertiesPages(ObjectPropertiesPageCollection collection) { }
+
+    protected virtual bool ShouldCallWriteDocument(FileWriteOptions options) => false;
+    protected virtual void WriteDocument(RhinoDoc doc, BinaryArchiveWriter archive, FileWriteOptions options) { }
+    protected virtual void ReadDocument(RhinoDoc doc, BinaryArchiveReader archive, FileReadOptions options) { }
+
+    public Command[] GetCommands() => m_commands.ToArray();
+
+    public static PlugIn Find(Guid plugInId) => g_loaded.FirstOrDefault(p => p.Id == plugInId);
+    public static PlugIn Find(Assembly pluginAssembly) => g_loaded.FirstOrDefault(p => p.Assembly == pluginAssembly);
+
+    // The installed plug-ins are the ones the host example has loaded.
+    public static Dictionary<Guid, string> GetInstalledPlugIns() => g_loaded.ToDictionary(p => p.Id, p => p.Name);
+    public static string[] GetInstalledPlugInNames() => g_loaded.Select(p => p.Name).ToArray();
+    public static string PathFromId(Guid pluginId) => Find(pluginId)?.Assembly.Location;
+    public static string PathFromName(string pluginName) => g_loaded.FirstOrDefault(p => p.Name == pluginName)?.Assembly.Location;
+    public static bool LoadPlugIn(Guid pluginId) => Find(pluginId) != null;
+
+    public static bool PlugInExists(Guid id, out bool loaded, out bool loadProtected)
+    {
+      loaded = Find(id) != null;
+      loadProtected = false;
+      return loaded;
+    }
+
+    public static PlugInInfo GetPlugInInfo(Guid pluginId)
+    {
+      var plugin = Find(pluginId);
+      if (plugin == null)
+        return null;
+      var info = new PlugInInfo { FileName = plugin.Assembly.Location, PlugInType = PlugInType.Utility };
+      FileTypeList types = null;
+      if (plugin is FileImportPlugIn import)
+      {
+        info.PlugInType = PlugInType.FileImport;
+        types = import.HostFileTypes(new FileReadOptions());
+      }
+      else if (plugin is FileExportPlugIn export)
+      {
+        info.PlugInType = PlugInType.FileExport;
+        types = export.HostFileTypes(new FileWriteOptions());
+      }
+      if (types != null)
+      {
+        info.FileTypeDescriptions = types.Descriptions;
+        info.FileTypeExtensions = types.AllExtensions;
+      }
+      return info;
+    }
+
+    /// <summary>Loads the plug-in assembly at the path, as HostLoad does.</summary>
+    public static LoadPlugInResult LoadPlugIn(string path, out Guid plugInId)
+    {
+      plugInId = Guid.Empty;
+      var assembly = Assembly.LoadFrom(path);
+      var loaded = Find(assembly);
+      if (loaded != null)
+      {
+        plugInId = loaded.Id;
+        return LoadPlugInResult.SuccessAlreadyLoaded;
+      }
+      if (HostLoad(assembly, out var plugin, out _) != LoadReturnCode.Success)
+        return LoadPlugInResult.ErrorUnknown;
+      plugInId = plugin.Id;
+      return LoadPlugInResult.Success;
+    }
+
+    /// <summary>
+    /// Hook for the host example: constructs the one PlugIn subclass of the assembly and its
+    /// commands, then calls OnLoad; a plug-in that fails to load keeps no commands.
+    /// </summary>
+    public static LoadReturnCode HostLoad(Assembly assembly, out PlugIn plugIn, out string errorMessage)
+    {
+      errorMessage = string.Empty;
+      plugIn = null;
+      var types = assembly.GetTypes().Where(t => !t.IsAbstract && t.IsClass).ToArray();
+      var plugin_type = types.SingleOrDefault(t => typeof(PlugIn).IsAssignableFrom(t));
+      if (plugin_type == null)
+      {
+        errorMessage = "The assembly holds no plug-in class.";
+        return LoadReturnCode.ErrorShowDialog;
+      }
+      plugIn = (PlugIn)Activator.CreateInstance(plugin_type);
+      LoadingPlugIn = plugIn;
+      try
+      {
+        foreach (var t in types.Where(t => typeof(Command).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null))
+          plugIn.m_commands.Add((Command)Activator.CreateInstance(t));
+      }
+      finally
+      {
+        LoadingPlugIn = null;
+      }
+      var rc = plugIn.OnLoad(ref errorMessage);
+      if (rc == LoadReturnCode.Success)
+        g_loaded.Add(plugIn);
+      else
+        Command.Unregister(plugIn);
+      return rc;
+    }
+
+    /// <summary>Hook for the host example: calls OnShutdown of every loaded plug-in, as the host does on exit.</summary>
+    public static void HostShutdown()
+    {
+      foreach (var p in g_loaded)
+        p.OnShutdown();
+      g_loaded.Clear();
+    }
+  }
+}

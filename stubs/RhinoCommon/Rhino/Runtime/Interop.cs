@@ -1,0 +1,12 @@
+// Stand-in for the host SDK: Rhino.Runtime.Interop, pointers to the native core's objects. There is
+// no native core here, so a geometry object has no native pointer (IntPtr.Zero).
+using System;
+using Rhino.Geometry;
+
+namespace Rhino.Runtime
+{
+  public static class Interop
+  {
+    public static IntPtr NativeGeometryConstPointer(GeometryBase geometry) => geometry?.ConstPointer() ?? IntPtr.Zero;
+  }
+}

@@ -1,0 +1,41 @@
+// Stand-in for the host SDK: Rhino.Runtime.NamedParametersEventArgs, named values passed to and from a
+// named callback (see HostUtils.ExecuteNamedCallback), kept in a dictionary.
+using System;
+using System.Collections.Generic;
+
+namespace Rhino.Runtime
+{
+  public class NamedParametersEventArgs : EventArgs, IDisposable
+  {
+    readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
+
+    public NamedParametersEventArgs() { }
+
+    public void Set(string name, bool value) => m_values[name] = value;
+    public void Set(string name, int value) => m_values[name] = value;
+    public void Set(string name, uint value) => m_values[name] = value;
+    public void Set(string name, double value) => m_values[name] = value;
+    public void Set(string name, string value) => m_values[name] = value;
+    public void Set(string name, Guid value) => m_values[name] = value;
+
+    bool TryGet<T>(string name, out T value)
+    {
+      if (m_values.TryGetValue(name, out var o) && o is T t)
+      {
+        value = t;
+        return true;
+      }
+      value = default;
+      return false;
+    }
+
+    public bool TryGetBool(string name, out bool value) => TryGet(name, out value);
+    public bool TryGetInt(string name, out int value) => TryGet(name, out value);
+    public bool TryGetUnsignedInt(string name, out uint value) => TryGet(name, out value);
+    public bool TryGetDouble(string name, out double value) => TryGet(name, out value);
+    public bool TryGetString(string name, out string value) => TryGet(name, out value);
+    public bool TryGetGuid(string name, out Guid value) => TryGet(name, out value);
+
+    public void Dispose() => m_values.Clear();
+  }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the host SDK: Rhino.UI.OptionsDialogPage, a page a plug-in adds to the host's Options dialog.
+namespace Rhino.UI
+{
+  public abstract class OptionsDialogPage
+  {
+    protected OptionsDialogPage(string englishPageTitle)
+    {
+      EnglishPageTitle = englishPageTitle;
+    }
+
+    public string EnglishPageTitle { get; }
+    public virtual string LocalPageTitle => EnglishPageTitle;
+    public abstract object PageControl { get; }
+    public virtual System.Drawing.Image PageImage => null;
+    public virtual bool ShowDefaultsButton => false;
+
+    public virtual bool OnActivate(bool active) => true;
+    public virtual bool OnApply() => true;
+    public virtual void OnCancel() { }
+    public virtual void OnDefaults() { }
+    public virtual void OnHelp() { }
+  }
+}
