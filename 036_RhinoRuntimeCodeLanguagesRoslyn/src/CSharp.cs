@@ -4,17 +4,13 @@ using System.Threading.Tasks;
 using Microsoft.CodeAnalysis.CSharp;
 using Rhino.Runtime.Code.Languages.Roslyn.Core;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Language.Taxonomy;
 using System.Collections.Generic;
 using Rhino.Runtime.Code.Storage;
 using System.Linq;
 using Rhino.Runtime.Code.Environments;
 using System.IO;
 using Rhino.Runtime.Code.Execution.Roslyn;
-using Rhino.Runtime.Code.Languages.Roslyn.Diagnostics;
 using Rhino.Runtime.Code.Diagnostics;
-using Rhino.Runtime.Code.Languages.Roslyn.Workspace;
-using Rhino.Runtime.Code.Syntax;
 using System.Text;
 using Rhino.Runtime.Code.Text;
 
@@ -50,7 +46,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
         protected const string CSHARP_COMPILER_OPTIMIZE = "csharp.compiler.optimize";
         protected const string CSHARP_COMPILER_UNSAFE = "csharp.compiler.unsafe";
         protected const string CSHARP_RESOLVER_ISOLATE = "csharp.resolver.isolate";
-        protected const BuildKind CSHARP_SUPPORT_BUILD_KIND = BuildKind.Normal;
+        protected const BuildKind CSHARP_SUPPORT_BUILD_KIND = BuildKind.Run;
 
         protected readonly ITextTransformer m_scriptTransformer;
         protected readonly ITextTransformer m_scriptTraceTransformer;
@@ -209,7 +205,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
 
             // The transformers are walked in reverse before being pushed again, so the new stack
             // applies them in the same order as the original.
-            foreach (var transformer in Text.Transformers.OfSource(BuildKind.Normal).Reverse())
+            foreach (var transformer in Text.Transformers.OfSource(BuildKind.Run).Reverse())
             {
                 // The stored script transformer is swapped for a fresh instance, so the
                 // PositionConverter that diagnostics rely on is not shared with the execution
@@ -241,7 +237,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
             // diagnostics.
             if (!TryCompile(m_supportBuildCtx, source, out _, out IEnumerable<CompileReference> _, out IEnumerable<Diagnostic> diags))
             {
-                diagnostics.UnionWith(transformerStack.ConvertPositions(BuildKind.Normal, diags));
+                diagnostics.UnionWith(transformerStack.ConvertPositions(BuildKind.Run, diags));
             }
 
             return diagnostics;

@@ -3,7 +3,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages.Roslyn.Core;
-using Rhino.Runtime.Code.Languages.Roslyn.Syntax;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Text;
 using Microsoft.CodeAnalysis.CSharp;

@@ -39,7 +39,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
     #endregion
 
     #region ILanguageCache
-    public override bool IsValid(Code.Code code, TargetFramework framework, BuildContext context)
+    public override bool IsValid(Rhino.Runtime.Code.Code code, TargetFramework framework, BuildContext context)
     {
       if (!base.IsValid(code, framework, context))
         return false;

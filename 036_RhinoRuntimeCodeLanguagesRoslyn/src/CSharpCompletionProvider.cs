@@ -2131,7 +2131,7 @@ public class CSharpCompletionProvider : ICSharpCompletionProvider, ICSharpComple
       }
 
       // Deduplicated because the same symbol can be reached through several bases.
-      return results.ToHashSet(SymbolEqualityComparer.Default).AsEnumerable();
+      return results.ToHashSet<IPropertySymbol>(SymbolEqualityComparer.Default).AsEnumerable();
     }
 
     // Copied from https://github.com/dotnet/roslyn/blob/13d9fb9fb541cf1dd108c2c45ba69abd46439131/src/EditorFeatures/CSharp/OverridesAndConstraints/CSharpOverrideCompletionProvider.cs#L108
@@ -2172,7 +2172,7 @@ public class CSharpCompletionProvider : ICSharpCompletionProvider, ICSharpComple
         baseType = baseType.BaseType;
       }
 
-      return results.ToHashSet(SymbolEqualityComparer.Default).AsEnumerable();
+      return results.ToHashSet<IMethodSymbol>(SymbolEqualityComparer.Default).AsEnumerable();
     }
 
     private static string GenerateCommitText (IPropertySymbol property)

@@ -9,7 +9,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn;
 /// <summary>
 /// Contains the C# program that represents <see cref="IScriptEngine"/> code.
 /// </summary>
-internal sealed class CSharpLibrary : Code.Languages.CSharpLibrary
+internal sealed class CSharpLibrary : Rhino.Runtime.Code.Languages.CSharpLibrary
 {
 	/// <summary>
 	/// Gets the language version or flavor of the program.

@@ -9,7 +9,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn;
 /// <summary>
 /// Represents an <see cref="IScriptEngine"/> library that uses C# source code.
 /// </summary>
-internal sealed class CSharpSourceLibrary : Code.Languages.CSharpSourceLibrary
+internal sealed class CSharpSourceLibrary : Rhino.Runtime.Code.Languages.CSharpSourceLibrary
 {
 	/// <summary>
 	/// Gets the language version or flavor of the program.

@@ -4,7 +4,6 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Text;
-using Rhino.Runtime.Code.Languages.Roslyn.CSharp;
 
 namespace Rhino.Runtime.Code.Languages.Roslyn;
 

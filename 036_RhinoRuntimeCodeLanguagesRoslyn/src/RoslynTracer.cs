@@ -253,13 +253,13 @@ public static class RoslynTracer
 		// Unknown event kinds are ignored.
 		switch ((ExecEvent) execEventKind)
 		{
-			case ExecEvent.OnCall:
+			case ExecEvent.CallStart:
 				tracer.Trace(ExecFrame.OnCall(contextId, threadId, frameId, reference, scope));
 				break;
-			case ExecEvent.OnLine:
+			case ExecEvent.CallCheck:
 				tracer.Trace(ExecFrame.OnLine(contextId, threadId, frameId, reference, scope));
 				break;
-			case ExecEvent.OnReturn:
+			case ExecEvent.CallEnd:
 				tracer.Trace(ExecFrame.OnReturn(contextId, threadId, frameId, reference, scope));
 				break;
 			default:

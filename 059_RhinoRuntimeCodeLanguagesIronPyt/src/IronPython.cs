@@ -5,7 +5,6 @@ namespace Rhino.Runtime.Code.Languages.IronPython2;
 #region using
 
 using Extensions.PythonLanguage;
-using Documentation;
 using Environments;
 
 #endregion

@@ -482,8 +482,8 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
         {
             if (data == null) { return data; }
 
-            if (direction == ConvertDirection.ToOut) { return data; }
-            if (data is List) { return data; }
+            if (direction == ConvertDirection.Outgoing) { return data; }
+            if (data is PythonList) { return data; }
 
             if (ParamType.IsGenericType(data.GetType(), typeof(List<>)))
             {
@@ -586,7 +586,7 @@ exit = __ironpy_sys__.exit
             }
 
             IEnumerable<CompileReference> pkgrefs = default;
-            if (QueryPackages(context).TryGetReferences(context.TargetFramework, ref pkgrefs))
+            if (QueryPackages(context).TryGetReferences(context.TargetFramework, out pkgrefs))
             {
                 foreach (var pkgref in pkgrefs) { addReference(pkgref.Name); }
             }

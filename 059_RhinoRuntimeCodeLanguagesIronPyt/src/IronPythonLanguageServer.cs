@@ -65,6 +65,8 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
       get;
     }
 
+    IronPythonLanguageServer() { }
+
     public IronPythonLanguageServer(IronPythonRuntime runtime, PythonLanguageSupportConfigs configs)
       : base(configs)
     {
@@ -72,7 +74,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
       // between edits, no undo records and no automatic parameter application.
       m_runContext = new RunContext(saveDocument: false, createDebugLog: false)
       {
-              CachePolicy = CachePolicy.Never,
+              CachePolicy = CachePolicy.None,
               RecordDocumentUndo = false,
               AutoApplyParams = false
       };
@@ -288,7 +290,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
         // string items are offered and the module dictionary is ignored.
         if (dict.TryGetValue("__complete__", out object completeObj))
         {
-          if (completeObj is List completeList)
+          if (completeObj is PythonList completeList)
           {
             return completeList
               .OfType<string>()
@@ -382,7 +384,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
 
     protected static IEnumerable<CompletionInfo> GetMembers(PythonDictionary dict)
     {
-      var kvps = dict.items();
+      var kvps = dict.items().ToList();
       for(int i = 0; i < kvps.Count; ++i)
       {
         if(kvps[i] is PythonTuple kvp && kvp.Count > 1)
@@ -480,12 +482,12 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
       signatureBuilder.Append('(');
       // Index of the last argument, used to put ", " after every name but the last: two args "a",
       // "b" give "f(a, b)".
-      int numberOfArgs = func.func_code.co_argcount - 1;
+      int numberOfArgs = func.__code__.co_argcount - 1;
       // co_argcount counts positional arguments only, so *args and **kwargs names in co_varnames
       // are left out of the signature.
-      for (int i = 0; i < func.func_code.co_argcount; i++)
+      for (int i = 0; i < func.__code__.co_argcount; i++)
       {
-        string param = func.func_code.co_varnames[i] as string;
+        string param = func.__code__.co_varnames[i] as string;
         signatureBuilder.Append(param);
         paramInfoList.Add(new SignatureParamInfo(param, null));
         if (i < numberOfArgs)

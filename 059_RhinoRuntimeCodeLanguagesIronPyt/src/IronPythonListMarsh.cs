@@ -25,7 +25,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
     public IronPythonListMarsh(
     ) : base(
         new ParamConverterIdentity(new Guid("98eff0b7-88d2-4d84-aaaa-d99f0b6beb62"), "IronPython List Converter", "teltera.rhinocode.ironpython"),
-        new ParamType(typeof(global::IronPython.Runtime.List)),
+        new ParamType(typeof(global::IronPython.Runtime.PythonList)),
         ParamType.Any
       )
     {
@@ -55,7 +55,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
         return false;
       }
       // Only the output direction is converted; input values are left to other converters.
-      if (direction == ConvertDirection.INPUT)
+      if (direction == ConvertDirection.Incoming)
       {
         target = null;
         return false;

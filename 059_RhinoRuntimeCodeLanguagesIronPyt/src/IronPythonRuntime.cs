@@ -214,8 +214,8 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
       var code = (IronPythonCode) Language.CreateCode(s_fix_locales);
       code.Inputs.Add("__pylocale__");
 
-      var runcontext = new RunContext(generateParameters: false, recordToScriptEditor: false);
-      runcontext.CachePolicy = CachePolicy.CacheNothing;
+      var runcontext = new RunContext(false, false);
+      runcontext.CachePolicy = CachePolicy.None;
       runcontext.RecordDocumentUndo = false;
       runcontext.AutoApplyParams = false;
       runcontext.Inputs["__pylocale__"] = tag;
@@ -455,7 +455,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
     {
       var setup = Python.CreateRuntimeSetup(new Dictionary<string, object>()
       {
-        ["DivisionOptions"] = PythonDivisionOptions.New
+        // IronPython 3 always divides the "new" (true division) way and has no DivisionOptions.
       });
 
       ScriptRuntime = new ScriptRuntime(setup);

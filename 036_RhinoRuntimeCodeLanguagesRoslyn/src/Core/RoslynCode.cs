@@ -100,7 +100,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn.Core
                 // HasOutputStream and HasErrorStream flags as BeginStreams.
                 switch (context.ResetStreamsPolicy)
                 {
-                    case ResetStreamPolicy.Dispose:
+                    case ResetStreamPolicy.ResetWithNew:
                         {
                             if (context.HasOutputStream)
                             {
@@ -115,7 +115,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn.Core
                             }
                         }
                         break;
-                    case ResetStreamPolicy.Restore:
+                    case ResetStreamPolicy.ResetWithPrev:
                         {
                             if (context.HasOutputStream)
                             {
@@ -132,7 +132,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn.Core
                             }
                         }
                         break;
-                    case ResetStreamPolicy.ResetDiscard:
+                    case ResetStreamPolicy.ResetWithDefault:
                     default:
                         {
                             if (context.HasOutputStream)
@@ -236,7 +236,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn.Core
             {
                 // Only exceptions raised while executing, and not matched as known ones, are
                 // recorded as trace catches; the exception is always rethrown.
-                if (context.BuildKind == BuildKind.Executing)
+                if (context.BuildKind == BuildKind.Run)
                 {
                     if (TryParseKnownException(context, ex, out var ex_known) == false)
                         RoslynTracer.TraceCatch(Id, Uri ,ex);
@@ -268,7 +268,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn.Core
             }
             catch (Exception ex)
             {
-                if (context.BuildKind == BuildKind.Executing)
+                if (context.BuildKind == BuildKind.Run)
                 {
                     if (TryParseKnownException(context, ex, out var ex_known) == false)
                         RoslynTracer.TraceCatch(Id, Uri, ex);

@@ -278,10 +278,10 @@ namespace Rhino.Runtime.Code.Languages.IronPython2.EditorLibs
             sb.Append('(');
             // Only positional parameters are shown. For co_argcount 2 with names x and y, the
             // result is "f(x, y)". Zero arguments gives "f()".
-            int l = func.func_code.co_argcount - 1;
-            for (int j = 0; j < func.func_code.co_argcount; j++)
+            int l = func.__code__.co_argcount - 1;
+            for (int j = 0; j < func.__code__.co_argcount; j++)
             {
-                string argName = func.func_code.co_varnames[j] as string;
+                string argName = func.__code__.co_varnames[j] as string;
                 sb.Append(argName);
                 if (j < l)
                 {

@@ -7,7 +7,7 @@ using Rhino.Runtime.Code.Text;
 
 namespace Rhino.Runtime.Code;
 
-public abstract class Code : ICode
+public abstract partial class Code : ICode
 {
   public static string DefaultTitle { get; } = "untitled";
 
@@ -33,7 +33,12 @@ public abstract class Code : ICode
   public string Title
   {
     get => m_title;
-    set => m_title = value ?? DefaultTitle;
+    set
+    {
+      var previous = m_title;
+      m_title = value ?? DefaultTitle;
+      TitleSet?.Invoke(this, new TitleSetEventArgs(previous));
+    }
   }
 
   public TextContainer Text => m_text ??= CreateTextContainer();
@@ -72,11 +77,14 @@ public abstract class Code : ICode
   /// <summary>Binds the code to <paramref name="storage"/> and reads its text from there.</summary>
   public void Load(IStorage storage)
   {
+    var previous = Storage;
     Storage = storage;
     Text.Set(StorageCharData.GetCharacters(storage.Load().Data));
     if (StorageTitlePrevails)
       Title = System.IO.Path.GetFileName(storage.Uri.IsAbsoluteUri ? storage.Uri.LocalPath : storage.Uri.OriginalString);
-    OnStorageSet(new CodeStorageSetEventArgs(storage));
+    var args = new CodeStorageSetEventArgs(storage, previous);
+    OnStorageSet(args);
+    StorageSet?.Invoke(this, args);
   }
 
   protected virtual void OnStorageSet(CodeStorageSetEventArgs args) { }

@@ -3,9 +3,17 @@ using Rhino.Runtime.Code.Storage;
 
 namespace Rhino.Runtime.Code;
 
-public sealed class CodeStorageSetEventArgs : EventArgs
+public abstract partial class Code
 {
-  public CodeStorageSetEventArgs(IStorage storage) { Storage = storage; }
+  public sealed class CodeStorageSetEventArgs : EventArgs
+  {
+    public CodeStorageSetEventArgs(IStorage storage) { Storage = storage; }
 
-  public IStorage Storage { get; }
+    public CodeStorageSetEventArgs(IStorage storage, IStorage previous) : this(storage) { Previous = previous; }
+
+    public IStorage Storage { get; }
+
+    /// <summary>The storage the code had before.</summary>
+    public IStorage Previous { get; }
+  }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a library of codes under a base location.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a library of codes under a base location, in folders (paths).
 
 namespace Rhino.Runtime.Code;
 
@@ -6,4 +6,16 @@ public interface ILibrary
 {
   Uri Base { get; }
   IEnumerable<ICode> GetCodes();
+
+  IEnumerable<ILibraryPath> GetPaths();
+  IEnumerable<ILibraryPath> GetPaths(ILibraryPath path);
+  IEnumerable<ICode> GetCodes(ILibraryPath path);
+
+  ILibraryShelf Traverse();
+  ILibraryShelf Traverse(ILibraryPath path);
+  ILibraryShelf Traverse(ILibraryFilter filter);
+  ILibraryShelf Traverse(ILibraryPath path, ILibraryFilter filter);
+
+  ICode FindCode(ICode code);
+  ICode FindCode(Guid id);
 }

@@ -17,6 +17,22 @@ public abstract class Library<T> : ILibrary, IEnumerable<T> where T : ICode
 
   protected void LockAndAdd(T code) { lock (m_lock) m_codes.Add(code); }
 
+  #region Folders: the codes are kept in one folder, the base
+  ILibraryPath Root => new Storage.LibraryPath(Base, true);
+
+  public IEnumerable<ILibraryPath> GetPaths() => Array.Empty<ILibraryPath>();
+  public IEnumerable<ILibraryPath> GetPaths(ILibraryPath path) => Array.Empty<ILibraryPath>();
+  public IEnumerable<ICode> GetCodes(ILibraryPath path) => path is null || path.Uri == Base ? GetCodes().Cast<ICode>() : Array.Empty<ICode>();
+
+  public ILibraryShelf Traverse() => Traverse(Root);
+  public ILibraryShelf Traverse(ILibraryPath path) => new Storage.LibraryShelf<ILibraryPath, ICode>(path, Array.Empty<ILibraryPath>(), GetCodes(path));
+  public ILibraryShelf Traverse(ILibraryFilter filter) => Traverse(Root, filter);
+  public ILibraryShelf Traverse(ILibraryPath path, ILibraryFilter filter) => Traverse(path);
+
+  public ICode FindCode(ICode code) => GetCodes().FirstOrDefault(c => c.Id == code.Id || (c.Uri is not null && c.Uri == code.Uri));
+  public ICode FindCode(Guid id) => GetCodes().FirstOrDefault(c => c.Id == id);
+  #endregion
+
   public IEnumerator<T> GetEnumerator() => GetCodes().GetEnumerator();
   IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

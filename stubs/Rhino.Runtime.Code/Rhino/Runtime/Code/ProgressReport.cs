@@ -12,4 +12,5 @@ public sealed class ProgressReport
 
   public float Value { get; }
   public string Message { get; }
+  public bool IsComplete => Value >= 1f;
 }

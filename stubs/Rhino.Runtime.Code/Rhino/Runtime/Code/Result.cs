@@ -1,16 +1,21 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the outcome of an operation, with a message when it failed.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the outcome of an operation (succeeded, failed or skipped), with a message and the exception when it failed.
 
 namespace Rhino.Runtime.Code;
 
-public sealed class Result
+public class Result : Result<Exception>
 {
-  public static Result Success { get; } = new Result(null);
-  public static Result Fail(string message) => new Result(message ?? string.Empty);
+  public static Result Ok { get; } = new Result(true, string.Empty);
+  public static Result Skip { get; } = new Result(null, string.Empty);
+  public static Result Fail(string message) => new Result(false, message ?? string.Empty);
+  public static Result Succeed(string message) => new Result(true, message ?? string.Empty);
 
-  Result(string message) { Message = message; }
+  protected Result(bool? success, string message) : base(success, message, null) { }
 
-  public string Message { get; }
-  public bool Failure => Message is not null;
+  protected Result(bool? success, string message, Exception exception) : base(success, message, exception) { }
 
-  public override string ToString() => Message ?? "Success";
+  public new bool Success => m_success == true;
+  public bool Skipped => m_success is null;
+  public Exception Exception => Value;
+
+  public override string ToString() => string.IsNullOrEmpty(Message) ? (Success ? "Success" : Skipped ? "Skipped" : "Failure") : Message;
 }

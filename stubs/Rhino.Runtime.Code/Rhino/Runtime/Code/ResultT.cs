@@ -2,20 +2,30 @@
 
 namespace Rhino.Runtime.Code;
 
-public sealed class Result<T>
+public class Result<T> : IEquatable<Result<T>>
 {
-  public static Result<T> Success(T value) => new Result<T>(value, null);
-  public static Result<T> Fail(string message) => new Result<T>(default, message ?? string.Empty);
+  public static Result<T> Success(T value) => new Result<T>(true, null, value);
+  public static Result<T> Fail(string message) => new Result<T>(false, message ?? string.Empty, default);
 
-  Result(T value, string message)
+  /// <summary>The outcome: true succeeded, false failed, null skipped.</summary>
+  protected readonly bool? m_success;
+
+  protected Result(bool? success, string message, T value)
   {
+    m_success = success;
     Value = value;
     Message = message;
   }
 
   public T Value { get; }
   public string Message { get; }
-  public bool Failure => Message is not null;
+  public bool Failure => m_success == false;
+
+  public virtual bool Equals(Result<T> other)
+    => other is not null && m_success == other.m_success && Message == other.Message && Equals(Value, other.Value);
+
+  public override bool Equals(object obj) => Equals(obj as Result<T>);
+  public override int GetHashCode() => (m_success, Message).GetHashCode();
 
   public override string ToString() => Message ?? "Success";
 }

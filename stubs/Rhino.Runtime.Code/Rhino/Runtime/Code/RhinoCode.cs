@@ -20,6 +20,9 @@ public static class RhinoCode
   /// <summary>Platforms (host programs) that add references to builds.</summary>
   public static PlatformRegistry Platforms { get; } = new PlatformRegistry();
 
+  /// <summary>Project servers registered with the core.</summary>
+  public static Rhino.Runtime.Code.Projects.ProjectServerRegistry ProjectServers { get; } = new Rhino.Runtime.Code.Projects.ProjectServerRegistry();
+
   public static TargetOS TargetOS { get; } =
     System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows) ? TargetOS.Windows :
     System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.OSX) ? TargetOS.Mac :

@@ -34,7 +34,7 @@ public sealed class RuntimePackage
         if (overwrite || !File.Exists(path))
           System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, path, overwrite);
       }
-      return Result.Success;
+      return Result.Ok;
     }
     catch (Exception ex)
     {

@@ -37,4 +37,14 @@ public class RunContext : BuildContext
     OutputStream.Flush();
     return true;
   }
+
+  /// <summary>What a script writes with Console.Write and WriteLine: to the output stream, else to the console.</summary>
+  public void Write(object value)
+  {
+    if (!TryWrite(value?.ToString()))
+      Console.Write(value);
+  }
+
+  public void WriteLine() => Write(Environment.NewLine);
+  public void WriteLine(object value) => Write(value + Environment.NewLine);
 }

@@ -17,13 +17,34 @@ public class TextContainer
   }
 
   public Code Code { get; }
-  public bool IsReadOnly { get; set; }
+  bool m_readOnly;
+
+  public bool IsReadOnly
+  {
+    get => m_readOnly;
+    set
+    {
+      if (m_readOnly == value) return;
+      m_readOnly = value;
+      ReadOnlySet?.Invoke(Code, new Code.TextReadOnlySetEventArgs(value));
+    }
+  }
+
+  /// <summary>Raised when the text is set.</summary>
+  public event Action<Code, Code.TextChangedArgs> Changed;
+
+  /// <summary>Raised when <see cref="IsReadOnly"/> changes.</summary>
+  public event Action<Code, Code.TextReadOnlySetEventArgs> ReadOnlySet;
   public TransformerStack Transformers { get; } = new TransformerStack();
 
   /// <summary>The sources the text loads (none are read in the stand-in).</summary>
   public IEnumerable<SourceCode> References => Array.Empty<SourceCode>();
 
-  public void Set(string text) { m_text = text ?? string.Empty; }
+  public void Set(string text)
+  {
+    m_text = text ?? string.Empty;
+    Changed?.Invoke(Code, Code.TextChangedArgs.Empty);
+  }
 
   /// <summary>The text and position after the editor-support transformers.</summary>
   public bool TryGetTransformed(int position, out string transformedText, out int transformedPosition)

@@ -1,4 +1,6 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the host's C# compiler; a plain stand-in: it compiles nothing and answers a diagnosis saying so.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the host's C# compiler: compiles the request's sources with Roslyn into an assembly image.
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
 using Rhino.Runtime.Code.Diagnostics;
 
 namespace Rhino.Runtime.Code.Execution.Roslyn;
@@ -10,8 +12,36 @@ public static class CSharpCompiler
 
   public static bool TryCompile(CSharpCompileRequest request, out byte[] data, out Diagnosis diagnosis)
   {
-    data = null;
-    diagnosis = new Diagnosis(new Diagnostic("RC0001", DiagnosticSeverity.Error, "The host's C# compiler is not part of the scripting core stand-in"));
-    return false;
+    var parseOptions = new CSharpParseOptions((LanguageVersion)request.LanguageVersion,
+      preprocessorSymbols: request.Context.CompileGuards.Select(g => g.Identifier));
+    var trees = request.Sources.Select(s => CSharpSyntaxTree.ParseText(s.Text, parseOptions, s.Path, Encoding.UTF8));
+    var references = request.References.Where(r => r.PathExists).Select(r => MetadataReference.CreateFromFile(r.Path));
+    var options = new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary,
+      optimizationLevel: request.Optimize ? OptimizationLevel.Release : OptimizationLevel.Debug,
+      allowUnsafe: request.AllowUnsafe);
+    var compilation = CSharpCompilation.Create(System.IO.Path.GetFileNameWithoutExtension(request.OutputName), trees, references, options);
+
+    using var stream = new MemoryStream();
+    var result = compilation.Emit(stream);
+    data = result.Success ? stream.ToArray() : null;
+    diagnosis = new Diagnosis(result.Diagnostics
+      .Where(d => d.Severity != Microsoft.CodeAnalysis.DiagnosticSeverity.Hidden)
+      .Select(ToDiagnostic));
+    return result.Success;
+  }
+
+  static Diagnostics.Diagnostic ToDiagnostic(Microsoft.CodeAnalysis.Diagnostic d)
+  {
+    var span = d.Location.GetLineSpan();
+    var reference = d.Location.IsInSource && Uri.TryCreate(span.Path, UriKind.RelativeOrAbsolute, out var uri)
+      ? new CodeReference(uri, span.StartLinePosition.Line + 1, span.StartLinePosition.Character + 1)
+      : null;
+    var severity = d.Severity switch
+    {
+      Microsoft.CodeAnalysis.DiagnosticSeverity.Error => Diagnostics.DiagnosticSeverity.Error,
+      Microsoft.CodeAnalysis.DiagnosticSeverity.Warning => Diagnostics.DiagnosticSeverity.Warning,
+      _ => Diagnostics.DiagnosticSeverity.Info,
+    };
+    return new Diagnostics.Diagnostic(d.Id, severity, d.GetMessage(), reference);
   }
 }

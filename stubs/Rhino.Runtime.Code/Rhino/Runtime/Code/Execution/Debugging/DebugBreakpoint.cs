@@ -1,0 +1,7 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a breakpoint.
+
+namespace Rhino.Runtime.Code.Execution.Debugging;
+
+public class DebugBreakpoint
+{
+}

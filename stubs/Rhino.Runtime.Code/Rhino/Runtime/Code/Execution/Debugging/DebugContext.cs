@@ -1,0 +1,7 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the settings of a debug run.
+
+namespace Rhino.Runtime.Code.Execution.Debugging;
+
+public class DebugContext : RunContext
+{
+}

@@ -1,0 +1,11 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a folder of a library.
+
+namespace Rhino.Runtime.Code;
+
+public interface ILibraryPath
+{
+  Uri Uri { get; }
+
+  /// <summary>True for the library's base folder.</summary>
+  bool IsRoot { get; }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a code of a project.
+
+namespace Rhino.Runtime.Code.Projects;
+
+public abstract class ProjectCode : ICode
+{
+  public Guid Id { get; protected set; } = Guid.NewGuid();
+  public Uri Uri { get; protected set; }
+  public string Title { get; protected set; } = string.Empty;
+  public string Text { get; protected set; } = string.Empty;
+  public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
+  public IEnumerable<Param> Inputs => Array.Empty<Param>();
+  public IEnumerable<Param> Outputs => Array.Empty<Param>();
+
+  public abstract Code CreateCode();
+}

@@ -1,0 +1,7 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): decides which storage changes raise events.
+
+namespace Rhino.Runtime.Code.Storage;
+
+public class StorageEventFilter
+{
+}
