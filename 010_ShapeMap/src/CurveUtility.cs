@@ -333,7 +333,7 @@ namespace ShapeMap
           // Periodic sources use periodic knots so the closed result has no visible seam.
           if (curvesSubCurvesPeriodicStatus[i][j])
           {
-            extraKnotStyle = CurveKnotStyle.Periodic;
+            extraKnotStyle = CurveKnotStyle.UniformPeriodic;
           }
 
           Curve pCurveTemp = Curve.CreateInterpolatedCurve(pts, 3, extraKnotStyle);
@@ -370,7 +370,7 @@ namespace ShapeMap
           CurveKnotStyle knotStyle = CurveKnotStyle.Uniform;
           if (subCurvesPeriodicStatus[i])
           {
-            knotStyle = CurveKnotStyle.Periodic;
+            knotStyle = CurveKnotStyle.UniformPeriodic;
           }
 
           Curve tempCurve = Curve.CreateInterpolatedCurve(curvePt3ds, 3, knotStyle);

@@ -9,7 +9,6 @@ using Rhino.Geometry;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using System.Linq;
-using Grasshopper.Kernel.Undo.Actions;
 using ShapeMap.Properties;
 using System.Threading.Tasks;
 

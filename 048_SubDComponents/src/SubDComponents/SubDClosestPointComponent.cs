@@ -5,7 +5,6 @@ using Rhino;
 using Rhino.Geometry;
 using Grasshopper.Kernel;
 
-using XformComponents.Parameters;
 
 namespace SubDComponents
 {

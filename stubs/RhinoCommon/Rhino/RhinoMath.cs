@@ -7,7 +7,6 @@ namespace Rhino
   {
     public const double UnsetValue = -1.23432101234321E+308;
     public const float UnsetSingle = -1.234321E+38f;
-    public const float UnsetSinglePrecisionValue = UnsetSingle;
     public const int UnsetIntIndex = int.MinValue + 1;
     public const double ZeroTolerance = 2.3283064365386963E-10;
     public const double SqrtEpsilon = 1.490116119385E-08;

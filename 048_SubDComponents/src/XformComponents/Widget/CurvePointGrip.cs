@@ -286,7 +286,7 @@ namespace XformComponents.Widget
       if (update)
         partsCache[args.Viewport.Id] = GetWidgetParts(m_currentIndex, args.Viewport, args.Display.DpiScale);
 
-      var color = m_isOverGrip ? ApplicationSettings.AppearanceSettings.FeedbackColor : m_component.GetOverrideColor(m_currentIndex);
+      var color = m_isOverGrip ? Rhino.ApplicationSettings.AppearanceSettings.FeedbackColor : m_component.GetOverrideColor(m_currentIndex);
 
       var grip = m_component.GetGrip(m_currentIndex);
       if (grip != null)

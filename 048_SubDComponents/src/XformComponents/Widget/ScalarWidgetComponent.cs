@@ -7,7 +7,6 @@ using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Base;
 using Grasshopper.GUI.Canvas;
-using Grasshopper.GUI.Canvas.Interaction;
 using Grasshopper.GUI.RemotePanel;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;

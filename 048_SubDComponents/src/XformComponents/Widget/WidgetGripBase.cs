@@ -131,7 +131,7 @@ namespace XformComponents.Widget
                 {
                     // On Windows the form is sized to the text box's preferred size; other
                     // platforms keep their default size, which SetLocation then centres on.
-                    Size = Content.GetPreferredSize();
+                    Size = (Eto.Drawing.Size)Content.GetPreferredSize();
                 }
             }
             public string Text

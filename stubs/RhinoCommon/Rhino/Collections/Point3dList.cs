@@ -31,18 +31,5 @@ namespace Rhino.Collections
         this[i] = p;
       }
     }
-
-    /// <summary>Index of the point nearest to testPoint, -1 for an empty list.</summary>
-    public int ClosestIndex(Point3d testPoint)
-    {
-      int best = -1;
-      double bestDistance = double.MaxValue;
-      for (int i = 0; i < Count; i++)
-      {
-        double d = this[i].DistanceToSquared(testPoint);
-        if (d < bestDistance) { bestDistance = d; best = i; }
-      }
-      return best;
-    }
   }
 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Rhino.Collections
 {
   [Serializable]
-  public class RhinoList<T> : IList<T>, IReadOnlyList<T>, IList
+  public class RhinoList<T> : IList<T>, IReadOnlyList<T>
   {
     readonly List<T> m_items;
 
@@ -34,17 +34,12 @@ namespace Rhino.Collections
     public void Add(T item) => m_items.Add(item);
     public void AddRange(IEnumerable<T> collection) => m_items.AddRange(collection);
     public void Insert(int index, T item) => m_items.Insert(index, item);
-    public void InsertRange(int index, IEnumerable<T> collection) => m_items.InsertRange(index, collection);
     public bool Remove(T item) => m_items.Remove(item);
     public void RemoveAt(int index) => m_items.RemoveAt(index);
-    public void RemoveRange(int index, int count) => m_items.RemoveRange(index, count);
-    public int RemoveAll(Predicate<T> match) => m_items.RemoveAll(match);
     public void Clear() => m_items.Clear();
     public bool Contains(T item) => m_items.Contains(item);
     public int IndexOf(T item) => m_items.IndexOf(item);
     public void Reverse() => m_items.Reverse();
-    public void Sort() => m_items.Sort();
-    public void Sort(Comparison<T> comparison) => m_items.Sort(comparison);
     public T[] ToArray() => m_items.ToArray();
     public void CopyTo(T[] array, int arrayIndex) => m_items.CopyTo(array, arrayIndex);
 
@@ -52,16 +47,5 @@ namespace Rhino.Collections
     IEnumerator IEnumerable.GetEnumerator() => m_items.GetEnumerator();
 
     bool ICollection<T>.IsReadOnly => false;
-    bool IList.IsReadOnly => false;
-    bool IList.IsFixedSize => false;
-    bool ICollection.IsSynchronized => false;
-    object ICollection.SyncRoot => ((ICollection)m_items).SyncRoot;
-    object IList.this[int index] { get => m_items[index]; set => m_items[index] = (T)value; }
-    int IList.Add(object value) { m_items.Add((T)value); return m_items.Count - 1; }
-    bool IList.Contains(object value) => value is T t && m_items.Contains(t);
-    int IList.IndexOf(object value) => value is T t ? m_items.IndexOf(t) : -1;
-    void IList.Insert(int index, object value) => m_items.Insert(index, (T)value);
-    void IList.Remove(object value) { if (value is T t) m_items.Remove(t); }
-    void ICollection.CopyTo(Array array, int index) => ((ICollection)m_items).CopyTo(array, index);
   }
 }

@@ -52,6 +52,9 @@ namespace Rhino.Display
 
     public void DrawLine(Line line, Color color) { }
     public void DrawLine(Line line, Color color, int thickness) { }
+    public void DrawLinesNoClip(IEnumerable<Line> lines, Color color, int thickness) { }
+    public void DrawText(TextEntity text, Color color) { }
+    public void DrawAnnotation(GeometryBase annotation, Color color) { }
     public void DrawLine(Point3d from, Point3d to, Color color) { }
     public void DrawLine(Point3d from, Point3d to, Color color, int thickness) { }
     public void DrawLine(Line line, DisplayPen pen) { }

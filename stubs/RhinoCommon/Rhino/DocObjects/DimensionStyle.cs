@@ -5,6 +5,14 @@ namespace Rhino.DocObjects
 {
   public class DimensionStyle
   {
+    public enum AngleDisplayFormat
+    {
+      DecimalDegrees = 0,
+      DegMinSec = 1,
+      Radians = 2,
+      Grads = 3,
+    }
+
     public DimensionStyle() { }
 
     public Guid Id { get; internal set; } = Guid.NewGuid();

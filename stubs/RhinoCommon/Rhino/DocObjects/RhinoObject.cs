@@ -1,6 +1,8 @@
 // Stand-in for the host SDK: Rhino.DocObjects.RhinoObject, an object of a document: geometry, attributes,
 // id and selection state, all in memory. The document's ObjectTable makes them.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Rhino.Geometry;
 
 namespace Rhino.DocObjects
@@ -81,6 +83,25 @@ namespace Rhino.DocObjects
     internal void ClearSelection() => m_selected = 0;
 
     public GeometryBase DuplicateGeometry() => Geometry?.Duplicate();
+
+    // Meshes: a mesh object is its own mesh; meshing other geometry (breps, SubDs) is the host
+    // kernel's work, which the stand-in does not do, so they have no meshes.
+    public bool IsMeshable(MeshType meshType) => Geometry is Mesh;
+
+    public int CreateMeshes(MeshType meshType, MeshingParameters parameters, bool ignoreCustomParameters) => Geometry is Mesh ? 1 : 0;
+
+    public Mesh[] GetMeshes(MeshType meshType) => Geometry is Mesh mesh ? new[] { mesh } : new Mesh[0];
+
+    public static Commands.Result MeshObjects(IEnumerable<RhinoObject> rhinoObjects, MeshingParameters parameters, out Mesh[] meshes, out ObjectAttributes[] attributes)
+    {
+      var list = rhinoObjects.Where(o => o?.Geometry is Mesh).ToList();
+      meshes = list.Select(o => ((Mesh)o.Geometry).DuplicateMesh()).ToArray();
+      attributes = list.Select(o => o.Attributes.Duplicate()).ToArray();
+      return meshes.Length > 0 ? Commands.Result.Success : Commands.Result.Failure;
+    }
+
+    /// <summary>Parts of objects are never selected on their own here.</summary>
+    public ComponentIndex[] GetSelectedSubObjects() => new ComponentIndex[0];
 
     /// <summary>Changes to Attributes and Geometry are live here; committing tells the document they changed.</summary>
     public bool CommitChanges()

@@ -1,8 +1,9 @@
-// Stand-in for the host SDK: Rhino.FileIO.FileObj, the host's Wavefront OBJ writer. This one writes the
+// Stand-in for the host SDK: Rhino.FileIO.FileObj, the host's Wavefront OBJ writer and reader. This one writes the
 // document's mesh objects (vertices, texture coordinates, normals, faces) with the options' axis
 // mapping, precision, line ends, naming and triangulation. Other geometry would need the host's
-// meshing and is skipped.
+// meshing and is skipped. Read makes meshes of an OBJ file's faces.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -90,6 +91,96 @@ namespace Rhino.FileIO
         RhinoApp.WriteLine(e.Message);
         return WriteFileResult.Failure;
       }
+    }
+
+    /// <summary>
+    /// Reads the vertices, texture coordinates, normals and faces of an OBJ file into meshes: one per
+    /// group or object when the options make them names, layers or groups. Materials (.mtl) are not read.
+    /// </summary>
+    public static bool Read(string filename, RhinoDoc doc, FileObjReadOptions options)
+    {
+      if (doc == null || options == null || !File.Exists(filename))
+        return false;
+      var v = new List<Point3d>();
+      var vt = new List<Point2f>();
+      var vn = new List<Vector3d>();
+      var groups = new Dictionary<string, int>();
+      Mesh mesh = null;
+      var corners = new Dictionary<string, int>();
+      var attributes = doc.CreateDefaultAttributes();
+      int added = 0;
+      double D(string s) => double.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
+      Point3d P(double x, double y, double z) => options.MapYtoZ ? new Point3d(x, -z, y) : new Point3d(x, y, z);
+      void Flush()
+      {
+        if (mesh != null && mesh.Faces.Count > 0 && doc.Objects.Add(mesh, attributes) != Guid.Empty)
+          added++;
+        mesh = null;
+        corners.Clear();
+      }
+      void Name(int use, string name)
+      {
+        Flush();
+        attributes = doc.CreateDefaultAttributes();
+        if (use == (int)FileObjReadOptions.UseObjGsAs.ObjectNames)
+          attributes.Name = name;
+        else if (use == (int)FileObjReadOptions.UseObjGsAs.Layers)
+        {
+          var layer = doc.Layers.FindName(name);
+          attributes.LayerIndex = layer != null ? layer.Index : doc.Layers.Add(new Layer { Name = name });
+        }
+        else if (use == (int)FileObjReadOptions.UseObjGsAs.Groups)
+        {
+          if (!groups.TryGetValue(name, out int group))
+            groups[name] = group = doc.Groups.Add(name);
+          attributes.AddToGroup(group);
+        }
+      }
+      int Index(string s, int count) { int i = int.Parse(s, CultureInfo.InvariantCulture); return i < 0 ? count + i : i - 1; }
+      foreach (var raw in File.ReadLines(filename))
+      {
+        var w = raw.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0)
+          continue;
+        switch (w[0])
+        {
+          case "v": v.Add(P(D(w[1]), D(w[2]), D(w[3]))); break;
+          case "vt": vt.Add(new Point2f((float)D(w[1]), w.Length > 2 ? (float)D(w[2]) : 0f)); break;
+          case "vn": var n = P(D(w[1]), D(w[2]), D(w[3])); vn.Add(new Vector3d(n.X, n.Y, n.Z)); break;
+          case "g":
+          case "o":
+            var use = w[0] == "g" ? (int)options.UseObjGroupsAs : (int)options.UseObjObjectsAs;
+            var names = w.Skip(1);
+            if (use != 0 && w.Length > 1)
+              Name(use, string.Join(" ", options.ReverseGroupOrder ? names.Reverse() : names));
+            break;
+          case "f":
+            mesh = mesh ?? new Mesh();
+            var face = new List<int>();
+            foreach (var corner in w.Skip(1))
+            {
+              if (!corners.TryGetValue(corner, out int index))
+              {
+                var parts = corner.Split('/');
+                index = corners[corner] = mesh.Vertices.Add(v[Index(parts[0], v.Count)]);
+                if (parts.Length > 1 && parts[1].Length > 0 && !options.IgnoreTextures)
+                  mesh.TextureCoordinates.Add(vt[Index(parts[1], vt.Count)]);
+                if (parts.Length > 2 && parts[2].Length > 0)
+                  mesh.Normals.Add(vn[Index(parts[2], vn.Count)]);
+              }
+              face.Add(index);
+            }
+            // Polygons of more than four corners are fanned into triangles.
+            if (face.Count == 4)
+              mesh.Faces.AddFace(face[0], face[1], face[2], face[3]);
+            else
+              for (int i = 2; i < face.Count; i++)
+                mesh.Faces.AddFace(face[0], face[i - 1], face[i]);
+            break;
+        }
+      }
+      Flush();
+      return added > 0;
     }
   }
 }

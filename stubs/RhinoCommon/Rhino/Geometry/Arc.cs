@@ -81,7 +81,6 @@ namespace Rhino.Geometry
     public double EndAngle { get => m_angle.T1; set => m_angle.T1 = value; }
     public double Angle { get => m_angle.Length; set => m_angle.T1 = m_angle.T0 + value; }
     public double StartAngleDegrees { get => RhinoMath.ToDegrees(StartAngle); set => StartAngle = RhinoMath.ToRadians(value); }
-    public double EndAngleDegrees { get => RhinoMath.ToDegrees(EndAngle); set => EndAngle = RhinoMath.ToRadians(value); }
     public double AngleDegrees { get => RhinoMath.ToDegrees(Angle); set => Angle = RhinoMath.ToRadians(value); }
     public double Length => Math.Abs(Angle * m_radius);
     public Point3d StartPoint => PointAt(m_angle.T0);

@@ -23,7 +23,6 @@ namespace Rhino.Geometry
     public Arc Arc => _arc;
     public bool IsCompleteCircle => Math.Abs(_arc.Angle - 2 * Math.PI) <= 1e-12;
     public double Radius => _arc.Radius;
-    public double AngleRadians => _arc.Angle;
     public double AngleDegrees => _arc.Angle * 180.0 / Math.PI;
 
     public override Interval Domain

@@ -97,7 +97,7 @@ namespace Rhino.Geometry
     public int IsDegenerate(double tolerance)
     {
       if (!IsValid) return 4;
-      if (!(tolerance >= 0.0)) tolerance = RhinoMath.SqrtEpsilon * Math.Max(m_min.MaximumCoordinate, m_max.MaximumCoordinate);
+      if (!(tolerance >= 0.0)) tolerance = RhinoMath.SqrtEpsilon * Math.Max(Math.Abs(m_min.X), Math.Max(Math.Abs(m_min.Y), Math.Max(Math.Abs(m_min.Z), Math.Max(Math.Abs(m_max.X), Math.Max(Math.Abs(m_max.Y), Math.Abs(m_max.Z))))));
       var d = Diagonal;
       int count = 0;
       if (d.X <= tolerance) count++;

@@ -2,8 +2,8 @@
 // (a surface each, untrimmed or trimmed by planar boundary curves) and builds edges, vertices, loops
 // and trims from them by matching coincident boundaries; joining, capping planar holes, planar breps,
 // boxes and corner-point faces are real. Kernel algorithms (booleans, splitting, lofts, sweeps, pipes,
-// patches, fillets, offsets, point containment, meshing) are a plain stand-in returning null, false or
-// an empty array.
+// patches, fillets, offsets, point containment, meshing, solids from pieces, copying trims, adding
+// surfaces) are a plain stand-in returning null, false, -1 or an empty array.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -381,7 +381,6 @@ namespace Rhino.Geometry
     public bool Repair(double tolerance) => IsValid;
     public bool MergeCoplanarFaces(double tolerance) => false;
     public bool MergeCoplanarFaces(double tolerance, double angleTolerance) => false;
-    public bool CullUnusedSurfaces() => true;
     #endregion
 
     #region kernel stand-ins (null, false or an empty array)
@@ -393,7 +392,6 @@ namespace Rhino.Geometry
     public Brep[] Split(IEnumerable<Curve> cutters, double intersectionTolerance) => new Brep[0];
     public Brep[] Trim(Brep cutter, double intersectionTolerance) => new Brep[0];
     public Brep[] Trim(Plane cutter, double intersectionTolerance) => new Brep[0];
-    public Brep[] GetConnectedComponents() => Pieces();
     public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance) => null;
     public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance, bool manifoldOnly) => null;
     public static Brep[] CreateBooleanIntersection(Brep firstBrep, Brep secondBrep, double tolerance) => null;
@@ -430,14 +428,14 @@ namespace Rhino.Geometry
     public static Brep CreateBaseballSphere(Point3d center, double radius, double tolerance) => null;
     public static Brep CreateQuadSphere(Sphere sphere) => null;
     public static Brep[] CreateSolid(IEnumerable<Brep> breps, double tolerance) => null;
-    public static Brep CreateTrimmedSurface(BrepFace trimSource, Surface surfaceSource) => null;
     public static Brep TryConvertBrep(GeometryBase geometry) => geometry switch
     {
       Brep b => b.DuplicateBrep(),
       Surface s => CreateFromSurface(s),
       _ => null,
     };
-    public bool CopyTrimCurves(BrepFace trimSource, Surface surfaceSource, double tolerance) => false;
+    public static Brep CopyTrimCurves(BrepFace trimSource, Surface surfaceSource, double tolerance) => null;
+    public int AddSurface(Surface surface) => -1;
     #endregion
   }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the host SDK: Rhino.Geometry.BrepFace, a face of a Brep: its surface, possibly trimmed
 // by planar boundary loops. Evaluation is the surface's; point-on-face tests use the loops' parameter
-// space polygons. Meshing, splitting and shrinking are plain stand-ins returning null or false.
+// space polygons. Meshing, splitting, shrinking, changing the surface and rebuilding edges are plain
+// stand-ins returning null or false.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,11 +33,9 @@ namespace Rhino.Geometry
     public BrepLoop OuterLoop => _loops.FirstOrDefault(l => l.LoopType == BrepLoopType.Outer);
     public bool IsSurface => _recipe.Outer == null;
     public int SurfaceIndex => FaceIndex;
-    public int MaterialChannelIndex { get; set; }
     /// <summary>0: the face was not made by packing SubD faces (this stand-in makes no breps from SubDs).</summary>
     public uint PackId => 0;
     public uint ProxyBrepSubDFaceId => 0;
-    public System.Drawing.Color PerFaceColor { get; set; } = System.Drawing.Color.Empty;
     public ComponentIndex ComponentIndex() => new ComponentIndex(ComponentIndexType.BrepFace, FaceIndex);
 
     public Surface UnderlyingSurface() => _recipe.Surface;
@@ -138,6 +137,8 @@ namespace Rhino.Geometry
     public Mesh GetMesh(MeshType meshType) => null;
     public bool SetMesh(MeshType meshType, Mesh mesh) => false;
     public bool ShrinkSurfaceToEdge() => false;
+    public bool ChangeSurface(int surfaceIndex) => false;
+    public bool RebuildEdges(double tolerance, bool rebuildSharedEdges, bool rebuildVertices) => false;
     public Brep Split(IEnumerable<Curve> curves, double tolerance) => null;
     #endregion
   }

@@ -17,6 +17,5 @@ namespace Rhino.Geometry
     public Brep Brep => _brep;
     public int VertexIndex { get; }
     public ComponentIndex ComponentIndex() => new ComponentIndex(ComponentIndexType.BrepVertex, VertexIndex);
-    public int[] EdgeIndices() => _edges.ToArray();
   }
 }

@@ -21,7 +21,6 @@ namespace Rhino.Geometry
     public Plane Plane { get => m_plane; set => m_plane = value; }
     public double Height { get => m_height; set => m_height = value; }
     public double Radius { get => m_radius; set => m_radius = value; }
-    public Point3d ApexPoint => m_plane.Origin;
     public Point3d BasePoint => m_plane.Origin + m_height * m_plane.ZAxis;
     public Vector3d Axis => m_plane.ZAxis;
     public bool IsValid => m_plane.IsValid && RhinoMath.IsValidDouble(m_height) && m_height != 0.0 && RhinoMath.IsValidDouble(m_radius) && m_radius != 0.0;
@@ -29,8 +28,8 @@ namespace Rhino.Geometry
     public RevSurface ToRevSurface()
     {
       if (!IsValid) return null;
-      var profile = new Line(ApexPoint, m_plane.PointAt(m_radius, 0.0, m_height));
-      return RevSurface.Create(new LineCurve(profile), new Line(ApexPoint, BasePoint));
+      var profile = new Line(m_plane.Origin, m_plane.PointAt(m_radius, 0.0, m_height));
+      return RevSurface.Create(new LineCurve(profile), new Line(m_plane.Origin, BasePoint));
     }
 
     public Brep ToBrep(bool capBottom)

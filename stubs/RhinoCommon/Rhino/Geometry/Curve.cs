@@ -27,7 +27,6 @@ namespace Rhino.Geometry
 
     public abstract Interval Domain { get; set; }
     public abstract int Degree { get; }
-    public int Dimension => 3;
 
     public virtual int SpanCount => SpanParameters().Length - 1;
 
@@ -37,7 +36,6 @@ namespace Rhino.Geometry
       return new Interval(s[spanIndex], s[spanIndex + 1]);
     }
 
-    public double[] CreateSpanParameters() => SpanParameters();
     #endregion
 
     public override bool IsValid => !Disposed && Domain.IsValid && Domain.Length > 0;
@@ -250,7 +248,6 @@ namespace Rhino.Geometry
 
     public bool IsArc() => IsArc(RhinoMath.ZeroTolerance);
     public bool IsArc(double tolerance) => TryGetArc(out _, tolerance);
-    public bool IsCircle() => IsCircle(RhinoMath.ZeroTolerance);
     public bool IsCircle(double tolerance) => TryGetCircle(out _, tolerance);
 
     public bool TryGetArc(out Arc arc) => TryGetArc(out arc, RhinoMath.ZeroTolerance);
@@ -261,7 +258,6 @@ namespace Rhino.Geometry
       return false;
     }
 
-    public bool TryGetCircle(out Circle circle) => TryGetCircle(out circle, RhinoMath.ZeroTolerance);
     public bool TryGetCircle(out Circle circle, double tolerance)
     {
       circle = Circle.Unset;
@@ -270,7 +266,6 @@ namespace Rhino.Geometry
       return true;
     }
 
-    public bool TryGetEllipse(out Ellipse ellipse) { ellipse = new Ellipse(); return false; }
     #endregion
 
     #region length
@@ -341,15 +336,6 @@ namespace Rhino.Geometry
     }
 
     public bool NormalizedLengthParameter(double s, out double t) => LengthParameter(s * GetLength(), out t);
-    public bool NormalizedLengthParameter(double s, out double t, double fractionalTolerance) => NormalizedLengthParameter(s, out t);
-
-    public double[] NormalizedLengthParameters(double[] s, double absoluteTolerance)
-    {
-      var r = new double[s.Length];
-      for (int i = 0; i < s.Length; i++)
-        if (!NormalizedLengthParameter(s[i], out r[i])) return null;
-      return r;
-    }
 
     public Point3d PointAtLength(double length) => LengthParameter(length, out var t) ? PointAt(t) : Point3d.Unset;
     public Point3d PointAtNormalizedLength(double length) => NormalizedLengthParameter(length, out var t) ? PointAt(t) : Point3d.Unset;
@@ -396,8 +382,6 @@ namespace Rhino.Geometry
       return list.ToArray();
     }
 
-    public double[] DivideByLength(double segmentLength, bool includeEnds, out Point3d[] points) => DivideByLength(segmentLength, includeEnds, false, out points);
-
     public double[] DivideByLength(double segmentLength, bool includeEnds, bool reverse, out Point3d[] points)
     {
       var ts = DivideByLength(segmentLength, includeEnds, reverse);
@@ -405,25 +389,6 @@ namespace Rhino.Geometry
       return ts;
     }
 
-    public Point3d[] DivideEquidistant(double distance)
-    {
-      if (distance <= 0) return null;
-      var pts = new List<Point3d> { PointAtStart };
-      var ts = SampleParameters(256);
-      var last = pts[0];
-      for (int i = 1; i < ts.Count; i++)
-      {
-        var p = PointAt(ts[i]);
-        if (last.DistanceTo(p) < distance) continue;
-        double lo = ts[i - 1], hi = ts[i];
-        for (int k = 0; k < 60; k++) { var m = 0.5 * (lo + hi); if (last.DistanceTo(PointAt(m)) < distance) lo = m; else hi = m; }
-        last = PointAt(hi);
-        pts.Add(last);
-        i--;
-        ts[i] = hi;
-      }
-      return pts.ToArray();
-    }
     #endregion
 
     #region closest point and distances
@@ -575,15 +540,6 @@ namespace Rhino.Geometry
       return PolygonContains(PlanarPolygon(plane), x, y) ? PointContainment.Inside : PointContainment.Outside;
     }
 
-    public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Plane.WorldXY);
-    public CurveOrientation ClosedCurveOrientation(Vector3d upDirection) => ClosedCurveOrientation(new Plane(Point3d.Origin, upDirection));
-    public CurveOrientation ClosedCurveOrientation(Transform xform)
-    {
-      var dup = DuplicateCurve();
-      dup.Transform(xform);
-      return dup.ClosedCurveOrientation(Plane.WorldXY);
-    }
-
     public CurveOrientation ClosedCurveOrientation(Plane plane)
     {
       if (!IsClosed) return CurveOrientation.Undefined;
@@ -607,8 +563,6 @@ namespace Rhino.Geometry
       return RegionContainment.Disjoint;
     }
 
-    public static bool PlanarCurveCollision(Curve curveA, Curve curveB, Plane plane, double tolerance)
-      => PlanarClosedCurveRelationship(curveA, curveB, plane, tolerance) == RegionContainment.MutualIntersection;
     #endregion
 
     #region editing (subclasses)
@@ -679,12 +633,7 @@ namespace Rhino.Geometry
       return parts.Where(c => c != null).ToArray();
     }
 
-    public Curve[] Split(Brep cutter, double intersectionTolerance, double angleToleranceRadians) => new Curve[0];
-    public Curve[] Split(Surface cutter, double intersectionTolerance, double angleToleranceRadians) => new Curve[0];
-    public Curve[] Split(Curve cutter, double intersectionTolerance, double angleToleranceRadians) => new Curve[0];
-
     public virtual bool ChangeClosedCurveSeam(double t) => false;
-    public bool ChangeDimension(int desiredDimension) => desiredDimension == 3;
 
     public Curve DuplicateCurve() => (Curve)Duplicate();
 
@@ -694,8 +643,6 @@ namespace Rhino.Geometry
     public NurbsCurve ToNurbsCurve(Interval subdomain) => Trim(subdomain)?.ToNurbsCurve();
 
     public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(SamplePoints(accurate ? 64 : 16));
-
-    public Curve ProjectToPlane(Plane plane) => ProjectToPlane(this, plane);
 
     public static Curve ProjectToPlane(Curve curve, Plane plane)
     {
@@ -832,33 +779,22 @@ namespace Rhino.Geometry
     #region kernel stand-ins (null, false or an empty array)
     public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle) => null;
     public Curve[] Offset(Point3d directionPoint, Vector3d normal, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle) => null;
-    public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle, CurveOffsetEndStyle endStyle) => null;
     public Curve[] Offset(Point3d directionPoint, Vector3d normal, double distance, double tolerance, double angleTolerance, bool loose, CurveOffsetCornerStyle cornerStyle, CurveOffsetEndStyle endStyle) => null;
     public Curve[] OffsetOnSurface(Surface surface, double distance, double fittingTolerance) => null;
     public Curve[] OffsetOnSurface(BrepFace face, double distance, double fittingTolerance) => null;
     public Curve[] OffsetOnSurface(Surface surface, Point2d throughPoint, double fittingTolerance) => null;
     public Curve RibbonOffset(double distance, double blendRadius, Point3d directionPoint, Vector3d normal, double tolerance) => null;
-    public Curve[] RibbonOffset(double distance, double blendRadius, Point3d directionPoint, Vector3d normal, double tolerance, out Curve[] crossSections, out Surface[] ruledSurfaces)
-    { crossSections = null; ruledSurfaces = null; return null; }
-    public Curve Extend(double t0, double t1) => null;
-    public Curve Extend(Interval domain) => null;
     public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style) => null;
-    public Curve Extend(CurveEnd side, CurveExtensionStyle style, Point3d endPoint) => null;
     public Curve Extend(CurveEnd side, CurveExtensionStyle style, IEnumerable<GeometryBase> geometry) => null;
-    public Curve ExtendByLine(CurveEnd side, IEnumerable<GeometryBase> geometry) => null;
-    public Curve ExtendByArc(CurveEnd side, IEnumerable<GeometryBase> geometry) => null;
-    public Curve ExtendOnSurface(CurveEnd side, Surface surface) => null;
     public NurbsCurve Rebuild(int pointCount, int degree, bool preserveTangents) => null;
     public Curve Simplify(CurveSimplifyOptions options, double distanceTolerance, double angleToleranceRadians) => null;
     public Curve Fair(double distanceTolerance, double angleTolerance, int clampStart, int clampEnd, int iterations) => null;
-    public Curve Smooth(double smoothFactor, bool bXSmooth, bool bYSmooth, bool bZSmooth, bool bFixBoundaries, SmoothingCoordinateSystem coordinateSystem) => null;
     public Curve[] PullToBrepFace(BrepFace face, double tolerance) => new Curve[0];
     public PolylineCurve PullToMesh(Mesh mesh, double tolerance) => null;
     public Point3d[] InflectionPoints() => null;
     public Point3d[] InflectionPoints(out double[] parameters) { parameters = null; return null; }
     public Point3d[] MaxCurvaturePoints() => null;
     public Point3d[] MaxCurvaturePoints(out double[] parameters) { parameters = null; return null; }
-    public Curve[] GetCurvatureRadiusCrossings(double radius) => null;
     public bool GetLocalPerpPoint(Point3d testPoint, double seedParmameter, out double curveParameter) { curveParameter = seedParmameter; return false; }
     public bool GetLocalTangentPoint(Point3d testPoint, double seedParmameter, out double curveParameter) { curveParameter = seedParmameter; return false; }
     public bool RemoveShortSegments(double tolerance) => false;
@@ -879,14 +815,6 @@ namespace Rhino.Geometry
       return false;
     }
 
-    public double[] GetAllDiscontinuities(Continuity continuityType, double t0, double t1)
-    {
-      var list = new List<double>();
-      var from = t0;
-      while (GetNextDiscontinuity(continuityType, from, t1, out var t)) { list.Add(t); from = t; }
-      return list.ToArray();
-    }
-
     public static Curve[] CreateBooleanUnion(IEnumerable<Curve> curves, double tolerance) => new Curve[0];
     public static Curve[] CreateBooleanIntersection(Curve curveA, Curve curveB, double tolerance) => new Curve[0];
     public static Curve[] CreateBooleanDifference(Curve curveA, Curve curveB, double tolerance) => new Curve[0];
@@ -898,8 +826,6 @@ namespace Rhino.Geometry
     public static bool GetFilletPoints(Curve curve0, Curve curve1, double radius, double t0Base, double t1Base, out double t0, out double t1, out Plane filletPlane)
     { t0 = t0Base; t1 = t1Base; filletPlane = Plane.Unset; return false; }
     public static Curve CreateArcLineArcBlend(Point3d startPt, Vector3d startDir, Point3d endPt, Vector3d endDir, double radius) => null;
-    public static Curve CreateBlendCurve(Curve curveA, Curve curveB, BlendContinuity continuity) => null;
-    public static Curve CreateBlendCurve(Curve curve0, double t0, bool reverse0, BlendContinuity continuity0, Curve curve1, double t1, bool reverse1, BlendContinuity continuity1) => null;
     public static Curve[] CreateMatchCurve(Curve curve0, bool reverse0, BlendContinuity continuity, Curve curve1, bool reverse1, PreserveEnd preserve, bool average) => null;
     public static Curve CreateCatenaryCurveFromApex(Point3d pointA, Point3d pointB, Vector3d gravity, Point3d apex, bool fitNurbs, int pointCount,
       out Point3d extremum, out double gravityExtent, out double axisExtent1, out double axisExtent2)
@@ -915,8 +841,6 @@ namespace Rhino.Geometry
     public static Curve[] ProjectToMesh(Curve curve, Mesh mesh, Vector3d direction, double tolerance) => new Curve[0];
     public static Curve[] ProjectToMesh(IEnumerable<Curve> curves, IEnumerable<Mesh> meshes, Vector3d direction, double tolerance) => new Curve[0];
     public static Curve[] PullToBrepFace(Curve curve, BrepFace face, double tolerance) => new Curve[0];
-    public static Curve CreateMeanCurve(Curve curveA, Curve curveB) => null;
-    public static Curve[] CreateTweenCurves(Curve curve0, Curve curve1, int numCurves, double tolerance) => new Curve[0];
     #endregion
   }
 }

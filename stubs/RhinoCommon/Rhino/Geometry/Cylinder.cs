@@ -25,20 +25,11 @@ namespace Rhino.Geometry
 
     public Plane BasePlane { get => m_basePlane; set => m_basePlane = value; }
     public double Radius { get => m_radius; set => m_radius = value; }
-    public double Height1 { get => m_height1; set => m_height1 = value; }
-    public double Height2 { get => m_height2; set => m_height2 = value; }
     public double TotalHeight => m_height2 - m_height1;
     public bool IsFinite => m_height1 != m_height2;
     public Vector3d Axis => m_basePlane.ZAxis;
     public Point3d Center => m_basePlane.Origin;
     public bool IsValid => m_basePlane.IsValid && m_radius > 0.0 && RhinoMath.IsValidDouble(m_radius);
-
-    public Circle CircleAt(double linearParameter)
-    {
-      var plane = m_basePlane;
-      plane.Origin = m_basePlane.PointAt(0.0, 0.0, linearParameter);
-      return new Circle(plane, m_radius);
-    }
 
     public RevSurface ToRevSurface()
     {

@@ -16,7 +16,6 @@ namespace Rhino.Geometry
     public virtual bool HasBrepForm => false;
 
     public bool IsDeformable => true;
-    public bool MakeDeformable() => true;
 
     /// <summary>Applies the transformation to the geometry's data.</summary>
     public abstract bool Transform(Transform xform);

@@ -56,8 +56,6 @@ namespace Rhino.Geometry
       return strict ? Min < t && t < Max : Min <= t && t <= Max;
     }
 
-    public bool IncludesInterval(Interval interval) => IncludesParameter(interval.T0) && IncludesParameter(interval.T1);
-
     public void MakeIncreasing() { if (IsDecreasing) Swap(); }
     public void Swap() { double t = m_t0; m_t0 = m_t1; m_t1 = t; }
     public void Reverse() { double t = m_t0; m_t0 = -m_t1; m_t1 = -t; }

@@ -777,13 +777,14 @@ namespace Rhino.Geometry
     public static Mesh QuadRemeshBrep(Brep brep, QuadRemeshParameters parameters, IEnumerable<Curve> guideCurves) => null;
     public Mesh QuadRemesh(QuadRemeshParameters parameters) => null;
     public Mesh QuadRemesh(QuadRemeshParameters parameters, IEnumerable<Curve> guideCurves) => null;
+    public Mesh QuadRemesh(IEnumerable<int> faceBlocks, QuadRemeshParameters parameters, IEnumerable<Curve> guideCurves, System.IProgress<int> progress, System.Threading.CancellationToken cancelToken) => null;
+    public static Mesh QuadRemeshBrep(Brep brep, QuadRemeshParameters parameters, IEnumerable<Curve> guideCurves, System.IProgress<int> progress, System.Threading.CancellationToken cancelToken) => null;
     public Mesh ShrinkWrap(ShrinkWrapParameters parameters) => null;
     public static Mesh ShrinkWrap(IEnumerable<GeometryBase> geometryBases, ShrinkWrapParameters parameters, MeshingParameters meshingParameters, System.Threading.CancellationToken token) => null;
     public bool Reduce(int desiredPolygonCount, bool allowDistortion, int accuracy, bool normalizeSize) => false;
     public bool Reduce(int desiredPolygonCount, bool allowDistortion, int accuracy, bool normalizeSize, System.Threading.CancellationToken cancelToken, IProgress<double> progress, out string problemDescription, bool threaded)
     { problemDescription = null; return false; }
     public bool FillHoles() => false;
-    public bool FillHole(int topologyEdgeIndex) => false;
     public bool HealNakedEdges(double distance) => false;
     public bool MatchEdges(double distance, bool rachet) => false;
     public int UnifyNormals() => 0;

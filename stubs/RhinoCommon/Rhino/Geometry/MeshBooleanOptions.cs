@@ -6,7 +6,6 @@ namespace Rhino.Geometry
   {
     public MeshBooleanOptions() { }
     public double Tolerance { get; set; }
-    public bool CombineCoplanarFaces { get; set; }
     public System.Threading.CancellationToken CancellationToken { get; set; }
   }
 }

@@ -14,7 +14,6 @@ namespace Rhino.Geometry
     public static MeshNgon Create(IList<int> meshVertexIndexList, IList<int> meshFaceIndexList)
       => new MeshNgon(meshVertexIndexList.ToArray(), meshFaceIndexList.ToArray());
 
-    public int BoundaryVertexCount => _boundary.Length;
     public int FaceCount => _faces.Length;
     public int this[int index] => _boundary[index];
     public uint[] BoundaryVertexIndexList() => _boundary.Select(i => (uint)i).ToArray();

@@ -315,7 +315,6 @@ namespace Rhino.Geometry
     public Point3dList GrevillePoints(bool all) => GrevillePoints();
 
     public bool IncreaseDegree(int desiredDegree) => desiredDegree == Degree;
-    public bool MakePiecewiseBezier(bool setEndWeightsToOne) => false;
     public static NurbsCurve[] MakeCompatible(IEnumerable<Curve> curves, Point3d startPt, Point3d endPt, int simplifyMethod, int numPoints, double refitTolerance, double angleTolerance) => null;
     public static NurbsCurve CreateSpiral(Point3d axisStart, Vector3d axisDir, Point3d radiusPoint, double pitch, double turnCount, double radius0, double radius1) => null;
     public static NurbsCurve CreateSpiral(Curve railCurve, double t0, double t1, Point3d radiusPoint, double pitch, double turnCount, double radius0, double radius1, int pointsPerTurn) => null;

@@ -49,8 +49,6 @@ namespace Rhino.Geometry
     public NurbsSurfacePointList Points => _points;
     public NurbsSurfaceKnotList KnotsU => _ku;
     public NurbsSurfaceKnotList KnotsV => _kv;
-    public int OrderU => _orderU;
-    public int OrderV => _orderV;
     public bool IsRational => Enumerable.Range(0, _countU * _countV).Any(i => Math.Abs(_cv[4 * i + 3] - 1) > 1e-15);
     public override int Degree(int direction) => direction == 0 ? _orderU - 1 : _orderV - 1;
 

@@ -36,9 +36,6 @@ namespace Rhino.Geometry
       return new PlaneSurface(plane, new Interval(u0, u1), new Interval(v0, v1));
     }
 
-    public static PlaneSurface CreateThroughBox(Line lineInPlane, Vector3d vectorInPlane, BoundingBox box)
-      => CreateThroughBox(new Plane(lineInPlane.From, lineInPlane.Direction, vectorInPlane), box);
-
     internal override void Evaluate(double u, double v, out Point3d point, out Vector3d du, out Vector3d dv)
     {
       point = _origin + u * _x + v * _y;

@@ -40,8 +40,6 @@ namespace Rhino.Geometry
     }
 
     public bool IsValid => RhinoMath.IsValidDouble(m_x) && RhinoMath.IsValidDouble(m_y) && RhinoMath.IsValidDouble(m_z);
-    public double MinimumCoordinate => Math.Min(Math.Min(Math.Abs(m_x), Math.Abs(m_y)), Math.Abs(m_z));
-    public double MaximumCoordinate => Math.Max(Math.Max(Math.Abs(m_x), Math.Abs(m_y)), Math.Abs(m_z));
 
     public double DistanceTo(Point3d other) => Math.Sqrt(DistanceToSquared(other));
     public double DistanceToSquared(Point3d other)

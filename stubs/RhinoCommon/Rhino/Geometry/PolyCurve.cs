@@ -21,9 +21,7 @@ namespace Rhino.Geometry
 
     public int SegmentCount => _segments.Count;
     public Curve SegmentCurve(int index) => index >= 0 && index < _segments.Count ? _segments[index] : null;
-    public Interval SegmentDomain(int segmentIndex) => new Interval(_t[segmentIndex], _t[segmentIndex + 1]);
     public bool IsNested => _segments.Any(s => s is PolyCurve);
-    public bool HasGap => FindNextGap(0) > 0;
 
     public int FindNextGap(int segmentIndex)
     {
@@ -66,16 +64,6 @@ namespace Rhino.Geometry
     public bool Append(Curve curve) => AppendSegment(curve);
     public bool Append(Line line) => AppendSegment(new LineCurve(line));
     public bool Append(Arc arc) => AppendSegment(new ArcCurve(arc));
-
-    public bool RemoveNesting()
-    {
-      if (!IsNested) return false;
-      var flat = Explode();
-      _segments.Clear();
-      _t.Clear();
-      foreach (var c in flat) AppendSegment(c);
-      return true;
-    }
 
     public Curve[] Explode()
     {

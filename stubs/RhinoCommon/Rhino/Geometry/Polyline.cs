@@ -27,7 +27,6 @@ namespace Rhino.Geometry
 
     public int SegmentCount => Math.Max(0, Count - 1);
     public bool IsClosed => Count >= 4 && this[0] == this[Count - 1];
-    public bool IsClosedWithinTolerance(double tolerance) => Count >= 4 && this[0].DistanceTo(this[Count - 1]) <= tolerance;
 
     public double Length
     {

@@ -29,7 +29,7 @@ namespace Rhino.Geometry
     public bool IsZero => m_a == 0 && m_b == 0 && m_c == 0 && m_d == 0;
     public bool IsScalar => m_b == 0 && m_c == 0 && m_d == 0;
     public bool IsVector => m_a == 0;
-    public double LengthSquared => m_a * m_a + m_b * m_b + m_c * m_c + m_d * m_d;
+    double LengthSquared => m_a * m_a + m_b * m_b + m_c * m_c + m_d * m_d;
     public double Length => Math.Sqrt(LengthSquared);
     public Quaternion Conjugate => new Quaternion(m_a, -m_b, -m_c, -m_d);
 

@@ -25,6 +25,8 @@ namespace Rhino.Geometry
       return new RevSurface(revoluteCurve.DuplicateCurve(), axisOfRevolution, new Interval(startAngleRadians, endAngleRadians));
     }
 
+    public static RevSurface Create(Polyline revolutePolyline, Line axisOfRevolution)
+      => revolutePolyline == null ? null : Create(new PolylineCurve(revolutePolyline), axisOfRevolution);
     public static RevSurface Create(Line revoluteLine, Line axisOfRevolution) => Create(new LineCurve(revoluteLine), axisOfRevolution);
 
     public static RevSurface Create(Line revoluteLine, Line axisOfRevolution, double startAngleRadians, double endAngleRadians)

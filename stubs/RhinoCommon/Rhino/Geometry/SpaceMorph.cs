@@ -14,9 +14,6 @@ namespace Rhino.Geometry
 
     public abstract Point3d MorphPoint(Point3d point);
 
-    public static bool IsMorphable(GeometryBase geometry)
-      => geometry is Mesh || geometry is NurbsCurve || geometry is PolylineCurve || geometry is LineCurve || geometry is Point || geometry is PointCloud || geometry is NurbsSurface || geometry is PolyCurve;
-
     /// <summary>False for morphs whose point mapping needs the kernel (they morph nothing).</summary>
     internal virtual bool Supported => true;
 

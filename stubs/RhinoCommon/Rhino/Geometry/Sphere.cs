@@ -61,8 +61,6 @@ namespace Rhino.Geometry
       return new Circle(plane, m_radius * Math.Cos(radians));
     }
 
-    public Circle LatitudeDegrees(double degrees) => LatitudeRadians(RhinoMath.ToRadians(degrees));
-
     public bool ClosestParameter(Point3d testPoint, out double longitudeRadians, out double latitudeRadians)
     {
       m_plane.RemapToPlaneSpace(testPoint, out var p);

@@ -80,7 +80,14 @@ namespace Rhino.Geometry
       return true;
     }
 
-    public Curve[] DuplicateEdgeCurves() => _edges.Select(e => (Curve)new LineCurve(e.VertexFrom.ControlNetPoint, e.VertexTo.ControlNetPoint)).ToArray();
+    public Curve[] DuplicateEdgeCurves() => DuplicateEdgeCurves(false, false, false, false, false, false);
+
+    /// <summary>Control net edges, filtered: boundary (one face) or interior, smooth or sharp, creases.</summary>
+    public Curve[] DuplicateEdgeCurves(bool boundaryOnly, bool interiorOnly, bool smoothOnly, bool sharpOnly, bool creaseOnly, bool clampEnds)
+      => _edges.Where(e => (!boundaryOnly || e.FaceCount == 1) && (!interiorOnly || e.FaceCount >= 2)
+          && (!smoothOnly || e.Tag == SubDEdgeTag.Smooth) && (!sharpOnly || e.GetSharpness().T0 > 0 || e.GetSharpness().T1 > 0)
+          && (!creaseOnly || e.Tag == SubDEdgeTag.Crease))
+        .Select(e => (Curve)new LineCurve(e.VertexFrom.ControlNetPoint, e.VertexTo.ControlNetPoint)).ToArray();
 
     public void UpdateSurfaceMeshCache(bool lazyUpdate) { }
     public void ClearEvaluationCache() { }
@@ -100,7 +107,22 @@ namespace Rhino.Geometry
     public Brep ToBrep() => null;
     public Brep ToBrep(SubDToBrepOptions options) => null;
     public bool InterpolateSurfacePoints(Point3d[] surfacePoints) => false;
+
+    /// <summary>Sets the sharpness of the edges with these ids; returns how many were found.</summary>
+    public int SetEdgeSharpness(IEnumerable<int> edgeIds, SubDEdgeSharpness sharpness, bool endAtEdgeVertexTag)
+    {
+      int count = 0;
+      foreach (var id in edgeIds)
+      {
+        var edge = Edges.Find(id);
+        if (edge == null) continue;
+        edge._sharpness = sharpness;
+        count++;
+      }
+      return count;
+    }
     public Point3d ClosestPoint(Point3d testPoint) => Point3d.Unset;
+    public bool ClosestPoint(Point3d testPoint, out Point3d point, out SubDComponentParameter parameter) { point = Point3d.Unset; parameter = SubDComponentParameter.Unset; return false; }
     public bool ClosestPoints(Point3d testPoint, out Point3d[] points) { points = new Point3d[0]; return false; }
     public static SubD CreateFromSurface(Surface surface, SubDFromSurfaceMethods method, bool corners) => null;
     public static SubD CreateFromCylinder(Cylinder cylinder, uint circumferenceFaceCount, uint heightFaceCount, SubDEndCapStyle endCapStyle, SubDEdgeTag endCapEdgeTag, SubDComponentLocation radiusLocation) => null;

@@ -4,7 +4,7 @@ namespace Rhino.Geometry
 {
   public class SubDCreationOptions
   {
-    public enum InteriorCreaseOption { Unset = 0, None = 1, AtMeshCrease = 2, AtMeshEdge = 3, AtMeshDoubleEdge = 4 }
+    public enum InteriorCreaseOption { Unset = 0, None = 1, AtMeshCrease = 2, AtMeshDoubleEdge = 4 }
     public enum ConvexCornerOption { Unset = 0, None = 1, AtMeshCorner = 2 }
     public enum ConcaveCornerOption { Unset = 0, None = 1, AtMeshCorner = 2 }
 

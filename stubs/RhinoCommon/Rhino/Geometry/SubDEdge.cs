@@ -21,6 +21,9 @@ namespace Rhino.Geometry
     public int FaceCount => _faces.Count;
     public SubDFace FaceAt(int index) => _faces[index];
     public Interval GetSharpness() => new Interval(0, 0);
+    internal SubDEdgeSharpness _sharpness;
+    public SubDEdgeSharpness GetSharpness(bool endAtEdgeVertexTag) => _sharpness;
+    public Line ControlNetLine => new Line(VertexFrom.ControlNetPoint, VertexTo.ControlNetPoint);
     public NurbsCurve ToNurbsCurve(bool clampEnds) => NurbsCurve.Create(false, 1, new[] { VertexFrom.ControlNetPoint, VertexTo.ControlNetPoint });
   }
 }

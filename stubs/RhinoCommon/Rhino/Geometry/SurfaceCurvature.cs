@@ -2,8 +2,9 @@
 // curvature analysis is a plain stand-in: Surface.CurvatureAt returns null.
 namespace Rhino.Geometry
 {
-  public class SurfaceCurvature
+  public class SurfaceCurvature : System.IDisposable
   {
+    public void Dispose() { }
     SurfaceCurvature() { }
     public Point3d Point => Point3d.Unset;
     public Vector3d Normal => Vector3d.Unset;

@@ -12,6 +12,9 @@ namespace Rhino.Geometry
     public string PlainText { get; set; } = string.Empty;
     public double TextHeight { get; set; } = 1.0;
     public bool MaskEnabled { get; set; }
+    public DocObjects.TextHorizontalAlignment TextHorizontalAlignment { get; set; }
+    public DocObjects.TextVerticalAlignment TextVerticalAlignment { get; set; }
+    public DocObjects.TextOrientation TextOrientation { get; set; }
     public Guid DimensionStyleId { get; set; }
 
     public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.Annotation;

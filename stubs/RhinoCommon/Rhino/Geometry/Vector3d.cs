@@ -141,18 +141,6 @@ namespace Rhino.Geometry
       return VectorAngle(a, b, new Plane(Point3d.Origin, vNormal));
     }
 
-    public static bool AreOrthogonal(Vector3d x, Vector3d y, Vector3d z)
-    {
-      if (!x.IsValid || !y.IsValid || !z.IsValid || x.IsTiny() || y.IsTiny() || z.IsTiny()) return false;
-      return x.IsPerpendicularTo(y) && y.IsPerpendicularTo(z) && z.IsPerpendicularTo(x);
-    }
-
-    public static bool AreOrthonormal(Vector3d x, Vector3d y, Vector3d z)
-      => AreOrthogonal(x, y, z) && x.IsUnitVector && y.IsUnitVector && z.IsUnitVector;
-
-    public static bool AreRighthanded(Vector3d x, Vector3d y, Vector3d z)
-      => AreOrthogonal(x, y, z) && CrossProduct(x, y) * z > 0.0;
-
     public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.m_x + b.m_x, a.m_y + b.m_y, a.m_z + b.m_z);
     public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.m_x - b.m_x, a.m_y - b.m_y, a.m_z - b.m_z);
     public static Vector3d operator +(Vector3d v) => v;

@@ -50,6 +50,14 @@ namespace Rhino.Geometry
       return fine == null ? null : new VolumeMassProperties(fine, Math.Abs(fine[0] - coarse[0]));
     }
 
+    public static VolumeMassProperties Compute(Surface surface)
+    {
+      if (surface == null || !surface.IsSolid) return null;
+      var fine = Moments(AreaMassProperties.SurfaceSamples(surface, 4));
+      var coarse = Moments(AreaMassProperties.SurfaceSamples(surface, 2));
+      return fine == null ? null : new VolumeMassProperties(fine, Math.Abs(fine[0] - coarse[0]));
+    }
+
     public static VolumeMassProperties Compute(Mesh mesh, bool volume, bool firstMoments, bool secondMoments, bool productMoments) => Compute(mesh);
     public static VolumeMassProperties Compute(Brep brep, bool volume, bool firstMoments, bool secondMoments, bool productMoments) => Compute(brep);
 

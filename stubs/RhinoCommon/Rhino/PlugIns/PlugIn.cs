@@ -150,6 +150,33 @@ namespace Rhino.PlugIns
       return rc;
     }
 
+    const uint PlugInDataChunk = 0x20000001;
+
+    /// <summary>
+    /// Hook for the host example: writes the document data of every loaded plug-in that asks for it
+    /// (ShouldCallWriteDocument, then WriteDocument), each in a chunk tagged with the plug-in's id.
+    /// </summary>
+    public static void HostWriteDocuments(RhinoDoc doc, BinaryArchiveWriter archive, FileWriteOptions options)
+    {
+      foreach (var p in g_loaded.Where(p => p.ShouldCallWriteDocument(options)))
+      {
+        archive.BeginWrite3dmChunk(PlugInDataChunk, 1, 0);
+        archive.WriteGuid(p.Id);
+        p.WriteDocument(doc, archive, options);
+        archive.EndWrite3dmChunk();
+      }
+    }
+
+    /// <summary>Hook for the host example: gives each chunk written by HostWriteDocuments to its plug-in's ReadDocument.</summary>
+    public static void HostReadDocuments(RhinoDoc doc, BinaryArchiveReader archive, FileReadOptions options)
+    {
+      while (archive.BeginRead3dmChunk(PlugInDataChunk, out _, out _))
+      {
+        Find(archive.ReadGuid())?.ReadDocument(doc, archive, options);
+        archive.EndRead3dmChunk(true);
+      }
+    }
+
     /// <summary>Hook for the host example: calls OnShutdown of every loaded plug-in, as the host does on exit.</summary>
     public static void HostShutdown()
     {

@@ -29,5 +29,7 @@ namespace Rhino.UI
     public static Eto.Drawing.Color ToEto(this System.Drawing.Color color) => Eto.Drawing.Color.FromArgb(color.R, color.G, color.B, color.A);
 
     public static System.Drawing.Color ToSystemDrawing(this Eto.Drawing.Color color) => System.Drawing.Color.FromArgb(color.ToArgb());
+    /// <summary>A point in the host's screen coordinates as an Eto screen point (the same here: one screen, no scaling).</summary>
+    public static Eto.Drawing.PointF ToEtoScreen(this Rhino.Geometry.Point2d point, Eto.Forms.Screen screen) => new Eto.Drawing.PointF((float)point.X, (float)point.Y);
   }
 }

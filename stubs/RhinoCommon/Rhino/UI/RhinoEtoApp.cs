@@ -8,5 +8,6 @@ namespace Rhino.UI
   {
     public static Window MainWindow => null;
     public static Window MainWindowForOwner => MainWindow;
+    public static Window MainWindowForDocument(RhinoDoc doc) => MainWindow;
   }
 }

@@ -56,6 +56,8 @@ namespace Rhino.UI
     protected virtual void OnMouseUp(MouseState mouse) { }
     protected virtual void OnMouseDoubleClick(MouseState mouse) { }
     protected virtual void OnMouseLeave(MouseState mouse) { }
+    protected virtual void OnMouseEnter(MouseState mouse) { }
+    protected virtual void OnDraw(DrawEventArgs args) { }
 
     /// <summary>Hook for the host example: a mouse button pressed; the first registered control the mouse is over gets it.</summary>
     public static bool RaiseMouseDown(MouseState mouse) => Dispatch(mouse, c => c.OnMouseDown(mouse));

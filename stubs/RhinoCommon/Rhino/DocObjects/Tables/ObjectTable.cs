@@ -14,6 +14,7 @@ namespace Rhino.DocObjects.Tables
   {
     readonly RhinoDoc m_doc;
     readonly List<RhinoObject> m_objects = new List<RhinoObject>();
+    readonly HashSet<RhinoObject> m_committing = new HashSet<RhinoObject>();
 
     internal ObjectTable(RhinoDoc doc)
     {
@@ -60,6 +61,19 @@ namespace Rhino.DocObjects.Tables
     public Guid AddBrep(Brep brep) => Add(brep, null);
     public Guid AddBrep(Brep brep, ObjectAttributes attributes) => Add(brep, attributes);
     public Guid AddBrep(Brep brep, ObjectAttributes attributes, HistoryRecord history, bool reference) => Add(brep, attributes, history, reference);
+
+    public Guid AddMesh(Mesh mesh) => Add(mesh, null);
+    public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => Add(mesh, attributes);
+    public Guid AddExtrusion(Extrusion extrusion, ObjectAttributes attributes) => Add(extrusion, attributes);
+    public Guid AddHatch(Hatch hatch, ObjectAttributes attributes) => Add(hatch, attributes);
+    public Guid AddPointCloud(PointCloud cloud) => Add(cloud, null);
+    public Guid AddPointCloud(PointCloud cloud, ObjectAttributes attributes) => Add(cloud, attributes);
+    public Guid AddPointCloud(IEnumerable<Point3d> points, ObjectAttributes attributes) => Add(new PointCloud(points), attributes);
+    public Guid AddLine(Line line) => Add(new LineCurve(line), null);
+    public Guid AddLine(Line line, ObjectAttributes attributes) => Add(new LineCurve(line), attributes);
+    public Guid AddArc(Arc arc, ObjectAttributes attributes) => Add(new ArcCurve(arc), attributes);
+    public Guid AddCircle(Circle circle, ObjectAttributes attributes) => Add(new ArcCurve(circle), attributes);
+    public Guid AddRectangle(Rectangle3d rectangle, ObjectAttributes attributes) => AddPolyline(rectangle.ToPolyline(), attributes);
 
     public Guid AddPoint(Point3d point) => AddPoint(point, null);
     public Guid AddPoint(Point3d point, ObjectAttributes attributes) => Add(new Point(point), attributes);
@@ -240,10 +254,21 @@ namespace Rhino.DocObjects.Tables
     public bool Unlock(Guid objectId, bool ignoreLayerMode) => Unlock(Find(objectId), ignoreLayerMode);
     public bool Unlock(RhinoObject obj, bool ignoreLayerMode) => obj != null && obj.IsLocked && SetMode(obj, ObjectMode.Normal);
 
+    /// <summary>A commit made by a handler of the same object's commit changes nothing new and raises no second event.</summary>
     internal void OnCommit(RhinoObject obj)
     {
       m_doc.Modified = true;
-      RhinoDoc.OnModifyObjectAttributes(m_doc, obj);
+      if (m_committing.Contains(obj))
+        return;
+      m_committing.Add(obj);
+      try
+      {
+        RhinoDoc.OnModifyObjectAttributes(m_doc, obj);
+      }
+      finally
+      {
+        m_committing.Remove(obj);
+      }
     }
 
     public IEnumerator<RhinoObject> GetEnumerator() => m_objects.Where(o => !o.IsDeleted).ToList().GetEnumerator();

@@ -13,5 +13,6 @@ namespace Rhino.DocObjects.Tables
     }
 
     public bool Add(UserInterfaceControl control) => control != null && control.Register(m_doc);
+    public bool Add(UserInterfaceControl control, System.Guid owner) => Add(control);
   }
 }

@@ -22,7 +22,6 @@ namespace Rhino.Geometry.Collections
     public bool SplitKinkyFaces(double kinkTolerance) => true;
     public bool SplitKinkyFaces(double kinkTolerance, bool compact) => true;
     public bool SplitFacesAtTangents() => false;
-    public bool SplitClosedFaces(int minimumDegree) => false;
     public void Flip(bool onlyReversedFaces)
     {
       foreach (var r in _brep._recipes) if (!onlyReversedFaces || r.Reversed) r.Reversed = !r.Reversed;
@@ -34,12 +33,6 @@ namespace Rhino.Geometry.Collections
       _brep._recipes.RemoveAt(index);
       _brep.Build();
       return true;
-    }
-    public Brep ExtractFace(int faceIndex)
-    {
-      var b = _brep._faces[faceIndex].DuplicateFace(false);
-      RemoveAt(faceIndex);
-      return b;
     }
 
     public IEnumerator<BrepFace> GetEnumerator() => _items.GetEnumerator();

@@ -34,8 +34,6 @@ namespace Rhino.Geometry.Collections
       set { F[index] = value; _mesh.Changed(); }
     }
 
-    public MeshFace GetFace(int index) => F[index];
-
     public int AddFace(int vertex1, int vertex2, int vertex3) => AddFace(new MeshFace(vertex1, vertex2, vertex3));
     public int AddFace(int vertex1, int vertex2, int vertex3, int vertex4) => AddFace(new MeshFace(vertex1, vertex2, vertex3, vertex4));
     public int AddFace(MeshFace face)
@@ -98,13 +96,6 @@ namespace Rhino.Geometry.Collections
       var v = _mesh._v;
       if (f.IsQuad) return new Point3d((v[f.A].X + v[f.B].X + v[f.C].X + v[f.D].X) / 4, (v[f.A].Y + v[f.B].Y + v[f.C].Y + v[f.D].Y) / 4, (v[f.A].Z + v[f.B].Z + v[f.C].Z + v[f.D].Z) / 4);
       return new Point3d((v[f.A].X + v[f.B].X + v[f.C].X) / 3, (v[f.A].Y + v[f.B].Y + v[f.C].Y) / 3, (v[f.A].Z + v[f.B].Z + v[f.C].Z) / 3);
-    }
-
-    public BoundingBox GetFaceBoundingBox(int faceIndex)
-    {
-      var f = F[faceIndex];
-      var v = _mesh._v;
-      return new BoundingBox(new[] { v[f.A], v[f.B], v[f.C], v[f.D] });
     }
 
     /// <summary>Longest edge over shortest altitude-like size: longest edge / shortest edge for quads, as for triangles.</summary>

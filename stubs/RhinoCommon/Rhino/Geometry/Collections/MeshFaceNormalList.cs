@@ -31,8 +31,6 @@ namespace Rhino.Geometry.Collections
     }
 
     public int AddFaceNormal(Vector3d normal) { N.Add(new Vector3f((float)normal.X, (float)normal.Y, (float)normal.Z)); return N.Count - 1; }
-    public bool SetFaceNormal(int index, Vector3d normal) { N[index] = new Vector3f((float)normal.X, (float)normal.Y, (float)normal.Z); return true; }
-    public bool UnitizeFaceNormals() => true;
     public void Clear() => N.Clear();
 
     public IEnumerator<Vector3f> GetEnumerator() => N.GetEnumerator();

@@ -12,26 +12,13 @@ namespace Rhino.Geometry.Collections
     internal MeshNgonList(Mesh mesh) { _mesh = mesh; }
 
     public int Count => _mesh._ngons.Count;
-    public int UnitNgonCount => _mesh._f.Count - _mesh._ngons.Sum(g => g._faces.Length) + Count;
 
     public MeshNgon this[int index] => _mesh._ngons[index];
-    public MeshNgon GetNgon(int index) => _mesh._ngons[index];
 
     public int AddNgon(MeshNgon ngon) { _mesh._ngons.Add(ngon); return _mesh._ngons.Count - 1; }
-    public int[] AddNgons(IEnumerable<MeshNgon> ngons) => ngons.Select(AddNgon).ToArray();
-    public void SetNgon(int index, MeshNgon ngon) => _mesh._ngons[index] = ngon;
     public void Clear() => _mesh._ngons.Clear();
     public int AddPlanarNgons(double planarTolerance) => 0;
     public int AddPlanarNgons(double planarTolerance, int minimumNgonVertexCount, int minimumNgonFaceCount, bool allowHoles) => 0;
-
-    public int NgonIndexFromFaceIndex(int meshFaceIndex) => _mesh._ngons.FindIndex(g => g._faces.Contains(meshFaceIndex));
-
-    public int[] NgonBoundaryVertexList(MeshNgon ngon, bool bAppendStartPoint)
-    {
-      var b = ngon._boundary.ToList();
-      if (bAppendStartPoint && b.Count > 0) b.Add(b[0]);
-      return b.ToArray();
-    }
 
     public IEnumerator<MeshNgon> GetEnumerator() => _mesh._ngons.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

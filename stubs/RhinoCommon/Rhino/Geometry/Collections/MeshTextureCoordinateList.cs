@@ -29,9 +29,6 @@ namespace Rhino.Geometry.Collections
     public int Add(Point2f tc) { T.Add(tc); return T.Count - 1; }
     public int Add(Point3d tc) { T.Add(new Point2f((float)tc.X, (float)tc.Y)); return T.Count - 1; }
     public bool AddRange(Point2f[] textureCoordinates) { T.AddRange(textureCoordinates); return true; }
-    public bool SetTextureCoordinate(int index, Point2f tc) { T[index] = tc; return true; }
-    public bool SetTextureCoordinate(int index, float s, float t) { T[index] = new Point2f(s, t); return true; }
-    public bool SetTextureCoordinates(Point2f[] textureCoordinates) { T.Clear(); T.AddRange(textureCoordinates); return true; }
     public void Clear() => T.Clear();
     public Point2f[] ToArray() => T.ToArray();
 

@@ -72,6 +72,5 @@ namespace Rhino.Geometry.Collections
       return _mesh._ngons.Any(g => g._faces.Contains(faces[0]) && g._faces.Contains(faces[1]));
     }
 
-    public bool IsSwappableEdge(int topologyEdgeIndex) => false;
   }
 }

@@ -78,8 +78,6 @@ namespace Rhino.Geometry.Collections
     }
 
     public Point3d[] ToPoint3dArray() => Enumerable.Range(0, Count).Select(Point3dAt).ToArray();
-    public Point3f[] ToPoint3fArray() => _mesh._v.Select(F).ToArray();
-    public float[] ToFloatArray() => _mesh._v.SelectMany(p => new[] { (float)p.X, (float)p.Y, (float)p.Z }).ToArray();
 
     public int[] GetVertexFaces(int vertexIndex)
     {
@@ -109,12 +107,6 @@ namespace Rhino.Geometry.Collections
         }
       }
       return set.ToArray();
-    }
-
-    public int[] GetTopologicalIndenticalVertices(int vertexIndex)
-    {
-      var t = _mesh.Topo;
-      return t.TopoToVertices[t.VertexToTopo[vertexIndex]].ToArray();
     }
 
     /// <summary>Merges vertices at the same location (and with the same extra data unless ignored).</summary>

@@ -37,11 +37,6 @@ namespace Rhino.Geometry.Collections
     public bool SetNormal(int index, double x, double y, double z) { N[index] = new Vector3f((float)x, (float)y, (float)z); return true; }
     public bool SetNormals(Vector3f[] normals) { N.Clear(); N.AddRange(normals); return true; }
     public void Clear() => N.Clear();
-    public bool UnitizeNormals()
-    {
-      for (int i = 0; i < N.Count; i++) { var v = new Vector3d(N[i].X, N[i].Y, N[i].Z); v.Unitize(); N[i] = F(v); }
-      return true;
-    }
     public bool Flip()
     {
       for (int i = 0; i < N.Count; i++) N[i] = new Vector3f(-N[i].X, -N[i].Y, -N[i].Z);

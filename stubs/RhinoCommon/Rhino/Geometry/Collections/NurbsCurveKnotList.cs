@@ -27,8 +27,6 @@ namespace Rhino.Geometry.Collections
       return _curve._knots.Count(x => Math.Abs(x - k) <= 1e-14 * Math.Max(1, Math.Abs(k)));
     }
 
-    public bool InsertKnot(double value) => InsertKnot(value, 1);
-
     public bool InsertKnot(double value, int multiplicity)
     {
       var d = _curve.Domain;
@@ -45,21 +43,7 @@ namespace Rhino.Geometry.Collections
       return true;
     }
 
-    public bool CreatePeriodicKnots(double knotSpacing)
-    {
-      if (knotSpacing <= 0) return false;
-      for (int i = 0; i < Count; i++) _curve._knots[i] = knotSpacing * (i - (_curve.Degree - 1));
-      return true;
-    }
-
-    public bool ClampEnd(CurveEnd end) => false;
     public bool RemoveKnotAt(double t) => false;
-
-    public double SuperfluousKnot(bool start)
-      => start ? _curve._knots[0] : _curve._knots[Count - 1];
-
-    public bool IsClampedStart => KnotMultiplicity(0) >= _curve.Degree;
-    public bool IsClampedEnd => KnotMultiplicity(Count - 1) >= _curve.Degree;
 
     public IEnumerator<double> GetEnumerator() => ((IEnumerable<double>)_curve._knots).GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

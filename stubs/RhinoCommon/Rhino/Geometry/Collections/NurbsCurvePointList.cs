@@ -32,15 +32,8 @@ namespace Rhino.Geometry.Collections
     }
     public double GetWeight(int index) => _curve.Weight(index);
     public bool SetWeight(int index, double weight) { _curve.SetCV(index, _curve.Location(index), weight); return true; }
-    public bool ContainsWeights => _curve.IsRational;
 
     public bool MakeRational() { _curve.Rational = true; return true; }
-    public bool MakeNonRational()
-    {
-      for (int i = 0; i < Count; i++) _curve.SetCV(i, _curve.Location(i), 1.0);
-      _curve.Rational = false;
-      return true;
-    }
 
     public Polyline ControlPolygon() => new Polyline(Enumerable.Range(0, Count).Select(_curve.Location));
 

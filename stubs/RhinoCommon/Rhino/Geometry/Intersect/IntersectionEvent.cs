@@ -8,14 +8,11 @@ namespace Rhino.Geometry.Intersect
     public bool IsPoint => !_overlap;
     public bool IsOverlap => _overlap;
     public Point3d PointA { get; internal set; }
-    public Point3d PointA2 { get; internal set; }
     public Point3d PointB { get; internal set; }
-    public Point3d PointB2 { get; internal set; }
     public double ParameterA { get; internal set; }
     public double ParameterB { get; internal set; }
     public Interval OverlapA { get; internal set; }
     public Interval OverlapB { get; internal set; }
 
-    public void SurfacePointParameter(out double u, out double v) { u = OverlapB.T0; v = OverlapB.T1; }
   }
 }

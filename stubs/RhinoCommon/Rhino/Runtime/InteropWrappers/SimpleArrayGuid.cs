@@ -1,5 +1,4 @@
-// Stand-in for the host SDK: Rhino.Runtime.InteropWrappers.SimpleArrayGuid, a list of ids handed to
-// native code. The ids are kept in managed memory; with no native core the pointer is IntPtr.Zero.
+// Stand-in for the host SDK: Rhino.Runtime.InteropWrappers.SimpleArrayGuid, a list of ids passed to and from native calls.
 using System;
 using System.Collections.Generic;
 
@@ -7,15 +6,20 @@ namespace Rhino.Runtime.InteropWrappers
 {
   public class SimpleArrayGuid : IDisposable
   {
-    private readonly List<Guid> m_items;
+    readonly ManagedPointer m_pointer = new ManagedPointer();
+    readonly List<Guid> m_items = new List<Guid>();
+
+    public SimpleArrayGuid() { }
 
     public SimpleArrayGuid(IEnumerable<Guid> values)
     {
-      m_items = new List<Guid>(values);
+      m_items.AddRange(values);
     }
 
-    public IntPtr NonConstPointer() => IntPtr.Zero;
+    public int Count => m_items.Count;
+    public IntPtr NonConstPointer() => m_pointer.Get(this);
+    public Guid[] ToArray() => m_items.ToArray();
 
-    public void Dispose() => m_items.Clear();
+    public void Dispose() => m_pointer.Dispose();
   }
 }

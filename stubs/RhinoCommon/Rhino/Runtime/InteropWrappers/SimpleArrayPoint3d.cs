@@ -1,6 +1,4 @@
-// Stand-in for the host SDK: Rhino.Runtime.InteropWrappers.SimpleArrayPoint3d, a point list shared
-// with native code. The points are kept in managed memory; with no native core the pointer is
-// IntPtr.Zero and native code fills in nothing.
+// Stand-in for the host SDK: Rhino.Runtime.InteropWrappers.SimpleArrayPoint3d, a list of points passed to and from native calls.
 using System;
 using System.Collections.Generic;
 using Rhino.Geometry;
@@ -9,22 +7,20 @@ namespace Rhino.Runtime.InteropWrappers
 {
   public class SimpleArrayPoint3d : IDisposable
   {
-    private readonly List<Point3d> m_items;
+    readonly ManagedPointer m_pointer = new ManagedPointer();
+    readonly List<Point3d> m_items = new List<Point3d>();
 
-    public SimpleArrayPoint3d()
+    public SimpleArrayPoint3d() { }
+
+    public SimpleArrayPoint3d(IEnumerable<Point3d> pts)
     {
-      m_items = new List<Point3d>();
+      m_items.AddRange(pts);
     }
 
-    public SimpleArrayPoint3d(IEnumerable<Point3d> items)
-    {
-      m_items = new List<Point3d>(items);
-    }
-
-    public IntPtr NonConstPointer() => IntPtr.Zero;
-
+    public int Count => m_items.Count;
+    public IntPtr NonConstPointer() => m_pointer.Get(this);
     public Point3d[] ToArray() => m_items.ToArray();
 
-    public void Dispose() => m_items.Clear();
+    public void Dispose() => m_pointer.Dispose();
   }
 }

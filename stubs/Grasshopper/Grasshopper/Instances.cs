@@ -1,0 +1,17 @@
+// Stand-in for the older node editor's SDK: the editor's shared objects. There is no editor window
+// (DocumentEditor is null); the active document is the one added last to the document server.
+using Grasshopper.GUI;
+using Grasshopper.Kernel;
+using Rhino;
+
+namespace Grasshopper
+{
+  public static class Instances
+  {
+    public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
+    public static GH_Document ActiveDocument => DocumentServer.ActiveDocument;
+    public static GH_DocumentEditor DocumentEditor => null;
+    public static RhinoDoc ActiveRhinoDoc => RhinoDoc.ActiveDoc;
+    public static GH_CursorServer CursorServer { get; } = new GH_CursorServer();
+  }
+}

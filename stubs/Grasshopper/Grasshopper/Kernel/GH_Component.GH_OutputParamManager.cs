@@ -1,0 +1,55 @@
+// Stand-in for the older node editor's SDK: registers a component's outputs.
+using Grasshopper.Kernel.Parameters;
+
+namespace Grasshopper.Kernel
+{
+  public abstract partial class GH_Component
+  {
+    public class GH_OutputParamManager
+    {
+      private readonly GH_Component m_owner;
+
+      internal GH_OutputParamManager(GH_Component owner)
+      {
+        m_owner = owner;
+      }
+
+      public IGH_Param this[int index] => m_owner.Params.Output[index];
+
+      public IGH_Param Param(int index) => m_owner.Params.Output[index];
+
+      public void HideParameter(int index)
+      {
+        m_owner.Params.Output[index].Hidden = true;
+      }
+
+      public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
+      {
+        parameter.Name = name;
+        parameter.NickName = nickname;
+        parameter.Description = description;
+        parameter.Access = access;
+        m_owner.Params.RegisterOutputParam(parameter);
+        return m_owner.Params.Output.Count - 1;
+      }
+
+      public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_GenericObject(), name, nickname, description, access);
+      public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Geometry(), name, nickname, description, access);
+      public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Number(), name, nickname, description, access);
+      public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Integer(), name, nickname, description, access);
+      public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Boolean(), name, nickname, description, access);
+      public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_String(), name, nickname, description, access);
+      public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Point(), name, nickname, description, access);
+      public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Vector(), name, nickname, description, access);
+      public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Plane(), name, nickname, description, access);
+      public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Line(), name, nickname, description, access);
+      public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Interval(), name, nickname, description, access);
+      public int AddInterval2DParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Interval2D(), name, nickname, description, access);
+      public int AddTransformParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Transform(), name, nickname, description, access);
+      public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Curve(), name, nickname, description, access);
+      public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Mesh(), name, nickname, description, access);
+      public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_Brep(), name, nickname, description, access);
+      public int AddSubDParameter(string name, string nickname, string description, GH_ParamAccess access) => AddParameter(new Param_SubD(), name, nickname, description, access);
+    }
+  }
+}

@@ -1,0 +1,102 @@
+// Stand-in for the older node editor's SDK: a document: the objects in it, in the order they were
+// added, and its solutions. A solution collects and computes every active object in that order, so
+// an object's sources must be added before it.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+using Grasshopper.GUI.RemotePanel;
+using Grasshopper.Kernel.Expressions;
+using Rhino;
+
+namespace Grasshopper.Kernel
+{
+  public class GH_Document
+  {
+    public delegate void GH_ScheduleDelegate(GH_Document doc);
+
+    private readonly List<IGH_DocumentObject> m_objects = new List<IGH_DocumentObject>();
+    private bool m_enabled = true;
+    private bool m_solving;
+
+    public Guid DocumentID { get; } = Guid.NewGuid();
+    public IList<IGH_DocumentObject> Objects => m_objects.AsReadOnly();
+    public GH_DocumentContext Context { get; internal set; } = GH_DocumentContext.None;
+    public RhinoDoc RhinoDocument => RhinoDoc.ActiveDoc;
+    public Color PreviewColour { get; set; } = Color.FromArgb(150, 200, 0, 0);
+    public Color PreviewColourSelected { get; set; } = Color.FromArgb(150, 0, 200, 0);
+    public RcpLayout RemotePanelLayout { get; } = new RcpLayout();
+
+    public bool Enabled
+    {
+      get => m_enabled;
+      set
+      {
+        if (m_enabled == value)
+          return;
+        m_enabled = value;
+        EnabledChanged?.Invoke(this, new GH_DocEnabledEventArgs());
+      }
+    }
+
+    public event EventHandler<GH_DocEnabledEventArgs> EnabledChanged;
+    public event EventHandler<GH_SolutionEventArgs> SolutionEnd;
+
+    public bool AddObject(IGH_DocumentObject docObject, bool update)
+    {
+      if (docObject is null || m_objects.Contains(docObject))
+        return false;
+      m_objects.Add(docObject);
+      if (docObject is GH_DocumentObject obj)
+      {
+        obj.m_document = this;
+        obj.AddedToDocument(this);
+      }
+      if (update)
+        NewSolution(false);
+      return true;
+    }
+
+    /// <summary>
+    /// Solves every active object once, in document order, unless the document is disabled or
+    /// already solving.
+    /// </summary>
+    public void NewSolution(bool expireAllObjects)
+    {
+      if (m_solving || !m_enabled)
+        return;
+      m_solving = true;
+      try
+      {
+        foreach (var obj in m_objects.ToArray())
+        {
+          if (!(obj is IGH_ActiveObject active) || active.Locked)
+            continue;
+          active.CollectData();
+          active.ComputeData();
+        }
+      }
+      finally
+      {
+        m_solving = false;
+      }
+      SolutionEnd?.Invoke(this, new GH_SolutionEventArgs());
+    }
+
+    /// <summary>
+    /// Calls back and solves after the delay, on a timer thread.
+    /// </summary>
+    public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
+    {
+      Timer timer = null;
+      timer = new Timer(_ =>
+      {
+        timer.Dispose();
+        callback?.Invoke(this);
+        NewSolution(false);
+      }, null, Math.Max(0, delay), Timeout.Infinite);
+    }
+
+    public GH_ExpressionParser CreateExpressionParser() => new GH_ExpressionParser();
+  }
+}

@@ -1,0 +1,96 @@
+// Stand-in for the older node editor's SDK: the base of everything that can live in a document: its
+// names, identity, canvas attributes and the document callbacks.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using GH_IO;
+using GH_IO.Serialization;
+
+namespace Grasshopper.Kernel
+{
+  public abstract class GH_DocumentObject : IGH_DocumentObject, GH_ISerializable
+  {
+    public delegate void ObjectChangedEventHandler(IGH_DocumentObject sender, GH_ObjectChangedEventArgs e);
+
+    protected IGH_Attributes m_attributes;
+    internal GH_Document m_document;
+    internal IGH_Component m_owner;
+
+    protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
+    {
+      Name = name;
+      NickName = nickname;
+      Description = description;
+      Category = category;
+      SubCategory = subCategory;
+    }
+
+    public string Name { get; set; }
+    public virtual string NickName { get; set; }
+    public string Description { get; set; }
+    public string Category { get; set; }
+    public string SubCategory { get; set; }
+    public Guid InstanceGuid { get; private set; } = Guid.NewGuid();
+    public abstract Guid ComponentGuid { get; }
+    public virtual GH_Exposure Exposure => GH_Exposure.primary;
+    public virtual IEnumerable<string> Keywords => null;
+    protected virtual Bitmap Icon => null;
+
+    public IGH_Attributes Attributes
+    {
+      get
+      {
+        if (m_attributes is null)
+          CreateAttributes();
+        return m_attributes;
+      }
+    }
+
+    public abstract void CreateAttributes();
+
+    /// <summary>
+    /// The document this object was added to; for parameters of a component, the component's document.
+    /// </summary>
+    public GH_Document OnPingDocument() => m_owner is null ? m_document : m_owner.OnPingDocument();
+
+    /// <summary>
+    /// Raised by the editor when a user changes the object on the canvas.
+    /// </summary>
+    public event ObjectChangedEventHandler ObjectChanged;
+
+    public virtual void AddedToDocument(GH_Document document) { }
+    public virtual void RemovedFromDocument(GH_Document document) { }
+    public virtual void MovedBetweenDocuments(GH_Document oldDocument, GH_Document newDocument) { }
+    public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
+
+    /// <summary>
+    /// The editor builds the object's context menu from these; the stand-in has no menus of its own.
+    /// </summary>
+    public virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
+
+    /// <summary>
+    /// Undo records and auto-saves belong to the editor's window; the stand-in keeps neither.
+    /// </summary>
+    public void RecordUndoEvent(string name) { }
+    public void TriggerAutoSave() { }
+
+    public virtual bool Write(GH_IWriter writer)
+    {
+      writer.SetString("Name", Name);
+      writer.SetString("NickName", NickName);
+      writer.SetString("Description", Description);
+      writer.SetString("InstanceGuid", InstanceGuid.ToString());
+      return true;
+    }
+
+    public virtual bool Read(GH_IReader reader)
+    {
+      if (reader.ItemExists("Name")) Name = reader.GetString("Name");
+      if (reader.ItemExists("NickName")) NickName = reader.GetString("NickName");
+      if (reader.ItemExists("Description")) Description = reader.GetString("Description");
+      if (reader.ItemExists("InstanceGuid")) InstanceGuid = new Guid(reader.GetString("InstanceGuid"));
+      return true;
+    }
+  }
+}

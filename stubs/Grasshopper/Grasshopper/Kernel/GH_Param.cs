@@ -1,0 +1,116 @@
+// Stand-in for the older node editor's SDK: a parameter holding data items of one type. It collects
+// its data from the parameters wired into it (converting each item to its own type) or, without
+// wires, from whatever it keeps itself.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel
+{
+  public abstract class GH_Param<T> : GH_ActiveObject, IGH_Param where T : class, IGH_Goo
+  {
+    protected GH_Structure<T> m_data = new GH_Structure<T>();
+    private readonly List<IGH_Param> m_sources = new List<IGH_Param>();
+
+    protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
+      : base(name, nickname, description, category, subCategory)
+    {
+      Access = access;
+    }
+
+    public GH_ParamAccess Access { get; set; }
+    public bool Optional { get; set; }
+    public bool MutableNickName { get; set; } = true;
+
+    public virtual GH_ParamData DataType => m_sources.Count > 0 ? GH_ParamData.remote : GH_ParamData.@void;
+
+    public IList<IGH_Param> Sources => m_sources;
+    public int SourceCount => m_sources.Count;
+    public void AddSource(IGH_Param source) => m_sources.Add(source);
+
+    public GH_Structure<T> VolatileData => m_data;
+    IGH_Structure IGH_Param.VolatileData => m_data;
+    public int VolatileDataCount => m_data.DataCount;
+
+    public override void CreateAttributes() => m_attributes = new GH_Attributes<IGH_Param>(this);
+
+    public override void ClearData()
+    {
+      m_data.Clear();
+      ClearRuntimeMessages();
+    }
+
+    public override void CollectData()
+    {
+      ClearData();
+      if (m_sources.Count == 0)
+      {
+        CollectVolatileData_Custom();
+        return;
+      }
+      foreach (var source in m_sources)
+        AddVolatileDataTree(source.VolatileData);
+    }
+
+    /// <summary>
+    /// Where a parameter without wires gets its data; plain parameters have none of their own.
+    /// </summary>
+    protected virtual void CollectVolatileData_Custom() { }
+
+    /// <summary>
+    /// A standalone parameter has nothing to compute: its data is what it collected.
+    /// </summary>
+    public override void ComputeData() { }
+
+    public bool AddVolatileDataList(GH_Path path, IEnumerable list)
+    {
+      var branch = m_data.EnsurePath(path);
+      bool all = true;
+      if (list is null)
+        return false;
+      foreach (var item in list)
+      {
+        var data = Cast(item);
+        all &= item is null || data is object;
+        branch.Add(data);
+      }
+      return all;
+    }
+
+    public bool AddVolatileDataTree(IGH_Structure tree)
+    {
+      bool all = true;
+      foreach (var path in tree.Paths)
+        all &= AddVolatileDataList(path, tree.get_Branch(path));
+      return all;
+    }
+
+    /// <summary>
+    /// Turns any value into this parameter's item type: items of the type pass as they are, then the
+    /// preferred cast is tried, then a new item casting from the value. A failure is reported and
+    /// leaves a null item.
+    /// </summary>
+    internal T Cast(object data)
+    {
+      if (data is null)
+        return null;
+      if (data is T item)
+        return item;
+      var cast = PreferredCast(data);
+      if (cast is object)
+        return cast;
+      var target = InstantiateT();
+      if (target is object && target.CastFrom(data))
+        return target;
+      string from = data is IGH_Goo goo ? goo.TypeName : data.GetType().Name;
+      AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Data conversion failed from " + from + " to " + typeof(T).Name.Replace("GH_", ""));
+      return null;
+    }
+
+    protected virtual T PreferredCast(object data) => null;
+
+    protected virtual T InstantiateT() => typeof(T).IsAbstract || typeof(T).IsInterface ? null : (T)Activator.CreateInstance(typeof(T));
+  }
+}

@@ -1,0 +1,39 @@
+// Stand-in for the older node editor's SDK: a parameter that also keeps data of its own (set in code
+// or typed by the user), which it uses when nothing is wired into it.
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel
+{
+  public abstract class GH_PersistentParam<T> : GH_Param<T> where T : class, IGH_Goo
+  {
+    private readonly GH_Structure<T> m_persistent = new GH_Structure<T>();
+
+    protected GH_PersistentParam(string name, string nickname, string description, string category, string subCategory)
+      : base(name, nickname, description, category, subCategory, GH_ParamAccess.item) { }
+
+    public GH_Structure<T> PersistentData => m_persistent;
+
+    public override GH_ParamData DataType => SourceCount > 0 ? GH_ParamData.remote : m_persistent.IsEmpty ? GH_ParamData.@void : GH_ParamData.local;
+
+    public void SetPersistentData(params object[] values)
+    {
+      m_persistent.Clear();
+      m_persistent.AppendRange(values.Select(Cast), new GH_Path(0));
+    }
+
+    protected override void CollectVolatileData_Custom()
+    {
+      foreach (var path in m_persistent.Paths)
+        m_data.AppendRange(m_persistent.get_Branch(path).Select(x => (T)x?.Duplicate()), path);
+    }
+
+    /// <summary>
+    /// The editor asks the user for data here; the stand-in has no one to ask.
+    /// </summary>
+    protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
+    protected virtual GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
+  }
+}

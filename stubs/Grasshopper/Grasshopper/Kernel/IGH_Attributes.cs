@@ -1,0 +1,17 @@
+// Stand-in for the older node editor's SDK: where and how an object sits on the canvas.
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace Grasshopper.Kernel
+{
+  public interface IGH_Attributes
+  {
+    RectangleF Bounds { get; set; }
+    PointF Pivot { get; set; }
+    bool Selected { get; set; }
+    PointF InputGrip { get; }
+    PointF OutputGrip { get; }
+    void ExpireLayout();
+    void AppendToAttributeTree(List<IGH_Attributes> attributes);
+  }
+}

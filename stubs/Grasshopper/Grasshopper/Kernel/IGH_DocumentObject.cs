@@ -1,0 +1,16 @@
+// Stand-in for the older node editor's SDK: an object that can live in a document.
+using System;
+
+namespace Grasshopper.Kernel
+{
+  public interface IGH_DocumentObject
+  {
+    string Name { get; set; }
+    string NickName { get; set; }
+    string Description { get; set; }
+    Guid InstanceGuid { get; }
+    Guid ComponentGuid { get; }
+    IGH_Attributes Attributes { get; }
+    GH_Document OnPingDocument();
+  }
+}

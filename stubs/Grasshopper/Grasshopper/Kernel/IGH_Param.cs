@@ -1,0 +1,24 @@
+// Stand-in for the older node editor's SDK: a parameter, standalone or on a component, holding the
+// data of one solution and the wires it collects it from.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Grasshopper.Kernel.Data;
+
+namespace Grasshopper.Kernel
+{
+  public interface IGH_Param : IGH_ActiveObject
+  {
+    GH_ParamAccess Access { get; set; }
+    bool Optional { get; set; }
+    bool MutableNickName { get; set; }
+    GH_ParamData DataType { get; }
+    IList<IGH_Param> Sources { get; }
+    int SourceCount { get; }
+    void AddSource(IGH_Param source);
+    IGH_Structure VolatileData { get; }
+    int VolatileDataCount { get; }
+    bool AddVolatileDataList(GH_Path path, IEnumerable list);
+    bool AddVolatileDataTree(IGH_Structure tree);
+  }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the older node editor's SDK: a parameter holding boxes.
+using System;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel.Parameters
+{
+  public class Param_Box : GH_PersistentParam<GH_Box>
+  {
+    public Param_Box() : base("Box", "Box", "Contains a collection of boxes", "Params", "Primitive") { }
+
+    public override Guid ComponentGuid => new Guid("be1895cc-92ea-420e-a133-c2b1c4398e7d");
+  }
+}

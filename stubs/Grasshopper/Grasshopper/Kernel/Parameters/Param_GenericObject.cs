@@ -1,0 +1,16 @@
+// Stand-in for the older node editor's SDK: a parameter holding data of any kind; plain values are
+// wrapped in the data item for their kind.
+using System;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel.Parameters
+{
+  public class Param_GenericObject : GH_Param<IGH_Goo>
+  {
+    public Param_GenericObject() : base("Generic Data", "Data", "Contains a collection of generic data", "Params", "Primitive", GH_ParamAccess.item) { }
+
+    public override Guid ComponentGuid => new Guid("ade42428-b0df-44f8-b4c5-96ec2d8f07e4");
+
+    protected override IGH_Goo PreferredCast(object data) => GH_Convert.ToGoo(data);
+  }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the older node editor's SDK: a parameter holding domains.
+using System;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel.Parameters
+{
+  public class Param_Interval : GH_PersistentParam<GH_Interval>
+  {
+    public Param_Interval() : base("Interval", "Interval", "Contains a collection of domains", "Params", "Primitive") { }
+
+    public override Guid ComponentGuid => new Guid("559fecd1-4370-443a-bac0-1dad5da2708b");
+  }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the older node editor's SDK: a parameter holding lines.
+using System;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel.Parameters
+{
+  public class Param_Line : GH_PersistentParam<GH_Line>
+  {
+    public Param_Line() : base("Line", "Line", "Contains a collection of lines", "Params", "Primitive") { }
+
+    public override Guid ComponentGuid => new Guid("fe2327b5-ba65-4c86-9463-27d88eed487d");
+  }
+}

@@ -1,0 +1,24 @@
+// Stand-in for the older node editor's SDK: a data item holding an extrusion.
+using Rhino.Geometry;
+
+namespace Grasshopper.Kernel.Types
+{
+  public class GH_Extrusion : GH_GeometryBaseGoo<Extrusion>
+  {
+    public GH_Extrusion() { }
+    public GH_Extrusion(Extrusion internal_data) : base(internal_data) { }
+
+    public override string TypeName => "Extrusion";
+    public override string TypeDescription => "an extrusion";
+    public override IGH_GeometricGoo DuplicateGeometry() => new GH_Extrusion(DuplicateValue());
+
+    public override bool CastFrom(object source)
+    {
+      switch (GH_Convert.Unwrap(source))
+      {
+        case Extrusion value: m_value = value; return true;
+        default: return false;
+      }
+    }
+  }
+}

@@ -1,0 +1,50 @@
+// Stand-in for the older node editor's SDK: the base of data items wrapping one value.
+using GH_IO.Serialization;
+
+namespace Grasshopper.Kernel.Types
+{
+  public abstract class GH_Goo<T> : IGH_Goo
+  {
+    protected T m_value;
+
+    protected GH_Goo() { }
+
+    protected GH_Goo(T internal_data)
+    {
+      m_value = internal_data;
+    }
+
+    public virtual T Value
+    {
+      get => m_value;
+      set => m_value = value;
+    }
+
+    public abstract bool IsValid { get; }
+    public virtual string IsValidWhyNot => IsValid ? string.Empty : "Invalid " + TypeName;
+    public abstract string TypeName { get; }
+    public abstract string TypeDescription { get; }
+    public abstract IGH_Goo Duplicate();
+    public abstract override string ToString();
+
+    public virtual bool CastFrom(object source) => false;
+
+    /// <summary>
+    /// Hands out the value when the target type can hold it.
+    /// </summary>
+    public virtual bool CastTo<Q>(ref Q target)
+    {
+      if (m_value is object && typeof(Q).IsAssignableFrom(typeof(T)))
+      {
+        target = (Q)(object)m_value;
+        return true;
+      }
+      return false;
+    }
+
+    public virtual object ScriptVariable() => m_value;
+
+    public virtual bool Write(GH_IWriter writer) => true;
+    public virtual bool Read(GH_IReader reader) => true;
+  }
+}

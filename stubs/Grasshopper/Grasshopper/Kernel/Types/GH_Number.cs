@@ -1,0 +1,25 @@
+// Stand-in for the older node editor's SDK: a data item holding a number.
+using System.Globalization;
+
+namespace Grasshopper.Kernel.Types
+{
+  public class GH_Number : GH_Goo<double>
+  {
+    public GH_Number() { }
+    public GH_Number(double internal_data) : base(internal_data) { }
+
+    public override bool IsValid => !double.IsNaN(m_value) && !double.IsInfinity(m_value);
+    public override string TypeName => "Number";
+    public override string TypeDescription => "a number";
+    public override IGH_Goo Duplicate() => new GH_Number(m_value);
+    public override string ToString() => m_value.ToString(CultureInfo.InvariantCulture);
+
+    public override bool CastFrom(object source)
+    {
+      if (!GH_Convert.ToDouble(source, out double value, GH_Conversion.Both))
+        return false;
+      m_value = value;
+      return true;
+    }
+  }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the older node editor's SDK: a data item holding a point.
+using Rhino.Geometry;
+
+namespace Grasshopper.Kernel.Types
+{
+  public class GH_Point : GH_GeometricGoo<Point3d>
+  {
+    public GH_Point() { }
+    public GH_Point(Point3d internal_data) : base(internal_data) { }
+
+    public override bool IsValid => m_value.IsValid;
+    public override string TypeName => "Point";
+    public override string TypeDescription => "a 3D point";
+    public override string ToString() => m_value.ToString();
+    public override BoundingBox Boundingbox => new BoundingBox(m_value, m_value);
+    public override IGH_GeometricGoo DuplicateGeometry() => new GH_Point(m_value);
+
+    public override IGH_GeometricGoo Transform(Transform xform)
+    {
+      m_value.Transform(xform);
+      return this;
+    }
+
+    public override bool CastFrom(object source)
+    {
+      switch (GH_Convert.Unwrap(source))
+      {
+        case Point3d point: m_value = point; return true;
+        case Point point: m_value = point.Location; return true;
+        default: return false;
+      }
+    }
+  }
+}
