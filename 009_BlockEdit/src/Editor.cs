@@ -112,6 +112,7 @@ namespace BlockEdit
     EditItemCollection m_read_collection;
     public EditItemCollection Collection { get; private set; }
     public BlockEditForm EditForm { get; set; }
+    public BlockEditPanel EditPanel { get; set; }
 
     private Editor(uint documentSerialNumber)
     {

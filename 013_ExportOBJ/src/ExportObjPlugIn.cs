@@ -5,6 +5,7 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.FileIO;
 using Rhino.Geometry;
+using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.PlugIns;
 using Rhino.UI;

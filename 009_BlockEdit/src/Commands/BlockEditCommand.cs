@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using BlockEdit.UI;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;

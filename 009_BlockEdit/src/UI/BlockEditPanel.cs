@@ -10,6 +10,7 @@ using Rhino.Runtime;
 using Rhino.UI;
 using Rhino.UI.Controls;
 using BlockEdit.Commands;
+using Command = Rhino.Commands.Command;
 
 namespace BlockEdit.UI
 {

@@ -1,0 +1,311 @@
+// Stand-in for the CAD host program (a plain stand-in, no part of the repository): it sets the headless
+// Eto platform, loads the plug-in assemblies (their PlugIn classes) through the host SDK stand-in, and
+// runs the commands given as arguments, then those typed at its prompt. A command line is read as the
+// host reads a macro: a command name, then the answers to its prompts ("_Enter" or "" is Enter,
+// "_Escape" cancels); what is left when the command ends is the next command. An unknown command, or
+// one that fails or is cancelled, ends the line. Each command's result is printed. The host's own commands
+// here are Import and Export (a file through the plug-in that offers its extension) and Exit.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+using System.Runtime.Loader;
+using System.Text;
+using Rhino;
+using Rhino.Commands;
+using Rhino.FileIO;
+using Rhino.Input;
+using Rhino.PlugIns;
+
+namespace Host
+{
+  public static class Program
+  {
+    static readonly List<string> g_plugin_folders = new List<string>();
+    static readonly List<PlugIn> g_plugins = new List<PlugIn>();
+    static Queue<string> g_answers = new Queue<string>();
+    static bool g_exit;
+
+    /// <summary>Host [--plugins folder-or-file[:more]]... [command line]...</summary>
+    public static int Main(string[] args)
+    {
+      Eto.Headless.Platform.Start();
+      var plugins = new List<string>();
+      var lines = new List<string>();
+      for (int i = 0; i < args.Length; i++)
+      {
+        if (args[i] == "--plugins" && i + 1 < args.Length)
+          plugins.AddRange(args[++i].Split(new[] { Path.PathSeparator, ',' }, StringSplitOptions.RemoveEmptyEntries));
+        else
+          lines.Add(args[i]);
+      }
+      if (plugins.Count == 0)
+        plugins.Add(AppContext.BaseDirectory);
+
+      RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
+      AssemblyLoadContext.Default.Resolving += ResolveNextToPlugIns;
+      foreach (var (file, inFolder) in PlugInFiles(plugins))
+        LoadPlugIn(file, inFolder);
+      HostInput.Reader = NextAnswer;
+      RhinoApp.ScriptRunner = (script, echo) => RunScript(script);
+      RhinoApp.RaiseInitialized();
+
+      foreach (var line in lines)
+      {
+        if (g_exit)
+          break;
+        RunScript(line);
+      }
+      while (!g_exit)
+      {
+        RhinoApp.RaiseIdle();
+        var line = ReadLine("Command");
+        if (line == null)
+        {
+          Console.WriteLine();
+          break;
+        }
+        RunScript(line);
+      }
+
+      RhinoApp.RaiseClosing();
+      PlugIn.HostShutdown();
+      return 0;
+    }
+
+    /// <summary>The files named, and in the folders named the assemblies that use the host SDK.</summary>
+    static IEnumerable<(string File, bool InFolder)> PlugInFiles(IEnumerable<string> paths)
+    {
+      foreach (var path in paths.Select(Path.GetFullPath))
+      {
+        if (!Directory.Exists(path))
+        {
+          g_plugin_folders.Add(Path.GetDirectoryName(path));
+          yield return (path, false);
+          continue;
+        }
+        g_plugin_folders.Add(path);
+        var files = Directory.GetFiles(path, "*.dll").Concat(Directory.GetFiles(path, "*.rhp")).OrderBy(f => f, StringComparer.Ordinal);
+        foreach (var file in files.Where(ReferencesHostSdk))
+          yield return (file, true);
+      }
+    }
+
+    static bool ReferencesHostSdk(string file)
+    {
+      try
+      {
+        using (var pe = new PEReader(File.OpenRead(file)))
+        {
+          if (!pe.HasMetadata)
+            return false;
+          var md = pe.GetMetadataReader();
+          return md.AssemblyReferences.Any(h => md.GetString(md.GetAssemblyReference(h).Name) == "RhinoCommon");
+        }
+      }
+      catch (BadImageFormatException)
+      {
+        return false;
+      }
+    }
+
+    static void LoadPlugIn(string file, bool inFolder)
+    {
+      try
+      {
+        var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(file);
+        // In a folder, assemblies that use the host SDK but hold no plug-in (libraries, this program) are passed by.
+        if (inFolder && !HoldsPlugIn(assembly))
+          return;
+        if (PlugIn.HostLoad(assembly, out var plugIn, out var message) == LoadReturnCode.Success)
+        {
+          g_plugins.Add(plugIn);
+          var names = plugIn.GetCommands().Select(c => c.EnglishName).ToArray();
+          RhinoApp.WriteLine($"Loaded plug-in {plugIn.Name}" + (names.Length > 0 ? $" (commands: {string.Join(", ", names)})" : string.Empty));
+        }
+        else
+          RhinoApp.WriteLine($"Plug-in {Path.GetFileName(file)} did not load: {message}");
+      }
+      catch (Exception e)
+      {
+        RhinoApp.WriteLine($"Plug-in {Path.GetFileName(file)} did not load: {e.GetBaseException().Message}");
+      }
+    }
+
+    static bool HoldsPlugIn(Assembly assembly)
+    {
+      Type[] types;
+      try { types = assembly.GetTypes(); }
+      catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+      return types.Any(t => t.IsClass && !t.IsAbstract && typeof(PlugIn).IsAssignableFrom(t));
+    }
+
+    static Assembly ResolveNextToPlugIns(AssemblyLoadContext context, AssemblyName name)
+    {
+      var file = g_plugin_folders.Select(f => Path.Combine(f, name.Name + ".dll")).FirstOrDefault(File.Exists);
+      return file == null ? null : context.LoadFromAssemblyPath(file);
+    }
+
+    /// <summary>Runs a command line (also what RhinoApp.RunScript hands over); false when a command is unknown, failed or was cancelled.</summary>
+    static bool RunScript(string script)
+    {
+      var outer = g_answers;
+      g_answers = new Queue<string>(Tokens(script));
+      try
+      {
+        while (g_answers.Count > 0 && !g_exit)
+        {
+          if (!RunCommand(g_answers.Dequeue()))
+            return false;
+        }
+        return true;
+      }
+      finally
+      {
+        g_answers = outer;
+      }
+    }
+
+    static bool RunCommand(string name)
+    {
+      var english = name.TrimStart('_', '-', '!');
+      var mode = name.TrimStart('_').StartsWith("-") ? RunMode.Scripted : RunMode.Interactive;
+      Func<RhinoDoc, RunMode, Result> run;
+      if (string.Equals(english, "Exit", StringComparison.OrdinalIgnoreCase))
+        return g_exit = true;
+      if (string.Equals(english, "Import", StringComparison.OrdinalIgnoreCase) || string.Equals(english, "Export", StringComparison.OrdinalIgnoreCase))
+      {
+        bool import = string.Equals(english, "Import", StringComparison.OrdinalIgnoreCase);
+        english = import ? "Import" : "Export";
+        run = (doc, m) => ReadOrWrite(import, doc, m);
+      }
+      else
+      {
+        var command = Command.Find(name);
+        if (command == null)
+        {
+          RhinoApp.WriteLine("Unknown command: " + name);
+          return false;
+        }
+        english = command.EnglishName;
+        run = command.Execute;
+      }
+      Result rc;
+      try
+      {
+        rc = run(RhinoDoc.ActiveDoc, mode);
+      }
+      catch (Exception e)
+      {
+        RhinoApp.WriteLine($"{english} failed: {e.GetBaseException().Message}");
+        return false;
+      }
+      RhinoApp.WriteLine($"{english}: {rc}");
+      g_exit |= rc == Result.ExitRhino;
+      return rc == Result.Success || rc == Result.Nothing;
+    }
+
+    /// <summary>The host's Import and Export commands: the plug-in that offers the file's extension reads or writes it.</summary>
+    static Result ReadOrWrite(bool import, RhinoDoc doc, RunMode mode)
+    {
+      var file = NextAnswer(import ? "File to import" : "File to export to");
+      if (string.IsNullOrEmpty(file))
+        return Result.Cancel;
+      file = Path.GetFullPath(file);
+      var extension = Path.GetExtension(file).TrimStart('.');
+      foreach (var plugIn in g_plugins)
+      {
+        if (import && plugIn is FileImportPlugIn reader)
+        {
+          var options = new FileReadOptions { ImportMode = true, BatchMode = mode == RunMode.Scripted };
+          int index = TypeIndex(reader.HostFileTypes(options), extension);
+          if (index >= 0)
+            return reader.HostReadFile(file, index, doc, options) ? Result.Success : Result.Failure;
+        }
+        else if (!import && plugIn is FileExportPlugIn writer)
+        {
+          var options = new FileWriteOptions { SuppressDialogBoxes = mode == RunMode.Scripted, DestinationFileName = file };
+          int index = TypeIndex(writer.HostFileTypes(options), extension);
+          if (index >= 0)
+          {
+            var rc = writer.HostWriteFile(file, index, doc, options);
+            return rc == WriteFileResult.Success ? Result.Success : rc == WriteFileResult.Cancel ? Result.Cancel : Result.Failure;
+          }
+        }
+      }
+      RhinoApp.WriteLine($"No plug-in {(import ? "reads" : "writes")} .{extension} files.");
+      return Result.Failure;
+    }
+
+    static int TypeIndex(FileTypeList types, string extension)
+    {
+      for (int i = 0; i < types.Count; i++)
+      {
+        if (types.GetExtensions(i).Any(e => string.Equals(e.TrimStart('*', '.'), extension, StringComparison.OrdinalIgnoreCase)))
+          return i;
+      }
+      return -1;
+    }
+
+    /// <summary>The answer to a prompt: the next word of the command line, else a line typed at the prompt.</summary>
+    static string NextAnswer(string prompt)
+    {
+      if (g_answers.Count == 0)
+      {
+        var line = ReadLine(string.IsNullOrEmpty(prompt) ? "Answer" : prompt);
+        if (line == null)
+          return null;
+        foreach (var token in Tokens(line))
+          g_answers.Enqueue(token);
+        if (g_answers.Count == 0)
+          return string.Empty;
+      }
+      var answer = g_answers.Dequeue();
+      if (string.Equals(answer, "_Escape", StringComparison.OrdinalIgnoreCase))
+        return null;
+      return string.Equals(answer, "_Enter", StringComparison.OrdinalIgnoreCase) ? string.Empty : answer;
+    }
+
+    /// <summary>Prompts and reads a line of standard input; a line that was not typed at the console is echoed.</summary>
+    static string ReadLine(string prompt)
+    {
+      Console.Write(prompt + ": ");
+      var line = Console.ReadLine();
+      if (line != null && Console.IsInputRedirected)
+        Console.WriteLine(line);
+      return line;
+    }
+
+    /// <summary>The words of a line: split at white space, "double quotes" keep spaces ("" is an empty word).</summary>
+    static IEnumerable<string> Tokens(string line)
+    {
+      var word = new StringBuilder();
+      bool quoted = false, any = false;
+      foreach (char c in line ?? string.Empty)
+      {
+        if (c == '"')
+        {
+          quoted = !quoted;
+          any = true;
+        }
+        else if (char.IsWhiteSpace(c) && !quoted)
+        {
+          if (any)
+            yield return word.ToString();
+          word.Clear();
+          any = false;
+        }
+        else
+        {
+          word.Append(c);
+          any = true;
+        }
+      }
+      if (any)
+        yield return word.ToString();
+    }
+  }
+}
