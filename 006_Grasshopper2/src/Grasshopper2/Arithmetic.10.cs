@@ -3,7 +3,7 @@ using Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

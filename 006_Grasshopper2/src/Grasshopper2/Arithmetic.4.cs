@@ -4,7 +4,6 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using Rhino.FileIO;
 using Grasshopper2.Data;
-using Grasshopper2.Scripting;
 using System.Threading;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Types;

@@ -2,17 +2,11 @@ using System;
 using System.Numerics;
 using System.Text;
 using System.Threading;
-using Grasshopper2.Attributes;
+using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Components;
-using Grasshopper2.Convert;
 using Grasshopper2.Data;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
-using Grasshopper2.ImageResources;
-using Grasshopper2.Kernel;
-using Grasshopper2.Parameters.Collections;
-using Grasshopper2.Topologies;
 using Rhino.Geometry;
 
 namespace Grasshopper2

@@ -11,7 +11,6 @@ using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Extensions;
 
 using GH3N = Grasshopper2.Types.Numeric;
-using GH3V = Grasshopper2.Types.Vectors;
 using GH3T = Grasshopper2.Types;
 
 namespace Grasshopper2

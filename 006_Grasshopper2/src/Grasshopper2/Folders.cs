@@ -760,14 +760,14 @@ namespace Grasshopper2
       }
     }
 
-    public static Eto.Drawing.Bitmap GetResourceAsBitmap(Assembly assembly, string location)
+    public static global::Eto.Drawing.Bitmap GetResourceAsBitmap(Assembly assembly, string location)
     {
       try
       {
         byte[] dataBytes = GetResourceAsBytes(assembly, location);
         // A null byte array from a failed lookup makes the Bitmap constructor throw, and that
         // becomes a logged null result.
-        return new Eto.Drawing.Bitmap(dataBytes);
+        return new global::Eto.Drawing.Bitmap(dataBytes);
       }
       catch (Exception x)
       {

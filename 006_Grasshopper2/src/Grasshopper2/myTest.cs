@@ -1,6 +1,6 @@
 using System;
 using Rhino.Geometry;
-using Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types;
 namespace Grasshopper2 {
     /// <summary>

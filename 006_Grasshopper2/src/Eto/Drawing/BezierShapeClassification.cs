@@ -1,4 +1,4 @@
-namespace Eto.Drawing;
+namespace Grasshopper2.Eto.Drawing;
 
 /// <summary>
 /// Describe the classification of the shape.

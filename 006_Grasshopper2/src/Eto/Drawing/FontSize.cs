@@ -1,4 +1,4 @@
-namespace Eto.Drawing;
+namespace Grasshopper2.Eto.Drawing;
 
 /// <summary>
 /// Preimages of 'normal', 'small', and 'large' font styles in terms of system units of measure.

@@ -1,4 +1,4 @@
-namespace Eto.Drawing;
+namespace Grasshopper2.Eto.Drawing;
 
 /// <summary>
 /// Names the edges, axes and diagonals of a rectangle.

@@ -1,4 +1,4 @@
-namespace Eto.Drawing;
+namespace Grasshopper2.Eto.Drawing;
 
 /// <summary>
 /// Identifies key arc locations for the slab shape,

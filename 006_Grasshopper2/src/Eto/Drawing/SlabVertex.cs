@@ -1,4 +1,4 @@
-namespace Eto.Drawing;
+namespace Grasshopper2.Eto.Drawing;
 
 /// <summary>
 /// Identifies the vertices, control points and reference points in a SlabF shape.

@@ -1,4 +1,4 @@
-namespace Eto.Drawing;
+namespace Grasshopper2.Eto.Drawing;
 
 /// <summary>
 /// Identifies points that can be taken on a TriangleF.

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Eto.Drawing;
+using Eto.Forms;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2;
 using Grasshopper2.Extensions;
 
-namespace Eto.Forms
+namespace Grasshopper2.Eto.Forms
 {
   public class CollapsingFrame : Drawable
   {

@@ -1,4 +1,4 @@
-namespace Eto.Forms;
+namespace Grasshopper2.Eto.Forms;
 
 /// <summary>
 /// Controls the decoration of the frame. These decorations can be combined, for example:

@@ -1,7 +1,8 @@
 using System;
 using Eto.Drawing;
+using Eto.Forms;
 
-namespace Eto.Forms
+namespace Grasshopper2.Eto.Forms
 {
 	/// <summary>
 	/// Defines a popup window which hosts a single control.

@@ -7,44 +7,11 @@ namespace Grasshopper.Extensions
 {
   #region Interfaces
 
-  /// <summary>
-  /// Implementations are comparable to each other, so a set of snap elements can be ordered before
-  /// snapping is tried.
-  /// </summary>
-  public interface ISnapElement : IComparable<ISnapElement>
-  {
-    Single Range { get; }
-    /// <summary>
-    /// Returns whether the point (x, y) snaps to this element; snapX and snapY carry the snapped
-    /// coordinates, which matter only when the result is true.
-    /// </summary>
-    Boolean Snap(Double x, Double y, out Double snapX, out Double snapY);
-  }
 
   #endregion
 
   #region Enumerations
 
-  /// <summary>
-  /// Chooses whether null entries are collected before or after the non-null ones.
-  /// </summary>
-  public enum CollateDirection
-  {
-    NullsInFront,
-    NullsAtBack
-  }
-  public enum DiamondPortion
-  {
-    Full,
-    East,
-    North,
-    West,
-    South,
-    NorthEast,
-    NorthWest,
-    SouthEast,
-    SouthWest,
-  }
   public enum DitherAlgorithm
   {
     Nearest,
@@ -52,52 +19,6 @@ namespace Grasshopper.Extensions
     Jarvis,
     Stucki,
     Atkinson,
-  }
-  public enum Endianness
-  {
-    Little,
-    Big
-  }
-  /// <summary>
-  /// Defines what kind of object the <see cref="LineProjection.LineGizmo"/> is intersecting with.
-  /// </summary>
-  public enum LineExtent
-  {
-    /// <summary>
-    /// Line gizmo is a segment.
-    /// </summary>
-    Segment,
-
-    /// <summary>
-    /// Line gizmo is a ray.
-    /// </summary>
-    Ray,
-
-    /// <summary>
-    /// Line gizmo is a line.
-    /// </summary>
-    Line
-  }
-  /// <summary>
-  /// Metric values are explicit and start at 0x64, so each member keeps its number if members are
-  /// reordered or inserted.
-  /// </summary>
-  public enum LuminanceMetric
-  {
-    Average = 0x64,
-    Desaturate = 0x65,
-    [UiName("YCbCr (Photometric)")]
-    YCbCrPhotometric = 0x66,
-    [UiName("Hdtv (Photometric)")]
-    HdtvPhotometric = 0x67,
-    [UiName("YCbCr (Gamma Adjusted)")]
-    YCbCrGammaAdjusted = 0x68,
-    [UiName("Hdtv (Gamma Adjusted)")]
-    HdtvGammaAdjusted = 0x69,
-    [UiName("YCbCr (Perceived)")]
-    YCbCrPerceived = 0x6A,
-    [UiName("Hdtv (Perceived)")]
-    HdtvPerceived = 0x6B
   }
 
   /// <summary>
@@ -131,20 +52,6 @@ namespace Grasshopper.Extensions
     /// </summary>
     AllCsComments = 0x0001_8000,
   }
-  public enum NoiseFlavour
-  {
-    Monochrome,
-    MonochromeNonLinear,
-    Coloured
-  }
-  public enum NumeralSystem
-  {
-    ArabicZeroBased,
-    ArabicOneBased,
-    RomanOneBased,
-    HexadecimalZeroBased,
-    HexadecimalOneBased,
-  }
   public enum Overlay
   {
     Stain,
@@ -156,13 +63,6 @@ namespace Grasshopper.Extensions
     ImposeSaturation,
     Minimum,
     Maximum,
-  }
-  public enum RectangleEdge
-  {
-    Left,
-    Top,
-    Right,
-    Bottom,
   }
   /// <summary>
   /// Defines how sample coordinates are adjusted when they <i>fall off</i> the edge of an image
@@ -192,16 +92,6 @@ namespace Grasshopper.Extensions
     /// Lateral continuity is retained.
     /// </summary>
     Flip
-  }
-  /// <summary>
-  /// How a selection combines with the items already selected.
-  /// </summary>
-  public enum SelectionMode
-  {
-    Promote,
-    Include,
-    Exclude,
-    Inverse
   }
   public enum ShapeOrientation
   {
@@ -240,414 +130,19 @@ namespace Grasshopper.Extensions
     InsertionSort
   }
 
-  /// <summary>
-  /// Chooses which split indices are included in the segments they bound.
-  /// </summary>
-  public enum SplitOptions
-  {
-    SegmentsBetweenIndices,
-    SegmentsWithFirstIndex,
-    SegmentWithLastIndex,
-    SegmentWithBothIndices
-  }
-  /// <summary>
-  /// Defines where text will be placed relative to an anchor point.
-  /// </summary>
-  public enum TextAnchor
-  {
-    LowerLeft,
-    CentreLeft,
-    UpperLeft,
-    LowerMiddle,
-    CentreMiddle,
-    UpperMiddle,
-    LowerRight,
-    CentreRight,
-    UpperRight,
-  }
-  public enum TrimmingMethod
-  {
-    [UiName("Trim Start")]
-    [UiInfo("Characters are removed from the start of a string.")]
-    TrimStart,
 
-    [UiName("Trim End")]
-    [UiInfo("Characters are removed from the end of a string.")]
-    TrimEnd,
-
-    [UiName("Trim Middle")]
-    [UiInfo("Characters are removed from the middle of a string.")]
-    TrimMiddle,
-
-    [UiName("Ellipsis Start")]
-    [UiInfo("Characters are removed from start of a string and an ellipsis symbol is inserted.")]
-    EllipsisStart,
-
-    [UiName("Ellipsis End")]
-    [UiInfo("Characters are removed from the end of a string and an ellipsis symbol is inserted.")]
-    EllipsisEnd,
-
-    [UiName("Ellipsis Middle")]
-    [UiInfo("Characters are removed from the middle of a string and an ellipsis symbol is inserted.")]
-    EllipsisMiddle,
-
-    [UiName("Quote Start")]
-    [UiInfo("Characters are removed from the start of a string and a […] is inserted.")]
-    QuoteEllipsisStart,
-
-    [UiName("Quote End")]
-    [UiInfo("Characters are removed from the end of a string and a […] is inserted.")]
-    QuoteEllipsisEnd,
-  }
-
-  /// <summary>
-  /// Flags enum, so whitespace kinds combine bitwise.
-  /// </summary>
-  [Flags]
-  public enum WhitespaceType
-  {
-    None = 0,
-    Space = 0x0001,
-    Tab = 0x0002,
-    LineFeed = 0x0004,
-
-    /// <summary>
-    /// Equals Space | Tab | LineFeed (1 | 2 | 4 = 7).
-    /// </summary>
-    All = 0x0007,
-  }
   #endregion
 }
 namespace Grasshopper.FileTypes.ESRI
 {
-  /// <summary>
-  /// Values 0 to 3 follow the order in which coordinate components are present: XY, then M added,
-  /// then Z, then both.
-  /// </summary>
-  public enum ESRI_PointOrder
-  {
-    XY = 0,
-    XYM = 1,
-    XYZ = 2,
-    XYZM = 3
-  }
-  /// <summary>
-  /// Numbers are the shape type codes of the shapefile format, so they must not be renumbered. Z
-  /// variants are the base code plus 10 and M variants the base code plus 20. Example: Polyline 3,
-  /// PolylineZ 13, PolylineM 23.
-  /// </summary>
-  public enum ESRI_TypeCode
-  {
-    /// <summary>
-    /// File has no description (null) or geometry.
-    /// </summary>
-    NullShape = 0,
-
-    /// <summary>
-    /// Files represents a sequence of <see cref="Rhino.Geometry.Point3d"/>.
-    /// </summary>
-    Point = 1,
-
-    /// <summary>
-    /// Files represents a sequence of <see cref="Rhino.Geometry.Polyline"/> (lines).
-    /// </summary>
-    Polyline = 3,
-
-    /// <summary>
-    /// File represents a sequence of <see cref="Rhino.Geometry.Mesh"/> (planar meshes).
-    /// </summary>
-    Polygon = 5,
-
-    /// <summary>
-    /// File represents a single <see cref="Rhino.Geometry.Point"/> cluster.
-    /// </summary>
-    MultiPoint = 8,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.Point"/> with additional <see cref="ESRI_PointOrder.XYZ"/> values.
-    /// </summary>
-    PointZ = 11,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.Polyline"/> with additional <see cref="ESRI_PointOrder.XYZ"/> values.
-    /// </summary>
-    PolylineZ = 13,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.Polygon"/> with additional <see cref="ESRI_PointOrder.XYZ"/> values.
-    /// </summary>
-    PolygonZ = 15,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.MultiPoint"/> with additional <see cref="ESRI_PointOrder.XYZ"/> values.
-    /// </summary>
-    MultiPointZ = 18,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.Point"/> with additional <see cref="ESRI_PointOrder.XYM"/> values.
-    /// </summary>
-    PointM = 21,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.Polyline"/> with additional <see cref="ESRI_PointOrder.XYM"/> values.
-    /// </summary>
-    PolylineM = 23,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.Polygon"/> with additional <see cref="ESRI_PointOrder.XYM"/> values.
-    /// </summary>
-    PolygonM = 25,
-
-    /// <summary>
-    /// Combines <see cref="ESRI_TypeCode.MultiPoint"/> with additional <see cref="ESRI_PointOrder.XYM"/> values.
-    /// </summary>
-    MultiPointM = 28,
-
-    /// <summary>
-    /// File represents a collection of <see cref="Rhino.Geometry.Brep"/>.
-    /// </summary>
-    MultiPatch = 31,
-  }
-  /// <summary>
-  /// Compact, contiguous geometry categories that do not distinguish the Z and M variants of
-  /// ESRI_TypeCode.
-  /// </summary>
-  public enum ShapeType
-  {
-    Null = 0,
-    Point = 1,
-    MultiPoint = 2,
-    Polyline = 3,
-    Polygon = 4,
-    MultiPatch = 5,
-  }
 }
 namespace Grasshopper.FileTypes.OpenStreetMap
 {
-  /// <summary>
-  /// Flags enum. Way kinds sit in the low nibble, water kinds at 0x0400 to 0x1000, and Boundary at
-  /// 0x0002_0000.
-  /// </summary>
-  [Flags]
-  public enum OsmEntity
-  {
-    /// <summary>
-    /// Entity is unknown.
-    /// </summary>
-    Unknown = unchecked((int)0xFFFF_FFFF),
-
-    /// <summary>
-    /// No entities.
-    /// </summary>
-    None = 0,
-
-    /// <summary>
-    /// Way feature is advisory.
-    /// </summary>
-    Road = 0x0000_0001,
-
-    /// <summary>
-    /// Way feature is for trains or trams.
-    /// </summary>
-    Rail = 0x0000_0002,
-
-    /// <summary>
-    /// Way feature of node feature is a wall.
-    /// </summary>
-    Barrier = 0x0000_0004,
-
-    /// <summary>
-    /// Way feature is building.
-    /// </summary>
-    Building = 0x0000_0008,
-
-    /// <summary>
-    /// Way feature is a river.
-    /// </summary>
-    River = 0x0000_0400,
-
-    /// <summary>
-    /// Way feature is a lake weir.
-    /// </summary>
-    Lake = 0x0000_0800,
-
-    /// <summary>
-    /// Way feature is a sea weir.
-    /// </summary>
-    Sea = 0x0000_1000,
-
-    /// <summary>
-    /// Boundary is part of All (0x0002_0000 is included in 0x0002_1C0F).
-    /// </summary>
-    Boundary = 0x0002_0000,
-
-    /// <summary>
-    /// All possible entities.
-    /// </summary>
-    All = 0x0002_1C0F,
-  }
-  /// <summary>
-  /// Flags enum. Both bits may be set (0b11) to attach a tag as a name and as user data at once.
-  /// </summary>
-  [Flags]
-  public enum OsmTagAttachment
-  {
-    None = 0b00,
-    AsName = 0b01,
-    AsUserData = 0b10
-  }
-  public enum OsmWayMergeParent
-  {
-    Longest,
-    MostDetailed,
-  }
-  /// <summary>
-  /// Takes a tag name and decides by its Boolean result whether that name is accepted.
-  /// </summary>
-  public delegate Boolean ValidateTagName(String name);
 }
 namespace Grasshopper.Framework
 {
   #region Enumerations
 
-  /// <summary>
-  /// Defines distinct types of failure during the loading of plugins.
-  /// </summary>
-  public enum FailureKind
-  {
-    /// <summary>
-    /// Unknown failure has occurred, this should not normally occur.
-    /// </summary>
-    Unknown = 0,
-
-    /// <summary>
-    /// Plugin was not yet scoped. Failures can only lie in the scoped plugins. Scoping takes place at the very start of a session.
-    /// </summary>
-    NotYetScoped = 1,
-
-    /// <summary>
-    /// Plugin was already loaded. If you are loading a plugin yourself, you should ensure you are not loading the same plugin twice.
-    /// </summary>
-    AlreadyLoaded = 2,
-
-    /// <summary>
-    /// Plugin already failed. Scoped plugins may not be loaded repeatedly, once their <see cref="FailureReport"/> has been established.
-    /// </summary>
-    AlreadyFailed = 3,
-
-    /// <summary>
-    /// Plugin has a scoped file, but the file was removed since the scoping phase.
-    /// </summary>
-    MissingFile = 4,
-
-    /// <summary>
-    /// Plugin file cannot be opened for reading.
-    /// </summary>
-    NoFileAccess = 5,
-
-    /// <summary>
-    /// Plugin assembly could not be opened, because the assembly name is null. This should not normally occur.
-    /// </summary>
-    AssemblyNull = 6,
-
-    /// <summary>
-    /// Plugin assembly could not be loaded fully, because a reflection-only load was used instead. This generally should not occur.
-    /// </summary>
-    AssemblyReflectionOnly = 7,
-
-    /// <summary>
-    /// Plugin assembly is missing a manifest file. This generally should not occur.
-    /// </summary>
-    MissingAssemblyManifest = 8,
-
-    /// <summary>
-    /// Plugin assembly is missing plugin information metadata.
-    /// </summary>
-    MissingPluginInfo = 9,
-
-    /// <summary>
-    /// Plugin assembly is missing plugin export metadata.
-    /// </summary>
-    NotAGrasshopperPlugin = 10,
-
-    /// <summary>
-    /// Plugin could not provide plugin information to the loader. This generally should not occur.
-    /// </summary>
-    ExceptedPluginInfo = 11,
-
-    /// <summary>
-    /// Plugin could not export any types to the loader. This generally should not occur.
-    /// </summary>
-    ExceptedTypeHarvest = 12,
-
-    /// <summary>
-    /// Plugin has explicitly announced itself with the same id as another plugin, which is already loaded.
-    /// </summary>
-    ConflictingPluginId = 13,
-
-    /// <summary>
-    /// Plugin expects a Grasshopper version that is newer than the active environment version.
-    /// </summary>
-    VersioningMismatch = 14,
-
-    /// <summary>
-    /// Plugin has trial or explicit licensing and its license has expired.
-    /// </summary>
-    ExpiredLicense = 15
-  }
-  /// <summary>
-  /// Defines methods to be used to transcribe the name of a type or a member.
-  /// </summary>
-  public enum NameDescription
-  {
-    /// <summary>
-    /// No change. Use this enum value if no transcription is desired.
-    /// </summary>
-    None,
-
-    /// <summary>
-    /// Type or member name should be in lower case. Example results include 'print', 'special'.
-    /// </summary>
-    NormalLowerCase,
-
-    /// <summary>
-    /// Type or member name should be in word case. Example results include 'Print', 'Special'.
-    /// </summary>
-    NormalWordCase,
-
-    /// <summary>
-    /// Type or member should be quoted in lower case. Example results include '"print"', '"special"'.
-    /// </summary>
-    QuotedLowerCase,
-
-    /// <summary>
-    /// Type or member should be quoted in word case. Example results include '"Print"', '"Special"'.
-    /// </summary>
-    QuotedWordCase,
-  }
-  /// <summary>
-  /// Flags enum, so one filter may combine the core, fringe and custom assembly kinds.
-  /// </summary>
-  [Flags]
-  public enum PluginKind
-  {
-    None = 0,
-
-    /// <summary>
-    /// Represents the main Grasshopper.Kernel.dll.
-    /// </summary>
-    CoreAssembly = 0x001,
-
-    /// <summary>
-    /// Represents all other Grasshopper assemblies that ships with the installer.
-    /// </summary>
-    FringeAssembly = 0x002,
-
-    /// <summary>
-    /// Represents a third-party plugin or library.
-    /// </summary>
-    CustomAssembly = 0x004
-  }
   public enum PluginState
   {
     /// <summary>
@@ -674,59 +169,6 @@ namespace Grasshopper.Framework
     /// Plugin failed to load, or is flagged for explicit blocking.
     /// </summary>
     Blocked = 4
-  }
-  /// <summary>
-  /// Flags enum. The low nibble selects plugins by state; higher bits select which details of each
-  /// plugin are included.
-  /// </summary>
-  [Flags]
-  public enum PluginStoreFilter
-  {
-    None = 0,
-
-    ScopedPlugins = 0x0001,
-    LoadedPlugins = 0x0002,
-    FailedPlugins = 0x0004,
-    ForgottenPlugins = 0x0008,
-
-    Operators = 0x0080,
-    AssemblyDetails = 0x0400,
-    PluginObjects = 0x0800,
-    PluginStorables = 0x1000,
-
-    /// <summary>
-    /// Equals ScopedPlugins | LoadedPlugins | FailedPlugins | Operators | AssemblyDetails |
-    /// PluginObjects | PluginStorables (0x0007 + 0x0080 + 0x1C00 = 0x1C87). ForgottenPlugins
-    /// (0x0008) is not part of Full and must be requested separately.
-    /// </summary>
-    Full = 0x1C87
-  }
-  public enum QueryType
-  {
-    Positive,
-    Negative,
-    Include,
-    Exclude
-  }
-  /// <summary>
-  /// Defines methods to be used to transcribe the word <i>type</i>.
-  /// </summary>
-  public enum TypeDescription
-  {
-    /// <summary>
-    /// No change. Use this enum value if no transcription is desired.
-    /// </summary>
-    None,
-
-    /// <summary>
-    /// The word type should be in lower case. Example results include 'byte', 'class'.
-    /// </summary>
-    NormalLowerCase,
-
-    /// <summary>
-    /// The word type should be in upper case. Example results include 'Byte', 'Class'.
-    /// </summary>
-    NormalUpperCase
   }
 
   #endregion
@@ -781,188 +223,14 @@ namespace Grasshopper.Geometry.Clustering
 {
   #region Interfaces
 
-  /// <summary>
-  /// Dimensionality is the number of coordinates in each point of the set.
-  /// </summary>
-  public interface IDimensional
-  {
-    Int32 Dimensionality { get; }
-    String Description { get; }
-  }
-  /// <summary>
-  /// Samples are addressed by index in the range 0 to Count - 1. The indexer returns the original
-  /// object and Point returns its coordinates.
-  /// </summary>
-  public interface ISampleSet : IDimensional
-  {
-    Int32 Count { get; }
-    Object this[Int32 index] { get; }
-    PointN Point(Int32 index);
-    PointN[] Points(Int32[] indices);
-
-    /// <summary>
-    /// Returns a set rescaled along each axis. The overloads take a target size or an explicit min
-    /// to max range.
-    /// </summary>
-    Grasshopper.Geometry.Clustering.ISampleSet NormaliseProjection();
-    Grasshopper.Geometry.Clustering.ISampleSet NormaliseProjection(Double size);
-    Grasshopper.Geometry.Clustering.ISampleSet NormaliseProjection(Double min, Double max);
-
-    BoxN ComputeBoundingBox();
-    BoxN ComputeBoundingBox(IEnumerable<Int32> indices);
-
-    PointN ComputeMean();
-    PointN ComputeMean(Int32[] indices);
-    /// <summary>
-    /// maxSamples limits how many samples the mean is computed from.
-    /// </summary>
-    PointN ComputeMean(Int32 maxSamples, Int32[] indices);
-    Double ComputeAxisMean(Int32 axis, Int32 maxSamples);
-    Double ComputeAxisMean(Int32 axis, Int32 maxSamples, Int32[] indices);
-    /// <summary>
-    /// Returns false when no domain could be computed; the out values are then not meaningful.
-    /// </summary>
-    Boolean ComputeAxisDomain(Int32 axis, out Double min, out Double mean, out Double max);
-    Boolean ComputeAxisDomain(Int32 axis, Int32[] indices, out Double min, out Double mean, out Double max);
-
-    /// <summary>
-    /// limitToSet chooses whether the distributed points must stay within the sample set.
-    /// </summary>
-    PointN[] DistributePoints(Int32 count, Boolean limitToSet);
-
-    KdTree ComputeKdTree();
-    KMeansCluster[] ComputeKMeansClusters(Int32 count);
-    /// <summary>
-    /// The callback runs after every iteration and may abort the computation; see KMeansIteration.
-    /// </summary>
-    KMeansCluster[] ComputeKMeansClusters(Int32 count, KMeansIteration callback);
-    /// <summary>
-    /// Starts from the given means; the number of clusters follows from the length of initialMeans.
-    /// </summary>
-    KMeansCluster[] ComputeKMeansClusters(PointN[] initialMeans);
-    KMeansCluster[] ComputeKMeansClusters(PointN[] initialMeans, KMeansIteration callback);
-
-    IEnumerable<Object> Samples { get; }
-    IEnumerator<PointN> Coordinates { get; }
-  }
   #endregion
 
   #region Enumerations
 
-  /// <summary>
-  /// Defines how to merge a leaf of a kd-Tree into a neighbouring leaf.
-  /// </summary>
-  public enum KdLeafMergePrecedence
-  {
-    /// <summary>
-    /// Receiver must be the leaf (of both) with fewest coordinates.
-    /// </summary>
-    Small,
-
-    /// <summary>
-    /// Receiver must be the leaf (of both) with the most coordinates.
-    /// </summary>
-    Large,
-
-    /// <summary>
-    /// Receiver must be the leaf (of both) with the lowest volume.
-    /// </summary>
-    Empty,
-
-    /// <summary>
-    /// Receiver must be the leaf (of both) with the highest volume.
-    /// </summary>
-    Full,
-
-    /// <summary>
-    /// Leaves with unbalanced volume may not be merged.
-    /// </summary>
-    UnbalancedVolume,
-
-    /// <summary>
-    /// Leaves with unbalanced number of coordinates may not be merged.
-    /// </summary>
-    UnbalancedOccupancy
-  }
-  /// <summary>
-  /// Defines how to pick the appropriate splitting plane.
-  /// </summary>
-  public enum KdMeanSelectionPrecedence
-  {
-    /// <summary>
-    /// Try all <see cref="KdMeanType"/> values in order of enum declaration.
-    /// </summary>
-    Recursive,
-
-    /// <summary>
-    /// Use lowest of results when <see cref="KdMeanType.Middle"/> and <see cref="KdMeanType.EstimatedMean"/> are compared.
-    /// </summary>
-    Small,
-
-    /// <summary>
-    /// Use highest of results when <see cref="KdMeanType.Middle"/> and <see cref="KdMeanType.EstimatedMean"/> are compared.
-    /// </summary>
-    Large,
-
-    /// <summary>
-    /// Use result that is closest to the origin.
-    /// </summary>
-    Empty,
-
-    /// <summary>
-    /// Use result that is farthest from the origin.
-    /// </summary>
-    Full
-  }
-  /// <summary>
-  /// Defines how to select the splitting plane coordinate.
-  /// </summary>
-  public enum KdMeanType
-  {
-    /// <summary>
-    /// Use the middle value of the area.
-    /// </summary>
-    Middle,
-
-    /// <summary>
-    /// Use the exact mean of the samples.
-    /// </summary>
-    ExactMean,
-
-    /// <summary>
-    /// Use an estimated mean of the samples.
-    /// </summary>
-    EstimatedMean
-  }
-  /// <summary>
-  /// Defines how a long-running process should continue.
-  /// </summary>
-  public enum ProcessInstruction
-  {
-    /// <summary>
-    /// Continue processing normally.
-    /// </summary>
-    Continue,
-
-    /// <summary>
-    /// Attempt to abort all processing as soon as possible.
-    /// When aborting is successful a <see langword="null"/> result will be returned to the caller.
-    /// </summary>
-    Abort
-  }
 
   #endregion
   #region Delegates
 
-  /// <summary>
-  /// Called once per k-means iteration with the current clusters. Returning Abort asks the
-  /// computation to stop, and a successful abort gives a null result to the caller.
-  /// </summary>
-  public delegate ProcessInstruction KMeansIteration(ISampleSet set, KMeansCluster[] clusters, Int32 iteration);
-  /// <summary>
-  /// Maps an item of type T to its point in the n-dimensional sample space.
-  /// </summary>
-  public delegate PointN ProjectItem<in T>(T item);
 
   #endregion
 }
@@ -970,81 +238,19 @@ namespace Grasshopper.Geometry.SpatialTree
 {
   #region Delegates
 
-  /// <summary>
-  /// Extracts the three coordinates of an element through out parameters, so no intermediate point
-  /// needs to be allocated.
-  /// </summary>
-  public delegate void Evaluate<in T>(T element, out Double x, out Double y, out Double z);
 
   #endregion
   #region Interfaces
 
-  /// <summary>
-  /// Internal contract for spatial trees with Count elements and a leaf Threshold, addressed by
-  /// element index.
-  /// </summary>
-  interface ISpatialTree
-  {
-    Int32 Count { get; }
-    Int32 Threshold { get; }
-
-    OrthogonalBox Bounds();
-    OrthogonalBox Bounds(IEnumerable<Int32> indices);
-    Locus Mean(IEnumerable<Int32> indices);
-    Locus Coordinates(Int32 index);
-  }
   #endregion
 
   #region Delegates
 
-  /// <summary>
-  /// Returns the distance of a locus from the search target.
-  /// </summary>
-  public delegate Double LocusDistance(Locus locus);
 
-  /// <summary>
-  /// Reports the nearest and farthest possible distances of any point inside a region. Searches can
-  /// use these bounds to reject or include whole regions without visiting their contents.
-  /// </summary>
-  public delegate void RegionDistance(OrthogonalBox region, out Double minDistance, out Double maxDistance);
 
   #endregion
   #region Enumerations
 
-  /// <summary>
-  /// Leaf, or the axis or axes a node splits along: single axes, then axis pairs, then all three.
-  /// </summary>
-  enum NodeType
-  {
-    Leaf,
-    X,
-    Y,
-    Z,
-    Xy,
-    Xz,
-    Yz,
-    Xyz
-  }
-  /// <summary>
-  /// How a tree region relates to a search region: fully inside, fully outside, or straddling its
-  /// boundary.
-  /// </summary>
-  enum RegionRelation
-  {
-    Inside,
-    Outside,
-    Intersecting
-  }
-  /// <summary>
-  /// Reject skips an element or region, Include takes it whole, and Recurse descends to examine its
-  /// contents.
-  /// </summary>
-  public enum TreeSearchInstruction
-  {
-    Reject,
-    Include,
-    Recurse
-  }
 
   #endregion
 }
@@ -1052,195 +258,15 @@ namespace Grasshopper.Imaging
 {
   #region Delegates
 
-  /// <summary>
-  /// Computes the colour of pixel (x, y); u and v are extra coordinates passed alongside the pixel
-  /// indices.
-  /// </summary>
-  public delegate Eto.Drawing.Color ColourMapShader(Int32 x, Int32 y, Double u, Double v);
 
   #endregion
   #region Interfaces
 
-  /// <summary>
-  /// Defines an object that behaves like a floating point map.
-  /// </summary>
-  public interface IMapSampler
-  {
-    /// <summary>
-    /// Gets the value that at a particular pixel.
-    /// </summary>
-    /// <param name="x">Pixel x-coordinate.</param>
-    /// <param name="y">Pixel y-coordinate.</param>
-    /// <returns>A number map value.</returns>
-    Double ValueAt(Int32 x, Int32 y);
 
-    /// <summary>
-    /// Approximates a number map value at a non-integer point using nearest neighbour sampling.
-    /// </summary>
-    /// <param name="x">The x-coordinate to sample.</param>
-    /// <param name="y">The y-coordinate to sample.</param>
-    /// <returns>Number map value.</returns>
-    Double InterpolateNearest(Double x, Double y);
-
-    /// <summary>
-    /// Approximates a number map value at a non-integer point using bilinear sampling.
-    /// </summary>
-    /// <param name="x">The x-coordinate to sample.</param>
-    /// <param name="y">The y-coordinate to sample.</param>
-    /// <returns>Number map value.</returns>
-    Double InterpolateLinear(Double x, Double y);
-
-    /// <summary>
-    /// Approximates a number map value at a non-integer point using bicubic sampling.
-    /// </summary>
-    /// <param name="x">The x-coordinate to sample.</param>
-    /// <param name="y">The y-coordinate to sample.</param>
-    /// <returns>Number map value.</returns>
-    Double InterpolateCubic(Double x, Double y);
-
-    /// <summary>
-    /// Approximates a number map value at a non-integer point using hermite sampling.
-    /// </summary>
-    /// <param name="x">The x-coordinate to sample.</param>
-    /// <param name="y">The y-coordinate to sample.</param>
-    /// <returns>Number map value.</returns>
-    Double InterpolateHermite(Double x, Double y);
-
-    /// <summary>
-    /// Integrates the map values over an integer rectangle of sample space.
-    /// </summary>
-    /// <param name="rectangle">The bounding rectangle.</param>
-    /// <returns>The sum of values contained within the rectangle.</returns>
-    Double IntegrateRectangle(Eto.Drawing.Rectangle rectangle);
-
-    /// <summary>
-    /// Integrates the map values over an floating point rectangle of sample space.
-    /// Partial amounts are integrated from the floating point boundary.
-    /// </summary>
-    /// <param name="rectangle">The bounding rectangle.</param>
-    /// <returns>The approximated sum of values contained within the rectangle.</returns>
-    Double IntegrateRectangle(Eto.Drawing.RectangleF rectangle);
-
-    /// <summary>
-    /// Integrates the map values over a circle of sample space.
-    /// Partial amounts are integrated from the circular perimeter.
-    /// </summary>
-    /// <param name="circle">The circle to integrate map values in.</param>
-    /// <returns>The approximated sum of values contained within the circle.</returns>
-    Double IntegrateCircle(Eto.Drawing.CircleF circle);
-
-    /// <summary>
-    /// Integrates the map values over an ellipse of sample space.
-    /// Partial amounts are integrated from the elliptical perimeter.
-    /// </summary>
-    /// <param name="ellipse">The ellipse to integrate map values in.</param>
-    /// <returns>The approximated sum of values contained within the ellipse.</returns>
-    Double IntegrateEllipse(Eto.Drawing.EllipseF ellipse);
-
-    /// <summary>
-    /// Adjusts an X-coordinate according to the specified <see cref="SamplerTiling"/>.
-    /// </summary>
-    /// <param name="x">The value to adjust.</param>
-    /// <returns>An adjusted coordinate.</returns>
-    Int32 ProjectX(Int32 x);
-
-    /// <summary>
-    /// Adjusts a Y-coordinate according to the specified <see cref="SamplerTiling"/>.
-    /// </summary>
-    /// <param name="y">The value to adjust.</param>
-    /// <returns>An adjusted coordinate.</returns>
-    Int32 ProjectY(Int32 y);
-
-    /// <summary>
-    /// Adjusts an X-coordinate according to the specified <see cref="SamplerTiling"/>.
-    /// </summary>
-    /// <param name="x">The value to adjust.</param>
-    /// <returns>An adjusted coordinate.</returns>
-    Int64 ProjectX(Int64 x);
-
-    /// <summary>
-    /// Adjusts a Y-coordinate according to the specified <see cref="SamplerTiling"/>.
-    /// </summary>
-    /// <param name="y">The value to adjust.</param>
-    /// <returns>An adjusted coordinate.</returns>
-    Int64 ProjectY(Int64 y);
-  }
-
-  /// <summary>
-  /// Defines an object capable of computing a <see cref="Eto.Drawing.Bitmap"/> at different resolutions.
-  /// </summary>
-  public interface IMultiResolutionTexture
-  {
-    /// <summary>
-    /// Gets the current texture.
-    /// </summary>
-    Eto.Drawing.Bitmap Texture { get; }
-
-    /// <summary>
-    /// Gets the quality of the current texture.
-    /// </summary>
-    MultiResolutionQuality Quality { get; }
-
-    /// <summary>
-    /// Gets the quick texture size.
-    /// </summary>
-    Eto.Drawing.Size QuickSize { get; }
-
-    /// <summary>
-    /// Gets the pretty texture size.
-    /// </summary>
-    Eto.Drawing.Size PrettySize { get; }
-
-    /// <summary>
-    /// Gets the padding of the <see cref="Texture"/>.
-    /// Amount is in pixels.
-    /// </summary>
-    Int32 Padding { get; }
-  }
 
   #endregion
   #region Enumerations
 
-  /// <summary>
-  /// Defines how a multi-resolution texture will behave.
-  /// </summary>
-  public enum MultiResolutionQuality
-  {
-    /// <summary>
-    /// The texture is currently empty.
-    /// </summary>
-    None,
-
-    /// <summary>
-    /// The texture is using the quick resolution.
-    /// </summary>
-    Quick,
-
-    /// <summary>
-    /// The texture is using the pretty resolution.
-    /// </summary>
-    Pretty
-  }
-  /// <summary>
-  /// Chooses how an image is resampled when it is enlarged or reduced.
-  /// </summary>
-  public enum ResizingInterpolation
-  {
-    /// <summary>
-    /// No interpolation, pixelated prolongation, averaging compression. Snappy on all resolutions.
-    /// </summary>
-    Block,
-
-    /// <summary>
-    /// Linear interpolation both ways. Ok to use in compression, but will lead to artefacts in prolongation.
-    /// </summary>
-    Linear,
-
-    /// <summary>
-    /// High quality interpolation both ways, but very slow, especially on higher resolutions.
-    /// </summary>
-    Cubic
-  }
   /// <summary>
   /// Defines how to sample a value with mathematical precision by interpolation.
   /// </summary>
@@ -1267,50 +293,7 @@ namespace Grasshopper.Imaging
     /// </summary>
     Hermite
   }
-  /// <summary>
-  /// Defines how sample values are picked from a map when sample coordinates fall outside of the valid sample domain.
-  /// </summary>
-  public enum SamplerTiling
-  {
-    /// <summary>
-    /// Sample value that falls off map edge will be picked from border closes to sample position.
-    /// </summary>
-    Clip,
 
-    /// <summary>
-    /// Sample value that falls off map edge will be picked from the opposite side of the map.
-    /// </summary>
-    Tile,
-
-    /// <summary>
-    /// Sample value that falls off map edge will be picked starting from the edge, at the mirrored position.
-    /// </summary>
-    Flip,
-  }
-  /// <summary>
-  /// Ordered from least to most eager computation: use the cache only, accept a quick texture, take
-  /// quick now and pretty later, or compute pretty now.
-  /// </summary>
-  public enum TextureCacheAccess
-  {
-    CachedOnly,
-    QuickWillDo,
-    QuickNowPrettyLater,
-    PrettyNow
-  }
-
-  /// <summary>
-  /// Byte-sized internal state of a texture cache. The computing states sit between empty and the
-  /// matching cached states.
-  /// </summary>
-  enum TextureState : Byte
-  {
-    Empty,
-    QuickComputing,
-    QuickCached,
-    PrettyComputing,
-    PrettyCached
-  }
 
   #endregion
 }
@@ -1318,52 +301,10 @@ namespace Grasshopper.Imaging.Raycasting
 {
   #region Enumerations
 
-  /// <summary>
-  /// Defines how colour means are mapped to colours.
-  /// </summary>
-  public enum ColourMeanMapping
-  {
-    /// <summary>
-    /// No gamma taken into account; RGB at 1.00 corresponds to sRGB 255, 255, 255.
-    /// </summary>
-    None,
-
-    /// <summary>
-    /// RGB at 1.00 corresponds to sRGB at 2.00, 2.00, 2.00.
-    /// </summary>
-    Gamma20,
-
-    /// <summary>
-    /// RGB at 1.00 corresponds to sRGB at 2.20, 2.20, 2.20.
-    /// </summary>
-    Gamma22,
-
-    /// <summary>
-    /// RGB at 1.00 corresponds to sRGB at 2.40, 2.40, 2.40.
-    /// </summary>
-    Gamma24
-  }
-  public enum Overlap
-  {
-    None,
-    Partial,
-    Total
-  }
 
   #endregion
   #region Interfaces
 
-  /// <summary>
-  /// Samples a colour along a ray. The search methods return an object index, starting from startAt
-  /// and moving below or above in the stack.
-  /// </summary>
-  public interface IObjectStack
-  {
-    Eto.Drawing.Color Sample(Ray ray);
-    Eto.Drawing.Color ContinueAndSample(Ray ray);
-    Int32 FirstObjectBelow(Double x, Double y, Int32 startAt);
-    Int32 FirstObjectAbove(Double x, Double y, Int32 startAt);
-  }
 
   #endregion
 }
@@ -1372,31 +313,6 @@ namespace Grasshopper.Imaging.Raycasting.Shaders
 {
   #region Enumerations
 
-  /// <summary>
-  /// Defines how to treat samples outside of the shader's dimensions.
-  /// </summary>
-  public enum Progression
-  {
-    /// <summary>
-    /// Pixels are not gradiented.
-    /// </summary>
-    None,
-
-    /// <summary>
-    /// Pixels outside of the dimensions are not processed. Default colours will be used instead.
-    /// </summary>
-    Clip,
-
-    /// <summary>
-    /// Pixels will repeat over the edge.
-    /// </summary>
-    Repeat,
-
-    /// <summary>
-    /// Pixels are flipped on the edge.
-    /// </summary>
-    Flip
-  }
 
   #endregion
 }
@@ -1404,77 +320,14 @@ namespace Grasshopper.Imaging.Shaders
 {
   #region Interfaces
 
-  /// <summary>
-  /// Advances the two concentration maps a and b by one time step into new maps aPrime and bPrime.
-  /// </summary>
-  public interface IReactionDiffusion
-  {
-    void Compute(NumberMap a, NumberMap b, out NumberMap aPrime, out NumberMap bPrime, Single timeStep);
-  }
-  public interface IShaderGeometry
-  {
-    /// <summary>
-    /// Returns false when no elevation exists at (x, y); z is then not meaningful.
-    /// </summary>
-    Boolean ElevationAt(Double x, Double y, out Double z);
-  }
-  /// <summary>
-  /// A mask made of RowCount rows holding SampleCount samples in total. Samples are exposed as
-  /// integer pixel points.
-  /// </summary>
-  public interface IShapeMask
-  {
-    Int32 SampleCount { get; }
-    Int32 RowCount { get; }
-
-    MaskRow this[Int32 index] { get; }
-    IEnumerable<MaskRow> Rows { get; }
-    IEnumerable<Eto.Drawing.Point> Samples { get; }
-    ShapeMaskGeometry Geometry { get; }
-  }
 
   #endregion
   #region Delegates
 
-  /// <summary>
-  /// Computes the number value of pixel (x, y); u and v are extra coordinates passed alongside the
-  /// pixel indices.
-  /// </summary>
-  public delegate Double NumberMapShader(Int32 x, Int32 y, Double u, Double v);
 
   #endregion
   #region Enumerations
 
-  public enum BlendMode
-  {
-    Normal,
-    Addition,
-    Subtraction,
-    Multiply,
-    Screen,
-    Dodge,
-    Burn,
-    Overlay,
-    Difference,
-    Minimum,
-    Maximum,
-  }
-  public enum BlurProfileType
-  {
-    Block,
-    Triangle,
-    Gaussian
-  }
-  public enum ShapeMaskGeometry
-  {
-    Square,
-    Rectangle,
-    Circle
-  }
-  public enum SobelOperator
-  {
-    Standard, Adjusted,
-  }
 
   #endregion
 }
@@ -1482,20 +335,6 @@ namespace Grasshopper.Localisation
 {
   #region Enumerations
 
-  public enum Language
-  {
-    English,
-    Dutch,
-    Czech,
-    Hungarian,
-    French,
-    German,
-    Spanish,
-    Italian,
-    Greek,
-    Japanese,
-    Korean
-  }
 
   #endregion
 }
@@ -1503,58 +342,10 @@ namespace Grasshopper.Parameters
 {
   #region Enumerations
 
-  /// <summary>
-  /// Ordered from most to least restrictive.
-  /// </summary>
-  public enum Access
-  {
-    /// <summary>
-    /// Only a single item is allowed. If more than one items are stored in an incoming data tree, a warning is raised and the first item is taken.
-    /// </summary>
-    Item,
-
-    /// <summary>
-    /// The incoming <see cref="Data.GH_Path"/> is ignored, giving you a <see cref="System.Collections.Generic.List{T}"/> of data per document solution.
-    /// </summary>
-    Twig,
-
-    /// <summary>
-    /// There are no restrictions on the incoming data.
-    /// </summary>
-    Tree
-  }
-  /// <summary>
-  /// Not a flags enum. Values 1 to 4 each name a fixed combination of Access modes and cannot be
-  /// OR-ed together.
-  /// </summary>
-  public enum AccessVariability
-  {
-    None = 0,
-
-    /// <summary>
-    /// Allows switching between Item and Twig access.
-    /// </summary>
-    ItemsAndTwigs = 1,
-    ItemsAndTrees = 2,
-    TwigsAndTrees = 3,
-    /// <summary>
-    /// Allows all three Access modes.
-    /// </summary>
-    ItemsAndTwigsAndTrees = 4,
-  }
 
   #endregion
   #region Interfaces
 
-  /// <summary>
-  /// HitShape reports whether a drag ray hits the shape and returns the hit. DragShape then moves
-  /// that hit by a motion vector and reports whether anything changed.
-  /// </summary>
-  public interface IDragAware
-  {
-    Boolean HitShape(DragRay ray, out DragHit hit);
-    Boolean DragShape(Rhino.Geometry.Vector3d motion, DragHit hit);
-  }
 
   public interface IParameter : Grasshopper.Doc.IDocumentObject, GrasshopperIO.IStorable, Grasshopper.Doc.IReferenceAware
   {

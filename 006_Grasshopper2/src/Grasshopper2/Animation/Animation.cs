@@ -54,7 +54,7 @@ namespace Grasshopper2.Animation
     int _canvasWidth;
     int _canvasHeight;
 
-    Eto.Drawing.Rectangle _canvasRegion;
+    global::Eto.Drawing.Rectangle _canvasRegion;
     double _canvasZoom;
 
     /// <summary>The smallest magnification of the canvas region.</summary>
@@ -94,7 +94,7 @@ namespace Grasshopper2.Animation
       _canvasTemplate = "canvas####.png";
       _canvasWidth = 1920;
       _canvasHeight = 1080;
-      _canvasRegion = Eto.Drawing.Rectangle.Empty;
+      _canvasRegion = global::Eto.Drawing.Rectangle.Empty;
       _canvasZoom = 1.0;
       CanvasFixedResolution = false;
       CanvasBackground = true;
@@ -567,7 +567,7 @@ namespace Grasshopper2.Animation
     /// The part of the canvas that is captured. Empty until one has been chosen. Setting it fits the
     /// region to the image size at a fixed resolution, otherwise the image size to the region.
     /// </summary>
-    public Eto.Drawing.Rectangle CanvasRegion
+    public global::Eto.Drawing.Rectangle CanvasRegion
     {
       get { return _canvasRegion; }
       set
@@ -586,21 +586,21 @@ namespace Grasshopper2.Animation
 
     // Rounds a floating point rectangle to whole pixels; anything that is not finite gives an empty
     // region.
-    internal static Eto.Drawing.Rectangle ToRegion(Eto.Drawing.RectangleF rectangle)
+    internal static global::Eto.Drawing.Rectangle ToRegion(global::Eto.Drawing.RectangleF rectangle)
     {
       // One non-finite side is enough to give up on the whole rectangle, because a partly rounded
       // region would be meaningless.
       if (float.IsNaN(rectangle.X) || float.IsInfinity(rectangle.X))
-        return Eto.Drawing.Rectangle.Empty;
+        return global::Eto.Drawing.Rectangle.Empty;
       if (float.IsNaN(rectangle.Y) || float.IsInfinity(rectangle.Y))
-        return Eto.Drawing.Rectangle.Empty;
+        return global::Eto.Drawing.Rectangle.Empty;
       if (float.IsNaN(rectangle.Width) || float.IsInfinity(rectangle.Width))
-        return Eto.Drawing.Rectangle.Empty;
+        return global::Eto.Drawing.Rectangle.Empty;
       if (float.IsNaN(rectangle.Height) || float.IsInfinity(rectangle.Height))
-        return Eto.Drawing.Rectangle.Empty;
+        return global::Eto.Drawing.Rectangle.Empty;
 
       // Math.Round rounds halves to even here, so 2.5 becomes 2 and 3.5 becomes 4.
-      return new Eto.Drawing.Rectangle(
+      return new global::Eto.Drawing.Rectangle(
         (int)Math.Round(rectangle.X),
         (int)Math.Round(rectangle.Y),
         (int)Math.Round(rectangle.Width),
@@ -651,11 +651,11 @@ namespace Grasshopper2.Animation
       _canvasRegion = AboutCentre(_canvasRegion, width, height);
     }
 
-    static Eto.Drawing.Rectangle AboutCentre(Eto.Drawing.Rectangle rectangle, int width, int height)
+    static global::Eto.Drawing.Rectangle AboutCentre(global::Eto.Drawing.Rectangle rectangle, int width, int height)
     {
       var centreX = rectangle.X + 0.5 * rectangle.Width;
       var centreY = rectangle.Y + 0.5 * rectangle.Height;
-      return new Eto.Drawing.Rectangle((int)Math.Round(centreX - 0.5 * width), (int)Math.Round(centreY - 0.5 * height), width, height);
+      return new global::Eto.Drawing.Rectangle((int)Math.Round(centreX - 0.5 * width), (int)Math.Round(centreY - 0.5 * height), width, height);
     }
 
     void FitSizeToRegion()
@@ -674,7 +674,7 @@ namespace Grasshopper2.Animation
     /// the zoom is chosen so the whole of the target fits the image, otherwise only the region is
     /// replaced.
     /// </summary>
-    public void FrameCanvasRegion(Eto.Drawing.RectangleF target)
+    public void FrameCanvasRegion(global::Eto.Drawing.RectangleF target)
     {
       // Sanitise runs before the size test, so a rectangle given with negative sides is flipped
       // rather than rejected.
@@ -714,7 +714,7 @@ namespace Grasshopper2.Animation
       if (HasCanvasRegion)
         return false;
 
-      var bounds = Eto.Drawing.RectangleF.Empty;
+      var bounds = global::Eto.Drawing.RectangleF.Empty;
       if (document != null)
       {
         // The object attribute bounds come first. The pivot bounds are tried only when those have
@@ -730,7 +730,7 @@ namespace Grasshopper2.Animation
         // at the origin, so the image size is unchanged.
         var width = (int)Math.Max(1.0, Math.Round(_canvasWidth / _canvasZoom));
         var height = (int)Math.Max(1.0, Math.Round(_canvasHeight / _canvasZoom));
-        CanvasRegion = new Eto.Drawing.Rectangle(0, 0, width, height);
+        CanvasRegion = new global::Eto.Drawing.Rectangle(0, 0, width, height);
         return true;
       }
 
@@ -739,11 +739,11 @@ namespace Grasshopper2.Animation
       return true;
     }
 
-    static Eto.Drawing.Rectangle ReadRegion(IReader reader)
+    static global::Eto.Drawing.Rectangle ReadRegion(IReader reader)
     {
       // Stored as four integers; when that fails, four floats are read instead.
       if (!reader.HasItem("CanvasRegion"))
-        return Eto.Drawing.Rectangle.Empty;
+        return global::Eto.Drawing.Rectangle.Empty;
 
       try
       {
@@ -757,34 +757,34 @@ namespace Grasshopper2.Animation
       {
         var values = reader.Number32Array("CanvasRegion");
         if (values == null || values.Length != 4)
-          return Eto.Drawing.Rectangle.Empty;
+          return global::Eto.Drawing.Rectangle.Empty;
         // Float values go through the same rounding and flipping, so either stored form gives the
         // same kind of region.
-        return Sanitise(ToRegion(new Eto.Drawing.RectangleF(values[0], values[1], values[2], values[3])));
+        return Sanitise(ToRegion(new global::Eto.Drawing.RectangleF(values[0], values[1], values[2], values[3])));
       }
       catch (Exception error)
       {
         Diagnostics.Logger.Add(error, "Animation.ReadRegion()");
-        return Eto.Drawing.Rectangle.Empty;
+        return global::Eto.Drawing.Rectangle.Empty;
       }
     }
 
-    static Eto.Drawing.Rectangle ToRegion(int[] values)
+    static global::Eto.Drawing.Rectangle ToRegion(int[] values)
     {
       if (values == null || values.Length != 4)
-        return Eto.Drawing.Rectangle.Empty;
-      return Sanitise(new Eto.Drawing.Rectangle(values[0], values[1], values[2], values[3]));
+        return global::Eto.Drawing.Rectangle.Empty;
+      return Sanitise(new global::Eto.Drawing.Rectangle(values[0], values[1], values[2], values[3]));
     }
 
     // A negative width or height is flipped, so the region covers the same area with a positive size.
-    static Eto.Drawing.Rectangle Sanitise(Eto.Drawing.Rectangle region)
+    static global::Eto.Drawing.Rectangle Sanitise(global::Eto.Drawing.Rectangle region)
     {
       // Moves the corner by the negative size so the same area stays covered: (10, 0, -4, 5)
       // becomes (6, 0, 4, 5).
       if (region.Width < 0)
-        region = new Eto.Drawing.Rectangle(region.X + region.Width, region.Y, -region.Width, region.Height);
+        region = new global::Eto.Drawing.Rectangle(region.X + region.Width, region.Y, -region.Width, region.Height);
       if (region.Height < 0)
-        region = new Eto.Drawing.Rectangle(region.X, region.Y + region.Height, region.Width, -region.Height);
+        region = new global::Eto.Drawing.Rectangle(region.X, region.Y + region.Height, region.Width, -region.Height);
       return region;
     }
 
@@ -996,7 +996,7 @@ namespace Grasshopper2.Animation
       return "~" + start + "~" + end;
     }
 
-    static string Describe(Eto.Drawing.Rectangle region)
+    static string Describe(global::Eto.Drawing.Rectangle region)
     {
       // Any region without area reads as "fit", so every empty region hashes alike.
       if (region.Width <= 0 || region.Height <= 0)

@@ -675,7 +675,7 @@ namespace Grasshopper2.Animation
     {
       message = string.Empty;
       Bitmap viewport = null;
-      Eto.Drawing.Bitmap canvas = null;
+      global::Eto.Drawing.Bitmap canvas = null;
 
       try
       {
@@ -805,7 +805,7 @@ namespace Grasshopper2.Animation
     /// <summary>
     /// Draws the canvas into a bitmap.
     /// </summary>
-    internal static Eto.Drawing.Bitmap CaptureCanvasImage(Animation animation, Document document)
+    internal static global::Eto.Drawing.Bitmap CaptureCanvasImage(Animation animation, Document document)
     {
       return CaptureCanvas(animation, document);
     }
@@ -818,12 +818,12 @@ namespace Grasshopper2.Animation
       return RhinoDoc.ActiveDoc?.Views?.Find(name, false);
     }
 
-    static Eto.Drawing.Bitmap CaptureCanvas(Animation animation, Document document)
+    static global::Eto.Drawing.Bitmap CaptureCanvas(Animation animation, Document document)
     {
       Canvas canvas = ResolveCanvas(document);
       if (canvas == null) return null;
 
-      return canvas.DrawToBitmap((Eto.Drawing.RectangleF)animation.CanvasRegion, animation.CanvasWidth, animation.CanvasHeight, animation.CanvasBackground,
+      return canvas.DrawToBitmap((global::Eto.Drawing.RectangleF)animation.CanvasRegion, animation.CanvasWidth, animation.CanvasHeight, animation.CanvasBackground,
         animation.CanvasWires, animation.CanvasMessages);
     }
 
@@ -871,7 +871,7 @@ namespace Grasshopper2.Animation
 
     static void Invoke(Action action)
     {
-      var application = Eto.Forms.Application.Instance;
+      var application = global::Eto.Forms.Application.Instance;
       // With no Eto application there is no UI thread to marshal to, so the action runs inline.
       if (application == null) action();
       else application.Invoke(action);

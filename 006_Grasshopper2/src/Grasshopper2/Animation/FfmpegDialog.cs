@@ -1,4 +1,3 @@
-using Ambience;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Diagnostics;

@@ -421,7 +421,7 @@ namespace Grasshopper2.Bake
     /// </summary>
     private bool ResolveDisplayColour(MetaData meta, out System.Drawing.Color colour)
     {
-      if (meta.Get(StandardNames.Rhino.Color, StandardNames.Rhino.Colour, out Eto.Drawing.Color color))
+      if (meta.Get(StandardNames.Rhino.Color, StandardNames.Rhino.Colour, out global::Eto.Drawing.Color color))
       {
         colour = color.ToGdi();
         return true;
@@ -452,7 +452,7 @@ namespace Grasshopper2.Bake
     }
     private bool ResolvePlotColour(MetaData meta, out System.Drawing.Color colour)
     {
-      if (meta.Get(StandardNames.Rhino.PlotColor, StandardNames.Rhino.PlotColour, out Eto.Drawing.Color color))
+      if (meta.Get(StandardNames.Rhino.PlotColor, StandardNames.Rhino.PlotColour, out global::Eto.Drawing.Color color))
       {
         colour = color.ToGdi();
         return true;

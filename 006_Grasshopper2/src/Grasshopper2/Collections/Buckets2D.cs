@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Grasshopper2.Extensions;
 using Grasshopper2.Imaging.Shaders;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Rhino.Geometry;
 

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 
 using Grasshopper2.Doc;
-using Grasshopper2.Graphs;
+using Grasshopper2.Types.Graphs;
 using Grasshopper2.Parameters;
 
 namespace Grasshopper2.Components {

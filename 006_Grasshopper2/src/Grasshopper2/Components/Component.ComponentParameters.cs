@@ -13,7 +13,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry;
-using Grasshopper2.Geometry.Display;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Undo;

@@ -24,7 +24,6 @@ using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Bake;
-using Grasshopper2.Rhino;
 using Eto.Forms;
 using Eto.Drawing;
 using PointF = Eto.Drawing.PointF;

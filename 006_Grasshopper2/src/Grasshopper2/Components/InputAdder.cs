@@ -3,14 +3,8 @@ using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Curves;
 using Grasshopper2.Types.Fields;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Types.Meshes;
 using Grasshopper2.Types.Random;
-using Grasshopper2.Types.Primitives;
-using Grasshopper2.Types.Transforms;
-using Grasshopper2.Types.Volumes;
 using Grasshopper2.UI;
 using Grasshopper2.Undo.Actions;
 

@@ -56,13 +56,6 @@ public interface IPathAccessor
   Path Implied(int index);
 }
 
-public interface IPear
-{
-  Type Type { get; }
-  object Item { get; }
-  MetaData Meta { get; }
-}
-
 [EditorBrowsable(EditorBrowsableState.Never)]
 public interface IPearAccessor
 {

@@ -4,7 +4,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Data;using Rhino;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parsing;
 
 using Grasshopper2.Types.Colour;
@@ -184,7 +183,7 @@ namespace Grasshopper2.Data
 					return true;
 				// Both colour representations map to the same meta type, so they pass the type
 				// check in AreEqual against each other.
-				case Eto.Drawing.Color _:
+				case global::Eto.Drawing.Color _:
 				case Colour _:
 					type = MetaType.Colour;
 					return true;

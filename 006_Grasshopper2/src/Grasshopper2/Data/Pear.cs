@@ -2,7 +2,7 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections.Generic;
 

@@ -7,7 +7,7 @@ using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Conversion;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -8,10 +8,10 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
-using Prose;
-using API;
+using static Grasshopper2.Prose;
 using Rhino;
 using Rhino.UI;
+using System.IO;
 
 // ReSharper disable LocalizableElement
 

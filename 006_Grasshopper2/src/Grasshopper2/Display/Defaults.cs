@@ -1,5 +1,5 @@
 using Eto.Drawing;
-using Grasshopper2.Document;
+using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;

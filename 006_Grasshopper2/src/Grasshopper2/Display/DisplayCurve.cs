@@ -56,7 +56,7 @@ namespace Grasshopper2.Display
             if (meta.IsNullOrEmpty() is false)
             {
                 //get colour
-                if (meta.Get(StandardNames.Display.Colour, StandardNames.Display.Color, out Eto.Drawing.Color c))
+                if (meta.Get(StandardNames.Display.Colour, StandardNames.Display.Color, out global::Eto.Drawing.Color c))
                 {
                     Colour = c.ToGdi();
                     HasColour = true;

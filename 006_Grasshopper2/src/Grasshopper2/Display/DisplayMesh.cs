@@ -136,7 +136,7 @@ namespace Grasshopper2.Display
                 }
 
                 //get colour
-                if (meta.Get(StandardNames.Display.Diffuse, out Eto.Drawing.Color c)) //custom diffuse colour takes precedence over base colour
+                if (meta.Get(StandardNames.Display.Diffuse, out global::Eto.Drawing.Color c)) //custom diffuse colour takes precedence over base colour
                 {
                     Colour = c.ToGdi();
                     HasColour = true;
@@ -178,7 +178,7 @@ namespace Grasshopper2.Display
                     EmissionColour = ec.ToEto().ToGdi();
                     HasEmissionColour = true;
                 }
-                else if (meta.Get(StandardNames.Display.Emission, out Eto.Drawing.Color eec))
+                else if (meta.Get(StandardNames.Display.Emission, out global::Eto.Drawing.Color eec))
                 {
                     EmissionColour = eec.ToGdi();
                     HasEmissionColour = true;

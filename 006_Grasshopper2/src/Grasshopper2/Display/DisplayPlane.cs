@@ -35,20 +35,20 @@ namespace Grasshopper2.Display
 
             if (meta.IsNullOrEmpty() is false)
             {
-                if (meta.Get(StandardNames.Display.XAxis, out Eto.Drawing.Color xc))
+                if (meta.Get(StandardNames.Display.XAxis, out global::Eto.Drawing.Color xc))
                 {
                     XAxisColour = xc.ToGdi();
                     HasXAxisColour = true;
                 }
 
-                if (meta.Get(StandardNames.Display.YAxis, out Eto.Drawing.Color yc))
+                if (meta.Get(StandardNames.Display.YAxis, out global::Eto.Drawing.Color yc))
                 {
                     YAxisColour = yc.ToGdi();
                     HasYAxisColour = true;
                 }
 
                 // A base colour in meta sets the grid line colour, not the axis colours.
-                if (meta.Get(StandardNames.Display.Colour, StandardNames.Display.Color, out Eto.Drawing.Color c))
+                if (meta.Get(StandardNames.Display.Colour, StandardNames.Display.Color, out global::Eto.Drawing.Color c))
                 {
                     LineColour = c.ToGdi();
                     HasLineColour = true;

@@ -1,6 +1,5 @@
 using System;
 using GrasshopperIO;
-using Grasshopper2.Rendering;
 using Grasshopper2.UI.Skinning;
 
 namespace Grasshopper2.Display

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Preferences;
 using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;

@@ -4,7 +4,7 @@ namespace Grasshopper2.Display;
 
 sealed class PipBatch
 {
-  public PipBatch(Point3d[] points, Eto.Drawing.Color? colour)
+  public PipBatch(Point3d[] points, global::Eto.Drawing.Color? colour)
   {
     Points = points;
     Colour = colour;
@@ -14,5 +14,5 @@ sealed class PipBatch
   /// Colour is null when the batch should fall back to the guise colour.
   /// </summary>
   public Point3d[] Points { get; }
-  public Eto.Drawing.Color? Colour { get; }
+  public global::Eto.Drawing.Color? Colour { get; }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Preferences;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.Runtime.InteropWrappers;
@@ -28,7 +27,7 @@ sealed class PipDisplayCache : DisplayCache
   {
     var selectedGuise = guises.Selected.Points;
     var overrideColour = (Object.FoundingObject.Selected && selectedGuise.HasColour)
-      ? (Eto.Drawing.Color?)selectedGuise.Colour
+      ? (global::Eto.Drawing.Color?)selectedGuise.Colour
       : null;
 
     var standardColour = guises.Standard.Points.Colour;

@@ -2,7 +2,6 @@ using System;
 using Eto.Drawing;
 using Grasshopper2.UI.Skinning;
 using GrasshopperIO;
-using Grasshopper2.Rendering;
 
 namespace Grasshopper2.Display
 {

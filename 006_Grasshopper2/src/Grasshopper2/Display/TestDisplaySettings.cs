@@ -40,36 +40,36 @@ public sealed class TestDisplaySettings : Components.Component
     {
       mesh.Append(m);
     }
-    inputs.AddMesh("Mesh", "M", "The mesh to draw", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(mesh);
-    inputs.AddColour("Emission colour", "Ecl", "The emission colour (standard meta Display.Emission).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(Eto.Drawing.OpenColor.Blue8);
-    inputs.AddColour("Diffuse colour", "Dcl", "The diffuse colour (standard meta Display.Diffuse, applied by the guise system).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(Eto.Drawing.OpenColor.Orange5);
-    inputs.AddNumber("Colour skewness", "S", "The colour skewness for zany configuration (standard meta Display.Vigour).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(1.3);
+    inputs.AddMesh("Mesh", "M", "The mesh to draw", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(mesh);
+    inputs.AddColour("Emission colour", "Ecl", "The emission colour (standard meta Display.Emission).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(Eto.Drawing.OpenColor.Blue8);
+    inputs.AddColour("Diffuse colour", "Dcl", "The diffuse colour (standard meta Display.Diffuse, applied by the guise system).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(Eto.Drawing.OpenColor.Orange5);
+    inputs.AddNumber("Colour skewness", "S", "The colour skewness for zany configuration (standard meta Display.Vigour).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(1.3);
     // Desaturation has no Set call, so its default comes from the UiNumber settings.
-    inputs.AddNumber("Desaturation", "D", "The amount of desaturation in dark areas (custom meta Desaturation, 0-1).", new UI.UiNumber(3, 0m, 0m, 1m), Parameters.Access.Item, Parameters.Requirement.MustExist);
-    inputs.AddBoolean("Striping", "Str", "A toggle to turn striping on and off (custom meta Striping; gates StripeWidth/StripeContrast).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(false);
-    inputs.AddNumber("Stripe width", "Sw", "The stripe width (custom meta StripeWidth; only applied when Striping is true).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(4);
-    inputs.AddNumber("Stripe contrast", "Sc", "The stripe contrast (custom meta StripeContrast; only applied when Striping is true).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(4);
-    inputs.AddBoolean("Stippling", "Sti", "A toggle to turn stippling/dithering on and off (custom meta Stippling; gates StipplingAmount).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(false);
+    inputs.AddNumber("Desaturation", "D", "The amount of desaturation in dark areas (custom meta Desaturation, 0-1).", new UI.UiNumber(3, 0m, 0m, 1m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
+    inputs.AddBoolean("Striping", "Str", "A toggle to turn striping on and off (custom meta Striping; gates StripeWidth/StripeContrast).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(false);
+    inputs.AddNumber("Stripe width", "Sw", "The stripe width (custom meta StripeWidth; only applied when Striping is true).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(4);
+    inputs.AddNumber("Stripe contrast", "Sc", "The stripe contrast (custom meta StripeContrast; only applied when Striping is true).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(4);
+    inputs.AddBoolean("Stippling", "Sti", "A toggle to turn stippling/dithering on and off (custom meta Stippling; gates StipplingAmount).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(false);
     // The slider allows up to 100 but Process clamps to 0-99, so a value of 100 is reduced to 99.
-    inputs.AddNumber("Stippling amount", "Sm", "The stippling amount in percent (custom meta StipplingAmount, 0-99). Only applied when Stippling is true.", new UI.UiNumber(1, 50m, 0m, 100m), Parameters.Access.Item, Parameters.Requirement.MustExist);
-    inputs.AddNumber("Brightness", "B", "This parameter does not alter any colour gradient; it only reparameterises the emission→diffuse transition (standard meta Display.Glow).", new UI.UiNumber(3, 0.3m, 0m, 1m), Parameters.Access.Item, Parameters.Requirement.MustExist);
-    inputs.AddInteger("Lmax", "Lm", "Spherical harmonics maximum degree (0-5). Higher values capture more lighting detail (custom meta Lmax).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(5);
+    inputs.AddNumber("Stippling amount", "Sm", "The stippling amount in percent (custom meta StipplingAmount, 0-99). Only applied when Stippling is true.", new UI.UiNumber(1, 50m, 0m, 100m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
+    inputs.AddNumber("Brightness", "B", "This parameter does not alter any colour gradient; it only reparameterises the emission→diffuse transition (standard meta Display.Glow).", new UI.UiNumber(3, 0.3m, 0m, 1m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
+    inputs.AddInteger("Lmax", "Lm", "Spherical harmonics maximum degree (0-5). Higher values capture more lighting detail (custom meta Lmax).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(5);
     // The component default is 18, not the 19 named in the description; both lie inside the 0-20
     // range enforced in Process.
-    inputs.AddInteger("Option", "Op", "Shader option (0-20, custom meta Option). Default in DisplaySettings is 19 = SH + Lambertian gate.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(18);
-    inputs.AddInteger("Blend mode", "Bm", "Blend mode for option 15+ (0=LumaChroma, 1=Oklab, 2=PrincipalAxis). Custom meta BlendMode.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(1);
+    inputs.AddInteger("Option", "Op", "Shader option (0-20, custom meta Option). Default in DisplaySettings is 19 = SH + Lambertian gate.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(18);
+    inputs.AddInteger("Blend mode", "Bm", "Blend mode for option 15+ (0=LumaChroma, 1=Oklab, 2=PrincipalAxis). Custom meta BlendMode.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(1);
 
-    inputs.AddBoolean("Shade false colour", "Sfc", "Whether to shade meshes that carry per-vertex false colours (custom meta ShadeFalseColour).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(false);
-    inputs.AddBoolean("Wireframe", "Wf", "Render as wireframe (custom meta Wireframe).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(false);
-    inputs.AddInteger("Welded thickness", "Wt", "Wireframe thickness for welded edges, in pixels (custom meta WeldedThickness).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(1);
-    inputs.AddInteger("Unwelded thickness", "Ut", "Wireframe thickness for unwelded edges, in pixels (custom meta UnweldedThickness).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(2);
-    inputs.AddInteger("Naked thickness", "Nt", "Wireframe thickness for naked (true boundary) edges, in pixels (custom meta NakedThickness).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(3);
-    inputs.AddInteger("Non-manifold thickness", "Mt", "Wireframe thickness for non-manifold edges (three or more faces), in pixels (custom meta NonManifoldThickness).", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(4);
+    inputs.AddBoolean("Shade false colour", "Sfc", "Whether to shade meshes that carry per-vertex false colours (custom meta ShadeFalseColour).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(false);
+    inputs.AddBoolean("Wireframe", "Wf", "Render as wireframe (custom meta Wireframe).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(false);
+    inputs.AddInteger("Welded thickness", "Wt", "Wireframe thickness for welded edges, in pixels (custom meta WeldedThickness).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(1);
+    inputs.AddInteger("Unwelded thickness", "Ut", "Wireframe thickness for unwelded edges, in pixels (custom meta UnweldedThickness).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(2);
+    inputs.AddInteger("Naked thickness", "Nt", "Wireframe thickness for naked (true boundary) edges, in pixels (custom meta NakedThickness).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(3);
+    inputs.AddInteger("Non-manifold thickness", "Mt", "Wireframe thickness for non-manifold edges (three or more faces), in pixels (custom meta NonManifoldThickness).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(4);
   }
 
   protected override void AddOutputs(Components.OutputAdder outputs)
   {
-    outputs.AddMesh("Mesh", "Ms", "The mesh to be drawn", Parameters.Access.Item);
+    outputs.AddMesh("Mesh", "Ms", "The mesh to be drawn", Grasshopper2.Parameters.Access.Item);
   }
 
   /// <summary>

@@ -22,17 +22,17 @@ public sealed class TestWireframe : Components.Component
 
   protected override void AddInputs(Components.InputAdder inputs)
   {
-    inputs.AddGeneric("Value", "Vl", "Value to assign meta data to.", Parameters.Access.Item, Parameters.Requirement.MustExist);
-    inputs.AddBoolean("Wireframe", "W", "Whether to draw downstream meshes in wireframe.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(true);
-    inputs.AddInteger("Welded thickness", "Wt", "Welded-edge thickness in pixels. Zero skips welded edges.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(1);
-    inputs.AddInteger("Unwelded thickness", "Ut", "Unwelded-edge thickness in pixels. Zero skips unwelded edges.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(2);
-    inputs.AddInteger("Naked thickness", "Nt", "Naked-edge (true boundary) thickness in pixels. Zero skips naked edges.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(3);
-    inputs.AddInteger("Non-manifold thickness", "Mt", "Non-manifold-edge (three or more faces) thickness in pixels. Zero skips them.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(4);
+    inputs.AddGeneric("Value", "Vl", "Value to assign meta data to.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
+    inputs.AddBoolean("Wireframe", "W", "Whether to draw downstream meshes in wireframe.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(true);
+    inputs.AddInteger("Welded thickness", "Wt", "Welded-edge thickness in pixels. Zero skips welded edges.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(1);
+    inputs.AddInteger("Unwelded thickness", "Ut", "Unwelded-edge thickness in pixels. Zero skips unwelded edges.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(2);
+    inputs.AddInteger("Naked thickness", "Nt", "Naked-edge (true boundary) thickness in pixels. Zero skips naked edges.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(3);
+    inputs.AddInteger("Non-manifold thickness", "Mt", "Non-manifold-edge (three or more faces) thickness in pixels. Zero skips them.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(4);
   }
 
   protected override void AddOutputs(Components.OutputAdder outputs)
   {
-    outputs.AddGeneric("Data", "D", "Input data tagged with wireframe metadata.", Parameters.Access.Item);
+    outputs.AddGeneric("Data", "D", "Input data tagged with wireframe metadata.", Grasshopper2.Parameters.Access.Item);
   }
 
   protected override void Process(Components.IDataAccess access)

@@ -236,7 +236,7 @@ namespace Grasshopper2.Doc
       var state = Owner.State;
       // Returning true here still shows a tooltip with name and info. It just carries no data
       // details and no warning or error flags.
-      if (state.Phase == Phase.Dormant || state.Data is null)
+      if (state.Phase == Phase.Irrelevant || state.Data is null)
         return true;
 
       errors = state.Data.Messages.ErrorCount > 0;

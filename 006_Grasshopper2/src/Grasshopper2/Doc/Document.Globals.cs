@@ -1,5 +1,3 @@
-using Grasshopper2.Dependencies;
-using Grasshopper2.Elements;
 using Grasshopper2.Types;
 using GrasshopperIO;
 

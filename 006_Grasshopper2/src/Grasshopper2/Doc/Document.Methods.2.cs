@@ -7,7 +7,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Components.Standard;
 using Grasshopper2.Data;
 using Grasshopper2.Diagnostics;
-using Grasshopper2.Eto.Drawing.OpenColor;
+using static Grasshopper2.Eto.Drawing.OpenColor;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
 using Grasshopper2.Interop;

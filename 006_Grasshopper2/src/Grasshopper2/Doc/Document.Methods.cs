@@ -1,3 +1,6 @@
+using GrasshopperIO;
+using System.IO;
+
 namespace Grasshopper2.Doc;
 
 public partial class Document

@@ -1,5 +1,4 @@
 using Grasshopper2.Diagnostics;
-using Grasshopper2.Dependencies;
 
 namespace Grasshopper2.Doc;
 

@@ -4,6 +4,7 @@ using Grasshopper2.Diagnostics;
 using Grasshopper2.Extensions;
 using Grasshopper2.Undo;
 using System.IO.Compression;
+using GrasshopperIO;
 
 namespace Grasshopper2.Doc;
 
@@ -146,9 +147,9 @@ public partial class Document : IStorable
   /// <summary>
   /// The store function writes data into a storage.
   /// </summary>
-  public void Store(IO.IWriter writer) => Store(writer, FileContents.All);
+  public void Store(GrasshopperIO.IWriter writer) => Store(writer, FileContents.All);
 
-  public void Store(IO.IWriter writer, FileContents contents)
+  public void Store(GrasshopperIO.IWriter writer, FileContents contents)
   {
     using var mgr = Logger.MeasureSpan($"Document '{File.DisplayText}' serialisation");
 
@@ -199,7 +200,7 @@ public partial class Document : IStorable
   /// <summary>
   /// The Read function reads data from a storage.
   /// </summary>
-  public Document(IO.IReader reader)
+  public Document(GrasshopperIO.IReader reader)
     : this(DocumentState.Inert)
   {
     using var mgr = Logger.MeasureSpan("Document deserialisation");

@@ -101,7 +101,7 @@ namespace Grasshopper2.Doc
             if (String.IsNullOrWhiteSpace(title))
                 title = "Pick a file to harvest data from.";
 
-            var dialog = new Eto.Forms.OpenFileDialog
+            var dialog = new global::Eto.Forms.OpenFileDialog
             {
                 Title = title
             };

@@ -6,7 +6,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Animation;
 using Grasshopper2.Bake;
-using Grasshopper2.Brushes;
 using Grasshopper2.Components;
 using Grasshopper2.Display;
 using Grasshopper2.Doc.Attributes;

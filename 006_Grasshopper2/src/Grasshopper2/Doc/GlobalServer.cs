@@ -1,4 +1,4 @@
-using Grasshopper2.Attributes;
+using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Expressions;
 using System;
 using System.Collections.Concurrent;

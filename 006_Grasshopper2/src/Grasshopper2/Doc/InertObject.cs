@@ -1,13 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.UI;
-using Grasshopper2.Doc.Objects.Containers;
-using Grasshopper2.Doc.Serialization;
-using Grasshopper2.Doc.Serialization.UI;
-using Grasshopper2.Doc.Tree;
-using Grasshopper2.Doc.UndoRedo;
-using Grasshopper2.Graphics;
-using Grasshopper2.Parameters.Persistent.Point;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using GrasshopperIO;

@@ -326,13 +326,13 @@ namespace Grasshopper2.Doc
               case TimeSpan x: writer.Integer32(nameTyp, TIME); writer.TimeSpan(nameVal, x); break;
 
               // Eto objects.
-              case Eto.Drawing.Color x: writer.Integer32(nameTyp, COLOR); writer.EtoColor(nameVal, x); break;
-              case Eto.Drawing.Point x: writer.Integer32(nameTyp, POINT); writer.EtoPoint(nameVal, x); break;
-              case Eto.Drawing.PointF x: writer.Integer32(nameTyp, POINTF); writer.EtoPointF(nameVal, x); break;
-              case Eto.Drawing.Size x: writer.Integer32(nameTyp, SIZE); writer.EtoSize(nameVal, x); break;
-              case Eto.Drawing.SizeF x: writer.Integer32(nameTyp, SIZEF); writer.EtoSizeF(nameVal, x); break;
-              case Eto.Drawing.Rectangle x: writer.Integer32(nameTyp, REC); writer.EtoRectangle(nameVal, x); break;
-              case Eto.Drawing.RectangleF x: writer.Integer32(nameTyp, RECF); writer.EtoRectangleF(nameVal, x); break;
+              case global::Eto.Drawing.Color x: writer.Integer32(nameTyp, COLOR); writer.EtoColor(nameVal, x); break;
+              case global::Eto.Drawing.Point x: writer.Integer32(nameTyp, POINT); writer.EtoPoint(nameVal, x); break;
+              case global::Eto.Drawing.PointF x: writer.Integer32(nameTyp, POINTF); writer.EtoPointF(nameVal, x); break;
+              case global::Eto.Drawing.Size x: writer.Integer32(nameTyp, SIZE); writer.EtoSize(nameVal, x); break;
+              case global::Eto.Drawing.SizeF x: writer.Integer32(nameTyp, SIZEF); writer.EtoSizeF(nameVal, x); break;
+              case global::Eto.Drawing.Rectangle x: writer.Integer32(nameTyp, REC); writer.EtoRectangle(nameVal, x); break;
+              case global::Eto.Drawing.RectangleF x: writer.Integer32(nameTyp, RECF); writer.EtoRectangleF(nameVal, x); break;
 
               // Storable.
               case IStorable x: writer.Integer32(nameTyp, STOR); writer.Storable(nameVal, x); break;

@@ -17,7 +17,7 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Data.Meta.Summary;
 using Grasshopper2.Framework;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Special;
 using Grasshopper2.UI.Flex;
@@ -430,7 +430,7 @@ public class ObjectList : IStorable
     {
       var objects = _objects;
       foreach (var item in objects)
-        if (item.Phase != Phase.Ignored)
+        if (item.Phase != Phase.Irrelevant)
           yield return item;
     }
   }
@@ -622,7 +622,7 @@ public class ObjectList : IStorable
     foreach (var obj in objects)
     {
       if (obj is not ActiveObject) continue;
-      if (obj.Phase == Phase.Ignored) continue;
+      if (obj.Phase == Phase.Irrelevant) continue;
 
       var tree = obj.State?.Data?.Tree();
       if (tree == null || tree.MetaCount == 0)
@@ -717,7 +717,7 @@ public class ObjectList : IStorable
     foreach (var obj in objects)
     {
       if (obj is not ActiveObject) continue;
-      if (obj.Phase == Phase.Ignored) continue;
+      if (obj.Phase == Phase.Irrelevant) continue;
       // When cancelled, this returns whatever has been absorbed so far rather than throwing.
       if (token.IsCancellationRequested)
         break;

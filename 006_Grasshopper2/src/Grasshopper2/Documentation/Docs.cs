@@ -16,7 +16,6 @@ using DocumentationPlatform;
 using DocumentationPlatform.Display;
 
 using GrasshopperIO;
-using GrasshopperIO.Serialization;
 
 using Grasshopper2.Components;
 using Grasshopper2.Diagnostics;
@@ -34,7 +33,6 @@ using Grasshopper2.UI.Skinning;
 using Grasshopper2.Doc;
 
 using Rhino.UI;
-using Grasshopper2.Grammar;
 
 namespace Grasshopper2.Documentation
 {

@@ -214,7 +214,7 @@ namespace Grasshopper2.Documentation
         Exception error = null;
         // Rendering runs on the UI thread through Invoke, and the listener thread waits for it to
         // finish.
-        Eto.Forms.Application.Instance.Invoke(delegate
+        global::Eto.Forms.Application.Instance.Invoke(delegate
         {
           // Exceptions are carried back out of the invocation to the server thread.
           try

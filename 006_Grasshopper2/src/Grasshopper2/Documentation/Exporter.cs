@@ -11,7 +11,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
-using Grasshopper2.Graphs;
+using Grasshopper2.Types.Graphs;
 using Grasshopper2.UI;
 using static DocumentationPlatform.Content;
 using DocumentationPlatform;

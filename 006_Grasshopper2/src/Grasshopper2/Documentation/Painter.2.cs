@@ -4,7 +4,6 @@ using System.Linq;
 using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Extensions.System;
 using Grasshopper2.Imaging;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI.ColourPicker;

@@ -13,17 +13,14 @@ using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Colouration;
 using Grasshopper2.UI.Graphing;
 using Grasshopper2.UI.Grid;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Panels.Message;
 using Grasshopper2.UI.Skinning;
 using Grasshopper2.Imaging;
 using Grasshopper2.Imaging.Shaders;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Document;
-using Grasshopper2.Document.Extensions;
+using Grasshopper2.Doc;
 
 using Rhino.Geometry;
 
@@ -31,11 +28,7 @@ using Types = Grasshopper2.Types;
 using FunctionArguments = System.ArraySegment<Grasshopper2.Eto.Forms.DomainF>;
 using CancellationToken = System.Threading.CancellationToken;
 using Grasshopper2.Types.Random;
-using Grasshopper2.Documentation.Resources;
 using System.Threading;
-using Grasshopper2.UI.Panels.Parameters;
-using Grasshopper2.UI.Panels.Properties.Value.Params;
-using Grasshopper2.UI.Panels.Properties;
 
 namespace Grasshopper2.Documentation
 {

@@ -1,5 +1,5 @@
 using Grasshopper2.Diagnostics;
-using Grasshopper2.Eto.Drawing.OpenColor;
+using static Grasshopper2.Eto.Drawing.OpenColor;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -272,7 +272,7 @@ namespace Grasshopper2.Expressions
     /// Converts an Eto.Drawing.Color instance into a C# snippet for embedding colour constructors in code.
     /// </summary>
     /// <param name="colour">Colour to convert to C#.</param>
-    public static string Cs(Eto.Drawing.Color colour)
+    public static string Cs(global::Eto.Drawing.Color colour)
     {
       // A named Eto colour is emitted as its named constant, which is shorter than a constructor
       // call.
@@ -282,7 +282,7 @@ namespace Grasshopper2.Expressions
       // defined as floats. Fortunately, we can tell easily whether the colour can be completely
       // defined with only 3 bytes without loss.
 
-      var check = Eto.Drawing.Color.FromArgb(colour.Rb, colour.Gb, colour.Bb, colour.Ab);
+      var check = global::Eto.Drawing.Color.FromArgb(colour.Rb, colour.Gb, colour.Bb, colour.Ab);
       // If rebuilding the colour from its byte channels reproduces it exactly, integer byte syntax
       // loses nothing. Otherwise, float channels with six decimals are used.
       if (check.Equals(colour))
@@ -298,7 +298,7 @@ namespace Grasshopper2.Expressions
     /// A value from 0 to 12 inclusive, indicating the floating point precision to be used in the conversion.
     /// Using a negative value is a signal to use byte-based integers.
     /// </param>
-    public static string Cs(Eto.Drawing.Color colour, int accuracy)
+    public static string Cs(global::Eto.Drawing.Color colour, int accuracy)
     {
       // Accuracy zero or below emits byte channels. The alpha argument is left out when the colour
       // is fully opaque.

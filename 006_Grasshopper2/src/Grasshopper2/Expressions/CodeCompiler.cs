@@ -19,7 +19,6 @@ using Rhino.Runtime;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 
 namespace Grasshopper2.Expressions
 {

@@ -121,7 +121,7 @@ namespace Grasshopper2.Expressions
         }
         else if (!_sandBoxVerifiedExpressions.Contains(userCode))
         {
-          DialogResult dialogResult = Eto.Forms.Application.Instance.Invoke(() =>
+          DialogResult dialogResult = global::Eto.Forms.Application.Instance.Invoke(() =>
           {
             return MessageBox.Show("Expressions will not run in Sandbox mode without express permission. Do you wish to grant that permission in this particular case?" + Environment.NewLine + Environment.NewLine + userCode, "Expression Warning", MessageBoxButtons.YesNo, MessageBoxType.Question, MessageBoxDefaultButton.No);
           });

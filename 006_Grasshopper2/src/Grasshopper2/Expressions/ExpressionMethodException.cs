@@ -1,5 +1,5 @@
 using Grasshopper2.Types;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 
 namespace Grasshopper2.Expressions

@@ -13,7 +13,7 @@ using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Types.Numeric;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino.Geometry;
 using BigInteger = System.Numerics.BigInteger;
 using Complex = System.Numerics.Complex;

@@ -474,7 +474,7 @@ namespace Grasshopper2.Extensions
       if (array == null)
         throw new ArgumentNullException("array");
 
-      if (direction == CollateDirection.Forwards)
+      if (direction == CollateDirection.NullsInFront)
       {
         int j = array.Length;
         for (int i = array.Length - 1; i >= 0; i--)

@@ -5,9 +5,8 @@ using System.Reflection;
 using Eto.Drawing;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 using MathNet.Numerics.Interpolation;
-using Maths = Grasshopper2.Utilities.Maths;
+using Maths = Grasshopper2.Maths;
 using RhinoColour = System.Drawing.Color;
 using DocumentationPlatform;
 

@@ -19,7 +19,7 @@ namespace Grasshopper2.Extensions
 			// The system byte order is read as it is. Any other value is taken to be the opposite
 			// order and the bytes are reversed. Fewer than four bytes left makes BitConverter
 			// throw an exception.
-			if (endian == Endianness.SystemEndianness)
+			if ((endian == Endianness.Little) == BitConverter.IsLittleEndian)
 				return reader.ReadInt32();
 
 			var bytes = reader.ReadBytes(sizeof(int));

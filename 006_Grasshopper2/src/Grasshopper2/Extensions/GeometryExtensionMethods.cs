@@ -1,5 +1,3 @@
-using Grasshopper2.Utilities;
-using Grasshopper2.Utilities.Numerical;
 using Rhino;
 using Rhino.Collections;
 using Rhino.Geometry;

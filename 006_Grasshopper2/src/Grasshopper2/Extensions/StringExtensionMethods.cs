@@ -6,7 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Eto.Drawing;
 using Grasshopper2.Diagnostics;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Extensions;
 
@@ -1224,22 +1224,22 @@ public static class StringExtensionMethods
       var to = i == pSplit.Count ? n : pSplit[i];
 
       // Interior split points only: the split character is dropped from the start of the following
-      // segment for SkipSimple and SegmentWithLastIndex.
+      // segment for SegmentsBetweenIndices and SegmentWithLastIndex.
       var segment = i > 0 && pSplit[i - 1] > 0 && pSplit[i - 1] < n; // Result is before this segment
       var encapsulated = i < pSplit.Count && pSplit[i] > 0 && pSplit[i] < n; // Result is after this segment
 
       // Shift the boundaries based on split options
       if (segment)
       {
-        if (options == SplitOptions.SkipSimple || options == SplitOptions.SegmentWithLastIndex)
+        if (options == SplitOptions.SegmentsBetweenIndices || options == SplitOptions.SegmentWithLastIndex)
           from++;
       }
 
       if (encapsulated)
       {
         // Interior split points only: the split character is appended to the end of the preceding
-        // segment for SegmentWithFirstIndex and SegmentWithLastIndex.
-        if (options == SplitOptions.SegmentWithFirstIndex || options == SplitOptions.SegmentWithLastIndex)
+        // segment for SegmentsWithFirstIndex and SegmentWithLastIndex.
+        if (options == SplitOptions.SegmentsWithFirstIndex || options == SplitOptions.SegmentWithLastIndex)
           to++;
       }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 
 namespace Grasshopper2.Extensions
 {

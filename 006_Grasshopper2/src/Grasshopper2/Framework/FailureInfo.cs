@@ -68,7 +68,7 @@ namespace Grasshopper2.Framework
         case FailureKind.WrongRuntime:
           return "was built for a different .NET runtime than the one Rhino is running.";
 
-        case FailureKind.MissingPluginClass:
+        case FailureKind.MissingPluginInfo:
           return "lacked plugin descriptor information.";
         case FailureKind.NotAGrasshopperPlugin:
           return "was not meant to be a Grasshopper plugin.";
@@ -85,9 +85,9 @@ namespace Grasshopper2.Framework
           return "could not be accessed on the disk.";
         case FailureKind.AssemblyNull:
           return "was not associated with an assembly.";
-        case FailureKind.ReflectionOnly:
+        case FailureKind.AssemblyReflectionOnly:
           return "was associated with a reflection-only assembly.";
-        case FailureKind.MissingManifest:
+        case FailureKind.MissingAssemblyManifest:
           return "has a non-compliant assembly.";
       }
 
@@ -118,7 +118,7 @@ namespace Grasshopper2.Framework
         case FailureKind.WrongRuntime:
           return "Rhino can start in either .NET Framework or .NET Core mode, and a plugin can only be loaded by the mode it was built for. Either install a copy of this plugin for the current mode, or restart Rhino in the other mode.";
 
-        case FailureKind.MissingPluginClass:
+        case FailureKind.MissingPluginInfo:
           return "This file may not have been meant as a Grasshopper plugin.";
         case FailureKind.NotAGrasshopperPlugin:
           return "This assembly does not reference any Grasshopper functionality.";
@@ -133,9 +133,9 @@ namespace Grasshopper2.Framework
           return "The plugin will need to be moved to a folder which allows for the loading of code, or possibly you need to sign in using a more permissive account..";
         case FailureKind.AssemblyNull:
           return "This means some code attempted to load this plugin directly from memory, but did not supply an actual instance of it.";
-        case FailureKind.ReflectionOnly:
+        case FailureKind.AssemblyReflectionOnly:
           return "This means the code which loaded the plugin assembly chose the wrong mode.";
-        case FailureKind.MissingManifest:
+        case FailureKind.MissingAssemblyManifest:
           return "This may mean the plugin file has been damaged, or maybe the file is not compliant with the .NET framework Grasshopper uses.";
       }
 

@@ -1,6 +1,6 @@
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Extensions;
-using Grasshopper2.IO;
+using GrasshopperIO;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Extensions;
-using Grasshopper2.IO;
+using GrasshopperIO;
 using Grasshopper2.Parallel;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.UI;

@@ -1,7 +1,7 @@
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.IO;
+using GrasshopperIO;
 using Grasshopper2.UI.Icon;
 using System;
 using System.ComponentModel;

@@ -4,7 +4,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Documentation;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Types.Output;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Skinning;

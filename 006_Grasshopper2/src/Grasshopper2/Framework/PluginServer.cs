@@ -715,7 +715,7 @@ namespace Grasshopper2.Framework
         catch (BadImageFormatException badFormat)
         {
           Diagnostics.Logger.Add(badFormat, $"{nameof(PluginServer)}.{nameof(LoadPlugin)}()");
-          failure = new FailureInfo(location, "File does not appear to be a .NET compliant assembly.", FailureKind.MissingManifest, badFormat);
+          failure = new FailureInfo(location, "File does not appear to be a .NET compliant assembly.", FailureKind.MissingAssemblyManifest, badFormat);
           ModifyState(State.AddFailedLocation(location, failure));
           OnPluginFailed(location, failure.Reason);
           return false;
@@ -952,7 +952,7 @@ namespace Grasshopper2.Framework
     {
       if (assembly.ReflectionOnly)
       {
-        failure = new FailureInfo(assembly.Location, $"plugin assembly was loaded into a Reflection-Only context.", FailureKind.ReflectionOnly);
+        failure = new FailureInfo(assembly.Location, $"plugin assembly was loaded into a Reflection-Only context.", FailureKind.AssemblyReflectionOnly);
         return false;
       }
 
@@ -1039,7 +1039,7 @@ namespace Grasshopper2.Framework
         }
 
         if (hasGrasshopper2)
-          failure = new FailureInfo(assembly.Location, $"plugin does not expose a public, non-abstract {nameof(Grasshopper2)}.{nameof(Framework)}.{nameof(Framework.Plugin)} type.", FailureKind.MissingPluginClass);
+          failure = new FailureInfo(assembly.Location, $"plugin does not expose a public, non-abstract {nameof(Grasshopper2)}.{nameof(Framework)}.{nameof(Framework.Plugin)} type.", FailureKind.MissingPluginInfo);
         else if (hasRhinoCommon)
           failure = new FailureInfo(assembly.Location, "This is a Rhinoceros only plugin, it does not have any Grasshopper functionality.", FailureKind.NotAGrasshopperPlugin);
         else
@@ -1555,11 +1555,11 @@ namespace Grasshopper2.Framework
 
         // Inspect the metadata for a reference to Grasshopper.
         if (!ReferencesGrasshopper(fileReader))
-          return FailureKind.MissingGrasshopperReference;
+          return FailureKind.NotAGrasshopperPlugin;
 
         // Enumerate types, looking for one which inherits from the plugin type.
         if (!ContainsPluginType(fileReader))
-          return FailureKind.MissingPluginClass;
+          return FailureKind.MissingPluginInfo;
       }
       catch ( Exception e )
       {

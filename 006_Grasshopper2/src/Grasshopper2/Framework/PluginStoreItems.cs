@@ -424,11 +424,11 @@ namespace Grasshopper2.Framework
                 case FailureKind.MissingFile: return "Missing File";
                 case FailureKind.NoFileAccess: return "No File Access";
                 case FailureKind.AssemblyNull: return "Null Assembly";
-                case FailureKind.ReflectionOnly: return "Reflection Only";
-                case FailureKind.MissingManifest: return "No Manifest";
+                case FailureKind.AssemblyReflectionOnly: return "Reflection Only";
+                case FailureKind.MissingAssemblyManifest: return "No Manifest";
                 case FailureKind.VersioningMismatch: return "Bad Versioning";
                 case FailureKind.WrongRuntime: return "Wrong Runtime";
-                case FailureKind.MissingPluginClass: return "No Plugin Info";
+                case FailureKind.MissingPluginInfo: return "No Plugin Info";
                 case FailureKind.NotAGrasshopperPlugin: return "Not A plugin";
                 case FailureKind.ExceptedPluginInfo: return "Bad plugin Info";
                 case FailureKind.ExceptedTypeHarvest: return "Load Exception";

@@ -42,7 +42,7 @@ namespace Grasshopper2.Framework
     bool _metadataLoaded;
     bool _iconLoadedFromArchive;
     bool _iconLoadedFromDocument;
-    Eto.Drawing.Bitmap _preview;
+    global::Eto.Drawing.Bitmap _preview;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="Snippet"/> class.
@@ -127,7 +127,7 @@ namespace Grasshopper2.Framework
     /// <summary>
     /// Gets the preview image of the snippet (cached per instance).
     /// </summary>
-    public Eto.Drawing.Bitmap Preview
+    public global::Eto.Drawing.Bitmap Preview
     {
       get
       {
@@ -293,7 +293,7 @@ namespace Grasshopper2.Framework
             case ".jpg":
             case ".jpeg":
             case ".bmp":
-              return AbstractIcon.FromBitmap(new[] { new Eto.Drawing.Bitmap(ms) });
+              return AbstractIcon.FromBitmap(new[] { new global::Eto.Drawing.Bitmap(ms) });
             default:
               return null;
           }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Grasshopper2.Doc;
 using Grasshopper2.Diagnostics;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Hashing;
 
 namespace Grasshopper2.Framework

@@ -161,7 +161,7 @@ namespace Grasshopper2.Imaging
       if (image is Bitmap original_bitmap)
         return CreateFromBitmap(original_bitmap);
 
-      Bitmap new_bitmap = new Bitmap(image.Width, image.Height, Eto.Drawing.PixelFormat.Format32bppRgba);
+      Bitmap new_bitmap = new Bitmap(image.Width, image.Height, global::Eto.Drawing.PixelFormat.Format32bppRgba);
 
       using (Graphics graphics = new Graphics(new_bitmap))
       {
@@ -649,14 +649,14 @@ namespace Grasshopper2.Imaging
           process = new ParallelSetSat(map, newValue);
           break;
 
-        case Channel.L_Star:
-        case Channel.L_0_8:
-        case Channel.L_1:
-        case Channel.L_2:
-        case Channel.L_RGB_Y:
-        case Channel.L_SRGB_Y:
-        case Channel.L_YPbPr:
-        case Channel.L_sYCC:
+        case Channel.AverageLuminance:
+        case Channel.DesaturateLuminance:
+        case Channel.YCbCrPhotometric:
+        case Channel.HdtvPhotometric:
+        case Channel.YCbCrGammaAdjusted:
+        case Channel.HdtvGammaAdjusted:
+        case Channel.YCbCrPerceived:
+        case Channel.HdtvPerceived:
           // These enum members are cast straight to LuminanceMetric, so their numeric values must
           // stay identical between Channel and LuminanceMetric.
           process = new ParallelSetLum(map, (LuminanceMetric)channel, newValue);

@@ -91,9 +91,9 @@ namespace Grasshopper2.Imaging
                     _textures.Clear();
                 }
 
-                // With access None the cache is only read, so the result is null when the key is
+                // With access CachedOnly the cache is only read, so the result is null when the key is
                 // absent.
-                if (access == TextureCacheAccess.None)
+                if (access == TextureCacheAccess.CachedOnly)
                 {
                     _textures.TryGetValue(key, out IMultiResolutionTexture texture);
                     return texture;
@@ -106,7 +106,7 @@ namespace Grasshopper2.Imaging
                 if (AutoCancelRendering)
                 {
                     if (_textures.TryGetValue(key, out IMultiResolutionTexture mrt) &&
-                      (access == TextureCacheAccess.QuickNow || access == TextureCacheAccess.QuickNowPrettyLater))
+                      (access == TextureCacheAccess.QuickWillDo || access == TextureCacheAccess.QuickNowPrettyLater))
                     {
                         return mrt;
                     }

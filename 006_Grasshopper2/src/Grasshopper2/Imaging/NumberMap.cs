@@ -6,8 +6,6 @@ using Eto.Drawing;
 
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry.SpatialTree;
-using Grasshopper2.Imaging.Processes.Operands;
-using Grasshopper2.Imaging.Processes.Operators;
 using Grasshopper2.Imaging.Shaders;
 using Grasshopper2.Parallel;
 using Grasshopper2.Types.Colour;

@@ -11,7 +11,6 @@ using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Doc.Migration;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
-using Grasshopper2.Kernel;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Special;
 using Grasshopper2.Parameters.Standard;

@@ -8,7 +8,6 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI.Animation;
-using Grasshopper2.UI.Fastener;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Icon.Vector;

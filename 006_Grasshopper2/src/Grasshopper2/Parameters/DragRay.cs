@@ -6,6 +6,7 @@ using System;
 using System.Drawing;
 using Eto.Forms;
 using Point2d = Rhino.Geometry.Point2d;
+using Grasshopper2.Data;
 
 namespace Grasshopper2.Parameters
 {
@@ -26,7 +27,7 @@ namespace Grasshopper2.Parameters
 
       //Cache the size of the display pickers
       Point clientOnScreen = viewport.ClientToScreen(Point2d.Origin);
-      float pixelSize = Screen.FromPoint(new Eto.Drawing.PointF(clientOnScreen.X, clientOnScreen.Y)).LogicalPixelSize;
+      float pixelSize = Screen.FromPoint(new global::Eto.Drawing.PointF(clientOnScreen.X, clientOnScreen.Y)).LogicalPixelSize;
       // The pick radii scale with the screen's logical pixel size. For example, at 1.5 the curve
       // radius is 6 and the point radius is 9.
       CurveRadius = pixelSize * 4;

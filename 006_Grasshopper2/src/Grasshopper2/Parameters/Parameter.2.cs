@@ -2,15 +2,11 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using Grasshopper2.Attributes;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Display;
-using Grasshopper2.Doc.Serialization;
-using Grasshopper2.Doc.References;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Commands;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.UI.InputPanel;
 
@@ -157,7 +153,7 @@ public abstract class Parameter<T> : AbstractParameter, IParameter<T>
     }
     try
     {
-      var result = assistant.Parse(null, answer);
+      var result = assistant.Parse(null, answer, null);
       if (result.Success)
       {
         return Garden.Pear(result.Value);
@@ -200,7 +196,7 @@ public abstract class Parameter<T> : AbstractParameter, IParameter<T>
       {
         try
         {
-          var result = assistant.Parse(null, line);
+          var result = assistant.Parse(null, line, null);
           if (result.Success)
           {
             data.Add(global::Grasshopper2.Data.Garden.Pear<T>(result.Value));

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Display;
-using Grasshopper2.Doc.References;
 using Grasshopper2.UI;
 using Grasshopper2.UI.InputPanel;
 
@@ -266,7 +264,7 @@ public abstract class Parameter : AbstractParameter
     }
     try
     {
-      var result = assistant.Parse(null, answer);
+      var result = assistant.Parse(null, answer, null);
       if (result.Success)
       {
         return Garden.IPear(result.Value);
@@ -312,7 +310,7 @@ public abstract class Parameter : AbstractParameter
       {
         try
         {
-          var result = assistant.Parse(null, line);
+          var result = assistant.Parse(null, line, null);
           if (result.Success)
           {
             data.Add(global::Grasshopper2.Data.Garden.IPear(result.Value));

@@ -5,15 +5,11 @@ using GrasshopperIO;
 
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using Grasshopper2.Undo;
-using Grasshopper2.Doc.Relationships;
 using Grasshopper2.Display;
-using Grasshopper2.Attributes;
-using Grasshopper2.Doc.References;
 using Grasshopper2.SpecialObjects;
 using Grasshopper2.Components.Standard;
 using Grasshopper2.UI.InputPanel;

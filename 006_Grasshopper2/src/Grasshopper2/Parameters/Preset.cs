@@ -32,7 +32,7 @@ namespace Grasshopper2.Parameters
             Value = value;
         }
         public Preset(string name, string info, T value) : this(name, value) { Info = info; }
-        public Preset(string name, string info, Eto.Drawing.Color? colour, T value) : this(name, value)
+        public Preset(string name, string info, global::Eto.Drawing.Color? colour, T value) : this(name, value)
         {
             Info = info;
             Tint = colour;

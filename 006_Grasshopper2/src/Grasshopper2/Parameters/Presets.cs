@@ -1,11 +1,9 @@
 using Eto.Drawing;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics.Light;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
-using Grasshopper2.UI.Overlay;
 using Grasshopper2.UI.Toolbar;
 using GrasshopperIO;
 using Rhino.Input.Custom;

@@ -1,11 +1,8 @@
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Data.Undo;
 using Grasshopper2.Display;
 using Grasshopper2.Doc;
 using System;
 using System.Linq;
-using Command = Grasshopper2.Doc.Command;
-using DataUndo = Grasshopper2.Data.Undo;
 
 namespace Grasshopper2.Parameters
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Grasshopper2.Types;
-using Grasshopper2.Parsing.SuperFragmenter;
 
 namespace Grasshopper2.Parsing
 {

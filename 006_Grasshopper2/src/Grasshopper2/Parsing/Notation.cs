@@ -1,7 +1,6 @@
 namespace Grasshopper2.Parsing
 {
   using System;
-  using Grasshopper2.Data.Traits;
   using Grasshopper2.Types;
 
   /// <summary>

@@ -10,7 +10,6 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
 using Grasshopper2.Parameters;
-using Grasshopper2.SolutionProcess.Computing;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using GrasshopperIO;
-using GrasshopperIO.DataAccess;
 using Grasshopper2.Doc;
 using GrasshopperIO.DataBase;
 

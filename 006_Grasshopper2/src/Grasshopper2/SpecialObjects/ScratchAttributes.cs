@@ -6,7 +6,6 @@ using Grasshopper2.Extensions;
 using Grasshopper2.UI.Canvas.Shapes;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Skinning;
-using Styles = Grasshopper2.UI.Skinning.Styles;
 
 namespace Grasshopper2.SpecialObjects;
 

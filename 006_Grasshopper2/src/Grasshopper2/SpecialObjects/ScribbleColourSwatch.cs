@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Grasshopper2.UI;
-using Grasshopper2.Rhino;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 

@@ -5,10 +5,7 @@ using Grasshopper2.Types;
 using Grasshopper2.UI;
 using Eto.Forms;
 using Eto.Drawing;
-using Grasshopper2.Doc.Menu;
-using Grasshopper2.Doc.Events;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Doc.Bytecode;
 using Grasshopper2.Data;
 
 

@@ -8,7 +8,6 @@ using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
-using Grasshopper2.Utilities.IO;
 using Eto.Drawing;
 using GrasshopperIO;
 

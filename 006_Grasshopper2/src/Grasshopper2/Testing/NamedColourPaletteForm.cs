@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Eto.Forms;
 using Eto.Drawing;
-using Grasshopper2.CommandLine.Parts;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Colour;

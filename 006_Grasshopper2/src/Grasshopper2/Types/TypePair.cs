@@ -1,5 +1,5 @@
 using Grasshopper2.Extensions;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 
 namespace Grasshopper2.Types

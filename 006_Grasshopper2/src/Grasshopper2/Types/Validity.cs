@@ -3,6 +3,7 @@ using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
 using Rhino;
 using Rhino.Geometry;
+using Rhino.Runtime;
 using System;
 using System.Linq;
 using System.Numerics;

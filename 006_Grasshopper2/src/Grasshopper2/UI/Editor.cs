@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Eto.Drawing;
 using Eto.Forms;
-using Grasshopper2.Rendering;
 using Rhino;
 using Rhino.Input;
 using Rhino.UI;
@@ -33,7 +32,7 @@ namespace Grasshopper2.UI
     private const string PathIOSeparator = "902e24cc";
     private bool _collapsing;
     private bool _isCollapsed;
-    private Eto.Drawing.Rectangle _expandedBounds;
+    private global::Eto.Drawing.Rectangle _expandedBounds;
     private static UITimer _getterTimer;
     private NotesEditor _notes;
 
@@ -160,7 +159,7 @@ namespace Grasshopper2.UI
       var height = EditorSettings.Get("Height", 800);
       var left = EditorSettings.Get("LeftEdge", 100);
       var top = EditorSettings.Get("TopEdge", 100);
-      var bounds = new Eto.Drawing.Rectangle(left, top, width, height);
+      var bounds = new global::Eto.Drawing.Rectangle(left, top, width, height);
       // Falls back to the primary screen when the saved rectangle lies on no current screen, for
       // example after a monitor was removed.
       var screenBounds = (Screen.FromRectangle(bounds) ?? Screen.PrimaryScreen).Bounds.ToRectangle();
@@ -645,7 +644,7 @@ namespace Grasshopper2.UI
       }
 
       if (wasModified)
-        Bounds = new Eto.Drawing.Rectangle(left, top, width, height);
+        Bounds = new global::Eto.Drawing.Rectangle(left, top, width, height);
 
       _instance.BringToFront(); //make sure it's not behind Rhino
     }

@@ -8,7 +8,6 @@ using Rhino;
 using Grasshopper2.Bake;
 using Grasshopper2.Doc;
 using Grasshopper2.Documentation;
-using Grasshopper2.Documentation.Content;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Conversion;
 using Grasshopper2.UI.Canvas;

@@ -37,7 +37,7 @@ public sealed class Sentence
 
     private readonly List<Fragment> _fragments = [];
 
-    public Sentence(string separator, string terminator)
+    public Sentence(string separator, string terminator = ".")
     {
         Separator = separator;
         Terminator = terminator;

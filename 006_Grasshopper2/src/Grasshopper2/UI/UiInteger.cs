@@ -1,7 +1,6 @@
 using System;
 using System.Numerics;
 using System.Globalization;
-using Grasshopper2.Utilities;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Eto.Drawing;
 using Eto.Forms;
-using Grasshopper2.Concurrency.Parallel;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Flex;
 namespace Grasshopper2.UI

@@ -1,3 +1,5 @@
+using GrasshopperIO;
+
 namespace Grasshopper2.Undo;
 
 [IoId("00000000-4a34-4f65-83ba-480c30841fb4")]
@@ -386,7 +388,7 @@ public class History : IStorable
 					new("Cancel", "Cancel the undo modification.", true, () => proceed = false ),
 					new("Proceed", "Proceed with the scheduled modification.", true, () => proceed = true ),
 				}
-			}.ShowModal(Eto.Forms.Mouse.Position, UI.ErrorFeedback.ErrorFields.Common);
+			}.ShowModal(global::Eto.Forms.Mouse.Position, UI.ErrorFeedback.ErrorFields.Common);
 
 			// Once the user proceeds, the warning stays off for the rest of the process, because
 			// the flag is static and shared by all histories.
@@ -420,7 +422,7 @@ public class History : IStorable
 		error.Actions.Add(new("Cancel", "Cancel the state change.", true, () => proceed = false));
 		error.Actions.Add(new("Proceed", "Proceed with the state change.", true, () => proceed = true));
 
-		error.ShowModal(Eto.Forms.Mouse.Position, UI.ErrorFeedback.ErrorFields.Common);
+		error.ShowModal(global::Eto.Forms.Mouse.Position, UI.ErrorFeedback.ErrorFields.Common);
 		return proceed;
 	}
 
@@ -486,16 +488,16 @@ public class History : IStorable
 	/// <summary>
 	/// Shows the undo history browser with this history.
 	/// </summary>
-	public Eto.Forms.Form ShowHistory(Eto.Forms.Window owner) => ShowHistory(new HistoryBrowser(this), owner);
+	public global::Eto.Forms.Form ShowHistory(global::Eto.Forms.Window owner) => ShowHistory(new HistoryBrowser(this), owner);
 
 	/// <summary>
 	/// Shows the undo history browser with this history from the specified canvas.
 	/// </summary>
-	public static Eto.Forms.Form ShowHistory(UI.Canvas.Canvas canvas) => ShowHistory(new HistoryBrowser(canvas), canvas.ParentWindow);
+	public static global::Eto.Forms.Form ShowHistory(UI.Canvas.Canvas canvas) => ShowHistory(new HistoryBrowser(canvas), canvas.ParentWindow);
 
-	static Eto.Forms.Form ShowHistory(HistoryBrowser browser, Eto.Forms.Window owner)
+	static global::Eto.Forms.Form ShowHistory(HistoryBrowser browser, global::Eto.Forms.Window owner)
 	{
-		var form = new Eto.Forms.Form()
+		var form = new global::Eto.Forms.Form()
 		{
 			Title = "Grasshopper Undo/Redo History",
 			Owner = owner,

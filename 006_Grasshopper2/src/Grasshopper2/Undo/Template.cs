@@ -43,8 +43,8 @@ namespace Grasshopper2.Undo
       return !IsOccluded(x, y + p);
     }
 
-    public static Eto.Drawing.PointF PointAt(int x, int y) =>
-      new Eto.Drawing.PointF(x * 200, y * 40);
+    public static global::Eto.Drawing.PointF PointAt(int x, int y) =>
+      new global::Eto.Drawing.PointF(x * 200, y * 40);
 
     readonly Dictionary<int, int> _depth = new Dictionary<int, int>();
   }

@@ -1,8 +1,5 @@
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Events;
 using Grasshopper2.Expressions;
-using Grasshopper2.Graphics;
-using Grasshopper2.IO;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
@@ -22,7 +19,6 @@ using Grasshopper2.Localisation;
 using Grasshopper2.Eto.Drawing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Grasshopper2.Style;
 
 namespace Grasshopper2.Components.Descriptive
 {

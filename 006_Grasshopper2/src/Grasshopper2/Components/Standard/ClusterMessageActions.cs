@@ -8,7 +8,6 @@ using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Flex;
-using static Grasshopper2.Extensions.ImoExtensionMethods;
 
 namespace Grasshopper2.Components.Standard
 {

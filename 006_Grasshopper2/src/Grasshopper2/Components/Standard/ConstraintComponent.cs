@@ -20,7 +20,6 @@ using Grasshopper2.Types.Constraints.Consol.Constraints;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
-using Grasshopper2.UI.Canvas.Views;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;

@@ -211,6 +211,21 @@ internal sealed partial class ConstraintComponentAttributes : ComponentAttribute
         return Response.Capture;
     }
 
+    Response MouseDragHook(ResponseMouseArgs e) {
+        if (!_resizing) {
+            return Response.Ignored;
+        }
+        // The size follows the pointer from the press point, never below the minimum. The box is
+        // centred on the pivot, so the pivot moves by half the growth and the top-left corner stays.
+        var p = e.ContentLocation;
+        var size = rg::SizeF.Max(MinimumSize, new rg::SizeF(_startSize.Width + p.X - _down.X, _startSize.Height + p.Y - _down.Y));
+        StoredSize = size;
+        Pivot = new rg::PointF(_startCorner.X + 0.5f * size.Width, _startCorner.Y + 0.5f * size.Height);
+        _resized = true;
+        InvalidateLayout();
+        return Response.Handled;
+    }
+
     Response MouseUpHook(ResponseMouseArgs e) {
         if (!_resizing) {
             return Response.Ignored;

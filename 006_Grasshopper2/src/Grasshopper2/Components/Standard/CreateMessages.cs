@@ -29,16 +29,16 @@ public sealed class CreateMessages: Component {
             "Warnings",
             "Wr",
             "Warning messages",
-            Parameters.Access.Item,
-            Parameters.Requirement.MayBeMissing
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MayBeMissing
         );
 
         inputs.AddText(
             "Errors",
             "Er",
             "Error messages",
-            Parameters.Access.Item,
-            Parameters.Requirement.MayBeMissing
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MayBeMissing
         );
     }
 

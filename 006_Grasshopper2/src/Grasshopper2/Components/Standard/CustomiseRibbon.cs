@@ -29,40 +29,40 @@ public sealed class CustomiseRibbon: Component {
             "Tab Size",
             "TSiz",
             "Height of tab labels.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(26);
         
         inputs.AddInteger(
             "Tab Gap",
             "TGap",
             "Gap between tab labels.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(6);
         
         inputs.AddInteger(
             "Tab Radius",
             "TRad",
             "Rounding of tab frames.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(2);
         
         inputs.AddInteger(
             "Tab Bar",
             "TBar",
             "Height of tab colour bar.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(3);
         
         inputs.AddInteger(
             "Panel Gap",
             "PGap",
             "Spacing between adjacent panels.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(4);
         
         // Unlike the others, this input is an index parameter, yet it is read as an int like the
@@ -71,24 +71,24 @@ public sealed class CustomiseRibbon: Component {
             "Panel Bar",
             "PBar",
             "Height of panel label bars.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(16);
         
         inputs.AddInteger(
             "Item Size",
             "ISiz",
             "Size of item icons.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(24);
         
         inputs.AddInteger(
             "Item Gap",
             "IGap",
             "Padding between icons and panels.",
-            Parameters.Access.Item,
-            Parameters.Requirement.MustExist
+            Grasshopper2.Parameters.Access.Item,
+            Grasshopper2.Parameters.Requirement.MustExist
         ).Set(4);
     }
 

@@ -3,7 +3,6 @@ using Eto.Forms;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Undo;
 using Grasshopper2.Interop;

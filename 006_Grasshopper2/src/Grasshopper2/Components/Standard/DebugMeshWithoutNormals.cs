@@ -26,12 +26,12 @@ namespace Grasshopper2.Components.Standard
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddSphere("Centre", "Cn", "Sphere centre point.", Parameters.Access.Item, Parameters.Requirement.MustExist).Set(new Sphere(Rhino.Geometry.Plane.WorldXY, 10.0));
+      inputs.AddSphere("Centre", "Cn", "Sphere centre point.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(new Sphere(Rhino.Geometry.Plane.WorldXY, 10.0));
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Mesh", "Ms", "Spherical mesh without normals.", Parameters.Access.Item);
+      outputs.AddMesh("Mesh", "Ms", "Spherical mesh without normals.", Grasshopper2.Parameters.Access.Item);
     }
 
     protected override void Process(IDataAccess access)

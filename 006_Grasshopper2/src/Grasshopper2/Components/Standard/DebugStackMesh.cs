@@ -26,12 +26,12 @@ namespace Grasshopper2.Components.Standard
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Mesh", "Ms", "Mesh to move.", Parameters.Access.Item, Parameters.Requirement.MustExist);
+      inputs.AddMesh("Mesh", "Ms", "Mesh to move.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Mesh", "Ms", "Moved mesh.", Parameters.Access.Item);
+      outputs.AddMesh("Mesh", "Ms", "Moved mesh.", Grasshopper2.Parameters.Access.Item);
     }
 
     protected override void Process(IDataAccess access)

@@ -24,12 +24,12 @@ namespace Grasshopper2.Components.Standard
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Mesh", "Ms", "Mesh to examine.", Parameters.Access.Item, Parameters.Requirement.MustExist);
+      inputs.AddMesh("Mesh", "Ms", "Mesh to examine.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Points with upwards facing normals.", Parameters.Access.Twig);
+      outputs.AddPoint("Points", "Pt", "Points with upwards facing normals.", Grasshopper2.Parameters.Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

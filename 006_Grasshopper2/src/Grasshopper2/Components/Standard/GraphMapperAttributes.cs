@@ -1,3 +1,5 @@
+using Grasshopper2.Extensions;
+
 namespace Grasshopper2.Components.Standard
 {
     using System;
@@ -413,6 +415,36 @@ namespace Grasshopper2.Components.Standard
                 // happens only on an actual change.
                 return change;
             }
+        }
+
+        private Response MouseDragHook(ResponseMouseArgs e)
+        {
+            if (_sizingState != null)
+            {
+                // The size follows the pointer from the press point, never below the minimum. The
+                // graph is centred on the pivot, so the pivot moves by half the growth and the
+                // top-left corner stays.
+                var p = e.ContentLocation;
+                var size = SizeF.Max(MinimumSize, new SizeF(
+                    _sizingState.Size.Width + p.X - _sizingState.Down.X,
+                    _sizingState.Size.Height + p.Y - _sizingState.Down.Y));
+                Pivot = new PointF(_sizingState.Corner.X + 0.5f * size.Width, _sizingState.Corner.Y + 0.5f * size.Height);
+                GraphSize = size;
+                return Response.Handled;
+            }
+
+            if (_dragState != null)
+            {
+                // An axis drag pans the frame it started with along that axis only.
+                var p = e.ContentLocation;
+                var to = _dragState.Mode == 1 ? new PointF(p.X, _dragState.Down.Y) : new PointF(_dragState.Down.X, p.Y);
+                Owner.Editor.Frame = _dragState.Frame.Pan(_dragState.Down, to);
+                Owner.Editor.Reproject();
+                _editorForm.SynchroniseProjection(Owner.Editor.Frame);
+                return Response.Handled;
+            }
+
+            return Owner.Editor.Responder.MouseDrag(e);
         }
 
         private Response MouseUpHook(ResponseMouseArgs e)

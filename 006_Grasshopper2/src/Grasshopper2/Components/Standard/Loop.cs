@@ -811,13 +811,13 @@ internal sealed class Loop
       }
     }
 
-    public Eto.Drawing.Rectangle Bounds => Eto.Drawing.Rectangle.FromSides(this.AccessBox.Left, this.AccessBox.Top, this.NameBox.Right, this.NameBox.Bottom);
+    public global::Eto.Drawing.Rectangle Bounds => global::Eto.Drawing.Rectangle.FromSides(this.AccessBox.Left, this.AccessBox.Top, this.NameBox.Right, this.NameBox.Bottom);
 
     public bool HoverAccess { get; set; }
     public bool HoverRepeat { get; set; }
-    public Eto.Drawing.Rectangle NameBox { get; set; }
-    public Eto.Drawing.Rectangle AccessBox { get; set; }
-    public Eto.Drawing.Rectangle RepeatBox { get; set; }
+    public global::Eto.Drawing.Rectangle NameBox { get; set; }
+    public global::Eto.Drawing.Rectangle AccessBox { get; set; }
+    public global::Eto.Drawing.Rectangle RepeatBox { get; set; }
   }
 
   internal sealed class LoopOutputParameterUI : LoopParameterUI
@@ -874,10 +874,10 @@ internal sealed class Loop
     public bool HoverLooping { get; set; }
     public bool HoverAccumulation { get; set; }
 
-    public Eto.Drawing.Rectangle Bounds => Eto.Drawing.Rectangle.FromSides(this.NameBox.Left, this.NameBox.Top, this.LoopingBox.Right, this.LoopingBox.Bottom);
-    public Eto.Drawing.Rectangle NameBox { get; set; }
-    public Eto.Drawing.Rectangle AccumulationBox { get; set; }
-    public Eto.Drawing.Rectangle LoopingBox { get; set; }
+    public global::Eto.Drawing.Rectangle Bounds => global::Eto.Drawing.Rectangle.FromSides(this.NameBox.Left, this.NameBox.Top, this.LoopingBox.Right, this.LoopingBox.Bottom);
+    public global::Eto.Drawing.Rectangle NameBox { get; set; }
+    public global::Eto.Drawing.Rectangle AccumulationBox { get; set; }
+    public global::Eto.Drawing.Rectangle LoopingBox { get; set; }
   }
 
   internal abstract class LoopParameterUI

@@ -5,7 +5,6 @@ using System.Linq;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Eto.Properties;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;

@@ -42,10 +42,10 @@ namespace Grasshopper2.Components.Standard
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Warnings", "Wr", "Warning messages.", Parameters.Access.Tree);
-      outputs.AddText("Warning Details", "Wx", "Detailed warning explanations.", Parameters.Access.Tree);
-      outputs.AddText("Errors", "Er", "Error messages.", Parameters.Access.Tree);
-      outputs.AddText("Error Details", "Ex", "Detailed error explanations.", Parameters.Access.Tree);
+      outputs.AddText("Warnings", "Wr", "Warning messages.", Grasshopper2.Parameters.Access.Tree);
+      outputs.AddText("Warning Details", "Wx", "Detailed warning explanations.", Grasshopper2.Parameters.Access.Tree);
+      outputs.AddText("Errors", "Er", "Error messages.", Grasshopper2.Parameters.Access.Tree);
+      outputs.AddText("Error Details", "Ex", "Detailed error explanations.", Grasshopper2.Parameters.Access.Tree);
     }
 
     protected override IIcon IconInternal => new MessageIcon(this);

@@ -9,13 +9,10 @@ using Grasshopper2.UI;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
 using System.IO;
-using Grasshopper2.Eto.Properties;
-using Grasshopper2.Types.Streams;
 using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Eto;
 using Grasshopper2.Eto.Forms;
-using Grasshopper2.Eto.Properties;
 using GrasshopperIO;
 
 namespace Grasshopper2.Components.Standard

@@ -4,7 +4,6 @@ using System.Numerics;
 using System.Text;
 using Eto.Drawing;
 using Grasshopper2.Components;
-using Grasshopper2.Data.Proxies;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
 using Rhino.DocObjects;

@@ -8,7 +8,6 @@ using Grasshopper2.Display;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Geometry;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Rhino;

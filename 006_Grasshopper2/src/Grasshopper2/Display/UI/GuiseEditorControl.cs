@@ -2,7 +2,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Extensions.Graphics;
 using Grasshopper2.UI;
 using Grasshopper2.UI.ColourPicker;
 using Grasshopper2.UI.Icon;
@@ -989,9 +988,9 @@ namespace Grasshopper2.Display.UI
       if (control is null)
       {
         FocusControl = null;
-        // A click on empty space clears focus always, but clears the selection only in exclusive
+        // A click on empty space clears focus always, but clears the selection only in promote
         // selection mode.
-        if (KeyboardExtensionMethods.SelectionMode(this) is SelectionMode.Exclusive)
+        if (KeyboardExtensionMethods.SelectionMode(this) is SelectionMode.Promote)
         {
           foreach (var upr in AllControls)
             if (upr.Selected)

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Grasshopper2.Extensions;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto;
-using Grasshopper2.Document;
+using Grasshopper2.Doc;
 using Grasshopper2.Components;
 using Eto.Drawing;
 using Eto.Forms;

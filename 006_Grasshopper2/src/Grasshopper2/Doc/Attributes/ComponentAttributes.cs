@@ -7,8 +7,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using GrasshopperIO;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
-using Grasshopper2.Dom;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;

@@ -2,8 +2,6 @@ using System;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization.Graph;
-using Grasshopper2.Doc.Serialization.Toml;
 using Grasshopper2.Extensions;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;

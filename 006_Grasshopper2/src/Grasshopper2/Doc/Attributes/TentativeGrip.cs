@@ -2,7 +2,6 @@ using System;
 using Eto.Drawing;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
-using Grasshopper2.UI.Dragging;
 using Grasshopper2.Undo;
 
 namespace Grasshopper2.Doc.Attributes;

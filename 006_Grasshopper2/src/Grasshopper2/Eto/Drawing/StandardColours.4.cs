@@ -5,7 +5,7 @@ namespace Grasshopper2.Eto.Drawing
     /// <summary>
     /// Provides a list of standard colours and their preferred hexadecimal notation.
     /// </summary>
-    public static class StandardColours
+    public static partial class StandardColours
     {
         /// <summary>
         /// Gets a new instance of a colour which represents Ridgway&quot;s Carnelian. - #ef734f

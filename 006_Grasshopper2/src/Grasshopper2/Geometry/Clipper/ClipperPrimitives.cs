@@ -150,12 +150,12 @@ namespace Grasshopper2.Geometry.Clipper
         public static bool operator ==(PointContinuous lhs, PointContinuous rhs)
         {
             // Equal within the tolerance of IsAlmostZero, so equality is not transitive.
-            return InternalClipper.IsAlmostZero(lhs.X - rhs.X) && InternalClipper.IsAlmostZero(lhs.Y - rhs.Y);
+            return Clipper2Lib.InternalClipper.IsAlmostZero(lhs.X - rhs.X) && Clipper2Lib.InternalClipper.IsAlmostZero(lhs.Y - rhs.Y);
         }
 
         public static bool operator !=(PointContinuous lhs, PointContinuous rhs)
         {
-            return !InternalClipper.IsAlmostZero(lhs.X - rhs.X) || !InternalClipper.IsAlmostZero(lhs.Y - rhs.Y);
+            return !Clipper2Lib.InternalClipper.IsAlmostZero(lhs.X - rhs.X) || !Clipper2Lib.InternalClipper.IsAlmostZero(lhs.Y - rhs.Y);
         }
 
 

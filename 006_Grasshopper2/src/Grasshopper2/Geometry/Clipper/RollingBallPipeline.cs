@@ -1,4 +1,5 @@
 using Rhino.Geometry;
+using Clipper2Lib;
 
 namespace Grasshopper2.Geometry.Clipper;
 
@@ -235,10 +236,10 @@ static class RollingBallPipeline
     // The point is rounded to the integer grid because the point-in-polygon test works on integer
     // coordinates.
     var sample = new PointDiscrete((long)Math.Round(point.X), (long)Math.Round(point.Y), 0);
-    if (ClipperFunctions.PointInPolygon(sample, outer) == PointInPolygonResult.IsOutside)
+    if (Clipper2Lib.Clipper.PointInPolygon(sample, outer) == PointInPolygonResult.IsOutside)
       return DistanceToPath(point, outer);
     foreach (var hole in holes)
-      if (ClipperFunctions.PointInPolygon(sample, hole) == PointInPolygonResult.IsInside)
+      if (Clipper2Lib.Clipper.PointInPolygon(sample, hole) == PointInPolygonResult.IsInside)
         return DistanceToPath(point, hole);
     return 0;
   }

@@ -474,7 +474,7 @@ namespace Grasshopper2.Geometry.Clustering
 
             List<KdTreeNode> leaves = new List<KdTreeNode>(1000);
             // Leaves are collected in the order AppendLeaves visits them, which is the output
-            // order when precedence is None.
+            // order when precedence is Recursive.
             Root.AppendLeaves(leaves);
 
             if (leaves.Count == 0)
@@ -484,7 +484,7 @@ namespace Grasshopper2.Geometry.Clustering
 
             KdTreeNode[] nodes = leaves.ToArray();
 
-            if (precedence != KdMeanSelectionPrecedence.None)
+            if (precedence != KdMeanSelectionPrecedence.Recursive)
             {
                 double[] values = new double[nodes.Length];
 

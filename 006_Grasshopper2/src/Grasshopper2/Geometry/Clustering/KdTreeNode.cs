@@ -1,7 +1,7 @@
 using Grasshopper2.Extensions;
 using Grasshopper2.Parallel;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Colour.StandardGradients;
+using static Grasshopper2.Types.Colour.StandardGradients;
 using MathNet.Numerics.Statistics;
 using Rhino.DocObjects;
 using Rhino.Geometry;

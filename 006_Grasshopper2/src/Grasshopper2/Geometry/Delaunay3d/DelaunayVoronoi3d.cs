@@ -4,7 +4,7 @@ using System.Threading;
 using Grasshopper2.Parallel;
 using Rhino;
 using Rhino.Geometry;
-using Maths = Grasshopper2.Maths.Maths;
+using Maths = Grasshopper2.Maths;
 
 namespace Grasshopper2.Geometry.Delaunay3d
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using static Grasshopper2.Utilities.Maths;
+using static Grasshopper2.Maths;
 
 namespace Grasshopper2.Geometry.SpatialTree
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Grasshopper2.Base;
 using Grasshopper2.Extensions;
-using Grasshopper2.Geometry.Intersection;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 

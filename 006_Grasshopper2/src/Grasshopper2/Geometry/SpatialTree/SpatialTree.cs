@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using Grasshopper2.Extensions;
-using Grasshopper2.Utilities;
 using Rhino.Display;
 
 namespace Grasshopper2.Geometry.SpatialTree

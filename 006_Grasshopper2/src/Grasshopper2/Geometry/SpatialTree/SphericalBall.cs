@@ -1,5 +1,4 @@
 using System;
-using Grasshopper2.Utilities;
 using Rhino.Geometry;
 
 namespace Grasshopper2.Geometry.SpatialTree

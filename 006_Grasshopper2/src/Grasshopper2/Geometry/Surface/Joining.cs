@@ -6,22 +6,9 @@ using System.Linq;
 using Eto.Forms;
 
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization.Reading;
-using Grasshopper2.Doc.Serialization.Writing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Geometry.Points;
 using Grasshopper2.Geometry.SpatialTree;
-using Grasshopper2.Graphics;
-using Grasshopper2.Kernel;
-using Grasshopper2.Kernel.Attributes;
-using Grasshopper2.Kernel.Categories;
-using Grasshopper2.Kernel.Data;
-using Grasshopper2.Kernel.Parameters;
-using Grasshopper2.Kernel.Parameters.Hints;
-using Grasshopper2.Kernel.Parameters.Params;
-using Grasshopper2.Kernel.Types;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Parameters.Standard.Params;
 using Grasshopper2.Types.Assistant;
 
 using Rhino;
@@ -30,9 +17,7 @@ using Rhino.Geometry;
 using Rhino.UI;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.UI.Canvas.Input;
-using Grasshopper2.UI.Icons;
-using Grasshopper2.UI.ShareableDataTransfer;
+using Grasshopper2.UI.Icon;
 
 namespace Grasshopper2.Geometry.Surface
 {

@@ -1,5 +1,4 @@
 using System;
-using Grasshopper2.Types.Spatial;
 
 namespace Grasshopper2.Imaging.Raycasting
 {
@@ -51,20 +50,20 @@ namespace Grasshopper2.Imaging.Raycasting
 
     public static Box Empty => new Box(0.0, 0.0, 0.0, 0.0);
 
-    public static implicit operator Eto.Drawing.RectangleF(Box box)
+    public static implicit operator global::Eto.Drawing.RectangleF(Box box)
     {
       if (box.IsInfinite)
       {
-        return Eto.Drawing.RectangleF.FromSides(float.NegativeInfinity,
+        return global::Eto.Drawing.RectangleF.FromSides(float.NegativeInfinity,
           float.NegativeInfinity,
           float.PositiveInfinity,
           float.PositiveInfinity);
       }
 
-      return Eto.Drawing.RectangleF.FromSides((float) box.X0, (float) box.Y0, (float) box.X1, (float) box.Y1);
+      return global::Eto.Drawing.RectangleF.FromSides((float) box.X0, (float) box.Y0, (float) box.X1, (float) box.Y1);
     }
 
-    public static implicit operator Box(Eto.Drawing.RectangleF box)
+    public static implicit operator Box(global::Eto.Drawing.RectangleF box)
     {
       return new Box(box.Left, box.Right, box.Top, box.Bottom);
     }

@@ -24,7 +24,7 @@ namespace Grasshopper2.Imaging.Raycasting
       _sumA = 0.0;
     }
 
-    public ColourMean(ColourMeanMapping mapping, params Eto.Drawing.Color[] colours)
+    public ColourMean(ColourMeanMapping mapping, params global::Eto.Drawing.Color[] colours)
       : this(mapping)
     {
       AddColours(colours);
@@ -34,17 +34,17 @@ namespace Grasshopper2.Imaging.Raycasting
 
     public ColourMeanMapping Mapping { get; }
 
-    public Eto.Drawing.Color Average
+    public global::Eto.Drawing.Color Average
     {
       get
       {
         if (Count == 0)
-          return Eto.Drawing.Colors.Transparent;
+          return global::Eto.Drawing.Colors.Transparent;
         if (Count == 1)
         {
           // With one sample the sums hold premultiplied channels, so a half-transparent colour
           // comes back darker here rather than restored.
-          var one = new Eto.Drawing.Color((float) _sumR, (float) _sumG, (float) _sumB, (float) _sumA);
+          var one = new global::Eto.Drawing.Color((float) _sumR, (float) _sumG, (float) _sumB, (float) _sumA);
           switch (Mapping)
           {
             case ColourMeanMapping.None: return one;
@@ -71,7 +71,7 @@ namespace Grasshopper2.Imaging.Raycasting
           alpha = _sumA / Count;
         }
 
-        var col = new Eto.Drawing.Color((float) r, (float) g, (float) b, (float) alpha);
+        var col = new global::Eto.Drawing.Color((float) r, (float) g, (float) b, (float) alpha);
         switch (Mapping)
         {
           case ColourMeanMapping.None: return col;
@@ -93,13 +93,13 @@ namespace Grasshopper2.Imaging.Raycasting
       Count = 0;
     }
 
-    public void AddColours(IEnumerable<Eto.Drawing.Color> colours)
+    public void AddColours(IEnumerable<global::Eto.Drawing.Color> colours)
     {
-      foreach (Eto.Drawing.Color c in colours)
+      foreach (global::Eto.Drawing.Color c in colours)
         AddColour(c);
     }
 
-    public void AddColour(Eto.Drawing.Color colour)
+    public void AddColour(global::Eto.Drawing.Color colour)
     {
       // Colours are converted out of gamma before summing and re-gammed in Average, so the mean is
       // taken in linear light.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Grammar;
 using Grasshopper2.Imaging.Raycasting.Shaders;
 using Grasshopper2.Types.Numeric;
 
@@ -10,9 +9,9 @@ namespace Grasshopper2.Imaging.Raycasting
 {
   public abstract class ColourShader
   {
-    public abstract Eto.Drawing.Color ColourAt(Ray ray, IObjectStack stack);
+    public abstract global::Eto.Drawing.Color ColourAt(Ray ray, IObjectStack stack);
 
-    public static implicit operator ColourShader(Eto.Drawing.Color colour)
+    public static implicit operator ColourShader(global::Eto.Drawing.Color colour)
     {
       return new Shaders.ConstantColourShader(colour);
     }
@@ -26,7 +25,7 @@ namespace Grasshopper2.Imaging.Raycasting
       if (TryParse(description, out string _, out ColourShader shader))
         return shader;
 
-      return new Stripes(Eto.Drawing.Colors.DimGray, Eto.Drawing.Colors.Gold, Angle.FromDegrees(45.0), 5);
+      return new Stripes(global::Eto.Drawing.Colors.DimGray, global::Eto.Drawing.Colors.Gold, Angle.FromDegrees(45.0), 5);
     }
 
     public static bool TryParse(string description, out string message, out ColourShader shader)
@@ -199,7 +198,7 @@ namespace Grasshopper2.Imaging.Raycasting
       return "Unknown shader name '" + name + "'.";
     }
 
-    protected Eto.Drawing.Color ResolveColour(Eto.Drawing.Color colour, Ray ray, IObjectStack stack)
+    protected global::Eto.Drawing.Color ResolveColour(global::Eto.Drawing.Color colour, Ray ray, IObjectStack stack)
     {
       // Colours that are not fully opaque are composited over whatever lies beneath in the stack.
       if (colour.A < 0.999f)

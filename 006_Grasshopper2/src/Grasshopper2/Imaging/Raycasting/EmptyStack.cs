@@ -6,16 +6,16 @@ namespace Grasshopper2.Imaging.Raycasting
   /// </summary>
   public sealed class EmptyStack : IObjectStack
   {
-    private readonly Eto.Drawing.Color _colour;
+    private readonly global::Eto.Drawing.Color _colour;
 
-    public EmptyStack(Eto.Drawing.Color colour)
+    public EmptyStack(global::Eto.Drawing.Color colour)
     {
       _colour = colour;
     }
 
-    public Eto.Drawing.Color Sample(Ray ray) => _colour;
+    public global::Eto.Drawing.Color Sample(Ray ray) => _colour;
 
-    public Eto.Drawing.Color ContinueAndSample(Ray ray) => _colour;
+    public global::Eto.Drawing.Color ContinueAndSample(Ray ray) => _colour;
 
     /// <summary>
     /// -1 means no object was found; the All queries return empty arrays.

@@ -1,6 +1,5 @@
 using System;
 using Eto.Drawing;
-using Grasshopper2.Types.Primitive;
 
 namespace Grasshopper2.Imaging.Raycasting
 {

@@ -1,5 +1,4 @@
 using System;
-using Grasshopper2.Types.Primitive;
 
 namespace Grasshopper2.Imaging.Raycasting
 {

@@ -3,7 +3,6 @@ using System.Threading;
 using Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Primitive;
 
 namespace Grasshopper2.Imaging.Raycasting
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Eto.Drawing;
 using Grasshopper2.Parallel;
-using Grasshopper2.Types.Primitive;
 
 namespace Grasshopper2.Imaging.Raycasting
 {

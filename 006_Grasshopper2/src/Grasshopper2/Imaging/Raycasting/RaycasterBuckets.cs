@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parallel;
-using Grasshopper2.Types.Primitive;
 
 namespace Grasshopper2.Imaging.Raycasting
 {
@@ -25,7 +24,7 @@ namespace Grasshopper2.Imaging.Raycasting
       for (int i = 0; i < shapes.Length; i++)
       {
         Overlap overlap = shapes[i].Shape.Overlap(box);
-        if (overlap == Overlap.Disjoint)
+        if (overlap == Overlap.None)
           continue;
 
         indices.Add(i);

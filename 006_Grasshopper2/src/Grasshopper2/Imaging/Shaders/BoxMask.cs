@@ -79,14 +79,14 @@ namespace Grasshopper2.Imaging.Shaders
     }
 
     /// <inheritdoc />
-    public IEnumerable<Eto.Drawing.Point> Samples
+    public IEnumerable<global::Eto.Drawing.Point> Samples
     {
       get
       {
         // Samples run column by column, whereas Rows run row by row, so the two orders differ.
         for (int x = 0; x < Width; x++)
         for (int y = 0; y < Height; y++)
-          yield return new Eto.Drawing.Point(X0 + x, Y0 + y);
+          yield return new global::Eto.Drawing.Point(X0 + x, Y0 + y);
       }
     }
   }

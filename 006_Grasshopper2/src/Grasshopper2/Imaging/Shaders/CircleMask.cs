@@ -151,13 +151,13 @@ namespace Grasshopper2.Imaging.Shaders
     }
 
     /// <inheritdoc />
-    public IEnumerable<Eto.Drawing.Point> Samples
+    public IEnumerable<global::Eto.Drawing.Point> Samples
     {
       get
       {
         for (int i = 0; i < _y.Length; i++)
         for (int x = -_x[i]; x <= _x[i]; x++)
-          yield return new Eto.Drawing.Point(x, _y[i]);
+          yield return new global::Eto.Drawing.Point(x, _y[i]);
       }
     }
   }

@@ -53,12 +53,12 @@ namespace Grasshopper2.Imaging.Shaders
     /// <summary>
     /// Forward enumeration of all points inside this row.
     /// </summary>
-    public IEnumerable<Eto.Drawing.Point> Points
+    public IEnumerable<global::Eto.Drawing.Point> Points
     {
       get
       {
         for (int x = X0; x <= X1; x++)
-          yield return new Eto.Drawing.Point(x, Y);
+          yield return new global::Eto.Drawing.Point(x, Y);
       }
     }
 

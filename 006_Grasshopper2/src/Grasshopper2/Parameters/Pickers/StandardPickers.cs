@@ -15,7 +15,6 @@ using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Utility;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Display;

@@ -5,9 +5,7 @@ using Grasshopper2.Types;
 using System;
 using Grasshopper2.UI;
 using Eto.Drawing;
-using Command = Grasshopper2.Doc.Command;
 using Grasshopper2.Data;
-using Grasshopper2.GraphicsCache;
 
 namespace Grasshopper2.Parameters.Special
 {

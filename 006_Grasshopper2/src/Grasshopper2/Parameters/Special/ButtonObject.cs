@@ -12,7 +12,6 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Parameters.Basic;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;

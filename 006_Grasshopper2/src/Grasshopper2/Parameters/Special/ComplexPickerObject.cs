@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Eto.Drawing;
 using Eto.Forms;
-using Grasshopper2.Commands;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.UI;

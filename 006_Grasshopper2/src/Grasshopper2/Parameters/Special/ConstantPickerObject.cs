@@ -3,7 +3,6 @@ using System.Linq;
 using System.Numerics;
 using Eto.Drawing;
 using Eto.Forms;
-using Grasshopper2.Commands;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
@@ -14,7 +13,7 @@ using Grasshopper2.UI;
 
 using Grasshopper2.UI.Primitives;
 using Grasshopper2.UI.Skinning;
-using Maths;
+using static Grasshopper2.Maths;
 
 namespace Grasshopper2.Parameters.Special
 {

@@ -2,10 +2,8 @@ using Eto.Drawing;
 
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Enumerations;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Flex;

@@ -7,21 +7,16 @@ using Eto.Drawing;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Automation;
-using Grasshopper2.Doc.Scrawls;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Embossing;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using static Grasshopper2.Types.Assistant.ITypeAssistantEx;
 
 using GrasshopperIO;
-using Grasshopper2.Graphics;
 
 namespace Grasshopper2.Parameters.Special
 {

@@ -4,7 +4,6 @@ using Eto.Forms;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Native;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;

@@ -3,7 +3,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
-using Grasshopper2.Tools;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Flex;

@@ -6,7 +6,6 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Parameters.Code.Actions;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Types.Numeric;

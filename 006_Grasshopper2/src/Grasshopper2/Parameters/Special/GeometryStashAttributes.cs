@@ -5,7 +5,6 @@ using Eto.Forms;
 
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Output;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
@@ -13,7 +12,6 @@ using Grasshopper2.UI.Primitives;
 using Grasshopper2.UI.Tooltip;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Skinning;
-using Grasshopper2.Element;
 using Grasshopper2.Parameters.Special;
 using Grasshopper2.Undo.Actions;
 using Grasshopper2.Extensions;

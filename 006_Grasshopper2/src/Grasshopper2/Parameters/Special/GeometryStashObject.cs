@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
+using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using static Grasshopper2.Doc.Message;
 using Message = Grasshopper2.Doc.Message;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Parameters.Utility;
 using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;
 

@@ -1,3 +1,5 @@
+using Grasshopper2.Doc;
+
 namespace Grasshopper2.Parameters.Special
 {
   using System;

@@ -17,7 +17,7 @@ using Grasshopper2.UI.Numberline;
 using Grasshopper2.UI.Primitives;
 using Grasshopper2.UI.Skinning;
 using Grasshopper2.UI.Tooltip;
-using Maths;
+using static Grasshopper2.Maths;
 namespace Grasshopper2.Parameters.Special;
 
 /// <summary>

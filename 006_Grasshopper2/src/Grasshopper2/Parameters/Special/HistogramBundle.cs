@@ -7,7 +7,7 @@ using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Canvas;
-using Maths;
+using static Grasshopper2.Maths;
 
 namespace Grasshopper2.Parameters.Special;
 

@@ -5,13 +5,9 @@ using Grasshopper2.Types;
 using Grasshopper2.UI;
 using Eto.Forms;
 using Eto.Drawing;
-using Command = Grasshopper2.Doc.Command;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Data;
-using Grasshopper2.Eto.DocumentEditor.Canvas;
-using Grasshopper2.Utilities;
-using Grasshopper2.Graphics;
 
 namespace Grasshopper2.Parameters.Special
 {

@@ -12,8 +12,6 @@ using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Parsing;
-using Grasshopper2.Providers;
-using Grasshopper2.Providers.Icon;
 using Grasshopper2.UI;
 using Grasshopper2.UI.EntryGrid;
 using Grasshopper2.UI.Icon;

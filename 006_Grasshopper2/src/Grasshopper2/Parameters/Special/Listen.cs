@@ -6,7 +6,6 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.IO;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;

@@ -1,13 +1,10 @@
 using System;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
-using Grasshopper2.Document;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.UI;
-using Grasshopper2.UI.FormsExtensions;
-using Grasshopper2.UI.Inputs;
 using Grasshopper2.Undo;
 using GrasshopperIO;
 using Rhino.Display;

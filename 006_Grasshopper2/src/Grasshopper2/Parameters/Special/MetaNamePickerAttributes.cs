@@ -1,11 +1,8 @@
 using Eto.Forms;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
-using Grasshopper2.Document;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.UI.Fields;
-using Grasshopper2.UI.FormsExtensions;
 using Eto.Drawing;
 using Grasshopper2.UI.Skinning;
 using Grasshopper2.UI;

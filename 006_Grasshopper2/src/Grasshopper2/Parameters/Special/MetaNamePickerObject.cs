@@ -3,13 +3,10 @@ using Eto.Forms;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
-using Grasshopper2.Document;
 using Grasshopper2.Extensions;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.UI;
-using Grasshopper2.UI.FormsExtensions;
 using Grasshopper2.UI.InputPanel;
-using Grasshopper2.UI.Inputs;
 using Grasshopper2.Undo;
 using GrasshopperIO;
 

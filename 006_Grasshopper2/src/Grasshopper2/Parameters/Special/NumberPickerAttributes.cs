@@ -1,4 +1,4 @@
-using Grasshopper2.Document;
+using Grasshopper2.Doc;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Flex;

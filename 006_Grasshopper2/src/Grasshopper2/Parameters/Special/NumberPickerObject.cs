@@ -1,7 +1,5 @@
 using Eto.Forms;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Changes;
-using Grasshopper2.Doc.Tangibles;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;

@@ -8,7 +8,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Eto;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.File;
 using Grasshopper2.UI;
 using Grasshopper2.UI.ColourPicker;
 using Grasshopper2.UI.Icon;

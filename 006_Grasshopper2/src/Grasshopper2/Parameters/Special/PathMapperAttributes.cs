@@ -16,7 +16,7 @@ using Grasshopper2.UI.Skinning;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
 
-using Prose;
+using static Grasshopper2.Prose;
 
 #pragma warning disable format
 

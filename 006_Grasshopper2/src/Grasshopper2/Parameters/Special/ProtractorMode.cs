@@ -2,14 +2,10 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Display;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Eto.Drawing.Legacy;
-using Grasshopper2.Tools;
-using Grasshopper2.Tools.Prompting;
 using Grasshopper2.Types;
 using Eto.Forms;
 using Eto.Drawing;
 using Rhino.Geometry;
-using DocMenu = Grasshopper2.Doc.Menu;
 
 namespace Grasshopper2.Parameters.Special
 {

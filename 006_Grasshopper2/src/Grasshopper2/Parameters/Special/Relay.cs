@@ -10,7 +10,6 @@ using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Undo;
 using GrasshopperIO;
-using Reader = GrasshopperIO.Reader;
 
 namespace Grasshopper2.Parameters.Special
 {

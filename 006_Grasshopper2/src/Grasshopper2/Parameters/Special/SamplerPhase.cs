@@ -5,12 +5,8 @@ using Grasshopper2.Types;
 using Drawing = Eto.Drawing;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Eto.DocumentEditor.Canvas;
 using Grasshopper2.UI.Icon;
-using Command = Grasshopper2.Doc.Command;
-using Grasshopper2.Types.Valence;
 using Grasshopper2.Parsing;
-using Grasshopper2.Doc.Bytecode;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters.Pickers;
 

@@ -20,7 +20,7 @@ using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
 using Grasshopper2.UI.Skinning;
-using Grasshopper2.UI.Skinning.Shades;
+using static Grasshopper2.UI.Skinning.Shades;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI.InputPanel;
 

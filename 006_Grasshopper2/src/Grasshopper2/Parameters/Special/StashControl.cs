@@ -5,13 +5,10 @@ using Grasshopper2.Types;
 using Grasshopper2.UI;
 using Eto.Drawing;
 using Eto.Forms;
-using Grasshopper2.Doc.Menu;
-using GrasshopperIO.IO;
+using static GrasshopperIO.IO;
 using GrasshopperIO;
 using Rhino.FileIO;
-using Grasshopper2.Doc.Bytecode;
 using GrasshopperIO.DataBase;
-using Grasshopper2.Eto.DocumentEditor.Canvas;
 using NHyphenator;
 
 namespace Grasshopper2.Parameters.Special

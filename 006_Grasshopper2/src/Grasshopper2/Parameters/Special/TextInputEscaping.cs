@@ -3,10 +3,7 @@ using Grasshopper2.Doc;
 using Grasshopper2.Display;
 using Grasshopper2.Types;
 using System;
-using Command = Grasshopper2.Doc.Command;
 using Grasshopper2.UI;
-using Grasshopper2.Eto.DocumentEditor.Canvas;
-using Grasshopper2.Eto.Widgets;
 
 namespace Grasshopper2.Parameters.Special
 {

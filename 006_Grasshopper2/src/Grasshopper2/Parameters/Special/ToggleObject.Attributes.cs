@@ -8,7 +8,6 @@ using Grasshopper2.UI.Primitives;
 using Grasshopper2.UI.Skinning;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
-using Grasshopper2.Utility;
 
 namespace Grasshopper2.Parameters.Special;
 

@@ -6,12 +6,8 @@ using Grasshopper2.UI;
 using Eto.Forms;
 using Eto.Drawing;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Doc.Menu;
-using Grasshopper2.Doc.Bytecode;
 using Grasshopper2.Data;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Graphics;
-using Grasshopper2.Utilities.Jit;
 
 namespace Grasshopper2.Parameters.Special
 {

@@ -6,7 +6,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Relays;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;

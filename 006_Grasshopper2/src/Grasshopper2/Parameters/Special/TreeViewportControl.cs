@@ -5,14 +5,10 @@ using Grasshopper2.Types;
 using System;
 using Grasshopper2.UI;
 using Eto.Drawing;
-using Command = Grasshopper2.Doc.Command;
-using Grasshopper2.Eto.DocumentEditor.Canvas;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Data;
 
-using DocMenu = Grasshopper2.Doc.Menu;
-using DataMenu = Grasshopper2.Data.Menu;
 using Grasshopper2.UI.Icon;
 
 namespace Grasshopper2.Parameters.Special

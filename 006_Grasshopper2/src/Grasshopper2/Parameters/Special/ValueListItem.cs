@@ -1,8 +1,6 @@
 using Eto.Forms;
 using Grasshopper2.Data;
-using Grasshopper2.Data.IO;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Data.Storage;
 using Grasshopper2.Parsing;
 using Grasshopper2.UI.Icon;
 using Rhino.Runtime.InteropWrappers;

@@ -5,9 +5,7 @@ using Grasshopper2.Types;
 using Grasshopper2.UI;
 using Eto.Forms;
 using Eto.Drawing;
-using Grasshopper2.Doc.Bytecode;
 using Grasshopper2.Data;
-using Grasshopper2.Graphics;
 
 namespace Grasshopper2.Parameters.Special
 {

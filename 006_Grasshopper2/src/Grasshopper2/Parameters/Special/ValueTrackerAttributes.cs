@@ -798,6 +798,38 @@ namespace Grasshopper2.Parameters.Special
             return Response.Ignored;
         }
 
+        // A resize drag follows the pointer from the press point, keeping the top-left corner in
+        // place. A Y-grip drag scales the value span about its middle, doubling it for every
+        // DragScalePixels the pointer moves down.
+        private Response MouseDragHook(ResponseMouseArgs e)
+        {
+            if (_drag == Drag.None)
+                return Response.Ignored;
+
+            PointF p = e.ContentLocation;
+            if (p != _down)
+                _dragMoved = true;
+
+            switch (_drag)
+            {
+                case Drag.Resize:
+                    SizeF size = SizeF.Max(MinimumSize, new SizeF(_startSize.Width + p.X - _down.X, _startSize.Height + p.Y - _down.Y));
+                    StoredSize = size;
+                    Pivot = new PointF(_startCorner.X + 0.5f * size.Width, _startCorner.Y + 0.5f * size.Height);
+                    InvalidateLayout();
+                    break;
+
+                case Drag.YAxis:
+                    double factor = Math.Pow(2.0, (p.Y - _down.Y) / DragScalePixels);
+                    double mid = 0.5 * (_startMin + _startMax);
+                    double half = 0.5 * (_startMax - _startMin) * factor;
+                    Owner.SetDomain(mid - half, mid + half);
+                    break;
+            }
+
+            return Response.Handled;
+        }
+
         // Resolves the active drag on release: a Resize gesture (with an actual size change) lands as
         // one undo step, both the custom values and the node's pivot riding it. Ignored when no capture
         // was live, so unrelated releases pass straight through to the host.

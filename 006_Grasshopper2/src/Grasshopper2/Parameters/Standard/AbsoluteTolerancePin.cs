@@ -1,6 +1,5 @@
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.IO.Legacy;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino;

@@ -2,7 +2,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Display;
 using Grasshopper2.Extensions;
-using Grasshopper2.Modifiers;
 using Grasshopper2.Parameters.Pickers;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;

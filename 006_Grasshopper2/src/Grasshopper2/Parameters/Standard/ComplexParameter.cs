@@ -1,5 +1,4 @@
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Data;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;

@@ -3,7 +3,7 @@ using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.Interop;
-using Grasshopper2.Interop.Grasshopper1;
+using static Grasshopper2.Interop.Grasshopper1;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Icon;

@@ -8,7 +8,6 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Nomina;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
 using GrasshopperIO;

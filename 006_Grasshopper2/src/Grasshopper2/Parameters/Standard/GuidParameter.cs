@@ -2,7 +2,6 @@ using Eto.Drawing;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Migration;
-using Grasshopper2.Doc.Serialization.Toggling;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Interop;

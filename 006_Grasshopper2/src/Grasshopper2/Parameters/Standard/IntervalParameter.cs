@@ -1,6 +1,5 @@
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Migration;
-using Grasshopper2.Doc.Serialization.Toggling;
 using Grasshopper2.Interop;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;

@@ -1,7 +1,10 @@
+using GrasshopperIO;
+
 namespace Grasshopper2.Parameters.Standard;
 
 using Rhino.Geometry.Intersect;
 
+using Data;
 using Pickers;
 
 /// <summary>

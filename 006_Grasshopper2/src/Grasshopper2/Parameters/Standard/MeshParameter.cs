@@ -1,5 +1,8 @@
+using GrasshopperIO;
+
 namespace Grasshopper2.Parameters.Standard;
 
+using Data;
 using Pickers;
 
 /// <summary>

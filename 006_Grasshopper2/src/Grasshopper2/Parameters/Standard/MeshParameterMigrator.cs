@@ -1,5 +1,6 @@
 namespace Grasshopper2.Parameters.Standard;
 
+using Doc;
 using Doc.Migration;
 
 public sealed class MeshParameterMigrator : IMigrateParameter

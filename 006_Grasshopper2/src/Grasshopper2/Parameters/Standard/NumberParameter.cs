@@ -9,7 +9,6 @@ using Grasshopper2.Doc.Migration;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Preset;
 using Grasshopper2.UI.Slider;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;

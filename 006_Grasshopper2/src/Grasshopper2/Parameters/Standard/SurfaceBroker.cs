@@ -1,15 +1,10 @@
 using Eto.Drawing;
-using Grasshopper2.Exceptional;
 using Grasshopper2.Types;
-using Grasshopper2.Types.BuiltIn;
 using Grasshopper2.Types.Conversion;
-using Grasshopper2.Types.DataStorage;
-using Grasshopper2.Types.Grids;
-using Grasshopper2.Types.Hierarchical;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using GrasshopperIO;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.FileIO;

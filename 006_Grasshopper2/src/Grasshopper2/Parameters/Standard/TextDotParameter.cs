@@ -85,6 +85,48 @@ namespace Grasshopper2.Parameters.Standard
         /// Drag bounds are the same as display bounds.
         /// </summary>
         BoundingBox IDragAware.DragBounds => DisplayBounds();
+
+        /// <summary>
+        /// Dots are hit at their anchor point, like points; only persistent data can be dragged.
+        /// </summary>
+        bool IDragAware.HitShape(DragRay ray, out DragHit hit)
+        {
+            hit = null;
+            var data = PersistentData;
+            if (data == null || data.ItemCount == 0)
+                return false;
+
+            foreach (var leaf in data.EnumerateLeaves())
+            {
+                if (leaf.Pear == null)
+                    continue;
+
+                var location = leaf.Pear.Item.Point;
+                if (ray.PixelDistance(ray.Ray.To, location) < ray.PointRadius)
+                {
+                    var dotHit = ray.CreateHitAt(this, location, leaf.Site, PointKind.Active);
+                    // The nearest dot along the ray wins.
+                    if (dotHit.ParameterOnRay < 0.0 || dotHit.ParameterOnRay >= ray.MaximumParameter)
+                        continue;
+                    hit = dotHit;
+                    ray.UpdateMaximum(dotHit.ParameterOnRay);
+                }
+            }
+
+            return hit != null;
+        }
+
+        /// <summary>
+        /// Moves the anchor point of the hit dot and writes a new tree back to persistent data.
+        /// </summary>
+        bool IDragAware.DragShape(Vector3d motion, DragHit hit)
+        {
+            var pear = (Pear<TextDot>)hit.Tree.Pears[hit.Site];
+            var dot = (TextDot)pear.Item.Duplicate();
+            dot.Point += motion;
+            PersistentData = PersistentData.WithSite(hit.Site, pear.WithItem(dot));
+            return true;
+        }
         #endregion
 
 

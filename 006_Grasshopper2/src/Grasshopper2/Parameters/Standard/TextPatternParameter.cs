@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Types.Linguistic;
 using Grasshopper2.UI;
 using Grasshopper2.UI.InputPanel;

@@ -1,5 +1,4 @@
 using System;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.UI;
 using GrasshopperIO;
 

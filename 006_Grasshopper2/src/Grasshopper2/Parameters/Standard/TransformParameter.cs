@@ -1,7 +1,5 @@
 using System;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Contained;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters.Pickers;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters.Pickers;
 using Grasshopper2.Types.Shapes;

@@ -1,7 +1,6 @@
 using System.Threading;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters.Pickers;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;

@@ -1,6 +1,5 @@
 using Grasshopper2.Data;
 using Grasshopper2.Display;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;

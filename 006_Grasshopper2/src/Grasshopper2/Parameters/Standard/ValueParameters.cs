@@ -6,8 +6,6 @@ using Grasshopper2.Types;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Valence;
-using Grasshopper2.Data.Traits;
 
 namespace Grasshopper2.Parameters.Standard
 {

@@ -5,7 +5,8 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
+using static Grasshopper2.Prose;
 using Rhino.Geometry;
 
 namespace Grasshopper2.Types.Assistant

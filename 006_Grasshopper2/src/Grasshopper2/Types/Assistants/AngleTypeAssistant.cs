@@ -4,6 +4,7 @@ using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Types.Assistants
 {

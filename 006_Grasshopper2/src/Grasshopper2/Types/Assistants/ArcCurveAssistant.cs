@@ -188,7 +188,7 @@ public sealed class ArcCurveAssistant : CurveAssistant<Arc>
 				return instance;
 			}
 
-			return new Arc(new Circle(instance.Plane, instance.Radius), new(p0, p1));
+			return new Arc(new Circle(instance.Plane, instance.Radius), new Interval(p0, p1));
 		}
 
 		// The requested range is clipped to the arc's own angle range; a reversed request rebuilds

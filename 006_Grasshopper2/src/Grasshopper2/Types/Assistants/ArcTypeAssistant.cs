@@ -21,7 +21,6 @@ using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utility;
 
 namespace Grasshopper2.Types.Assistants
 {

@@ -65,7 +65,7 @@ namespace Grasshopper2.Types.Assistants
         {
             // Wide 256-bit records are checked first, then 32- and 64-bit integers stored by other
             // writers are widened on read.
-            if (reader.HasItem(location, DataType.Integer256))
+            if (reader.HasItem(location, DataType.BigInteger))
             {
                 instance = reader.IntegerXx(location);
                 return true;

@@ -10,7 +10,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Display;
 using Grasshopper2.Types.Shapes;
 using Rhino.Geometry;
-using Grasshopper2.Utilities;
 
 namespace Grasshopper2.Types.Assistants
 {
@@ -165,20 +164,20 @@ namespace Grasshopper2.Types.Assistants
       var vmax = cage.VCount - 1;
       var wmax = cage.WCount - 1;
 
-      bag.AddCurve(Data.Garden.Pear(cage.ToUCurve(0, 0), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToUCurve(vmax, 0), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToUCurve(0, wmax), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToUCurve(vmax, wmax), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToUCurve(0, 0), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToUCurve(vmax, 0), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToUCurve(0, wmax), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToUCurve(vmax, wmax), pear.Meta));
 
-      bag.AddCurve(Data.Garden.Pear(cage.ToVCurve(0, 0), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToVCurve(umax, 0), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToVCurve(0, wmax), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToVCurve(umax, wmax), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToVCurve(0, 0), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToVCurve(umax, 0), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToVCurve(0, wmax), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToVCurve(umax, wmax), pear.Meta));
 
-      bag.AddCurve(Data.Garden.Pear(cage.ToWCurve(0, 0), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToWCurve(umax, 0), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToWCurve(0, vmax), pear.Meta));
-      bag.AddCurve(Data.Garden.Pear(cage.ToWCurve(umax, vmax), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToWCurve(0, 0), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToWCurve(umax, 0), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToWCurve(0, vmax), pear.Meta));
+      bag.AddCurve(Data.Garden.Pear<Curve>(cage.ToWCurve(umax, vmax), pear.Meta));
 
       // A side surface is built only for a direction that has interior isocurves, and each one is
       // built at most once through the ?? checks, because faces 0, 2, 4 and 5 are shared between

@@ -4,7 +4,7 @@ using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino.Geometry;
 using Rhino.Input.Custom;
 using System;

@@ -134,7 +134,7 @@ namespace Grasshopper2.Types.Assistants
     /// <inheritdoc/>>
     public override Result<Colour> Parse(string constructor, string text, Pear<Colour> existing)
     {
-      return Interpret.Colour(Fragments.Create(text), allowBraces: false);
+      return Interpret.Colour(Fragments.Create(text));
     }
 
     /// <inheritdoc/>>
@@ -199,7 +199,7 @@ namespace Grasshopper2.Types.Assistants
       if (existing is null)
       {
         // With nothing to start from, the picker opens on opaque white in the Rgb space.
-        existing = Pear<Colour>.Create(new Colour(Space.Rgb, 1, 1, 1));
+        existing = Pear<Colour>.Create(Colour.FromRgb(1, 1, 1));
       }
 
       var layout = PickerLayout.Maximum;

@@ -7,7 +7,7 @@ using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using GrasshopperIO;
 using GrasshopperIO.DataBase;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino.Geometry;
 using RhinoTransform = Rhino.Geometry.Transform;
 
@@ -97,7 +97,7 @@ namespace Grasshopper2.Types.Assistants
     /// <inheritdoc/>>
     public override bool Read(IReader reader, Name location, out Complex instance)
     {
-      if (reader.HasItem(location, DataType.Complex))
+      if (reader.HasItem(location, DataType.Complex128))
       {
         instance = reader.Complex128(location);
         return true;

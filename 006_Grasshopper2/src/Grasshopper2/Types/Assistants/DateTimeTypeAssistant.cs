@@ -59,7 +59,7 @@ namespace Grasshopper2.Types.Assistants
     /// <inheritdoc/>>
     public override bool Read(IReader reader, Name location, out DateTime instance)
     {
-      if (reader.HasItem(location, DataType.DateTime))
+      if (reader.HasItem(location, DataType.DateTime64))
       {
         instance = reader.DateTime(location);
         return true;

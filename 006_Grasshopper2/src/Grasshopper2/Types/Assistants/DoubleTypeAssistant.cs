@@ -5,9 +5,8 @@ using GrasshopperIO.DataBase;
 using Grasshopper2.Data;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.Parsing;
-using Grasshopper2.Types.Validation;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Utilities;
+using Grasshopper2.Types.Assistant;
 
 namespace Grasshopper2.Types.Assistants
 {
@@ -51,7 +50,7 @@ namespace Grasshopper2.Types.Assistants
 
     public override bool Read(IReader reader, Name location, out double instance)
     {
-      if (reader.HasItem(location, DataType.Double))
+      if (reader.HasItem(location, DataType.Float64))
       {
         instance = reader.Number64(location);
         return true;

@@ -11,10 +11,10 @@ using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI.Grid;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Icon.StandardIcons;
+using static Grasshopper2.UI.Icon.StandardIcons;
 using Rhino.Geometry;
 using Grasshopper2.Eto;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections.Generic;
 using System.Numerics;
@@ -34,7 +34,7 @@ public sealed class FunctionTypeAssistant : TypeAssistant<Function>
   public FunctionTypeAssistant() : base("function") { }
 
   /// <inheritdoc/>
-  public override IIcon Icon { get; } = Parameters.Function;
+  public override IIcon Icon { get; } = StandardIcons.Parameters.Function;
 
   /// <inheritdoc/>
   public override bool Same(Function? a, Function? b)
@@ -211,15 +211,15 @@ public sealed class FunctionTypeAssistant : TypeAssistant<Function>
       using (var path = new eto.Drawing.GraphicsPath())
       {
         if (hookLeft > 0.5f)
-          path.AddArcLowerLeft(chip, hookLeft);
+          path.AddArcLowerLeft(chip, hookLeft, true);
         else
           path.AddLines(chip.BottomLeft);
 
-        path.AddArcUpperLeft(chip, 2);
-        path.AddArcUpperRight(chip, 2);
+        path.AddArcUpperLeft(chip, 2, true);
+        path.AddArcUpperRight(chip, 2, true);
 
         if (hookRight > 0.5f)
-          path.AddArcLowerRight(chip, hookRight);
+          path.AddArcLowerRight(chip, hookRight, true);
         else
           path.AddLines(chip.BottomRight);
 

@@ -7,10 +7,10 @@ using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Icon.StandardIcons;
+using static Grasshopper2.UI.Icon.StandardIcons;
 using Grasshopper2.UI.Numberline;
 using Rhino.Geometry;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections.Generic;
 using eto = global::Eto;
@@ -28,7 +28,7 @@ public sealed class GradientTypeAssistant : TypeAssistant<Gradient>
   public GradientTypeAssistant() : base("gradient") { }
 
   /// <inheritdoc/>
-  public override IIcon Icon { get; } = Parameters.Gradient;
+  public override IIcon Icon { get; } = StandardIcons.Parameters.Gradient;
 
   /// <inheritdoc/>
   public override Gradient Copy(Gradient instance) =>
@@ -152,7 +152,7 @@ public sealed class GradientTypeAssistant : TypeAssistant<Gradient>
 
       Value.Draw(context.Graphics, frame.Outer, T0, T1);
 
-      var properties = Properties.Default;
+      var properties = UI.Numberline.Properties.Default;
 
       properties = properties.WithTickShape(TickShape.Above);
       properties = properties.WithLabelPlace(LabelPlace.Above);

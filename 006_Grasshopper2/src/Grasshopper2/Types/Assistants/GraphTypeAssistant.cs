@@ -5,9 +5,9 @@ using Grasshopper2.Display;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Graphs;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Icon.StandardIcons;
+using static Grasshopper2.UI.Icon.StandardIcons;
 using Rhino.Geometry;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections.Generic;
 
@@ -24,7 +24,7 @@ public sealed class GraphTypeAssistant : TypeAssistant<Graph>
   public GraphTypeAssistant() : base("graph") { }
 
   /// <inheritdoc/>
-  public override IIcon Icon { get; } = Parameters.Graph;
+  public override IIcon Icon { get; } = StandardIcons.Parameters.Graph;
 
   /// <inheritdoc/>
   public override bool Same(Graph? a, Graph? b)

@@ -4,8 +4,8 @@ using Grasshopper2.Extensions;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Icon.StandardIcons;
-using Prose;
+using static Grasshopper2.UI.Icon.StandardIcons;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections.Generic;
 
@@ -22,7 +22,7 @@ public sealed class GuidTypeAssistant : TypeAssistant<Guid>
   public GuidTypeAssistant() : base("identifier") { }
 
   /// <inheritdoc/>
-  public override IIcon Icon { get; } = Parameters.Guid;
+  public override IIcon Icon { get; } = StandardIcons.Parameters.Guid;
 
   /// <inheritdoc/>
   public override Guid Copy(Guid instance) => instance;

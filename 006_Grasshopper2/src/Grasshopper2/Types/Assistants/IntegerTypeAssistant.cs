@@ -4,7 +4,7 @@ using System.Numerics;
 using System.Text;
 using GrasshopperIO;
 using GrasshopperIO.DataBase;
-using Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parsing;
@@ -34,7 +34,7 @@ namespace Grasshopper2.Types.Assistants
 
     public override Text Text(int instance)
     {
-      return global::Prose.Text.Create(instance);
+      return Grasshopper2.Prose.Text.Create(instance);
     }
 
     public override int Copy(int instance)

@@ -1,5 +1,5 @@
 using Rhino.Geometry;
-using Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parsing;
@@ -32,7 +32,7 @@ namespace Grasshopper2.Types.Assistants
 
     public override Text Text(Interval instance)
     {
-      return global::Prose.Text.Create("interval:", instance.T0, ",", instance.T1);
+      return Grasshopper2.Prose.Text.Create("interval:", instance.T0, ",", instance.T1);
     }
 
     public override Interval Copy(Interval instance)
@@ -69,7 +69,7 @@ namespace Grasshopper2.Types.Assistants
     {
       var v = new Sentence();
 
-      Validity.Describe(v, instance);
+      Validity.Describe(v, instance, false, false, false);
 
       invalidReason = (string) v;
 

@@ -1,7 +1,6 @@
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Document;
-using Grasshopper2.GUI.Valuers;
+using Grasshopper2.Doc;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;

@@ -1,8 +1,7 @@
 using System;
 using System.Numerics;
 using Grasshopper2.Data;
-using Grasshopper2.Document;
-using Grasshopper2.Parameters.Inputs;
+using Grasshopper2.Doc;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types;

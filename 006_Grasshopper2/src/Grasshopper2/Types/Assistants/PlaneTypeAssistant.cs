@@ -1,3 +1,20 @@
+using System;
+using Eto.Drawing;
+using GrasshopperIO;
+using Grasshopper2.Data;
+using Grasshopper2.Data.Meta;
+using Grasshopper2.Display;
+using Grasshopper2.Eto.Drawing;
+using Grasshopper2.Extensions;
+using Grasshopper2.Parameters.Pickers;
+using Grasshopper2.Parsing;
+using Rhino.Commands;
+using Grasshopper2.Types.Assistant;
+using Grasshopper2.Types.Numeric;
+using Grasshopper2.UI;
+using Grasshopper2.UI.Icon;
+using static Grasshopper2.Prose;
+
 namespace Grasshopper2.Types.Assistants;
 
 /// <summary>
@@ -13,8 +30,8 @@ public class PlaneTypeAssistant : TypeAssistant<Plane>
     NormalFormat = Numeric.NumberFormat.Minimal
       .Modify
       (
-        minDecimals: 1,
-        maxDecimals: 3
+        minimumDecimals: 1,
+        maximumDecimals: 3
       );
   }
 
@@ -103,7 +120,7 @@ public class PlaneTypeAssistant : TypeAssistant<Plane>
     // The validity description explains why the plane is invalid and is returned as the reason
     // text.
     var sentence = new Sentence();
-    Validity.Describe(sentence, instance);
+    Validity.Describe(sentence, instance, true, true);
     invalidReason = sentence;
     return false;
   }
@@ -429,7 +446,7 @@ public class PlaneTypeAssistant : TypeAssistant<Plane>
       // drawn.
       for (var decimals = NumberFormat.Minimal.MaximumDecimals; decimals >= 2; decimals--)
       {
-        var format = NumberFormat.Minimal.Modify(minDecimals: 2, maxDecimals: decimals);
+        var format = NumberFormat.Minimal.Modify(minimumDecimals: 2, maximumDecimals: decimals);
 
         string F(double x)
         {
@@ -589,7 +606,7 @@ public class PlaneTypeAssistant : TypeAssistant<Plane>
 
         using (var brush = new SolidBrush(paint))
         {
-          _rows[i].Draw(graphics, brush, font, rect, -1);
+          _rows[i].Draw(graphics, brush, font, rect, -1, 0);
         }
 
         RegisterDetails(frame, i, rect);

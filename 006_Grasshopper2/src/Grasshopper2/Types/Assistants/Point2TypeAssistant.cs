@@ -8,7 +8,7 @@ using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.FileIO;

@@ -10,7 +10,7 @@ using Grasshopper2.Types.Coordinates;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.FileIO;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Maths;
+using static Grasshopper2.Maths;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using Grasshopper2.Extensions;

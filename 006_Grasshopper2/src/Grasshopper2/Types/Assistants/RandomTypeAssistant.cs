@@ -6,7 +6,7 @@ using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Types.Assistants
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Assistant;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino.Geometry;
 using GrasshopperIO;
 

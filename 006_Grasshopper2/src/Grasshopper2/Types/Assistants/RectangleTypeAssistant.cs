@@ -4,12 +4,11 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Display;
 using Grasshopper2.Extensions;
-using Grasshopper2.Packaging;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino.Geometry;
 using GrasshopperIO;
 

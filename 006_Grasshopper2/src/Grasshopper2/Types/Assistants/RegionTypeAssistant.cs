@@ -11,7 +11,7 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Types.Assistants
 {
@@ -204,9 +204,9 @@ namespace Grasshopper2.Types.Assistants
       {
         // A projection that lands inside or on either boundary is already the closest point, since
         // the region lies in that plane.
-        case RegionRelation.PointInside:
-        case RegionRelation.PointOnInside:
-        case RegionRelation.PointOnOutside:
+        case Types.Shapes.RegionRelation.Inside:
+        case Types.Shapes.RegionRelation.OnInner:
+        case Types.Shapes.RegionRelation.OnOuter:
           return true;
       }
 

@@ -11,16 +11,11 @@ using Rhino.Geometry.Intersect;
 using Pluto = Rhino.PlugIns.PlugIn;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Document.Expression;
-using Grasshopper2.Document.Undo;
-using Grasshopper2.Document.Versioning;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graph;
+using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI.Icon;
-using Prose;
-using Grasshopper2.Types.Assemblies;
+using static Grasshopper2.Prose;
 using Rhino.Geometry.Collections;
 
 namespace Grasshopper2.Types.Assistants
@@ -383,7 +378,7 @@ namespace Grasshopper2.Types.Assistants
         end -= 1;
 
       // Positional discontinuities need no cusp search, so an empty queue skips that work.
-      Queue<double> cusps = order == DiscontinuityLevel.G0_Positional ? new Queue<double>() : CuspParameters(instance);
+      Queue<double> cusps = order == DiscontinuityLevel.G0_Position ? new Queue<double>() : CuspParameters(instance);
 
       for(int i = start; i <= end; ++i)
       {

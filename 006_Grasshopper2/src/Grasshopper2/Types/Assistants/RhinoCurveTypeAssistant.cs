@@ -5,7 +5,7 @@ using Grasshopper2.Display;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Assistant;
 using GrasshopperIO;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;

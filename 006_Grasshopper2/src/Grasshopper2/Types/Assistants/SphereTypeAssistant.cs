@@ -5,11 +5,10 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Display;
 using Grasshopper2.Extensions;
-using Grasshopper2.KnownTypes;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
 using GrasshopperIO;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
@@ -258,7 +257,7 @@ namespace Grasshopper2.Types.Assistants
       var getter = new GetSphere() { InDiameterMode = false };
       if (getter.Get(out var orb) == Result.Success)
       {
-        pear = Pear.Create(orb, Pear.TryMeta(existing));
+        pear = Pear<Sphere>.Create(orb, Pear.TryMeta(existing));
         return true;
       }
 

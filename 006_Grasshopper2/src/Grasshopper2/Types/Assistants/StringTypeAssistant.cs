@@ -13,7 +13,7 @@ using Grasshopper2.UI.Icon;
 
 using GrasshopperIO;
 
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Types.Assistants
 {

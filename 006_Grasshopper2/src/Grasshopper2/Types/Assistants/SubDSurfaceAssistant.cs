@@ -6,7 +6,7 @@ using Rhino.Geometry;
 using Grasshopper2.Data;
 using Grasshopper2.Types.Assistant;
 
-using Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types.Shapes;
 
 namespace Grasshopper2.Types.Assistants

@@ -13,7 +13,7 @@ using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.Types.Assistant;
 
-using Prose;
+using static Grasshopper2.Prose;
 
 using GrasshopperIO;
 

@@ -11,7 +11,7 @@ using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Types.Assistants;
 

@@ -8,13 +8,11 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Display;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphs;
+using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Widgets.Eto;
-using Match = Grasshopper2.Types.Pending.Match;
 
 namespace Grasshopper2.Types.Assistants
 {

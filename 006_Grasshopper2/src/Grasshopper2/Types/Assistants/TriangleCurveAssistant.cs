@@ -7,9 +7,8 @@ using Rhino.Geometry;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphs;
+using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Types.Curves;
 
 namespace Grasshopper2.Types.Assistants
 {

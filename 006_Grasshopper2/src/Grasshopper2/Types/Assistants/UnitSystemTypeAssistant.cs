@@ -4,6 +4,7 @@ using Grasshopper2.Data;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Parsing;
+using UnitSystem = Grasshopper2.Parameters.Standard.UnitSystem;
 
 namespace Grasshopper2.Types.Assistants
 {

@@ -75,9 +75,9 @@ namespace Grasshopper2.Types.Assistants
         public override bool Test(Vector3d instance, out string invalidReason)
         {
             var reason = new Sentence();
-            // Infinity, NaN and zero are not checked here, so only the remaining validity rules
-            // can make a vector fail.
-            Validity.Describe(reason, instance, checkInfinity: false, checkNaN: false, checkZero: false);
+            // Zero, tiny and non-unit lengths are not checked here, so only an undefined or
+            // invalid component can make a vector fail.
+            Validity.Describe(reason, instance, false, false, false);
             invalidReason = (string)reason;
             return reason.Count == 0;
         }

@@ -222,7 +222,7 @@ namespace Grasshopper2.Types.Assistants
 
             // The corners are taken at the target distance, so the drawn frame passes through the
             // target point.
-            Point3d[] corners = v.GetFramePlaneCorners(v.TargetDistance(trackCamera: true));
+            Point3d[] corners = v.GetFramePlaneCorners(v.TargetDistance(true));
             var lines = new List<Line>(capacity: 5);
             if (v.IsParallelProjection)
             {
@@ -297,7 +297,7 @@ namespace Grasshopper2.Types.Assistants
                 if (pear.Meta.Get(
                     StandardNames.Display.Colour,
                     StandardNames.Display.Color,
-                    out Eto.Drawing.Color meta))
+                    out global::Eto.Drawing.Color meta))
                 {
                     metaColour = meta.ToGdi();
                 }
@@ -368,8 +368,8 @@ namespace Grasshopper2.Types.Assistants
 
                     // Dividing by the world-to-screen scale keeps the widget at a fixed size on
                     // screen whatever the zoom.
-                    Transform scaling = Transform.Scale(Point3d.Origin, 2.5 / screenScale);
-                    Transform harmony = Transform.PlaneToPlane(Plane.WorldXY, camera);
+                    Transform scaling = Rhino.Geometry.Transform.Scale(Point3d.Origin, 2.5 / screenScale);
+                    Transform harmony = Rhino.Geometry.Transform.PlaneToPlane(Plane.WorldXY, camera);
 
                     args.Pipeline.PushModelTransform(harmony * scaling);
                     // The pop is in finally, so a draw failure never leaves the pipeline's model

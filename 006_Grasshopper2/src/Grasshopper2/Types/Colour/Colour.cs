@@ -67,7 +67,7 @@ public sealed class Colour : IStorable, IEquatable<Colour>
   /// <summary>
   /// Implicit cast operator from an Eto colour to a Grasshopper2 colour. Note colour space information will be lost if this conversion is used.
   /// </summary>
-  public static implicit operator Colour(Eto.Drawing.Color eto)
+  public static implicit operator Colour(global::Eto.Drawing.Color eto)
   {
     return FromEto(eto);
   }
@@ -83,7 +83,7 @@ public sealed class Colour : IStorable, IEquatable<Colour>
   /// <summary>
   /// Converts an Eto colour to a Grasshopper colour (this always defaults to the RGB colour space).
   /// </summary>
-  public static Colour FromEto(Eto.Drawing.Color colour)
+  public static Colour FromEto(global::Eto.Drawing.Color colour)
   {
     // Eto colours that match a special interface colour become Icon colours rather than RGB, so a
     // round trip through Eto can change the space.
@@ -426,7 +426,7 @@ public sealed class Colour : IStorable, IEquatable<Colour>
   /// <summary>
   /// Equals method handling Eto colours.
   /// </summary>
-  public bool Equals(Eto.Drawing.Color other)
+  public bool Equals(global::Eto.Drawing.Color other)
   {
     // The Eto colour goes through FromEto, so it may become an Icon colour and then match only
     // Icon colours.
@@ -753,7 +753,7 @@ public sealed class Colour : IStorable, IEquatable<Colour>
   /// <summary>
   /// Converts a colour to an <see cref="Eto.Drawing.Color"/>.
   /// </summary>
-  public Eto.Drawing.Color ToEto()
+  public global::Eto.Drawing.Color ToEto()
   {
     if (Space == Space.Icon)
     {

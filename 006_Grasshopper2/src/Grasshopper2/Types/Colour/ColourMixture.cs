@@ -23,7 +23,7 @@ public class ColourMixture
 
   public bool Linearise { get; }
 
-  public Eto.Drawing.Color Result
+  public global::Eto.Drawing.Color Result
   {
     get
     {
@@ -44,11 +44,11 @@ public class ColourMixture
       {
         ColourConversions.RgbLinear_RgbStandard(rr, gg, bb, out rr, out gg, out bb);
       }
-      return new Eto.Drawing.Color(rr, gg, bb, a);
+      return new global::Eto.Drawing.Color(rr, gg, bb, a);
     }
   }
 
-  public void Add(Eto.Drawing.Color rgb, float weight)
+  public void Add(global::Eto.Drawing.Color rgb, float weight)
   {
     float r = rgb.R;
     float g = rgb.G;

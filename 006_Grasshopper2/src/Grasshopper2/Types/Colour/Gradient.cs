@@ -186,9 +186,9 @@ namespace Grasshopper2.Types.Colour
             // other constructors shown.
             GripGradient g = new GripGradient(Progression.Smooth, (Space3)colour.Space, new GradientGrip[]
             {
-                new GradientGrip(0.0, Eto.Drawing.Colors.Black),
+                new GradientGrip(0.0, global::Eto.Drawing.Colors.Black),
                 new GradientGrip(readability, colour),
-                new GradientGrip(1.0, Eto.Drawing.Colors.White),
+                new GradientGrip(1.0, global::Eto.Drawing.Colors.White),
             });
             return g;
         }

@@ -7,7 +7,6 @@ using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.ColourPicker;
 using Grasshopper2.UI.Flex;

@@ -1,6 +1,6 @@
 using System;
 using GrasshopperIO;
-using Arithmetic = Grasshopper2.Utilities.Arithmetic;
+using Arithmetic = Grasshopper2.Arithmetic;
 
 namespace Grasshopper2.Types.Colour
 {

@@ -12,7 +12,6 @@ using Eto.Forms;
 using Grasshopper2;
 using Grasshopper2.Collections;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Extensions;
 using Grasshopper2.Expressions;
 using Grasshopper2.Types.Constraints.Goals;

@@ -2,7 +2,6 @@ using System.Drawing;
 using Eto.Drawing;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
-using Grasshopper2.UI.Controllers;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;
 
@@ -79,14 +78,14 @@ internal sealed class EditorResources
 
     /// <summary>
     /// HarvestButtons must run first, since every button field is read here without a null check.
-    /// Only Create and the listed browse modes change anything. Any other mode leaves each button
+    /// Only None and the listed drag modes change anything. Any other mode leaves each button
     /// as it was.
     /// </summary>
     public void UpdateButtons(Editor.EditorMode mode, Editor.SelectionDescription sd)
     {
       switch (mode)
       {
-        case Editor.EditorMode.Create:
+        case Editor.EditorMode.None:
         {
           this.ButtonNode.Enabled = true;
           this.ButtonLine.Enabled = true;
@@ -137,17 +136,12 @@ internal sealed class EditorResources
 
           break;
         }
-        // In these navigation modes the selection is ignored and the buttons are switched off
+        // In these drag modes the selection is ignored and the buttons are switched off
         // whatever is selected.
-        case Editor.EditorMode.Browse2D:
-        case Editor.EditorMode.Browse3D:
-        case Editor.EditorMode.Rotate3D:
-        case Editor.EditorMode.Pan:
-        case Editor.EditorMode.Zoom:
-        case Editor.EditorMode.Hover3D:
-        case Editor.EditorMode.Translate:
-        case Editor.EditorMode.ZoomToSelected:
-        case Editor.EditorMode.ExternalBrowse:
+        case Editor.EditorMode.BeginDrag:
+        case Editor.EditorMode.Dragging:
+        case Editor.EditorMode.BeginYank:
+        case Editor.EditorMode.Yanking:
         {
           this.ButtonNode.Enabled = false;
           this.ButtonLine.Enabled = false;

@@ -1,4 +1,8 @@
 using System.Runtime.CompilerServices;
+using Eto.Drawing;
+using Grasshopper2.Eto.Drawing;
+using Grasshopper2.Extensions;
+using Grasshopper2.Types.Constraints.Goals;
 
 namespace Grasshopper2.Types.Constraints;
 

@@ -1,3 +1,7 @@
+using Eto.Drawing;
+using Grasshopper2.Eto.Drawing;
+using Grasshopper2.Types.Constraints.Goals;
+
 namespace Grasshopper2.Types.Constraints;
 
 /// <summary>

@@ -1,8 +1,6 @@
-using Grasshopper2.Attributes;
+using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Documentation;
-using Grasshopper2.Forms;
-using Grasshopper2.Special;
 using Grasshopper2.Types.Constraints.Consol;
 
 using Rhino.Geometry;

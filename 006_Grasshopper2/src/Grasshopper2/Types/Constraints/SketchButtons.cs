@@ -5,6 +5,7 @@ using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using System;
 using System.Linq;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
 
 namespace Grasshopper2.Types.Constraints
 {

@@ -20,6 +20,10 @@ using Rhino.Runtime;
 using EtoFonts = Grasshopper2.Eto.Drawing.OsFonts;
 using EtoColours = Grasshopper2.Eto.Drawing.OsColours;
 using Point = Grasshopper2.Types.Constraints.Consol.Point;
+using Arc = Grasshopper2.Types.Constraints.Consol.Arc;
+using Circle = Grasshopper2.Types.Constraints.Consol.Circle;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
+using Line = Grasshopper2.Types.Constraints.Consol.Line;
 
 namespace Grasshopper2.Types.Constraints {
   /// <summary>
@@ -1816,7 +1820,7 @@ namespace Grasshopper2.Types.Constraints {
       // the corners that meet the border of the drawing.
       using (var corner = new GraphicsPath()) {
         corner.AddArcLowerRight(frame.Up(), 4, true);
-        corner.AddArcUpperLeft(frame, 3);
+        corner.AddArcUpperLeft(frame, 3, false);
         corner.AddArcLowerRight(RectangleExtensionMethods.Left(frame), 4, true);
         corner.AddLine(corner.CurrentPoint, frame.BottomRight);
         corner.CloseFigure();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Types.Constraints.Consol;
+using Point = Grasshopper2.Types.Constraints.Consol.Point;
 
 namespace Grasshopper2.Types.Constraints
 {

@@ -13,7 +13,7 @@ using Grasshopper2.Types.Constraints.Consol;
 using Grasshopper2.Types.Constraints.Consol.Constraints;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Flex;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Types.Constraints;
 

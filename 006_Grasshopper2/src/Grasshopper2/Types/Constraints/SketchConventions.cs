@@ -8,6 +8,7 @@ using Grasshopper2.Parsing;
 
 using Grasshopper2.Types.Constraints.Consol;
 using Grasshopper2.Types.Constraints.Consol.Constraints;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
 
 namespace Grasshopper2.Types.Constraints;
 

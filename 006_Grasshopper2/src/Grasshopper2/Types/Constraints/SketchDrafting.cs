@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Types.Constraints.Consol;
 using Grasshopper2.Types.Constraints.Consol.Constraints;
+using Point = Grasshopper2.Types.Constraints.Consol.Point;
 
 namespace Grasshopper2.Types.Constraints;
 

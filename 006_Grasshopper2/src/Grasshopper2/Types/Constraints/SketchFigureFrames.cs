@@ -6,6 +6,7 @@ using Grasshopper2.Types.Constraints.Consol;
 using Grasshopper2.Types.Constraints.Consol.Constraints;
 using Eto.Drawing;
 using Point = Grasshopper2.Types.Constraints.Consol.Point;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
 
 namespace Grasshopper2.Types.Constraints;
 

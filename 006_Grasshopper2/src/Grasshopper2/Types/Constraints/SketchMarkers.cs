@@ -9,6 +9,8 @@ using Grasshopper2.Types.Constraints.Consol.Constraints;
 using Eto.Drawing;
 using Graphics = Eto.Drawing.Graphics;
 using Point = Grasshopper2.Types.Constraints.Consol.Point;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
+using Line = Grasshopper2.Types.Constraints.Consol.Line;
 
 namespace Grasshopper2.Types.Constraints;
 

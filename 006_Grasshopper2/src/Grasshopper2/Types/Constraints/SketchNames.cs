@@ -3,6 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Types.Constraints.Consol;
 using Grasshopper2.Types.Constraints.Consol.Constraints;
+using Arc = Grasshopper2.Types.Constraints.Consol.Arc;
+using Circle = Grasshopper2.Types.Constraints.Consol.Circle;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
+using Line = Grasshopper2.Types.Constraints.Consol.Line;
+using Point = Grasshopper2.Types.Constraints.Consol.Point;
 
 namespace Grasshopper2.Types.Constraints
 {

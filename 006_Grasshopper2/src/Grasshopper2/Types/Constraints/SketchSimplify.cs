@@ -3,6 +3,10 @@ using Grasshopper2.Types.Constraints.Consol.Constraints;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Arc = Grasshopper2.Types.Constraints.Consol.Arc;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
+using Line = Grasshopper2.Types.Constraints.Consol.Line;
+using Point = Grasshopper2.Types.Constraints.Consol.Point;
 
 namespace Grasshopper2.Types.Constraints
 {

@@ -1,4 +1,5 @@
 using Grasshopper2.Types.Constraints.Consol;
+using Point = Grasshopper2.Types.Constraints.Consol.Point;
 
 namespace Grasshopper2.Types.Constraints
 {

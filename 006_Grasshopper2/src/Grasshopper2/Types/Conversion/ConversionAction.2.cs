@@ -1,6 +1,5 @@
 using Grasshopper2.Types.Conversion;
-using Grasshopper2.Utility;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 
 namespace Grasshopper2.Types.Conversion

@@ -2,11 +2,10 @@ using Eto.Drawing;
 
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Supplemental;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Icon;
 
-using Prose;
+using static Grasshopper2.Prose;
 
 using System;
 using System.Linq;

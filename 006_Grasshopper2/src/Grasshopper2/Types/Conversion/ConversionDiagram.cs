@@ -2,7 +2,6 @@ using Eto.Drawing;
 
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Supplemental;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Fields;
@@ -11,7 +10,7 @@ using Grasshopper2.Types.Numeric;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI.Icon;
 
-using Prose;
+using static Grasshopper2.Prose;
 
 using System;
 using System.Collections.Generic;
@@ -359,7 +358,7 @@ sealed class ConversionDiagram
 		{
 			switch (KeyboardExtensionMethods.ImpliedSelectionMode())
 			{
-				case SelectionMode.Replace:
+				case SelectionMode.Promote:
 				{
 					SelectedA = p1;
 					if (SelectedA == SelectedB) { SelectedB = null; }

@@ -4,11 +4,8 @@ using System.Drawing;
 
 using Rhino.Geometry;
 using Grasshopper2.Parameters;
-using Grasshopper2.Parameters.Hidden;
-using Grasshopper2.Parameters.Obsolete;
 using Grasshopper2.Parameters.Special;
 using Color = System.Drawing.Color;
-using Grasshopper2.Conversion;
 
 
 

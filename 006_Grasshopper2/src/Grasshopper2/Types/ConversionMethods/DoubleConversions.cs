@@ -9,6 +9,7 @@ using Eto.Drawing;
 using System.Runtime.CompilerServices;
 using Rhino.Display;
 using Rhino.Geometry;
+using Plane = Rhino.Geometry.Plane;
 
 namespace Grasshopper2.Types.ConversionMethods;
 
@@ -62,7 +63,7 @@ public class DoubleConversions : ConversionRepository
 	#region Color
 	[Merit(Merit.Plausible)]
 	[Explanation("Measures the luminance value of the colour.")]
-	public static void Convert(Eto.Drawing.Color from, out double to) => Convert(Colour.Colour.FromEto(from), out to);
+	public static void Convert(global::Eto.Drawing.Color from, out double to) => Convert(Colour.Colour.FromEto(from), out to);
 
 	/// <summary>
 	/// Taken as the third channel in HSP space; the result depends on the channel order of

@@ -6,6 +6,7 @@ using Grasshopper2.Types.Numeric;
 using Rhino.Geometry;
 using Grasshopper2.Types.Colour;
 using Eto.Drawing;
+using Plane = Rhino.Geometry.Plane;
 
 namespace Grasshopper2.Types.ConversionMethods;
 
@@ -82,7 +83,7 @@ public class FieldConversions : ConversionRepository
 	/// </summary>
 	[Merit(Merit.Plausible)]
 	[Explanation("Creates a scalar field with the luminance of the colour as constant value.")]
-	public static void Convert(Eto.Drawing.Color from, out Field to)
+	public static void Convert(global::Eto.Drawing.Color from, out Field to)
 	{
 		DoubleConversions.Convert(from, out double value);
 		to = new ConstantScalarField(value);

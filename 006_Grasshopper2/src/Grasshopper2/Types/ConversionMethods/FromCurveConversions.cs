@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Grasshopper2.Extensions;
-using Grasshopper2.Guides;
 using Grasshopper2.Types.Conversion;
-using Grasshopper2.Types.Conversion.Structure;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Types.Shapes;

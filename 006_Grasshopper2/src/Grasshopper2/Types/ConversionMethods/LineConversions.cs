@@ -1,5 +1,5 @@
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Conversion;
 using Rhino;
 using Rhino.Geometry;

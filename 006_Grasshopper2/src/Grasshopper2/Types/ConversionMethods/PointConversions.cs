@@ -8,6 +8,7 @@ using Grasshopper2.Types.Shapes;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Plane = Rhino.Geometry.Plane;
 
 namespace Grasshopper2.Types.ConversionMethods
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Numerics;
 using Grasshopper2.Types.Conversion;
 using Grasshopper2.Types.Random;
-using Maths;
+using static Grasshopper2.Maths;
 using Rhino.Geometry;
 
 namespace Grasshopper2.Types.ConversionMethods

@@ -4,7 +4,7 @@ using Rhino.Geometry;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Conversion;
 using Grasshopper2.Types.Shapes;
-using Maths;
+using static Grasshopper2.Maths;
 using System.Linq;
 
 namespace Grasshopper2.Types.ConversionMethods;

@@ -1,9 +1,9 @@
 using System.Numerics;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Conversion;
-using Grasshopper2.Types.Domains;
 using Grasshopper2.Types.Numeric;
 using Rhino.Geometry;
+using Plane = Rhino.Geometry.Plane;
 
 namespace Grasshopper2.Types.ConversionMethods;
 

@@ -1,5 +1,6 @@
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Conversion;
+using UnitSystem = Grasshopper2.Parameters.Standard.UnitSystem;
 
 namespace Grasshopper2.Types.ConversionMethods;
 

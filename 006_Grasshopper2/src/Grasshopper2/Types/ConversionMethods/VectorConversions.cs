@@ -3,10 +3,10 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Conversion;
-using Grasshopper2.Types.Domains;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Types.Shapes;
 using Rhino.Geometry;
+using Plane = Rhino.Geometry.Plane;
 
 namespace Grasshopper2.Types.ConversionMethods;
 

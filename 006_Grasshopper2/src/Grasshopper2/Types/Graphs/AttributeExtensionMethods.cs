@@ -35,7 +35,7 @@ public static class AttributeExtensionMethods {
 	/// <param name="tint">The color to associate with the graph tint.</param>
 	/// <returns>A new <see cref="MetaData"/> instance containing all data from the original, along with the specified graph
 	/// tint color.</returns>
-	public static MetaData SetGraphTint(this MetaData meta, Eto.Drawing.Color tint) => meta.Add(StandardAttribute.Tint.ToName(), tint);
+	public static MetaData SetGraphTint(this MetaData meta, global::Eto.Drawing.Color tint) => meta.Add(StandardAttribute.Tint.ToName(), tint);
 	/// <summary>
 	/// Creates a new <see cref="MetaData"/> instance with the specified graph icon applied.
 	/// </summary>

@@ -5,7 +5,7 @@ using System.Linq;
 using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Icon.Vector;
 

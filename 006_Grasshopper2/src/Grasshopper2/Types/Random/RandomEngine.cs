@@ -1,7 +1,7 @@
 using System;
 using Grasshopper2.Parsing;
 using GrasshopperIO;
-using Maths;
+using static Grasshopper2.Maths;
 
 namespace Grasshopper2.Types.Random
 {

@@ -2,6 +2,10 @@ using ColourValue = Grasshopper2.Types.Colour.Colour;
 using GradientValue = Grasshopper2.Types.Colour.Gradient;
 using StylingResult = Grasshopper2.Parsing.Result<Grasshopper2.Types.Shapes.AssetStyling>;
 using Interpret = Grasshopper2.Parsing.Interpret;
+using GrasshopperIO;
+using Grasshopper2.Extensions;
+using Grasshopper2.Parsing;
+using JetBrains.Annotations;
 namespace Grasshopper2.Types.Shapes;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using GrasshopperIO;
+
 namespace Grasshopper2.Types.Shapes;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using Grasshopper2.Extensions;
+using JetBrains.Annotations;
+
 namespace Grasshopper2.Types.Shapes;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
+using static Grasshopper2.Data.Garden;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;

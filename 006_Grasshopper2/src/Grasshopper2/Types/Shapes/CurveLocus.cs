@@ -165,7 +165,7 @@ namespace Grasshopper2.Types.Shapes
       // suffix is seen; "25%" gives a ratio of 0.25.
       text = text.Trim();
       if (text.EndsWith("%")
-        && Maths.Parse(text.Substring(0, text.Length - 1).Trim(), out var pctValue))
+        && Maths.Parse(text.Substring(0, text.Length - 1).Trim(), out double pctValue))
       {
         return Result<CurveLocus>.Succeed(
           FromRatio(pctValue / 100.0),
@@ -175,7 +175,7 @@ namespace Grasshopper2.Types.Shapes
       }
 
       // A bare number with no prefix is a parameter, which matches the implicit cast from double.
-      if (Maths.Parse(text, out var value))
+      if (Maths.Parse(text, out double value))
       {
         return Result<CurveLocus>.Succeed(
           FromParameter(value),

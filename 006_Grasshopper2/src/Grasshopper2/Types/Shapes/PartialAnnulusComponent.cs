@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Eto.Drawing;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
+using static Grasshopper2.Data.Garden;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;

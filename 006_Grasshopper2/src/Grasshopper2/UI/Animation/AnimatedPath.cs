@@ -4,7 +4,6 @@ using System.Linq;
 using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Types.Colours;
 
 namespace Grasshopper2.UI.Animation;
 

@@ -8,15 +8,11 @@ using Eto.Drawing;
 using Eto.Forms;
 
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Objects;
-using Grasshopper2.Doc.Tools;
-using Grasshopper2.Doc.Search;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI.Flex;
-using Grasshopper2.UI.Overlays;
 using Grasshopper2.UI.Skinning;
 
 namespace Grasshopper2.UI.Canvas
@@ -278,8 +274,8 @@ namespace Grasshopper2.UI.Canvas
 					param = doc.Objects.FindParameter(pick.InletUnderPick) as AbstractParameter;
 					break;
 
-				case Pick.AttributeInteract:
-				case Pick.Object:
+				case Pick.ForegroundObject:
+				case Pick.BackgroundObject:
 					param = doc.Objects.Find(pick.ObjectUnderPick) as AbstractParameter;
 					break;
 

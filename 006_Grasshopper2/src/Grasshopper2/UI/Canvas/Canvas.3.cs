@@ -5,24 +5,15 @@ using Eto.Drawing;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Events;
-using Grasshopper2.Doc.Solving;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
-using Grasshopper2.MathCore;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Special;
 using Grasshopper2.SpecialObjects;
-using Grasshopper2.SpecialObjects.Placeholders;
-using Grasshopper2.SpecialObjects.Resource;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.UI.Animation;
-using Grasshopper2.UI.Doc;
-using Grasshopper2.UI.Entities;
 using Grasshopper2.UI.Flex;
-using Grasshopper2.UI.Resources;
-using Grasshopper2.UI.Scrolling;
 using Grasshopper2.UI.Skinning;
 using Newtonsoft.Json;
 using Rhino;
@@ -454,7 +445,7 @@ namespace Grasshopper2.UI.Canvas
 			if (scale <= 0.01f) return;
 
 			//Certain attribute types should not have this treatment.
-			if (att is PinAttributes pa && pa.StackShape is not PinStackShape.Precise) return;
+			if (att is PinAttributes pa && pa.StackShape is not PinStackShape.None) return;
 
 			var frame = att.Bounds;
 			// Labels fade in for objects wholly inside the view and fade out for those partly
@@ -523,7 +514,7 @@ namespace Grasshopper2.UI.Canvas
 				plugin = null!;
 
 			//Profiler data
-			if (includeProfiler && obj.Phase != Phase.Unset)
+			if (includeProfiler && obj.Phase != Phase.Irrelevant)
 			{
 				switch (obj.Phase)
 				{

@@ -2,7 +2,6 @@ using Grasshopper2.UI.Flex;
 using Grasshopper2.Doc;
 using Grasshopper2.SpecialObjects;
 using Grasshopper2.Framework;
-using Grasshopper2.Config;
 using Grasshopper2.Extensions;
 using System;
 using System.Collections.Generic;

@@ -560,9 +560,9 @@ namespace Grasshopper2.UI.Canvas
 
             if (AllowedActions.AllowDrag && (pick.Kind == Pick.BackgroundObject || pick.Kind == Pick.ForegroundObject))
             {
-                if (m == SelectionMode.Default || m == SelectionMode.Include)
+                if (m == SelectionMode.Promote || m == SelectionMode.Include)
                 {
-                    // Object dragging starts only in Default or Include mode, and is pushed only
+                    // Object dragging starts only in Promote or Include mode, and is pushed only
                     // when at least one object would move.
                     ObjectDragInteraction drag = new ObjectDragInteraction(this, doc, pick.Point.Value);
                     if (drag.Count > 0)

@@ -10,7 +10,7 @@ using Grasshopper2.Components.Standard;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Documentation;
 using Grasshopper2.Doc;
-using Grasshopper2.Eto.Drawing.OpenColor;
+using static Grasshopper2.Eto.Drawing.OpenColor;
 using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
 using Grasshopper2.Interop;

@@ -10,7 +10,7 @@ using Eto.Forms;
 using Grasshopper2.UI.Flex;
 using System;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.UI.Canvas
 {

@@ -5,7 +5,6 @@ using Grasshopper2.Extensions;
 using System.Collections.Generic;
 using static System.Math;
 
-using Rectangle = Grasshopper2.Geometry.RectangleInt;
 
 namespace Grasshopper2.UI.Canvas {
 

@@ -1,7 +1,6 @@
 using Eto.Drawing;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;

@@ -5,7 +5,6 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using OpenColor = Grasshopper2.Eto.Drawing.OpenColor;
 using Grasshopper2.Parameters;
-using Grasshopper2.Rhino;
 using Grasshopper2.SpecialObjects;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using Rhino;
 using Rhino.Runtime;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Animation;
-using Grasshopper2.UI.Canvas.Interaction;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.Eto.Drawing;
@@ -18,7 +17,6 @@ using Grasshopper2.UI.Tooltip;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Parallel;
-using Grasshopper2.Doc.Solve;
 
 namespace Grasshopper2.UI.Canvas;
 

@@ -4,7 +4,6 @@ using Grasshopper2.Eto.Drawing;
 using Eto.Drawing;
 using System;
 using Grasshopper2.UI.Flex;
-using Grasshopper2.Eto.Controls;
 using Grasshopper2.Imaging.Shaders;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Extensions;

@@ -7,7 +7,6 @@ using Eto.Drawing;
 using Eto.Forms;
 
 using Grasshopper2.Display;
-using Grasshopper2.Frameworks;
 using Grasshopper2.Geometry.SpatialTree;
 using Grasshopper2.Parallel;
 

@@ -1,13 +1,10 @@
 using System;
-using Grasshopper2.Attributes.ArgumentData;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.UI.Component;
 using Grasshopper2.UI.ErrorFeedback;
-using Grasshopper2.Utilities;
 
 namespace Grasshopper2.UI.EntryGrid
 {

@@ -3,14 +3,10 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Definition;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.UI.Component;
-using Grasshopper2.UI.Icons;
-using Grasshopper2.UI.Menu;
-using Grasshopper2.Utilities;
-using Prose;
+using Grasshopper2.UI.Icon;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.UI.EntryGrid
 {

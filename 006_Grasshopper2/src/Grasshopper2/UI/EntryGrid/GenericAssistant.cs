@@ -2,15 +2,10 @@ using System;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Data;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.UI.Component;
-using Grasshopper2.UI.Graphics;
-using Grasshopper2.UI.Menu;
-using Grasshopper2.Utilities;
-using Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.UI.ErrorFeedback;
 
 

@@ -328,7 +328,7 @@ namespace Grasshopper2.UI.EntryGrid
                 // A click on empty space clears the entry and text selection only when no
                 // modifier-based selection mode is active, so extending a selection survives a
                 // stray click.
-                if (this.SelectionMode() == SelectionMode.None && (_entries.DeselectAllEntries() | _entries.DeselectAllText()))
+                if (this.SelectionMode() == SelectionMode.Promote && (_entries.DeselectAllEntries() | _entries.DeselectAllText()))
                 {
                     Invalidate();
                 }
@@ -340,7 +340,7 @@ namespace Grasshopper2.UI.EntryGrid
                     Invalidate();
                 // A reorder drag can start only from a plain click, not from a click that extends
                 // or toggles the selection.
-                if (_entries.SelectedCount > 0 && e.SelectionMode() == SelectionMode.None)
+                if (_entries.SelectedCount > 0 && e.SelectionMode() == SelectionMode.Promote)
                 {
                     Cursor = Cursors.Move;
                     _entries.UI = InterfaceMode.BeginReorder;

@@ -2,7 +2,6 @@ using Eto.Drawing;
 using Eto.Forms;
 
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.UI.Theming;
 using Grasshopper2.Extensions;
 
 using System;

@@ -3,10 +3,8 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Documentation;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Flex;
-using Grasshopper2.UI.Graphics;
 
 namespace Grasshopper2.UI.ErrorFeedback
 {

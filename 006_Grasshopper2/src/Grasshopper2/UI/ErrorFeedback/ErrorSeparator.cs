@@ -1,7 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Extensions;
-using Grasshopper2.UI.Graphics;
 
 namespace Grasshopper2.UI.ErrorFeedback
 {

@@ -8,7 +8,6 @@ using Eto.Forms;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Interactions;
 using Grasshopper2.UI.Sparkles;

@@ -1,8 +1,6 @@
 using Eto.Drawing;
-using Grasshopper2.Document.Navigation;
-using Grasshopper2.Document;
+using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Rhinoceros.UI.Flex;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Grasshopper2.Types.Colour;
-using Grasshopper2.UI.BeforeAfter;
 
 namespace Grasshopper2.UI.Gradient
 {

@@ -987,7 +987,7 @@ namespace Grasshopper2.UI.Graphing
         }
         
         // Nothing hit, deselect all if no modifier keys down
-        if (e.SelectionMode() == SelectionMode.Default)
+        if (e.SelectionMode() == SelectionMode.Promote)
         {
           Owner.DeselectAllGrips();
           Owner.DeselectAllFunctions();

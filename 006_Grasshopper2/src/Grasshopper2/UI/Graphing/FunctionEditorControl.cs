@@ -5,7 +5,6 @@ using System.ComponentModel;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Extensions;
-using Grasshopper2.Serialization;
 using Grasshopper2.Collections;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Tooltip;

@@ -8,7 +8,7 @@ using GrasshopperIO;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Eto.Drawing.OpenColor;
+using static Grasshopper2.Eto.Drawing.OpenColor;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;

@@ -6,7 +6,6 @@ using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
-using Grasshopper2.Solvers;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.UI.Grid;
 

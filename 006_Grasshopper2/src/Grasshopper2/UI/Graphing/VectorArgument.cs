@@ -1,6 +1,5 @@
 using Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.UI.Guises;
 using GrasshopperIO;
 using Rhino.Geometry;
 using System;

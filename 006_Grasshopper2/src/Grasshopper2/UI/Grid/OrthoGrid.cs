@@ -5,7 +5,6 @@ using System;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Interfaces.Extensions;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Numeric;
 

@@ -8,7 +8,7 @@ using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Toolbar;
 using Rhino;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.UI.InputPanel
 {

@@ -2,7 +2,6 @@ using Eto;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Eto.Events;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Flex;

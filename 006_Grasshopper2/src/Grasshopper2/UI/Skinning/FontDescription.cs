@@ -1,5 +1,6 @@
 using Eto.Drawing;
 using GrasshopperIO;
+using System.IO;
 
 namespace Grasshopper2.UI.Skinning;
 

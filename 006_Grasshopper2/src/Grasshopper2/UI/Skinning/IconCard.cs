@@ -5,7 +5,6 @@ using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
-using Grasshopper2.UI.Controls;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Slider;
@@ -247,7 +246,7 @@ namespace Grasshopper2.UI.Skinning
                         // "Normal" instead of its enum name.
                         var label = ShadeOrder[index] == PropertyId.None ? "Normal"
                                                                          : ShadeOrder[index].ToString();
-                        g.DrawAnchoredText(HeaderFont, text.WithA(0.7f), label, TextAnchor.BottomCentre,
+                        g.DrawAnchoredText(HeaderFont, text.WithA(0.7f), label, TextAnchor.LowerMiddle,
                                            new PointF(row.Cells[index].Region.MiddleX, mid));
                     }
                     continue;

@@ -9,7 +9,6 @@ using Grasshopper2.Extensions;
 using Grasshopper2.Geometry.SpatialTree;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Flex;
-using Grasshopper2.UI.Flex.Magnetics;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Skinning;
 

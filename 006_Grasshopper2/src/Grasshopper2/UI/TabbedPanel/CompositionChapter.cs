@@ -1,7 +1,7 @@
 using Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Icon;
-using Prose;
+using static Grasshopper2.Prose;
 using System;
 using System.Collections.Generic;
 

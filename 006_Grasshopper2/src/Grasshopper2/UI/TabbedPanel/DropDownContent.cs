@@ -533,7 +533,7 @@ namespace Grasshopper2.UI.TabbedPanel;
       private async Task<bool> TranslateName()
       {
         var culture = Settings.PrimaryUiLanguage;
-        if (culture == Language.System)
+        if (culture == Language.English)
         {
           return false;
         }

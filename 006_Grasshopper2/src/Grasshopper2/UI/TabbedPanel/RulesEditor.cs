@@ -1,12 +1,10 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Eto;
-using Grasshopper2.Eto.Serialization;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
-using Grasshopper2.Serialization;
-using Prose;
+using static Grasshopper2.Prose;
 using Rhino;
 using Rhino.UI;
 using System;

@@ -8,7 +8,7 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Flex;
 
-using Prose;
+using static Grasshopper2.Prose;
 
 using RectangleF = Eto.Drawing.RectangleF;
 

@@ -63,7 +63,7 @@ sealed class Content
   async Task<bool> Translate()
   {
     var language = Settings.PrimaryUiLanguage;
-    if (language == Language.NoTranslation)
+    if (language == Language.English)
       return false;
 
     // The originals are captured before any await, so the caption comparison and the logging refer

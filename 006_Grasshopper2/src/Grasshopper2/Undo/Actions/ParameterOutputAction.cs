@@ -2,7 +2,7 @@ using System;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
-using Grasshopper2.Parameters.Connections;
+using static Grasshopper2.Parameters.Connections;
 using Grasshopper2.UI;
 using GrasshopperIO;
 

@@ -2,13 +2,12 @@ using System;
 using Eto.Drawing;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
-using Grasshopper2.Exceptions;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using System.Reflection;
-using Prose;
+using static Grasshopper2.Prose;
 
 namespace Grasshopper2.Undo.Actions
 {

@@ -1,6 +1,6 @@
 using Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Colour;
 using MathNet.Numerics;
 using System;

@@ -4,7 +4,6 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

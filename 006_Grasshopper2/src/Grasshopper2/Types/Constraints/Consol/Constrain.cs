@@ -2,6 +2,7 @@ using Grasshopper2.Types.Constraints.Consol.Constraints;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
 
 namespace Grasshopper2.Types.Constraints.Consol {
   /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Immutable;
 using System.Linq;
 
 using Grasshopper2.Types.Constraints.Consol.Constraints;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
 
 namespace Grasshopper2.Types.Constraints.Consol
 {

@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Text;
 using Grasshopper2.Types.Constraints.Consol.Constraints;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
 
 namespace Grasshopper2.Types.Constraints.Consol;
 
@@ -83,10 +84,10 @@ internal static class Notation
       {
         Point p => ["point", name, FormatNumber(sketch[p.X], numberFormat),
                     FormatNumber(sketch[p.Y], numberFormat)],
-        Line l => ["line", name, labels[l.Start], labels[l.End]],
-        Circle c => ["circle", name, labels[c.Centre], FormatNumber(sketch[c.Radius], numberFormat)],
-        Arc a => ["arc", name, labels[a.Centre], labels[a.Start], labels[a.End]],
-        Bend b => ["bend", name, labels[b.Start], labels[b.End], FormatNumber(sketch[b.Bulge], numberFormat)],
+        Line l => ["line", name, labels[l.Start.Id], labels[l.End.Id]],
+        Circle c => ["circle", name, labels[c.Centre.Id], FormatNumber(sketch[c.Radius], numberFormat)],
+        Arc a => ["arc", name, labels[a.Centre.Id], labels[a.Start.Id], labels[a.End.Id]],
+        Bend b => ["bend", name, labels[b.Start.Id], labels[b.End.Id], FormatNumber(sketch[b.Bulge], numberFormat)],
         Guide g => ["guide", name, g.Axis == GuideAxis.Vertical ? "vertical" : "horizontal",
                     FormatNumber(sketch[g.Intercept], numberFormat), FormatNumber(sketch[g.Angle], numberFormat)],
         _ => throw new InvalidOperationException("No notation for " + entity.GetType().Name + ".")
@@ -362,7 +363,7 @@ internal static class Notation
       case "line":
       {
         string label = cursor.NewLabel();
-        var start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
+        Point start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
         cursor.End();
         sketch = sketch.AddLine(start, end, out var entity);
         return Labelled(sketch, labels, label, entity, out id);
@@ -379,7 +380,7 @@ internal static class Notation
       case "arc":
       {
         string label = cursor.NewLabel();
-        var centre = cursor.Entity<Point>(), start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
+        Point centre = cursor.Entity<Point>(), start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
         cursor.End();
         sketch = sketch.AddArc(centre, start, end, out var entity);
         return Labelled(sketch, labels, label, entity, out id);
@@ -387,7 +388,7 @@ internal static class Notation
       case "bend":
       {
         string label = cursor.NewLabel();
-        var start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
+        Point start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
         double bulge = cursor.Number();
         cursor.End();
         sketch = sketch.AddBend(start, end, bulge, out var entity);
@@ -426,7 +427,7 @@ internal static class Notation
         }
         else
         {
-          var start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
+          Point start = cursor.Entity<Point>(), end = cursor.Entity<Point>();
           return kind == "horizontal" ? new Horizontal(start, end) : new Vertical(start, end);
         }
       case "parallel":

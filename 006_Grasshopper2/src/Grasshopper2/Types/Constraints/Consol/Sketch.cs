@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using Grasshopper2.Types.Constraints.Consol.Constraints;
 using static Grasshopper2.Types.Constraints.Consol.Measure;
+using Dimension = Grasshopper2.Types.Constraints.Consol.Constraints.Dimension;
 
 namespace Grasshopper2.Types.Constraints.Consol;
 

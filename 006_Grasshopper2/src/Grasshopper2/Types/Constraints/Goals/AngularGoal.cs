@@ -3,7 +3,6 @@ using System;
 using Rhino;
 using Rhino.Geometry;
 
-using Grasshopper2.Expressions.Operators;
 using Grasshopper2.UI;
 using Grasshopper2.Extensions;
 using System.Runtime.CompilerServices;

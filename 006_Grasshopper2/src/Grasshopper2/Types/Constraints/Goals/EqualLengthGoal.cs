@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Rhino.Geometry;
 
-using Grasshopper2.Expressions.Operators;
 using Grasshopper2.UI;
 
 namespace Grasshopper2.Types.Constraints.Goals;

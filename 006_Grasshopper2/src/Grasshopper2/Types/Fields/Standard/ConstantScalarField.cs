@@ -1,7 +1,6 @@
 using GrasshopperIO;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Parsing;
-using Grasshopper2.Types.Fields.Containers;
 using Rhino.Geometry;
 
 namespace Grasshopper2.Types.Fields.Standard

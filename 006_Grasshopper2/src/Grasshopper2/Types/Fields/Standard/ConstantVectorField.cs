@@ -2,7 +2,6 @@ using GrasshopperIO;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Parsing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Types.Fields.Containers;
 using Rhino.Geometry;
 
 namespace Grasshopper2.Types.Fields.Standard

@@ -1,5 +1,4 @@
 using Grasshopper2.Extensions;
-using Grasshopper2.Types.Fields.Containers;
 using GrasshopperIO;
 using Rhino.Geometry;
 using Rhino.Runtime;

@@ -1,7 +1,6 @@
 using GrasshopperIO;
 using Grasshopper2.Data;
 using Grasshopper2.Parsing;
-using Grasshopper2.Types.Fields.Containers;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
 using Rhino.Geometry;

@@ -1,6 +1,5 @@
 using System;
 using Grasshopper2.Data;
-using Grasshopper2.Graphics;
 using Grasshopper2.Types.Functions;
 using GrasshopperIO;
 using Rhino.Geometry;

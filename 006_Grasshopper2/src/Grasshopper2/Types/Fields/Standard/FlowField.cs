@@ -1,7 +1,6 @@
 using System;
-using Grasshopper2.Attributes;
+using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Data;
-using Grasshopper2.Graphics;
 using Grasshopper2.Types.Functions;
 using GrasshopperIO;
 using Rhino.Geometry;

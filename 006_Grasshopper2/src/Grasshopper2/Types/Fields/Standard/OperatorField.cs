@@ -27,7 +27,7 @@ public abstract class OperatorField : Field
   /// <summary>
   /// Restores the operands written by Store under the same "_operands" key.
   /// </summary>
-  public OperatorField(IO.IReader reader) => _operands = reader.StorableArray<Field>("_operands");
+  public OperatorField(GrasshopperIO.IReader reader) => _operands = reader.StorableArray<Field>("_operands");
 
-  public override void Store(IO.IWriter writer) => writer.StorableArray("_operands", _operands);
+  public override void Store(GrasshopperIO.IWriter writer) => writer.StorableArray("_operands", _operands);
 }

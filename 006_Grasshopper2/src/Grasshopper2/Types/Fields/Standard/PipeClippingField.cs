@@ -1,4 +1,5 @@
 using Rhino.Runtime;
+using GrasshopperIO;
 
 namespace Grasshopper2.Types.Fields.Standard;
 
@@ -16,7 +17,7 @@ public class PipeClippingField : AbstractClippingField
 
   private readonly Curve[] _curves;
 
-  public PipeClippingField(IO.IReader reader)
+  public PipeClippingField(GrasshopperIO.IReader reader)
     : base(reader)
   {
     Radius = reader.Storable<Field>(nameof(Radius));
@@ -26,10 +27,10 @@ public class PipeClippingField : AbstractClippingField
     var count = reader.Integer32("Count");
     _curves = new Curve[count];
     for(var i = 0; i < count; i++)
-      _curves[i] = reader.CommonObject(new IO.Name(nameof(Curve), i)) as Curve;
+      _curves[i] = reader.CommonObject(new GrasshopperIO.Name(nameof(Curve), i)) as Curve;
   }
 
-  public override void Store(IO.IWriter writer)
+  public override void Store(GrasshopperIO.IWriter writer)
   {
     base.Store(writer);
 
@@ -37,7 +38,7 @@ public class PipeClippingField : AbstractClippingField
 
     writer.Integer32("Count", _curves.Length);
     for(var i = 0; i < _curves.Length; i++)
-      writer.CommonObject(new IO.Name(nameof(Curve), i), _curves[i]);
+      writer.CommonObject(new GrasshopperIO.Name(nameof(Curve), i), _curves[i]);
   }
 
   public override string Name => "Pipe Clip";

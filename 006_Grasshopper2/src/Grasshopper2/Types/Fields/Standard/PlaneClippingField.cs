@@ -1,3 +1,5 @@
+using GrasshopperIO;
+
 namespace Grasshopper2.Types.Fields.Standard;
 
 [IoId("00000000-8269-4BC1-97C4-84B31DE578D5")]
@@ -8,10 +10,10 @@ public class PlaneClippingField : AbstractClippingField
 
   private readonly Plane _plane;
 
-  public PlaneClippingField(IO.IReader reader)
+  public PlaneClippingField(GrasshopperIO.IReader reader)
     : base(reader) => _plane = reader.Plane(nameof(_plane));
 
-  public override void Store(IO.IWriter writer)
+  public override void Store(GrasshopperIO.IWriter writer)
   {
     base.Store(writer);
     writer.Plane(nameof(_plane), _plane);

@@ -1,4 +1,5 @@
 using P = Grasshopper2.Parsing;
+using GrasshopperIO;
 
 namespace Grasshopper2.Types.Fields.Standard;
 
@@ -57,7 +58,7 @@ public class PointChargeField : Field
   /// <summary>
   /// Goes through the main constructor, so stored data is checked by the same rules as new data.
   /// </summary>
-  public PointChargeField (IO.IReader reader)
+  public PointChargeField (GrasshopperIO.IReader reader)
     : this
       (
         reader.Point3dArray("_points"),
@@ -66,7 +67,7 @@ public class PointChargeField : Field
       )
   { }
 
-  public override void Store(IO.IWriter writer)
+  public override void Store(GrasshopperIO.IWriter writer)
   {
     writer.Point3dArray("_points", _points);
     writer.Number64Array("_charges", _charges);

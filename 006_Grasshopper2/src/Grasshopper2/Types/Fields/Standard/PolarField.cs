@@ -1,3 +1,5 @@
+using GrasshopperIO;
+
 namespace Grasshopper2.Types.Fields.Standard;
 
 [IoId("00000000-6d68-4330-85f7-bbf9fcfc8bb7")]
@@ -15,7 +17,7 @@ public class PolarField : VectorField
     Degrees = degrees;
   }
 
-  public PolarField(IO.IReader reader)
+  public PolarField(GrasshopperIO.IReader reader)
   {
     // The read order (XY, M, Z) follows Store's order, not the constructor's parameter order.
     XY = reader.Storable<Field>(nameof(XY));
@@ -24,7 +26,7 @@ public class PolarField : VectorField
     Degrees = reader.Boolean(nameof(Degrees));
   }
 
-  public override void Store(IO.IWriter writer)
+  public override void Store(GrasshopperIO.IWriter writer)
   {
     writer.Storable(nameof(XY), XY);
     writer.Storable(nameof(M), M);

@@ -1,4 +1,5 @@
 using Grasshopper2.Types.Shapes;
+using GrasshopperIO;
 
 namespace Grasshopper2.Types.Fields.Standard;
 
@@ -14,15 +15,15 @@ public class Region2ClippingField : CachedClippingField
 
   private readonly Region _region;
 
-  public Region2ClippingField(IO.IReader reader)
+  public Region2ClippingField(GrasshopperIO.IReader reader)
     : base(reader)
   {
     _region = reader.Storable<Region>(nameof(_region));
     if (_region is null)
-      throw new IO.StorableException("Region could not be deserialised.");
+      throw new GrasshopperIO.StorableException("Region could not be deserialised.");
   }
 
-  public override void Store(IO.IWriter writer)
+  public override void Store(GrasshopperIO.IWriter writer)
   {
     base.Store(writer);
     writer.Storable(nameof(_region), _region);

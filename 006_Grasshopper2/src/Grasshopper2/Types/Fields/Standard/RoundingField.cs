@@ -1,3 +1,5 @@
+using GrasshopperIO;
+
 namespace Grasshopper2.Types.Fields.Standard;
 
 [IoId("00000000-ad22-433c-a73c-777478063174")]
@@ -9,10 +11,10 @@ public class RoundingField : OperatorField
   public RoundingField(Field field, int decimals)
     : base(false, field) => Digits = decimals.Clip(0, 16);
 
-  public RoundingField(IO.IReader reader)
+  public RoundingField(GrasshopperIO.IReader reader)
     : base(reader) => Digits = reader.Integer32(nameof(Digits));
 
-  public override void Store(IO.IWriter writer)
+  public override void Store(GrasshopperIO.IWriter writer)
   {
     base.Store(writer);
     writer.Integer32(nameof(Digits), Digits);

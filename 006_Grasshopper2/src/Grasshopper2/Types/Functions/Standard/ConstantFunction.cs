@@ -2,7 +2,6 @@ using System;
 using GrasshopperIO;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Cloning;
 using Rhino.Runtime;
 using Grasshopper2.Extensions;
 using MathNet.Numerics;
@@ -10,7 +9,6 @@ using MathNet.Numerics.Interpolation;
 using Rhino.Geometry;
 using Grasshopper2.UI.Graphing;
 using MathNet.Numerics.RootFinding;
-using Grasshopper2.Types.Primitives.Vectors;
 
 namespace Grasshopper2.Types.Functions.Standard;
 

@@ -2,13 +2,11 @@ using System;
 using GrasshopperIO;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Cloning;
 using Rhino.Runtime;
 using Rhino.Geometry;
 using Grasshopper2.Extensions;
 using MathNet.Numerics;
 using Grasshopper2.UI.Graphing;
-using Grasshopper2.Types.Primitives.Vectors;
 
 namespace Grasshopper2.Types.Functions.Standard;
 

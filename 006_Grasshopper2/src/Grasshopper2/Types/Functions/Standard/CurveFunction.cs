@@ -2,7 +2,6 @@ using System;
 using GrasshopperIO;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Cloning;
 using Rhino.Runtime;
 using Grasshopper2.Extensions;
 using MathNet.Numerics;

@@ -225,7 +225,7 @@ namespace Grasshopper2.Types.Functions.Standard
       p1.X += sine.Wavelength;
       p0.Y -= (sine.Wavelength * sine.E);
       p1.Y += (sine.Wavelength * sine.E);
-      Eto.Drawing.Color tint = TintFor(graphics.Background);
+      global::Eto.Drawing.Color tint = TintFor(graphics.Background);
       graphics.DrawInfiniteLine(p0, p1, tint);
 
       // DRAW THE AMPLITUDE M SPINE

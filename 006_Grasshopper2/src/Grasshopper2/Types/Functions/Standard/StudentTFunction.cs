@@ -1,6 +1,5 @@
 using System;
 using GrasshopperIO;
-using Grasshopper2.Serialization;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Graphing;
 using MathNet.Numerics.Distributions;

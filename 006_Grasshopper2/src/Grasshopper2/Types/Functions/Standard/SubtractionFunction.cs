@@ -1,5 +1,4 @@
 using Grasshopper2.UI;
-using Grasshopper2.Utilities;
 using GrasshopperIO;
 
 namespace Grasshopper2.Types.Functions.Standard;

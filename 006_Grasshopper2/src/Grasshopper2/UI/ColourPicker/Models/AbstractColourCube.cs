@@ -5,7 +5,6 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry;
 using Grasshopper2.Geometry.SpatialTree;
-using Grasshopper2.Graphics;
 using Grasshopper2.Imaging;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI.Icon;

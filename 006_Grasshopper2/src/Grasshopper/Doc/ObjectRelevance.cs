@@ -1,8 +1,0 @@
-namespace Grasshopper.Doc
-{
-    public enum ObjectRelevance
-    {
-        Primary,
-        Auxiliary,
-    }
-}

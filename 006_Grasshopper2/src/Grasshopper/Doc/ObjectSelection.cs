@@ -1,8 +1,0 @@
-namespace Grasshopper.Doc
-{
-    public enum ObjectSelection
-    {
-        Unselected,
-        Selected
-    }
-}

@@ -1,0 +1,8 @@
+namespace Grasshopper2.Doc
+{
+    public enum ObjectRelevance
+    {
+        Primary,
+        Auxiliary,
+    }
+}

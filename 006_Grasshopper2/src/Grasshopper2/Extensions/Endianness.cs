@@ -1,0 +1,8 @@
+namespace Grasshopper2.Extensions
+{
+  public enum Endianness
+  {
+    Little,
+    Big
+  }
+}

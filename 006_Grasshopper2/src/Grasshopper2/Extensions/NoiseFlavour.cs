@@ -1,0 +1,9 @@
+namespace Grasshopper2.Extensions
+{
+  public enum NoiseFlavour
+  {
+    Monochrome,
+    MonochromeNonLinear,
+    Coloured
+  }
+}

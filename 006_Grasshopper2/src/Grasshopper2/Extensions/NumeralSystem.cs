@@ -1,0 +1,11 @@
+namespace Grasshopper2.Extensions
+{
+  public enum NumeralSystem
+  {
+    ArabicZeroBased,
+    ArabicOneBased,
+    RomanOneBased,
+    HexadecimalZeroBased,
+    HexadecimalOneBased,
+  }
+}

@@ -1,0 +1,10 @@
+namespace Grasshopper2.Extensions
+{
+  public enum RectangleEdge
+  {
+    Left,
+    Top,
+    Right,
+    Bottom,
+  }
+}

@@ -1,0 +1,8 @@
+namespace Grasshopper2.FileTypes.OpenStreetMap
+{
+  public enum OsmWayMergeParent
+  {
+    Longest,
+    MostDetailed,
+  }
+}

@@ -1,0 +1,10 @@
+namespace Grasshopper2.Framework
+{
+  public enum QueryType
+  {
+    Positive,
+    Negative,
+    Include,
+    Exclude
+  }
+}

@@ -1,0 +1,9 @@
+namespace Grasshopper2.Imaging.Raycasting
+{
+  public enum Overlap
+  {
+    None,
+    Partial,
+    Total
+  }
+}

@@ -1,0 +1,9 @@
+namespace Grasshopper2.Imaging.Shaders
+{
+  public enum ShapeMaskGeometry
+  {
+    Square,
+    Rectangle,
+    Circle
+  }
+}

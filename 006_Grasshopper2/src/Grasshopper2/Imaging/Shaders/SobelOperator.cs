@@ -1,0 +1,7 @@
+namespace Grasshopper2.Imaging.Shaders
+{
+  public enum SobelOperator
+  {
+    Standard, Adjusted,
+  }
+}
