@@ -5,7 +5,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
-using Rhino.UI.Panels;
 using ConstraintsUIPanel = ConstraintsUI.ConstraintsManager.ConstraintsPanel;
 using KangarooSolver;
 using ConstraintsUI.ConstraintsSDK;

@@ -1,7 +1,6 @@
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.UI;
-using Rhino.UI.Panels;
 using ConstraintsUIPanel = ConstraintsUI.ConstraintsManager.ConstraintsPanel;
 
 namespace ConstraintsUI

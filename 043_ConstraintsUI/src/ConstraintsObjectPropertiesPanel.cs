@@ -46,7 +46,7 @@ namespace ConstraintsUI
               if (rhObj is null) continue;
               // A value of 2 means the whole object is selected and 3 means only some of its
               // subobjects are; any other value adds nothing.
-              var selectType = rhObj.IsSelected(countLightsAndGrips: true);
+              var selectType = rhObj.IsSelected(checkSubObjects: true);
               if (selectType == 2)
               {
                 objectIds.Add(rhObj.Id);

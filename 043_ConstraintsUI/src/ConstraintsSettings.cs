@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using ConstraintsUI.ConstraintsSDK;
 
 namespace ConstraintsUI
 {

@@ -3,7 +3,7 @@ using ConstraintsUI.ConstraintsManager;
 using ConstraintsUI.ConstraintsSDK;
 using ConstraintsUI.KangarooWrapper;
 using Eto.Drawing;
-using Kangaroo;
+using KangarooSolver;
 using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
@@ -327,7 +327,7 @@ namespace ConstraintsUI
     class GetViewportInput : Eto.Forms.Dialog<bool>
     {
         private ViewInputStepper stepper;
-        public GetViewportInput(Point position, double initialValue, double minValue, double maxValue, string suffix)
+        public GetViewportInput(Eto.Drawing.Point position, double initialValue, double minValue, double maxValue, string suffix)
         {
             stepper = new ViewInputStepper
             {
@@ -404,7 +404,7 @@ namespace ConstraintsUI
             if ( doc == null)
                 return;
 
-            var dialog = new GetViewportInput(new Point(Eto.Forms.Mouse.Position), value, minValue, maxValue, suffix);
+            var dialog = new GetViewportInput(new Eto.Drawing.Point(Eto.Forms.Mouse.Position), value, minValue, maxValue, suffix);
             // Semi-modal against the main window, so the viewport still redraws while the box is
             // open. "rc" is always written back, "value" only when the input was accepted.
             bool rc = dialog.ShowSemiModal(doc, RhinoEtoApp.MainWindow);

@@ -222,7 +222,7 @@ namespace export_IGES
                 Resizable = false;
                 // Cancel is the result if the dialog is closed any way other than the OK button.
                 Result = Result.Cancel;
-                UseRhinoStyle();
+                this.UseRhinoStyle();
 
 
                 var tabControl = new TabControl();
@@ -540,7 +540,7 @@ namespace export_IGES
             /// </summary>
             void OnOk(Result result)
             {
-                SavePosition();
+                this.SavePosition();
 
                 m_options.Name = m_name_edit.Text;
                 IgesOptions.IgeswVersion enumIgesVersion;
@@ -681,7 +681,7 @@ namespace export_IGES
                 Title = Localization.LocalizeString("IGES Export Detailed Options", 21);
                 Resizable = false;
                 Result = IgesDialogResult.Cancel;
-                UseRhinoStyle();
+                this.UseRhinoStyle();
 
                 OptionsList = new DropDown();
                 // Unit list position N corresponds to the unit system whose value is N + 1. This
@@ -843,7 +843,7 @@ namespace export_IGES
 
             void OnOk(IgesDialogResult result)
             {
-                SavePosition();
+                this.SavePosition();
                 SaveSettings();
                 Close(result);
             }
@@ -998,7 +998,7 @@ namespace export_IGES
                 // The default result is Success, so closing the window without a button ends the
                 // whole dialog loop as a successful choice.
                 Result = IgesDialogResult.Success;
-                UseRhinoStyle();
+                this.UseRhinoStyle();
 
                 OptionsList = new ComboBox();
 
@@ -1105,7 +1105,7 @@ namespace export_IGES
             /// </summary>
             void EditOption(ref IgesOptions options, out Result result)
             {
-                SavePosition();
+                this.SavePosition();
                 Close();
                 result = ExportIgesPlugIn.Instance.ShowEditTypeDetailsDialog(ref options);
             }
@@ -1119,7 +1119,7 @@ namespace export_IGES
                 new_entry.Name = undefined_name;
                 Result result;
                 EditOption(ref new_entry, out result);
-                if (result == Result.Success)
+                if (result == Rhino.Commands.Result.Success)
                 {
                     // The new profile is added to the table only on OK. It is appended, which is
                     // why Count - 1 becomes the current index.
@@ -1139,7 +1139,7 @@ namespace export_IGES
                     IgesOptions existing_entry = new IgesOptions(ExportIgesPlugIn.Instance.OptionsTable.OptionAt(old_index));
                     Result result;
                     EditOption(ref existing_entry, out result);
-                    if (result == Result.Success)
+                    if (result == Rhino.Commands.Result.Success)
                     {
                         ExportIgesPlugIn.Instance.OptionsTable.AddOption(existing_entry, false);
                         ExportIgesPlugIn.Instance.OptionsTable.OptionIndex = ExportIgesPlugIn.Instance.OptionsTable.Count - 1;
@@ -1157,7 +1157,7 @@ namespace export_IGES
                     IgesOptions existing_entry = new IgesOptions(ExportIgesPlugIn.Instance.OptionsTable.OptionAt(modify_index));
                     Result result;
                     EditOption(ref existing_entry, out result);
-                    if (result == Result.Success)
+                    if (result == Rhino.Commands.Result.Success)
                     {
                         ExportIgesPlugIn.Instance.OptionsTable.ModifyOption(existing_entry, modify_index, false);
                         ExportIgesPlugIn.Instance.OptionsTable.OptionIndex = modify_index;

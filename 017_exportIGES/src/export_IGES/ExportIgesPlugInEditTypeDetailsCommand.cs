@@ -29,7 +29,7 @@ namespace export_IGES
     {
       // Every result other than Success, including ShowDetailedDialog, is reported to Rhino as
       // Cancel.
-      return (ExportIgesPlugIn.Instance.ShowDetailedDialog(IntPtr.Zero, true) != Rhino.Commands.Result.Success) ? Rhino.Commands.Result.Cancel : Rhino.Commands.Result.Success;
+      return (ExportIgesPlugIn.Instance.ShowDetailedDialog(IntPtr.Zero, true) != IgesDialogResult.Success) ? Rhino.Commands.Result.Cancel : Rhino.Commands.Result.Success;
     }
   }
 
@@ -39,7 +39,7 @@ namespace export_IGES
     public override string EnglishName => "TestExportIGESPlugInEditTypesDialog";
     protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
     {
-      return (ExportIgesPlugIn.Instance.ShowEditTypesDialog(IntPtr.Zero, true) != Rhino.Commands.Result.Success) ? Rhino.Commands.Result.Cancel : Rhino.Commands.Result.Success;
+      return (ExportIgesPlugIn.Instance.ShowEditTypesDialog(IntPtr.Zero, true) != IgesDialogResult.Success) ? Rhino.Commands.Result.Cancel : Rhino.Commands.Result.Success;
     }
   }
 
@@ -49,7 +49,7 @@ namespace export_IGES
     public override string EnglishName => "TestExportIGESPlugInSimpleDialog";
     protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
     {
-      return (ExportIgesPlugIn.Instance.ShowSimpleDialog(IntPtr.Zero, true) != Rhino.Commands.Result.Success) ? Rhino.Commands.Result.Cancel : Rhino.Commands.Result.Success;
+      return (ExportIgesPlugIn.Instance.ShowSimpleDialog(IntPtr.Zero, true) != IgesDialogResult.Success) ? Rhino.Commands.Result.Cancel : Rhino.Commands.Result.Success;
     }
   }
 }

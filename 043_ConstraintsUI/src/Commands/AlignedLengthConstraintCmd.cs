@@ -33,7 +33,7 @@ namespace ConstraintsUI.Commands
     {
       // An exact line curve is required, so the constraint can refer back to that document object
       // through its identifier.
-      if(!GetLine("Select line", out Rhino.DocObjects.ObjRef lineObjRef, out Line constraintsLine, findExactCurve: true)) return Rhino.Commands.Result.Cancel;
+      if(!GetLine("Select line", out Rhino.DocObjects.ObjRef lineObjRef, out Line constraintsLine, usePreselect: true)) return Rhino.Commands.Result.Cancel;
 
       ConstraintsCurveLineIdentifier constraintsIdentifier = new ConstraintsCurveLineIdentifier();
       constraintsIdentifier.LineIdentifier = Utils.ConstraintIdentifierFromObjRef(lineObjRef);

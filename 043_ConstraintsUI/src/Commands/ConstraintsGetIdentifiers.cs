@@ -144,7 +144,7 @@ namespace ConstraintsUI.Commands
       }
 
       // Ending early with Enter or Escape leaves the loop; fewer than min picks gives Cancel.
-      return count >= min && count <= max ? Result.Success : Result.Cancel;
+      return count >= min && count <= max ? Rhino.Commands.Result.Success : Rhino.Commands.Result.Cancel;
     }
 
     public ConstraintObjectIdentifier[] Identifiers => ids.ToArray();

@@ -6,7 +6,7 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using static ConstraintsUI.Utils;
 using ConstraintsUI.ConstraintsSDK;
-using ConstraintsUI.ConstraintsSDK.Commands;
+using ConstraintsUI.Commands;
 using ConstraintsUI.ConstraintsSDK.Solver;
 
 namespace ConstraintsUI.Commands

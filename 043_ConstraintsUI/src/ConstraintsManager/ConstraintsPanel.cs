@@ -9,7 +9,7 @@ using Rhino.Commands;
 using Rhino.UI;
 using Rhino.UI.Controls;
 using RhinoCommon.ViewportIcons;
-using Utils = Rhino.Utilities.Utils;
+using Utils = ConstraintsUI.Utils;
 namespace ConstraintsUI.ConstraintsManager
 {
   [System.Runtime.InteropServices.Guid("4A985C3A-AD29-4F8D-927F-6629DD8D355A")]
@@ -478,7 +478,7 @@ namespace ConstraintsUI.ConstraintsManager
     /// <summary>
     /// Returns true with a fixed list. Derived panels can override it to change the entries or
     /// return false to show no menu. Each icon is drawn from a fresh constraint instance in its
-    /// disabled look.
+    /// panel (not viewport) look.
     /// </summary>
     protected virtual bool GetAddConstraintItemList(out ConstraintCommandItem[] items)
     {
@@ -491,161 +491,161 @@ namespace ConstraintsUI.ConstraintsManager
         {
           Name = "Length",
           CommandName = Commands.LengthConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.LengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.LengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets the length of a line",
         },
         new()
         {
           Name = "Aligned length",
           CommandName = Commands.AlignedLengthConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.AlignedLengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.AlignedLengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets the length of a line along another user defined line",
         },
         new()
         {
           Name = "Angle",
           CommandName = Commands.AngleConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.AngleConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.AngleConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets the angle of an arc or between two lines",
         },
         new()
         {
           Name = "Anchor",
           CommandName = Commands.AnchorConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.AnchorConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.AnchorConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Locks a control point of a line in place with a point",
         },
         new()
         {
           Name = "Equal length",
           CommandName = Commands.EqualLengthConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.EqualLengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.EqualLengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a set of lines to have equal lengths",
         },
         new()
         {
           Name = "Equal angle",
           CommandName = Commands.EqualAngleConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.EqualAngleConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.EqualAngleConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets the angle between two pairs of lines to be the same",
         },
         new()
         {
           Name = "Tangent arc",
           CommandName = Commands.TangentArcConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.TangentArcConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.TangentArcConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets arcs or lines to be tangent with an arc",
         },
         new()
         {
           Name = "Collinear",
           CommandName = Commands.CollinearConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.CollinearConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.CollinearConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a set of lines to lie on the same line",
         },
         new()
         {
           Name = "Length ratio",
           CommandName = Commands.LengthRatioConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.LengthRatioConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.LengthRatioConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a ratio between the length of two lines",
         },
         new()
         {
           Name = "Parallel",
           CommandName = Commands.ParallelConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.ParallelConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.ParallelConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a set of lines to be parallel",
         },
         new()
         {
           Name = "Perpendicular",
           CommandName = Commands.PerpendicularConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.PerpendicularConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.PerpendicularConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets two lines to be perpendicular",
         },
         new()
         {
           Name = "On line",
           CommandName = Commands.OnLineConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.OnLineConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.OnLineConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a line to lie on user defined line",
         },
         new()
         {
           Name = "Vertical",
           CommandName = Commands.VerticalConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.VerticalConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.VerticalConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a set of lines to be aligned to the Y axis of a construction plane",
         },
         new()
         {
           Name = "Horizontal",
           CommandName = Commands.HorizontalConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.HorizontalConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.HorizontalConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a set of lines to be aligned to the X axis of a construction plane",
         },
         new()
         {
           Name = "Coincident",
           CommandName = Commands.CoincidentConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.CoincidentConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.CoincidentConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets two points to be coincident",
         },
         new()
         {
           Name = "Point on curve",
           CommandName = Commands.PointOnCurveConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.PointOnCurveConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.PointOnCurveConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a point to lie anywhere on a curve",
         },
         new()
         {
           Name = "Point along curve",
           CommandName = Commands.PointAlongCurveConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.PointAlongCurveConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.PointAlongCurveConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a point to lie on a curve at the specified curve parameter",
         },
         new()
         {
           Name = "Midpoint",
           CommandName = Commands.MidPointConstraintCmd.Instance.EnglishName,
-          Icon = pointAlongCurveConstraint.GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = pointAlongCurveConstraint.GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a point to lie on the mid point of another curve",
         },
         new()
         {
           Name = "Equal radius",
           CommandName = Commands.EqualRadiusConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.EqualRadiusConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.EqualRadiusConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets a set of arcs or circles to have equal radii",
         },
         new()
         {
           Name = "Radius",
           CommandName = Commands.RadiusConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.RadiusConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.RadiusConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets the radius of an arc or circle",
         },
         new()
         {
           Name = "Offset",
           CommandName = Commands.OffsetConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.OffsetConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.OffsetConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Offsets two lines, or two arcs, by a specified distance",
         },
         new()
         {
           Name = "Distance",
           CommandName = Commands.DistanceConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.LengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.LengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets the distance between two points",
         },
         new()
         {
           Name = "Aligned distance",
           CommandName = Commands.AlignedDistanceConstraintCmd.Instance.EnglishName,
-          Icon = new ConstraintsSDK.AlignedLengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, enabled: false).ToEto(),
+          Icon = new ConstraintsSDK.AlignedLengthConstraint().GetIcon(ConstraintsManagerViewModelExtensions.ConstraintIconSize, forView: false).ToEto(),
           Tooltip = "Sets the distance between two points measured along a line",
         },
       };

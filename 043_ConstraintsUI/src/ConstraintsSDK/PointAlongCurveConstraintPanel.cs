@@ -10,7 +10,7 @@ namespace ConstraintsUI.ConstraintsSDK
     class PointAlongCurveConstraintPanel : ConstraintPanel
     {
         Label parameterLabel;
-        Slider parameterSlider;
+        Rhino.UI.Controls.Slider parameterSlider;
         Label curveLabel, pointLabel;
         public PointAlongCurveConstraintPanel()
         {                                           
@@ -18,7 +18,7 @@ namespace ConstraintsUI.ConstraintsSDK
             curveLabel = new Label();
             pointLabel = new Label();
             // Slider range 0 to 1 with three decimals, so the parameter moves in steps of 0.001.
-            parameterSlider = new Slider(this, false) { MultipleValues = false };
+            parameterSlider = new Rhino.UI.Controls.Slider(this, false) { MultipleValues = false };
             parameterSlider.SetMinMax(0, 1);
             parameterSlider.Decimals = 3;
             parameterSlider.DrawTextLabels = true;

@@ -638,7 +638,7 @@ namespace ConstraintsUI.KangarooWrapper
       {
         // The two flags decide whether the radius and angle values take part at all; a value is
         // ignored while its flag is false.
-        var arcGoal = new ArcGoal(center, start, end, plane, setRadius, radius, setAngle, angle, 1.0);
+        var arcGoal = new KangarooSolver.Goals.ArcGoal(center, start, end, plane, setRadius, radius, setAngle, angle, 1.0);
         var goalId = Guid.NewGuid();
         GoalObjects.Add(goalId, arcGoal);
         args.Set("goalId", goalId);
@@ -666,7 +666,7 @@ namespace ConstraintsUI.KangarooWrapper
     {
       if (args.TryGetGuid("goalId", out Guid goalId) && 
           GoalObjects.TryGetValue(goalId, out var goal) &&
-          goal is ArcGoal arcGoal &&
+          goal is KangarooSolver.Goals.ArcGoal arcGoal &&
           args.TryGetBool("setRadius", out var setRadius))
       {
         // Turning the flag off keeps the stored radius, so it comes back into force when the flag
@@ -682,7 +682,7 @@ namespace ConstraintsUI.KangarooWrapper
     {
       if (args.TryGetGuid("goalId", out Guid goalId) && 
           GoalObjects.TryGetValue(goalId, out var goal) &&
-          goal is ArcGoal arcGoal &&
+          goal is KangarooSolver.Goals.ArcGoal arcGoal &&
           args.TryGetDouble("radius", out var radius))
       {
         // Takes effect only while setRadius is true.
@@ -697,7 +697,7 @@ namespace ConstraintsUI.KangarooWrapper
     {
       if (args.TryGetGuid("goalId", out Guid goalId) && 
           GoalObjects.TryGetValue(goalId, out var goal) &&
-          goal is ArcGoal arcGoal &&
+          goal is KangarooSolver.Goals.ArcGoal arcGoal &&
           args.TryGetBool("setAngle", out var setAngle))
       {
         // Turning the flag off keeps the stored angle for later reuse.
@@ -712,7 +712,7 @@ namespace ConstraintsUI.KangarooWrapper
     {
       if (args.TryGetGuid("goalId", out Guid goalId) && 
           GoalObjects.TryGetValue(goalId, out var goal) &&
-          goal is ArcGoal arcGoal &&
+          goal is KangarooSolver.Goals.ArcGoal arcGoal &&
           args.TryGetDouble("angle", out var angle))
       {
         // Takes effect only while setAngle is true.

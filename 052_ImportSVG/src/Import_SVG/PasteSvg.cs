@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+#if NETFRAMEWORK || WINDOWS
 using System.Windows.Forms;
+#endif
 using Rhino;
 using Rhino.Commands;
 using Rhino.Runtime;
@@ -49,6 +51,7 @@ namespace Import_SVG
         return Result.Failure;
       }
 
+#if NETFRAMEWORK || WINDOWS
       // The first matching format whose data parses successfully wins; formats that do not parse
       // are skipped and the next is tried.
       var iData = Clipboard.GetDataObject();
@@ -73,6 +76,7 @@ namespace Import_SVG
           }
         }
       }
+#endif
 
       return Result.Failure;
     }

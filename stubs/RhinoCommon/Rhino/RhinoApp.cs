@@ -86,7 +86,7 @@ namespace Rhino
     public static int UpdatesAndStatisticsStatus => 0;
     public static bool AskUserForRhinoLicense(bool standalone, IntPtr parent) => false;
     public static bool RefreshRhinoLicense() => false;
-    public static event EventHandler LicenseStateChanged;
+    public static event EventHandler<Runtime.LicenseStateChangedEventArgs> LicenseStateChanged;
 
     public static event EventHandler Idle;
     public static event EventHandler Closing;

@@ -42,6 +42,16 @@ namespace Rhino
       return doc;
     }
 
+    /// <summary>A new document with a window, as the host's New makes one: it is made active.</summary>
+    internal static RhinoDoc CreateNew()
+    {
+      var doc = new RhinoDoc();
+      g_documents.Add(doc);
+      NewDocument?.Invoke(null, new DocumentEventArgs(doc));
+      ActiveDoc = doc;
+      return doc;
+    }
+
     public static RhinoDoc ActiveDoc
     {
       get => g_active;
@@ -70,6 +80,23 @@ namespace Rhino
       return doc;
     }
 
+    public static RhinoDoc OpenInteractive(string filePath, out bool wasAlreadyOpen) => Open(filePath, out wasAlreadyOpen);
+
+    /// <summary>The host example has no windows: the document becomes the active one.</summary>
+    public void BringToFront() => ActiveDoc = this;
+
+    /// <summary>Sets the model's units; with scale, the objects are scaled from the old units to the new.</summary>
+    public void AdjustModelUnitSystem(UnitSystem newUnitSystem, bool scale)
+    {
+      if (scale)
+      {
+        var xform = Geometry.Transform.Scale(Geometry.Point3d.Origin, RhinoMath.UnitScale(ModelUnitSystem, newUnitSystem));
+        foreach (var obj in Objects.ToArray())
+          Objects.Transform(obj, xform, true);
+      }
+      ModelUnitSystem = newUnitSystem;
+    }
+
     public uint RuntimeSerialNumber { get; }
     public bool IsHeadless { get; private set; }
     public bool IsOpening { get; internal set; }
@@ -83,10 +110,15 @@ namespace Rhino
     public GroupTable Groups { get; }
     public StringTable Strings { get; }
     public ViewTable Views { get; }
+    public NamedViewTable NamedViews { get; } = new NamedViewTable();
     public DimStyleTable DimStyles { get; }
     public ViewUserInterfaceTable ViewUserInterface { get; }
     public LinetypeTable Linetypes { get; }
     public HatchPatternTable HatchPatterns { get; }
+    public MaterialTable Materials { get; } = new MaterialTable();
+    public RenderMaterialTable RenderMaterials { get; } = new RenderMaterialTable();
+    public LightTable Lights { get; } = new LightTable();
+    public Render.RenderSettings RenderSettings { get; } = new Render.RenderSettings();
 
     public double ModelAbsoluteTolerance { get; set; } = 0.001;
     public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180.0;
@@ -96,6 +128,10 @@ namespace Rhino
       set => ModelAngleToleranceRadians = value * Math.PI / 180.0;
     }
     public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
+    public int ModelDistanceDisplayPrecision { get; set; } = 2;
+
+    /// <summary>Values plug-ins keep with the document while it is open (not saved).</summary>
+    public RuntimeDocumentData RuntimeData { get; } = new RuntimeDocumentData();
 
     public ObjectAttributes CreateDefaultAttributes() => new ObjectAttributes { LayerIndex = Layers.CurrentLayerIndex };
 
@@ -143,6 +179,7 @@ namespace Rhino
     public static event EventHandler<DocumentEventArgs> NewDocument;
     public static event EventHandler<DocumentEventArgs> ActiveDocumentChanged;
     public static event EventHandler<DocumentEventArgs> CloseDocument;
+    public static event EventHandler<DocumentOpenEventArgs> BeginOpenDocument;
     public static event EventHandler<DocumentOpenEventArgs> EndOpenDocument;
     public static event EventHandler<RhinoObjectEventArgs> AddRhinoObject;
     public static event EventHandler<RhinoObjectEventArgs> DeleteRhinoObject;

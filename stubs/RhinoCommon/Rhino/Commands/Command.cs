@@ -33,7 +33,7 @@ namespace Rhino.Commands
       }
     }
 
-    public PlugIn PlugIn { get; }
+    public PlugIn PlugIn { get; internal set; }
 
     public PersistentSettings Settings
     {

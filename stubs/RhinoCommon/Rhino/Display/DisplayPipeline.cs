@@ -20,7 +20,10 @@ namespace Rhino.Display
     }
 
     public RhinoViewport Viewport { get; }
-    public double DpiScale => 1.0;
+
+    /// <summary>No native pipeline stands behind this one: always IntPtr.Zero.</summary>
+    internal System.IntPtr NonConstPointer() => System.IntPtr.Zero;
+    public float DpiScale => 1.0f;
     public Transform ModelTransform { get; private set; } = Transform.Identity;
 
     public void PushModelTransform(Transform xform)

@@ -17,5 +17,10 @@ namespace Rhino.DocObjects
 
     public Guid Id { get; internal set; } = Guid.NewGuid();
     public string Name { get; set; } = string.Empty;
+    public Font Font { get; set; }
+    public double TextHeight { get; set; } = 1.0;
+    public double DimensionScale { get; set; } = 1.0;
+    public TextHorizontalAlignment TextHorizontalAlignment { get; set; }
+    public TextVerticalAlignment TextVerticalAlignment { get; set; }
   }
 }

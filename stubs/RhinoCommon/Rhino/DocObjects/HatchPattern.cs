@@ -3,6 +3,12 @@ namespace Rhino.DocObjects
 {
   public class HatchPattern
   {
+    /// <summary>The host's standard patterns, as new patterns not in a document.</summary>
+    public static class Defaults
+    {
+      public static HatchPattern Solid => new HatchPattern { Name = "Solid" };
+    }
+
     public HatchPattern() { }
 
     public int Index { get; internal set; } = -1;

@@ -27,6 +27,8 @@ namespace Rhino.DocObjects
     public string SourceArchive { get; internal set; } = string.Empty;
 
     public RhinoObject[] GetObjects() => m_objects.ToArray();
+    public int ObjectCount => m_objects.Count;
+    public RhinoObject Object(int index) => index >= 0 && index < m_objects.Count ? m_objects[index] : null;
 
     /// <summary>0 when this definition does not use the other one; else the nesting depth at which it does (1 = directly).</summary>
     public int UsesDefinition(int otherIdefIndex)

@@ -21,5 +21,6 @@ namespace Rhino.DocObjects
     public bool IsVisible { get; set; } = true;
     public bool IsLocked { get; set; }
     public bool IsDeleted { get; internal set; }
+    public int RenderMaterialIndex { get; set; } = -1;
   }
 }

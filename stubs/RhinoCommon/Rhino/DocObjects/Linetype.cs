@@ -9,7 +9,12 @@ namespace Rhino.DocObjects
     public int Index { get; internal set; } = -1;
     public string Name { get; set; } = string.Empty;
     public bool IsDeleted { get; internal set; }
+    public double Width { get; set; }
+    public UnitSystem WidthUnits { get; set; } = UnitSystem.None;
+    public LineJoinStyle LineJoinStyle { get; set; } = LineJoinStyle.Round;
+    public LineCapStyle LineCapStyle { get; set; } = LineCapStyle.Round;
 
-    public Linetype DuplicateLinetype() => new Linetype { Name = Name };
+    public Linetype DuplicateLinetype() =>
+      new Linetype { Name = Name, Width = Width, WidthUnits = WidthUnits, LineJoinStyle = LineJoinStyle, LineCapStyle = LineCapStyle };
   }
 }

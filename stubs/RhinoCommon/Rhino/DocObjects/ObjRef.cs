@@ -16,14 +16,30 @@ namespace Rhino.DocObjects
 
     public ObjRef(RhinoDoc doc, Guid id) : this(doc?.Objects.Find(id)) { ObjectId = id; }
 
+    /// <summary>A reference to a part (a segment, an edge, ...) of a document object.</summary>
+    public ObjRef(RhinoDoc doc, Guid id, ComponentIndex ci) : this(doc, id) { GeometryComponentIndex = ci; }
+
+    /// <summary>An empty reference.</summary>
+    public ObjRef() : this((RhinoObject)null) { }
+
     public Guid ObjectId { get; }
+    public uint RuntimeSerialNumber => Object()?.RuntimeSerialNumber ?? 0;
+    public ComponentIndex GeometryComponentIndex { get; } = ComponentIndex.Unset;
     public RhinoDoc Document => m_object?.Document;
 
     public RhinoObject Object() => m_object?.Document?.Objects.Find(ObjectId) ?? m_object;
     public GeometryBase Geometry() => Object()?.Geometry;
     public Curve Curve() => Geometry() as Curve;
+
+    /// <summary>The curve and the parameter where it was picked; references here are never made by picking, so the parameter is unset.</summary>
+    public Curve CurveParameter(out double parameter)
+    {
+      parameter = RhinoMath.UnsetValue;
+      return Curve();
+    }
     public Mesh Mesh() => Geometry() as Mesh;
     public Brep Brep() => Geometry() as Brep;
+    public PointCloud PointCloud() => Geometry() as PointCloud;
     public SubD SubD() => Geometry() as SubD;
     public Point Point() => Geometry() as Point;
     public TextDot TextDot() => Geometry() as TextDot;

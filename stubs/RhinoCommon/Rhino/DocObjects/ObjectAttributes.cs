@@ -13,6 +13,7 @@ namespace Rhino.DocObjects
     readonly List<int> m_groups = new List<int>();
     readonly Dictionary<string, string> m_user_strings = new Dictionary<string, string>();
     ArchivableDictionary m_user_dictionary;
+    Linetype m_custom_linetype;
 
     public ObjectAttributes() { }
 
@@ -47,6 +48,9 @@ namespace Rhino.DocObjects
 
     public void RemoveFromAllGroups() => m_groups.Clear();
 
+    /// <summary>A linetype of the object's own, not in the document's table.</summary>
+    public void SetCustomLinetype(Linetype linetype) => m_custom_linetype = linetype?.DuplicateLinetype();
+
     public bool SetUserString(string key, string value)
     {
       if (value == null)
@@ -57,6 +61,8 @@ namespace Rhino.DocObjects
     }
 
     public string GetUserString(string key) => m_user_strings.TryGetValue(key, out var v) ? v : null;
+
+    public int UserStringCount => m_user_strings.Count;
 
     public NameValueCollection GetUserStrings()
     {
@@ -97,6 +103,7 @@ namespace Rhino.DocObjects
         ObjectDecoration = source.ObjectDecoration, WireDensity = source.WireDensity, ObjectId = source.ObjectId
       };
       rc.m_groups.AddRange(source.m_groups);
+      rc.m_custom_linetype = source.m_custom_linetype?.DuplicateLinetype();
       foreach (var kv in source.m_user_strings)
         rc.m_user_strings[kv.Key] = kv.Value;
       source.UserData.CopyTo(rc.UserData);

@@ -7,7 +7,7 @@ using Rhino.Geometry;
 
 namespace Rhino.DocObjects
 {
-  public class ViewportInfo
+  public class ViewportInfo : Runtime.CommonObject
   {
     const double ScreenSize = 1000.0;
     Point3d m_location = new Point3d(0, 0, 100);

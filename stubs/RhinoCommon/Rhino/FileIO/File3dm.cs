@@ -41,6 +41,10 @@ namespace Rhino.FileIO
     public List<ConstructionPlane> AllNamedConstructionPlanes { get; } = new List<ConstructionPlane>();
     public File3dmStringTable Strings { get; } = new File3dmStringTable();
     public File3dmNotes Notes { get; set; } = new File3dmNotes();
+    public File3dmSettings Settings { get; } = new File3dmSettings();
+
+    /// <summary>A model built in memory has no preview image.</summary>
+    public System.Drawing.Bitmap GetPreviewImage() => null;
 
     public void Dispose() { }
   }

@@ -8,5 +8,6 @@ namespace Rhino.FileIO
     public bool OpenMode { get; set; }
     public bool ImportMode { get; set; }
     public bool BatchMode { get; set; }
+    public Collections.ArchivableDictionary OptionsDictionary { get; } = new Collections.ArchivableDictionary();
   }
 }

@@ -9,5 +9,6 @@ namespace Rhino.FileIO
     public bool SuppressDialogBoxes { get; set; }
     public bool SuppressAllInput { get; set; }
     public string DestinationFileName { get; set; } = string.Empty;
+    public Collections.ArchivableDictionary OptionsDictionary { get; } = new Collections.ArchivableDictionary();
   }
 }

@@ -4,7 +4,7 @@ using Rhino.DocObjects;
 
 namespace Rhino.Geometry
 {
-  public class AngularDimension : GeometryBase
+  public class AngularDimension : Dimension
   {
     Line m_line1, m_line2;
     Point3d m_point1, m_point2, m_arcPoint;
@@ -17,6 +17,8 @@ namespace Rhino.Geometry
       m_point2 = pointOnLine2;
       m_arcPoint = pointOnAngularDimensionArc;
     }
+
+    public override AnnotationType AnnotationType => AnnotationType.Angular;
 
     public double TextHeight { get; set; } = 1.0;
     public double ArrowSize { get; set; } = 1.0;

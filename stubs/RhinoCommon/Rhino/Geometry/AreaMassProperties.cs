@@ -123,12 +123,22 @@ namespace Rhino.Geometry
       var pts = new List<Point3d>();
       foreach (var c in outline)
       {
-        var s = c.SamplePoints(32);
+        // polylines by their vertices; other curves by up to about 256 samples
+        var s = c.TryGetPolyline(out var polyline) ? polyline.ToList() : c.SamplePoints(Math.Max(8, 256 / Math.Max(1, c.SpanParameters().Length - 1)));
         if (pts.Count > 0 && s.Count > 0 && pts[pts.Count - 1].DistanceTo(s[0]) <= 1e-12) s.RemoveAt(0);
         pts.AddRange(s);
       }
+      // repeated and collinear points add nothing to the region and would stall the ear clipping
+      if (pts.Count > 1 && pts[0].DistanceTo(pts[pts.Count - 1]) <= 1e-12) pts.RemoveAt(pts.Count - 1);
+      for (int i = 0; i < pts.Count && pts.Count >= 3;)
+      {
+        Point3d a = pts[(i + pts.Count - 1) % pts.Count], b = pts[i], c = pts[(i + 1) % pts.Count];
+        var cross = Vector3d.CrossProduct(b - a, c - b).Length;
+        if (a.DistanceTo(b) <= 1e-12 || cross <= 1e-12 * (b - a).Length * (c - b).Length) { pts.RemoveAt(i); i = Math.Max(0, i - 1); }
+        else i++;
+      }
       if (pts.Count < 3) return false;
-      if (pts[0].DistanceTo(pts[pts.Count - 1]) > 1e-12) pts.Add(pts[0]);
+      pts.Add(pts[0]);
       var m = Mesh.CreateFromClosedPolyline(new Polyline(pts));
       if (m == null) return false;
       foreach (var f in m._f) Triangle(list, m._v[f.A], m._v[f.B], m._v[f.C], normal, sign);

@@ -113,6 +113,21 @@ namespace Rhino.Geometry
       return m_plane.PointAt(Clamp(p.X, m_dx), Clamp(p.Y, m_dy), Clamp(p.Z, m_dz));
     }
 
+    /// <summary>Without the interior, a point inside goes to the nearest face.</summary>
+    public Point3d ClosestPoint(Point3d point, bool includeInterior)
+    {
+      var p = Local(point);
+      double x = Clamp(p.X, m_dx), y = Clamp(p.Y, m_dy), z = Clamp(p.Z, m_dz);
+      if (!includeInterior && x == p.X && y == p.Y && z == p.Z)
+      {
+        double dx = Math.Min(x - m_dx.Min, m_dx.Max - x), dy = Math.Min(y - m_dy.Min, m_dy.Max - y), dz = Math.Min(z - m_dz.Min, m_dz.Max - z);
+        if (dx <= dy && dx <= dz) x = x - m_dx.Min < m_dx.Max - x ? m_dx.Min : m_dx.Max;
+        else if (dy <= dz) y = y - m_dy.Min < m_dy.Max - y ? m_dy.Min : m_dy.Max;
+        else z = z - m_dz.Min < m_dz.Max - z ? m_dz.Min : m_dz.Max;
+      }
+      return m_plane.PointAt(x, y, z);
+    }
+
     public Point3d FurthestPoint(Point3d point)
     {
       var p = Local(point);

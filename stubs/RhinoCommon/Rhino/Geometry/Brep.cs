@@ -315,6 +315,14 @@ namespace Rhino.Geometry
       return b;
     }
 
+    /// <summary>JSON of the faces: surface, outer and inner trimming curves, orientation.</summary>
+    internal override string JsonData()
+    {
+      string Curves(IEnumerable<Curve> curves) => "[" + string.Join(",", curves.Select(c => c.JsonData())) + "]";
+      return "{\"type\":\"Brep\",\"faces\":[" + string.Join(",", _recipes.Select(r =>
+        $"{{\"surface\":{r.Surface.JsonData()},\"reversed\":{(r.Reversed ? "true" : "false")},\"outer\":{(r.Outer == null ? "null" : Curves(r.Outer))},\"inner\":[{string.Join(",", r.Inner.Select(Curves))}]}}")) + "]}";
+    }
+
     public Brep DuplicateBrep()
     {
       var b = FromRecipes(_recipes.Select(r => r.Copy()));
@@ -390,6 +398,7 @@ namespace Rhino.Geometry
     public Brep[] Split(Brep cutter, double intersectionTolerance, out bool toleranceWasRaised) { toleranceWasRaised = false; return new Brep[0]; }
     public Brep[] Split(IEnumerable<Brep> cutters, double intersectionTolerance) => new Brep[0];
     public Brep[] Split(IEnumerable<Curve> cutters, double intersectionTolerance) => new Brep[0];
+    public Brep[] Split(IEnumerable<Curve> cutters, Vector3d normal, bool planView, double intersectionTolerance) => new Brep[0];
     public Brep[] Trim(Brep cutter, double intersectionTolerance) => new Brep[0];
     public Brep[] Trim(Plane cutter, double intersectionTolerance) => new Brep[0];
     public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance) => null;

@@ -183,6 +183,7 @@ namespace Rhino.Geometry
 
     public bool IsPlanar() => IsPlanar(RhinoMath.ZeroTolerance);
     public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
+    public bool IsInPlane(Plane testPlane, double tolerance) => SamplePoints(32).All(p => Math.Abs(testPlane.DistanceTo(p)) <= tolerance);
 
     public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.ZeroTolerance);
 
@@ -640,6 +641,13 @@ namespace Rhino.Geometry
     public virtual Curve[] DuplicateSegments() => new[] { DuplicateCurve() };
 
     public abstract NurbsCurve ToNurbsCurve();
+
+    /// <summary>JSON of the NURBS form: degree, knots and homogeneous control points.</summary>
+    internal override string JsonData()
+    {
+      var n = ToNurbsCurve();
+      return n == null ? null : $"{{\"type\":\"{GetType().Name}\",\"degree\":{n.Degree},\"knots\":{JsonNumbers(n._knots)},\"points\":{JsonNumbers(n._cv)}}}";
+    }
     public NurbsCurve ToNurbsCurve(Interval subdomain) => Trim(subdomain)?.ToNurbsCurve();
 
     public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(SamplePoints(accurate ? 64 : 16));
@@ -650,6 +658,9 @@ namespace Rhino.Geometry
       if (dup == null || !dup.Transform(Geometry.Transform.PlanarProjection(plane))) return null;
       return dup;
     }
+
+    /// <summary>A polyline close enough to draw: 2 degrees of turning and 1/1000 of the size per segment at most.</summary>
+    public Polyline MeshCurveForDisplay() => ToPolyline(1e-3 * GetBoundingBox(false).Diagonal.Length, RhinoMath.ToRadians(2.0), 0, 0)?.ToPolyline();
 
     public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength)
       => ToPolyline(0, 0, angleTolerance, 0, 0, tolerance, minimumLength, maximumLength, true);

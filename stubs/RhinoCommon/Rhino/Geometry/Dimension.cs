@@ -2,7 +2,7 @@
 // the dimension scale.
 namespace Rhino.Geometry
 {
-  public abstract class Dimension : GeometryBase
+  public abstract class Dimension : AnnotationBase
   {
     public double DimensionScale { get; set; } = 1.0;
 

@@ -18,6 +18,9 @@ namespace Rhino.Geometry
     public bool IsDeformable => true;
 
     /// <summary>Applies the transformation to the geometry's data.</summary>
+    /// <summary>No native geometry stands behind a pointer here: always null.</summary>
+    public static GeometryBase CreateGeometryHelper(IntPtr pGeometry, object parent) => null;
+
     public abstract bool Transform(Transform xform);
 
     public bool Translate(Vector3d translationVector) => Transform(Geometry.Transform.Translation(translationVector));
@@ -79,6 +82,10 @@ namespace Rhino.Geometry
     public int UserStringCount => _userStrings.Count;
 
     /// <summary>Copies user strings to a duplicate.</summary>
+    /// <summary>A JSON array of numbers (round-trip precision).</summary>
+    internal static string JsonNumbers(System.Collections.Generic.IEnumerable<double> values)
+      => "[" + string.Join(",", System.Linq.Enumerable.Select(values, v => v.ToString("R", System.Globalization.CultureInfo.InvariantCulture))) + "]";
+
     protected void CopyUserStrings(GeometryBase target)
     {
       foreach (var kv in _userStrings) target._userStrings[kv.Key] = kv.Value;

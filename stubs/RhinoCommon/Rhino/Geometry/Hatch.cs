@@ -10,6 +10,7 @@ namespace Rhino.Geometry
     double m_pattern_scale = 1.0;
     Curve m_outer;
     List<Curve> m_inner = new List<Curve>();
+    Display.ColorGradient m_gradient;
 
     Hatch() { }
 
@@ -36,6 +37,9 @@ namespace Rhino.Geometry
         };
       }).ToArray();
     }
+
+    /// <summary>Fills the hatch with the gradient instead of its pattern.</summary>
+    public void SetGradientFill(Display.ColorGradient fill) => m_gradient = fill?.Duplicate();
 
     public Curve[] Get3dCurves(bool outer)
       => outer ? (m_outer == null ? new Curve[0] : new[] { m_outer.DuplicateCurve() }) : m_inner.Select(c => c.DuplicateCurve()).ToArray();
@@ -70,7 +74,7 @@ namespace Rhino.Geometry
     public override GeometryBase Duplicate()
     {
       var dup = new Hatch { Plane = Plane, BasePoint = BasePoint, PatternRotation = PatternRotation, m_pattern_scale = m_pattern_scale,
-        m_outer = m_outer?.DuplicateCurve(), m_inner = m_inner.Select(c => c.DuplicateCurve()).ToList() };
+        m_outer = m_outer?.DuplicateCurve(), m_inner = m_inner.Select(c => c.DuplicateCurve()).ToList(), m_gradient = m_gradient?.Duplicate() };
       CopyUserStrings(dup);
       return dup;
     }

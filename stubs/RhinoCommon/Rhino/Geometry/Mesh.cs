@@ -3,7 +3,7 @@
 // constructors (plane, box, sphere, ico/quad sphere, torus, closed polyline), normals, closest point,
 // point containment, naked edges, disjoint pieces and transforms are real. Kernel algorithms (booleans,
 // remeshing, reduction, hole filling, healing, brep and surface meshing, SubD limit surfaces, convex
-// hulls, thickness, self intersections, curvature, outlines, welding at an angle) are a plain stand-in returning null,
+// hulls, isosurfaces, thickness, self intersections, curvature, outlines, welding at an angle) are a plain stand-in returning null,
 // false, zero or an empty array.
 using System;
 using System.Collections.Generic;
@@ -125,6 +125,12 @@ namespace Rhino.Geometry
     }
 
     public override GeometryBase Duplicate() => DuplicateMesh();
+
+    /// <summary>JSON of vertices, faces (quads as four indices, triangles with the third repeated), normals, colours and texture coordinates.</summary>
+    internal override string JsonData()
+      => $"{{\"type\":\"Mesh\",\"vertices\":{JsonNumbers(_v.SelectMany(p => new[] { p.X, p.Y, p.Z }))},\"faces\":{JsonNumbers(_f.SelectMany(f => new double[] { f.A, f.B, f.C, f.D }))}," +
+         $"\"normals\":{JsonNumbers(_n.SelectMany(n => new double[] { n.X, n.Y, n.Z }))},\"colors\":{JsonNumbers(_c.Select(c => (double)c.ToArgb()))}," +
+         $"\"textureCoordinates\":{JsonNumbers(_tc.SelectMany(t => new double[] { t.X, t.Y }))}}}";
 
     public void Append(Mesh other)
     {
@@ -596,7 +602,7 @@ namespace Rhino.Geometry
       for (int j = 1; j < yCount; j++)
         for (int i = 0; i <= xCount; i++)
         {
-          m._v.Add(P(2 * Math.PI * i / xCount, -Math.PI / 2 + Math.PI * j / yCount));
+          m._v.Add(P(2 * Math.PI * (i % xCount) / xCount, -Math.PI / 2 + Math.PI * j / yCount));   // the seam repeats column 0 exactly
           m._tc.Add(new Point2f((float)i / xCount, (float)j / yCount));
         }
       m._v.Add(P(0, Math.PI / 2)); m._tc.Add(new Point2f(0.5f, 1f));
@@ -753,6 +759,8 @@ namespace Rhino.Geometry
     public static Mesh CreateFromExtrusion(Extrusion extrusion, MeshingParameters meshingParameters) => null;
     public static Mesh CreateFromSurfaceControlNet(NurbsSurface surface) => null;
     public static Mesh CreateConvexHull3D(IEnumerable<Point3d> points, out int[][] hullFacets, double tolerance, double angleTolerance) { hullFacets = null; return null; }
+    public static Mesh CreateFromIsosurface(Func<Point3d, double> function, BoundingBox box, int resolution, int maximumSteps) => null;
+    public static Mesh CreateFromIsosurface(Func<Point3d, double> function, Box box, int resolution, int maximumSteps) => null;
     public static Mesh CreateFromLines(Curve[] lines, int maxFaceValence, double tolerance) => null;
     public static Mesh CreatePatch(Polyline outerBoundary, double angleToleranceRadians, Surface pullbackSurface, IEnumerable<Curve> innerBoundaryCurves, IEnumerable<Curve> innerBothSideCurves, IEnumerable<Point3d> innerPoints, bool trimback, int divisions) => null;
     public static Mesh CreateFromTessellation(IEnumerable<Point3d> points, IEnumerable<IEnumerable<Point3d>> edges, Plane plane, bool allowNewVertices) => null;

@@ -31,7 +31,8 @@ namespace Rhino.Geometry
     public int GridMaxCount { get; set; }
     public int GridMinCount { get; set; }
     public double RefineAngle { get; set; }
-    public void SetSubDDisplayParameters(SubDDisplayParameters subdDisplayParameters) => SubDDisplayParameters = subdDisplayParameters;
-    internal SubDDisplayParameters SubDDisplayParameters { get; private set; }
+    SubDDisplayParameters _subdDisplayParameters;
+    public SubDDisplayParameters SubDDisplayParameters() => _subdDisplayParameters ?? Geometry.SubDDisplayParameters.Fine();
+    public void SetSubDDisplayParameters(SubDDisplayParameters subdDisplayParameters) => _subdDisplayParameters = subdDisplayParameters;
   }
 }

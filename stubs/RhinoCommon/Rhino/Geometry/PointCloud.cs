@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-  public class PointCloud : GeometryBase
+  public class PointCloud : GeometryBase, IEnumerable<PointCloudItem>
   {
     readonly List<Point3d> _points = new List<Point3d>();
     readonly List<Color> _colors = new List<Color>();
@@ -35,6 +35,23 @@ namespace Rhino.Geometry
       }
       _points.AddRange(other._points);
     }
+
+    public PointCloudItem this[int index]
+    {
+      get
+      {
+        if (index < 0 || index >= _points.Count) throw new System.ArgumentOutOfRangeException(nameof(index));
+        return new PointCloudItem(ContainsColors ? _colors[index] : Color.Empty) { Location = _points[index] };
+      }
+    }
+
+    public IEnumerator<PointCloudItem> GetEnumerator()
+    {
+      for (int i = 0; i < _points.Count; i++)
+        yield return this[i];
+    }
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
     public Point3d[] GetPoints() => _points.ToArray();
     public Color[] GetColors() => ContainsColors ? _colors.ToArray() : new Color[0];

@@ -1,9 +1,13 @@
-// Stand-in for the host SDK: Rhino.Geometry.PointCloudItem, one point of a PointCloud (the code only
-// names the type).
+// Stand-in for the host SDK: Rhino.Geometry.PointCloudItem, one point of a PointCloud with its colour.
+using System.Drawing;
+
 namespace Rhino.Geometry
 {
   public class PointCloudItem
   {
-    PointCloudItem() { }
+    internal PointCloudItem(Color color) { Color = color; }
+
+    public Color Color { get; }
+    public Point3d Location { get; internal set; }
   }
 }

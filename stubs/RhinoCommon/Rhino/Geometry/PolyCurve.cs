@@ -20,6 +20,8 @@ namespace Rhino.Geometry
     }
 
     public int SegmentCount => _segments.Count;
+    /// <summary>The segments, as the polycurve holds them (nested polycurves are not expanded).</summary>
+    public Curve[] GetSubCurves() => _segments.ToArray();
     public Curve SegmentCurve(int index) => index >= 0 && index < _segments.Count ? _segments[index] : null;
     public bool IsNested => _segments.Any(s => s is PolyCurve);
 

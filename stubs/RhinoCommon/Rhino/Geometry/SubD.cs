@@ -73,6 +73,8 @@ namespace Rhino.Geometry
       return s;
     }
 
+    internal override string JsonData() => $"{{\"type\":\"SubD\",\"controlNet\":{ControlNet.JsonData()}}}";
+
     public bool Flip()
     {
       ControlNet.Flip(true, true, true);

@@ -4,12 +4,11 @@ namespace Rhino.Geometry
 {
   public class SubDCreationOptions
   {
-    public enum InteriorCreaseOption { Unset = 0, None = 1, AtMeshCrease = 2, AtMeshDoubleEdge = 4 }
-    public enum ConvexCornerOption { Unset = 0, None = 1, AtMeshCorner = 2 }
-    public enum ConcaveCornerOption { Unset = 0, None = 1, AtMeshCorner = 2 }
+    public enum InteriorCreaseOption { None = 1, AtMeshCrease = 2, AtMeshDoubleEdge = 4 }
+    public enum ConvexCornerOption { None = 1, AtMeshCorner = 2 }
+    public enum ConcaveCornerOption { None = 1, AtMeshCorner = 2 }
 
     public SubDCreationOptions() { }
-    public static SubDCreationOptions Smooth => new SubDCreationOptions();
     public InteriorCreaseOption InteriorCreaseTest { get; set; } = InteriorCreaseOption.None;
     public ConvexCornerOption ConvexCornerTest { get; set; } = ConvexCornerOption.AtMeshCorner;
     public ConcaveCornerOption ConcaveCornerTest { get; set; } = ConcaveCornerOption.None;

@@ -4,10 +4,12 @@ namespace Rhino.Geometry
 {
   public class SubDDisplayParameters
   {
-    SubDDisplayParameters(uint displayDensity) { DisplayDensity = displayDensity; }
+    readonly uint _displayDensity;
+
+    SubDDisplayParameters(uint displayDensity) { _displayDensity = displayDensity; }
 
     public static SubDDisplayParameters CreateFromAbsoluteDisplayDensity(uint absoluteDisplayDensity) => new SubDDisplayParameters(absoluteDisplayDensity);
     public static SubDDisplayParameters Fine() => new SubDDisplayParameters(5);
-    public uint DisplayDensity { get; }
+    public uint DisplayDensity(SubD subd) => _displayDensity;
   }
 }

@@ -16,6 +16,7 @@ namespace Rhino.Geometry
     public SubDVertex VertexAt(int index) => _vertices[index];
     public SubDEdge EdgeAt(int index) => _edges[index];
     public bool IsDamaged => false;
+    public bool IsDeleted => false;
 
     /// <summary>Newell normal of the control net polygon, unitized.</summary>
     public Vector3d ControlNetCenterNormal

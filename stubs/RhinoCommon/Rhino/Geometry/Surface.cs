@@ -232,6 +232,14 @@ namespace Rhino.Geometry
     public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(SampleGrid(accurate ? 32 : 12));
 
     public abstract NurbsSurface ToNurbsSurface();
+
+    /// <summary>JSON of the NURBS form: orders, point counts, knots and homogeneous control points.</summary>
+    internal override string JsonData()
+    {
+      var n = ToNurbsSurface();
+      return n == null ? null : $"{{\"type\":\"{GetType().Name}\",\"order\":[{n._orderU},{n._orderV}],\"count\":[{n._countU},{n._countV}]," +
+        $"\"knotsU\":{JsonNumbers(n._knotsU)},\"knotsV\":{JsonNumbers(n._knotsV)},\"points\":{JsonNumbers(n._cv)}}}";
+    }
     public NurbsSurface ToNurbsSurface(double tolerance, out int accuracy)
     {
       accuracy = 0;

@@ -4,7 +4,7 @@ using System;
 
 namespace Rhino.Geometry
 {
-  public class TextEntity : GeometryBase
+  public class TextEntity : AnnotationBase
   {
     public TextEntity() { }
 
@@ -17,7 +17,15 @@ namespace Rhino.Geometry
     public DocObjects.TextOrientation TextOrientation { get; set; }
     public Guid DimensionStyleId { get; set; }
 
-    public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.Annotation;
+    public override AnnotationType AnnotationType => AnnotationType.Text;
+
+    /// <summary>Text on the plane in the style's height and alignment; wrapping and rotation need the host's text engine.</summary>
+    public static TextEntity Create(string text, Plane plane, DocObjects.DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians) =>
+      new TextEntity
+      {
+        PlainText = text, Plane = plane, TextHeight = style.TextHeight, DimensionStyleId = style.Id,
+        TextHorizontalAlignment = style.TextHorizontalAlignment, TextVerticalAlignment = style.TextVerticalAlignment
+      };
 
     /// <summary>Approximate extent: 0.6 of the height per character on the longest line.</summary>
     public double TextModelWidth => 0.6 * TextHeight * MaxLine();

@@ -308,6 +308,9 @@ namespace Rhino.Geometry
 
     public TransformRigidType RigidType => IsRigid(RhinoMath.SqrtEpsilon);
 
+    /// <summary>A rigid, orientation keeping transform whose linear part is not the identity (a screw motion counts too).</summary>
+    public bool IsRotation => RigidType == TransformRigidType.Rigid && !LinearPart().IsIdentity;
+
     public TransformSimilarityType SimilarityType
     {
       get
@@ -361,6 +364,13 @@ namespace Rhino.Geometry
       inverseTransform = new Transform();
       for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) inverseTransform[r, c] = a[r, 4 + c];
       return true;
+    }
+
+    public double[] ToDoubleArray(bool rowDominant)
+    {
+      var values = new double[16];
+      for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) values[rowDominant ? 4 * r + c : 4 * c + r] = this[r, c];
+      return values;
     }
 
     public Transform Transpose()

@@ -11,6 +11,7 @@ namespace Rhino.PlugIns
 
     public int AddFileType(string description, string extension) => AddFileType(description, new[] { extension }, false);
     public int AddFileType(string description, string extension, bool showOptionsButtonInFileDialog) => AddFileType(description, new[] { extension }, showOptionsButtonInFileDialog);
+    public int AddFileType(string description, string extension1, string extension2, bool showOptionsButtonInFileDialog) => AddFileType(description, new[] { extension1, extension2 }, showOptionsButtonInFileDialog);
     public int AddFileType(string description, IEnumerable<string> extensions) => AddFileType(description, extensions, false);
 
     public int AddFileType(string description, IEnumerable<string> extensions, bool showOptionsButtonInFileDialog)

@@ -40,6 +40,8 @@ namespace Rhino.PlugIns
     }
 
     public PersistentSettings Settings => PersistentSettings.FromPlugInId(Id);
+    /// <summary>The plug-in's settings folder: "settings" in its folder under the user's data folder.</summary>
+    public string SettingsDirectory => System.IO.Path.Combine(RhinoApp.GetDataDirectory(true, false), "Plug-ins", Name, "settings");
     public PersistentSettings WindowPositionSettings => Settings.AddChild("WindowPositions");
     public void SaveSettings() { }
 
@@ -56,6 +58,16 @@ namespace Rhino.PlugIns
     protected virtual void ReadDocument(RhinoDoc doc, BinaryArchiveReader archive, FileReadOptions options) { }
 
     public Command[] GetCommands() => m_commands.ToArray();
+
+    /// <summary>Adds a command made after loading (it is already in the host's list) to this plug-in's commands.</summary>
+    protected bool RegisterCommand(Command command)
+    {
+      if (command == null || m_commands.Contains(command))
+        return false;
+      command.PlugIn = this;
+      m_commands.Add(command);
+      return true;
+    }
 
     public static PlugIn Find(Guid plugInId) => g_loaded.FirstOrDefault(p => p.Id == plugInId);
     public static PlugIn Find(Assembly pluginAssembly) => g_loaded.FirstOrDefault(p => p.Assembly == pluginAssembly);
@@ -142,7 +154,17 @@ namespace Rhino.PlugIns
       {
         LoadingPlugIn = null;
       }
-      var rc = plugIn.OnLoad(ref errorMessage);
+      LoadReturnCode rc;
+      try
+      {
+        rc = plugIn.OnLoad(ref errorMessage);
+      }
+      catch
+      {
+        // A plug-in whose OnLoad throws is not loaded: it keeps no commands.
+        Command.Unregister(plugIn);
+        throw;
+      }
       if (rc == LoadReturnCode.Success)
         g_loaded.Add(plugIn);
       else
@@ -175,6 +197,14 @@ namespace Rhino.PlugIns
         Find(archive.ReadGuid())?.ReadDocument(doc, archive, options);
         archive.EndRead3dmChunk(true);
       }
+    }
+
+    /// <summary>Hook for the host example: the pages the plug-in adds to the host's Options dialog, as the host asks when it opens it.</summary>
+    public List<OptionsDialogPage> HostOptionsPages()
+    {
+      var pages = new List<OptionsDialogPage>();
+      OptionsDialogPages(pages);
+      return pages;
     }
 
     /// <summary>Hook for the host example: calls OnShutdown of every loaded plug-in, as the host does on exit.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the host SDK: Rhino.Runtime.Interop, pointers to the native core's objects. There is
-// no native core here, so a geometry object has no native pointer (IntPtr.Zero).
+// no native core here, so a geometry object, a document or write options have no native pointer (IntPtr.Zero).
 using System;
 using Rhino.Geometry;
 
@@ -8,5 +8,7 @@ namespace Rhino.Runtime
   public static class Interop
   {
     public static IntPtr NativeGeometryConstPointer(GeometryBase geometry) => geometry?.ConstPointer() ?? IntPtr.Zero;
+    public static IntPtr NativeRhinoDocPointer(RhinoDoc doc) => IntPtr.Zero;
+    public static IntPtr FileWriteOptionsConstPointer(FileIO.FileWriteOptions options) => IntPtr.Zero;
   }
 }

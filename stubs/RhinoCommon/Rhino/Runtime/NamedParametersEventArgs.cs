@@ -2,6 +2,8 @@
 // named callback (see HostUtils.ExecuteNamedCallback), kept in a dictionary.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
 
 namespace Rhino.Runtime
 {
@@ -17,6 +19,10 @@ namespace Rhino.Runtime
     public void Set(string name, double value) => m_values[name] = value;
     public void Set(string name, string value) => m_values[name] = value;
     public void Set(string name, Guid value) => m_values[name] = value;
+    public void Set(string name, Arc value) => m_values[name] = value;
+    public void Set(string name, IEnumerable<Guid> values) => m_values[name] = values.ToArray();
+    public void Set(string name, IEnumerable<uint> values) => m_values[name] = values.ToArray();
+    public void Set(string name, IEnumerable<Point3d> values) => m_values[name] = values.ToArray();
 
     bool TryGet<T>(string name, out T value)
     {
@@ -35,6 +41,14 @@ namespace Rhino.Runtime
     public bool TryGetDouble(string name, out double value) => TryGet(name, out value);
     public bool TryGetString(string name, out string value) => TryGet(name, out value);
     public bool TryGetGuid(string name, out Guid value) => TryGet(name, out value);
+    public bool TryGetGuids(string name, out Guid[] value) => TryGet(name, out value);
+    public bool TryGetUints(string name, out uint[] value) => TryGet(name, out value);
+    public bool TryGetPoint(string name, out Point3d value) => TryGet(name, out value);
+    public bool TryGetPoints(string name, out Point3d[] value) => TryGet(name, out value);
+    public bool TryGetVector(string name, out Vector3d value) => TryGet(name, out value);
+    public bool TryGetPlane(string name, out Plane value) => TryGet(name, out value);
+    public bool TryGetLine(string name, out Line value) => TryGet(name, out value);
+    public bool TryGetGeometry(string name, out GeometryBase[] value) => TryGet(name, out value);
 
     public void Dispose() => m_values.Clear();
   }

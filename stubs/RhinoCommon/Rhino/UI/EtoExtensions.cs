@@ -12,6 +12,9 @@ namespace Rhino.UI
     /// <summary>The host's look; the stand-in has none to apply.</summary>
     public static void UseRhinoStyle(this Control control) { }
 
+    /// <summary>Applies theme colours to a control of the owner; the stand-in's theme never changes, so this runs once.</summary>
+    public static void ApplyTheme<T>(this Control owner, T control, System.Action<T> apply) where T : Control => apply(control);
+
     public static void SavePosition(this Window window) =>
       g_positions[window.GetType().FullName] = new Eto.Drawing.Rectangle(window.Location, window.Size);
 
@@ -26,7 +29,22 @@ namespace Rhino.UI
 
     public static void LocalizeAndRestore(this Window window) => window.RestorePosition();
 
+    /// <summary>Shows the dialog while the document stays usable; with no main window here it is an Eto modal dialog.</summary>
+    public static T ShowSemiModal<T>(this Dialog<T> dialog, RhinoDoc document, Window parent) => dialog.ShowModal(parent);
+
     public static Eto.Drawing.Color ToEto(this System.Drawing.Color color) => Eto.Drawing.Color.FromArgb(color.R, color.G, color.B, color.A);
+
+    /// <summary>An Eto copy of the bitmap, pixel by pixel; null for null.</summary>
+    public static Eto.Drawing.Bitmap ToEto(this System.Drawing.Bitmap bitmap)
+    {
+      if (bitmap == null)
+        return null;
+      var eto = new Eto.Drawing.Bitmap(bitmap.Width, bitmap.Height, Eto.Drawing.PixelFormat.Format32bppRgba);
+      for (int y = 0; y < bitmap.Height; y++)
+        for (int x = 0; x < bitmap.Width; x++)
+          eto.SetPixel(x, y, bitmap.GetPixel(x, y).ToEto());
+      return eto;
+    }
 
     public static System.Drawing.Color ToSystemDrawing(this Eto.Drawing.Color color) => System.Drawing.Color.FromArgb(color.ToArgb());
     /// <summary>A point in the host's screen coordinates as an Eto screen point (the same here: one screen, no scaling).</summary>

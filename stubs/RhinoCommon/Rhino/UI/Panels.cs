@@ -83,5 +83,12 @@ namespace Rhino.UI
       g_panels.TryGetValue(typeof(T).GUID, out var r) && r.Instances.TryGetValue(r.Kind == PanelType.PerDoc ? documentSerialNumber : 0, out var p) ? p as T : null;
 
     public static T GetPanel<T>(RhinoDoc doc) where T : class => GetPanel<T>(doc?.RuntimeSerialNumber ?? 0);
+
+    /// <summary>The open panels of the type for the document (at most one here: there is one dock bar).</summary>
+    public static T[] GetPanels<T>(RhinoDoc doc) where T : class
+    {
+      var panel = GetPanel<T>(doc);
+      return panel != null ? new[] { panel } : new T[0];
+    }
   }
 }

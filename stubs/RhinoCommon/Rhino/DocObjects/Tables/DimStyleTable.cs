@@ -12,6 +12,15 @@ namespace Rhino.DocObjects.Tables
 
     internal DimStyleTable(RhinoDoc doc) { }
 
+    public DimensionStyle this[int index] => m_styles[index];
+
+    /// <summary>Adds the style; its index.</summary>
+    public int Add(DimensionStyle dimstyle, bool reference)
+    {
+      m_styles.Add(dimstyle);
+      return m_styles.Count - 1;
+    }
+
     public DimensionStyle Find(Guid id, bool ignoreDeleted) => m_styles.FirstOrDefault(s => s.Id == id);
   }
 }

@@ -13,6 +13,13 @@ namespace Rhino.DocObjects.Tables
 
     public int Add() => Add(string.Empty);
 
+    /// <summary>The index of the group with the name, or RhinoMath.UnsetIntIndex.</summary>
+    public int Find(string groupName)
+    {
+      int index = m_names.FindIndex(n => n.Length > 0 && string.Equals(n, groupName, System.StringComparison.OrdinalIgnoreCase));
+      return index >= 0 ? index : RhinoMath.UnsetIntIndex;
+    }
+
     public int Add(string groupName)
     {
       m_names.Add(groupName ?? string.Empty);

@@ -18,6 +18,15 @@ namespace Rhino.DocObjects.Tables
 
     public int Count => m_patterns.Count;
 
+    /// <summary>Adds a copy of the pattern; its index, or -1 when the name is empty or taken.</summary>
+    public int Add(HatchPattern pattern)
+    {
+      if (pattern == null || string.IsNullOrEmpty(pattern.Name) || FindName(pattern.Name) != null)
+        return -1;
+      m_patterns.Add(new HatchPattern { Name = pattern.Name, Index = m_patterns.Count });
+      return m_patterns.Count - 1;
+    }
+
     public HatchPattern FindIndex(int index) => index >= 0 && index < m_patterns.Count ? m_patterns[index] : null;
 
     public HatchPattern FindName(string name) =>

@@ -126,7 +126,11 @@ namespace Rhino.DocObjects.Tables
       return count;
     }
 
+    public int UnselectAll(bool ignorePersistentSelections) => UnselectAll();
+
     public bool Delete(Guid objectId, bool quiet) => Delete(Find(objectId), quiet);
+    public int Delete(IEnumerable<Guid> objectIds, bool quiet) => objectIds.Count(id => Delete(id, quiet));
+    public bool Delete(RhinoObject obj) => Delete(obj, true);
     public bool Delete(RhinoObject obj, bool quiet) => Delete(obj, quiet, false);
     public bool Delete(ObjRef objref, bool quiet) => Delete(objref?.Object(), quiet, false);
     public bool Delete(ObjRef objref, bool quiet, bool ignoreModes) => Delete(objref?.Object(), quiet, ignoreModes);

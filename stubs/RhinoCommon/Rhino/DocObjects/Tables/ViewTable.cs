@@ -29,8 +29,14 @@ namespace Rhino.DocObjects.Tables
     public RhinoView Find(string mainViewportName, bool compareCaseSensitive) =>
       m_views.FirstOrDefault(v => string.Equals(v.MainViewport.Name, mainViewportName, compareCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase));
 
+    public RhinoView Find(Guid mainViewportId) => m_views.FirstOrDefault(v => v.MainViewport.Id == mainViewportId);
+
+    public bool RedrawEnabled { get; set; } = true;
+
     public void Redraw()
     {
+      if (!RedrawEnabled)
+        return;
       foreach (var view in m_views)
         view.Redraw();
     }

@@ -32,6 +32,22 @@ namespace Rhino.Geometry.Collections
     public void Clear() => T.Clear();
     public Point2f[] ToArray() => T.ToArray();
 
+    /// <summary>Scales and moves the coordinates so that each direction spans 0 to 1.</summary>
+    public bool NormalizeTextureCoordinates()
+    {
+      if (T.Count == 0)
+        return false;
+      float s0 = float.MaxValue, s1 = float.MinValue, t0 = float.MaxValue, t1 = float.MinValue;
+      foreach (var p in T)
+      {
+        s0 = System.Math.Min(s0, p.X); s1 = System.Math.Max(s1, p.X);
+        t0 = System.Math.Min(t0, p.Y); t1 = System.Math.Max(t1, p.Y);
+      }
+      for (int i = 0; i < T.Count; i++)
+        T[i] = new Point2f(s1 > s0 ? (T[i].X - s0) / (s1 - s0) : 0, t1 > t0 ? (T[i].Y - t0) / (t1 - t0) : 0);
+      return true;
+    }
+
     public IEnumerator<Point2f> GetEnumerator() => T.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }

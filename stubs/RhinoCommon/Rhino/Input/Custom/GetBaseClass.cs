@@ -50,6 +50,7 @@ namespace Rhino.Input.Custom
     public int AddOptionInteger(string englishName, ref OptionInteger intValue) =>
       Add(new CommandLineOption(m_options.Count + 1, englishName) { Integer = intValue });
     public int AddOptionInteger(LocalizeStringPair optionName, ref OptionInteger intValue) => AddOptionInteger(optionName.English, ref intValue);
+    public int AddOptionInteger(string englishName, ref OptionInteger intValue, string prompt) => AddOptionInteger(englishName, ref intValue);
 
     public int AddOptionDouble(string englishName, ref OptionDouble numberValue) =>
       Add(new CommandLineOption(m_options.Count + 1, englishName) { Double = numberValue });
@@ -79,7 +80,6 @@ namespace Rhino.Input.Custom
       {
         case GetResult.Cancel:
         case GetResult.NoResult: return Commands.Result.Cancel;
-        case GetResult.Nothing: return Commands.Result.Nothing;
         case GetResult.ExitRhino: return Commands.Result.ExitRhino;
         default: return Commands.Result.Success;
       }

@@ -13,6 +13,9 @@ namespace Rhino.Input.Custom
     public string MidPointPrompt { get; set; } = "Middle of line";
     public string SecondPointPrompt { get; set; } = "End of line";
 
+    /// <summary>The prompts here ask for two points only; the other ways of drawing a line are not offered.</summary>
+    public void EnableAllVariations(bool enable) { }
+
     public Result Get(out Line line)
     {
       line = Line.Unset;

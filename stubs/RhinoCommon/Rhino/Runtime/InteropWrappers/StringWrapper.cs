@@ -15,7 +15,7 @@ namespace Rhino.Runtime.InteropWrappers
       m_value = s ?? string.Empty;
     }
 
-    public IntPtr NonConstPointer() => m_pointer.Get(this);
+    public IntPtr NonConstPointer => m_pointer.Get(this);
 
     public static void SetStringOnPointer(IntPtr pStringWrapper, string s)
     {

@@ -6,5 +6,6 @@ namespace Rhino.UI.Controls
     public LabelSeparator() { }
 
     public Eto.Drawing.Color Color { get; set; }
+    public Eto.Drawing.Padding Padding { get; set; }
   }
 }

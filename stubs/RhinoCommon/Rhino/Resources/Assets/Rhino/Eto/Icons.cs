@@ -6,6 +6,7 @@ namespace Rhino.Resources.Assets.Rhino.Eto
 {
   public static class Icons
   {
-    public static Image TryGet(string resourceId, Size size) => null;
+    public static Icon TryGet(string resourceId, Size size) => null;
+    public static Icon TryGet(string resourceId, Size size, bool dark) => null;
   }
 }

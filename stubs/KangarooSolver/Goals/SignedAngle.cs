@@ -1,0 +1,18 @@
+// Stand-in for the Kangaroo solver library: KangarooSolver.Goals.SignedAngle, keeps the angle between two segments, signed in a plane (plain stand-in: keeps the values its callers read and asks for no move; it solves nothing).
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
+
+namespace KangarooSolver.Goals
+{
+  public class SignedAngle : GoalObject
+  {
+    public double restAngle;
+
+    public SignedAngle(int p0, int p1, int p2, int p3, double ra, Plane pl, double k)
+    {
+      Init(new[] { p0, p1, p2, p3 }, k);
+      restAngle = ra;
+    }
+  }
+}
