@@ -212,12 +212,6 @@ namespace Rhino.Geometry
 
     public bool IsClosed => _f.Count > 0 && Topo.EdgeFaces.All(l => l.Count >= 2);
     public bool IsManifold() => Topo.EdgeFaces.All(l => l.Count <= 2);
-    public bool IsManifold(bool topologicalTest, out bool isOriented, out bool hasBoundary)
-    {
-      hasBoundary = Topo.EdgeFaces.Any(l => l.Count == 1);
-      isOriented = IsOriented();
-      return IsManifold();
-    }
     public bool IsSolid => IsClosed && IsManifold() && IsOriented();
 
     bool IsOriented()
@@ -354,8 +348,6 @@ namespace Rhino.Geometry
       n.Unitize();
       return n;
     }
-
-    public Color ColorAt(MeshPoint meshPoint) => ColorAt(meshPoint.FaceIndex, meshPoint.T[0], meshPoint.T[1], meshPoint.T[2], meshPoint.T[3]);
 
     public Color ColorAt(int faceIndex, double t0, double t1, double t2, double t3)
     {
@@ -746,7 +738,6 @@ namespace Rhino.Geometry
     }
 
     public static Mesh CreateFromSubDControlNet(SubD subd) => subd?.ControlNet?.DuplicateMesh();
-    public static Mesh CreateFromSubDControlNet(SubD subd, bool includeTextureCoordinates) => CreateFromSubDControlNet(subd);
     #endregion
 
     #region kernel stand-ins (null, false, zero or an empty array)
@@ -754,7 +745,6 @@ namespace Rhino.Geometry
     public static Mesh CreateFromSubD(SubD subd, int displayDensity) => null;
     public static Mesh[] CreateFromBrep(Brep brep) => new Mesh[0];
     public static Mesh[] CreateFromBrep(Brep brep, MeshingParameters meshingParameters) => new Mesh[0];
-    public static Mesh CreateFromSurface(Surface surface) => null;
     public static Mesh CreateFromSurface(Surface surface, MeshingParameters meshingParameters) => null;
     public static Mesh CreateFromExtrusion(Extrusion extrusion, MeshingParameters meshingParameters) => null;
     public static Mesh CreateFromSurfaceControlNet(NurbsSurface surface) => null;
@@ -767,16 +757,11 @@ namespace Rhino.Geometry
     public static Mesh CreateFromPlanarBoundary(Curve boundary, MeshingParameters parameters, double tolerance) => null;
     public static Mesh CreateFromCurvePipe(Curve curve, double radius, int segments, int accuracy, MeshPipeCapStyle capType, bool faceted) => null;
     public static Mesh CreateFromCurvePipe(Curve curve, double radius, int segments, int accuracy, MeshPipeCapStyle capType, bool faceted, IEnumerable<Interval> intervals) => null;
-    public static Mesh[] CreateBooleanUnion(IEnumerable<Mesh> meshes) => null;
-    public static Mesh[] CreateBooleanUnion(IEnumerable<Mesh> meshes, MeshBooleanOptions options, out Commands.Result commandResult) { commandResult = Commands.Result.Failure; return null; }
     public static Mesh[] CreateBooleanUnion(IEnumerable<Mesh> meshes, MeshBooleanOptions options, ref Commands.Result commandResult, ref int[][] indexMap) { commandResult = Commands.Result.Failure; indexMap = null; return null; }
-    public static Mesh[] CreateBooleanDifference(IEnumerable<Mesh> firstSet, IEnumerable<Mesh> secondSet) => null;
     public static Mesh[] CreateBooleanDifference(IEnumerable<Mesh> firstSet, IEnumerable<Mesh> secondSet, MeshBooleanOptions options, out Commands.Result commandResult) { commandResult = Commands.Result.Failure; return null; }
     public static Mesh[] CreateBooleanDifference(IEnumerable<Mesh> firstSet, IEnumerable<Mesh> secondSet, MeshBooleanOptions options, out Commands.Result commandResult, out int[][] indexMap) { commandResult = Commands.Result.Failure; indexMap = null; return null; }
-    public static Mesh[] CreateBooleanIntersection(IEnumerable<Mesh> firstSet, IEnumerable<Mesh> secondSet) => null;
     public static Mesh[] CreateBooleanIntersection(IEnumerable<Mesh> firstSet, IEnumerable<Mesh> secondSet, MeshBooleanOptions options, out Commands.Result commandResult) { commandResult = Commands.Result.Failure; return null; }
     public static Mesh[] CreateBooleanIntersection(IEnumerable<Mesh> firstSet, IEnumerable<Mesh> secondSet, MeshBooleanOptions options, out Commands.Result commandResult, out int[][] indexMap) { commandResult = Commands.Result.Failure; indexMap = null; return null; }
-    public static Mesh[] CreateBooleanSplit(IEnumerable<Mesh> meshesToSplit, IEnumerable<Mesh> meshSplitters) => null;
     public static Mesh[] CreateBooleanSplit(IEnumerable<Mesh> meshesToSplit, IEnumerable<Mesh> meshSplitters, MeshBooleanOptions options, out Commands.Result commandResult) { commandResult = Commands.Result.Failure; return null; }
     public bool GetSelfIntersections(double tolerance, out Polyline[] perforations, bool overlapsPolylines, out Polyline[] overlapsPolylinesResult,
       bool overlapsMesh, out Mesh overlapsMeshResult, FileIO.TextLog textLog, System.Threading.CancellationToken cancel, IProgress<double> progress)
@@ -787,9 +772,7 @@ namespace Rhino.Geometry
     public Mesh QuadRemesh(QuadRemeshParameters parameters, IEnumerable<Curve> guideCurves) => null;
     public Mesh QuadRemesh(IEnumerable<int> faceBlocks, QuadRemeshParameters parameters, IEnumerable<Curve> guideCurves, System.IProgress<int> progress, System.Threading.CancellationToken cancelToken) => null;
     public static Mesh QuadRemeshBrep(Brep brep, QuadRemeshParameters parameters, IEnumerable<Curve> guideCurves, System.IProgress<int> progress, System.Threading.CancellationToken cancelToken) => null;
-    public Mesh ShrinkWrap(ShrinkWrapParameters parameters) => null;
     public static Mesh ShrinkWrap(IEnumerable<GeometryBase> geometryBases, ShrinkWrapParameters parameters, MeshingParameters meshingParameters, System.Threading.CancellationToken token) => null;
-    public bool Reduce(int desiredPolygonCount, bool allowDistortion, int accuracy, bool normalizeSize) => false;
     public bool Reduce(int desiredPolygonCount, bool allowDistortion, int accuracy, bool normalizeSize, System.Threading.CancellationToken cancelToken, IProgress<double> progress, out string problemDescription, bool threaded)
     { problemDescription = null; return false; }
     public bool FillHoles() => false;

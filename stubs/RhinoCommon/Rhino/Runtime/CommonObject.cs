@@ -4,11 +4,6 @@
 // (_InternalGetConstPointer), a non-const one owns its pointer, and asking a const object for its
 // non-const pointer makes it own a duplicate (_InternalDuplicate).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Globalization;
-using System.Reflection;
-using System.Text;
 
 namespace Rhino.Runtime
 {
@@ -27,7 +22,7 @@ namespace Rhino.Runtime
 
     public bool Disposed { get; private set; }
 
-    /// <summary>The object's data as JSON text; null for objects with no data to write here.</summary>
+    /// <summary>The object's data as JSON text.</summary>
     public string ToJSON(FileIO.SerializationOptions options) => JsonData();
 
     internal virtual string JsonData() => null;
@@ -54,65 +49,6 @@ namespace Rhino.Runtime
       if (m_ptr == IntPtr.Zero && m__parent != null)
         m_ptr = _InternalDuplicate(out _);
       return m_ptr;
-    }
-
-    /// <summary>
-    /// The object's data as JSON: its type and, field by field, the values it keeps (no native archive
-    /// stands behind it here, so two objects holding the same data give the same text).
-    /// </summary>
-    public string ToJSON(FileIO.SerializationOptions options)
-    {
-      var text = new StringBuilder();
-      text.Append("{\"type\":\"").Append(GetType().FullName).Append("\",\"data\":");
-      WriteJson(text, this, new HashSet<object>(ReferenceEqualityComparer.Instance));
-      return text.Append('}').ToString();
-    }
-
-    static void WriteJson(StringBuilder text, object value, HashSet<object> visited)
-    {
-      switch (value)
-      {
-        case null: text.Append("null"); return;
-        case string s: text.Append('"').Append(s.Replace("\\", "\\\\").Replace("\"", "\\\"")).Append('"'); return;
-        case bool b: text.Append(b ? "true" : "false"); return;
-        case Enum e: text.Append(Convert.ToInt64(e, CultureInfo.InvariantCulture)); return;
-        case IntPtr _: text.Append('0'); return;
-        case IFormattable f when value.GetType().IsPrimitive || value is decimal:
-          text.Append('"').Append(f.ToString("R".Length == 1 && (value is double || value is float) ? "R" : null, CultureInfo.InvariantCulture)).Append('"');
-          return;
-        case Delegate _: text.Append("null"); return;
-      }
-      if (!value.GetType().IsValueType && !visited.Add(value))
-      {
-        text.Append("null");
-        return;
-      }
-      if (value is IEnumerable items)
-      {
-        text.Append('[');
-        var first = true;
-        foreach (var item in items)
-        {
-          if (!first) text.Append(',');
-          WriteJson(text, item, visited);
-          first = false;
-        }
-        text.Append(']');
-        return;
-      }
-      text.Append('{');
-      var separate = false;
-      for (var type = value.GetType(); type != null && type != typeof(CommonObject) && type != typeof(object); type = type.BaseType)
-      {
-        foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-        {
-          if (separate) text.Append(',');
-          text.Append('"').Append(type.Name).Append('.').Append(field.Name).Append("\":");
-          WriteJson(text, field.GetValue(value), visited);
-          separate = true;
-        }
-      }
-      text.Append('}');
     }
 
     public void Dispose()
