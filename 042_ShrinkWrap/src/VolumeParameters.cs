@@ -68,7 +68,7 @@ namespace ShrinkWrap
     /// Returns Cancel on any result other than an option pick or Enter. Properties and stored
     /// settings are written only after Enter, so a cancel leaves them as loaded.
     /// </summary>
-    public Rhino.Commands.Result Get(string prompt)
+    public Rhino.Commands.Result Get(string prompt = null)
     {
       LoadSettings();
       double adaptivity = Adaptivity;

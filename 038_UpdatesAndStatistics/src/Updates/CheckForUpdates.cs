@@ -19,7 +19,7 @@ namespace UpdatesAndStatistics.Updates
   {
     const bool DefaultUpdateEnabled = true;
     const bool DefaultDailyBuildsEnabled = false;
-    static StabilityLevel DefaultStabilityLevel => StabilityLevel.Release;
+    static StabilityLevel DefaultStabilityLevel => StabilityLevel.Stable;
     /// <summary>
     /// Set only by GetUpdateStatus, so InstallUpdates has nothing to run unless a status check
     /// succeeded earlier in this session.
@@ -276,13 +276,13 @@ namespace UpdatesAndStatistics.Updates
       var id = RhinoApp.CurrentRhinoId;
       returnValue.ID = id;
 
-      returnValue.Platform = (Environment.Is64BitProcess) ? Platform.x64 : Platform.x86;
-      returnValue.Edition = Edition.Unknown;
+      returnValue.Platform = (Environment.Is64BitProcess) ? Platform.Win64 : Platform.Win32;
+      returnValue.Edition = Edition.None;
       returnValue.Version = RhinoApp.Version;
-      // Edition is fixed to Commercial, so the Unknown check below never returns null.
-      returnValue.Edition = Edition.Commercial;
+      // Edition is fixed to Release (commercial), so the None check below never returns null.
+      returnValue.Edition = Edition.Release;
 
-      if (returnValue.Edition == Edition.Unknown)
+      if (returnValue.Edition == Edition.None)
       {
         DebugTrace("IsUpdateAvaliableEx returning false; Edition == " + returnValue.Edition);
         return null;
@@ -290,7 +290,7 @@ namespace UpdatesAndStatistics.Updates
 
       try
       {
-        returnValue.Locale = new CultureInfo(ApplicationSettings.AppearanceSettings.LanguageIdentifier);
+        returnValue.Locale = new CultureInfo(Rhino.ApplicationSettings.AppearanceSettings.LanguageIdentifier);
       }
       catch (CultureNotFoundException)
       {

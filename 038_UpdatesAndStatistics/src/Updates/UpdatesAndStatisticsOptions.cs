@@ -166,10 +166,10 @@ namespace UpdatesAndStatistics.Updates
         installationType != Installation.BetaLab)
       {
         comboStabilityLevel.Items.Add(new StabilityLevelDescription(
-          StabilityLevel.ServiceRelease,
+          StabilityLevel.Stable,
           Localization.LocalizeString("Service Release", 75)));
         comboStabilityLevel.Items.Add(new StabilityLevelDescription(
-          StabilityLevel.ServiceReleaseCandidate,
+          StabilityLevel.ReleaseCandidate,
           Localization.LocalizeString("Service Release Candidate", 28)));
 
         panelUpdateFrequency.Visible = true;
@@ -182,10 +182,10 @@ namespace UpdatesAndStatistics.Updates
       if (CheckForUpdates.DailyBuildsEnabled)
       {
         comboStabilityLevel.Items.Add(new StabilityLevelDescription(
-          StabilityLevel.Stabilization,
+          StabilityLevel.Daily,
           Localization.LocalizeString("Stabilization", 112)));
         comboStabilityLevel.Items.Add(new StabilityLevelDescription(
-          StabilityLevel.BleedingEdge,
+          StabilityLevel.Trunk,
           Localization.LocalizeString("Bleeding Edge", 277)));
       }
 
@@ -221,7 +221,7 @@ namespace UpdatesAndStatistics.Updates
       if (status == null)
       {
         lblUpdateStatus.Text = Localization.LocalizeString("The TelteRa Update Service is unavailable", 251);
-        imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpdateError.png", null);
+        imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpdateError.png");
         panelDownloading.Visible = false;
       }
       else
@@ -231,7 +231,7 @@ namespace UpdatesAndStatistics.Updates
           lblUpdateStatus.Text = Localization.LocalizeString("A new version of Rhino is ready to install.", 252);
           lblInstallInstructions.Visible = true;
           lblDownloading.Text = Localization.LocalizeString("Downloaded:", 253);
-          imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpdateAvailable.png", null);
+          imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpdateAvailable.png");
         }
         else if (status.IsUpdateDownloading && status.DownloadPercentComplete > 0)
         {
@@ -242,13 +242,13 @@ namespace UpdatesAndStatistics.Updates
           if (status.DownloadingVersion != null)
             lblAvailableVersion.Text = availableVersionTitle + status.DownloadingVersion;
           lblDownloading.Text = Localization.LocalizeString("Downloading:", 255);
-          imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpdateDownloading.png", null);
+          imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpdateDownloading.png");
         }
         else
         {
           lblUpdateStatus.Text = Localization.LocalizeString("This Rhino is up-to-date", 256);
           panelDownloading.Visible = false;
-          imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpToDate.png", null);
+          imgUpdate.Image = Bitmap.FromResource("UpdatesAndStatistics.Updates.UpToDate.png");
         }
         // DateTime.MinValue marks a check that never happened.
         lblLastCheckDate.Text = status.LastCheckDate == DateTime.MinValue ? Localization.LocalizeString("Never", 453) : status.LastCheckDate.ToString();

@@ -110,7 +110,7 @@ namespace ShrinkWrap.UI
         {
             // In script mode the size check is always skipped, because there is nobody to answer
             // the warning dialog.
-            if (RunMode == RunMode.Script)
+            if (RunMode == RunMode.Scripted)
                 return false;
             // The box is only set by GetIdealVoxelSize. Until then no warning is raised.
             if (!m_selected_objects_bounding_box.IsValid)
@@ -241,7 +241,7 @@ namespace ShrinkWrap.UI
                     return;
                 // Script runs generate synchronously, so the result exists before the command
                 // continues.
-                if (RunMode == RunMode.Script)
+                if (RunMode == RunMode.Scripted)
                     StartPreviewGeneration();
                 else
                     Application.Instance.InvokeAsync(StartPreviewGeneration);
@@ -1196,7 +1196,7 @@ namespace ShrinkWrap.UI
                 if (ShrinkWrapTask.IsCanceled)
                     return;
 
-                if (RunMode == RunMode.Script)
+                if (RunMode == RunMode.Scripted)
                 {
                     Application.Instance.InvokeAsync(() => RhinoApp.SetCommandPrompt(string.Empty));
                 }
@@ -1255,7 +1255,7 @@ namespace ShrinkWrap.UI
 
                 // The average is rounded to the model's display precision and written with
                 // invariant formatting, so the decimal mark is always '.'.
-                var text = Math.Round(edge_list.Average(), ModelDistanceDisplayPrecision)
+                var text = Math.Round(edge_list.Average(), RhinoDoc.FromRuntimeSerialNumber(DocumentSerialNumber).ModelDistanceDisplayPrecision)
                     .ToString(CultureInfo.InvariantCulture);
 
                 m_average_edge_length = text + " " +

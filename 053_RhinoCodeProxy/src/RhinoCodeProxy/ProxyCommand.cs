@@ -35,26 +35,26 @@ class ProxyCommand : Command
     public void Bind(Command inner) => m_inner = inner;
     public void Unbind() => m_inner = null;
 
-    protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+    protected override Rhino.Commands.Result RunCommand(RhinoDoc doc, RunMode mode)
     {
         // Unbind clears every proxy before a reload, so a command run between unbinding and
         // rebinding lands here and cancels.
         if (m_inner is null)
         {
             RhinoApp.WriteLine($"Command '{EnglishName}' is not bound.");
-            return Result.Cancel;
+            return Rhino.Commands.Result.Cancel;
         }
         try
         {
             // RunCommand is protected in Rhino.Command; reflect to call it
-            var result = (Result)s_runCommand.Invoke(m_inner, new object[] { doc, mode })!;
+            var result = (Rhino.Commands.Result)s_runCommand.Invoke(m_inner, new object[] { doc, mode })!;
             return result;
         }
         catch (TargetInvocationException tex)
         {
             RhinoCode.Logger.Error($"Proxy command caught inner command exception | {tex}");
             RhinoApp.WriteLine($"Command '{EnglishName}' threw: {tex.InnerException?.Message ?? tex.Message}");
-            return Result.Failure;
+            return Rhino.Commands.Result.Failure;
         }
     }
 

@@ -39,6 +39,10 @@ namespace Rhino.DocObjects
     }
     public Mesh Mesh() => Geometry() as Mesh;
     public Brep Brep() => Geometry() as Brep;
+    public BrepEdge Edge() =>
+      GeometryComponentIndex.ComponentIndexType == ComponentIndexType.BrepEdge && Brep() is Brep brep &&
+      GeometryComponentIndex.Index >= 0 && GeometryComponentIndex.Index < brep.Edges.Count
+        ? brep.Edges[GeometryComponentIndex.Index] : Geometry() as BrepEdge;
     public PointCloud PointCloud() => Geometry() as PointCloud;
     public SubD SubD() => Geometry() as SubD;
     public Point Point() => Geometry() as Point;

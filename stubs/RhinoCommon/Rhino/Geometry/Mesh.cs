@@ -256,16 +256,6 @@ namespace Rhino.Geometry
 
     static double Signed(Point3d a, Point3d b, Point3d c) => new Vector3d(a) * Vector3d.CrossProduct(new Vector3d(b), new Vector3d(c)) / 6.0;
 
-    public double Volume()
-    {
-      double vol = 0;
-      foreach (var f in _f)
-      {
-        vol += Signed(_v[f.A], _v[f.B], _v[f.C]);
-        if (f.IsQuad) vol += Signed(_v[f.A], _v[f.C], _v[f.D]);
-      }
-      return Math.Abs(vol);
-    }
     #endregion
 
     #region closest point and containment

@@ -22,13 +22,15 @@ public abstract partial class Code : ICode
   protected Code(ILanguage language)
   {
     Language = language;
-    Inputs = new ParamSet<Param>(ConvertDirection.Incoming);
-    Outputs = new ParamSet<Param>(ConvertDirection.Outgoing);
+    Inputs = new ParamSet<Param>(ConvertDirection.Incoming) { Owner = this };
+    Outputs = new ParamSet<Param>(ConvertDirection.Outgoing) { Owner = this };
   }
 
   public Guid Id { get; set; } = Guid.NewGuid();
   public ILanguage Language { get; }
   public LanguageSpec LanguageSpec => Language.Id;
+
+  public string Description { get; set; } = string.Empty;
 
   public string Title
   {
@@ -59,7 +61,6 @@ public abstract partial class Code : ICode
   public IThisCode This => m_this ??= new ThisCode(this);
 
   public ContextTracker ContextTracker { get; } = new ContextTracker();
-  public DebugControls DebugControls { get; } = new DebugControls();
 
   public Code CreateCode() => this;
 
@@ -67,6 +68,7 @@ public abstract partial class Code : ICode
 
   #region Storage
   public IStorage Storage { get; private set; }
+
   public bool HasStorage => Storage is not null;
 
   /// <summary>When true, <see cref="Load"/> takes the title from the storage's name.</summary>
@@ -197,7 +199,7 @@ public abstract partial class Code : ICode
   public void Run(RunContext context)
   {
     Build(context);
-    ContextTracker.CurrentContextId = new ContextIdentity(context.Id);
+    ContextTracker.CurrentContextId = context.Id;
     var self = (ThisCode)This;
     self.Context = context;
     BeginStreams(context);

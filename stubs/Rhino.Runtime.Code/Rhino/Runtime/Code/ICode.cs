@@ -7,6 +7,7 @@ public interface ICode
   Guid Id { get; }
   Uri Uri { get; }
   string Title { get; }
+  string Description { get; }
   string Text { get; }
   LanguageSpec LanguageSpec { get; }
   IEnumerable<Param> Inputs { get; }

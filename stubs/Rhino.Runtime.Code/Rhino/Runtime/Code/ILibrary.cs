@@ -18,4 +18,9 @@ public interface ILibrary
 
   ICode FindCode(ICode code);
   ICode FindCode(Guid id);
+
+  /// <summary>Raises <see cref="Changed"/> when true.</summary>
+  bool Events { get; set; }
+  LibraryEventFilter EventsFilter { get; set; }
+  event Action<ILibrary> Changed;
 }

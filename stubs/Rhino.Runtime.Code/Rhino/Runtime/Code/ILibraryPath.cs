@@ -8,4 +8,7 @@ public interface ILibraryPath
 
   /// <summary>True for the library's base folder.</summary>
   bool IsRoot { get; }
+
+  /// <summary>The language of the codes in the folder (Any when they are of any language).</summary>
+  LanguageSpec LanguageSpec { get; }
 }

@@ -5,7 +5,7 @@ namespace Rhino.Runtime.Code;
 public abstract class Library<T> : ILibrary, IEnumerable<T> where T : ICode
 {
   readonly object m_lock = new object();
-  readonly List<T> m_codes = new List<T>();
+  protected List<T> m_codes = new List<T>();
 
   protected Library(Uri @base) { Base = @base; }
 
@@ -16,6 +16,13 @@ public abstract class Library<T> : ILibrary, IEnumerable<T> where T : ICode
   IEnumerable<ICode> ILibrary.GetCodes() => GetCodes().Cast<ICode>();
 
   protected void LockAndAdd(T code) { lock (m_lock) m_codes.Add(code); }
+
+  public bool Events { get; set; }
+  public LibraryEventFilter EventsFilter { get; set; }
+  public event Action<ILibrary> Changed;
+
+  /// <summary>Raises <see cref="Changed"/> (when events are on).</summary>
+  protected void OnChanged() { if (Events) Changed?.Invoke(this); }
 
   #region Folders: the codes are kept in one folder, the base
   ILibraryPath Root => new Storage.LibraryPath(Base, true);

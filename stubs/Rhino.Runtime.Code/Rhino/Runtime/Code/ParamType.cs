@@ -2,13 +2,16 @@
 
 namespace Rhino.Runtime.Code;
 
-public sealed class ParamType
+public class ParamType
 {
   public static ParamType Any { get; } = new ParamType(typeof(object));
 
   public ParamType(Type type) { Type = type ?? typeof(object); }
 
-  public Type Type { get; }
+  /// <summary>For types that find their <see cref="Type"/> later.</summary>
+  protected ParamType() { }
+
+  public virtual Type Type { get; }
   public string Name => Type.Name;
   public string FullName => Type.FullName;
 

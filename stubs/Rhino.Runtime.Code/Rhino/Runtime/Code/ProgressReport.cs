@@ -13,4 +13,6 @@ public sealed class ProgressReport
   public float Value { get; }
   public string Message { get; }
   public bool IsComplete => Value >= 1f;
+
+  public static ProgressReport Complete { get; } = new ProgressReport(1f, string.Empty);
 }

@@ -54,6 +54,41 @@ public static class RhinoCode
   /// <summary>Whether the web can be reached; the stand-in has no web access.</summary>
   public static bool IsWebAccessible() => false;
 
+  public static Task<bool> IsWebAccessibleAsync() => Task.FromResult(IsWebAccessible());
+
+  /// <summary>Kinds of package environments registered with the core (hosts register them).</summary>
+  public static EnvironsRegistry PackageEnvirons { get; } = new EnvironsRegistry();
+
+  /// <summary>The text at <paramref name="uri"/> (a file, or fetched over the web), waiting at most <paramref name="timeoutSeconds"/>.</summary>
+  public static async Task<string> GetStringAsync(Uri uri, int timeoutSeconds)
+  {
+    if (uri.IsAbsoluteUri && uri.IsFile)
+    {
+      using var reader = new StreamReader(uri.LocalPath);
+      return await reader.ReadToEndAsync().ConfigureAwait(false);
+    }
+
+    using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(timeoutSeconds) };
+    return await client.GetStringAsync(uri).ConfigureAwait(false);
+  }
+
+  /// <summary>Runs a program and waits for it to exit (or for <paramref name="cancel"/>); its exit code.</summary>
+  public static int RunProcess(string program, string arguments, CancellationToken cancel)
+  {
+    var info = new System.Diagnostics.ProcessStartInfo(program, arguments) { UseShellExecute = false, CreateNoWindow = true };
+    using var process = System.Diagnostics.Process.Start(info);
+    if (process is null) return -1;
+    while (!process.WaitForExit(100))
+    {
+      if (cancel.IsCancellationRequested)
+      {
+        try { process.Kill(); } catch (InvalidOperationException) { }
+        return -1;
+      }
+    }
+    return process.ExitCode;
+  }
+
   /// <summary>Data directory of the scripting core (under the temp directory here).</summary>
   public static string Directory
   {

@@ -9,6 +9,7 @@ public abstract class Template : ICode, ISerializable
   public Guid Id { get; protected set; } = Guid.NewGuid();
   public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
   public string Title { get; protected set; } = string.Empty;
+  public string Description { get; protected set; } = string.Empty;
   public string Text { get; protected set; }
   public Uri Uri { get; protected set; }
   public IEnumerable<Param> Inputs { get; protected set; } = Array.Empty<Param>();

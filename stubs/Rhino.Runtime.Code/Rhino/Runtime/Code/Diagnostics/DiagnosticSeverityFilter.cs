@@ -10,9 +10,9 @@ public sealed class DiagnosticSeverityFilter
 
   public bool Matches(Diagnostic diagnostic) => diagnostic.Severity switch
   {
-    DiagnosticSeverity.Error => m_options.Errors,
-    DiagnosticSeverity.Warning => m_options.Warnings,
-    DiagnosticSeverity.Info => m_options.Infos,
+    DiagnosticSeverity.Error => m_options.Errors ?? true,
+    DiagnosticSeverity.Warning => m_options.Warnings ?? true,
+    DiagnosticSeverity.Info => m_options.Infos ?? false,
     _ => false,
   };
 }

@@ -4,5 +4,6 @@ namespace Rhino.Runtime.Code.Display;
 
 public enum Appearance
 {
+  Light,
   Dark,
 }

@@ -1,7 +1,24 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a font.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a font, by family and size.
 
 namespace Rhino.Runtime.Code.Display;
 
-public struct Font
+public readonly struct Font : IEquatable<Font>
 {
+  public static Font Empty { get; } = new Font(string.Empty, 0);
+
+  public Font(string family, float size)
+  {
+    Family = family ?? string.Empty;
+    Size = size;
+  }
+
+  public string Family { get; }
+  public float Size { get; }
+
+  public bool Equals(Font other) => (Family ?? string.Empty) == (other.Family ?? string.Empty) && Size.Equals(other.Size);
+  public override bool Equals(object obj) => obj is Font f && Equals(f);
+  public override int GetHashCode() => ((Family ?? string.Empty), Size).GetHashCode();
+  public static bool operator ==(Font a, Font b) => a.Equals(b);
+  public static bool operator !=(Font a, Font b) => !a.Equals(b);
+  public override string ToString() => $"{Family} {Size}";
 }

@@ -2,6 +2,30 @@
 
 namespace Rhino.Runtime.Code.Display;
 
-public class SvgSet
+public class SvgSet : ImageSet
 {
+  public static SvgSet Empty { get; } = new SvgSet(Svg.Empty, Svg.Empty);
+
+  public SvgSet(Svg light, Svg dark)
+  {
+    Light = light ?? Svg.Empty;
+    Dark = dark ?? Svg.Empty;
+  }
+
+  public Svg Light { get; private set; }
+  public Svg Dark { get; private set; }
+
+  public override bool HasImage => Light != Svg.Empty || Dark != Svg.Empty;
+
+  public override void Read(IReader reader)
+  {
+    if (reader.TryReadString("light", out var light)) Light = new Svg(light);
+    if (reader.TryReadString("dark", out var dark)) Dark = new Svg(dark);
+  }
+
+  public override void Write(IWriter writer)
+  {
+    writer.WriteString("light", Light.Text);
+    writer.WriteString("dark", Dark.Text);
+  }
 }

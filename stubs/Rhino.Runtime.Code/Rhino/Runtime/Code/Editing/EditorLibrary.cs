@@ -10,6 +10,9 @@ public abstract class EditorLibrary
   public string Name { get; protected set; } = string.Empty;
   public Version Version { get; protected set; } = new Version(0, 0);
 
+  /// <summary>A library of an older API, listed only when legacy libraries are asked for.</summary>
+  public bool IsLegacy { get; protected set; }
+
   public abstract EditorLibraryPath GetRootPath();
 
   public virtual Task Expand(EditorLibraryPath path, CancellationToken token) => Expand(path, EditorLibraryFilter.Any, token);

@@ -8,6 +8,9 @@ public sealed class EditorLibraryFilter
 
   readonly string m_text;
   readonly EditorLibraryKind[] m_kinds;
+  readonly System.Text.RegularExpressions.Regex m_regex;
+  readonly EditorLibraryKind? m_kindFlags;
+  readonly bool m_caseSensitive;
 
   public EditorLibraryFilter(string text, IEnumerable<EditorLibraryKind> kinds)
   {
@@ -15,7 +18,28 @@ public sealed class EditorLibraryFilter
     m_kinds = kinds?.ToArray();
   }
 
-  public bool Matches(string name) => m_text.Length == 0 || (name ?? string.Empty).IndexOf(m_text, StringComparison.OrdinalIgnoreCase) >= 0;
+  /// <summary>Items of <paramref name="kinds"/> whose name holds <paramref name="text"/>.</summary>
+  public EditorLibraryFilter(string text, EditorLibraryKind kinds, bool caseSensitive) : this(text, null)
+  {
+    m_kindFlags = kinds;
+    m_caseSensitive = caseSensitive;
+  }
 
-  public bool MatchesKind(EditorLibraryKind kind) => m_kinds is null || m_kinds.Contains(kind);
+  /// <summary>Items of <paramref name="kinds"/> whose name matches <paramref name="regex"/>.</summary>
+  public EditorLibraryFilter(System.Text.RegularExpressions.Regex regex, EditorLibraryKind kinds, bool caseSensitive) : this(string.Empty, null)
+  {
+    m_regex = caseSensitive ? regex : new System.Text.RegularExpressions.Regex(regex.ToString(), regex.Options | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+    m_kindFlags = kinds;
+    m_caseSensitive = caseSensitive;
+  }
+
+  public bool Matches(string name)
+  {
+    name ??= string.Empty;
+    if (m_regex is not null) return m_regex.IsMatch(name);
+    return m_text.Length == 0 || name.IndexOf(m_text, m_caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase) >= 0;
+  }
+
+  public bool MatchesKind(EditorLibraryKind kind)
+    => m_kindFlags is { } flags ? (flags & kind) != 0 : m_kinds is null || m_kinds.Contains(kind);
 }

@@ -1,7 +1,9 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the editing of one code in an editor control.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the editing of one code in an editor control (the control is the editor UI's; no control is created in the stand-in).
 
 namespace Rhino.Runtime.Code.Editing;
 
 public interface IEditContext
 {
+  /// <summary>The code being edited.</summary>
+  Code Code { get; }
 }

@@ -1,8 +1,8 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): marks an interface as standing for the listed interfaces of the object behind it.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): marks an interface property whose value stands for the listed interfaces of the object behind it.
 
 namespace Rhino.Runtime.Code.Editing;
 
-[AttributeUsage(AttributeTargets.Interface)]
+[AttributeUsage(AttributeTargets.Property)]
 public sealed class ProxyInterfaceAttribute : Attribute
 {
   public ProxyInterfaceAttribute(params Type[] interfaces) { Interfaces = interfaces; }

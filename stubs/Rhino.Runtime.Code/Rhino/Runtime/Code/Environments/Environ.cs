@@ -26,6 +26,7 @@ public abstract class Environ<TPackage, TConnection> : IEnviron
   public virtual IEnumerable<string> GetPackageFiles(PackageSpec pkgSpec) => Enumerable.Empty<string>();
   public virtual IEnumerable<string> GetPackageFiles(PackageSpec pkgSpec, string path) => Enumerable.Empty<string>();
   public virtual TConnection Connect(ConnectionContext context) => throw new EnvironException($"Environment {Id} can not connect");
+  IEnvironConnection IEnviron.Connect(ConnectionContext context) => Connect(context) as IEnvironConnection;
 
   IPackage IEnviron.QueryPackage(PackageSpec pkgSpec) => QueryPackage(pkgSpec);
   IEnumerable<IPackage> IEnviron.QueryPackages() => QueryPackages().Cast<IPackage>();

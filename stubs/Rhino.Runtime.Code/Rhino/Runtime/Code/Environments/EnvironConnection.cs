@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Environments;
 
-public abstract class EnvironConnection<TEnviron> : IDisposable
+public abstract class EnvironConnection<TEnviron> : IEnvironConnection
 {
   protected EnvironConnection(TEnviron environ, ConnectionContext context)
   {
@@ -12,6 +12,8 @@ public abstract class EnvironConnection<TEnviron> : IDisposable
 
   public TEnviron Environ { get; }
   public ConnectionContext Context { get; }
+
+  public virtual bool RequiresWeb => false;
 
   public virtual IEnumerable<IPackageInfo> QueryLocal(CancellationToken token) => Enumerable.Empty<IPackageInfo>();
   public virtual IEnumerable<IPackageInfo> QueryLocal(IEnumerable<PackageSpec> specs, CancellationToken token) => Enumerable.Empty<IPackageInfo>();

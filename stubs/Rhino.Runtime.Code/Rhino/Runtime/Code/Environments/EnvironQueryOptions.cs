@@ -4,4 +4,6 @@ namespace Rhino.Runtime.Code.Environments;
 
 public class EnvironQueryOptions
 {
+  /// <summary>The most packages a query answers.</summary>
+  public int Limit { get; set; } = 100;
 }

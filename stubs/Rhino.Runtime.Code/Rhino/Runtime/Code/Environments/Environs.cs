@@ -16,6 +16,7 @@ public abstract class Environs<TEnviron, TSpec, TPackage, TConnection> : IEnviro
     => Shared is { } env && !string.IsNullOrEmpty(env.Location) ? new[] { env.Location } : Enumerable.Empty<string>();
 
   public virtual IEnumerable<TEnviron> QueryEnvirons() => Shared is null ? Enumerable.Empty<TEnviron>() : new[] { Shared };
+  IEnumerable<IEnviron> IEnvirons.QueryEnvirons() => QueryEnvirons().Cast<IEnviron>();
   public virtual TEnviron OfIdentity(string environId) => QueryEnvirons().FirstOrDefault(e => e.Id == environId);
   public virtual TEnviron CreateEnviron(string id) => throw new EnvironException($"{Id} can not create environments");
   public virtual bool DeleteEnviron(TEnviron environ) => false;

@@ -13,5 +13,8 @@ public sealed class EnvironsIdentity
   public string Name { get; }
   public string Id { get; }
 
+  /// <summary>The taxonomy of the environments' language.</summary>
+  public LanguageTaxon Taxon => new LanguageTaxon(Id);
+
   public override string ToString() => Id;
 }

@@ -22,4 +22,5 @@ public interface IEnviron
   IEnumerable<string> GetPackageLibraries(PackageSpec pkgSpec, TargetFramework framework, TargetArchitecture architecture);
   IEnumerable<string> GetPackageFiles(PackageSpec pkgSpec);
   IEnumerable<string> GetPackageFiles(PackageSpec pkgSpec, string path);
+  IEnvironConnection Connect(ConnectionContext context);
 }

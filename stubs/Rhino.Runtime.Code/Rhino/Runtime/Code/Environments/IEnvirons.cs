@@ -7,4 +7,8 @@ public interface IEnvirons
   EnvironsIdentity Id { get; }
   IEnviron Shared { get; }
   IEnumerable<string> SearchPaths { get; }
+
+  IEnumerable<IEnviron> QueryEnvirons();
+  IEnumerable<PackageSpecDirective> GetDirectives(string directiveText);
+  IEnumerable<PackageSpecDirective> GetDirectives(IEnumerable<IPackageInfo> pkgInfos);
 }

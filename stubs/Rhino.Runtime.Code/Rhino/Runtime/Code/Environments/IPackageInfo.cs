@@ -5,4 +5,5 @@ namespace Rhino.Runtime.Code.Environments;
 public interface IPackageInfo
 {
   string Id { get; }
+  PackageAvailability Availability { get; }
 }

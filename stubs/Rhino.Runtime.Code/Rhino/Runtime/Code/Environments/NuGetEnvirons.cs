@@ -16,6 +16,10 @@ public sealed class NuGetEnvirons : IEnvirons
   IEnviron IEnvirons.Shared => Shared;
   public IEnumerable<string> SearchPaths => Array.Empty<string>();
 
+  public IEnumerable<IEnviron> QueryEnvirons() => new IEnviron[] { Shared };
+  public IEnumerable<PackageSpecDirective> GetDirectives(string directiveText) => Array.Empty<PackageSpecDirective>();
+  public IEnumerable<PackageSpecDirective> GetDirectives(IEnumerable<IPackageInfo> pkgInfos) => Array.Empty<PackageSpecDirective>();
+
   public bool Contains(PackageSpec pkgSpec) => Shared.Contains(pkgSpec);
 
   /// <summary>Installs a package; the stand-in has no package source, so this throws.</summary>

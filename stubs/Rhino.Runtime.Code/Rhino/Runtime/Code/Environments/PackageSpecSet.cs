@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Environments;
 
-public sealed class PackageSpecSet
+public sealed class PackageSpecSet : IEnumerable<PackageSpec>
 {
   public PackageSpecSet(EnvironsSpec environsSpec, params PackageSpec[] specs)
   {
@@ -12,4 +12,7 @@ public sealed class PackageSpecSet
 
   public EnvironsSpec EnvironsSpec { get; }
   public PackageSpec[] Specs { get; }
+
+  public IEnumerator<PackageSpec> GetEnumerator() => ((IEnumerable<PackageSpec>)Specs).GetEnumerator();
+  IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

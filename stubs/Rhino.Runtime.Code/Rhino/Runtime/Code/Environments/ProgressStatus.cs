@@ -10,6 +10,23 @@ public sealed class ProgressStatus<T>
   /// <summary>True unless initialisation is under way or failed.</summary>
   public bool IsReady { get { lock (m_lock) return !m_initializing && Error is null; } }
 
+  /// <summary>True once initialisation ended (ready or failed).</summary>
+  public bool IsComplete { get { lock (m_lock) return !m_initializing; } }
+
+  /// <summary>True when initialisation failed.</summary>
+  public bool IsErrored => Error is not null;
+
+  /// <summary>Raised when the status changes.</summary>
+  public event Action<T, ProgressChangedEventArgs> StatusChanged;
+
+  /// <summary>Completes when initialisation ended; true when it is ready.</summary>
+  public async Task<bool> WaitReadyAsync()
+  {
+    while (!IsComplete)
+      await Task.Delay(10);
+    return IsReady;
+  }
+
   public string Message { get; private set; } = string.Empty;
   public float Progress { get; private set; }
   public Exception Error { get; private set; }

@@ -13,6 +13,16 @@ public sealed class CodeLibraries : IEnumerable<ILanguageLibrary>
 
   public void Add(ILanguageLibrary library) => m_libraries.Add(library);
 
+  public bool Remove(ILanguageLibrary library) => m_libraries.Remove(library);
+
+  /// <summary>Replaces the libraries.</summary>
+  public void Set(IEnumerable<ILanguageLibrary> libraries)
+  {
+    var list = libraries.ToArray();
+    m_libraries.Clear();
+    m_libraries.AddRange(list);
+  }
+
   /// <summary>Builds the compiled libraries and answers their assemblies.</summary>
   public IEnumerable<CompileReference> Build(LibraryBuildContext context)
   {

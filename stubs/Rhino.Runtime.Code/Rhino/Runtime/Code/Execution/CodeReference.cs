@@ -21,5 +21,11 @@ public sealed class CodeReference
   public Uri Uri { get; }
   public TextPosition Position { get; }
 
+  /// <summary>The reference points into the storage at <paramref name="uri"/>.</summary>
+  public bool References(Uri uri) => uri is not null && Uri is not null && Uri.Equals(uri);
+
+  /// <summary>True when the frame is in the same code as this reference.</summary>
+  public bool References(ExecFrame frame) => frame?.Reference is not null && References(frame.Reference.Uri);
+
   public override string ToString() => $"{Uri}:{Position}";
 }

@@ -2,11 +2,25 @@
 
 namespace Rhino.Runtime.Code.Execution;
 
-public sealed class ContextIdentity
+public sealed class ContextIdentity : IComparable<ContextIdentity>
 {
+  public static ContextIdentity Empty { get; } = new ContextIdentity(Guid.Empty);
+
   public ContextIdentity(Guid id) { Id = id; }
 
+  /// <summary>A new identity with a name (e.g. the kind of run it is for).</summary>
+  public ContextIdentity(string name) : this(Guid.NewGuid()) { m_name = name; }
+
+  readonly string m_name;
+
   public Guid Id { get; }
+  public string Name => string.IsNullOrEmpty(m_name) ? Id.ToString() : m_name;
+
+  public int CompareTo(ContextIdentity other) => other is null ? 1 : Id.CompareTo(other.Id);
+  public override bool Equals(object obj) => obj is ContextIdentity other && other.Id == Id;
+  public override int GetHashCode() => Id.GetHashCode();
+  public static bool operator ==(ContextIdentity a, ContextIdentity b) => a is null ? b is null : a.Equals(b);
+  public static bool operator !=(ContextIdentity a, ContextIdentity b) => !(a == b);
 
   public int GetThreadId() => Environment.CurrentManagedThreadId;
 

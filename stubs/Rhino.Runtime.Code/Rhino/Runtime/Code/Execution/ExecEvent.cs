@@ -8,4 +8,5 @@ public enum ExecEvent
   CallCheck,
   CallEnd,
   Exception,
+  ExceptionHandling,
 }

@@ -7,9 +7,9 @@ public sealed class ExecFrame
   ExecFrame(ExecEvent kind, ContextIdentity context, int threadId, ExecFrameId id, CodeReference reference, ExecFrameScope scope, ExecuteException exception)
   {
     Event = kind;
-    Context = context;
+    ContextId = context;
     ThreadId = threadId;
-    Id = id;
+    FrameId = id;
     Reference = reference;
     Scope = scope;
     Exception = exception;
@@ -30,10 +30,30 @@ public sealed class ExecFrame
   public static ExecFrame OnException(ContextIdentity context, int threadId, ExecFrameId id, CodeReference reference, string exceptionId, string message, string trace)
     => OnException(context, threadId, id, reference, new ExecuteException($"{exceptionId}: {message}{Environment.NewLine}{trace}"));
 
+  public static ExecFrame Empty { get; } = OnLine(ContextIdentity.Empty, 0, ExecFrameId.Empty, CodeReference.Empty, null);
+
+
+  /// <summary>The variables of the frame's scope; false without a scope.</summary>
+  public bool TryGetSlots(out ExecSlot[] slots)
+  {
+    slots = Scope?.GetSlots().ToArray();
+    return slots is not null;
+  }
+
+  public bool TryEval(ExecExpression expression, out ExecValue value)
+  {
+    value = null;
+    return Scope is not null && Scope.TryEval(expression, out value);
+  }
+
+  /// <summary>The value differs from what the same expression gave in <paramref name="previous"/>.</summary>
+  public bool HasModified(ExecValue value, ExecFrame previous)
+    => previous is not null && previous.TryEval(value.Expression, out var before) && !Equals(before.Value, value.Value);
+
   public ExecEvent Event { get; }
-  public ContextIdentity Context { get; }
+  public ContextIdentity ContextId { get; }
   public int ThreadId { get; }
-  public ExecFrameId Id { get; }
+  public ExecFrameId FrameId { get; }
   public CodeReference Reference { get; }
   public ExecFrameScope Scope { get; }
   public ExecuteException Exception { get; }

@@ -2,14 +2,16 @@
 
 namespace Rhino.Runtime.Code.Execution;
 
-public readonly struct ExecFrameId : IEquatable<ExecFrameId>
+public readonly struct ExecFrameId : IEquatable<ExecFrameId>, IComparable<ExecFrameId>
 {
   public static ExecFrameId Empty { get; } = new ExecFrameId(string.Empty);
 
   public ExecFrameId(string id) { Id = id ?? string.Empty; }
 
   public string Id { get; }
+  public string Name => Id;
 
+  public int CompareTo(ExecFrameId other) => string.CompareOrdinal(Id, other.Id);
   public bool Equals(ExecFrameId other) => other.Id == Id;
   public override bool Equals(object obj) => obj is ExecFrameId f && Equals(f);
   public override int GetHashCode() => (Id ?? string.Empty).GetHashCode();

@@ -17,5 +17,7 @@ public class ExecSlot
   public ExecValue Value { get; }
   public ExecExpression Expression => Value.Expression;
 
+  public string GetTypeRepr(bool full) => Value.GetTypeRepr(full);
+
   public override string ToString() => $"{Id} = {Value}";
 }

@@ -8,4 +8,5 @@ public enum ExecSlotAccess
   Variable = 0,
   Instrumentation = 1,
   ImplicatedPython = 2,
+  Private = 4,
 }

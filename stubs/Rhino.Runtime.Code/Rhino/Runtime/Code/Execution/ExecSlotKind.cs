@@ -8,4 +8,9 @@ public enum ExecSlotKind
   Global,
   Attribute,
   Roslyn,
+  Frame,
+  Module,
+  Member,
+  Property,
+  Item,
 }

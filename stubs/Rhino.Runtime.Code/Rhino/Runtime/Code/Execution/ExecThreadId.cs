@@ -2,7 +2,18 @@
 
 namespace Rhino.Runtime.Code.Execution;
 
-public class ExecThreadId
+public class ExecThreadId : IEquatable<ExecThreadId>
 {
-  public static ExecThreadId Empty { get; } = new ExecThreadId();
+  public static ExecThreadId Empty { get; } = new ExecThreadId(0);
+
+  public ExecThreadId(int id) { Id = id; }
+
+  public int Id { get; }
+
+  public bool Equals(ExecThreadId other) => other is not null && other.Id == Id;
+  public override bool Equals(object obj) => Equals(obj as ExecThreadId);
+  public override int GetHashCode() => Id;
+  public static bool operator ==(ExecThreadId a, ExecThreadId b) => a is null ? b is null : a.Equals(b);
+  public static bool operator !=(ExecThreadId a, ExecThreadId b) => !(a == b);
+  public override string ToString() => Id.ToString();
 }

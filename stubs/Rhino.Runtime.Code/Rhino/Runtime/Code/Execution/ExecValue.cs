@@ -9,10 +9,38 @@ public class ExecValue
   protected bool m_expanded;
   protected bool m_unrolledSeqs;
 
-  public ExecValue(ExecExpression expression, object value)
+  public ExecValue(ExecExpression expression, object value) : this(expression, value, ExecValueKind.Value) { }
+
+  protected ExecValue(ExecExpression expression, object value, ExecValueKind kind)
   {
     Expression = expression;
     m_value = value;
+    Kind = kind;
+  }
+
+  /// <summary>A value that could not be evaluated.</summary>
+  public static ExecValue Errored(ExecExpression expression) => new ExecValue(expression, null, ExecValueKind.Errored);
+
+  /// <summary>A value that is not there to evaluate (no debugger).</summary>
+  public static ExecValue Missing(ExecExpression expression) => new ExecValue(expression, null, ExecValueKind.Missing);
+
+  public ExecValueKind Kind { get; }
+
+  /// <summary>True when the last expansion listed the items of a sequence.</summary>
+  public bool IsUnrolled => m_unrolledSeqs;
+
+  public string GetTypeRepr(bool full) => m_value is null ? "None" : full ? m_value.GetType().FullName : m_value.GetType().Name;
+
+  public bool TryExpand(out ExecSlot[] slots, bool unrollSeqs)
+  {
+    slots = Expand(unrollSeqs);
+    return slots.Length > 0;
+  }
+
+  public bool TryGetException(out Exception exception)
+  {
+    exception = m_value as Exception;
+    return exception is not null;
   }
 
   public ExecExpression Expression { get; }

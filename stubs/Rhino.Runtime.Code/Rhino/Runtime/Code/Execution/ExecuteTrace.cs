@@ -3,7 +3,7 @@ using Rhino.Runtime.Code.Text;
 
 namespace Rhino.Runtime.Code.Execution;
 
-public sealed class ExecuteTrace
+public sealed class ExecuteTrace : IEnumerable<ExecuteTraceLine>
 {
   static readonly System.Text.RegularExpressions.Regex s_pyLine =
     new System.Text.RegularExpressions.Regex(@"^\s*File ""(?<file>.+?)"", line (?<line>\d+)");
@@ -16,6 +16,7 @@ public sealed class ExecuteTrace
 
   public CodeReference Reference { get; }
   public ExecuteTraceLine[] Lines { get; }
+  public int Count => Lines.Length;
 
   /// <summary>Reads a python traceback; the last frame in the code's file becomes the trace's reference.</summary>
   public static bool TryParsePythonTrace(Code code, BuildKind buildKind, string formatted, out ExecuteTrace trace)
@@ -40,6 +41,9 @@ public sealed class ExecuteTrace
     trace = new ExecuteTrace(reference, lines);
     return true;
   }
+
+  public IEnumerator<ExecuteTraceLine> GetEnumerator() => ((IEnumerable<ExecuteTraceLine>)Lines).GetEnumerator();
+  IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
   public override string ToString() => string.Join(Environment.NewLine, Lines.Select(l => l.Text));
 }

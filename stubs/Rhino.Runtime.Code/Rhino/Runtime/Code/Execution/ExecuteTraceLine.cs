@@ -19,5 +19,11 @@ public sealed class ExecuteTraceLine
   public CodeReference Reference { get; }
   public bool IsSystem { get; }
 
+  public bool TryGetReference(out CodeReference reference)
+  {
+    reference = Reference;
+    return reference is not null;
+  }
+
   public override string ToString() => Text;
 }

@@ -5,5 +5,6 @@ namespace Rhino.Runtime.Code.Execution;
 public interface IParamValueConverter
 {
   ParamConverterIdentity Id { get; }
+  ParamType TargetType { get; }
   bool Cast(ConvertDirection direction, object data, out object target);
 }

@@ -15,15 +15,35 @@ public class ParamSet<T> : IEnumerable<T> where T : Param
   }
 
   public ConvertDirection Direction { get; }
+
+  /// <summary>The code the parameters belong to (told by <see cref="Changed"/>).</summary>
+  internal Code Owner { get; set; }
+
+  /// <summary>Raised after parameters are added or set.</summary>
+  public event Action<Code> Changed;
   public int Count => m_params.Count;
 
   /// <summary>Adds an untyped parameter of <paramref name="name"/>.</summary>
-  public void Add(string name) => m_params.Add((T)new Param(name, ParamType.Any, false));
+  public void Add(string name)
+  {
+    m_params.Add((T)new Param(name, ParamType.Any, false));
+    Changed?.Invoke(Owner);
+  }
+
+  /// <summary>Adds the parameters whose names are not in the set yet.</summary>
+  public void Add(IEnumerable<T> parameters)
+  {
+    foreach (var p in parameters)
+      if (!m_params.Any(e => e.Name == p.Name))
+        m_params.Add(p);
+    Changed?.Invoke(Owner);
+  }
 
   public void Set(IEnumerable<T> parameters)
   {
     m_params.Clear();
     m_params.AddRange(parameters);
+    Changed?.Invoke(Owner);
   }
 
   public IEnumerator<T> GetEnumerator() => m_params.GetEnumerator();

@@ -12,7 +12,10 @@ public class RunContext : BuildContext
     CreateDebugLog = createDebugLog;
   }
 
-  public Guid Id { get; } = Guid.NewGuid();
+  /// <summary>A context with the given identity.</summary>
+  public RunContext(ContextIdentity id) : this(false, false) { Id = id ?? Id; }
+
+  public ContextIdentity Id { get; } = new ContextIdentity(Guid.NewGuid());
   public bool SaveDocument { get; }
   public bool CreateDebugLog { get; }
 
@@ -27,6 +30,25 @@ public class RunContext : BuildContext
   public ResetStreamPolicy ResetStreamsPolicy { get; set; }
   public bool RecordDocumentUndo { get; set; }
   public bool AutoApplyParams { get; set; } = true;
+
+  /// <summary>Restores the code's packages before the build.</summary>
+  public bool RestorePackages { get; set; } = true;
+
+  /// <summary>Stores the code before running it.</summary>
+  public bool SaveCode { get; set; }
+
+  /// <summary>Receives the progress of restoring packages.</summary>
+  public ProgressReporter ProgressReporter { get; set; }
+
+  /// <summary>The inputs of a test case the run is for.</summary>
+  public TestCase TestCase { get; private set; }
+
+  /// <summary>The context, set to run <paramref name="testCase"/>.</summary>
+  public RunContext WithTestCase(TestCase testCase)
+  {
+    TestCase = testCase;
+    return this;
+  }
 
   /// <summary>Writes to the output stream; false without one.</summary>
   public bool TryWrite(string text)

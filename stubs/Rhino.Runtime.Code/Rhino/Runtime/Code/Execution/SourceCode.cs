@@ -10,6 +10,15 @@ public class SourceCode : ICode, ISerializable
 
   public SourceCode(string text) { Text = text; }
 
+  /// <summary>A code of <paramref name="spec"/> titled <paramref name="title"/> with <paramref name="text"/>, at <paramref name="uri"/> (not read from there).</summary>
+  public SourceCode(LanguageSpec spec, string title, string text, Uri uri)
+  {
+    LanguageSpec = spec ?? LanguageSpec.Any;
+    Title = title;
+    Text = text;
+    Uri = uri;
+  }
+
   public SourceCode(Uri uri)
   {
     Uri = uri;
@@ -38,10 +47,23 @@ public class SourceCode : ICode, ISerializable
   public Guid Id { get; set; }
   public Uri Uri { get; set; }
   public virtual string Title { get; set; }
+  public string Description { get; set; } = string.Empty;
   public virtual string Text { get; set; } = string.Empty;
   public LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
   public IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
   public IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
+
+  /// <summary>Same id, else same storage, else same text and title.</summary>
+  public virtual bool Equals(ICode other)
+  {
+    if (other is null) return false;
+    if (Id != Guid.Empty && Id == other.Id) return true;
+    if (Uri is not null && other.Uri is not null) return Uri == other.Uri;
+    return Text == other.Text && Title == other.Title;
+  }
+
+  /// <summary>Orders by title.</summary>
+  public int CompareTo(ICode other) => string.Compare(Title, other?.Title, StringComparison.Ordinal);
 
   /// <summary>Creates code with the language that fits this source's spec, and gives it this source's text, title and parameters.</summary>
   public virtual Code CreateCode()
@@ -68,12 +90,14 @@ public class SourceCode : ICode, ISerializable
   {
     if (reader.TryReadString("title", out var title)) Title = title;
     if (reader.TryReadString("text", out var text)) Text = text;
+    if (reader.TryRead<LanguageSpec>("language", out var spec)) LanguageSpec = spec;
   }
 
   public virtual void Write(IWriter writer)
   {
     if (!string.IsNullOrEmpty(Title)) writer.WriteString("title", Title);
     writer.WriteString("text", Text);
+    writer.Write("language", LanguageSpec);
   }
 
   public void ReadId(IReader reader, string name) => Id = reader.ReadGuid(name);

@@ -2,16 +2,29 @@
 
 namespace Rhino.Runtime.Code.Execution;
 
-public abstract class StoredLibrary<TShelf, TPath, TCode> : ILibrary<TShelf, TPath, TCode> where TShelf : ILibraryShelf<TPath, TCode> where TPath : ILibraryPath where TCode : ICode
+public abstract class StoredLibrary<TShelf, TPath, TCode> : IStorageSiteLibrary<TShelf, TPath, TCode> where TShelf : ILibraryShelf<TPath, TCode> where TPath : ILibraryPath where TCode : ICode
 {
   protected readonly IStorageSiteLibrary m_library;
 
   protected StoredLibrary(IStorageSite site, Uri baseUri, LanguageSpec languageSpec)
+    : this(site.Query(baseUri, languageSpec)) { }
+
+  protected StoredLibrary(IStorageSiteLibrary library)
   {
-    m_library = site.Query(baseUri, languageSpec);
+    m_library = library;
   }
 
   public Uri Base => m_library.Base;
+
+  public bool EnumerateHidden { get => m_library.EnumerateHidden; set => m_library.EnumerateHidden = value; }
+  public bool Events { get => m_library.Events; set => m_library.Events = value; }
+  public LibraryEventFilter EventsFilter { get => m_library.EventsFilter; set => m_library.EventsFilter = value; }
+
+  public event Action<ILibrary> Changed
+  {
+    add => m_library.Changed += value;
+    remove => m_library.Changed -= value;
+  }
 
   public abstract IEnumerable<TPath> GetPaths();
   public abstract IEnumerable<TPath> GetPaths(TPath path);

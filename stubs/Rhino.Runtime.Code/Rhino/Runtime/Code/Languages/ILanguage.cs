@@ -1,5 +1,6 @@
 // Stand-in for the host scripting core (Rhino.Runtime.Code): a scripting language registered with the core.
 using Rhino.Runtime.Code.Environments;
+using Rhino.Runtime.Code.Storage;
 
 namespace Rhino.Runtime.Code.Languages;
 
@@ -15,6 +16,8 @@ public interface ILanguage : IEquatable<ILanguage>
 
   Code CreateCode();
   Code CreateCode(string text);
+  Code CreateCode(Guid id, string text);
+  Code CreateCode(Guid id, IStorage storage);
   LanguageStoredLibrary CreateLibrary(Uri uri);
   LanguageSourceLibrary CreateLibrary(string name);
 

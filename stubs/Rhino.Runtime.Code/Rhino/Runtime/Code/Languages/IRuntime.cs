@@ -7,4 +7,6 @@ public interface IRuntime
 {
   CultureInfo CurrentCulture { get; set; }
   IEnumerable<CompileReference> GetReferences(TargetFramework framework);
+  void Reload();
+  void Reset();
 }

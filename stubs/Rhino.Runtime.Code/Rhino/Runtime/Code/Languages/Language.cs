@@ -30,6 +30,21 @@ public abstract class Language<TCode> : ILanguage where TCode : Code
 
   Code ILanguage.CreateCode(string text) => CreateCode(text);
 
+  public Code CreateCode(Guid id, string text)
+  {
+    var code = CreateCode(text);
+    code.Id = id;
+    return code;
+  }
+
+  public Code CreateCode(Guid id, IStorage storage)
+  {
+    var code = CreateCode();
+    code.Id = id;
+    code.Load(storage);
+    return code;
+  }
+
   public virtual bool TryQuerySpecs(ICode code, out LanguageSpec spec)
   {
     spec = null;

@@ -18,5 +18,7 @@ public sealed class LanguageIdentity : IEquatable<LanguageIdentity>
   public bool Equals(LanguageIdentity other) => other is not null && Taxon.Equals(other.Taxon) && Equals(Version, other.Version);
   public override bool Equals(object obj) => Equals(obj as LanguageIdentity);
   public override int GetHashCode() => Taxon.GetHashCode() ^ (Version?.GetHashCode() ?? 0);
+  public string GetNameWithVersion() => Version is null ? Name : $"{Name} {Version}";
+
   public override string ToString() => $"{Taxon.Id}@{Version}";
 }

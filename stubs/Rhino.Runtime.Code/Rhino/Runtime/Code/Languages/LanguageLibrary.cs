@@ -21,6 +21,9 @@ public abstract class LanguageLibrary : ILanguageLibrary
 
   public IEnumerable<ICode> GetCodes() { lock (m_lock) return m_codes.ToArray(); }
 
+  public bool Events { get; set; }
+  public event Action<ILibrary> Changed;
+
   #region Folders: the codes are kept in one folder, the base
   ILibraryPath Root => new Storage.LibraryPath(Base, true);
 
@@ -43,5 +46,5 @@ public abstract class LanguageLibrary : ILanguageLibrary
     OnLibraryChanged();
   }
 
-  protected virtual void OnLibraryChanged() { }
+  protected virtual void OnLibraryChanged() { if (Events) Changed?.Invoke(this); }
 }

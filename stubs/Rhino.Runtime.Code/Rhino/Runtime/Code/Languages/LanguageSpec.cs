@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Languages;
 
-public class LanguageSpec : IEquatable<LanguageSpec>
+public class LanguageSpec : IEquatable<LanguageSpec>, IComparable<LanguageSpec>, Rhino.Runtime.Code.Serialization.ISerializable
 {
   public static LanguageSpec Any { get; } = new LanguageSpec("*.*.*");
   public static LanguageSpec CSharp { get; } = new LanguageSpec("*.*.csharp");
@@ -10,24 +10,91 @@ public class LanguageSpec : IEquatable<LanguageSpec>
   public static LanguageSpec Python { get; } = new LanguageSpec("*.*.python");
   public static LanguageSpec Python2 { get; } = new LanguageSpec("*.*.python", "2.*");
   public static LanguageSpec Python3 { get; } = new LanguageSpec("*.*.python", "3.*");
+  public static LanguageSpec Markdown { get; } = new LanguageSpec("*.*.markdown");
+  public static LanguageSpec PlainText { get; } = new LanguageSpec("*.*.text");
 
   public LanguageSpec(string taxon) : this(taxon, "*") { }
 
-  public LanguageSpec(string taxon, string version)
+  public LanguageSpec(string taxon, string version) => Set(taxon, version);
+
+  // Made by readers before Read.
+  LanguageSpec() : this("*.*.*") { }
+
+  void Set(string taxon, string version)
   {
-    Taxon = string.IsNullOrEmpty(taxon) ? "*.*.*" : taxon;
-    Version = string.IsNullOrEmpty(version) ? "*" : version;
+    m_taxon = string.IsNullOrEmpty(taxon) ? "*.*.*" : taxon;
+    m_version = string.IsNullOrEmpty(version) ? "*" : version;
+    Taxon = new LanguageTaxonSpec(m_taxon);
+    Version = new LanguageVersionSpec(m_version);
   }
 
-  public string Taxon { get; }
-  public string Version { get; }
+  string m_taxon;
+  string m_version;
+
+  public LanguageTaxonSpec Taxon { get; private set; }
+  public LanguageVersionSpec Version { get; private set; }
+
+  public void Read(Rhino.Runtime.Code.Serialization.IReader reader)
+  {
+    reader.TryReadString("taxon", out var taxon);
+    reader.TryReadString("version", out var version);
+    Set(taxon, version);
+  }
+
+  public void Write(Rhino.Runtime.Code.Serialization.IWriter writer)
+  {
+    writer.WriteString("taxon", m_taxon);
+    writer.WriteString("version", m_version);
+  }
+
+  /// <summary>Reads a spec written as "taxon" or "taxon@version" (or "taxon-version", as in file names).</summary>
+  public static bool TryParse(string text, out LanguageSpec spec)
+  {
+    spec = null;
+    if (string.IsNullOrWhiteSpace(text)) return false;
+    var at = text.IndexOf('@') is var i && i >= 0 ? i : text.IndexOf('-');
+    spec = at >= 0 ? new LanguageSpec(text.Substring(0, at), text.Substring(at + 1)) : new LanguageSpec(text);
+    return true;
+  }
+
+  /// <summary>Orders by taxonomy, then by version.</summary>
+  public int CompareTo(LanguageSpec other)
+  {
+    if (other is null) return 1;
+    var c = string.Compare(m_taxon, other.m_taxon, StringComparison.OrdinalIgnoreCase);
+    return c != 0 ? c : Version.CompareTo(other.Version);
+  }
 
   /// <summary>True when the identity's taxonomy and version fit this spec's, segment by segment.</summary>
   public virtual bool Matches(LanguageIdentity identity)
   {
     if (identity is null) return false;
-    return SegmentsMatch(Taxon, identity.Taxon.Id, alignRight: true)
-        && SegmentsMatch(Version, identity.Version?.ToString() ?? string.Empty, alignRight: false);
+    return SegmentsMatch(m_taxon, identity.Taxon.Id, alignRight: true)
+        && SegmentsMatch(m_version, identity.Version?.ToString() ?? string.Empty, alignRight: false);
+  }
+
+  /// <summary>True when the other spec's taxonomy and version fit this spec's, segment by segment ('*' on either side fits any segment).</summary>
+  public virtual bool Matches(LanguageSpec other)
+  {
+    if (other is null) return false;
+    return SegmentsFit(m_taxon, other.m_taxon, alignRight: true)
+        && SegmentsFit(m_version, other.m_version, alignRight: false);
+  }
+
+  static bool SegmentsFit(string a, string b, bool alignRight)
+  {
+    if (a == "*" || b == "*") return true;
+    var s = a.Split('.');
+    var v = b.Split('.');
+    int n = Math.Min(s.Length, v.Length);
+    for (int i = 0; i < n; i++)
+    {
+      var x = s[alignRight ? s.Length - n + i : i];
+      var y = v[alignRight ? v.Length - n + i : i];
+      if (x == "*" || y == "*") continue;
+      if (!string.Equals(x, y, StringComparison.OrdinalIgnoreCase)) return false;
+    }
+    return true;
   }
 
   // A '*' segment matches any one segment; a spec with fewer segments than the value
@@ -55,10 +122,10 @@ public class LanguageSpec : IEquatable<LanguageSpec>
 
   public bool Equals(LanguageSpec other)
     => other is not null
-    && string.Equals(Taxon, other.Taxon, StringComparison.OrdinalIgnoreCase)
-    && string.Equals(Version, other.Version, StringComparison.OrdinalIgnoreCase);
+    && string.Equals(m_taxon, other.m_taxon, StringComparison.OrdinalIgnoreCase)
+    && string.Equals(m_version, other.m_version, StringComparison.OrdinalIgnoreCase);
 
   public override bool Equals(object obj) => Equals(obj as LanguageSpec);
-  public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(Taxon) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(Version);
-  public override string ToString() => Version == "*" ? Taxon : $"{Taxon}@{Version}";
+  public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(m_taxon) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(m_version);
+  public override string ToString() => m_version == "*" ? m_taxon : $"{m_taxon}@{m_version}";
 }

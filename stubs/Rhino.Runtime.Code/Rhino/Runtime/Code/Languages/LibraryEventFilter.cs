@@ -7,4 +7,8 @@ public enum LibraryEventFilter
 {
   None = 0,
   ClearEvents = 1,
+  /// <summary>Raise events for changes of codes.</summary>
+  Codes = 2,
+  /// <summary>Raise events after a change is done (not while it is made).</summary>
+  AfterChange = 4,
 }

@@ -11,4 +11,6 @@ public sealed class NoRuntime : IRuntime
 
   public CultureInfo CurrentCulture { get; set; } = CultureInfo.InvariantCulture;
   public IEnumerable<CompileReference> GetReferences(TargetFramework framework) => Array.Empty<CompileReference>();
+  public void Reload() { }
+  public void Reset() { }
 }

@@ -12,6 +12,11 @@ public readonly struct SupportCapabilities : IEquatable<SupportCapabilities>
   public static SupportCapabilities Diagnostics { get; } = new SupportCapabilities(1);
   public static SupportCapabilities Completion { get; } = new SupportCapabilities(2);
   public static SupportCapabilities Hover { get; } = new SupportCapabilities(4);
+  public static SupportCapabilities Formatting { get; } = new SupportCapabilities(8);
+
+  public bool CanDiagnose => Has(Diagnostics);
+  public bool CanFormat => Has(Formatting);
+  public bool CanComplete => Has(Completion);
 
   public bool Has(SupportCapabilities other) => (m_flags & other.m_flags) == other.m_flags;
 

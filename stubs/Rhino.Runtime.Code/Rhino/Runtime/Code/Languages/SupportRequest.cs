@@ -10,6 +10,11 @@ public sealed class SupportRequest
 
   public CancellationToken Token { get; }
 
+  /// <summary>The synchronization context of the caller, where results are handed back (none off a UI thread).</summary>
+  public SynchronizationContext Context { get; private set; }
+
+  public static SupportRequest FromCurrentSynchronizationContext() => new SupportRequest { Context = SynchronizationContext.Current };
+
   /// <summary>Runs <paramref name="action"/> unless the request was cancelled; true when it ran.</summary>
   public bool TryInvoke(Action action)
   {

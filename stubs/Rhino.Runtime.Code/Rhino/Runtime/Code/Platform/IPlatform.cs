@@ -9,4 +9,17 @@ public interface IPlatform
 
   /// <summary>Raised when the host is idle.</summary>
   event Action<IPlatform> Idle;
+
+#if NET
+  // Default implementations keep existing platforms (which do not raise them) compiling.
+
+  /// <summary>Raised when the host unloads the platform.</summary>
+  event Action<IPlatform> Unloaded { add { } remove { } }
+
+  /// <summary>Raised when the host reports an error (e.g. from a script).</summary>
+  event Action<IPlatform, PlatformErrorArgs> Errored { add { } remove { } }
+
+  /// <summary>Help libraries the platform adds to the editor.</summary>
+  IEnumerable<Rhino.Runtime.Code.Editing.EditorLibrary> GetEditorLibraries() => Array.Empty<Rhino.Runtime.Code.Editing.EditorLibrary>();
+#endif
 }

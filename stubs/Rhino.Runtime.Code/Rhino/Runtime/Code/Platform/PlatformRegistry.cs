@@ -1,8 +1,40 @@
 // Stand-in for the host scripting core (Rhino.Runtime.Code): the platforms registered with the core (none here: they add no references).
 
+using Rhino.Runtime.Code.Storage;
+
 namespace Rhino.Runtime.Code.Platform;
 
-public sealed class PlatformRegistry
+public sealed class PlatformRegistry : IEnumerable<IPlatform>
 {
+  readonly List<IPlatform> m_platforms = new List<IPlatform>();
+
+  /// <summary>Raised after a platform is registered.</summary>
+  public event Action<IPlatform> Registered;
+
+  /// <summary>Storage filters the platforms add to open dialogs (none in the stand-in).</summary>
+  public IEnumerable<IStorageFilter> StorageFilters => Array.Empty<IStorageFilter>();
+
   public IEnumerable<CompileReference> GetReferences(TargetFramework framework) => Array.Empty<CompileReference>();
+
+  /// <summary>Registers a platform (once) and raises <see cref="Registered"/>.</summary>
+  public void Register(IPlatform platform)
+  {
+    lock (m_platforms)
+    {
+      if (m_platforms.Contains(platform))
+        return;
+      m_platforms.Add(platform);
+    }
+    Registered?.Invoke(platform);
+  }
+
+  public IEnumerator<IPlatform> GetEnumerator()
+  {
+    IPlatform[] platforms;
+    lock (m_platforms)
+      platforms = m_platforms.ToArray();
+    return ((IEnumerable<IPlatform>)platforms).GetEnumerator();
+  }
+
+  System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 }

@@ -1,7 +1,43 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a project: codes, libraries and resources built into a package.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a project: codes in folders, libraries and resources, stored in a file and built into packages by its server.
+using Rhino.Runtime.Code.Platform;
 
 namespace Rhino.Runtime.Code.Projects;
 
 public interface IProject : ILibrary<IProjectShelf, ProjectPath, ProjectCode>
 {
+  Guid Id { get; set; }
+  ProjectIdentity Identity { get; }
+  ProjectSettings Settings { get; }
+  ProjectLibraries Libraries { get; }
+  ProjectResources Resources { get; }
+  IProjectServer Server { get; }
+
+  IStorage Storage { get; }
+  bool HasStorage { get; }
+  StorageStatus StoredStatus { get; }
+
+  IEnumerable<ProjectPackageBuild> PackageBuilds { get; }
+  IEnumerable<ProjectPackageServer> PackageServers { get; }
+  IEnumerable<ProjectPublishTarget> PublishTargets { get; }
+
+  event Action<ILibrary> Changed;
+  event Action<IProject, ProjectLibrariesSetEventArgs> LibrariesSet;
+  event Action<IProject, ProjectResourcesSetEventArgs> ResourcesSet;
+  event Action<IProject, StorageSetEventArgs> StorageSet;
+
+  bool ContainsCode(ICode code);
+  ProjectCode Find(Guid id);
+  ProjectCode Add(ProjectPath path, ICode code);
+  void Promote(Guid id);
+  void Demote(Guid id);
+  void Relink(Guid id, Uri uri);
+  IEnumerable<LanguageSpec> QueryLanguageSpecs();
+
+  bool TryLoad();
+  void Store();
+  bool TryStore();
+
+  void Package(Host host, ProjectPackageBuild build, IProgress<ProgressReport> progress);
+  void Preview(Host host, ProjectPackageBuild build, IProgress<ProgressReport> progress);
+  Task Publish(Host host, ProjectPackageBuild build, ProjectPackageServer server, IProgress<ProgressReport> progress);
 }

@@ -4,4 +4,5 @@ namespace Rhino.Runtime.Code.Projects;
 
 public interface IProjectPublisher
 {
+  bool IsBusy { get; }
 }

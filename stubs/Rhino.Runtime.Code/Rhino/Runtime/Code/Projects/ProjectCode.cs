@@ -7,10 +7,16 @@ public abstract class ProjectCode : ICode
   public Guid Id { get; protected set; } = Guid.NewGuid();
   public Uri Uri { get; protected set; }
   public string Title { get; protected set; } = string.Empty;
+  public string Description { get; protected set; } = string.Empty;
   public string Text { get; protected set; } = string.Empty;
   public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
   public IEnumerable<Param> Inputs => Array.Empty<Param>();
   public IEnumerable<Param> Outputs => Array.Empty<Param>();
+
+  public bool IsReadOnly { get; protected set; }
+
+  /// <summary>The project lets the code be run.</summary>
+  public bool CanExecute { get; protected set; } = true;
 
   public abstract Code CreateCode();
 }

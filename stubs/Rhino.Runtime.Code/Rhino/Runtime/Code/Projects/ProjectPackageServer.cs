@@ -2,6 +2,26 @@
 
 namespace Rhino.Runtime.Code.Projects;
 
-public abstract class ProjectPackageServer
+public abstract class ProjectPackageServer : ISerializable
 {
+  protected ProjectPackageServer(string title, string uri)
+  {
+    Title = title;
+    Uri = uri;
+  }
+
+  public string Title { get; }
+  public string Uri { get; }
+
+  /// <summary>The server asks to sign in before publishing.</summary>
+  public virtual bool NeedsAuth => false;
+
+  /// <summary>Signs in to the server; false when it cannot.</summary>
+  public abstract Task<bool> TryAuthInto();
+
+  /// <summary>Signs out of the server.</summary>
+  public virtual Task TryAuthOut() => Task.CompletedTask;
+
+  public abstract void Read(IReader reader);
+  public abstract void Write(IWriter writer);
 }

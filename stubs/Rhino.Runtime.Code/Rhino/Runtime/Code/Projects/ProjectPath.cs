@@ -8,4 +8,6 @@ public class ProjectPath : ILibraryPath
 
   public Uri Uri { get; }
   public bool IsRoot { get; protected set; }
+  public bool IsReadOnly { get; protected set; }
+  public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
 }

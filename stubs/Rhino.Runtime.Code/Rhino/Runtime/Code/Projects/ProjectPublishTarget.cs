@@ -2,6 +2,23 @@
 
 namespace Rhino.Runtime.Code.Projects;
 
-public class ProjectPublishTarget
+public abstract class ProjectPublishTarget : ISerializable
 {
+  protected ProjectPublishTarget(string title, string uri)
+  {
+    Title = title;
+    Uri = uri;
+  }
+
+  public string Title { get; }
+  public string Uri { get; }
+
+  /// <summary>The server asks to sign in before publishing.</summary>
+  public virtual bool NeedsAuth => false;
+
+  /// <summary>Signs in to the target; false when it cannot.</summary>
+  public abstract Task<bool> TryAuthInto();
+
+  public abstract void Read(IReader reader);
+  public abstract void Write(IWriter writer);
 }

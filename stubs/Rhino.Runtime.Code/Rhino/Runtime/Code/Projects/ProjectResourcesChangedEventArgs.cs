@@ -1,7 +1,10 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a change of the resources of a project.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the resources added to or removed from a project.
 
 namespace Rhino.Runtime.Code.Projects;
 
 public class ProjectResourcesChangedEventArgs : EventArgs
 {
+  public ProjectResourcesChangedEventArgs(IEnumerable<Change<ProjectResource>> changes) { Changes = changes.ToArray(); }
+
+  public Change<ProjectResource>[] Changes { get; }
 }

@@ -9,12 +9,54 @@ public sealed class LanguageRegistry
 
   public void Register(ILanguage language)
   {
+    bool added;
     lock (m_lock)
     {
-      if (!m_languages.Contains(language))
+      added = !m_languages.Contains(language);
+      if (added)
         m_languages.Add(language);
     }
+    if (added)
+      RegisteredEntry?.Invoke(new LanguageRegistryEntry(language));
   }
+
+  /// <summary>Raised when a language is registered.</summary>
+  public event Action<LanguageRegistryEntry> RegisteredEntry;
+
+  /// <summary>Raised when a language that was still loading is loaded (never in the stand-in: languages are loaded when registered).</summary>
+  public event Action<ILanguage> AwaitingLoaded;
+
+  /// <summary>The registered languages.</summary>
+  public IEnumerable<ILanguage> Query() => Registered();
+
+  /// <summary>The registered languages, as registry entries.</summary>
+  public LanguageRegistryQuery QueryRegistered() => new LanguageRegistryQuery(Registered().Select(l => new LanguageRegistryEntry(l)));
+
+  public LanguageRegistryQuery QueryRegisteredWithTextEditor()
+    => new LanguageRegistryQuery(QueryRegistered().Where(e => e.Capabilities.EditorKind == EditorKind.Code));
+
+  public LanguageRegistryQuery QueryRegisteredExecutableWithTextEditor()
+    => new LanguageRegistryQuery(QueryRegisteredWithTextEditor().Where(e => e.Capabilities.CanExecute));
+
+  public LanguageRegistryQuery QueryRegisteredExecutableWithAnyEditor()
+    => new LanguageRegistryQuery(QueryRegistered().Where(e => e.Capabilities.CanExecute && e.Capabilities.EditorKind != EditorKind.None));
+
+  /// <summary>The registered languages that fit <paramref name="spec"/>.</summary>
+  public LanguageQuery WherePasses(LanguageSpec spec) => new LanguageQuery(Registered().Where(l => spec.Matches(l.Id)));
+
+  /// <summary>The latest registered language that fits <paramref name="spec"/>; null when none does.</summary>
+  public ILanguage QueryLatest(LanguageSpec spec) => WherePasses(spec).QueryLatest();
+
+  /// <summary>Starts loading the languages that fit <paramref name="specs"/> (they are loaded when registered in the stand-in).</summary>
+  public void WaitLoadComplete(IEnumerable<LanguageSpec> specs) { }
+  public void WaitLoadComplete(IEnumerable<LanguageSpec> specs, ILanguageQueryResponderAsync responder) { }
+
+  /// <summary>Completes when the languages that fit are done loading; true when all are ready.</summary>
+  public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec) => WaitStatusCompleteAsync(new[] { spec });
+  public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(new[] { spec });
+  public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(specs);
+  public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs)
+    => Task.FromResult(specs.SelectMany(s => WherePasses(s)).All(l => l.Status.IsComplete && !l.Status.IsErrored));
 
   ILanguage[] Registered() { lock (m_lock) return m_languages.ToArray(); }
 

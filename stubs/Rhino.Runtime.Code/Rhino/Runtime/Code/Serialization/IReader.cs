@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Serialization;
 
-public interface IReader
+public interface IReader : IDisposable
 {
   bool TryReadString(string name, out string value);
   bool TryReadBoolean(string name, out bool value);
@@ -10,9 +10,28 @@ public interface IReader
   bool TryReadInt64(string name, out long value);
   bool TryReadDouble(string name, out double value);
   bool TryReadEnum<T>(string name, out T value) where T : struct, Enum;
+  bool TryReadGuid(string name, out Guid value);
+  bool TryReadUri(string name, out Uri value);
+  bool TryReadUriArray(string name, out Uri[] values);
+  bool TryReadDateTime(string name, out DateTime value);
   Guid ReadGuid(string name);
   int ReadInt32(string name);
   bool TryRead<T>(string name, out T value) where T : ISerializable;
   bool TryReadArray<T>(string name, out T[] values) where T : ISerializable;
   IReader GetReader(string name);
+  bool TryGetReader(string name, out IReader reader);
+
+  /// <summary>The names of the values.</summary>
+  IEnumerable<string> GetKeys();
+  /// <summary>The named value, kept so that it can be read or written again.</summary>
+  Element GetElement(string name);
+  /// <summary>The whole object, kept so that it can be read or written again.</summary>
+  Element ToElement();
+
+  /// <summary>Reads the whole value as one object.</summary>
+  IValueReader<T> ToSingle<T>() where T : ISerializable;
+  /// <summary>Reads the whole value as an array of objects.</summary>
+  IArrayReader<T> ToArray<T>() where T : ISerializable;
+  /// <summary>Reads the whole value as a primitive (string, number, boolean).</summary>
+  IValueReader<T> ToPrimitive<T>();
 }

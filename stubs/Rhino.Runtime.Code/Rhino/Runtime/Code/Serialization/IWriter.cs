@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Serialization;
 
-public interface IWriter
+public interface IWriter : IDisposable
 {
   void WriteString(string name, string value);
   void WriteBoolean(string name, bool value);
@@ -10,6 +10,19 @@ public interface IWriter
   void WriteDouble(string name, double value);
   void WriteEnum<T>(string name, T value) where T : struct, Enum;
   void WriteGuid(string name, Guid value);
+  void WriteUri(string name, Uri value);
+  void WriteUriArray(string name, IEnumerable<Uri> values);
+  void WriteDateTime(string name, DateTime value);
   void Write<T>(string name, T value) where T : ISerializable;
   void WriteArray<T>(string name, IEnumerable<T> values) where T : ISerializable;
+  void WriteElement(string name, Element element);
+
+  /// <summary>Writes the values of kept elements into the object.</summary>
+  IElementWriter ToElement();
+  /// <summary>Writes the whole value as one object.</summary>
+  IValueWriter<T> ToSingle<T>() where T : ISerializable;
+  /// <summary>Writes the whole value as an array of objects.</summary>
+  IArrayWriter<T> ToArray<T>() where T : ISerializable;
+  /// <summary>Writes the whole value as a primitive (string, number, boolean).</summary>
+  IValueWriter<T> ToPrimitive<T>();
 }

@@ -30,4 +30,7 @@ public sealed class ExecSpecifierResult
   }
 
   public bool GetAsyncOrDefault(bool defaultValue) => m_async ?? defaultValue;
+
+  /// <summary>Whether the text asks for an async run (false when it does not say).</summary>
+  public bool GetAsyncOrDefault() => GetAsyncOrDefault(false);
 }

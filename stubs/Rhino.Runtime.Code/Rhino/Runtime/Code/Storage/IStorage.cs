@@ -9,7 +9,22 @@ public interface IStorage
   /// <summary>Raises <see cref="Changed"/> when true.</summary>
   bool Events { get; set; }
 
-  event EventHandler<StorageChangedEventArgs> Changed;
+  /// <summary>The changes that raise <see cref="Changed"/>.</summary>
+  StorageEventFilter EventsFilter { get; set; }
+
+  event Action<IStorage, StorageChangedEventArgs> Changed;
+  event Action<IStorage> Loaded;
+  event Action<IStorage> Stored;
+
+  bool Exists { get; }
+  bool IsReadOnly { get; }
+  bool IsDeleted { get; }
+
+  /// <summary>The data was changed outside since it was last loaded or stored.</summary>
+  bool IsExpired { get; }
+
+  /// <summary>The states loaded and stored so far, oldest first.</summary>
+  IEnumerable<StorageState> States { get; }
 
   StorageState Load();
   void Store(StorageData data);

@@ -1,7 +1,9 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a filter of the storage entries a prompt offers (e.g. a file extension).
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a filter of the storages a prompt offers (e.g. by file extension).
 
 namespace Rhino.Runtime.Code.Storage;
 
 public interface IStorageFilter
 {
+  string Description { get; }
+  bool Passes(Uri uri);
 }

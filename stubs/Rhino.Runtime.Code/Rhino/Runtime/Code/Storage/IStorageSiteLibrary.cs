@@ -4,4 +4,6 @@ namespace Rhino.Runtime.Code.Storage;
 
 public interface IStorageSiteLibrary : ILibrary
 {
+  /// <summary>Lists hidden folders and files too.</summary>
+  bool EnumerateHidden { get; set; }
 }

@@ -14,6 +14,7 @@ public class LibraryPath : ILibraryPath
 
   public Uri Uri { get; }
   public bool IsRoot { get; }
+  public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
 
   public override bool Equals(object obj) => obj is ILibraryPath other && Uri == other.Uri;
   public override int GetHashCode() => Uri?.GetHashCode() ?? 0;

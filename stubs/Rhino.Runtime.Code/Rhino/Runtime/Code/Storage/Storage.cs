@@ -13,16 +13,35 @@ public class Storage : IStorage
     Uri = uri;
   }
 
+  readonly List<StorageState> m_states = new List<StorageState>();
+
   public Uri Uri { get; }
   public bool Events { get; set; }
-  public event EventHandler<StorageChangedEventArgs> Changed;
+  public StorageEventFilter EventsFilter { get; set; } = StorageEventFilter.All;
+  public event Action<IStorage, StorageChangedEventArgs> Changed;
+  public event Action<IStorage> Loaded;
+  public event Action<IStorage> Stored;
+
+  public bool Exists => true;
+  public bool IsReadOnly => false;
+  public bool IsDeleted => false;
+  public bool IsExpired => false;
+  public IEnumerable<StorageState> States => m_states.ToArray();
 
   /// <summary>The data last stored, or else the code's text.</summary>
-  public StorageState Load() => new StorageState(Uri, m_data ?? Encoding.UTF8.GetBytes(m_code.Text ?? string.Empty));
+  public StorageState Load()
+  {
+    var state = new StorageState(Uri, m_data ?? Encoding.UTF8.GetBytes(m_code.Text ?? string.Empty));
+    m_states.Add(state);
+    Loaded?.Invoke(this);
+    return state;
+  }
 
   public void Store(StorageData data)
   {
     m_data = data.Bytes;
-    if (Events) Changed?.Invoke(this, new StorageChangedEventArgs(Uri));
+    m_states.Add(new StorageState(Uri, m_data));
+    Stored?.Invoke(this);
+    if (Events && EventsFilter.HasFlag(StorageEventFilter.Modified)) Changed?.Invoke(this, new StorageChangedEventArgs(Uri));
   }
 }

@@ -2,9 +2,16 @@
 
 namespace Rhino.Runtime.Code.Storage;
 
-public sealed class StorageChangedEventArgs : EventArgs
+public class StorageChangedEventArgs : EventArgs
 {
-  public StorageChangedEventArgs(Uri uri) { Uri = uri; }
+  public StorageChangedEventArgs(Uri uri) : this(uri, StorageChangeKind.Modified) { }
+
+  public StorageChangedEventArgs(Uri uri, StorageChangeKind kind)
+  {
+    Uri = uri;
+    Kind = kind;
+  }
 
   public Uri Uri { get; }
+  public StorageChangeKind Kind { get; }
 }

@@ -16,6 +16,9 @@ public class StorageCharData : StorageData
     return Encoding.UTF8.GetString(data, start, data.Length - start);
   }
 
+  /// <summary>The text of Base64-encoded UTF-8 data.</summary>
+  public static string StringFromBase64Chars(string base64) => GetCharacters(Convert.FromBase64String(base64));
+
   /// <summary>A hash of <paramref name="text"/> (SHA-256, hex).</summary>
   public static string ComputeSignature(string text)
   {

@@ -9,4 +9,12 @@ public class StorageData
   public StorageData(byte[] bytes) { Bytes = bytes ?? Array.Empty<byte>(); }
 
   public byte[] Bytes { get; }
+
+  /// <summary>True when <paramref name="data"/> is Base64 text (ASCII, whole 4-character groups).</summary>
+  public static bool IsBase64Encoded(byte[] data)
+  {
+    var chars = (data ?? Array.Empty<byte>()).Where(b => !char.IsWhiteSpace((char)b)).ToArray();
+    return chars.Length > 0 && chars.Length % 4 == 0
+        && Enumerable.Reverse(chars).SkipWhile(b => b == '=').All(b => b is >= (byte)'A' and <= (byte)'Z' or >= (byte)'a' and <= (byte)'z' or >= (byte)'0' and <= (byte)'9' or (byte)'+' or (byte)'/');
+  }
 }

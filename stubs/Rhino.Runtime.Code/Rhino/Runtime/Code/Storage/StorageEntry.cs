@@ -2,24 +2,100 @@
 
 namespace Rhino.Runtime.Code.Storage;
 
-public class StorageEntry : ICode
+public class StorageEntry : ICode, ISerializable
 {
+  /// <summary>For readers: the uri is read later.</summary>
+  protected StorageEntry() : this(StorageExtensions.EmptyUri) { }
+
   public StorageEntry(Uri uri)
   {
     Uri = uri;
     Title = uri.GetNameWithoutSeparator();
   }
 
+  public StorageEntry(LanguageSpec spec, Uri uri) : this(uri)
+  {
+    LanguageSpec = spec ?? LanguageSpec.Any;
+  }
+
+  /// <summary>An entry of <paramref name="code"/> (same id, title, language and text).</summary>
+  public StorageEntry(ICode code) : this(code.LanguageSpec, code.Uri)
+  {
+    Id = code.Id;
+    Title = code.Title;
+    m_text = code.Text;
+  }
+
+  string m_text;
+
   public Guid Id { get; protected set; } = Guid.NewGuid();
-  public Uri Uri { get; }
+  public Uri Uri { get; protected set; }
   public string Title { get; protected set; }
-  public string Text => Uri.IsAbsoluteUri && Uri.IsFile && File.Exists(Uri.LocalPath) ? File.ReadAllText(Uri.LocalPath) : string.Empty;
+  public string Description { get; protected set; } = string.Empty;
+
+  /// <summary>The text set or read; otherwise what the file at <see cref="Uri"/> holds.</summary>
+  public string Text
+  {
+    get => m_text ?? (IsFile && File.Exists(Uri.LocalPath) ? File.ReadAllText(Uri.LocalPath) : string.Empty);
+    protected set => m_text = value;
+  }
+
   public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
-  public IEnumerable<Param> Inputs => Array.Empty<Param>();
-  public IEnumerable<Param> Outputs => Array.Empty<Param>();
+  public IEnumerable<Param> Inputs { get; protected set; } = Array.Empty<Param>();
+  public IEnumerable<Param> Outputs { get; protected set; } = Array.Empty<Param>();
+
+  bool IsFile => Uri is not null && Uri.IsAbsoluteUri && Uri.IsFile;
+
+  /// <summary>Reads the text of the file at <see cref="Uri"/>; false when there is no such file.</summary>
+  public virtual async Task<bool> TryReadAsync()
+  {
+    if (!IsFile || !File.Exists(Uri.LocalPath))
+      return false;
+    using var reader = new StreamReader(Uri.LocalPath);
+    m_text = await reader.ReadToEndAsync().ConfigureAwait(false);
+    return true;
+  }
+
+  protected void ReadLanguageSpec(IReader reader, string name)
+  {
+    if (reader.TryRead(name, out LanguageSpec spec))
+      LanguageSpec = spec;
+    else if (reader.TryReadString(name, out var text) && LanguageSpec.TryParse(text, out spec))
+      LanguageSpec = spec;
+  }
+
+  protected void ReadTitle(IReader reader, string name)
+  {
+    if (reader.TryReadString(name, out var title))
+      Title = title;
+  }
+
+  protected void ReadUri(IReader reader, string name)
+  {
+    if (reader.TryReadUri(name, out var uri))
+      Uri = uri;
+  }
+
+  protected void WriteLanguageSpec(IWriter writer, string name) => writer.Write(name, LanguageSpec);
+  protected void WriteTitle(IWriter writer, string name) => writer.WriteString(name, Title);
+  protected void WriteUri(IWriter writer, string name) => writer.WriteUri(name, Uri);
+
+  /// <summary>Sets the title from the last segment of <paramref name="uri"/>.</summary>
+  protected void SetTitle(Uri uri) => Title = uri?.GetNameWithoutSeparator() ?? string.Empty;
+
+  /// <summary>Sets the language spec to the one of the registered language that reads the storage at <see cref="Uri"/> (unchanged when none does).</summary>
+  protected void SetLanguageSpec()
+  {
+    if (!IsFile) return;
+    if (RhinoCode.Languages.TryResolveLanguage(Uri.GetStorage(), out var language))
+      LanguageSpec = language.Id;
+  }
 
   /// <summary>A code of the language that claims the storage, loaded from the storage.</summary>
   public virtual Code CreateCode() => RhinoCode.CreateCode(Uri);
+
+  public virtual void Read(IReader reader) { }
+  public virtual void Write(IWriter writer) { }
 
   public virtual bool Equals(ICode other) => other is not null && Uri.Equals(other.Uri);
   public override bool Equals(object obj) => obj is ICode code && Equals(code);

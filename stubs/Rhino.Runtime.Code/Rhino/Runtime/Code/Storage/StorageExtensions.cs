@@ -35,6 +35,9 @@ public static class StorageExtensions
   public static string GetNameWithoutSeparator(this Uri uri)
     => uri.IsAbsoluteUri ? uri.Segments.Last().TrimEnd('/', '\\') : uri.OriginalString.TrimEnd('/', '\\');
 
+  /// <summary>The Base64 form of the text's UTF-8 bytes.</summary>
+  public static string ToBase64(this string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+
   public static string TrimStartingPathSeparator(this string path) => path.TrimStart('/', '\\');
 
   /// <summary>The path with '/' separators and one trailing '/'.</summary>

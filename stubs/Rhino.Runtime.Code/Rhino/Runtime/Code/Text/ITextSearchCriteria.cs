@@ -4,4 +4,7 @@ namespace Rhino.Runtime.Code.Text;
 
 public interface ITextSearchCriteria
 {
+  string SearchTerm { get; }
+  bool IsRegex { get; }
+  bool IsCaseSensitive { get; }
 }

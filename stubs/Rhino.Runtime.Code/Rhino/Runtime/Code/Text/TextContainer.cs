@@ -37,13 +37,90 @@ public class TextContainer
   public event Action<Code, Code.TextReadOnlySetEventArgs> ReadOnlySet;
   public TransformerStack Transformers { get; } = new TransformerStack();
 
-  /// <summary>The sources the text loads (none are read in the stand-in).</summary>
-  public IEnumerable<SourceCode> References => Array.Empty<SourceCode>();
+  /// <summary>The sources the text can refer to (set by the editor; not read in the stand-in).</summary>
+  public TextReferences References { get; } = new TextReferences();
+
+  /// <summary>The text of the line at <paramref name="position"/>.</summary>
+  public bool TryGetLine(TextPosition position, out string line) => m_text.TryGetLine(position, out line);
+
+  /// <summary>The matches of <paramref name="criteria"/> in the text.</summary>
+  public TextSearchMatch[] Search(TextSearchCriteria criteria)
+    => criteria is null ? Array.Empty<TextSearchMatch>() : criteria.GetMatches(m_text).ToArray();
+
+  /// <summary>
+  /// Replaces the text of <paramref name="match"/> with its criteria's replace term;
+  /// <paramref name="replaced"/> is the range of the new text (null when the text there no longer matches).
+  /// </summary>
+  public bool Replace(TextSearchMatch match, out TextRange replaced)
+  {
+    replaced = null;
+    if (!TryReplace(m_text, match, out var xformed, out replaced))
+      return false;
+    Set(xformed);
+    return true;
+  }
+
+  /// <summary>Replaces all <paramref name="matches"/> (one change); <paramref name="replaced"/> are the ranges of the new texts in text order.</summary>
+  public bool Replace(IEnumerable<TextSearchMatch> matches, out TextRange[] replaced)
+  {
+    var text = m_text;
+    var done = new List<(int index, int length)>();
+    // Last match first, so the indices of the ones before stay valid.
+    foreach (var match in matches.OrderByDescending(m => m.Index))
+    {
+      if (!TryReplace(text, match, out var xformed, out _))
+        continue;
+      var delta = xformed.Length - text.Length;
+      for (int i = 0; i < done.Count; i++)
+        done[i] = (done[i].index + delta, done[i].length);
+      done.Add((match.Index, match.Length + delta));
+      text = xformed;
+    }
+
+    replaced = done.OrderBy(d => d.index).Select(d => GetRange(text, d.index, d.length)).ToArray();
+    if (done.Count == 0)
+      return false;
+    Set(text);
+    return true;
+  }
+
+  static bool TryReplace(string text, TextSearchMatch match, out string xformed, out TextRange range)
+  {
+    xformed = text;
+    range = null;
+    if (match?.Criteria is not TextSearchReplaceCriteria criteria
+        || !TextSearchReplaceCriteria.TryReplace(criteria, text, match, out xformed))
+      return false;
+    range = GetRange(xformed, match.Index, match.Length + xformed.Length - text.Length);
+    return true;
+  }
+
+  static TextRange GetRange(string text, int index, int length)
+  {
+    text.TryGetPosition(index, out var start);
+    text.TryGetPosition(index + length, out var end);
+    return new TextRange(start.LineNumber, start.ColumnNumber, end.LineNumber, end.ColumnNumber);
+  }
 
   public void Set(string text)
   {
     m_text = text ?? string.Empty;
     Changed?.Invoke(Code, Code.TextChangedArgs.Empty);
+  }
+
+  /// <summary>Puts the lines of <paramref name="directives"/> that the text does not have yet at its top.</summary>
+  public void Set(IEnumerable<PackageSpecDirective> directives)
+  {
+    var lines = m_text.ToLines(false);
+    var missing = directives
+      .Select(d => d.Text)
+      .Where(t => !string.IsNullOrWhiteSpace(t) && !lines.Any(l => l.Trim() == t.Trim()))
+      .Distinct()
+      .ToArray();
+    if (missing.Length == 0)
+      return;
+    var newline = m_text.GetLineEnding();
+    Set(string.Join(newline, missing) + newline + m_text);
   }
 
   /// <summary>The text and position after the editor-support transformers.</summary>

@@ -22,6 +22,40 @@ public static class TextExtensions
     }
   }
 
+  /// <summary>The lines of the text; with <paramref name="preserveNewlines"/> each line keeps its line ending.</summary>
+  public static IEnumerable<string> ToLinesLazy(this string text, bool preserveNewlines)
+  {
+    if (!preserveNewlines)
+    {
+      foreach (var line in text.ToLinesLazy(false, false))
+        yield return line;
+      yield break;
+    }
+    text ??= string.Empty;
+    int start = 0;
+    for (int i = 0; i < text.Length; i++)
+    {
+      if (text[i] == '\n' || (text[i] == '\r' && (i + 1 >= text.Length || text[i + 1] != '\n')))
+      {
+        yield return text.Substring(start, i + 1 - start);
+        start = i + 1;
+      }
+    }
+    if (start < text.Length)
+      yield return text.Substring(start);
+  }
+
+  /// <summary>The text of the line at <paramref name="position"/> (without its line ending).</summary>
+  public static bool TryGetLine(this string text, TextPosition position, out string line)
+  {
+    line = null;
+    if (text is null || position.LineNumber < 1) return false;
+    var lines = text.ToLines(false);
+    if (position.LineNumber > lines.Length) return false;
+    line = lines[position.LineNumber - 1];
+    return true;
+  }
+
   /// <summary>The line ending the text uses ("\r\n" or "\n").</summary>
   public static string GetLineEnding(this string text) => (text ?? string.Empty).Contains("\r\n") ? "\r\n" : "\n";
 
@@ -62,5 +96,21 @@ public static class TextExtensions
     }
     index = i + position.ColumnNumber - 1;
     return index <= text.Length;
+  }
+
+  /// <summary>The text as a regular expression; false when it does not parse.</summary>
+  public static bool TryToRegex(this string text, out System.Text.RegularExpressions.Regex regex)
+  {
+    regex = null;
+    if (text is null) return false;
+    try
+    {
+      regex = new System.Text.RegularExpressions.Regex(text);
+      return true;
+    }
+    catch (ArgumentException)
+    {
+      return false;
+    }
   }
 }

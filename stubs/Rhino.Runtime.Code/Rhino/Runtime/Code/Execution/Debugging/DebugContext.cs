@@ -4,4 +4,7 @@ namespace Rhino.Runtime.Code.Execution.Debugging;
 
 public class DebugContext : RunContext
 {
+  public DebugContext() { }
+
+  public DebugContext(ContextIdentity id) : base(id) { }
 }

@@ -5,4 +5,5 @@ namespace Rhino.Runtime.Code.Execution.Profiling;
 public enum TracerState
 {
   Stopped,
+  Running,
 }

@@ -10,6 +10,28 @@ public static class JsonStream
   public static string Write<T>(T value) => Write(value, null);
   public static string Write<T>(T value, JsonSerializerOptions options) => JsonSerializer.Serialize(value, WithSerializables(options));
 
+  /// <summary>A reader of the JSON document <paramref name="json"/> (comments and trailing commas allowed).</summary>
+  public static JsonStreamReader GetReader(string json, JsonSerializerOptions options)
+    => new JsonStreamReader(JsonDocument.Parse(json, GetDocumentOptions(options)));
+
+  /// <summary>A writer of a JSON document to <paramref name="stream"/>; the document is complete when the writer is disposed.</summary>
+  public static JsonStreamWriter GetWriter(Stream stream, JsonSerializerOptions options)
+    => new JsonStreamWriter(stream, new JsonWriterOptions { Indented = options?.WriteIndented ?? false });
+
+  /// <summary>The JSON value read from <paramref name="stream"/>.</summary>
+  public static Element ToElement(Stream stream, JsonSerializerOptions options)
+  {
+    using var document = JsonDocument.Parse(stream, GetDocumentOptions(options));
+    return new Element(document.RootElement);
+  }
+
+  static JsonDocumentOptions GetDocumentOptions(JsonSerializerOptions options)
+    => new JsonDocumentOptions
+    {
+      AllowTrailingCommas = options?.AllowTrailingCommas ?? true,
+      CommentHandling = JsonCommentHandling.Skip,
+    };
+
   // Objects that serialize themselves (ISerializable) are written and read through their own Write and Read.
   static JsonSerializerOptions WithSerializables(JsonSerializerOptions options)
   {

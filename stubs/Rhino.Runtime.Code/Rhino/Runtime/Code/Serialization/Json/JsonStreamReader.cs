@@ -6,8 +6,14 @@ namespace Rhino.Runtime.Code.Serialization.Json;
 public sealed class JsonStreamReader : IReader
 {
   readonly JsonElement m_element;
+  readonly JsonDocument m_document;
 
   public JsonStreamReader(JsonElement element) { m_element = element; }
+
+  /// <summary>Reads the root of <paramref name="document"/>, which is disposed with the reader.</summary>
+  public JsonStreamReader(JsonDocument document) : this(document.RootElement) { m_document = document; }
+
+  public void Dispose() => m_document?.Dispose();
 
   bool TryGet(string name, JsonValueKind kind, out JsonElement value)
     => m_element.TryGetProperty(name, out value) && value.ValueKind == kind;
@@ -69,6 +75,101 @@ public sealed class JsonStreamReader : IReader
   }
 
   public IReader GetReader(string name) => TryGet(name, JsonValueKind.Object, out var e) ? new JsonStreamReader(e) : null;
+
+  public bool TryGetReader(string name, out IReader reader)
+  {
+    reader = GetReader(name);
+    return reader is not null;
+  }
+
+  public bool TryReadGuid(string name, out Guid value)
+  {
+    value = Guid.Empty;
+    return TryReadString(name, out var text) && Guid.TryParse(text, out value);
+  }
+
+  public bool TryReadUri(string name, out Uri value)
+  {
+    value = null;
+    return TryReadString(name, out var text) && Uri.TryCreate(text, UriKind.RelativeOrAbsolute, out value);
+  }
+
+  public bool TryReadUriArray(string name, out Uri[] values)
+  {
+    values = null;
+    if (!TryGet(name, JsonValueKind.Array, out var e)) return false;
+    values = e.EnumerateArray()
+      .Where(i => i.ValueKind == JsonValueKind.String)
+      .Select(i => Uri.TryCreate(i.GetString(), UriKind.RelativeOrAbsolute, out var uri) ? uri : null)
+      .Where(u => u is not null)
+      .ToArray();
+    return true;
+  }
+
+  public bool TryReadDateTime(string name, out DateTime value)
+  {
+    value = default;
+    return TryGet(name, JsonValueKind.String, out var e) && e.TryGetDateTime(out value);
+  }
+
+  public IEnumerable<string> GetKeys()
+    => m_element.ValueKind == JsonValueKind.Object ? m_element.EnumerateObject().Select(p => p.Name).ToArray() : Array.Empty<string>();
+
+  public Element GetElement(string name) => m_element.TryGetProperty(name, out var e) ? new Element(e) : null;
+
+  public Element ToElement() => new Element(m_element);
+
+  public IValueReader<T> ToSingle<T>() where T : ISerializable => new ValueReader<T>(m_element, e => e.ValueKind == JsonValueKind.Object, e => Create<T>(e));
+
+  public IArrayReader<T> ToArray<T>() where T : ISerializable => new ArrayReader<T>(m_element);
+
+  public IValueReader<T> ToPrimitive<T>() => new ValueReader<T>(m_element, e => e.ValueKind is not (JsonValueKind.Object or JsonValueKind.Array or JsonValueKind.Undefined), e => e.Deserialize<T>());
+
+  sealed class ValueReader<T> : IValueReader<T>
+  {
+    readonly JsonElement m_element;
+    readonly Func<JsonElement, bool> m_fits;
+    readonly Func<JsonElement, T> m_read;
+
+    public ValueReader(JsonElement element, Func<JsonElement, bool> fits, Func<JsonElement, T> read)
+    {
+      m_element = element;
+      m_fits = fits;
+      m_read = read;
+    }
+
+    public bool TryRead(out T value)
+    {
+      value = default;
+      if (!m_fits(m_element)) return false;
+      try
+      {
+        value = m_read(m_element);
+        return true;
+      }
+      catch (JsonException)
+      {
+        return false;
+      }
+    }
+
+    public void Dispose() { }
+  }
+
+  sealed class ArrayReader<T> : IArrayReader<T> where T : ISerializable
+  {
+    readonly JsonElement m_element;
+
+    public ArrayReader(JsonElement element) { m_element = element; }
+
+    public bool TryReadArray(out T[] values)
+    {
+      values = m_element.ValueKind == JsonValueKind.Array ? m_element.EnumerateArray().Select(Create<T>).ToArray() : null;
+      return values is not null;
+    }
+
+    public void Dispose() { }
+  }
 
   /// <summary>Creates a <typeparamref name="T"/> (through its data constructor) that reads itself from <paramref name="element"/>.</summary>
   internal static T Create<T>(JsonElement element) where T : ISerializable

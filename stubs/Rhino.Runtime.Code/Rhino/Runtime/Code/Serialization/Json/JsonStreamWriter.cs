@@ -7,24 +7,131 @@ public sealed class JsonStreamWriter : IWriter
 {
   readonly Utf8JsonWriter m_writer;
 
+  // A writer of a whole document (made with JsonStream.GetWriter) opens the root object with the
+  // first named value and closes it when disposed, unless a root value was written instead.
+  readonly bool m_ownsDocument;
+  bool m_rootStarted;
+
   public JsonStreamWriter(Utf8JsonWriter writer) { m_writer = writer; }
 
-  public void WriteString(string name, string value) => m_writer.WriteString(name, value);
-  public void WriteBoolean(string name, bool value) => m_writer.WriteBoolean(name, value);
-  public void WriteInt32(string name, int value) => m_writer.WriteNumber(name, value);
-  public void WriteDouble(string name, double value) => m_writer.WriteNumber(name, value);
-  public void WriteEnum<T>(string name, T value) where T : struct, Enum => m_writer.WriteString(name, value.ToString());
-  public void WriteGuid(string name, Guid value) => m_writer.WriteString(name, value.ToString());
+  public JsonStreamWriter(Stream stream, JsonWriterOptions options)
+  {
+    m_writer = new Utf8JsonWriter(stream, options);
+    m_ownsDocument = true;
+  }
+
+  /// <summary>The writer for a named value.</summary>
+  Utf8JsonWriter Named
+  {
+    get
+    {
+      if (m_ownsDocument && !m_rootStarted)
+      {
+        m_writer.WriteStartObject();
+        m_rootStarted = true;
+      }
+      return m_writer;
+    }
+  }
+
+  /// <summary>The writer for the root value.</summary>
+  Utf8JsonWriter Root
+  {
+    get
+    {
+      m_rootStarted = m_ownsDocument ? true : m_rootStarted;
+      return m_writer;
+    }
+  }
+
+  public void Dispose()
+  {
+    if (!m_ownsDocument) return;
+    if (m_rootStarted && m_writer.CurrentDepth > 0) m_writer.WriteEndObject();
+    m_writer.Flush();
+    m_writer.Dispose();
+  }
+
+  public void WriteString(string name, string value) => Named.WriteString(name, value);
+  public void WriteBoolean(string name, bool value) => Named.WriteBoolean(name, value);
+  public void WriteInt32(string name, int value) => Named.WriteNumber(name, value);
+  public void WriteDouble(string name, double value) => Named.WriteNumber(name, value);
+  public void WriteEnum<T>(string name, T value) where T : struct, Enum => Named.WriteString(name, value.ToString());
+  public void WriteGuid(string name, Guid value) => Named.WriteString(name, value.ToString());
+  public void WriteUri(string name, Uri value) => Named.WriteString(name, value?.OriginalString);
+  public void WriteDateTime(string name, DateTime value) => Named.WriteString(name, value);
+
+  public void WriteUriArray(string name, IEnumerable<Uri> values)
+  {
+    Named.WriteStartArray(name);
+    foreach (var value in values)
+      m_writer.WriteStringValue(value.OriginalString);
+    m_writer.WriteEndArray();
+  }
+
+  public void WriteElement(string name, Element element)
+  {
+    Named.WritePropertyName(name);
+    element.Value.WriteTo(m_writer);
+  }
 
   public void Write<T>(string name, T value) where T : ISerializable
   {
-    m_writer.WritePropertyName(name);
+    Named.WritePropertyName(name);
     WriteObject(value);
+  }
+
+  public IElementWriter ToElement() => new ElementWriter(this);
+  public IValueWriter<T> ToSingle<T>() where T : ISerializable => new ValueWriter<T>(v => { Root.WriteStartObject(); v.Write(this); m_writer.WriteEndObject(); });
+  public IValueWriter<T> ToPrimitive<T>() => new ValueWriter<T>(v => JsonSerializer.Serialize(Root, v));
+  public IArrayWriter<T> ToArray<T>() where T : ISerializable => new ArrayWriter<T>(this);
+
+  sealed class ElementWriter : IElementWriter
+  {
+    readonly JsonStreamWriter m_owner;
+    public ElementWriter(JsonStreamWriter owner) { m_owner = owner; }
+
+    /// <summary>Writes the properties of an object element into the object being written.</summary>
+    public void Write(Element element)
+    {
+      if (element?.Value.ValueKind != JsonValueKind.Object) return;
+      foreach (var property in element.Value.EnumerateObject())
+      {
+        m_owner.Named.WritePropertyName(property.Name);
+        property.Value.WriteTo(m_owner.m_writer);
+      }
+    }
+
+    public void Dispose() { }
+  }
+
+  sealed class ValueWriter<T> : IValueWriter<T>
+  {
+    readonly Action<T> m_write;
+    public ValueWriter(Action<T> write) { m_write = write; }
+    public void Write(T value) => m_write(value);
+    public void Dispose() { }
+  }
+
+  sealed class ArrayWriter<T> : IArrayWriter<T> where T : ISerializable
+  {
+    readonly JsonStreamWriter m_owner;
+    public ArrayWriter(JsonStreamWriter owner) { m_owner = owner; }
+
+    public void WriteArray(T[] values)
+    {
+      m_owner.Root.WriteStartArray();
+      foreach (var value in values)
+        m_owner.WriteObject(value);
+      m_owner.m_writer.WriteEndArray();
+    }
+
+    public void Dispose() { }
   }
 
   public void WriteArray<T>(string name, IEnumerable<T> values) where T : ISerializable
   {
-    m_writer.WriteStartArray(name);
+    Named.WriteStartArray(name);
     foreach (var value in values)
       WriteObject(value);
     m_writer.WriteEndArray();

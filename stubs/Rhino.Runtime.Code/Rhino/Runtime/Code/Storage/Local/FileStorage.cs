@@ -1,10 +1,12 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a storage in a local file.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a storage that holds a code's data in a local file.
 
 namespace Rhino.Runtime.Code.Storage.Local;
 
-public sealed class FileStorage : IStorage
+public class FileStorage : IStorage
 {
   readonly string m_path;
+  readonly List<StorageState> m_states = new List<StorageState>();
+  DateTime m_lastWrite;
 
   public FileStorage(string path)
   {
@@ -14,13 +16,36 @@ public sealed class FileStorage : IStorage
 
   public Uri Uri { get; }
   public bool Events { get; set; }
-  public event EventHandler<StorageChangedEventArgs> Changed;
+  public StorageEventFilter EventsFilter { get; set; } = StorageEventFilter.All;
+  public event Action<IStorage, StorageChangedEventArgs> Changed;
+  public event Action<IStorage> Loaded;
+  public event Action<IStorage> Stored;
 
-  public StorageState Load() => new StorageState(Uri, File.Exists(m_path) ? File.ReadAllBytes(m_path) : Array.Empty<byte>());
+  public bool Exists => File.Exists(m_path);
+  public bool IsReadOnly => Exists && new FileInfo(m_path).IsReadOnly;
+  public bool IsDeleted => m_states.Count > 0 && !Exists;
+  public bool IsExpired => Exists && m_states.Count > 0 && File.GetLastWriteTimeUtc(m_path) != m_lastWrite;
+  public IEnumerable<StorageState> States => m_states.ToArray();
+
+  public StorageState Load()
+  {
+    var state = new StorageState(Uri, File.Exists(m_path) ? File.ReadAllBytes(m_path) : Array.Empty<byte>());
+    Track(state);
+    Loaded?.Invoke(this);
+    return state;
+  }
 
   public void Store(StorageData data)
   {
     File.WriteAllBytes(m_path, data.Bytes);
-    if (Events) Changed?.Invoke(this, new StorageChangedEventArgs(Uri));
+    Track(new StorageState(Uri, data.Bytes));
+    Stored?.Invoke(this);
+    if (Events && EventsFilter.HasFlag(StorageEventFilter.Modified)) Changed?.Invoke(this, new StorageChangedEventArgs(Uri));
+  }
+
+  void Track(StorageState state)
+  {
+    m_states.Add(state);
+    m_lastWrite = Exists ? File.GetLastWriteTimeUtc(m_path) : default;
   }
 }
