@@ -121,6 +121,7 @@ namespace Rhino
     public Render.RenderSettings RenderSettings { get; } = new Render.RenderSettings();
 
     public double ModelAbsoluteTolerance { get; set; } = 0.001;
+    public double ModelRelativeTolerance { get; set; } = 0.01;
     public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180.0;
     public double ModelAngleToleranceDegrees
     {

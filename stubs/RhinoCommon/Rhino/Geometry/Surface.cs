@@ -1,7 +1,8 @@
 // Stand-in for the host SDK: Rhino.Geometry.Surface, the base of every surface. Evaluation, normals,
 // frames, iso-curves, closest point (sampled), planarity and extrusions are plain math on the subclasses'
-// data. Kernel algorithms (rebuilding, fitting, offsets, shortest paths, curves on surfaces, curvature
-// analysis) are a plain stand-in that returns null or false.
+// data; curvature uses second derivatives by central differences of the first. Kernel algorithms
+// (rebuilding, fitting, offsets, shortest paths, curves on surfaces) are a plain stand-in that returns
+// null or false.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,7 +87,33 @@ namespace Rhino.Geometry
       return true;
     }
 
-    public SurfaceCurvature CurvatureAt(double u, double v) => null;
+    /// <summary>Principal curvatures and directions from the two fundamental forms.</summary>
+    public SurfaceCurvature CurvatureAt(double u, double v)
+    {
+      var du = GetDomain(0); var dv = GetDomain(1);
+      Evaluate(u, v, out var p, out var su, out var sv);
+      var n = Vector3d.CrossProduct(su, sv);
+      if (!n.Unitize()) return null;
+      double hu = 1e-5 * du.Length, hv = 1e-5 * dv.Length;
+      double u0 = Math.Max(du.Min, u - hu), u1 = Math.Min(du.Max, u + hu), v0 = Math.Max(dv.Min, v - hv), v1 = Math.Min(dv.Max, v + hv);
+      Evaluate(u0, v, out _, out var suA, out _); Evaluate(u1, v, out _, out var suB, out _);
+      Evaluate(u, v0, out _, out var suC, out var svC); Evaluate(u, v1, out _, out var suD, out var svD);
+      var suu = (suB - suA) / (u1 - u0); var suv = (suD - suC) / (v1 - v0); var svv = (svD - svC) / (v1 - v0);
+      double e = su * su, f = su * sv, g = sv * sv, l = suu * n, m = suv * n, nn = svv * n;
+      var det = e * g - f * f;
+      if (det <= 0) return null;
+      var gauss = (l * nn - m * m) / det;
+      var mean = (e * nn + g * l - 2 * f * m) / (2 * det);
+      var root = Math.Sqrt(Math.Max(0, mean * mean - gauss));
+      double k1 = mean + root, k2 = mean - root;
+      // principal direction of k1: (L - k1 E) a + (M - k1 F) b = 0 in the (su, sv) basis
+      double a = m - k1 * f, b = k1 * e - l;
+      if (Math.Abs(a) + Math.Abs(b) < 1e-14) { a = nn - k1 * g; b = k1 * f - m; }
+      var d1 = a * su + b * sv;
+      if (!d1.Unitize()) { d1 = su; d1.Unitize(); }
+      var d2 = Vector3d.CrossProduct(n, d1);
+      return SurfaceCurvature.Create(k1, k2, new Point2d(u, v), new Plane(p, d1, d2));
+    }
 
     public bool ClosestPoint(Point3d testPoint, out double u, out double v)
     {
