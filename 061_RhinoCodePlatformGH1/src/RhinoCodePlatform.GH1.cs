@@ -6,7 +6,6 @@ using System.ComponentModel;
 using GH_IO.Serialization;
 using Rhino.Runtime;
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Build;
 using Rhino.Runtime.Code.Display;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
@@ -28,6 +27,30 @@ using RhinoCodePlatform.GH1.IO;
         public const string DEFAULT_SUBCATEGORY = "Default";
 
         protected GH_Archive m_archive;
+
+        public ScriptTemplateCTX() { }
+
+        /// <summary>
+        /// Takes a contextual definition: the archive, kept in Text as base64 binary, its
+        /// description and icon, and its contextual inputs and outputs.
+        /// </summary>
+        public ScriptTemplateCTX(Guid id, string title, GH_Archive archive)
+        {
+            Id = id;
+            Title = title;
+            m_archive = archive;
+            Text = Convert.ToBase64String(archive.Serialize_Binary());
+
+            if (archive.GetRootNode.FindChunk(GH_ArchiveIO.DEFINITION)?.FindChunk("DefinitionProperties") is GH_IReader defProps)
+            {
+                ReadDocumentProperties(defProps);
+            }
+
+            if (GH_ArchiveIO.TryGetDefinitionObjects(archive, out GH_IReader defObjects))
+            {
+                ReadDocumentParameters(defObjects);
+            }
+        }
 
         public static bool TryReadScript(IReader reader, out IScriptArchive script)
         {
@@ -122,7 +145,7 @@ using RhinoCodePlatform.GH1.IO;
 
             // Primary exposure is omitted, so a reader without an "exposure" key keeps whatever
             // exposure the object already has.
-            if (archive.Exposure != ScriptExposure.Primary)
+            if (archive.Exposure != ScriptExposure.Level1)
             {
                 writer.WriteEnum<ScriptExposure>("exposure", archive.Exposure);
             }
@@ -266,7 +289,7 @@ using RhinoCodePlatform.GH1.IO;
         ScriptExposure IScriptArchive.Exposure { get; set; }
 
 
-        ScriptImageSet IScriptArchive.Image { get; set; }
+        ScriptImageSet IScriptArchive.Image { get; set; } = ScriptImageSet.Empty;
 
         protected virtual void ReadDocumentProperties(GH_IReader defProps)
         {

@@ -149,7 +149,7 @@ public class ScriptMetadata : ISerializable, IEquatable<ScriptMetadata>
 
     // The normal exposure is not written, so it reads back as null rather than normal;
     // UpdateScriptComponent then leaves the script's exposure unchanged.
-    if (this.Exposure.HasValue && this.Exposure != GH.ScriptExposure.normal)
+    if (this.Exposure.HasValue && this.Exposure != GH.ScriptExposure.Level1)
       writer.WriteEnum("exposure", this.Exposure.Value);
 
     if (this.Image.HasImage)

@@ -70,7 +70,7 @@ public sealed class ScriptParameter : GH.IScriptParameter
     this.VariableName = param.Name;
     this.PrettyName = param.Name;
     this.Description = string.Empty;
-    this.Access = GH.ScriptParamAccess.item;
+    this.Access = GH.ScriptParamAccess.Item;
     this.ExpandsItems = param.Expands.GetValueOrDefault(true);
   }
 
@@ -146,7 +146,7 @@ public sealed class ScriptParamTemplate : GH.ScriptParam, GH.IScriptParameter
         this.Access = (GH.ScriptParamAccess)access;
     }
 
-    this.Kind = GH.ScriptParamKind.mapped;
+    this.Kind = GH.ScriptParamKind.Default;
 
     // Converter data is read only when a type hint id exists. Without it, ValueType keeps its base
     // default.

@@ -101,7 +101,7 @@ public class ScriptTemplate : ScriptGH, IScriptArchive
     if (!string.IsNullOrEmpty(archive.SubCategory) && archive.SubCategory != DEFAULT_SUBCATEGORY)
       writer.WriteString("group", archive.SubCategory);
 
-    if (archive.Exposure != GH.ScriptExposure.normal)
+    if (archive.Exposure != GH.ScriptExposure.Level1)
       writer.WriteEnum("exposure", archive.Exposure);
   }
 
@@ -183,6 +183,28 @@ public class ScriptTemplate : ScriptGH, IScriptArchive
 
   private readonly bool _hasScript;
 
+  public ScriptTemplate() { }
+  public ScriptTemplate(LanguageIdentity langId) : base(langId) { }
+  public ScriptTemplate(string text) : base(text) { }
+  public ScriptTemplate(Uri storageUri) : base(storageUri) { }
+  public ScriptTemplate(IStorage storage) : base(storage) { }
+  public ScriptTemplate(Code code) : base(code) { }
+
+  /// <summary>
+  /// Wraps a script component's object chunk of an archive: its script, when it has one, comes
+  /// from the "Script" chunk of the object's "Container" chunk, and its id and names from the
+  /// container (the component's name replaces the script's title).
+  /// </summary>
+  public ScriptTemplate(GH_Chunk chunk)
+  {
+    var container = chunk.FindChunk(GH_ArchiveIO.CONTAINER);
+    _hasScript = container.FindChunk("Script") is GH_IReader script && Read(script);
+    this.Id = container.GetGuid("InstanceGuid");
+    this.Name = container.GetString("Name");
+    this.NickName = container.GetString("NickName");
+    this.Description = container.GetString("Description");
+  }
+
   public System.Uri Base => this.Uri;
 
   public string Name { get => this.Title; set => this.Title = value; }
@@ -229,7 +251,7 @@ public class ScriptTemplate : ScriptGH, IScriptArchive
   string IScriptArchive.SubCategory { get; set; }
   GH.ScriptExposure IScriptArchive.Exposure { get; set; }
 
-  GH.Display.ScriptImageSet IScriptArchive.Image { get; set; }
+  GH.Display.ScriptImageSet IScriptArchive.Image { get; set; } = GH.Display.ScriptImageSet.Empty;
 
 
 

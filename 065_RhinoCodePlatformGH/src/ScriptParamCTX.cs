@@ -36,6 +36,18 @@ namespace RhinoCodePlatform.GH
         [DataConstructor]
         protected ScriptParamCTX() { }
 
+        /// <summary>
+        /// Creates an input or output bound to the parameter <paramref name="id"/> of a contextual
+        /// definition, whose values must meet <paramref name="constraint"/>.
+        /// </summary>
+        public ScriptParamCTX(string name, Guid id, Rhino.Runtime.Code.ParamType type, TConstraint constraint,
+            string prettyName, string description, ScriptParamKind kind = ScriptParamKind.Default)
+            : base(name, type, prettyName, description, ScriptParamAccess.Item, kind)
+        {
+            m_targetParamId = id;
+            Constraint = constraint;
+        }
+
         /// <inheritdoc/>
         public override void Read(IReader reader)
         {

@@ -206,7 +206,7 @@ public static class GH_ArchiveIO
   /// </summary>
   public static bool IsBinaryArchive(byte[] data) => !StorageCharData.GetCharacters(data).StartsWith("<?xml");
 
-  public static byte[] GetStorageBytes(StorageState storageState) => GetStorageBytes(storageState.Data.Bytes);
+  public static byte[] GetStorageBytes(StorageState storageState) => GetStorageBytes(storageState.Data);
   public static byte[] GetStorageBytes(byte[] data)
   {
     // Base64-wrapped storage is decoded to the raw archive bytes before any format detection. Both

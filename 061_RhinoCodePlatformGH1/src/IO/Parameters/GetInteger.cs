@@ -22,8 +22,8 @@ namespace RhinoCodePlatform.GH1.IO.Parameters
         {
             ParamType type = new ParamDeferredType( "Grasshopper", "Grasshopper.Kernel.Types.GH_Integer" );
             IConstraint? parameterConstraint = new ConstraintInteger(
-                minimum: this.Minimum,
-                maximum: this.Maximum );
+                start: this.Minimum,
+                end: this.Maximum );
 
             return new RhinoCodePlatform.GH.ScriptParamCTX<IConstraint>(
                 name: this.Name,

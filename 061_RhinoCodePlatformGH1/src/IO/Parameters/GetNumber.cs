@@ -32,8 +32,8 @@ namespace RhinoCodePlatform.GH1.IO.Parameters
         {
             ParamType type = new ParamDeferredType( "Grasshopper", "Grasshopper.Kernel.Types.GH_Number" );
             IConstraint? parameterConstraint = new ConstraintNumber(
-                minimum: this.Minimum,
-                maximum: this.Maximum );
+                start: this.Minimum,
+                end: this.Maximum );
 
             return new RhinoCodePlatform.GH.ScriptParamCTX<IConstraint>(
                 name: this.Name,

@@ -25,7 +25,7 @@ namespace RhinoCodePlatform.GH1.IO.Parameters
                 constraint: parameterConstraint,
                 prettyName: this.PrettyName,
                 description: this.Description,
-                kind: RhinoCodePlatform.GH.ScriptParamKind.PathText );
+                kind: RhinoCodePlatform.GH.ScriptParamKind.PathString );
         }
     }
 }

@@ -67,5 +67,16 @@ namespace RhinoCodePlatform.GH1.IO.Parameters
             // the Get calls, not through the return value.
             return true;
         }
+
+        public virtual bool Write( GH_IWriter writer )
+        {
+            writer.SetGuid( "InstanceGuid", this.Id );
+            writer.SetString( "NickName", this.Name );
+            writer.SetString( "Name", this.PrettyName );
+            writer.SetString( "Description", this.Description );
+            writer.SetString( "Prompt", this.Prompt );
+            writer.SetBoolean( "TreeAccess", this.TreeAccess );
+            return true;
+        }
     }
 }

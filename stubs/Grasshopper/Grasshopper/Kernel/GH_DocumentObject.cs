@@ -80,7 +80,7 @@ namespace Grasshopper.Kernel
       writer.SetString("Name", Name);
       writer.SetString("NickName", NickName);
       writer.SetString("Description", Description);
-      writer.SetString("InstanceGuid", InstanceGuid.ToString());
+      writer.SetGuid("InstanceGuid", InstanceGuid);
       return true;
     }
 
@@ -89,7 +89,7 @@ namespace Grasshopper.Kernel
       if (reader.ItemExists("Name")) Name = reader.GetString("Name");
       if (reader.ItemExists("NickName")) NickName = reader.GetString("NickName");
       if (reader.ItemExists("Description")) Description = reader.GetString("Description");
-      if (reader.ItemExists("InstanceGuid")) InstanceGuid = new Guid(reader.GetString("InstanceGuid"));
+      if (reader.ItemExists("InstanceGuid")) InstanceGuid = reader.GetGuid("InstanceGuid");
       return true;
     }
   }

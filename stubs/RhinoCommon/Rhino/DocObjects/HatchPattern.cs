@@ -12,6 +12,7 @@ namespace Rhino.DocObjects
     public HatchPattern() { }
 
     public int Index { get; internal set; } = -1;
+    public bool HasIndex => Index >= 0;
     public string Name { get; set; } = string.Empty;
     public bool IsDeleted { get; internal set; }
   }

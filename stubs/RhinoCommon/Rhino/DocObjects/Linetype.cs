@@ -7,6 +7,7 @@ namespace Rhino.DocObjects
     public Linetype() { }
 
     public int Index { get; internal set; } = -1;
+    public bool HasIndex => Index >= 0;
     public string Name { get; set; } = string.Empty;
     public bool IsDeleted { get; internal set; }
     public double Width { get; set; }

@@ -14,6 +14,7 @@ namespace Rhino.DocObjects
     readonly Dictionary<string, string> m_user_strings = new Dictionary<string, string>();
     ArchivableDictionary m_user_dictionary;
     Linetype m_custom_linetype;
+    SectionStyle m_custom_section_style;
 
     public ObjectAttributes() { }
 
@@ -27,6 +28,9 @@ namespace Rhino.DocObjects
     public ObjectPlotWeightSource PlotWeightSource { get; set; }
     public int LinetypeIndex { get; set; } = -1;
     public ObjectLinetypeSource LinetypeSource { get; set; }
+    public double LinetypePatternScale { get; set; } = 1.0;
+    public ObjectSectionAttributesSource SectionAttributesSource { get; set; }
+    public int SectionStyleIndex { get; set; } = -1;
     public int MaterialIndex { get; set; } = -1;
     public ObjectMaterialSource MaterialSource { get; set; }
     public ObjectMode Mode { get; set; }
@@ -50,6 +54,9 @@ namespace Rhino.DocObjects
 
     /// <summary>A linetype of the object's own, not in the document's table.</summary>
     public void SetCustomLinetype(Linetype linetype) => m_custom_linetype = linetype?.DuplicateLinetype();
+
+    /// <summary>A section style of the object's own.</summary>
+    public void SetCustomSectionStyle(SectionStyle sectionStyle) => m_custom_section_style = sectionStyle;
 
     public bool SetUserString(string key, string value)
     {
@@ -96,7 +103,8 @@ namespace Rhino.DocObjects
       var rc = new ObjectAttributes
       {
         Name = source.Name, LayerIndex = source.LayerIndex, ObjectColor = source.ObjectColor, ColorSource = source.ColorSource,
-        PlotColor = source.PlotColor, PlotColorSource = source.PlotColorSource, PlotWeight = source.PlotWeight,
+        LinetypePatternScale = source.LinetypePatternScale, SectionAttributesSource = source.SectionAttributesSource,
+        SectionStyleIndex = source.SectionStyleIndex, PlotColor = source.PlotColor, PlotColorSource = source.PlotColorSource, PlotWeight = source.PlotWeight,
         PlotWeightSource = source.PlotWeightSource, LinetypeIndex = source.LinetypeIndex, LinetypeSource = source.LinetypeSource,
         MaterialIndex = source.MaterialIndex, MaterialSource = source.MaterialSource, Mode = source.Mode, Visible = source.Visible,
         Space = source.Space, ViewportId = source.ViewportId, DisplayOrder = source.DisplayOrder,
@@ -104,6 +112,7 @@ namespace Rhino.DocObjects
       };
       rc.m_groups.AddRange(source.m_groups);
       rc.m_custom_linetype = source.m_custom_linetype?.DuplicateLinetype();
+      rc.m_custom_section_style = source.m_custom_section_style;
       foreach (var kv in source.m_user_strings)
         rc.m_user_strings[kv.Key] = kv.Value;
       source.UserData.CopyTo(rc.UserData);

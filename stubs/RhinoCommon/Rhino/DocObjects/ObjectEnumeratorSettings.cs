@@ -14,6 +14,8 @@ namespace Rhino.DocObjects
     public bool IncludeLights { get; set; }
     public bool IncludeGrips { get; set; }
     public bool IncludePhantoms { get; set; }
+    /// <summary>Objects that belong to block definitions; the in-memory table holds none.</summary>
+    public bool IdefObjects { get; set; }
     public bool SelectedObjectsFilter { get; set; }
     public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
 

@@ -4,5 +4,7 @@ namespace Rhino.DocObjects
   public class PointObject : RhinoObject
   {
     internal PointObject() { }
+
+    public Geometry.Point PointGeometry => Geometry as Geometry.Point;
   }
 }

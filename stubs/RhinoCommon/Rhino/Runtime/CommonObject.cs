@@ -27,6 +27,9 @@ namespace Rhino.Runtime
 
     internal virtual string JsonData() => null;
 
+    /// <summary>The host rebuilds an object from its native JSON archive; there is no native archive here, so none is read (null).</summary>
+    public static CommonObject FromJSON(string json) => null;
+
     internal object m__parent;
     IntPtr m_ptr;
 

@@ -165,6 +165,42 @@ public abstract partial class Code
     Storage.Store(new StorageCharData((string)Text));
   }
 
+  /// <summary>Compiles the code to a binary (for languages that can); false with the diagnosis when it does not compile.</summary>
+  public bool TryBuild(BuildContext context, ref SourceBinary binary, ref Diagnosis diagnosis)
+  {
+    try
+    {
+      context.ResolveTargetFramework(this);
+      binary = CompileSource(context);
+      return binary is not null;
+    }
+    catch (CompileException ex)
+    {
+      diagnosis = ex.Diagnosis;
+      return false;
+    }
+  }
+
+  /// <summary>Attaches the code to <paramref name="storage"/> and writes its text there.</summary>
+  public void Store(IStorage storage)
+  {
+    var previous = Storage;
+    Storage = storage;
+    Store();
+    if (StorageTitlePrevails)
+      Title = System.IO.Path.GetFileName(storage.Uri.IsAbsoluteUri ? storage.Uri.LocalPath : storage.Uri.OriginalString);
+    var args = new CodeStorageSetEventArgs(storage, previous);
+    OnStorageSet(args);
+    StorageSet?.Invoke(this, args);
+  }
+
+  /// <summary>Reads the text again from the code's storage (nothing without one).</summary>
+  public void Load()
+  {
+    if (HasStorage)
+      Load(Storage);
+  }
+
   /// <summary>Detaches the code from its storage.</summary>
   public void Unstore()
   {

@@ -42,6 +42,15 @@ namespace Rhino.DocObjects.Tables
 
     public int Add(string layerName, Color layerColor) => Add(new Layer { Name = layerName, Color = layerColor });
 
+    /// <summary>Adds a layer with an unused default name ("Layer 01", "Layer 02", ...).</summary>
+    public int Add()
+    {
+      int n = 1;
+      while (FindByFullPath($"Layer {n:00}", -1) >= 0)
+        n++;
+      return Add($"Layer {n:00}", Color.Black);
+    }
+
     /// <summary>Adds the layers of a "parent::child" path that are missing; the index of the last.</summary>
     public int AddPath(string layerPath, Color layerColor)
     {
@@ -60,6 +69,8 @@ namespace Rhino.DocObjects.Tables
       }
       return index;
     }
+
+    public int AddPath(string layerPath) => AddPath(layerPath, Color.Black);
 
     public Layer FindIndex(int index) => index >= 0 && index < m_layers.Count && !m_layers[index].IsDeleted ? m_layers[index] : null;
 

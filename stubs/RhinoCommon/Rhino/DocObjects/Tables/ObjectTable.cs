@@ -151,6 +151,10 @@ namespace Rhino.DocObjects.Tables
 
     public bool Replace(Guid objectId, GeometryBase geometry) => Replace(Find(objectId), geometry);
     public bool Replace(ObjRef objref, GeometryBase geometry) => Replace(objref?.Object(), geometry);
+    public bool Replace(Guid objectId, GeometryBase geometry, bool ignoreModes) => Replace(Find(objectId), geometry, ignoreModes);
+    public bool Replace(ObjRef objref, GeometryBase geometry, bool ignoreModes) => Replace(objref?.Object(), geometry, ignoreModes);
+
+    bool Replace(RhinoObject old, GeometryBase geometry, bool ignoreModes) => (ignoreModes || old == null || !old.IsLocked) && Replace(old, geometry);
 
     bool Replace(RhinoObject old, GeometryBase geometry)
     {

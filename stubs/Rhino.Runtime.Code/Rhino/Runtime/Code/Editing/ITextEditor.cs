@@ -25,6 +25,9 @@ public interface ITextEditor : IEditContext, IDisposable
   Task ClearFind();
 
   Task Format(FormatOptions options);
+
+  /// <summary>Formats the text with the editor's own options.</summary>
+  Task Format();
   Task Diagnose();
 
   Task Break(TextPosition position, bool focus);

@@ -2,9 +2,11 @@
 
 namespace Rhino.Runtime.Code.Execution;
 
-public class ExecSlot
+public class ExecSlot : ExecValue
 {
+  /// <summary>A variable is a value with a name: it evaluates and expands as its value.</summary>
   public ExecSlot(ExecSlotIdentity id, ExecValue value)
+    : base(value.Expression, value.Value, value.Kind)
   {
     Id = id;
     Value = value;
@@ -14,10 +16,8 @@ public class ExecSlot
     : this(id, new ExecValue(expression, value)) { }
 
   public ExecSlotIdentity Id { get; }
-  public ExecValue Value { get; }
-  public ExecExpression Expression => Value.Expression;
-
-  public string GetTypeRepr(bool full) => Value.GetTypeRepr(full);
+  /// <summary>The value of the variable.</summary>
+  public new ExecValue Value { get; }
 
   public override string ToString() => $"{Id} = {Value}";
 }

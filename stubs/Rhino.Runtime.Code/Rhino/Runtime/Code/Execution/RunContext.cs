@@ -15,6 +15,25 @@ public class RunContext : BuildContext
   /// <summary>A context with the given identity.</summary>
   public RunContext(ContextIdentity id) : this(false, false) { Id = id ?? Id; }
 
+  /// <summary>A copy of the settings of <paramref name="other"/> (same identity, streams and test case; new input and output values).</summary>
+  public RunContext(RunContext other) : this(other.SaveDocument, other.CreateDebugLog)
+  {
+    Id = other.Id;
+    BuildKind = other.BuildKind;
+    CachePolicy = other.CachePolicy;
+    TargetFramework = other.TargetFramework;
+    OutputStream = other.OutputStream;
+    ErrorStream = other.ErrorStream;
+    ExclusiveStreams = other.ExclusiveStreams;
+    ResetStreamsPolicy = other.ResetStreamsPolicy;
+    RecordDocumentUndo = other.RecordDocumentUndo;
+    AutoApplyParams = other.AutoApplyParams;
+    RestorePackages = other.RestorePackages;
+    SaveCode = other.SaveCode;
+    ProgressReporter = other.ProgressReporter;
+    TestCase = other.TestCase;
+  }
+
   public ContextIdentity Id { get; } = new ContextIdentity(Guid.NewGuid());
   public bool SaveDocument { get; }
   public bool CreateDebugLog { get; }

@@ -2,7 +2,8 @@
 
 namespace Rhino.Runtime.Code.Languages;
 
-public interface ILanguageSpecifier
+/// <remarks>A specifier is also the storage filter of the scripts it specifies (open and save prompts offer it).</remarks>
+public interface ILanguageSpecifier : Rhino.Runtime.Code.Storage.IStorageFilter
 {
   bool TrySpecify(Uri uri, out LanguageSpec spec);
 }

@@ -6,4 +6,13 @@ public interface ISupport
 {
   SupportCapabilities Capabilities { get; }
   LanguageSyntax Syntax { get; }
+
+  /// <summary>Starts supporting <paramref name="code"/> (e.g. loads it into a workspace).</summary>
+  void BeginSupport(Code code);
+
+  /// <summary>Ends supporting <paramref name="code"/>.</summary>
+  void EndSupport(Code code);
+
+  /// <summary>The formatted text of <paramref name="code"/> (its text when the language can not format).</summary>
+  string Format(SupportRequest request, Code code);
 }

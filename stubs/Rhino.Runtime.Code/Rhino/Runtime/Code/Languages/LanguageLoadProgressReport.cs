@@ -4,4 +4,19 @@ namespace Rhino.Runtime.Code.Languages;
 
 public class LanguageLoadProgressReport
 {
+  public LanguageLoadProgressReport() : this(LanguageSpec.Any, 0f) { }
+
+  public LanguageLoadProgressReport(LanguageSpec spec, float value)
+  {
+    LanguageSpec = spec;
+    Value = value;
+  }
+
+  /// <summary>The language being loaded.</summary>
+  public LanguageSpec LanguageSpec { get; }
+
+  /// <summary>How far the load is (0 to 1).</summary>
+  public float Value { get; }
+
+  public bool IsComplete => Value >= 1f;
 }

@@ -10,4 +10,8 @@ public sealed class NoSupport : ISupport
 
   public SupportCapabilities Capabilities => SupportCapabilities.None;
   public LanguageSyntax Syntax { get; } = new LanguageSyntax(Array.Empty<string>());
+
+  public void BeginSupport(Code code) { }
+  public void EndSupport(Code code) { }
+  public string Format(SupportRequest request, Code code) => (string)code.Text;
 }

@@ -20,6 +20,8 @@ public sealed class StorageExtensionLanguageSpecifier : ILanguageSpecifier
   public string Extension { get; }
   public LanguageSpec Spec { get; }
 
+  public bool Passes(Uri uri) => TrySpecify(uri, out _);
+
   public bool TrySpecify(Uri uri, out LanguageSpec spec)
   {
     spec = null;

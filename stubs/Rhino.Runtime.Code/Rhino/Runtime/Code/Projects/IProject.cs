@@ -28,6 +28,12 @@ public interface IProject : ILibrary<IProjectShelf, ProjectPath, ProjectCode>
   bool ContainsCode(ICode code);
   ProjectCode Find(Guid id);
   ProjectCode Add(ProjectPath path, ICode code);
+
+  /// <summary>Adds <paramref name="code"/> at the project's root folder.</summary>
+  ProjectCode Add(ICode code);
+
+  /// <summary>Removes the code of <paramref name="id"/> from the project.</summary>
+  void Remove(Guid id);
   void Promote(Guid id);
   void Demote(Guid id);
   void Relink(Guid id, Uri uri);
@@ -35,6 +41,9 @@ public interface IProject : ILibrary<IProjectShelf, ProjectPath, ProjectCode>
 
   bool TryLoad();
   void Store();
+
+  /// <summary>Attaches the project to <paramref name="storage"/> and stores it there.</summary>
+  void Store(IStorage storage);
   bool TryStore();
 
   void Package(Host host, ProjectPackageBuild build, IProgress<ProgressReport> progress);

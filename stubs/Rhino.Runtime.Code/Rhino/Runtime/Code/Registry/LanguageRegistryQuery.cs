@@ -16,6 +16,9 @@ public sealed class LanguageRegistryQuery : IEnumerable<LanguageRegistryEntry>
   /// <summary>The entries that fit <paramref name="spec"/> and are still loading (none in the stand-in: registered languages are loaded).</summary>
   public IEnumerable<LanguageRegistryEntry> QueryAwaiting(LanguageSpec spec) => WherePasses(spec).Where(e => !e.Language.Status.IsComplete).ToArray();
 
+  /// <summary>The languages that can run tests.</summary>
+  public LanguageRegistryQuery WhereTestCapable() => new LanguageRegistryQuery(m_entries.Where(e => e.Capabilities.CanTest));
+
   public LanguageRegistryEntry OfIdentity(LanguageIdentity identity) => m_entries.FirstOrDefault(e => e.Id.Equals(identity));
 
   public bool TryResolveLanguage(LanguageSpec spec, out LanguageRegistryEntry entry)

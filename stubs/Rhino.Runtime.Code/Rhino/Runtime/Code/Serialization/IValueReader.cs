@@ -5,4 +5,7 @@ namespace Rhino.Runtime.Code.Serialization;
 public interface IValueReader<T> : IDisposable
 {
   bool TryRead(out T value);
+
+  /// <summary>The value; throws when it is not of the type.</summary>
+  T Read();
 }

@@ -11,6 +11,13 @@ public abstract class LanguageSupport<TCode> : ISupport where TCode : Code
   public virtual void BeginSupport(TCode code) { }
   public virtual void EndSupport(TCode code) { }
 
+  /// <summary>The formatted text of the code (unchanged unless overridden).</summary>
+  public virtual string Format(SupportRequest request, TCode code) => (string)code.Text;
+
+  void ISupport.BeginSupport(Code code) { if (code is TCode typed) BeginSupport(typed); }
+  void ISupport.EndSupport(Code code) { if (code is TCode typed) EndSupport(typed); }
+  string ISupport.Format(SupportRequest request, Code code) => code is TCode typed ? Format(request, typed) : (string)code.Text;
+
   public virtual EditorLibrary GetLibrary() => null;
   public virtual EditorLibrary GetLibrary(string libraryName) => null;
 

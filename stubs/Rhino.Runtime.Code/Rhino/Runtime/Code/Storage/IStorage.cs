@@ -6,6 +6,9 @@ public interface IStorage
 {
   Uri Uri { get; }
 
+  /// <summary>The name of the storage (the last segment of its uri, e.g. "Tools.rhproj").</summary>
+  string Title { get; }
+
   /// <summary>Raises <see cref="Changed"/> when true.</summary>
   bool Events { get; set; }
 

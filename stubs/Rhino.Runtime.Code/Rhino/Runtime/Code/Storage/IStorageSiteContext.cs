@@ -8,5 +8,6 @@ public interface IStorageSiteContext : IDisposable
   IStorage Load(IStorageFilter filter, string prompt);
   IStorage Load(IEnumerable<IStorageFilter> filters, string prompt);
   IStorage[] LoadMany(IStorageFilter filter, string prompt);
+  IStorage Store(IStorageFilter filter, string prompt, string name);
   IStorage Store(IEnumerable<IStorageFilter> filters, string prompt, string name);
 }

@@ -11,6 +11,15 @@ public static class PathExtensions
 
   public static void EnsureDirectory(this string path) => System.IO.Directory.CreateDirectory(path);
 
+  /// <summary>Makes the file (empty) and its folder when they do not exist.</summary>
+  public static void EnsureFile(this string path)
+  {
+    if (File.Exists(path)) return;
+    var dir = System.IO.Path.GetDirectoryName(path);
+    if (!string.IsNullOrEmpty(dir)) System.IO.Directory.CreateDirectory(dir);
+    File.WriteAllBytes(path, Array.Empty<byte>());
+  }
+
   /// <summary>Deletes the files and folders in <paramref name="path"/>; with <paramref name="self"/> the folder too.</summary>
   public static void DeleteContents(this string path, bool self)
   {

@@ -16,6 +16,7 @@ public class Storage : IStorage
   readonly List<StorageState> m_states = new List<StorageState>();
 
   public Uri Uri { get; }
+  public string Title => Uri.GetName();
   public bool Events { get; set; }
   public StorageEventFilter EventsFilter { get; set; } = StorageEventFilter.All;
   public event Action<IStorage, StorageChangedEventArgs> Changed;

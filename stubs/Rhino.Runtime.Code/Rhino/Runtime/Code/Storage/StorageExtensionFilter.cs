@@ -34,6 +34,9 @@ public class StorageExtensionFilter : IStorageFilter
   public static IEnumerable<StorageExtensionFilter> OfLanguages(IEnumerable<LanguageRegistryEntry> languages) => languages.SelectMany(OfLanguage).ToArray();
 
   /// <summary>The filters of the files the project servers read.</summary>
+  /// <summary>The filters of the extensions a project server reads.</summary>
+  public static IEnumerable<StorageExtensionFilter> OfServer(IProjectServer server) => OfServers(new[] { server });
+
   public static IEnumerable<StorageExtensionFilter> OfServers(IEnumerable<IProjectServer> servers)
     => servers.SelectMany(s => s.StorageFilters).OfType<StorageExtensionFilter>().ToArray();
 

@@ -123,6 +123,15 @@ public class TextContainer
     Set(string.Join(newline, missing) + newline + m_text);
   }
 
+  /// <summary>The text as a build of <paramref name="context"/> compiles it (after the code's transformers); false when no transformer changed it.</summary>
+  public bool TryGetTransformed(BuildContext context, ref string text)
+  {
+    if (!Transformers.Transform(context, Code, m_text, out var transformed))
+      return false;
+    text = transformed;
+    return true;
+  }
+
   /// <summary>The text and position after the editor-support transformers.</summary>
   public bool TryGetTransformed(int position, out string transformedText, out int transformedPosition)
     => Transformers.Support.Transform(Code, m_text, position, out transformedText, out transformedPosition);

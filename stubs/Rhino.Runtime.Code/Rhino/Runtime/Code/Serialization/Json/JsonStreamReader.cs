@@ -138,6 +138,8 @@ public sealed class JsonStreamReader : IReader
       m_read = read;
     }
 
+    public T Read() => TryRead(out var value) ? value : throw new InvalidOperationException($"Value is not a {typeof(T).Name}");
+
     public bool TryRead(out T value)
     {
       value = default;

@@ -15,6 +15,7 @@ public class FileStorage : IStorage
   }
 
   public Uri Uri { get; }
+  public string Title => Uri.GetName();
   public bool Events { get; set; }
   public StorageEventFilter EventsFilter { get; set; } = StorageEventFilter.All;
   public event Action<IStorage, StorageChangedEventArgs> Changed;

@@ -41,6 +41,7 @@ public sealed class LocalStorageSite : IStorageSite
     public IStorage Load(IStorageFilter filter, string prompt) => null;
     public IStorage Load(IEnumerable<IStorageFilter> filters, string prompt) => null;
     public IStorage[] LoadMany(IStorageFilter filter, string prompt) => Array.Empty<IStorage>();
+    public IStorage Store(IStorageFilter filter, string prompt, string name) => null;
     public IStorage Store(IEnumerable<IStorageFilter> filters, string prompt, string name) => null;
     public void Dispose() { }
   }
