@@ -1,20 +1,8 @@
 using System;
 using Rhino.Runtime.Code.Diagnostics;
-using Rhino.Runtime.Code.Editor.Actions;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Assets;
-using Rhino.Runtime.Code.Editor.Avalon;
-using Rhino.Runtime.Code.Editor.Bindings;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Drawing;
-using Rhino.Runtime.Code.Editor.MenuBar;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Options;
-using Rhino.Runtime.Code.Editor.Panels;
-using Rhino.Runtime.Code.Editor.Prompting;
-using Rhino.Runtime.Code.Editor.Restore;
-using Rhino.Runtime.Code.Editor.Snippets;
-using Rhino.Runtime.Code.Immutable;
 using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Serialization;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Rhino.Runtime.Code.Models;
-using Rhino.Runtime.Code.Semantics;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Languages;
 using System.Collections.Specialized;

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Collections.Generic;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Extensions;
 
 namespace Rhino.Runtime.Code.Editor
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Rhino.Runtime.Code.Models;
 using Rhino.Runtime.Code.Editor.Aspects;
 
 namespace Rhino.Runtime.Code.Editor

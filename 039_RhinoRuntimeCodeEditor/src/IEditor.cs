@@ -3,7 +3,6 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Logging;
-using Rhino.Runtime.Code.Context;
 using Rhino.Runtime.Code.Display;
 using Rhino.Runtime.Code.Environments;
 

@@ -23,14 +23,14 @@ namespace Rhino.Runtime.Code.Editor
             // Short-circuits: a failed add or lookup returns false without running. Running the
             // found code instead of tool.Code uses the instance the codes aspect holds.
             return await m_codes.TryAdd(tool.Code) &&
-                m_codes.TryFind(tool.Code, out var code) &&
+                m_codes.TryFind(tool.Code, out ICodeItem code) &&
                    await m_codes.RestoreAndRun(code);
         }
 
         public override async Task<bool> Operate(IGarageTool tool, IProgress<ProgressReport> reporter)
         {
             return await m_codes.TryAdd(tool.Code) &&
-                m_codes.TryFind(tool.Code, out var code) &&
+                m_codes.TryFind(tool.Code, out ICodeItem code) &&
                    await m_codes.RestoreAndRun(code, reporter);
         }
 

@@ -38,14 +38,14 @@ namespace Rhino.Runtime.Code.Editor
         public override async Task<bool> Operate(IGarageTool tool)
         {
             return await m_codes.TryAdd(tool.Code) &&
-                m_codes.TryFind(tool.Code, out var code) &&
+                m_codes.TryFind(tool.Code, out ICodeItem code) &&
                    await m_codes.RestoreAndRun(code);
         }
 
         public override async Task<bool> Operate(IGarageTool tool, IProgress<ProgressReport> reporter)
         {
             return await m_codes.TryAdd(tool.Code) &&
-                m_codes.TryFind(tool.Code, out var code) &&
+                m_codes.TryFind(tool.Code, out ICodeItem code) &&
                    await m_codes.RestoreAndRun(code, reporter);
         }
 

@@ -178,7 +178,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         OnPropertyChanged(nameof(CurrentCodeStack));
     }
 
-    protected void OnCodeStackChanged(ActionStack stack)
+    protected void OnCodeStackChanged(IActionStack stack)
     {
       OnPropertyChanged(nameof(CurrentCodeStack));
     }

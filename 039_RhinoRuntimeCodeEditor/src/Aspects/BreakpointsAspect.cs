@@ -6,13 +6,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Rhino.Runtime.Code.Commands;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
-using Rhino.Runtime.Code.Execution.Reflection;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Text;
+using Rhino.Runtime.Code.Editor.Models;
+using Rhino.Runtime.Code.Serialization;
 
 
 namespace Rhino.Runtime.Code.Editor.Aspects
@@ -34,6 +34,12 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     {
 
       public DebugBreakpoint Breakpoint { get; }
+
+      public bool TryGetBreakpoint<T>(out T breakpoint) where T : DebugBreakpoint
+      {
+        breakpoint = Breakpoint as T;
+        return breakpoint is not null;
+      }
 
       public string Title
       {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using Rhino.Runtime.Code.Editor.ViewModels;
 using Rhino.Runtime.Code.Projects;
 using System.ComponentModel;
 using System.Linq;

@@ -30,7 +30,7 @@ public abstract class BuildChoiceListAspect<T> : ChoiceListAspect<T>, IBuildChoi
         m_tip = tip;
         // Keeps the tip's messages in step with this aspect's Messages whenever that property
         // changes.
-        Bind(ms => m_tip.Messages = ms, this, nameof(Messages));
+        Bind((MessageStack ms) => m_tip.Messages = ms, this, nameof(Messages));
     }
 
     /// <inheritdoc />

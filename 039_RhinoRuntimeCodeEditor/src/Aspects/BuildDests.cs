@@ -96,8 +96,8 @@ public abstract class BuildDestsAspect : BuildChoiceListAspect<ProjectPublishTar
 			SetSelected(0);
 		}
 
-		// An empty target list still calls SetSelected(0) above but leaves HasTarget false.
-		HasTarget = targets.Length != 0;
+		// An empty target list still calls SetSelected(0) above but leaves HasChoice false.
+		HasChoice = targets.Length != 0;
 	}
 
 	/// <summary>

@@ -1,9 +1,7 @@
 using Rhino.Runtime.Code.Display;
-using Rhino.Runtime.Code.Editor.Dialogs;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Serialization;
-using Rhino.Runtime.Code.Services;
 using System;
 
 namespace Rhino.Runtime.Code.Editor.Aspects

@@ -1,5 +1,6 @@
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Projects;
+using Rhino.Runtime.Code.Storage;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;
 

@@ -1,12 +1,4 @@
-using Rhino.Runtime.Code.Editor.Controller;
-using Rhino.Runtime.Code.Editor.Controller.Finder;
-using Rhino.Runtime.Code.Editor.Havers;
-using Rhino.Runtime.Code.Editor.InOuts;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Models.Controllers;
-using Rhino.Runtime.Code.Editor.Tools;
-using Rhino.Runtime.Code.Editor.ViewModels.ToolIcon;
-using Rhino.Runtime.Code.References.Code.Roles;
 using Rhino.Runtime.Code.Serialization;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;

@@ -11,7 +11,6 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Execution.Profiling;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Properties;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Registry;
@@ -382,7 +381,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
             var frame = controls.Results.CurrentThread.CurrentFrame;
             // The paused frame may belong to a different open item than the one whose debugger
             // paused. The break is shown in whichever item matches the frame's reference.
-            if (TryFind(frame.Reference, out var ci))
+            if (TryFind(frame.Reference, out TItem ci))
                 ci.Editor.Break(frame);
         }
 
@@ -538,7 +537,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         {
             // Options and theme are still resolved and passed, so the external editor starts with
             // the same settings as the embedded one.
-            if (code.Language.Capabilities.EditorKind == EditorKind.External)
+            if (code.Language.Capabilities.EditorKind == EditorKind.Custom)
             {
                 var editorOptions = GetEditorOptions(code);
                 var editorTheme = GetEditorTheme(code);
@@ -560,7 +559,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
             if (context is null)
                 return;
             // Indentation is converted only for integrated editors.
-            if (code.Language.Capabilities.EditorKind == EditorKind.Integrated)
+            if (code.Language.Capabilities.EditorKind == EditorKind.Code)
             {
                 var options = GetEditorOptions(code);
                 // A missing WhiteSpaceIndent counts as spaces. Only an explicit false reformats

@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Aspects
 {
   public abstract class CodesEditAspect<TItem, TItemOut> : CodesEditAspect<TItem, TItemOut, ICodesList>
-    where TItem : CodeItemEx, TItemOut
+    where TItem : CodesEditAspect<TItem, TItemOut, ICodesList>.CodeItemEx, TItemOut
     where TItemOut : ICodeEditItem
   {
     protected CodesEditAspect(Models.LaunchConfigs configs)

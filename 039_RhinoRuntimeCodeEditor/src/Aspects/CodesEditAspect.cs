@@ -1,21 +1,15 @@
-using Rhino.Ast;
-using Rhino.Logging;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Execution.Composite;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Execution.Profiling;
 using Rhino.Runtime.Code.Languages;
-using Rhino.Runtime.Code.Languages.Scripting;
-using Rhino.Runtime.Code.Languages.Scripting.Python;
 using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Registry;
 using Rhino.Runtime.Code.Text;
-using Rhino.Runtime.Code.Variables;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -450,7 +444,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
             var frame = controls.Results.CurrentThread.CurrentFrame;
             // Only the item whose code matches the paused frame's reference is marked, which may
             // be a different item from the one that raised the pause.
-            if (TryFind(frame.Reference, out var match))
+            if (TryFind(frame.Reference, out TItem match))
             {
                 if (frame.Event == ExecEvent.Exception)
                 { match.Editor.Error(frame.Reference.Position, frame.Exception.Message, true); }
@@ -1012,7 +1006,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
         protected bool TryEditExternally(Code code)
         {
-            if (code.Language.Capabilities.EditorKind == EditorKind.External)
+            if (code.Language.Capabilities.EditorKind == EditorKind.Custom)
             {
                 var options = GetEditorOptions(code.Language.Id);
                 var theme = GetEditorTheme(code.Language.Id);
@@ -1044,7 +1038,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         protected async Task ConvertIndentation(ITextEditor context, Code code)
         {
             if (context == null) return;
-            if (code.Language.Capabilities.EditorKind == EditorKind.Internal)
+            if (code.Language.Capabilities.EditorKind == EditorKind.Code)
             {
                 var options = GetEditorOptions(code.Language.Id);
                 // A missing indent setting counts as spaces, so text is reformatted only when tabs

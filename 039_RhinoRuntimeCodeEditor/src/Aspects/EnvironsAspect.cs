@@ -5,9 +5,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
   using System.Threading.Tasks;
 
   using Rhino.Runtime.Code.Editor.Commands;
-  using Rhino.Runtime.Code.Editor.Extensions;
   using Rhino.Runtime.Code.Editor.Models;
-  using Rhino.Runtime.Code.Editor.Text;
   using Rhino.Runtime.Code.Environments;
   using Rhino.Runtime.Code.Languages;
   using Rhino.Runtime.Code.Registry;

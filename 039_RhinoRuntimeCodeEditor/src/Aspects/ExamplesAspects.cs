@@ -2,10 +2,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
   using System;
   using System.Threading.Tasks;
 
-  using Rhino.Runtime.Code.Editor.Extensions;
   using Rhino.Runtime.Code.Editor.Models;
-  using Rhino.Runtime.Code.Editor.Text;
-  using Rhino.Runtime.Code.Exceptions;
   using Rhino.Runtime.Code.Projects;
   using Rhino.Runtime.Code.Serialization;
   using Rhino.Runtime.Code.Storage;

@@ -4,15 +4,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
   using System.Linq;
   using System.Threading.Tasks;
 
-  using Rhino.Runtime.Code.Commands;
-  using Rhino.Runtime.Code.Editor.Extensions;
   using Rhino.Runtime.Code.Editor.Models;
-  using Rhino.Runtime.Code.Editor.Text;
-  using Rhino.Runtime.Code.Exceptions;
   using Rhino.Runtime.Code.Languages;
   using Rhino.Runtime.Code.Projects;
-  using Rhino.Runtime.Code.Proxies.Standard;
-  using Rhino.Runtime.Code.Proxies.UI;
   using Rhino.Runtime.Code.Registry;
   using Rhino.Runtime.Code.Serialization;
   using Rhino.Runtime.Code.Storage;

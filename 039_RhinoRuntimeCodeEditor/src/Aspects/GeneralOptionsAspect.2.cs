@@ -1,7 +1,6 @@
 #pragma warning disable SA1600
 
 using System;
-using Rhino.Runtime.Code.Changes;
 using Rhino.Runtime.Code.Display;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Extensions;

@@ -2,7 +2,6 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
   using System;
 
   using Rhino.Runtime.Code.Editor.Models;
-  using Rhino.Runtime.Code.Editor.Text;
   using Rhino.Runtime.Code.Languages;
   using Rhino.Runtime.Code.Registry;
   using Rhino.Runtime.Code.Text;
@@ -54,12 +53,12 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
 
     protected virtual void OnInputTextChanged() {
       var result = TryGetValue(m_input, out _);
-      // Every input change pushes a message: the prompt as Debug while the input is valid or
+      // Every input change pushes a message: the prompt as Information while the input is valid or
       // empty, the error as Error otherwise.
       Messages.Push(new Message(
         m_msgId,
         result.Message,
-        result.Success ? MessageKind.Debug : MessageKind.Error));
+        result.Success ? MessageKind.Information : MessageKind.Error));
     }
   }
 

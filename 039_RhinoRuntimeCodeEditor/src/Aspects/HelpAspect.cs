@@ -144,6 +144,29 @@ public abstract class HelpAspect
 		}
 	}
 
+	protected bool m_typesOnly;
+
+	/// <inheritdoc/>
+	public bool IsTypesOnly
+	{
+		get => m_typesOnly;
+		set
+		{
+			if (m_typesOnly == value) return;
+			m_typesOnly = value;
+			OnPropertyChanged();
+			RefreshLater(Lock.NextToken());
+		}
+	}
+
+	/// <summary>
+	/// The kinds of entries searched: the search kind, without members while types only are
+	/// listed.
+	/// </summary>
+	protected EditorLibraryKind GetFilterKind() => m_typesOnly
+		? m_filterKind & ~(EditorLibraryKind.Function | EditorLibraryKind.Method | EditorLibraryKind.Property)
+		: m_filterKind;
+
 	/// <inheritdoc/>
 	public SearchCriteria Criteria
 	{
@@ -632,7 +655,8 @@ public abstract class HelpAspect
 	{
 		// An empty or whitespace-only term matches everything, so no text or pattern filter is
 		// built.
-		if (string.IsNullOrWhiteSpace(m_criteria.SearchTerm)) return EditorLibraryFilter.Any;
+		if (string.IsNullOrWhiteSpace(m_criteria.SearchTerm))
+			return m_typesOnly ? new EditorLibraryFilter(string.Empty, GetFilterKind(), IsCaseSensitive) : EditorLibraryFilter.Any;
 
 		// normalize
 		var criteria = m_criteria.ToSearchCriteria();
@@ -640,8 +664,8 @@ public abstract class HelpAspect
 		// When the term is flagged as a pattern but does not convert to a regex, it falls back to
 		// a plain text filter instead of failing.
 		return criteria.IsRegex && criteria.SearchTerm.TryToRegex(out var regex)
-			? new EditorLibraryFilter(regex!, m_filterKind, IsCaseSensitive)
-			: new EditorLibraryFilter(criteria.SearchTerm, m_filterKind, IsCaseSensitive);
+			? new EditorLibraryFilter(regex!, GetFilterKind(), IsCaseSensitive)
+			: new EditorLibraryFilter(criteria.SearchTerm, GetFilterKind(), IsCaseSensitive);
 	}
 
 	protected async Task SetExpandStatesAsync(

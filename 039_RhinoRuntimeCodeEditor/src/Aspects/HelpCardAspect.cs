@@ -68,7 +68,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     {
       // Title and description are joined on one newline. For a card titled "Add" with description
       // "Sums", this gives "Add\nSums".
-      Text = $"{card.Title}\n{card.Description}";
+      Text = $"{card.Title}\n{card.Documentation}";
       // HasCard is computed from m_card, so it is raised here after m_card has been assigned by
       // the Card setter.
       OnPropertyChanged(nameof(HasCard));

@@ -153,8 +153,6 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         void SkipChanges();
     }
 
-    public interface IPublishersList : IChoiceListAspect<Publisher> { }
-
     public interface IBuildAuthorsAspect : IChoiceListAspect<BuildAuthor>
     {
         bool IsRequiredStrict { get; set; }

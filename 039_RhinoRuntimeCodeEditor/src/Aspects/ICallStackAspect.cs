@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Serialization;
-using Rhino.Runtime.Code.Collections;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {

@@ -6,6 +6,7 @@ using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Execution.Profiling;
+using Rhino.Runtime.Code.Editor.Models;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Collections;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Editor.Models;

@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Collections;
 using Rhino.Runtime.Code.Serialization;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;

@@ -55,6 +55,12 @@ public interface IHelpAspect : ISelectListAspect<IHelpItem>, IAspectWithPrefs, I
     EditorLibraryKind SearchKind { get; set; }
 
     /// <summary>
+    /// Gets and/or sets whether the help tree lists types only (no functions, methods or
+    /// properties).
+    /// </summary>
+    bool IsTypesOnly { get; set; }
+
+    /// <summary>
     /// Gets or sets the <see cref="SearchCriteria"/> instance.
     /// </summary>
     SearchCriteria Criteria { get; }

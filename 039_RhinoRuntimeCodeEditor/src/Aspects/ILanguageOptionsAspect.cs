@@ -672,6 +672,11 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
 		Task<bool> Close();
 
+		/// <summary>
+		/// Removes the item's code, library or resource from the current project.
+		/// </summary>
+		Task<bool> TryRemove(IProjectItem item);
+
 		IProjectFilterAspect FiltersAspect { get; }
 
 		IProject Current { get; }
@@ -707,7 +712,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
 		IPromptsAspect WithView(object parent);
 
-		Task<QuestionResponse> PromptQuestionAsync(string message, string caption, bool defaultYes, bool showCancel);
+		Task<QuestionResponse> PromptQuestionAsync(string message, string caption, bool defaultYes = false, bool showCancel = false);
 
 		Task<TextPosition> GetTextPosition();
 

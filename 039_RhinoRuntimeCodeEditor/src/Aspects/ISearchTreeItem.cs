@@ -1,4 +1,3 @@
-using Rhino.Runtime.Code.Presentation;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Presentation;
 using Rhino.Runtime.Code.Storage;
 
 namespace Rhino.Runtime.Code.Editor.Aspects

@@ -8,6 +8,7 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Testing;
+using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Rhino.Runtime.Code.Editor.Services;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Execution;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Services;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;
 

@@ -1,7 +1,5 @@
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Services;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Symbols;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;
 

@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Services;
 using Rhino.Runtime.Code.Execution;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;

@@ -1,6 +1,5 @@
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Symbols;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;
 

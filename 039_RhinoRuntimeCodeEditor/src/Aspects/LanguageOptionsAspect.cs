@@ -2,7 +2,6 @@ using System.Linq;
 
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Framework;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Serialization;
 

@@ -151,7 +151,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       var tasks = new List<Task>();
       // Only specs that resolve to a registered language are waited on. Unresolved specs are
       // dropped silently, not reported.
-      var traceMe = GetResolvedLanguageIds(project.QueryLanguageSpecs()).ToArray();
+      var traceMe = GetResolvedLanguageIds(project.QueryLanguageSpecs()).Select(id => (LanguageSpec)id).ToArray();
       // Each wait below takes m_lock itself and is started before WaitReadyAsync takes it again.
       // They therefore queue on the semaphore rather than deadlock, because the outer await
       // happens only after the lock is acquired in order.

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.IO;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Serialization;
 

@@ -2,7 +2,7 @@ using System;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {
-  using Annotations;
+  using JetBrains.Annotations;
   using Languages;
   using Models;
   

@@ -4,9 +4,8 @@ using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Text;
-using Rhino.Runtime.Code.Threading;
 
-using Binder = Rhino.Runtime.Code.Portable.Binder;
+using Binder = Rhino.Runtime.Code.Editor.Binder;
 
 using System;
 using System.Collections.Generic;

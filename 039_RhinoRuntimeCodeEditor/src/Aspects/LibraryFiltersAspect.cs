@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {
-  using Annotations;
+  using JetBrains.Annotations;
   using Editor;
   using Languages;
   using Models;

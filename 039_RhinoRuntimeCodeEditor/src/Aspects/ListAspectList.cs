@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {
-  using Annotations;
+  using JetBrains.Annotations;
   using Serialization;
 
   /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {
-  using Annotations;
+  using JetBrains.Annotations;
   using Serialization;
 
   /// <summary>
@@ -11,7 +11,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
   /// a silent no-op and Add returns -1.
   /// </summary>
   public abstract class ListProxy<TList, T>
-    : Aspect, IList
+    : Aspect, IList, IEnumerable<T>
 
     where TList : IList<T>
   {
@@ -64,6 +64,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         m_items.CopyTo(list, index);
     }
     IEnumerator IEnumerable.GetEnumerator() => m_items.GetEnumerator();
+    IEnumerator<T> IEnumerable<T>.GetEnumerator() => m_items.GetEnumerator();
 
     int IList.Add(object value) => -1;
 

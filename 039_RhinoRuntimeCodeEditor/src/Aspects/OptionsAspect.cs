@@ -672,7 +672,7 @@ public abstract class OptionsAspect<TGroup, TGeneral, TLanguage, TKeys>
     /// <param name="keysOptions">The keymap options aspect for the editor.</param>
     /// <param name="comparer">The comparer used to sort the <see cref="TGroup"/> items.</param>
     protected OptionsAspect(TGeneral generalOptions, TKeys keysOptions, IComparer<TGroup> comparer)
-        : base(new(comparer), defaultSelectedIndex: 0)
+        : base(new(comparer), defaultIndex: 0)
     {
         // Each group is hooked up before it is stored, so its Messages is shared with this aspect
         // from the start.
@@ -696,13 +696,13 @@ public abstract class OptionsAspect<TGroup, TGeneral, TLanguage, TKeys>
     }
 
     IEnumerable<IOptionsGroupAspect> IListAspect<IOptionsGroupAspect>.CastEnumerable()
-        => CastEnumerable();
+        => CastEnumerable().Cast<IOptionsGroupAspect>();
     /// <summary>
     /// Gets all the items in this list.
     /// </summary>
     /// <returns>An enumerable containing all the items in this list.</returns>
     IEnumerable<IOptionsGroupAspect> IListAspect<IOptionsGroupAspect>.GetItems()
-        => m_items;
+        => m_items.Cast<IOptionsGroupAspect>();
     /// <summary>
     /// Gets the options group item at the specified index.
     /// </summary>
@@ -1013,7 +1013,7 @@ public abstract class OptionsAspect<TGroup, TGeneral, TLanguage, TKeys>
     {
         foreach (var item in RhinoCode.Languages
             .QueryRegistered()
-            .Where(e => e.Capabilities.EditorKind is EditorKind.TextEditor))
+            .Where(e => e.Capabilities.EditorKind is EditorKind.Code))
         {
             // an options item already exists...
             if (TryFind(groups, item.Id, out _))

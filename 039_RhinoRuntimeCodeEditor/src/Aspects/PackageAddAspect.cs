@@ -237,7 +237,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
             foreach (var directive in directives)
             {
               await Task.Run(
-                () => choice.Environ.AddPackages(directive.SpecSet, progress)
+                () => choice.Environ.AddPackages(directive.Specs, progress)
               );
             }
           }

@@ -68,7 +68,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         var current = m_environs.Current;
         if (current is null)
           return false;
-        return current.Environ.SiteState == PackageSiteState.Ok;
+        return current.Environ.SiteState == PackageSiteState.Ready;
       }
     }
 
@@ -350,13 +350,13 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
       // Ensure environs is querying environment packages.
       if (TryGetCurrentEnvirons(out var choice)
-      && choice.Environ.SiteState == PackageSiteState.Ok
+      && choice.Environ.SiteState == PackageSiteState.Ready
       && TryGetOrCreateConnection(choice, out var connection))
       {
         try
         {
           var specsArr = GetDirectives(choice)
-            .SelectMany(d => d.SpecSet).ToArray();
+            .SelectMany(d => d.Specs).ToArray();
 
           // An empty term yields no specs, which lists only locally installed packages instead of
           // searching online.
@@ -390,7 +390,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
       // Ensure environs is querying environment packages.
       if (TryGetCurrentEnvirons(out var choice)
-      && choice.Environ.SiteState == PackageSiteState.Ok
+      && choice.Environ.SiteState == PackageSiteState.Ready
       && TryGetOrCreateConnection(choice, out var connection))
       {
         try
@@ -630,7 +630,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       OnPropertyChanged(nameof(IsValid));
 
       if(TryGetCurrentEnvirons(out var choice)
-      && choice.Environ.SiteState == PackageSiteState.Ok)
+      && choice.Environ.SiteState == PackageSiteState.Ready)
       {
         Messages.Pop(m_msgId);
         // Not awaited; errors are caught inside and stale results are dropped by the token checks.

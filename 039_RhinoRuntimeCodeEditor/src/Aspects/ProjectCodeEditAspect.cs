@@ -1,7 +1,6 @@
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
-using Rhino.Runtime.Code.Utilities;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {

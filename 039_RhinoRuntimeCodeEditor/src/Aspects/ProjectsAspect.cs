@@ -352,6 +352,37 @@ public abstract class ProjectsAspect<TItem> : LibraryAspect<IProject, IProjectFi
   }
 
   // IProjectsAspect
+  /// <summary>
+  /// Removes the item's code, library or resource from the current project and stores the
+  /// project; false when there is no project, the item holds none of these, or removing fails.
+  /// </summary>
+  public Task<bool> TryRemove(IProjectItem item)
+  {
+    var project = Current;
+    if (project is null || item is null)
+      return Task.FromResult(false);
+
+    try
+    {
+      if (item.TryGet(out ProjectCode code))
+        project.Remove(code.Id);
+      else if (item.TryGet(out ILanguageLibrary library))
+        project.Libraries.Remove(library);
+      else if (item.TryGet(out ProjectResource resource))
+        project.Resources.Remove(resource);
+      else
+        return Task.FromResult(false);
+
+      return Task.FromResult(project.TryStore());
+    }
+    catch (Exception error)
+    {
+      RhinoCode.Logger.Error($"Error removing project item | {error}");
+      return Task.FromResult(false);
+    }
+  }
+
+  // IProjectsAspect
   public async Task<bool> Close()
   {
     try
@@ -614,13 +645,13 @@ public abstract class ProjectsAspect<TItem> : LibraryAspect<IProject, IProjectFi
       SetTitle();
       switch (args.Kind)
       {
-        case StorageChangeKind.Rename:/* this storage has been renamed */
+        case StorageChangeKind.Renamed:/* this storage has been renamed */
           // A rename can change whether the storage is read-only, so Enabled is refreshed.
           OnReadyOnlyChanged();
           break;
         case StorageChangeKind.Create:/* a new child storage has been created */
           break;
-        case StorageChangeKind.Delete:/* the child storage has been deleted */
+        case StorageChangeKind.Removed:/* the child storage has been deleted */
           break;
         case StorageChangeKind.Move:/* the child storage has been moved to other folder */
           break;
@@ -694,7 +725,7 @@ public abstract class ProjectsAspect<TItem> : LibraryAspect<IProject, IProjectFi
       {
         // While reading saved state, the languages are only watched, not waited on; if they are
         // not ready, the open is abandoned rather than blocking the read.
-        var langs = m_languages.GetResolvedLanguageIds(project.QueryLanguageSpecs()).ToArray();
+        var langs = m_languages.GetResolvedLanguageIds(project.QueryLanguageSpecs()).Select(id => (LanguageSpec)id).ToArray();
         if (await m_languages.WatchLanguageReadyAsync(langs))
         {
           await Open(project);
@@ -1141,9 +1172,9 @@ public abstract class ProjectsAspect<TItem> : LibraryAspect<IProject, IProjectFi
     public ProjectItemKind Kind { get; }
 
     /// <summary>
-    /// Relies on the enum order: every kind from LibrariesGroup onward counts as a group.
+    /// Relies on the enum order: every kind from Libraries onward counts as a group.
     /// </summary>
-    public bool IsGroup => Kind >= ProjectItemKind.LibrariesGroup;
+    public bool IsGroup => Kind >= ProjectItemKind.Libraries;
 
     public bool IsLinked { get; protected set; } = true;
 
@@ -1280,7 +1311,7 @@ public abstract class ProjectsAspect<TItem> : LibraryAspect<IProject, IProjectFi
           var librariesGroupItem = model.CreateLibrariesItem();
           foreach (var library in model.Current.Libraries)
           {
-            _ = librariesGroupItem.AdoptChild(model.CreateItem(library));
+            librariesGroupItem.AdoptChild(model.CreateItem(library));
           }
           m_childs.Add(librariesGroupItem);
           librariesGroupItem.Expanded = true; // auto-expand; as if it was expanded; but not recursively.
@@ -1300,7 +1331,7 @@ public abstract class ProjectsAspect<TItem> : LibraryAspect<IProject, IProjectFi
         {
           if ((hasSearchTerm && model.FiltersAspect.Passes(resource)) || !hasSearchTerm)
           {
-            _ = resourcesGroupItem.AdoptChild(model.CreateItem(resource));
+            resourcesGroupItem.AdoptChild(model.CreateItem(resource));
           }
         }
 

@@ -7,15 +7,10 @@ using System.Threading.Tasks;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Storage;
-using Rhino.Runtime.Code.References;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Platform;
-using Rhino.Runtime.Code.Exceptions;
-using Rhino.Runtime.Code.Threading;
-using Rhino.Runtime.Code.Plugins;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.References;
 using Rhino.Runtime.Code.Editor.Commands;
 
 namespace Rhino.Runtime.Code.Editor.Aspects

@@ -64,7 +64,7 @@ public abstract class PromptsAspect<TView> : AspectWithPrefs, IPromptsAspect
     protected MessageStack m_messages = new();
 
     /// <inheritdoc />
-    public abstract Task<QuestionResponse> PromptQuestionAsync(string message, string caption, bool defaultYes, bool showCancel = false);
+    public abstract Task<QuestionResponse> PromptQuestionAsync(string message, string caption, bool defaultYes = false, bool showCancel = false);
 
     /// <inheritdoc />
     public abstract Task<ICommand?> SelectCommandAsync();

@@ -327,6 +327,21 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
         public IBuildIdentityAspect Identity => m_buildIdentity;
 
+        /// <summary>
+        /// The identity of the author currently chosen for the project; false when none (or only
+        /// the empty placeholder) is chosen.
+        /// </summary>
+        public bool TryCreateIdentity(out PublisherIdentity identity)
+        {
+            identity = m_buildIdentity.Authors.Current?.Identity;
+            if (identity is null || identity == PublisherIdentity.Empty || !identity.IsValid)
+            {
+                identity = null;
+                return false;
+            }
+            return true;
+        }
+
         public IBuildTargetsAspect Targets => m_buildTargets;
 
         public IBuildTestsAspect TestsPath => m_buildTests;

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Projects;
-using Rhino.Runtime.Code.Syntax;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {

@@ -1,6 +1,6 @@
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Exceptions;
 using Rhino.Runtime.Code.Serialization;
+using Rhino.Runtime.Code.Languages;
 
 namespace Rhino.Runtime.Code.Editor.Aspects;
 

@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Exceptions;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Storage;
 

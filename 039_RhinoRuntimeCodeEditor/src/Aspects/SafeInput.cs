@@ -36,7 +36,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       Tip = tip;
       // Keeps the tip's message list in step with Messages whenever that property is raised.
       this.Bind(
-        ms => Tip.Messages = ms,
+        (MessageStack ms) => Tip.Messages = ms,
         this,
         nameof(Messages));
     }
@@ -46,7 +46,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       m_value = value;
       Tip = tip;
       this.Bind(
-        ms => Tip.Messages = ms,
+        (MessageStack ms) => Tip.Messages = ms,
         this,
         nameof(Messages));
     }

@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 
-using Rhino.Runtime.Code.Editor.Aspects.Collections;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Ui.Hints;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Registry;
 using Rhino.Runtime.Code.Serialization;

@@ -264,7 +264,7 @@ public class SelectListAspect<TList, T, TOut> : ListAspect<TList, T, TOut>, ISel
 
 	#region Protected
 
-	protected int GetSelectedIndex( )
+	protected virtual int GetSelectedIndex( )
 	{
 		// Returns -1 when the selected item is no longer in the list.
 		return HasSelected ? m_items.IndexOf( m_selected ) : m_defaultIndex;
@@ -282,7 +282,7 @@ public class SelectListAspect<TList, T, TOut> : ListAspect<TList, T, TOut>, ISel
 		return false;
 	}
 
-	protected void SetSelected( int index )
+	protected virtual void SetSelected( int index )
 	{
 		var clamped = ListAspectList<T>.Clamp( index, m_defaultIndex, m_items.Count - 1 );
 		if( m_items.TryGetItemAt( clamped, out var match ) ) {
@@ -305,6 +305,11 @@ public class SelectListAspect<T, TOut> : SelectListAspect<ListAspectList<T>, T, 
 	{
 	}
 
+	public SelectListAspect( int defaultIndex ) :
+		this( defaultIndex, EqualityComparer<T>.Default )
+	{
+	}
+
 	public SelectListAspect( int defaultIndex, IEnumerable<T> items, IEqualityComparer<T> comparer ) :
 		base( new ListAspectList<T>( items ), defaultIndex, comparer )
 	{
@@ -315,6 +320,9 @@ public class SelectListAspect<T> : SelectListAspect<T, T>
 {
 	public SelectListAspect( int defaultIndex, IEqualityComparer<T> comparer ) :
 		base( defaultIndex, comparer ) { }
+
+	public SelectListAspect( int defaultIndex ) :
+		base( defaultIndex ) { }
 
 	public SelectListAspect( int defaultIndex, IEnumerable<T> items, IEqualityComparer<T> comparer )
 		: base( defaultIndex, items, comparer ) { }

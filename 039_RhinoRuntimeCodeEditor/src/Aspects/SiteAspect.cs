@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.IO;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Serialization;
@@ -260,6 +261,18 @@ public abstract class SiteAspect<
                 HasErrors = true;
             }
         }
+        return false;
+    }
+
+    public bool TryGetLibrary<T>(out T? siteLib)
+        where T : IStorageSiteLibrary
+    {
+        if (m_library is T library)
+        {
+            siteLib = library;
+            return true;
+        }
+        siteLib = default;
         return false;
     }
 

@@ -29,7 +29,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         IReader filter = default;
         // Filters are read into the model before opening, so the site opens with them in place; a
         // missing "filter" leaves current filters unchanged.
-        if (reader.TryGetReader("filter", ref filter))
+        if (reader.TryGetReader("filter", out filter))
           m_model.FiltersAspect.Read(filter);
         return await m_model.Open(uri);
       }

@@ -1,6 +1,5 @@
 namespace Rhino.Runtime.Code.Editor.Aspects
 {
-  using Rhino.Runtime.Code.Async;
   using Rhino.Runtime.Code.Editor.Commands;
 
   using System;

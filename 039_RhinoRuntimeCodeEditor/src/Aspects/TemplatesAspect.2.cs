@@ -2,9 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel;
 using System.Resources;
 using Rhino.Runtime.Code.Serialization;
-using Rhino.Runtime.Code.Templates;
-using Rhino.Runtime.Code.Plugins;
-using Rhino.Runtime.Code.Contexts;
 
 namespace Rhino.Runtime.Code.Editor.Aspects
 {

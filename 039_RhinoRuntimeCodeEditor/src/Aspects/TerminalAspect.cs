@@ -12,10 +12,10 @@ namespace Rhino.Runtime.Code.Editor.Aspects
   using System.Threading;
   using Rhino.Runtime.Code.Editing;
   using Rhino.Runtime.Code.Editor.Commands;
-  using Rhino.Runtime.Code.Environment;
   using Rhino.Runtime.Code.Execution;
   using Rhino.Runtime.Code.Execution.Debugging;
   using Rhino.Runtime.Code.Serialization;
+  using Rhino.Runtime.Code.Editor.Models;
 
   /// <summary>
   /// Encapsulates <see cref="ITerminal"/> and <see cref="ITerminalError"/>.
@@ -120,13 +120,13 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       /// <inheritdoc/>
       public EditorStream GetStdout(bool platformWrite)
       {
-        return GetStdout(BuildKind.Release, platformWrite);
+        return GetStdout(BuildKind.Run, platformWrite);
       }
 
       /// <inheritdoc/>
       public EditorStream GetStderr(bool platformWrite)
       {
-        return GetStderr(BuildKind.Release, platformWrite);
+        return GetStderr(BuildKind.Run, platformWrite);
       }
 
       /// <inheritdoc/>
@@ -579,13 +579,13 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     /// <inheritdoc/>
     public virtual EditorStream GetStdout(bool platformWrite)
     {
-      return GetStdout(BuildKind.Release, platformWrite);
+      return GetStdout(BuildKind.Run, platformWrite);
     }
 
     /// <inheritdoc/>
     public virtual EditorStream GetStderr(bool platformWrite)
     {
-      return GetStderr(BuildKind.Release, platformWrite);
+      return GetStderr(BuildKind.Run, platformWrite);
     }
 
     /// <inheritdoc/>

@@ -333,7 +333,7 @@ public abstract class TestsAspect<TItem> : SiteAspect<IStoredTestsLibrary, Tests
         if (!HasLibrary)
             return false;
 
-        var arr = m_items.GetSelected().ToArray();
+        var arr = m_items.TryGetSelected(out var sel) ? sel!.ToArray() : Array.Empty<TItem>();
         // An empty selection is reported as failure, so callers never get an empty sequence.
         if (arr.Length <= 0)
             return false;
@@ -441,7 +441,7 @@ public abstract class TestsAspect<TItem> : SiteAspect<IStoredTestsLibrary, Tests
         var arr = RhinoCode.Languages
             .QueryRegistered()
             .WhereTestCapable()
-            .Select(e => e.Id).ToArray();
+            .Select(e => (LanguageSpec)e.Id).ToArray();
 
         // With no languages aspect set, the preload does nothing and completes at once.
         await (m_languages?.WaitLanguageReadyAsync(arr) ?? Task.CompletedTask);
@@ -858,7 +858,7 @@ public abstract class TestsAspect<TItem> : SiteAspect<IStoredTestsLibrary, Tests
             {
                 ExclusiveStreams = true,
                 RecordDocumentUndo = false,
-                CachePolicy = CachePolicy.Reload,
+                CachePolicy = CachePolicy.None,
                 RestorePackages = true,
                 SaveCode = false,
                 ProgressReporter = reporter,
@@ -1064,7 +1064,7 @@ public abstract class TestsAspect<TItem> : SiteAspect<IStoredTestsLibrary, Tests
                 RhinoCode.Logger.Error($"[FAIL] {test.Title}");
             }
 
-            model.CacheResult(test, result);
+            model.CacheResult(test, new TimedRunResult(result, result.Duration));
         }
 
         /// <summary>

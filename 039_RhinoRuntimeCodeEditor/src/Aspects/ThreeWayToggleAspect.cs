@@ -165,7 +165,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
     protected void ResetEnabled()
     {
-      Reset(new[] {
+      m_items.Reset(new[] {
           new ThreeWayToggleState(ThreeWayToggleState.Kind.Default,GetDefaultText()),
           new ThreeWayToggleState(ThreeWayToggleState.Kind.On,m_onText ),
           new ThreeWayToggleState(ThreeWayToggleState.Kind.Off,m_offText) });
@@ -175,7 +175,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     }
     protected void ResetDisabled()
     {
-      Reset(new[] { new ThreeWayToggleState(ThreeWayToggleState.Kind.Disabled, m_disabledText) });
+      m_items.Reset(new[] { new ThreeWayToggleState(ThreeWayToggleState.Kind.Disabled, m_disabledText) });
       CurrentIndex = 0;
     }
     protected string GetDefaultText()

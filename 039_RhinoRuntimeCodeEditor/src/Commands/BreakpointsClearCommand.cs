@@ -1,6 +1,6 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Serialization;
+using Rhino.Runtime.Code.Serialization;
 using Editor.Models;
 
 /// <summary>

@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Execution.Debugging;
-using Code.Serialization;
+using Rhino.Runtime.Code.Execution.Debugging;
+using Rhino.Runtime.Code.Serialization;
 using Editor.Models;
 
 /// <summary>

@@ -2,7 +2,7 @@ namespace Rhino.Runtime.Code.Editor.Commands;
 
 using Editor.Aspects;
 using Editor.Models;
-using Code.Serialization;
+using Rhino.Runtime.Code.Serialization;
 
 /// <summary>
 /// Collapses the call stack view. Enabled only while inspecting and the stack has items.

@@ -2,7 +2,7 @@ namespace Rhino.Runtime.Code.Editor.Commands;
 
 using Editor.Aspects;
 using Editor.Models;
-using Code.Serialization;
+using Rhino.Runtime.Code.Serialization;
 
 /// <summary>
 /// Moves to the next call stack frame. Enabled only while inspecting and a next frame exists.

@@ -2,8 +2,8 @@ namespace Rhino.Runtime.Code.Editor.Commands;
 
 using Editor.Aspects;
 using Editor.Models;
-using Code.Execution;
-using Code.Serialization;
+using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Serialization;
 
 /// <summary>
 /// Toggles display of context locks in the call stack. Enabled only when paused on a real frame
@@ -20,7 +20,7 @@ public abstract class CallStackToggleLockingContextsCommand<TEditor> : EditorTog
   {
     base.Bind(editor);
 
-    Bind(OnModelChanged, editor.Codes, nameof(editor.Codes.Current), nameof(editor.Codes.DebugFrame));
+    Bind(OnModelChanged, editor.Codes, nameof(editor.Codes.Current), nameof(editor.Codes.Current.DebugFrame));
 
     Bind(OnModelChanged, editor.CallStack, nameof(editor.CallStack.ShowContextLocks));
 

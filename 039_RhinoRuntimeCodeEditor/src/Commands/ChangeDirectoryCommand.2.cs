@@ -1,4 +1,6 @@
+using System.Diagnostics.CodeAnalysis;
 using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Editor.Models;
 
 namespace Rhino.Runtime.Code.Editor.Commands;
 

@@ -42,7 +42,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     {
       // The scoped prompt is disposed when this method returns, which can be before the returned
       // task completes.
-      using (var prompt = m_editor.Prompts.WithParent(parent))
+      using (var prompt = m_editor.Prompts.WithView(parent))
       {
         return prompt.PromptQuestionAsync(message, caption, false, false);
       }

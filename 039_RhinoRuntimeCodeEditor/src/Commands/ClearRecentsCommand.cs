@@ -38,7 +38,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
           false, true
           );
         // Any answer other than Yes leaves both lists untouched.
-        if (result == QuestionResult.Yes)
+        if (result == QuestionResponse.Yes)
         {
           m_editor.Recents.Projects.Clear();
           m_editor.Recents.Codes.Clear();

@@ -41,7 +41,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             {
               switch (await PromptSaveBeforeCloseAsync(parent, item, true))
               {
-                case SaveResult.Aborted:
+                case SaveResult.SaveCanceled:
                 case SaveResult.SaveFailed:
                   // Cancelling any prompt returns before removal, so no code closes, including
                   // ones already confirmed.

@@ -45,7 +45,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             // it.
             switch (await PromptSaveBeforeCloseAsync(parent, item, true))
             {
-              case SaveResult.Aborted:
+              case SaveResult.SaveCanceled:
               case SaveResult.SaveFailed:
                 return;
             }

@@ -55,12 +55,12 @@ namespace Rhino.Runtime.Code.Editor.Commands
           if (CanBeSaved(item))
           {
             // The prompt includes a cancel choice, so the user can abort the close entirely.
-            var result = await PromptSaveBeforeCloseAsync(args.Parent, item, withCancel: true);
+            var result = await PromptSaveBeforeCloseAsync(args.Parent, item, showCancel: true);
             switch (result)
             {
               // A cancelled prompt or a failed save keeps the code open, so unsaved edits are not
               // lost.
-              case SaveResult.Cancelled:
+              case SaveResult.SaveCanceled:
               case SaveResult.SaveFailed:
                 return;
               default: break;

@@ -46,7 +46,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
               // skipped.
               switch (await PromptSaveBeforeCloseAsync(parent, item, true))
               {
-                case SaveResult.Aborted:
+                case SaveResult.SaveCanceled:
                 case SaveResult.SaveFailed:
                   return;
               }

@@ -41,7 +41,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             GetDeletePromptQuestion(code),
             GetDeletePromptCaption(code),
             false,
-            true) == PromptResult.Yes)
+            true) == QuestionResponse.Yes)
         {
           // The site lookup uses the raw storage URI. Storage is assumed present because
           // StoredStatus is at least Stored.

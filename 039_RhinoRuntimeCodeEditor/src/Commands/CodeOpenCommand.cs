@@ -75,7 +75,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             var mergedFilter = StorageExtensionFilter.Merge(
                 languageFilters.Concat(serversFilters),
                 GetAnyFilterDescription());
-            return new[] { mergedFilter }
+            return new IStorageFilter[] { mergedFilter }
                 .Concat(languages.SelectMany(e => e.Specifiers))
                 .Concat(serversFilters);
         }

@@ -54,7 +54,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
                 string text = default;
                 // Nothing happens when there is no current code or when the text yields no
                 // transformation for this context.
-                if (m_editor.Codes.TryGetCurrent(out var code)
+                if (m_editor.Codes.TryGetCurrent(out Code code)
                     && code.Text.TryGetTransformed(m_context, ref text))
                 {
                     // The new code is created in the same language as the source, so the same

@@ -42,7 +42,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     {
       try
       {
-        if (m_editor.Codes.TryGetCurrent(out var code))
+        if (m_editor.Codes.TryGetCurrent(out Code code))
         {
           // The aspect and the dialog are both disposed once the dialog closes, including on
           // cancel or error.

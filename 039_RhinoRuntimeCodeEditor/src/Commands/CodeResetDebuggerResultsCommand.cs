@@ -31,7 +31,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       try
       {
         // This is checked again here because the enabled state only reflects the editor-wide flag.
-        if (m_editor.Codes.TryGetCurrent(out var code) &&
+        if (m_editor.Codes.TryGetCurrent(out Code code) &&
           code.HasDebugControls)
         {
           code.DebugControls.Reset();

@@ -54,7 +54,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
                 if (confirmSaveExpired && code.Storage.IsExpired && !code.Storage.IsDeleted)
                 {
                     var response = await m_editor.Prompts.PromptQuestionAsync(GetSaveExpiredPromptQuestion(code), GetSaveExpiredPromptCaption(code), false, showCancel);
-                    if (response != QuestionResponse.Positive)
+                    if (response != QuestionResponse.Yes)
                     {
                         return CheckResponse(response, showCancel);
                     }
@@ -62,7 +62,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
                 else if (confirmSaveDeleted && code.Storage.IsExpired && code.Storage.IsDeleted)
                 {
                     var response = await m_editor.Prompts.PromptQuestionAsync(GetSaveDeletedPromptQuestion(code), GetSaveDeletedPromptCaption(code), false, showCancel);
-                    if (response != QuestionResponse.Positive)
+                    if (response != QuestionResponse.Yes)
                     {
                         // A declined prompt skips or cancels without storing.
                         return CheckResponse(response, showCancel);
@@ -154,7 +154,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
         {
             // Relies on StorageCheck ordering: every value below InvalidTarget still allows
             // saving.
-            return item.StoredStatus < StorageCheck.InvalidTarget && !item.ReadOnly;
+            return item.StoredStatus < StorageStatus.ReadOnly && !item.ReadOnly;
         }
     }
 
@@ -172,7 +172,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
         protected async Task<SaveResult> PromptSaveBeforeCloseAsync(TParent parent, ICodeItem item, bool showCancel)
         {
             var response = await m_editor.Prompts.PromptQuestionAsync(GetSavePromptQuestion(item.Code), GetSavePromptCaption(item.Code), true, showCancel);
-            if (response != QuestionResponse.Positive)
+            if (response != QuestionResponse.Yes)
             {
                 return CheckResponse(response, showCancel);
             }
@@ -197,7 +197,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
         protected virtual void OnModelChanged()
         {
-            CanExecute = m_editor.Codes.TryGetCurrent(out var item) && item.StoredStatus < StorageCheck.InvalidTarget && !item.ReadOnly;
+            CanExecute = m_editor.Codes.TryGetCurrent(out var item) && item.StoredStatus < StorageStatus.ReadOnly && !item.ReadOnly;
         }
     }
 

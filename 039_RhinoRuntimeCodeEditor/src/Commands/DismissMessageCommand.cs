@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Views;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -25,7 +24,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             {
                 OnModelChanged();
             },
-            editor.Messages, nameof(IViewStack<IView, Message>.Count));
+            editor.Messages, nameof(MessageStack.Count));
         }
 
         public override Task Execute(CancellationToken token)

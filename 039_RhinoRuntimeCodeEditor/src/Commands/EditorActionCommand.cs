@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code;
-using Code.Serialization;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Serialization;
 using Editor.Aspects;
 using Editor.Models;
 
@@ -43,5 +43,5 @@ public abstract class EditorActionCommand<TEditor> : EditorCommand<TEditor>
     }
   }
 
-  protected abstract void OnActionsChanged(ActionStack? action);
+  protected abstract void OnActionsChanged(IActionStack? action);
 }

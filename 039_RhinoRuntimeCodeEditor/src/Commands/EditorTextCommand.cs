@@ -31,7 +31,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             {
                 OnCodesListChanged(c);
             },
-            editor.Codes, nameof(ICodes.CodesList));
+            editor.Codes, nameof(ICodesAspect.CodesList));
         }
 
         protected virtual void OnCodeTextChanged(Code code,

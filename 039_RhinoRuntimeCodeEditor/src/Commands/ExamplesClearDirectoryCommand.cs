@@ -18,7 +18,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     public override void Bind(TEditor editor)
     {
       base.Bind(editor);
-      Bind(v => CanExecute = v, editor.Examples, nameof(IExplorerAspect.CanClearLibrary));
+      Bind((bool v) => CanExecute = v, editor.Examples, nameof(ILibraryAspect.HasLibrary));
     }
 
     public override async Task Execute(CancellationToken token)
@@ -30,7 +30,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       catch (Exception e)
       {
         RhinoCode.Logger.Error($"Error closing examples | {e}");
-        m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+        m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
       }
     }
   }

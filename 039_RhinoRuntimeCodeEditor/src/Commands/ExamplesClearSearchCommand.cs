@@ -24,7 +24,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             base.Bind(editor);
 
             // Notify changes to HasSearchTerm
-            Bind<bool>((v) => CanExecute = v, (INotifier)editor.Examples, nameof(editor.Examples.HasSearchTerm));
+            Bind<bool>((v) => CanExecute = v, (INotifier)editor.Examples.FiltersAspect, nameof(ILibraryFiltersAspect.HasSearchTerm));
         }
 
         public override Task Execute(CancellationToken token)
@@ -33,14 +33,14 @@ namespace Rhino.Runtime.Code.Editor.Commands
             {
                 // An empty term clears the search, and that change turns HasSearchTerm false,
                 // which disables this command through the binding above.
-                m_editor.Examples.SearchTerm = string.Empty;
+                m_editor.Examples.FiltersAspect.SearchTerm = string.Empty;
             }
             catch (Exception ex)
             {
                 RhinoCode.Logger.Error($"Error clearing examples search | {ex}");
                 // Failures are logged and shown as a prompt message instead of being thrown to the
                 // caller.
-                m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+                m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
             }
             return Task.CompletedTask;
         }

@@ -19,7 +19,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     public override void Bind(TEditor editor)
     {
       base.Bind(editor);
-      Bind(v => CanExecute = v, editor.Examples, nameof(ILibraryAspect<IExampleItem>.HasLibrary));
+      Bind((bool v) => CanExecute = v, editor.Examples, nameof(ILibraryAspect<IExampleItem>.HasLibrary));
     }
 
     protected void FilterByLanguage(LanguageSpec spec)
@@ -30,13 +30,13 @@ namespace Rhino.Runtime.Code.Editor.Commands
         // the bound CanExecute.
         if (m_editor.Examples.HasLibrary)
         {
-          m_editor.Examples.LanguageFilter = spec;
+          m_editor.Examples.FiltersAspect.LanguageFilter = spec;
         }
       }
       catch (Exception e)
       {
         RhinoCode.Logger.Error($"Error applying language filter to example | {e}");
-        m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+        m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
       }
     }
   }

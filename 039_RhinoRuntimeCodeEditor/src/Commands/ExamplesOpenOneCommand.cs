@@ -35,7 +35,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             try
             {
                 // Items without code are skipped silently.
-                if (args.Argument.TryGet(out var code))
+                if (args.Argument.TryGet(out ICode code))
                 {
                     // An index decides placement; without one the copy goes after the current
                     // code.

@@ -22,7 +22,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     public override void Bind(TEditor editor)
     {
       base.Bind(editor);
-      Bind(v => CanExecute = v, editor.Examples, nameof(ILibraryAspect<IExampleItem>.HasSelected));
+      Bind((bool v) => CanExecute = v, editor.Examples, nameof(ILibraryAspect<IExampleItem>.HasSelected));
     }
 
     public override async Task Execute(CancellationToken token)
@@ -37,7 +37,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
           // Only the first item is used even when several are selected; an empty selection opens
           // nothing.
           var example = selected.FirstOrDefault();
-          if (example != null && example.TryGetCode(out var code))
+          if (example != null && example.TryGet(out ICode code))
           {
             // Async sources are read before the language wait so their content is loaded when the
             // code is added.
@@ -48,7 +48,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             }
             // Open a file that contains example code.
             // Wait till correct language is set.
-            if (await m_editor.Prompts.WaitLanguageReadyAsync(example.LanguageSpec))
+            if (await m_editor.Languages.WaitLanguageReadyAsync(example.LanguageSpec))
             {
               // Add as temporary code after the current code.
               m_editor.Codes.TryAddAfterCurrent(code, AddOptions.Temporary());
@@ -57,7 +57,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             {
               // If the language never becomes ready, the code is not added and the user is told
               // which language is missing.
-              m_editor.Prompts.Messages.Push(new Message(m_errId, GetMissingLanguageErrorMessage(example.LanguageSpec), MessageKind.Error));
+              m_editor.Prompts.Messages.Push(new Message(m_msgId, GetMissingLanguageErrorMessage(example.LanguageSpec), MessageKind.Error));
             }
           }
         }
@@ -65,7 +65,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       catch (Exception e)
       {
         RhinoCode.Logger.Error($"Error opening example | {e}");
-        m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+        m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
       }
       finally
       {

@@ -28,7 +28,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
                 if (GetLibraryAspect(m_editor).TryGetFirstSelected(
                   out var item))
                 {
-                    if(item.TryGet(out var code))
+                    if(item.TryGet(out ICode code))
                         await m_editor.Codes.TryAddCopyAfterCurrent(code, m_options);
                 }
             }

@@ -26,14 +26,14 @@ namespace Rhino.Runtime.Code.Editor.Commands
       if (editor is IMainEditor mainEditor)
       {
         Bind(OnModelChanged,
-          mainEditor.Projects, nameof(IChoiceAspect<IProject>.Current));
+          mainEditor.Projects, nameof(IProjectsAspect.Current));
       }
     }
 
     protected virtual void OnModelChanged()
     {
       if (!m_editor.Codes.IsRunning && !m_editor.Preview.IsViewing &&
-        m_editor.Codes.TryGetCurrent(out var code) == true)
+        m_editor.Codes.TryGetCurrent(out Code code) == true)
       {
         OnModelChangedWithCode(code);
       }

@@ -40,7 +40,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     {
       // Codes with no storage, no parent URI, or no storage site for that URI give
       // Destination.None.
-      if (m_editor.Codes.TryGetCurrent(out var code)
+      if (m_editor.Codes.TryGetCurrent(out Code code)
           && code.HasStorage)
       {
         var uri = code.Storage.Uri?.GetParentUri();

@@ -33,7 +33,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     {
       try
       {
-        if (args.Argument.TryGet(out var code))
+        if (args.Argument.TryGet(out ICode code))
         { 
           // Project handling comes first and takes precedence over the index.
           if (m_editor is IMainEditor mainEditor

@@ -26,7 +26,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       try
       {
         if (GetLibraryAspect(m_editor).TryGetFirstSelected(
-          out var item) && item.TryGet(out var code))
+          out var item) && item.TryGet(out ICode code))
         {
           // Opening as a project needs a main editor; other editors add the item as a code.
           if (m_editor is IMainEditor mainEditor

@@ -1,4 +1,5 @@
 using Rhino.Runtime.Code.Editor.Models;
+using Rhino.Runtime.Code.Editor.Aspects;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,8 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Rhino.Runtime.Code.Editor.Aspects.Help;
 using Rhino.Runtime.Code.Editor.Models;
+using Rhino.Runtime.Code.Editor.Aspects;
 
 namespace Rhino.Runtime.Code.Editor.Commands;
 

@@ -3,15 +3,9 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Threading;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Services;
 using Rhino.Runtime.Code.Editor.Aspects;
 
 namespace Rhino.Runtime.Code.Editor.Commands;
-
-/// <summary>
-/// The handler takes the ActionStack type rather than the IActionStack interface.
-/// </summary>
-public delegate void ActionStackChanged(ActionStack action);
 
 /// <summary>
 /// Undo and redo history with counts, peeking, pushing and popping.

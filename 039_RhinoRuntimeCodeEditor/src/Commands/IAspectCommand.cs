@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Services;
 
 namespace Rhino.Runtime.Code.Editor.Commands;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
-using Rhino.Runtime.Code.Editor.Services;
 using Rhino.Runtime.Code.Editor.Aspects;
 
 namespace Rhino.Runtime.Code.Editor.Commands;

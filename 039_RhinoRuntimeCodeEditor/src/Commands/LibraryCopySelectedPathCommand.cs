@@ -12,6 +12,11 @@ namespace Rhino.Runtime.Code.Editor.Commands
   {
     protected abstract void CopyToClipboard(string text);
 
+    /// <summary>
+    /// The library the aspect shows; relative library paths are resolved against it.
+    /// </summary>
+    protected abstract ILibrary GetLibrary(TAspect aspect);
+
     public override void Bind(TEditor editor)
     {
       base.Bind(editor);

@@ -2,8 +2,8 @@ namespace Rhino.Runtime.Code.Editor.Commands;
 
 using System;
 using System.Linq;
-using Code.Editor.Aspects;
-using Code.Storage;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Storage;
 using Models;
 
 /// <summary>
@@ -61,7 +61,7 @@ public abstract class OptionsAddSearchPathCommand<TParent, TOptions> : Command<T
 where TOptions : ILanguageOptionsAspect
 {
     protected readonly TOptions m_options;
-    protected abstract Storage.StorageSiteTheme GetStorageSiteTheme();
+    protected abstract StorageSiteTheme GetStorageSiteTheme();
     protected abstract string GetSiteOpenPrompt();
     protected abstract string GetErrorMessage();
     protected readonly Guid m_msgId = Guid.NewGuid();

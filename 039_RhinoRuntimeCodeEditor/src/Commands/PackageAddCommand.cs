@@ -30,7 +30,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             try
             {
                 // Does nothing when no code tab is current.
-                if (m_editor.Codes.TryGetCurrent(out var code))
+                if (m_editor.Codes.TryGetCurrent(out Code code))
                 {
                     OpenDialog(owner, code);
                 }
@@ -40,7 +40,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
                 RhinoCode.Logger.Error($"Error closing examples | {ex}");
                 // Errors go to both the log and the editor prompt, and the returned task still
                 // completes normally.
-                m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+                m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
             }
             return Task.CompletedTask;
         }

@@ -61,7 +61,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             if (storage is not null)
             {
               // Open an add vm for the uri
-              var createVM = m_editor.Codes.TryFind(storage.Uri, out var codeItem)
+              var createVM = m_editor.Codes.TryFind(storage.Uri, out Code codeItem)
                 ? CreateScriptCreateAspect(project, codeItem)
                 : CreateScriptCreateAspect(project, m_language, storage.Uri);
 

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
+using Rhino.Runtime.Code.Storage;
 
 namespace Rhino.Runtime.Code.Editor.Commands
 {
@@ -29,7 +30,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       {
         // Adding is skipped when there is no current code, no current project, or the project
         // already holds it.
-        if (m_editor.Codes.TryGetCurrent(out var code))
+        if (m_editor.Codes.TryGetCurrent(out Code code))
         {
           var prj = m_editor.Projects.Current;
           if (prj is not null && !prj.ContainsCode(code))
@@ -60,7 +61,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       CanExecute =
         prj is not null &&
         m_editor.Codes.TryGetCurrent(out var item) &&
-        item.StoredStatus >= StoredStatus.Stored &&
+        item.StoredStatus >= StorageStatus.Stored &&
         !prj.ContainsCode(item.Code);
     }
 

@@ -41,7 +41,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
         // Prevent readding the code we are trying to add
         // Get the current code
-        if (m_editor.Codes.TryGetCurrent(out var item)
+        if (m_editor.Codes.TryGetCurrent(out Code item)
              && !current.ContainsCode(item))
         {
           // Open an edit vm for the code
@@ -90,7 +90,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       CanExecute = m_editor.Codes.TryGetCurrent(out var item)
         && m_editor.Projects.HasLibrary
         && !item.IsProjectCode
-        && !(item.StoredStatus < StorableStatus.Stored);
+        && !(item.StoredStatus < StorageStatus.Stored);
     }
   }
 }

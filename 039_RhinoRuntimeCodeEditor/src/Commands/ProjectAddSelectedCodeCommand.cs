@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Storage;
 
 namespace Rhino.Runtime.Code.Editor.Commands
 {
@@ -56,7 +57,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       var project = m_editor.Projects.Current;
       CanExecute = project != null
         && m_editor.Codes.TryGetCurrent(out ICodeItem codeItem)
-        && codeItem.StoredStatus >= StoredCodeStatus.StoredModified
+        && codeItem.StoredStatus >= StorageStatus.Stored
         && project.ContainsCode(codeItem.Code) == false;
     }
   }

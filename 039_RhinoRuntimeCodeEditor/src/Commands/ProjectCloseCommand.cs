@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Views;
 
 namespace Rhino.Runtime.Code.Editor.Commands
 {

@@ -8,7 +8,6 @@ using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Storage;
-using Rhino.Runtime.Code.Editor.Views;
 
 namespace Rhino.Runtime.Code.Editor.Commands
 {

@@ -3,9 +3,9 @@ namespace Rhino.Runtime.Code.Editor.Commands;
 using System;
 using System.Threading.Tasks;
 using System.Threading;
-using Code.Editor.Aspects;
-using Code.Languages;
-using Code.Projects;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Languages;
+using Rhino.Runtime.Code.Projects;
 
 /// <summary>
 /// Base class for command related to the project items

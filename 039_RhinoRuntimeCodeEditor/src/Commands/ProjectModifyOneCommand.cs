@@ -45,7 +45,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
       // Re-evaluates CanExecute whenever the library availability or publisher busy state changes.
       Bind(OnModelChanged, editor.Projects, nameof(IProjectsAspect.HasLibrary));
-      Bind(OnModelChanged, editor.Publisher, nameof(IPublishAspect.IsBusy));
+      Bind(OnModelChanged, editor.Publisher, nameof(IPublisherAspect.IsBusy));
     }
 
 

@@ -121,10 +121,10 @@ namespace Rhino.Runtime.Code.Editor.Commands
     public override Task Execute(CancellationToken token)
     {
       // A null m_item falls through to the completed task without error.
-      if (m_item?.TryGet<ProjectCode>(out var code) ?? false)
+      if (m_item?.TryGet(out ProjectCode code) ?? false)
         return Execute(code, token);
 
-      if (m_item?.TryGet<ProjectResource>(out var res) ?? false)
+      if (m_item?.TryGet(out ProjectResource res) ?? false)
         return Execute(res, token);
 
       return Task.CompletedTask;
@@ -132,10 +132,10 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
     public override Task Execute(CommandArgs<IProjectItem> args, CancellationToken token)
     {
-      if (args.Argument.TryGet<ProjectCode>(out var code))
+      if (args.Argument.TryGet(out ProjectCode code))
         return Execute(code, token);
 
-      if (args.Argument.TryGet<ProjectResource>(out var res))
+      if (args.Argument.TryGet(out ProjectResource res))
         return Execute(res, token);
 
       return Task.CompletedTask;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Views;
+using Rhino.Runtime.Code.Projects;
 
 namespace Rhino.Runtime.Code.Editor.Commands
 {
@@ -81,7 +81,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             return;
 
           // do an async save visit
-          var result = await SaveProjectAsync(parent, project, saveResource: true, saveImplicit: false);
+          var result = await SaveProjectAsync(parent, project, true, true, false);
           if (SaveResult.SaveSkipped == result || SaveResult.SaveFailed == result)
             return;
         }

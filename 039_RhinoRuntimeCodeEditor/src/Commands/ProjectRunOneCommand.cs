@@ -39,7 +39,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
     public override Task Execute(CancellationToken token)
     {
-      if (m_item?.TryGet<ProjectCode>(out var code) ?? false)
+      if (m_item?.TryGet(out ProjectCode code) ?? false)
         return Execute(code, token);
 
       return Task.CompletedTask;
@@ -47,7 +47,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
     public override Task Execute(CommandArgs<IProjectItem> args, CancellationToken token)
     {
-      if (args.Argument.TryGet<ProjectCode>(out var code))
+      if (args.Argument.TryGet(out ProjectCode code))
         return Execute(code, token);
 
       return Task.CompletedTask;

@@ -29,7 +29,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
         {
           // The language must be ready before the run begins, so the run waits for it.
           await m_editor.Languages.WaitLanguageReadyAsync(code);
-          await m_editor.Codes.RunCode(code);
+          await m_editor.Codes.RestoreAndRun(code);
         }
       }
       catch (Exception ex)

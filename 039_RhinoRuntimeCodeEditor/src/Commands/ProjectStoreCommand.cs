@@ -2,9 +2,9 @@ namespace Rhino.Runtime.Code.Editor.Commands;
 
 using System;
 using System.Threading.Tasks;
-using Code.Editor.Aspects;
-using Code.Projects;
-using Code.Storage;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Projects;
+using Rhino.Runtime.Code.Storage;
 using Models;
 
 /// <summary>
@@ -141,7 +141,7 @@ where TEditor : IMainEditor
     {
         // Comparing with less than relies on the order of StorableStatus values; Conflict and
         // everything after it blocks saving.
-        return projects.StoredStatus < Storage.StorableStatus.Conflict && !projects.Enabled;
+        return projects.StoredStatus < StorageStatus.Expired && !projects.Enabled;
     }
 }
 
@@ -160,7 +160,7 @@ where TEditor : IMainEditor
     /// </summary>
     protected async Task<SaveResult> PromptSaveBeforeCloseAsync(TParent parent, IProject project, bool showCancel)
     {
-        var answer = await m_editor.Prompts.PromptQuestionAsync(GetSavePromptQuestion(project), GetSavePromptCaption(project), showDontSave: true, showCancel: showCancel);
+        var answer = await m_editor.Prompts.PromptQuestionAsync(GetSavePromptQuestion(project), GetSavePromptCaption(project), defaultYes: true, showCancel: showCancel);
         if (answer != QuestionResponse.Yes)
         {
             return CheckResponse(answer, showCancel);
@@ -188,7 +188,7 @@ where TEditor : IMainEditor
     {
         // Needs a library, projects not Enabled, and a stored status below Conflict, which matches
         // CanBeSaved in the base class.
-        CanExecute = m_editor.Projects.HasLibrary && !m_editor.Projects.Enabled && m_editor.Projects.StoredStatus < Storage.StorableStatus.Conflict;
+        CanExecute = m_editor.Projects.HasLibrary && !m_editor.Projects.Enabled && m_editor.Projects.StoredStatus < StorageStatus.Expired;
     }
 }
 

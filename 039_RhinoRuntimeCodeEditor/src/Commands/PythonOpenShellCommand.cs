@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Rhino.Runtime.Code.Compilation.Python;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Environments;
@@ -169,7 +168,7 @@ rm $0
 
     static void WriteExecScript(string filename, string script) {
       using (var stream = new StreamWriter(filename)) {
-        foreach (string line in script.ToLines(insertEmpties: true)) {
+        foreach (string line in script.ToLines(false)) {
           stream.WriteLine(line);
           // NewLine is set after the first WriteLine, so only the first line ends with the
           // platform default newline. The rest use "\n".

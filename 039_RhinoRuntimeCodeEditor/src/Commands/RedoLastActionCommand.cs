@@ -2,7 +2,7 @@ namespace Rhino.Runtime.Code.Editor.Commands;
 
 using Editor.Aspects;
 using Editor.Models;
-using Code.Serialization;
+using Rhino.Runtime.Code.Serialization;
 
 /// <summary>
 /// Redo for the editor-wide action stack. Availability depends only on whether a redo entry exists.
@@ -40,7 +40,7 @@ public abstract class RedoLastActionCommand<TEditor> : EditorActionCommand<TEdit
     return Task.CompletedTask;
   }
 
-  protected override void OnActionsChanged(ActionStack? action) => OnModelChanged();
+  protected override void OnActionsChanged(IActionStack? action) => OnModelChanged();
 
   protected abstract string GetTitle();
   

@@ -24,7 +24,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       Bind(OnModelChanged, editor.Search, nameof(ISearchAspect.IsWholeWord));
     }
 
-    public override Task Switch(bool mode)
+    public override Task Switch(bool mode, CancellationToken token)
     {
       try
       {
@@ -33,7 +33,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       catch (Exception e)
       {
         RhinoCode.Logger.Error($"Error toggling whole-word | {e}");
-        m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+        m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
       }
 
       return Task.CompletedTask;

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Rhino.Runtime.Code.Editor.Models;
+using Rhino.Runtime.Code.Editor.Aspects;
 
 namespace Rhino.Runtime.Code.Editor.Commands
 {

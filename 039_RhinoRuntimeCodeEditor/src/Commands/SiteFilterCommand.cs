@@ -204,7 +204,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
         /// The <see cref="ISiteAspect"/> with language filtering
         /// <see cref="ILibrary"/>.
         /// </returns>
-        protected abstract TAspect GetSiteLibraryAspect(TEditor editor);
+        protected abstract override TAspect GetSiteLibraryAspect(TEditor editor);
 
         /// <summary>
         /// Apply a filter <see cref="LanguageSpec"/> to the library.

@@ -15,7 +15,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		{
 			base.Bind(editor);
 			// Status is the only dependency, since cancel matters only while tests are running.
-			Bind(OnModelChanged, editor.Tests, nameof(ILibraryTestsAspect.Status));
+			Bind(OnModelChanged, editor.Tests, nameof(ITestsAspect.Status));
 		}
 
 		public override async System.Threading.Tasks.Task Execute(System.Threading.CancellationToken token)

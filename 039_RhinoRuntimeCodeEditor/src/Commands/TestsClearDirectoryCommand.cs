@@ -1,4 +1,5 @@
 using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editor.Models;
 
 namespace Rhino.Runtime.Code.Editor.Commands;
 

@@ -10,7 +10,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		{
 			base.Bind(editor);
 			Bind(OnModelChanged, m_editor.Tests, nameof(ILibraryAspect.HasLibrary));
-			Bind(OnModelChanged, m_editor.Tests.FiltersAspect, nameof(ILibraryFiltersAspect.HasResultFilter));
+			Bind(OnModelChanged, m_editor.Tests.FiltersAspect, nameof(ITestsFiltersAspect.HasResultFilter));
 		}
 
 		public override System.Threading.Tasks.Task Execute(System.Threading.CancellationToken _)

@@ -35,14 +35,14 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
 		public virtual bool CanExecuteWith(ITestItem item)
 		{
-			return item.TryGet(out _);
+			return item.TryGet(out StoredTest _);
 		}
 
 		public async System.Threading.Tasks.Task Execute(CommandArgs<ITestItem> args, System.Threading.CancellationToken token)
 		{
 			try
 			{
-				if (args.Argument.TryGet(out var code))
+				if (args.Argument.TryGet(out StoredTest code))
 				{
 					System.Nullable<bool> result;
 					// A null result from TryInsert counts as not added, just like false, because
@@ -50,7 +50,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 					if (m_index != null) result = await m_editor.Codes.TryInsert(m_index.Value, code, m_options);
 					else result = await m_editor.Codes.TryAddAfterCurrent(code);
 
-					if (result == true && m_editor.Codes.TryFind(code.Id, out var codeItem))
+					if (result == true && m_editor.Codes.TryFind(code.Id, out ICodeItem codeItem))
 					{
 						codeItem.LastResult = args.Argument.LastResult;
 					}

@@ -21,26 +21,26 @@ namespace Rhino.Runtime.Code.Editor.Commands
     public override void Bind(TEditor editor)
     {
       base.Bind(editor);
-      Bind(v => CanExecute = v, editor.Testing, nameof(ILibraryAspect<ITestItem>.HasSelected));
+      Bind((bool v) => CanExecute = v, editor.Tests, nameof(ILibraryAspect<ITestItem>.HasSelected));
     }
 
     public override async Task Execute(CancellationToken token)
     {
       try
       {
-        if (m_editor.Testing.TryGetSelected(out var selected))
+        if (m_editor.Tests.TryGetSelected(out var selected))
         {
           var test = selected.FirstOrDefault();
           if (test is not null)
           {
-            if (test.TryGetCode(out var code))
+            if (test.TryGet(out StoredTest code))
             {
               // Open a file that contains test code.
               // Wait till correct language is set.
-              if (await m_editor.Prompts.WaitLanguageReadyAsync(test.LanguageSpec))
+              if (await m_editor.Languages.WaitLanguageReadyAsync(test.LanguageSpec))
               {
                 // The result is copied only when the code was actually added and an item exists.
-                if (m_editor.Codes.TryAddAfterCurrent(code, out var item))
+                if (await m_editor.Codes.TryAddAfterCurrent(code) && m_editor.Codes.TryFind(code.Id, out ICodeItem item))
                 {
                   // Copy test result to code run result. 
                   item.LastResult = test.LastResult;
@@ -48,7 +48,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
               }
               else
               {
-                m_editor.Prompts.Messages.Push(new Message(m_errId, GetMissingLanguageErrorMessage(test.LanguageSpec), MessageKind.Error));
+                m_editor.Prompts.Messages.Push(new Message(m_msgId, GetMissingLanguageErrorMessage(test.LanguageSpec), MessageKind.Error));
               }
             }
           }
@@ -57,7 +57,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       catch (Exception e)
       {
         RhinoCode.Logger.Error($"Error opening test | {e}");
-        m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+        m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
       }
     }
 

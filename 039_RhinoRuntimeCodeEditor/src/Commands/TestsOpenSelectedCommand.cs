@@ -15,7 +15,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		public override void Bind(TEditor editor)
 		{
 			base.Bind(editor);
-			Bind(OnModelChanged, editor.Tests, nameof(ILibraryTestsAspect.HasSelected));
+			Bind(OnModelChanged, editor.Tests, nameof(ITestsAspect.HasSelected));
 		}
 
 		public override async System.Threading.Tasks.Task Execute(System.Threading.CancellationToken token)
@@ -26,13 +26,13 @@ namespace Rhino.Runtime.Code.Editor.Commands
 				if (m_editor.Tests.TryGetSelected(out var codes))
 				{
 					var test = codes.FirstOrDefault();
-					if (test is not null && test.TryGet(out var code))
+					if (test is not null && test.TryGet(out StoredTest code))
 					{
 						// The last result is copied onto the editor's code item only after it was
 						// added and can be found by id, so the opened code shows the test's
 						// outcome.
 						var result = await m_editor.Codes.TryAddAfterCurrent(code);
-						if (result && m_editor.Codes.TryFind(code.Id, out var codeItem))
+						if (result && m_editor.Codes.TryFind(code.Id, out ICodeItem codeItem))
 						{
 							codeItem.LastResult = test.LastResult;
 						}

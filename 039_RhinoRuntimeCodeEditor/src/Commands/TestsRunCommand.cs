@@ -26,7 +26,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     public override async Task Execute(CancellationToken token)
     {
       try {
-        await m_editor.Tests.Run();
+        await m_editor.Tests.Run(null);
       }
       catch (Exception exception) {
         RhinoCode.Logger.Error($"Error running tests | {exception}");

@@ -15,8 +15,8 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		public override void Bind(TEditor editor)
 		{
 			base.Bind(editor);
-			Bind(OnModelChanged, editor.Tests, nameof(ILibraryTestsAspect.Status));
-			Bind(OnModelChanged, editor.Tests, nameof(ILibraryTestsAspect.HasSelected));
+			Bind(OnModelChanged, editor.Tests, nameof(ITestsAspect.Status));
+			Bind(OnModelChanged, editor.Tests, nameof(ITestsAspect.HasSelected));
 		}
 
 		public override async System.Threading.Tasks.Task Execute(CancellationToken token)
@@ -30,7 +30,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 				{
 					foreach (var test in tests)
 					{
-						await test.Run();
+						await test.Run(null);
 						if (token.IsCancellationRequested) return;
 					}
 				}

@@ -22,12 +22,12 @@ namespace Rhino.Runtime.Code.Editor.Commands
       // Each binding receives only its own property's value, so the other condition is read from
       // the editor to keep CanExecute correct whichever changes.
       Bind(
-        v => CanExecute = v == TestingState.Idle && editor.Testing.HasSelected,
-        editor.Testing, nameof(ITestingAspect.Status)
+        (TestingState v) => CanExecute = v == TestingState.Idle && editor.Tests.HasSelected,
+        editor.Tests, nameof(ITestsAspect.Status)
       );
       Bind(
-        v => CanExecute = v && editor.Testing.Status == TestingState.Idle,
-        editor.Testing, nameof(ILibraryAspect<ITestItem>.HasSelected)
+        (bool v) => CanExecute = v && editor.Tests.Status == TestingState.Idle,
+        editor.Tests, nameof(ILibraryAspect<ITestItem>.HasSelected)
       );
     }
 
@@ -35,7 +35,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     {
       try
       {
-        if (m_editor.Testing.TryGetSelected(out var selected))
+        if (m_editor.Tests.TryGetSelected(out var selected))
         {
           var _package = selected.FirstOrDefault();
           if (_package != null)
@@ -48,7 +48,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       catch (Exception e)
       {
         RhinoCode.Logger.Error($"Error running one selected test | {e}");
-        m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+        m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
       }
     }
   }

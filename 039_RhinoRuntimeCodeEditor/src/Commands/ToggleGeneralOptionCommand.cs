@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
 using System.Threading.Tasks;
-using Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editor.Aspects;
 
 /// <summary>
 /// Toggles a three-way general option and, on the next switch, puts back the value it held before,

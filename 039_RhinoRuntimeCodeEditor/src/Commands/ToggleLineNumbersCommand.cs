@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Editor.Aspects;
-using Code.Editing;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editing;
 
 /// <summary>
 /// Line number toggle; ShowLineNumbers is the override and LineNumbers the per-language value.
@@ -12,7 +12,7 @@ where TEditor : IEditor
     public override void Bind(TEditor editor)
     {
         base.Bind(editor);
-        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowLineNumbers));
+        Bind(OnModelChanged, editor.Options, nameof(IOptionsAspect.ShowLineNumbers));
     }
 
     protected override bool? GetOption()

@@ -21,7 +21,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             // changes made elsewhere.
             Bind<bool>((v) => Mode = v, (INotifier)editor.CallStack, nameof(editor.CallStack.ShowContextLocks));
         }
-        public override Task Switch(bool mode)
+        public override Task Switch(bool mode, CancellationToken token)
         {
             m_editor.CallStack.ShowContextLocks = mode;
             return Task.CompletedTask;

@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Editor.Aspects;
-using Code.Editing;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editing;
 
 /// <summary>
 /// Nested completion toggle; the override falls back to CompleteOptions.Nested of the language.
@@ -12,7 +12,7 @@ where TEditor : IEditor
     public override void Bind(TEditor editor)
     {
         base.Bind(editor);
-        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowNestedCompletion));
+        Bind(OnModelChanged, editor.Options, nameof(IOptionsAspect.ShowNestedCompletion));
     }
 
     protected override bool? GetOption()

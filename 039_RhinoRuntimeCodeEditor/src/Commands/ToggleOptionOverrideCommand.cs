@@ -1,8 +1,8 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
 using System.Threading.Tasks;
-using Code.Editor.Aspects;
-using Code.Editing;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editing;
 
 /// <summary>
 /// Toggle for an editor display option that may be overridden on the editor; a null override falls

@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Editor.Aspects;
-using Code.Editing;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editing;
 
 /// <summary>
 /// Snippet completion toggle; the override falls back to CompleteOptions.Snippets of the language.
@@ -12,7 +12,7 @@ where TEditor : IEditor
     public override void Bind(TEditor editor)
     {
         base.Bind(editor);
-        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowSnippetsCompletion));
+        Bind(OnModelChanged, editor.Options, nameof(IOptionsAspect.ShowSnippetsCompletion));
     }
 
     protected override bool? GetOption()

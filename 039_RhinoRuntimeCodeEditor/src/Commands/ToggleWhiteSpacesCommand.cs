@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Editor.Aspects;
-using Code.Editing;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editing;
 
 /// <summary>
 /// White space toggle; ShowWhiteSpaces is the override and WhiteSpaces the per-language value.
@@ -12,7 +12,7 @@ where TEditor : IEditor
     public override void Bind(TEditor editor)
     {
         base.Bind(editor);
-        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowWhiteSpaces));
+        Bind(OnModelChanged, editor.Options, nameof(IOptionsAspect.ShowWhiteSpaces));
     }
 
     protected override bool? GetOption()

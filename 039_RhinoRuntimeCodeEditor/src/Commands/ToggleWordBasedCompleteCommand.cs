@@ -1,7 +1,7 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Editor.Aspects;
-using Code.Editing;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editing;
 
 /// <summary>
 /// Word based completion toggle; the override falls back to CompleteOptions.WordBased of the
@@ -13,7 +13,7 @@ where TEditor : IEditor
     public override void Bind(TEditor editor)
     {
         base.Bind(editor);
-        Bind(OnModelChanged, editor.Options, nameof(ICustomizableEditorAspect.ShowWordBasedCompletion));
+        Bind(OnModelChanged, editor.Options, nameof(IOptionsAspect.ShowWordBasedCompletion));
     }
 
     protected override bool? GetOption()

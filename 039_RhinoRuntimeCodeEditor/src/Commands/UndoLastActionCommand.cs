@@ -1,6 +1,6 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code.Serialization;
+using Rhino.Runtime.Code.Serialization;
 using Editor.Models;
 using Editor.Aspects;
 
@@ -41,7 +41,7 @@ public abstract class UndoLastActionCommand<TEditor> : EditorActionCommand<TEdit
     return Task.CompletedTask;
   }
 
-  protected override void OnActionsChanged(ActionStack? action) => OnModelChanged();
+  protected override void OnActionsChanged(IActionStack? action) => OnModelChanged();
 
   protected abstract string GetTitle();
 

@@ -1,9 +1,9 @@
 namespace Rhino.Runtime.Code.Editor.Commands;
 
-using Code;
-using Code.Execution;
-using Code.Execution.Debugging;
-using Code.Serialization;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Execution.Debugging;
+using Rhino.Runtime.Code.Serialization;
 using Editor.Aspects;
 using Editor.Models;
 

@@ -9,7 +9,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		public override void Bind(TEditor editor)
 		{
 			base.Bind(editor);
-			Bind(OnModelChanged, editor.Variables, nameof(IDebugScopeAspect.HasPinned));
+			Bind(OnModelChanged, editor.Variables, nameof(IVariablesAspect.HasPinned));
 		}
 
 		public override System.Threading.Tasks.Task Execute(System.Threading.CancellationToken token)

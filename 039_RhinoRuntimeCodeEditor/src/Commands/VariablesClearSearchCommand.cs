@@ -9,7 +9,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		public override void Bind(TEditor editor)
 		{
 			base.Bind(editor);
-			Bind(OnModelChanged, editor.Variables, nameof(IDebugAspect<IScopeItem>.HasSearchTerm));
+			Bind(OnModelChanged, editor.Variables, nameof(IVariablesAspect.HasSearchTerm));
 		}
 
 		public override System.Threading.Tasks.Task Execute(System.Threading.CancellationToken token)

@@ -13,8 +13,8 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		public override void Bind(TEditor editor)
 		{
 			base.Bind(editor);
-			Bind(OnModelChanged, editor.Variables, nameof(IDebugScopeAspect.IncludePinnedOnly));
-			Bind(OnModelChanged, editor.Variables, nameof(IDebugScopeAspect.HasPinned));
+			Bind(OnModelChanged, editor.Variables, nameof(IVariablesAspect.IncludePinnedOnly));
+			Bind(OnModelChanged, editor.Variables, nameof(IVariablesAspect.HasPinned));
 			Bind(OnModelChanged, editor.Variables, nameof(IDebugAspect<IScopeItem>.CanInspect));
 		}
 

@@ -13,7 +13,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		public override void Bind(TEditor editor)
 		{
 			base.Bind(editor);
-			Bind(OnModelChanged, editor.Variables, nameof(IDebugScopeAspect.ShowTypes));
+			Bind(OnModelChanged, editor.Variables, nameof(IVariablesAspect.ShowTypes));
 			Bind(OnModelChanged, editor.Variables, nameof(IDebugAspect<IScopeItem>.CanInspect));
 			Bind(OnModelChanged, editor.Variables, nameof(IListAspect<IScopeItem>.HasItems));
 		}

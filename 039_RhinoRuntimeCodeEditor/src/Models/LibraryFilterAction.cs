@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using Rhino.Runtime.Code.Definitions;
 using Rhino.Runtime.Code.Diagnostics;
 
 namespace Rhino.Runtime.Code.Editor.Models;

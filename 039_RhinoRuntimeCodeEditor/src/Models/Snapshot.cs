@@ -1,11 +1,11 @@
 namespace Rhino.Runtime.Code.Editor.Models;
 
-using Code;
-using Code.Execution.Debugging;
-using Code.Languages;
-using Code.Serialization;
-using Code.Storage;
-using Code.Text;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Execution.Debugging;
+using Rhino.Runtime.Code.Languages;
+using Rhino.Runtime.Code.Serialization;
+using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Text;
 
 /// <summary>
 /// Session record for one code: identity, language, title, optional text, storage and stage

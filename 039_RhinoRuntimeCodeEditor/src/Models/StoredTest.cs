@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Testing;
 
 namespace Rhino.Runtime.Code.Editor.Models
 {
@@ -249,7 +250,7 @@ namespace Rhino.Runtime.Code.Editor.Models
   /// <summary>
   /// Infrastructure.
   /// </summary>
-  public class StoredTestsLibrary : StoredLibrary<StoredTestShelf, StoredTestGroup, StoredTest>
+  public class StoredTestsLibrary : StoredLibrary<StoredTestShelf, StoredTestGroup, StoredTest>, IStoredTestsLibrary
   {
     /// <summary>
     /// Creates a new instance using the specified arguments.
@@ -258,6 +259,14 @@ namespace Rhino.Runtime.Code.Editor.Models
     /// <param name="baseUri"></param>
     /// <param name="languageSpec"></param>
     public StoredTestsLibrary(IStorageSite site, Uri baseUri, LanguageSpec languageSpec) : base(site, baseUri, languageSpec) {}
+
+    /// <summary>
+    /// Creates a new instance over the specified site library.
+    /// </summary>
+    public StoredTestsLibrary(IStorageSiteLibrary library) : base(library) {}
+
+    /// <inheritdoc/>
+    public StoredTestFinder Finder { get; } = new StoredTestFinder();
 
     /// <inheritdoc/>
     public override IEnumerable<StoredTestGroup> GetPaths() {

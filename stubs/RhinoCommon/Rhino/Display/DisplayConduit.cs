@@ -36,9 +36,12 @@ namespace Rhino.Display
     {
       var box = new CalculateBoundingBoxEventArgs(display);
       foreach (var c in g_enabled.ToArray()) c.CalculateBoundingBox(box);
+      DisplayPipeline.OnCalculateBoundingBox(box);
       var e = new DrawEventArgs(display);
       foreach (var c in g_enabled.ToArray()) c.PreDrawObjects(e);
+      DisplayPipeline.OnPreDrawObjects(e);
       foreach (var c in g_enabled.ToArray()) c.PostDrawObjects(e);
+      DisplayPipeline.OnPostDrawObjects(e);
       foreach (var c in g_enabled.ToArray()) c.DrawForeground(e);
       foreach (var c in g_enabled.ToArray()) c.DrawOverlay(e);
     }

@@ -21,9 +21,28 @@ namespace Rhino.Display
 
     public RhinoViewport Viewport { get; }
 
+    /// <summary>Raised for every view redraw, as the conduits' members are (DisplayConduit.DrawAll).</summary>
+    public static event System.EventHandler<CalculateBoundingBoxEventArgs> CalculateBoundingBox;
+    public static event System.EventHandler<CalculateBoundingBoxEventArgs> CalculateBoundingBoxZoomExtents;
+    public static event System.EventHandler<DrawEventArgs> PreDrawObjects;
+    public static event System.EventHandler<DrawEventArgs> PostDrawObjects;
+    /// <summary>A viewport's display mode never changes in this stand-in, so this is not raised.</summary>
+    public static event System.EventHandler<DisplayModeChangedEventArgs> DisplayModeChanged;
+
+    internal static void OnCalculateBoundingBox(CalculateBoundingBoxEventArgs e) => CalculateBoundingBox?.Invoke(e.Display, e);
+    internal static void OnCalculateBoundingBoxZoomExtents(CalculateBoundingBoxEventArgs e) => CalculateBoundingBoxZoomExtents?.Invoke(e.Display, e);
+    internal static void OnPreDrawObjects(DrawEventArgs e) => PreDrawObjects?.Invoke(e.Display, e);
+    internal static void OnPostDrawObjects(DrawEventArgs e) => PostDrawObjects?.Invoke(e.Display, e);
+
+    /// <summary>No dynamic (mouse-driven) redraws happen here.</summary>
+    public bool IsDynamicDisplay => false;
+
     /// <summary>No native pipeline stands behind this one: always IntPtr.Zero.</summary>
     internal System.IntPtr NonConstPointer() => System.IntPtr.Zero;
     public float DpiScale => 1.0f;
+    public DisplayPipelineAttributes DisplayPipelineAttributes { get; } = new DisplayPipelineAttributes();
+    public ZBiasMode ZBiasMode { get; set; }
+    public DepthMode DepthMode { get; set; }
     public Transform ModelTransform { get; private set; } = Transform.Identity;
 
     public void PushModelTransform(Transform xform)
@@ -81,11 +100,17 @@ namespace Rhino.Display
     public void DrawPoint(Point3d point) { }
     public void DrawPoint(Point3d point, Color color) { }
     public void DrawPoint(Point3d point, PointStyle style, int radius, Color color) { }
+    public void DrawPoint(Point3d point, PointStyle style, Color strokeColor, Color fillColor, float radius, float strokeWidth, float secondarySize, float rotationRadians, bool diameterIsInPixels, bool autoScaleForDpi) { }
+
     public void DrawPoints(IEnumerable<Point3d> points, PointStyle style, int radius, Color color) { }
+    public void DrawPoints(IEnumerable<Point3d> points, PointStyle style, Color strokeColor, Color fillColor, float radius, float strokeWidth, float secondarySize, float rotationRadians, bool diameterIsInPixels, bool autoScaleForDpi) { }
+    public void DrawPoints(DisplayPointSet points) { }
+    public void DrawPoints(DisplayPointSet points, DisplayPointAttributes fallbackAttributes, DisplayPointAttributes overrideAttributes) { }
     public void DrawDot(Point3d worldPosition, string text) { }
     public void DrawDot(Point3d worldPosition, string text, Color dotColor, Color textColor) { }
     public void DrawDot(TextDot dot, Color fillColor, Color textColor, Color borderColor) { }
     public void DrawBox(BoundingBox box, Color color) { }
+    public void DrawBox(BoundingBox box, Color color, int thickness) { }
     public void DrawBoxCorners(BoundingBox box, Color color) { }
     public void DrawBoxCorners(BoundingBox box, Color color, double size) { }
     public void DrawBoxCorners(BoundingBox box, Color color, double size, int thickness) { }

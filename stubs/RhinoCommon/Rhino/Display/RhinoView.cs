@@ -19,5 +19,15 @@ namespace Rhino.Display
     public Guid ActiveViewportID => MainViewport.Id;
 
     public void Redraw() => DisplayConduit.DrawAll(new DisplayPipeline(ActiveViewport));
+
+    /// <summary>Raised when a view's camera changes.</summary>
+    public static event EventHandler<ViewEventArgs> Modified;
+    internal static void OnModified(RhinoView view) => Modified?.Invoke(view, new ViewEventArgs(view));
+
+    /// <summary>Raised when a view is made (ViewTable); views here are never closed, so Destroy is not raised.</summary>
+    public static event EventHandler<ViewEventArgs> Create;
+    public static event EventHandler<ViewEventArgs> Destroy;
+    internal static void OnCreate(RhinoView view) => Create?.Invoke(view, new ViewEventArgs(view));
+
   }
 }

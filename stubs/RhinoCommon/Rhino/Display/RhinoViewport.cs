@@ -45,7 +45,12 @@ namespace Rhino.Display
     public bool ConstructionGridVisible { get; set; } = true;
     public bool ConstructionAxesVisible { get; set; } = true;
 
-    void Changed() => ChangeCounter++;
+    void Changed()
+    {
+      ChangeCounter++;
+      if (ParentView != null)
+        RhinoView.OnModified(ParentView);
+    }
 
     public void SetCameraDirection(Vector3d cameraDirection, bool updateTargetLocation)
     {
@@ -92,9 +97,10 @@ namespace Rhino.Display
     /// <summary>The port is the whole screen here: client and screen coordinates are the same.</summary>
     public Point2d ClientToScreen(Point2d clientPoint) => clientPoint;
 
-    /// <summary>The world point on the near plane under the client point.</summary>
-    public Point3d ClientToWorld(System.Drawing.Point clientPoint) =>
-      GetFrustumLine(clientPoint.X, clientPoint.Y, out var line) ? line.From : Point3d.Unset;
+    /// <summary>The world line from the near to the far plane under the client point.</summary>
+    public Line ClientToWorld(System.Drawing.Point clientPoint) => ClientToWorld(new Point2d(clientPoint.X, clientPoint.Y));
+    public Line ClientToWorld(Point2d clientPoint) =>
+      GetFrustumLine(clientPoint.X, clientPoint.Y, out var line) ? line : Line.Unset;
 
     /// <summary>The line from the near to the far plane under the client point.</summary>
     public bool GetFrustumLine(double screenX, double screenY, out Line worldLine)
@@ -108,7 +114,35 @@ namespace Rhino.Display
       return true;
     }
 
+    /// <summary>The near clipping plane, its normal along the camera direction (into the frustum).</summary>
+    public bool GetFrustumNearPlane(out Plane plane)
+    {
+      plane = Plane.Unset;
+      if (!GetFrustumLine(0.5 * Size.Width, 0.5 * Size.Height, out var centre))
+        return false;
+      plane = new Plane(centre.From, CameraDirection);
+      return plane.IsValid;
+    }
+
+    public bool GetFrustumLeftPlane(out Plane plane) => GetFrustumPlane(0, 0, 0, Size.Height, out plane);
+    public bool GetFrustumRightPlane(out Plane plane) => GetFrustumPlane(Size.Width, 0, Size.Width, Size.Height, out plane);
+    public bool GetFrustumTopPlane(out Plane plane) => GetFrustumPlane(0, 0, Size.Width, 0, out plane);
+    public bool GetFrustumBottomPlane(out Plane plane) => GetFrustumPlane(0, Size.Height, Size.Width, Size.Height, out plane);
+
+    /// <summary>The side plane of the frustum through the screen edge from (x0, y0) to (x1, y1), its normal pointing into the frustum.</summary>
+    bool GetFrustumPlane(double x0, double y0, double x1, double y1, out Plane plane)
+    {
+      plane = Plane.Unset;
+      if (!GetFrustumLine(x0, y0, out var a) || !GetFrustumLine(x1, y1, out var b) || !GetFrustumLine(0.5 * Size.Width, 0.5 * Size.Height, out var centre))
+        return false;
+      plane = new Plane(a.From, b.From, a.To);
+      if (plane.ZAxis * (centre.From - a.From) < 0.0)
+        plane = new Plane(a.From, a.To, b.From);
+      return plane.IsValid;
+    }
+
     /// <summary>Pixels per world unit at the point.</summary>
+
     public bool GetWorldToScreenScale(Point3d pointInFrustum, out double pixelsPerUnit)
     {
       var a = WorldToClient(pointInFrustum);
@@ -146,6 +180,9 @@ namespace Rhino.Display
       foreach (var obj in doc.Objects)
         if (obj.Geometry != null)
           box.Union(obj.Geometry.GetBoundingBox(true));
+      var e = new CalculateBoundingBoxEventArgs(new DisplayPipeline(this));
+      DisplayPipeline.OnCalculateBoundingBoxZoomExtents(e);
+      box.Union(e.BoundingBox);
       return box.IsValid && ZoomBoundingBox(box);
     }
   }

@@ -16,6 +16,8 @@ namespace Rhino.FileIO
     public Guid Id => Attributes.ObjectId;
     public GeometryBase Geometry { get; }
     public ObjectAttributes Attributes { get; }
+    public string Name => Attributes.Name;
+    public bool HasName => !string.IsNullOrEmpty(Attributes.Name);
     public bool IsDeleted { get; internal set; }
   }
 }

@@ -17,5 +17,10 @@ namespace Rhino.UI
     public RhinoView View { get; }
     public PointF Location { get; }
     public MouseButton Button { get; }
+
+    /// <summary>The line from the near to the far plane of the view under the mouse.</summary>
+    public Rhino.Geometry.Line FrustumLine =>
+      View.ActiveViewport.GetFrustumLine(Location.X, Location.Y, out var line) ? line : Rhino.Geometry.Line.Unset;
+
   }
 }

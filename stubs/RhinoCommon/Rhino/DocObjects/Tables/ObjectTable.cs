@@ -86,6 +86,12 @@ namespace Rhino.DocObjects.Tables
     public Guid AddTextDot(string text, Point3d location) => AddTextDot(text, location, null);
     public Guid AddTextDot(string text, Point3d location, ObjectAttributes attributes) => Add(new TextDot(text, location), attributes);
     public Guid AddText(TextEntity text, ObjectAttributes attributes) => Add(text, attributes);
+    public Guid AddText(Display.Text3d text3d, ObjectAttributes attributes) =>
+      AddText(new TextEntity
+      {
+        PlainText = text3d.Text, Plane = text3d.TextPlane, TextHeight = text3d.Height,
+        TextHorizontalAlignment = text3d.HorizontalAlignment, TextVerticalAlignment = text3d.VerticalAlignment
+      }, attributes);
 
     public Guid AddInstanceObject(int instanceDefinitionIndex, Transform instanceXform) => AddInstanceObject(instanceDefinitionIndex, instanceXform, null);
 
@@ -105,6 +111,9 @@ namespace Rhino.DocObjects.Tables
     public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings) => FindByFilter(settings);
 
     public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter) =>
+      FindByFilter(new ObjectEnumeratorSettings { ObjectTypeFilter = typeFilter });
+
+    public RhinoObject[] FindByObjectType(ObjectType typeFilter) =>
       FindByFilter(new ObjectEnumeratorSettings { ObjectTypeFilter = typeFilter });
 
     public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips) =>

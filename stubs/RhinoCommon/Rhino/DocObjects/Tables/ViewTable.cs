@@ -22,6 +22,8 @@ namespace Rhino.DocObjects.Tables
       perspective.Unitize();
       m_views.Add(new RhinoView(doc, "Perspective", new Point3d(100, -100, 100), perspective, false));
       ActiveView = m_views[3];
+      foreach (var view in m_views)
+        RhinoView.OnCreate(view);
     }
 
     public RhinoView ActiveView { get; set; }

@@ -10,6 +10,8 @@ namespace Rhino.Input.Custom
     public GetArc() { }
 
     public double DefaultRadius { get; set; } = 1.0;
+    /// <summary>Whether a deformable (NURBS) result may be asked for; the prompts here give exact shapes either way.</summary>
+    public bool AllowDeformable { get; set; }
 
     public Result Get(out Arc arc)
     {

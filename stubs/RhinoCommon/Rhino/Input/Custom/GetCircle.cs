@@ -11,6 +11,8 @@ namespace Rhino.Input.Custom
 
     public bool InDiameterMode { get; set; }
     public double DefaultSize { get; set; } = 1.0;
+    /// <summary>Whether a deformable (NURBS) result may be asked for; the prompts here give exact shapes either way.</summary>
+    public bool AllowDeformable { get; set; }
 
     public Result Get(out Circle circle)
     {

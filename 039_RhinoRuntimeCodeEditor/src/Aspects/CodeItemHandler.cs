@@ -1,0 +1,3 @@
+namespace Rhino.Runtime.Code.Editor.Aspects;
+
+public delegate void CodeItemHandler<T>(T item);

@@ -1,0 +1,8 @@
+namespace Rhino.Runtime.Code.Editor.Aspects;
+
+/// <summary>
+/// The folder a project is built to.
+/// </summary>
+public interface IBuildPathAspect : IBuildPathSelectAspect
+{
+}

@@ -1,0 +1,8 @@
+namespace Rhino.Runtime.Code.Editor.Commands;
+
+/// <summary>
+/// A toggle command bound to an editor.
+/// </summary>
+public interface IEditorToggleCommand : IToggleCommand, IEditorCommand
+{
+}
