@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Text.Json;
 using System.Threading;
+#if WINDOWS
 using System.Windows.Threading;
+#endif
 using Eto;
 using Eto.Forms;
 using Eto.Drawing;
@@ -137,7 +139,9 @@ public class RhinoGreetSkin : Skin
     {
       // Unhandled dispatcher errors on this thread are reported and marked handled, so a fault in
       // the welcome window does not end the load.
+#if WINDOWS // the WPF dispatcher (WindowsBase) exists only in a net*-windows build with WPF
       Dispatcher.CurrentDispatcher.UnhandledException += (s, e) => { HostUtils.ExceptionReport("RhinoGreetSkin.ShowGreetSafe", e.Exception); e.Handled = true; };
+#endif
 
       try
       {
@@ -155,7 +159,7 @@ public class RhinoGreetSkin : Skin
       }
       catch (Exception ex) { HostUtils.ExceptionReport("RhinoGreetSkin.ShowGreetSafe", ex); }
     });
-    thread.SetApartmentState(ApartmentState.STA);
+    thread.TrySetApartmentState(ApartmentState.STA);
     // As a background thread, it cannot keep the process alive once the application exits.
     thread.IsBackground = true;
     thread.Start();

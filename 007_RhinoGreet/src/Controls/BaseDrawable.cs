@@ -11,15 +11,15 @@ namespace RhinoGreet.Controls
     /// </summary>
     internal class BaseDrawable : Drawable, IPicture, INotifyPropertyChanged
     {
-        protected Theme m_theme;
+        protected Layers.Theme m_theme;
 
         /// <summary>
         /// A new binding object is created on every access, and it targets the Theme property by
         /// name.
         /// </summary>
-        public BindableBinding<BaseDrawable, Theme> ThemeBinding => new BindableBinding<BaseDrawable, Theme>(this, Binding.Property<Theme>("Theme"));
+        public BindableBinding<BaseDrawable, Layers.Theme> ThemeBinding => new BindableBinding<BaseDrawable, Layers.Theme>(this, Binding.Property<Layers.Theme>("Theme"));
 
-        public Theme Theme
+        public Layers.Theme Theme
         {
             get => m_theme;
             set

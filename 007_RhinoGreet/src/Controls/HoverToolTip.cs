@@ -85,7 +85,7 @@ namespace RhinoGreet.Controls
             }
         }
 
-        public void Draw(Graphics graphics, Theme theme, Size bounds)
+        public void Draw(Graphics graphics, Layers.Theme theme, Size bounds)
         {
             // Nothing is drawn until OnElapsed has set m_shown.
             if (!m_shown || string.IsNullOrEmpty(m_text) || bounds.Width <= 0 || bounds.Height <= 0)

@@ -233,7 +233,7 @@ namespace RhinoGreet.Controls
       }
     }
 
-    protected static void DrawButton(Graphics graphics, Theme theme, Rectangle box, string text, Action<Graphics, Theme, Rectangle> drawImage, bool primary, bool hover)
+    protected static void DrawButton(Graphics graphics, Layers.Theme theme, Rectangle box, string text, Action<Graphics, Layers.Theme, Rectangle> drawImage, bool primary, bool hover)
     {
       // Primary buttons keep their fill on hover; their hover state is shown by an extra outline.
       var button = primary ? theme.LicenseButtonPrimary : (hover ? theme.LicenseButtonHover : theme.LicenseButton);
@@ -280,7 +280,7 @@ namespace RhinoGreet.Controls
       }
     }
 
-    protected static void DrawBadge(Graphics graphics, Theme theme, RhinoGreetModel.LegacyModel.LicenseInfo stat)
+    protected static void DrawBadge(Graphics graphics, Layers.Theme theme, RhinoGreetModel.LegacyModel.LicenseInfo stat)
     {
       var y = Ruler.LicenseMargin.Top;
       switch (stat.Badge)
@@ -295,7 +295,7 @@ namespace RhinoGreet.Controls
           }
           break;
 
-        case RhinoGreetModel.LegacyModel.LicenseBadge.BadgeOK:
+        case RhinoGreetModel.LegacyModel.LicenseBadge.Expired:
         case RhinoGreetModel.LegacyModel.LicenseBadge.Valid:
           {
             var x = Ruler.LicenseMargin.Left;

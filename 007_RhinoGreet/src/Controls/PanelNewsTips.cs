@@ -77,7 +77,7 @@ namespace RhinoGreet.Controls
         /// Rows are added only while they fit fully inside the budget; later links are dropped
         /// rather than clipped.
         /// </summary>
-        protected void LayoutSection(Theme theme, string header, IReadOnlyList<LinkData> links, int x, int y, int w, int budget)
+        protected void LayoutSection(Layers.Theme theme, string header, IReadOnlyList<LinkData> links, int x, int y, int w, int budget)
         {
             // An empty list draws no heading either, so that section leaves blank space.
             if (links == null || links.Count == 0 || budget <= 0)

@@ -367,7 +367,7 @@ namespace RhinoGreet.Controls
         }
 
         protected static int MeasureButtonWidth(
-            Theme theme,
+            Layers.Theme theme,
             params string[] labels)
         {
             // SplashButtonWidth is the minimum width. Longer labels widen the button to their text

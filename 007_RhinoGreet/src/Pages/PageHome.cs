@@ -148,7 +148,7 @@ namespace RhinoGreet.Pages
         float width = Math.Min(size.Width > 0 ? size.Width : Ruler.AvatarSize, Ruler.AvatarSize);
         var src = new RectangleF(0, 0, image.Width, image.Height);
         var dst = new RectangleF(0, 0, width, width);
-        e.Graphics.DrawImage(image, src.FitCenter(dst));
+        e.Graphics.DrawImage(image, Ruler.FitCenter(src, dst));
       };
       rhino.Paint += (s, e) =>
       {
@@ -162,7 +162,7 @@ namespace RhinoGreet.Pages
         string copyright = h?.ProductCopyrightText ?? string.Empty;
         using (var brush = new SolidBrush(m_theme.AccountText))
         {
-          float y = m_theme.FontSmall.MeasureSize(copyright).Height;
+          float y = Ruler.MeasureSize(m_theme.FontSmall, copyright).Height;
           g.DrawText(m_theme.FontSmall, brush, 7, rhino.Height - y - 12, copyright);
         }
       };
@@ -195,7 +195,7 @@ namespace RhinoGreet.Pages
       var marcomContent = Binding.Delegate<PageHome, bool>(null, (h, v) => { marcom.Content = v ? (Control)news : card; });
       this.BindDataContext(marcomContent, Binding.Property((RhinoGreetModel m) => m.Legacy.ShowNewsTips), DualBindingMode.OneWay);
 
-      var themeChanged = Binding.Delegate<PageHome, Theme>(null, (h, t) =>
+      var themeChanged = Binding.Delegate<PageHome, Layers.Theme>(null, (h, t) =>
       {
         if (t == null) return;
         accnt.Font = t.FontSmall;
@@ -455,7 +455,7 @@ namespace RhinoGreet.Pages
     }
     private static void DrawTab(Graphics graphics, Font font, Brush brush, string title, float y, Rectangle bounds)
     {
-      float textCenterX = font.CenterTextX(bounds.Width, title, out float _);
+      float textCenterX = Ruler.CenterTextX(font, bounds.Width, title, out float _);
       float x = bounds.X + textCenterX;
       graphics.DrawText(font, brush, x, y, title);
     }

@@ -23,6 +23,7 @@ namespace Rhino.Collections
     }
 
     public bool TryGetValue(string key, out object value) => m_items.TryGetValue(key, out value);
+    public bool Remove(string key) => m_items.Remove(key);
 
     public void Set(string key, string value) => m_items[key] = value;
     public void Set(string key, bool value) => m_items[key] = value;
@@ -54,6 +55,7 @@ namespace Rhino.Collections
     public bool TryGetString(string key, out string value) => TryGet(key, out value);
 
     public int GetInteger(string key, int defaultValue) => TryGet(key, out int value) ? value : defaultValue;
+    public string GetString(string key) => GetString(key, null);
     public string GetString(string key, string defaultValue) => TryGet(key, out string value) ? value : defaultValue;
     public Guid GetGuid(string key, Guid defaultValue) => TryGet(key, out Guid value) ? value : defaultValue;
   }

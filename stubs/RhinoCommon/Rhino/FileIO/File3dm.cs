@@ -1,6 +1,7 @@
 // Stand-in for the host SDK: Rhino.FileIO.File3dm, a model file held in memory: objects, layers, groups,
 // linetypes, hatch patterns, named views and planes, user text and notes. The .3dm file format reader is
-// not part of the stand-in: reading a file answers null, as for a file that is not a readable model.
+// not part of the stand-in: reading a file answers null, as for a file that is not a readable model; nor is
+// the writer: ToByteArray answers null.
 using System;
 using System.Collections.Generic;
 using Rhino.DocObjects;
@@ -45,6 +46,8 @@ namespace Rhino.FileIO
 
     /// <summary>A model built in memory has no preview image.</summary>
     public System.Drawing.Bitmap GetPreviewImage() => null;
+
+    public byte[] ToByteArray() => null;
 
     public void Dispose() { }
   }

@@ -27,6 +27,10 @@ namespace Rhino.Runtime
 
     public static string[] GetAssemblySearchPaths() => new[] { RhinoAssemblyDirectory };
 
+    /// <summary>The folder the package manager installs plug-ins into, under the host's data folder.</summary>
+    public static string AutoInstallPlugInFolder(bool currentUser) =>
+      Path.Combine(RhinoApp.GetDataDirectory(currentUser, false), "packages");
+
     public static Assembly LoadAssemblyFrom(string path) => Assembly.LoadFrom(path);
 
     public static void InitializeRhinoCommon() { }
