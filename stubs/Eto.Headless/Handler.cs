@@ -40,7 +40,10 @@ namespace Eto.Headless
         return Get(Key(name.Substring(4), args, args.Length), method.ReturnType);
       if (name.StartsWith("set_"))
       {
-        Set(Key(name.Substring(4), args, args.Length - 1), args[args.Length - 1]);
+        var value = args[args.Length - 1];
+        if (value == null && method.GetParameters()[args.Length - 1].ParameterType == typeof(string))
+          value = ""; // a native text control holds "" when given null
+        Set(Key(name.Substring(4), args, args.Length - 1), value);
         return null;
       }
       switch (name)
