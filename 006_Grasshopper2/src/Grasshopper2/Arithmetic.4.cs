@@ -26,7 +26,7 @@ namespace Grasshopper2
 
             // The lookup is keyed on the runtime types of all three arguments, so the same
             // function can resolve to different implementations per type combination.
-            dynamic d = Find(typeof(Details), fn, a.GetType(), b.GetType(), c.GetType());
+            dynamic d = Details.Find(fn, a.GetType(), b.GetType(), c.GetType());
             if (d is not null)
                 return d(a, b, c);
             else if (Fallback(a, b, c, out a, out b, out c))

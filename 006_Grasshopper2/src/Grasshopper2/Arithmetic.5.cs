@@ -65,7 +65,7 @@ public static partial class Arithmetic
 
     // Pairs without a fast path try a typed delegate from Details first; Apply is the last resort
     // for every remaining pair.
-    var mul = Details.Find(Operation.Mul, a.Type, b.Type);
+    dynamic mul = Details.Find(Operation.Mul, a.Type, b.Type);
     if (mul != null)
       return Garden.PairWiseOp(a, b,
         (x, y) => mul(x, y), token);
@@ -105,7 +105,7 @@ public static partial class Arithmetic
       return Garden.PairWiseOp(pa2, bp1,
         (x, y) => x / (double)y, token);
     
-    var div = Details.Find(Operation.Div, a.Type, b.Type);
+    dynamic div = Details.Find(Operation.Div, a.Type, b.Type);
     if (div != null)
       return Garden.PairWiseOp(a, b,
         (x, y) => div(x, y), token);
@@ -124,7 +124,7 @@ public static partial class Arithmetic
     if (a is Tree<double> ad)
       return ad.Convert(Math.Sign, token);
 
-    var sign = Details.Find(Unary.Sign, a.Type);
+    dynamic sign = Details.Find(Unary.Sign, a.Type);
     if (sign != null)
       return a.ConvertItems(p => sign(p), null, token);
 

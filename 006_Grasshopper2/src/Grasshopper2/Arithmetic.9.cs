@@ -25,11 +25,11 @@ namespace Grasshopper2
       /// delegate found for them. The start values have a null delegate, so the first lookup always
       /// misses.
       /// </summary>
-      static (Unary, Type, Delegate) _cacheUnary = (Unary.Cbrt, typeof(Arithmetic), null);
+      static (Unary Func, Type A, Delegate Fn1) _cacheUnary = (Unary.Cbrt, typeof(Arithmetic), null);
 
-      static (Binary, Type, Type, Delegate) _cacheBinary = (Binary.Multiple, typeof(Arithmetic), typeof(Arithmetic), null);
+      static (Binary Func, Type A, Type B, Delegate Fn2) _cacheBinary = (Binary.Multiple, typeof(Arithmetic), typeof(Arithmetic), null);
 
-      static (Operation, Type, Type, Delegate) _cacheOp = (Operation.Div, typeof(Arithmetic), typeof(Arithmetic), null);
+      static (Operation Oper, Type A, Type B, Delegate Op2) _cacheOp = (Operation.Div, typeof(Arithmetic), typeof(Arithmetic), null);
     }
 
     #region Unary

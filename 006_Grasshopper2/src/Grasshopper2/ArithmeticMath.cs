@@ -81,7 +81,7 @@ public static partial class Arithmetic
     else if (a is Tree<Vector3d> tva)
     {
       if (b is Tree<Point3d>)
-        return Garden.PairWiseOp(a, b, (x, y) => x - y, token);
+        return Garden.PairWiseOp(a, b, (x, y) => (dynamic)x - (dynamic)y, token);
       if (b is Tree<Vector3d> tvb)
         return Garden.PairWiseOp(tva, tvb, (x, y) => x - y, token);
     }

@@ -14,6 +14,10 @@ namespace Grasshopper2 {
             this.l = lambda;
         }
 
+        public override void Store(IWriter writer) {
+            writer.Number64("Lambda", l);
+        }
+
         public override FieldType Type => FieldType.Scalar;
         public override string Name => "Maass";
         public override double ScalarAt(Point3d point) {

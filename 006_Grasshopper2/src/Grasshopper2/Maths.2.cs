@@ -174,6 +174,14 @@ namespace Grasshopper2
     }
     public static double SmoothStep(double x, double edge0, double edge1) => SmoothStep((x - edge0) / (edge1 - edge0));
     /// <summary>
+    /// The inverse of <see cref="SmoothStep(double)"/> on [0, 1]: x = 1/2 - sin(asin(1 - 2y) / 3).
+    /// </summary>
+    public static double SmoothStepInverse(double y)
+    {
+      y = Unit(y);
+      return 0.5 - Math.Sin(Math.Asin(1.0 - 2.0 * y) / 3.0);
+    }
+    /// <summary>
     /// Quintic step with zero first and second derivatives at both ends.
     /// </summary>
     public static double SmootherStep(double x)

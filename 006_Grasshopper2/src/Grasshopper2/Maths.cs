@@ -302,6 +302,9 @@ namespace Grasshopper2
     #region distances
     public static double DistanceToQuadrance(double distance) => distance * distance;
     public static double QuadranceToDistance(double quadrance) => Math.Sqrt(quadrance);
+    public static float DistanceToQuadrance(float distance) => distance * distance;
+    public static float QuadranceToDistance(float quadrance) => (float)Math.Sqrt(quadrance);
+
     #endregion
 
     #region parsing

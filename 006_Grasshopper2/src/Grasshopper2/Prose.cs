@@ -839,7 +839,7 @@ namespace Grasshopper2
     /// Converts a string to word case by applying a crude heuristic capable of handling basic capitalizations.
     /// For example: "hello world! nice day" becomes "Hello World! Nice Day".
     /// </summary>
-    public static string ToWordCase(string text)
+    public static string ToWordCase(this string text)
     {
       return ToWordCase(text, CultureInfo.InvariantCulture);
     }

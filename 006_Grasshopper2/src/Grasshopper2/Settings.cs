@@ -661,8 +661,8 @@ namespace Grasshopper2
 
     public static bool IsAutoSaveReason(AutoSaveReason reason)
     {
-      // Undefined always passes the filter, whatever bits the user has cleared.
-      if (reason == AutoSaveReason.Undefined)
+      // Unspecified always passes the filter, whatever bits the user has cleared.
+      if (reason == AutoSaveReason.Unspecified)
         return true;
 
       int bit = (int)reason;

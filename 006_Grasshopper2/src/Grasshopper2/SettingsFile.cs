@@ -147,10 +147,10 @@ namespace Grasshopper2
 				if (value == null)
 					return @default;
 
-				if (value.Type != DataBaseType.Dictionary)
+				if (value.Type != DataType.Float32)
 					return @default;
 
-				// Composite values are stored as dictionaries, so any other item type under the
+				// Composite values are stored as float arrays, so any other item type under the
 				// name counts as absent.
 				return _node.EtoColor(name);
 			}
@@ -165,7 +165,7 @@ namespace Grasshopper2
 				if (value == null)
 					return @default;
 
-				if (value.Type != DataBaseType.Dictionary)
+				if (value.Type != DataType.Float32)
 					return @default;
 
 				return _node.EtoSizeF(name);
@@ -181,7 +181,7 @@ namespace Grasshopper2
 				if (value == null)
 					return @default;
 
-				if (value.Type != DataBaseType.Dictionary)
+				if (value.Type != DataType.Float32)
 					return @default;
 
 				return _node.EtoPointF(name);
@@ -197,7 +197,7 @@ namespace Grasshopper2
 				if (value == null)
 					return @default;
 
-				if (value.Type != DataBaseType.Dictionary)
+				if (value.Type != DataType.Float32)
 					return @default;
 
 				return _node.EtoRectangleF(name);

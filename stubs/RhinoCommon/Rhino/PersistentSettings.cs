@@ -69,6 +69,7 @@ namespace Rhino
     public void SetBool(string key, bool value) => m_values[key] = value;
     public bool GetBool(string key) => Get<bool>(key);
     public bool GetBool(string key, bool defaultValue) => Get(key, defaultValue);
+    public bool TryGetBool(string key, out bool value) => TryGet(key, out value);
 
     public void SetInteger(string key, int value) => m_values[key] = value;
     public int GetInteger(string key) => Get<int>(key);

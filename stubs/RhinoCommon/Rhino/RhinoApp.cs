@@ -8,7 +8,7 @@ namespace Rhino
   public static class RhinoApp
   {
     public static Version Version { get; } = new Version(9, 3, 26326, 6001);
-    public static Version ExeVersion => Version;
+    public static int ExeVersion => Version.Major;
     public static DateTime BuildDate { get; } = new DateTime(2026, 11, 22);
     public static string VersionControlRevision => string.Empty;
     public static Guid CurrentRhinoId { get; } = new Guid("a8e2e34c-3a9d-4b7e-9a52-0c5d1c1a9d10");

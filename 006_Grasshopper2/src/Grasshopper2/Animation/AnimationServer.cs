@@ -238,7 +238,7 @@ namespace Grasshopper2.Animation
       {
         if (bindings[i].ObjectId != objectId) continue;
 
-        AnimationBinding.Limits current = bindings[i].Resolve(Document);
+        IAnimatableObject current = bindings[i].Resolve(Document);
         bindings[i].SeedLimits(current);
       }
     }

@@ -78,7 +78,7 @@ namespace Grasshopper2.Animation
       _stack.Add(add);
       // A null row with vscale absorbs spare height, keeping the cards and add button packed at
       // the top.
-      _stack.Add(null, vscale: true);
+      _stack.Add(null, yscale: true);
       _stack.Create();
       // Called once here because SizeChanged may not fire when content is rebuilt at an unchanged
       // size.

@@ -325,7 +325,7 @@ namespace Grasshopper2.Bake {
         Slider = { GripColour = OpenColor.Gray2, GripDisplay = GripShape.Bar }
       };
       slider.Slider.SetLimits(new(precision, cachedLimit, lowerLimit, upperLimit));
-      slider.Slider.AddPreset(decimal.Zero, label: "Hairline");
+      slider.Slider.AddPreset(decimal.Zero, name: "Hairline");
 
       var control = new EnabledControl<SliderControl>(slider, true, "Assign a custom plotting weight to objects to override the layer plot weight.");
       return control;
@@ -391,9 +391,9 @@ namespace Grasshopper2.Bake {
         Slider = { Format = "{0}°", GripColour = OpenColor.Yellow7, GripDisplay = GripShape.Bar }
       };
       slider.Slider.SetLimits(new(precision, cachedLimit, lowerLimit, upperLimit));
-      slider.Slider.AddPreset(decimal.Zero, label: "None");
-      slider.Slider.AddPreset(new decimal(360), label: "Full");
-      slider.Slider.AddPreset(new decimal(180), label: "Half");
+      slider.Slider.AddPreset(decimal.Zero, name: "None");
+      slider.Slider.AddPreset(new decimal(360), name: "Full");
+      slider.Slider.AddPreset(new decimal(180), name: "Half");
 
       var control = new EnabledControl<SliderControl>(slider, true, "Assign a custom section hatch angle in degrees. This is only relevant if the 'Section Hatch' is a per-object value.");
       return control;

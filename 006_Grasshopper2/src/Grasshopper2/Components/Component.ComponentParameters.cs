@@ -535,7 +535,7 @@ namespace Grasshopper2.Components {
       var parameter = _in[index];
       // Wires are only cut when the parameter is in a document, and those disconnections go into
       // the same undo record before the removal entry.
-      if (parameter.Document != null) { parameter.DisconnectAllInputs(undo); }
+      if (parameter.Document != null) { Connections.DisconnectAllInputs(parameter, undo); }
 
       // The removal is recorded before the array changes, while index still points at this
       // parameter.
@@ -583,7 +583,7 @@ namespace Grasshopper2.Components {
       var parameter = _out[index];
       // Outgoing wires are cut only for a parameter that lives in a document, and those changes
       // are added to the undo record first.
-      if (parameter.Document != null) { parameter.DisconnectAllOutputs(undo); }
+      if (parameter.Document != null) { Connections.DisconnectAllOutputs(parameter, undo); }
 
       undo?.Add(new RemoveParameterAction(_component, Side.Output, index));
       _out = _out.RemoveAt(index);

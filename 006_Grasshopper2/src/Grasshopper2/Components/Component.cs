@@ -266,8 +266,8 @@ public abstract class Component : ActiveObject, IBakeAware, IGuidAware
   {
     if (mode == NameIconMode.Application)
       mode = Settings.CanvasShowIcons
-             ? NameIconMode.IconText
-             : NameIconMode.Text;
+             ? NameIconMode.Icon
+             : NameIconMode.Name;
     return mode;
   }
 
@@ -737,7 +737,7 @@ public abstract class Component : ActiveObject, IBakeAware, IGuidAware
       if (c.Access == Access.Item && c.ItemIndex == 0 && !shared.In[i].Tree.IsCoincidentWith(c))
       {
         var req = shared.In[i].Requirement;
-        if (req == Requirement.Mandatory || req == Requirement.MayBeNull)
+        if (req == Requirement.MustExist || req == Requirement.MayBeNull)
           return new Iteration(shared, -1, coveragesIn, coveragesPins, coveragesOut);
       }
     }
@@ -750,7 +750,7 @@ public abstract class Component : ActiveObject, IBakeAware, IGuidAware
       if (c.Access == Access.Twig && c.TwigIndex == 0 && shared.In[i].Tree.PathCount == 0)
       {
         var req = shared.In[i].Requirement;
-        if (req == Requirement.Mandatory || req == Requirement.MayBeNull)
+        if (req == Requirement.MustExist || req == Requirement.MayBeNull)
           return new Iteration(shared, -1, coveragesIn, coveragesPins, coveragesOut);
       }
     }
@@ -1246,7 +1246,7 @@ public abstract class Component : ActiveObject, IBakeAware, IGuidAware
 
         bool hasIt = pinCache.TryGetValue(pinId, out _);
         string name = pinProxy.Nomen.Name.ToLowerInvariant();
-        var nomen = new Nomen("Toggle Pin", "Attach or detach " + name.DefaultArticle() + " " + name + " pin.", Guid.NewGuid().ToString(), Guid.NewGuid().ToString());
+        var nomen = new Nomen("Toggle Pin", "Attach or detach " + Prose.DefaultArticle(name) + " " + name + " pin.", Guid.NewGuid().ToString(), Guid.NewGuid().ToString());
         var button = new RadioToggle(pinProxy.Icon, nomen, hasIt, (state) => ChangePin(pinProxy.Id, state))
         {
           Optional = true,
@@ -1280,9 +1280,9 @@ public abstract class Component : ActiveObject, IBakeAware, IGuidAware
             if (pinCache.TryGetValue(typeId, out var pinState))
             {
               // This is a cached object, so we add that one to the canvas.
-              actions.Add(new PivotAction(pinState.Pin));
+              actions.Add(new PivotAction((IDocumentObject)pinState.Pin));
               if (Pins.Pin(pinState.Pin, this, pinState.Index, actions))
-                doc.Undo.Do(new VerbNoun("Attach", pinState.Pin.Nomen.Name), actions);
+                doc.Undo.Do(new VerbNoun("Attach", ((IDocumentObject)pinState.Pin).Nomen.Name), actions);
             }
             else
             {
@@ -1319,13 +1319,13 @@ public abstract class Component : ActiveObject, IBakeAware, IGuidAware
               var actions = new ActionList();
               if (Pins.Unpin(obj, actions))
               {
-                actions.Add(new PivotAction(obj));
+                actions.Add(new PivotAction((IDocumentObject)obj));
                 // The random generator is seeded from the pin id, so a given pin always moves by
                 // the same offset when detached.
                 var rnd = new Random(obj.InstanceId.GetHashCode());
                 ((IDocumentObject)obj).Attributes.Move(rnd.Next(50, 70), rnd.Next(-30, -10));
 
-                doc.Undo.Do(new VerbNoun("Detach", obj.Nomen.Name), actions);
+                doc.Undo.Do(new VerbNoun("Detach", ((IDocumentObject)obj).Nomen.Name), actions);
                 doc.Solution.Start(SolutionMode.Regular);
               }
             }

@@ -345,7 +345,7 @@ namespace Grasshopper2.Components
       {
         // The hint's current value becomes the parameter's default. This happens before Add,
         // matching the integer overload.
-        p.Set(hint.Value);
+        p.Set((double)hint.Value);
       }
       Add(p, requirement);
       return p;

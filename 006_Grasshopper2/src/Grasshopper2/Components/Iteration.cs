@@ -140,7 +140,7 @@ namespace Grasshopper2.Components
             // their twig exists, even when it holds no leaves.
             if (coverage.ItemIndex >= tree.Twigs[coverage.TwigIndex].LeafCount)
               return false;
-            if (requirement == Requirement.MustNotBeNull &&
+            if (requirement == Requirement.MustExist &&
                 tree.NullAt(coverage.TwigIndex, coverage.ItemIndex))
               return false;
           }
@@ -1619,7 +1619,7 @@ namespace Grasshopper2.Components
       object xItem;
 
       // Tolerance for morphing.
-      GetTolerance(out var absoluteTolerance);
+      GetTolerance(out double absoluteTolerance);
 
       // Check morphing container.
       if (pear.Item is Deform superDeformation)

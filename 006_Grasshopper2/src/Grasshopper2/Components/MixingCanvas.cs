@@ -68,11 +68,11 @@ namespace Grasshopper2.Components
             var icon2 = AbstractIcon.FromName("MetaInheritanceDefault");
             var icon3 = AbstractIcon.FromName("MetaInheritanceFull");
             c.FloatingButtons.Add(corner, "Empty Recipe", "Remove all connections.", OpenColor.Gray3, icon1,
-                handler: (_, __) => InstateEmpty(doc), enter: null, leave: null);
+                click: (_, __) => InstateEmpty(doc));
             c.FloatingButtons.Add(corner, "Default Recipe", "Create all default connections.",
-                OpenColor.Gray2, icon2, handler: (_, __) => InstateDefault(doc), enter: null, leave: null);
+                OpenColor.Gray2, icon2, click: (_, __) => InstateDefault(doc));
             c.FloatingButtons.Add(corner, "Full Recipe", "Create all possible connections.", OpenColor.Gray1, icon3,
-                handler: (_, __) => InstateFull(doc), enter: null, leave: null);
+                click: (_, __) => InstateFull(doc));
             c.KeyDown += KeyDownHandler;
             // The recipe is taken from the canvas once its solution has finished, so each preset,
             // undo or wire change reaches the component after the next solution.
@@ -240,7 +240,7 @@ namespace Grasshopper2.Components
         private Response InstateEmpty(Doc.Document doc)
         {
             var actions = ActionList.Empty;
-            foreach (var output in Outputs(doc)) output.DisconnectAllInputs(actions);
+            foreach (var output in Outputs(doc)) Connections.DisconnectAllInputs(output, actions);
             if (actions.Count > 0) doc.Undo.Do((VerbNoun)"Empty Recipe", actions);
             doc.Solution.Start(SolutionMode.Regular);
             return Response.Handled;
@@ -260,8 +260,8 @@ namespace Grasshopper2.Components
             var actions = ActionList.Empty;
             foreach (var output in Outputs(doc))
             {
-                output.DisconnectAllInputs(actions);
-                foreach (var input in Inputs(doc)) input.Connect(output, actions);
+                Connections.DisconnectAllInputs(output, actions);
+                foreach (var input in Inputs(doc)) Connections.Connect(input, output, actions);
             }
 
             if (actions.Count > 0) doc.Undo.Do((VerbNoun)"Full Recipe", actions);

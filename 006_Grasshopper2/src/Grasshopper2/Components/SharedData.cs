@@ -47,7 +47,7 @@ namespace Grasshopper2.Components
       CustomData = new FleetingCustomData();
       this.Component = component;
       Mixing = null;
-      if (component.Parameters.MetaMixingBehaviour != MetaMixingBehaviour.Default)
+      if (component.Parameters.MetaMixingBehaviour != MixingBehaviour.Default)
       {
         int[][] table = component.Parameters.MetaMixingTable;
         if (!table.IsNullOrEmpty())

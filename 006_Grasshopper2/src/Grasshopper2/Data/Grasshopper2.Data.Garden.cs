@@ -63,7 +63,7 @@ public static class Garden
         return GetMethod("TreeFromListInternal", commonType).Invoke(null, new object[] { Path.Zero, typedItems, metas, nulls }) as ITree;
     }
 
-    public static Tree<T> TreeFromList<T>(IEnumerable<T> items, IEnumerable<MetaData>? metas = null, IEnumerable<bool>? nulls = null)
+    public static Tree<T> TreeFromList<T>(this IEnumerable<T> items, IEnumerable<MetaData>? metas = null, IEnumerable<bool>? nulls = null)
         => TreeFromListInternal(Path.Zero, items, metas, nulls);
 
     public static Tree<T> TreeFromList<T>(Path path, IEnumerable<T> items, IEnumerable<MetaData>? metas = null, IEnumerable<bool>? nulls = null)
@@ -224,7 +224,7 @@ public static class Garden
         }
 
         ITwig[] twigarray = twigs.ToArray();
-        paths ??= Paths.CreateConsecutive(twigarray.Length);
+        paths ??= Paths.CreateConsecutive(twigarray.Length, Path.Zero, 0);
         if (paths.Count != twigarray.Length) throw new TreeBijectionException();
 
         //Try to collapse into a single twig or small number of twigs
@@ -245,7 +245,7 @@ public static class Garden
     }
 
     /// <inheritdoc cref="TreeFromTwigs{T}(Paths, IEnumerable{Twig{T}})"/>
-    public static Tree<T> TreeFromTwigs<T>(IEnumerable<Twig<T>> twigs)
+    public static Tree<T> TreeFromTwigs<T>(this IEnumerable<Twig<T>> twigs)
     {
         if (twigs is null || !twigs.Any()) return Tree<T>.Empty;
         else return TreeFromTwigsInternal(null, twigs);
@@ -265,7 +265,7 @@ public static class Garden
         }
 
         Twig<T>[] twigarray = twigs.ToArray();
-        paths ??= Paths.CreateConsecutive(twigarray.Length);
+        paths ??= Paths.CreateConsecutive(twigarray.Length, Path.Zero, 0);
         if (paths.Count != twigarray.Length) throw new TreeBijectionException();
 
         //Try to collapse into a single twig
@@ -286,7 +286,7 @@ public static class Garden
         // so the flags are dropped.
         if (Types.TypeUtility.DetermineFlavour<T>() != TypeFlavour.Struct) nulls = null;
 
-        paths ??= Paths.CreateConsecutive(items.Length);
+        paths ??= Paths.CreateConsecutive(items.Length, Path.Zero, 0);
         if (paths.Count != items.Length) throw new TreeBijectionException();
         // This checks that items, metas and nulls have the same number of sub-arrays. The next
         // call also checks each sub-array's length against its partners.
@@ -312,7 +312,7 @@ public static class Garden
     /// Create a non-generic tree from an array of arrays of items. Each sub-array is used to create a twig at a consecutive path from the zero root.
     /// </summary>
     public static ITree ITreeFromArrays(Array items, MetaData[][]? metas = null, bool[][]? nulls = null)
-        => ITreeFromArrays(Paths.CreateConsecutive(items.Length), items, metas, nulls);
+        => ITreeFromArrays(Paths.CreateConsecutive(items.Length, Path.Zero, 0), items, metas, nulls);
 
     /// <inheritdoc cref="ITreeFromArrays(Array, MetaData[][]?, bool[][]?)"/>
     public static ITree ITreeFromArrays(Paths paths, Array items, MetaData[][]? metas = null, bool[][]? nulls = null)
@@ -351,7 +351,7 @@ public static class Garden
         Twig<T>[] twigarray = twigs.ToArray();
         Path[]? patharray = null;
         if (hasPaths) patharray = paths.ToArray();
-        else patharray = Paths.CreateConsecutive(twigarray.Length).ToArray();
+        else patharray = Paths.CreateConsecutive(twigarray.Length, Path.Zero, 0).ToArray();
 
         if (patharray.Length != twigarray.Length) throw new TreeBijectionException();
         for (int i = 0; i < patharray.Length; i++)
@@ -482,7 +482,7 @@ public static class Garden
         return TwigFromList<T>(items);
     }
 
-    public static Twig<T> TwigFromList<T>(IEnumerable<T?> items, IEnumerable<MetaData>? metas = null, IEnumerable<bool>? nulls = null)
+    public static Twig<T> TwigFromList<T>(this IEnumerable<T?> items, IEnumerable<MetaData>? metas = null, IEnumerable<bool>? nulls = null)
     => TwigFromArraysInternal(items.ToArray(), metas is not null ? metas.ToArray() : null, nulls is not null ? nulls.ToArray() : null);
 
     /// <remarks>
@@ -504,7 +504,7 @@ public static class Garden
     /// <summary>
     /// An array of pears can contain objects of any type.
     /// </summary>
-    public static ITwig ITwigFromPears(IEnumerable<IPear?> pears)
+    public static ITwig ITwigFromPears(this IEnumerable<IPear?> pears)
     {
         int count = 0;
         TypeOverlap? commonType = null;
@@ -539,7 +539,7 @@ public static class Garden
         }
     }
 
-    public static Twig<T?> TwigFromPears<T>(IEnumerable<Pear<T?>?> pears) => TwigFromPearsInternal(pears);
+    public static Twig<T?> TwigFromPears<T>(this IEnumerable<Pear<T?>?> pears) => TwigFromPearsInternal(pears);
 
     /// <summary>Create a twig from items with optional meta-data.</summary>
     /// <remarks>
@@ -1779,7 +1779,7 @@ public static class Garden
         if (type == typeof(Guid)) return (writer, loc, array) => writer.GuidArray(loc, (Guid[])array);
 
         // primitives with custom bulk
-        if (type == typeof(BigInteger)) return (writer, loc, array) => writer.AddItem(new DataBase.Item(loc, (BigInteger[])array));
+        if (type == typeof(BigInteger)) return (writer, loc, array) => writer.AddItem(new GrasshopperIO.DataBase.Item(loc, (BigInteger[])array));
 
         // rhino structures
         if (type == typeof(Point2d)) return (writer, loc, array) => writer.Point2dArray(loc, (Point2d[])array);
@@ -2156,7 +2156,7 @@ public static class Garden
                         // When the stored type name cannot be resolved directly, the types
                         // exported by every loaded plugin are offered as candidates.
                         foreach (Plugin plugin in PluginServer.State.LoadedPlugins) list.AddRange(plugin.ExportedTypes);
-                        reader.Type(new Name(TypeItemName, i), list, ref typeOfThisPear);
+                        reader.Type(new Name(TypeItemName, i), list, out typeOfThisPear);
                     }
                 }
 

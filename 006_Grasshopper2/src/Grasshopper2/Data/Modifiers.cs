@@ -1471,5 +1471,25 @@ namespace Grasshopper2.Data
     /// Gets an empty collection of modifiers.
     /// </summary>
     public static Modifiers Empty { get; } = new Modifiers();
+
+    /// <summary>
+    /// Names under which the modifiers are stored.
+    /// </summary>
+    private static class Name
+    {
+      public static readonly GrasshopperIO.Name Trim = new GrasshopperIO.Name("Trim");
+      public static readonly GrasshopperIO.Name Sort = new GrasshopperIO.Name("Sort");
+      public static readonly GrasshopperIO.Name Graft = new GrasshopperIO.Name("Graft");
+      public static readonly GrasshopperIO.Name Flatten = new GrasshopperIO.Name("Flatten");
+      public static readonly GrasshopperIO.Name Reverse = new GrasshopperIO.Name("Reverse");
+      public static readonly GrasshopperIO.Name Simplify = new GrasshopperIO.Name("Simplify");
+      public static readonly GrasshopperIO.Name Renumber = new GrasshopperIO.Name("Renumber");
+      public static readonly GrasshopperIO.Name Increment = new GrasshopperIO.Name("Increment");
+      public static readonly GrasshopperIO.Name Randomise = new GrasshopperIO.Name("Randomise");
+      public static readonly GrasshopperIO.Name RemoveMetaData = new GrasshopperIO.Name("RemoveMetaData");
+      public static readonly GrasshopperIO.Name RemoveNullItems = new GrasshopperIO.Name("RemoveNullItems");
+      public static readonly GrasshopperIO.Name RemoveEmptyTwigs = new GrasshopperIO.Name("RemoveEmptyTwigs");
+      public static readonly GrasshopperIO.Name RemoveInvalidItems = new GrasshopperIO.Name("RemoveInvalidItems");
+    }
   }
 }

@@ -706,9 +706,9 @@ namespace Grasshopper2.Data
       var longest = Longest.Length;
       var shortest = Shortest.Length;
 
-      // Columns beyond the shortest path stay InsufficientData and are never removed. Only the
+      // Columns beyond the shortest path stay Different and are never removed. Only the
       // first `shortest` columns are compared across all paths.
-      var overlaps = ArrayEx.Create(PathOverlap.InsufficientData, longest);
+      var overlaps = ArrayEx.Create(PathOverlap.Different, longest);
 
       for (var i = 0; i < shortest; i++)
       {
@@ -748,7 +748,7 @@ namespace Grasshopper2.Data
       var longest = Longest.Length;
       var shortest = Shortest.Length;
 
-      var overlaps = ArrayEx.Create(PathOverlap.InsufficientData, longest);
+      var overlaps = ArrayEx.Create(PathOverlap.Different, longest);
 
       // Paths are aligned at their ends. Column i maps to index i - (longest - length) in each
       // path. For example, with longest 4 and a path of length 2, column 3 maps to element 1.

@@ -177,8 +177,8 @@ namespace Grasshopper2.Data {
     private void ThrowTypeMismatchException(Type provided) {
       // Both type names are formatted in the same singular, lowercase, article-free form so that
       // the message reads consistently.
-      string prettyProbidedName = Format(provided, Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower);
-      string prettyForcedName = Format(typeof(T), Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower);
+      string prettyProbidedName = provided.Format(Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower);
+      string prettyForcedName = typeof(T).Format(Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower);
 
       throw new Exception($"Data of type '{prettyProbidedName}' cannot be assigned to an output of type '{prettyForcedName}'.");
     }

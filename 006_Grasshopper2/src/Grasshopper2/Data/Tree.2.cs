@@ -719,7 +719,7 @@ namespace Grasshopper2.Data
                 continue;
 
               case IndexModifier.Wrap:
-                target = target.Wrap(0, oldPath.Length);
+                target = Maths.Wrap(target, 0, oldPath.Length);
                 break;
 
               case IndexModifier.Clip:
@@ -727,7 +727,7 @@ namespace Grasshopper2.Data
                 break;
 
               case IndexModifier.Ping:
-                target = target.Ping(0, oldPath.Length - 1);
+                target = Maths.Ping(target, 0, oldPath.Length - 1);
                 break;
             }
           }

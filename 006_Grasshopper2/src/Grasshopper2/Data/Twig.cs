@@ -359,8 +359,8 @@ public abstract class Twig<T> : ITwig
 
     if (pear is null)
     {
-      items = items?.Insert(index, default);
-      metas = metas?.Insert(index, null);
+      items = items?.Insert(index, default(T));
+      metas = metas?.Insert(index, (MetaData)null);
       nulls = nulls?.Insert(index, true);
     }
     else
@@ -1009,7 +1009,7 @@ public abstract class Twig<T> : ITwig
         return this;
 
       return Garden.TwigUnsafeInternal(
-        nullValue.Create(LeafCount), null, null);
+        ArrayEx.Create(nullValue, LeafCount), null, null);
     }
 
     var items = ToItemArray(ToArrayMethod.Always);
@@ -1064,9 +1064,9 @@ public abstract class Twig<T> : ITwig
       throw new LoggedException("Twig.Map()",
         "Reverse cannot be called on a twig without an item array.");
 
-    items = items.Reverse();
-    metas = metas?.Reverse();
-    nulls = nulls?.Reverse();
+    items = ArrayEx.Reverse(items);
+    metas = ArrayEx.Reverse(metas);
+    nulls = ArrayEx.Reverse(nulls);
 
     return Garden.TwigUnsafeInternal(items, metas, nulls);
   }

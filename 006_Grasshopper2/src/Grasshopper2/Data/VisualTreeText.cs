@@ -1173,7 +1173,7 @@ namespace Grasshopper2.Data
             // the old position, because Draw never rebuilds an existing path.
             if (_path is not null)
             {
-                _path.Transform(Matrix.FromTranslation(dx, dy));
+                _path.Transform(global::Eto.Drawing.Matrix.FromTranslation(dx, dy));
             }
         }
 

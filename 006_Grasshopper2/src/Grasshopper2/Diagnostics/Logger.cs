@@ -92,7 +92,7 @@ public static class Logger
     if (level == Level.None || Density == Density.None || string.IsNullOrEmpty(message)) return;
     // Density works as a flag mask, so a level is kept only if its bit is set in the current
     // density.
-    if ((level & Density) == 0) return; // Message pollution
+    if (((int)level & (int)Density) == 0) return; // Message pollution
 
     var stamp = DateTime.UtcNow;
 

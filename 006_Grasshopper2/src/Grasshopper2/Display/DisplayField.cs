@@ -1,6 +1,7 @@
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Functions;
+using Grasshopper2.Types.Functions.Standard;
 using System;
 
 namespace Grasshopper2.Display
@@ -46,7 +47,7 @@ namespace Grasshopper2.Display
             // Type is copied from the field when the aggregate is built.
             Field = field ?? throw new ArgumentNullException(nameof(field));
             Type = field.Type;
-            Scale = Function.Hyperbolic;
+            Scale = new HyperbolaFunction();
             Gradient = StandardGradients.Logarithmic;
         }
 

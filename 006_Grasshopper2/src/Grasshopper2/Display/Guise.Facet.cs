@@ -9,7 +9,7 @@ namespace Grasshopper2.Display
 public sealed partial class GuiseFacet : IStorable
   {
   /// <summary>
-  /// Every setting is optional; NaN numbers, a null wireframe, Stripe.None and the unset colour all
+  /// Every setting is optional; NaN numbers, a null wireframe, Stripe.Unset and the unset colour all
   /// mean "not set here", to be filled from a fallback later.
   /// </summary>
   public GuiseFacet(Color colour, float luster, Stripe stripe, bool? wireframe = null,
@@ -74,7 +74,7 @@ public sealed partial class GuiseFacet : IStorable
   public bool HasLuster => !float.IsNaN(Luster);
 
   public Stripe Stripe { get; }
-  public bool HasStripe => Stripe != Stripe.None;
+  public bool HasStripe => Stripe != Stripe.Unset;
 
   public bool? Wireframe { get; }
   public bool HasWireframe => Wireframe.HasValue;

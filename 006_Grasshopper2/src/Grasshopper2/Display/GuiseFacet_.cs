@@ -122,7 +122,7 @@ public partial class GuiseFacet
     {
     var colour         = Colour;
     var luster         = Luster;
-    var style          = Stripe.None;
+    var style          = Stripe.Unset;
     var wireframe      = Wireframe;
     var vigour         = Vigour;
     Color? emission    = HasEmissionColour ? EmissionColour : null;

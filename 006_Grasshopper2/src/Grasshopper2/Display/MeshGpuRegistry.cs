@@ -47,7 +47,7 @@ static class MeshGpuRegistry
     // Two threads may both compute the signature; each stores the same value for the same mesh.
     if (!entry.HasSignature)
     {
-      var nativeMesh = Interop.NativeGeometryConstPointer(mesh);
+      var nativeMesh = Rhino.Runtime.Interop.NativeGeometryConstPointer(mesh);
       entry.Signature = UnsafeNativeMethods.RHC_GH2_MeshAttributeSignature(nativeMesh);
       entry.HasSignature = true;
     }

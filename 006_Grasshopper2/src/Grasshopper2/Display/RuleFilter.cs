@@ -55,9 +55,9 @@ namespace Grasshopper2.Display
         if (string.IsNullOrEmpty(Value))
           ValueInstance = MetaValue.Null;
         else if (value.StartsWith("'") && value.EndsWith("'"))
-          ValueInstance = MetaValue.Parse($"\"{Value.UnquoteSingle()}\"");
+          ValueInstance = MetaValue.Parse($"\"{Value.UnquoteSingle()}\"", MetaValue.Null);
         else
-          ValueInstance = MetaValue.Parse(Value);
+          ValueInstance = MetaValue.Parse(Value, MetaValue.Null);
       }
 
       public string Name { get; }
@@ -111,7 +111,7 @@ namespace Grasshopper2.Display
         if (meta.IsNullOrEmpty())
           return false;
 
-        meta.GetNamesAndValues(out var names, out var values);
+        meta.GetNamesAndValues(out MetaName[] names, out MetaValue[] values);
 
         // Existence test. The first name match returns at once; if nothing matches, only a
         // NotEquals filter applies.
@@ -225,7 +225,7 @@ namespace Grasshopper2.Display
           return false;
 
         var resolver = Resolver.Empty; // start with default operators and constants
-        metadata.GetNamesAndValues(out var names, out var metas);
+        metadata.GetNamesAndValues(out MetaName[] names, out MetaValue[] metas);
 
         // Both the raw name and its hashed form are accepted, to match names written either
         // plainly or in quotes.
@@ -257,7 +257,7 @@ namespace Grasshopper2.Display
             // was given, otherwise to a meta named "x".
             if (string.Equals(u, "x"))
             {
-              if (metadata.Resolve(x ?? u, out var xm))
+              if (metadata.Resolve(x ?? u, out MetaValue xm))
               {
                 resolver = resolver.Append(u, xm.InternalData);
                 continue;

@@ -27,7 +27,7 @@ namespace Grasshopper2.Display
     public bool HasVigour => !float.IsNaN(Vigour);
 
     /// <summary>
-    /// Stripe.None is stored as Flat. Transparency is rounded to three decimals, clamped to 0 to 1,
+    /// Stripe.Unset is stored as Flat. Transparency is rounded to three decimals, clamped to 0 to 1,
     /// then flipped, so an input of 0.25 is stored as 0.75.
     /// </summary>
     public RuntimeFaceGuise(
@@ -35,7 +35,7 @@ namespace Grasshopper2.Display
       bool wireframe = false)
     {
       Hatching = hatching;
-      if (Hatching == Stripe.None)
+      if (Hatching == Stripe.Unset)
         Hatching = Stripe.Flat;
 
       Diffuse = diffuse;

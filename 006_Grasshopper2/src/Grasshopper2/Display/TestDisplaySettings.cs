@@ -14,7 +14,7 @@ namespace Grasshopper2.Display;
 [Author("ZalriTix")]
 public sealed class TestDisplaySettings : Components.Component
 {
-  public TestDisplaySettings() : base(new UI.Nomen("Test Display Settings", "Try out all possible parameters of the new mesh shader", "Mesh", "Display", 1, UI.Rank.Hidden))
+  public TestDisplaySettings() : base(new Grasshopper2.UI.Nomen("Test Display Settings", "Try out all possible parameters of the new mesh shader", "Mesh", "Display", 1, Grasshopper2.UI.Rank.Hidden))
   {
   }
   public TestDisplaySettings(IReader reader) : base(reader)
@@ -45,14 +45,14 @@ public sealed class TestDisplaySettings : Components.Component
     inputs.AddColour("Diffuse colour", "Dcl", "The diffuse colour (standard meta Display.Diffuse, applied by the guise system).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(Eto.Drawing.OpenColor.Orange5);
     inputs.AddNumber("Colour skewness", "S", "The colour skewness for zany configuration (standard meta Display.Vigour).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(1.3);
     // Desaturation has no Set call, so its default comes from the UiNumber settings.
-    inputs.AddNumber("Desaturation", "D", "The amount of desaturation in dark areas (custom meta Desaturation, 0-1).", new UI.UiNumber(3, 0m, 0m, 1m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
+    inputs.AddNumber("Desaturation", "D", "The amount of desaturation in dark areas (custom meta Desaturation, 0-1).", new Grasshopper2.UI.UiNumber(3, 0m, 0m, 1m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
     inputs.AddBoolean("Striping", "Str", "A toggle to turn striping on and off (custom meta Striping; gates StripeWidth/StripeContrast).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(false);
     inputs.AddNumber("Stripe width", "Sw", "The stripe width (custom meta StripeWidth; only applied when Striping is true).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(4);
     inputs.AddNumber("Stripe contrast", "Sc", "The stripe contrast (custom meta StripeContrast; only applied when Striping is true).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(4);
     inputs.AddBoolean("Stippling", "Sti", "A toggle to turn stippling/dithering on and off (custom meta Stippling; gates StipplingAmount).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(false);
     // The slider allows up to 100 but Process clamps to 0-99, so a value of 100 is reduced to 99.
-    inputs.AddNumber("Stippling amount", "Sm", "The stippling amount in percent (custom meta StipplingAmount, 0-99). Only applied when Stippling is true.", new UI.UiNumber(1, 50m, 0m, 100m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
-    inputs.AddNumber("Brightness", "B", "This parameter does not alter any colour gradient; it only reparameterises the emission→diffuse transition (standard meta Display.Glow).", new UI.UiNumber(3, 0.3m, 0m, 1m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
+    inputs.AddNumber("Stippling amount", "Sm", "The stippling amount in percent (custom meta StipplingAmount, 0-99). Only applied when Stippling is true.", new Grasshopper2.UI.UiNumber(1, 50m, 0m, 100m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
+    inputs.AddNumber("Brightness", "B", "This parameter does not alter any colour gradient; it only reparameterises the emission→diffuse transition (standard meta Display.Glow).", new Grasshopper2.UI.UiNumber(3, 0.3m, 0m, 1m), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
     inputs.AddInteger("Lmax", "Lm", "Spherical harmonics maximum degree (0-5). Higher values capture more lighting detail (custom meta Lmax).", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(5);
     // The component default is 18, not the 19 named in the description; both lie inside the 0-20
     // range enforced in Process.

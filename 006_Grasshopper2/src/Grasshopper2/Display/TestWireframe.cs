@@ -16,7 +16,7 @@ public sealed class TestWireframe : Components.Component
   {
   }
 
-  public TestWireframe() : base(new UI.Nomen("Test Wireframe", "Tag arbitrary data with Display.Wireframe metadata.", "Mesh", "Display", 1, UI.Rank.Hidden))
+  public TestWireframe() : base(new Grasshopper2.UI.Nomen("Test Wireframe", "Tag arbitrary data with Display.Wireframe metadata.", "Mesh", "Display", 1, Grasshopper2.UI.Rank.Hidden))
   {
   }
 

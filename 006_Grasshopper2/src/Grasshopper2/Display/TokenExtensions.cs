@@ -18,7 +18,7 @@ static class TokenExtensions
 
   internal static bool IsOperator(this Token token) => IsBooleanOperator(token) || IsComparisonOperator(token);
 
-  internal static bool IsBracket(this Token token) => token is Token.OpenParentheses or Token.CloseParentheses;
+  internal static bool IsBracket(this Token token) => token is Token.RoundOpen or Token.RoundClose;
 
   internal static Operator ToMetaOperator(this Token token) => token switch
   {

@@ -326,7 +326,7 @@ namespace Grasshopper2.Doc
     {
       // Objects with no activity complete at once with empty data and never enter the Computing
       // phase.
-      if (Activity == ComputeActivity.None)
+      if (Activity == ObjectActivity.Disabled)
       {
         state = state.Complete(SolutionData.Empty(solution.Id));
       }
@@ -444,7 +444,7 @@ namespace Grasshopper2.Doc
           DisplayCache = cache; // Always assign, even if this is null.
       }
 
-      _ = Document?.Display.UpdateDisplay();
+      Document?.Display.UpdateDisplay();
     }
 
     /// <summary>

@@ -263,7 +263,7 @@ namespace Grasshopper2.Doc
         return ap.VolatileDataDescription();
 
       if (state.Data.Tree() is { } tree)
-        return AbstractParameter.TreeDescription(tree);
+        return AbstractParameter.TreeDescription(tree, null);
 
       return null;
     }
@@ -303,14 +303,14 @@ namespace Grasshopper2.Doc
         
         // Pins above square off the top corners so the capsule joins the pins flush.
         if (ipc.Pins.AtLeastOneAbove)
-          shape = shape.WithCorners(shape.Corners.WithRadii(topLeft: 0, topRight: 0));
+          shape = shape.WithCorners(shape.Corners.WithRadii(upperLeft: 0, upperRight: 0));
         
         if (ipc.Pins.AtLeastOneBelow)
         {
           // With pins below, the outline thickness is set to zero and the bottom corners are
           // squared.
           shape = shape.WithThickness(0);
-          shape = shape.WithCorners(shape.Corners.WithRadii(bottomLeft: 0, bottomRight: 0));
+          shape = shape.WithCorners(shape.Corners.WithRadii(lowerLeft: 0, lowerRight: 0));
         }
         
         Draw(context, skin, UI.Primitives.Capsule.CreateFromOuter(shape, Bounds));

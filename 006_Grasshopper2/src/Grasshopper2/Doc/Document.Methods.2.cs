@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Grasshopper2.Components;
 using Grasshopper2.Components.Standard;
 using Grasshopper2.Data;
@@ -338,6 +339,78 @@ namespace Grasshopper2.Doc
       // Always reports success; no step above returns false.
       return true;
     }
+
+    /// <summary>
+    /// Drops a new relay at location, wired in between the two ends of an existing wire.
+    /// </summary>
+    public bool InsertRelay(WireEnds wire, PointF location)
+      => InsertIntoWire(new Relay(), wire, location);
+
+    /// <summary>
+    /// Drops a new data panel at location, wired in between the two ends of an existing wire.
+    /// </summary>
+    public bool InsertPanel(WireEnds wire, PointF location)
+      => InsertIntoWire(new DataPanelObject(), wire, location);
+
+    private bool InsertIntoWire(IDocumentObject obj, WireEnds wire, PointF location)
+    {
+      var source = _document.Objects.FindParameter(wire.Source);
+      var target = _document.Objects.FindParameter(wire.Target);
+      if (source is null || target is null)
+        return false;
+
+      if (!DropObject(obj, location, source, target))
+        return false;
+      _document.Solution.Start();
+      return true;
+    }
+
+    /// <summary>
+    /// Replaces an existing wire with a shout and listen pair around location.
+    /// </summary>
+    public bool InsertListenAndShout(WireEnds wire, PointF location)
+    {
+      var source = _document.Objects.FindParameter(wire.Source);
+      var target = _document.Objects.FindParameter(wire.Target);
+      if (source is null || target is null)
+        return false;
+
+      SplitWire(source, target, null, location, out _, out _);
+      _document.Solution.Start();
+      return true;
+    }
+
+    /// <summary>
+    /// Swaps the sources of two wires, so a feeds b's target and b feeds a's target. Nothing
+    /// happens when either wire is degenerate or the two share a source or a target. Both new
+    /// wires end up selected.
+    /// </summary>
+    public bool WireCrossover(WireEnds a, WireEnds b)
+    {
+      if (a.Source == a.Target || b.Source == b.Target)
+        return false;
+      if (a.Source == b.Source || a.Target == b.Target)
+        return false;
+
+      var sourceA = _document.Objects.FindParameter(a.Source);
+      var sourceB = _document.Objects.FindParameter(b.Source);
+      var targetA = _document.Objects.FindParameter(a.Target);
+      var targetB = _document.Objects.FindParameter(b.Target);
+      if (sourceA is null || sourceB is null || targetA is null || targetB is null)
+        return false;
+
+      var actions = new ActionList();
+      if (!Connections.SwapSources(sourceA, sourceB, targetA, targetB, actions))
+        return false;
+
+      _document.Objects.SelectWire(a.Source, b.Target);
+      _document.Objects.SelectWire(b.Source, a.Target);
+      _document.Undo.Do(new VerbNoun("Cross", "Wires"), actions);
+      _document.File.AutoSave(AutoSaveReason.WireAdded | AutoSaveReason.WireRemoved);
+      _document.Solution.Start();
+      return true;
+    }
+
 
     /// <summary>
     /// Migrate a bunch of objects to the target document.
@@ -931,7 +1004,7 @@ namespace Grasshopper2.Doc
           return false;
 
         // Ask the user for migration level.
-        var level = Migration.MigrationDialog.Ask(parent: null, "The Grasshopper 1 content on the clipboard", "Paste", ghDoc);
+        var level = Migration.MigrationDialog.Ask(owner: null, "The Grasshopper 1 content on the clipboard", "Paste", ghDoc);
         if (level is null)
           return false; // user cancelled
 

@@ -52,7 +52,7 @@ public partial class Document
 
         using var hashStream = new MemoryStream();
         var context = new GrasshopperIO.DataBase.WriteContext(File.Path);
-        IO.IO.WriteNodeToStream(writer, hashStream, context);
+        IO.WriteNodeToStream(writer, hashStream, context);
 
         // Trims the buffer to the written length before hashing from position zero.
         hashStream.Capacity = (int)hashStream.Length;

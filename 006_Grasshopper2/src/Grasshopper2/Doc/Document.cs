@@ -36,12 +36,12 @@ public partial class Document : IStorable
     _weakReference = new(this);
     _globalDocumentInstances.Add(_weakReference);
 
-    CustomValues = [];
+    CustomValues = new();
     RegisterCustomValuesEvents();
 
     File = new(this);
     Globals = new(this);
-    NamedViews = [];
+    NamedViews = new();
     Animations = new(this);
     Display = new(this);
     Methods = new(this);

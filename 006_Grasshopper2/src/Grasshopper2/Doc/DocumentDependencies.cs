@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Path = System.IO.Path;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

@@ -302,10 +302,7 @@ namespace Grasshopper2.Doc
         if (!ReferenceEquals(guises, _suppressedSource))
         {
           _suppressedSource = guises;
-          _suppressedResult = guises.WithSelected(new Guise(point: null, plane: null,
-            wire: null, wiretag: null, item: null, text: null,
-            curve: null, dot: null, graph: null,
-            facet: null, shade: null, surface: null, solid: null));
+          _suppressedResult = guises.WithSelected(new Guise());
         }
         return _suppressedResult;
       }
@@ -526,7 +523,7 @@ namespace Grasshopper2.Doc
       if (!DrawMeshes && !DrawWires)
         return;
 
-      if (Document.State != DocumentState.Sane)
+      if (Document.State is not (DocumentState.Active or DocumentState.Inactive))
         return;
 
       // Running multiple redraw callbacks serially incurs no performance penalty.
@@ -635,7 +632,7 @@ namespace Grasshopper2.Doc
         return;
       if (!DrawWires && !DrawMeshes)
         return;
-      if (Document.State != DocumentState.Sane)
+      if (Document.State is not (DocumentState.Active or DocumentState.Inactive))
         return;
 
       // Uses the tight box from the previous draw pass, so new geometry only affects clipping on a
@@ -653,7 +650,7 @@ namespace Grasshopper2.Doc
         return;
       if (!DrawWires && !DrawMeshes)
         return;
-      if (Document.State != DocumentState.Sane)
+      if (Document.State is not (DocumentState.Active or DocumentState.Inactive))
         return;
       var objects = Document.Objects.DisplayableObjects();
       if (objects.IsNullOrEmpty())

@@ -26,7 +26,7 @@ public partial class DocumentGraph : IEnumerable<Guid>
       throw new ArgumentNullException(nameof(document));
 
     _graph = new Dictionary<Guid, GraphNode>();
-    foreach (var docObject in document.Objects.AllObjects)
+    foreach (var docObject in document.Objects.PrimaryAndSecondary)
     {
       GraphNode graphNode;
       var param = docObject as IParameter;
@@ -213,6 +213,67 @@ public partial class DocumentGraph : IEnumerable<Guid>
   public GraphPath AnyPathSearch(Guid start, Guid end)
   {
     return BidirectionalSearch(start, end);
+  }
+
+  /// <summary>
+  /// Breadth-first search forwards from start (out edges) and backwards from end (in edges) until
+  /// the two fronts meet. Returns null for unknown ids or when end cannot be reached from start.
+  /// </summary>
+  private GraphPath? BidirectionalSearch(Guid start, Guid end)
+  {
+    if (!_graph.ContainsKey(start) || !_graph.ContainsKey(end))
+      return null;
+    if (start == end)
+      return new GraphPath(new[] { start });
+
+    var forward = new Dictionary<Guid, Guid> { { start, start } };
+    var backward = new Dictionary<Guid, Guid> { { end, end } };
+    var forwardFront = new List<Guid> { start };
+    var backwardFront = new List<Guid> { end };
+
+    while (forwardFront.Count > 0 && backwardFront.Count > 0)
+    {
+      // Expand the smaller front by one level.
+      bool expandForward = forwardFront.Count <= backwardFront.Count;
+      var front = expandForward ? forwardFront : backwardFront;
+      var visited = expandForward ? forward : backward;
+      var other = expandForward ? backward : forward;
+      var next = new List<Guid>();
+
+      foreach (var id in front)
+      {
+        if (!_graph.TryGetValue(id, out var node))
+          continue;
+        foreach (var edge in expandForward ? node.OutEdges : node.InEdges)
+        {
+          if (visited.ContainsKey(edge))
+            continue;
+          visited.Add(edge, id);
+          if (other.ContainsKey(edge))
+          {
+            var path = new List<Guid>();
+            for (var f = edge; ; f = forward[f])
+            {
+              path.Insert(0, f);
+              if (f == start) break;
+            }
+            for (var b = edge; b != end;)
+            {
+              b = backward[b];
+              path.Add(b);
+            }
+            return new GraphPath(path);
+          }
+          next.Add(edge);
+        }
+      }
+
+      if (expandForward)
+        forwardFront = next;
+      else
+        backwardFront = next;
+    }
+    return null;
   }
 
   public IEnumerator<Guid> GetEnumerator()

@@ -83,7 +83,7 @@ namespace Grasshopper2.Doc
     /// <summary>
     /// Gets or sets the compression used when saving archives.
     /// </summary>
-    public GrasshopperIO.DataBase.Compression Compression { get; set; } = GrasshopperIO.DataBase.Compression.Default;
+    public GrasshopperIO.DataBase.Compression Compression { get; set; } = GrasshopperIO.DataBase.Compression.Fast;
 
     #endregion
 
@@ -1264,7 +1264,7 @@ namespace Grasshopper2.Doc
           var ioIdItem = objectNode.FindItem("__ioid");
           // Entries whose io id is missing, is not stored as an ID, or belongs to another type are
           // skipped.
-          if (ioIdItem is null || ioIdItem.Type != GrasshopperIO.Native.IO.ValueKind.ID ||
+          if (ioIdItem is null || ioIdItem.Type != GrasshopperIO.DataBase.DataType.Guid128 ||
             ioIdItem.GetGuid != scribbleIoId) continue;
 
           var custom = objectNode.FindReader("CustomValues");
@@ -1396,7 +1396,7 @@ namespace Grasshopper2.Doc
         PersistentDataCache.Active = Settings.CacheAutoSaveData.Value;
         try
         {
-          return DocumentToArchive(file, GrasshopperIO.DataBase.Compression.Maximum, FileContents.Small);
+          return DocumentToArchive(file, GrasshopperIO.DataBase.Compression.Slow, FileContents.Small);
         }
         finally
         {
@@ -1408,7 +1408,7 @@ namespace Grasshopper2.Doc
     private bool DocumentToSmlFile(string file, FileContents contents)
     {
       // Remove file contents that are not applicable.
-      contents &= ~FileContents.Layout;
+      contents &= ~FileContents.Projection;
       contents &= ~FileContents.Canvas; // Sml does not contain canvas data
       contents &= ~FileContents.Viewport; // Sml does not contain viewport data
       contents &= ~FileContents.Plugins; // Sml does not contain plugin data
@@ -1416,7 +1416,7 @@ namespace Grasshopper2.Doc
       // First serialise the data itself to an archive in memory (without saving).
       Archive archive;
       using (Logger.MeasureSpan("Serialise document to archive."))
-        archive = DocumentToArchive(file, GrasshopperIO.DataBase.Compression.Maximum, contents);
+        archive = DocumentToArchive(file, GrasshopperIO.DataBase.Compression.Slow, contents);
 
       Logger.Add(Level.Info, "Document serialised to archive.");
 

@@ -387,35 +387,35 @@ namespace Grasshopper2.Doc
                 switch (entry.Type)
                 {
                     // Standard Types
-                    case DataType.Bool:
+                    case DataType.Boolean:
                     case DataType.Byte:
                         return (OpenColor.Teal2, OpenColor.Teal9);
 
-                    case DataType.Int:
-                    case DataType.UInt:
-                    case DataType.Long:
-                    case DataType.ULong:
-                    case DataType.BigInt:
+                    case DataType.Integer32:
+                    case DataType.UInteger32:
+                    case DataType.Integer64:
+                    case DataType.UInteger64:
+                    case DataType.BigInteger:
                         return (OpenColor.Cyan2, OpenColor.Cyan9);
 
-                    case DataType.Float:
-                    case DataType.Double:
-                    case DataType.Decimal:
+                    case DataType.Float32:
+                    case DataType.Float64:
+                    case DataType.Decimal96:
                         return (OpenColor.Lime2, OpenColor.Lime9);
 
-                    case DataType.Text:
+                    case DataType.String:
                         return (OpenColor.Blue2, OpenColor.Blue9);
 
-                    case DataType.Path:
+                    case DataType.FilePath:
                         return (OpenColor.Grape2, OpenColor.Grape9);
 
-                    case DataType.Guid:
+                    case DataType.Guid128:
                         return (OpenColor.Pink2, OpenColor.Pink9);
 
                     case DataType.Serializable:
                         return (OpenColor.Violet2, OpenColor.Violet9);
 
-                    case DataType.Date:
+                    case DataType.DateTime64:
                     case DataType.Version:
                         return (OpenColor.Green2, OpenColor.Green9);
                 }
@@ -615,7 +615,7 @@ namespace Grasshopper2.Doc
             public void ItemMethod(Item item, object incoming)
             {
                 ((TreeGridItem)incoming).Children.Add(new ValueItem(item));
-                if (item.Type == DataType.Text)
+                if (item.Type == DataType.String)
                 {
                     string name = item.Name.Label.ToLowerInvariant();
                     // Text items are flagged by a case-insensitive substring match on their label,
@@ -714,47 +714,47 @@ namespace Grasshopper2.Doc
                 // An indexed item with the same label is shown as the raw number.
                 if (!entry.IsArray && !entry.Name.IsIndexed)
                 {
-                    if (entry.Type == DataType.Int && entry.Name.Label == "Access")
+                    if (entry.Type == DataType.Integer32 && entry.Name.Label == "Access")
                     {
                         return value + $" ({(Grasshopper2.Parameters.Access)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "AccessVariability")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "AccessVariability")
                     {
                         return value + $" ({(Grasshopper2.Parameters.AccessVariability)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Requirement")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Requirement")
                     {
                         return value + $" ({(Grasshopper2.Parameters.Requirement)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Stature")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Stature")
                     {
                         return value + $" ({(Grasshopper2.UI.Rank)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Activity")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Activity")
                     {
                         return value + $" ({(ObjectActivity)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Selection")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Selection")
                     {
                         return value + $" ({(ObjectSelection)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Relevance")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Relevance")
                     {
                         return value + $" ({(ObjectRelevance)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Display")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Display")
                     {
                         return value + $" ({(ObjectDisplay)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "DisplayStyle")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "DisplayStyle")
                     {
                         return value + $" ({(ObjectDisplayStyle)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Threading")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Threading")
                     {
                         return value + $" ({(Grasshopper2.Components.ThreadingState)entry.Value.RawData})";
                     }
-                    else if (entry.Type == DataType.Int && entry.Name.Label == "Code")
+                    else if (entry.Type == DataType.Integer32 && entry.Name.Label == "Code")
                     {
                         // The value is converted only when it is a defined colour code, so any
                         // other integer labelled "Code" is shown as it is.
@@ -764,7 +764,7 @@ namespace Grasshopper2.Doc
                             return value + " (" + col.UiName() + ")";
                         }
                     }
-                    else if (entry.Type == DataType.Guid && entry.Name.Label == "__ioid")
+                    else if (entry.Type == DataType.Guid128 && entry.Name.Label == "__ioid")
                     {
                         // An unresolved type id is still shown, with an ellipsis in place of the
                         // type name.
@@ -786,21 +786,21 @@ namespace Grasshopper2.Doc
             {
                 return type switch
                 {
-                    DataType.BigInt => "intX",
-                    DataType.Bool => "bool",
+                    DataType.BigInteger => "intX",
+                    DataType.Boolean => "bool",
                     DataType.Byte => "byte",
-                    DataType.Date => "date",
-                    DataType.Decimal => "decimal",
-                    DataType.Float => "float",
-                    DataType.Double => "double",
-                    DataType.Guid => "guid",
-                    DataType.Int => "int",
-                    DataType.Long => "long",
+                    DataType.DateTime64 => "date",
+                    DataType.Decimal96 => "decimal",
+                    DataType.Float32 => "float",
+                    DataType.Float64 => "double",
+                    DataType.Guid128 => "guid",
+                    DataType.Integer32 => "int",
+                    DataType.Integer64 => "long",
                     DataType.Serializable => "serializable",
-                    DataType.Text => "text",
-                    DataType.Path => "path",
-                    DataType.UInt => "uint",
-                    DataType.ULong => "ulong",
+                    DataType.String => "text",
+                    DataType.FilePath => "path",
+                    DataType.UInteger32 => "uint",
+                    DataType.UInteger64 => "ulong",
                     DataType.Version => "version",
                     _ => type.ToString(),
                 };

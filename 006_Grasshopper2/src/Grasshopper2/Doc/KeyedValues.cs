@@ -1,4 +1,5 @@
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
 using GrasshopperIO.DataBase;

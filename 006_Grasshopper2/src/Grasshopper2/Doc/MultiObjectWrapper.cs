@@ -10,7 +10,7 @@ using Grasshopper2.UI.Primitives;
 using Grasshopper2.UI.Skinning;
 using GrasshopperIO;
 using System;
-using OCD = Grasshopper2.Doc.ObjectConnectivityData;
+using OCD = Grasshopper2.Doc.OCD;
 
 namespace Grasshopper2.Doc
 {
@@ -181,7 +181,7 @@ namespace Grasshopper2.Doc
 
                 if (IO.TryGetIoId(type, out var id, false))
                 {
-                    var sliderParam = id.TryEmit<IParameter>();
+                    var sliderParam = ObjectProxies.TryEmit<IParameter>(id);
                     if (sliderParam != null)
                     {
                         Add(null, sliderParam);

@@ -526,7 +526,7 @@ public class ObjectList : IStorable
     {
       var objects = _objects;
       foreach (var obj in objects)
-        if (obj.Activity != Activity.Disabled)
+        if (obj.Activity != ObjectActivity.Disabled)
           yield return obj;
     }
   }
@@ -537,7 +537,7 @@ public class ObjectList : IStorable
     {
       var objects = _objects;
       foreach (var obj in objects)
-        if (obj.Activity == Activity.Disabled)
+        if (obj.Activity == ObjectActivity.Disabled)
           yield return obj;
     }
   }
@@ -2242,8 +2242,8 @@ public class ObjectList : IStorable
             return false;
 
           if (param.Inputs.Count > 0) continue;
-          if (param.Display == Display.Hidden) continue;
-          if (param.Activity == Activity.Disabled) continue;
+          if (param.Display == ObjectDisplay.Hidden) continue;
+          if (param.Activity == ObjectActivity.Disabled) continue;
           if (param.PersistentDataWeak == null) continue;
           if (param.PersistentDataWeak.ItemCount == 0) continue;
 

@@ -26,7 +26,7 @@ namespace Grasshopper2.Doc
     {
       foreach (var item in node.Items)
       {
-        if (item.Type == GrasshopperIO.DataBase.Type.FilePathIndices)
+        if (item.Type == GrasshopperIO.DataBase.DataType.FilePath)
           return true;
       }
 

@@ -145,7 +145,7 @@ namespace Grasshopper2.Doc
 		private void Update()
 		{
 			// Does nothing until the document is loaded. The tracked IDs stay pending until then.
-			if (Document.State != DocumentState.Loaded) return;
+			if (Document.State is not (DocumentState.Active or DocumentState.Inactive)) return;
 			lock (_ids)
 			{
 				// When _total is set, Count is int.MaxValue, so a full update always enters this
@@ -176,7 +176,7 @@ namespace Grasshopper2.Doc
 		{
 			// While the document is not loaded, idle handling is stopped. A later change event
 			// subscribes again.
-			if (Document.State != DocumentState.Loaded)
+			if (Document.State is not (DocumentState.Active or DocumentState.Inactive))
 			{
 				lock (_ids) { IgnoreIdle(); }
 				return;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.UI;
@@ -88,11 +89,11 @@ namespace Grasshopper2.Documentation
     /// </summary>
     public void UpdateSettings()
     {
-      foreach (var (folder, _) in Documentation.Folders.DocumentationCustomFolderSet)
-        Documentation.Folders.RemoveCustomDocumentationFolder(folder);
+      foreach (var (folder, _) in Folders.DocumentationCustomFolderSet)
+        Folders.RemoveCustomDocumentationFolder(folder);
 
       foreach (var entry in List)
-        Documentation.Folders.AddCustomDocumentationFolder(entry.Folder, entry.Enabled);
+        Folders.AddCustomDocumentationFolder(entry.Folder, entry.Enabled);
     }
 
     private Rectangle AddRegion { get; set; }
@@ -215,7 +216,7 @@ namespace Grasshopper2.Documentation
     {
       if (AddRegion.AdjustSides(5).Contains(e.ControlPoint))
       {
-        Tooltip.Frame.Show(null, "Add Folder", "Click to add another folder containing custom documentation content.");
+        UI.Tooltip.Frame.Show(null, "Add Folder", "Click to add another folder containing custom documentation content.");
         return;
       }
 
@@ -223,17 +224,17 @@ namespace Grasshopper2.Documentation
       {
         if (entry.CheckBox.Contains(e.ControlPoint))
         {
-          Tooltip.Frame.Show(null, "Toggle Folder", "Toggle the inclusion of this folder.");
+          UI.Tooltip.Frame.Show(null, "Toggle Folder", "Toggle the inclusion of this folder.");
           return;
         }
         else if (entry.BrowseBox.Contains(e.ControlPoint))
         {
-          Tooltip.Frame.Show(_folderIcon, "Change Folder", "Select a different location.");
+          UI.Tooltip.Frame.Show(_folderIcon, "Change Folder", "Select a different location.");
           return;
         }
         else if (entry.DeleteBox.Contains(e.ControlPoint))
         {
-          Tooltip.Frame.Show(null, "Delete Folder", "Remove this folder from the custom documentation content list.");
+          UI.Tooltip.Frame.Show(null, "Delete Folder", "Remove this folder from the custom documentation content list.");
           return;
         }
       }
@@ -323,7 +324,7 @@ namespace Grasshopper2.Documentation
       var folder_color = entry.Enabled
         ? text
         : text.WithA(.5f);
-      graphics.DrawTextInFrame(OsFonts.Label(), folder_color, entry.Folder, entry.TextBox.AdjustSides(-5, -4));
+      graphics.DrawTextInFrame(OsFonts.Label(), folder_color, entry.Folder, entry.TextBox.AdjustSides(-5, -4), TextAlignment.Left);
     }
 
     private void DrawAdd(Context context)

@@ -212,7 +212,7 @@ namespace Grasshopper2.Documentation
     /// <summary>
     /// Uses a spec file to determine hot-spots for a central GHZ file preview.
     /// </summary>
-    static void HotSpotResolver(object sender, HotSpotsEventArgs e)
+    static void HotSpotResolver(object sender, DocumentationPlatform.HotSpotsEventArgs e)
     {
       // The boxes, ids and infos arrays are indexed in parallel, so they must all have the same
       // length.
@@ -373,8 +373,8 @@ namespace Grasshopper2.Documentation
           icon: proxy.Icon,
           name: proxy.Nomen.Name,
           info: proxy.Nomen.Info,
-          chapter: proxy.Nomen.Chapter,
-          section: proxy.Nomen.Section
+          category: proxy.Nomen.Chapter,
+          subcategory: proxy.Nomen.Section
         );
       }
     }
@@ -844,10 +844,10 @@ namespace Grasshopper2.Documentation
       colours.TextStrong         = fore.ToHex(false);
       // Hushed text is the foreground moved 85% toward the background. For example, black on white
       // gives a light grey. In monochrome it is reset to plain foreground.
-      colours.TextHushed         = fore.MoveTo(back, percent: 0.85f, colour: true).ToHex(false);
+      colours.TextHushed         = fore.MoveTo(back, factor: 0.85f).ToHex(false);
 
       colours.TextCode           = Eto.Drawing.OpenColor.Cyan9.ToHex(false);
-      colours.TextMath           = fore.MoveTo(Eto.Drawing.OpenColor.Lime9, percent: 0.85f, colour: true).ToHex(false);
+      colours.TextMath           = fore.MoveTo(Eto.Drawing.OpenColor.Lime9, factor: 0.85f).ToHex(false);
 
       if (monochrome)
       {
@@ -856,9 +856,9 @@ namespace Grasshopper2.Documentation
         colours.TextMath   = colours.TextStrong;
       }
 
-      colours.AdvancedLabel      = back.MoveTo(fore, percent: 0.2f, colour: true).ToHex(false);
+      colours.AdvancedLabel      = back.MoveTo(fore, factor: 0.2f).ToHex(false);
       colours.AdvancedEdging     = fore.ToHex(false);
-      colours.AdvancedBackground = back.MoveTo(fore, percent: 0.05f, colour: true).ToHex(false);
+      colours.AdvancedBackground = back.MoveTo(fore, factor: 0.05f).ToHex(false);
 
       colours.TermLink           = colours.TextStrong;
       colours.TermHover          = Eto.Drawing.OpenColor.Yellow2.ToHex(false);
@@ -1060,7 +1060,7 @@ namespace Grasshopper2.Documentation
         return Painter.PaintObjectPreview(name.Substring("obj=".Length), path);
 
       if (name.StartsWith("file=", StringComparison.OrdinalIgnoreCase))
-        return Painter.PaintFilePreview(name.Substring("file=".Length), path, Colors.Transparent, useMargin: true);
+        return Painter.PaintFilePreview(name.Substring("file=".Length), path, Colors.Transparent, dropShadows: true);
 
       if (name.StartsWith("icon=", StringComparison.OrdinalIgnoreCase))
         return Painter.PaintIconPreview(name.Substring("icon=".Length), path);
@@ -1182,7 +1182,7 @@ namespace Grasshopper2.Documentation
         content: out var items
       );
 
-      var (dialog, picker) = Picker.AsDialog(categories, filters, items, multiselect: true, settings: settings);
+      var (dialog, picker) = Picker.AsDialog(categories, filters, items, multiSelect: true, settings: settings);
       dialog.Owner = Grasshopper2.UI.Editor.ThisOrRhino;
       dialog.Title = "Pick one or more files to edit";
 
@@ -1220,7 +1220,7 @@ namespace Grasshopper2.Documentation
       var settings = SettingsFile.InDefaultFolder("DocumentationContentPicker");
       CreatePickerContent(structure, settings, out var categories, out var filters, out var content);
 
-      var (form, picker) = Picker.AsFloatingForm(categories, filters, content, multiselect: true, settings: settings);
+      var (form, picker) = Picker.AsFloatingForm(categories, filters, content, multiSelect: true, settings: settings);
 
       var pickerPanel = picker;
       var bar = new ProjectBar();
@@ -1272,7 +1272,7 @@ namespace Grasshopper2.Documentation
           }
         });
 
-      }, TimeSpan.FromMilliseconds(250), maximumIterations: 40, restart: false);
+      }, TimeSpan.FromMilliseconds(250), consecutiveKickLimit: 40, startImmediately: false);
 
       var watchers = new List<FileSystemWatcher>();
       void Watch(string? folder, string filter)
@@ -1598,7 +1598,7 @@ namespace Grasshopper2.Documentation
               info: info,
               chapter: chapter,
               section: TermName,
-              sequence: 0,
+              slot: 0,
               rank: Rank.Normal
             ),
             icon: termFileIcon,
@@ -1639,7 +1639,7 @@ namespace Grasshopper2.Documentation
               info: info,
               chapter: chapter,
               section: SpecName,
-              sequence: 0,
+              slot: 0,
               rank: Rank.Normal
             ),
             icon: icon,
@@ -1675,7 +1675,7 @@ namespace Grasshopper2.Documentation
                 info: info,
                 chapter: chapter,
                 section: TopicName,
-                sequence: 0,
+                slot: 0,
                 rank: Rank.Normal
               ),
               icon: topicFileIcon,
@@ -1722,8 +1722,8 @@ namespace Grasshopper2.Documentation
       (
         owner: Grasshopper2.UI.Editor.ThisOrRhino,
         title: "New Glossary Term",
-        description: "Specify a new word to add to the glossary.",
-        sample: string.Empty
+        prompt: "Specify a new word to add to the glossary.",
+        text: string.Empty
       );
 
       if (name is not null)
@@ -1733,7 +1733,7 @@ namespace Grasshopper2.Documentation
           var structure = DefaultFolderStructure;
           if (structure is null) return;
 
-          var term = new Term(term: name);
+          var term = new Term(word: name, definition: null);
 
           var root = structure.GetTermFolder(ProcessState.Create);
           var path = term.SuggestedFilePath(root);
@@ -1795,9 +1795,9 @@ namespace Grasshopper2.Documentation
     {
       var settings = SettingsFile.InDefaultFolder("ComponentPicker");
 
-      var iconComponent = StandardIcons.Text("C", Vector.Kel.Make(SpecialColour.Foreground));
-      var iconParameter = StandardIcons.Text("P", Vector.Kel.Make(SpecialColour.Foreground));
-      var iconOther = StandardIcons.Text("O", Vector.Kel.Make(SpecialColour.Foreground));
+      var iconComponent = StandardIcons.Text("C", UI.Icon.Vector.Kel.Make(SpecialColour.Foreground), 0.9f);
+      var iconParameter = StandardIcons.Text("P", UI.Icon.Vector.Kel.Make(SpecialColour.Foreground), 0.9f);
+      var iconOther = StandardIcons.Text("O", UI.Icon.Vector.Kel.Make(SpecialColour.Foreground), 0.9f);
 
       var filters = new Options(settings, "Filters")
       {
@@ -1815,9 +1815,9 @@ namespace Grasshopper2.Documentation
 
       var tabs = new Options(settings, "Chapter");
       foreach (var t in chapterList)
-        tabs.Add(t, "Include objects in the '" + t + "' tab.");
+        tabs.Add(t, "Include objects in the '" + t + "' tab.", null, true);
 
-      var (dialog, picker) = Picker.AsDialog(tabs, filters, content, multiselect: false, settings: settings);
+      var (dialog, picker) = Picker.AsDialog(tabs, filters, content, multiSelect: false, settings: settings);
 
       // Overwrite bottom panel with a project bar so that one can manage the content of the content set.
       {
@@ -1914,8 +1914,8 @@ namespace Grasshopper2.Documentation
       (
         owner: Grasshopper2.UI.Editor.ThisOrRhino,
         title: "New In-Depth Topic",
-        description: "Specify a new topic title and category.",
-        sample: "Title, Category"
+        prompt: "Specify a new topic title and category.",
+        text: "Title, Category"
       );
 
       if (text is not null)

@@ -318,7 +318,7 @@ namespace Grasshopper2.Documentation
         body.AppendLine("the [Manhattan Metric](term://manhattan), ");
         body.AppendLine("or the [Xoshiro Random Engine](term://xoshiro).");
 
-        _homePage = new Topic("[GH] 2.0 Documentation", "Documentation", body.ToString(), null, null, null, null, "[RMA]", null, ProcessState.Success);
+        _homePage = new Topic("[GH] 2.0 Documentation", "Documentation", body.ToString(), null, null, null, null, "[RMA]", null, ProcessState.Finished);
         return _homePage;
       }
     }

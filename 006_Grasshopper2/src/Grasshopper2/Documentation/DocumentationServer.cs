@@ -255,7 +255,7 @@ namespace Grasshopper2.Documentation
       data = null;
       contentType = null;
 
-      string file = Database.DecryptUri(encryptedPath);
+      string file = DocumentationPlatform.Database.DecryptUri(encryptedPath);
       if (!string.IsNullOrEmpty(file))
       {
         // Other threads may currently be writing the image this file belongs to.

@@ -207,12 +207,12 @@ namespace Grasshopper2.Documentation
                 return toc.Text;
             return toc.Content.State switch
             {
-                ProcessState.NeedsWork => $"{toc.Text} ✏️", // Yellow pencil is less offensive than shouty blood-red warning sign
-                ProcessState.WorkInProgress => $"{toc.Text} ⭕️", // Another warning sign hue
-                ProcessState.InternalReview => $"{toc.Text} 🖋️",
-                ProcessState.ExternalReview => $"{toc.Text} 🔍",
-                ProcessState.Ready => $"{toc.Text} 🏁", // Chequered flag, more positive than a tick I think
-                ProcessState.Deprecated => $"{toc.Text} 💤",
+                ProcessState.Rewrite => $"{toc.Text} ✏️", // Yellow pencil is less offensive than shouty blood-red warning sign
+                ProcessState.Write => $"{toc.Text} ⭕️", // Another warning sign hue
+                ProcessState.Proof => $"{toc.Text} 🖋️",
+                ProcessState.Review => $"{toc.Text} 🔍",
+                ProcessState.Finished => $"{toc.Text} 🏁", // Chequered flag, more positive than a tick I think
+                ProcessState.Postpone => $"{toc.Text} 💤",
                 _ => toc.Text,
             };
         }

@@ -56,7 +56,7 @@ namespace Grasshopper2.Documentation
     /// <summary>
     /// Creates an address for a list of pieces of content.
     /// </summary>
-    public static PageAddress ForContent(Content[] content)
+    public static PageAddress ForContent(params Content[] content)
     {
       // An empty or null list has nothing to render, so it becomes the shared home address rather
       // than an empty content page.

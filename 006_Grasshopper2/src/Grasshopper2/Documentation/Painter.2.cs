@@ -137,7 +137,7 @@ internal static partial class Painter
         Bitmap bitmap = ColourMap.CreateFromDelegate(1000, 500, model.ShaderDelegate).ToBitmap();
         using (BitmapData data = bitmap.Lock())
         {
-            data.Blur(BlurProfile.Gaussian, 2, 2, 1);
+            data.Blur(Imaging.Shaders.BlurProfileType.Gaussian, 2, 2, 1);
         }
         bitmap.Save(path);
         bitmap.Dispose();
@@ -162,7 +162,7 @@ internal static partial class Painter
                         double fv = 1 - (double)(y) / height;
                         // The lightness mixes 30% linear with 70% inverse smoothstep; going by the
                         // existing comment, this makes the change look less linear.
-                        fv = 0.3 * fv + 0.7 * fv.SmoothStepInverse();
+                        fv = 0.3 * fv + 0.7 * Maths.SmoothStepInverse(fv);
                         float v = (float)fv;
 
                         // draw hsl colour

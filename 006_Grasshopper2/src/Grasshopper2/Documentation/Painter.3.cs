@@ -233,6 +233,20 @@ namespace Grasshopper2.Documentation
                         return new EPoint(x, y, 0) + pivot;
                     };
 
+                    // Draws a curve in logo units as dots one pixel apart, shading from a to b
+                    // along the curve.
+                    void SketchItem(ECrv curve, float r, EColor a, EColor b)
+                    {
+                        double[] parameters = curve.DivideByLength(1.0 / scale, true);
+                        if (parameters is null) return;
+                        for (int i = 0; i < parameters.Length; i++)
+                        {
+                            EPoint point = curve.PointAt(parameters[i]);
+                            EColor colour = a.MoveTo(b, (float)(parameters[i] / parameters.Last()), true);
+                            g.FillCircle(colour, new CircleF((float)(point.X * scale), (float)(point.Y * scale), r * scale));
+                        }
+                    }
+
                     foreach (var item in Logo_g(V))
                         SketchItem(item, radius, OpenColor.Yellow9, OpenColor.Yellow7);
 
@@ -299,7 +313,7 @@ namespace Grasshopper2.Documentation
                             data.SetPixel(x, y, new EColor(0, 0, 0, 0.4f * data.GetPixel(x, y).A));
                         }
                     }
-                    data.Blur(BlurProfile.Gaussian,30,30);
+                    data.Blur(Imaging.Shaders.BlurProfileType.Gaussian,30,30);
                 }
                 using (EGraphics g = new EGraphics(ESD))
                 {

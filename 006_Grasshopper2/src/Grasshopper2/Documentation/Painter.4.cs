@@ -101,15 +101,22 @@ namespace Grasshopper2.Documentation
 
       #region Subroutines
 
-      void dho(IParameter par, string name, bool btm, bool top)
+      void dho(Parameters.IParameter par, string name, bool btm, bool top)
       {
         var at = par.Attributes;
-        // The midpoint is rounded before scaling, so spots fall on multiples of scale plus the
-        // border. This is the same pixel space as w and h.
-        int x = System.Convert.ToInt32(at.Bounds.MiddleX) * scale + border;
-        int y = System.Convert.ToInt32(at.Bounds.MiddleY) * scale + border;
-        string description = ObjectProxies.Describe(par.InstanceId);
-        spots.Add(new ParameterHotSpot(name, par.MainAccess(), capsule, corners, w, h, border, x, y, unit, btm, top, description));
+        // The parameter bounds in the pixel space of w and h (scaled, shifted by the border), as
+        // fractions of the image size.
+        var bounds = new System.Drawing.RectangleF(
+          (at.Bounds.Left * scale + border) / w, (at.Bounds.Top * scale + border) / h,
+          at.Bounds.Width * scale / w, at.Bounds.Height * scale / h);
+        // The first parameter on a side takes the capsule's upper corner radius on that side, the
+        // last its lower one.
+        bool input = name == "input";
+        float upper = btm ? (input ? corners.UpperLeft : corners.UpperRight) * scale : 0f;
+        float lower = top ? (input ? corners.LowerLeft : corners.LowerRight) * scale : 0f;
+        var radii = input ? (upper, 0f, 0f, lower) : (0f, upper, lower, 0f);
+        spots.Add(new ParameterHotSpot(bounds, par.Nomen.Name, par.Nomen.Info, par.TypeAssistantWeak?.Name, name,
+          par.Access.ToString(), par.Requirement.ToString(), radii));
       }
 
       #endregion
@@ -315,7 +322,14 @@ namespace Grasshopper2.Documentation
       {
         gfx.Clear(background);
         gfx.TranslateTransform(-bounds.Left + ExampleBottom / 2, -bounds.Top + ExampleBottom);
-        doc.Paint(new SerialSchemePacket(skin, gfx), null);
+        // Groups go under the wires and the wires under the other objects.
+        var context = Eto.Drawing.Context.CreateFromGraphics(gfx, background);
+        var attributes = doc.Objects.ObjectsAboveWires(false).Select(o => o.Attributes).ToArray();
+        foreach (var group in doc.Objects.Groups)
+          group.Attributes.Draw(context, skin);
+        new UI.Canvas.WireRepository(doc).DrawWires(context, skin, bounds, bounds, attributes);
+        foreach (var attribute in attributes)
+          attribute.Draw(context, skin);
         ReportOverlaps(doc, path);
       };
 
@@ -367,7 +381,7 @@ namespace Grasshopper2.Documentation
       // Without a report sink the pairwise check is skipped entirely.
       if (report is null) return; // No report wired, skip the check.
       string name = System.IO.Path.GetFileName(path);
-      IDocumentObject[] objs = doc.Objects.ObjectsAboveWires().ToArray();
+      IDocumentObject[] objs = doc.Objects.ObjectsAboveWires(false).ToArray();
       int issues = 0;
       for (int i = 0; i < objs.Length; i++)
       {
@@ -438,7 +452,7 @@ namespace Grasshopper2.Documentation
         // Groups and objects without an IO id are skipped. This is why i can end below the object
         // count.
         if (attr.Owner is GroupObject) continue;
-        if (IO.TryGetIoId(attr.Owner.GetType(), ref id))
+        if (IO.TryGetIoId(attr.Owner.GetType(), out id))
         {
           float l = dx(attr.Bounds.Left);
           float t = dy(attr.Bounds.Top);
@@ -692,7 +706,7 @@ namespace Grasshopper2.Documentation
         Logger.Add(Level.Warning, $"Sketch figure {name} script: {problem}");
       int scaling = ExampleScaling;
       // Both paths render the same frames; only the thread differs.
-      Action<string> write = work => WriteSketchFigure(script.Frames, script, scaling, work);
+      Action<string> write = work => WriteSketchFigure(SketchFigureFrames.Solve(sketch, script), script, scaling, work);
 
       // A figure with nothing to animate is a single graphic, so it renders inline.
       // An animated one is rendered in the background.
@@ -748,7 +762,7 @@ namespace Grasshopper2.Documentation
       int height = scaling * size.Height;
       Bitmap bmp = PreviewRasterizer?.Invoke(width, height, scaling, gfx =>
       {
-        DrawSketchFigureArt.DrawView(gfx, view, Colors.White, Colors.Black);
+        SketchPainter.Draw(Context.CreateFromGraphics(gfx, Colors.White), view, out _, out _);
       });
       // A rasterizer result is returned as is. Otherwise the view is drawn into a scaled fallback
       // bitmap.
@@ -757,7 +771,7 @@ namespace Grasshopper2.Documentation
       using (var gfx = new Graphics(bmp))
       {
         gfx.ScaleTransform(scaling);
-        DrawSketchFigureArt.DrawView(gfx, view, Colors.White, Colors.Black);
+        SketchPainter.Draw(Context.CreateFromGraphics(gfx, Colors.White), view, out _, out _);
       }
       return bmp;
     }

@@ -17,7 +17,7 @@ namespace Grasshopper2.Documentation
     private const int SnippetLength = 240;
 
     public SearchResults(IEnumerable<Content> results) :
-      base(null, null, ProcessState.Unresolved, null, null)
+      base(null, null, ProcessState.Create, null, null)
     {
       // A null sequence becomes an empty array, so Results is never null and an empty search
       // renders an empty list.

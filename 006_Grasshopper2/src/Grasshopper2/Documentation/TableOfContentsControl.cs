@@ -13,6 +13,7 @@ using Grasshopper2.UI.Skinning;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Framework;
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.Documentation
 {
@@ -44,7 +45,7 @@ namespace Grasshopper2.Documentation
       // one.
       SkinServer.CurrentChanged += (_, __) =>
       {
-        InvalidateSafe();
+        this.InvalidateSafe();
       };
 
       Settings.AutomaticDocumentationContent.Changed += (_, __) =>

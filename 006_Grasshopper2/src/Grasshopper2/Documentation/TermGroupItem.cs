@@ -20,7 +20,7 @@ namespace Grasshopper2.Documentation
       return first + "\u2009–\u2009" + last;
     }
 
-    public TermGroupItem(TermItem[] terms) : base(1, 20, Label(terms), OpenColor.Yellow8)
+    public TermGroupItem(TermItem[] terms) : base(1, 20, Label(terms), OpenColor.Yellow8, null)
     {
       Terms = terms;
       Expanded = false;

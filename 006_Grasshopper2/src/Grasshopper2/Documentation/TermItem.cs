@@ -8,7 +8,7 @@ namespace Grasshopper2.Documentation
   /// </summary>
   internal sealed class TermItem : TocItem
   {
-    public TermItem(Term term) : base(-2, 20, term.Word, OpenColor.Yellow6)
+    public TermItem(Term term) : base(-2, 20, term.Word, OpenColor.Yellow6, null)
     {
       Content = term;
     }

@@ -29,7 +29,7 @@ namespace Grasshopper2.Documentation
     /// <summary>
     /// Expanded by default so the letter groups are visible straight away.
     /// </summary>
-    public TermTopItem() : base(0, 28, "Glossary", OpenColor.Yellow9)
+    public TermTopItem() : base(0, 28, "Glossary", OpenColor.Yellow9, null)
     {
       Expanded = true;
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Eto.Forms;
 
 using DocumentationPlatform;
@@ -102,9 +103,9 @@ namespace Grasshopper2.Documentation
         public Content Content { get; protected set; }
 
         /// <summary>
-        /// Rows with no content report Unknown.
+        /// Rows with no content report Create.
         /// </summary>
-        public ProcessState State => Content?.State ?? ProcessState.Unknown;
+        public ProcessState State => Content?.State ?? ProcessState.Create;
 
         /// <summary>
         /// Returns all selected items, in order.
@@ -418,9 +419,9 @@ namespace Grasshopper2.Documentation
             {
                 var docIcon = StandardIcons.DocumentationState(State);
 
-                // A doc icon is shown for Unknown content only when its file lies inside the
+                // A doc icon is shown for Create content only when its file lies inside the
                 // authoring folder.
-                if (Content.State == ProcessState.Unknown && (string.IsNullOrWhiteSpace(Content.FilePath) || !Content.FilePath.StartsWith(Folders.DocumentationAuthoringFolder)))
+                if (Content.State == ProcessState.Create && (string.IsNullOrWhiteSpace(Content.FilePath) || !Content.FilePath.StartsWith(Folders.DocumentationAuthoringFolder)))
                     docIcon = null;
 
                 if (docIcon is not null)

@@ -145,10 +145,10 @@ namespace Grasshopper2.Documentation
 
       TextField search = toolbar.AddTextField
       (
-        label: null,
+        icon: null,
         new Nomen("Search the documentation", "Search the documentation for one or more terms.", "Search", "Search", 0, Rank.Normal, null),
-        tip: null,
-        section: "Search"
+        initial: null,
+        placeholder: "Search"
       );
       search.TextChanged += (_, text) => SearchTextChangedHandler(text);
       search.EnterPressed += () => RunSearch();
@@ -175,7 +175,7 @@ namespace Grasshopper2.Documentation
           try
           {
             SettingsFile settings = SettingsFile.InDefaultFolder("DocumentationViewer");
-            exportPath = settings.Get("HtmlExportPath")!;
+            exportPath = settings.Get("HtmlExportPath", (string)null)!;
             if (string.IsNullOrWhiteSpace(exportPath)
               || !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(exportPath)))
             {

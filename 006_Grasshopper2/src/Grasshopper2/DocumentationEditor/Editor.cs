@@ -554,7 +554,7 @@ namespace Grasshopper2.DocumentationEditor
         return picker.Class;
       }
 
-      return WordClass.Unknown;
+      return WordClass.Unspecified;
     }
 
     private ProcessState FindState()
@@ -565,7 +565,7 @@ namespace Grasshopper2.DocumentationEditor
         return picker.State;
       }
 
-      return ProcessState.Final;
+      return ProcessState.Finished;
     }
 
     /// <summary>

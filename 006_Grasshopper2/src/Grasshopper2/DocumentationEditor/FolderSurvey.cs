@@ -22,7 +22,7 @@ namespace Grasshopper2.DocumentationEditor
     //The fixed process states. A content type always has all four.
     internal static readonly ProcessState[] States=
     {
-      ProcessState.Planning,
+      ProcessState.Create,
       ProcessState.Write,
       ProcessState.Proof,
       ProcessState.Finished

@@ -170,7 +170,7 @@ namespace Grasshopper2.DocumentationEditor
       HideTooltip();
       _hovered = hit;
       if (_hovered != null)
-        _dwell = new DelayedMethod(ShowTooltip, DwellDelay, int.MaxValue, fromNow: true);
+        _dwell = new DelayedMethod(ShowTooltip, DwellDelay, int.MaxValue, startImmediately: true);
     }
 
     protected override void OnMouseDown(MouseEventArgs e)
@@ -200,7 +200,7 @@ namespace Grasshopper2.DocumentationEditor
       string text = label.Exists
         ? "This folder already exists."
         : "This folder does not exist yet. It will be created when the project is activated.";
-      Tooltip.Frame.Show((IIcon)null, label.FolderName, text,
+      UI.Tooltip.Frame.Show((IIcon)null, label.FolderName, text,
         new LazyStrings((LazyString)FolderPreviewForm.ShortenStart(label.Path ?? string.Empty, TooltipPathLength), null),
         false, false);
     }
@@ -212,7 +212,7 @@ namespace Grasshopper2.DocumentationEditor
       // Hides only when something was hovered, so calls with nothing hovered do not hide a tooltip
       // shown by another control.
       if (_hovered != null)
-        Tooltip.Frame.Hide();
+        UI.Tooltip.Frame.Hide();
       _hovered = null;
     }
 

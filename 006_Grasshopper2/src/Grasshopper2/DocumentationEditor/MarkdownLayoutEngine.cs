@@ -84,7 +84,28 @@ namespace Grasshopper2.DocumentationEditor
 		}
 
 		/// <summary>
+		/// Flows the inlines of one block as a single paragraph from x0, code inlines in the code
+		/// font, and moves currentY below its last line.
+		/// </summary>
+		void RenderInlineContainer(Graphics graphics, ContainerInline container, float x0, ref float currentY, Font body, Font code)
+		{
+			if (container == null)
+				return;
+
+			var currentX = x0;
+			var maxHeight = 0f;
+			foreach (var inline in container)
+			{
+				var font = inline is CodeInline ? code : body;
+				var text = inline is LineBreakInline ? " " : GetInlineText(inline);
+				FlowText(graphics, text, font, Colors.Black, inline.Span.Start, x0, ref currentX, ref currentY, ref maxHeight);
+			}
+			currentY += maxHeight;
+		}
+
+		/// <summary>
 		/// Lays out text word by word, wrapping at ColumnRight and adding one hit box per word;
+
 		/// currentX, currentY and maxHeight carry on between runs.
 		/// </summary>
 		void FlowText(Graphics graphics, string text, Font font, Color colour, int sourceStart, float x0, ref float currentX, ref float currentY, ref float maxHeight)
@@ -131,7 +152,7 @@ namespace Grasshopper2.DocumentationEditor
 				}
 
 				var bounds = new RectangleF(
-					origin: new PointF(currentX, currentY),
+					location: new PointF(currentX, currentY),
 					size: boundingBox);
 
 

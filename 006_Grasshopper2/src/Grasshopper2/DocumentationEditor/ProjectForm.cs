@@ -3,6 +3,7 @@ using Eto;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Extensions;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.DocumentationEditor
 {

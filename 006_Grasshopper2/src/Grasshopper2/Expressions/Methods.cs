@@ -326,7 +326,7 @@ namespace Grasshopper2.Expressions
         case Point3d p: return new Point3d(Math.Abs(p.X), Math.Abs(p.Y), Math.Abs(p.Z));
         case Vector3d v: return new Vector3d(Math.Abs(v.X), Math.Abs(v.Y), Math.Abs(v.Z));
         // Functions and fields are wrapped lazily rather than evaluated here.
-        case Function f: return new AbsoluteFunction(f);
+        case Function f: return new AbsoluteFunction(f, new ScalarFunction(0));
         case Field f: return new AbsoluteField(f);
         default:
           string singular = Naming.Format(value.GetType(), GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.Lower);

@@ -17,7 +17,7 @@ namespace Grasshopper2.Extensions
   /// </summary>
   public static class ArrayEx
   {
-    public static T[] Create<T>(T initialValue, int width)
+    public static T[] Create<T>(this T initialValue, int width)
     {
       var array = new T[width];
       array.SetAll(initialValue);
@@ -29,7 +29,7 @@ namespace Grasshopper2.Extensions
     /// Every column is a separate copy of the first, so writing into one column never shows up in
     /// another.
     /// </summary>
-    public static T[][] Create<T>(T initialValue, int width, int height)
+    public static T[][] Create<T>(this T initialValue, int width, int height)
     {
       T[][] array = new T[width][];
       array[0] = new T[height];

@@ -1,5 +1,6 @@
 using System;
 using Eto.Drawing;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.Extensions;
 

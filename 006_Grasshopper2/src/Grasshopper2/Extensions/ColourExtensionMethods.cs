@@ -1529,17 +1529,17 @@ namespace Grasshopper2.Extensions
                 // white. Any other value outside these cases falls to the grey default.
                 case default(ProcessState):
                     return (Colors.Black, Colors.White);
-                case ProcessState.Nothing:
+                case ProcessState.Write:
                     return (Colors.Gold, Colors.Black);
-                case ProcessState.Busy:
+                case ProcessState.Postpone:
                     return (Colors.LightGrey, Colors.DimGray);
-                case ProcessState.Opened:
+                case ProcessState.Proof:
                     return (Colors.SkyBlue, Colors.RoyalBlue);
-                case ProcessState.Launched:
+                case ProcessState.Rewrite:
                     return (Colors.OrangeRed, Colors.White);
-                case ProcessState.Active:
+                case ProcessState.Review:
                     return (Colors.Purple, Colors.White);
-                case ProcessState.Complete:
+                case ProcessState.Finished:
                     return (Colors.PaleGreen, Colors.DarkGreen);
             }
         }

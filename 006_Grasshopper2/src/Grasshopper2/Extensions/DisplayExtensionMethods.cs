@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GdiColor = System.Drawing.Color;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.Extensions
 {
@@ -320,7 +321,7 @@ namespace Grasshopper2.Extensions
       // stroke width instead.
       if (vecLength < 1e-32)
       {
-        pipeline.DrawPoint(vector.From, PointStyle.RoundSimple, width * 2, colour);
+        pipeline.DrawPoint(vector.From, PointStyle.RoundSimple, (int)(width * 2), colour);
         return;
       }
 

@@ -46,6 +46,21 @@ namespace Grasshopper2.Extensions
     }
 
     /// <summary>
+    /// Copies an object by storing it and reading it back; null when it cannot be read back.
+    /// </summary>
+    public static T Duplicate<T>(this T obj) where T : class, IDocumentObject, GrasshopperIO.IStorable
+    {
+      try
+      {
+        return GrasshopperIO.IO.ReadStorableFromByteArray<T>(GrasshopperIO.IO.WriteStorableToByteArray(obj));
+      }
+      catch (Exception)
+      {
+        return null;
+      }
+    }
+
+    /// <summary>
     /// This is lazy and may yield the same id twice; AllInstanceIds below builds a set with
     /// duplicates removed.
     /// </summary>

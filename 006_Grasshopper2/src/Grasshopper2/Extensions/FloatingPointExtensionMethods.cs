@@ -16,6 +16,16 @@ namespace Grasshopper2.Extensions
 		#region Floats
 
 		/// <summary>
+		/// Limits self to the unit interval [0, 1].
+		/// </summary>
+		/// <param name="number">Self</param>
+		/// <returns>The closest value to self in [0, 1].</returns>
+		public static float Clip(this float number)
+		{
+			return number.Clip(0f, 1f);
+		}
+
+		/// <summary>
 		/// Rounds up self to the upper limit if it exceeds that limit, and down
 		/// to zero if less than zero.
 		/// </summary>
@@ -43,6 +53,24 @@ namespace Grasshopper2.Extensions
 		#endregion
 
 		#region Doubles
+
+		/// <summary>
+		/// Limits self to the unit interval [0, 1].
+		/// </summary>
+		/// <param name="number">Self</param>
+		/// <returns>The closest value to self in [0, 1].</returns>
+		public static double Clip(this double number)
+		{
+			return number.Clip(0.0, 1.0);
+		}
+
+		/// <summary>
+		/// Wraps self cyclically into the range [min, max), see <see cref="Maths.Wrap(double, double, double)"/>.
+		/// </summary>
+		public static double Wrap(this double number, double min, double max)
+		{
+			return Maths.Wrap(number, min, max);
+		}
 
 		/// <summary>
 		/// Rounds up self to the upper limit if it exceeds that limit, and down

@@ -71,7 +71,7 @@ namespace Grasshopper2.Extensions
       // circumference under 4 gives n = 0 and a division by zero for delta.
       int n = (int)(circle.Circumference * 0.25);
       PointF[] points = new PointF[n];
-      double delta = Constants.TwoPI / n;
+      double delta = Maths.TwoPi / n;
       for (int i = 0; i < n; i++)
       {
         Point3d p = circle.PointAt(i * delta);
@@ -209,7 +209,7 @@ namespace Grasshopper2.Extensions
       {
         arcs = new[]
         {
-          new Arc(circle, Constants.TwoPI)
+          new Arc(circle, Maths.TwoPi)
         };
       }
 

@@ -6,6 +6,8 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Eto.Forms;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.UI.Skinning;
+using Point = Eto.Drawing.Point;
+using Matrix = Eto.Drawing.Matrix;
 
 // ReSharper disable SuggestVarOrType_Elsewhere
 // ReSharper disable SuggestVarOrType_BuiltInTypes

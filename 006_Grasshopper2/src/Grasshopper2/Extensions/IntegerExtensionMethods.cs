@@ -157,6 +157,15 @@ public static class IntegerExtensionMethods
   }
   
   /// <summary>
+  /// Wraps this integer cyclically into the range [<paramref name="min"/>..<paramref name="max"/>),
+  /// see <see cref="Maths.Wrap(int, int, int)"/>.
+  /// </summary>
+  public static int Wrap(this int integer, int min, int max)
+  {
+    return Maths.Wrap(integer, min, max);
+  }
+
+  /// <summary>
   /// Clips this integer to the range [0..<paramref name="upperLimit"/>].
   /// </summary>
   /// <param name="integer">

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.Extensions
 {
@@ -417,10 +418,10 @@ namespace Grasshopper2.Extensions
 
               break;
 
-            case Rhino.Geometry.Intersect.PlaneCircleIntersection.Point:
+            case Rhino.Geometry.Intersect.PlaneCircleIntersection.Tangent:
             // A tangent plane contact reports a single point, and both parameters then give the
             // same point.
-            case Rhino.Geometry.Intersect.PlaneCircleIntersection.Circle:
+            case Rhino.Geometry.Intersect.PlaneCircleIntersection.Secant:
               p = circle1.PointAt(double1);
               q = circle1.PointAt(double2);
               

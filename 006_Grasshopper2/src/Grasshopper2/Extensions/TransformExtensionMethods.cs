@@ -83,11 +83,10 @@ namespace Grasshopper2.Extensions
       // back to Identity rather than failing.
       if (transform.IsQuaternion())
       {
-        Transform xform;
         Quaternion quaternion = transform.ToQuaternion();
         
-        if (quaternion.GetRotation(out xform))
-          return xform;
+        if (quaternion.GetRotation(out double angle, out Vector3d axis))
+          return Transform.Rotation(angle, axis, Point3d.Origin);
         else
           return Transform.Identity;
       }

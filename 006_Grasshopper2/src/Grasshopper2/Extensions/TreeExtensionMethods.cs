@@ -568,7 +568,7 @@ namespace Grasshopper2.Extensions
             repaired = true;
             // The inner pear is unwrapped and the outer metadata is merged in using Keep
             // behaviour.
-            pears[i] = Pear.MergeMetaData(pear, pears[i].Meta, Meta.MergeBehaviour.Keep);
+            pears[i] = Pear.MergeMetaData(pear, pears[i].Meta, Data.Meta.MergeBehaviour.Keep);
           }
         }
         if (repaired) { return Garden.ITwigFromPears(pears); }

@@ -239,7 +239,7 @@ namespace Grasshopper2.Extensions
 
       switch (twig.Flavour)
       {
-        case TypeFlavour.Boxed:
+        case TypeFlavour.NullableStruct:
         case TypeFlavour.Struct:
         case TypeFlavour.Sealed:
           {

@@ -90,7 +90,7 @@ namespace Grasshopper2.Framework
         // return false.
         if (!functionType.HasEmptyConstructor())
           return false;
-        if (!GrasshopperIO.IO.TryGetIoId(functionType, ref instanceId, false))
+        if (!GrasshopperIO.IO.TryGetIoId(functionType, out instanceId, false))
           return false;
         lock (_lock)
         {

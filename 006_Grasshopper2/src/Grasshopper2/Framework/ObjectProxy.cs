@@ -1,4 +1,6 @@
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
+using Matrix = Eto.Drawing.Matrix;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Doc;
 using Grasshopper2.Documentation;
@@ -86,7 +88,7 @@ namespace Grasshopper2.Framework
         // Runs after the scale transform, so the padding is divided by the scale to land as
         // exactly padding pixels in the output.
         graphics.TranslateTransform(padding / scale, padding / scale);
-        graphics.PixelOffsetMode = PixelOffsetMode.AliasUsingDrawOffset;
+        graphics.PixelOffsetMode = PixelOffsetMode.Aligned;
 
         // Create context from the passed in graphics
         Context context = Context.CreateFromGraphics(graphics, Colors.Transparent);
@@ -163,7 +165,7 @@ namespace Grasshopper2.Framework
       transform.Append(Matrix.FromScaleAt(scale, scale, (float)bounds.MiddleX, (float)bounds.MiddleY));
       transform.Append(Matrix.FromTranslation(frameCenterX, frameCenterY));
       graphics.MultiplyTransform(transform);
-      graphics.PixelOffsetMode = PixelOffsetMode.AliasUsingDrawOffset;
+      graphics.PixelOffsetMode = PixelOffsetMode.Aligned;
 
       // Create context from the passed in graphics
       Context context = Context.CreateFromGraphics(graphics, Colors.Transparent);

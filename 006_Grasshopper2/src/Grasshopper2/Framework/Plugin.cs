@@ -43,6 +43,17 @@ namespace Grasshopper2.Framework
         protected Plugin()
         { }
 
+        /// <summary>
+        /// A plugin whose id, name, info and version are given rather than read from its assembly.
+        /// </summary>
+        protected Plugin(Guid id, UI.Nomen nomen, Version version)
+        {
+            _id = id;
+            _name = nomen?.Name;
+            _info = nomen?.Info;
+            _version = version;
+        }
+
         #endregion
 
         #region Properties
@@ -240,7 +251,7 @@ namespace Grasshopper2.Framework
         /// </summary>
         public bool Loaded()
         {
-            PluginServerState state = PluginServer.State;
+            Plugins state = PluginServer.State;
             // The match is by Id, so a plugin whose Id is Empty matches any loaded plugin with an
             // Empty Id.
             return state != null && state.LoadedPlugins != null && state.LoadedPlugins.Any(lp => lp.Id == this.Id);
@@ -644,7 +655,7 @@ namespace Grasshopper2.Framework
             var success = new ConcurrentBag<Type>();
 
             // Runs the checks in parallel, so the order of the result is not fixed.
-            Parallel.For(0, types.Length,
+            System.Threading.Tasks.Parallel.For(0, types.Length,
                 (i) =>
                 {
                     Type type = types[i];
@@ -665,7 +676,7 @@ namespace Grasshopper2.Framework
             Type typeOfT = typeof(T);
             // Each index is written by one iteration only, so clearing an entry to null needs no
             // lock.
-            Parallel.For(0, types.Length,
+            System.Threading.Tasks.Parallel.For(0, types.Length,
                 (i) =>
                 {
                     Type type = types[i];

@@ -1637,7 +1637,7 @@ namespace Grasshopper2.Framework
           name = Path.GetFileNameWithoutExtension(file);
 
         // A library which the plugin compiles against is a hint, if nothing states the target outright.
-        if (runtime.Kind == PluginRuntimeKind.Unknown)
+        if (runtime.Kind == RuntimeKind.Unknown)
           runtime = ReadRuntimeFromReferences(reader);
 
         return new PluginIdentity(file, id, name, version, runtime);

@@ -22,7 +22,7 @@ namespace Grasshopper2.Framework
     static readonly IIcon _loadedIcon = AbstractIcon.FromName("LoadedPlugin");
     static readonly IIcon _unsetIcon = AbstractIcon.FromName("Warning_16");
     public PluginStoreLoadedItem(Plugin plugin, PluginStoreFilter filter)
-    : base(_loadedIcon, plugin.Name)
+    : base(_loadedIcon, plugin.Name, null)
     {
       // Assigns the property rather than the parameter, so later uses of Plugin read this stored
       // value.

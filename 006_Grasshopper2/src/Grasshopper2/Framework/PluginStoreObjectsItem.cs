@@ -19,7 +19,7 @@ namespace Grasshopper2.Framework
   sealed class PluginStoreObjectsItem : PluginStoreStandardItem
   {
     public PluginStoreObjectsItem(Plugin plugin)
-    : base(null, "Objects")
+    : base(null, "Objects", null)
     {
       var others = 0;
       var components = 0;

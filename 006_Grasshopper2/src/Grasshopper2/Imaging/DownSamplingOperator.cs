@@ -49,12 +49,12 @@ namespace Grasshopper2.Imaging
       if (_sourceWidth == _targetWidth && _sourceHeight == _targetHeight)
       {
         // Short circuit, no work to be done.
-        return new NumberMap(_source, takeOwnership: false);
+        return new NumberMap(_source, copy: true);
       }
 
       // Work is split by target column, and each call writes only its own column of _target.
       Perform(0.ArrayTo(_targetWidth), token);
-      return new NumberMap(_target, takeOwnership: false);
+      return new NumberMap(_target, copy: true);
     }
 
     /// <summary>

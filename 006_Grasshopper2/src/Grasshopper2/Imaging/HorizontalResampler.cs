@@ -30,7 +30,7 @@ namespace Grasshopper2.Imaging
     public NumberMap Perform(CancellationToken token = default)
     {
       Perform(0.ArrayTo(_original.Height), token);
-      return new NumberMap(_matrix, takeOwnership: false);
+      return new NumberMap(_matrix, copy: true);
     }
 
     /// <summary>

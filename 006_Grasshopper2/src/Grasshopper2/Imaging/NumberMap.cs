@@ -1341,6 +1341,32 @@ namespace Grasshopper2.Imaging
       return Blend(layer, blend, new NumberMap(Width, Height, strength));
     }
 
+    /// <summary>
+    /// Each pixel moves from this map towards the layer blended onto it, by the strength at that
+    /// pixel (0 keeps this map, 1 gives the blended value).
+    /// </summary>
+    public NumberMap Blend(NumberMap layer, BlendMode blend, NumberMap strength)
+    {
+      Func<double, double, double> mix = blend switch
+      {
+        BlendMode.Normal => BlendNormal,
+        BlendMode.Addition => BlendAddition,
+        BlendMode.Subtraction => BlendSubtraction,
+        BlendMode.Multiply => BlendMultiply,
+        BlendMode.Screen => BlendScreen,
+        BlendMode.Dodge => BlendDodge,
+        BlendMode.Burn => BlendBurn,
+        BlendMode.Overlay => BlendOverlay,
+        BlendMode.Difference => BlendDifference,
+        BlendMode.Minimum => BlendMinimum,
+        BlendMode.Maximum => BlendMaximum,
+        _ => throw new ArgumentOutOfRangeException(nameof(blend))
+      };
+
+      var blended = Modify(mix, layer);
+      return this + (blended - this) * strength;
+    }
+
     private static double BlendNormal(double substrate, double overlay)
     {
       return overlay;

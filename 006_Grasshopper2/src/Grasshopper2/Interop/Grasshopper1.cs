@@ -793,8 +793,8 @@ namespace Grasshopper2.Interop
                 // Level values 10 and 20 are handed to the Grasshopper 1.0 message level enum;
                 // messages at 10 are reported as warnings and those at 20 as errors, warnings
                 // first.
-                AddRuntimeMessages(activeObject, Enum.ToObject(levelType, 10), error: false, messages);
-                AddRuntimeMessages(activeObject, Enum.ToObject(levelType, 20), error: true, messages);
+                AddRuntimeMessages(activeObject, Enum.ToObject(levelType, 10), error: false, messages: messages);
+                AddRuntimeMessages(activeObject, Enum.ToObject(levelType, 20), error: true, messages: messages);
                 return [.. messages];
             }
             catch (Exception error)

@@ -142,7 +142,7 @@ namespace Grasshopper2.Interop {
           // The initial capacity is only a size hint for a 24x24 image; the stream grows if the
           // PNG is larger.
           using (var ms = new MemoryStream(24 * 24 * 8 + 128)) {
-            b.Save(ms, ImageFormat.Png);
+            b.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
             // The stream must be rewound after Save, otherwise the Bitmap would read from the end
             // and find no data.
             ms.Position = 0;
@@ -353,7 +353,7 @@ namespace Grasshopper2.Interop {
 
         // A single non-wrapper result is returned as a one-element array; only a
         // MultiObjectWrapper expands into several objects.
-        if (result is not MultiObjectWrapper multiObjectResult) {
+        if (result is not Doc.Migration.MultiObjectWrapper multiObjectResult) {
           return new[] { result };
         }
 

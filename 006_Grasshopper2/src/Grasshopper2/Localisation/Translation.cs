@@ -131,7 +131,7 @@ namespace Grasshopper2.Localisation
         foreach (var line in lines)
         {
           var tag  = line.Substring(0, 32);
-          var word = line.Substring(33).DecodeWhitespace();
+          var word = line.Substring(33).DecodeWhitespace(WhitespaceType.All);
 
           // Lines whose tag does not parse as a Guid are skipped.
           if (Guid.TryParse(tag, out var hash))
@@ -339,7 +339,7 @@ namespace Grasshopper2.Localisation
 
         // Same line format the static constructor reads back. Whitespace is encoded so that one
         // entry stays on one line.
-        var line = $"{hash:N} {result.EncodeWhitespace()}";
+        var line = $"{hash:N} {result.EncodeWhitespace(WhitespaceType.All)}";
 
         var file = CacheFile(language);
         if (file != null)

@@ -14,6 +14,7 @@ using Grasshopper2.UI.Icon.Vector;
 using Grasshopper2.UI.Tooltip;
 using MathNet.Numerics.Statistics;
 using Rhino.Geometry;
+using Box = Rhino.Geometry.Box;
 
 namespace Grasshopper2.Parallel;
 

@@ -1709,7 +1709,7 @@ namespace Grasshopper2.Parameters {
         var tree = result.Tree();
         switch (tree.TypeFlavour) {
           case TypeFlavour.Sealed:
-          case TypeFlavour.Value:
+          case TypeFlavour.Struct:
             break;
 
           default:

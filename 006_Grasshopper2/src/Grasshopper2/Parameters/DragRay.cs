@@ -26,8 +26,8 @@ namespace Grasshopper2.Parameters
       Projection = Transform.PlanarProjection(Plane.WorldXY) * Projection;
 
       //Cache the size of the display pickers
-      Point clientOnScreen = viewport.ClientToScreen(Point2d.Origin);
-      float pixelSize = Screen.FromPoint(new global::Eto.Drawing.PointF(clientOnScreen.X, clientOnScreen.Y)).LogicalPixelSize;
+      var clientOnScreen = viewport.ClientToScreen(Point2d.Origin);
+      float pixelSize = Screen.FromPoint(new global::Eto.Drawing.PointF((float)clientOnScreen.X, (float)clientOnScreen.Y)).LogicalPixelSize;
       // The pick radii scale with the screen's logical pixel size. For example, at 1.5 the curve
       // radius is 6 and the point radius is 9.
       CurveRadius = pixelSize * 4;
@@ -51,7 +51,7 @@ namespace Grasshopper2.Parameters
       return MaximumParameter != old;
     }
 
-    public DragHit CreateHitAt(IDragAware obj, Point3d pointOnShape, Site site, PointKind scale)
+    public DragHit CreateHitAt(IDragAware obj, Point3d pointOnShape, Site site, PointKind scale = PointKind.None)
     {
       double parameter = Ray.ClosestParameter(pointOnShape);
       var point = Ray.PointAt(parameter);

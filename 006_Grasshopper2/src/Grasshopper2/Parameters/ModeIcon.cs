@@ -12,7 +12,7 @@ namespace Grasshopper2.Parameters
     public ModeIcon(IIcon icon, string name, string info)
     {
       // A missing icon becomes a "??" text icon in the error colour.
-      icon ??= StandardIcons.Text("??", Vector.Kel.Make(SpecialColour.Error), 0.9f);
+      icon ??= StandardIcons.Text("??", UI.Icon.Vector.Kel.Make(SpecialColour.Error), 0.9f);
       name ??= string.Empty;
       info ??= string.Empty;
 

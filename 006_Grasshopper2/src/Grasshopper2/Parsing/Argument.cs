@@ -14,9 +14,29 @@ namespace Grasshopper2.Parsing
       Value = value;
     }
 
+    /// <summary>
+    /// An argument read by a <see cref="Parsing.Parser"/>: its value is the text range of that parser.
+    /// </summary>
+    internal Argument(string name, Parser parser)
+    {
+      Name = name;
+      Parser = parser;
+    }
+
     public string Name { get; }
     public bool IsNamed => Name is not null;
     public Fragments Value { get; }
+    public Parser Parser { get; }
+
+    /// <summary>
+    /// Parses the value of a parser argument as T; false when it is not one.
+    /// </summary>
+    public bool TryGet<T>(out T value)
+    {
+      var result = Parser.TryParse<T>();
+      value = result.Success ? result.Value : default;
+      return result.Success;
+    }
     public Fragment At { get; }
     public bool Matches(params string[] names)
     {
@@ -29,7 +49,7 @@ namespace Grasshopper2.Parsing
       return false;
     }
 
-    public bool IsEmpty => Value.Body.Length == 0;
+    public bool IsEmpty => Value is null ? string.IsNullOrWhiteSpace(Parser.Text) : Value.Body.Length == 0;
 
     public override string ToString()
     {

@@ -83,6 +83,14 @@ namespace Grasshopper2.Parsing
       _view = view;
       _arguments = arguments;
     }
+
+    // Arguments read by a Parser from the underlying text; failures point into that text.
+    private readonly string _underlying;
+    internal Arguments(string underlying, Argument[] arguments)
+    {
+      _underlying = underlying;
+      _arguments = arguments;
+    }
     public int Count => _arguments.Length;
     public Argument this[int index] => _arguments[index];
     public bool AllNamed
@@ -179,10 +187,92 @@ namespace Grasshopper2.Parsing
       {
         if (syntax[i].MustExist 
           && bound[i] is null)
-          return Reject("The " + syntax[i].Description + " argument is required.", _view.Tail, out failure, out at);
+          return Reject("The " + syntax[i].Description + " argument is required.", _view?.Tail, out failure, out at);
       }
       return true;
     }
+
+    #region Parser arguments
+    /// <summary>
+    /// Gets a copy of these arguments with another one inserted at the index.
+    /// </summary>
+    public Arguments Insert(int index, Argument argument) => new Arguments(_underlying, _arguments.Insert(index, argument));
+
+    /// <summary>
+    /// A success with the value, covering all arguments.
+    /// </summary>
+    public Result<T> Succeed<T>(T value) => Result<T>.Succeed(value, _underlying, SpanStart, SpanAfter);
+
+    /// <summary>
+    /// A failure covering all arguments.
+    /// </summary>
+    public Result<T> Fail<T>(string message) => Result<T>.Fail(message, _underlying, SpanStart, SpanAfter);
+
+    /// <summary>
+    /// A failure covering the value of one argument.
+    /// </summary>
+    public Result<T> FailArgumentValue<T>(Argument argument, string message) =>
+      Result<T>.Fail(message, _underlying, argument.Parser.Start, argument.Parser.After);
+
+    /// <summary>
+    /// A failure covering the name of one argument (its value when it has no name). The name
+    /// stands right before the divider which precedes the value.
+    /// </summary>
+    public Result<T> FailArgumentName<T>(Argument argument, string message)
+    {
+      if (!argument.IsNamed)
+        return FailArgumentValue<T>(argument, message);
+
+      int divider = argument.Parser.Start - 1;
+      return Result<T>.Fail(message, _underlying, divider - argument.Name.Length, divider);
+    }
+
+    /// <summary>
+    /// A failure at the first named argument.
+    /// </summary>
+    public Result<T> FailNamedArgument<T>(string message)
+    {
+      for (int i = 0; i < _arguments.Length; ++i)
+        if (_arguments[i].IsNamed)
+          return FailArgumentName<T>(_arguments[i], message);
+      return Fail<T>(message);
+    }
+
+    /// <summary>
+    /// A failure for a notation given both named and unnamed arguments.
+    /// </summary>
+    public Result<T> FailMixedNaming<T>(string notation) =>
+      Fail<T>("Named and unnamed arguments may not be mixed in " + notation + ".");
+
+    /// <summary>
+    /// Null when the number of arguments is within the limits, otherwise a failure.
+    /// </summary>
+    public Result<T> FailArgumentCount<T>(int minimum, int maximum, string notation)
+    {
+      if (_arguments.Length < minimum)
+        return Fail<T>(Prose.ToSentenceCase(notation) + " requires at least " + minimum + " arguments.");
+      if (_arguments.Length > maximum)
+        return Fail<T>(Prose.ToSentenceCase(notation) + " allows no more than " + maximum + " arguments.");
+      return null;
+    }
+
+    /// <summary>
+    /// Null when the arguments bind to the parameters of a notation (see <see cref="TryBind"/>),
+    /// otherwise a failure. When names are required, every argument must be named.
+    /// </summary>
+    public Result<T> FailArgumentSyntax<T>(ArgumentSyntax[] syntax, bool requireNames, out Argument[] bound)
+    {
+      bound = new Argument[syntax.Length];
+      if (requireNames && !AllNamed)
+        return Fail<T>("All arguments must be named.");
+      if (!TryBind(syntax, out bound, out var failure, out _))
+        return Fail<T>(failure);
+      return null;
+    }
+
+    private int SpanStart => _arguments.Length == 0 ? 0 : _arguments[0].Parser.Start;
+    private int SpanAfter => _arguments.Length == 0 ? 0 : _arguments[_arguments.Length - 1].Parser.After;
+    #endregion
 
     public IEnumerator<Argument> GetEnumerator()
     {

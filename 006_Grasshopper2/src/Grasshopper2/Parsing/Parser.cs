@@ -17,6 +17,7 @@ using System.Text;
 using Eto.Drawing;
 using MathNet.Symbolics;
 using Function = Grasshopper2.Types.Functions.Function;
+using Plane = Rhino.Geometry.Plane;
 
 /// <summary>
 /// Provides parsing functions for text strings.
@@ -2705,7 +2706,7 @@ public sealed class Parser
     if (ConsiderTrailing && !AtEndIgnoringWhitespace)
       return TrailingFailure<double[]> ();
 
-    if (args.Value.AllUnnamed)
+    if (args.Value.AllPositional)
     {
       double [] results = new double [args.Value.Count];
       for (int i = 0; i < args.Value.Count; i++)
@@ -2838,7 +2839,7 @@ public sealed class Parser
 
   Result<Rhino.Geometry.Vector3d> ReadVectorArguments (Arguments args)
   {
-    if (!args.AllUnnamed)
+    if (!args.AllPositional)
       return args.Fail<Rhino.Geometry.Vector3d> ("Named arguments are not allowed in vector notation.");
 
     var qfailure = args.FailArgumentCount<Rhino.Geometry.Vector3d> (2, 3, "vector notation");
@@ -3129,7 +3130,7 @@ public sealed class Parser
 
     // The named-argument check comes after the values are read, so a bad value is reported before
     // a naming error.
-    if (!args.AllUnnamed)
+    if (!args.AllPositional)
       return args.Fail<Interval> ("Named arguments are not allowed in interval notation.");
 
     return args.Succeed (new Interval (a0, a1));
@@ -3167,9 +3168,9 @@ public sealed class Parser
     var text = TextToEnd ().TrimEnd (' ');
     while (true)
     {
-      // Any result other than InvalidFormat counts as a hit. When fuzzy matching is on, a close
+      // Any result other than None counts as a hit. When fuzzy matching is on, a close
       // name is enough.
-      if (ColourConversions.TryParseNamedColour (text, out var colour, allowFuzzyMatching, true) != GH_ColourParseErrorCodes.InvalidFormat)
+      if (ColourConversions.TryParseNamedColour (text, out var colour, allowFuzzyMatching, true) != ColourParseSource.None)
       {
         Position += text.Length;
         return state.Return (Colour.FromEto (colour), int.MinValue, int.MaxValue);
@@ -3213,7 +3214,7 @@ public sealed class Parser
           return parseResult.WithValue<Colour> (null);
 
         var args = parseResult.Value;
-        if (!args.AllUnnamed)
+        if (!args.AllPositional)
           return args.FailNamedArgument<Colour> ("Named arguments are not supported in this notation.");
 
         // The constructor name is put in front as the first argument. The unnamed reader then sees
@@ -3249,7 +3250,7 @@ public sealed class Parser
 
     if (reader.AllNamed)
       result = ReadColourArgumentsNamed (reader);
-    else if (reader.AllUnnamed)
+    else if (reader.AllPositional)
       result = ReadColourArgumentsUnnamed (reader);
     else
       return Failure<Colour> (parsedArgs.Start, parsedArgs.After, "Mixed named and unnamed arguments aren't allowed in colour channel notation.");
@@ -3500,7 +3501,7 @@ public sealed class Parser
   {
     int from = arguments [0].Parser.Start;
     int finish = arguments [arguments.Count - 1].Parser.After;
-    var args = arguments.All.ToArray ();
+    var args = arguments.ToArray ();
 
     #region local functions
 
@@ -3774,7 +3775,7 @@ public sealed class Parser
     var setPrimaryProgression = (false, Progression.Linear);
     var grips = new List<GradientGrip> ();
 
-    foreach (var item in args.All)
+    foreach (var item in args)
     {
       // Unnamed arguments pick a colour space or an interpolation, at most one of each. Named
       // arguments are grips: the name is the position and the value is the colour, as in "0:red,
@@ -3976,7 +3977,7 @@ public sealed class Parser
 
       var func = new ExpressionFunction (exp, Array.Empty<(string, Function)> ());
       Position = s1;
-      return Success (s0, func);
+      return Success<Function> (s0, func);
     }
 
     return Failure<Function> (s0, s1, "Invalid function notation.");

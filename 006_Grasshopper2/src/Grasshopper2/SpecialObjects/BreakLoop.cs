@@ -85,7 +85,7 @@ public sealed class BreakLoop : Parameter<bool>
   public override void AppendToInputPanel(InputPanel panel)
   {
     AppendUserNameInput(panel);
-    AppendStateInput(panel, expression: true, recondition: true);
+    AppendStateInput(panel, enabledState: true, displayState: true);
 
     AppendConditionInput(panel);
   }
@@ -275,7 +275,7 @@ public sealed class BreakLoop : Parameter<bool>
       var numberExceeds = BoolRadioElement(AbstractIcon.FromName("BreakNumericExceed"), nomenNumberExceeds, Condition.NumberExceeds, OpenColor.Blue1);
 
       // Custom click handler for text button
-      PushButton button = new PushButton(img: null, nomenNumber, EnterNumber);
+      PushButton button = new PushButton(icon: null, nomenNumber, EnterNumber);
       // The button gets the same minimum width as a toggle so that bar 5 lines up with the bars
       // above.
       button.SetSizeLimits(numberExceeds.MinimumWidth, button.MaximumWidth);

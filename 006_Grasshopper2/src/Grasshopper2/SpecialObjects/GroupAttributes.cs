@@ -20,6 +20,7 @@ using static System.Environment;
 
 using Cursor = Eto.Forms.Cursor;
 using Cursors = Eto.Forms.Cursors;
+using TextAlignment = Eto.Forms.TextAlignment;
 
 namespace Grasshopper2.SpecialObjects
 {
@@ -210,9 +211,9 @@ namespace Grasshopper2.SpecialObjects
 
     public override void Draw(Context context, Skin skin)
     {
-      var primary_color = Owner.GroupColour.Create(3);
-      var alt_color     = Owner.GroupColour.Create(8);
-      var outline_color = Owner.GroupColour.Create(4).WithA(0.5f);
+      var primary_color = OpenColor.Create(Owner.GroupColour, 3);
+      var alt_color     = OpenColor.Create(Owner.GroupColour, 8);
+      var outline_color = OpenColor.Create(Owner.GroupColour, 4).WithA(0.5f);
 
       if (Owner.Selected)
       {

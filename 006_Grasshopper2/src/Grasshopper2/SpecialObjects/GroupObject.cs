@@ -128,9 +128,8 @@ namespace Grasshopper2.SpecialObjects
           int changed = 0;
           foreach (var obj in Content)
           {
-            // Only objects whose activity is Mapped are switched on; Disabled objects are left as
-            // they are.
-            if (obj is ActiveObject active && active.Activity is ObjectActivity.Mapped)
+            // Only disabled objects are switched on.
+            if (obj is ActiveObject active && active.Activity is ObjectActivity.Disabled)
             {
               active.Activity = ObjectActivity.Enabled;
               active.Expire();
@@ -245,8 +244,8 @@ namespace Grasshopper2.SpecialObjects
         UpdateActivityText();
         UpdateDisplayText();
 
-        panel.AddBar(wrap: true, [allOn, allOff]);
-        panel.AddBar(wrap: true, [allShow, allHide]);
+        panel.AddBar(drawCategoryLabels: true, [allOn, allOff]);
+        panel.AddBar(drawCategoryLabels: true, [allShow, allHide]);
       }
     }
 
@@ -282,7 +281,7 @@ namespace Grasshopper2.SpecialObjects
           return false;
         }
 
-        var bar = panel.AddBar(wrap: false, []);
+        var bar = panel.AddBar(drawCategoryLabels: false, []);
         bar.ElementHeight = 24;
         var addBtnName = new Nomen("Add", "Add all selected objects to this group.", "Content", "Content");
         var remBtnName = new Nomen("Remove", "Remove all selected objects from this group.", "Content", "Content");

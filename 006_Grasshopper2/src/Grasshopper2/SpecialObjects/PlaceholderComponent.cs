@@ -198,8 +198,8 @@ namespace Grasshopper2.SpecialObjects
     internal void Patch()
     {
       Placeholder.SetGuidItem(_node, "id", InstanceId);
-      Placeholder.SetStateItem(_node, "Activity", (int)Activity, (int)ObjectActivity.Active);
-      Placeholder.SetStateItem(_node, "Display", (int)Display, (int)ObjectDisplay.Show);
+      Placeholder.SetStateItem(_node, "Activity", (int)Activity, (int)ObjectActivity.Enabled);
+      Placeholder.SetStateItem(_node, "Display", (int)Display, (int)ObjectDisplay.Visible);
       Placeholder.SetStateItem(_node, "Selection", (int)Selection, (int)ObjectSelection.Unselected);
       Placeholder.PatchPivot(_node, CustomValues.Get("Attr.Pivot", _originalPivot), _originalPivot, _hasOriginalBounds, _originalBounds);
       foreach (PlaceholderParameter child in _children) child.Patch();

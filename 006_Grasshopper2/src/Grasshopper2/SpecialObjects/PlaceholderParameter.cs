@@ -227,9 +227,9 @@ namespace Grasshopper2.SpecialObjects
 
       // Each state is passed with its default value, so the matching item is set against that
       // default rather than always written as-is.
-      Placeholder.SetStateItem(_node, "Activity", (int) Activity, (int) GH_ObjectActivity.Normal);
-      Placeholder.SetStateItem(_node, "Display", (int) Display, (int) GH_ValueDisplayMethod.Normal);
-      Placeholder.SetStateItem(_node, "Selection", (int) Selection, (int) SelectionMethod.Clear);
+      Placeholder.SetStateItem(_node, "Activity", (int) Activity, (int) ObjectActivity.Enabled);
+      Placeholder.SetStateItem(_node, "Display", (int) Display, (int) ObjectDisplay.Visible);
+      Placeholder.SetStateItem(_node, "Selection", (int) Selection, (int) ObjectSelection.Unselected);
 
       Placeholder.SetConnections(_node, "Inputs", Inputs);
       Placeholder.SetConnections(_node, "Outputs", Outputs);

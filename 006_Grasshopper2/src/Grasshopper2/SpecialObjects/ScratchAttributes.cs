@@ -6,6 +6,7 @@ using Grasshopper2.Extensions;
 using Grasshopper2.UI.Canvas.Shapes;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Skinning;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.SpecialObjects;
 
@@ -284,7 +285,8 @@ public sealed class ScratchAttributes : Attributes<ScratchObject>, IResponsive, 
     for (int i = 0; i < grips.Length; i++)
     {
       var grip = grips[i];
-      Util2.GetGripColors(Owner.UI, grip, out var edge, out var apex);
+      var edge = shade.Edge;
+      var apex = shade.Apex;
       if (_gripHover == i)
       {
         var shadeSelected = skin.Shades[ShadeKind.NormalSelected];
@@ -312,7 +314,7 @@ public sealed class ScratchAttributes : Attributes<ScratchObject>, IResponsive, 
           var angle = Math.Atan2(grip.Location.Y - locs[i].Y, grip.Location.X - locs[i].X);
           // Rotates the arrow so it points away from its parent grip, or from the fallback point
           // below.
-          var flat = Matrix.FromRotationAt(-90F + (float)(DrawingConstants.RadiansToDegrees * angle), grip.Location);
+          var flat = Matrix.FromRotationAt(-90F + (float)RhinoMath.ToDegrees(angle), grip.Location);
           var pts = new[]
           {
             flat.TransformPoint(grip.Location.Move(0F, 6F * invZoom)),
@@ -403,7 +405,7 @@ public sealed class ScratchAttributes : Attributes<ScratchObject>, IResponsive, 
             // Snaps the drag direction to the nearest multiple of 45° while keeping its length;
             // e.g. a drag of (10, 3) has angle about 16.7°, rounds to 0°, and becomes roughly
             // (10.44, 0).
-            double sa = DrawingConstants.PiOver4 * Math.Round(a / DrawingConstants.PiOver4);
+            double sa = (Math.PI / 4) * Math.Round(a / (Math.PI / 4));
             x = (float) (Math.Cos(sa) * r);
             y = (float) (Math.Sin(sa) * r);
             Atts._gripConstraint = new LineF(grip.Location, grip.Location.Move(x, y));

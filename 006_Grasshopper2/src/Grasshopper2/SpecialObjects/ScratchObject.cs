@@ -15,6 +15,7 @@ using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
 using Grasshopper2.UI.Toolbar;
 using Extensions = Grasshopper2.Extensions;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.SpecialObjects
 {
@@ -611,7 +612,7 @@ namespace Grasshopper2.SpecialObjects
               shape.DrawShape(graphics, Colors.White, shapeStyle);
             // The shadow is applied to the offscreen bitmap so it is clipped to the preview size
             // and does not spill onto neighbouring controls.
-            using (var data = bitmap.Lock()) data.DropShadow(BitmapExtensions.ShadowStyle.Medium,0.35f, 0.95f, false);
+            using (var data = bitmap.Lock()) data.DropShadow(BitmapExtensionMethods.ShadowStyle.Medium,0.35f, 0.95f, false);
             a.Graphics.DrawImage(bitmap, 0, 0, defaultPreview.Width, defaultPreview.Height);
           }
 

@@ -63,11 +63,11 @@ namespace Grasshopper2.SpecialObjects
             (
                 name: caption,
                 info: description,
-                group: "Colour",
-                subgroup: "Colour",
-                id: 0,
+                chapter: "Colour",
+                section: "Colour",
+                slot: 0,
                 rank: Rank.Normal,
-                category: null
+                sortKey: null
             );
         }
 
@@ -95,41 +95,41 @@ namespace Grasshopper2.SpecialObjects
             }
         }
 
-        public override Flex.Response MouseDown(MouseEventArgs e)
+        public override UI.Flex.Response MouseDown(MouseEventArgs e)
         {
             // Only the primary button starts an interaction; other buttons are ignored so that
             // something else can handle them.
-            if (e.Buttons != MouseButtons.Primary) return Flex.Response.Ignored;
+            if (e.Buttons != MouseButtons.Primary) return UI.Flex.Response.Ignored;
 
             var inside = Bounds.Contains(e.Location);
             SetHoverFocus(inside, inside);
             // A press outside the bounds is consumed without capture, so the later MouseUp does
             // not activate the swatch.
-            return inside ? Flex.Response.Capture : Flex.Response.Handled;
+            return inside ? UI.Flex.Response.Capture : UI.Flex.Response.Handled;
         }
 
-        public override Flex.Response MouseMove(MouseEventArgs e)
+        public override UI.Flex.Response MouseMove(MouseEventArgs e)
         {
             SetHoverFocus(Bounds.Contains(e.Location), Focus);
-            return Flex.Response.Handled;
+            return UI.Flex.Response.Handled;
         }
 
-        public override Flex.Response MouseUp(MouseEventArgs e)
+        public override UI.Flex.Response MouseUp(MouseEventArgs e)
         {
-            if (e.Buttons != MouseButtons.Primary) return Flex.Response.Handled;
+            if (e.Buttons != MouseButtons.Primary) return UI.Flex.Response.Handled;
 
             // Activation happens only if the release is still inside the bounds, so dragging off
             // the swatch cancels the click.
             SetHoverFocus(Bounds.Contains(e.Location), false);
             if (Hover) Activate(e.Modifiers);
 
-            return Flex.Response.Release;
+            return UI.Flex.Response.Release;
         }
 
-        public override Flex.Response MouseLeave(MouseEventArgs e)
+        public override UI.Flex.Response MouseLeave(MouseEventArgs e)
         {
             SetHoverFocus(false, Focus);
-            return Flex.Response.Handled;
+            return UI.Flex.Response.Handled;
         }
 
         internal override bool KeyActivate()

@@ -12,6 +12,7 @@ using Grasshopper2.Extensions;
 using System.Threading;
 using Grasshopper2.UI;
 using Grasshopper2.Eto.Drawing;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.SpecialObjects
 {

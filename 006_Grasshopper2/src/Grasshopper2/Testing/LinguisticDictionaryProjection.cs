@@ -195,7 +195,7 @@ namespace Grasshopper2.Testing
       {
         wireframePen2.SetDash(new float[] { 2, 2 });
         context.Graphics.FillCylinder(cylinder, new Color(0.96f, 0.96f, 0.97f, 1.0f), true);
-        context.Graphics.DrawCylinder(cylinder, pen, wireframePen1, wireframePen2, culloutSides: true);
+        context.Graphics.DrawCylinder(cylinder, pen, wireframePen1, wireframePen2, fromAbove: true);
       }
 
       // The four hue labels are a quarter turn apart and rotate with the cylinder, so they stay

@@ -31,7 +31,7 @@ namespace Grasshopper2.Types
                 // A blank singular is rejected because plural and article are derived from it.
                 // Only the plural and article are allowed to be missing.
                 if (string.IsNullOrWhiteSpace(singular)) throw new ArgumentNullException(nameof(singular));
-                if (string.IsNullOrWhiteSpace(plural)) plural = singular.ToPlural();
+                if (string.IsNullOrWhiteSpace(plural)) plural = Prose.ToPlural(singular);
                 if (string.IsNullOrWhiteSpace(indefiniteArticle)) indefiniteArticle = Prose.DefaultArticle(singular);
 
                 Type = type;
@@ -212,7 +212,7 @@ namespace Grasshopper2.Types
             return Format(typeof(T), number, article, casing);
         }
 
-        public static string Format(Type type, Prose.GrammarNumber number = Prose.GrammarNumber.Singular, Prose.GrammarArticle article = Prose.GrammarArticle.None, Prose.GrammarCasing casing = Prose.GrammarCasing.Lower)
+        public static string Format(this Type type, Prose.GrammarNumber number = Prose.GrammarNumber.Singular, Prose.GrammarArticle article = Prose.GrammarArticle.None, Prose.GrammarCasing casing = Prose.GrammarCasing.Lower)
         {
             if (type == null) throw new ArgumentNullException(nameof(type));
 

@@ -92,12 +92,12 @@ namespace Grasshopper2.UI
         // placed in a window ignores the press.
         if (!(ParentWindow is { } window)) return;
 
-        if (ShowCloseButton && e.Location.Contains(CloseBounds))
+        if (ShowCloseButton && CloseBounds.Contains(e.Location))
         {
           window.Close();
           e.Handled = true;
         }
-        else if (ShowPhotoButton && e.Location.Contains(PhotoBounds))
+        else if (ShowPhotoButton && PhotoBounds.Contains(e.Location))
         {
           // Raised before the screenshot so listeners can act first; the popup uses this to turn
           // off its close-on-focus-loss, since the save dialog takes focus away.
@@ -117,11 +117,11 @@ namespace Grasshopper2.UI
             image.Save(dialog.FileName);
           }
         }
-        else if (ShowCopyButton && e.Location.Contains(CopyBounds))
+        else if (ShowCopyButton && CopyBounds.Contains(e.Location))
         {
           CopyInvoked?.Invoke(this, new CustomTitleBarEventArgs(this));
         }
-        else if (e.Location.Contains(BarBounds))
+        else if (BarBounds.Contains(e.Location))
         {
           // Store the window position relative to the cursor in screen coordinates, so a later
           // move keeps the same grip point even though the window itself moves under the mouse.
@@ -160,17 +160,17 @@ namespace Grasshopper2.UI
       // camera, and -1 means none. The setter repaints only when the value changes.
       if (e.Buttons == MouseButtons.None)
       {
-        if (ShowCloseButton && e.Location.Contains(CloseBounds))
+        if (ShowCloseButton && CloseBounds.Contains(e.Location))
         {
           HoverIndex = 0;
           return;
         }
-        if (ShowCopyButton && e.Location.Contains(CopyBounds))
+        if (ShowCopyButton && CopyBounds.Contains(e.Location))
         {
           HoverIndex = 1;
           return;
         }
-        if (ShowPhotoButton && e.Location.Contains(PhotoBounds))
+        if (ShowPhotoButton && PhotoBounds.Contains(e.Location))
         {
           HoverIndex = 2;
           return;

@@ -18,6 +18,8 @@ using Rhino.Input;
 using Rhino.UI;
 using Composition = Grasshopper2.UI.TabbedPanel.Composition;
 using TabControl = Grasshopper2.UI.TabbedPanel.TabControl;
+using Point = Eto.Drawing.Point;
+using StatusBar = Grasshopper2.UI.Canvas.StatusBar;
 
 namespace Grasshopper2.UI
 {

@@ -114,7 +114,7 @@ namespace Grasshopper2.UI
     /// </summary>
     private static MenuItem Label(string name)
     {
-      MenuItem item = new ButtonMenuItem(Cmd.Create(name));
+      MenuItem item = new ButtonMenuItem(Cmd.Create(name, null, null));
       item.Enabled = false;
       return item;
     }
@@ -500,7 +500,7 @@ namespace Grasshopper2.UI
           if (conn.IsLinear(Document.Objects.SelectedObjects.Select(o => o.InstanceId), out _, out _))
             canChain = true;
           GraphTopology subsetTopo = conn.SubsetTopology(Document.Objects.SelectedObjects.Select(o => o.InstanceId));
-          if (subsetTopo is GraphTopology.Tree or GraphTopology.Forest)
+          if (subsetTopo is GraphTopology.Concave or GraphTopology.Disjoint)
             canCluster = true;
         }
         EditChain.Enabled = canChain;

@@ -130,7 +130,7 @@ namespace Grasshopper2.UI
       {
         try
         {
-          string path = DocumentIO.ShowOpenDialog();
+          string path = DocumentIO.ShowOpenDialog(null, null, null);
           if (string.IsNullOrWhiteSpace(path)) return;
           Editor.Instance.Documents.TryOpenDocument(path, OpenDocumentOptions.Default);
         }
@@ -174,18 +174,19 @@ namespace Grasshopper2.UI
       {
         DocumentIO io = new DocumentIO(Document) { Document = { File = { Thumbnail = Canvas.DrawToBitmap() } } };
         io.Document.File.DeleteAutoSaveFile();
-        // Clears both undo flags, so neither the records nor their stored object state are
+        // Clears the undo flag, so neither the records nor their stored object state are
         // written.
-        FileContents con = FileContents.All & ~FileContents.UndoRecordObjectState & ~FileContents.UndoRecords;
+        FileContents con = FileContents.All & ~FileContents.Undo;
         io.SaveAs(con);
         Editor.Instance.UpdateWindowTitle();
       });
     public ButtonMenuItem FileSaveSelectionAs { get; } = Click("Save Selection…", "Save all selected objects, minus any undo records, to a new file.", () =>
       {
         DocumentIO io = new DocumentIO(Document);
-        // The & operators bind tighter than |, so this evaluates as (All without undo object state
-        // and display state) | SelectedObjects.
-        FileContents con = FileContents.All & ~FileContents.UndoRecordObjectState & ~FileContents.DisplayState | FileContents.SelectedObjects;
+        // The & operators bind tighter than |, so this evaluates as (All without undo records
+        // and canvas state) | SelectedObjects.
+        FileContents con = FileContents.All & ~FileContents.Undo & ~FileContents.Canvas | FileContents.SelectedObjects;
+
         io.SaveCopy(con);
       });
     public ButtonMenuItem FileSaveAsSnippet { get; } = Click("Save As Snippet…", "Save the current file as a new snippet.", () =>
@@ -604,7 +605,7 @@ namespace Grasshopper2.UI
     public ButtonMenuItem DisplayAnimation { get; } = Click("Animations…", "Show the animation editor.", () =>
       {
         if (Document is not { } doc) return;
-        Animation.AnimationForm.ShowAnimation(doc);
+        Grasshopper2.Animation.AnimationForm.ShowAnimation(doc, null);
       });
 
     public SubMenuItem DisplayRules { get; } = Depot("Display Rules");
@@ -801,7 +802,7 @@ namespace Grasshopper2.UI
             return;
 
           var bounds = io.Document.Objects.AttributeBounds.ToRectangle();
-          Documentation.Painter.PaintFilePreview(io.Document, file.FileName, bounds, global::Eto.Drawing.Colors.Transparent);
+          Documentation.Painter.PaintFilePreview(io.Document, file.FileName, bounds, global::Eto.Drawing.Colors.Transparent, false);
         }
         catch (Exception e)
         {

@@ -24,8 +24,14 @@ public sealed class LazyStrings
   }
 
   /// <summary>
+  /// Implicitly converts a string to a pair with only a primary string.
+  /// </summary>
+  public static implicit operator LazyStrings(string text) => new LazyStrings(text);
+
+  /// <summary>
   /// Gets the primary lazy string.
   /// </summary>
+
   public LazyString Primary { get; }
 
   /// <summary>

@@ -227,7 +227,7 @@ public class ResizingFrame
 
         SnappingAction? snapGaps = null;
         if (settings.SpaceHorizontalGaps)
-            snapGaps = _snapConstraints!.SnapHorizontalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.HorizontalGapSize, preferStatic: true);
+            snapGaps = _snapConstraints!.SnapHorizontalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.HorizontalGapSize, onTop: true);
 
         return SnappingAction.SmallerMagnitude(snapEdges, snapGaps);
     }
@@ -242,7 +242,7 @@ public class ResizingFrame
 
         SnappingAction? snapGaps = null;
         if (settings.SpaceHorizontalGaps)
-            snapGaps = _snapConstraints!.SnapHorizontalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.HorizontalGapSize, preferStatic: true);
+            snapGaps = _snapConstraints!.SnapHorizontalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.HorizontalGapSize, onTop: true);
 
         return SnappingAction.SmallerMagnitude(snapEdges, snapGaps);
     }
@@ -257,7 +257,7 @@ public class ResizingFrame
 
         SnappingAction? snapGaps = null;
         if (settings.SpaceVerticalGaps)
-            snapGaps = _snapConstraints!.SnapVerticalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.VerticalGapSize, preferStatic: true);
+            snapGaps = _snapConstraints!.SnapVerticalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.VerticalGapSize, onRight: true);
 
         return SnappingAction.SmallerMagnitude(snapEdges, snapGaps);
     }
@@ -272,7 +272,7 @@ public class ResizingFrame
 
         SnappingAction? snapGaps = null;
         if (settings.SpaceVerticalGaps)
-            snapGaps = _snapConstraints!.SnapVerticalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.VerticalGapSize, preferStatic: true);
+            snapGaps = _snapConstraints!.SnapVerticalGaps(Editor.Instance.Canvas.VisibleFrame, rec, settings.EdgeRadius, settings.VerticalGapSize, onRight: true);
 
         return SnappingAction.SmallerMagnitude(snapEdges, snapGaps);
     }

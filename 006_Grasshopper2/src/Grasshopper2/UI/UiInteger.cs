@@ -78,7 +78,7 @@ namespace Grasshopper2.UI
 
       var notation = UiNumber.InterpretNotation(text, out string[] items);
 
-      if (notation == UiNumber.Notation.Syntax)
+      if (notation == UiNumber.Notation.Unknown)
       {
         message = items[0];
         return false;
@@ -317,21 +317,21 @@ namespace Grasshopper2.UI
 
       if (value.Type == GrasshopperIO.DataBase.DataType.Integer32)
         Value = value.GetInteger32;
-      else if (value.Type == GrasshopperIO.DataBase.DataType.GnaInteger)
+      else if (value.Type == GrasshopperIO.DataBase.DataType.BigInteger)
         Value = Clip(value.GetBigInteger);
 
       value = reader.FindItem("Lower");
 
       if (value.Type == GrasshopperIO.DataBase.DataType.Integer32)
         Lower = value.GetInteger32;
-      else if (value.Type == GrasshopperIO.DataBase.DataType.GnaInteger)
+      else if (value.Type == GrasshopperIO.DataBase.DataType.BigInteger)
         Lower = Clip(value.GetBigInteger);
 
       value = reader.FindItem("Upper");
 
       if (value.Type == GrasshopperIO.DataBase.DataType.Integer32)
         Upper = value.GetInteger32;
-      else if (value.Type == GrasshopperIO.DataBase.DataType.GnaInteger)
+      else if (value.Type == GrasshopperIO.DataBase.DataType.BigInteger)
         Upper = Clip(value.GetBigInteger);
   }
 

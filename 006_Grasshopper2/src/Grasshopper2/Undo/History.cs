@@ -1,4 +1,5 @@
 using GrasshopperIO;
+using Grasshopper2.Extensions;
 
 namespace Grasshopper2.Undo;
 
@@ -62,7 +63,7 @@ public class History : IStorable
 		try
 		{
 			if (reader.FindItem("Root") is not { } rootItem) return;
-			if (rootItem.Type != GrasshopperIO.TypeCode.Id128) return;
+			if (rootItem.Type != GrasshopperIO.DataBase.DataType.Guid128) return;
 
 			var rootId = rootItem.GetGuid;
 
@@ -479,9 +480,9 @@ public class History : IStorable
 				continue;
 
 			if (state == State.Undo) //node.Record.State is State.Redo
-				node.Record.Redo(Document, storeMemento:true, performAction: true);
+				node.Record.Redo(Document, prepare: true, perform: true);
 			else                           //node.Record.State is State.Undo
-				node.Record.Undo(Document, storeMemento:true, performAction: true);
+				node.Record.Undo(Document, prepare: true, perform: true);
 		}
 	}
 

@@ -295,7 +295,7 @@ namespace Grasshopper2.Undo
       {
         // Undone records are reached with History.Undo(node) and the others with
         // History.Redo(node). Both menu items share the same label.
-        if (lump.Node.Record.State == Undo.History.RecordState.Undone)
+        if (lump.Node.Record.State == Undo.State.Redo)
           e.Menu.AddItem (Cmd.Create ("Restore To Here", "Undo and redo all records between the current position and this node.", (a, __) => History.Undo (lump.Node)));
         else
           e.Menu.AddItem (Cmd.Create ("Restore To Here", "Undo and redo all records between the current position and this node.", (a, __) => History.Redo (lump.Node)));
@@ -336,7 +336,7 @@ namespace Grasshopper2.Undo
 
       if (lump.Node.IsRoot)
       {
-        Frame.Show (StandardIcons.ModifierGraft (), "Undo History Root", "Every undo history contains a root element which cannot be undone or redone.", allowStickying: false, allowPinning: false);
+        Frame.Show (StandardIcons.ModifierGraft (), "Undo History Root", "Every undo history contains a root element which cannot be undone or redone.");
         return;
       }
       else
@@ -345,7 +345,7 @@ namespace Grasshopper2.Undo
         string      header;
         string      body;
 
-        if (lump.Node.Record.State == Undo.History.RecordState.Undone)
+        if (lump.Node.Record.State == Undo.State.Redo)
         {
           icon    = AbstractIcon.FromName ("Undo");
           header  = "Undo Record";
@@ -385,7 +385,7 @@ namespace Grasshopper2.Undo
           lines.Add (new LazyStrings ($"{i + 1}: " + name));
         }
 
-        Frame.Show (icon, header, body, lines.ToArray (), allowStickying: false, allowPinning: false);
+        Frame.Show (icon, header, body, lines.ToArray ());
       }
     }
 
@@ -582,11 +582,11 @@ namespace Grasshopper2.Undo
       if (DangerMode)
       {
         // A drop happens only when the pointer ended over an accepted arrow. Move is called with
-        // dryRun set.
+        // the state warning shown.
         if (_dragLumps.Count > 0 && _dragArrow.from != null)
         {
           var oldParents                  = _dragLumps.ToArray ().Convert (l => l.Node);
-          this.History?.Move (oldParents, (_dragArrow.from.Node, _dragArrow.towards?.Node), dryRun: true);
+          this.History?.Move (oldParents, (_dragArrow.from.Node, _dragArrow.towards?.Node), showStateWarning: true);
         }
       }
 
@@ -636,7 +636,7 @@ namespace Grasshopper2.Undo
         var selected        = new List<Lump> ();
         // Descendants that are also selected are included, so they are deleted along with their
         // ancestors.
-        Root?.SelectedLumps (selected, stopAtPromoted: true, includeSecondary: true);
+        Root?.SelectedLumps (selected, continuePastUnselected: true, includeNonPrimaryChildren: true);
         if (selected.Count == 0)
           return;
 
@@ -802,7 +802,7 @@ namespace Grasshopper2.Undo
 
       // Undo and redo run on a duplicate so the live document is left untouched. The id is looked
       // up again because node objects belong to the original document.
-      doc        = doc.Duplicate<Document> ();
+      doc        = GrasshopperIO.IO.ReadStorableFromByteArray<Document> (GrasshopperIO.IO.WriteStorableToByteArray (doc));
       doc.State  = DocumentState.Inert;
       node       = doc.Undo.Find (id);
 
@@ -810,7 +810,7 @@ namespace Grasshopper2.Undo
         return Document.NewInertDocument ();
 
       // The same direction rule as the context menu: undone records use Undo, the others use Redo.
-      if (node.Record.State == Undo.History.RecordState.Undone)
+      if (node.Record.State == Undo.State.Redo)
         doc.Undo.Undo (node);
       else
         doc.Undo.Redo (node);

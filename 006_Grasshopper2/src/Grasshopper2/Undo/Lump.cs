@@ -446,7 +446,7 @@ namespace Grasshopper2.Undo
 
                 var start = Bounds.ClosestPointOn(Bounds.MiddleBottom);
                 // The dangling arrow is a fixed 20-pixel stub below the lump.
-                var end   = start.Move(dy: 20);
+                var end   = start.Move(dx: 0, dy: 20);
                 var line  = Node.Record.State == State.Undo
                                 ? new LineF(start, end)
                                 : new LineF(end, start);
@@ -560,7 +560,7 @@ namespace Grasshopper2.Undo
 
             context.Graphics.DrawText(StandardFonts.Sans(FontSize.Normal),
                                       new SolidBrush(shade.Text),
-                                      Bounds.Move(dy: 3),
+                                      Bounds.Move(dx: 0, dy: 3),
                                       Node.Record.Name.ToString(),
                                       FormattedTextWrapMode.None,
                                       FormattedTextAlignment.Center,

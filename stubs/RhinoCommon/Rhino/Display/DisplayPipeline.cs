@@ -84,6 +84,7 @@ namespace Rhino.Display
     public void DrawLines(IEnumerable<Line> lines, Color color) { }
     public void DrawLines(IEnumerable<Line> lines, Color color, int thickness) { }
     public void DrawLines(IEnumerable<Line> lines, DisplayPen pen) { }
+    public void DrawPolyline(IEnumerable<Point3d> polyline, Color color) { }
     public void DrawPolyline(IEnumerable<Point3d> polyline, Color color, int thickness) { }
     public void DrawPolygon(IEnumerable<Point3d> points, Color color, bool filled) { }
     public void DrawArrow(Line line, Color color) { }
@@ -91,6 +92,7 @@ namespace Rhino.Display
     public void DrawArrowHead(Point3d tip, Vector3d direction, Color color, double screenSize, double worldSize) { }
     public void DrawDirectionArrow(Point3d location, Vector3d direction, Color color) { }
     public void DrawCircle(Circle circle, Color color) { }
+    public void DrawSphere(Sphere sphere, Color color) { }
     public void DrawCircle(Circle circle, Color color, int thickness) { }
     public void DrawArc(Arc arc, Color color) { }
     public void DrawArc(Arc arc, Color color, int thickness) { }

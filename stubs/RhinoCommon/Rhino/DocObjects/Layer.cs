@@ -21,6 +21,7 @@ namespace Rhino.DocObjects
     public bool IsVisible { get; set; } = true;
     public bool IsLocked { get; set; }
     public bool IsDeleted { get; internal set; }
+    public ComponentStatus ComponentStatus => new ComponentStatus(!IsVisible, IsLocked);
     public int RenderMaterialIndex { get; set; } = -1;
   }
 }

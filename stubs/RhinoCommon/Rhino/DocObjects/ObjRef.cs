@@ -43,6 +43,10 @@ namespace Rhino.DocObjects
       GeometryComponentIndex.ComponentIndexType == ComponentIndexType.BrepEdge && Brep() is Brep brep &&
       GeometryComponentIndex.Index >= 0 && GeometryComponentIndex.Index < brep.Edges.Count
         ? brep.Edges[GeometryComponentIndex.Index] : Geometry() as BrepEdge;
+    public BrepFace Face() =>
+      GeometryComponentIndex.ComponentIndexType == ComponentIndexType.BrepFace && Brep() is Brep brep &&
+      GeometryComponentIndex.Index >= 0 && GeometryComponentIndex.Index < brep.Faces.Count
+        ? brep.Faces[GeometryComponentIndex.Index] : Geometry() as BrepFace;
     public PointCloud PointCloud() => Geometry() as PointCloud;
     public SubD SubD() => Geometry() as SubD;
     public Point Point() => Geometry() as Point;

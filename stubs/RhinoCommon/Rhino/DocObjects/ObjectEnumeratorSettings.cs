@@ -18,6 +18,8 @@ namespace Rhino.DocObjects
     public bool IdefObjects { get; set; }
     public bool SelectedObjectsFilter { get; set; }
     public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
+    /// <summary>Only objects in this space; unset (0) takes objects of any space.</summary>
+    public ActiveSpace SpaceFilter { get; set; }
 
     internal bool Accepts(RhinoObject obj)
     {
@@ -37,6 +39,8 @@ namespace Rhino.DocObjects
       if ((type == ObjectType.Light && !IncludeLights) || (type == ObjectType.Grip && !IncludeGrips) || (type == ObjectType.Phantom && !IncludePhantoms))
         return false;
       if ((type & ObjectTypeFilter) == 0)
+        return false;
+      if (SpaceFilter != 0 && obj.Attributes.Space != SpaceFilter)
         return false;
       if (SelectedObjectsFilter && obj.IsSelected(false) == 0)
         return false;

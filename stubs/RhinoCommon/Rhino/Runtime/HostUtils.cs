@@ -19,6 +19,13 @@ namespace Rhino.Runtime
     public static bool RunningInRhino => true;
     public static bool RunningAsRhinoInside => false;
     public static bool RunningOnServer => false;
+    /// <summary>Not on a cloud instance here: no instance metadata service is asked, and there is no identity document.</summary>
+    public static bool RunningInEC2() => false;
+    public static string EC2IdentityDocument => null;
+    public static string EC2IdentityDocumentPkcs7 => null;
+    public static bool IsRhinoAllowedToRunInteractivelyOnWindowsServer => false;
+    /// <summary>The operating system's installation type, cached by the platform layer (part 041).</summary>
+    internal static string _installationType;
     public static bool RunningInWindowsContainer => false;
     public static bool RunningInNetCore => !RuntimeInformation.FrameworkDescription.StartsWith(".NET Framework", StringComparison.Ordinal);
 

@@ -10,6 +10,12 @@ namespace Rhino.UI
 {
   public static class Dialogs
   {
+    /// <summary>Called by a colour picker each time its colour changes.</summary>
+    public delegate void OnColorChangedEvent(Rhino.Display.Color4f color);
+
+    /// <summary>The dialogs of the platform layer (part 041 or 020) where one has published them; null otherwise.</summary>
+    public static IDialogService Service { get; set; }
+
     public static ShowMessageResult ShowMessage(string message, string title) =>
       ShowMessage(message, title, ShowMessageButton.OK, ShowMessageIcon.Information);
 
@@ -72,6 +78,16 @@ namespace Rhino.UI
         if (string.Equals(item?.ToString(), answer, StringComparison.OrdinalIgnoreCase))
           return item;
       return null;
+    }
+
+    /// <summary>Asks as ShowColorDialog(ref Color) does; the alpha is kept.</summary>
+    public static bool ShowColorDialog(object parent, ref Rhino.Display.Color4f color, bool allowAlpha)
+    {
+      var c = color.AsSystemColor();
+      if (!ShowColorDialog(ref c))
+        return false;
+      color = new Rhino.Display.Color4f(c.R / 255f, c.G / 255f, c.B / 255f, color.A);
+      return true;
     }
 
     public static bool ShowColorDialog(ref Color color)

@@ -34,6 +34,8 @@ namespace Rhino.UI
 
     public static Eto.Drawing.Color ToEto(this System.Drawing.Color color) => Eto.Drawing.Color.FromArgb(color.R, color.G, color.B, color.A);
 
+    public static Eto.Drawing.Color ToEto(this Rhino.Display.Color4f color) => new Eto.Drawing.Color(color.R, color.G, color.B, color.A);
+
     /// <summary>An Eto copy of the bitmap, pixel by pixel; null for null.</summary>
     public static Eto.Drawing.Bitmap ToEto(this System.Drawing.Bitmap bitmap)
     {

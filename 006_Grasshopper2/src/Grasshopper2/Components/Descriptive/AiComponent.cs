@@ -4,6 +4,7 @@ using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
 using Grasshopper2.UI.Toolbar;
+using Grasshopper2.Undo;
 using GrasshopperIO;
 using System;
 using System.Diagnostics;

@@ -45,10 +45,10 @@ namespace Grasshopper2.Components.Descriptive
     /// Whether a run is currently in progress.
     /// </summary>
     public bool IsBusy =>
-      _state == InteractionState.WaitingForModel ||
-      _state == InteractionState.LookingUpSymbols ||
-      _state == InteractionState.LookingUpExamples ||
-      _state == InteractionState.WaitingForClarification ||
+      _state == InteractionState.CallingModel ||
+      _state == InteractionState.LookingUpDocs ||
+      _state == InteractionState.LookingUpExample ||
+      _state == InteractionState.AwaitingClarification ||
       _state == InteractionState.Compiling;
 
     /// <summary>

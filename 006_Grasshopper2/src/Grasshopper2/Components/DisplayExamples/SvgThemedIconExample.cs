@@ -29,7 +29,7 @@ namespace Grasshopper2.Components.DisplayExamples
         "Params",
         "Util",
         99,
-        hidden: Rank.Hidden))
+        rank: Rank.Hidden))
     { }
 
     public SvgThemedIconExample(IReader reader)

@@ -52,7 +52,7 @@ namespace Grasshopper2.Components.Standard
 		}
 		public Chain(Guid leadingId, Guid trailingId, params IDocumentObject[] objects) : base(new Nomen("Chain", "A linear chain of components which only connect to their immediate neighbours."))
 		{
-			DataBase.Node node = DataBase.Node.Create();
+			GrasshopperIO.DataBase.Node node = GrasshopperIO.DataBase.Node.Create();
 			// The objects are round-tripped through a storage node so the chain holds its own
 			// copies, not the caller's instances.
 			ObjectList.Store(node, objects);
@@ -433,7 +433,7 @@ namespace Grasshopper2.Components.Standard
 					// undo. The idMap collects the ids reassigned on Add, so the leading and
 					// trailing objects must be looked up through the map. Indexing the map throws
 					// if either id is missing.
-					DataBase.Node node = DataBase.Node.Create();
+					GrasshopperIO.DataBase.Node node = GrasshopperIO.DataBase.Node.Create();
 					this._doc.Objects.Store(node);
 					Dictionary<Guid, Guid> idMap = new Dictionary<Guid, Guid>();
 					ActionList actions = new ActionList();

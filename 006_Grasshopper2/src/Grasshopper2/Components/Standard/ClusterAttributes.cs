@@ -109,7 +109,7 @@ namespace Grasshopper2.Components.Standard
                         // The graph height is clipped to 1..8 rows so large clusters do not
                         // produce huge tooltips. For 3 rows: 24*3 + 2*8 = 88, plus one more icon
                         // size (24) gives a height of 112.
-                        int iconRows = data.GraphHeight.Clip(min: 1, max: 8);
+                        int iconRows = data.GraphHeight.Clip(1, 8);
                         int iconRowsTotalHeight = GraphIconSize * iconRows + (iconRows - 1) * GraphIdealIconSpacing;
                         var size = new global::Eto.Drawing.Size(300, GraphIconSize + iconRowsTotalHeight);
                         Frame.Show(icon, title, description, callback, size, pinning, altkey);
@@ -143,10 +143,10 @@ namespace Grasshopper2.Components.Standard
             {
                 context.Graphics.DrawTextInFrame(
                   font: Eto.Drawing.StandardFonts.Sans(),
-                  fore: back.Contrast(0.8f),
+                  colour: back.Contrast(0.8f),
                   text: "Empty Cluster",
                   frame: rectangle,
-                  alignment: global::Eto.Forms.TextAlignment.Center);
+                  horizontal: global::Eto.Forms.TextAlignment.Center);
                 return;
             }
 
@@ -161,10 +161,10 @@ namespace Grasshopper2.Components.Standard
             {
                 context.Graphics.DrawTextInFrame(
                     font: Eto.Drawing.StandardFonts.Mono(FontSize.Normal, FontStyle.Italic),
-                    fore: back.Contrast(0.8f),
+                    colour: back.Contrast(0.8f),
                     text: "No data available…",
                     frame: rectangle,
-                    alignment: global::Eto.Forms.TextAlignment.Center);
+                    horizontal: global::Eto.Forms.TextAlignment.Center);
                 return;
             }
 
@@ -197,8 +197,8 @@ namespace Grasshopper2.Components.Standard
                     text = $"This cluster appears {entanglement} times in this file.";
 
                 context.Graphics.DrawTextInFrame(
-                    font: fn, fore: back.Contrast(0.8f).WithA(0.5f),
-                    text: text, frame: labelRectangle, alignment: global::Eto.Forms.TextAlignment.Center);
+                    font: fn, colour: back.Contrast(0.8f).WithA(0.5f),
+                    text: text, frame: labelRectangle, horizontal: global::Eto.Forms.TextAlignment.Center);
 
                 // While counting is unfinished, the label is redrawn repeatedly until the
                 // background task publishes a positive total.
@@ -593,7 +593,7 @@ namespace Grasshopper2.Components.Standard
                     line = new LineF(line.PointAt(16 * percent),
                                      line.PointAt(1.0f - 4 * percent));
 
-                    context.Graphics.DrawArrow(wirePen, line);
+                    context.Graphics.DrawArrow(wirePen, line, 5f);
                 }
 
                 foreach (var child in PrimaryChildren)

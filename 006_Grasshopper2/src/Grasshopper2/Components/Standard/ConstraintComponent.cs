@@ -385,7 +385,7 @@ namespace Grasshopper2.Components.Standard
       {
         var dialog = new OpenFileDialog { Title = "Import Constraint Sketch" };
         dialog.Filters.Add(new FileFilter("Constraint Files", ".txt"));
-        if (dialog.ShowDialog(Editor.ThisOrRhino) == DialogResult.Ok)
+        if (dialog.ShowDialog(UI.Editor.ThisOrRhino) == DialogResult.Ok)
         {
           try
           {
@@ -430,14 +430,14 @@ namespace Grasshopper2.Components.Standard
 
         var dialog = new SaveFileDialog { Title = "Export Constraint Sketch" };
         dialog.Filters.Add(new FileFilter("Constraint Files", ".txt"));
-        if (dialog.ShowDialog(Editor.ThisOrRhino) == DialogResult.Ok)
+        if (dialog.ShowDialog(UI.Editor.ThisOrRhino) == DialogResult.Ok)
         {
           try
           {
             File.WriteAllText(dialog.FileName, text);
             // Cached images keyed by the saved file's name are cleared, so they are rebuilt from
             // the new content.
-            Docs.WipeImageCaches($"sketch={Path.GetFileNameWithoutExtension(dialog.FileName)}");
+            Docs.WipeImageCaches($"sketch={System.IO.Path.GetFileNameWithoutExtension(dialog.FileName)}");
           }
           catch (Exception ex)
           {
@@ -526,7 +526,7 @@ namespace Grasshopper2.Components.Standard
       // The crossing of the curve with the sketch plane nearest the fixed
       // point; where the curve lies in the plane, the nearest spot on the
       // overlapping portion.
-      access.GetTolerance(out var tolerance);
+      access.GetTolerance(out double tolerance);
       // The reference is the fixed point's current spot, so among several crossings the one
       // nearest it is taken and the point moves as little as possible.
       var reference = FixedPointReference(name, plane);
@@ -653,8 +653,8 @@ namespace Grasshopper2.Components.Standard
       // one curve.
       if (access.AccessOut(index) == Access.Item && curves.Length > 1)
       {
-        access.GetTolerance(out var tolerance);
-        var joined = Curve.JoinCurves(curves.Select(new Func<object, Curve>(CurveBroker.ToRhinoCurve)).Where(curve => curve is not null).Cast<Curve>(), tolerance);
+        access.GetTolerance(out double tolerance);
+        var joined = Rhino.Geometry.Curve.JoinCurves(curves.Select(new Func<object, Rhino.Geometry.Curve>(CurveBroker.ToRhinoCurve)).Where(curve => curve is not null).Cast<Rhino.Geometry.Curve>(), tolerance);
         if (joined is not null && joined.Length == 1)
         {
           access.SetItem(index, joined[0]);

@@ -13,6 +13,7 @@ using Grasshopper2.UI.Primitives;
 using Grasshopper2.UI.Skinning;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
+using Point = Grasshopper2.Types.Constraints.Consol.Point;
 
 namespace Grasshopper2.Components.Standard {
 

@@ -3,6 +3,7 @@ using Grasshopper2.Documentation;
 using Grasshopper2.UI;
 using Grasshopper2.UI.TabbedPanel;
 using GrasshopperIO;
+using Layout = Grasshopper2.UI.TabbedPanel.Layout;
 
 namespace Grasshopper2.Components.Standard {
 

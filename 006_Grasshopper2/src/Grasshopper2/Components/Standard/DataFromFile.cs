@@ -17,6 +17,7 @@ using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
 using GrasshopperIO;
+using Path = System.IO.Path;
 
 namespace Grasshopper2.Components.Standard
 {

@@ -17,7 +17,7 @@ namespace Grasshopper2.Components.Standard
       "Debug",
       "Debug",
       1,
-      hidden: Rank.Hidden))
+      rank: Rank.Hidden))
     { }
 
     public DebugStackMesh(IReader reader)

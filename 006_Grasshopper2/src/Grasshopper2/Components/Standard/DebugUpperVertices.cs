@@ -15,7 +15,7 @@ namespace Grasshopper2.Components.Standard
       "Debug",
       "Debug",
       1,
-      hidden: Rank.Hidden))
+      rank: Rank.Hidden))
     { }
 
     public DebugUpperVertices(IReader reader)

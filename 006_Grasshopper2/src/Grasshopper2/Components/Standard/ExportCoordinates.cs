@@ -17,6 +17,7 @@ using Grasshopper2.Types.Linguistic;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
+using Path = System.IO.Path;
 
 namespace Grasshopper2.Components.Standard
 {

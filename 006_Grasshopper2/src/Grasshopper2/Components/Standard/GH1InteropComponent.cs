@@ -17,7 +17,7 @@ namespace Grasshopper2.Components.Standard
   {
     #region Constructors
     public GH1InteropComponent() : 
-      base(new(String.Empty, String.Empty, String.Empty, String.Empty, default, Rank.Hidden, null))
+      base(new Nomen(String.Empty, String.Empty, String.Empty, String.Empty, default, Rank.Hidden, null))
     {
     }
     /// <summary>
@@ -109,7 +109,7 @@ namespace Grasshopper2.Components.Standard
         // Access is forced to Tree so whole data trees pass through unchanged and Grasshopper 1.0
         // does its own iteration.
         if (p is AbstractParameter ap) ap.OverrideAccess(Access.Tree, false);
-        p.Requirement = IsOptional(input) ? Requirement.Optional : Requirement.Required;
+        p.Requirement = IsOptional(input) ? Requirement.MayBeMissing : Requirement.MustExist;
 
         input.TransferObjectName(p);
 

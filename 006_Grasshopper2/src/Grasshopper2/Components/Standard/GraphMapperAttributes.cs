@@ -381,7 +381,7 @@ namespace Grasshopper2.Components.Standard
 
             // Only a direct hit on a curve is passed on to the editor, since control points are
             // not hit-tested here. A click on empty graph area instead clears all selections.
-            var exists = Owner.Editor.ElementAt(e.ContentLocation, hitTestControlPoints: false, requireCurveHit: true).Item2;
+            var exists = Owner.Editor.ElementAt(e.ContentLocation, considerVectors: false, considerScalars: false).ui;
             if (exists != null)
                 return Owner.Editor.Responder.MouseDown(e);
 

@@ -100,7 +100,7 @@ namespace Grasshopper2.Components.Standard
             var frameF = reader.EtoFrameF("Frame");
             // The frame is applied before the functions are added, so they are laid out inside the
             // stored limits.
-            Editor.SetFrameLimits(frameF.X.Min, frameF.X.Max, frameF.Y.Min, frameF.Y.Max, settable: true);
+            Editor.SetFrameLimits(frameF.X.Min, frameF.X.Max, frameF.Y.Min, frameF.Y.Max, markFresh: true);
             HookEditor();
             // Entries that fail to read come back as null and are dropped rather than added to the
             // editor.
@@ -198,7 +198,7 @@ namespace Grasshopper2.Components.Standard
                 // under the restored constraints.
                 Editor.Constraints = state.Constraints;
                 Editor.SetFrameLimits(state.Frame.X.Min, state.Frame.X.Max,
-                    state.Frame.Y.Min, state.Frame.Y.Max, settable: true);
+                    state.Frame.Y.Min, state.Frame.Y.Max, markFresh: true);
             }
             GraphSize = state.Size;
             if (Attributes != null) Attributes.Pivot = state.Pivot;
@@ -572,9 +572,9 @@ namespace Grasshopper2.Components.Standard
                 // contain the current value. Example: a ratio of 500 gives log 2.699, so the
                 // maximum becomes 3.
                 var rangeNumber = new UiNumber(
-                    decimalPlaces: 3, val,
-                    min: System.Math.Min(-2m, minFloor),
-                    max: System.Math.Max(2m, maxCeiling));
+                    decimals: 3, val,
+                    lower: System.Math.Min(-2m, minFloor),
+                    upper: System.Math.Max(2m, maxCeiling));
                 var ratioSlider = new NumberSlider(
                     new Nomen(KeyRatio, "Sizing ratio of Y:X axes in pixels.", null, null),
                     rangeNumber,
@@ -626,9 +626,9 @@ namespace Grasshopper2.Components.Standard
             decimal minFloor = Math.Floor(val);
             decimal maxCeiling = Math.Ceiling(val);
             var rangeNumber = new UiNumber(
-                decimalPlaces: 3, val,
-                min: Math.Min(-2m, minFloor),
-                max: Math.Max(2m, maxCeiling));
+                decimals: 3, val,
+                lower: Math.Min(-2m, minFloor),
+                upper: Math.Max(2m, maxCeiling));
 
             // SetLimits can fire the value callback; the flag makes that callback return early,
             // and the finally clears it even if SetLimits throws.
@@ -677,7 +677,7 @@ namespace Grasshopper2.Components.Standard
 
             using (panel.BeginCategory("Limits"))
             {
-                panel.AddBar(showTitle: true,
+                panel.AddBar(true,
                     Spacer.Default("Domain"), domainBar, Spacer.Default("Domain", 5), lockBar, Spacer.Default("Domain"));
             }
         }
@@ -720,7 +720,7 @@ namespace Grasshopper2.Components.Standard
 
             using (panel.BeginCategory("Limits"))
             {
-                panel.AddBar(showTitle: true,
+                panel.AddBar(true,
                     Spacer.Default("Codomain"), codomainBar, Spacer.Default("Codomain", 5), lockBar, Spacer.Default("Codomain"));
             }
         }

@@ -24,7 +24,7 @@ internal sealed class Loop
     public readonly int InternalRepeatIndex;
     public readonly Access InternalRepeatMethod;
 
-    public Loop(Cluster cluster, IDataAccess da, Special.Listen[] mapIn, Special.Shout[] mapOut)
+    public Loop(Cluster cluster, IDataAccess da, Parameters.Special.Listen[] mapIn, Parameters.Special.Shout[] mapOut)
     {
       this.IsCyclical = false;
       this.Solution = da.Solution;
@@ -348,7 +348,7 @@ internal sealed class Loop
         var slices = trees.Duplicate();
         for (int i = 0; i < cyclicalCoverages.Length; ++i)
         {
-          slices[i] = cyclicalCoverages[i].Slice(slices[i], trim: true);
+          slices[i] = cyclicalCoverages[i].Slice(slices[i], graftItem: true);
         }
 
         var coverages = new Coverage[slices.Length];
@@ -435,9 +435,9 @@ internal sealed class Loop
     public bool Expire { get; set; }
     
     public readonly Access Access;
-    public readonly Special.Listen Listen;
+    public readonly Parameters.Special.Listen Listen;
 
-    public LoopingInput(ITree tree, Access access, int cyclicality, Special.Listen listen)
+    public LoopingInput(ITree tree, Access access, int cyclicality, Parameters.Special.Listen listen)
     {
       // A null tree is replaced by an empty one, so slicing never sees null.
       this.Tree = tree ?? Garden.ITreeEmpty();
@@ -496,7 +496,7 @@ internal sealed class Loop
         this.Loop.ThrowOnCancel();
         // Slicing without trimming hands the inner document only the part of the tree the coverage
         // currently points at.
-        var tree = Coverages[i].Slice(Trees[i], trim: false);
+        var tree = Coverages[i].Slice(Trees[i], graftItem: false);
         var data = SolutionData.FromData(this.Loop.Solution.Id, TimeSpan.Zero, tree);
         var state = ObjectSolutionState.Initial.Complete(data);
         // The listener is expired before its state is overridden, so the inner solution picks up
@@ -623,7 +623,7 @@ internal sealed class Loop
           if (!feedBranching[i])
             continue;
 
-          slices[i] = cyclical[i].Slice(slices[i], trim: true);
+          slices[i] = cyclical[i].Slice(slices[i], graftItem: true);
         }
 
         var path = this.Path;
@@ -685,12 +685,12 @@ internal sealed class Loop
   [DebuggerDisplay("Cycle:{" + nameof(Cyclicality) + "} Accumulation:{" + nameof(Accumulation) + "}")]
   internal sealed class LoopingOutput
   {
-    public readonly Special.Shout Shout;
+    public readonly Parameters.Special.Shout Shout;
     public readonly int Cyclicality;
     public readonly List<ITree> Accumulator;
     public readonly Accumulation Accumulation;
     
-    public LoopingOutput(Accumulation accumulation, int cyclicality, Special.Shout shout)
+    public LoopingOutput(Accumulation accumulation, int cyclicality, Parameters.Special.Shout shout)
     {
       this.Shout = shout;
       this.Cyclicality = cyclicality;
@@ -789,7 +789,7 @@ internal sealed class Loop
         {
           _access = value;
           var custom = (IDocumentObject)this.Parameter;
-          custom.CustomValues.Set<int>("LoopAccess", (int)value);
+          custom.CustomValues.Set("LoopAccess", (int)value);
         }
       }
     }
@@ -852,7 +852,7 @@ internal sealed class Loop
         {
           _accumulation = value;
           var custom = (IDocumentObject)this.Parameter;
-          custom.CustomValues.Set<int>("LoopAccum", (int)value);
+          custom.CustomValues.Set("LoopAccum", (int)value);
         }
       }
     }

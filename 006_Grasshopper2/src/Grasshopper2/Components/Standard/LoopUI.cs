@@ -17,6 +17,8 @@ using MathNet.Numerics;
 using MathNet.Numerics.Interpolation;
 using Rhino.UI;
 using Math = System.Math;
+using Point = Eto.Drawing.Point;
+using Control = Eto.Forms.Control;
 
 #pragma warning disable SA1629 // Documentation text should end with a period
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Grasshopper2.Data;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;

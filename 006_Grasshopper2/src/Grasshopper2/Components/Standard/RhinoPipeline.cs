@@ -20,9 +20,9 @@ public sealed class RhinoPipeline : ModularComponent
   public RhinoPipeline()
     : base(new Nomen(
       name: "Rhino Pipeline",
-      description: "Import geometry from the current Rhino document.",
-      group: "Params",
-      subGroup: "Util"))
+      info: "Import geometry from the current Rhino document.",
+      chapter: "Params",
+      section: "Util"))
   {
     Initialise();
   }

@@ -31,7 +31,7 @@ namespace Grasshopper2.Components.Standard
         "Surface",
         "SubD",
         1,
-        hidden: Rank.Hidden))
+        rank: Rank.Hidden))
     { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -106,7 +106,7 @@ namespace Grasshopper2.Components.Standard
 
       // Every iteration shares the same SubD instance on purpose; this shared access is what the
       // probe exercises.
-      Parallel.For(0, threads, i =>
+      System.Threading.Tasks.Parallel.For(0, threads, i =>
       {
         try
         {

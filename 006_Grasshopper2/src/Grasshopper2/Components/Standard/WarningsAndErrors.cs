@@ -28,7 +28,7 @@ namespace Grasshopper2.Components.Standard
       "Data",
       "Metric",
       1,
-      hidden: Rank.Obscure))
+      rank: Rank.Obscure))
     { }
 
     public WarningsAndErrors(IReader reader)

@@ -1025,7 +1025,7 @@ namespace Grasshopper2.Components.Standard
           {
             // A target that is the root or has already been done is reached by undoing back to it;
             // a target not yet done is reached by redoing forward.
-            if (found.IsRoot || found.Record.State == UndoState.Done)
+            if (found.IsRoot || found.Record.State == Grasshopper2.Undo.State.Undo)
             {
               history.Undo(found);
             }
@@ -1102,8 +1102,8 @@ namespace Grasshopper2.Components.Standard
             // the outer document cannot attach stale links.
             fullInputMaps[param.InstanceId] = param.Inputs.ToArray();
             fullOutputMaps[param.InstanceId] = param.Outputs.ToArray();
-            param.Inputs.Mimic();
-            param.Outputs.Mimic();
+            param.Inputs.Mimic(Array.Empty<Guid>());
+            param.Outputs.Mimic(Array.Empty<Guid>());
           }
         }
       }
@@ -1479,7 +1479,7 @@ namespace Grasshopper2.Components.Standard
         TextAlignment = EtoForms.TextAlignment.Left
       };
       // Set nomen icon
-      IconHostingControl editObjectIcon = new IconHostingControl(Icon);
+      IconHostingControl editObjectIcon = new IconHostingControl(Icon, null);
       // Author
       EtoForms.TextBox textAuthorName = new EtoForms.TextBox
       {

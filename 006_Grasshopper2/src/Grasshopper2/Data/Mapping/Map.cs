@@ -31,11 +31,11 @@ namespace Grasshopper2.Data.Mapping
       // The parsed pattern splits into path elements and an optional item.
       var pattern = Grasshopper2.Data.Path.ParsePattern(map);
 
-      _path = ArrayEx.Convert(pattern.Value.path, path => path.Content());
+      _path = ArrayEx.Convert(pattern.Value.mask, path => path.Content());
       // A missing item is stored as the empty string, which HasItem treats as no item.
       _item = string.Empty;
-      if (pattern.Value.item != null)
-        _item = pattern.Value.item.Content();
+      if (pattern.Value.axis != null)
+        _item = pattern.Value.axis.Content();
 
       ValidateMap();
     }

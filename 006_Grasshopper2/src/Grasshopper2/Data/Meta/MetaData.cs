@@ -11,6 +11,7 @@ using Rhino.Geometry;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Numeric;
+using Plane = Rhino.Geometry.Plane;
 #pragma warning disable CS0419
 
 namespace Grasshopper2.Data.Meta;
@@ -172,7 +173,7 @@ public sealed class MetaData : IStorable
   /// </summary>
   /// <param name="behaviour">Merge behaviour to use when meta data has colliding names.</param>
   /// <param name="conflicts">A collection or null. In case <see cref="behaviour"/> is set to 
-  ///   <see cref="MergeBehaviour.Throw"/>, this collection will be filled with all conflicting names.</param>
+  ///   <see cref="MergeBehaviour.Keep"/>, this collection will be filled with all conflicting names.</param>
   /// <param name="metaData">Metadata to merge.</param>
   /// <returns>A merged collection of data.</returns>
   public static MetaData? Merge(MergeBehaviour behaviour, List<MetaName>? conflicts, params MetaData?[] metaData)
@@ -1004,9 +1005,9 @@ public sealed class MetaData : IStorable
       {
         switch (mergeBehaviour)
         {
-          // Throw only records the collision and keeps the existing value. No exception is raised
+          // Keep only records the collision and keeps the existing value. No exception is raised
           // here.
-          case MergeBehaviour.Throw:
+          case MergeBehaviour.Keep:
             collisions++;
             break;
 
@@ -1029,7 +1030,7 @@ public sealed class MetaData : IStorable
   ///   For differing values under identical names the behaviour is applied.</param>
   /// <param name="conflicts">A collection of names which are in conflict between both collections.
   /// This conflicting names will then be ignored depending on the <paramref name="mergeBehaviour"/>.
-  /// In case of a <see cref="MergeBehaviour.Throw"/> all conflicting names are put into this collection.
+  /// In case of a <see cref="MergeBehaviour.Keep"/> all conflicting names are put into this collection.
   /// In case of an <see cref="MergeBehaviour.Overwrite"/> the collection will contain the names of all
   /// values that have been overwritten.
   /// </param>
@@ -1067,7 +1068,7 @@ public sealed class MetaData : IStorable
       {
         switch (mergeBehaviour)
         {
-          case MergeBehaviour.Throw:
+          case MergeBehaviour.Keep:
             conts.Add(key);
             break;
 
@@ -1868,12 +1869,12 @@ public sealed class MetaData : IStorable
     for (int k = 0; k < this._keys.Length; k++)
     {
       index++;
-      writer.StringArray(nameKey.WithIndex(index), this._keys[k].ToArray());
+      writer.StringArray(new Name(nameKey.Label, index), this._keys[k].ToArray());
       // The transformable flag is written only when true. A missing flag reads back as false.
       if (this._keys[k].IsTransformable)
-        writer.Boolean(namHashKey.WithIndex(index), true);
+        writer.Boolean(new Name(namHashKey.Label, index), true);
 
-      this._vals[k].StoreEfficient(writer, typeKey.WithIndex(index), valueKey.WithIndex(index));
+      this._vals[k].StoreEfficient(writer, new Name(typeKey.Label, index), new Name(valueKey.Label, index));
     }
   }
 
@@ -1901,14 +1902,14 @@ public sealed class MetaData : IStorable
 
       for (int k = 0; k < count; k++)
       {
-        string[]? names = reader.StringArray(nameKey.WithIndex(k));
+        string[]? names = reader.StringArray(new Name(nameKey.Label, k));
         bool hash = false;
-        if (reader.HasItem(numHashKey.WithIndex(k)))
-          hash = reader.Boolean(numHashKey.WithIndex(k));
+        if (reader.HasItem(new Name(numHashKey.Label, k)))
+          hash = reader.Boolean(new Name(numHashKey.Label, k));
         // Names are rebuilt together with their stored transformable flag, so TransformableCount
         // below matches what was saved.
         this._keys[k] = MetaName.Create(hash, names);
-        this._vals[k] = MetaValue.RestoreEfficient(reader,typeKey.WithIndex(k), valueKey.WithIndex(k));
+        this._vals[k] = MetaValue.RestoreEfficient(reader,new Name(typeKey.Label, k), new Name(valueKey.Label, k));
       }
     }
     else

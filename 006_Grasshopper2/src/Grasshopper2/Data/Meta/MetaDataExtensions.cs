@@ -10,6 +10,9 @@ using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI.Icon;
 using Rhino.Collections;
 using Color = Eto.Drawing.Color;
+using Notation = Grasshopper2.Parsing.Notation;
+using Plane = Rhino.Geometry.Plane;
+using System.Globalization;
 
 namespace Grasshopper2.Data.Meta;
 
@@ -124,7 +127,7 @@ public static class MetaDataExtensions
 					userDictionary.Set(keyString, (double)v.InternalData!);
 					break;
 				case MetaType.Interval:
-					userDictionary.Set(keyString, (d_Interval)v.InternalData!);
+					userDictionary.Set(keyString, (Interval)v.InternalData!);
 					break;
 				case MetaType.Angle:
 					// Angles, dates and time spans are stored as tagged text such as "angle=(90)".
@@ -147,16 +150,16 @@ public static class MetaDataExtensions
 					userDictionary.Set(keyString, (Guid)v.InternalData!);
 					break;
 				case MetaType.Point:
-					userDictionary.Set(keyString, (d_Point)v.InternalData!);
+					userDictionary.Set(keyString, (Point3d)v.InternalData!);
 					break;
 				case MetaType.Vector:
-					userDictionary.Set(keyString, (d_Vector)v.InternalData!);
+					userDictionary.Set(keyString, (Vector3d)v.InternalData!);
 					break;
 				case MetaType.Plane:
-					userDictionary.Set(keyString, (d_Plane)v.InternalData!);
+					userDictionary.Set(keyString, (Plane)v.InternalData!);
 					break;
 				case MetaType.Transform:
-					userDictionary.Set(keyString, (d_Transform)v.InternalData!);
+					userDictionary.Set(keyString, (Transform)v.InternalData!);
 					break;
 				case MetaType.Colour:
 					// Colours are stored as System.Drawing colours, and Extract converts them back
@@ -364,11 +367,11 @@ public static class MetaDataExtensions
 	}
 
 	public static bool HasVectorAnchor(this MetaData? data) => HasVectorAnchor(data, out _);
-	public static bool HasVectorAnchor(this MetaData? data, out d_Point anchor)
+	public static bool HasVectorAnchor(this MetaData? data, out Point3d anchor)
 	{
 		if (data is null)
 		{
-			anchor = d_Point.Unset;
+			anchor = Point3d.Unset;
 			return false;
 		}
 		
@@ -539,7 +542,7 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static bool Resolve(this MetaData meta, string pattern, out MetaValue value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern)) { value = m; return true; }
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern)) { value = m; return true; }
 
 		value = null!;
 		return false;
@@ -547,7 +550,7 @@ public static class MetaDataExtensions
 
 	public static bool Resolve(this MetaData meta, string pattern, out bool value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out bool o))
 			{
@@ -561,7 +564,7 @@ public static class MetaDataExtensions
 	}
 	public static bool Resolve(this MetaData meta, string pattern, out int value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out int o))
 			{
@@ -575,7 +578,7 @@ public static class MetaDataExtensions
 	}
 	public static bool Resolve(this MetaData meta, string pattern, out System.Numerics.BigInteger value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out System.Numerics.BigInteger o))
 			{
@@ -593,7 +596,7 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static bool Resolve(this MetaData meta, string pattern, out double value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out double o))
 			{
@@ -602,7 +605,7 @@ public static class MetaDataExtensions
 			}
 		}
 		
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out DateTime d))
 			{
@@ -627,7 +630,7 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static bool Resolve(this MetaData meta, string pattern, out DateTime value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out DateTime o))
 			{
@@ -636,7 +639,7 @@ public static class MetaDataExtensions
 			}
 		}
 		
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out double o))
 			{
@@ -654,7 +657,7 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static bool Resolve(this MetaData meta, string pattern, out TimeSpan value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out TimeSpan o))
 			{
@@ -663,7 +666,7 @@ public static class MetaDataExtensions
 			}
 		}
 		
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out double o))
 			{
@@ -678,7 +681,7 @@ public static class MetaDataExtensions
 
 	public static bool Resolve(this MetaData meta, string pattern, out Color value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out Color o))
 			{
@@ -692,7 +695,7 @@ public static class MetaDataExtensions
 	}
 	public static bool Resolve(this MetaData meta, string pattern, out Colour value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out Colour o))
 			{
@@ -707,7 +710,7 @@ public static class MetaDataExtensions
 
 	public static bool Resolve(this MetaData meta, string pattern, out Guid value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out Guid o))
 			{
@@ -722,7 +725,7 @@ public static class MetaDataExtensions
 
 	public static bool Resolve(this MetaData meta, string pattern, out string value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out string o))
 			{
@@ -735,66 +738,66 @@ public static class MetaDataExtensions
 		return false;
 	}
 
-	public static bool Resolve(this MetaData meta, string pattern, out d_Point value)
+	public static bool Resolve(this MetaData meta, string pattern, out Point3d value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
-			if (m.Get(out d_Point o))
+			if (m.Get(out Point3d o))
 			{
 				value = o;
 				return true;
 			}
 		}
 
-		value = default(d_Point);
+		value = default(Point3d);
 		return false;
 	}
-	public static bool Resolve(this MetaData meta, string pattern, out d_Vector value)
+	public static bool Resolve(this MetaData meta, string pattern, out Vector3d value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
-			if (m.Get(out d_Vector o))
+			if (m.Get(out Vector3d o))
 			{
 				value = o;
 				return true;
 			}
 		}
 
-		value = default(d_Vector);
+		value = default(Vector3d);
 		return false;
 	}
-	public static bool Resolve(this MetaData meta, string pattern, out d_Plane value)
+	public static bool Resolve(this MetaData meta, string pattern, out Plane value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
-			if (m.Get(out d_Plane o))
+			if (m.Get(out Plane o))
 			{
 				value = o;
 				return true;
 			}
 		}
 
-		value = default(d_Plane);
+		value = default(Plane);
 		return false;
 	}
-	public static bool Resolve(this MetaData meta, string pattern, out d_Transform value)
+	public static bool Resolve(this MetaData meta, string pattern, out Transform value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
-			if (m.Get(out d_Transform o))
+			if (m.Get(out Transform o))
 			{
 				value = o;
 				return true;
 			}
 		}
 
-		value = default(d_Transform);
+		value = default(Transform);
 		return false;
 	}
 
 	public static bool Resolve(this MetaData meta, string pattern, out byte[] value)
 	{
-		foreach (var m in meta.ValuesByPattern(pattern))
+		foreach (var m in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (m.Get(out byte[]? o))
 			{
@@ -831,7 +834,7 @@ public static class MetaDataExtensions
 				{
 					// this requires opposition of results because datum doesn't exist, therefore it is 'not'
 					var res = PerformCompare(meta, pattern);
-					if (res == MetaDataComparison.Null)
+					if (res == MetaDataComparison.True)
 						return MetaDataComparison.False;
 					
 					if (res == MetaDataComparison.False)
@@ -861,13 +864,13 @@ public static class MetaDataExtensions
 			case MetaType.Text:
 				return PerformCompare(meta, pattern, op, (string)value.InternalData!);
 			case MetaType.Point:
-				return PerformCompare(meta, pattern, op, (d_Point)value.InternalData!);
+				return PerformCompare(meta, pattern, op, (Point3d)value.InternalData!);
 			case MetaType.Vector:
-				return PerformCompare(meta, pattern, op, (d_Vector)value.InternalData!);
+				return PerformCompare(meta, pattern, op, (Vector3d)value.InternalData!);
 			case MetaType.Plane:
-				return PerformCompare(meta, pattern, op, (d_Plane)value.InternalData!);
+				return PerformCompare(meta, pattern, op, (Plane)value.InternalData!);
 			case MetaType.Transform:
-				return PerformCompare(meta, pattern, op, (d_Transform)value.InternalData!);
+				return PerformCompare(meta, pattern, op, (Transform)value.InternalData!);
 			case MetaType.ByteArray:
 				return PerformCompare(meta, pattern, op, (byte[])value.InternalData!);
 		}
@@ -880,7 +883,7 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			return MetaDataComparison.True;
 		
 		return MetaDataComparison.False;
@@ -892,7 +895,7 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, string constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern)) 
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern)) 
 			if (v.Get(out string v_data))
 				return Op(op, v_data, constant);
 
@@ -900,7 +903,7 @@ public static class MetaDataExtensions
 	}
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, bool constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out bool v_data))
 				return Op(op, v_data, constant);
 		
@@ -908,7 +911,7 @@ public static class MetaDataExtensions
 	}
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, double constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out double v_data))
 				return Op(op, v_data, constant);
 		
@@ -916,7 +919,7 @@ public static class MetaDataExtensions
 	}
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, Angle constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out Angle v_data))
 				return Op(op, v_data, constant);
 		
@@ -928,15 +931,15 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, int constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out int v_data))
 				return Op(op, v_data, constant);
 		
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out double v_data))
 				return Op(op, v_data, constant);
 		
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out System.Numerics.BigInteger v_data))
 				return Op(op, v_data, constant);
 
@@ -947,11 +950,11 @@ public static class MetaDataExtensions
 	/// </summary>
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, System.Numerics.BigInteger constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out System.Numerics.BigInteger v_data))
 				return Op(op, v_data, constant);
 		
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out double v_data))
 				return Op(op, v_data, (double)constant);
 
@@ -959,11 +962,11 @@ public static class MetaDataExtensions
 	}
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, DateTime constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out DateTime v_data))
 				return Op(op, v_data, constant);
 		
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out double v_data))
 				return Op(op, v_data, constant.ToNumber());
 
@@ -971,11 +974,11 @@ public static class MetaDataExtensions
 	}
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, TimeSpan constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out TimeSpan v_data))
 				return Op(op, v_data, constant);
 		
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out double v_data))
 				return Op(op, v_data, constant.ToNumber());
 
@@ -984,41 +987,41 @@ public static class MetaDataExtensions
 
 	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, Guid constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 			if (v.Get(out Guid v_data))
 				return Op(op, v_data, constant);
 		
 		return MetaDataComparison.Missing;
 	}
 	
-	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, d_Point constant)
+	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, Point3d constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
-			if (v.Get(out d_Point v_data))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
+			if (v.Get(out Point3d v_data))
 				return Op(op, v_data, constant);
 		
 		return MetaDataComparison.Missing;
 	}
-	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, d_Vector constant)
+	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, Vector3d constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
-			if (v.Get(out d_Vector v_data))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
+			if (v.Get(out Vector3d v_data))
 				return Op(op, v_data, constant);
 		
 		return MetaDataComparison.Missing;
 	}
-	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, d_Plane constant)
+	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, Plane constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
-			if (v.Get(out d_Plane v_data))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
+			if (v.Get(out Plane v_data))
 				return Op(op, v_data, constant);
 		
 		return MetaDataComparison.Missing;
 	}
-	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, d_Transform constant)
+	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, Transform constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
-			if (v.Get(out d_Transform v_data))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
+			if (v.Get(out Transform v_data))
 				return Op(op, v_data, constant);
 		
 		return MetaDataComparison.Missing;
@@ -1029,9 +1032,9 @@ public static class MetaDataExtensions
 	/// compare with Min or Max. Unlike the other overloads, each matching value tries every numeric
 	/// and time type before moving to the next value.
 	/// </summary>
-	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, d_Interval constant)
+	public static MetaDataComparison PerformCompare(this MetaData meta, string pattern, Operator op, Interval constant)
 	{
-		foreach (var v in meta.ValuesByPattern(pattern))
+		foreach (var v in MetaData.ValuesByPattern(meta, pattern))
 		{
 			if (v.Get(out int v_int))
 				return Op(op, v_int, constant);
@@ -1092,7 +1095,7 @@ public static class MetaDataExtensions
 	/// LargerThan means above Max; for example, 5 against [0, 10] gives False for both, and 0
 	/// against [0, 10] passes SmallerThanOrEqual.
 	/// </summary>
-	private static MetaDataComparison Op(Operator op, double a, d_Interval b) => op switch
+	private static MetaDataComparison Op(Operator op, double a, Interval b) => op switch
 	{
 		Operator.Equals             => b.IncludesParameter(a) ? MetaDataComparison.True : MetaDataComparison.False,
 		Operator.NotEquals          => b.IncludesParameter(a) ? MetaDataComparison.False : MetaDataComparison.True,
@@ -1131,7 +1134,7 @@ public static class MetaDataExtensions
 		Operator.LargerThanOrEqual  => (a >= b) ? MetaDataComparison.True : MetaDataComparison.False,
 		_ => MetaDataComparison.Undefined
 	};
-	private static MetaDataComparison Op(Operator op, int a, d_Interval b) => op switch
+	private static MetaDataComparison Op(Operator op, int a, Interval b) => op switch
 	{
 		Operator.Equals             => b.IncludesParameter(a) ? MetaDataComparison.True : MetaDataComparison.False,
 		Operator.NotEquals          => b.IncludesParameter(a) ? MetaDataComparison.False : MetaDataComparison.True,
@@ -1156,7 +1159,7 @@ public static class MetaDataExtensions
 	/// Dates and durations are turned into numbers so they can be checked against a numeric
 	/// interval.
 	/// </summary>
-	private static MetaDataComparison Op(Operator op, DateTime a, d_Interval b) => Op(op, a.ToNumber(), b);
+	private static MetaDataComparison Op(Operator op, DateTime a, Interval b) => Op(op, a.ToNumber(), b);
 	
 	private static MetaDataComparison Op(Operator op, TimeSpan a, TimeSpan b) => op switch
 	{
@@ -1168,9 +1171,9 @@ public static class MetaDataExtensions
 		Operator.LargerThanOrEqual  => (a >= b) ? MetaDataComparison.True : MetaDataComparison.False,
 		_ => MetaDataComparison.Undefined
 	};
-	private static MetaDataComparison Op(Operator op, TimeSpan a, d_Interval b) => Op(op, a.ToNumber(), b);
+	private static MetaDataComparison Op(Operator op, TimeSpan a, Interval b) => Op(op, a.ToNumber(), b);
 	
-	private static MetaDataComparison Op(Operator op, d_Point a, d_Point b) => op switch
+	private static MetaDataComparison Op(Operator op, Point3d a, Point3d b) => op switch
 	{
 		Operator.Equals             => (a == b) ? MetaDataComparison.True : MetaDataComparison.False,
 		Operator.NotEquals          => (a != b) ? MetaDataComparison.True : MetaDataComparison.False,
@@ -1181,7 +1184,7 @@ public static class MetaDataExtensions
 		_ => MetaDataComparison.Undefined
 	};
 	
-	private static MetaDataComparison Op(Operator op, d_Vector a, d_Vector b) => op switch
+	private static MetaDataComparison Op(Operator op, Vector3d a, Vector3d b) => op switch
 	{
 		Operator.Equals             => (a == b) ? MetaDataComparison.True : MetaDataComparison.False,
 		Operator.NotEquals          => (a != b) ? MetaDataComparison.True : MetaDataComparison.False,
@@ -1192,7 +1195,7 @@ public static class MetaDataExtensions
 		_ => MetaDataComparison.Undefined
 	};
 	
-	private static MetaDataComparison Op(Operator op, d_Plane a, d_Plane b) => op switch
+	private static MetaDataComparison Op(Operator op, Plane a, Plane b) => op switch
 	{
 		Operator.Equals             => (a == b) ? MetaDataComparison.True : MetaDataComparison.False,
 		Operator.NotEquals          => (a != b) ? MetaDataComparison.True : MetaDataComparison.False,
@@ -1203,9 +1206,9 @@ public static class MetaDataExtensions
 	/// Transforms are compared by where they send the eight corners of a cube from -1 to 1, with a
 	/// tolerance of 1e-12 per corner, not matrix entry by entry. Ordering operators give Undefined.
 	/// </summary>
-	private static MetaDataComparison Op(Operator op, d_Transform a, d_Transform b) 
+	private static MetaDataComparison Op(Operator op, Transform a, Transform b) 
 	{
-		var box = new d_Box(Rhino.Geometry.Plane.WorldXY, new d_Interval(-1, 1), new d_Interval(-1, 1), new d_Interval(-1, 1));
+		var box = new Box(Rhino.Geometry.Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1));
 		var corners1 = a.TransformList(box.GetCorners());
 		var corners2 = b.TransformList(box.GetCorners());
 		switch (op)

@@ -21,6 +21,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Numerics;
 using System.Text;
+using Notation = Grasshopper2.Parsing.Notation;
+using Plane = Rhino.Geometry.Plane;
 
 namespace Grasshopper2.Data.Meta
 {
@@ -623,7 +625,7 @@ namespace Grasshopper2.Data.Meta
         // storable. The item's shape decides which reader to use.
         case MetaType.Colour: // Colours can be Colour or byte type.
           var item = reader.FindItem(IoValueKey);
-          if (item != null && item.IsArray && item.Type == GrasshopperIO.DataBase.ValueType.Byte) // If it's a bunch of bytes.. try that.
+          if (item != null && item.IsArray && item.Type == GrasshopperIO.DataBase.DataType.Byte) // If it's a bunch of bytes.. try that.
             return Colour.FromEto(reader.EtoColor(IoValueKey));
           return reader.Storable<Colour>(IoValueKey);
 

@@ -188,6 +188,25 @@ namespace Grasshopper2.Data.Meta
     }
     #endregion
 
+    #region objects
+
+    // Names of the standard parameters and of their undo records.
+    public const string Circle = "Circle";
+    public const string Colour = "Colour";
+    public const string Complex = "Complex";
+    public const string Connection = "Connection";
+
+    public static class Verbs
+    {
+      public const string Set = "Set";
+    }
+
+    public static class Nouns
+    {
+      public const string Integer = "Integer";
+    }
+    #endregion
+
     #region annotation
 
     /// <summary>

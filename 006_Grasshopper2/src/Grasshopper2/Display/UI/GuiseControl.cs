@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 

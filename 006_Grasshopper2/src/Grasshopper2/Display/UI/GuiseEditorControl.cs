@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Cmd = Grasshopper2.Eto.Forms.Cmd;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.Display.UI
 {
@@ -1497,10 +1498,10 @@ namespace Grasshopper2.Display.UI
       graphics.DrawLine(SystemColors.ControlText, centerRegion.TopLeft, centerRegion.BottomLeft);
       graphics.DrawLine(SystemColors.ControlText, centerRegion.TopRight, centerRegion.BottomRight);
 
-      var context = new IconContext(Grasshopper2.Eto.Drawing.Context.CreateFromGraphics(graphics, background), background: OsColours.WindowBackground);
+      var context = new IconContext(Grasshopper2.Eto.Drawing.Context.CreateFromGraphics(graphics, background), RectangleF.Empty, background: OsColours.WindowBackground);
       foreach (var icon in _icons.All)
       {
-        context = context.Modify(box: icon.Box);
+        context = context.Modify(newFrame: icon.Box);
         icon.Icon.Draw(context);
       }
     }
@@ -1525,17 +1526,17 @@ namespace Grasshopper2.Display.UI
         // to the lower area. A full-width label gives a plain rounded box.
         if (upper.Width < outer.Width)
         {
-          path.AddArcLowerRight(lower.TopLeft, 4, reverse: true);
-          path.AddArcUpperLeft(upper.BottomLeft, 4);
-          path.AddArcLowerRight(upper.TopLeft, 4, reverse: true);
+          path.AddArcLowerRight(lower.TopLeft, 4, clockwise: true);
+          path.AddArcUpperLeft(upper.BottomLeft, 4, clockwise: false);
+          path.AddArcLowerRight(upper.TopLeft, 4, clockwise: true);
         }
         else
         {
-          path.AddArcLowerRight(outer.TopLeft, 4, reverse: true);
+          path.AddArcLowerRight(outer.TopLeft, 4, clockwise: true);
         }
-        path.AddArcLowerLeft(outer.TopRight, 4, reverse: true);
-        path.AddArcUpperLeft(outer.BottomRight, 4, reverse: true);
-        path.AddArcUpperRight(outer.BottomLeft, 4, reverse: true);
+        path.AddArcLowerLeft(outer.TopRight, 4, clockwise: true);
+        path.AddArcUpperLeft(outer.BottomRight, 4, clockwise: true);
+        path.AddArcUpperRight(outer.BottomLeft, 4, clockwise: true);
         path.CloseFigure();
 
         graphics.FillPath(edge, path);
@@ -1626,38 +1627,38 @@ namespace Grasshopper2.Display.UI
 
       if (value.Symbol is Symbol.Cross)
         _icons.SymbolCross.Draw(context.Modify(
-          box: control.IconBox(Symbol.Cross).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Cross).ToInnerSquare().ToRectangle()));
       else
         _icons.SymbolCross.Draw(grayed.Modify(
-          box: control.IconBox(Symbol.Cross).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Cross).ToInnerSquare().ToRectangle()));
 
       if (value.Symbol is Symbol.Circle)
         _icons.SymbolRound.Draw(context.Modify(
-          box: control.IconBox(Symbol.Circle).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Circle).ToInnerSquare().ToRectangle()));
       else
         _icons.SymbolRound.Draw(grayed.Modify(
-          box: control.IconBox(Symbol.Circle).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Circle).ToInnerSquare().ToRectangle()));
 
       if (value.Symbol is Symbol.Diamond)
         _icons.SymbolDiamond.Draw(context.Modify(
-          box: control.IconBox(Symbol.Diamond).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Diamond).ToInnerSquare().ToRectangle()));
       else
         _icons.SymbolDiamond.Draw(grayed.Modify(
-          box: control.IconBox(Symbol.Diamond).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Diamond).ToInnerSquare().ToRectangle()));
 
       if (value.Symbol is Symbol.Square)
         _icons.SymbolSquare.Draw(context.Modify(
-          box: control.IconBox(Symbol.Square).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Square).ToInnerSquare().ToRectangle()));
       else
         _icons.SymbolSquare.Draw(grayed.Modify(
-          box: control.IconBox(Symbol.Square).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Square).ToInnerSquare().ToRectangle()));
 
       if (value.Symbol is Symbol.Plus)
         _icons.SymbolPlus.Draw(context.Modify(
-          box: control.IconBox(Symbol.Plus).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Plus).ToInnerSquare().ToRectangle()));
       else
         _icons.SymbolPlus.Draw(grayed.Modify(
-          box: control.IconBox(Symbol.Plus).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Symbol.Plus).ToInnerSquare().ToRectangle()));
     }
 
     private void PaintControlContent(Graphics graphics, StrokeControl control, Color fill, Color text)
@@ -1704,24 +1705,24 @@ namespace Grasshopper2.Display.UI
       // An unset stripe is drawn as flat.
       if (value.Stripe is Stripe.Flat or Stripe.Unset)
         _icons.StripeFlat.Draw(context.Modify(
-          box: control.IconBox(Stripe.Flat).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Stripe.Flat).ToInnerSquare().ToRectangle()));
       else
         _icons.StripeFlat.Draw(grayed.Modify(
-          box: control.IconBox(Stripe.Flat).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Stripe.Flat).ToInnerSquare().ToRectangle()));
 
       if (value.Stripe is Stripe.Thin)
         _icons.StripeThin.Draw(context.Modify(
-          box: control.IconBox(Stripe.Thin).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Stripe.Thin).ToInnerSquare().ToRectangle()));
       else
         _icons.StripeThin.Draw(grayed.Modify(
-          box: control.IconBox(Stripe.Thin).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Stripe.Thin).ToInnerSquare().ToRectangle()));
 
       if (value.Stripe is Stripe.Wide)
         _icons.StripeWide.Draw(context.Modify(
-          box: control.IconBox(Stripe.Wide).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Stripe.Wide).ToInnerSquare().ToRectangle()));
       else
         _icons.StripeWide.Draw(grayed.Modify(
-          box: control.IconBox(Stripe.Wide).ToInnerSquare().ToRectangle()));
+          newFrame: control.IconBox(Stripe.Wide).ToInnerSquare().ToRectangle()));
     }
 
     private GuiseControl[] _fallbackTrace;

@@ -54,46 +54,46 @@ namespace Grasshopper2.Display.UI
         private MenuBar CreateMenu()
         {
             var settingsMenu = new SubMenuItem {Text = "Settings"};
-            settingsMenu.Items.Add(Cmd.Create<EventArgs>("Chickens", "nobody here but us chickens.",
+            settingsMenu.Items.Add(Cmd.Create("Chickens", "nobody here but us chickens.",
                 (_, _) =>
                 {
 
                 }));
             
             var defaultsMenu = new SubMenuItem {Text = "Defaults", ToolTip = "Show the default Grasshopper 2.0 display styles."};
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Grasshopper 2 Default", "Standard display style for Grasshopper 2.0",
+            defaultsMenu.Items.Add(Cmd.Create("Grasshopper 2 Default", "Standard display style for Grasshopper 2.0",
                 (_, _) => { LoadGuises(Defaults.GrasshopperDefault); }));
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Grasshopper 1 Default", "Standard display style for Grasshopper 1.0",
+            defaultsMenu.Items.Add(Cmd.Create("Grasshopper 1 Default", "Standard display style for Grasshopper 1.0",
                 (_, _) => { LoadGuises(Defaults.GrasshopperOne); }));
             
             defaultsMenu.Items.AddSeparator();
             
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Monet", "A very faint, foggy style with minimal colours and thicknesses.",
+            defaultsMenu.Items.Add(Cmd.Create("Monet", "A very faint, foggy style with minimal colours and thicknesses.",
                 (_, _) => { LoadGuises(Defaults.GrasshopperMonet); }));
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Matisse", "Modified standard style with a particular focus on natural vs. trimmed faces.",
+            defaultsMenu.Items.Add(Cmd.Create("Matisse", "Modified standard style with a particular focus on natural vs. trimmed faces.",
                 (_, _) => { LoadGuises(Defaults.GrasshopperMatisse); }));
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Bolyai", "Modified standard style with a particular focus on planar vs. curved faces.",
+            defaultsMenu.Items.Add(Cmd.Create("Bolyai", "Modified standard style with a particular focus on planar vs. curved faces.",
                 (_, _) => { LoadGuises(Defaults.GrasshopperBolyai); }));
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Shannon", "An information dense style with many different colours and properties.",
+            defaultsMenu.Items.Add(Cmd.Create("Shannon", "An information dense style with many different colours and properties.",
                 (_, _) => { LoadGuises(Defaults.GrasshopperShannon); }));
             defaultsMenu.Items.AddSeparator();
             
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Calm", "A style with a predominantly green palette",
+            defaultsMenu.Items.Add(Cmd.Create("Calm", "A style with a predominantly green palette",
                 (_, _) => { LoadGuises(Defaults.GrasshopperCalm); }));
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Cool", "A style with a predominantly blue palette.",
+            defaultsMenu.Items.Add(Cmd.Create("Cool", "A style with a predominantly blue palette.",
                 (_, _) => { LoadGuises(Defaults.GrasshopperCool); }));
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Cold", "A style with a predominantly cyan palette.",
+            defaultsMenu.Items.Add(Cmd.Create("Cold", "A style with a predominantly cyan palette.",
                 (_, _) => { LoadGuises(Defaults.GrasshopperCold); }));
-            defaultsMenu.Items.Add(Cmd.Create<EventArgs>("Cozy", "A style with a predominantly warm palette.",
+            defaultsMenu.Items.Add(Cmd.Create("Cozy", "A style with a predominantly warm palette.",
                 (_, _) => { LoadGuises(Defaults.GrasshopperCozy); }));
             
             var customMenu = new SubMenuItem {Text = "Custom", ToolTip = "Load previously saved, custom styles."};
             customMenu.Opening += CustomOpeningHandler;
 
             var helpMenu = new SubMenuItem {Text = "Help"};
-            helpMenu.Items.Add(Cmd.Create<EventArgs>("Explanation", "Explain this interface to me.",
+            helpMenu.Items.Add(Cmd.Create("Explanation", "Explain this interface to me.",
                 (_, _) => _editor.ShowTips()));
-            helpMenu.Items.Add(Cmd.Create<EventArgs>("Documentation", "Show the documentation for display settings.",
+            helpMenu.Items.Add(Cmd.Create("Documentation", "Show the documentation for display settings.",
                 (_, _) => Docs.ShowTopicInNewWindow("Viewport Display")));
             
             MenuBar output = new MenuBar {IncludeSystemItems = MenuBarSystemItems.None};
@@ -120,13 +120,13 @@ namespace Grasshopper2.Display.UI
             if (sender is not SubMenuItem menu) return;
             menu.Items.Clear();
             
-            menu.Items.Add(Cmd.Create<EventArgs>("Import…", "Load a custom style from a file.",
+            menu.Items.Add(Cmd.Create("Import…", "Load a custom style from a file.",
                 (_, _) =>
                 {
                     ImportCustomStyle();
                 }));
                     
-            menu.Items.Add(Cmd.Create<EventArgs>("Export…", "Save the current style to a file.",
+            menu.Items.Add(Cmd.Create("Export…", "Save the current style to a file.",
                 (_, _) =>
                 {
                     ExportCustomStyle();
@@ -134,12 +134,12 @@ namespace Grasshopper2.Display.UI
             
             menu.Items.AddSeparator();
             
-            menu.Items.Add(Cmd.Create<EventArgs>("Store…", "Store the currently loaded style.",
+            menu.Items.Add(Cmd.Create("Store…", "Store the currently loaded style.",
                 (_, _) =>
                 {
                     StoreCustomStyle();
                 }));
-            menu.Items.Add(Cmd.Create<EventArgs>("Folder…", "Open the custo style folder.",
+            menu.Items.Add(Cmd.Create("Folder…", "Open the custo style folder.",
                 (_, _) =>
                 {
                     OpenStyleFolder();
@@ -160,7 +160,7 @@ namespace Grasshopper2.Display.UI
                     var name = Path.GetFileNameWithoutExtension(file);
                     // A foreach variable is fresh for each iteration, so each menu item captures
                     // and loads its own file rather than the last one in the list.
-                    menu.Items.Add(Cmd.Create<EventArgs>(name, $"Load the '{name}' user style.",
+                    menu.Items.Add(Cmd.Create(name, $"Load the '{name}' user style.",
                         (_, _) => { LoadGuises(file); }));
                 }
             }
@@ -288,7 +288,7 @@ namespace Grasshopper2.Display.UI
     {
         public readonly IconId Id = id;
         public Rectangle Box = box;
-        public readonly UI.Icon.IIcon Icon = UI.Icon.AbstractIcon.FromName(iconName);
+        public readonly Grasshopper2.UI.Icon.IIcon Icon = Grasshopper2.UI.Icon.AbstractIcon.FromName(iconName);
     }
 
     internal sealed class GuiseIcons
@@ -298,16 +298,16 @@ namespace Grasshopper2.Display.UI
         /// The point-symbol and stripe icons are loaded once per GuiseIcons instance and shared by
         /// everything that draws from it.
         /// </summary>
-        public readonly UI.Icon.IIcon SymbolPlus = UI.Icon.AbstractIcon.FromName("PointSymbolPlus");
-        public readonly UI.Icon.IIcon SymbolCross = UI.Icon.AbstractIcon.FromName("PointSymbolCross");
+        public readonly Grasshopper2.UI.Icon.IIcon SymbolPlus = Grasshopper2.UI.Icon.AbstractIcon.FromName("PointSymbolPlus");
+        public readonly Grasshopper2.UI.Icon.IIcon SymbolCross = Grasshopper2.UI.Icon.AbstractIcon.FromName("PointSymbolCross");
         
-        public readonly UI.Icon.IIcon SymbolRound = UI.Icon.AbstractIcon.FromName("PointSymbolRound");
-        public readonly UI.Icon.IIcon SymbolSquare = UI.Icon.AbstractIcon.FromName("PointSymbolSquare");
-        public readonly UI.Icon.IIcon SymbolDiamond = UI.Icon.AbstractIcon.FromName("PointSymbolDiamond");
+        public readonly Grasshopper2.UI.Icon.IIcon SymbolRound = Grasshopper2.UI.Icon.AbstractIcon.FromName("PointSymbolRound");
+        public readonly Grasshopper2.UI.Icon.IIcon SymbolSquare = Grasshopper2.UI.Icon.AbstractIcon.FromName("PointSymbolSquare");
+        public readonly Grasshopper2.UI.Icon.IIcon SymbolDiamond = Grasshopper2.UI.Icon.AbstractIcon.FromName("PointSymbolDiamond");
 
-        public readonly UI.Icon.IIcon StripeFlat = UI.Icon.AbstractIcon.FromName("StripeFlat");
-        public readonly UI.Icon.IIcon StripeThin = UI.Icon.AbstractIcon.FromName("StripeThin");
-        public readonly UI.Icon.IIcon StripeWide = UI.Icon.AbstractIcon.FromName("StripeWide");
+        public readonly Grasshopper2.UI.Icon.IIcon StripeFlat = Grasshopper2.UI.Icon.AbstractIcon.FromName("StripeFlat");
+        public readonly Grasshopper2.UI.Icon.IIcon StripeThin = Grasshopper2.UI.Icon.AbstractIcon.FromName("StripeThin");
+        public readonly Grasshopper2.UI.Icon.IIcon StripeWide = Grasshopper2.UI.Icon.AbstractIcon.FromName("StripeWide");
 
         public GuiseIcons()
         {

@@ -14,6 +14,7 @@ namespace Grasshopper2.Display.UI;
 
 using System;
 using Graphics = global::Eto.Drawing.Graphics;
+using Matrix = global::Eto.Drawing.Matrix;
 
 internal readonly struct GuiseIndex
 {

@@ -1,5 +1,6 @@
 using Eto.Drawing;
 using Grasshopper2.Components.Standard;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
@@ -36,7 +37,7 @@ public sealed class ChainAttributes : ComponentAttributes
 
       // Chains shorter than two links get no icons or boxes, so later code must handle null
       // arrays.
-      int count = chain.ChainLength;
+      int count = chain.Links.Count();
       if (count >= 2)
       {
         _icons = new IIcon[count];
@@ -68,7 +69,7 @@ public sealed class ChainAttributes : ComponentAttributes
     return base.ShowTooltipAt(point);
   }
 
-  protected override void LayoutCentralBox(FontDescription font)
+  protected override void LayoutCentralBox(Font font)
   {
     base.LayoutCentralBox(font);
     EnsureIcons();

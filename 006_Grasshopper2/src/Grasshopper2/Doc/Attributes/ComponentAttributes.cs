@@ -20,6 +20,7 @@ using Grasshopper2.UI.Skinning;
 using Grasshopper2.UI.Tooltip;
 using Grasshopper2.Undo;
 using Rhino.UI;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.Doc.Attributes
 {
@@ -161,7 +162,7 @@ namespace Grasshopper2.Doc.Attributes
       Size size;
       switch (Owner.ResolveIconMode(Owner.IconMode))
       {
-        case IconMode.Icon:
+        case NameIconMode.Icon:
           size = IconModeSize();
           break;
         default:
@@ -559,7 +560,7 @@ namespace Grasshopper2.Doc.Attributes
 
     protected virtual void DrawContent(Context context, Skin skin, Capsule capsule, Shade shade)
     {
-      if (Owner.ResolveIconMode(Owner.IconMode) == IconMode.Icon)
+      if (Owner.ResolveIconMode(Owner.IconMode) == NameIconMode.Icon)
       {
         DrawIcon(context, skin, capsule, shade);
         return;

@@ -228,7 +228,7 @@ namespace Grasshopper2.Doc.Attributes
       var state = Owner.State;
       // Message flags are left untouched while deactivated or without data, so they keep their
       // previous values.
-      if (state.Data != null && Owner.Activity != ObjectActivity.Deactivated)
+      if (state.Data != null && Owner.Activity != ObjectActivity.Disabled)
       {
         capsule.HasInfoMessage = state.Data.Messages.RemarkCount > 0;
         capsule.HasErrorMessage = state.Data.Messages.ErrorCount > 0;

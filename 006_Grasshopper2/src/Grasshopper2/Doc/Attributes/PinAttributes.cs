@@ -100,7 +100,7 @@ public sealed class PinAttributes : Attributes<Parameters.IParameter>, IParamete
                 good = Parameters.Pins.Unpin(Atts.Pin, actions);
 
                 if (Atts.Pin.Document is not null)
-                    _ = Atts.Pin.Document.Undo.Do(new VerbNoun("Detach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"));
+                    Atts.Pin.Document.Undo.Do(new VerbNoun("Detach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"));
             }
             else
             {
@@ -108,7 +108,7 @@ public sealed class PinAttributes : Attributes<Parameters.IParameter>, IParamete
                 good = Parameters.Pins.Pin(Atts.Pin, insert.Item1, insert.Item2, actions);
 
                 if (Atts.Pin.Document is not null)
-                    _ = Atts.Pin.Document.Undo.Do(new VerbNoun("Attach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"));
+                    Atts.Pin.Document.Undo.Do(new VerbNoun("Attach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"));
             }
 
             // A detached pin follows the mouse freely; an attached one takes its place from the
@@ -150,7 +150,7 @@ public sealed class PinAttributes : Attributes<Parameters.IParameter>, IParamete
                 var mods = Keyboard.Modifiers;
                 // With no modifier keys held the first flag is set; with any modifier the second
                 // is set instead.
-                _ = ap.EditPersistentValues(mods == Keys.None, mods != Keys.None);
+                ap.EditPersistentValues(mods == Keys.None, mods != Keys.None);
                 return Response.Handled;
             }
             return Response.Ignored;

@@ -179,7 +179,7 @@ public static class StandardLayout
   /// <param name="bounds">The bounds of the modifier icon region.</param>
   /// <param name="leftToRight">The direction of the icon stack.</param>
   /// <returns>Rectangles for each of the posted icons.</returns>
-  public static RectangleF[]? DrawModifierIcons(Grasshopper2.Eto.Drawing.Context context, ModifierIcons? icons, Color background, RectangleF bounds, bool leftToRight)
+  public static RectangleF[]? DrawModifierIcons(Grasshopper2.Eto.Drawing.Context context, ModifierIcons? icons, Color background, RectangleF bounds, bool leftToRight = false)
   {
     // An empty region and a null or empty icon set both return null rather than an empty array.
     if (bounds.IsEmpty) return null;
@@ -221,7 +221,7 @@ public static class StandardLayout
     for (int i = 0; i < icons.Count; ++i)
     {
       output[i] = bnd;
-      bnd = bnd.Move(padding);
+      bnd = bnd.Move(padding, 0);
     }
     // Icons are drawn only when they are at least faintly visible.
     if (icon_factor > 0.01f)
@@ -230,7 +230,7 @@ public static class StandardLayout
       {
         icox = icox.Modify(output[i]);
         icons.Icon(i).Draw(icox);
-        bnd = bnd.Move(padding);
+        bnd = bnd.Move(padding, 0);
       }
     }
     // Below full zoom factor, dots fade in as the icons fade out. Their alpha is the complement of

@@ -180,7 +180,7 @@ public sealed class Gh1MigrationRule : IMigrateComponent
     {
         Guid id = default;
         foreach (var (gh1, gh2) in _inputs)
-            if (gh1 == gh1Input && IO.TryGetIoId(migrated.Parameters.Input(gh2).GetType(), ref id, false))
+            if (gh1 == gh1Input && IO.TryGetIoId(migrated.Parameters.Input(gh2).GetType(), out id, false))
                 return id;
         return Guid.Empty;
     }
@@ -196,7 +196,7 @@ public sealed class Gh1MigrationRule : IMigrateComponent
         foreach (var aide in aides)
         {
             foreach (var feed in _outputAides[aide.Key].Feeds)
-                if (feed.Gh1Input == gh1Input && IO.TryGetIoId(aide.Value.Migrated.Parameters.Input(feed.Gh2Input).GetType(), ref own, false))
+                if (feed.Gh1Input == gh1Input && IO.TryGetIoId(aide.Value.Migrated.Parameters.Input(feed.Gh2Input).GetType(), out own, false))
                     return own;
         }
         return Guid.Empty;

@@ -54,8 +54,8 @@ namespace Grasshopper2.Doc.Migration
       // A migration aide holds its pass-through pair at the input and output it was tagged with.
       if (parameter.ParentObject is Components.Component component && component.CustomValues.Get("MigrationRelay", false))
       {
-        int input = component.CustomValues.Get<int>("MigrationRelayInput", -1);
-        int output = component.CustomValues.Get<int>("MigrationRelayOutput", -1);
+        int input = component.CustomValues.Get("MigrationRelayInput", -1);
+        int output = component.CustomValues.Get("MigrationRelayOutput", -1);
         // Indices outside the component's current parameters mean the tag no longer fits, and the
         // component is then not treated as a relay.
         if (input < 0 || output < 0 || input >= component.Parameters.InputCount || output >= component.Parameters.OutputCount)
@@ -107,7 +107,7 @@ namespace Grasshopper2.Doc.Migration
         }
         if (obj is Components.Component component && component.Parameters.InputCount > 0)
         {
-          links.Add(LinkAt(component.Parameters.Input(component.CustomValues.Get<int>("MigrationRelayInput", 0))));
+          links.Add(LinkAt(component.Parameters.Input(component.CustomValues.Get("MigrationRelayInput", 0))));
         }
       }
 

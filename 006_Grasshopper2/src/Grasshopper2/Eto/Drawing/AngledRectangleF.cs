@@ -1,6 +1,7 @@
 using System;
 
 using Eto.Drawing;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.Eto.Drawing
 {

@@ -128,10 +128,10 @@ namespace Grasshopper2.Eto.Drawing
         {
           // The corner arcs are added in this order so that the outline runs around the box and
           // ends at the lower right, where the tip lines continue it.
-          result.AddArcLowerLeft(Bounds, Corners);
-          result.AddArcUpperLeft(Bounds, Corners);
-          result.AddArcUpperRight(Bounds, Corners);
-          result.AddArcLowerRight(Bounds, Corners);
+          result.AddArcLowerLeft(Bounds, Corners, true);
+          result.AddArcUpperLeft(Bounds, Corners, true);
+          result.AddArcUpperRight(Bounds, Corners, true);
+          result.AddArcLowerRight(Bounds, Corners, true);
         }
         // The tip triangle joins the lower right back to the lower left through the tip point
         // below Bounds.
@@ -159,10 +159,10 @@ namespace Grasshopper2.Eto.Drawing
         }
         else
         {
-          result.AddArcLowerLeft(Apex, Corners);
-          result.AddArcUpperLeft(Apex, Corners);
-          result.AddArcUpperRight(Apex, Corners);
-          result.AddArcLowerRight(Apex, Corners);
+          result.AddArcLowerLeft(Apex, Corners, true);
+          result.AddArcUpperLeft(Apex, Corners, true);
+          result.AddArcUpperRight(Apex, Corners, true);
+          result.AddArcLowerRight(Apex, Corners, true);
         }
         result.AddLines(new[] { VertexAt(BalloonVertex.TipRight).Move(0, -Thickness), VertexAt(BalloonVertex.TipMiddle).Move(0, -Thickness), VertexAt(BalloonVertex.TipLeft).Move(0, -Thickness) });
 

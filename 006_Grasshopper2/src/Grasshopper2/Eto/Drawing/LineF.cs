@@ -398,7 +398,7 @@ namespace Grasshopper2.Eto.Drawing
             Maths.MinimumSearch<float> min = new Maths.MinimumSearch<float>();
             Maths.MaximumSearch<float> max = new Maths.MaximumSearch<float>();
 
-            if (Intersect(box.Edge(RectangleEdge.Left, includeCorners: true), out float lineParameter, out float boxParameter))
+            if (Intersect(box.Edge(RectangleEdge.Left, clockwise: true), out float lineParameter, out float boxParameter))
             {
                 // Only hits within this segment count. The edge's own parameter is not checked, so
                 // a hit on an edge's infinite extension still counts here.
@@ -409,7 +409,7 @@ namespace Grasshopper2.Eto.Drawing
                 }
             }
 
-            if (Intersect(box.Edge(RectangleEdge.Top, includeCorners: true), out lineParameter, out boxParameter))
+            if (Intersect(box.Edge(RectangleEdge.Top, clockwise: true), out lineParameter, out boxParameter))
             {
                 if (lineParameter >= 0 && lineParameter <= 1)
                 {
@@ -418,7 +418,7 @@ namespace Grasshopper2.Eto.Drawing
                 }
             }
 
-            if (Intersect(box.Edge(RectangleEdge.Right, includeCorners: true), out lineParameter, out boxParameter))
+            if (Intersect(box.Edge(RectangleEdge.Right, clockwise: true), out lineParameter, out boxParameter))
             {
                 if (lineParameter >= 0 && lineParameter <= 1)
                 {
@@ -427,7 +427,7 @@ namespace Grasshopper2.Eto.Drawing
                 }
             }
 
-            if (Intersect(box.Edge(RectangleEdge.Bottom, includeCorners: true), out lineParameter, out boxParameter))
+            if (Intersect(box.Edge(RectangleEdge.Bottom, clockwise: true), out lineParameter, out boxParameter))
             {
                 if (lineParameter >= 0 && lineParameter <= 1)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using Eto.Drawing;
 using Grasshopper2.Extensions;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.Eto.Drawing
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Skinning;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.Eto.Drawing
 {
@@ -75,25 +76,25 @@ namespace Grasshopper2.Eto.Drawing
       // corners of that edge, so the figure stays one closed outline.
       var path = new GraphicsPath();
       const int spike = 5;
-      path.AddArcUpperLeft(bounds, 5f);
+      path.AddArcUpperLeft(bounds, 5f, true);
       if (side == 0) // south
       {
         PointF point = bounds.MiddleTop;
         path.AddLines(point.Move(-spike, 0), point.Move(0, -spike), point.Move(spike, 0));
       }
-      path.AddArcUpperRight(bounds, 5f);
+      path.AddArcUpperRight(bounds, 5f, true);
       if (side == 3) // east
       {
         PointF point = bounds.MiddleRight;
         path.AddLines(point.Move(0, -spike), point.Move(spike, 0), point.Move(0, spike));
       }
-      path.AddArcLowerRight(bounds, 5f);
+      path.AddArcLowerRight(bounds, 5f, true);
       if (side == 1) // north
       {
         PointF point = bounds.MiddleBottom;
         path.AddLines(point.Move(spike, 0), point.Move(0, spike), point.Move(-spike, 0));
       }
-      path.AddArcLowerLeft(bounds, 5f);
+      path.AddArcLowerLeft(bounds, 5f, true);
       if (side == 2) // west
       {
         PointF point = bounds.MiddleLeft;

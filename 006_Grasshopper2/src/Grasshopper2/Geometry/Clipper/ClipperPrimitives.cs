@@ -147,15 +147,21 @@ namespace Grasshopper2.Geometry.Clipper
             return string.Format("{0},{1} [{2}]", X.ToString("F" + precision.ToString()), Y.ToString("F" + precision.ToString()), Id);
         }
 
+        /// <summary>
+        /// Zero within the floating point tolerance Clipper uses (1E-12); Clipper keeps its own
+        /// test internal.
+        /// </summary>
+        static bool IsAlmostZero(double value) => Math.Abs(value) <= 1E-12;
+
         public static bool operator ==(PointContinuous lhs, PointContinuous rhs)
         {
             // Equal within the tolerance of IsAlmostZero, so equality is not transitive.
-            return Clipper2Lib.InternalClipper.IsAlmostZero(lhs.X - rhs.X) && Clipper2Lib.InternalClipper.IsAlmostZero(lhs.Y - rhs.Y);
+            return IsAlmostZero(lhs.X - rhs.X) && IsAlmostZero(lhs.Y - rhs.Y);
         }
 
         public static bool operator !=(PointContinuous lhs, PointContinuous rhs)
         {
-            return !Clipper2Lib.InternalClipper.IsAlmostZero(lhs.X - rhs.X) || !Clipper2Lib.InternalClipper.IsAlmostZero(lhs.Y - rhs.Y);
+            return !IsAlmostZero(lhs.X - rhs.X) || !IsAlmostZero(lhs.Y - rhs.Y);
         }
 
 

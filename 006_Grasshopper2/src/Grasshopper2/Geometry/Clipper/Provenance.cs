@@ -114,7 +114,7 @@ internal sealed class Provenance {
     var v = Vertices[start];
     // An input vertex, or one inherited from an earlier step, starts a raw edge that follows the
     // input edge to its raw successor.
-    if (v.Step != step || v.Kind == VertexKind.Input) {
+    if (v.Step != step || v.Kind == VertexKind.Source) {
       // Not made in this step: the edge runs along an input edge.
       return OfInputEdge(step, start, Steps[step].RawNext(start));
     }
@@ -253,7 +253,7 @@ internal sealed class Provenance {
   public Point2d Locate(long id) {
     var v = Vertices[id];
     // Input vertices are stored in model units; every other kind is stored scaled by Scale.
-    if (v.Kind == VertexKind.Input) {
+    if (v.Kind == VertexKind.Source) {
       return v.Location;
     }
     if (v.Kind != VertexKind.Crossing) {

@@ -302,7 +302,7 @@ namespace Grasshopper2.Geometry.Clustering
                         this._items,
                         new PointN[]
                         {
-                            new PointN(coords, isUnit: false, tag: PointN.ComputeTags(coords)),
+                            new PointN(coords, clone: false, tags: PointN.ComputeTags(coords)),
                         });
             }
             else if (min.Equals(max))
@@ -312,7 +312,7 @@ namespace Grasshopper2.Geometry.Clustering
                 coords.SetAll(min);
                 PointN[] pts = new PointN[this.Count];
                 for (int i = 0; i < this._points.Length; i++)
-                    pts[i] = new PointN(coords, isUnit: false, tag: PointN.ComputeTags(coords));
+                    pts[i] = new PointN(coords, clone: false, tags: PointN.ComputeTags(coords));
                 return new SampleSet<T>(this.Dimensionality, this.ProjectionDelegate, this._items, pts);
             }
 
@@ -348,7 +348,7 @@ namespace Grasshopper2.Geometry.Clustering
 
             PointN[] results = new PointN[this.Count];
             for (int i = 0; i < xs.Length; i++)
-                results[i] = new PointN(xs[i], isUnit: false, tag: PointN.ComputeTags(xs[i]));
+                results[i] = new PointN(xs[i], clone: false, tags: PointN.ComputeTags(xs[i]));
             // The items array is shared with the new set. The original delegate is kept, so items
             // added later through AddRange are projected without this rescaling.
             return

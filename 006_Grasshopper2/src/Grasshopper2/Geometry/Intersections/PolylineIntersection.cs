@@ -33,7 +33,7 @@ namespace Grasshopper2.Geometry.Intersections
 
     public override string ToString()
     {
-      var format = NumberFormat.Honest.Modify(iterMax: 3, decimalMax: 3);
+      var format = NumberFormat.Honest.Modify(maximumDecimals: 3);
       if (IsOverlap)
       {
         return $"Overlap A({format.Format(A.T0)} to {format.Format(A.T1)}) B({format.Format(B.T0)} to {format.Format(B.T1)})";

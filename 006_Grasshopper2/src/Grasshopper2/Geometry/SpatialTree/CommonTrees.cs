@@ -61,7 +61,7 @@ namespace Grasshopper2.Geometry.SpatialTree
         /// </summary>
         /// <param name="initial">Points to add into the tree immediately, can be null.</param>
         /// <returns>A Point spatial tree.</returns>
-        public static SpatialTree<Point3d> Point3Tree(IEnumerable<Point3d> initial)
+        public static SpatialTree<Point3d> Point3Tree(IEnumerable<Point3d> initial = null)
         {
             SpatialTree<Point3d> tree = new SpatialTree<Point3d>(Xyz);
             // Null means start empty; the tree can be filled later.

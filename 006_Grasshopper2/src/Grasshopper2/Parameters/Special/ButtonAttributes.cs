@@ -40,11 +40,11 @@ public sealed class ButtonAttributes : UserInputAttributes<ButtonObject>
         float value = context.Animate(_press);
         // As value goes from 0 to 1 the visible thickness shrinks to zero, e.g. thickness 3 gives
         // 3 when up and 0 when fully down.
-        var buttonShape = new Shape(0.0F, (1.0F - value) * thickness, radius: 0.0F);
+        var buttonShape = new Shape(0.0F, (1.0F - value) * thickness, bar: 0.0F);
 
         // The top edge moves down by the same amount the thickness shrinks, so the face looks
         // pushed in while the bottom edge stays put.
-        bounds = bounds.AdjustSides(dx0: 0.0F, dy0: -(value * thickness), dx1: 0.0F, dy1: 0.0F);
+        bounds = bounds.AdjustSides(left: 0.0F, top: -(value * thickness), right: 0.0F, bottom: 0.0F);
         var capsule = Capsule.CreateFromOuter(buttonShape, bounds);
         var color = Owner.UpColour;
         var color2 = Owner.DownColour;

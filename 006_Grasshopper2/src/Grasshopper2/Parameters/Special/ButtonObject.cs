@@ -11,11 +11,13 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Doc;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parsing;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
+using Notation = Grasshopper2.Parsing.Notation;
 using Grasshopper2.UI;
 using Grasshopper2.UI.ColourPicker;
 using Grasshopper2.UI.EntryGrid;
@@ -57,10 +59,10 @@ public sealed class ButtonObject : Parameter
         this.DownText = string.Empty;
 
         if (up != null)
-          this.UpTree = Garden.ITreeFromIPears(up);
+          this.UpTree = Garden.ITreeFromIPears([up]);
 
         if (down != null)
-          this.DownTree = Garden.ITreeFromIPears(down);
+          this.DownTree = Garden.ITreeFromIPears([down]);
 
         this.Action = (down != null) ? ButtonAction.Double : ButtonAction.Single;
       }
@@ -174,7 +176,7 @@ public sealed class ButtonObject : Parameter
             var colourB = new PushButton(null, colourN, () =>
               {
                 var currentColour = up ? UpColour : DownColour;
-                var layout = PickerLayout.Rgb | PickerLayout.Greyscale | PickerLayout.HexText;
+                var layout = PickerLayout.ChannelSliders | PickerLayout.ModelButtons | PickerLayout.ColourCode;
                 Action<ColourPicker> action = picker =>
                 {
                   if (up)
@@ -197,7 +199,7 @@ public sealed class ButtonObject : Parameter
                   this.ExpireDisplay();
                 };
 
-                ColourPickerControl.Show(currentColour, layout, action: action);
+                ColourPickerControl.Show(currentColour, layout, changed: action);
               })
               {
                 OnColour = up ? UpColour.ToEto() : DownColour.ToEto(),
@@ -234,7 +236,7 @@ public sealed class ButtonObject : Parameter
               if (up)
                 {
                   Document?.Undo.Do(new VerbNoun("Edit", "Up Data"), new PropertyAction(this, nameof(UpTree), Effects.None));
-                  this.UpTree = Garden.ITreeFromIPears(pear);
+                  this.UpTree = Garden.ITreeFromIPears([pear]);
                   // Only the up data forces a new solution here, since the up state is what shows
                   // while the button is not held.
                   this.Document?.Solution.DelayedExpire(this);
@@ -242,7 +244,7 @@ public sealed class ButtonObject : Parameter
               else
                 {
                   Document?.Undo.Do(new VerbNoun("Edit", "Down Data"), new PropertyAction(this, nameof(DownTree), Effects.None));
-                  this.DownTree = Garden.ITreeFromIPears(pear);
+                  this.DownTree = Garden.ITreeFromIPears([pear]);
                 }
             };
 

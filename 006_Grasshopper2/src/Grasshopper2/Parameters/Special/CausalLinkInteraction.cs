@@ -8,6 +8,7 @@ using Eto.Forms;
 
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;

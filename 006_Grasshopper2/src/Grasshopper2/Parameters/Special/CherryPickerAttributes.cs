@@ -105,7 +105,7 @@ namespace Grasshopper2.Parameters.Special
         {
           string propertyName = pathBox ? nameof(CherryPickerObject.TwigRule) : nameof(CherryPickerObject.ItemRule);
           // Pushed before the property changes below, so the action captures the pre-edit rule.
-          Owner.AddUndoRecord(new Undo.VerbNoun("Edit", "Cherry Picker"), new PropertyAction(Owner, propertyName, Undo.Effects.ExpireSolution, persistent: true));
+          Owner.AddUndoRecord(new Undo.VerbNoun("Edit", "Cherry Picker"), new PropertyAction(Owner, propertyName, Undo.Effects.ExpireSolution, autoExtend: true));
           _undoArmed = false;
         }
 

@@ -31,7 +31,7 @@ namespace Grasshopper2.Parameters.Special
 
     readonly OrthoGrid _grid = OrthoGrid.DefaultTight;
 
-    public ComplexPickerAttributes(ComplexPickerObject owner) : base(owner, UserInputAttributesMask.All)
+    public ComplexPickerAttributes(ComplexPickerObject owner) : base(owner, 8)
     {
       // The view and snap settings are stored on the owner, so they survive being reloaded. The
       // default scale is 20.
@@ -639,14 +639,14 @@ namespace Grasshopper2.Parameters.Special
       var add = AddBox;
       if (add.Contains(point))
       {
-        Frame.Show(_addIcon, "Add Complex Grip", "Click and drag from here to add a new complex grip.", keepOldIcon: false);
+        Frame.Show(_addIcon, "Add Complex Grip", "Click and drag from here to add a new complex grip.");
         return true;
       }
 
       var rem = RemoveBox;
       if (rem.Contains(point))
       {
-        Frame.Show(_removeOnIcon, "Remove Complex Grips", "Click here to remove all selected grips.", keepOldIcon: false);
+        Frame.Show(_removeOnIcon, "Remove Complex Grips", "Click here to remove all selected grips.");
         return true;
       }
 
@@ -654,9 +654,9 @@ namespace Grasshopper2.Parameters.Special
       if (snap.Contains(point))
       {
         if (Snap)
-          Frame.Show(_snapOnIcon, "Snap To Grid", "Click here to disable complex grip snapping.", keepOldIcon: false);
+          Frame.Show(_snapOnIcon, "Snap To Grid", "Click here to disable complex grip snapping.");
         else
-          Frame.Show(_snapOnIcon, "Snap To Grid", "Click here to enable complex grip snapping.", keepOldIcon: false);
+          Frame.Show(_snapOnIcon, "Snap To Grid", "Click here to enable complex grip snapping.");
         return true;
       }
       return base.ShowTooltipAt(point);
@@ -740,9 +740,9 @@ namespace Grasshopper2.Parameters.Special
       using (var path = new GraphicsPath())
       {
         var box = AddBox;
-        path.AddArcUpperLeft(box.Right(), 3f, forwards: false);
-        path.AddArcLowerRight(box, 2f, forwards: true);
-        path.AddArcUpperLeft(box.Down(), 3f, forwards: false);
+        path.AddArcUpperLeft(box.Right(), 3f, clockwise: false);
+        path.AddArcLowerRight(box, 2f, clockwise: true);
+        path.AddArcUpperLeft(box.Down(), 3f, clockwise: false);
         path.AddLine(path.CurrentPoint, box.TopLeft);
         path.CloseFigure();
         context.Graphics.FillPath(shade.Edge, path);
@@ -755,9 +755,9 @@ namespace Grasshopper2.Parameters.Special
       using (var path = new GraphicsPath())
       {
         var box = RemoveBox;
-        path.AddArcUpperRight(box.Down(), 3f, forwards: false);
-        path.AddArcLowerLeft(box, 2f, forwards: true);
-        path.AddArcUpperRight(box.Left(), 3f, forwards: false);
+        path.AddArcUpperRight(box.Down(), 3f, clockwise: false);
+        path.AddArcLowerLeft(box, 2f, clockwise: true);
+        path.AddArcUpperRight(box.Left(), 3f, clockwise: false);
         path.AddLine(path.CurrentPoint, box.TopRight);
         path.CloseFigure();
         context.Graphics.FillPath(shade.Edge, path);
@@ -774,9 +774,9 @@ namespace Grasshopper2.Parameters.Special
       using (var path = new GraphicsPath())
       {
         var box = SnapBox;
-        path.AddArcLowerLeft(box.Up(), 3f, forwards: false);
-        path.AddArcUpperRight(box, 2f, forwards: true);
-        path.AddArcLowerLeft(box.Right(), 3f, forwards: false);
+        path.AddArcLowerLeft(box.Up(), 3f, clockwise: false);
+        path.AddArcUpperRight(box, 2f, clockwise: true);
+        path.AddArcLowerLeft(box.Right(), 3f, clockwise: false);
         path.AddLine(path.CurrentPoint, box.BottomLeft);
         path.CloseFigure();
         context.Graphics.FillPath(shade.Edge, path);

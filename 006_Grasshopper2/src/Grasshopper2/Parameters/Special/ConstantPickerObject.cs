@@ -34,7 +34,7 @@ namespace Grasshopper2.Parameters.Special
             // item per constant, the current one checked.
             foreach (var chapter in Nomen.Categorise(Constants.All, static c => c.Nomen, StringComparison.OrdinalIgnoreCase))
             {
-                var submenu = new ButtonMenuItem(Cmd.Create(chapter.Name));
+                var submenu = new ButtonMenuItem(Cmd.Create(chapter.Name, null, null));
                 menu.Items.Add(submenu);
 
                 foreach (var section in chapter.Sections)

@@ -117,7 +117,7 @@ public sealed class CurveGraphObject : BakeAwareParameter, IPinCushion
   static internal string XUnit(XAxis axis) => axis switch
   {
     XAxis.Parameter   => "t",
-    XAxis.Length      => RhinoDoc.ActiveDoc?.ModelUnits.Symbol ?? "??",
+    XAxis.Length      => RhinoDoc.ActiveDoc is { } doc ? Standard.UnitSystem.ToUnit(doc.ModelUnitSystem) : "??",
     _                 => String.Empty
   };
 
@@ -125,7 +125,7 @@ public sealed class CurveGraphObject : BakeAwareParameter, IPinCushion
   {
     // Curvature and torsion are reciprocal lengths, so they take this symbol with an inverse
     // exponent; Parameter stays unitless "t".
-    var unit = RhinoDoc.ActiveDoc?.ModelUnits.Symbol ?? "??";
+    var unit = RhinoDoc.ActiveDoc is { } doc ? Standard.UnitSystem.ToUnit(doc.ModelUnitSystem) : "??";
 
     return axis switch
     {
@@ -235,7 +235,7 @@ public sealed class CurveGraphObject : BakeAwareParameter, IPinCushion
   {
     AppendUserNameInput(panel);
     // Both enable and isolate options are shown for this parameter.
-    AppendStateInput(panel, state: true , isolate: true);
+    AppendStateInput(panel, enabledState: true , displayState: true);
     AppendXAxis(panel);
     AppendYAxis(panel);
   }

@@ -1,6 +1,7 @@
 using Eto.Drawing;
 
 using Grasshopper2.Diagnostics;
+using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
@@ -469,7 +470,7 @@ public sealed class DataPanelAttributes : ResizableAttributes<DataPanelObject>, 
 				DrawColumnSeparator(context, shade, columns[i].Frame);
 			}
 
-			prev = columns[i].Type != ColumnType.Path;
+			prev = columns[i].Type != ColumnType.Index;
 			k = columns[i].K;
 		}
 	}
@@ -653,7 +654,7 @@ public sealed class DataPanelAttributes : ResizableAttributes<DataPanelObject>, 
 		offsets.Add(_apex.Y + column._items[visibleRows.Item2].Offset + column._items[visibleRows.Item2].Height.Units * SizeUnit);
 
 		float leftmost = 0f;
-		if (_columns[0].Type is ColumnType.Path)
+		if (_columns[0].Type is ColumnType.Index)
 			leftmost = _columns[0].Frame.Right;
 
 		// The loop only runs the enumeration so that DrawRuledPaper draws its lines. The lines it

@@ -40,7 +40,7 @@ public sealed class DataPanelUpgrader : IUpgradeGh1Parameter
     var textInput = new TextInputObject()
     {
       Escaping = wrapper.UnderlyingObject.Properties.SpecialCodes == true
-                  ? TextInputEscaping.Default : TextInputEscaping.None,
+                  ? TextInputEscaping.SlashTabs | TextInputEscaping.SlashBreaks | TextInputEscaping.CodePoints : TextInputEscaping.None,
       OneEntryPerLine = !wrapper.UnderlyingObject.Properties.Multiline,
       Contents = wrapper.UnderlyingObject.Properties.UserText,
     };

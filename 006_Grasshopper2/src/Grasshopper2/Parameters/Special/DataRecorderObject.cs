@@ -59,7 +59,7 @@ namespace Grasshopper2.Parameters.Special
         // A missing sub-tree, which Store skips when a frame is empty, ingests nothing, so that
         // frame is dropped on load.
         if (subReader is null) IngestTree(null, i - count);
-        else                   IngestTree(subReader.ReadITree(), i - count);
+        else                   IngestTree(Garden.ReadITree(subReader), i - count);
       }
     }
 
@@ -84,7 +84,7 @@ namespace Grasshopper2.Parameters.Special
       writer.Integer32("TreeCount", trees.Length);
       for (int i = 0; i < trees.Length; i++)
         if (trees[i] is { PathCount: > 0 } tree)
-          writer.CreateWriter(new Name("tree", i)).WriteITree(tree);
+          Garden.WriteITree(writer.CreateWriter(new Name("tree", i)), tree);
     }
 
     protected override IAttributes CreateAttributes() => new DataRecorderAttributes(this);
@@ -171,7 +171,7 @@ namespace Grasshopper2.Parameters.Special
     public override void AppendToInputPanel(InputPanel panel)
     {
       AppendUserNameInput(panel);
-      AppendStateInput(panel, allowsPersistence: true);
+      AppendStateInput(panel, true, true);
       AppendRecorderOptions(panel);
       AppendBakeInput(panel);
     }

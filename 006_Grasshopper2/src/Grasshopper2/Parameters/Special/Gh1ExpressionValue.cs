@@ -8,6 +8,7 @@ namespace Grasshopper2.Parameters.Special
   using Grasshopper2.Types;
   using CA = Grasshopper2.Types.Assistant.TypeAssistantServer;
   using CC = Grasshopper2.Types.Conversion.ConversionServer;
+  using Notation = Grasshopper2.Parsing.Notation;
 
   /// <summary>
   /// Reconciles a Grasshopper 1 expression text with the value stored beside it.

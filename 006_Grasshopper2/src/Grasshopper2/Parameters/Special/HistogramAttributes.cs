@@ -280,7 +280,7 @@ public sealed class HistogramAttributes : ResizableAttributes<HistogramObject>, 
     decimal lower = (decimal)_domain.Item1;
     decimal upper = (decimal)_domain.Item2;
     Font font = StandardFonts.Sans(FontSize.Small);
-    Properties p = new(16, font.Family, TickShape.Below, LabelPlace.Below,
+    UI.Numberline.Properties p = new(16, font.Family, TickShape.Below, LabelPlace.Below,
       new TickProperties(2, 1, shade.Text.WithA(0.5F)),
       new TickProperties(2, 1, shade.Text),
       new LabelProperties(font.Size, shade.Text.WithA(0.5F)),

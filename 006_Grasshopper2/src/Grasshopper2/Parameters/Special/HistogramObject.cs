@@ -573,7 +573,7 @@ namespace Grasshopper2.Parameters.Special
         public override void AppendToInputPanel(InputPanel panel)
         {
             AppendUserNameInput(panel);
-            AppendStateInput(panel);
+            AppendStateInput(panel, true, false);
             AppendStyle(panel);
             AppendColouring(panel);
             AppendBarControls(panel);

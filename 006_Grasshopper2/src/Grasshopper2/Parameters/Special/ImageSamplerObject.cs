@@ -100,7 +100,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public string ImageUri
     {
-      get => CustomValues.Get<string>(nameof(ImageUri), null);
+      get => CustomValues.Get(nameof(ImageUri), (string)null);
       set
       {
         // Blank text removes the stored URI but still notifies, while an identical URI returns
@@ -121,7 +121,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public Interval DomainX
     {
-      get => new Interval(CustomValues.Get<double>("DomainX0", 0.0), CustomValues.Get<double>("DomainX1", 1.0));
+      get => new Interval(CustomValues.Get("DomainX0", 0.0), CustomValues.Get("DomainX1", 1.0));
       set
       {
 
@@ -141,7 +141,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public Interval DomainY
     {
-      get => new Interval(CustomValues.Get<double>("DomainY0", 0.0), CustomValues.Get<double>("DomainY1", 1.0));
+      get => new Interval(CustomValues.Get("DomainY0", 0.0), CustomValues.Get("DomainY1", 1.0));
       set
       {
 
@@ -158,7 +158,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public BoundaryBehaviour BoundaryX
     {
-      get => (BoundaryBehaviour)CustomValues.Get<int>(nameof(BoundaryX), 1);
+      get => (BoundaryBehaviour)CustomValues.Get(nameof(BoundaryX), 1);
       set
       {
 
@@ -174,7 +174,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public BoundaryBehaviour BoundaryY
     {
-      get => (BoundaryBehaviour)CustomValues.Get<int>(nameof(BoundaryY), 1);
+      get => (BoundaryBehaviour)CustomValues.Get(nameof(BoundaryY), 1);
       set
       {
 
@@ -190,7 +190,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public SampleOutput Output
     {
-      get => (SampleOutput)CustomValues.Get<int>(nameof(Output), 0);
+      get => (SampleOutput)CustomValues.Get(nameof(Output), 0);
       set
       {
 
@@ -206,7 +206,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public ImageFilter FilterType
     {
-      get => (ImageFilter)CustomValues.Get<int>(nameof(FilterType), 0);
+      get => (ImageFilter)CustomValues.Get(nameof(FilterType), 0);
       set
       {
 
@@ -223,7 +223,7 @@ namespace Grasshopper2.Parameters.Special
     /// </summary>
     public double FilterRadius
     {
-      get => CustomValues.Get<double>(nameof(FilterRadius), 2.0);
+      get => CustomValues.Get(nameof(FilterRadius), 2.0);
       set
       {
 
@@ -426,7 +426,7 @@ namespace Grasshopper2.Parameters.Special
               dialog.FileName = ImageUri;
             else
             {
-              string directory = Path.GetDirectoryName(ImageUri);
+              string directory = System.IO.Path.GetDirectoryName(ImageUri);
               if (Directory.Exists(directory))
                 dialog.Directory = new Uri(directory);
             }

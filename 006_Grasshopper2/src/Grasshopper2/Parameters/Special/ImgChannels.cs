@@ -106,10 +106,10 @@ namespace Grasshopper2.Parameters.Special
         }
 
         return new ImgChannels(
-          new NumberMap(r, filter: false),
-          new NumberMap(g, filter: false),
-          new NumberMap(b, filter: false),
-          opaque == 1 ? new NumberMap(w, h, 1.0) : new NumberMap(a, filter: false));
+          new NumberMap(r, copy: false),
+          new NumberMap(g, copy: false),
+          new NumberMap(b, copy: false),
+          opaque == 1 ? new NumberMap(w, h, 1.0) : new NumberMap(a, copy: false));
       }
     }
 
@@ -171,10 +171,10 @@ namespace Grasshopper2.Parameters.Special
       if (double.IsNaN(px) || double.IsNaN(py) || double.IsInfinity(px) || double.IsInfinity(py))
         return false;
 
-      if (limitX == BoundaryBehaviour.Limit && (px < 0.0 || px > Width))
+      if (limitX == BoundaryBehaviour.Clip && (px < 0.0 || px > Width))
         return false;
 
-      if (limitY == BoundaryBehaviour.Limit && (py < 0.0 || py > Height))
+      if (limitY == BoundaryBehaviour.Clip && (py < 0.0 || py > Height))
         return false;
 
       // Shifting by half a pixel puts pixel centres on integers, so tx and ty are the bilinear

@@ -465,7 +465,7 @@ namespace Grasshopper2.Parameters.Special
     public override void AppendToInputPanel(InputPanel panel)
     {
       AppendUserNameInput(panel);
-      AppendStateInput(panel);
+      AppendStateInput(panel, true, false);
       AppendBoundaryInput(panel);
       AppendDependencyInput(panel);
       AppendBakeInput(panel);
@@ -476,15 +476,15 @@ namespace Grasshopper2.Parameters.Special
       using (panel.BeginCategory("Cluster Options"))
       {
         Bar bar = panel.AddBar();
-        Nomen nomenR = new Nomen("Regular Listener", "This listener acts like a regular data receiver object.", category: "Boundary", subCategory: "Boundary");
-        Nomen nomenI = new Nomen("Cluster Input", "This listener acts as a cluster or loop input gateway.", category: "Boundary", subCategory: "Boundary");
-        Nomen nomenX = new Nomen("Looping Index", "This listener acts as a iteration index gateway whenever it is inside a looping cluster.", category: "Boundary", subCategory: "Boundary");
+        Nomen nomenR = new Nomen("Regular Listener", "This listener acts like a regular data receiver object.", chapter: "Boundary", section: "Boundary");
+        Nomen nomenI = new Nomen("Cluster Input", "This listener acts as a cluster or loop input gateway.", chapter: "Boundary", section: "Boundary");
+        Nomen nomenX = new Nomen("Looping Index", "This listener acts as a iteration index gateway whenever it is inside a looping cluster.", chapter: "Boundary", section: "Boundary");
 
         IIcon iconR = AbstractIcon.FromName("ModifierClusterNone");
         IIcon iconI = AbstractIcon.FromName("ModifierClusterInput");
         IIcon iconX = AbstractIcon.FromName("ModifierClusterIndex");
 
-        bar.AddRadioToggle(iconR, nomenR, state: _boundary == ClusterBoundary.None, a1: state =>
+        bar.AddRadioToggle(iconR, nomenR, initial: _boundary == ClusterBoundary.None, callback: state =>
         {
           if (state && _boundary != ClusterBoundary.None)
           {
@@ -495,7 +495,7 @@ namespace Grasshopper2.Parameters.Special
             Document?.Solution.Start(SolutionMode.Regular);
           }
         });
-        bar.AddRadioToggle(iconI, nomenI, state: _boundary == ClusterBoundary.Input, a1: state =>
+        bar.AddRadioToggle(iconI, nomenI, initial: _boundary == ClusterBoundary.Input, callback: state =>
         {
           if (state && _boundary != ClusterBoundary.Input)
           {
@@ -506,7 +506,7 @@ namespace Grasshopper2.Parameters.Special
             Document?.Solution.Start(SolutionMode.Regular);
           }
         });
-        bar.AddRadioToggle(iconX, nomenX, state: _boundary == ClusterBoundary.Index, a1: state =>
+        bar.AddRadioToggle(iconX, nomenX, initial: _boundary == ClusterBoundary.Index, callback: state =>
         {
           if (state && _boundary != ClusterBoundary.Index)
           {
@@ -533,8 +533,8 @@ namespace Grasshopper2.Parameters.Special
         Bar barB = panel.AddBar();
         barB.ElementHeight = 16;
 
-        Nomen nomenA = new Nomen("No Dependency", "Only search for data inside this file.", category: "Files", subCategory: "Files");
-        barA.AddRadioToggle(AbstractIcon.FromName("LocalDependency"), nomenA, state: (int)DependencyIndex < 0, a1: state =>
+        Nomen nomenA = new Nomen("No Dependency", "Only search for data inside this file.", chapter: "Files", section: "Files");
+        barA.AddRadioToggle(AbstractIcon.FromName("LocalDependency"), nomenA, initial: (int)DependencyIndex < 0, callback: state =>
         {
           if (state && DependencyIndex != Dependency.Local)
           {
@@ -564,7 +564,7 @@ namespace Grasshopper2.Parameters.Special
           ? $"Assign a new file dependency to the {ordinal} slot."
           : $"Switch to the '{paths[i].FileName}{paths[i].FileExtension}' dependency.";
           // Pressing an empty slot opens a file picker; pressing a filled slot only selects it.
-          barA.AddRadioToggle(icons[i], new Nomen("Data " + names[i], info, category: "Files", subCategory: "Files"), state: (int)DependencyIndex == i, a1: state =>
+          barA.AddRadioToggle(icons[i], new Nomen("Data " + names[i], info, chapter: "Files", section: "Files"), initial: (int)DependencyIndex == i, callback: state =>
           {
             if (state)
               AssignAndSelectSource(index);
@@ -577,7 +577,7 @@ namespace Grasshopper2.Parameters.Special
 
           // Clearing goes through the property setters, so it updates and expires only when the
           // cleared slot is active. No undo record is added.
-          barB.AddPushButton(AbstractIcon.FromName("PointSymbolCross"), new Nomen("Clear " + names[i], info), new Action(() =>
+          barB.AddPushButton(AbstractIcon.FromName("PointSymbolCross"), new Nomen("Clear " + names[i], info), new System.Action(() =>
           {
             switch (index)
             {
@@ -755,7 +755,7 @@ namespace Grasshopper2.Parameters.Special
               foreach (var src in sources)
               {
                 var swtch = new SwitchDataSource(src);
-                switches.Add(new MessageAction(swtch.Apply, name: $"Switch to {src}", description: $"Switch to an available data source."));
+                switches.Add(new MessageAction(swtch.Apply, name: $"Switch to {src}", info: $"Switch to an available data source."));
               }
 
               result.AddMessage(Message.Error("Misnamed Dependency", $"The dependency file does not have a data source with this name.", switches.ToArray()));

@@ -182,7 +182,7 @@ namespace Grasshopper2.Parameters.Special
       // Shifts the shape down by half its height so it sits centred on the grid plane before
       // rotation.
       Transform trans = Rhino.Geometry.Transform.Translation(0, 0, -0.5 * crystal.Bounds.Diagonal.Z);
-      Transform xform = Owner.ForeRotation.ToTransform(zoffset: 0, anglelimit: 90, bounds: FrameFore, diagonal: size, fade: 0.2) * trans;
+      Transform xform = Owner.ForeRotation.ToTransform(minimumAngle: 0, maximumAngle: 90, frame: FrameFore, diagonal: size, perspective: 0.2) * trans;
 
       context.Graphics.DrawFading3DGrid(new Color(0f, 0f, 0f, 0.5f), 1, 10, 2, xform);
 
@@ -198,7 +198,7 @@ namespace Grasshopper2.Parameters.Special
 
       double size = crystal.Bounds.Diagonal.Length;
       Transform trans = Rhino.Geometry.Transform.Translation(0, 0, -0.5 * crystal.Bounds.Diagonal.Z);
-      Transform xform = Owner.BackRotation.ToTransform(zoffset: 0, anglelimit: 90, bounds: FrameBack, diagonal: size, fade: 0.2) * trans;
+      Transform xform = Owner.BackRotation.ToTransform(minimumAngle: 0, maximumAngle: 90, frame: FrameBack, diagonal: size, perspective: 0.2) * trans;
 
       context.Graphics.DrawFading3DGrid(new Color(0f, 0f, 0f, 0.5f), 1, 10, 2, xform);
 

@@ -33,10 +33,10 @@ namespace Grasshopper2.Parameters.Special
     public NumberPickerObject(string userName, double number)
       : base(
         new Nomen(name: "Numberline",
-          description: "A number picker with a numberline.",
-          category: "Params",
-          subCategory: "Input",
-          p: 0,
+          info: "A number picker with a numberline.",
+          chapter: "Params",
+          section: "Input",
+          slot: 0,
           rank: Rank.Obscure),
         Access.Item)
     {
@@ -93,7 +93,7 @@ namespace Grasshopper2.Parameters.Special
       using (panel.BeginCategory("Numberline"))
       {
         var nomen = new Nomen(name: "Snap",
-          description: "Round the value to the distance between the smallest visible ticks.");
+          info: "Round the value to the distance between the smallest visible ticks.");
         RadioToggle toggle = new(null, nomen, SnapToTicks, (snap) =>
         {
           // The toggle callback may fire with an unchanged value; returning early keeps a no-op
@@ -102,7 +102,7 @@ namespace Grasshopper2.Parameters.Special
 
           // The undo record is created before the change so it captures the old snap state and
           // number.
-          AddUndoRecord(new VerbNoun(actionName: "Toggle", objectName: "Snapping"),
+          AddUndoRecord(new VerbNoun(verb: "Toggle", noun: "Snapping"),
             new NumberPickerUndoAction(this));
           SnapToTicks = snap;
           ExpireDisplay();

@@ -347,11 +347,11 @@ public sealed class PathMapperAttributes : UserInputAttributes<PathMapperObject>
         {
             get
             {
-                foreach (CanvasTextField field in AllFields())
+                foreach (CanvasTextField @field in AllFields())
                 {
-                    if (field.HasFocus)
+                    if (@field.HasFocus)
                     {
-                        return field;
+                        return @field;
                     }
                 }
 
@@ -736,7 +736,7 @@ public sealed class PathMapperAttributes : UserInputAttributes<PathMapperObject>
 
             Font    font   = skin.Shape.FontCode;
             Shade   shade  = skin.Shades[Owner];
-            PathMap map    = Owner.Mappings;
+            var     map    = Owner.Mappings;
             var     parses = Owner.ResultPerMap;
 
             // Layout geometry

@@ -317,7 +317,7 @@ namespace Grasshopper2.Parameters.Special
             existing.Add(path.Length);
             var chars = GenerateCharArray(path.Length);
             var branchSrc = "{" + string.Join(";", chars) + "}";
-            var branchTgt = "{" + string.Join(";", chars.Reverse()) + "}";
+            var branchTgt = "{" + string.Join(";", ArrayEx.Reverse(chars)) + "}";
             maps.Add(branchSrc + " -> " + branchTgt);
           }
 

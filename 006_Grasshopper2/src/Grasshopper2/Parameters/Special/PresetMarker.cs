@@ -20,7 +20,7 @@ namespace Grasshopper2.Parameters.Special
       Index = index;
       // The animation starts finished at its target, so a new marker appears in its slot without
       // sliding in.
-      IndexUx = Animators.Finished(index, Duration.Normal, Motion.EaseInOut);
+      IndexUx = Animators.Finished((float)index, Duration.Normal, Motion.EaseInOut);
       DragWeighting = Animators.Finished(0f, Duration.Normal, Motion.EaseOut);
     }
 
@@ -33,7 +33,7 @@ namespace Grasshopper2.Parameters.Special
     {
       Index = index;
       if (immediate)
-        IndexUx = Animators.Finished(index, Duration.Normal, Motion.EaseInOut);
+        IndexUx = Animators.Finished((float)index, Duration.Normal, Motion.EaseInOut);
       else
         IndexUx += index;
     }
@@ -149,7 +149,7 @@ namespace Grasshopper2.Parameters.Special
         }
       }
 
-      graphics.DrawTextInFrame(context.Font, text, Preset.Name, content);
+      graphics.DrawTextInFrame(context.Font, text, Preset.Name, content, global::Eto.Forms.TextAlignment.Left);
 
       return marker;
     }

@@ -565,7 +565,7 @@ internal sealed class PresetPickerAttributes : UserInputAttributes<PresetPickerO
         DrawBackArrow(context, back);
         DrawForeArrow(context, back);
         var fontLoud = skin.Shape.FontLoud;
-        context.Graphics.DrawTextInFrame(fontLoud, text, preset.Name, NameBox);
+        context.Graphics.DrawTextInFrame(fontLoud, text, preset.Name, NameBox, global::Eto.Forms.TextAlignment.Left);
     }
 
     private void DrawBackArrow(Context context, Color back)

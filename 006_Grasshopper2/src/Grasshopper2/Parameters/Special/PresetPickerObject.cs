@@ -19,7 +19,7 @@ namespace Grasshopper2.Parameters.Special
 	/// Implements a preset selector based on presets from connected upstream parameters.
 	/// </summary>
 	[IoId("00000000-E0CF-4B05-8593-87C92B14D2C1")]
-	[Author(authorName: "ObleDor")]
+	[Author(author: "ObleDor")]
 	public sealed class PresetPickerObject : Parameter, ISolutionPriority
 	{
 		/// <summary>
@@ -70,7 +70,7 @@ namespace Grasshopper2.Parameters.Special
 		/// Initialises a new instance of the <see cref="PresetPickerObject"/> class.
 		/// </summary>
 		/// <param name="userName">The user name of the parameter.</param>
-		public PresetPickerObject(string userName): base(nomen: new Nomen(name: "Preset Picker", info: "A picker for selecting presets defined in connected parameters.", section: "Params", subsection: "Input", exposure: 40, rank: Rank.Important, categoryPath: null), access: Access.Item)
+		public PresetPickerObject(string userName): base(nomen: new Nomen(name: "Preset Picker", info: "A picker for selecting presets defined in connected parameters.", chapter: "Params", section: "Input", slot: 40, rank: Rank.Important, sortKey: null), access: Access.Item)
 		{
 			UserName = userName;
 			// The picker needs no input data; its value comes from the selected presets.
@@ -151,27 +151,27 @@ namespace Grasshopper2.Parameters.Special
 		/// <param name="panel">No documentation.</param>
 		private void AppendSelectionModes(InputPanel panel)
 		{
-			using (panel.BeginCategory(name: "Selection"))
+			using (panel.BeginCategory(category: "Selection"))
 			{
 				var bar = new Bar() { ElementHeight = 48 };
 				bar.Style = bar.Style.WithCategories();
-				var selectIcon = AbstractIcon.FromName(nameAndKeys: "SinglePresetSelect");
-				var multiSelectIcon = AbstractIcon.FromName(nameAndKeys: "MultiPresetSelect");
-				bar.AddRadioToggle(icon: selectIcon, text: "Selection.Selection.Single//Only a single preset may be selected at any one time.", isSelected: !MultiSelect, onSelected: arg =>
+				var selectIcon = AbstractIcon.FromName(name: "SinglePresetSelect");
+				var multiSelectIcon = AbstractIcon.FromName(name: "MultiPresetSelect");
+				bar.AddRadioToggle(icon: selectIcon, nomen: "Selection.Selection.Single//Only a single preset may be selected at any one time.", initial: !MultiSelect, callback: arg =>
 				{
 					if (arg)
 					{
-						AddUndoRecord(new Undo.VerbNoun("Toggle", "Multiselect"), new Undo.Actions.PropertyAction(owner: this, propertyName: "MultiSelect", effect: Undo.Effects.ExpireSolution, value: true));
+						AddUndoRecord(new Undo.VerbNoun("Toggle", "Multiselect"), new Undo.Actions.PropertyAction(obj: this, property: "MultiSelect", response: Undo.Effects.ExpireSolution));
 						MultiSelect = false;
 						Attributes?.InvalidateLayout();
 						OnLayoutChanged();
 					}
 				}).OnColour = OpenColor.Lime3;
-				bar.AddRadioToggle(icon: multiSelectIcon, text: "Selection.Selection.Multiple//Any amount of presets may be selected at once.", isSelected: MultiSelect, onSelected: arg =>
+				bar.AddRadioToggle(icon: multiSelectIcon, nomen: "Selection.Selection.Multiple//Any amount of presets may be selected at once.", initial: MultiSelect, callback: arg =>
 				{
 					if (arg)
 					{
-						AddUndoRecord(new Undo.VerbNoun("Toggle", "Multiselect"), new Undo.Actions.PropertyAction(owner: this, propertyName: "MultiSelect", effect: Undo.Effects.ExpireSolution, value: true));
+						AddUndoRecord(new Undo.VerbNoun("Toggle", "Multiselect"), new Undo.Actions.PropertyAction(obj: this, property: "MultiSelect", response: Undo.Effects.ExpireSolution));
 						MultiSelect = true;
 						Attributes?.InvalidateLayout();
 						OnLayoutChanged();
@@ -585,7 +585,7 @@ namespace Grasshopper2.Parameters.Special
 				{
 					var preset = all.Presets[i];
 					var isSelected = is_indices.Contains(i);
-					var command = Cmd.CreateCheck(text: preset.Name, info: preset.Info, isSelected: isSelected, handler: MenuPresetClickedHandled);
+					var command = Cmd.CreateCheck(text: preset.Name, tooltip: preset.Info, state: isSelected, handler: MenuPresetClickedHandled);
 					command.CommandParameter = preset.Name;
 					if (string.IsNullOrWhiteSpace(preset.Category))
 					{
@@ -748,7 +748,7 @@ namespace Grasshopper2.Parameters.Special
 				var doc = owner.Document;
 				if (doc == null)
 				{
-					this.Messages = new[] { Message.Warning(nomen: "No Document", info: "This Preset Picker is not part of a document.") };
+					this.Messages = new[] { Message.Warning(text: "No Document", info: "This Preset Picker is not part of a document.") };
 					this.Outputs = Array.Empty<Guid>();
 					this.Presets = Array.Empty<IPreset>();
 					this.Fallback = Array.Empty<string>();
@@ -825,7 +825,7 @@ namespace Grasshopper2.Parameters.Special
 				// offer no presets.
 				if (presets.Count == 0)
 				{
-					messages.Add(Message.Warning(nomen: "No Presets", info: "The preset picker is only meaningful when it's connected to a parameter with named presets."));
+					messages.Add(Message.Warning(text: "No Presets", info: "The preset picker is only meaningful when it's connected to a parameter with named presets."));
 				}
 				this.Presets = presets.ToArray();
 				this.Messages = messages.ToArray();
@@ -859,7 +859,7 @@ namespace Grasshopper2.Parameters.Special
 					switch (i)
 					{
 						case -1:
-							var message = Message.Error(nomen: "Preset Collision", info: $"Two presets named '{p.Name}' define different values and cannot co-exist.");
+							var message = Message.Error(text: "Preset Collision", info: $"Two presets named '{p.Name}' define different values and cannot co-exist.");
 							// A message already in the list is not added again, so repeated
 							// collisions on one name do not stack.
 							if (!messages.Contains(message))
@@ -927,7 +927,7 @@ namespace Grasshopper2.Parameters.Special
 					return null;
 				// The index is clamped rather than rejected; with four presets, -3 returns the
 				// first and 10 returns the last.
-				return Presets[index.Clip(min: 0, max: this.Presets.Length - 1)];
+				return Presets[index.Clip(0, this.Presets.Length - 1)];
 			}
 
 			/// <summary>
@@ -1053,7 +1053,7 @@ namespace Grasshopper2.Parameters.Special
 		{
 			string[]? Names;
 
-			public PresetAction(PresetPickerObject owner) : base(ownerId: owner.InstanceId, effect: Undo.Effects.ExpireSolution)
+			public PresetAction(PresetPickerObject owner) : base(instanceId: owner.InstanceId, response: Undo.Effects.ExpireSolution)
 			{
 				Names = owner._userNames;
 			}

@@ -25,11 +25,11 @@ namespace Grasshopper2.Parameters.Special
     /// The second ring starts with weight 1 and the outer two start at 0. This is the state kept
     /// for widths of 0 to 84.
     /// </summary>
-    private Animated<float> _ux2 = Animators.Finished(1, Duration.Normal, Motion.EaseOut);
-    private Animated<float> _ux3 = Animators.Finished(0, Duration.Normal, Motion.EaseOut);
-    private Animated<float> _ux4 = Animators.Finished(0, Duration.Normal, Motion.EaseOut);
+    private Animated<float> _ux2 = Animators.Finished(1f, Duration.Normal, Motion.EaseOut);
+    private Animated<float> _ux3 = Animators.Finished(0f, Duration.Normal, Motion.EaseOut);
+    private Animated<float> _ux4 = Animators.Finished(0f, Duration.Normal, Motion.EaseOut);
 
-    public ProtractorAttributes(ProtractorObject owner) : base(owner, rows: 3)
+    public ProtractorAttributes(ProtractorObject owner) : base(owner, verticalUnits: 3)
     { }
 
     public override bool AllowVerticalResize { get { return true; } }

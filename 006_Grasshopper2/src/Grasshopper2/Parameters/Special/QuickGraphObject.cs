@@ -15,7 +15,7 @@ namespace Grasshopper2.Parameters.Special
 {
   /// <summary>Shows a number sequence.</summary>
   [IoId("00000000-DFA2-464E-A6C5-CE2E0F3D7CE7")]
-  [Author(Author.QuateNex)]
+  [Author("QuateNex")]
   public sealed class QuickGraphObject : Parameter<double>, ISolutionPriority, IPinCushion
   {
     /// <summary>Initializes a new instance of this type.</summary>

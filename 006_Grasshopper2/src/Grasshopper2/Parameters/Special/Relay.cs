@@ -18,7 +18,7 @@ namespace Grasshopper2.Parameters.Special
   /// A frozen relay keeps repeating the data from the moment of freezing.
   /// </summary>
   [IoId("00000000-d237-4592-bb5c-682ce98c9dce")]
-  [Author(Author.QuateNex)]
+  [Author("QuateNex")]
   public sealed class Relay : Parameter, IRemovalAware
   {
       /// <summary>Default constructor.</summary>

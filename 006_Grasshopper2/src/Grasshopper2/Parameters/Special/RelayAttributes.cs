@@ -3,6 +3,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
+using Grasshopper2.Extensions;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Primitives;
@@ -47,7 +48,7 @@ namespace Grasshopper2.Parameters.Special
 
             switch (Owner.Activity)
             {
-                case Activity.Miniscule:
+                case ObjectActivity.Disabled:
                     // The disabled prefix takes priority, so a relay that is both disabled and
                     // frozen is shown only as disabled in the tooltip.
                     title = "Disabled " + title;
@@ -78,7 +79,7 @@ namespace Grasshopper2.Parameters.Special
 
             // Drawing priority: the disabled cross, then the frozen icon, then the name, so a
             // frozen relay never shows its name.
-            if (Owner.Activity == Activity.Miniscule)
+            if (Owner.Activity == ObjectActivity.Disabled)
             {
                 PointF center = drawBounds.Center;
                 Color cDark   = shade.Apex.Contrast(0.6f);

@@ -524,7 +524,7 @@ namespace Grasshopper2.Parameters.Special {
     /// <since>9.3</since>
     public string StreamPath {
       get {
-        return CustomValues.Get<string>(nameof(StreamPath), null);
+        return CustomValues.Get(nameof(StreamPath), (string)null);
       }
       set {
         CustomValues.Set(nameof(StreamPath), value);

@@ -25,7 +25,7 @@ public sealed class TemporalPickerAttributes : UserInputAttributes<TemporalPicke
   private Animated<float> _balloonUx = Animators.Finished(0.0f, Duration.Normal, Motion.Bounce);
 
   public TemporalPickerAttributes(TemporalPickerObject owner)
-    : base(owner, 3.0f)
+    : base(owner, 3)
   {
     CreateNewPicker();
   }

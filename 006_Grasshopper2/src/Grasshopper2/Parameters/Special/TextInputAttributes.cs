@@ -19,7 +19,7 @@ public sealed class TextInputAttributes : UserInputAttributes<TextInputObject>, 
   private static readonly float _fontDpiFactor = Rhino.Runtime.HostUtils.RunningOnWindows ? 1.33333333f : 1.0f;
 
   public TextInputAttributes(TextInputObject owner)
-    : base(owner, 2.0f)
+    : base(owner, 2)
   {
     // Placeholder sizes until the first draw sets the real frame and content size.
     ScrollFrame = new RectangleF(0, 0, 20, 100);

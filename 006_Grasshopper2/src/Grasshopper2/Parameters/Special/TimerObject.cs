@@ -369,7 +369,7 @@ namespace Grasshopper2.Parameters.Special
         {
             using var cat = panel.BeginCategory("Mode");
 
-            var bar    = panel.AddBar(wrap: true);
+            var bar    = panel.AddBar(true);
             var sched  = new Nomen("Scheduled",
                                    "Targets are recomputed automatically at the configured interval.",
                                    "Mode",
@@ -394,9 +394,9 @@ namespace Grasshopper2.Parameters.Special
         {
             using var cat = panel.BeginCategory("Schedule");
 
-            var barMil = panel.AddBar(wrap: true);
-            var barSec = panel.AddBar(wrap: true);
-            var barMin = panel.AddBar(wrap: true);
+            var barMil = panel.AddBar(true);
+            var barSec = panel.AddBar(true);
+            var barMin = panel.AddBar(true);
 
             barMil.AddRadioToggle(null, new Nomen("10", "Set a ten millisecond refresh schedule.", "Milliseconds", "Delay"), Delay.Ticks == Milli10,   state => { if (state) DelayChange(Milli10);  return; });
             barMil.AddRadioToggle(null, new Nomen("20", "Set a twenty millisecond refresh schedule.", "Milliseconds", "Delay"), Delay.Ticks == Milli20,   state => { if (state) DelayChange(Milli20);  return; });

@@ -167,7 +167,7 @@ public sealed class ToggleAttributes : ParameterAttributes<ToggleObject>
 
     var info = new LazyStrings((LazyString)"Double click to toggle value.", null);
 
-    Tooltip.Frame.Show(Owner.Icon, name, description, info, false, false);
+    UI.Tooltip.Frame.Show(Owner.Icon, name, description, info, false, false);
 
     return true;
   }

@@ -730,6 +730,101 @@ public sealed partial class TreeViewerAttributes : ResizableAttributes<TreeViewe
         _diagramRoot!.Layout(rootPoint, apexPoint, 0.25f * reach, reach);
     }
 
+    /// <summary>
+    /// Texts run down a column and go on at the top of the next column to the right once the frame
+    /// bottom is reached. The gap between columns leaves room for the colour bar and the arrow that
+    /// links one column to the next.
+    /// </summary>
+    private void LayoutPathList(DarkTextList paths)
+    {
+        const float margin = 4f, bar = 10f, gap = 24f;
+        float top = _scrollFrame.Top + margin;
+        float left = _scrollFrame.Left + bar - Owner.ScrollHorizontal;
+        float x = left, y = top, columnWidth = 0f;
+
+        for (int i = 0; i < paths.Count; i++)
+        {
+            var size = paths[i].Size;
+            if (y > top && y + size.Height > _scrollFrame.Bottom - margin)
+            {
+                x += columnWidth + gap;
+                y = top;
+                columnWidth = 0f;
+            }
+
+            paths[i].Bounds = new RectangleF(x, y, size.Width, size.Height);
+            columnWidth = Math.Max(columnWidth, size.Width);
+            y += size.Height;
+        }
+
+        _content = new SizeF(x + columnWidth - left + bar + margin, _scrollFrame.Height);
+    }
+
+    /// <summary>
+    /// The count columns sit against the right edge, each as wide as its widest text or header; a
+    /// column without texts gets no width. The path column takes what is left. Rows scroll
+    /// vertically together.
+    /// </summary>
+    private void LayoutTopology(DarkTextColumn pathColumn, DarkTextColumn itemColumn, DarkTextColumn nullColumn, DarkTextColumn metaColumn, Font font)
+    {
+        const float padding = 8f;
+        DarkTextColumn[] countColumns = [itemColumn, nullColumn, metaColumn];
+
+        float right = _scrollFrame.Right;
+        for (int c = countColumns.Length - 1; c >= 0; c--)
+        {
+            var column = countColumns[c];
+            float width = column.Text is null ? 0f : Math.Max(column.Text.MaximumWidth, font.MeasureString(column.Header).Width) + padding;
+            column.Bounds = RectangleF.FromSides(right - width, _scrollFrame.Top, right, _scrollFrame.Bottom);
+            right -= width;
+        }
+        pathColumn.Bounds = RectangleF.FromSides(_scrollFrame.Left, _scrollFrame.Top, right, _scrollFrame.Bottom);
+
+        var paths = pathColumn.Text;
+        float y = _scrollFrame.Top + 2 - Owner.ScrollVertical;
+        for (int i = 0; i < paths.Count; i++)
+        {
+            var height = paths[i].Size.Height;
+            paths[i].Bounds = new RectangleF(pathColumn.Bounds.Left + 12, y, paths[i].Size.Width, height);
+
+            foreach (var column in countColumns)
+                if (column.Text is not null && i < column.Text.Count)
+                {
+                    var text = column.Text[i];
+                    text.Bounds = new RectangleF(column.Bounds.Right - padding / 2 - text.Size.Width, y, text.Size.Width, height);
+                }
+
+            y += height;
+        }
+
+        _content = new SizeF(_scrollFrame.Width, paths.TotalHeight + 4);
+    }
+
+    private void DrawTopologyColumns(Context context, Shade shade, Font font, DarkTextColumn pathColumn, DarkTextColumn itemColumn, DarkTextColumn nullColumn, DarkTextColumn metaColumn)
+    {
+        var dark = shade.Text;
+        var light = dark.WithA(0.3F);
+
+        foreach (var column in new[] { pathColumn, itemColumn, nullColumn, metaColumn })
+        {
+            if (column.Text is null)
+                continue;
+
+            foreach (var text in column.Text.Texts)
+            {
+                // Rows outside the scroll frame are not drawn.
+                var bounds = text.Bounds;
+                if (bounds.Bottom < _scrollFrame.Top || bounds.Top > _scrollFrame.Bottom)
+                    continue;
+
+                if (text.Colour.HasValue)
+                    context.Graphics.FillRectangle(text.Colour.Value, new RectangleF(bounds.Left - 9, bounds.Top, 8, bounds.Height));
+
+                text.Draw(context.Graphics, font, dark, light);
+            }
+        }
+    }
+
     private sealed class DarkText
     {
         public readonly SizeF Size;
@@ -812,6 +907,13 @@ public sealed partial class TreeViewerAttributes : ResizableAttributes<TreeViewe
         public int Count => _texts.Count;
 
         public DarkText this[int index] => _texts[index];
+
+        public void Add(DarkText text)
+        {
+            _texts.Add(text);
+            MaximumWidth = Math.Max(MaximumWidth, text.Size.Width);
+            TotalHeight += text.Size.Height;
+        }
 
         public IEnumerable<DarkText> Texts
         {

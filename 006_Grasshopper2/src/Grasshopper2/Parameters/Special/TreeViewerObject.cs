@@ -168,7 +168,7 @@ namespace Grasshopper2.Parameters.Special
             var oldTree = LastTree;
             var newTree = final.Tree();
             LastTree = newTree;
-            if (newTree.Similarity(oldTree) < TreeSimilarity.Path)
+            if (newTree.Similarity(oldTree) < TreeSimilarity.Paths)
             {
                 StateChanged?.Invoke(this, EventArgs.Empty);
             }

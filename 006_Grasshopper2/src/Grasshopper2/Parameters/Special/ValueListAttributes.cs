@@ -58,7 +58,7 @@ namespace Grasshopper2.Parameters.Special
       {
         switch (Owner.Mode)
         {
-          case ValueListMode.CycleThrough:
+          case ValueListMode.ShowOne:
             if (PrevBox.Contains(e.ContentLocation))
             {
               Owner.SelectPrev();
@@ -102,7 +102,7 @@ namespace Grasshopper2.Parameters.Special
     {
       return Owner.Mode switch
       {
-        ValueListMode.CycleThrough => PrevBox.Contains(p) || NextBox.Contains(p),
+        ValueListMode.ShowOne => PrevBox.Contains(p) || NextBox.Contains(p),
         _ => RowIndexAt(p) >= 0
       };
     }
@@ -184,7 +184,7 @@ namespace Grasshopper2.Parameters.Special
     {
       switch (Owner.Mode)
       {
-        case ValueListMode.CycleThrough:
+        case ValueListMode.ShowOne:
           if (PrevBox.Contains(e.ContentLocation))
           {
             OverIndex = 0;
@@ -265,7 +265,7 @@ namespace Grasshopper2.Parameters.Special
 
       switch (Owner.Mode)
       {
-        case ValueListMode.CycleThrough:
+        case ValueListMode.ShowOne:
           var loudFont = skin.Shape.FontLoud;
           DrawSingleEntry(context, bounds, shade, loudFont);
           break;

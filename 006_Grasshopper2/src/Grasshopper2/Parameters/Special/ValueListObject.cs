@@ -172,7 +172,7 @@ namespace Grasshopper2.Parameters.Special
     public override void AppendToInputPanel(UI.InputPanel.InputPanel panel)
     {
       AppendUserNameInput(panel);
-      AppendStateInput(panel);
+      AppendStateInput(panel, true, false);
       AppendDisplayModifiers(panel);
       AppendListEditor(panel);
     }
@@ -230,7 +230,7 @@ namespace Grasshopper2.Parameters.Special
 
       grid.StateModified += (sender, args) =>
       {
-        ModifyDocument();
+        Document?.Modify();
         var items = new List<ValueListItem>();
         foreach (var entry in grid.Entries)
         {
@@ -392,7 +392,7 @@ namespace Grasshopper2.Parameters.Special
         {
           var pearOld = Garden.IPear(oldSelection[i].Item, oldSelection[i].Meta);
           var pearNew = Garden.IPear(newSelection[i].Item, newSelection[i].Meta);
-          if (!Garden.PearEquality(pearOld, pearNew))
+          if (!Garden.PearEquality(pearOld, pearNew, true))
           {
             areEqual = false;
             break;

@@ -366,7 +366,7 @@ namespace Grasshopper2.Parameters.Special
 		}
 
 
-		void ddo(VerbNoun name) => Document?.Undo.Do(name, new Actions.PropertyAction(this, nameof(Notations), Effects.ExpireSolution, true));
+		void ddo(VerbNoun name) => Document?.Undo.Do(name, new Undo.Actions.PropertyAction(this, nameof(Notations), Effects.ExpireSolution, true));
 
 		/// <summary>
 		/// The undo record is made before the flag changes. The text is then parsed again under the

@@ -47,7 +47,7 @@ public sealed class ValueObjectAttributes : ResizableAttributes<ValueObject>, IP
         // Resize edges follow the rounded grip widths on both sides; no vertical resizing is
         // offered.
         _gripEdges = new Padding((int)Math.Round(leftWidth), 0, (int)Math.Round(rightWidth), 0);
-        BoxText = new RectangleF(Pivot, Size).AdjustSides(-leftWidth, 0, -rightWidth);
+        BoxText = new RectangleF(Pivot, Size).AdjustSides(-leftWidth, 0, -rightWidth, 0);
     }
 
     public override bool ShowTooltipAt(PointF point)
@@ -92,7 +92,7 @@ public sealed class ValueObjectAttributes : ResizableAttributes<ValueObject>, IP
         var leftWidth = shape.Corners.LeftGripWidth;
         var rightWidth = shape.Corners.RightGripWidth;
 
-        var full = Bounds.AdjustSides(-leftWidth, 0, -rightWidth);
+        var full = Bounds.AdjustSides(-leftWidth, 0, -rightWidth, 0);
         context.Graphics.FillEditRegion(full);
 
         // The field is refreshed from the owner on every draw, so outside changes to the text or

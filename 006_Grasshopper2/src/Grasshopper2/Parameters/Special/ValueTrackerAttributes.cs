@@ -12,6 +12,7 @@ using Grasshopper2.Undo.Actions;
 using System;
 using System.Collections.Generic;
 using DrawColor = Eto.Drawing.Color;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.Parameters.Special
 {

@@ -276,7 +276,7 @@ namespace Grasshopper2.Parameters.Standard {
       /// target unit.
       /// </summary>
       public Twig<Angle> Modify(Twig<Angle> twig) {
-        return twig.Apply(Modify);
+        return twig.Apply(Modify, null, CancellationToken.None);
       }
 
       private Angle Modify(Angle angle) {

@@ -2,6 +2,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Doc;
 using Grasshopper2.Data;
+using Grasshopper2.Data.Meta;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
 using Grasshopper2.UI.ColourPicker;

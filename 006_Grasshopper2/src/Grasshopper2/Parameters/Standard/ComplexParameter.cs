@@ -1,5 +1,6 @@
 using Grasshopper2.Doc;
 using Grasshopper2.Data;
+using Grasshopper2.Data.Meta;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Icon;

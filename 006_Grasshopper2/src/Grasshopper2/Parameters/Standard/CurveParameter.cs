@@ -117,7 +117,7 @@ namespace Grasshopper2.Parameters.Standard
                     unit,
                     "Reparameterise.Reparameterise.Normalise//Reparameterise all curves to have unit domains.",
                     NormaliseDomains == NormalisationMethod.Unit,
-                    onChanged : arg =>
+                    callback: arg =>
                     {
                         if (arg)
                         {
@@ -151,7 +151,7 @@ namespace Grasshopper2.Parameters.Standard
                     length,
                     "Reparameterise.Reparameterise.Length//Reparameterise all curves to have domains from [0.0 to Length].",
                     NormaliseDomains == NormalisationMethod.Length,
-                      onChanged: arg =>
+                      callback: arg =>
                       {
                           if (arg)
                           {
@@ -179,7 +179,7 @@ namespace Grasshopper2.Parameters.Standard
                     non,
                     "Reparameterise.Reparameterise.Natural//Reparameterise all curves to have natural domains.",
                     NormaliseDomains == NormalisationMethod.Natural,
-                    onChanged: arg =>
+                    callback: arg =>
                     {
                         if (arg)
                         {
@@ -296,7 +296,7 @@ namespace Grasshopper2.Parameters.Standard
                     // Checker counts failures and records lossy conversions, which are reported as
                     // messages below.
                     var checker = new Checker();
-                    tree = tree.ConvertItems(checker.Convert, token: solution.Token);
+                    tree = tree.ConvertItems(checker.Convert, null, solution.Token);
                     intermediateResult.SetTree(tree);
 
                     switch (checker.FailedConversionCount)
@@ -318,7 +318,7 @@ namespace Grasshopper2.Parameters.Standard
                 if (NormaliseDomains != NormalisationMethod.None || FlipCurves)
                 {
                     var modifier = new CurveModifier(FlipCurves, NormaliseDomains);
-                    tree = tree.ConvertItems(modifier.Modify, token: solution.Token);
+                    tree = tree.ConvertItems(modifier.Modify, null, solution.Token);
                     intermediateResult.SetTree(tree);
                 }
             }
@@ -470,7 +470,7 @@ namespace Grasshopper2.Parameters.Standard
                 
                 // Only casts whose merit is not Equal are recorded, so exact matches produce no
                 // message.
-                if (merit != Merit.Equal)
+                if (merit != Merit.Direct)
                 {
                     Record.Add(merit, $"Conversion from {type.Format(GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.Lower)} to {casted.GetType().Format(GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.Lower)}. {description}");
                 }

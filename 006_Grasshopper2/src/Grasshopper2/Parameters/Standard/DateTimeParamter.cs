@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Design.Serialization;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
 using Grasshopper2.Doc;
@@ -46,9 +45,9 @@ namespace Grasshopper2.Parameters.Standard
                                           (
                                               name: "Date",
                                               info: "Calendar Date. A day in the Gregorian calendar, with an optional time-of-day component. Valid dates are defined between the beginning of 1 CE and the end of 9999 CE.",
-                                              tab: "Params",
-                                              group: "Numeric",
-                                              index: 4,
+                                              chapter: "Params",
+                                              section: "Numeric",
+                                              slot: 4,
                                               Rank.Obscure)) { }
 
         public DateTimeParameter(Nomen nomen, Access access = Access.Tree)

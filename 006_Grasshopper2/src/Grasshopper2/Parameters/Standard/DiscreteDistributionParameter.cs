@@ -17,7 +17,7 @@ namespace Grasshopper2.Parameters.Standard
         /// Initialise a new DiscreteDistributionParameter.
         /// </summary>
         public DiscreteDistributionParameter()
-          : base(new("D-Distribution", "Discrete distribution. A discrete statistical probability distribution.", "Params", "Numeric", 3, Rank.Obscure))
+          : base(new Nomen("D-Distribution", "Discrete distribution. A discrete statistical probability distribution.", "Params", "Numeric", 3, Rank.Obscure))
         {
         }
         /// <summary>

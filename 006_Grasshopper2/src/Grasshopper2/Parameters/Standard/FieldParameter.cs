@@ -30,7 +30,7 @@ namespace Grasshopper2.Parameters.Standard
         /// Initialise a new FieldParameter.
         /// </summary>
         public FieldParameter()
-          : base(new("Field", "Scalar or vector field. A three-dimensional, volumetric entity with locally differing values.", "Params", "Geometric", 0, Rank.Obscure))
+          : base(new Nomen("Field", "Scalar or vector field. A three-dimensional, volumetric entity with locally differing values.", "Params", "Geometric", 0, Rank.Obscure))
         {
         }
         /// <summary>
@@ -144,8 +144,8 @@ namespace Grasshopper2.Parameters.Standard
                   });
 
                 bar.AddSpacer();
-                bar.AddSpacer(24);
-                bar.AddSpacer(24);
+                bar.AddSpacer(Nomen.Empty, 24, 0x3fffffff);
+                bar.AddSpacer(Nomen.Empty, 24, 0x3fffffff);
                 unitise.OnColour = OpenColor.Blue7;
                 reverse.OnColour = OpenColor.Blue6;
 
@@ -206,7 +206,7 @@ namespace Grasshopper2.Parameters.Standard
                 }
                 if (ReverseFields)
                 {
-                    fields = fields.ConvertItems((f) =>
+                    fields = fields.ConvertItems<Field>((f) =>
                     {
                         // Constants are negated in place, e.g. a constant 3 becomes -3, rather
                         // than being wrapped in a multiplication field.

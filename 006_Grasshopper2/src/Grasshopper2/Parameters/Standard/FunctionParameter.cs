@@ -21,7 +21,7 @@ namespace Grasshopper2.Parameters.Standard
         /// Initialise a new FunctionParameter.
         /// </summary>
         public FunctionParameter()
-          : base(new("Function", "Mathematical Function. A univariate function of the form $f:X→Y$, with both $X$ and $Y$ being normal numbers.", "Params", "Numeric", 2, Rank.Obscure))
+          : base(new Nomen("Function", "Mathematical Function. A univariate function of the form $f:X→Y$, with both $X$ and $Y$ being normal numbers.", "Params", "Numeric", 2, Rank.Obscure))
         {
             // A colour change expires the solution on a delay so that the tint is reapplied in
             // ProcessResult.

@@ -26,7 +26,7 @@ namespace Grasshopper2.Parameters.Standard
         /// hidden rank. Use this constructor when you need to instantiate the parameter without initial
         /// configuration. The default access type is Access.Tree.</remarks>
         public GH1InteropParameter()
-          : base(new(string.Empty, string.Empty, string.Empty, string.Empty, 0, Rank.Hidden))
+          : base(new Nomen(string.Empty, string.Empty, string.Empty, string.Empty, 0, Rank.Hidden))
         {
         }
         /// <summary>

@@ -21,7 +21,7 @@ namespace Grasshopper2.Parameters.Standard
         /// Initialise a new GenericParameter.
         /// </summary>
         public GenericParameter() 
-          : base(new("Generic", "Generic data. This parameter can contain any kind of data.", "Params", "Data", 0, Rank.Normal))
+          : base(new Nomen("Generic", "Generic data. This parameter can contain any kind of data.", "Params", "Data", 0, Rank.Normal))
         {
         }
         /// <summary>

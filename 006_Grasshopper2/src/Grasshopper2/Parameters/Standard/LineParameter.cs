@@ -5,7 +5,12 @@ namespace Grasshopper2.Parameters.Standard;
 using Rhino.Geometry.Intersect;
 
 using Data;
+using Display;
+using Extensions;
 using Pickers;
+using UI;
+using UI.Canvas;
+using UI.Icon;
 
 /// <summary>
 /// Parameter holding Line values that can be picked in Rhino, previewed, baked and dragged in the
@@ -18,10 +23,10 @@ public class LineParameter
   , IDragAware
 {
   public LineParameter()
-    : base(new("Line",
+    : base(new Nomen("Line",
       info: "Line. A linear curve between two end points in three-dimensional space. "
       + "Depending on context, lines can be treated as finite or infinite entities.",
-      category: "Params", subCategory: "Geometric", order: 2, rank: Rank.Vital))
+      chapter: "Params", section: "Geometric", slot: 2, rank: Rank.Vital))
   { }
 
   public LineParameter(Nomen nomen, Access access = Access.Tree) : base(nomen, access) { }
@@ -259,7 +264,7 @@ public class LineParameter
     catch (Exception ex)
     {
       // The exception is tagged with this location and swallowed; the drag then reports failure.
-      ex.Add("LineParameter.DragShape()");
+      Diagnostics.Logger.Add(ex, "LineParameter.DragShape()");
       return false;
     }
   }

@@ -3,6 +3,7 @@ using GrasshopperIO;
 namespace Grasshopper2.Parameters.Standard;
 
 using Types.Linguistic;
+using UI;
 
 /// <summary>
 /// Provides a pin to explicitly override the linguistic culture.
@@ -15,9 +16,9 @@ public sealed class LinguisticCulturePin : Pin<Language>
   /// Initializes a new instance of the <see cref="LinguisticCulturePin"/> class.
   /// </summary>
   public LinguisticCulturePin()
-    : base(new("Linguistic Culture",
+    : base(new Nomen("Linguistic Culture",
       info: "A linguistic culture override for language specific operations.",
-      category: "Params", subCategory: "Util", order: 100, rank: Rank.Obscure))
+      chapter: "Params", section: "Util", slot: 100, rank: Rank.Obscure))
   {
     // Defaults to the invariant culture, so language specific operations give the same results on
     // every machine unless overridden.
@@ -35,7 +36,7 @@ public sealed class LinguisticCulturePin : Pin<Language>
   /// <summary>
   /// Gets the static <see cref="Guid"/> for this <see cref="LinguisticCulturePin"/>.
   /// </summary>
-  public static readonly Guid Id = IO.GetIoId<LinguisticCulturePin>();
+  public static readonly Guid Id = IO.GetIoId(typeof(LinguisticCulturePin));
 
   /// <inheritdoc/>
   public override Guid PinTypeId => Id;

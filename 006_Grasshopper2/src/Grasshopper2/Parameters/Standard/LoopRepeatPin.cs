@@ -2,6 +2,8 @@ using GrasshopperIO;
 
 namespace Grasshopper2.Parameters.Standard;
 
+using UI;
+
 /// <summary>
 /// Provides a pin to override number of iterations performed within a looping cluster.
 /// </summary>
@@ -13,9 +15,9 @@ public sealed class LoopRepeatPin : Pin<int>
   /// Initializes a new instance of the <see cref="LoopRepeatPin"/> class.
   /// </summary>
   public LoopRepeatPin()
-    : base(new("Loop Repeat",
+    : base(new Nomen("Loop Repeat",
       info: "Override the number of iterations performed within a looping cluster.",
-      category: "Params", subCategory: "Util", order: 10, rank: Rank.Obscure))
+      chapter: "Params", section: "Util", slot: 10, rank: Rank.Obscure))
   {
     // Unlike the culture pin, no default value is set, so the iteration count is only overridden
     // once the user supplies one.
@@ -31,7 +33,7 @@ public sealed class LoopRepeatPin : Pin<int>
   /// <summary>
   /// Gets the static <see cref="Guid"/> for this <see cref="LoopRepeatPin"/>.
   /// </summary>
-  public static readonly Guid Id = IO.GetIoId<LoopRepeatPin>();
+  public static readonly Guid Id = IO.GetIoId(typeof(LoopRepeatPin));
 
   /// <inheritdoc/>
   public override Guid PinTypeId => Id;

@@ -2,6 +2,9 @@ using GrasshopperIO;
 
 namespace Grasshopper2.Parameters.Standard;
 
+using UI;
+using UI.Icon;
+
 /// <summary>
 /// Parameter for single mesh faces, which hold vertex indices only and so carry no own display,
 /// picking or baking.
@@ -11,9 +14,9 @@ namespace Grasshopper2.Parameters.Standard;
 public class MeshFacetParameter : Parameter<MeshFace>
 {
   public MeshFacetParameter()
-    : base(new("Mesh Facet",
+    : base(new Nomen("Mesh Facet",
       info: "Mesh Facet. A triangular or quadrangular facet connecting three or four mesh vertices.",
-      category: "Params", subCategory: "Geometric", order: 5, rank: Rank.Obscure))
+      chapter: "Params", section: "Geometric", slot: 5, rank: Rank.Obscure))
   { }
 
   public MeshFacetParameter(Nomen nomen, Access access = Access.Tree) : base(nomen, access) { }

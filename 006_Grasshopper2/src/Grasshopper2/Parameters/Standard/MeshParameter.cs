@@ -3,7 +3,10 @@ using GrasshopperIO;
 namespace Grasshopper2.Parameters.Standard;
 
 using Data;
+using Display;
 using Pickers;
+using UI;
+using UI.Icon;
 
 /// <summary>
 /// Parameter holding meshes, with picking, preview and an option to hide mesh edges in the display.
@@ -15,9 +18,9 @@ public class MeshParameter : BakeAwareParameter<Mesh>
   private bool _drawEdges = true;
 
   public MeshParameter()
-    : base(new("Mesh",
+    : base(new Nomen("Mesh",
       info: "Mesh. A type of surface geometry consisting of a discrete patchwork of polygonal facets.",
-      category: "Params", subCategory: "Geometric", order: 5, rank: Rank.Normal))
+      chapter: "Params", section: "Geometric", slot: 5, rank: Rank.Normal))
   { }
 
   public MeshParameter(Nomen nomen, Access access = Access.Tree) : base(nomen, access) { }

@@ -3,6 +3,8 @@ using GrasshopperIO;
 namespace Grasshopper2.Parameters.Standard;
 
 using Data.Meta;
+using UI;
+using UI.Icon;
 
 /// <summary>
 /// Parameter for meta data collections, the named values attached to regular data.
@@ -12,9 +14,9 @@ using Data.Meta;
 public class MetaDataParameter : Parameter<MetaData>
 {
   public MetaDataParameter()
-    : base(new("Meta Data",
+    : base(new Nomen("Meta Data",
       info: "Meta data. A collection of one or more named values storing additional information linked to regular data.",
-      category: "Params", subCategory: "Data", order: 3, rank: Rank.Obscure))
+      chapter: "Params", section: "Data", slot: 3, rank: Rank.Obscure))
   { }
 
   public MetaDataParameter(Nomen nomen, Access access = Access.Tree) : base(nomen, access) { }

@@ -3,6 +3,8 @@ using GrasshopperIO;
 namespace Grasshopper2.Parameters.Standard;
 
 using Data.Meta;
+using UI;
+using UI.Icon;
 
 /// <summary>
 /// Parameter for meta names, the textual keys that look up single values inside meta data.
@@ -12,9 +14,9 @@ using Data.Meta;
 public class MetaNameParameter : Parameter<MetaName>
 {
   public MetaNameParameter()
-    : base(new("Meta Name",
+    : base(new Nomen("Meta Name",
       info: "Meta name. A textual key identifying a specific meta value in a collection of meta data.",
-      category: "Params", subCategory: "Data", order: 3, rank: Rank.Obscure))
+      chapter: "Params", section: "Data", slot: 3, rank: Rank.Obscure))
   { }
 
   public MetaNameParameter(Nomen nomen, Access access = Access.Tree) : base(nomen, access) { }

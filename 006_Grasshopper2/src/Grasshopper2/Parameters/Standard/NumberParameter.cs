@@ -26,8 +26,8 @@ namespace Grasshopper2.Parameters.Standard
     public NumberParameter() : base(new Nomen("Number",
       $"Decimal number. A signed number with a fractional part. " +
       $"Numbers can represent both very small and very large values, " +
-      $"but are limited to about 16 significant digits regardless of their magnitude.", nameof(Params),
-      nameof(SubCategory.Numeric), 0,
+      $"but are limited to about 16 significant digits regardless of their magnitude.", StandardCategories.Params,
+      StandardCategories.Numeric, 0,
       Rank.Vital))
     { }
 

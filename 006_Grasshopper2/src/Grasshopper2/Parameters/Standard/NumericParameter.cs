@@ -6,6 +6,7 @@ using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Assistants;
 using Grasshopper2.Types.Numeric;
+using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using GrasshopperIO;
 
@@ -21,7 +22,7 @@ namespace Grasshopper2.Parameters.Standard
   {
     public NumericParameter() : base(new Nomen("Numeric", $"Numeric value. This parameter supports many " +
       $"different kinds of numbers, including decimals, limitless integers, angles and complex numbers.",
-      nameof(Params), nameof(SubCategory.Numeric),
+      StandardCategories.Params, StandardCategories.Numeric,
       0, Rank.Obscure))
     {
       // A new parameter keeps every exotic kind, but one read from storage without ExoticFilter
@@ -66,7 +67,7 @@ namespace Grasshopper2.Parameters.Standard
         var checker = new TypeChecker(this.ExoticFilter);
         // Every item is normalised, so the output holds only int, double, or the exotic kinds that
         // the filter allows.
-        intermediateStructure = intermediateStructure.ConvertItems(checker.Convert);
+        intermediateStructure = intermediateStructure.ConvertItems(checker.Convert, null, solution.Token);
         intermediateResult.SetTree(intermediateStructure);
       }
 

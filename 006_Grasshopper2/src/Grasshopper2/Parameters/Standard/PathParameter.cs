@@ -3,6 +3,7 @@ using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Migration;
 using Grasshopper2.Interop;
+using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using GrasshopperIO;
 
@@ -21,7 +22,7 @@ namespace Grasshopper2.Parameters.Standard
     /// given.
     /// </summary>
     public PathParameter() : base(new Nomen("Path", "Tree Path. A sequence of non-negative integers" +
-      " identifying individual lists in data trees.", nameof(Params), "Data",
+      " identifying individual lists in data trees.", StandardCategories.Params, "Data",
       5,
       Rank.Obscure))
     {

@@ -42,7 +42,7 @@ namespace Grasshopper2.Parameters.Standard
 
     protected override void CreateDisplayFromTree(Tree<Point2d> tree, DisplayBag bag, CancellationToken token)
     {
-      if (Kind == Kind.Input || Kind == Kind.None)
+      if (Kind == Kind.Input || Kind == Kind.Floating)
       {
         if (Inputs.Count > 0)
         {

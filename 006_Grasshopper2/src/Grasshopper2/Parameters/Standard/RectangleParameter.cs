@@ -331,7 +331,7 @@ namespace Grasshopper2.Parameters.Standard
         // The highlight is decided by comparing part and index, since a handle cannot be compared
         // as a nullable struct directly.
         var highlight = active.HasValue && active.Value.Part == candidate.Part && active.Value.Index == candidate.Index;
-        var kind = highlight ? PointKind.High : PointKind.Active;
+        var kind = highlight ? PointKind.Active : PointKind.Active;
 
         hit.AddPoints( kind, position );
         if( candidate.Part == RectPart.Rotate )

@@ -336,7 +336,7 @@ namespace Grasshopper2.Parameters.Standard
 
                 // Only conversions that report a merit are recorded; an unspecified merit means
                 // the cast needed no explanation.
-                if (merit != Merit.Unspecified) Record.Add(merit, $"Conversion from {Naming.Format(type, Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower)} to {Naming.Format(converted.GetType(), Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower)}. " + why);
+                if (merit != Merit.Direct) Record.Add(merit, $"Conversion from {Naming.Format(type, Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower)} to {Naming.Format(converted.GetType(), Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower)}. " + why);
                 return converted;
             }
         }
@@ -370,7 +370,7 @@ namespace Grasshopper2.Parameters.Standard
                         intermediateResult.SetTree(tree);
 
                         foreach (string err in checker.Errors)
-                            intermediateResult.AddMessage(Message.Error(err));
+                            intermediateResult.AddMessage(Message.Error("Non-surface data", err));
 
                         intermediateResult.AddMessages(Messages.FromConversionRecord(checker.Record));
                     }

@@ -69,7 +69,7 @@ namespace Grasshopper2.Parameters.Standard
         {
             // Input and object parameters return right after adding the dots, and every other kind
             // adds the same dots too, so all kinds preview every text dot in the tree.
-            if (Kind == Parameters.Kind.Input || Kind == Parameters.Kind.Object)
+            if (Kind == Parameters.Kind.Input || Kind == Parameters.Kind.Floating)
             {
                 bag.AddTexts(tree.AllPears);
                 return;

@@ -265,7 +265,7 @@ namespace Grasshopper2.Parameters.Standard
             _expireDebounce = new DelayedMethod(
                 WatcherExpireHandler,
                 TimeSpan.FromMilliseconds(100),
-                periodic: false);
+                startImmediately: false);
             DocumentChanged += OnDocumentChanged;
         }
 
@@ -682,7 +682,7 @@ namespace Grasshopper2.Parameters.Standard
 
             public Twig<string> Modify(Twig<string> twig)
             {
-                return twig.Apply(Modify);
+                return twig.Apply(Modify, null, CancellationToken.None);
             }
 
             /// <summary>

@@ -76,7 +76,7 @@ public class TextPatternParameter : Parameter<string>
     {
       using (panel.BeginCategory("Pattern Behaviour"))
       {
-        var casingBar = panel.AddBar(vertical: true);
+        var casingBar = panel.AddBar(true);
         casingBar.ElementHeight = 20;
 
         var sensitiveNomen = new Nomen("Sensitive", "The pattern is case sensitive.", "Casing", "Casing", 0, Rank.Normal, null);
@@ -108,7 +108,7 @@ public class TextPatternParameter : Parameter<string>
         sensitiveToggle.OnColour = Eto.Drawing.OpenColor.Pink7;
         caseInsensitiveToggle.OnColour = Eto.Drawing.OpenColor.Grape7;
 
-        var modeBar = panel.AddBar(vertical: true);
+        var modeBar = panel.AddBar(true);
         modeBar.ElementHeight = 20;
         var equalsIcon = UI.Icon.AbstractIcon.FromName("ModifierEqualsPattern");
         var startsWithIcon = UI.Icon.AbstractIcon.FromName("ModifierStartsWithPattern");

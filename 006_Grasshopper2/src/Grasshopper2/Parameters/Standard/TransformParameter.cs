@@ -43,7 +43,7 @@ public class TransformParameter : Parameter<Transform>
     if (StandardPickers.GetTransform(ref userSelection, out var transform) == Result.Success)
     {
       this.CustomValues.Set("PickType", (int)userSelection);
-      return transform.Pear();
+      return Garden.Pear(transform);
     }
     // A cancelled or failed pick returns null, the same as when the getter cannot begin.
     return default;

@@ -44,7 +44,7 @@ public class TriangleParameter : BakeAwareParameter<Triangle>, IDragAware
       return null;
 
     if (StandardPickers.GetTriangle(out var triangle, "Start of triangle base", "End of triangle base", "Third point of triangle") == Result.Success)
-      return triangle.Pear();
+      return Garden.Pear(triangle);
 
     return default;
   }
@@ -200,7 +200,7 @@ public class TriangleParameter : BakeAwareParameter<Triangle>, IDragAware
 
     for (var i = 0; i < 3; i++)
     {
-      var kind = (i == minIdx) ? PointKind.Active : PointKind.Inactive;
+      var kind = (i == minIdx) ? PointKind.Active : PointKind.Hinting;
       hit.AddPoints(kind, points[i]);
     }
 

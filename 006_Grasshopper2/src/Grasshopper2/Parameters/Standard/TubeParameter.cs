@@ -40,7 +40,7 @@ public class TubeParameter : BakeAwareParameter<Tube>
       return null;
 
     if (StandardPickers.GetTube(out var tube) == Result.Success)
-      return tube.Pear();
+      return Garden.Pear(tube);
 
     return default;
   }

@@ -2,7 +2,6 @@ using System.Threading;
 
 using Rhino;
 using Rhino.DocObjects;
-using Rhino.Render.PhysicallyBased;
 
 using GrasshopperIO;
 

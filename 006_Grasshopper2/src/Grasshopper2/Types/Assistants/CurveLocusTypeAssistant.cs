@@ -94,7 +94,7 @@ namespace Grasshopper2.Types.Assistants
       // false.
       if (instance.Kind == CurveLocusKind.Length)
       {
-        length = instance.Value;
+        length = (double)instance.Value;
         return true;
       }
 

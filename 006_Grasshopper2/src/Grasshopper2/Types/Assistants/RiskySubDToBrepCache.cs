@@ -54,7 +54,7 @@ namespace Grasshopper2.Types.Assistants
       if (subd is null || subd.Disposed)
         return null;
 
-      var pointer = Interop.NativeGeometryConstPointer(subd);
+      var pointer = Rhino.Runtime.Interop.NativeGeometryConstPointer(subd);
       if (pointer == IntPtr.Zero)
         return null;
 

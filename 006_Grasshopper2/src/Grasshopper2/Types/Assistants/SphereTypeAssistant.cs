@@ -128,7 +128,7 @@ namespace Grasshopper2.Types.Assistants
       var val = existing?.Item ?? new Sphere(Plane.WorldXY, 1.0);
 
       var frags = Fragments.Create(text, Fragmentation.Default).Reduced.InnerContent;
-      if (!Interpret.Bind(frags, _syntax, out var args, out var fail))
+      if (!Interpret.Bind<Sphere>(frags, _syntax, out var args, out var fail))
         return fail;
 
       var center = Interpret.Frame(args[0].Value, val.EquatorialPlane);

@@ -39,7 +39,7 @@ namespace Grasshopper2.Types.Assistants
       for (var v = instance.Vertices.First; v is object; v = v.Next)
         list.Add(v.SurfacePoint());
 
-      if (PlaneFitResult.Failed == Plane.FitPlaneToPoints(list, out plane))
+      if (PlaneFitResult.Failure == Plane.FitPlaneToPoints(list, out plane))
       {
         plane = Plane.Unset;
         deviation = double.NaN;

@@ -132,7 +132,7 @@ public sealed class SurfaceLocusTypeAssistant : TypeAssistant<SurfaceLocus>
         {
             // Four significant digits keep each value within its narrow column; Exact supplies the
             // full form on hover.
-            var format = NumberFormat.Honest.Modify(precision: 4, exponentialPrecision: 4);
+            var format = NumberFormat.Honest.Modify(maximumDecimals: 4, mantissaMaximumDecimals: 4);
             Cell Number(string label, int index)
             {
                 double value = locus.Coordinate(index);

@@ -10,6 +10,7 @@ using Grasshopper2.Display;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types.Assistant;
+using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 
 namespace Grasshopper2.Types.Assistants
@@ -181,7 +182,7 @@ namespace Grasshopper2.Types.Assistants
         public override BoundingBox BoundingBox(Types.Shapes.Triangle instance)
         {
             if (!instance.IsValid)
-                return BoundingBox.Unset;
+                return Rhino.Geometry.BoundingBox.Unset;
 
             return instance.BoundingBox;
         }

@@ -1782,7 +1782,7 @@ namespace Grasshopper2.Types.Colour
        || text.Equals("Octarine", StringComparison.OrdinalIgnoreCase))
       {
         // Use the current time as a seed to enable time-dependent animation
-        var random = new Random((int)(DateTime.Now.Ticks % 10000));
+        var random = new System.Random((int)(DateTime.Now.Ticks % 10000));
         var r = (float)random.NextDouble();
         var g = (float)random.NextDouble();
         var b = (float)random.NextDouble();

@@ -41,7 +41,7 @@ sealed class ConstantGradient : Gradient
   /// <summary>
   /// The colour never varies, so any parameter range gives the same result.
   /// </summary>
-  public override (double a, double b) IntrinsicDomain => (0, 1);
+  public override (double lower, double upper) IntrinsicDomain => (0, 1);
 
   public override string ToString()
   {

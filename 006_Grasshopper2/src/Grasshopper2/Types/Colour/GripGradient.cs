@@ -206,7 +206,7 @@ namespace Grasshopper2.Types.Colour
     public Progression Progression { get; }
 
     /// <summary>Gets the intrinsic domain of the gradient.</summary>
-    public override (double T0, double T1) IntrinsicDomain => (_grips[0].Parameter, _grips.Last().Parameter);
+    public override (double lower, double upper) IntrinsicDomain => (_grips[0].Parameter, _grips.Last().Parameter);
 
     public override string ToString()
     {
@@ -215,7 +215,7 @@ namespace Grasshopper2.Types.Colour
         return presetName;
 
       var items = new List<string>(GripCount + 1);
-      if (Space != Space3.Cartesian)
+      if (Space != Space3.Rgb)
         items.Add(Space.ToName() ?? "");
       if (Progression != Progression.Linear)
         items.Add($"{Progression}");
@@ -538,7 +538,7 @@ namespace Grasshopper2.Types.Colour
           break;
         case Progression.Linear:
           // This one only works for "denatured colours"
-          if (Space == Space3.Cartesian)
+          if (Space == Space3.Rgb)
             DrawLinear(graphics, rectangle, t0, t1);
           else
             base.Draw(graphics, rectangle, parameter0, parameter1);

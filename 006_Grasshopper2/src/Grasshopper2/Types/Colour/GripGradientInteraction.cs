@@ -127,7 +127,7 @@ namespace Grasshopper2.Types.Colour
     private static VectorIcon CreateInterpolationIcon()
     {
       var builder = new Builder(48);
-      using (builder.WithEdge(new Color(1.0f, 1.0f, 1.0f, 0.2f)))
+      using (builder.WithEdge(new Color(1.0f, 1.0f, 1.0f, 0.2f), 1.0f))
       {
         for (var i = 8; i < 48; i += 8)
         {
@@ -811,7 +811,7 @@ namespace Grasshopper2.Types.Colour
 
           // Converts the pixel distance from the press point into parameter units. Example: bounds
           // 200 px wide, domain 0..1, a 50 px move gives dx = 0.25.
-          var dx = (e.ContentLocation.X - this._drag.X) / this.Owner.Bounds.Width;
+          double dx = (e.ContentLocation.X - this._drag.X) / this.Owner.Bounds.Width;
           dx *= this.Owner.Parameter1 - this.Owner.Parameter0;
           this.MoveSelectedGrips(dx, true);
           return Response.Handled;

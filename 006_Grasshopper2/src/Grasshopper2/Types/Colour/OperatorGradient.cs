@@ -48,13 +48,13 @@ namespace Grasshopper2.Types.Colour
     public Gradient A { get; }
     public Gradient B { get; }
 
-    public override (double Minimum, double Maximum) IntrinsicDomain
+    public override (double lower, double upper) IntrinsicDomain
     {
       get
       {
         var domainA = A.IntrinsicDomain;
         var domainB = B.IntrinsicDomain;
-        return (Math.Min(domainA.Minimum, domainB.Minimum), Math.Max(domainA.Maximum, domainB.Maximum));
+        return (Math.Min(domainA.lower, domainB.lower), Math.Max(domainA.upper, domainB.upper));
       }
     }
 

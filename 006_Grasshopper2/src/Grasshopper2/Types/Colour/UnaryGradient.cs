@@ -51,7 +51,7 @@ namespace Grasshopper2.Types.Colour
          get;
       }
 
-      public override (double A, double B) IntrinsicDomain => A.IntrinsicDomain;
+      public override (double lower, double upper) IntrinsicDomain => A.IntrinsicDomain;
 
       protected override Colour? ColourAtInternal(double gradientParameter)
       {

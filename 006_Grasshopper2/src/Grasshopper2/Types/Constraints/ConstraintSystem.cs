@@ -440,7 +440,7 @@ public sealed class ConstraintSystem
         }
         else if (lg.Value.Type is ValueKind.Coordinate)
         {
-          newLocation = new Point2d(lg.Value.Coordinate.Item1, lg.Value.Coordinate.Item2);
+          newLocation = new Point2d((double)lg.Value.Coordinate.Item1, (double)lg.Value.Coordinate.Item2);
           type        = NodeType.Fixed;
         }
         deltas.Add(node.Location);

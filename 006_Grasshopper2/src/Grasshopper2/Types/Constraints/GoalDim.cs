@@ -464,7 +464,7 @@ public sealed class GoalDim
       return false;
     // Drag increments exist only for constant values; expressions never yield one, so false is
     // returned for them.
-    if (this.Goal.Value.Type == ValueKind.Constant)
+    if (this.Goal.Value.Type == ValueKind.Number)
     {
       var midLine = TextBox.MidLine;
       var start = midLine.Start;
@@ -541,7 +541,7 @@ public sealed class GoalDim
     // kind must match the goal.
     if (this.Goal is LocationGoal)
     {
-      if (value.Type == ValueKind.Constant)
+      if (value.Type == ValueKind.Number)
         return false;
     }
     else

@@ -1,5 +1,6 @@
 using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
+using Grasshopper2.Extensions;
 using Grasshopper2.Types.Constraints.Goals;
 
 namespace Grasshopper2.Types.Constraints;

@@ -202,7 +202,7 @@ namespace Grasshopper2.Types.Constraints {
       // Grid snapping applies only to free positions, never to an existing point that was hit.
       if (GridSnap) (x, y) = SketchGrid.Snap((x, y), GridSpacing);
 
-      return new SketchSnap(x, y);
+      return new SketchSnap(x, y, null);
     }
 
     /// <summary>
@@ -449,7 +449,7 @@ namespace Grasshopper2.Types.Constraints {
       }
 
       // Anything that is neither a dimension nor a fix is treated as a relation with no host.
-      return PreviewRelation(id, ID.None, text);
+      return PreviewRelation(id, Consol.ID.None, text);
     }
 
     public void EndValueEdit(bool keep) {
@@ -792,7 +792,7 @@ namespace Grasshopper2.Types.Constraints {
         if (entity is Point) continue;
 
         foreach (LineF segment in Segments(Outline(entity))) {
-          PointF nearest = segment.ClosestPoint(control);
+          PointF nearest = segment.ClosestPoint(control, true);
           float distance = nearest.Distance(control);
 
           if (distance < bestDistance) {
@@ -1321,8 +1321,8 @@ namespace Grasshopper2.Types.Constraints {
       // Both sizes are offered, so the menu's own scaling doesn't have to smooth a 24px
       // icon down and turn its antialiasing to a bitmap's worth of mud.
       return new global::Eto.Drawing.Icon(
-        new IconFrame(1, icon.DrawToBitmap(new Size(16, 16), background: background)),
-        new IconFrame(2, icon.DrawToBitmap(new Size(32, 32), background: background)));
+        new IconFrame(1, icon.DrawToBitmap(new Size(16, 16), 0, background)),
+        new IconFrame(2, icon.DrawToBitmap(new Size(32, 32), 0, background)));
     }
 
     /// <summary>Whether the sketch shows its outputs, for naming and measuring, rather than its geometry for drawing.</summary>
@@ -1706,7 +1706,7 @@ namespace Grasshopper2.Types.Constraints {
           // Any part of the entity, rather than needing all of it, so a shape that is
           // bigger than the selection area can still be picked by drawing across it.
           inside = outline.Any(frame.Contains)
-            || Segments(outline).Any(segment => e.Window.Selects(Map(segment)));
+            || Segments(outline).Any(segment => e.Window.Selects(Map(segment), 0.5f));
         } else {
           // A plain window needs every outline point inside.
           inside = outline.All(frame.Contains);

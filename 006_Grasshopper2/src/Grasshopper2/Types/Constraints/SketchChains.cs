@@ -172,7 +172,7 @@ namespace Grasshopper2.Types.Constraints
         if (reversed)
           Array.Reverse (points);
         for (int i = 1; i < points.Length; ++i)
-          area += points [i-1].x * points [i].y - points [i].x * points [i-1].y;
+          area += points [i-1].X * points [i].Y - points [i].X * points [i-1].Y;
       }
       return area / 2;
     }

@@ -89,7 +89,7 @@ namespace Grasshopper2.Types.Constraints
         // The longest run of the curve that falls within the view.
 
         var outside = Visible (
-          SketchShapes.Shape (sketch, entity).Select (p => push (p.x, p.y)).ToArray (), room);
+          SketchShapes.Shape (sketch, entity).Select (p => push (p.X, p.Y)).ToArray (), room);
 
         // Only the longest visible run takes the label; a curve with none in view gets no label.
         var run = outside.OrderByDescending (Length).FirstOrDefault ();

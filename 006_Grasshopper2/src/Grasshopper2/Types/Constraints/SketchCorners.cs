@@ -194,7 +194,7 @@ namespace Grasshopper2.Types.Constraints
                     return sketch.AddLine(a, b, out Line chamfer);
                 }
 
-                case CornerCut.Round:
+                case CornerCut.Arc:
                 {
                     (double cx, double cy) = CentreTouching(ax, ay, tangentA, bx, by);
                     sketch = sketch.AddPoint(cx, cy, out Point centre);

@@ -103,7 +103,7 @@ internal sealed class SketchFigureFrames
       Sketch[] frames;
       ID subject;
 
-      if (motion.Kind == MotionKind.Drag)
+      if (motion.Kind == SketchFigureMotionKind.Point)
       {
         // A gesture that names nothing is recorded and skipped, and the next motion starts from
         // the same last frame.

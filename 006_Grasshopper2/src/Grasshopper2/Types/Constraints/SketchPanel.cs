@@ -299,7 +299,7 @@ internal sealed class SketchPanel : FlexControl
 		var shown = all.Length <= fit ? all.Length : Math.Max(0, fit - 1);
 
 		_rows = all.Take(shown)
-		           .Select((row, i) => new Row(row.Code, row.Kind, row.Count, new RectangleF(Margin, y + i * RowHeight, width, RowHeight)))
+		           .Select((row, i) => new Row(row.Code, row.Measure, row.Count, new RectangleF(Margin, y + i * RowHeight, width, RowHeight)))
 		           .ToArray();
 		_more = all.Length - shown;
 		_moreFrame = new RectangleF(Margin, y + shown * RowHeight, width, RowHeight);

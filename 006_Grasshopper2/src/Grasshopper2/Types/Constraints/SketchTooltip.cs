@@ -31,7 +31,7 @@ internal readonly struct SketchTooltip
     public string Message { get; }
     public LazyStrings[] Details { get; }
 
-    public void Show() => Frame.Show(Icon, Title, Message, Details, force: false, time: false);
+    public void Show() => Frame.Show(Icon, Title, Message, Details);
 }
 
 /// <summary>
@@ -109,9 +109,9 @@ internal static class SketchTooltips
                 ConstraintsOn(details, sketch, entity);
                 // Any axis other than Horizontal is treated as vertical.
                 return new SketchTooltip(
-                    SketchButtons.IconOf(guide.Axis != Axis.Horizontal ? SketchTool.VerticalGuide : SketchTool.HorizontalGuide),
-                    guide.Axis != Axis.Horizontal ? "Vertical Guide" : "Horizontal Guide",
-                    guide.Axis != Axis.Horizontal
+                    SketchButtons.IconOf(guide.Axis != GuideAxis.Horizontal ? SketchTool.VerticalGuide : SketchTool.HorizontalGuide),
+                    guide.Axis != GuideAxis.Horizontal ? "Vertical Guide" : "Horizontal Guide",
+                    guide.Axis != GuideAxis.Horizontal
                         ? "An infinite guide line defined by its intercept with the x-axis."
                         : "An infinite guide line defined by its intercept with the y-axis.",
                     details.ToArray());

@@ -1,7 +1,7 @@
 namespace Grasshopper2.Types.Constraints;
 
 using System.Collections.Generic;
-using Eto.Drawing;
+using global::Eto.Drawing;
 using Grasshopper2.Types.Constraints.Consol;
 using CSketch = Grasshopper2.Types.Constraints.Consol.Sketch;
 

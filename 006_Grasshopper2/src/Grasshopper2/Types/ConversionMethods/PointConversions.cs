@@ -238,10 +238,10 @@ namespace Grasshopper2.Types.ConversionMethods
       // Every other locus kind throws, because only these kinds carry a UV value.
       switch (from.Kind)
       {
-        case SurfaceLocusKind.ParametricSurface:
-        case SurfaceLocusKind.MeshFace:
-        case SurfaceLocusKind.ParametricMeshFace:
-        case SurfaceLocusKind.ParametricMesh:
+        case SurfaceLocusKind.IntrinsicUV:
+        case SurfaceLocusKind.IntrinsicUVFace:
+        case SurfaceLocusKind.NormalisedUV:
+        case SurfaceLocusKind.NormalisedUVFace:
           to = from.UV;
           return;
         default:

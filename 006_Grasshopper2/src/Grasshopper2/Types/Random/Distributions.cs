@@ -322,7 +322,7 @@ namespace Grasshopper2.Types.Random
                 while (true)
                 {
                     mode2 = 0.5 * mode1 + 0.5 * mode3;
-                    if (mode1.NumbersBetween(mode3) < epsilon)
+                    if (FloatingPointExtensionMethods.NumbersBetween(mode1, mode3) < epsilon)
                     {
                         _mode = mode2;
                         return mode2;

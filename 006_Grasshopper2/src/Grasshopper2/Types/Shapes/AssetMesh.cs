@@ -212,7 +212,7 @@ namespace Grasshopper2.Types.Shapes
       mesh.Vertices.AddVertices(_v);
       mesh.Faces.AddFaces(tq);
       // Adds one colour per appended vertex, so the whole part gets a single flat colour.
-      mesh.VertexColors.AppendColors(colour.ToGdi().Create(_v.Length));
+      mesh.VertexColors.AppendColors(ArrayEx.Create(colour.ToGdi(), _v.Length));
     }
   }
 }

@@ -5,7 +5,7 @@ using Interpret = Grasshopper2.Parsing.Interpret;
 using GrasshopperIO;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parsing;
-using JetBrains.Annotations;
+using System.Diagnostics.Contracts;
 namespace Grasshopper2.Types.Shapes;
 
 /// <summary>

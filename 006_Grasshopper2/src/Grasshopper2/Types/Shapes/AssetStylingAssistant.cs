@@ -1,3 +1,5 @@
+using Grasshopper2.Data;
+using Grasshopper2.Parsing;
 using Grasshopper2.Types.Assistant;
 
 namespace Grasshopper2.Types.Shapes;

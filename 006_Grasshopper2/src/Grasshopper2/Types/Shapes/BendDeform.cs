@@ -1,4 +1,6 @@
+using System.Diagnostics.Contracts;
 using GrasshopperIO;
+using Grasshopper2.Extensions;
 
 namespace Grasshopper2.Types.Shapes;
 

@@ -1,5 +1,5 @@
 using Grasshopper2.Extensions;
-using JetBrains.Annotations;
+using System.Diagnostics.Contracts;
 
 namespace Grasshopper2.Types.Shapes;
 

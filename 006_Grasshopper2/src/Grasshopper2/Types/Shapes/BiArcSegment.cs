@@ -1,3 +1,5 @@
+using System.Diagnostics.Contracts;
+
 namespace Grasshopper2.Types.Shapes;
 
 /// <summary>

@@ -138,9 +138,9 @@ namespace Grasshopper2.Types.Shapes
                     place = new Plane(fi, -y, x);
                 Rectangle3d rectangle = new Rectangle3d(place, new Interval(0.0, width), new Interval(0.0, fo.DistanceTo(to)));
 
-                if (fill == FlightFill.RepeatLast)
+                if (fill == FlightFill.Exact)
                 {
-                    // RepeatLast shortens the flight to a whole number of steps. The first flight
+                    // Exact shortens the flight to a whole number of steps. The first flight
                     // gives up length at its top, the last at its bottom and middle flights at
                     // both ends. Example: a length of 2.5 with depth 0.3 gives 8 steps and a
                     // remainder of 0.1.

@@ -672,7 +672,7 @@ namespace Grasshopper2.Types.Shapes
                 case SurfaceLocusKind.Point:
                 {
                     Point3d closest = default(Point3d);
-                    return subd.ClosestPoint(XYZ, ref closest, ref parameter) && parameter.IsSet;
+                    return subd.ClosestPoint(XYZ, out closest, out parameter) && parameter.IsSet;
                 }
                 case SurfaceLocusKind.SubDVertex:
                     return ResolveToVertexParameter(subd, IndexAt(0), IndexAt(1), out parameter);

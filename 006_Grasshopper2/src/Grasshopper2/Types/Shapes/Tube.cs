@@ -1633,7 +1633,7 @@ namespace Grasshopper2.Types.Shapes
       RevSurface rev = RevSurface.Create(curve2d, new Line(Plane.Origin, Plane.Normal));
       result = rev.ToBrep();
       result.Faces.SplitKinkyFaces(0.001, true);
-      result.Faces.SplitFacesAtTangents(false);
+      result.Faces.SplitFacesAtTangents();
 
       // Move the result back to where the tube was.
       result.Transform(Transform.PlaneToPlane(square.Plane, Plane));

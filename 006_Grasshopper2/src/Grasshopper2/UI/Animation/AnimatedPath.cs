@@ -4,6 +4,7 @@ using System.Linq;
 using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.Animation;
 

@@ -1,6 +1,7 @@
 using System;
 using Eto.Drawing;
 using Grasshopper2.Extensions;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Animation
 {

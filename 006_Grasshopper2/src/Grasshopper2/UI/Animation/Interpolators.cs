@@ -1,5 +1,6 @@
 using System;
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Animation
 {

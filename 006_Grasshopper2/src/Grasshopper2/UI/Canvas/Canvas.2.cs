@@ -287,7 +287,7 @@ namespace Grasshopper2.UI.Canvas
 
 			// only unbound Input params
 			Parameters.Kind kind = param.Kind;
-			if (kind != Parameters.Kind.Input && kind != Parameters.Kind.Custom)
+			if (kind != Parameters.Kind.Input && kind != Parameters.Kind.Floating)
 				return null;
 
 			// A parameter fed by wires takes its value from upstream, so a local value control
@@ -441,7 +441,7 @@ namespace Grasshopper2.UI.Canvas
 			if (wires is null)
 				return;
 
-			WireEnds wire = wires[pick.WireUnderPick];
+			WireRepository.WireData wire = wires[pick.WireUnderPick];
 			if (wire.IsEmpty)
 				return;
 
@@ -453,14 +453,15 @@ namespace Grasshopper2.UI.Canvas
 			{
 				RectangleF rect;
 				if (ResolveStartingEndpoint(wire, out rect))
-					Navigate(rect, (0.0f, Math.Max(1.0f, VisibleFrame.Zoom)), Animation.Duration.Normal);
+					Navigate(rect, (0.0f, Math.Max(1.0f, Projection.Zoom)), Animation.Duration.Normal);
 			})).Enabled = AllowPan;
 
 			e.Menu.AddItem(Cmd.Create("Navigate To End", "Zoom in on the end of this wire.", (_, __) =>
 			{
 				RectangleF rect;
 				if (ResolveEndingEndpoint(wire, out rect))
-					Navigate(rect, (0.0f, Math.Max(1.0f, VisibleFrame.Zoom)), Animation.Duration.Normal);
+					Navigate(rect, (0.0f, Math.Max(1.0f, Projection.Zoom)), Animation.Duration.Normal);
+
 			})).Enabled = AllowPan;
 
 			e.Menu.AddSeparator();
@@ -515,7 +516,36 @@ namespace Grasshopper2.UI.Canvas
 				m_wireXO.Enabled = false;
 		}
 
+		/// <summary>
+		/// Gets the bounds of the wire's source parameter, or a small box at the start of a wire
+		/// without a source.
+		/// </summary>
+		private static bool ResolveStartingEndpoint(WireRepository.WireData wire, out RectangleF rect)
+		{
+			rect = RectangleF.Empty;
+			if (wire.Source?.Attributes is { } attributes)
+				rect = attributes.Bounds;
+			else if (wire.Shape is not null)
+				rect = RectangleF.FromCenter(wire.Shape.Source, new SizeF(20, 20));
+			return !rect.IsEmpty;
+		}
+
+		/// <summary>
+		/// Gets the bounds of the wire's target parameter, or a small box at the end of a wire
+		/// without a target.
+		/// </summary>
+		private static bool ResolveEndingEndpoint(WireRepository.WireData wire, out RectangleF rect)
+		{
+			rect = RectangleF.Empty;
+			if (wire.Target?.Attributes is { } attributes)
+				rect = attributes.Bounds;
+			else if (wire.Shape is not null)
+				rect = RectangleF.FromCenter(wire.Shape.Target, new SizeF(20, 20));
+			return !rect.IsEmpty;
+		}
+
 		private void PopulateCanvasMenu(Doc.Document doc, PopulateContextMenuEventArgs e)
+
 		{
 			e.Menu.AddItem(Cmd.Create("Create Object…", "Create a new object.", (_, __) =>
 			{
@@ -556,12 +586,12 @@ namespace Grasshopper2.UI.Canvas
 		{
 			MenuItem m_hide = e.Menu.AddItem(Cmd.Create("Hide Selected", "Hide the 3D display of all selected objects.", (_, __) =>
 			{
-				doc.Methods.SetDisplayVisibility(doc.Objects.SelectedObjects, DisplayVisibility.Hidden);
+				doc.Methods.HideSelected();
 			}));
 
 			MenuItem m_show = e.Menu.AddItem(Cmd.Create("Show Selected", "Show the 3D display of all selected objects. Note that individually hidden inputs or outputs remain hidden.", (_, __) =>
 			{
-				doc.Methods.SetDisplayVisibility(doc.Objects.SelectedObjects, DisplayVisibility.Visible);
+				doc.Methods.ShowSelected();
 			}));
 
 			int selected = doc.Objects.SelectedCount;
@@ -578,22 +608,22 @@ namespace Grasshopper2.UI.Canvas
 
 			MenuItem itemHideInputs = m_more.Items.Add(Cmd.Create("Hide Inputs", "Hide the 3D display of the inputs of all selected components.", (_, __) =>
 			{
-				doc.Methods.SetInputDisplayVisibility(doc.Objects.SelectedObjects, DisplayVisibility.Hidden);
+				doc.Methods.HideSelectedInputs();
 			}));
 
 			MenuItem itemShowInputs = m_more.Items.Add(Cmd.Create("Show Inputs", "Hide the 3D display of the inputs of all selected components.", (_, __) =>
 			{
-				doc.Methods.SetInputDisplayVisibility(doc.Objects.SelectedObjects, DisplayVisibility.Visible);
+				doc.Methods.ShowSelectedInputs();
 			}));
 
 			MenuItem itemHideOutputs = m_more.Items.Add(Cmd.Create("Hide Outputs", "Hide the 3D display of the outputs of all selected components.", (_, __) =>
 			{
-				doc.Methods.SetOutputDisplayVisibility(doc.Objects.SelectedObjects, DisplayVisibility.Hidden);
+				doc.Methods.HideSelectedOutputs();
 			}));
 
 			MenuItem itemShowOutputs = m_more.Items.Add(Cmd.Create("Show Outputs", "Hide the 3D display of the outputs of all selected components.", (_, __) =>
 			{
-				doc.Methods.SetOutputDisplayVisibility(doc.Objects.SelectedObjects, DisplayVisibility.Visible);
+				doc.Methods.ShowSelectedOutputs();
 			}));
 
 			// Only components count here. Selected standalone parameters contribute no inputs or
@@ -617,7 +647,7 @@ namespace Grasshopper2.UI.Canvas
 			m_more.Items.AddSeparator();
 			m_more.Items.Add(Cmd.Create("Clear Colour Override", "Clear the display colour overrides of all selected parameters.", (_, __) =>
 			{
-				doc.Methods.ClearDiplayColourOverriderInputs(doc.Objects.SelectedObjects);
+				doc.Methods.SetColourOverrideSelected(null);
 			}));
 
 			// One single pixel bitmap is shared by every colour item and recoloured before each
@@ -627,7 +657,7 @@ namespace Grasshopper2.UI.Canvas
 			{
 				if (m_more.Items.Add(Cmd.Create($"{family} Override", $"Assign {family} display colour overrides to all selected parameters.", (_, __) =>
 				{
-					doc.Methods.SetDiplayColourOverrideInputs(doc.Objects.SelectedObjects, family, colour);
+					doc.Methods.SetColourOverrideSelected(colour);
 				})) is ButtonMenuItem itemFamily)
 				{
 					bmp.SetPixel(0, 0, colour);

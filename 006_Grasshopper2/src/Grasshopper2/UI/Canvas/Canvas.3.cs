@@ -238,7 +238,7 @@ namespace Grasshopper2.UI.Canvas
 
 		private void UpdateTabs()
 		{
-			if (Settings.MultiFileUi.Value == MultiFileUi.Tabs)
+			if (Settings.MultiFileUi.Value == 2)
 			{
 				Tabs ??= new FileTabs(this);
 			}
@@ -266,7 +266,7 @@ namespace Grasshopper2.UI.Canvas
 			}
 			_gridRendering.Start();
 
-			skin.Canvas.DrawCanvas(graphics.Content, Projection, VisibleFrame);
+			skin.Canvas.DrawCanvas(graphics.Content, Projection, VisibleFrame, 1f, 1f);
 			_gridRendering.Stop();
 
 			DrawSandBox(graphics.ControlContext, skin.Canvas);

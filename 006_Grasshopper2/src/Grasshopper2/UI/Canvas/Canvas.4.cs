@@ -278,7 +278,7 @@ namespace Grasshopper2.UI.Canvas
         var doc = Document;
         if (doc is not null)
         {
-          var pick = doc.Objects.ResolvePick(e.ContentLocation, false, true, replaceLocalInformation: false, allowLinking: false);
+          var pick = doc.Objects.ResolvePick(e.ContentLocation, false, true, false, false);
           if (pick.Kind == Pick.ForegroundObject)
           {
             _rotationTarget = doc.Objects.Find(pick.ObjectUnderPick)?.Attributes as IResponsive;
@@ -379,7 +379,7 @@ namespace Grasshopper2.UI.Canvas
       }
 
       var cursor = Map(cursorControl, CoordinateSystem.Control, CoordinateSystem.Content);
-      var pick = d.Objects.ResolvePick(cursor, hideLocalParameters: false, ignoreForm: true, replaceLocalInformation: true, allowLinking: false);
+      var pick = d.Objects.ResolvePick(cursor, includeGrips: false, includeForeground: true, includeBackground: false, recursive: false);
       if (pick.Kind != Pick.ForegroundObject)
       {
         relay = null;
@@ -441,7 +441,7 @@ namespace Grasshopper2.UI.Canvas
     /// The set of hints, lazily created on first access. The second list
     /// tracks the hints that should be considered dismissed.
     /// </summary>
-    private IEnumerable<Grasshopper2.UI.Hint.IHint> Hints
+    private IEnumerable<IHint> Hints
     {
       get
       {
@@ -449,8 +449,8 @@ namespace Grasshopper2.UI.Canvas
         // every hint.
         if (_hints0 is null)
         {
-          _hints0 = new List<Grasshopper2.UI.Hint.IHint>(CreateHints());
-          _hints1 = new List<Grasshopper2.UI.Hint.IHint>(_hints0.Count);
+          _hints0 = new List<IHint>(CreateHints());
+          _hints1 = new List<IHint>(_hints0.Count);
         }
 
         // Hints not yet dismissed are enumerated first, dismissed ones after, so a fresh hint is
@@ -467,15 +467,15 @@ namespace Grasshopper2.UI.Canvas
       }
     }
 
-    private static Grasshopper2.UI.Hint.IHint[] CreateHints()
+    private static IHint[] CreateHints()
     {
-      var list = new List<Grasshopper2.UI.Hint.IHint>();
+      var list = new List<IHint>();
       foreach (var pair in PluginServer.State.LoadedAssemblies)
       {
         var assembly = pair;
-        foreach (var type in assembly.AllAccessibleClassImplementations(typeof(Grasshopper2.UI.Hint.IHint)))
+        foreach (var type in assembly.AllAccessibleClassImplementations(typeof(IHint), true))
         {
-          if (Activator.CreateInstance(type) is Grasshopper2.UI.Hint.IHint hint)
+          if (Activator.CreateInstance(type) is IHint hint)
           {
             list.Add(hint);
           }
@@ -550,7 +550,7 @@ namespace Grasshopper2.UI.Canvas
       }
     }
 
-    private void ShowHint(Grasshopper2.UI.Hint.IHint hint, IDocumentObject target)
+    private void ShowHint(IHint hint, IDocumentObject target)
     {
       HideHints();
 
@@ -606,7 +606,7 @@ namespace Grasshopper2.UI.Canvas
       // Only one inline editor exists at a time; opening a new one closes the previous one.
       _inlineEditor?.Close();
       _inlineEditor = null;
-      var editor = new InlineEditor(this, frame, initial, apply, cancel);
+      var editor = new InlineEditor(this, frame, initial, apply, cancel, scaleWithZoom: true, card: false);
       _inlineEditor = editor;
       editor.Closed += (_, _) =>
       {

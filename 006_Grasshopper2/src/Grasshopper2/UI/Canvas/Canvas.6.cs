@@ -104,7 +104,7 @@ namespace Grasshopper2.UI.Canvas
 
       // With no document loaded the method has already returned, so the null-conditional operators
       // here do not change the result; Find receives the GUID under the pick.
-      var pick = doc?.Objects.ResolvePick(mapped.Location);
+      var pick = doc?.Objects.ResolvePick(mapped.Location, false, true, true, true);
       var obj = doc?.Objects.Find(pick!.ObjectUnderPick);
       if (obj is null) return;
       // The event is marked handled as soon as an object is hit, even if no attributes respond.
@@ -274,7 +274,7 @@ namespace Grasshopper2.UI.Canvas
     void UpdateNavigationFeedback()
     {
       var pt = Map(Mouse.Position, CoordinateSystem.Screen, CoordinateSystem.Content);
-      var pick = Document!.Objects.ResolvePick(pt, includeParameters: false);
+      var pick = Document!.Objects.ResolvePick(pt, includeGrips: false, includeForeground: true, includeBackground: false, recursive: false);
       UpdateNavigationFeedback(pick);
     }
     void UpdateNavigationFeedback(SelectionResult pick)
@@ -451,7 +451,7 @@ namespace Grasshopper2.UI.Canvas
           nn.Overlay.Recentre();
 
           e = e.MapToContent(this);
-          var pick = Document!.Objects.ResolvePick(e.Location, includeParameters: false);
+          var pick = Document!.Objects.ResolvePick(e.Location, includeGrips: false, includeForeground: true, includeBackground: false, recursive: false);
           UpdateNavigationFeedback(pick);
         }
       }
@@ -866,7 +866,7 @@ namespace Grasshopper2.UI.Canvas
           // drag-and-drop operation has fully finished.
           Application.Instance.AsyncInvoke(() =>
           {
-            editor.Documents.TryOpenDocument(path);
+            editor.Documents.TryOpenDocument(path, OpenDocumentOptions.Default);
           });
         }
       }

@@ -28,6 +28,8 @@ using Grasshopper2.Types;
 using Grasshopper2.Parameters;
 using Grasshopper2.Data;
 using Grasshopper2.Undo;
+using MouseState = Rhino.UI.MouseState;
+using Path = System.IO.Path;
 
 namespace Grasshopper2.UI.Canvas
 {

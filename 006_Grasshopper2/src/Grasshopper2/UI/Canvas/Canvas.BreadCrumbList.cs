@@ -197,11 +197,11 @@ public sealed class BreadCrumbList : FlexControl
         // Button boxes lie inside Box, so they are tested before the plain name click.
         if (crumb.RejectBox.Contains(e.Location))
         {
-          Bag.Pop(crumb.Document, commit: false);
+          Bag.Pop(crumb.Document, accept: false);
         }
         else if (crumb.AcceptBox.Contains(e.Location))
         {
-          Bag.Pop(crumb.Document, commit: true);
+          Bag.Pop(crumb.Document, accept: true);
         }
         else if (e.Buttons == MouseButtons.Alternate)
         {
@@ -220,7 +220,7 @@ public sealed class BreadCrumbList : FlexControl
               // pop is refused so the loop cannot spin forever.
               while (crumb.Document != stack.Head)
               {
-                if (!Bag.Pop(stack.Head, commit: true))
+                if (!Bag.Pop(stack.Head, accept: true))
                   break;
               }
             }
@@ -439,7 +439,7 @@ public sealed class BreadCrumbList : FlexControl
     context.BackColour = background;
     //draw the text!
     var from = StandardFonts.Sans();
-    if (crumb.Document.State != DocumentEditState.Confirmed)
+    if (crumb.Document.Modified)
     {
       from = StandardFonts.Sans(style: FontStyle.Italic);
     }

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Diagnostics;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Canvas
 {

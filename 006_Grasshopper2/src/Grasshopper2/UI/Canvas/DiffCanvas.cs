@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.Canvas {
 
@@ -456,7 +457,7 @@ namespace Grasshopper2.UI.Canvas {
         return diffCanvas;
 
       DocumentIO.ObjectNodeMatcher nodeMatcher = new();
-      var diffs = GrasshopperIO.DataBase.Node.FindDifferences(docIO_A.DocumentRoot, docIO_B.DocumentRoot, GrasshopperIO.DataBase.EqualityLevel.Full, new GrasshopperIO.DataBase.NodeMatcher[] { nodeMatcher });
+      var diffs = GrasshopperIO.DataBase.Node.FindDifferences(docIO_A.DocumentRoot, docIO_B.DocumentRoot, GrasshopperIO.DataBase.EqualityLevel.ItemData, new GrasshopperIO.DataBase.NodeMatcher[] { nodeMatcher });
 
       string text = "Textual diffs aren't working yet.";
       if (diffs.Count > 0) {

@@ -508,7 +508,7 @@ public sealed class DocumentBag
 
             buttonSave.Click += (_, _) =>
             {
-                DocumentIO docIO = new DocumentIO(doc, dirty: true, report: true, save: false, maybe: true)
+                DocumentIO docIO = new DocumentIO(doc, trackFiles: true, reportErrors: true, retainRoot: false, resolvePlugins: true)
                 {
                     Window = ParentWindow,
                 };
@@ -521,7 +521,7 @@ public sealed class DocumentBag
             };
             buttonSaveAs.Click += (_, _) =>
             {
-                DocumentIO docIO = new DocumentIO(doc, dirty: true, report: true, save: false, maybe: true)
+                DocumentIO docIO = new DocumentIO(doc, trackFiles: true, reportErrors: true, retainRoot: false, resolvePlugins: true)
                 {
                     Window = ParentWindow,
                 };
@@ -714,7 +714,7 @@ public sealed class DocumentBag
         {
             // dirty is cleared when loading an autosave because the path and modified flag are
             // rebound manually below.
-            DocumentIO docIO = new DocumentIO(document: null, dirty: !fellBackToAutoSave, report: false, save: false, maybe: true);
+            DocumentIO docIO = new DocumentIO(document: null, trackFiles: !fellBackToAutoSave, reportErrors: false, retainRoot: false, resolvePlugins: true);
 
             if (!docIO.Open(openPath, All.Select(s => s.Root), null))
             {
@@ -829,7 +829,7 @@ public sealed class DocumentBag
 
         try
         {
-            DocumentIO docIO = new DocumentIO(document: null, dirty: false, report: false, save: false, maybe: true);
+            DocumentIO docIO = new DocumentIO(document: null, trackFiles: false, reportErrors: false, retainRoot: false, resolvePlugins: true);
             if (!docIO.Open(entry.AutoSavePath!, All.Select(s => s.Root), null))
             {
                 return null;
@@ -896,7 +896,7 @@ public sealed class DocumentBag
     {
         try
         {
-            DocumentIO docIO = new DocumentIO(document: null, dirty: options.HasFlag(OpenDocumentOptions.Track), report: options.HasFlag(OpenDocumentOptions.Report), save: false, maybe: true);
+            DocumentIO docIO = new DocumentIO(document: null, trackFiles: options.HasFlag(OpenDocumentOptions.Track), reportErrors: options.HasFlag(OpenDocumentOptions.Report), retainRoot: false, resolvePlugins: true);
 
             if (options.HasFlag(OpenDocumentOptions.Activate))
             {

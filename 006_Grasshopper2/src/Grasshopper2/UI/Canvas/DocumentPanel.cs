@@ -13,7 +13,7 @@ namespace Grasshopper2.UI.Canvas
 		public const int DefaultWidth = 166;
 		public const int DefaultHeight = 100;
 
-		Animated<float> _hoverFade = Animators.Finished(0, Duration.Fast, Motion.EaseInOut);
+		Animated<float> _hoverFade = Animators.Finished(0f, Duration.Fast, Motion.EaseInOut);
 
 		public DocumentPanel (Document doc)
 		{

@@ -150,7 +150,7 @@ namespace Grasshopper2.UI.Canvas
                         menu.AddItem(Cmd.CreateCheck("Canvas File Tabs", "Show all loaded files as tabs along the bottom of the canvas.", true,
                                    (_, __) => { }));
                         menu.AddItem(Cmd.CreateCheck("Status Bar File", "Access all loaded files from the left side of the status bar.", false,
-                                     (_, __) => Settings.MultiFileUi.Value = MultiFileStyle.StatusBar));
+                                     (_, __) => Settings.MultiFileUi.Value = 1));
                     }
                 }
             }

@@ -197,7 +197,6 @@ namespace Grasshopper2.UI.Canvas
             switch (e.Key)
             {
                 case global::Eto.Forms.Keys.Enter:
-                case global::Eto.Forms.Keys.NumpadEnter:
                     e.Handled = true;
                     Close();
                     break;

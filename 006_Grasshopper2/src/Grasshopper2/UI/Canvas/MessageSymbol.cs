@@ -24,7 +24,7 @@ namespace Grasshopper2.UI.Canvas
       HasActions = hasActions;
       // Triangle sits two sizes below the given location and spans fourteen sizes, so size 1 gives
       // a 14-unit badge.
-      Triangle = new TriangleF(location.Move(0f, size * 2f), size * 14f, apexPower: 1f, baseSplit: 1f);
+      Triangle = new TriangleF(location.Move(0f, size * 2f), size * 14f, 1f, 1f);
     }
 
     public MessageLevel Level { get; }

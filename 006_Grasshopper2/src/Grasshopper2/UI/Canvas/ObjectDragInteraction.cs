@@ -92,11 +92,11 @@ namespace Grasshopper2.UI.Canvas
 		{
 			if (_copyMode)
 			{
-				_snapConstraints = SnappingConstraints.CreateFromDocument(Document, includeWires: true, includeGrid: true, null);
+				_snapConstraints = SnappingConstraints.CreateFromDocument(Document, includeSelected: true, includeUnselected: true, null);
 			}
 			else
 			{
-				_snapConstraints = SnappingConstraints.CreateFromDocument(Document, includeWires: false, includeGrid: true, excludeIds: new HashSet<Guid>(_guids));
+				_snapConstraints = SnappingConstraints.CreateFromDocument(Document, includeSelected: true, includeUnselected: true, filter: new HashSet<Guid>(_guids));
 			}
 		}
 
@@ -233,7 +233,7 @@ namespace Grasshopper2.UI.Canvas
 		{
 			// Duplication goes through an in-memory clipboard round trip, so clones come from the
 			// selection. Upward dependencies are included as well.
-			var clipboard = new DocumentIO(Document, includeSelected: true, includeLocked: true, setGuids: false, includeUpwards: true);
+			var clipboard = new DocumentIO(Document, trackFiles: false, reportErrors: false);
 
 			if (!clipboard.Copy(ClipboardKind.Instance))
 				return;
@@ -270,7 +270,7 @@ namespace Grasshopper2.UI.Canvas
 
 			// Clones are selected inside the clone document before absorbing, so the new copies
 			// end up as the document selection.
-			int absorbedCount = Document.Objects.Absorb(cloneDoc.Objects, addUndoActions: false, selectObjects: false, actionsCopy);
+			int absorbedCount = Document.Objects.Absorb(cloneDoc.Objects, reinstateInputs: false, reinstateOutputs: false, actionsCopy);
 
 			if (absorbedCount == 0)
 				return;

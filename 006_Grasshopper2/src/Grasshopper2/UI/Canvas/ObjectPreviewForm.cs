@@ -10,6 +10,7 @@ using Grasshopper2.Parameters;
 using System;
 using System.IO;
 using System.Reflection;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Canvas
 {
@@ -174,7 +175,7 @@ namespace Grasshopper2.UI.Canvas
 		{
 			var proxy = Proxy;
 
-			var builder = new HtmlBuilder(scriptsEnabled: true);
+			var builder = new HtmlBuilder(includeHtmlCode: true);
 
 			using (builder.BeginHtml())
 			{

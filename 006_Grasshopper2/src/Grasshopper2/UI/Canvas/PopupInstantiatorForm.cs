@@ -24,6 +24,7 @@ using Grasshopper2.UI.Skinning;
 using GrasshopperIO;
 using Rhino.Geometry;
 using Point = Eto.Drawing.Point;
+using Notation = Grasshopper2.Parsing.Notation;
 
 namespace Grasshopper2.UI.Canvas
 {
@@ -76,7 +77,7 @@ namespace Grasshopper2.UI.Canvas
       };
 
       Skinning.BorderlessPopup.Dress(this, panel, 
-        initialSize: new Size(ContentWidth, HeightDueToSearch), CardRadius, CardInset);
+        new Size(ContentWidth, HeightDueToSearch), CardRadius, CardInset);
 
       // Focus goes to the box at construction so typing works as soon as the popup shows.
       _searchBox.Focus();
@@ -583,7 +584,7 @@ namespace Grasshopper2.UI.Canvas
         switch (angle.Kind)
         {
           case AngleKind.Degree:
-          case AngleKind.Gradian:
+          case AngleKind.Grade:
           case AngleKind.Radian:
           case AngleKind.Seximal:
             return new ProtractorObject("ang", angle);
@@ -621,7 +622,7 @@ namespace Grasshopper2.UI.Canvas
           return new FunctionEditorObject("f", new CosineFunction());
 
         if (clean.StartsWith("sin", StringComparison.OrdinalIgnoreCase))
-          return new FunctionEditorObject("f", new CosineFunction(1.0, 1.0, Math.PI / 2));
+          return new FunctionEditorObject("f", new CosineFunction(1.0, 1.0, Math.PI / 2, 0.0));
       }
       catch
       {

@@ -503,7 +503,7 @@ namespace Grasshopper2.UI.Canvas
                                 graphics.Clear(Colors.Transparent);
                                 var font = StandardFonts.Sans(FontSize.Normal, FontStyle.Bold);
                                 font = font.Resize(50);
-                                graphics.DrawTextInFrame(font, OpenColor.Pink9, "?", new RectangleF(0, 0, _image.Width, _image.Height));
+                                graphics.DrawTextInFrame(font, OpenColor.Pink9, "?", new RectangleF(0, 0, _image.Width, _image.Height), TextAlignment.Center);
                             }
                         }
                     }
@@ -544,7 +544,7 @@ namespace Grasshopper2.UI.Canvas
                 _images = new[] { initial };
                 // The initial image starts at rest at scroll 0, so it is shown in place without
                 // sliding in.
-                _scrolls = new[] { Animators.Finished(0, Duration.Fast) };
+                _scrolls = new[] { Animators.Finished(0f, Duration.Fast, Motion.EaseInOut) };
 
                 var container = new FlexControl
                 {
@@ -676,7 +676,7 @@ namespace Grasshopper2.UI.Canvas
                 else
                 {
                     _images = _images.Insert(0, image);
-                    _scrolls = _scrolls.Insert(0, Animators.Unfinished(1, 0, Duration.Fast, Motion.EaseInOut));
+                    _scrolls = _scrolls.Insert(0, Animators.Unfinished(1f, 0f, Duration.Fast, Motion.EaseInOut));
                 }
                 for (int i = 1; i < _scrolls.Length; i++)
                     _scrolls[i] += -1;

@@ -8,6 +8,7 @@ using Grasshopper2.Undo;
 using System;
 using DrawingRectangle = Eto.Drawing.RectangleF;
 using EtoRectangle = Eto.Drawing.Rectangle;
+using Grasshopper2.UI.Skinning;
 
 namespace Grasshopper2.UI.Canvas;
 
@@ -161,14 +162,14 @@ sealed class RewireInteraction : IResponsive {
       var originalMemberIds = given.Outputs.ToArray();
       bool changed = false;
       if (removeExistingWires) {
-        changed |= given.DisconnectAllOutputs(undo) > 0;
+        changed |= Connections.DisconnectAllOutputs(given, undo) > 0;
       }
       if (found is not null) {
         foreach (var originalMemberId in originalMemberIds) {
           var originalMember = Document.Objects.FindParameter(originalMemberId);
           if (originalMember is not null) {
             // Found becomes the new source of every former target of Given.
-            changed |= found.Connect(originalMember, undo);
+            changed |= Connections.Connect(found, originalMember, undo);
           }
         }
       }
@@ -183,14 +184,15 @@ sealed class RewireInteraction : IResponsive {
       var originalMemberIds = given.Inputs.ToArray();
       bool changed = false;
       if (removeExistingWires) {
-        changed |= given.DisconnectAllInputs(undo) > 0;
+        changed |= Connections.DisconnectAllInputs(given, undo) > 0;
       }
       if (found is not null) {
         foreach (var originalMemberId in originalMemberIds) {
           var originalMember = Document.Objects.FindParameter(originalMemberId);
           if (originalMember is not null) {
             // Every former source of Given is now connected to Found.
-            changed |= originalMember.Connect(found, undo);
+            changed |= Connections.Connect(originalMember, found, undo);
+
           }
         }
       }

@@ -571,7 +571,7 @@ namespace Grasshopper2.UI.Canvas
       {
         foreach (var pin in cushion.Pins.AboveAndBelow)
         {
-          HandleParameter(pin);
+          HandleParameter((IParameter)pin);
         }
       }
 

@@ -17,6 +17,8 @@ using Grasshopper2.UI.Tooltip;
 using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Parallel;
+using Point = Eto.Drawing.Point;
+using Skin = Grasshopper2.UI.Skinning.Skin;
 
 namespace Grasshopper2.UI.Canvas;
 
@@ -34,7 +36,7 @@ public sealed class StatusBar : FlexControl
   private readonly Grasshopper2.UI.Icon.IIcon _stateCancelled = AbstractIcon.FromName( "StatusCancelled" );
   private readonly Grasshopper2.UI.Icon.IIcon _stateFaulted = AbstractIcon.FromName( "StatusFaulted" );
 
-  private readonly Gradient _fadeTotal = new GripGradient( Progression.Linear, Space3.Rgb, new[] { new GradientGrip( 0, SystemColors.ControlText.WithA( 0.3f ) ), new GradientGrip( 4, SystemColors.ControlText.WithA( 0.8f ) ), new GradientGrip( 8, OpenColor.Orange9 ), new GradientGrip( 16, OpenColor.Red9 ) } );
+  private readonly Types.Colour.Gradient _fadeTotal = new GripGradient( Progression.Linear, Space3.Rgb, new[] { new GradientGrip( 0, SystemColors.ControlText.WithA( 0.3f ) ), new GradientGrip( 4, SystemColors.ControlText.WithA( 0.8f ) ), new GradientGrip( 8, OpenColor.Orange9 ), new GradientGrip( 16, OpenColor.Red9 ) } );
 
   private readonly Grasshopper2.UI.Icon.IIcon _snapCanvas = AbstractIcon.FromName( "StatusSnap" );
 
@@ -1147,10 +1149,10 @@ public sealed class StatusBar : FlexControl
     var iconContext = new IconContext( context, DisplayBox.ToInnerSquare().AdjustSides( -1 ), Back );
     _display?.Draw( iconContext );
 
-    var iconContextWire = iconContext.Modify( rectangle: DisplayWireBox.ToInnerSquare().AdjustSides( -1 ), back: Back );
+    var iconContextWire = iconContext.Modify( newFrame: DisplayWireBox.ToInnerSquare().AdjustSides( -1 ), newBackground: Back );
     _displayWire?.Draw( iconContextWire );
 
-    var iconContextMesh = iconContext.Modify( rectangle: DisplayMeshBox.ToInnerSquare().AdjustSides( -1 ), back: Back );
+    var iconContextMesh = iconContext.Modify( newFrame: DisplayMeshBox.ToInnerSquare().AdjustSides( -1 ), newBackground: Back );
     _displayMesh?.Draw( iconContextMesh );
 
     // Each display toggle is dimmed on its own, so wires and meshes can show as off while display

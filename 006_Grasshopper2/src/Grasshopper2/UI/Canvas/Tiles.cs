@@ -10,6 +10,8 @@ using Grasshopper2.UI.Animation;
 using Grasshopper2.Extensions;
 using System.Linq;
 using Grasshopper2.Eto.Forms;
+using Point = Eto.Drawing.Point;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.Canvas;
 
@@ -28,7 +30,7 @@ public abstract class Tile
   /// </summary>
   private Animated<float> _rotation = Animators.Finished
   (
-    target: 1.0F,
+    value: 1.0F,
     Duration.Normal,
     Motion.EaseInOut
   );
@@ -64,8 +66,11 @@ public abstract class Tile
   {
     get { switch (Kind)
       {
-        case TileKind.Command:
-        case TileKind.File:
+        case TileKind.CommandRestore:
+        case TileKind.CommandOpen:
+        case TileKind.CommandSandbox:
+        case TileKind.FileRecent:
+        case TileKind.FileTutorial:
           return true;
 
         default:
@@ -122,7 +127,7 @@ public abstract class Tile
       _shown = _target;
       _target = face;
       _rotation = Animators
-        .Finished(target: 0.0F, Duration.Normal, Motion.EaseInOut);
+        .Finished(value: 0.0F, Duration.Normal, Motion.EaseInOut);
       _rotation += 1.0F;
     }
     else if (recent < 0.5F && face != _shown)
@@ -134,7 +139,7 @@ public abstract class Tile
       _shown = _target;
       _target = face;
       _rotation = Animators
-        .Finished(target: 1.0F - recent, Duration.Normal, Motion.EaseInOut);
+        .Finished(value: 1.0F - recent, Duration.Normal, Motion.EaseInOut);
       _rotation += 1.0F;
     }
 
@@ -405,7 +410,7 @@ public sealed partial class TileSet : IDisposable
     _canvas = canvas ?? throw new ArgumentNullException(nameof(canvas));
 
     State = Animators.Finished(
-      target: 0.0F,
+      value: 0.0F,
       Duration.Normal,
       Motion.EaseInOut
     );
@@ -425,6 +430,20 @@ public sealed partial class TileSet : IDisposable
 
     MostRecentActiveDoc = Editor.Instance?.MostRecentActiveDocument ?? string.Empty;
     MostRecentLoadedDocs = Editor.Instance?.MostRecentLoadedDocuments ?? Array.Empty<string>();
+  }
+
+  /// <summary>
+  /// Rebuilds the file tiles from the recent file records, newest first, at most one per slot.
+  /// </summary>
+  private void CreateFileTiles()
+  {
+    _tiles.Clear();
+    foreach (var file in RecentFiles.GetFiles())
+    {
+      if (_tiles.Count == 9)
+        break;
+      _tiles.Add(FileTile.CreateRecent(file.Path));
+    }
   }
 
   /// <summary>
@@ -610,7 +629,8 @@ public sealed partial class TileSet : IDisposable
       default:
         return;
 
-      case TileKind.File:
+      case TileKind.FileRecent:
+      case TileKind.FileTutorial:
         if (tile is FileTile fileTile)
         {
           menu.AddItem(Cmd.Create("Sandbox", "Switch to Sandbox mode before opening this file.", (_, _) =>
@@ -701,7 +721,8 @@ public sealed partial class TileSet : IDisposable
       var slot = lslot[i];
       OpenColor.Family col = OpenColor.Family.Gray;
 
-      if (_tiles[i].Kind is TileKind.File)
+      if (_tiles[i].Kind is TileKind.FileRecent or TileKind.FileTutorial)
+
       {
         // An auto-save wins over being the last active document, and that in turn wins over having
         // been loaded recently.
@@ -739,7 +760,7 @@ public sealed partial class TileSet : IDisposable
     if (State is null)
     {
       State = Animators.Finished(
-        target: 1.0F,
+        value: 1.0F,
         Duration.Normal,
         Motion.EaseInOut
       );
@@ -759,7 +780,7 @@ public sealed partial class TileSet : IDisposable
     if (State is null)
     {
       State = Animators.Finished(
-        target: 0.0F,
+        value: 0.0F,
         Duration.Normal,
         Motion.EaseInOut
       );

@@ -7,6 +7,7 @@ using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Skinning;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Canvas
 {
@@ -89,7 +90,17 @@ namespace Grasshopper2.UI.Canvas
             _content.Focus();
         }
 
+        /// <summary>
+        /// Closes the form; its Closed handler does the cleanup and raises <see cref="Closed"/>.
+        /// </summary>
+        public void Close()
+        {
+            if (!_closed)
+                _form.Close();
+        }
+
         private void UpdatePosition()
+
         {
             _form.Location = ComputeLocation(_form.Size);
         }

@@ -357,6 +357,7 @@ namespace Grasshopper2.UI.Canvas
       public readonly WireShape  Shape;
       public          float      Fade;
 
+
       public WireData(IParameter source, IParameter target, WireEnds pair, WireKind kind)
       {
         // This check runs before the null checks. If both ends are null, it throws here.

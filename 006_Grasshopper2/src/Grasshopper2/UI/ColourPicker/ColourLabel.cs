@@ -5,6 +5,7 @@ using Grasshopper2.Extensions;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Icon;
 using MathNet.Numerics;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.ColourPicker;
 
@@ -44,7 +45,7 @@ public sealed class ColourLabel : Drawable
 
         // Equality is used to compare entries, and Average supplies the single colour used for the
         // picker, the plural fade and the sampler pivot.
-        Values = new Plurality<global::Eto.Drawing.Color>((a, b) => Equals(a, b), Average);
+        Values = new Plurality<global::Eto.Drawing.Color>((a, b) => Equals(a, b), Average, null);
         Values.Assign(colour);
         Values.Changed += PluralityOnChanged;
     }
@@ -138,7 +139,7 @@ public sealed class ColourLabel : Drawable
                     }
                     // The blur softens the random pixels into patches. OnPaint then stretches them
                     // four times and tilts them by fifteen degrees.
-                    lk.Blur(BlurProfile.Gaussian, 2, 2);
+                    lk.Blur(Imaging.Shaders.BlurProfileType.Gaussian, 2, 2);
                 }
                 _pluralTexture = img;
                 break;

@@ -85,10 +85,10 @@ namespace Grasshopper2.UI.ColourPicker
 
     private NamedPalette _cachedPalette;
 
-    private readonly Slider.Slider _slider0 = new Slider.Slider(new UiNumber(3));
-    private readonly Slider.Slider _slider1 = new Slider.Slider(new UiNumber(3));
-    private readonly Slider.Slider _slider2 = new Slider.Slider(new UiNumber(3));
-    private readonly Slider.Slider _sliderA = new Slider.Slider(new UiNumber(3));
+    private readonly Slider.Slider _slider0 = new Slider.Slider(new UiNumber(3, 0m));
+    private readonly Slider.Slider _slider1 = new Slider.Slider(new UiNumber(3, 0m));
+    private readonly Slider.Slider _slider2 = new Slider.Slider(new UiNumber(3, 0m));
+    private readonly Slider.Slider _sliderA = new Slider.Slider(new UiNumber(3, 0m));
 
     private string _cachedPaletteName = String.Empty;
 
@@ -223,7 +223,7 @@ namespace Grasshopper2.UI.ColourPicker
     /// </summary>
     public static string MostRecentPalette
     {
-      get => _settings.Get<string>(nameof(MostRecentPalette), "Standard Full");
+      get => _settings.Get(nameof(MostRecentPalette), "Standard Full");
       set => _settings.Set(nameof(MostRecentPalette), value);
     }
 
@@ -233,7 +233,7 @@ namespace Grasshopper2.UI.ColourPicker
     /// </summary>
     public static bool MostRecentDiscrete
     {
-      get => _settings.Get<bool>(nameof(MostRecentDiscrete), false);
+      get => _settings.Get(nameof(MostRecentDiscrete), false);
       set => _settings.Set(nameof(MostRecentDiscrete), value);
     }
 
@@ -243,7 +243,7 @@ namespace Grasshopper2.UI.ColourPicker
     public static Space MostRecentSpace
     {
       // Stored as an int; 3 is the fallback when no value has been saved yet.
-      get => (Space)_settings.Get<int>(nameof(MostRecentSpace), 3);
+      get => (Space)_settings.Get(nameof(MostRecentSpace), 3);
       set => _settings.Set(nameof(MostRecentSpace), (int)value);
     }
 
@@ -253,7 +253,7 @@ namespace Grasshopper2.UI.ColourPicker
     public static ColourPickerFormat MostRecentFormat
     {
       // Stored as an int; 3 is the fallback when no value has been saved yet.
-      get => (ColourPickerFormat)_settings.Get<int>(nameof(MostRecentFormat), 3);
+      get => (ColourPickerFormat)_settings.Get(nameof(MostRecentFormat), 3);
       set => _settings.Set(nameof(MostRecentFormat), (int)value);
     }
 
@@ -1372,7 +1372,7 @@ namespace Grasshopper2.UI.ColourPicker
           context.Graphics.DrawRectangle(new Color(0, 0, 0, 0.4f), backer);
         }
 
-        iconContext = iconContext.Modify(boundary: button);
+        iconContext = iconContext.Modify(newFrame: button);
         SpaceInstance(space).Icon.Draw(iconContext);
       }
     }

@@ -85,7 +85,7 @@ namespace Grasshopper2.UI.ColourPicker
             var mix = new ColourMixture(true);
 
             foreach (var p in mask.Samples)
-                mix.Add(_lastBitmap.GetPixel(midX + p.X, midY + p.Y));
+                mix.Add(_lastBitmap.GetPixel(midX + p.X, midY + p.Y), 1f);
 
             _lastColor = mix.Result;
         }

@@ -31,7 +31,7 @@ namespace Grasshopper2.UI.ContentBrowser
       // not change after construction.
       _frames = new global::Eto.Drawing.Rectangle[this.Options.Count];
       _uxEdges = new Animated<float>[this.Options.Count];
-      _uxEdges.SetAll(Animators.Finished<float>(0, Duration.Fast, Motion.Linear));
+      _uxEdges.SetAll(Animators.Finished(0f, Duration.Fast, Motion.Linear));
 
       IdealWidth = this.ComputeIdealWidth();
       this.Width = this.IdealWidth;
@@ -233,7 +233,7 @@ namespace Grasshopper2.UI.ContentBrowser
       }
 
       var font = OsFonts.Label();
-      context.Graphics.DrawTextInFrame(font, foreground, category.Nomen.Name, label);
+      context.Graphics.DrawTextInFrame(font, foreground, category.Nomen.Name, label, global::Eto.Forms.TextAlignment.Left);
 
       if (uxEdge > 0)
       {

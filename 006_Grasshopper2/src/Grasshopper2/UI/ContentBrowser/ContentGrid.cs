@@ -9,6 +9,7 @@ using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Tooltip;
 using System;
 using System.Collections.Generic;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.ContentBrowser
 {
@@ -496,7 +497,7 @@ namespace Grasshopper2.UI.ContentBrowser
       {
         Visible = true;
         Content = content;
-        UxEdge = Animators.Finished(0f, Duration.Fast);
+        UxEdge = Animators.Finished(0f, Duration.Fast, Motion.EaseInOut);
 
         var font = OsFonts.Label();
         Text0 = ResolveText0(content.Nomen.Name, font, textWidth);

@@ -38,7 +38,7 @@ namespace Grasshopper2.UI.ContentBrowser
       _frames = new Rectangle[options.Count];
       _uxEdges = new Animation.Animated<float>[options.Count];
       // Every edge starts finished at 0 so no highlight shows before the mouse moves.
-      _uxEdges.SetAll(Animation.Animators.Finished(0, Animation.Duration.Fast, Animation.Motion.Linear));
+      _uxEdges.SetAll(Animation.Animators.Finished(0f, Animation.Duration.Fast, Animation.Motion.Linear));
 
       IdealWidth = ComputeIdealWidth();
       Width = IdealWidth;

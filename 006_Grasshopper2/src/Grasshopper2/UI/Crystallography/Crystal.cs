@@ -488,7 +488,7 @@ namespace Grasshopper2.UI.Crystallography
       // Draw horizon edges
       for (var i = 0; i < _edges.Length; i++)
       {
-        if (_edges[i].Visibility == CrystalVisibility.Horizon)
+        if (_edges[i].Visibility == CrystalVisibility.Silhouette)
         { _edges[i].Render(graphics, visibleEdges); }
       }
     }

@@ -126,7 +126,7 @@ namespace Grasshopper2.UI.Crystallography
       graphics.FillPolygon(brush, points);
     }
 
-    public void Render(Graphics graphics, Gradient gradient)
+    public void Render(Graphics graphics, Types.Colour.Gradient gradient)
     {
       var points = new PointF[_points.Length];
       for (int i = 0; i < _points.Length; i++)

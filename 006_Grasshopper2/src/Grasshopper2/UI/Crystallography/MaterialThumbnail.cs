@@ -390,9 +390,7 @@ namespace Grasshopper2.UI.Crystallography
       // surroundings.
       var alpha = (float)guise.PlanarNatural.Colour.A;
 
-      var emission = guise.PlanarNatural.Colour
-        .ToGdi()
-        .EmissionFromDiffuse(guise.PlanarNatural.Luster)
+      var emission = GuiseFacet.EmissionFromDiffuse(guise.PlanarNatural.Colour.ToGdi(), guise.PlanarNatural.Luster)
         .ToEto();
 
       var emissionLuminance = emission.GetLuminance();
@@ -471,9 +469,7 @@ namespace Grasshopper2.UI.Crystallography
 
       if (layers.HasFlag(PreviewLayer.ShapeEmission))
       {
-        var emission = guise.PlanarNatural.Colour
-          .ToGdi()
-          .EmissionFromDiffuse(guise.PlanarNatural.Luster)
+        var emission = GuiseFacet.EmissionFromDiffuse(guise.PlanarNatural.Colour.ToGdi(), guise.PlanarNatural.Luster)
           .ToEto();
 
         DrawEmission(pixels, emission);

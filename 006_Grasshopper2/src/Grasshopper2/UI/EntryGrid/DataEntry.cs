@@ -164,7 +164,7 @@ namespace Grasshopper2.UI.EntryGrid
       var current = this.ItemT.LastValidState?.Value;
       // The previous value's metadata goes onto the new value, with its reference id removed only
       // where the id carries no content.
-      var metaWithoutId = current?.Meta.WithoutReferenceId(removeOnlyIfNoContent: true);
+      var metaWithoutId = current?.Meta.WithoutReferenceId(retainUnderAlternate: true);
 
       Result<IPear> ParseViaAssistant(ITypeAssistant assistant)
       {

@@ -7,6 +7,7 @@ using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using static Grasshopper2.Prose;
 using Grasshopper2.UI.ErrorFeedback;
+using Notation = Grasshopper2.Parsing.Notation;
 
 
 namespace Grasshopper2.UI.EntryGrid
@@ -25,7 +26,7 @@ namespace Grasshopper2.UI.EntryGrid
       return instance;
     }
 
-    public override Text Text(object instance)
+    public override Prose.Text Text(object instance)
     {
       if (instance is null)
       {

@@ -103,7 +103,7 @@ namespace Grasshopper2.UI.EntryGrid
             _entries.LoadContent(tree, Assistant, presets);
             _entries.CreateEntry += (_, e) =>
             {
-                e.Entry = new DataEntry(Assistant, Presets);
+                e.Entry = new DataEntry(Assistant, Presets, null);
             };
 
             // A nominal width is given before the first layout so IdealSize can be measured. The
@@ -191,20 +191,20 @@ namespace Grasshopper2.UI.EntryGrid
             {
                 if (hit.Part == EntryPart.Name)
                 {
-                    Frame.Show(_iconMake, "Add New Item", "Add a new value to the end of this list.", wrap: false);
+                    Frame.Show(_iconMake, "Add New Item", "Add a new value to the end of this list.");
                     return;
                 }
                 if (hit.Part == EntryPart.Meta && make.HasMeta)
                 {
-                    Frame.Show(_iconPath, "Add New Path", "Begin a new list of values here by inserting a path.", wrap: false);
+                    Frame.Show(_iconPath, "Add New Path", "Begin a new list of values here by inserting a path.");
                     return;
                 }
             }
             else
             {
-                if (hit.Part == EntryPart.Blank)
+                if (hit.Part == EntryPart.None)
                 {
-                    Frame.Show(_iconDrag, "Drag Entry", "Select and drag this entry to a new location.", wrap: false);
+                    Frame.Show(_iconDrag, "Drag Entry", "Select and drag this entry to a new location.");
                     return;
                 }
                 if (hit.Part == EntryPart.Name)
@@ -219,17 +219,17 @@ namespace Grasshopper2.UI.EntryGrid
                 }
                 if (hit.Part == EntryPart.Icon)
                 {
-                    Frame.Show(hit.Entry.Icon, hit.Entry.IconTitle, hit.Entry.IconMessage, wrap: false);
+                    Frame.Show(hit.Entry.Icon, hit.Entry.IconTitle, hit.Entry.IconMessage);
                     return;
                 }
                 if (hit.Part == EntryPart.Pick)
                 {
-                    Frame.Show(null, "Pick Value", "Pick a new value for this entry.", wrap: false);
+                    Frame.Show(null, "Pick Value", "Pick a new value for this entry.");
                     return;
                 }
                 if (hit.Part == EntryPart.Meta)
                 {
-                    Frame.Show(null, "Edit Meta", "Edit the meta data for this value.", wrap: false);
+                    Frame.Show(null, "Edit Meta", "Edit the meta data for this value.");
                     return;
                 }
             }
@@ -263,13 +263,13 @@ namespace Grasshopper2.UI.EntryGrid
                 }
                 else
                 {
-                    Frame.Show(_iconDrag, "Edit Name", "Edit the textual representation of this name.", wrap: false);
+                    Frame.Show(_iconDrag, "Edit Name", "Edit the textual representation of this name.");
                     return;
                 }
             }
             else
             {
-                Frame.Show(_iconEdit, "Select Name", "Select the text in the entry name.", wrap: false);
+                Frame.Show(_iconEdit, "Select Name", "Select the text in the entry name.");
             }
         }
 
@@ -297,7 +297,7 @@ namespace Grasshopper2.UI.EntryGrid
                 }
                 else
                 {
-                    Frame.Show(_iconDrag, "Edit Value", "Edit the textual representation of this value.", wrap: false);
+                    Frame.Show(_iconDrag, "Edit Value", "Edit the textual representation of this value.");
                     return;
                 }
             }
@@ -334,7 +334,7 @@ namespace Grasshopper2.UI.EntryGrid
                 }
                 return;
             }
-            if (hit.Part == EntryPart.Blank)
+            if (hit.Part == EntryPart.None)
             {
                 if (_entries.SelectOneEntry(hit.Entry, e.SelectionMode()))
                     Invalidate();
@@ -467,7 +467,7 @@ namespace Grasshopper2.UI.EntryGrid
                         Cursor = Cursors.Default;
                     }
                 }
-                else if (hit.Part == EntryPart.Blank)
+                else if (hit.Part == EntryPart.None)
                 {
                     Cursor = Cursors.Move;
                 }

@@ -533,7 +533,7 @@ internal sealed class GridEntries
     if (data.IsNullOrEmpty())
       yield break;
 
-    data.GetNamesAndValues(out var names, out var values);
+    data.GetNamesAndValues(out Data.Meta.MetaName[] names, out Data.Meta.MetaValue[] values);
     for (int i = 0; i < names.Length; i++)
       yield return new MetaEntry(names[i], values[i]);
   }
@@ -1472,7 +1472,7 @@ internal sealed class GridEntries
         return pos;
       }
 
-      var textNameMove = new Prose.TextWithCaret(_list[pos.Entry].Name!.Text, pos.Char);
+      var textNameMove = new Prose.TextWithCaret(_list[pos.Entry].Name!.Text, pos.Char, 0);
       if (word)
         return new Pos(pos.Entry, Field.Name, textNameMove.ControlCaretLeft().Caret);
       else if (line)
@@ -1500,7 +1500,7 @@ internal sealed class GridEntries
         return pos;
       }
 
-      var textItemMove = new Prose.TextWithCaret(_list[pos.Entry].Item!.Text, pos.Char);
+      var textItemMove = new Prose.TextWithCaret(_list[pos.Entry].Item!.Text, pos.Char, 0);
       if (word)
         return new Pos(pos.Entry, Field.Item, textItemMove.ControlCaretLeft().Caret);
       else if (line)
@@ -1535,7 +1535,7 @@ internal sealed class GridEntries
         return pos;
       }
 
-      var textItemMove = new Prose.TextWithCaret(item, pos.Char);
+      var textItemMove = new Prose.TextWithCaret(item, pos.Char, 0);
       if (word)
         return new Pos(pos.Entry, Field.Item, textItemMove.ControlCaretRight().Caret);
       else if (line)
@@ -1563,7 +1563,7 @@ internal sealed class GridEntries
         return pos;
       }
 
-      var textNameMove = new Prose.TextWithCaret(name, pos.Char);
+      var textNameMove = new Prose.TextWithCaret(name, pos.Char, 0);
       if (word)
         return new Pos(pos.Entry, Field.Name, textNameMove.ControlCaretRight().Caret);
       else if (line)
@@ -1760,7 +1760,7 @@ internal sealed class GridEntries
     int n;
     if (caret.Field == Field.Name)
     {
-      var model = new Prose.TextWithCaret(entry.Name!.Text, caret.Char).DeleteBefore();
+      var model = new Prose.TextWithCaret(entry.Name!.Text, caret.Char, 0).DeleteBefore();
       n = model.Caret;
       if (entry.Name.Mutable)
       {
@@ -1770,7 +1770,7 @@ internal sealed class GridEntries
     }
     else
     {
-      var model = new Prose.TextWithCaret(entry.Item!.Text, caret.Char).DeleteBefore();
+      var model = new Prose.TextWithCaret(entry.Item!.Text, caret.Char, 0).DeleteBefore();
       n = model.Caret;
       if (entry.Item.Mutable)
       {
@@ -2018,14 +2018,14 @@ internal sealed class GridEntries
       var entry = _list[a.Entry];
       if (a.Field == Field.Name && (entry.Name?.Mutable ?? false))
       {
-        var result = new Prose.TextWithCaret(entry.Name!.Text, a.Char).Insert(input);
+        var result = new Prose.TextWithCaret(entry.Name!.Text, a.Char, 0).Insert(input);
         entry.SetName(result.Text);
         this.Caret = new Pos(a.Entry, a.Field, result.Caret);
         this.Block = this.Caret;
       }
       else if (a.Field == Field.Item && (entry.Item?.Mutable ?? false))
       {
-        var result = new Prose.TextWithCaret(entry.Item!.Text, a.Char).Insert(input);
+        var result = new Prose.TextWithCaret(entry.Item!.Text, a.Char, 0).Insert(input);
         entry.SetItem(result.Text);
         this.Caret = new Pos(a.Entry, a.Field, result.Caret);
         this.Block = this.Caret;
@@ -2086,7 +2086,7 @@ internal sealed class GridEntries
       // caret. The other half is appended to the end of the other field.
       if (name is not null)
       {
-        var result = new Prose.TextWithCaret(entry.Name.Text, a.Char).Insert(name);
+        var result = new Prose.TextWithCaret(entry.Name.Text, a.Char, 0).Insert(name);
         entry.SetName(result.Text);
       }
       if (item is not null && entry.Item is not null && entry.Item.Mutable)
@@ -2096,7 +2096,7 @@ internal sealed class GridEntries
     {
       if (item is not null)
       {
-        var result = new Prose.TextWithCaret(entry.Item.Text, a.Char).Insert(item);
+        var result = new Prose.TextWithCaret(entry.Item.Text, a.Char, 0).Insert(item);
         entry.SetItem(result.Text);
       }
       if (name is not null && entry.Name is not null && entry.Name.Mutable)

@@ -15,11 +15,11 @@ namespace Grasshopper2.UI.EntryGrid
     /// </summary>
     public MakeEntry(bool makePath) : base(
       new EntryField<string>(
-        mutableName: false,
-        text: "Add",
-        textAlignment: TextAlignment.Center,
-        name: string.Empty,
-        result: Result<string>.Succeed(string.Empty, string.Empty, 0, int.MaxValue)),
+        mutable: false,
+        placeholder: "Add",
+        alignment: TextAlignment.Center,
+        text: string.Empty,
+        initialState: Result<string>.Succeed(string.Empty, string.Empty, 0, int.MaxValue)),
       null)
     { HasMeta = makePath; }
     public override bool HasMeta { get; }

@@ -13,17 +13,17 @@ namespace Grasshopper2.UI.EntryGrid
   {
     public MetaEntry(MetaName key, MetaValue val) : base(
       new EntryField<MetaName>(
-        mutableName: true,
-        text: "none",
-        textAlignment: TextAlignment.Left,
-        name: key.ToString(),
-        result: ToResult<MetaName>(key)),
+        mutable: true,
+        placeholder: "none",
+        alignment: TextAlignment.Left,
+        text: key.ToString(),
+        initialState: ToResult<MetaName>(key)),
       new EntryField<MetaValue>(
-        mutableName: true,
-        text: "null",
-        textAlignment: TextAlignment.Left,
-        name: val.ToString(),
-        result: ToResult(val)))
+        mutable: true,
+        placeholder: "null",
+        alignment: TextAlignment.Left,
+        text: val.ToString(),
+        initialState: ToResult(val)))
     { }
 
     private static Result<T> ToResult<T>(T value)
@@ -41,7 +41,7 @@ namespace Grasshopper2.UI.EntryGrid
 
       // Unknown type is the parser's failure signal and is turned into a failed Result carrying
       // the raw text.
-      if (val.Type == MetaType.Unknown)
+      if (val.Type == MetaType.None)
       { return Result<MetaValue>.Fail("Meta value could not be parsed.", text, 0, int.MaxValue); }
       else
       { return Result<MetaValue>.Succeed(val, text, 0, int.MaxValue); }

@@ -16,11 +16,11 @@ namespace Grasshopper2.UI.EntryGrid
     public PathEntry(Path path) : base(
       null!,
       new EntryField<Path>(
-        mutableName: true,
-        text: "🥺",
-        textAlignment: TextAlignment.Center,
-        name: path.ToString(),
-        result: Result<Path>.Succeed(path, path.ToString(), 0, int.MaxValue)))
+        mutable: true,
+        placeholder: "🥺",
+        alignment: TextAlignment.Center,
+        text: path.ToString(),
+        initialState: Result<Path>.Succeed(path, path.ToString(), 0, int.MaxValue)))
     { }
 
     /// <summary>

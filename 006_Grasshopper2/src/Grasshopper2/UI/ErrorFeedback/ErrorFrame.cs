@@ -154,7 +154,7 @@ internal sealed class ErrorFrame : CustomTitleBar
     var screen = Screen.FromPoint(location);
     if (!(screen is null))
     {
-      var rectangle = new Rectangle(anchor, new(form.Width, form.Height));
+      var rectangle = new Rectangle(anchor, new Size(form.Width, form.Height));
       rectangle = rectangle.MoveInto(screen.Bounds.ToRectangle());
       anchor = rectangle.Location;
     }
@@ -186,7 +186,7 @@ internal sealed class ErrorFrame : CustomTitleBar
     var screen = Screen.FromPoint(location);
     if (!(screen is null))
     {
-      var rectangle = new Rectangle(anchor, new(dialog.Width, dialog.Height));
+      var rectangle = new Rectangle(anchor, new Size(dialog.Width, dialog.Height));
       rectangle = rectangle.MoveInto(screen.Bounds.ToRectangle());
       anchor = rectangle.Location;
     }

@@ -321,11 +321,11 @@ namespace Grasshopper2.UI.Flex
       {
       }
 
-      public void Navigate(PointF point, (float min, float max) zoomLimits, UI.Animation.Duration duration)
+      public void Navigate(PointF point, (float Min, float Max) zoomLimits, UI.Animation.Duration duration)
       {
       }
 
-      public void Navigate(RectangleF point, (float min, float max) zoomLimits, UI.Animation.Duration duration)
+      public void Navigate(RectangleF point, (float Min, float Max) zoomLimits, UI.Animation.Duration duration)
       {
       }
 

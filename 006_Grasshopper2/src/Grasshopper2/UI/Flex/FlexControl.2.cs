@@ -118,11 +118,11 @@ namespace Grasshopper2.UI.Flex
       Anchor = anchor;
       Position = position;
 
-      SizeUx = Animators.Finished<float>(0f,        Duration.Fast,   Motion.EaseInOut);
-      OcclusionUx = Animators.Finished<float>(1f,   Duration.Normal, Motion.EaseInOut);
-      GrowUx = Animators.Finished<float>(0f,        Duration.Fast,   Motion.EaseInOut);
-      ColourUx = Animators.Finished<Color>(Colour,  Duration.Normal, Motion.Linear);
-      AnchorUx = Animators.Finished<PointF>(Anchor, Duration.Normal, Motion.EaseInOut);
+      SizeUx = Animators.Finished(0f,        Duration.Fast,   Motion.EaseInOut);
+      OcclusionUx = Animators.Finished(1f,   Duration.Normal, Motion.EaseInOut);
+      GrowUx = Animators.Finished(0f,        Duration.Fast,   Motion.EaseInOut);
+      ColourUx = Animators.Finished(Colour,  Duration.Normal, Motion.Linear);
+      AnchorUx = Animators.Finished(Anchor, Duration.Normal, Motion.EaseInOut);
     }
 
     internal event EventHandler<FloatingButtonEventArgs<PointF>>       AnchorChanged;
@@ -251,7 +251,7 @@ namespace Grasshopper2.UI.Flex
         return;
 
       if (immediate)
-        AnchorUx = Animators.Finished<PointF>(anchor, Duration.Normal, Motion.EaseInOut);
+        AnchorUx = Animators.Finished(anchor, Duration.Normal, Motion.EaseInOut);
       else
         AnchorUx = AnchorUx.Chain(anchor);
 
@@ -793,9 +793,9 @@ namespace Grasshopper2.UI.Flex
         var colour = Control.Animate(btn.ColourUx);
 
         if (!btn.Enabled)
-          colour = colour.Desaturate();
+          colour = colour.Desaturate(1f);
 
-        var icon = StandardIcons.Capsule(colour, btn.Icon);
+        var icon = StandardIcons.Capsule(colour, btn.Icon, FloatingButtonLayout.ButtonSize);
 
         var context = graphics.ControlContext;
         var iconContext = new IconContext(context, btn.BoundsUx, colour);

@@ -12,6 +12,7 @@ using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Interactions;
 using Grasshopper2.UI.Sparkles;
 using Grasshopper2.UI.Tooltip;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.Flex
 {
@@ -754,7 +755,7 @@ namespace Grasshopper2.UI.Flex
     public bool DrawScrollbars { get; set; }
 
     /// <summary>
-    /// Gets or sets a location to draw zoom change feedback, or set to "<see cref="FeedbackLocation.None"/>" to disable it.
+    /// Gets or sets a location to draw zoom change feedback, or set to "<see cref="FeedbackLocation.Nowhere"/>" to disable it.
     /// </summary>
     public FeedbackLocation ZoomFeedbackLocation { get; set; }
 
@@ -764,7 +765,7 @@ namespace Grasshopper2.UI.Flex
     private void PaintZoomChangeFeedback()
     {
       // Early out
-      if (ZoomFeedbackLocation == FeedbackLocation.None)
+      if (ZoomFeedbackLocation == FeedbackLocation.Nowhere)
         return;
 
 
@@ -814,7 +815,7 @@ namespace Grasshopper2.UI.Flex
     private PointF FeedbackPoint(FeedbackLocation location, float width)
     {
       // Far off-screen, so a stray draw is never seen.
-      if (location == FeedbackLocation.None)
+      if (location == FeedbackLocation.Nowhere)
         return new PointF(-1000, -1000);
 
       RectangleF innerBounds = InnerBounds;
@@ -2275,7 +2276,7 @@ namespace Grasshopper2.UI.Flex
         if (Draw != null)
         {
           graphics.AntiAlias           = true;
-          graphics.PixelOffsetMode     = PixelOffsetMode.HighQuality;
+          graphics.PixelOffsetMode     = PixelOffsetMode.Half;
           graphics.ImageInterpolation  = ImageInterpolation.High;
 
           Draw(this, pe);

@@ -312,7 +312,7 @@ namespace Grasshopper2.UI.Flex {
     /// <param name="point">focal point</param>
     /// <param name="zoomLimits">limit(s) to desired zoom. Either limit may be NaN to use current zoom</param>
     /// <param name="duration">the time in which animation occurs</param>
-    void Navigate(PointF point, (float, float) zoomLimits, Duration duration);
+    void Navigate(PointF point, (float Min, float Max) zoomLimits, Duration duration);
 
     /// <summary>
     /// The content pans and possibly zooms to the region given.
@@ -320,7 +320,7 @@ namespace Grasshopper2.UI.Flex {
     /// <param name="point">rectangular focus</param>
     /// <param name="zoomLimits">limit(s) to desired zoom. Either limit may be NaN to use current zoom</param>
     /// <param name="duration">the time in which animation occurs</param>
-    void Navigate(RectangleF point, (float, float) zoomLimits, Duration duration);
+    void Navigate(RectangleF point, (float Min, float Max) zoomLimits, Duration duration);
 
     /// <summary>
     /// Begin a window selection.

@@ -6,6 +6,7 @@ using Eto.Drawing;
 using Grasshopper2.Extensions;
 
 using Vector2d = Rhino.Geometry.Vector2d;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.Flex
 {

@@ -156,7 +156,7 @@ public class WindowSelection
       if (box.Contains(bounds)) return true;
       if (!box.Intersects(bounds)) return false;
       // Test: any polyline vertices inside the window?
-      PointF[] polyline = curve.ToPolyline(resolution: 2.0f);
+      PointF[] polyline = curve.ToPolyline(maxError: 2.0f);
       for (int i = 0; i < polyline.Length; i++)
         if (box.Contains(polyline[i], 0.0f))
           return true;
@@ -164,8 +164,8 @@ public class WindowSelection
       for (int i = 1; i < polyline.Length; i++)
       {
         var segment = new LineF(
-          a: polyline[i - 1],
-          b: polyline[i]);
+          start: polyline[i - 1],
+          end: polyline[i]);
         RectangleF local = segment.Bounds;
         // Segments whose bounds miss the box are skipped before the costlier intersection test.
         if (!box.Intersects(local)) continue;

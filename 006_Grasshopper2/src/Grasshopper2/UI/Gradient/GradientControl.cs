@@ -671,7 +671,7 @@ namespace Grasshopper2.UI.Gradient
 
     private void DrawNumberLine(Context context)
     {
-      var props = Properties.Default;
+      var props = Numberline.Properties.Default;
 
       // The number line is rebuilt on every draw so it always matches the current range and
       // bounds. It is only painted when taller than 1 px, which lets it fade out through LineUx.

@@ -145,7 +145,7 @@ public abstract class Argument : IStorable
       throw new InvalidOperationException("The ToScalar method cannot be called on a Referent argument.");
     }
     else
-      return scalar.Number.Value;
+      return (double)scalar.Number.Value;
   }
 
   /// <summary>
@@ -162,7 +162,7 @@ public abstract class Argument : IStorable
       return scalar.Referent!;
     }
     else
-      return new ScalarFunction(scalar.Number.Value);
+      return new ScalarFunction((double)scalar.Number.Value);
   }
 
   #endregion

@@ -54,7 +54,7 @@ public sealed class FunctionArguments : IStorable
     // Loaded arguments get their change handlers here because Restore creates them without going
     // through Add.
     Visible = reader.Boolean("Visible");
-    _args.Restore(reader.FindReader("args"));
+    _args.Restore(reader.FindReader("args"), null);
 
     AddAllHandlers();
   }
@@ -63,7 +63,8 @@ public sealed class FunctionArguments : IStorable
   {
     writer.Boolean("Visible", Visible);
 
-    _args.Store(writer.CreateWriter("args"));
+    _args.Store(writer.CreateWriter("args"), null);
+
   }
 
 

@@ -2571,10 +2571,10 @@ namespace Grasshopper2.UI.Graphing
       using (var path = new GraphicsPath())
       {
         var xBox = XLabelBox;
-        path.AddArcUpperLeft(xBox, 3, asClosedSection:true);
-        path.AddArcUpperRight(xBox, 3, asClosedSection: true);
-        path.AddArcUpperRight(xBox.BottomRight, 3, asClosedSection: false);
-        path.AddArcUpperLeft(xBox.BottomLeft, 3, asClosedSection: false);
+        path.AddArcUpperLeft(xBox, 3, clockwise: true);
+        path.AddArcUpperRight(xBox, 3, clockwise: true);
+        path.AddArcUpperRight(xBox.BottomRight, 3, clockwise: false);
+        path.AddArcUpperLeft(xBox.BottomLeft, 3, clockwise: false);
         
         context.Graphics.FillPath(fillColour, path);
         // A locked axis draws its letter at half opacity to show it does not respond.
@@ -2588,10 +2588,10 @@ namespace Grasshopper2.UI.Graphing
       using (var path = new GraphicsPath())
       {
         var yBox = YLabelBox;
-        path.AddArcUpperRight(yBox, 3, asClosedSection: true);
-        path.AddArcLowerRight(yBox, 3, asClosedSection:true);
-        path.AddArcLowerRight(yBox.BottomLeft, 3, asClosedSection: false);
-        path.AddArcUpperRight(yBox.TopLeft, 3, asClosedSection: false);
+        path.AddArcUpperRight(yBox, 3, clockwise: true);
+        path.AddArcLowerRight(yBox, 3, clockwise: true);
+        path.AddArcLowerRight(yBox.BottomLeft, 3, clockwise: false);
+        path.AddArcUpperRight(yBox.TopLeft, 3, clockwise: false);
         
         context.Graphics.FillPath(fillColour, path);
         if (Constraints.LockY)
@@ -2655,7 +2655,7 @@ namespace Grasshopper2.UI.Graphing
       {
         if (filter(ui))
         {
-          ui.SetupDrawing(graphics, solve: true);
+          ui.SetupDrawing(graphics, animate: true);
 
           if (GripsShown(ui))
           {
@@ -2725,15 +2725,15 @@ namespace Grasshopper2.UI.Graphing
       {
         // If there is no hovered target function, just draw a wire from source to
         // the mouse position, in grey.
-        graphics.DrawReferentWire(sourcePoint, targetPoint, Colors.DimGray, smallRadius:true);
+        graphics.DrawReferentWire(sourcePoint, targetPoint, Colors.DimGray, dashed: true);
       }
       else
       {
         // We hovered over an actual function to reference, so grab the closest point on that function to the latest mouse position.
-        var target = _responsive.ElementUnderMouseMove.ui.EstimateProjection(Frame.ToContent(targetPoint), tolerance: Frame.X.UnitsPerPixel * 30);
+        var target = _responsive.ElementUnderMouseMove.ui.EstimateProjection(Frame.ToContent(targetPoint), radius: Frame.X.UnitsPerPixel * 30);
         targetPoint = Frame.ToBoundary(target);
 
-        graphics.DrawReferentWire(sourcePoint, targetPoint, _responsive.ElementUnderMouseMove.ui.TintFor(graphics.Background), smallRadius: false);
+        graphics.DrawReferentWire(sourcePoint, targetPoint, _responsive.ElementUnderMouseMove.ui.TintFor(graphics.Background), dashed: false);
       }
     }
 

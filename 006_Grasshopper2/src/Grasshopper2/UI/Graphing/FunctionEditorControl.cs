@@ -152,8 +152,9 @@ namespace Grasshopper2.UI.Graphing
             function.Icon,
             header,
             detail,
-            new LazyStrings($"x={vector.Location.X:0.0##########}", null),
-            new LazyStrings($"y={vector.Location.Y:0.0##########}", null));
+            new[] { new LazyStrings($"x={vector.Location.X:0.0##########}", null),
+            new LazyStrings($"y={vector.Location.Y:0.0##########}", null) });
+
           return;
         }
 

@@ -9,6 +9,7 @@ using Grasshopper2.Extensions;
 using Grasshopper2.UI.TabbedPanel;
 using GrasshopperIO;
 using TabControl = Grasshopper2.UI.TabbedPanel.TabControl;
+using Grasshopper2.Framework;
 
 namespace Grasshopper2.UI.Graphing
 {
@@ -198,7 +199,7 @@ namespace Grasshopper2.UI.Graphing
     private static TabControl CreateTabs()
     {
       var composition = Composition.FromItems(FunctionProxies.Proxies, p => p.Nomen, p => p.Icon, p => p.Id);
-      return new TabControl("FunctionTabs", Category.Number, FunctionProxies.DefaultRules)
+      return new TabControl("FunctionTabs", 2, FunctionProxies.DefaultRules)
       {
         Organisation = composition,
         Height = TabbedPanel.Layout.HeightOfControl(2)

@@ -10,6 +10,8 @@ using Grasshopper2.Types.Functions;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Grid;
 using Grasshopper2.UI.Skinning;
+using Point = Eto.Drawing.Point;
+using Grasshopper2.Eto.Forms;
 
 namespace Grasshopper2.UI.Graphing
 {

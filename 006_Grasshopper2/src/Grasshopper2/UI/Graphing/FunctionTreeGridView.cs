@@ -107,7 +107,7 @@ namespace Grasshopper2.UI.Graphing {
         var rsp  = sai.Slider.Responder.MouseDown(new ResponseMouseArgs(args));
         // Ignore or Release means the slider did not take the drag, so no later move events are
         // forwarded.
-        if (rsp == Response.Ignore || rsp == Response.Release) {
+        if (rsp == Response.Ignored || rsp == Response.Release) {
           _downCell = null;
           return;
         }
@@ -138,7 +138,7 @@ namespace Grasshopper2.UI.Graphing {
         // Displacement is measured in editor content coordinates from the original press point,
         // not from the previous move.
         var displace = frame.ToContent(e.Location) - frame.ToContent(_downPoint);
-        vai.Ui.Arguments.AdjustVectors(displace, vai.Argument.Index);
+        vai.Ui.Arguments.AdjustVectors(displace, new[] { vai.Argument.Index });
         e.Handled = true;
       }
     }

@@ -43,8 +43,8 @@ public abstract class FunctionUi : IStorable
         UserName = original.Nomen.Name;
 
         var bgInner = OpenColor.PickShade(Tint, Colors.White);
-        DrawInnerColour = Animators.Finished(bgInner, Duration.Fast);
-        DrawOuterColour = Animators.Finished(Colors.Gold.WithA(0f), Duration.Fast);
+        DrawInnerColour = Animators.Finished(bgInner, Duration.Fast, Motion.Linear);
+        DrawOuterColour = Animators.Finished(Colors.Gold.WithA(0f), Duration.Fast, Motion.Linear);
     }
     protected FunctionUi(IReader reader)
     {
@@ -67,8 +67,8 @@ public abstract class FunctionUi : IStorable
             Tint = OpenColor.Family.Blue;
 
         var bgInner = OpenColor.PickShade(Tint, Colors.White);
-        DrawInnerColour = Animators.Finished(bgInner, Duration.Fast);
-        DrawOuterColour = Animators.Finished(Colors.Gold.WithA(0f), Duration.Fast);
+        DrawInnerColour = Animators.Finished(bgInner, Duration.Fast, Motion.Linear);
+        DrawOuterColour = Animators.Finished(Colors.Gold.WithA(0f), Duration.Fast, Motion.Linear);
 
         Selected = reader.Boolean("Selected");
         Arguments = reader.Storable<FunctionArguments>("Arguments");

@@ -8,6 +8,7 @@ using Grasshopper2.Eto.Forms;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.UI.Grid;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Graphing;
 

@@ -3,6 +3,7 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using System;
 using System.Linq;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Graphing
 {

@@ -145,8 +145,8 @@ namespace Grasshopper2.UI.Grid
     /// </summary>
     public Pen CreateNegativePen()
     {
-      // LineType.None draws no line, so callers must handle a null pen.
-      if (this.NegativeType == LineType.None)
+      // LineType.Hide draws no line, so callers must handle a null pen.
+      if (this.NegativeType == LineType.Hide)
       {
         return null;
       }
@@ -178,7 +178,7 @@ namespace Grasshopper2.UI.Grid
     public Pen CreatePositivePen()
     {
       // Same rules as CreateNegativePen, for the positive half of the axis.
-      if (this.PositiveType == LineType.None)
+      if (this.PositiveType == LineType.Hide)
       {
         return null;
       }

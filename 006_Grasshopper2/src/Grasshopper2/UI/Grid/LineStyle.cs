@@ -132,7 +132,7 @@ namespace Grasshopper2.UI.Grid
         public Pen CreatePen(float fade)
         {
             // Determine line type. If we don't need the line, not sense in wasting cpu cycles.
-            if (LineType == LineType.Invisible)
+            if (LineType == LineType.Hide)
                 return null;
             // A fade of zero or less is fully transparent, so no pen is created.
             if (fade <= 0.0f)

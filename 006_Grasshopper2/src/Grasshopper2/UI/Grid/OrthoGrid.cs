@@ -494,7 +494,7 @@ namespace Grasshopper2.UI.Grid
             // visible when the axis is off-screen.
             vert = vert.Clip(_frame.Top + font.Size, _frame.Bottom - font.Size);
 
-            var format = NumberFormat.Honest.Modify(leadZero: true);
+            var format = NumberFormat.Honest.Modify();
             // With base 10 the minimal format is used for the magnitude part; other bases keep the
             // leading-zero format.
             var xFormat = (XLines.Frequency == 10) ? NumberFormat.Minimal : format;
@@ -533,7 +533,7 @@ namespace Grasshopper2.UI.Grid
             if (Marks.Position == MarkerPosition.Adjacent)
                 alignment = LabelAlignment.Far;
 
-            var format = NumberFormat.Honest.Modify(leadZero: true);
+            var format = NumberFormat.Honest.Modify();
             // The choice depends on XLines.Frequency, not YLines.Frequency.
             var yFormat = (XLines.Frequency == 10) ? NumberFormat.Minimal : format;
             var size = new SizeF(0, Marks.Spacing);

@@ -56,7 +56,7 @@ namespace Grasshopper2.UI.Icon
     {
       try
       {
-        return IO.ReadStorableFromStream(stream) as IIcon;
+        return IO.ReadStorableFromStream(stream, null) as IIcon;
       }
       catch (Exception e)
       {
@@ -64,6 +64,69 @@ namespace Grasshopper2.UI.Icon
         return null;
       }
     }
+
+    /// <summary>
+    /// Compiles C# code into an icon. Classes that implement IIcon are tried before static factory
+    /// methods. Compilation failure returns null, while a compiled assembly with neither throws
+    /// IconException.
+    /// </summary>
+    public static IIcon? FromCode(string code, out Expressions.CodeCompiler compiler)
+    {
+      if (string.IsNullOrEmpty(code))
+        throw new ArgumentNullException(nameof(code));
+
+      compiler = new Expressions.CodeCompiler("Icon");
+
+      var assembly = compiler.CompileCSharpCode(code, out _, out _);
+      if (assembly is null)
+        return null;
+
+      var icon = TryFromIconClass(assembly);
+      if (icon != null)
+        return icon;
+
+      icon = TryFromStaticMethod(assembly);
+      if (icon != null)
+        return icon;
+
+      throw new IconException("Assembly contained neither a static method which returned IIcon, not an implementation of IIcon.");
+    }
+
+    /// <summary>
+    /// Only public, parameterless static methods are invoked; the first one that returns a
+    /// non-null IIcon wins.
+    /// </summary>
+    private static IIcon? TryFromStaticMethod(Assembly assembly)
+    {
+      foreach (var type in assembly.ExportedTypes)
+      {
+        if (!type.IsClass)
+          continue;
+
+        foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public))
+        {
+          if (!typeof(IIcon).IsAssignableFrom(method.ReturnType) || method.GetParameters().Length != 0)
+            continue;
+
+          if (method.Invoke(null, null) is IIcon icon)
+            return icon;
+        }
+      }
+
+      return null;
+    }
+
+    private static IIcon? TryFromIconClass(Assembly assembly)
+    {
+      foreach (var type in assembly.AllPublicClassImplementations(typeof(IIcon), true))
+      {
+        if (Activator.CreateInstance(type) is IIcon icon)
+          return icon;
+      }
+
+      return null;
+    }
+
 
     /// <summary>
     /// Provides a simple implementation of IIcon that uses a sequence of bitmaps to form an icon.
@@ -370,7 +433,7 @@ namespace Grasshopper2.UI.Icon
           lck.SetPixel(i, j, new Color(0.0f, 0.0f, 0.0f, strength * px.A));
         }
 
-        lck.Blur(BlurProfile.Gaussian, blur, blur, 1);
+        lck.Blur(Imaging.Shaders.BlurProfileType.Gaussian, blur, blur, 1);
       }
       return output;
     }

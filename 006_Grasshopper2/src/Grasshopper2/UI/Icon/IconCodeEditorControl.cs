@@ -40,7 +40,7 @@ namespace Grasshopper2.UI.Icon
       };
       _save.Click += SaveAsClicked;
 
-      _preview = new IconVectorPreviewControl(false, false)
+      _preview = new IconVectorPreviewControl(false)
       {
         Height = 300,
         Border = new Flex.ControlBorder(1, SystemColors.ControlText),

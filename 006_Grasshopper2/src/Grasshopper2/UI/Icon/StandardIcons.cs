@@ -15,6 +15,8 @@ using Plane = Rhino.Geometry.Plane;
 using Point3d = Rhino.Geometry.Point3d;
 using Transform = Rhino.Geometry.Transform;
 using Vector3d = Rhino.Geometry.Vector3d;
+using Point = Eto.Drawing.Point;
+using Arc = Grasshopper2.UI.Icon.Vector.Arc;
 
 namespace Grasshopper2.UI.Icon {
 
@@ -76,7 +78,7 @@ namespace Grasshopper2.UI.Icon {
       }
 
       using (builder.WithFill(colour ?? SpecialColour.ForegroundFirm)) {
-        _ = builder.Polyline(points);
+        builder.Polyline(points);
       }
       return new VectorIcon(builder);
     }
@@ -113,7 +115,7 @@ namespace Grasshopper2.UI.Icon {
 
       var builder = new Builder(48);
       using (builder.WithFill(colour ?? SpecialColour.ForegroundFirm)) {
-        _ = builder.Polyline(points);
+        builder.Polyline(points);
       }
       return new VectorIcon(builder);
     }
@@ -137,7 +139,7 @@ namespace Grasshopper2.UI.Icon {
       using (builder.WithEdge(edges ?? SpecialColour.ForegroundFirm, 2.0f)) {
         builder.Circle(new CircleF(middle, 11.0f));
         builder.Arc(new ArcF(middle, 7.0f, 220.0f, 70.0f));
-        _ = builder.Line(start, end);
+        builder.Line(start, end);
         _ = builder.Element(Run.ThickLine(end, handleEnd, 4.25f));
       }
 
@@ -147,7 +149,7 @@ namespace Grasshopper2.UI.Icon {
     public static IIcon Magnet(Kel edge = null, Color poles = default) {
       var builder = new Builder(48);
       // The empty-named state ranges 0 to 1; the state-less lines below pass its empty name.
-      builder.State(new IconState(string.Empty, 0.0, 1.0));
+      builder.State(new IconState(string.Empty, 0.0, 1.0, 1.0));
 
       var mid = new PointF(30.0f, 30.0f);
       var p1 = new PointF(mid.X - 15.0f, mid.Y - 07.0f);
@@ -188,8 +190,8 @@ namespace Grasshopper2.UI.Icon {
           _ = builder.Element(shape);
         }
 
-        _ = builder.Polyline(p11, p12, p1, p2);
-        _ = builder.Polyline(p5, p6, p7, p8);
+        builder.Polyline(p11, p12, p1, p2);
+        builder.Polyline(p5, p6, p7, p8);
       }
 
       using (builder.WithEdge(edge, 1.5f)) {
@@ -199,7 +201,7 @@ namespace Grasshopper2.UI.Icon {
         foreach (var angle in angles) {
           var pointOuter = outer.PointAt(angle);
           var pointInner = inner.PointAt(angle);
-          _ = builder.Line(pointOuter, pointInner, string.Empty);
+          builder.Line(pointOuter, pointInner, string.Empty);
         }
 
         outer = new CircleF(new PointF(mid.X - 03.0f, mid.Y - 15.0f), 7);
@@ -208,7 +210,7 @@ namespace Grasshopper2.UI.Icon {
         foreach (var angle in angles) {
           var pointOuter = outer.PointAt(angle);
           var pointInner = inner.PointAt(angle);
-          _ = builder.Line(pointOuter, pointInner, string.Empty);
+          builder.Line(pointOuter, pointInner, string.Empty);
         }
       }
 
@@ -220,7 +222,7 @@ namespace Grasshopper2.UI.Icon {
     /// </summary>
     public static IIcon GridSnap(Kel edge = null) {
       var builder = new Builder(24);
-      builder.State(new IconState(string.Empty, 0, 1));
+      builder.State(new IconState(string.Empty, 0, 1, 1));
       using (builder.WithEdge(edge ?? SpecialColour.ForegroundFirm, 1)) {
         // The grid points are at 6, 12 and 18 on the 24-unit canvas, so the crosses are 3 by 3.
         for (int i = 6; i < 24; i += 6) {
@@ -232,8 +234,8 @@ namespace Grasshopper2.UI.Icon {
             var h2 = Dot.Make(i, Nem.Make(string.Empty, 0.0f, 1.0f, j + 0.5f, j + 3.0f));
             var v1 = Dot.Make(Nem.Make(string.Empty, 0.0f, 1.0f, i - 0.5f, i - 3.0f), j);
             var v2 = Dot.Make(Nem.Make(string.Empty, 0.0f, 1.0f, i + 0.5f, i + 3.0f), j);
-            _ = builder.Line(Lin.Make(h1, h2));
-            _ = builder.Line(Lin.Make(v1, v2));
+            builder.Line(Lin.Make(h1, h2));
+            builder.Line(Lin.Make(v1, v2));
           }
         }
       }
@@ -243,7 +245,7 @@ namespace Grasshopper2.UI.Icon {
 
     public static IIcon LightBulb(Kel edges = null, Color fill = default) {
       var builder = new Builder(48);
-      builder.State(new IconState(string.Empty, 0.0, 1.0));
+      builder.State(new IconState(string.Empty, 0.0, 1.0, 1.0));
 
       var center = new PointF(20.0f, 37.0f);
       var arc3 = new PointF(20.0f, 32.0f);
@@ -289,21 +291,21 @@ namespace Grasshopper2.UI.Icon {
       using (builder.WithEdge(edges ?? SpecialColour.Foreground, 2)) {
         _ = builder.Element(lightBulb);
         _ = builder.Element(screwThread);
-        _ = builder.Arc(new ArcF(24.0f, 20.0f, 5.0f, 220.0f, 70.0f));
-        _ = builder.Arc(ArcF.CreateThreePoint(out1, outMid, out2));
+        builder.Arc(new ArcF(24.0f, 20.0f, 5.0f, 220.0f, 70.0f));
+        builder.Arc(ArcF.CreateThreePoint(out1, outMid, out2));
         var c1 = new CircleF(24, 20, 12);
         var c2 = new CircleF(24, 20, 16);
         // The rays run from 135 to 405 degrees, which wraps past 360, giving seven rays 45 degrees
         // apart over the bulb's top.
         for (int i = 135; i <= 405; i += 45) {
-          _ = builder.Line(c1.PointAt(i), c2.PointAt(i), string.Empty);
+          builder.Line(c1.PointAt(i), c2.PointAt(i), string.Empty);
         }
       }
 
       // A null edges colour here is passed on without the fallback used for the outline above.
       using (builder.WithEdge(edges, 1.0f)) {
-        _ = builder.Line(arc5.X, arc5.Y + 2, arc3.X, arc3.Y + 3);
-        _ = builder.Line(arc5.X, arc5.Y + 4, arc3.X, arc3.Y + 5);
+        builder.Line(arc5.X, arc5.Y + 2, arc3.X, arc3.Y + 3);
+        builder.Line(arc5.X, arc5.Y + 4, arc3.X, arc3.Y + 5);
       }
 
       return new VectorIcon(builder);
@@ -347,26 +349,26 @@ namespace Grasshopper2.UI.Icon {
     public static VectorIcon ColourSplatter(Kel colour = null) {
       var builder = new Builder(48);
       using (builder.WithFill(colour ?? SpecialColour.ForegroundFirm)) {
-        _ = builder.Circle(10, 10, 5);
-        _ = builder.Circle(20, 8, 2);
-        _ = builder.Circle(37, 10, 4);
-        _ = builder.Circle(40, 18, 2);
-        _ = builder.Circle(40, 30, 5);
-        _ = builder.Circle(25, 20, 10);
-        _ = builder.Circle(13, 25, 7);
-        _ = builder.Circle(20, 30, 3);
-        _ = builder.Circle(04, 31, 2);
-        _ = builder.Circle(14, 39, 3);
+        builder.Circle(10, 10, 5);
+        builder.Circle(20, 8, 2);
+        builder.Circle(37, 10, 4);
+        builder.Circle(40, 18, 2);
+        builder.Circle(40, 30, 5);
+        builder.Circle(25, 20, 10);
+        builder.Circle(13, 25, 7);
+        builder.Circle(20, 30, 3);
+        builder.Circle(04, 31, 2);
+        builder.Circle(14, 39, 3);
       }
 
-      var state = new IconState(string.Empty);
-      _ = builder.State(state);
+      var state = new IconState(string.Empty, 0.0, 1.0, 1.0);
+      builder.State(state);
       using (builder.WithEdge(Edge.Make(colour ?? SpecialColour.ForegroundFirm, 2))) {
-        _ = builder.Line(09, 30, 09, 36, state.Name);
-        _ = builder.Line(25, 28, 25, 41, state.Name);
-        _ = builder.Line(28, 29, 28, 32, state.Name);
-        _ = builder.Line(31, 27, 31, 36, state.Name);
-        _ = builder.Line(40, 32, 40, 42, state.Name);
+        builder.Line(09, 30, 09, 36, state.Name);
+        builder.Line(25, 28, 25, 41, state.Name);
+        builder.Line(28, 29, 28, 32, state.Name);
+        builder.Line(31, 27, 31, 36, state.Name);
+        builder.Line(40, 32, 40, 42, state.Name);
       }
 
       return new VectorIcon(builder);
@@ -396,7 +398,7 @@ namespace Grasshopper2.UI.Icon {
       }
 
       var builder = new Builder(48);
-      _ = builder.State(new IconState(string.Empty, 0.0, 1.0));
+      builder.State(new IconState(string.Empty, 0.0, 1.0, 1.0));
       var middle = new PointF(24.0f, 24.0f);
 
       var points = new PointF[7];
@@ -412,12 +414,12 @@ namespace Grasshopper2.UI.Icon {
         var disabled = disabledColours[i];
         // Each wedge's fill blends between its disabled and enabled colour.
         using (builder.WithFill(Fill.Make(Kel.Make(string.Empty, disabled, enabled)))) {
-          _ = builder.Polyline(middle, points[i], points[i + 1], middle);
+          builder.Polyline(middle, points[i], points[i + 1], middle);
         }
       }
 
       using (builder.WithEdge(edge, 2)) {
-        _ = builder.Polyline(points);
+        builder.Polyline(points);
       }
 
       return new VectorIcon(builder);
@@ -471,10 +473,10 @@ namespace Grasshopper2.UI.Icon {
 
       using (builder.WithEdge(colour ?? SpecialColour.ForegroundFirm, 2)) {
         _ = builder.Element(new Que(new IShape[] { s1, c1, s2, c2, s3, c3, s4, c4 }));
-        _ = builder.Line(points[01], points[10]);
-        _ = builder.Line(points[02], points[09]);
-        _ = builder.Line(points[05], points[14]);
-        _ = builder.Line(points[06], points[13]);
+        builder.Line(points[01], points[10]);
+        builder.Line(points[02], points[09]);
+        builder.Line(points[05], points[14]);
+        builder.Line(points[06], points[13]);
       }
 
       return new VectorIcon(builder);
@@ -568,7 +570,7 @@ namespace Grasshopper2.UI.Icon {
       letts = Prose.ToWordCase(letts);
       using (builder.WithFill(SpecialColour.Background)) {
         // The letters are knocked out in the background colour over the filled rounded square.
-        _ = builder.TextBold(letts, 12, 12, 0.75);
+        builder.TextBold(letts, 12, 12, 0.75);
       }
       return new VectorIcon(builder);
     }
@@ -818,7 +820,7 @@ namespace Grasshopper2.UI.Icon {
       var builder = new Builder(24);
       builder.State(new IconState(string.Empty, 0.0, 1.0, 1.0));
       using (builder.WithFill(SpecialColour.ForegroundFirm)) {
-        _ = builder.Circle(12, 12, 8);
+        builder.Circle(12, 12, 8);
       }
 
       using (builder.WithFill(SpecialColour.Background)) {
@@ -837,7 +839,7 @@ namespace Grasshopper2.UI.Icon {
       var lower = Arc.Make3Pt(Dot.Make(44, 24), Dot.Make(24, 32), Dot.Make(4, 24));
 
       using (builder.WithFill(SpecialColour.ForegroundFirm)) {
-        _ = builder.Circle(8, 24, 4);
+        builder.Circle(8, 24, 4);
       }
 
       using (builder.WithEdge(SpecialColour.ForegroundFirm, 5)) {

@@ -4,6 +4,7 @@ using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Icon.Vector;
+using Arc = Grasshopper2.UI.Icon.Vector.Arc;
 
 namespace Grasshopper2.UI.Icon
 {
@@ -125,7 +126,7 @@ namespace Grasshopper2.UI.Icon
       // The left half circle runs bottom to left to top, and the bow returns from top to bottom,
       // closing one crescent outline.
       var leftArc = Arc.Make3Pt(botPt, disc.PointAt(90 + 90), topPt);
-      var rgtBow = Bow.Make(topPt, topPt.Move(offset), botPt.Move(offset), botPt);
+      var rgtBow = Bow.Make(topPt, topPt.Move(offset, 0), botPt.Move(offset, 0), botPt);
       var que = new Que(leftArc, rgtBow);
       // The fill blends from moon at state 0 to sun at state 1.
       var fill = Fill.Make(moon.MoveTo(sun, (float) state));

@@ -9,6 +9,7 @@ using Grasshopper2.Extensions;
 using Grasshopper2.UI.Toolbar;
 using Rhino;
 using static Grasshopper2.Prose;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.InputPanel
 {
@@ -85,7 +86,7 @@ namespace Grasshopper2.UI.InputPanel
     /// <summary>
     /// Adds a `Bar` with the given elements, with or without category labels.
     /// </summary>
-    public Bar AddBar(bool drawCategoryLabels, params BarItem[] elements)
+    public Bar AddBar(bool drawCategoryLabels = false, params BarItem[] elements)
     {
       // Both AddBar overloads set the category-label style on the bar itself before wrapping it.
       // The returned Bar stays usable for later changes.

@@ -1,6 +1,7 @@
 using Eto.Drawing;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Slider;
+using Grasshopper2.Eto.Drawing;
 
 namespace Grasshopper2.UI.Numberline;
 

@@ -1,5 +1,6 @@
 using Eto.Drawing;
 using Grasshopper2.UI.Slider;
+using Grasshopper2.Eto.Drawing;
 
 namespace Grasshopper2.UI.Numberline;
 

@@ -69,7 +69,7 @@ public sealed class NumberPicker : IResponsive
     _idleTimer?.Stop();
     // Resetting the blend to 0 cancels any running snap-back, so Draw shows the new centre at once
     // rather than easing in from `_snapFrom`.
-    _snapBlend = Animators.Finished(0, Duration.Fast, Motion.EaseInOut);
+    _snapBlend = Animators.Finished(0f, Duration.Fast, Motion.EaseInOut);
     _centre = value;
     // PickerValueChanged fires only on a real change, but PickerDisplayChanged always fires so a
     // redraw happens even when clamped to the same value.
@@ -90,7 +90,7 @@ public sealed class NumberPicker : IResponsive
       // Setting the centre cancels any snap-back animation in progress, so dragging takes over
       // from a settling animation straight away.
       _centre = ClampValue(value);
-      _snapBlend = Animators.Finished(0, Duration.Fast, Motion.EaseInOut);
+      _snapBlend = Animators.Finished(0f, Duration.Fast, Motion.EaseInOut);
       UpdateValue();
       OnDisplayChanged();
     }

@@ -209,7 +209,7 @@ namespace Grasshopper2.UI.Primitives
     /// <param name="yPosition">The Y position of the plug.</param>
     /// <param name="kind">The kind of plug.</param>
     public void AddInputPlug(float yPosition,
-      GripKind kind)
+      GripKind kind = GripKind.Normal)
     {
       // Input plugs always sit on the left edge of the bounds and output plugs on the right, so
       // only the Y position is supplied.
@@ -227,7 +227,7 @@ namespace Grasshopper2.UI.Primitives
     /// <param name="yPosition">The Y position of the plug.</param>
     /// <param name="kind">The kind of plug.</param>
     public void AddOutputPlug(float yPosition,
-      GripKind kind)
+      GripKind kind = GripKind.Normal)
     {
       var plug = new Plug(
         new global::Eto.Drawing.PointF(Bounds.Right, yPosition),

@@ -79,12 +79,12 @@ namespace Grasshopper2.UI.Primitives
       Color s = skin.Normal;
       if (StartColour != null) { s = StartColour.Value; }
       else if (StartSelected) { s = skin.Selected; }
-      else if (EndSelected) { s = skin.Unselected; }
+      else if (EndSelected) { s = skin.HalfSelected; }
 
       Color t = skin.Normal;
       if (EndColour != null) { t = EndColour.Value; }
       else if (EndSelected) { t = skin.Selected; }
-      else if (StartSelected) { t = skin.Unselected; }
+      else if (StartSelected) { t = skin.HalfSelected; }
 
       GraphicsPath shape = GetWireShape();
 

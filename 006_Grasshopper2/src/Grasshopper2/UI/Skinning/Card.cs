@@ -7,6 +7,7 @@ using Grasshopper2.UI.Slider;
 using Colour = Grasshopper2.Types.Colour.Colour;
 using FontSize = Grasshopper2.Eto.Drawing.FontSize;
 using StandardFonts = Grasshopper2.Eto.Drawing.StandardFonts;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Skinning
 {

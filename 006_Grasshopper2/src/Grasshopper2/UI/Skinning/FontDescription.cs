@@ -1,6 +1,7 @@
 using Eto.Drawing;
 using GrasshopperIO;
 using System.IO;
+using Grasshopper2.Eto.Drawing;
 
 namespace Grasshopper2.UI.Skinning;
 

@@ -216,7 +216,7 @@ namespace Grasshopper2.UI.Skinning
             if (row.ModifierIndex >= modifiers.Length) { return; }
             void Change()
                 => ReplaceModifier(row.ModifierIndex,
-                                   ModifierUi.WithAmount(modifiers[row.ModifierIndex], amount));
+                                   ModifierUi.WithAmount(modifiers[row.ModifierIndex], (double)amount));
             if (FilterInherited) { Restructure(Change); }
             else { Edit(Change); }
         }
@@ -445,8 +445,8 @@ namespace Grasshopper2.UI.Skinning
                 var chosen = palette;
                 // Each item is inserted at index 0, so the menu lists the palettes in the reverse
                 // of StandardPalettes' order.
-                menu.Items.Add(Cmd.CreateCheck(name, summary, checkState: SameColours(palette, current),
-                                               execute: (_, _) => Edit(() => ApplyPalette(chosen))),
+                menu.Items.Add(Cmd.CreateCheck(name, summary, state: SameColours(palette, current),
+                                               handler: (_, _) => Edit(() => ApplyPalette(chosen))),
                                0);
             }
             return menu;
@@ -564,7 +564,7 @@ namespace Grasshopper2.UI.Skinning
             {
                 var modifier = ModifierUi.Create(name);
                 // Adding a modifier is a structural change.
-                menu.Items.Add(Cmd.Create(ModifierUi.Name(modifier), execute: (_, _) => Restructure(() => AddModifier(modifier))));
+                menu.Items.Add(Cmd.Create(ModifierUi.Name(modifier), null, handler: (_, _) => Restructure(() => AddModifier(modifier))));
             }
             return menu;
         }

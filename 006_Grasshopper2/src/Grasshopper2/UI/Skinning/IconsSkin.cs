@@ -40,7 +40,7 @@ namespace Grasshopper2.UI.Skinning
           throw new ArgumentException("Modifiers may not be null.", nameof(filter));
 
         // Only colour modifiers are accepted, so each step turns a colour into a colour.
-        if (modifier.Kind != ModifierKind.Colour)
+        if (modifier.Kind != PropertyType.Colour)
           throw new ArgumentException("An icon filter is made of colour modifiers only.", nameof(filter));
       }
 

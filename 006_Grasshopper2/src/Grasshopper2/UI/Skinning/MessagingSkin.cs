@@ -4,6 +4,7 @@ using Eto.Drawing;
 using Grasshopper2.Extensions;
 
 using GrasshopperIO;
+using Matrix = Eto.Drawing.Matrix;
 
 
 namespace Grasshopper2.UI.Skinning

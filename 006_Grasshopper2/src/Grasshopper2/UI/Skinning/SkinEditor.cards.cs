@@ -155,7 +155,7 @@ internal sealed class PropertyCard : Card
                     Definition.Resolve(_id).Number,
                     min,
                     max,
-                    decimalPlaces: isGrid ? 0 : 1,
+                    decimals: isGrid ? 0 : 1,
                     format: "{0}");
 
                 if (isPeriod)
@@ -176,7 +176,7 @@ internal sealed class PropertyCard : Card
                     ModifierUi.Amount(modifier),
                     min,
                     max,
-                    decimalPlaces: ModifierUi.Decimals(modifier),
+                    decimals: ModifierUi.Decimals(modifier),
                     format: ModifierUi.SliderFormat(modifier));
             }
 
@@ -411,7 +411,7 @@ internal sealed class PropertyCard : Card
             using (GraphicsPath tile = FillBox(row, i).ToRoundedRectangle(CellRadius))
                 g.FillPath(CellFill.WithA(CellFill.A * alpha), tile);
 
-            if (_cells[i] == DashCells.Cell.None)
+            if (_cells[i] == DashCells.Cell.Empty)
                 continue;
 
             // The short-circuit on past matters: for a cell beyond the period the indices 2i-1 and
@@ -1022,7 +1022,7 @@ internal sealed class PropertyCard : Card
             Modifier modifier = ModifierUi.Create(name);
             menu.Items.Add(Cmd.Create(
                 ModifierUi.Name(modifier),
-                action: (_, _) => Restructure(() => AddModifier(modifier))));
+                null, handler: (_, _) => Restructure(() => AddModifier(modifier))));
         }
 
         return menu;

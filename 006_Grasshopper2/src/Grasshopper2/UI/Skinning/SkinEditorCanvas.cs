@@ -225,7 +225,7 @@ public sealed class SkinEditorCanvas : FlexControl
             ControlGraphics c = e.Graphics;
 
             // The specimens are the control's content: they pan, zoom and scroll with the sheet.
-            skin.Canvas.DrawCanvas(c.Content, Projection, VisibleFrame);
+            skin.Canvas.DrawCanvas(c.Content, Projection, VisibleFrame, 1f, 1f);
 
             // Layout runs on every draw, before wires and capsules read their geometry, because
             // the shape's thickness and corners can change with any edit.
@@ -435,7 +435,7 @@ public sealed class SkinEditorCanvas : FlexControl
         float gap = skin.Shape.Thickness;
         Dictionary<PropertyId, SkinValue> values = CurrentValues;
 
-        T W<T>(T widget) where T : SkinWidget
+        SkinWidget W(SkinWidget widget)
         {
             // A missing value leaves the default SkinValue, whose Kind decides below whether the
             // chip gets a label, a dash or neither.

@@ -12,7 +12,7 @@ namespace Grasshopper2.UI.Skinning
   /// </summary>
   public readonly struct SkinValue : IEquatable<SkinValue>
   {
-    SkinValue(PropertyType kind, Colour colour, double number, global::Grasshopper2.UI.Modifier[] filter, float[] dash)
+    SkinValue(PropertyType kind, Colour colour, double number, Modifier[] filter, float[] dash)
     {
       Kind = kind;
       Colour = colour;
@@ -43,20 +43,20 @@ namespace Grasshopper2.UI.Skinning
     }
 
     /// <summary>Filter value; a null or empty filter paints colours as-is.</summary>
-    public static SkinValue From(global::Grasshopper2.UI.Modifier[] filter)
+    public static SkinValue From(Modifier[] filter)
     {
       // Null is stored as an empty filter, so Filter is never null for a filter value.
-      filter = filter ?? Array.Empty<global::Grasshopper2.UI.Modifier>();
+      filter = filter ?? Array.Empty<Modifier>();
       foreach (var entry in filter)
       {
         if (entry == null)
           throw new ArgumentException("Modifiers may not be null.", nameof(filter));
-        if (entry.Kind != global::Grasshopper2.UI.ModifierType.Colour)
+        if (entry.Kind != PropertyType.Colour)
           throw new ArgumentException("A filter is made of colour modifiers only.", nameof(filter));
       }
 
       // Cloned so later changes to the caller's array cannot alter this value.
-      return new SkinValue(PropertyType.Filter, null, 0, (global::Grasshopper2.UI.Modifier[])filter.Clone(), null);
+      return new SkinValue(PropertyType.Filter, null, 0, (Modifier[])filter.Clone(), null);
     }
 
     /// <summary>Dash value; an empty pattern draws the edge solid.</summary>
@@ -90,7 +90,7 @@ namespace Grasshopper2.UI.Skinning
     public double Number { get; }
 
     /// <summary>Filter when <see cref="Kind" /> is filter, otherwise null; one entry per colour modifier in chain order.</summary>
-    public global::Grasshopper2.UI.Modifier[] Filter { get; }
+    public Modifier[] Filter { get; }
 
     /// <summary>Dash pattern when <see cref="Kind" /> is dash, otherwise null; alternate dash and space lengths.</summary>
     public float[] Dash { get; }

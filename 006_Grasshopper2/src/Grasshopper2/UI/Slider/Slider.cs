@@ -502,7 +502,7 @@ public sealed class Slider : IResponsive, IBundleAware
     {
       if (_cacheImpliedGripSize.IsEmpty)
       {
-        if (GripDisplay == GripShape.Dot)
+        if (GripDisplay == GripShape.Knob)
           _cacheImpliedGripSize = new SizeF(12, 12);
 
         else if (Icon != null)
@@ -656,7 +656,7 @@ public sealed class Slider : IResponsive, IBundleAware
     var gripSize = BundleGripSize;
     switch (GripDisplay)
     {
-      case GripShape.Dot:
+      case GripShape.Knob:
         gripSize = ImpliedGripSize;
         break;
       case GripShape.Label:
@@ -668,7 +668,7 @@ public sealed class Slider : IResponsive, IBundleAware
 
     var invRange = 1f / (float)(Limits.Upper - Limits.Lower);
 
-    var gripState = Values.State == PluralityState.Singular ? GripState.Singular : GripState.Plural;
+    var gripState = Values.State == PluralityState.Singular ? GripState.Active : GripState.Ambiguous;
     
     foreach (var value in Values.Values)
     {
@@ -707,7 +707,7 @@ public sealed class Slider : IResponsive, IBundleAware
   }
 
   public float CornerRadius =>
-    GripDisplay == GripShape.Dot ? 6 : 2;
+    GripDisplay == GripShape.Knob ? 6 : 2;
 
   /// <summary>
   /// NaN means unset, and the thickness then follows the grip shape.
@@ -720,7 +720,7 @@ public sealed class Slider : IResponsive, IBundleAware
       if (!float.IsNaN(_slabThickness))
         return _slabThickness;
       
-      return GripDisplay == GripShape.Dot ? 1 : 2;
+      return GripDisplay == GripShape.Knob ? 1 : 2;
     }
     set => _slabThickness = value;
   }
@@ -802,7 +802,7 @@ public sealed class Slider : IResponsive, IBundleAware
   {
     switch (slider.GripDisplay)
     {
-      case GripShape.Dot:
+      case GripShape.Knob:
         foreach (var grip in slider.Layout.Grips)
         {
           var shade = new Shade(slider.GripColour).Fade(grip.ResolveOpacity(context));
@@ -828,7 +828,7 @@ public sealed class Slider : IResponsive, IBundleAware
 
   public static void RenderStandardText(Context context, Slider slider)
   {
-    if (slider.GripDisplay == GripShape.Dot) return;
+    if (slider.GripDisplay == GripShape.Knob) return;
 
     foreach (var grip in slider.Layout.Grips)
     {
@@ -866,7 +866,7 @@ public sealed class Slider : IResponsive, IBundleAware
 
     GripLayout? active = null;
     foreach (var grip in slider.Layout.Grips)
-      if (grip.State == GripState.Singular)
+      if (grip.State == GripState.Active)
       {
         active = grip;
         break;
@@ -933,7 +933,7 @@ public sealed class Slider : IResponsive, IBundleAware
 
         // The popup fades in only for dot grips or icon grips, because label and bar grips already
         // show the value as text.
-        if (Slider.GripDisplay == GripShape.Dot || Slider.Icon != null)
+        if (Slider.GripDisplay == GripShape.Knob || Slider.Icon != null)
           Popup += 1f;
         else
           Popup += 0f;

@@ -29,10 +29,10 @@ namespace Grasshopper2.UI.Slider
       switch (state)
       {
         case GripState.Active:
-          _opacity = Animation.Animators.Finished(1, Animation.Duration.Normal, Animation.Motion.Linear);
+          _opacity = Animation.Animators.Finished(1f, Animation.Duration.Normal, Animation.Motion.Linear);
           break;
         case GripState.Inactive:
-          _opacity = Animation.Animators.Finished(0, Animation.Duration.Normal, Animation.Motion.Linear);
+          _opacity = Animation.Animators.Finished(0f, Animation.Duration.Normal, Animation.Motion.Linear);
           break;
         case GripState.Ambiguous:
           _opacity = Animation.Animators.Finished(AmbiguousAlpha, Animation.Duration.Normal, Animation.Motion.Linear);

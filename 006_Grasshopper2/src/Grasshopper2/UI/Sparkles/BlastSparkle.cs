@@ -41,7 +41,7 @@ namespace Grasshopper2.UI.Sparkles
       Location = location;
       AttachedToContent = attachedToContent;
       // A linear 0 to 1 progress is reshaped by the splines below.
-      _animation = Animators.Unfinished(0, 1, Duration.Normal, Motion.Linear);
+      _animation = Animators.Unfinished(0.0, 1.0, Duration.Normal, Motion.Linear);
     }
 
     public DateTime Start => _animation.Time0;

@@ -4,6 +4,7 @@ using Eto.Drawing;
 
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Flex;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.Sparkles
 {
@@ -25,7 +26,7 @@ namespace Grasshopper2.UI.Sparkles
       Edge0 = edge0;
       Edge1 = edge1;
       AttachedToContent = attachedToContent;
-      _animation = Animators.Unfinished(0, 1, Duration.Tedious, Motion.Linear);
+      _animation = Animators.Unfinished(0.0, 1.0, Duration.Tedious, Motion.Linear);
     }
 
     public DateTime Start => _animation.Time0;

@@ -3,6 +3,7 @@ using Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Flex;
+using Matrix = Eto.Drawing.Matrix;
 
 namespace Grasshopper2.UI.Sparkles
 {

@@ -21,8 +21,8 @@ namespace Grasshopper2.UI.Sparkles
         public PlussesSparkle(LineF line)
         {
             _lines = PlusLines(line);
-            _draw = Animators.Unfinished(0, 1, Duration.Fast, Motion.Linear);
-            _wipe = Animators.Finished(0, Duration.Fast, Motion.Linear);
+            _draw = Animators.Unfinished(0f, 1f, Duration.Fast, Motion.Linear);
+            _wipe = Animators.Finished(0f, Duration.Fast, Motion.Linear);
         }
 
         private static LineF[] PlusLines(LineF line)

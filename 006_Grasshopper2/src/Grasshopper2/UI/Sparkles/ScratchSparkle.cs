@@ -9,6 +9,7 @@ using Grasshopper2.UI.Flex;
 using Rhino.Geometry;
 using Curve = Rhino.Geometry.Curve;
 using Point3d = Rhino.Geometry.Point3d;
+using Grasshopper2.Eto.Drawing;
 
 namespace Grasshopper2.UI.Sparkles
 {
@@ -31,10 +32,10 @@ namespace Grasshopper2.UI.Sparkles
         public ScratchSparkle(RectangleF box, bool leftToRight, float amplitude = 5)
         {
             _scratch = ScratchCurvePoints(box, amplitude, leftToRight);
-            _draw = Animators.Unfinished(0, 1, Duration.Normal, Motion.Linear);
+            _draw = Animators.Unfinished(0f, 1f, Duration.Normal, Motion.Linear);
             // Wipe starts finished at 0. Erase adds 1, which animates it to 1, and Sparkling ends
             // at that point.
-            _wipe = Animators.Finished(0, Duration.Normal, Motion.Linear);
+            _wipe = Animators.Finished(0f, Duration.Normal, Motion.Linear);
         }
 
         /// <summary>

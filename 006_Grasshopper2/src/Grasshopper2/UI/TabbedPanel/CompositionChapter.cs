@@ -21,7 +21,7 @@ namespace Grasshopper2.UI.TabbedPanel
     public CompositionChapter
     (
       string name,
-      Text sortKey,
+      Prose.Text sortKey,
       Color? colour,
       params CompositionSection[] sections
     )
@@ -66,7 +66,7 @@ namespace Grasshopper2.UI.TabbedPanel
       }
     }
 
-    public Text SortKey { get; }
+    public Prose.Text SortKey { get; }
 
     internal CompositionChapter Sort(Selector selector, string replacement)
     {

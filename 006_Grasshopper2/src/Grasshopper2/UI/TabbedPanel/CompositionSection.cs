@@ -15,7 +15,7 @@ namespace Grasshopper2.UI.TabbedPanel
     // PUBLIC
     //
 
-    public CompositionSection(string name, Text sortKey, params CompositionSlot[] slots)
+    public CompositionSection(string name, Prose.Text sortKey, params CompositionSlot[] slots)
     {
       Name = name;
       SortKey = sortKey ?? name;
@@ -43,7 +43,7 @@ namespace Grasshopper2.UI.TabbedPanel
       }
     }
 
-    public Text SortKey { get; }
+    public Prose.Text SortKey { get; }
 
     internal CompositionSection Sort(Selector selector, string replacement)
     {

@@ -538,7 +538,7 @@ namespace Grasshopper2.UI.TabbedPanel
 
       var nr = new NamedRules(name, Rules.Empty.Add(c, n));
 
-      _owner.AddRuleSet(nr, andTouch: true);
+      _owner.AddRuleSet(nr, makeActive: true);
       ReloadStore();
     }
 
@@ -550,7 +550,7 @@ namespace Grasshopper2.UI.TabbedPanel
 
       var nr = item.Rules.WithName(name);
 
-      _owner.AddRuleSet(nr, andTouch: true);
+      _owner.AddRuleSet(nr, makeActive: true);
       ReloadStore();
     }
 
@@ -565,7 +565,7 @@ namespace Grasshopper2.UI.TabbedPanel
       // A rename is a delete followed by an add under the new name. andTouch is false here, unlike
       // Duplicate and Reference.
       _owner.DeleteRuleSet(item.Rules.Name);
-      _owner.AddRuleSet(nr, andTouch: false);
+      _owner.AddRuleSet(nr, makeActive: false);
 
       ReloadStore();
     }
@@ -717,7 +717,7 @@ namespace Grasshopper2.UI.TabbedPanel
         if (rls.Predefined)
           return;
 
-        _owner.AddRuleSet(rls, andTouch: false);
+        _owner.AddRuleSet(rls, makeActive: false);
       }
     }
 

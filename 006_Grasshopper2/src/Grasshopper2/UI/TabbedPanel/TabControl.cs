@@ -64,7 +64,7 @@ namespace Grasshopper2.UI.TabbedPanel
 
       DragDropDataHandler = DefaultDragFunctionality;
 
-      Settings.PrimaryUiLang.Changed += (_, __) => InvalidateSafe();
+      Settings.PrimaryUiLang.Changed += (_, __) => this.InvalidateSafe();
       Layout.LayoutConstantsChanged += (_, __) => Eto.Forms.Application.Instance.Invoke(() =>
       {
         Height = Layout.HeightOfControl(RowCount);
@@ -73,7 +73,7 @@ namespace Grasshopper2.UI.TabbedPanel
         Invalidate();
       });
       Settings.ShowObscure.Changed += (_, __) => PerformTabLayout();
-      SkinServer.CurrentChanged += (_, __) => InvalidateSafe();
+      SkinServer.CurrentChanged += (_, __) => this.InvalidateSafe();
     }
 
     private readonly object _layoutLock = new();
@@ -343,7 +343,7 @@ namespace Grasshopper2.UI.TabbedPanel
         // [-304, 4]. When the tabs fit, both bounds equal ItemGap and the offset is pinned.
         var width = Width;
         var contentWidth = AllTabs.TotalWidth;
-        var mx = Layout.ItemGap;
+        float mx = Layout.ItemGap;
         var mi = Layout.ItemGap;
         if (contentWidth > (width - Layout.ItemGap)) mx = width - contentWidth - Layout.ItemGap;
 
@@ -1095,7 +1095,7 @@ namespace Grasshopper2.UI.TabbedPanel
                 AllTabs.Activate(chapter);
                 LayoutTabs();
                 LayoutPanels();
-                InvalidateSafe();
+                this.InvalidateSafe();
 
                 foreach (var panel in CurrentPanels.LeftToRight)
                 {
@@ -1133,7 +1133,7 @@ namespace Grasshopper2.UI.TabbedPanel
       {
         CloseDropdown();
         _markerId = Guid.Empty;
-        InvalidateSafe();
+        this.InvalidateSafe();
       }
     }
 

@@ -115,19 +115,19 @@ namespace Grasshopper2.UI.TabbedPanel
             if (left[0].X <= left[1].X)
             {
                 shape.AddLine(left[0], left[1]);
-                shape.AddArc(ArcF.CreateTangent(left[1], left[3], new(1, 0)));
+                shape.AddArc(ArcF.CreateTangent(left[1], left[3], new SizeF(1, 0)));
                 shape.AddLine(left[3], left[4]);
             }
             else shape.AddLine(left[0], left[4]);
-            if (radius > 0) shape.AddArc(ArcF.CreateTangent(left[4], left[5], new(0, -1)));
+            if (radius > 0) shape.AddArc(ArcF.CreateTangent(left[4], left[5], new SizeF(0, -1)));
             shape.AddLine(left[5], left[6]);
-            if (radius > 0) shape.AddArc(ArcF.CreateTangent(left[6], left[7], new(1, 0)));
+            if (radius > 0) shape.AddArc(ArcF.CreateTangent(left[6], left[7], new SizeF(1, 0)));
             // Same check on the right: the flare needs the content's right edge at or beyond the
             // flare end.
             if (left[10].X <= left[11].X)
             {
                 shape.AddLine(left[7], left[8]);
-                shape.AddArc(ArcF.CreateTangent(left[8], left[10], new(0, 1)));
+                shape.AddArc(ArcF.CreateTangent(left[8], left[10], new SizeF(0, 1)));
                 shape.AddLine(left[10], left[11]);
             }
             else shape.AddLine(left[7], left[11]);

@@ -6,6 +6,8 @@ using Eto.Drawing;
 using Eto.Forms;
 
 using Grasshopper2.Extensions;
+using Point = Eto.Drawing.Point;
+using Grasshopper2.Eto.Drawing;
 
 namespace Grasshopper2.UI.TabbedPanel
 {

@@ -1390,7 +1390,7 @@ namespace Grasshopper2.UI.Toolbar
             protected override void DrawInternal(IconContext context)
             {
                 var line = context.Frame.ToInnerSquare().AdjustSides(-1);
-                bool state = FindState(hint: null).ValueUx.Value1 > 0.5;
+                bool state = FindState(name: null).ValueUx.Value1 > 0.5;
                 var fg = context.ResolveSpecialColour(SpecialColour.Foreground);
 
                 if (state)

@@ -248,9 +248,23 @@ namespace Grasshopper2.UI.Toolbar
     }
 
     /// <summary>
+    /// Gets the items of type T in this item's bar that share its section, this item included, or
+    /// null when it has no bar, no section, or nothing else in its section.
+    /// </summary>
+    protected T[]? FindGroupBySection<T>() where T : BarItem
+    {
+      if (Bar is null || string.IsNullOrEmpty(Nomen.Section))
+        return null;
+
+      var group = Bar.Elements.OfType<T>().Where(item => item.Nomen.Section == Nomen.Section).ToArray();
+      return group.Length > 1 ? group : null;
+    }
+
+    /// <summary>
     /// Returns true if the item immediately to the left is accepting round corners towards this item.
     /// </summary>
     protected bool HasNeighbourToTheLeft()
+
     {
       // Unlike the neighbour lookups, this assumes Bar is set.
       var index = Bar.IndexOf(this);

@@ -20,7 +20,7 @@ namespace Grasshopper2.UI.Toolbar
         /// <summary>
         /// A simple default spacer within a section, with a default width of 5 units.
         /// </summary>
-        public static Spacer Default(string section, int width = 5) => new Spacer(new Nomen(section: section, slug: section), width, width);
+        public static Spacer Default(string section, int width = 5) => new Spacer(new Nomen(string.Empty, string.Empty, section: section, sortKey: section), width, width);
 
         #region Members
         /// <summary>

@@ -334,12 +334,12 @@ sealed class Content
     var code = TeX.FontMatchXHeight(StandardFonts.Mono(FontSize.Normal, FontStyle.None), body.XHeight);
 
     return new TeXFonts(
-      bold: math,
-      boldColour: MessageMathForeground,
+      math: math,
+      mathTint: MessageMathForeground,
       body: body,
-      bodyColour: MessageForeground,
+      bodyTint: MessageForeground,
       code: code,
-      codeColour: MessageCodeForeground);
+      codeTint: MessageCodeForeground);
   }
 
   /// <summary>
@@ -349,12 +349,10 @@ sealed class Content
   static TeXCache TypesetMessage(string message, int width) =>
     TeXCache.CreateFromTeXText(
       text: TeXMarkup.ExpandInlineMarkup(message),             // expanded message form
-      layoutBounds: new RectangleF(0, 0, width, 0),           // unbounded height
+      frame: new RectangleF(0, 0, width, 0),                  // unbounded height
       fonts: MessageFonts(),
-      aids: null,                                             // no value holders
-      parameters: TeXLayout.Create(width, 0d, 0d),            // no first line indent
-      resources: null,
-      fitToWidth: false);
+      layout: TeXLayout.Create(width, 0d, 0d),                // no first line indent
+      justify: false);
 
   Size FitString(string text, Font font, int maximum)
   {
@@ -471,7 +469,7 @@ sealed class Content
         Alignment = FormattedTextAlignment.Left,
 
         // Trimmed rather than overflowed.
-        Trimming = FormattedTextTrimming.Character,
+        Trimming = FormattedTextTrimming.CharacterEllipsis,
       };
 
     FormattedText[] texts;

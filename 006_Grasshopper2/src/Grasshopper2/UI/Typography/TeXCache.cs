@@ -28,7 +28,7 @@ namespace Grasshopper2.UI.Typography
       var body = new TeXBody();
       body.AddPlainContent(text, font, colour, spacing);
 
-      TeXBreak bestBreak = body.BestBreak(layout, demerits);
+      TeXBreak bestBreak = body.BestBreak(layout, demerits, CancellationToken.None);
       return new TeXCache(bestBreak, frame.TopLeft, layout, justify);
     }
 
@@ -43,7 +43,7 @@ namespace Grasshopper2.UI.Typography
       var body = new TeXBody();
       body.AddTeXContent(text, fonts, spacing);
 
-      TeXBreak bestBreak = body.BestBreak(layout, demerits);
+      TeXBreak bestBreak = body.BestBreak(layout, demerits, CancellationToken.None);
       return new TeXCache(bestBreak, frame.TopLeft, layout, justify);
     }
 

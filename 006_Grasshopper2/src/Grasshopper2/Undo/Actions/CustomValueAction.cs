@@ -30,7 +30,7 @@ namespace Grasshopper2.Undo.Actions
       Pattern = filter;
       using (var ms = new System.IO.MemoryStream())
       {
-        IO.WriteStorableToStream(obj.CustomValues, ms);
+        IO.WriteStorableToStream(obj.CustomValues, ms, new WriteContext(null));
         Bytes = ms.ToArray();
       }
     }
@@ -78,13 +78,13 @@ namespace Grasshopper2.Undo.Actions
       byte[] deflated;
       using (var ms = new MemoryStream())
       {
-        IO.WriteStorableToStream(obj.CustomValues, ms);
+        IO.WriteStorableToStream(obj.CustomValues, ms, new WriteContext(null));
         deflated = ms.ToArray();
       }
 
       KeyedValues inflated;
       using (var ms = new MemoryStream(Bytes))
-        inflated = IO.ReadStorableFromStream<KeyedValues>(ms);
+        inflated = IO.ReadStorableFromStream<KeyedValues>(ms, new ReadContext(null));
 
       // Only keys that match Pattern are restored; other keys keep their current values.
       obj.CustomValues.Restore(inflated, Pattern);

@@ -22,7 +22,7 @@ namespace Grasshopper2.Undo.Actions
     {
       // The override is captured at construction, so the action must be created before the colour
       // is changed; the first undo then restores this value.
-      Colour = obj.ColourOverride;
+      Colour = (obj as Parameters.IParameter)?.ColourOverride;
     }
 
     /// <summary>
@@ -63,9 +63,9 @@ namespace Grasshopper2.Undo.Actions
     /// <param name="obj">Undo target object (in this instance the active object we are resetting the colour of).</param>
     protected override void PerformUndoInternal(Document doc, IDocumentObject obj)
     {
-      // Only active objects carry a colour override; any other target leaves both the object and
+      // Only parameters carry a colour override; any other target leaves both the object and
       // the stored value untouched.
-      if (obj is ActiveObject ao)
+      if (obj is Parameters.IParameter ao)
       {
         (ao.ColourOverride, Colour) = (Colour, ao.ColourOverride);
         //Effects.ExpireDisplay is sufficient.

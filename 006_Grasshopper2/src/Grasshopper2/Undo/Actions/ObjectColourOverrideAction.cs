@@ -21,7 +21,7 @@ namespace Grasshopper2.Undo.Actions
     {
       // The override is captured at construction, so the action must be created before the colour
       // is changed; the first undo then restores this value.
-      Colour = obj.ColourOverride;
+      Colour = (obj as Parameters.IParameter)?.ColourOverride;
     }
 
     /// <summary>
@@ -62,7 +62,8 @@ namespace Grasshopper2.Undo.Actions
     /// <param name="obj">Undo target object (in this instance the active object we are resetting the colour of).</param>
     protected override void PerformUndoInternalT(Document doc, ActiveObject obj)
     {
-      (obj.ColourOverride, Colour) = (Colour, obj.ColourOverride);
+      if (obj is Parameters.IParameter p)
+        (p.ColourOverride, Colour) = (Colour, p.ColourOverride);
       //Effects.ExpireDisplay is sufficient.
     }
 

@@ -20,7 +20,7 @@ namespace Grasshopper2.Undo.Actions
     {
       InstanceId = obj.InstanceId;
 
-      var node = Node.Create(Name.Empty, obj);
+      var node = GrasshopperIO.DataBase.Node.Create(Name.Empty, obj);
 
       // Serialized at construction time, so redo restores the object as it was when placed, not as
       // it was later edited.

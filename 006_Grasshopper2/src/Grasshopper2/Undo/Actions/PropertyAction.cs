@@ -1,5 +1,6 @@
 using System;
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;

@@ -39,8 +39,8 @@ namespace Grasshopper2.Undo.Actions
       InstanceId = removed.InstanceId;
       // Both states are serialized at construction, so later edits to either live object do not
       // change what undo or redo restores.
-      RemovedData = IO.WriteNodeToByteArray(Node.Create(Name.Empty, removed));
-      AddedData = IO.WriteNodeToByteArray(Node.Create(Name.Empty, added));
+      RemovedData = IO.WriteNodeToByteArray(GrasshopperIO.DataBase.Node.Create(Name.Empty, removed));
+      AddedData = IO.WriteNodeToByteArray(GrasshopperIO.DataBase.Node.Create(Name.Empty, added));
     }
 
     public ReplaceObjectAction(IReader reader)

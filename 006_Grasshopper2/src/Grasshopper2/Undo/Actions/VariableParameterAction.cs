@@ -79,11 +79,11 @@ public sealed class VariableParameterAction : ObjectAction<Component>
       return;
       }
 
-    obj.DoRemoveParameter(Side, Index);
+    obj.DoRemoveParameter(Side, Index, null);
     // Maintenance and invalidation run only after a successful removal; every failure path returns
     // first, leaving the component unchanged.
     obj.VariableParameterMaintenance();
-    obj.Attributes?.Invalidate();
+    obj.Attributes?.InvalidateLayout();
     }
 
   /// <summary>
@@ -114,8 +114,8 @@ public sealed class VariableParameterAction : ObjectAction<Component>
       return;
       }
 
-    obj.DoCreateParameter(Side, iclee);
+    obj.DoCreateParameter(Side, iclee, null);
     obj.VariableParameterMaintenance();
-    obj.Attributes?.Invalidate();
+    obj.Attributes?.InvalidateLayout();
     }
   }

@@ -137,13 +137,13 @@ namespace MathNet.Numerics.Interpolation
       switch (_type)
       {
         case 0:
-          d = Maths.SmoothStepDerivative(t, x0, x1);
+          d = Maths.SmoothStepDerivative((t - x0) / w);
           break;
         case 1:
-          d = Maths.SmootherStepDerivative(t, x0, x1);
+          d = Maths.SmootherStepDerivative((t - x0) / w);
           break;
         case 2:
-          d = Maths.SmoothestStepDerivative(t, x0, x1);
+          d = Maths.SmoothestStepDerivative((t - x0) / w);
           break;
         default:
           throw new ArgumentException("Unrecognised step type: " + _type);

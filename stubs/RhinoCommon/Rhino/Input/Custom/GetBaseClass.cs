@@ -15,7 +15,7 @@ namespace Rhino.Input.Custom
   {
     readonly List<CommandLineOption> m_options = new List<CommandLineOption>();
     string m_prompt = string.Empty;
-    bool m_accept_nothing, m_accept_number, m_accept_undo;
+    bool m_accept_nothing, m_accept_number, m_accept_undo, m_accept_string;
     GetResult m_result = GetResult.NoResult;
     CommandLineOption m_option;
     internal Point3d m_point = Point3d.Unset;
@@ -30,6 +30,7 @@ namespace Rhino.Input.Custom
     public void AcceptNothing(bool enable) => m_accept_nothing = enable;
     public void AcceptNumber(bool enable, bool acceptZero) => m_accept_number = enable;
     public void AcceptUndo(bool enable) => m_accept_undo = enable;
+    public void AcceptString(bool enable) => m_accept_string = enable;
     public void EnableTransparentCommands(bool enable) { }
 
     int Add(CommandLineOption option)
@@ -122,6 +123,11 @@ namespace Rhino.Input.Custom
             return m_result = fit.Value;
           if (m_accept_number && TryParseNumber(text, out m_number))
             return m_result = GetResult.Number;
+          if (m_accept_string)
+          {
+            m_string = text;
+            return m_result = GetResult.String;
+          }
           RhinoApp.WriteLine("Unknown answer: " + text);
         }
       }

@@ -1,5 +1,6 @@
 // Stand-in for the host SDK: Rhino.Input.Custom.GetPoint, asks for a point ("x,y,z" or "x,y"). A point
-// given is moved to (OnMouseMove) and drawn (OnDynamicDraw) before Get returns, as when it is picked.
+// given is moved to (OnMouseMove) and drawn (OnDynamicDraw, PostDrawObjects) before Get returns, as when
+// it is picked. Snap and construction points are kept; a typed point is not moved to them.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -13,11 +14,22 @@ namespace Rhino.Input.Custom
     Point3d m_base_point = Point3d.Unset;
     Plane? m_plane;
     Line? m_line;
+    Circle? m_circle;
 
     public GetPoint() { }
 
     public event EventHandler<GetPointDrawEventArgs> DynamicDraw;
     public event EventHandler<GetPointMouseEventArgs> MouseMove;
+    public event EventHandler<GetPointDrawEventArgs> PostDrawObjects;
+
+    readonly System.Collections.Generic.List<Point3d> m_snap_points = new System.Collections.Generic.List<Point3d>();
+    readonly System.Collections.Generic.List<Point3d> m_construction_points = new System.Collections.Generic.List<Point3d>();
+
+    public void AddSnapPoint(Point3d point) => m_snap_points.Add(point);
+    public void AddSnapPoints(Point3d[] points) => m_snap_points.AddRange(points);
+    public void ClearSnapPoints() => m_snap_points.Clear();
+    public void AddConstructionPoints(Point3d[] points) => m_construction_points.AddRange(points);
+    public void ClearConstructionPoints() => m_construction_points.Clear();
 
     protected virtual void OnDynamicDraw(GetPointDrawEventArgs e) => DynamicDraw?.Invoke(this, e);
     protected virtual void OnMouseMove(GetPointMouseEventArgs e) => MouseMove?.Invoke(this, e);
@@ -37,6 +49,7 @@ namespace Rhino.Input.Custom
     {
       m_plane = plane;
       m_line = null;
+      m_circle = null;
       return true;
     }
 
@@ -45,6 +58,16 @@ namespace Rhino.Input.Custom
     {
       m_line = line;
       m_plane = null;
+      m_circle = null;
+      return true;
+    }
+
+    /// <summary>Points given later are moved to the closest point of the circle.</summary>
+    public bool Constrain(Circle circle)
+    {
+      m_circle = circle;
+      m_plane = null;
+      m_line = null;
       return true;
     }
 
@@ -52,6 +75,7 @@ namespace Rhino.Input.Custom
     {
       m_plane = null;
       m_line = null;
+      m_circle = null;
     }
 
     public RhinoView View() => RhinoDoc.ActiveDoc?.Views.ActiveView;
@@ -73,10 +97,13 @@ namespace Rhino.Input.Custom
         point = m_plane.Value.ClosestPoint(point);
       else if (m_line.HasValue)
         point = m_line.Value.ClosestPoint(point, false);
+      else if (m_circle.HasValue)
+        point = m_circle.Value.ClosestPoint(point);
       m_point = point;
       var viewport = View()?.ActiveViewport;
       OnMouseMove(new GetPointMouseEventArgs(this, viewport, point));
       OnDynamicDraw(new GetPointDrawEventArgs(this, new DisplayPipeline(viewport), point));
+      PostDrawObjects?.Invoke(this, new GetPointDrawEventArgs(this, new DisplayPipeline(viewport), point));
       return GetResult.Point;
     }
   }

@@ -5,5 +5,8 @@ namespace Rhino.UI.Runtime
   public static class Initialization
   {
     public static bool UseNewToolBars { get; set; }
+
+    /// <summary>Called once the platform layer has published its services; the stand-in has nothing more to set up.</summary>
+    public static void Initialize() { }
   }
 }

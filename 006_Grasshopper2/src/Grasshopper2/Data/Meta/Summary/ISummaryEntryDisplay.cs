@@ -1,4 +1,5 @@
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.Data.Meta.Summary
 {

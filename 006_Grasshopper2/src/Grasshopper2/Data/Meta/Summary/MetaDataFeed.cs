@@ -1,4 +1,5 @@
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Eto.Forms;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;

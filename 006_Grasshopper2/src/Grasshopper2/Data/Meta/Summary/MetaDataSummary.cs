@@ -18,7 +18,7 @@ namespace Grasshopper2.Data.Meta.Summary {
         return;
       }
 
-      meta.GetNamesAndValues(out var names, out var values);
+      meta.GetNamesAndValues(out MetaName[] names, out MetaValue[] values);
       for (int i = 0; i < names.Length; i++) {
 
         if (token.IsCancellationRequested) {

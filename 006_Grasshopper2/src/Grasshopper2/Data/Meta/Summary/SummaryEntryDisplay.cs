@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 using Eto.Drawing;
+using Point = Eto.Drawing.Point;
 using Eto.Forms;
 
 using Grasshopper2.Collections;

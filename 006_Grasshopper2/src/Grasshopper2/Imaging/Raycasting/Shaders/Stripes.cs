@@ -1,4 +1,5 @@
 using Eto.Drawing;
+using Grasshopper2.Extensions;
 
 namespace Grasshopper2.Imaging.Raycasting.Shaders
 {

@@ -89,7 +89,7 @@ internal sealed class Analysis
             sketch.Constraints,
             System.Array.Empty<Constraint>(),
             new HashSet<int>(),
-            relative: true,
+            everyLiveSlot: true,
             cancellationToken);
 
         int rows = problem.Rows;

@@ -221,7 +221,7 @@ internal sealed partial class Sketch
         // current one.
         var index = Entities.IndexOf(Find(curve.Id) ?? throw new ArgumentException("The sketch has no such curve.", nameof(curve)));
         var target = Find(to.Id) as Point ?? throw new ArgumentException("The sketch has no such point.", nameof(to));
-        var replacement = Entities[index] switch
+        Entity replacement = Entities[index] switch
         {
             Line line => atStart ? new Line(line.Id, target, line.End) : new Line(line.Id, line.Start, target),
             Arc arc => atStart ? new Arc(arc.Id, arc.Centre, target, arc.End) : new Arc(arc.Id, arc.Centre, arc.Start, target),

@@ -63,7 +63,7 @@ public sealed class CoincidentGoal : Goal
     }
 
     // An infinite distance means no edges or only NaN distances, and then nothing is proposed.
-    if (double.IsInfinity(Qclosest) || closestCurve!.Type == EdgeType.Unknown)
+    if (double.IsInfinity(Qclosest) || closestCurve!.Type == EdgeType.None)
       return false;
 
     switch (closestCurve.Type)

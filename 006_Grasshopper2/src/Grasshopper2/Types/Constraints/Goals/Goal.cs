@@ -11,7 +11,7 @@ namespace Grasshopper2.Types.Constraints.Goals
     {
         protected readonly Edge[] _edges;
 
-        protected Goal(Nomen nomen, Icon.IIcon icon, params Edge[] referencedEdges)
+        protected Goal(Nomen nomen, UI.Icon.IIcon icon, params Edge[] referencedEdges)
         {
             Id = Guid.NewGuid();
             Icon = icon;
@@ -23,7 +23,7 @@ namespace Grasshopper2.Types.Constraints.Goals
 
         public Nomen Nomen { get; }
 
-        public Icon.IIcon Icon { get; }
+        public UI.Icon.IIcon Icon { get; }
 
         public Guid Id { get; internal set; }
 

@@ -11,14 +11,14 @@ namespace Grasshopper2.Types.Fields.Standard
             double x = this[0].ScalarAt(point);
             // The operator is applied to the scalar value only; the vector path applies it to the
             // vector separately.
-            return Arithmetic.Apply(_operator, x);
+            return (double)Arithmetic.Apply(_operator, x);
         }
 
         /// <inheritdoc />
         public override Vector3d VectorAt(Point3d point)
         {
             Vector3d v = this[0].VectorAt(point);
-            return Arithmetic.Apply(_operator, v);
+            return (Vector3d)Arithmetic.Apply(_operator, v);
         }
     }
 }

@@ -227,7 +227,7 @@ namespace Grasshopper2.Types.Fields.Standard
       {
         Result<double> result = Interpret.Number(a[0].Value);
         if (!result.Success)
-          return result.WithValue(this);
+          return result.WithValue<Field>(this);
         phi = result.Value;
       }
 
@@ -235,7 +235,7 @@ namespace Grasshopper2.Types.Fields.Standard
       {
         Result<double> result = Interpret.Number(a[1].Value);
         if (!result.Success)
-          return result.WithValue(this);
+          return result.WithValue<Field>(this);
         // The wavelength is used as a divisor in the constructor, so zero or a negative value is
         // rejected here.
         if (result.Value <= 0)
@@ -247,7 +247,7 @@ namespace Grasshopper2.Types.Fields.Standard
       {
         Result<int> result = Interpret.Integer32(a[2].Value);
         if (!result.Success)
-          return result.WithValue(this);
+          return result.WithValue<Field>(this);
         layers = result.Value;
       }
       

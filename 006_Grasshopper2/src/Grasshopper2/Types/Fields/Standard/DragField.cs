@@ -86,7 +86,7 @@ namespace Grasshopper2.Types.Fields.Standard
       {
         Result<Function> result = Falloffs.Parse(a[0].Value);
         if (!result.Success)
-          return result.WithValue(this);
+          return result.WithValue<Field>(this);
         falloff = result.Value;
       }
 

@@ -1,3 +1,5 @@
+using Grasshopper2.Extensions;
+
 namespace Grasshopper2.Types.Fields.Standard;
 
 public abstract class OperatorField : Field

@@ -1,5 +1,6 @@
 using Rhino.Runtime;
 using GrasshopperIO;
+using Grasshopper2.Extensions;
 
 namespace Grasshopper2.Types.Fields.Standard;
 

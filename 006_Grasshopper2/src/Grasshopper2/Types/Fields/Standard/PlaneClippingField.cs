@@ -1,4 +1,5 @@
 using GrasshopperIO;
+using Grasshopper2.Extensions;
 
 namespace Grasshopper2.Types.Fields.Standard;
 

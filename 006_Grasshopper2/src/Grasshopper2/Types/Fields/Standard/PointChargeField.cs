@@ -1,5 +1,7 @@
 using P = Grasshopper2.Parsing;
 using GrasshopperIO;
+using Grasshopper2.Extensions;
+using Grasshopper2.Types.Numeric;
 
 namespace Grasshopper2.Types.Fields.Standard;
 
@@ -101,7 +103,7 @@ public class PointChargeField : Field
     var falloff = Falloffs.Notation(_falloff);
     var charge = double.IsNaN(uniform)
       ? "varies"
-      : NumberFormat.Honest.Modify(significantDigits: 5).Format(uniform);
+      : NumberFormat.Honest.Modify(maximumDecimals: 5).Format(uniform);
 
     return falloff is null
       ? $"{FormatLabel} charge:{charge}"

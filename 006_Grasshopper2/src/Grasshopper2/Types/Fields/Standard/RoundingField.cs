@@ -1,4 +1,5 @@
 using GrasshopperIO;
+using Grasshopper2.Extensions;
 
 namespace Grasshopper2.Types.Fields.Standard;
 
@@ -30,7 +31,7 @@ public class RoundingField : OperatorField
   public int Digits { get; }
 
   public override double ScalarAt(Point3d point) =>
-    this[0].ScalarAt(point).Round(Digits);
+    Math.Round(this[0].ScalarAt(point), Digits);
 
   public override Vector3d VectorAt(Point3d point) =>
     this[0].VectorAt(point).Round(Digits);

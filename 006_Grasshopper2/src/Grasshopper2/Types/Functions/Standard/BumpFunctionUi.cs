@@ -43,7 +43,7 @@ sealed class BumpFunctionUi : FunctionUi<BumpFunction>
     // Argument 0 is the baseline grip; it moves only vertically because only its Y is read.
     Arguments.AddVector(
       index: 0,
-      index2: int.MinValue,
+      parentIndex: int.MinValue,
       nomen: new(
         "Base line",
         "The base line elevation of the function."),
@@ -70,7 +70,7 @@ sealed class BumpFunctionUi : FunctionUi<BumpFunction>
       // This is the point which defines an individual bump.
       Arguments.AddVector(
         index: index,
-        index2: int.MinValue,
+        parentIndex: int.MinValue,
         nomen: NomenA,
         centre,
         GripShape.OpenDisc,
@@ -79,7 +79,7 @@ sealed class BumpFunctionUi : FunctionUi<BumpFunction>
       // This is the point which defines the radius of an individual bump.
       Arguments.AddVector(
         index: -index,
-        index2: index,
+        parentIndex: index,
         nomen: NomenB,
         edge,
         GripShape.SolidDisc,
@@ -159,7 +159,7 @@ sealed class BumpFunctionUi : FunctionUi<BumpFunction>
 
     Arguments.AddVector(
       index: -ix1,
-      index2: ix1,
+      parentIndex: ix1,
       nomen: NomenB,
       new Point2d(location.X + 1, 0),
       GripShape.SolidDisc,

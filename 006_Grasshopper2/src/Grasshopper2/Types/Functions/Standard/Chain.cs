@@ -25,7 +25,7 @@ namespace Grasshopper2.Types.Functions.Standard
 		/// construct the default function
 		/// </summary>
 		public ChainFunction()
-			: this(new CosineFunction(), new ParabolaFunction(.2))
+			: this(new CosineFunction(), new ParabolaFunction(.2, 0.0, 0.0))
 		{
 		}
 
@@ -228,10 +228,10 @@ namespace Grasshopper2.Types.Functions.Standard
 
 		static readonly Nomen _nomen = new Nomen(
 			name: "Chain",
-			description: "Chain of functions: $f(g(x))$",
-			category: "Operators",
-			subcategory: "Calculus",
-			position: 1
+			info: "Chain of functions: $f(g(x))$",
+			chapter: "Operators",
+			section: "Calculus",
+			slot: 1
 			);
 	}
 
@@ -242,7 +242,7 @@ namespace Grasshopper2.Types.Functions.Standard
 	sealed class ChainFunctionUi : FunctionUi<ChainFunction>
 	{
 		public ChainFunctionUi(ChainFunction function)
-			: base(function, Icon.AbstractIcon.FromName("ChainFunction"))
+			: base(function, UI.Icon.AbstractIcon.FromName("ChainFunction"))
 		{
 			// Slot 0 is the outer function F and slot 1 the inner G; CreateFromArguments reads
 			// them back in the same order.

@@ -17,7 +17,7 @@ namespace Grasshopper2.Types.Functions.Standard
 		/// construct the default function
 		/// </summary>
 		public ClipFunction()
-			: this(new SineFunction(1, 5), 0, 1)
+			: this(new SineFunction(1, 5, 0, 0, 0), 0, 1)
 		{
 		}
 
@@ -84,10 +84,10 @@ namespace Grasshopper2.Types.Functions.Standard
 
 		static readonly Nomen _nomen = new Nomen(
 			name: "Clip",
-			description: "Cut away the parts of a function which exceed the limits.",
-			category: "Operators",
-			subcategory: "Limits",
-			position: 3,
+			info: "Cut away the parts of a function which exceed the limits.",
+			chapter: "Operators",
+			section: "Limits",
+			slot: 3,
 			rank: Rank.Obscure
 			);
 	}
@@ -104,7 +104,7 @@ namespace Grasshopper2.Types.Functions.Standard
 		public ClipFunctionDerivative(ClipFunction f)
 			: base(new Nomen(
 					name: "Derivative of Clip",
-					description: "Derivative of the clipping function."), f)
+					info: "Derivative of the clipping function."), f)
 		{
 		}
 
@@ -145,7 +145,7 @@ namespace Grasshopper2.Types.Functions.Standard
 	internal sealed class ClipFunctionUi : FunctionUi<ClipFunction>
 	{
 		public ClipFunctionUi(ClipFunction a)
-			: base(a, Icon.AbstractIcon.FromName("ClipFunction"))
+			: base(a, UI.Icon.AbstractIcon.FromName("ClipFunction"))
 		{
 			this.Arguments.AddReferent(0, int.MinValue, new Nomen("F", "Base function."), UiNumber.Standard(-10, +10), a.F);
 			// Slot order F, A, B matches the constructor's f, g, h order used in

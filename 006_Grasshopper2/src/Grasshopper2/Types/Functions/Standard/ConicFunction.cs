@@ -613,10 +613,10 @@ namespace Grasshopper2.Types.Functions.Standard
 
 		static readonly Nomen _nomen = new Nomen(
 			name: "Conic",
-			description: "A conic curve with optional filleted transitions.",
-			category: "Functions",
-			subcategory: "Piecewise",
-			position: 2,
+			info: "A conic curve with optional filleted transitions.",
+			chapter: "Functions",
+			section: "Piecewise",
+			slot: 2,
 			rank: Rank.Obscure
 		);
 	}

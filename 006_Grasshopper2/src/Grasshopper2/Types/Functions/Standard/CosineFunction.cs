@@ -100,6 +100,6 @@ public class CosineFunction : FunctionABCD
     // Two wavelengths either side of zero; a zero frequency makes the wavelength infinite.
     x0 = -2.0 * Wavelength;
     x1 = +2.0 * Wavelength;
-    AutoCoDomain(x0, x1, out y0, out y1, steps: 100);
+    AutoCoDomain(x0, x1, out y0, out y1, samples: 100);
   }
 }

@@ -1,6 +1,7 @@
 using System;
 using GrasshopperIO;
 using Grasshopper2.UI;
+using Grasshopper2.UI.Graphing;
 using Grasshopper2.UI.Icon;
 using Rhino.Runtime;
 using Grasshopper2.Extensions;
@@ -84,7 +85,7 @@ public class CurveFunction : FunctionWithCaching
   public override void DomainEstimate(out double x0, out double x1, out double y0, out double y1)
   {
     x0 = _x0; x1 = _x1;
-    AutoCoDomain(x0, x1, out y0, out y1, steps: (Curve ?? Fallback).SpanCount * 5);
+    AutoCoDomain(x0, x1, out y0, out y1, samples: (Curve ?? Fallback).SpanCount * 5);
   }
 
   public override Interval[] Holes(double x0, double x1)

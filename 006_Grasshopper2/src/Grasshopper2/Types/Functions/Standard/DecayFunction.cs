@@ -53,7 +53,7 @@ public class DecayFunction : FunctionWithCaching
     }
 
   //***************************************************************************
-  internal static readonly Nomen _name = new("Decay","Function modelling exponential decay due to halflifes.",category:"Functions",subcategory:"Statistics",sort:2);
+  internal static readonly Nomen _name = new("Decay","Function modelling exponential decay due to halflifes.",chapter:"Functions",section:"Statistics",slot:2);
 
   //***************************************************************************
   public override FunctionUi Ui => new DecayFunctionUi(this);
@@ -110,10 +110,10 @@ public class DecayFunction : FunctionWithCaching
       double x0,
       double y0,
       double halfLife)
-      : base(new(
-        nickname: "Decay Derivative",
-        description: "The derivative of a halflife decay function.",
-        sort: 0,
+      : base(new Nomen(
+        name: "Decay Derivative",
+        info: "The derivative of a halflife decay function.",
+        slot: 0,
         rank: Rank.Hidden))
       {
       X0 = x0;

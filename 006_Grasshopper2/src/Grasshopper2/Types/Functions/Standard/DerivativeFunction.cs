@@ -37,7 +37,7 @@ public sealed class DerivativeFunction : FunctionF<Function>
     }
 
   //***************************************************************************
-  static readonly Nomen _nomen = new("Derivative","Returns the derivative of a function: $fʹ(x)$",category:"Operators",subcategory:"Calculus",0,Rank.Important);
+  static readonly Nomen _nomen = new("Derivative","Returns the derivative of a function: $fʹ(x)$",chapter:"Operators",section:"Calculus",0,Rank.Important);
 
   //***************************************************************************
   public override FunctionUi Ui => new DerivativeFunctionUi(this);

@@ -27,7 +27,7 @@ public sealed class DivisionFunction : FunctionFG<Function,Function>
     { }
 
   //***************************************************************************
-  static readonly Nomen _nomen = new("Division","Ratio of two functions: $f(x) / g(x)$",category:"Operators",subcategory:"Arithmetic",sort:1);
+  static readonly Nomen _nomen = new("Division","Ratio of two functions: $f(x) / g(x)$",chapter:"Operators",section:"Arithmetic",slot:1);
 
   //***************************************************************************
   public override FunctionUi Ui => new DivisionFunctionUi(this);
@@ -53,7 +53,7 @@ public sealed class DivisionFunction : FunctionFG<Function,Function>
     // A numeric derivative of the whole ratio is used only when all four of F, G and their
     // derivatives are approximate. Otherwise the quotient rule is built symbolically.
     if(df is ApproximateDerivative && dg is ApproximateDerivative && F is ApproximateDerivative && G is ApproximateDerivative)
-      return new ApproximateDerivative(this,0);
+      return new ApproximateDerivative(this,1);
 
     // Quotient rule: (f'g - fg')/g².
     return (df*G-F*dg)/(G*G);

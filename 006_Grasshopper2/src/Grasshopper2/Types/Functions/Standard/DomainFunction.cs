@@ -52,7 +52,7 @@ public sealed class DomainFunction : FunctionF<Function>
     { }
 
   //***************************************************************************
-  static readonly Nomen _nomen = new("Domain","Limit the valid domain of a function.",category:"Operators",subcategory:"Limits",4,Rank.Obscure);
+  static readonly Nomen _nomen = new("Domain","Limit the valid domain of a function.",chapter:"Operators",section:"Limits",4,Rank.Obscure);
 
   //***************************************************************************
   public override FunctionUi Ui => new DomainFunctionUi(this);

@@ -184,6 +184,6 @@ internal sealed class DomainFunctionUi : FunctionUi<DomainFunction>
       RectangleF.FromSides(t0p,y0,t1p,y1),
       MotifFlavour.Lines,
       strength:MotifStrength.Medium,
-      tint:TintFor(graphics.Background));
+      colour:TintFor(graphics.Background));
     }
   }

@@ -67,7 +67,7 @@ namespace Grasshopper2.Types.Functions.Standard
         /// the order in CreateFromArguments.
         /// </summary>
         public ExponentiationFunctionUi(ExponentiationFunction a)
-            : base(a, Icon.AbstractIcon.FromName("Exponentiation"))
+            : base(a, UI.Icon.AbstractIcon.FromName("Exponentiation"))
         {
             Arguments.AddReferent(0, int.MinValue,
                 new Nomen("F", "Base."), UiNumber.Standard(-10, 10, 2.71828182845904m, 6), a.F);

@@ -148,7 +148,7 @@ namespace Grasshopper2.Types.Functions.Standard
         private Expression _expression;
 
         public ExpressionFunctionUi(ExpressionFunction function) :
-            base(function, Icon.AbstractIcon.FromResource(typeof(ExpressionFunction)))
+            base(function, UI.Icon.AbstractIcon.FromResource(typeof(ExpressionFunction)))
         {
             _expression = function.Expression;
         }

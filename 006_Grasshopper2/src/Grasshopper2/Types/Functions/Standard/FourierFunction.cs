@@ -300,7 +300,7 @@ namespace Grasshopper2.Types.Functions.Standard
             "Frequency Sample",
             "A sample in a fourier frequency transform.");
 
-        public FourierFunctionUi(FourierFunction function) : base(function, Icon.AbstractIcon.FromName("FourierFunction"))
+        public FourierFunctionUi(FourierFunction function) : base(function, UI.Icon.AbstractIcon.FromName("FourierFunction"))
         {
             IgnoreNegativeFrequencies = function.IgnoreNegativeFrequencies;
 

@@ -17,7 +17,7 @@ namespace Grasshopper2.Types.Functions.Standard
         public LimitFunctionDerivative(LimitFunction f)
             : base(new Nomen(
                 name: "Derivative of Clip",
-                shortDescription: "Derivative of the clipping function."), f) { }
+                info: "Derivative of the clipping function."), f) { }
 
 
         public LimitFunctionDerivative(IReader reader)

@@ -15,9 +15,9 @@ namespace Grasshopper2.Types.Functions.Standard
     {
         static readonly Nomen _nomen = new Nomen(
             name: "Linear",
-            shortDescription: "A linear mapping from $x$ to $y$.",
-            category: "Functions",
-            subcategory: "Polynomial",
+            info: "A linear mapping from $x$ to $y$.",
+            chapter: "Functions",
+            section: "Polynomial",
             rank: Rank.Important);
 
 

@@ -13,9 +13,9 @@ namespace Grasshopper2.Types.Functions.Standard
     {
         static readonly Nomen _nomen = new Nomen(
             name: "Linear Map",
-            shortDescription: "A linear mapping from one coordinate system into another.",
-            category: "Operators",
-            subcategory: "Maps",
+            info: "A linear mapping from one coordinate system into another.",
+            chapter: "Operators",
+            section: "Maps",
             rank: Rank.Obscure);
 
 

@@ -16,10 +16,10 @@ namespace Grasshopper2.Types.Functions.Standard
     {
         internal static readonly Nomen _nomen = new Nomen(
             name: "Logarithm",
-            shortDescription: "A logarithm with a specific base.",
-            category: "Functions",
-            subcategory: "Polynomial",
-            priority: 5);
+            info: "A logarithm with a specific base.",
+            chapter: "Functions",
+            section: "Polynomial",
+            slot: 5);
 
 
         readonly bool _valid;

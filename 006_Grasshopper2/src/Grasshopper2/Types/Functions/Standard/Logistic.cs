@@ -12,10 +12,10 @@ namespace Grasshopper2.Types.Functions.Standard
     {
         static readonly Nomen _nomen = new Nomen(
             name: "Logistic Map",
-            shortDescription: "Limit the output of a function using a logistic map.",
-            category: "Operators",
-            subcategory: "Maps",
-            priority: 2,
+            info: "Limit the output of a function using a logistic map.",
+            chapter: "Operators",
+            section: "Maps",
+            slot: 2,
             rank: Rank.Obscure);
 
 

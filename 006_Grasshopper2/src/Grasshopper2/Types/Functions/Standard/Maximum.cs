@@ -12,10 +12,10 @@ namespace Grasshopper2.Types.Functions.Standard
     {
         static readonly Nomen _nomen = new Nomen(
             name: "Maximum",
-            shortDescription: "Maximum of two functions.",
-            category: "Operators",
-            subcategory: "Limits",
-            priority: 2,
+            info: "Maximum of two functions.",
+            chapter: "Operators",
+            section: "Limits",
+            slot: 2,
             rank: Rank.Important);
 
 
@@ -62,7 +62,7 @@ namespace Grasshopper2.Types.Functions.Standard
         public MaximumDerivative(MaximumFunction f)
             : base(new Nomen(
                 name: "Maximumʹ",
-                shortDescription: "The derivative of the Maximum function."), f) { }
+                info: "The derivative of the Maximum function."), f) { }
 
 
         public MaximumDerivative(IReader reader)

@@ -66,7 +66,7 @@ internal sealed class MinimumDerivative : FunctionF<MinimumFunction>
 [IoId("00000000-58c8-4866-9266-aa1bb642b164")]
 internal sealed class MinimumFunctionUi : FunctionUi<MinimumFunction>
 {
-  public MinimumFunctionUi(MinimumFunction function) : base(function, Icon.AbstractIcon.FromName("MinimumFunction"))
+  public MinimumFunctionUi(MinimumFunction function) : base(function, UI.Icon.AbstractIcon.FromName("MinimumFunction"))
   {
     Arguments.AddReferent(
       0, int.MinValue, new Nomen("F", "First function."),

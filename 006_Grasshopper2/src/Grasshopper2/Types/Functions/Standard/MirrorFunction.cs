@@ -95,7 +95,7 @@ public sealed class MirrorFunction : FunctionF<Function>
 [IoId("00000000-6e17-4b8d-ab05-fd1bbf10adc9")]
 internal sealed class MirrorFunctionUi : FunctionUi<MirrorFunction>
 {
-  public MirrorFunctionUi(MirrorFunction function) : base(function, Icon.AbstractIcon.FromName("MirrorFunction"))
+  public MirrorFunctionUi(MirrorFunction function) : base(function, UI.Icon.AbstractIcon.FromName("MirrorFunction"))
   {
     Arguments.AddVector(0, int.MinValue, new Nomen("Plane", "Mirror plane."), new Point2d(function.Plane, 0.0), GripShape.OpenDisc, GripFlourish.None);
     Arguments.AddReferent(1, 0, new Nomen("F", "Base function"), UiNumber.Standard(-10.0m, 10.0m), function.F);

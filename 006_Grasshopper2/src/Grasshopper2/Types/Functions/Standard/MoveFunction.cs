@@ -85,7 +85,7 @@ public sealed class MoveFunction : FunctionF<Function>
 [IoId("00000000-efca-4e3e-8421-7a277fe07a26")]
 internal sealed class MoveFunctionUi : FunctionUi<MoveFunction>
 {
-  public MoveFunctionUi(MoveFunction function) : base(function, Icon.AbstractIcon.FromName("MoveFunction"))
+  public MoveFunctionUi(MoveFunction function) : base(function, UI.Icon.AbstractIcon.FromName("MoveFunction"))
   {
     var funcNomen = new Nomen("F", "Base function to transform.");
 

@@ -51,7 +51,7 @@ public sealed class MultipleFunction : FunctionFG<Function, Function>
 internal sealed class MultipleFunctionUi : FunctionUi<MultipleFunction>
 {
   public MultipleFunctionUi(MultipleFunction function) :
-    base(function, Icon.AbstractIcon.FromName(nameof(MultipleFunction)))
+    base(function, UI.Icon.AbstractIcon.FromName(nameof(MultipleFunction)))
   {
     Arguments.AddReferent(
       0, int.MinValue, new Nomen("F", "Base function"),

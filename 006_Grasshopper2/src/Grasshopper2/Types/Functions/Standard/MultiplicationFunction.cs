@@ -29,7 +29,7 @@ public sealed class MultiplicationFunction : FunctionFG<Function, Function>
     var a = F.Derivative;
     var b = G.Derivative;
     if (a is ApproximateDerivative && b is ApproximateDerivative && F is ApproximateDerivative && G is ApproximateDerivative)
-      return new ApproximateDerivative(this);
+      return new ApproximateDerivative(this, 1);
 
     return F * b + G * a;
   }
@@ -39,7 +39,7 @@ public sealed class MultiplicationFunction : FunctionFG<Function, Function>
 internal sealed class MultiplicationFunctionUi : FunctionUi<MultiplicationFunction>
 {
   public MultiplicationFunctionUi(MultiplicationFunction function) :
-    base(function, Icon.AbstractIcon.FromName("Multiplication"))
+    base(function, UI.Icon.AbstractIcon.FromName("Multiplication"))
   {
     Arguments.AddReferent(
       0, int.MinValue, new Nomen("F", "Base."),

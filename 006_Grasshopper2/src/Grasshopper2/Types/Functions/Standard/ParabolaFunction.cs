@@ -143,7 +143,7 @@ public class ParabolaFunction : FunctionABC, IPolynomial
 internal class ParabolaFunctionUi : FunctionUi<ParabolaFunction>
 {
   public ParabolaFunctionUi(ParabolaFunction function) :
-    base(function, Icon.AbstractIcon.FromName(nameof(ParabolaFunction)))
+    base(function, UI.Icon.AbstractIcon.FromName(nameof(ParabolaFunction)))
   {
     var baseNomen = new Nomen("Base", "Base vertex controlling the location of the parabola.");
     var unitNomen = new Nomen("Unit", "Unit vertex controlling the horizontal and vertical scaling.");

@@ -62,7 +62,7 @@ namespace Grasshopper2.Types.Functions.Standard
 
             // A linear first handle extends the first run straight along its slope at that point,
             // instead of using the handle's own Linear0.
-            if (_handles[0].Type == SplineType.Linear && splines.Count > 0)
+            if (_handles[0].Type == HandleType.Natural && splines.Count > 0)
             {
                 var x = _handles[0].Point.X;
                 var y = splines[0].Interpolate(x);
@@ -70,7 +70,7 @@ namespace Grasshopper2.Types.Functions.Standard
                 start = LinearSpline.InterpolateSorted(new[] { x, x + 1 }, new[] { y, y + e });
             }
 
-            if (_handles.Last().Type == SplineType.Linear && splines.Count > 0)
+            if (_handles.Last().Type == HandleType.Natural && splines.Count > 0)
             {
                 var x = _handles.Last().Point.X;
                 var y = splines.Last().Interpolate(x);
@@ -111,7 +111,7 @@ namespace Grasshopper2.Types.Functions.Standard
                 run.Add(h);
                 // Any non-linear handle closes the current run and also starts the next one, so
                 // neighbouring runs share it.
-                if (run.Count != 1 && h.Type != SplineType.Linear)
+                if (run.Count != 1 && h.Type != HandleType.Natural)
                 {
                     yield return run.ToArray();
                     run.Clear();
@@ -129,7 +129,7 @@ namespace Grasshopper2.Types.Functions.Standard
             var y = handles.Convert(_ => _.Point.Y);
 
             // Two linear handles give a straight segment.
-            if (handles.Length == 2 && handles[0].Type == SplineType.Linear && handles[1].Type == SplineType.Linear)
+            if (handles.Length == 2 && handles[0].Type == HandleType.Natural && handles[1].Type == HandleType.Natural)
                 return LinearSpline.InterpolateSorted(x, y);
 
             double der1 = 0, der2 = 0;
@@ -138,14 +138,14 @@ namespace Grasshopper2.Types.Functions.Standard
 
             // Non-linear ends pin the slope to the handle's derivative; linear ends use a natural
             // boundary.
-            if (handles[0].Type != SplineType.Linear)
+            if (handles[0].Type != HandleType.Natural)
             {
                 ck1 = SplineBoundaryCondition.FirstDerivative;
                 der1 = handles[0].Derivative1;
             }
 
             var lastIndex = handles.Length - 1;
-            if (handles[lastIndex].Type != SplineType.Linear)
+            if (handles[lastIndex].Type != HandleType.Natural)
             {
                 ck2 = SplineBoundaryCondition.FirstDerivative;
                 der2 = handles[lastIndex].Derivative0;

@@ -53,7 +53,7 @@ sealed class SplineFunctionUi : FunctionUi<SplineFunction>
 
     // A new handle always starts as Natural, which needs no tangent children, so only the node
     // slot is filled.
-    Arguments.AddVector(index, int.MinValue, CentralNomen(Natural), location, SolidDisc, None);
+    Arguments.AddVector(index, int.MinValue, CentralNomen(Natural), location, SolidDisc, GripFlourish.None);
     return true;
   }
 

@@ -18,18 +18,18 @@ internal class StudentTFunctionUi : FunctionUi<StudentTFunction>
 
     // The scale control is limited to 0.1 through 30 and the freedom control to 0.1 through 100,
     // so UI edits never reach the positive-value clamps.
-    Arguments.AddScalar(index: 1, dependencyType: -1, new Nomen("δ", "Student-T scale argument."), new UiNumber(
-      precision: 2,
+    Arguments.AddScalar(index: 1, parentIndex: 0, new Nomen("δ", "Student-T scale argument."), new UiNumber(
+      decimals: 2,
       value: (decimal)function.Scale,
-      min: 0.1m,
-      max: 30.0m
+      lower: 0.1m,
+      upper: 30.0m
     )).CanBeReferenced = false;
 
-    Arguments.AddScalar(index: 2, dependencyType: +1, new Nomen("ν", "Student-T degrees of freedom argument."), new UiNumber(
-      precision: 2,
+    Arguments.AddScalar(index: 2, parentIndex: 1, new Nomen("ν", "Student-T degrees of freedom argument."), new UiNumber(
+      decimals: 2,
       value: (decimal)function.Freedom,
-      min: 0.1m,
-      max: 100.0m
+      lower: 0.1m,
+      upper: 100.0m
     )).CanBeReferenced = false;
   }
 

@@ -1,4 +1,5 @@
 using Grasshopper2.UI;
+using Grasshopper2.UI.Graphing;
 using GrasshopperIO;
 
 namespace Grasshopper2.Types.Functions.Standard;

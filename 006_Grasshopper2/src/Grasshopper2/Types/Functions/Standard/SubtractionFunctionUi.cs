@@ -9,10 +9,10 @@ namespace Grasshopper2.Types.Functions.Standard;
 internal sealed class SubtractionFunctionUi : FunctionUi<SubtractionFunction>
 {
   public SubtractionFunctionUi(SubtractionFunction function)
-    : base(function, Icon.AbstractIcon.FromName("Subtraction"))
+    : base(function, UI.Icon.AbstractIcon.FromName("Subtraction"))
   {
-    Arguments.AddReferent(0, int.MinValue, new Nomen("A", "Minuend. Function to subtract from."), UiNumber.Standard(-10m, 10m, precision: 2), function.F);
-    Arguments.AddReferent(1, 0, new Nomen("B", "Subtrahend. Function to subtract."), UiNumber.Standard(-10m, 10m, precision: 2), function.G);
+    Arguments.AddReferent(0, int.MinValue, new Nomen("A", "Minuend. Function to subtract from."), UiNumber.Standard(-10m, 10m, decimals: 2), function.F);
+    Arguments.AddReferent(1, 0, new Nomen("B", "Subtrahend. Function to subtract."), UiNumber.Standard(-10m, 10m, decimals: 2), function.G);
   }
 
   public SubtractionFunctionUi(IReader reader)

@@ -22,7 +22,7 @@ internal sealed class ThresholdFunctionUi : FunctionUi<ThresholdFunction>
   private bool _zeroBefore;
 
   public ThresholdFunctionUi(ThresholdFunction function)
-    : base(function, Icon.AbstractIcon.FromName("ThresholdFunction"))
+    : base(function, UI.Icon.AbstractIcon.FromName("ThresholdFunction"))
   {
     _zeroBefore = function.ZeroBefore;
     Arguments.AddVector(0, null, new Point2d(function.Threshold, function.Constant));

@@ -35,6 +35,6 @@ public sealed class UnaryArithmeticFunction : FunctionF<Function>
   public override double Y(double x)
   {
     var a = F.Y(x);
-    return Arithmetic.Apply(Unary, a);
+    return (double)Arithmetic.Apply(Unary, a);
   }
 }

@@ -159,7 +159,7 @@ namespace Grasshopper2.UI.Canvas.Hints
   internal sealed class AnimatableHint : Hint<DocumentObject>
   {
     public AnimatableHint() : base("This object can be animated.\nClick the ▶️ button\non the object menu.", Kind.Floating) { }
-    public override bool Applies(DocumentObject obj) => obj is Animation.IAnimatableObject;
+    public override bool Applies(DocumentObject obj) => obj is Grasshopper2.Animation.IAnimatableObject;
   }
 
   internal sealed class NestedZoomingHint : Hint<IParameter>

@@ -24,7 +24,7 @@ internal sealed class SetManyFloatingHint : Hint<IParameter> {
     try { 
       // Applies only when the parameter type provides its own PickManyItems; reflection failures
       // count as not applicable.
-      return obj.GetType().IsReimplemented(nameof(IParameter.PickManyItems));
+      return obj.GetType().IsReimplemented("PickManyItems");
     } catch {
       return false;
     }

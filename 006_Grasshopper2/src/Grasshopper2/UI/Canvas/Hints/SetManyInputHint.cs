@@ -22,7 +22,7 @@ internal sealed class SetManyInputHint : Hint<IParameter> {
     try {
       // Compares against AbstractParameter, so inheriting its PickManyItems is not enough to
       // qualify.
-      return obj.GetType().IsReimplemented(typeof(AbstractParameter), nameof(IParameter.PickManyItems));
+      return obj.GetType().IsReimplemented(typeof(AbstractParameter), "PickManyItems");
     } catch {
       return false;
     }

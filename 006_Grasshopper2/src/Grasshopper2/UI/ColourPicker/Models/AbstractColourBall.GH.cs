@@ -450,12 +450,12 @@ namespace Grasshopper2.UI.ColourPicker.Models
 
             foreach (var circle in circle1)
             {
-                context.Graphics.Draw3DCircle(circle, pen1);
+                context.Graphics.Draw3DCircle(circle, pen1, pen1);
             }
 
             foreach (var circle in circle2)
             {
-                context.Graphics.Draw3DCircle(circle, pen1);
+                context.Graphics.Draw3DCircle(circle, pen1, pen1);
             }
 
             pen1.Dispose();
@@ -466,12 +466,12 @@ namespace Grasshopper2.UI.ColourPicker.Models
 
                 foreach (var circle in circle3)
                 {
-                    context.Graphics.Draw3DCircle(circle, pen2);
+                    context.Graphics.Draw3DCircle(circle, pen2, pen2);
                 }
 
                 foreach (var circle in circle4)
                 {
-                    context.Graphics.Draw3DCircle(circle, pen2);
+                    context.Graphics.Draw3DCircle(circle, pen2, pen2);
                 }
 
                 pen2.Dispose();

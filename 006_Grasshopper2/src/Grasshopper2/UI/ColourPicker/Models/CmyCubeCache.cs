@@ -43,7 +43,7 @@ namespace Grasshopper2.UI.ColourPicker.Models
 			using (BitmapData data = frame.Lock())
 			{
 				// Anti-alias output before returning:
-				data.Blur(BlurProfile.Gaussian, 2, 2, 1);
+				data.Blur(Imaging.Shaders.BlurProfileType.Gaussian, 2, 2, 1);
 				if (padding > 0)
 					data.FrameEdges(padding);
 			}

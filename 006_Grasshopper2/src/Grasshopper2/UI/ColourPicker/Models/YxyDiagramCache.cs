@@ -82,7 +82,7 @@ namespace Grasshopper2.UI.ColourPicker.Models
 
                 // Blurring runs after edge framing, so the padding also takes part in the blur.
                 if (BlurRadius > 0f)
-                    data.Blur(BlurProfile.Gaussian, (int)(BlurRadius * size.Width), (int)(BlurRadius * size.Width), 1);
+                    data.Blur(Imaging.Shaders.BlurProfileType.Gaussian, (int)(BlurRadius * size.Width), (int)(BlurRadius * size.Width), 1);
             }
 
             return image;

@@ -270,7 +270,7 @@ namespace Grasshopper2.UI.ColourPicker.Models
       float radius = this._spectralLocus[0].Distance(this._spectralLocus.Last());
       Eto.Drawing.RectangleF bounds = new Eto.Drawing.RectangleF(0.0f, -0.06f * radius, radius, 0.12f * radius);
       Eto.Drawing.GraphicsPath path = new Eto.Drawing.GraphicsPath();
-      path.AddArc(bounds, 0.0f, 180.0f);
+      path.AddArc(bounds.X, bounds.Y, bounds.Width, bounds.Height, 0.0f, 180.0f);
       path.CloseFigure();
 
       Eto.Drawing.LinearGradientBrush gradient = new Eto.Drawing.LinearGradientBrush(new Eto.Drawing.Color(0.0f, 0.0f, 0.0f, darkness), new Eto.Drawing.Color(0.0f, 0.0f, 0.0f, 0.0f), bounds.MiddleLeft, bounds.BottomLeft);

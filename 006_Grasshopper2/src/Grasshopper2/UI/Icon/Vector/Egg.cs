@@ -58,7 +58,7 @@ namespace Grasshopper2.UI.Icon.Vector
       var m = context.Transform(Value);
       // FillEdge paints the fill first so the stroke sits on top; any other order lets the fill
       // cover the inner half of the stroke.
-      if (style.Order == Order.FillEdge)
+      if (style.Order == FillEdgeOrder.FillFirst)
       {
         if (style.Fill != null) context.Context.Graphics.FillEllipse(style.Fill.ToBrush(context), m);
         if (style.Edge != null) context.Context.Graphics.DrawEllipse(style.Edge.ToPen(context), m);

@@ -14,6 +14,7 @@ using Grasshopper2.UI.Animation;
 
 using Eto.Drawing;
 using Eto.Forms;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Icon.Vector
 {
@@ -256,7 +257,7 @@ namespace Grasshopper2.UI.Icon.Vector
             // downward shift.
             int blurRadius = size / 12;
             int yOffset = blurRadius / 2;
-            shadow.Blur(BlurProfile.Gaussian, blurRadius, blurRadius, 1);
+            shadow.Blur(Imaging.Shaders.BlurProfileType.Gaussian, blurRadius, blurRadius, 1);
 
             for (int x = 0; x < shadowMap.Width; ++x)
             {

@@ -5,6 +5,7 @@ using Grasshopper2.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Point = Eto.Drawing.Point;
 
 namespace Grasshopper2.UI.Icon.Vector
 {

@@ -99,7 +99,7 @@ namespace Grasshopper2.UI.Icon.Vector
 
             // The order decides which part lies on top: with fill first, the edge is painted over
             // the fill.
-            if (style.Order == DrawOrder.FillFirst)
+            if (style.Order == FillEdgeOrder.FillFirst)
             {
                 if (style.Fill is not null)
                     context.Context.Graphics.FillPolygon(style.Fill.ToBrush(context), tpoints);

@@ -94,7 +94,7 @@ namespace Grasshopper2.UI.Icon.Vector {
       // The state is optional in stored data; a missing entry is read back as a null state, which
       // makes the circle static.
       Circle = reader.EtoCircleF(nameof(Circle));
-      State = reader.TryRead<string>(nameof(State));
+      State = reader.TryRead<string>(nameof(State), null);
     }
 
     /// <inheritdoc/>

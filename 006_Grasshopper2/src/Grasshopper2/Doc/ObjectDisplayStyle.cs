@@ -1,10 +1,10 @@
-namespace Grasshopper.Doc
+namespace Grasshopper2.Doc
 {
     /// <summary>
     /// Values are spaced apart. Viewport is -1 and means defer; User at 1000 makes UpdatePreview
     /// generate output geometry.
     /// </summary>
-    public enum ObjectPreviewStyle
+    public enum ObjectDisplayStyle
     {
         Viewport = -1,
         BoundingBox = 0,

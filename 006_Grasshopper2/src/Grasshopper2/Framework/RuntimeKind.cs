@@ -1,0 +1,13 @@
+namespace Grasshopper2.Framework
+{
+  /// <summary>
+  /// The family of .NET runtimes an assembly was built for.
+  /// </summary>
+  internal enum RuntimeKind
+  {
+    Unknown,
+    Framework,
+    Core,
+    Agnostic
+  }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the host SDK: Rhino.UI.Fonts, the fonts of the host's Windows Forms user interface.
+using System.Drawing;
+
+namespace Rhino.UI
+{
+  public static class Fonts
+  {
+    public static Font NormalFont { get; } = SystemFonts.MessageBoxFont ?? SystemFonts.DefaultFont;
+
+    public static Font BoldHeadingFont { get; } = new Font(NormalFont.FontFamily, NormalFont.Size * 1.2f, FontStyle.Bold);
+  }
+}
