@@ -32,7 +32,7 @@ class UnsafeNativeMethods
   /// </summary>
   [DllImport("IxroVelLib", CallingConvention = CallingConvention.Cdecl)]
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static extern bool ErrorReporting_Run(JalroLia.ErrorReportingRunMode runMode, [MarshalAs(UnmanagedType.LPWStr)] string commonStringComments);
+  internal static extern bool ErrorReporting_Run(ErrorReportingRunMode runMode, [MarshalAs(UnmanagedType.LPWStr)] string commonStringComments);
   [DllImport("IxroVelLib", CallingConvention = CallingConvention.Cdecl)]
   internal static extern void ErrorReporting_WaitForProcess();
   [DllImport("IxroVelLib", CallingConvention = CallingConvention.Cdecl)]
@@ -61,7 +61,7 @@ class UnsafeNativeMethods
   /// returned.
   /// </summary>
   [DllImport("IxroVelLib", CallingConvention = CallingConvention.Cdecl)]
-  internal static extern JalroLia.ErrorReportingMode ErrorReporting_GetSetMode([MarshalAs(UnmanagedType.U1)] bool set, JalroLia.ErrorReportingMode mode);
+  internal static extern ErrorReportingMode ErrorReporting_GetSetMode([MarshalAs(UnmanagedType.U1)] bool set, ErrorReportingMode mode);
 
   /// <summary>
   /// Same get/set pattern as the mode call, with both flags and the result marshalled as one-byte

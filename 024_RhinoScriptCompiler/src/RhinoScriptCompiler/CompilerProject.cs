@@ -355,7 +355,7 @@ namespace RhinoScriptCompiler
 
       foreach (var command in _commands)
       {
-        if (command.Type == CommandType.Undefined)
+        if (command.Type == CommandType.Unset)
           errors.Add(string.Format("The command [{0}] has an invalid type code.", UI.EscapeMarkup(command.Name)));
       }
 

@@ -31,7 +31,7 @@ namespace RhinoScriptCompiler
         {}
         Console.CursorVisible = true;
         
-        UI.WriteMIROZOCopyright();
+        UI.WriteRMACopyright();
         UI.Write("Create and compile RhinoScriptCompiler projects (**.rhc files) into Rhino Plug-ins (**.rhp files).\n");
         UI.Write("RHC files contain information about the Author, the Plug-in and a collection of VBScript, Python, or Grasshopper definitions to be converted into Rhino commands.\n\n");
 

@@ -531,7 +531,7 @@ namespace RhinoScriptCompiler
       Write(ParseMarkup(text));
     }
 
-    internal static void Write(string text, int c0, int c1)
+    internal static void Write(string text, int c0, int c1 = 0)
     {
       if (string.IsNullOrEmpty(text))
       {

@@ -3,6 +3,7 @@ using Eto.Forms;
 using System;
 using System.ComponentModel;
 using System.Reflection;
+using static UnsafeNativeMethods;
 
 
 namespace JalroLia
