@@ -34,7 +34,7 @@ class SystemInfoDialog : Dialog
     {
       ReadOnly = true,
       Wrap = false,
-      Font = Fonts.Monospace(SystemFonts.Default().Size)
+      Font = Eto.Drawing.Fonts.Monospace(SystemFonts.Default().Size)
     };
 
     // The report may arrive after the dialog closed, so the callback checks the text area before

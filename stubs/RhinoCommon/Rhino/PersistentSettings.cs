@@ -88,6 +88,7 @@ namespace Rhino
 
     public void SetColor(string key, Color value) => m_values[key] = value;
     public bool TryGetColor(string key, out Color value) => TryGet(key, out value);
+    public Color GetColor(string key, Color defaultValue) => Get(key, defaultValue);
 
     public void SetPoint(string key, Point value) => m_values[key] = value;
     public Point GetPoint(string key, Point defaultValue) => Get(key, defaultValue);

@@ -272,6 +272,9 @@ public abstract partial class Code
 
   public bool HasTestCases => GetTestCases().Any();
 
+  /// <summary>Tells whether the language gives its own editor of the control type (none unless the language has one).</summary>
+  public virtual bool CanEdit<TControl>() => false;
+
   /// <summary>Opens the code in the language's own editor (none unless the language has one).</summary>
-  public virtual T Edit<T>(EditorOptions options, EditorTheme theme) => default;
+  public virtual IEditContext Edit<TControl>(EditorOptions options, EditorTheme theme) => null;
 }

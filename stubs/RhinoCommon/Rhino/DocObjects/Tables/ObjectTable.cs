@@ -25,6 +25,18 @@ namespace Rhino.DocObjects.Tables
 
     public int Count => m_objects.Count(o => !o.IsDeleted);
 
+    /// <summary>The union of the bounding boxes of the visible objects (Empty when none is visible).</summary>
+    public BoundingBox BoundingBoxVisible
+    {
+      get
+      {
+        var box = BoundingBox.Empty;
+        foreach (var o in m_objects.Where(o => o.Visible && o.Geometry != null))
+          box.Union(o.Geometry.GetBoundingBox(true));
+        return box;
+      }
+    }
+
     internal Guid AddObject(RhinoObject obj, ObjectAttributes attributes)
     {
       obj.Attributes = attributes ?? m_doc.CreateDefaultAttributes();

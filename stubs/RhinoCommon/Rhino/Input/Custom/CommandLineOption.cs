@@ -12,6 +12,8 @@ namespace Rhino.Input.Custom
     public int Index { get; }
     public string EnglishName { get; }
     public string LocalName => EnglishName;
+    /// <summary>The value shown beside the option's name (AddOption with a value), else null.</summary>
+    public string StringOptionValue { get; internal set; }
     public int CurrentListOptionIndex { get; internal set; } = -1;
 
     internal string[] ListValues;

@@ -40,7 +40,8 @@ namespace Rhino.Input.Custom
     }
 
     public int AddOption(string englishOption) => Add(new CommandLineOption(m_options.Count + 1, englishOption));
-    public int AddOption(string englishOption, string englishOptionValue) => AddOption(englishOption);
+    public int AddOption(string englishOption, string englishOptionValue) =>
+      Add(new CommandLineOption(m_options.Count + 1, englishOption) { StringOptionValue = englishOptionValue });
     public int AddOption(LocalizeStringPair optionName) => AddOption(optionName.English);
     public int AddOption(LocalizeStringPair optionName, LocalizeStringPair optionValue) => AddOption(optionName.English);
 
@@ -56,10 +57,12 @@ namespace Rhino.Input.Custom
     public int AddOptionDouble(string englishName, ref OptionDouble numberValue) =>
       Add(new CommandLineOption(m_options.Count + 1, englishName) { Double = numberValue });
     public int AddOptionDouble(LocalizeStringPair optionName, ref OptionDouble numberValue) => AddOptionDouble(optionName.English, ref numberValue);
+    public int AddOptionDouble(string englishName, ref OptionDouble numberValue, string prompt) => AddOptionDouble(englishName, ref numberValue);
 
     public int AddOptionColor(string englishName, ref OptionColor colorValue) =>
       Add(new CommandLineOption(m_options.Count + 1, englishName) { Color = colorValue });
     public int AddOptionColor(LocalizeStringPair optionName, ref OptionColor colorValue) => AddOptionColor(optionName.English, ref colorValue);
+    public int AddOptionColor(string englishName, ref OptionColor colorValue, string prompt) => AddOptionColor(englishName, ref colorValue);
 
     public int AddOptionList(string englishOptionName, IEnumerable<string> listValues, int listCurrentIndex) =>
       Add(new CommandLineOption(m_options.Count + 1, englishOptionName) { ListValues = listValues.ToArray(), CurrentListOptionIndex = listCurrentIndex });

@@ -83,6 +83,27 @@ namespace Rhino.Input.Custom
     public GetResult Get() => Read();
     public GetResult Get(bool onMouseUp) => Read();
 
+    bool m_snap_to_curves;
+    public void EnableSnapToCurves(bool enable) => m_snap_to_curves = enable;
+
+    /// <summary>With snapping to curves on: the visible curve object within the document's tolerance of the point got, and its parameter there; else null.</summary>
+    public Curve PointOnCurve(out double t)
+    {
+      t = double.NaN;
+      var doc = RhinoDoc.ActiveDoc;
+      if (!m_snap_to_curves || doc == null || !m_point.IsValid)
+        return null;
+      foreach (var obj in doc.Objects)
+      {
+        if (obj.Visible && obj.Geometry is Curve curve && curve.ClosestPoint(m_point, out var u, doc.ModelAbsoluteTolerance))
+        {
+          t = u;
+          return curve;
+        }
+      }
+      return null;
+    }
+
     internal override GetResult? Interpret(string answer)
     {
       var parts = answer.Split(',');

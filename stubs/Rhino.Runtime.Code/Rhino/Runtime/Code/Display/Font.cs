@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Display;
 
-public readonly struct Font : IEquatable<Font>
+public struct Font : IEquatable<Font>, ISerializable
 {
   public static Font Empty { get; } = new Font(string.Empty, 0);
 
@@ -12,8 +12,20 @@ public readonly struct Font : IEquatable<Font>
     Size = size;
   }
 
-  public string Family { get; }
-  public float Size { get; }
+  public string Family { get; private set; }
+  public float Size { get; private set; }
+
+  public void Read(IReader reader)
+  {
+    if (reader.TryReadString("family", out var family)) Family = family;
+    if (reader.TryReadDouble("size", out var size)) Size = (float)size;
+  }
+
+  public void Write(IWriter writer)
+  {
+    writer.WriteString("family", Family);
+    writer.WriteDouble("size", Size);
+  }
 
   public bool Equals(Font other) => (Family ?? string.Empty) == (other.Family ?? string.Empty) && Size.Equals(other.Size);
   public override bool Equals(object obj) => obj is Font f && Equals(f);

@@ -9,4 +9,6 @@ public enum ExecSlotAccess
   Instrumentation = 1,
   ImplicatedPython = 2,
   Private = 4,
+  Static = 8,
+  Writable = 16,
 }

@@ -46,6 +46,13 @@ public class ExecValue
   public ExecExpression Expression { get; }
   public object Value => m_value;
 
+  public bool TryGetValue<T>(out T value)
+  {
+    if (m_value is T t) { value = t; return true; }
+    value = default;
+    return false;
+  }
+
   public bool CanExpand => m_value is not null && !(m_value is string) && !m_value.GetType().IsPrimitive;
 
   /// <summary>The public properties of the value as variables.</summary>

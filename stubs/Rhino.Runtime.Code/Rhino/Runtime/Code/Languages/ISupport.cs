@@ -15,4 +15,10 @@ public interface ISupport
 
   /// <summary>The formatted text of <paramref name="code"/> (its text when the language can not format).</summary>
   string Format(SupportRequest request, Code code);
+
+  /// <summary>The help library of the language (null when it has none).</summary>
+  Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary();
+
+  /// <summary>The help library of the named module (null when it has none).</summary>
+  Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary(string libraryName);
 }

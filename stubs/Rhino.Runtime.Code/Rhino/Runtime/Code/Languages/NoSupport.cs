@@ -14,4 +14,6 @@ public sealed class NoSupport : ISupport
   public void BeginSupport(Code code) { }
   public void EndSupport(Code code) { }
   public string Format(SupportRequest request, Code code) => (string)code.Text;
+  public Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary() => null;
+  public Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary(string libraryName) => null;
 }

@@ -15,6 +15,9 @@ public abstract class ProjectCode : ICode
 
   public bool IsReadOnly { get; protected set; }
 
+  /// <summary>How the project exposes the code.</summary>
+  public ProjectCodeExposure Exposure { get; set; }
+
   /// <summary>The project lets the code be run.</summary>
   public bool CanExecute { get; protected set; } = true;
 

@@ -4,4 +4,6 @@ namespace Rhino.Runtime.Code.Projects;
 
 public enum ProjectCodeExposure
 {
+  Default,
+  Legacy,
 }

@@ -10,6 +10,9 @@ public static class TextExtensions
   public static string[] ToLines(this string text, bool trim)
     => text.ToLinesLazy(trim, trim).ToArray();
 
+  /// <summary>The first line of the text (all of it when it has one line).</summary>
+  public static string FirstLine(this string text) => text.ToLinesLazy(false, false).FirstOrDefault() ?? string.Empty;
+
   public static IEnumerable<string> ToLinesLazy(this string text, bool trimStart, bool trimEnd)
   {
     using var reader = new StringReader(text ?? string.Empty);
