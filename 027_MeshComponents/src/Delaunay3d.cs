@@ -59,7 +59,7 @@ namespace MeshComponents
         defPoints[i] = new Point3d(random.NextDouble(-5, 5), random.NextDouble(-5, 5), random.NextDouble(0, 10));
       }
 
-      inputs.RegularAdder.AddPoint("Points", "Pt", "Points to tetrahedralise.", Access.List)
+      inputs.RegularAdder.AddPoint("Points", "Pt", "Points to tetrahedralise.", Access.Twig)
         .Set(defPoints);
 
       inputs.RegularAdder.AddNumber("Quality Threshold", "Qt", "Minimum quality threshold for tetrahedra ranging from 0 to 1. Tetrahedra with quality below this value will be removed from the output.",
@@ -69,8 +69,8 @@ namespace MeshComponents
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      outputs.AddMesh("Tetrahedra", "Ts", "Delaunay tetrahedra meshes.", "Geometry", OpenColor.Orange6, Access.List);
-      outputs.AddLine("Edges", "Ed", "Delaunay edges as lines.", "Geometry", OpenColor.Orange5, Access.List); 
+      outputs.AddMesh("Tetrahedra", "Ts", "Delaunay tetrahedra meshes.", "Geometry", OpenColor.Orange6, Access.Twig);
+      outputs.AddLine("Edges", "Ed", "Delaunay edges as lines.", "Geometry", OpenColor.Orange5, Access.Twig); 
       outputs.AddHiddenInteger("Edge Indices", "Ei", "Indices of the edge ends in the input point list.", "Topology", OpenColor.Cyan6);
       outputs.AddHiddenInteger("Vertex Neighbours", "Vn", "Indices of the neighbouring vertices for each vertex in the input point list.", "Topology", OpenColor.Cyan5);
       outputs.AddHiddenInteger("Tetrahedron Vertex Indices", "Ti", "Indices of the vertices of each tetrahedron in the input point list.", "Topology", OpenColor.Cyan4);
@@ -118,13 +118,13 @@ namespace MeshComponents
       try
       {
         // When no tolerance pin supplies a value, a fixed 1e-6 is used instead.
-        if (!access.GetTolerance(out var tolerance)) tolerance = 1.0e-6;
+        if (!access.GetTolerance(out double tolerance)) tolerance = 1.0e-6;
         var outputs = DelaunayGeometry.DelaunayVoronoiOutputs.None;
 
         if (ModularOutputs.IsVisible(0)) outputs = outputs | DelaunayGeometry.DelaunayVoronoiOutputs.DelaunayMeshes;
         if (ModularOutputs.IsVisible(1)) outputs = outputs | DelaunayGeometry.DelaunayVoronoiOutputs.DelaunayEdges;
-        if (ModularOutputs.IsVisible(2)) outputs = outputs | DelaunayGeometry.DelaunayVoronoiOutputs.TopologyEdgeVertices;
-        if (ModularOutputs.IsVisible(3)) outputs = outputs | DelaunayGeometry.DelaunayVoronoiOutputs.VertexNeighbours;
+        if (ModularOutputs.IsVisible(2)) outputs = outputs | DelaunayGeometry.DelaunayVoronoiOutputs.DelaunayEdgeTopology;
+        if (ModularOutputs.IsVisible(3)) outputs = outputs | DelaunayGeometry.DelaunayVoronoiOutputs.Adjacency;
         // Outputs 4 and 5 both come from the same Tets data, so either one being visible is enough
         // to request it.
         if (ModularOutputs.IsVisible(4) || ModularOutputs.IsVisible(5)) outputs = outputs | DelaunayGeometry.DelaunayVoronoiOutputs.Tets;

@@ -45,8 +45,8 @@ namespace MeshComponents
     
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Shore points.", access: Access.List);
-      outputs.AddPolyline("Shores", "Sh", "Lake shores.", access: Access.List);
+      outputs.AddPoint("Points", "Pt", "Shore points.", access: Access.Twig);
+      outputs.AddPolyline("Shores", "Sh", "Lake shores.", access: Access.Twig);
     }
     
     /// <summary>

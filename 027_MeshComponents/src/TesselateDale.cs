@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using GrasshopperIO;
-using Grasshopper.Components;
-using Grasshopper.Data;
-using Grasshopper.Parameters;
-using Grasshopper.UI;
+using Grasshopper2.Components;
+using Grasshopper2.Data;
+using Grasshopper2.Parameters;
+using Grasshopper2.UI;
 using Rhino.Collections;
 using Rhino.Geometry;
 
@@ -13,17 +13,17 @@ namespace MeshComponents
   public sealed class TesselateDale : Component
   {
     public TesselateDale()
-      : base(new Nomen("Tesselate Points And Edges", "Create a mesh by triangulating a set of points.", "Mesh", "Tesselation", 1, Rank.TertiaryComponents))
+      : base(new Nomen("Tesselate Points And Edges", "Create a mesh by triangulating a set of points.", "Mesh", "Tesselation", 1, Rank.Normal))
     { ;}
 
     public TesselateDale(IReader reader) : base(reader) { ;}
     
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPoint("Points", "Ps", "Points to tesselate. May be omitted if there are edges.", Access.List, Requirement.OptionalMultiple);
-      inputs.AddPolyline("Edges", "Es", "Optional additional points with required edge connections.", Access.List, Requirement.OptionalMultiple);
-      inputs.AddPlane("Plane", "Pl", "Triangulation plane or surface.", Access.Item, Requirement.OptionalMultiple);
-      inputs.AddYesNo("Balance", "Bl", "Balance the result by inserting additional points to reduce the number of thin facets.", Access.Item, Requirement.MustExist).Set(false);
+      inputs.AddPoint("Points", "Ps", "Points to tesselate. May be omitted if there are edges.", Access.Twig, Requirement.MayBeMissing);
+      inputs.AddPolyline("Edges", "Es", "Optional additional points with required edge connections.", Access.Twig, Requirement.MayBeMissing);
+      inputs.AddPlane("Plane", "Pl", "Triangulation plane or surface.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddBoolean("Balance", "Bl", "Balance the result by inserting additional points to reduce the number of thin facets.", Access.Item, Requirement.MustExist).Set(false);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

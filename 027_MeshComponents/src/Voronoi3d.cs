@@ -28,7 +28,7 @@ namespace MeshComponents
     /// constructor below is used when a saved document is loaded.
     /// </summary>
     public Voronoi3d()
-      : base(new Nomen("Voronoi 3D", "Compute the volumetric Voronoi diagram for a set of points.", "Mesh", "Freeform", 0x5, Rank.Elemental, null))
+      : base(new Nomen("Voronoi 3D", "Compute the volumetric Voronoi diagram for a set of points.", "Mesh", "Freeform", 0x5, Rank.Normal, null))
     {
     }
 
@@ -48,15 +48,15 @@ namespace MeshComponents
         before_data[i] = new Point3d(rng.NextDouble(-5, 5), rng.NextDouble(-5, 5), rng.NextDouble(0, 10));
       }
 
-      inputs.RegularAdder.AddPoint("Points", "Pt", "Cell seed points for the volumetric Voronoi diagram.", Access.List, Requirement.MustExist).Set(before_data);
+      inputs.RegularAdder.AddPoint("Points", "Pt", "Cell seed points for the volumetric Voronoi diagram.", Access.Twig, Requirement.MustExist).Set(before_data);
 
       inputs.RegularAdder.AddBox("Boundary", "Bn", "Optional bounding box. If omitted, a bounding box is computed from the input points.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      outputs.AddMesh("Voronoi Cells", "Vc", "Voronoi cells as mesh polyhedra.", "Cell Meshes", OpenColor.Red6, Access.List);
-      outputs.AddLine("Voronoi Edges", "Ve", "Voronoi edges.", "Edge Lines", OpenColor.Lime6, Access.List);
+      outputs.AddMesh("Voronoi Cells", "Vc", "Voronoi cells as mesh polyhedra.", "Cell Meshes", OpenColor.Red6, Access.Twig);
+      outputs.AddLine("Voronoi Edges", "Ve", "Voronoi edges.", "Edge Lines", OpenColor.Lime6, Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins

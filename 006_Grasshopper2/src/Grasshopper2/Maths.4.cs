@@ -46,6 +46,17 @@ namespace Grasshopper2
           result[i] = items[Array[i]];
         return result;
       }
+
+      /// <summary>
+      /// The map that undoes this one: applied to mapped items it restores the original order.
+      /// </summary>
+      public IndexMap Invert()
+      {
+        var map = new int[Array.Length];
+        for (int i = 0; i < map.Length; i++)
+          map[Array[i]] = i;
+        return new IndexMap(map);
+      }
     }
 
     /// <summary>
@@ -237,7 +248,7 @@ namespace Grasshopper2
       private readonly double _limit;
       private readonly List<(double value, T instance)> _items = new List<(double, T)>();
 
-      public MinimumSearchMultiple(int capacity, double limit)
+      public MinimumSearchMultiple(int capacity, double limit = double.PositiveInfinity)
       {
         _capacity = Math.Max(capacity, 0);
         _limit = limit;
@@ -256,6 +267,16 @@ namespace Grasshopper2
       }
 
       public T[] Values => _items.Select(item => item.instance).ToArray();
+
+      /// <summary>
+      /// The number of instances kept so far.
+      /// </summary>
+      public int Count => _items.Count;
+
+      /// <summary>
+      /// The kept value and instance at a rank, best first.
+      /// </summary>
+      public (double Boundary, T Instance) this[int index] => _items[index];
     }
     #endregion
 
@@ -331,6 +352,11 @@ namespace Grasshopper2
         double f = position - i;
         return sorted[i] + f * (sorted[i + 1] - sorted[i]);
       }
+
+      /// <summary>
+      /// A histogram of whole numbers, as Create(IEnumerable&lt;double&gt;).
+      /// </summary>
+      public static Histogram Create(IEnumerable<int> values) => Create(values.Select(v => (double)v));
 
       /// <summary>
       /// A histogram over the range of the values, with a bucket count by Sturges' rule.

@@ -92,6 +92,390 @@ namespace Grasshopper2
         }
       }
 
+      /// <summary>
+      /// Points spread evenly over the unit square: x steps evenly, y follows the golden ratio.
+      /// </summary>
+      public static void FibonacciUnitSquare(int count, out double[] x, out double[] y)
+      {
+        count = Math.Max(count, 0);
+        x = new double[count];
+        y = new double[count];
+        double inverseGolden = (Math.Sqrt(5.0) - 1.0) / 2.0;
+        for (int i = 0; i < count; i++)
+        {
+          x[i] = (i + 0.5) / count;
+          y[i] = (i * inverseGolden) % 1.0;
+        }
+      }
+
+      /// <summary>
+      /// Low-discrepancy points in the unit square: the Halton sequence in bases 2 and 3, whose
+      /// first coordinate is the van der Corput sequence.
+      /// </summary>
+      public static void VanDerCorputUnitSquare(int count, out double[] x, out double[] y)
+      {
+        count = Math.Max(count, 0);
+        x = new double[count];
+        y = new double[count];
+        for (int i = 0; i < count; i++)
+        {
+          x[i] = RadicalInverse(i + 1, 2);
+          y[i] = RadicalInverse(i + 1, 3);
+        }
+      }
+
+      #region dilation
+      /// <summary>
+      /// Keeps count points inside the rectangle (only X and Y are tested). The set is first scaled
+      /// away from the base point by the smallest factor, at least 1, that leaves no more than count
+      /// points inside; points outside are dropped. Fewer points remain if fewer were inside.
+      /// </summary>
+      public static void DilatePointsWithinRectangle(ref Point3d[] points, int count, Interval x, Interval y, Point3d basePoint)
+      {
+        Dilate(ref points, count, basePoint, (b, d) =>
+        {
+          double lo = double.NegativeInfinity, hi = double.PositiveInfinity;
+          Slab(b.X, d.X, x, ref lo, ref hi);
+          Slab(b.Y, d.Y, y, ref lo, ref hi);
+          return (lo, hi);
+        });
+      }
+
+      /// <summary>
+      /// As <see cref="DilatePointsWithinRectangle"/>, for a box.
+      /// </summary>
+      public static void DilatePointsWithinBox(ref Point3d[] points, int count, Interval x, Interval y, Interval z, Point3d basePoint)
+      {
+        Dilate(ref points, count, basePoint, (b, d) =>
+        {
+          double lo = double.NegativeInfinity, hi = double.PositiveInfinity;
+          Slab(b.X, d.X, x, ref lo, ref hi);
+          Slab(b.Y, d.Y, y, ref lo, ref hi);
+          Slab(b.Z, d.Z, z, ref lo, ref hi);
+          return (lo, hi);
+        });
+      }
+
+      /// <summary>
+      /// As <see cref="DilatePointsWithinRectangle"/>, for a disc around the centre, which is also
+      /// the base point.
+      /// </summary>
+      public static void DilatePointsWithinCircle(ref Point3d[] points, int count, Point3d centre, double radius)
+      {
+        DilatePointsWithinSphere(ref points, count, centre, radius);
+      }
+
+      /// <summary>
+      /// As <see cref="DilatePointsWithinRectangle"/>, for a ball around the centre, which is also
+      /// the base point.
+      /// </summary>
+      public static void DilatePointsWithinSphere(ref Point3d[] points, int count, Point3d centre, double radius)
+      {
+        Dilate(ref points, count, centre, (b, d) =>
+        {
+          double a = d * d;
+          if (a == 0.0) return (double.NegativeInfinity, double.PositiveInfinity);
+          double reach = radius / Math.Sqrt(a);
+          return (-reach, reach);
+        });
+      }
+
+      private static void Dilate(ref Point3d[] points, int count, Point3d basePoint, Func<Point3d, Vector3d, (double lo, double hi)> span)
+      {
+        // Each point stays inside while the factor lies in its span; only points inside at factor 1
+        // are kept, and the largest factor that still leaves count of them inside is applied.
+        var inside = new List<(double reach, Point3d point)>();
+        foreach (var point in points)
+        {
+          var (lo, hi) = span(basePoint, point - basePoint);
+          if (lo <= 1.0 && hi >= 1.0)
+            inside.Add((hi, point));
+        }
+
+        double factor = 1.0;
+        count = Math.Max(count, 0);
+        if (inside.Count > count)
+        {
+          inside.Sort((a, b) => b.reach.CompareTo(a.reach));
+          if (count > 0) factor = inside[count - 1].reach;
+          inside.RemoveRange(count, inside.Count - count);
+        }
+
+        var result = new Point3d[inside.Count];
+        for (int i = 0; i < result.Length; i++)
+          result[i] = basePoint + factor * (inside[i].point - basePoint);
+        points = result;
+      }
+
+      private static void Slab(double b, double d, Interval range, ref double lo, ref double hi)
+      {
+        if (d == 0.0)
+        {
+          if (b < range.Min || b > range.Max)
+          {
+            lo = double.PositiveInfinity;
+            hi = double.NegativeInfinity;
+          }
+          return;
+        }
+        double t0 = (range.Min - b) / d;
+        double t1 = (range.Max - b) / d;
+        lo = Math.Max(lo, Math.Min(t0, t1));
+        hi = Math.Min(hi, Math.Max(t0, t1));
+      }
+      #endregion
+
+      #region circle packings
+      /// <summary>
+      /// Circles around the points of a Fibonacci disc, each as large as its nearest neighbour and
+      /// the disc edge allow.
+      /// </summary>
+      public static Circle[] CirclesOnDiscFibonacci(Circle disc, int count, CancellationToken token)
+      {
+        FibonacciUnitDisc(count, out double[] x, out double[] y);
+        var circles = new List<(Point2d centre, double radius)>(count);
+        for (int i = 0; i < count; i++)
+        {
+          if (token.IsCancellationRequested) return Array.Empty<Circle>();
+          var p = new Point2d(x[i], y[i]);
+          double radius = 1.0 - p.DistanceTo(Point2d.Origin);
+          for (int j = 0; j < count; j++)
+            if (j != i)
+              radius = Math.Min(radius, 0.5 * p.DistanceTo(new Point2d(x[j], y[j])));
+          circles.Add((p, Math.Max(radius, 0.0)));
+        }
+        return ToDisc(disc, circles);
+      }
+
+      /// <summary>
+      /// Equal circles in concentric rings around a central circle.
+      /// </summary>
+      public static Circle[] CirclesOnDiscStacked(Circle disc, int count, CancellationToken token)
+      {
+        return PackDisc(disc, count, token, s =>
+        {
+          var circles = new List<(Point2d, double)>();
+          if (s <= 1.0) circles.Add((Point2d.Origin, s));
+          for (int k = 1; 2 * k * s + s <= 1.0; k++)
+          {
+            int m = (int)Math.Floor(Math.PI / Math.Asin(1.0 / (2.0 * k)));
+            for (int i = 0; i < m; i++)
+            {
+              double a = 2.0 * Math.PI * i / m;
+              circles.Add((new Point2d(2 * k * s * Math.Cos(a), 2 * k * s * Math.Sin(a)), s));
+            }
+          }
+          return circles;
+        });
+      }
+
+      /// <summary>
+      /// Equal circles on a square grid.
+      /// </summary>
+      public static Circle[] CirclesOnDiscSquare(Circle disc, int count, CancellationToken token)
+      {
+        return PackDisc(disc, count, token, s => Lattice(s, 2 * s, 2 * s, 0.0, 0.0));
+      }
+
+      /// <summary>
+      /// Equal circles on a hexagonal grid.
+      /// </summary>
+      public static Circle[] CirclesOnDiscHexagonal(Circle disc, int count, CancellationToken token)
+      {
+        return PackDisc(disc, count, token, s => Lattice(s, 2 * s, Math.Sqrt(3.0) * s, s, 0.0));
+      }
+
+      /// <summary>
+      /// Circles of the octagon and square tiling: equal circles on a square grid with smaller
+      /// circles in the gaps between them.
+      /// </summary>
+      public static Circle[] CirclesOnDiscOctagonal(Circle disc, int count, CancellationToken token)
+      {
+        return PackDisc(disc, count, token, s =>
+        {
+          var circles = Lattice(s, 2 * s, 2 * s, 0.0, 0.0);
+          circles.AddRange(Lattice(s * (Math.Sqrt(2.0) - 1.0), 2 * s, 2 * s, 0.0, s));
+          return circles;
+        });
+      }
+
+      /// <summary>
+      /// Circles of a radius on a grid centred at the origin that lie in the unit disc. Odd rows are
+      /// shifted by the row offset; the grid is shifted by the shift along both axes.
+      /// </summary>
+      private static List<(Point2d, double)> Lattice(double radius, double dx, double dy, double rowOffset, double shift)
+      {
+        var circles = new List<(Point2d, double)>();
+        int rows = (int)Math.Ceiling(1.0 / dy) + 1;
+        int columns = (int)Math.Ceiling(1.0 / dx) + 1;
+        for (int j = -rows; j <= rows; j++)
+          for (int i = -columns; i <= columns; i++)
+          {
+            var p = new Point2d(i * dx + shift + ((j & 1) == 1 ? rowOffset : 0.0), j * dy + shift);
+            if (p.DistanceTo(Point2d.Origin) + radius <= 1.0)
+              circles.Add((p, radius));
+          }
+        return circles;
+      }
+
+      /// <summary>
+      /// Finds by bisection the largest circle size at which the layout still holds the count of
+      /// circles in the unit disc, and keeps the count circles nearest the centre.
+      /// </summary>
+      private static Circle[] PackDisc(Circle disc, int count, CancellationToken token, Func<double, List<(Point2d centre, double radius)>> layout)
+      {
+        if (count <= 0) return Array.Empty<Circle>();
+        double lo = 0.2 / Math.Sqrt(count), hi = 1.0;
+        for (int i = 0; i < 50; i++)
+        {
+          if (token.IsCancellationRequested) return Array.Empty<Circle>();
+          double mid = 0.5 * (lo + hi);
+          if (layout(mid).Count >= count) lo = mid;
+          else hi = mid;
+        }
+        var circles = layout(lo);
+        circles.Sort((a, b) => a.centre.DistanceTo(Point2d.Origin).CompareTo(b.centre.DistanceTo(Point2d.Origin)));
+        if (circles.Count > count) circles.RemoveRange(count, circles.Count - count);
+        return ToDisc(disc, circles);
+      }
+
+      private static Circle[] ToDisc(Circle disc, List<(Point2d centre, double radius)> circles)
+      {
+        var plane = disc.Plane;
+        double r = disc.Radius;
+        var result = new Circle[circles.Count];
+        for (int i = 0; i < result.Length; i++)
+        {
+          var (c, radius) = circles[i];
+          var local = new Plane(plane.PointAt(c.X * r, c.Y * r), plane.XAxis, plane.YAxis);
+          result[i] = new Circle(local, radius * r);
+        }
+        return result;
+      }
+
+      /// <summary>
+      /// Circles on a sphere around the origin, one around each given direction, as large as the
+      /// nearest other direction allows.
+      /// </summary>
+      public static Circle[] CirclesOnSphericalPoints(double[] x, double[] y, double[] z, CancellationToken token, double radius = 1.0)
+      {
+        int n = x.Length;
+        var directions = new Vector3d[n];
+        for (int i = 0; i < n; i++)
+        {
+          directions[i] = new Vector3d(x[i], y[i], z[i]);
+          directions[i].Unitize();
+        }
+
+        var circles = new Circle[n];
+        for (int i = 0; i < n; i++)
+        {
+          if (token.IsCancellationRequested) return Array.Empty<Circle>();
+          double angle = Math.PI;
+          for (int j = 0; j < n; j++)
+            if (j != i)
+              angle = Math.Min(angle, Math.Acos(Math.Max(-1.0, Math.Min(1.0, directions[i] * directions[j]))));
+          double half = 0.5 * angle;
+          var plane = new Plane(Point3d.Origin + directions[i] * (radius * Math.Cos(half)), directions[i]);
+          circles[i] = new Circle(plane, radius * Math.Sin(half));
+        }
+        return circles;
+      }
+      #endregion
+
+      #region poisson
+      /// <summary>
+      /// The rectangle and the minimum distance of a Poisson disc sampling.
+      /// </summary>
+      public sealed class PoissonSetup
+      {
+        public PoissonSetup(Point2d min, Point2d max, double radius)
+        {
+          Min = new Point2d(Math.Min(min.X, max.X), Math.Min(min.Y, max.Y));
+          Max = new Point2d(Math.Max(min.X, max.X), Math.Max(min.Y, max.Y));
+          Radius = radius;
+        }
+
+        public Point2d Min { get; }
+        public Point2d Max { get; }
+        public double Radius { get; }
+        public CancellationToken Token { get; set; }
+      }
+
+      /// <summary>
+      /// Poisson disc sampling of the rectangle (Bridson): no two points closer than the radius,
+      /// which the optional function gives per candidate point instead of the setup.
+      /// </summary>
+      public static Point2d[] Poisson2D(System.Random random, PoissonSetup setup, Func<Point2d, double> radius = null)
+      {
+        const int attempts = 30;
+        double cell = setup.Radius;
+        if (!(cell > 0.0) || double.IsInfinity(cell)) return Array.Empty<Point2d>();
+        double RadiusAt(Point2d p) => radius is null ? setup.Radius : radius(p);
+
+        var points = new List<Point2d>();
+        var grid = new Dictionary<(long, long), List<int>>();
+        (long, long) Key(Point2d p) => ((long)Math.Floor((p.X - setup.Min.X) / cell), (long)Math.Floor((p.Y - setup.Min.Y) / cell));
+
+        bool Fits(Point2d p, double r)
+        {
+          if (p.X < setup.Min.X || p.X > setup.Max.X || p.Y < setup.Min.Y || p.Y > setup.Max.Y) return false;
+          var (kx, ky) = Key(p);
+          long reach = (long)Math.Ceiling(r / cell);
+          for (long i = kx - reach; i <= kx + reach; i++)
+            for (long j = ky - reach; j <= ky + reach; j++)
+              if (grid.TryGetValue((i, j), out var list))
+                foreach (int k in list)
+                  if (points[k].DistanceTo(p) < r)
+                    return false;
+          return true;
+        }
+
+        void Add(Point2d p)
+        {
+          var key = Key(p);
+          if (!grid.TryGetValue(key, out var list)) grid[key] = list = new List<int>();
+          list.Add(points.Count);
+          points.Add(p);
+        }
+
+        var active = new List<int>();
+        for (int i = 0; i < attempts && points.Count == 0; i++)
+        {
+          var first = new Point2d(setup.Min.X + random.NextDouble() * (setup.Max.X - setup.Min.X),
+                                  setup.Min.Y + random.NextDouble() * (setup.Max.Y - setup.Min.Y));
+          if (RadiusAt(first) > 0.0)
+          {
+            Add(first);
+            active.Add(0);
+          }
+        }
+
+        while (active.Count > 0)
+        {
+          if (setup.Token.IsCancellationRequested) break;
+          int a = random.Next(active.Count);
+          var centre = points[active[a]];
+          double r = RadiusAt(centre);
+          bool found = false;
+          for (int i = 0; i < attempts; i++)
+          {
+            double angle = random.NextDouble() * 2.0 * Math.PI;
+            double distance = r * (1.0 + random.NextDouble());
+            var candidate = new Point2d(centre.X + distance * Math.Cos(angle), centre.Y + distance * Math.Sin(angle));
+            double rc = RadiusAt(candidate);
+            if (!(rc > 0.0) || !Fits(candidate, rc)) continue;
+            active.Add(points.Count);
+            Add(candidate);
+            found = true;
+            break;
+          }
+          if (!found) active.RemoveAt(a);
+        }
+        return points.ToArray();
+      }
+      #endregion
+
       private static double RadicalInverse(int n, int radix)
       {
         double result = 0.0, f = 1.0 / radix;

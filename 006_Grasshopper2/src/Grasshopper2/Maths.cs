@@ -189,11 +189,81 @@ namespace Grasshopper2
         Swap(ref a, ref b);
     }
 
+    /// <summary>
+    /// Puts three values in ascending order.
+    /// </summary>
+    public static void Sort<T>(ref T a, ref T b, ref T c) where T : IComparable<T>
+    {
+      Sort(ref a, ref b);
+      Sort(ref b, ref c);
+      Sort(ref a, ref b);
+    }
+
     public static void Swap<T>(ref T a, ref T b)
     {
       T t = a;
       a = b;
       b = t;
+    }
+
+    /// <summary>
+    /// Scales two values so they add up to the total. Values that add up to zero are left alone.
+    /// </summary>
+    public static void Normalise(double total, ref double a, ref double b)
+    {
+      double sum = a + b;
+      if (sum == 0.0) return;
+      double f = total / sum;
+      a *= f;
+      b *= f;
+    }
+
+    /// <summary>
+    /// Finds a root of f inside the bracket by bisection, to within the tolerance. The root ends up
+    /// in x and f is evaluated there last. False when f has the same sign at both bracket ends or
+    /// the iterations run out first.
+    /// </summary>
+    public static bool FindRoot(Func<double, double> f, (double a, double b) bracket, double tolerance, int maxIterations, ref double x)
+    {
+      double a = bracket.a, b = bracket.b;
+      double fa = f(a);
+      if (fa == 0.0) { x = a; return true; }
+      double fb = f(b);
+      if (fb == 0.0) { x = b; return true; }
+      if (Math.Sign(fa) == Math.Sign(fb)) return false;
+
+      for (int i = 0; i < maxIterations; i++)
+      {
+        x = 0.5 * (a + b);
+        double fx = f(x);
+        if (fx == 0.0 || 0.5 * Math.Abs(b - a) <= tolerance) return true;
+        if (Math.Sign(fx) == Math.Sign(fa)) { a = x; fa = fx; }
+        else b = x;
+      }
+      return false;
+    }
+
+    /// <summary>
+    /// Finds a minimum of f between a and b by golden-section search. Found is false when the
+    /// search did not narrow down to a point within 200 steps or f gave no number.
+    /// </summary>
+    public static (bool found, double x, double value) FindMinimum(Func<double, double> f, double a, double b)
+    {
+      double ratio = 0.5 * (Math.Sqrt(5.0) - 1.0);
+      double c = b - ratio * (b - a), d = a + ratio * (b - a);
+      double fc = f(c), fd = f(d);
+      for (int i = 0; i < 200; i++)
+      {
+        if (Math.Abs(b - a) <= 1e-10 * (1.0 + Math.Abs(a) + Math.Abs(b)))
+        {
+          double x = 0.5 * (a + b);
+          double value = f(x);
+          return (!double.IsNaN(value), x, value);
+        }
+        if (fc < fd || double.IsNaN(fd)) { b = d; d = c; fd = fc; c = b - ratio * (b - a); fc = f(c); }
+        else { a = c; c = d; fc = fd; d = a + ratio * (b - a); fd = f(d); }
+      }
+      return (false, 0.5 * (a + b), f(0.5 * (a + b)));
     }
 
     /// <summary>

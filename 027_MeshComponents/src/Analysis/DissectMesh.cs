@@ -24,7 +24,7 @@ namespace MeshComponents.Analysis;
 [IoId("00000000-8BE7-45A3-A8FA-B1DCB21FA358"), Author("MarkT")]
 public sealed class DissectMesh : ModularComponent
 {
-  public DissectMesh() : base(new Grasshopper2.UI.Nomen("Dissect Mesh", "Dissect a mesh into its component parts.", "Mesh", "Analysis", 20, Grasshopper2.UI.Rank.Higher))
+  public DissectMesh() : base(new Grasshopper2.UI.Nomen("Dissect Mesh", "Dissect a mesh into its component parts.", "Mesh", "Analysis", 20, Grasshopper2.UI.Rank.Important))
   {
   }
   public DissectMesh(GrasshopperIO.IReader reader) : base(reader) { }
@@ -88,12 +88,12 @@ public sealed class DissectMesh : ModularComponent
 
   protected override void AddOutputs(ModularOutputAdder outputs)
   {
-    outputs.AddPoint("Vertices", "Vx", "Vertex locations.", "Primary", OpenColor.Cyan3, Access.List);
-    outputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", "Primary", OpenColor.Cyan4, Access.List);
-    outputs.AddVector("Normals", "Nr", "Vertex normals.", "Primary", OpenColor.Cyan5, Access.List);
-    outputs.AddHiddenColour("Colours", "Cl", "Vertex colours, if available.", "Secondary", OpenColor.Green4, Access.List);
-    outputs.AddHiddenVector("Facet Normals", "Fn", "Facet normals, if available.", "Secondary", OpenColor.Green5, Access.List);
-    outputs.AddHiddenUvPoint("Texture Coordinates", "Tx", "Vertex texture coordinates, if available.", "Secondary", OpenColor.Green6, Access.List);
+    outputs.AddPoint("Vertices", "Vx", "Vertex locations.", "Primary", OpenColor.Cyan3, Access.Twig);
+    outputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", "Primary", OpenColor.Cyan4, Access.Twig);
+    outputs.AddVector("Normals", "Nr", "Vertex normals.", "Primary", OpenColor.Cyan5, Access.Twig);
+    outputs.AddHiddenColour("Colours", "Cl", "Vertex colours, if available.", "Secondary", OpenColor.Green4, Access.Twig);
+    outputs.AddHiddenVector("Facet Normals", "Fn", "Facet normals, if available.", "Secondary", OpenColor.Green5, Access.Twig);
+    outputs.AddHiddenUvPoint("Texture Coordinates", "Tx", "Vertex texture coordinates, if available.", "Secondary", OpenColor.Green6, Access.Twig);
 
     ((IDocumentObject)outputs[0]).CustomValues.Set("__icon", "DissectVertices");
     ((IDocumentObject)outputs[1]).CustomValues.Set("__icon", "DissectFacets");

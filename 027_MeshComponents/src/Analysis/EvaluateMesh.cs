@@ -16,7 +16,7 @@ namespace MeshComponents.Analysis;
 [IoId("00000000-90c6-4452-85bb-8add024f8ddd"), Author("JaneQ")]
 public sealed class EvaluateMesh : Component
 {
-  public EvaluateMesh() : base(new Grasshopper2.UI.Nomen("Evaluate Mesh", "Evaluate a mesh at the given locus.", "Mesh", "Analysis", 1, Grasshopper2.UI.Rank.High))
+  public EvaluateMesh() : base(new Grasshopper2.UI.Nomen("Evaluate Mesh", "Evaluate a mesh at the given locus.", "Mesh", "Analysis", 1, Grasshopper2.UI.Rank.Important))
   {
   }
   public EvaluateMesh(GrasshopperIO.IReader reader) : base(reader) { }
@@ -41,13 +41,13 @@ public sealed class EvaluateMesh : Component
     access.GetItem(0, out Mesh mesh);
     access.GetItem(1, out SurfaceLocus locus);
 
-    if (locus.Kind == SurfaceLocusKind.Unset)
+    if (locus.Kind == SurfaceLocusKind.None)
     {
       access.AddError("Unset Locus", "The locus does not point at anything.");
       return;
     }
 
-    if (locus.Kind == SurfaceLocusKind.Projection)
+    if (locus.Kind == SurfaceLocusKind.Point)
     {
       // A distance of zero sets no search limit, so a point at any distance is projected onto the
       // mesh.

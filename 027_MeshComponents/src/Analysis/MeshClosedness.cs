@@ -11,7 +11,7 @@ namespace MeshComponents.Analysis
 	public sealed class MeshClosedness : Component
 	{
 		public MeshClosedness()
-			: base(new("Mesh Closedness", "Determine whether a mesh is closed and what its orientation is.", "Mesh", "Analysis", 40, Rank.Obscure))
+			: base(new Nomen("Mesh Closedness", "Determine whether a mesh is closed and what its orientation is.", "Mesh", "Analysis", 40, Rank.Obscure))
 		{ }
 
 		public MeshClosedness(IReader reader)

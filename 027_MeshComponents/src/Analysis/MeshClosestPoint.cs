@@ -17,7 +17,7 @@ namespace MeshComponents.Analysis
     public sealed class MeshClosestPoint : Component
 	{
         public MeshClosestPoint()
-			: base(new("Mesh Closest Point", "Find the point on a mesh closest to a given point.", "Mesh", "Analysis", 1, Rank.Important))
+			: base(new Nomen("Mesh Closest Point", "Find the point on a mesh closest to a given point.", "Mesh", "Analysis", 1, Rank.Important))
 		{ }
 
         public MeshClosestPoint(IReader reader)
@@ -49,7 +49,7 @@ namespace MeshComponents.Analysis
         /// </summary>
         private static NumberParameter CreateDistanceParameter()
         {
-            var parm = new NumberParameter(new("Distance", "Distance between input point and closest point."));
+            var parm = new NumberParameter(new Nomen("Distance", "Distance between input point and closest point."));
             parm.UserName = "Dx";
             return parm;
         }
@@ -129,9 +129,7 @@ namespace MeshComponents.Analysis
 
         public static bool IsMeshKind(SurfaceLocusKind kind)
         {
-            return kind == SurfaceLocusKind.MeshFaceParameter
-                || kind == SurfaceLocusKind.MeshFaceCorner
-                || kind == SurfaceLocusKind.MeshFaceEdge;
+            return kind == SurfaceLocusKind.MeshFacet;
         }
 
         /// <summary>

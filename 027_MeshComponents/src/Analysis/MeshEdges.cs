@@ -13,7 +13,7 @@ namespace MeshComponents.Analysis
 	public sealed class MeshEdges : Component
 	{
 		public MeshEdges()
-			: base(new("Mesh Edge Lines", "Extract the line shapes and given details of all the edges in a mesh.", "Mesh", "Analysis", 20, Rank.Important))
+			: base(new Nomen("Mesh Edge Lines", "Extract the line shapes and given details of all the edges in a mesh.", "Mesh", "Analysis", 20, Rank.Important))
 		{ }
 
 		public MeshEdges(IReader reader)
@@ -27,9 +27,9 @@ namespace MeshComponents.Analysis
 
 		protected override void AddOutputs(OutputAdder outputs)
 		{
-			outputs.AddLine("Edge Lines", "El", "Mesh edge lines.", Access.List);
-			outputs.AddBoolean("Welded State", "Ws", "True if this edge is welded.", Access.List);
-			outputs.AddInteger("Facet Valence", "Fv", "Number of facets adjacent to this edge.", Access.List);
+			outputs.AddLine("Edge Lines", "El", "Mesh edge lines.", Access.Twig);
+			outputs.AddBoolean("Welded State", "Ws", "True if this edge is welded.", Access.Twig);
+			outputs.AddInteger("Facet Valence", "Fv", "Number of facets adjacent to this edge.", Access.Twig);
 		}
 
 		protected override void Process(IDataAccess access)

@@ -13,7 +13,7 @@ namespace MeshComponents.Analysis
 	public sealed class MeshFacetBoundaries : Component
 	{
 		public MeshFacetBoundaries()
-			: base(new("Mesh Facet Boundaries", "Extract the facet boundaries, areas and aspect ratios of a mesh.", "Mesh", "Analysis", 20, Rank.Obscure))
+			: base(new Nomen("Mesh Facet Boundaries", "Extract the facet boundaries, areas and aspect ratios of a mesh.", "Mesh", "Analysis", 20, Rank.Obscure))
 		{ }
 
 		public MeshFacetBoundaries(IReader reader)
@@ -28,9 +28,9 @@ namespace MeshComponents.Analysis
 
 		protected override void AddOutputs(OutputAdder outputs)
 		{
-			outputs.AddPolyline("Boundaries", "Bs", "Facet boundary curves.", Access.List);
-			outputs.AddNumber("Areas", "Ar", "Facet areas.", Access.List);
-			outputs.AddNumber("Aspects", "As", "Facet aspects.", Access.List);
+			outputs.AddPolyline("Boundaries", "Bs", "Facet boundary curves.", Access.Twig);
+			outputs.AddNumber("Areas", "Ar", "Facet areas.", Access.Twig);
+			outputs.AddNumber("Aspects", "As", "Facet aspects.", Access.Twig);
 		}
 
 		protected override void Process(IDataAccess access)

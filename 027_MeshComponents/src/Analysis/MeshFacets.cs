@@ -14,7 +14,7 @@ namespace MeshComponents.Analysis
 	public sealed class MeshFacets : Component
 	{
 		public MeshFacets()
-			: base(new("Mesh Facets", "Extract the corner indices, normals and descriptions of all mesh facets.", "Mesh", "Analysis", 20, Rank.Normal))
+			: base(new Nomen("Mesh Facets", "Extract the corner indices, normals and descriptions of all mesh facets.", "Mesh", "Analysis", 20, Rank.Normal))
 		{ }
 
 		public MeshFacets(IReader reader)
@@ -32,9 +32,9 @@ namespace MeshComponents.Analysis
 
 		protected override void AddOutputs(OutputAdder outputs)
 		{
-			outputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", Access.List);
-			outputs.AddVector("Normals", "Nr", "Facet normals.", Access.List);
-			outputs.AddText("Descriptions", "Ds", "Facet description, with various properties shown as text tags separated by commas.", Access.List);
+			outputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", Access.Twig);
+			outputs.AddVector("Normals", "Nr", "Facet normals.", Access.Twig);
+			outputs.AddText("Descriptions", "Ds", "Facet description, with various properties shown as text tags separated by commas.", Access.Twig);
 		}
 
 		protected override void Process(IDataAccess access)

@@ -14,7 +14,7 @@ namespace MeshComponents.Analysis
 	public sealed class MeshSelfIntersections : Component
 	{
 		public MeshSelfIntersections()
-			: base(new("Mesh-Self", "Find the areas where a mesh intersects itself.", "Intersect", "Intersection", 10, Rank.Obscure))
+			: base(new Nomen("Mesh-Self", "Find the areas where a mesh intersects itself.", "Intersect", "Intersection", 10, Rank.Obscure))
 		{ }
 
 		public MeshSelfIntersections(IReader reader)
@@ -75,8 +75,8 @@ namespace MeshComponents.Analysis
 
         protected override void AddOutputs(OutputAdder outputs)
 		{
-			outputs.AddPolyline("Perforations", "Pf", "Polylines tracking where the mesh perforates itself.", Access.List);
-            outputs.AddPolyline("Overlaps", "Ov", "Polylines surrounding the self overlapping regions.", Access.List);
+			outputs.AddPolyline("Perforations", "Pf", "Polylines tracking where the mesh perforates itself.", Access.Twig);
+            outputs.AddPolyline("Overlaps", "Ov", "Polylines surrounding the self overlapping regions.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

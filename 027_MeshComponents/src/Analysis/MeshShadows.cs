@@ -13,7 +13,7 @@ namespace MeshComponents.Analysis
 	public sealed class MeshShadows : Component
 	{
 		public MeshShadows()
-			: base(new("Mesh Shadows", "Find the shadow outlines of a mesh as cast onto a plane.", "Mesh", "Analysis", 40, Rank.Obscure))
+			: base(new Nomen("Mesh Shadows", "Find the shadow outlines of a mesh as cast onto a plane.", "Mesh", "Analysis", 40, Rank.Obscure))
 		{ }
 
 		public MeshShadows(IReader reader)
@@ -29,7 +29,7 @@ namespace MeshComponents.Analysis
 
 		protected override void AddOutputs(OutputAdder outputs)
 		{
-			outputs.AddPolyline("Shadows", "Sh", "Shadow outlines on plane.", Access.List);
+			outputs.AddPolyline("Shadows", "Sh", "Shadow outlines on plane.", Access.Twig);
 		}
 
 		protected override void Process(IDataAccess access)

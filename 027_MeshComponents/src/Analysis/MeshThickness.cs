@@ -49,9 +49,9 @@ namespace MeshComponents.Analysis
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Vertices", "Vt", "Vertex indices where the mesh thickness is within the given range.", Access.List);
-            outputs.AddNumber("Thicknesses", "Th", "Thickness at each vertex index.", Access.List);
-            outputs.AddPoint("Points", "Pt", "Points where the mesh thickness is within the given range.", Access.List);
+            outputs.AddInteger("Vertices", "Vt", "Vertex indices where the mesh thickness is within the given range.", Access.Twig);
+            outputs.AddNumber("Thicknesses", "Th", "Thickness at each vertex index.", Access.Twig);
+            outputs.AddPoint("Points", "Pt", "Points where the mesh thickness is within the given range.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

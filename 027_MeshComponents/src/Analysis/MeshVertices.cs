@@ -37,9 +37,9 @@ namespace MeshComponents.Analysis
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Vertices", "Vx", "Vertex locations.", Access.List);
-            outputs.AddVector("Normals", "Nr", "Vertex normals.", Access.List);
-            outputs.AddColour("Colours", "Cl", "Vertex colours.", Access.List);
+            outputs.AddPoint("Vertices", "Vx", "Vertex locations.", Access.Twig);
+            outputs.AddVector("Normals", "Nr", "Vertex normals.", Access.Twig);
+            outputs.AddColour("Colours", "Cl", "Vertex colours.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -29,7 +29,7 @@ namespace MeshComponents.Freeform;
 [Author("ObleDor")]
 public sealed class AdditiveVoronoi : ModularComponent, IPinCushion
 {
-  public AdditiveVoronoi() : base(new Nomen("Additive Voronoi", "Construct the 2D Voronoi diagram of points, with additive weights taken from a field.", "Intersect", "Region", 100, Rank.Global, null)) { }
+  public AdditiveVoronoi() : base(new Nomen("Additive Voronoi", "Construct the 2D Voronoi diagram of points, with additive weights taken from a field.", "Intersect", "Region", 100, Rank.Normal, null)) { }
   public AdditiveVoronoi(IReader reader) : base(reader) { }
   protected override void AddInputs(ModularInputAdder inputs)
   {
@@ -37,9 +37,9 @@ public sealed class AdditiveVoronoi : ModularComponent, IPinCushion
     var poisson = new Grasshopper2.Maths.PseudoRandom.PoissonSetup(new Rhino.Geometry.Point2d(-5.0, -5.0), new Rhino.Geometry.Point2d(5.0, 5.0), 2.0);
     var points = Grasshopper2.Maths.PseudoRandom.Poisson2D(RandomEngine.Default.CreateInstance(), poisson).Convert(p => p.To3d());
     var weightField = new SimplexScalarField(0.0, 3.0, 3.0);
-    inputs.RegularAdder.AddPoint("Points", "Pt", "Seed points for each cell region.", Access.List).Set(points);
-    inputs.AddHiddenPlane("Plane", "Pl", "Optional plane override. If omitted, either the boundary or the best fit plane is used.", "Space", OpenColor.Blue5, Access.Item, Requirement.TolerateEmpty);
-    inputs.AddHiddenRectangle("Boundary", "Bn", "Optional boundary rectangle. If omitted, the points' bounding box is used.", "Space", OpenColor.Blue6, Access.Item, Requirement.TolerateEmpty);
+    inputs.RegularAdder.AddPoint("Points", "Pt", "Seed points for each cell region.", Access.Twig).Set(points);
+    inputs.AddHiddenPlane("Plane", "Pl", "Optional plane override. If omitted, either the boundary or the best fit plane is used.", "Space", OpenColor.Blue5, Access.Item, Requirement.MayBeMissing);
+    inputs.AddHiddenRectangle("Boundary", "Bn", "Optional boundary rectangle. If omitted, the points' bounding box is used.", "Space", OpenColor.Blue6, Access.Item, Requirement.MayBeMissing);
     inputs.RegularAdder.AddField("Weights", "Wa", "Scalar field from which the additive weights are sampled.").Set(weightField);
   }
   protected override void AddOutputs(ModularOutputAdder outputs)

@@ -20,13 +20,13 @@ namespace MeshComponents.Freeform;
 [Author("ObleDor")]
 public sealed class ConstructColourMesh : Component
 {
-  public ConstructColourMesh() : base(new Nomen("Construct Colour Mesh", "Construct a mesh out of vertices, facets and per-vertex colours.", "Mesh", "Freeform", 1, Rank.Operator, null)) { }
+  public ConstructColourMesh() : base(new Nomen("Construct Colour Mesh", "Construct a mesh out of vertices, facets and per-vertex colours.", "Mesh", "Freeform", 1, Rank.Normal, null)) { }
   public ConstructColourMesh(IReader reader) : base(reader) { }
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddPoint("Vertices", "Vx", "Mesh vertices.", Access.List).Set(new Rhino.Geometry.Point3d[] { new(0, 0, 0), new(1, 0, 0), new(2, 0.5, 0), new(1, 1, 0), new(0, 1, 0) });
-    inputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", Access.List).Set(new MeshFace[] { new(0, 1, 3, 4), new(1, 2, 3) });
-    inputs.AddColour("Colours", "Cl", "Optional per-vertex colours.", Access.List, Requirement.TolerateEmpty).Set(new Colour[] { OpenColor.Yellow7, OpenColor.Orange7, OpenColor.Grape7, OpenColor.Teal7, OpenColor.Green7 });
+    inputs.AddPoint("Vertices", "Vx", "Mesh vertices.", Access.Twig).Set(new Rhino.Geometry.Point3d[] { new(0, 0, 0), new(1, 0, 0), new(2, 0.5, 0), new(1, 1, 0), new(0, 1, 0) });
+    inputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", Access.Twig).Set(new MeshFace[] { new(0, 1, 3, 4), new(1, 2, 3) });
+    inputs.AddColour("Colours", "Cl", "Optional per-vertex colours.", Access.Twig, Requirement.MayBeMissing).Set(new Colour[] { OpenColor.Yellow7, OpenColor.Orange7, OpenColor.Grape7, OpenColor.Teal7, OpenColor.Green7 });
   }
   protected override void AddOutputs(OutputAdder outputs)
   {
@@ -48,11 +48,11 @@ public sealed class ConstructColourMesh : Component
       if (!colourArr.IsNullOrEmpty())
       {
         // The colour count is made to match the vertex count. A short list is expanded with
-        // CycleFirst and a long list is truncated, because SetColors needs one colour per vertex.
+        // Wrap and a long list is truncated, because SetColors needs one colour per vertex.
         if (colourArr.Length < mesh.Vertices.Count)
-          colourArr = colourArr.ExpandArray(mesh.Vertices.Count, ExpandMethod.CycleFirst);
+          colourArr = colourArr.ExpandArray(mesh.Vertices.Count, ExpandMethod.Wrap);
         else if (colourArr.Length > mesh.Vertices.Count)
-          colourArr = colourArr.ShrinkArray(mesh.Vertices.Count);
+          colourArr = colourArr.ShrinkArray(mesh.Vertices.Count, ShrinkMethod.RetainLeading);
         // Colours are converted through Eto to System.Drawing, because that is the type
         // VertexColors takes.
         mesh.VertexColors.SetColors(colourArr.Convert(c => c.ToEto().ToGdi()));

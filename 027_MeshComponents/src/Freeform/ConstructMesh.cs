@@ -18,14 +18,14 @@ namespace MeshComponents.Freeform;
 [Author("ObleDor")]
 public sealed class ConstructMesh : Component
 {
-  public ConstructMesh() : base(new Nomen("Construct Mesh", "Construct a mesh out of vertices and facets.", "Mesh", "Freeform", 1, Rank.Primitive, null)) { }
+  public ConstructMesh() : base(new Nomen("Construct Mesh", "Construct a mesh out of vertices and facets.", "Mesh", "Freeform", 1, Rank.Normal, null)) { }
   public ConstructMesh(IReader reader) : base(reader) { }
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddPoint("Vertices", "Vx", "Mesh vertices.", Access.List).Set(new Rhino.Geometry.Point3d[] { new(0, 0, 0), new(1, 0, 0), new(2, 0.5, 0), new(1, 1, 0), new(0, 1, 0) });
-    inputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", Access.List).Set(new MeshFace[] { new(0, 1, 3, 4), new(1, 2, 3) });
-    inputs.AddVector("Normals", "Nr", "Optional normals for each vertex.", Access.List, Requirement.TolerateEmpty);
-    inputs.AddColour("Colours", "Cl", "Optional per-vertex colours.", Access.List, Requirement.TolerateEmpty);
+    inputs.AddPoint("Vertices", "Vx", "Mesh vertices.", Access.Twig).Set(new Rhino.Geometry.Point3d[] { new(0, 0, 0), new(1, 0, 0), new(2, 0.5, 0), new(1, 1, 0), new(0, 1, 0) });
+    inputs.AddMeshFacet("Facets", "Fc", "Mesh facets.", Access.Twig).Set(new MeshFace[] { new(0, 1, 3, 4), new(1, 2, 3) });
+    inputs.AddVector("Normals", "Nr", "Optional normals for each vertex.", Access.Twig, Requirement.MayBeMissing);
+    inputs.AddColour("Colours", "Cl", "Optional per-vertex colours.", Access.Twig, Requirement.MayBeMissing);
   }
   protected override void AddOutputs(OutputAdder outputs)
   {

@@ -11,13 +11,13 @@ using Grasshopper2.Parameters.Standard;
 using GrasshopperIO;
 using Grasshopper2.Types.Numeric;
 using System.Collections;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 
 namespace MeshComponents.Freeform {
   [IoId("00000000-45ad-4d9d-812a-ae573608e178")]
   [Author("ObleDor")]
   public sealed class ConvexFacets : Component,IPinCushion {
-    public ConvexFacets() : base(new Nomen("Convex Facets", "Create the convex hull of a list of points, and output the hull's facet outlines as polylines.", "Mesh", "Freeform", 2, Rank.Quark, null)) { }
+    public ConvexFacets() : base(new Nomen("Convex Facets", "Create the convex hull of a list of points, and output the hull's facet outlines as polylines.", "Mesh", "Freeform", 2, Rank.Normal, null)) { }
     public ConvexFacets(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {
@@ -25,10 +25,10 @@ namespace MeshComponents.Freeform {
       PseudoRandom.FibonacciUnitSphere(20, out var x, out var y, out var z);
       var points = new Point3d[x.Length];
       for(int i = 0; i < points.Length; i++) { points[i] = new Point3d(2 * x[i], 2 * y[i], 2 * z[i]); }
-      inputs.AddPoint("Points", "Pt", "Points to include in the hull.", access: Access.List).Set(points);
+      inputs.AddPoint("Points", "Pt", "Points to include in the hull.", access: Access.Twig).Set(points);
     }
     protected override void AddOutputs(OutputAdder outputs) {
-      outputs.AddPolyline("Polylines", "Pl", "Facet outlines.", access: Access.List);
+      outputs.AddPolyline("Polylines", "Pl", "Facet outlines.", access: Access.Twig);
       outputs.AddInteger("Indices", "Ix", "Indices of the input points on each facet outline.", access: Access.Tree);
     }
 
@@ -39,8 +39,8 @@ namespace MeshComponents.Freeform {
       }
     }
     protected override void Process(IDataAccess access) {
-      access.GetTwig(StandardInput.Twig0, out var og_points);
-      access.GetTolerance(out var abstol);
+      access.GetTwig(0, out Twig<Point3d> og_points);
+      access.GetTolerance(out double abstol);
       access.GetTolerance(out Angle angtol);
       // Only non-null points go to the hull, and map records each kept point's original index.
       var points = new List<Point3d>(og_points.LeafCount);
@@ -73,8 +73,8 @@ namespace MeshComponents.Freeform {
         indices.Add(array);
         polylines.Add(polyline);
       }
-      access.SetTwig(StandardOutput.Twig0, polylines.ToArray());
-      access.SetTree(StandardOutput.Tree1, Garden.TreeFromArrays(indices.ToArray()));
+      access.SetTwig(0, polylines.ToArray());
+      access.SetTree(1, Garden.TreeFromArrays(indices.ToArray()));
     }
   }
 }

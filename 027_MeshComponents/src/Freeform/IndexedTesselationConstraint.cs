@@ -23,7 +23,7 @@ namespace MeshComponents.Freeform
   public sealed class IndexedTesselationConstraint : Component
   {
     public IndexedTesselationConstraint()
-      : base(new("Indexed Constraint", "Create a tesselation constraint which connects indexed points.", "Mesh", "Freeform", 4, Rank.Exposure))
+      : base(new Nomen("Indexed Constraint", "Create a tesselation constraint which connects indexed points.", "Mesh", "Freeform", 4, Rank.Normal))
     { }
 
     public IndexedTesselationConstraint(IReader reader) : base(reader)
@@ -33,7 +33,7 @@ namespace MeshComponents.Freeform
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInteger("Indices", "Ix", "Indices of points to connect.", Access.List);
+      inputs.AddInteger("Indices", "Ix", "Indices of points to connect.", Access.Twig);
       inputs.AddEnum("Type", "Ty", "Constraint type.", LimitType.Edges);
     }
 
@@ -44,8 +44,8 @@ namespace MeshComponents.Freeform
 
     protected override void Process(IDataAccess access)
     {
-      access.GetTwig<int>("Indices", out var ix);
-      access.GetItem<LimitType>("Type", out var type);
+      access.GetTwig<int>(0, out var ix);
+      access.GetItem<LimitType>(1, out var type);
 
 
       //Create constraint.
@@ -113,7 +113,7 @@ namespace MeshComponents.Freeform
         pears.Add((j.ToString(), Garden.Pear(inds[j], null)));
       }
 
-      access.SetItem("Constraint", new NTuple(pears.ToArray()));
+      access.SetItem(0, new NTuple(pears.ToArray()));
     }
   }
 }

@@ -20,7 +20,7 @@ namespace MeshComponents.Freeform
   public sealed class MeshBoundary : Component
   {
     public MeshBoundary()
-      : base(new("Mesh From Boundary", "Create a mesh out of a planar polyline boundary.", "Mesh", "Freeform", 3, Rank.Octave))
+      : base(new Nomen("Mesh From Boundary", "Create a mesh out of a planar polyline boundary.", "Mesh", "Freeform", 3, Rank.Normal))
     { }
 
     public MeshBoundary(IReader reader) : base(reader)
@@ -41,7 +41,7 @@ namespace MeshComponents.Freeform
 
     protected override void Process(IDataAccess access)
     {
-      access.GetItem("Boundary", out Polyline pl);
+      access.GetItem(0, out Polyline pl);
       // An open polyline is closed by repeating its first vertex, on a copy so the input value is
       // left untouched.
       if (!pl.IsClosed)
@@ -54,7 +54,7 @@ namespace MeshComponents.Freeform
       // Normals are computed so the returned mesh shades without a later step.
       m.Normals.ComputeNormals();
 
-      access.SetItem("Mesh", m);
+      access.SetItem(0, m);
     }
   }
 }

@@ -20,7 +20,7 @@ namespace MeshComponents.Freeform
   [Author("ZalriTix")]
   public sealed class MeshBrep : Component
   {
-    public MeshBrep() : base(new Nomen("Mesh From Surface", "Create a triangular mesh from a surface.", "Mesh", "Freeform", 1, Rank.Tetratricesimo))
+    public MeshBrep() : base(new Nomen("Mesh From Surface", "Create a triangular mesh from a surface.", "Mesh", "Freeform", 1, Rank.Normal))
     { }
 
     public MeshBrep(IReader reader) : base(reader)
@@ -38,14 +38,14 @@ namespace MeshComponents.Freeform
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Meshes", "Ms", "The mesh or meshes obtained by the default Rhino mesher.",Access.List);
+      outputs.AddMesh("Meshes", "Ms", "The mesh or meshes obtained by the default Rhino mesher.",Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
     {
       // Accepts any geometry and turns it into a Brep by its concrete type, falling back to a
       // generic conversion; anything unconvertible yields no output.
-      if (!access.GetItem("Surface", out GeometryBase geo)) return;
+      if (!access.GetItem(0, out GeometryBase geo)) return;
 
       Brep brep = null;
       if (geo is Brep b)
@@ -70,9 +70,9 @@ namespace MeshComponents.Freeform
       }
       if (brep == null) return;
 
-      access.GetItem("Triangulate", out bool triangulate);
-      access.GetItem("Grid min count", out int gridMinCount);
-      access.GetItem("Grid max count", out int gridMaxCount);
+      access.GetItem(1, out bool triangulate);
+      access.GetItem(2, out int gridMinCount);
+      access.GetItem(3, out int gridMaxCount);
 
       // Grid counts bound the initial quad grid per face; the large default max count leaves that
       // bound practically open.
@@ -98,7 +98,7 @@ namespace MeshComponents.Freeform
         return;
       }
 
-      access.SetTwig("Meshes", meshes.Where(m => m!=null && m.IsValid).ToArray());
+      access.SetTwig(0, meshes.Where(m => m!=null && m.IsValid).ToArray());
     }
   }
 }

@@ -18,7 +18,7 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Geometry.SpatialTree;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 
 namespace MeshComponents.Freeform
 {
@@ -27,7 +27,7 @@ namespace MeshComponents.Freeform
   public sealed class MeshFromConstraints : Component, IPinCushion
   {
     public MeshFromConstraints()
-      : base(new("Mesh From Constraints", "Construct a constrained tesselation out of points and optional boundaries.", "Mesh", "Freeform", 4, Rank.Exposure))
+      : base(new Nomen("Mesh From Constraints", "Construct a constrained tesselation out of points and optional boundaries.", "Mesh", "Freeform", 4, Rank.Normal))
     { }
 
     public MeshFromConstraints(IReader reader) : base(reader)
@@ -37,7 +37,7 @@ namespace MeshComponents.Freeform
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPoint("Points", "Pt", "Points to tesselate.", Access.List, Requirement.MayBeMissing).Set(new Point3d[]
+      inputs.AddPoint("Points", "Pt", "Points to tesselate.", Access.Twig, Requirement.MayBeMissing).Set(new Point3d[]
       {
        new Point3d(0, 0, 0),
        new Point3d(1, 0, 0),
@@ -51,7 +51,7 @@ namespace MeshComponents.Freeform
       });
       inputs.AddPlane("Plane", "Pl", "Optional override for tesselation plane. If omitted, the best fit plane is used.", Access.Item, Requirement.MayBeMissing);
       inputs.AddBoolean("Balance", "Bl", "Insert additional vertices to balance the output mesh.", ("Balance", "Add vertices to break extreme facets into nicer ones."), ("Strict", "Do not add any unspecified vertices."), Access.Item).Set(new bool[1]);
-      inputs.AddTuple("Constraints", "Cs", "Optional tesselation constraints such as boundaries, holes and hard edges. These must be created using dedicated components.", Access.List, Requirement.MayBeMissing);
+      inputs.AddTuple("Constraints", "Cs", "Optional tesselation constraints such as boundaries, holes and hard edges. These must be created using dedicated components.", Access.Twig, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -66,10 +66,10 @@ namespace MeshComponents.Freeform
 
     protected override void Process(IDataAccess access)
     {
-      access.GetTwig("Points", out Twig<Point3d> twig);
-      access.GetItem("Plane", out Plane plane );
-      access.GetItem("Balance", out bool balance);
-      access.GetTolerance(out var tol);
+      access.GetTwig(0, out Twig<Point3d> twig);
+      access.GetItem(1, out Plane plane );
+      access.GetItem(2, out bool balance);
+      access.GetTolerance(out double tol);
 
       // A missing point input is treated as empty so point constraints alone can still supply the
       // points.
@@ -114,7 +114,7 @@ namespace MeshComponents.Freeform
       ExtrudeMesh(mesh, p2, e2);
       mesh.Transform(Transform.PlaneToPlane(Plane.WorldXY, plane));
 
-      access.SetItem("Mesh", mesh);
+      access.SetItem(0, mesh);
     }
 
 
@@ -155,7 +155,7 @@ namespace MeshComponents.Freeform
 
     private static TesselationLimit[] HarvestLimits(IDataAccess access, ref Twig<Point3d> p3)
     {
-      access.GetTwig("Constraints", out Twig<NTuple> tw);
+      access.GetTwig(3, out Twig<NTuple> tw);
       if (tw == null || tw.ItemCount == 0) return new TesselationLimit[0];
 
 
@@ -239,12 +239,12 @@ namespace MeshComponents.Freeform
 
     private static void ProjectPoints(IDataAccess access, Plane plane, Point3d[] p3, out SpatialTree<Point2d> p2, out int[] i3, out double[] e2)
     {
-      access.GetITwig("Points", out var points);
+      access.GetITwig(0, out var points);
       // Only points from the original input trigger the duplicate warning; coincident points from
       // constraints are merged silently.
       var originalCount = points.LeafCount;
 
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
 
       //Align and project points.
       i3 = new int[p3.Length];

@@ -22,7 +22,7 @@ namespace MeshComponents.Freeform
   public sealed class MeshFromEdges : Component
   {
     public MeshFromEdges()
-      : base(new("Mesh From Edges", "Create a mesh out of a collection of potential edge lines.", "Mesh", "Freeform", 3, Rank.Exposure))
+      : base(new Nomen("Mesh From Edges", "Create a mesh out of a collection of potential edge lines.", "Mesh", "Freeform", 3, Rank.Normal))
     { }
 
     public MeshFromEdges(IReader reader) : base(reader)
@@ -32,7 +32,7 @@ namespace MeshComponents.Freeform
 
     protected override void AddInputs(InputAdder inputs)
     {
-      var edInput = inputs.AddLine("Edges", "Ed", "Collection of edges.", Access.List);
+      var edInput = inputs.AddLine("Edges", "Ed", "Collection of edges.", Access.Twig);
       edInput.Set(new Line[] {
       new Line(0, 0, 0, 1, 0, 0),
       new Line(1, 0, 0, 2, 0, 0),
@@ -59,8 +59,8 @@ namespace MeshComponents.Freeform
 
     protected override void Process(IDataAccess access)
     {
-      access.GetTwig("Edges", out Twig<Line> twig);
-      access.GetItem("Valence", out int valence);
+      access.GetTwig(0, out Twig<Line> twig);
+      access.GetItem(1, out int valence);
       // Valence is clamped to 3..1000; a facet needs at least three edges.
       access.RectifyDomain(ref valence, (3, 1000), "valence");
       // Fixed merge tolerance for line endpoints, independent of document tolerance.
@@ -79,7 +79,7 @@ namespace MeshComponents.Freeform
       // When no mesh forms, every line counts as shortfall and no mesh is output.
       if(m == null)
       {
-        access.SetItem("Shortfall", nn.Length);
+        access.SetItem(1, nn.Length);
         return;
       }
       if (m.TopologyEdges.Count < nn.Length)
@@ -87,10 +87,10 @@ namespace MeshComponents.Freeform
         access.AddWarning("Unused edges", "When using strictly planar edges, errors in the coplanarity can lead to edges \"ignored\" by the tesselation, if they would lead to non-planar facets.");
       }
 
-      access.SetItem("Mesh", m);
+      access.SetItem(0, m);
       // Shortfall compares topology edges with input lines, so lines merged as duplicates also
       // count as missing.
-      access.SetItem("Shortfall", nn.Length - m.TopologyEdges.Count);
+      access.SetItem(1, nn.Length - m.TopologyEdges.Count);
     }
   }
 }

@@ -33,8 +33,8 @@ namespace MeshComponents.Freeform
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddMesh("Mesh", "Ms", "Mesh based on point rows.", Grasshopper2.Parameters.Access.List);
-            outputs.AddText("Paths", "Pt", "Ranges of paths that were used to create each mesh.", Grasshopper2.Parameters.Access.List);
+            outputs.AddMesh("Mesh", "Ms", "Mesh based on point rows.", Grasshopper2.Parameters.Access.Twig);
+            outputs.AddText("Paths", "Pt", "Ranges of paths that were used to create each mesh.", Grasshopper2.Parameters.Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

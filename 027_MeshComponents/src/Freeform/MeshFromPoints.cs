@@ -6,7 +6,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Numeric;
@@ -29,8 +29,8 @@ namespace MeshComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Collection of points.", Grasshopper2.Parameters.Access.List);
-            inputs.AddSurface("Space", "Sf", "Optional underlying space in which to perform tesselation.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Optional);
+            inputs.AddPoint("Points", "Pt", "Collection of points.", Grasshopper2.Parameters.Access.Twig);
+            inputs.AddSurface("Space", "Sf", "Optional underlying space in which to perform tesselation.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -50,7 +50,7 @@ namespace MeshComponents.Freeform
             {
                 switch (SurfaceBroker.CastOrConvert(surface, out Surface? srf, out Brep? _, out SubD? _))
                 {
-                    case SurfaceLikeType.Surface:
+                    case SurfaceLikeType.Surf:
                         // A plane surface is handled through its plane directly, so parameters and
                         // elevation come from the plane rather than a surface closest-point
                         // search.

@@ -22,7 +22,7 @@ namespace MeshComponents.Freeform
         /// <summary>Create a new instance of this component.</summary>
         public MeshFromSurface()
             : base(new Nomen("Mesh From UV", "Create a discrete mesh approximation of a surface.",
-                             "Mesh", "Freeform", 1, Rank.Exp))
+                             "Mesh", "Freeform", 1, Rank.Obscure))
         { }
 
         /// <summary>Create an instance of this component from an IReader source.</summary>
@@ -40,7 +40,7 @@ namespace MeshComponents.Freeform
                   .Set(new Sphere(Plane.WorldXY, 3.0));
 
             inputs.AddNumber("Tolerance", "Tl", "Optional absolute tolerance to use during approximation.",
-                             "Accuracy", OpenColor.Lime7, Access.Item, Requirement.NullOK)
+                             "Accuracy", OpenColor.Lime7, Access.Item, Requirement.MayBeMissing)
                   .Hint = new UiNumber(4, 0.0m, 0.0m, 0.1m);
 
             inputs.AddHiddenBoolean("Planes", "Pl", "If true, nice planar surfaces will result in the simplest possible meshes.", "Accuracy", OpenColor.Lime6).Set(false);
@@ -49,15 +49,15 @@ namespace MeshComponents.Freeform
             inputs.AddHiddenBoolean("Precise", "Pr", "If true, the mesh vertices will use high precision coordinates.", "Process", OpenColor.Yellow8).Set(true);
             inputs.AddHiddenBoolean("Repair", "Rp", "If true, attempts will be made to close the mesh if it isn't yet but should be.", "Process", OpenColor.Yellow7).Set(true);
 
-            inputs.AddHiddenNumber("Minimum Edge", "E-", "Optional minimum allowed edge length. This places a lower limit on the subdivision density.", "Limits", OpenColor.Orange7, Access.Item, Requirement.NullOK);
-            inputs.AddHiddenNumber("Maximum Edge", "E+", "Optional maximum allowed edge length. This places limits on the allowed size of long mesh edges.", "Limits", OpenColor.Orange6, Access.Item, Requirement.NullOK);
+            inputs.AddHiddenNumber("Minimum Edge", "E-", "Optional minimum allowed edge length. This places a lower limit on the subdivision density.", "Limits", OpenColor.Orange7, Access.Item, Requirement.MayBeMissing);
+            inputs.AddHiddenNumber("Maximum Edge", "E+", "Optional maximum allowed edge length. This places limits on the allowed size of long mesh edges.", "Limits", OpenColor.Orange6, Access.Item, Requirement.MayBeMissing);
 
             inputs.AddHiddenBoolean("Refine Grid", "Rf", "If true, the initial sampling grid can be refined to better fit local conditions.", "Grid", OpenColor.Red7).Set(true);
-            inputs.AddHiddenInteger("Minimum Grid", "G-", "Optional minimum number of quads in the initial sampling grid.", "Grid", OpenColor.Red6, Access.Item, Requirement.NullOK);
-            inputs.AddHiddenInteger("Maximum Grid", "G+", "Optional maximum number of quads in the initial sampling grid.", "Grid", OpenColor.Red5, Access.Item, Requirement.NullOK);
-            inputs.AddHiddenNumber("Grid Aspect", "As", "Optional limits on the aspect ratio of quads in the initial sampling grid.", "Grid", OpenColor.Red4, Access.Item, Requirement.NullOK);
+            inputs.AddHiddenInteger("Minimum Grid", "G-", "Optional minimum number of quads in the initial sampling grid.", "Grid", OpenColor.Red6, Access.Item, Requirement.MayBeMissing);
+            inputs.AddHiddenInteger("Maximum Grid", "G+", "Optional maximum number of quads in the initial sampling grid.", "Grid", OpenColor.Red5, Access.Item, Requirement.MayBeMissing);
+            inputs.AddHiddenNumber("Grid Aspect", "As", "Optional limits on the aspect ratio of quads in the initial sampling grid.", "Grid", OpenColor.Red4, Access.Item, Requirement.MayBeMissing);
 
-            inputs.AddHiddenInteger("SubD Density", "Ds", "Optional density for subdivision surfaces.", "Subdivision", OpenColor.Pink7, Access.Item, Requirement.NullOK);
+            inputs.AddHiddenInteger("SubD Density", "Ds", "Optional density for subdivision surfaces.", "Subdivision", OpenColor.Pink7, Access.Item, Requirement.MayBeMissing);
 
             // Icon keys are attached by input index, so reordering or inserting inputs above
             // shifts which input gets which icon. Index 0 and the Process inputs at 4, 5 and 12
@@ -243,7 +243,7 @@ namespace MeshComponents.Freeform
             var sl = SurfaceBroker.CastOrConvert(surface, out var surf, out var brep, out var sub);
             switch (sl)
             {
-                case SurfaceLikeType.Surface:
+                case SurfaceLikeType.Surf:
                     var test = surf.ToMeshSafe(mp);
                     access.SetItem(0, test);
                     break;

@@ -28,9 +28,9 @@ namespace MeshComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCurve("Curves", "Cr", "Boundary curves for the patch. Curves inside other curves will automatically be treated as hole boundaries.", Access.List);
-            inputs.AddPoint("Points", "Pt", "Optional additional points for patch.", Access.List, Requirement.Optional);
-            inputs.AddCurve("Edges", "Ed", "Optional interior edge constraints for patch.", Access.List, Requirement.Optional);
+            inputs.AddCurve("Curves", "Cr", "Boundary curves for the patch. Curves inside other curves will automatically be treated as hole boundaries.", Access.Twig);
+            inputs.AddPoint("Points", "Pt", "Optional additional points for patch.", Access.Twig, Requirement.MayBeMissing);
+            inputs.AddCurve("Edges", "Ed", "Optional interior edge constraints for patch.", Access.Twig, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -52,7 +52,7 @@ namespace MeshComponents.Freeform
             access.GetTwig(1, out Twig<Point3d>? ipoints);
             access.GetITwig(2, out ITwig? iedges);
             Angle tolerance = default;
-            access.GetTolerance(ref tolerance);
+            access.GetTolerance(out tolerance);
 
             IEnumerable<Curve> curves = CurveBroker.ToRhinoCurves(icurves.NonNullItems);
 

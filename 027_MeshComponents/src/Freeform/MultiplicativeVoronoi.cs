@@ -30,7 +30,7 @@ namespace MeshComponents.Freeform
         /// <summary>Create a new instance of this component.</summary>
         public MultiplicativeVoronoi()
             : base(new Nomen("Multiplicative Voronoi", "Construct the 2D Voronoi diagram of points, with multiplicative weights taken from a field.",
-                             "Intersect", "Region", 100, Rank.Exp))
+                             "Intersect", "Region", 100, Rank.Obscure))
         { }
 
         /// <summary>Create an instance of this component from an IReader source.</summary>
@@ -50,9 +50,9 @@ namespace MeshComponents.Freeform
             var defPoints   = Poisson2D(RandomEngine.Default.CreateInstance(), defSequence).Convert(p => p.To3d());
             var defField    = new SimplexScalarField(0.1, 1.0, 3.0);
 
-            inputs.RegularAdder.AddPoint("Points", "Pt", "Seed points for each cell region.", Access.List).Set(defPoints);
-            inputs.AddHiddenPlane("Plane", "Pl", "Optional plane override. If omitted, either the boundary or the best fit plane is used.", "Space", OpenColor.Blue5, Access.Item, Requirement.NullOK);
-            inputs.AddHiddenRectangle("Boundary", "Bn", "Optional boundary rectangle. If omitted, the points' bounding box is used.", "Space", OpenColor.Blue6, Access.Item, Requirement.NullOK);  
+            inputs.RegularAdder.AddPoint("Points", "Pt", "Seed points for each cell region.", Access.Twig).Set(defPoints);
+            inputs.AddHiddenPlane("Plane", "Pl", "Optional plane override. If omitted, either the boundary or the best fit plane is used.", "Space", OpenColor.Blue5, Access.Item, Requirement.MayBeMissing);
+            inputs.AddHiddenRectangle("Boundary", "Bn", "Optional boundary rectangle. If omitted, the points' bounding box is used.", "Space", OpenColor.Blue6, Access.Item, Requirement.MayBeMissing);  
             
             inputs.RegularAdder.AddField("Weights", "Wm", "Scalar field from which the multiplicative weights are sampled. Only positive weights are supported.", Access.Item).Set(defField);
 

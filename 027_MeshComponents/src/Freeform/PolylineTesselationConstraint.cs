@@ -23,7 +23,7 @@ namespace MeshComponents.Freeform
         /// <summary>Create a new instance of this component.</summary>
         public PolylineTesselationConstraint()
             : base(new Nomen("Polyline Constraint", "Create a tesselation constraint which connects point coordinates.",
-                             "Mesh", "Freeform", 4, Rank.Exp))
+                             "Mesh", "Freeform", 4, Rank.Obscure))
         { }
 
         /// <summary>Create an instance of this component from an IReader source.</summary>

@@ -18,7 +18,7 @@ namespace MeshComponents.Freeform
         /// <summary>Create a new instance of this component.</summary>
         public SubdivideMesh()
             : base(new Nomen("Subdivide Mesh", "Apply a subdivision scheme to an existing mesh.",
-                             "Mesh", "Freeform", 2, Rank.Ext))
+                             "Mesh", "Freeform", 2, Rank.Normal))
         { }
 
         /// <summary>Create an instance of this component from an IReader source.</summary>

@@ -94,7 +94,7 @@ namespace MeshComponents.Freeform
                         case "EDGES":
                         case "HARDEDGE":
                         case "EDGE":
-                        case "HARDEDGES": type = (int)LimitType.Edge; break;
+                        case "HARDEDGES": type = (int)LimitType.Edges; break;
 
                         default:
                             failure = "The 'Type' element in a constraint tuple must be either 'outer', 'inner' or 'edge'.";
@@ -195,7 +195,7 @@ namespace MeshComponents.Freeform
 
                 // A 1e-6 offset makes near-coincident points share an existing vertex instead of
                 // adding a duplicate.
-                var index = tree.NearestItem(project(Points[i]), searchAir:0.0, searchOffset:1e-6);
+                var index = tree.NearestItem(project(Points[i]), minSearchRadius:0.0, maxSearchRadius:1e-6);
                 if (index < 0)
                 {
                     // The new point's index is the tree count taken before adding it, which

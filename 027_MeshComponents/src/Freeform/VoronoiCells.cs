@@ -18,7 +18,7 @@ namespace MeshComponents.Freeform
     public sealed class VoronoiCells : Component
     {
         public VoronoiCells()
-          : base(new Grasshopper2.UI.Nomen("Voronoi Cells", "Construct the 2D voronoi cell boundaries for a collection of points.", "Intersect", "Region", rank: Grasshopper2.UI.Rank.Builtin))
+          : base(new Grasshopper2.UI.Nomen("Voronoi Cells", "Construct the 2D voronoi cell boundaries for a collection of points.", "Intersect", "Region", rank: Grasshopper2.UI.Rank.Normal))
         {
         }
 
@@ -29,14 +29,14 @@ namespace MeshComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Points to tesselate.", Grasshopper2.Parameters.Access.List, Grasshopper2.Parameters.Requirement.Obligatory);
-            inputs.AddPlane("Plane", "Pl", "Optional plane override. If omitted, the best fit plane is used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Optional);
-             inputs.AddNumber("Extend", "Ex", "Extension length of cell boundaries going off to infinity.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Obligatory).Set(1.0);
+            inputs.AddPoint("Points", "Pt", "Points to tesselate.", Grasshopper2.Parameters.Access.Twig, Grasshopper2.Parameters.Requirement.MustExist);
+            inputs.AddPlane("Plane", "Pl", "Optional plane override. If omitted, the best fit plane is used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
+             inputs.AddNumber("Extend", "Ex", "Extension length of cell boundaries going off to infinity.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(1.0);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPolyline("Cells", "Cl", "Voronoi cells.", Grasshopper2.Parameters.Access.List);
+            outputs.AddPolyline("Cells", "Cl", "Voronoi cells.", Grasshopper2.Parameters.Access.Twig);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace MeshComponents.Freeform
     public sealed class VoronoiEdges : Component
     {
         public VoronoiEdges()
-          : base(new Grasshopper2.UI.Nomen("Voronoi Edges", "Construct the 2D voronoi edges for a collection of points.", "Intersect", "Region", rank: Grasshopper2.UI.Rank.Core))
+          : base(new Grasshopper2.UI.Nomen("Voronoi Edges", "Construct the 2D voronoi edges for a collection of points.", "Intersect", "Region", rank: Grasshopper2.UI.Rank.Vital))
         {
         }
 
@@ -29,16 +29,16 @@ namespace MeshComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Points to tesselate.", Grasshopper2.Parameters.Access.List, Grasshopper2.Parameters.Requirement.Obligatory);
-            inputs.AddPlane("Plane", "Pl", "Optional plane override. If omitted, the best fit plane is used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Optional);
-            inputs.AddNumber("Extend", "Ex", "Extension length of voronoi edges going off to infinity.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Obligatory).Set(1.0);
+            inputs.AddPoint("Points", "Pt", "Points to tesselate.", Grasshopper2.Parameters.Access.Twig, Grasshopper2.Parameters.Requirement.MustExist);
+            inputs.AddPlane("Plane", "Pl", "Optional plane override. If omitted, the best fit plane is used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
+            inputs.AddNumber("Extend", "Ex", "Extension length of voronoi edges going off to infinity.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist).Set(1.0);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddLine("Edges", "Ln", "Voronoi cell edges.", Grasshopper2.Parameters.Access.List);
-            outputs.AddInteger("Index A", "Ai", "Lowest adjacent cell index.", Grasshopper2.Parameters.Access.List);
-            outputs.AddInteger("Index B", "Bi", "Highest adjacent cell index.", Grasshopper2.Parameters.Access.List);
+            outputs.AddLine("Edges", "Ln", "Voronoi cell edges.", Grasshopper2.Parameters.Access.Twig);
+            outputs.AddInteger("Index A", "Ai", "Lowest adjacent cell index.", Grasshopper2.Parameters.Access.Twig);
+            outputs.AddInteger("Index B", "Bi", "Highest adjacent cell index.", Grasshopper2.Parameters.Access.Twig);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -29,13 +29,13 @@ namespace MeshComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Points to tesselate.", Access.List);
+            inputs.AddPoint("Points", "Pt", "Points to tesselate.", Access.Twig);
             inputs.AddSurface("Surface", "Sf", "Underlying surface for tesselation.");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddCurve("Cells", "Cl", "Voronoi cells.", Access.List);
+            outputs.AddCurve("Cells", "Cl", "Voronoi cells.", Access.Twig);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Shapes;
@@ -27,30 +27,30 @@ namespace MeshComponents.Freeform
     {
         public WeightedVoronoi() : base(new Nomen("Weighted Voronoi", 
             "Construct the 2D Voronoi diagram of points with additive and multiplicative weights.", 
-            "Intersect", "Region", 100, Rank.Experimental)) { }
+            "Intersect", "Region", 100, Rank.Obscure)) { }
         public WeightedVoronoi(IReader reader) : base(reader) { }
 
         protected override void AddInputs(ModularInputAdder inputs)
         {
             inputs.RegularAdder.AddPoint("Points", "Pt", 
                 "Seed points for each cell region.",
-                Access.List);
+                Access.Twig);
 
             inputs.AddHiddenPlane("Plane", "Pl", 
                 "Optional plane override. If omitted, either the boundary or the best fit plane is used.", 
-                "Space", OpenColor.Blue5, Access.Item, Requirement.Optional);
+                "Space", OpenColor.Blue5, Access.Item, Requirement.MayBeMissing);
 
             inputs.AddHiddenRectangle("Boundary", "Bn", 
                 "Optional boundary rectangle. If omitted, the points' bounding box is used.", 
-                "Space", OpenColor.Blue6, Access.Item, Requirement.Optional);
+                "Space", OpenColor.Blue6, Access.Item, Requirement.MayBeMissing);
 
             inputs.AddNumber("Additive", "Wa", 
                 "Optional additive weight per point.", 
-                "Weighting", OpenColor.Yellow7, Access.List, Requirement.Optional);
+                "Weighting", OpenColor.Yellow7, Access.Twig, Requirement.MayBeMissing);
 
             inputs.AddNumber("Multiplicative", "Wm", 
                 "Optional multiplicative weight per point.", 
-                "Weighting", OpenColor.Yellow8, Access.List, Requirement.Optional);
+                "Weighting", OpenColor.Yellow8, Access.Twig, Requirement.MayBeMissing);
             
             inputs.AddNumber("Blend", "Bl", 
                 "Blend factor between additive and multiplicative weights, assuming both are specified.", 
@@ -176,7 +176,7 @@ namespace MeshComponents.Freeform
             if (hasAdds && hasMuls)
             {
                 _ = access.GetItem(5, out blend);
-                _ = access.RectifyDomain(ref blend, (0, 1), "Blend");
+                access.RectifyDomain(ref blend, (0, 1), "Blend");
             }
             else
             {
@@ -196,19 +196,19 @@ namespace MeshComponents.Freeform
         internal static void AddOutputs(ModularOutputAdder outputs)
         {
             outputs.AddCurve("Edges", "Ed", "Voronoi cell edges.",
-                "Geometry", OpenColor.Cyan7, Access.List);
+                "Geometry", OpenColor.Cyan7, Access.Twig);
             outputs.AddHiddenRegion("Cells", "Cl", "Voronoi cell regions for each point, " +
                 "including holes and disjoint areas.", 
-                "Geometry", OpenColor.Lime7, Access.List);
+                "Geometry", OpenColor.Lime7, Access.Twig);
 
             // Left and right use the original point indices, not the positions in the filtered
             // arrays.
             outputs.AddHiddenInteger("Left", "Li", "Index of the site on the left of each edge, " +
                 "or -1 for the outside.",
-                "Topology", OpenColor.Pink5, Access.List);
+                "Topology", OpenColor.Pink5, Access.Twig);
             outputs.AddHiddenInteger("Right", "Ri", "Index of the site on the right of each edge, " +
                 "or -1 for the outside.",
-                "Topology", OpenColor.Pink6, Access.List);
+                "Topology", OpenColor.Pink6, Access.Twig);
         }
 
         internal static bool GetSpace(IDataAccess access, out bool hasPlane, out Plane plane,
@@ -560,7 +560,7 @@ namespace MeshComponents.Freeform
                         // A site with only hole loops gets no region.
                         if (facecrawlExtFaces.Count > 0)
                         {
-                            var region = Region.CreateFromCurves(Plane.WorldXY, facecrawlExtFaces.ToArray(),
+                            var region = Region.CreateFromCurves(facecrawlExtFaces.ToArray(),
                                 facecrawlIntFaces.ToArray(), false);
                             regions[idxs[p]] = region.Transform(transform);
                             metHs[idxs[p]] = twigPoints.MetaAt(idxs[p]);

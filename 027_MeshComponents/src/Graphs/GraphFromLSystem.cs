@@ -22,7 +22,7 @@ namespace MeshComponents.Graphs
     [IoId("00000000-6b65-4b2f-a157-89f51d800405")]
     public sealed class GraphFromLSystem : Component
     {
-        public GraphFromLSystem() : base(new Nomen("Graph From L-System", "Create a graph out of an L-System string.", "Mesh", "Graph", 10, Rank.LastOrMaster))
+        public GraphFromLSystem() : base(new Nomen("Graph From L-System", "Create a graph out of an L-System string.", "Mesh", "Graph", 10, Rank.Normal))
         {
         }
 

@@ -34,7 +34,7 @@ namespace MeshComponents.Modifiers
         {
             // The input may be an item or a list. Its access decides the output's access in
             // BeforeProcess.
-            inputs.AddMesh("Mesh", "Ms", "Mesh or meshes whose vertices to align.").AccessVariability = AccessVariability.ReferencesMayVary;
+            inputs.AddMesh("Mesh", "Ms", "Mesh or meshes whose vertices to align.").AccessVariability = AccessVariability.ItemsAndTwigs;
             inputs.AddNumber("Distance", "Ds", "Distance within which to align vertices.",
                 new UiNumber(3, 0.01M, 0.0M, 1.0M));
             inputs.AddBoolean("Naked Only", "Nk", "If true, only naked vertices will be aligned.")
@@ -75,7 +75,7 @@ namespace MeshComponents.Modifiers
         {
             // Override the output access according to the input access.
             // An access of Item should result in outputs with an access of Item.
-            Parameters.Output(0).OverrideAccess(Parameters.Input(0).Access);
+            ((AbstractParameter)Parameters.Output(0)).OverrideAccess(Parameters.Input(0).Access);
         }
 
         protected override void Process(IDataAccess access)

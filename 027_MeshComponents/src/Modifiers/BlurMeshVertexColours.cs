@@ -60,7 +60,7 @@ public sealed class BlurMeshVertexColours : Component
       else if (vertex.X > 0 && vertex.Y > 0)
         colour = Grasshopper2.Eto.Drawing.OpenColor.Yellow9;
 
-      vertexColours[i] = colour.ToSystemDrawing();
+      vertexColours[i] = colour.ToGdi();
     }
 
     mesh1.VertexColors.AddRange(vertexColours);
@@ -70,7 +70,7 @@ public sealed class BlurMeshVertexColours : Component
       .Set(mesh1);
 
     inputs.AddIndex("Fixed Vertices", "Fx", "Indices of vertices which should keep their colour fixed during blurring."
-        , access: Access.List, required: Requirement.Optional);
+        , access: Access.Twig, requirement: Requirement.MayBeMissing);
     inputs.AddIndex("Iterations", "It", "Number of blurring iterations to perform.")
       .Set(5);
   }

@@ -16,7 +16,7 @@ public sealed class CollapseIndexedFacets : Component
   /// </summary>
   public CollapseIndexedFacets()
     : base(new Nomen("Collapse Facets", "Collapse mesh facets whose indices are included in a given list."
-          , "Mesh", "Modifiers", 2, Rank.Lowest))
+          , "Mesh", "Modifiers", 2, Rank.Obscure))
   {
   }
 
@@ -38,7 +38,7 @@ public sealed class CollapseIndexedFacets : Component
   protected override void AddInputs(InputAdder inputs)
   {
     inputs.AddMesh("Mesh", "Ms", "Mesh whose facets to collapse.");
-    inputs.AddInteger("Indices", "Id", "Facet indices to collapse.", access: Grasshopper2.Parameters.Access.List);
+    inputs.AddInteger("Indices", "Id", "Facet indices to collapse.", access: Grasshopper2.Parameters.Access.Twig);
   }
 
   /// <inheritdoc/>

@@ -16,7 +16,7 @@ public sealed class CollapseIndicatedFacets : Component
   /// </summary>
   public CollapseIndicatedFacets()
     : base(new Nomen("Collapse Indicated Facets", "Collapse facets in a mesh using a list of booleans."
-          , "Mesh", "Modifiers", 2, Rank.Lowest))
+          , "Mesh", "Modifiers", 2, Rank.Obscure))
   {
   }
 
@@ -38,7 +38,7 @@ public sealed class CollapseIndicatedFacets : Component
   protected override void AddInputs(InputAdder inputs)
   {
     inputs.AddMesh("Mesh", "Ms", "Mesh whose facets to collapse.");
-    inputs.AddBoolean("Map", "Mp", "Boolean list indicating whether to collapse individual facets.", Grasshopper2.Parameters.Access.List);
+    inputs.AddBoolean("Map", "Mp", "Boolean list indicating whether to collapse individual facets.", Grasshopper2.Parameters.Access.Twig);
   }
 
   /// <inheritdoc/>

@@ -41,13 +41,13 @@ public sealed class CollapseParticularFacets : Component
     inputs.AddMesh("Mesh", "Ms", "Mesh whose facets to collapse.");
 
     inputs.AddNumber("Area", "Ar", "Optional area limit. Facets with areas smaller than this limit will be collapsed."
-          , required: Grasshopper2.Parameters.Requirement.Optional);
+          , requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
 
     inputs.AddNumber("Aspect", "As", "Optional aspect ratio limit. Facets with aspect ratios less than this limit will be collapsed."
-          , required: Grasshopper2.Parameters.Requirement.Optional);
+          , requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
 
     inputs.AddNumber("Edge Length", "El", "Optional edge length limit. Facets with edges whose lengths are smaller than this limit will be collapsed."
-        , required: Grasshopper2.Parameters.Requirement.Optional);
+        , requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
   }
 
   /// <inheritdoc/>

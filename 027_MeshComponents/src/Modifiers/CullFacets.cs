@@ -48,7 +48,7 @@ public sealed class CullFacets : Component
       .Set(mesh1);
 
     inputs.AddBoolean("Pattern", "Pt", "Culling pattern. Faces paired up with the value `false` in the pattern are retained, while those paired up with the value `true` are culled."
-          , Access.List)
+          , Access.Twig)
       .Set(new bool[] { true, false });
   }
 

@@ -47,7 +47,7 @@ public sealed class CullVertices : Component
     inputs.AddMesh("Mesh", "Ms", "Mesh whose vertices to cull.")
       .Set(mesh1);
 
-    inputs.AddBoolean("Pattern", "Pt", "Culling pattern. Vertices paired up with the value `false` in the pattern are retained, while those paired up with the value `true` are culled.", Access.List)
+    inputs.AddBoolean("Pattern", "Pt", "Culling pattern. Vertices paired up with the value `false` in the pattern are retained, while those paired up with the value `true` are culled.", Access.Twig)
       .Set(new bool[] { false, false, false, true });
 
     inputs.AddBoolean("Shrink", "Sh", "Shrink affected quads to triangles if possible.")

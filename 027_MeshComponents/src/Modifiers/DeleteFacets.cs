@@ -47,7 +47,7 @@ public sealed class DeleteFacets : Component
       .Set(mesh1);
 
     inputs.AddInteger("Indices", "Ix", "Facet indices to delete."
-          , Grasshopper2.Parameters.Access.List)
+          , Grasshopper2.Parameters.Access.Twig)
       .Set(new int[] { 0, 2, 4 });
   }
 

@@ -42,13 +42,13 @@ public sealed class DeleteParticularFacets : Component
     inputs.AddMesh("Mesh", "Ms", "Mesh whose facets to delete.");
 
     inputs.AddNumber("Area", "Ar", "Optional area limit. Facets with areas smaller than this will be deleted."
-          , required: Grasshopper2.Parameters.Requirement.Optional);
+          , requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
 
     inputs.AddNumber("Aspect", "As", "Optional aspect ratio limit. Facets with aspect ratios less than this will be deleted."
-          , required: Grasshopper2.Parameters.Requirement.Optional);
+          , requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
 
     inputs.AddNumber("Edge Length", "El", "Optional edge length limit. Facets whose shortest edge is smaller than this value will be deleted."
-        , required: Grasshopper2.Parameters.Requirement.Optional);
+        , requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
   }
 
   /// <inheritdoc/>
@@ -98,7 +98,7 @@ public sealed class DeleteParticularFacets : Component
     if (!double.IsNaN(maxEdge) && maxEdge > 0)
     {
       for (int i = 0; i < mesh.Faces.Count; i++)
-        if (deleteFaces[i] && mesh.Faces[i].EdgeRange(mesh).min <= maxEdge)
+        if (deleteFaces[i] && mesh.Faces[i].EdgeRange(mesh).Item1 <= maxEdge)
         {
           deleteCounter++;
           deleteFaces[i] = false;

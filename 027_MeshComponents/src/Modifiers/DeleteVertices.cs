@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using GrasshopperIO;
 
 using Grasshopper2;
-using Grasshopper2.Computing;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -32,7 +30,7 @@ namespace MeshComponents.Modifiers
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddMesh("Mesh", "Ms", "Mesh whose vertices to delete.").Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-2, 2), new Interval(-2, 2), 4, 4));
-      inputs.AddInteger("Indices", "Ix", "Vertex indices to delete.", Access.List).Set(0, 1, 2);
+      inputs.AddInteger("Indices", "Ix", "Vertex indices to delete.", Access.Twig).Set(0, 1, 2);
       inputs.AddBoolean("Triangulate", "Tr", "Triangulate partially affected quads.").Set(true);
     }
 

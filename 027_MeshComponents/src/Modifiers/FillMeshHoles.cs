@@ -1,11 +1,9 @@
 using GrasshopperIO;
 
 using Grasshopper2;
-using Grasshopper2.Computing;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 

@@ -5,7 +5,7 @@ using Grasshopper2.UI;
 using Rhino.Geometry;
 using GH = Grasshopper2;
 
-namespace MeshComponents.Modifiers
+namespace MeshComponents.Modifiers.Options
 {
     /// <summary>
     /// Values follow declaration order, so None is 0 and is the default of the type. Smart sits

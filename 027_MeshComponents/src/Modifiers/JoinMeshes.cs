@@ -5,11 +5,9 @@ using System.Linq;
 using GrasshopperIO;
 
 using Grasshopper2;
-using Grasshopper2.Computing;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -28,7 +26,7 @@ namespace MeshComponents.Modifiers
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Meshes", "Ms", "List of meshes to join.", Access.List).Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1,1), new Interval(-1,1), 10, 10), Mesh.CreateFromPlane(Plane.WorldXY, new Interval(1,2), new Interval(-1,1), 6, 6), Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1,2), new Interval(1,1.5), 12, 2));
+      inputs.AddMesh("Meshes", "Ms", "List of meshes to join.", Access.Twig).Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1,1), new Interval(-1,1), 10, 10), Mesh.CreateFromPlane(Plane.WorldXY, new Interval(1,2), new Interval(-1,1), 6, 6), Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1,2), new Interval(1,1.5), 12, 2));
       inputs.AddBoolean("Merge Vertices", "Mv", "Merge coincident vertices in the joined mesh.", ("Merge", "Merge coincident vertices."), ("Retain", "Retain coincident vertices as separate elements.")).Set(false);
       inputs.AddBoolean("Match Edges", "Me", "Match edges in the joined mesh.", ("Match", "Match nearby edges."), ("Leave", "Do not adjust nearby edges to match.")).Set(false);
     }

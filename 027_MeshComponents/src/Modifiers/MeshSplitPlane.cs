@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using GrasshopperIO;
 
 using Grasshopper2;
-using Grasshopper2.Computing;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -35,9 +33,9 @@ namespace MeshComponents.Modifiers
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Above", "Ab", "Mesh fragments on the positive side of the plane.", Access.List);
-      outputs.AddMesh("Below", "Be", "Mesh fragments on the negative side of the plane.", Access.List);
-      outputs.AddPolyline("Sections", "Sc", "Cut polylines where the plane intersects the mesh.", Access.List);
+      outputs.AddMesh("Above", "Ab", "Mesh fragments on the positive side of the plane.", Access.Twig);
+      outputs.AddMesh("Below", "Be", "Mesh fragments on the negative side of the plane.", Access.Twig);
+      outputs.AddPolyline("Sections", "Sc", "Cut polylines where the plane intersects the mesh.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using GrasshopperIO;
 
 using Grasshopper2;
-using Grasshopper2.Computing;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -27,7 +25,7 @@ namespace MeshComponents.Modifiers
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddMesh("Mesh", "Ms", "Mesh to modify.").Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1,1), new Interval(-1,1), 2, 2));
-      inputs.AddVector("Vectors", "Vc", "Per-vertex motion vectors.", Access.List).Set(new Vector3d(0,0,0.5), new Vector3d(0,0,0.2), new Vector3d(0,0,0.3), new Vector3d(0,0,0.2), new Vector3d(0,0,0.3), new Vector3d(0,0,0.5), new Vector3d(0,0,0.3), new Vector3d(0,0,0.2), new Vector3d(0,0,0.5));
+      inputs.AddVector("Vectors", "Vc", "Per-vertex motion vectors.", Access.Twig).Set(new Vector3d(0,0,0.5), new Vector3d(0,0,0.2), new Vector3d(0,0,0.3), new Vector3d(0,0,0.2), new Vector3d(0,0,0.3), new Vector3d(0,0,0.5), new Vector3d(0,0,0.3), new Vector3d(0,0,0.2), new Vector3d(0,0,0.5));
       inputs.AddBoolean("Recompute Normals", "Rn", "Recompute the mesh normals to reflect the change in shape.", ("Recompute", "Recompute normals based on new shape."), ("Retain", "Retain the existing normals.")).Set(true);
     }
 

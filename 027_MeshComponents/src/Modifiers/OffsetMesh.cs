@@ -7,7 +7,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
-using Grasshopper2.Data.Placeholders;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
@@ -26,7 +25,7 @@ namespace MeshComponents.Modifiers;
 [Author("ObleDor")]
 public sealed class OffsetMesh : Component
 {
-  public OffsetMesh() : base(new Nomen("Offset Mesh", "Offset the vertices of a mesh along their normal directions.", "Mesh", "Modifiers", 40, Rank.Essential, null))
+  public OffsetMesh() : base(new Nomen("Offset Mesh", "Offset the vertices of a mesh along their normal directions.", "Mesh", "Modifiers", 40, Rank.Vital, null))
   {
   }
 
@@ -37,9 +36,9 @@ public sealed class OffsetMesh : Component
   protected override void AddInputs(InputAdder inputs)
   {
     inputs.AddMesh("Mesh", "Ms", "Mesh to offset.", Access.Item);
-    inputs.AddField("Offset Distance", "Of", "Offset distance. Positive values indicate the offset is in the direction of the normal.", new UiNumber(UiNumberStyle.Decimal, 1, -100, 100));
-    inputs.AddBoolean("Solidify", "So", "Specifies whether the offset mesh and the original mesh are stitched together along their naked edges.", ("Solid", "Combine the original and offset mesh into a single shape."), ("Shell", "Only return the offset."), Access.Item, Requirement.Explicit)!.Set(false);
-    inputs.AddBoolean("Average Normals", "Av", " Specifies whether to average the normals along creases prior to offsetting.", ("Average", "Average normals along creases."), ("Retain", "Retain distinct normals along creases."), Access.Item, Requirement.Explicit)!.Set(false);
+    inputs.AddField("Offset Distance", "Of", "Offset distance. Positive values indicate the offset is in the direction of the normal.", new UiNumber(2, 1, -100, 100));
+    inputs.AddBoolean("Solidify", "So", "Specifies whether the offset mesh and the original mesh are stitched together along their naked edges.", ("Solid", "Combine the original and offset mesh into a single shape."), ("Shell", "Only return the offset."), Access.Item, Requirement.MustExist)!.Set(false);
+    inputs.AddBoolean("Average Normals", "Av", " Specifies whether to average the normals along creases prior to offsetting.", ("Average", "Average normals along creases."), ("Retain", "Retain distinct normals along creases."), Access.Item, Requirement.MustExist)!.Set(false);
   }
 
   protected override void AddOutputs(OutputAdder outputs)

@@ -8,13 +8,11 @@ using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Placeholders;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Types.Primitives;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
 
@@ -49,7 +47,7 @@ public enum PullFilter
 [Author("ObleDor")]
 public sealed class PullMeshVertices : Component
 {
-  public PullMeshVertices() : base(new Nomen("Pull Mesh Vertices", "Pull mesh vertices onto nearby shapes.", "Mesh", "Modifiers", 40, Rank.Secondary, null))
+  public PullMeshVertices() : base(new Nomen("Pull Mesh Vertices", "Pull mesh vertices onto nearby shapes.", "Mesh", "Modifiers", 40, Rank.Important, null))
   {
   }
 
@@ -59,16 +57,16 @@ public sealed class PullMeshVertices : Component
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddMesh("Mesh", "Ms", "Mesh to modify.", Access.Item, Requirement.Explicit)!.Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), 10, 10));
-    inputs.AddGeneric("Shapes", "Sh", "List of pulling shapes.", Access.List, Requirement.Explicit)!.Set(new Line(-1,-2,0,-1.5,2,0), new Arc(new Point3d(1,-2,0), new Point3d(1.5,0,0), new Point3d(1,2,0)));
-    inputs.AddGeneric("Falloff", "Ff", "Distance threshold for the pulling operation as a number, or a falloff function based on distance.", Access.Item, Requirement.Explicit)!.Set(0.1d);
-    inputs.AddEnum<PullFilter>("Vertex Filter", "Vf", "Types of vertices to be included.", PullFilter.Naked, Access.Item, Requirement.Explicit);
+    inputs.AddMesh("Mesh", "Ms", "Mesh to modify.", Access.Item, Requirement.MustExist)!.Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), 10, 10));
+    inputs.AddGeneric("Shapes", "Sh", "List of pulling shapes.", Access.Twig, Requirement.MustExist)!.Set(new Line(-1,-2,0,-1.5,2,0), new Arc(new Point3d(1,-2,0), new Point3d(1.5,0,0), new Point3d(1,2,0)));
+    inputs.AddGeneric("Falloff", "Ff", "Distance threshold for the pulling operation as a number, or a falloff function based on distance.", Access.Item, Requirement.MustExist)!.Set(0.1d);
+    inputs.AddEnum<PullFilter>("Vertex Filter", "Vf", "Types of vertices to be included.", PullFilter.Naked, Access.Item, Requirement.MustExist);
   }
 
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddMesh("Mesh", "Ms", "Mesh with pulled vertices.", Access.Item);
-    outputs.AddInteger("Indices", "Ix", "Pulled vertex indices.", Access.List);
+    outputs.AddInteger("Indices", "Ix", "Pulled vertex indices.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access)
@@ -178,7 +176,7 @@ public sealed class PullMeshVertices : Component
 
       for (int j = 0; j < all_objects.Count; j++)
       {
-        if (!all_assistants[j].ClosestPoint(all_objects[j], coordinate, ref closest))
+        if (!all_assistants[j].ClosestPoint(all_objects[j], coordinate, out closest))
         {
           continue;
         }
@@ -228,7 +226,7 @@ public sealed class PullMeshVertices : Component
         }
       }
 
-      access.SetProgress((double) i / mesh.TopologyVertices.Count);
+      access.SetProgress(100 * i / mesh.TopologyVertices.Count);
     }
 
     // If nothing moved, the input mesh is returned unchanged and is not copied.

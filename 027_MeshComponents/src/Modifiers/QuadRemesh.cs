@@ -8,7 +8,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Placeholders;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -16,8 +15,8 @@ using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Types.NTuples.Standard;
 using Grasshopper2.Types.Shapes;
+using MeshComponents.Modifiers.Options;
 
 using Rhino.Geometry;
 
@@ -58,7 +57,7 @@ public enum QuadRemeshSymmetry
 [Author("ObleDor")]
 public sealed class QuadRemesh : ModularComponent
 {
-  public QuadRemesh() : base(new Nomen("Quad Remesh", "Create a new quad mesh based on an existing shape.", "Mesh", "Topology", 1, Rank.Tertiary, null))
+  public QuadRemesh() : base(new Nomen("Quad Remesh", "Create a new quad mesh based on an existing shape.", "Mesh", "Topology", 1, Rank.Normal, null))
   {
   }
 
@@ -69,20 +68,20 @@ public sealed class QuadRemesh : ModularComponent
   protected override void AddInputs(ModularInputAdder inputs)
   {
     var shape = new Tube(Plane.WorldXY, 5, 4, 2, 0.5);
-    inputs.RegularAdder.AddGeneric("Shape", "Sh", "Base shape. Must be either a mesh or a surface.", Access.Item).Set(shape)!.Display = ObjectDisplay.None;
+    inputs.RegularAdder.AddGeneric("Shape", "Sh", "Base shape. Must be either a mesh or a surface.", Access.Item).Set(shape)!.Display = ObjectDisplay.Hidden;
 
-    inputs.AddInteger("Target Count", "Tc", "Optional target quad count. When unset, the 'Target Length' will be used instead.", "Reduction", OpenColor.Teal4, Access.Item, Requirement.InputOrDefault)!.Set(2_000);
-    inputs.AddNumber("Target Length", "Tl", "Optional target edge length. When unset, the 'Target Count' will be used instead.", "Reduction", OpenColor.Teal5, Access.Item, Requirement.InputOrDefault)!.Set(1.0);
+    inputs.AddInteger("Target Count", "Tc", "Optional target quad count. When unset, the 'Target Length' will be used instead.", "Reduction", OpenColor.Teal4, Access.Item, Requirement.MayBeMissing)!.Set(2_000);
+    inputs.AddNumber("Target Length", "Tl", "Optional target edge length. When unset, the 'Target Count' will be used instead.", "Reduction", OpenColor.Teal5, Access.Item, Requirement.MayBeMissing)!.Set(1.0);
 
-    inputs.AddHiddenInteger("Adaptive Size", "As", "A number between zero and one hundred controlling how quad sizes change depending on curvature.", "Adaptive", OpenColor.Lime5, Access.Item, Requirement.Explicit)!.Set(50);
-    inputs.AddHiddenBoolean("Adaptive Count", "Ac", "If true, allows high curvature areas to affect the target quad count.", "Adaptive", OpenColor.Lime6, Access.Item, Requirement.Explicit)!.Set(true);
+    inputs.AddHiddenInteger("Adaptive Size", "As", "A number between zero and one hundred controlling how quad sizes change depending on curvature.", "Adaptive", OpenColor.Lime5, Access.Item, Requirement.MustExist)!.Set(50);
+    inputs.AddHiddenBoolean("Adaptive Count", "Ac", "If true, allows high curvature areas to affect the target quad count.", "Adaptive", OpenColor.Lime6, Access.Item, Requirement.MustExist)!.Set(true);
 
-    inputs.AddHiddenEnum<QuadRemeshEdgeBehaviour>("Maintain Edges", "Me", "Specifies how surface edges are maintained during remeshing.", "Orientation", OpenColor.Yellow6, QuadRemeshEdgeBehaviour.None, Access.Item, Requirement.Explicit);
-    inputs.AddHiddenBoolean("Maintain Creases", "Mc", "If true, sharp creases in the underlying surface are maintained.", "Orientation", OpenColor.Yellow7, Access.Item, Requirement.Explicit)!.Set(true);
-    inputs.AddHiddenCurve("Guide Curves", "Gd", "Optional guide curves for local remeshing directions.", "Orientation", OpenColor.Yellow8, Access.List, Requirement.InputOrDefault);
-    inputs.AddHiddenEnum<QuadRemeshGuideInfluence>("Guide Influence", "Gf", "Guide curve influence behaviour.", "Orientation", OpenColor.Yellow9, QuadRemeshGuideInfluence.Approximate, Access.Item, Requirement.Explicit);
+    inputs.AddHiddenEnum<QuadRemeshEdgeBehaviour>("Maintain Edges", "Me", "Specifies how surface edges are maintained during remeshing.", "Orientation", OpenColor.Yellow6, QuadRemeshEdgeBehaviour.None, Access.Item, Requirement.MustExist);
+    inputs.AddHiddenBoolean("Maintain Creases", "Mc", "If true, sharp creases in the underlying surface are maintained.", "Orientation", OpenColor.Yellow7, Access.Item, Requirement.MustExist)!.Set(true);
+    inputs.AddHiddenCurve("Guide Curves", "Gd", "Optional guide curves for local remeshing directions.", "Orientation", OpenColor.Yellow8, Access.Twig, Requirement.MayBeMissing);
+    inputs.AddHiddenEnum<QuadRemeshGuideInfluence>("Guide Influence", "Gf", "Guide curve influence behaviour.", "Orientation", OpenColor.Yellow9, QuadRemeshGuideInfluence.Approximate, Access.Item, Requirement.MustExist);
 
-    inputs.AddHiddenEnum<QuadRemeshSymmetry>("Symmetry", "Sy", "Symmetry axis to apply during remeshing.", "Orientation", OpenColor.Pink6, QuadRemeshSymmetry.None, Access.Item, Requirement.Explicit); 
+    inputs.AddHiddenEnum<QuadRemeshSymmetry>("Symmetry", "Sy", "Symmetry axis to apply during remeshing.", "Orientation", OpenColor.Pink6, QuadRemeshSymmetry.None, Access.Item, Requirement.MustExist); 
 
     // These indices go by the order in which the inputs are added above: 1 Target Count through 9
     // Symmetry. Reordering the inputs means updating this list.
@@ -230,7 +229,7 @@ public sealed class QuadRemesh : ModularComponent
 [Author("ObleDor")]
 public sealed class QuadRemeshOld : Component
 {
-  public QuadRemeshOld() : base(new Nomen("Quad Remesh", "Create a new quad mesh based on an existing shape.", "Mesh", "Topology", 1, Rank.Tertiary, null))
+  public QuadRemeshOld() : base(new Nomen("Quad Remesh", "Create a new quad mesh based on an existing shape.", "Mesh", "Topology", 1, Rank.Normal, null))
   {
   }
 
@@ -245,10 +244,10 @@ public sealed class QuadRemeshOld : Component
     options = options.Grow("maintain-creases", true);
 
     var shape = new Tube(Plane.WorldXY, 5, 4, 2, 0.5);
-    inputs.AddGeneric("Shape", "Sh", "Base shape. Must be either a mesh or a surface.", Access.Item)!.Set(shape.ToMesh(60, 1, 1)).Display = ObjectDisplay.None;
+    inputs.AddGeneric("Shape", "Sh", "Base shape. Must be either a mesh or a surface.", Access.Item)!.Set(shape.ToMesh(60, 1, 1)).Display = ObjectDisplay.Hidden;
     inputs.AddTuple("Options", "Op", "Quad remeshing options. These can be created using a dedicated component.", Access.Item)!.Set(options);
 
-    inputs.AddCurve("Guides", "Gd", "Optional guide curves for local remeshing directions.", Access.List, Requirement.InputOrDefault);
+    inputs.AddCurve("Guides", "Gd", "Optional guide curves for local remeshing directions.", Access.Twig, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs)

@@ -11,7 +11,7 @@ using GrasshopperIO;
 using Rhino;
 using Rhino.Geometry;
 
-namespace MeshComponents.Modifiers;
+namespace MeshComponents.Modifiers.Options;
 
 /// <summary>
 /// Creates settings used for quad remesh operations.
@@ -22,7 +22,7 @@ namespace MeshComponents.Modifiers;
 public sealed class QuadRemeshOptions : Component
 {
   /// <inheritdoc/>
-  public QuadRemeshOptions() : base(new Nomen("Quad Remesh Options", "Create settings used for quad remesh operations.", "Mesh", "Topology", 1, Rank.Level1, null))
+  public QuadRemeshOptions() : base(new Nomen("Quad Remesh Options", "Create settings used for quad remesh operations.", "Mesh", "Topology", 1, Rank.Normal, null))
   { }
   /// <summary/>
   public QuadRemeshOptions(IReader reader) : base(reader)
@@ -32,23 +32,23 @@ public sealed class QuadRemeshOptions : Component
   {
     // Count and length are alternatives. Both have defaults here, and Process builds a count-based
     // tuple whenever a count is present.
-    var input = (Parameter<int>)inputs.AddInteger("Target Count", "Tc", "Target quad count. When unset, the 'Target Length' will be used instead.", Access.Item, Requirement.Optional);
+    var input = (Parameter<int>)inputs.AddInteger("Target Count", "Tc", "Target quad count. When unset, the 'Target Length' will be used instead.", Access.Item, Requirement.MayBeMissing);
     input.Set(2000);
 
-    var input1 = (Parameter<double>)inputs.AddNumber("Target Length", "Tl", "Target edge length. When unset, the 'Target Count' will be used instead.", Access.Item, Requirement.Optional);
+    var input1 = (Parameter<double>)inputs.AddNumber("Target Length", "Tl", "Target edge length. When unset, the 'Target Count' will be used instead.", Access.Item, Requirement.MayBeMissing);
     input1.Set(1.0);
 
-    inputs.AddInteger("Adaptive Size", "As", "A number between zero and one hundred controlling how quad sizes change depending on curvature.", new UiInteger(50, 0, 100), Access.Item, Requirement.Default);
-    var input2 = (Parameter<bool>)inputs.AddBoolean("Adaptive Count", "Ac", "Specifies whether high curvature areas are allowed to affect the target quad count.", ("Adaptive", "Add quads in high curvature areas."), ("Static", "Adhere to target count."), Access.Item, Requirement.Default);
+    inputs.AddInteger("Adaptive Size", "As", "A number between zero and one hundred controlling how quad sizes change depending on curvature.", new UiInteger(50, 0, 100), Access.Item, Requirement.MustExist);
+    var input2 = (Parameter<bool>)inputs.AddBoolean("Adaptive Count", "Ac", "Specifies whether high curvature areas are allowed to affect the target quad count.", ("Adaptive", "Add quads in high curvature areas."), ("Static", "Adhere to target count."), Access.Item, Requirement.MustExist);
     input2.Set(true);
 
-    inputs.AddEnum("Maintain Edges", "Me", "Specifies how surface edges are maintained during remeshing.", QuadRemeshEdgeBehaviour.None, Access.Item, Requirement.Default);
+    inputs.AddEnum("Maintain Edges", "Me", "Specifies how surface edges are maintained during remeshing.", QuadRemeshEdgeBehaviour.None, Access.Item, Requirement.MustExist);
 
-    input2 = (Parameter<bool>)inputs.AddBoolean("Maintain Creases", "Mc", "Specifies whether sharp creases are maintained.", ("Maintain", "Maintain sharp creases during remeshing."), ("Ignore", "Ignore sharp creases during remeshing."), Access.Item, Requirement.Default);
+    input2 = (Parameter<bool>)inputs.AddBoolean("Maintain Creases", "Mc", "Specifies whether sharp creases are maintained.", ("Maintain", "Maintain sharp creases during remeshing."), ("Ignore", "Ignore sharp creases during remeshing."), Access.Item, Requirement.MustExist);
     input2.Set(true);
 
-    inputs.AddEnum("Symmetry", "Sy", "Symmetry axis to apply during remeshing.", QuadRemeshSymmetry.None, Access.Item, Requirement.Default);
-    inputs.AddEnum("Guide Influence", "Gi", "Options for guide curve behaviour.", QuadRemeshGuideInfluence.Approximate, Access.Item, Requirement.Default);
+    inputs.AddEnum("Symmetry", "Sy", "Symmetry axis to apply during remeshing.", QuadRemeshSymmetry.None, Access.Item, Requirement.MustExist);
+    inputs.AddEnum("Guide Influence", "Gi", "Options for guide curve behaviour.", QuadRemeshGuideInfluence.Approximate, Access.Item, Requirement.MustExist);
   }
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs)
@@ -70,12 +70,12 @@ public sealed class QuadRemeshOptions : Component
     // At least one of count or length is needed, or Parse would throw for lacking both keys.
     if (!valueSet & !radiusSet)
     {
-      _ = access.AddError("Insufficient inputs.", $"The '{access.NameIn(0)}' and '{access.NameIn(1)}' inputs may not both be empty.");
+      access.AddError("Insufficient inputs.", $"The '{access.NameIn(0)}' and '{access.NameIn(1)}' inputs may not both be empty.");
       return;
     }
 
     if (valueSet & radiusSet)
-      _ = access.AddWarning("Overconstrained inputs.", $"when the '{access.NameIn(0)}' input is set, the '{access.NameIn(1)}' input will be ignored.");
+      access.AddWarning("Overconstrained inputs.", $"when the '{access.NameIn(0)}' input is set, the '{access.NameIn(1)}' input will be ignored.");
 
     var tuple = NTuple.Empty;
 

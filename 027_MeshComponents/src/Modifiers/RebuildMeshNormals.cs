@@ -14,7 +14,7 @@ namespace MeshComponents.Modifiers;
 public sealed class RebuildMeshNormals : Component
 {
   /// <inheritdoc/>
-  public RebuildMeshNormals() : base(new Nomen("Rebuild Mesh Normals", "Reconstruct all vertex and facet normals based on the shape of the mesh.", "Mesh", "Modifiers", 50, Rank.Level1, null))
+  public RebuildMeshNormals() : base(new Nomen("Rebuild Mesh Normals", "Reconstruct all vertex and facet normals based on the shape of the mesh.", "Mesh", "Modifiers", 50, Rank.Normal, null))
   { }
   /// <summary/>
   public RebuildMeshNormals(IReader reader) : base(reader)

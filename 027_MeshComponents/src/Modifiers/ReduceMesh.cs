@@ -18,7 +18,7 @@ namespace MeshComponents.Modifiers;
 public sealed class ReduceMesh : Component
 {
   /// <inheritdoc/>
-  public ReduceMesh() : base(new Nomen("Reduce Mesh", "Reduce the facet count of a mesh by merging smaller facets into larger ones.", "Mesh", "Topology", 1, Rank.Level2, null))
+  public ReduceMesh() : base(new Nomen("Reduce Mesh", "Reduce the facet count of a mesh by merging smaller facets into larger ones.", "Mesh", "Topology", 1, Rank.Normal, null))
   { }
   /// <summary/>
   public ReduceMesh(IReader reader) : base(reader)
@@ -58,7 +58,7 @@ public sealed class ReduceMesh : Component
 
     // The solution token lets a cancelled solution stop the reduction early.
     if (!mesh.Reduce(count, distort, 10, false, access.Solution.Token, progress, out var error, false))
-      _ = access.AddError("Failed reduction.", error ?? "Mesh reduction failed for unknown reasons.");
+      access.AddError("Failed reduction.", error ?? "Mesh reduction failed for unknown reasons.");
 
     // The copy is output even after a failed reduction, together with its current facet count.
     if (mesh is not null)

@@ -15,7 +15,7 @@ namespace MeshComponents.Modifiers;
 public sealed class Remesh : Component
 {
   /// <inheritdoc/>
-  public Remesh() : base(new Nomen("Remesh", "Create a new mesh based on the shape of an existing one.", "Mesh", "Topology", 1, Rank.Level1, null))
+  public Remesh() : base(new Nomen("Remesh", "Create a new mesh based on the shape of an existing one.", "Mesh", "Topology", 1, Rank.Normal, null))
   { }
   /// <summary/>
   public Remesh(IReader reader) : base(reader)

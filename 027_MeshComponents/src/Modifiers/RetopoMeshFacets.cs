@@ -19,7 +19,7 @@ namespace MeshComponents.Modifiers;
 public sealed class RetopoMeshFacets : Component, IPinCushion
 {
   /// <inheritdoc/>
-  public RetopoMeshFacets() : base(new Nomen("Retopologise Facets", "Triangulate or quadrangulate mesh facets.", "Mesh", "Topology", 10, Rank.Level1, null))
+  public RetopoMeshFacets() : base(new Nomen("Retopologise Facets", "Triangulate or quadrangulate mesh facets.", "Mesh", "Topology", 10, Rank.Normal, null))
   { }
   /// <summary/>
   public RetopoMeshFacets(IReader reader) : base(reader)
@@ -39,7 +39,7 @@ public sealed class RetopoMeshFacets : Component, IPinCushion
   protected override void AddInputs(InputAdder inputs)
   {
     inputs.AddMesh("Mesh", "Ms", "Mesh to retopologise.");
-    inputs.AddEnum("Method", "Mt", "Retopologising method.", RetopologyMethod.TriangulateAll, Access.Item, Requirement.Default);
+    inputs.AddEnum("Method", "Mt", "Retopologising method.", RetopologyMethod.TriangulateAll, Access.Item, Requirement.MustExist);
   }
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs)
@@ -69,7 +69,7 @@ public sealed class RetopoMeshFacets : Component, IPinCushion
         {
           if (mesh.Faces.QuadCount > 0)
           {
-            _ = access.GetTolerance(out var tolerance);
+            _ = access.GetTolerance(out double tolerance);
             _ = access.GetTolerance(out Angle angle);
 
             mesh = mesh.DuplicateMesh();
@@ -93,7 +93,7 @@ public sealed class RetopoMeshFacets : Component, IPinCushion
         {
           if (mesh.Faces.TriangleCount > 0)
           {
-            _ = access.GetTolerance(out var tolerance);
+            _ = access.GetTolerance(out double tolerance);
             _ = access.GetTolerance(out Angle angle);
 
             mesh = mesh.DuplicateMesh();

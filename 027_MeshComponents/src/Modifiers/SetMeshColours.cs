@@ -20,7 +20,7 @@ namespace MeshComponents.Modifiers;
 public sealed class SetMeshColours : Component
 {
   /// <inheritdoc/>
-  public SetMeshColours() : base(new Nomen("Mesh Colours", "Set the vertex colours of an existing mesh.", "Mesh", "Modifiers", 7, Rank.Level2, null))
+  public SetMeshColours() : base(new Nomen("Mesh Colours", "Set the vertex colours of an existing mesh.", "Mesh", "Modifiers", 7, Rank.Normal, null))
   { }
   /// <summary/>
   public SetMeshColours(IReader reader) : base(reader)
@@ -32,7 +32,7 @@ public sealed class SetMeshColours : Component
     // A plane of 2 by 2 facets has 3 by 3 = 9 vertices, one for each of the nine default colours.
     input.Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), 2, 2));
 
-    var input2 = (Parameter<Colour>)inputs.AddColour("Colours", "Cl", "Per-vertex colours.", Access.List, Requirement.Default);
+    var input2 = (Parameter<Colour>)inputs.AddColour("Colours", "Cl", "Per-vertex colours.", Access.Twig, Requirement.MustExist);
     input2.Set(OpenColor.Yellow9,
                OpenColor.Yellow7,
                OpenColor.Yellow5,
@@ -43,7 +43,7 @@ public sealed class SetMeshColours : Component
                OpenColor.Grape7,
                OpenColor.Grape5);
 
-    input.Display = ObjectDisplay.Preview;
+    input.Display = ObjectDisplay.Visible;
   }
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs)

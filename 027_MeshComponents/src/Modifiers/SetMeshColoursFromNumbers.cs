@@ -26,7 +26,7 @@ namespace MeshComponents.Modifiers
                 "Mesh",
                 "Modifiers",
                 7,
-                Rank.Ratified
+                Rank.Normal
             )
         )
         {
@@ -49,10 +49,10 @@ namespace MeshComponents.Modifiers
             }
 
             inputs.AddMesh("Mesh", "Ms", "Mesh to colour.", Access.Item).Set(randomMesh);
-            inputs.AddNumber("Numbers", "Nm", "List of numbers encoding the value of each vertex.", Access.List).Set(distancesToPoint);
+            inputs.AddNumber("Numbers", "Nm", "List of numbers encoding the value of each vertex.", Access.Twig).Set(distancesToPoint);
             inputs.AddGradient("Gradient", "Gr", "Gradient to apply.", Access.Item).Set(StandardGradients.Matter);
             inputs.AddEnum<GradientScaling>("Scaling Method", "Mt", "Scaling method for stretching the gradient to the number distribution.", GradientScaling.Limits);
-            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Preview;
+            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Visible;
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -97,7 +97,7 @@ namespace MeshComponents.Modifiers
             int vertexCount = mesh.Vertices.Count;
             // Nulls were rejected above, so the array can be indexed by vertex without null
             // checks.
-            double[] numbers = NumbersTwig.ToItemArray();
+            double[] numbers = NumbersTwig.ToItemArray(ToArrayMethod.Always);
             
             // Deal with gradient scaling.
             switch (scalemethod)

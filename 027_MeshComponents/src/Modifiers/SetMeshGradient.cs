@@ -8,8 +8,6 @@ using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Properties.Parameters;
-using Grasshopper2.Tools;
 
 using GrasshopperIO;
 using MeshComponents;
@@ -34,7 +32,7 @@ namespace MeshComponents.Modifiers
                 "Mesh",
                 "Modifiers",
                 7,
-                Rank.Prototype
+                Rank.Obscure
             )
         )
         {
@@ -57,7 +55,7 @@ namespace MeshComponents.Modifiers
             inputs.AddField("Field", "Fl", "Scalar field for computing gradient parameters per vertex.", Access.Item).Set(new SimplexVectorField());
 
             // Make the mesh input partly hidden.
-            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Preview;
+            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Visible;
         }
 
         protected override void AddOutputs(OutputAdder outputs)

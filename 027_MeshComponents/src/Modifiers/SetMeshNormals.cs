@@ -23,7 +23,7 @@ namespace MeshComponents.Modifiers
                 "Mesh",
                 "Modifiers",
                 50,
-                Rank.Ratified
+                Rank.Normal
             )
         )
         {
@@ -40,7 +40,7 @@ namespace MeshComponents.Modifiers
             inputs.AddMesh("Mesh", "Ms", "Mesh to modify.", Access.Item).Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1.0, 1.0), new Interval(-1.0, 1.0), 19, 19));
 
             // An example input vector list.
-            inputs.AddVector("Normals", "Nr", "Per-vertex normals.", Access.List).Set
+            inputs.AddVector("Normals", "Nr", "Per-vertex normals.", Access.Twig).Set
             (
                 new Vector3d(-0.8, 0, 1),
                 new Vector3d(-0.3, 0, 1),
@@ -49,7 +49,7 @@ namespace MeshComponents.Modifiers
             );
 
             // Make the mesh input partly hidden.
-            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Preview;
+            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Visible;
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -23,7 +23,7 @@ namespace MeshComponents.Modifiers
                 "Mesh",
                 "Modifiers",
                 40,
-                Rank.Ratified
+                Rank.Normal
             )
         )
         {
@@ -40,7 +40,7 @@ namespace MeshComponents.Modifiers
             inputs.AddMesh("Mesh", "Ms", "Mesh to modify.", Access.Item).Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1.0, 1.0), new Interval(-1.0, 1.0), 2, 2));
 
             // An example input point list.
-            inputs.AddPoint("Locations", "Lc", "New vertex locations.", Access.List).Set
+            inputs.AddPoint("Locations", "Lc", "New vertex locations.", Access.Twig).Set
             (
                 new Point3d(2.0, 0.0, 0.0),
                 new Point3d(3.0, 0.0, 0.4),

@@ -1,4 +1,3 @@
-using MeshComponents.Properties;
 
 using Rhino.Geometry;
 
@@ -6,12 +5,10 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
-using Grasshopper2.Tools;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 
 using Grasshopper2.Parameters;
-using Grasshopper2.Parameters.Hints;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 
@@ -42,7 +39,7 @@ namespace MeshComponents.Modifiers
                 "Mesh",
                 "Freeform",
                 3,
-                Rank.Alpha
+                Rank.Obscure
             )
         )
         { }
@@ -56,17 +53,17 @@ namespace MeshComponents.Modifiers
             t.Box sampleBox = new t.Box(t.Plane.WorldXY, new t.Interval(-3, 3), new t.Interval(-2, 2), new t.Interval(0, 3));
             t.Box sampleBox2 = new t.Box(new t.Plane(new t.Point3d(3, -1, 0), new t.Vector3d(1, -1, 0), new t.Vector3d(1, 1, 0)), new t.Interval(-2, 2), new t.Interval(-2, 2), new t.Interval(0, 6));
 
-            inputs.RegularAdder.AddGeneric("Shapes", "Sh", "Shapes to wrap.", Access.List).Set(sampleBox, sampleBox2);
+            inputs.RegularAdder.AddGeneric("Shapes", "Sh", "Shapes to wrap.", Access.Twig).Set(sampleBox, sampleBox2);
             inputs.AddNumber("Offset", "Of", "Inwards or outwards offset distance of the wrap.", "Shape", Grasshopper2.Eto.Drawing.OpenColor.Yellow5).Set(0);
             IntegerParameter smoothing = inputs.AddInteger("Smoothing", "Sm", "Number of smoothing iterations to perform.", "Shape", Grasshopper2.Eto.Drawing.OpenColor.Yellow6);
             smoothing.Set(1);
             smoothing.Hint = new UiInteger(1, 0, 100);
             inputs.AddHiddenNumber("Optimisation", "Op", "Polygon optimisation factor between 0 and 1. Lower values give better feature preservation at the cost of a higher facet count.", "Shape", Grasshopper2.Eto.Drawing.OpenColor.Yellow7).Set(0.1);
             inputs.AddHiddenBoolean("Fill Holes", "Fh", "If true, holes in the input are filled before wrapping.", "Shape", Grasshopper2.Eto.Drawing.OpenColor.Yellow8).Set(true);
-            inputs.AddHiddenNumber("Edge Length", "Ed", "Optional target edge length for wrapping mesh. If omitted, a fraction of the bounding box is used.", "Density", Grasshopper2.Eto.Drawing.OpenColor.Blue5, Access.Item, Requirement.Optional);
+            inputs.AddHiddenNumber("Edge Length", "Ed", "Optional target edge length for wrapping mesh. If omitted, a fraction of the bounding box is used.", "Density", Grasshopper2.Eto.Drawing.OpenColor.Blue5, Access.Item, Requirement.MayBeMissing);
             inputs.AddHiddenNumber("Meshing Density", "Md", "Meshing density factor between 0 and 1 to use when meshing input surfaces.", "Density", Grasshopper2.Eto.Drawing.OpenColor.Blue6).Set(0.5);
 
-            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Preview;
+            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Visible;
             inputs[1].CustomValues.Set("__icon", "ShrinkOffset");
             inputs[2].CustomValues.Set("__icon", "ShrinkSmooth");
             inputs[3].CustomValues.Set("__icon", "ShrinkOptimise");
@@ -147,11 +144,11 @@ namespace MeshComponents.Modifiers
                         ISurfaceAssistant surfAssistant = TypeAssistantServer.FindSurfaceAssistant(obj);
                         if (surfAssistant != null)
                         {
-                            Brep b = surfAssistant.ConvertToBrep(obj);
-                            if (b != null)
+                            Brep sb = surfAssistant.ConvertToBrep(obj);
+                            if (sb != null)
                             {
-                                otherGeoList.Add(b);
-                                bb.Union(b.GetBoundingBox(true));
+                                otherGeoList.Add(sb);
+                                bb.Union(sb.GetBoundingBox(true));
                             }
                         }
                         else

@@ -19,7 +19,7 @@ namespace MeshComponents.Modifiers
     [Author("ObleDor")]
     public sealed class SmoothMesh : Component
     {
-        public SmoothMesh() : base(new Nomen("Smooth Mesh", "Smooth an existing mesh by moving vertices towards the averaged out locations of their neighbours.", "Mesh", "Modifiers", rank: Rank.resource, order: 40))
+        public SmoothMesh() : base(new Nomen("Smooth Mesh", "Smooth an existing mesh by moving vertices towards the averaged out locations of their neighbours.", "Mesh", "Modifiers", rank: Rank.Normal, slot: 40))
         {
         }
         public SmoothMesh(IReader reader) : base(reader)
@@ -34,7 +34,7 @@ namespace MeshComponents.Modifiers
 
             inputs.AddField("Strength", "St", "Smoothing strength as a factor between zero for no smoothing, and one for full smoothing.", new UiNumber(2, 0.5m, 0m, 1m));
 
-            var limit = inputs.AddField("Limit", "Lm", "Optional limit for how far vertices may move.", Access.item, Requirement.MayBeMissing);
+            var limit = inputs.AddField("Limit", "Lm", "Optional limit for how far vertices may move.", Access.Item, Requirement.MayBeMissing);
 
             limit.Hint = new UiNumber(2, 1m, 0.1m, 100m);
 
@@ -47,7 +47,7 @@ namespace MeshComponents.Modifiers
 
             inputs.AddInteger("Iterations", "It", "Number of times to apply the smoothing process.", new UiInteger(1, 0, 100));
 
-            ((IDocumentObject)inputs[0]).Display = ObjectDisplay.None;
+            ((IDocumentObject)inputs[0]).Display = ObjectDisplay.Hidden;
         }
         protected override void AddOutputs(OutputAdder outputs)
         {

@@ -20,7 +20,7 @@ namespace MeshComponents.Modifiers
         /// <summary>
         /// Splits one mesh into its pieces that share no connected faces.
         /// </summary>
-        public SplitDisjointMeshes() : base(new Nomen("Split Disjoint Meshes", "Split a single mesh into its disjoint component parts.", "Mesh", "Modifiers", rank: Rank.special1, order: 1)) 
+        public SplitDisjointMeshes() : base(new Nomen("Split Disjoint Meshes", "Split a single mesh into its disjoint component parts.", "Mesh", "Modifiers", rank: Rank.Normal, slot: 1)) 
         {
         }
         public SplitDisjointMeshes(IReader reader) : base(reader)
@@ -33,8 +33,8 @@ namespace MeshComponents.Modifiers
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddMesh("Mesh", "Ms", "Disjoint meshes.", Access.list);
-            outputs.AddInteger("Count", "Dc", "Number of disjoint pieces.", Access.item);
+            outputs.AddMesh("Mesh", "Ms", "Disjoint meshes.", Access.Twig);
+            outputs.AddInteger("Count", "Dc", "Number of disjoint pieces.", Access.Item);
         }
 
         protected override void Process(IDataAccess access)

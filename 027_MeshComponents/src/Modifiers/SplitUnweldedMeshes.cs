@@ -18,7 +18,7 @@ namespace MeshComponents.Modifiers
         /// <summary>
         /// Splits one mesh into pieces separated at its unwelded edges.
         /// </summary>
-        public SplitUnweldedMeshes() : base(new Nomen("Split Unwelded Meshes", "Split a single mesh into its unwelded component parts.", "Mesh", "Modifiers", rank: Rank.special2, order: 1)) 
+        public SplitUnweldedMeshes() : base(new Nomen("Split Unwelded Meshes", "Split a single mesh into its unwelded component parts.", "Mesh", "Modifiers", rank: Rank.Normal, slot: 1)) 
         {
         }
         public SplitUnweldedMeshes(IReader reader) : base(reader) 
@@ -32,8 +32,8 @@ namespace MeshComponents.Modifiers
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddMesh("Mesh", "Ms", "Unwelded meshes.", Access.list);
-            outputs.AddInteger("Count", "Dc", "Number of unwelded pieces.", Access.item);
+            outputs.AddMesh("Mesh", "Ms", "Unwelded meshes.", Access.Twig);
+            outputs.AddInteger("Count", "Dc", "Number of unwelded pieces.", Access.Item);
         }
 
         protected override void Process(IDataAccess access)

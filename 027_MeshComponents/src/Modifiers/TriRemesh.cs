@@ -44,31 +44,31 @@ namespace MeshComponents.Modifiers
         protected override void AddInputs(InputAdder inputs)
         {
             SurfaceParameter start = inputs.AddSurface("Start Geometry", "Sg",
-                "The starting geometry to remesh. Can be a mesh or a surface.", Access.Item, Requirement.Default);
+                "The starting geometry to remesh. Can be a mesh or a surface.", Access.Item, Requirement.MustExist);
             Mesh default_start = Rhino.Geometry.Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 5), 20, 10);
             start.Set(default_start);
             start.AcceptMeshes = true;
 
             inputs.AddBoolean("Sharp", "Sh",
-                "If true, sharp creases and corners will be preserved.", Access.Item, Requirement.Default).Set(new bool[] { true });
+                "If true, sharp creases and corners will be preserved.", Access.Item, Requirement.MustExist).Set(new bool[] { true });
             inputs.AddCurve("Feature Curves", "Cf",
-                "Optional curves to preserve as edges.",Access.List, Requirement.Optional);
+                "Optional curves to preserve as edges.",Access.Twig, Requirement.MayBeMissing);
             inputs.AddPoint("Feature Points", "Pf",
-                "Optional points to preserve as vertices.", Access.List, Requirement.Optional);
+                "Optional points to preserve as vertices.", Access.Twig, Requirement.MayBeMissing);
             inputs.AddNumber("Target Edge Length", "El",
                 "Optional target edge length. If omitted, 1/30th of the diagonal of the shape bounding box is used.",
-                Access.Item, Requirement.Optional);
+                Access.Item, Requirement.MayBeMissing);
             inputs.AddInteger("Iterations", "It",
                 "Maximum number of iterations to run the remeshing process if not converged.",
-                Access.Item, Requirement.Default).Set(new int[] { 25 });
+                Access.Item, Requirement.MustExist).Set(new int[] { 25 });
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddMesh("Mesh", "Ms", "Created mesh.", Access.Item);
-            outputs.AddMesh("Dual", "Dl", "Created dual mesh.", Access.Item).Display = ObjectDisplay.Never;
+            outputs.AddMesh("Dual", "Dl", "Created dual mesh.", Access.Item).Display = ObjectDisplay.Hidden;
             outputs.AddLine("Feature Edges", "Fe",
-                "Edge lines preserved in the remeshing process.", Access.List);
+                "Edge lines preserved in the remeshing process.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -17,7 +17,7 @@ namespace MeshComponents.Modifiers;
 [Author("ObleDor")]
 public sealed class UnifyMeshNormals : Component
 {
-  public UnifyMeshNormals() : base(new Nomen("Unify Mesh Normals", "Fix mesh normal inconsistencies caused by facet winding orientations.", "Mesh", "Modifiers", 50, Rank.Global, null)) { }
+  public UnifyMeshNormals() : base(new Nomen("Unify Mesh Normals", "Fix mesh normal inconsistencies caused by facet winding orientations.", "Mesh", "Modifiers", 50, Rank.Normal, null)) { }
   public UnifyMeshNormals(IReader reader) : base(reader) { }
   protected override void AddInputs(InputAdder inputs)
   {

@@ -16,7 +16,7 @@ namespace MeshComponents.Modifiers;
 [Author("ObleDor")]
 public sealed class UnweldMesh : Component
 {
-  public UnweldMesh() : base(new Nomen("Unweld Mesh", "Unweld all mesh edges whose adjacent facets form an angle sharper than a given threshold.", "Mesh", "Modifiers", 10, Rank.Global, null)) { }
+  public UnweldMesh() : base(new Nomen("Unweld Mesh", "Unweld all mesh edges whose adjacent facets form an angle sharper than a given threshold.", "Mesh", "Modifiers", 10, Rank.Normal, null)) { }
   public UnweldMesh(IReader reader) : base(reader) { }
   protected override void AddInputs(InputAdder inputs)
   {

@@ -18,7 +18,7 @@ namespace MeshComponents.Modifiers;
 [Author("ObleDor")]
 public sealed class WarpMeshNormals : Component
 {
-  public WarpMeshNormals() : base(new Nomen("Warp Mesh Normals", "Assign vertex normals from a vector field to an existing mesh.", "Mesh", "Modifiers", 50, Rank.Global, null)) { }
+  public WarpMeshNormals() : base(new Nomen("Warp Mesh Normals", "Assign vertex normals from a vector field to an existing mesh.", "Mesh", "Modifiers", 50, Rank.Normal, null)) { }
   public WarpMeshNormals(IReader reader) : base(reader) { }
   protected override void AddInputs(InputAdder inputs)
   {

@@ -20,7 +20,7 @@ namespace MeshComponents.Modifiers;
 [Author("ObleDor")]
 public sealed class WarpMeshVertices : Component
 {
-  public WarpMeshVertices() : base(new Nomen("Warp Mesh Vertices", "Move the vertices of an existing mesh using a vector field.", "Mesh", "Modifiers", 40, Rank.Application, null)) { }
+  public WarpMeshVertices() : base(new Nomen("Warp Mesh Vertices", "Move the vertices of an existing mesh using a vector field.", "Mesh", "Modifiers", 40, Rank.Normal, null)) { }
   public WarpMeshVertices(IReader reader) : base(reader) { }
   protected override void AddInputs(InputAdder inputs)
   {

@@ -16,7 +16,7 @@ namespace MeshComponents.Modifiers;
 [Author("ObleDor")]
 public sealed class WeldMesh : Component
 {
-  public WeldMesh() : base(new Nomen("Weld Mesh", "Weld all edges in a mesh whose adjacent facets form an angle exceeding a given threshold.", "Mesh", "Modifiers", 10, Rank.Global, null)) { }
+  public WeldMesh() : base(new Nomen("Weld Mesh", "Weld all edges in a mesh whose adjacent facets form an angle exceeding a given threshold.", "Mesh", "Modifiers", 10, Rank.Normal, null)) { }
   public WeldMesh(IReader reader) : base(reader) { }
   protected override void AddInputs(InputAdder inputs)
   {

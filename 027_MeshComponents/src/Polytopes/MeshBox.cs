@@ -1,5 +1,4 @@
 using Grasshopper2;
-using Grasshopper2.Compat;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
@@ -19,7 +18,7 @@ namespace MeshComponents.Polytopes
       : base(new Nomen("Mesh From Box", "Create a box-shaped mesh with a specific number of facets in each direction.",
           "Mesh",
           "Polytope",
-          1, Rank.Compositional))
+          1, Rank.Normal))
     {
     }
 

@@ -34,7 +34,7 @@ namespace MeshComponents.Polytopes
       : base(new Nomen("Circular Cap", "Create a quad-only circular cap based on a specific topological schema.",
           "Mesh",
           "Polytope",
-          2, Rank.Granular))
+          2, Rank.Normal))
     {
     }
 

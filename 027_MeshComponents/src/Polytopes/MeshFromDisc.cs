@@ -1,5 +1,4 @@
 using Grasshopper2;
-using Grasshopper2.Compat;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
@@ -20,7 +19,7 @@ namespace MeshComponents.Polytopes
       : base(new Nomen("Mesh From Disc", "Create a mesh with radially oriented facets covering a circular disc.",
           "Mesh",
           "Polytope",
-          2, Rank.Granular))
+          2, Rank.Normal))
     {
     }
 

@@ -20,7 +20,7 @@ namespace MeshComponents.Polytopes
       : base(new Nomen("Mesh From Sphere (Ico)", "Create a spherical mesh based on an icosahedral subdivision.",
           "Mesh",
           "Polytope",
-          2, Rank.Granular))
+          2, Rank.Normal))
     {
     }
 

@@ -14,11 +14,11 @@ namespace MeshComponents.Polytopes
   public sealed class MeshQuadSphere : Component
   {
     public MeshQuadSphere() : base(new Nomen("Mesh From Sphere (Quad)", "Create a spherical mesh based on a quadrilateral subdivision.",
-      "Mesh", "Polytope", 2, 10)) { }
+      "Mesh", "Polytope", 2, (Rank)10)) { }
     public MeshQuadSphere(IReader reader) : base(reader) { }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddSphere("Sphere", "Sp", "Spherical envelope for mesh.", Access.Item, Requirement.Necessity)
+      inputs.AddSphere("Sphere", "Sp", "Spherical envelope for mesh.", Access.Item, Requirement.MustExist)
         .Set(new Sphere[] { new Sphere(Plane.WorldXY, 1.0) });
       inputs.AddInteger("Division Count", "Dv", "Number of mesh edges per quad edge.", new UiInteger(3, 1, 60));
     }

@@ -13,11 +13,11 @@ namespace MeshComponents.Polytopes
   public sealed class MeshRectangle : Component
   {
     public MeshRectangle() : base(new Nomen("Mesh From Rectangle", "Create a rectangular mesh with a specific number of rows and columns.",
-      "Mesh", "Polytope", 1, 43)) { }
+      "Mesh", "Polytope", 1, (Rank)43)) { }
     public MeshRectangle(IReader reader) : base(reader) { }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddRectangle("Rectangle", "Rc", "Rectangular boundary for mesh.", Access.Item, Requirement.Necessity)
+      inputs.AddRectangle("Rectangle", "Rc", "Rectangular boundary for mesh.", Access.Item, Requirement.MustExist)
         .Set(new Rectangle3d[]{ new Rectangle3d(Plane.WorldXY, new Interval(0.0, 2.0), new Interval(0.0, 1.0)) });
       inputs.AddInteger("X Facets", "X", "Number of facets in the x direction.", new UiInteger(10, 1, 100));
       inputs.AddInteger("Y Facets", "Y", "Number of facets in the y direction.", new UiInteger(10, 1, 100));

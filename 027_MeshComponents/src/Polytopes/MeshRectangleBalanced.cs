@@ -13,11 +13,11 @@ namespace MeshComponents.Polytopes
   public sealed class MeshRectangleBalanced : Component
   {
     public MeshRectangleBalanced() : base(new Nomen("Mesh From Facet Count", "Create a rectangular mesh with an approximate number of squarish facets. This component tries to balance the oftentimes opposing goals of creating a mesh with a specific number of facets and creating a mesh with square facets.",
-      "Mesh", "Polytope", 1, 21)) { }
+      "Mesh", "Polytope", 1, (Rank)21)) { }
     public MeshRectangleBalanced(IReader reader) : base(reader) { }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddRectangle("Rectangle", "Rc", "Rectangular boundary for mesh.", Access.Item, Requirement.Necessity)
+      inputs.AddRectangle("Rectangle", "Rc", "Rectangular boundary for mesh.", Access.Item, Requirement.MustExist)
         .Set(new Rectangle3d[] { new Rectangle3d(Plane.WorldXY, new Interval(-5.0, 5.0), new Interval(-10.0, 10.0)) });
       inputs.AddInteger("Face Count", "Fn", "Desired number of facets.", new UiInteger(1000, 1, 10000));
     }

@@ -13,11 +13,11 @@ namespace MeshComponents.Polytopes
   public sealed class MeshSphere : Component
   {
     public MeshSphere() : base(new Nomen("Mesh From Sphere", "Create a spherical mesh with a specific number of facets in the longitude and latitude directions.",
-      "Mesh", "Polytope", 2, 21)) { }
+      "Mesh", "Polytope", 2, (Rank)21)) { }
     public MeshSphere(IReader reader) : base(reader) { }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddSphere("Sphere", "Sp", "Spherical envelope for mesh.", Access.Item, Requirement.Necessity)
+      inputs.AddSphere("Sphere", "Sp", "Spherical envelope for mesh.", Access.Item, Requirement.MustExist)
         .Set(new Sphere[] { new Sphere(Plane.WorldXY, 1.0) });
       inputs.AddInteger("Longitude Facets", "Lo", "Number of facets around the sphere.", new UiInteger(30, 3, 120));
       inputs.AddInteger("Latitude Facets", "La", "Number of facets between the sphere poles.", new UiInteger(15, 2, 60));

@@ -16,16 +16,16 @@ namespace MeshComponents.Polytopes
   public sealed class MeshTorus : Component
   {
     public MeshTorus() : base(new Nomen("Mesh Torus", "Create a toroidal mesh.",
-      "Mesh", "Polytope", 2, 10)) { }
+      "Mesh", "Polytope", 2, (Rank)10)) { }
     public MeshTorus(IReader reader) : base(reader) { }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddCircle("Central Circle", "Ci", "Central circular rail.", Access.Item, Requirement.Necessity)
+      inputs.AddCircle("Central Circle", "Ci", "Central circular rail.", Access.Item, Requirement.MustExist)
         .Set(new Circle[] { new Circle(Plane.WorldXY, 5.0) });
       inputs.AddField("Radius", "Rd", "Radius of torus at each slice.", new UiNumber(2, 1, 1e-1M, 100));
       inputs.AddInteger("Along Divisions", "Du", "Number of mesh facets along the central rail.", new UiInteger(30, 1, 120));
       inputs.AddInteger("Around Divisions", "Dv", "Number of mesh facets around the central rail.", new UiInteger(6, 1, 60));
-      inputs.AddInteger("Around Offset", "Of", "Rotational offset of facets at the torus seam.", Access.Item, Requirement.Necessity)
+      inputs.AddInteger("Around Offset", "Of", "Rotational offset of facets at the torus seam.", Access.Item, Requirement.MustExist)
         .Set(new int[] { 0 });
     }
     protected override void AddOutputs(OutputAdder outputs)

@@ -12,11 +12,11 @@ namespace MeshComponents.Polytopes
   public sealed class MeshTriangle : Component
   {
     public MeshTriangle() : base(new Nomen("Mesh From Triangle", "Create a  triangular mesh with a custom density.", 
-      "Mesh", "Polytope", 1, 21)) { }
+      "Mesh", "Polytope", 1, (Rank)21)) { }
     public MeshTriangle(IReader reader) : base(reader) { }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddTriangle("Triangle", "Tr", "Triangular boundary for mesh.", Access.Item, Requirement.Necessity)
+      inputs.AddTriangle("Triangle", "Tr", "Triangular boundary for mesh.", Access.Item, Requirement.MustExist)
         .Set(new Triangle[] { new Triangle(Rhino.Geometry.Point3d.Origin, new Rhino.Geometry.Point3d(1,0,0), new Rhino.Geometry.Point3d(1,1,0)) });
       inputs.AddInteger("Divisions", "Dv", "Number of mesh edges per triangle edge", new UiInteger(3, 1, 100));
     }

@@ -12,11 +12,11 @@ namespace MeshComponents.Polytopes
   public sealed class MeshTube : Component
   {
     public MeshTube() : base(new Nomen("Mesh From Tube", "Create a tube-shaped mesh with a specific number of facets.",
-      "Mesh", "Polytope", 2, 21)) { }
+      "Mesh", "Polytope", 2, (Rank)21)) { }
     public MeshTube(IReader reader) : base(reader) { }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddTube("Tube", "Tb", "Tube envelope for mesh.", Access.Item, Requirement.Necessity)
+      inputs.AddTube("Tube", "Tb", "Tube envelope for mesh.", Access.Item, Requirement.MustExist)
         .Set(new Tube[] { new Tube(Rhino.Geometry.Plane.WorldXY, 2.0, 1.0, 0.5, double.PositiveInfinity) });
       inputs.AddInteger("Around Facets", "Af", "Number of facets around the tube.", new UiInteger(30, 1, 60));
       inputs.AddInteger("Vertical Facets", "Vf", "Number of facets along the sides of the tube.", new UiInteger(1, 1, 30));

@@ -10,7 +10,7 @@ namespace MeshComponents.Topology
     [IoId("00000000-eefc-4e35-9b59-d75860a8370c")]
     public sealed class EdgeFacets : Component
     {
-        public EdgeFacets() : base(new Nomen("Edge Facets", "Find all the facet indices relying on a given edge.", "Mesh", "Topology", 50, Rank.LastOrMaster))
+        public EdgeFacets() : base(new Nomen("Edge Facets", "Find all the facet indices relying on a given edge.", "Mesh", "Topology", 50, Rank.Normal))
         {
         }
 
@@ -23,7 +23,7 @@ namespace MeshComponents.Topology
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Facet Vertices", "Fi", "Indices of all facets relying on the given edge.", Grasshopper2.Parameters.Access.List);
+            outputs.AddInteger("Facet Vertices", "Fi", "Indices of all facets relying on the given edge.", Grasshopper2.Parameters.Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -14,7 +14,7 @@ namespace MeshComponents.Topology
     [IoId("00000000-a97d-401d-bc22-2457164da59d")]
     public sealed class EdgeNeighbours : Component
     {
-        public EdgeNeighbours() : base(new Nomen("Edge Neighbours", "Find all edge indices emanating from the end points of a given edge.", "Mesh", "Topology", 50, Rank.LastOrMaster))
+        public EdgeNeighbours() : base(new Nomen("Edge Neighbours", "Find all edge indices emanating from the end points of a given edge.", "Mesh", "Topology", 50, Rank.Normal))
         {
         }
 
@@ -27,8 +27,8 @@ namespace MeshComponents.Topology
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Start Edges", "E1", "Indices of all edges emanating from the start of the given edge.", Access.List);
-            outputs.AddInteger("End Edges", "E2", "Indices of all edges emanating from the end of the given edge.", Access.List);
+            outputs.AddInteger("Start Edges", "E1", "Indices of all edges emanating from the start of the given edge.", Access.Twig);
+            outputs.AddInteger("End Edges", "E2", "Indices of all edges emanating from the end of the given edge.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -11,7 +11,7 @@ namespace MeshComponents.Topology
     [IoId("00000000-c4dd-4aa3-a6b8-92c853945eca")]
     public sealed class EdgeVertices : Component
     {
-        public EdgeVertices() : base(new Nomen("Edge Vertices", "Find all the vertex indices at either end of a given mesh edge.", "Mesh", "Topology", 50, Rank.LastOrMaster))
+        public EdgeVertices() : base(new Nomen("Edge Vertices", "Find all the vertex indices at either end of a given mesh edge.", "Mesh", "Topology", 50, Rank.Normal))
         {
         }
 
@@ -24,8 +24,8 @@ namespace MeshComponents.Topology
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Start Vertices", "V1", "Indices of all vertices at the start of the given edge.", Grasshopper2.Parameters.Access.List);
-            outputs.AddInteger("End Vertices", "V2", "Indices of all vertices at the end of the given edge.", Grasshopper2.Parameters.Access.List);
+            outputs.AddInteger("Start Vertices", "V1", "Indices of all vertices at the start of the given edge.", Grasshopper2.Parameters.Access.Twig);
+            outputs.AddInteger("End Vertices", "V2", "Indices of all vertices at the end of the given edge.", Grasshopper2.Parameters.Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -13,17 +13,17 @@ namespace MeshComponents.Topology
   [IoId("00000000-b225-4ed6-9ad0-cb2b5ce95b54")]
   public sealed class FacetFromIndices : Component
   {
-    public FacetFromIndices() : base(new Nomen("Facet From Indices", "Create a mesh facet out of three or four corner indices.", "Mesh", "Topology", 10, Rank.Experimental)) { }
+    public FacetFromIndices() : base(new Nomen("Facet From Indices", "Create a mesh facet out of three or four corner indices.", "Mesh", "Topology", 10, Rank.Obscure)) { }
 
     // De-serialisation constructor:
     public FacetFromIndices(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInteger("First Index", "A", "Vertex index at first corner.", Access.Item, Requirement.Required).Set(0);
-      inputs.AddInteger("Second Index", "B", "Vertex index at second corner.", Access.Item, Requirement.Required).Set(1);
-      inputs.AddInteger("Third Index", "C", "Vertex index at third corner.", Access.Item, Requirement.Required).Set(2);
-      inputs.AddInteger("Fourth Index", "D", "Optional vertex index at fourth corner.", Access.Item, Requirement.Potential);
+      inputs.AddInteger("First Index", "A", "Vertex index at first corner.", Access.Item, Requirement.MustExist).Set(0);
+      inputs.AddInteger("Second Index", "B", "Vertex index at second corner.", Access.Item, Requirement.MustExist).Set(1);
+      inputs.AddInteger("Third Index", "C", "Vertex index at third corner.", Access.Item, Requirement.MustExist).Set(2);
+      inputs.AddInteger("Fourth Index", "D", "Optional vertex index at fourth corner.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -10,7 +10,7 @@ namespace MeshComponents.Topology
     [IoId("00000000-ae75-4caf-bbb3-dd6763f96f2a")]
     public sealed class IndicesFromFacet : Component
     {
-        public IndicesFromFacet() : base(new Nomen("Indices From Facet", "Extract the vertex indices located at the corners of a mesh facet.", "Mesh", "Topology", 10, Rank.LastOrMaster))
+        public IndicesFromFacet() : base(new Nomen("Indices From Facet", "Extract the vertex indices located at the corners of a mesh facet.", "Mesh", "Topology", 10, Rank.Normal))
         {
         }
 

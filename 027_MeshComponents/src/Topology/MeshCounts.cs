@@ -14,7 +14,7 @@ namespace MeshComponents.Topology
   [IoId("00000000-9061-4517-ae25-d44891f88351")]
   public sealed class MeshCounts : Component
   {
-    public MeshCounts() : base(new Nomen("Mesh Counts", "Count the number of elements that make up a mesh shape.", "Mesh", "Topology", 10, Rank.Experimental)) { }
+    public MeshCounts() : base(new Nomen("Mesh Counts", "Count the number of elements that make up a mesh shape.", "Mesh", "Topology", 10, Rank.Obscure)) { }
 
     // De-serialisation constructor:
     public MeshCounts(IReader reader) : base(reader) { }
@@ -22,7 +22,7 @@ namespace MeshComponents.Topology
     protected override void AddInputs(InputAdder inputs)
     {
       // The default is a flat 2x2 quad grid, giving 9 vertices, 4 facets and 12 edges.
-      inputs.AddMesh("Mesh", "Ms", "Mesh to examine.", Access.Item, Requirement.Required)
+      inputs.AddMesh("Mesh", "Ms", "Mesh to examine.", Access.Item, Requirement.MustExist)
         .Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), 2, 2));
     }
 

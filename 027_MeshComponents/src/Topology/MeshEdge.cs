@@ -18,16 +18,16 @@ namespace MeshComponents.Topology
   [IoId("00000000-5e0e-4e71-8e8e-6a2ad0ebdb2b")]
   public sealed class MeshEdge : Component
   {
-    public MeshEdge() : base(new Nomen("Mesh Edge", "Extract the line and implied normal direction of a specific mesh edge.", "Mesh", "Topology", 10, Rank.Secondary)) { }
+    public MeshEdge() : base(new Nomen("Mesh Edge", "Extract the line and implied normal direction of a specific mesh edge.", "Mesh", "Topology", 10, Rank.Important)) { }
 
     // De-serialisation constructor:
     public MeshEdge(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Mesh", "Ms", "Mesh to extract an edge line and normal from.", Access.Item, Requirement.Required)
+      inputs.AddMesh("Mesh", "Ms", "Mesh to extract an edge line and normal from.", Access.Item, Requirement.MustExist)
         .Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), 2, 2));
-      inputs.AddInteger("Edge Index", "Ei", "Index of the mesh edge.", Access.Item, Requirement.Required).Set(0);
+      inputs.AddInteger("Edge Index", "Ei", "Index of the mesh edge.", Access.Item, Requirement.MustExist).Set(0);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -19,7 +19,7 @@ namespace MeshComponents.Topology
   [IoId("00000000-828d-4aba-97e9-8eb6c2cb6bf9")]
   public sealed class MeshEdgeCategories : ModularComponent
   {
-    public MeshEdgeCategories() : base(new Nomen("Edge Categories", "Group the edges of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Experimental))
+    public MeshEdgeCategories() : base(new Nomen("Edge Categories", "Group the edges of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Obscure))
     {
     }
 
@@ -28,21 +28,21 @@ namespace MeshComponents.Topology
 
     protected override void AddInputs(ModularInputAdder inputs)
     {
-      inputs.RegularAdder.AddMesh("Mesh", "Ms", "Mesh whose edges to categorise.", Access.Item, Requirement.Required);
+      inputs.RegularAdder.AddMesh("Mesh", "Ms", "Mesh whose edges to categorise.", Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
       // Outputs alternate between line and index for each category. The icon loop below depends on
       // this even/odd pairing.
-      outputs.AddLine("Welded Edges", "We", "Edges with two adjacent facets and no stacked vertices.", "Welded", OpenColor.Lime4, Access.List);
-      outputs.AddHiddenInteger("Welded Indices", "Wi", "Indices of edges with two adjacent facets and no stacked vertices.", "Welded", OpenColor.Lime3, Access.List);
-      outputs.AddLine("Unwelded Edges", "Ue", "Edges with two adjacent facets and stacked vertices on one or both ends.", "Unwelded", OpenColor.Yellow5, Access.List);
-      outputs.AddHiddenInteger("Unwelded Indices", "Ui", "Indices of edges with two adjacent facets and stacked vertices at one or both ends.", "Unwelded", OpenColor.Yellow4, Access.List);
-      outputs.AddLine("Naked Edges", "Ne", "Edges with only a single adjacent facet.", "Naked", OpenColor.Orange4, Access.List);
-      outputs.AddHiddenInteger("Naked Indices", "Ni", "Indices of edges with only a single adjacent facet.", "Naked", OpenColor.Orange3, Access.List);
-      outputs.AddLine("Non-manifold Edges", "Xe", "Edges with three or more adjacent facets.", "Non-Manifold", OpenColor.Red9, Access.List);
-      outputs.AddHiddenInteger("Non-manifold Indices", "Xi", "Indices of edges with three or more adjacent facets.", "Non-Manifold", OpenColor.Red3, Access.List);
+      outputs.AddLine("Welded Edges", "We", "Edges with two adjacent facets and no stacked vertices.", "Welded", OpenColor.Lime4, Access.Twig);
+      outputs.AddHiddenInteger("Welded Indices", "Wi", "Indices of edges with two adjacent facets and no stacked vertices.", "Welded", OpenColor.Lime3, Access.Twig);
+      outputs.AddLine("Unwelded Edges", "Ue", "Edges with two adjacent facets and stacked vertices on one or both ends.", "Unwelded", OpenColor.Yellow5, Access.Twig);
+      outputs.AddHiddenInteger("Unwelded Indices", "Ui", "Indices of edges with two adjacent facets and stacked vertices at one or both ends.", "Unwelded", OpenColor.Yellow4, Access.Twig);
+      outputs.AddLine("Naked Edges", "Ne", "Edges with only a single adjacent facet.", "Naked", OpenColor.Orange4, Access.Twig);
+      outputs.AddHiddenInteger("Naked Indices", "Ni", "Indices of edges with only a single adjacent facet.", "Naked", OpenColor.Orange3, Access.Twig);
+      outputs.AddLine("Non-manifold Edges", "Xe", "Edges with three or more adjacent facets.", "Non-Manifold", OpenColor.Red9, Access.Twig);
+      outputs.AddHiddenInteger("Non-manifold Indices", "Xi", "Indices of edges with three or more adjacent facets.", "Non-Manifold", OpenColor.Red3, Access.Twig);
 
       // i runs over 0, 2, 4 and 6, which are the line outputs. i + 1 is the index output for the
       // same category.
@@ -135,22 +135,22 @@ namespace MeshComponents.Topology
   [Obsolete]
   public sealed class MeshEdgeCategories_Obsolete : Component
   {
-    public MeshEdgeCategories_Obsolete() : base(new Nomen("Edge Categories", "Group the edges of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Experimental)) { }
+    public MeshEdgeCategories_Obsolete() : base(new Nomen("Edge Categories", "Group the edges of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Obscure)) { }
 
     // De-serialisation constructor:
     public MeshEdgeCategories_Obsolete(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Mesh", "Ms", "Mesh whose edges to categorise.", Access.Item, Requirement.Required);
+      inputs.AddMesh("Mesh", "Ms", "Mesh whose edges to categorise.", Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddLine("Welded Edges", "We", "Edges with two adjacent facets and no stacked vertices.", Access.List);
-      outputs.AddLine("Unwelded Edges", "Ue", "Edges with two adjacent facets and stacked vertices at one or both ends.", Access.List);
-      outputs.AddLine("Naked Edges", "Ne", "Edges with only a single adjacent facet.", Access.List);
-      outputs.AddLine("Non-manifold Edges", "Xe", "Edges with three or more adjacent facets.", Access.List);
+      outputs.AddLine("Welded Edges", "We", "Edges with two adjacent facets and no stacked vertices.", Access.Twig);
+      outputs.AddLine("Unwelded Edges", "Ue", "Edges with two adjacent facets and stacked vertices at one or both ends.", Access.Twig);
+      outputs.AddLine("Naked Edges", "Ne", "Edges with only a single adjacent facet.", Access.Twig);
+      outputs.AddLine("Non-manifold Edges", "Xe", "Edges with three or more adjacent facets.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

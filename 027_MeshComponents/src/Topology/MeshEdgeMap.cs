@@ -15,14 +15,14 @@ namespace MeshComponents.Topology
   [IoId("00000000-9dbf-47f5-b6e0-9da9827d7c45")]
   public sealed class MeshEdgeMap : Component
   {
-    public MeshEdgeMap() : base(new Nomen("Mesh Edge Map", "Create a map from all mesh edges to all facet and vertex indices.", "Mesh", "Topology", 30, Rank.Experimental)) { }
+    public MeshEdgeMap() : base(new Nomen("Mesh Edge Map", "Create a map from all mesh edges to all facet and vertex indices.", "Mesh", "Topology", 30, Rank.Obscure)) { }
 
     // De-serialisation constructor:
     public MeshEdgeMap(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Mesh", "Ms", "Mesh for edge map extraction.", Access.Item, Requirement.Required);
+      inputs.AddMesh("Mesh", "Ms", "Mesh for edge map extraction.", Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

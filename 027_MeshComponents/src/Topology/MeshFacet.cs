@@ -20,16 +20,16 @@ namespace MeshComponents.Topology
   [IoId("00000000-1d6f-45d3-b7d4-ee4e25f83f6e")]
   public sealed class MeshFacet : Component
   {
-    public MeshFacet() : base(new Nomen("Mesh Facet", "Extract the corner indices and normal direction of a specific mesh facet.", "Mesh", "Topology", 10, Rank.Experimental)) { }
+    public MeshFacet() : base(new Nomen("Mesh Facet", "Extract the corner indices and normal direction of a specific mesh facet.", "Mesh", "Topology", 10, Rank.Obscure)) { }
 
     // De-serialisation constructor:
     public MeshFacet(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Mesh", "Ms", "Mesh for facet extraction.", Access.Item, Requirement.Required)
+      inputs.AddMesh("Mesh", "Ms", "Mesh for facet extraction.", Access.Item, Requirement.MustExist)
         .Set(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), 2, 2));
-      inputs.AddInteger("Facet Index", "Fi", "Index of mesh facet to extract.", Access.Item, Requirement.Required).Set(0);
+      inputs.AddInteger("Facet Index", "Fi", "Index of mesh facet to extract.", Access.Item, Requirement.MustExist).Set(0);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -14,7 +14,7 @@ namespace MeshComponents.Topology
 	[IoId("00000000-543d-40ea-9275-908a90d9e22a"), Author("ObleDor")]
 	public sealed class MeshFacetCategories : ModularComponent
 	{
-		public MeshFacetCategories() : base(new Nomen("Facet Categories", "Group the facets of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Primary)) { }
+		public MeshFacetCategories() : base(new Nomen("Facet Categories", "Group the facets of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Vital)) { }
 		public MeshFacetCategories(GrasshopperIO.IReader reader) : base(reader) { }
 
 		protected override void AddInputs(ModularInputAdder inputs)

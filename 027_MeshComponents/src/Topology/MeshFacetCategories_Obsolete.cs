@@ -15,7 +15,7 @@ namespace MeshComponents.Topology
 	[Obsolete]
 	public sealed class MeshFacetCategories_Obsolete : Component
 	{
-		public MeshFacetCategories_Obsolete() : base(new Nomen("Facet Categories", "Group the facets of a mesh into into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Primary)) { }
+		public MeshFacetCategories_Obsolete() : base(new Nomen("Facet Categories", "Group the facets of a mesh into into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Vital)) { }
 		public MeshFacetCategories_Obsolete(GrasshopperIO.IReader reader) : base(reader) { }
 
 		protected override void AddInputs(InputAdder inputs)

@@ -11,7 +11,7 @@ namespace MeshComponents.Topology
 	[IoId("00000000-0940-439f-9be2-cf6d7560d4ec"), Author("ObleDor")]
 	public sealed class MeshFacetMap : Component
 	{
-		public MeshFacetMap() : base(new Nomen("Mesh Facet Map", "Create a map from all mesh facets to all vertex and edge indices.", "Mesh", "Topology", 30, Rank.Primary)) { }
+		public MeshFacetMap() : base(new Nomen("Mesh Facet Map", "Create a map from all mesh facets to all vertex and edge indices.", "Mesh", "Topology", 30, Rank.Vital)) { }
 		public MeshFacetMap(GrasshopperIO.IReader reader) : base(reader) { }
 
 		protected override void AddInputs(InputAdder inputs)

@@ -15,7 +15,7 @@ namespace MeshComponents.Topology
     [IoId("00000000-9d32-4738-b840-3c3db1c0656e")]
     public sealed class MeshVertexCategories : ModularComponent
     {
-        public MeshVertexCategories() : base(new("Vertex Categories", "Group the vertices of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Exposure)) { }
+        public MeshVertexCategories() : base(new Nomen("Vertex Categories", "Group the vertices of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Normal)) { }
         public MeshVertexCategories(IReader reader) : base(reader) { }
 
         protected override void AddInputs(ModularInputAdder inputs)
@@ -24,7 +24,7 @@ namespace MeshComponents.Topology
             // vertices, so more than one category is filled.
             var sample = Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-2, 2), new Interval(-1, 1), 4, 2);
 
-            inputs.RegularAdder.AddMesh("Mesh", "Ms", "Mesh whose vertices to categorise.", requirement: Requirement.Mandatory).Set(sample);
+            inputs.RegularAdder.AddMesh("Mesh", "Ms", "Mesh whose vertices to categorise.", requirement: Requirement.MustExist).Set(sample);
         }
 
         protected override void AddOutputs(ModularOutputAdder outputs)

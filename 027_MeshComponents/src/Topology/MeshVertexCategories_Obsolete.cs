@@ -13,14 +13,14 @@ namespace MeshComponents.Topology
     [IoId("00000000-59c6-44be-8cb0-d9afe3ea8b24")]
     public sealed class MeshVertexCategories_Obsolete : Component
     {
-        public MeshVertexCategories_Obsolete() : base(new("Vertex Categories", "Group the vertices of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Exposure)) { }
+        public MeshVertexCategories_Obsolete() : base(new Nomen("Vertex Categories", "Group the vertices of a mesh into various mutually exclusive categories.", "Mesh", "Topology", 20, Rank.Normal)) { }
         public MeshVertexCategories_Obsolete(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddMesh("Mesh", "Ms", "Mesh whose vertices to categorise.", requirement: Requirement.Mandatory);
+            inputs.AddMesh("Mesh", "Ms", "Mesh whose vertices to categorise.", requirement: Requirement.MustExist);
             // A false value selects topological mode here, so the default walks topology vertices.
-            inputs.AddBoolean("Topological Analysis", "Ta", "Only consider vertices with distinct locations.", falsePair: ("Topological", "Only consider distinct vertices."), truePair: ("Geometrical", "Consider all vertices.")).Set(false);
+            inputs.AddBoolean("Topological Analysis", "Ta", "Only consider vertices with distinct locations.", falsePreset: ("Topological", "Only consider distinct vertices."), truePreset: ("Geometrical", "Consider all vertices.")).Set(false);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -1,6 +1,5 @@
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Extensions;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
@@ -13,15 +12,15 @@ namespace MeshComponents.Topology
     [IoId("00000000-bda9-4148-a8f3-3e4212fcc966")]
     public sealed class MeshVertexMap : Component
     {
-        public MeshVertexMap() : base(new("Mesh Vertex Map", "Create a map from all mesh vertices to all edges and facets.", "Mesh", "Topology", 30, Rank.Exposure)) { }
+        public MeshVertexMap() : base(new Nomen("Mesh Vertex Map", "Create a map from all mesh vertices to all edges and facets.", "Mesh", "Topology", 30, Rank.Normal)) { }
         public MeshVertexMap(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddMesh("Mesh", "Ms", "Mesh for vertex map extraction.", requirement: Requirement.Mandatory);
+            inputs.AddMesh("Mesh", "Ms", "Mesh for vertex map extraction.", requirement: Requirement.MustExist);
             // False means topological here, so by default edges and faces on the far side of an
             // unwelded edge are also included.
-            inputs.AddBoolean("Topological Analysis", "Ta", "Include mappings to edges and facets on the other side of an unwelded edge.", falsePair: ("Topological", "Consider coincident vertices as one."), truePair: ("Geometrical", "Consider all vertices independently.")).Set(false);
+            inputs.AddBoolean("Topological Analysis", "Ta", "Include mappings to edges and facets on the other side of an unwelded edge.", falsePreset: ("Topological", "Consider coincident vertices as one."), truePreset: ("Geometrical", "Consider all vertices independently.")).Set(false);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -14,13 +14,13 @@ namespace MeshComponents.Topology
     [IoId("00000000-4274-44d8-99c8-997025540a6e")]
     public sealed class VertexEdgeLines : Component
     {
-        public VertexEdgeLines() : base(new("Vertex Edge Lines", "Get all the edge lines that start or terminate at a given vertex index.", "Mesh", "Topology", 40, Rank.Exposure)) { }
+        public VertexEdgeLines() : base(new Nomen("Vertex Edge Lines", "Get all the edge lines that start or terminate at a given vertex index.", "Mesh", "Topology", 40, Rank.Normal)) { }
         public VertexEdgeLines(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddMesh("Mesh", "Ms", "Mesh to examine.", requirement: Requirement.Mandatory).Set(Mesh.CreateFromPlane(Plane.WorldXY, new(-2, 2), new(-2, 2), 4, 4));
-            inputs.AddInteger("Vertex Index", "Vi", "Index of vertex for edge search.", requirement: Requirement.Mandatory).Set(0);
+            inputs.AddMesh("Mesh", "Ms", "Mesh to examine.", requirement: Requirement.MustExist).Set(Mesh.CreateFromPlane(Plane.WorldXY, new(-2, 2), new(-2, 2), 4, 4));
+            inputs.AddInteger("Vertex Index", "Vi", "Index of vertex for edge search.", requirement: Requirement.MustExist).Set(0);
             inputs.AddEnum("Edge Order", "Eo", "Ordering of the edges.", EdgeOrder.Clockwise);
             inputs.AddEnum("Edge Direction", "Ed", "Direction of the edges.", EdgeDirection.Expanding);
         }
@@ -78,7 +78,7 @@ namespace MeshComponents.Topology
 
             // The sorted order is treated as clockwise, so counter-clockwise output is just that
             // sequence reversed.
-            if (order == EdgeOrder.CounterClockwise)
+            if (order == EdgeOrder.AntiClockwise)
             {
                 lines.Reverse();
                 indices.Reverse();

@@ -30,8 +30,8 @@ public sealed class VertexEdges : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddInteger("Direct Edges", "Ed", "Indices of all edges whose adjacent facets directly rely on the specified vertex.", Grasshopper2.Parameters.Access.List);
-    outputs.AddInteger("Indirect Edges", "Ei", "Indices of all edges whose end points are coincident with the specified vertex.", Grasshopper2.Parameters.Access.List);
+    outputs.AddInteger("Direct Edges", "Ed", "Indices of all edges whose adjacent facets directly rely on the specified vertex.", Grasshopper2.Parameters.Access.Twig);
+    outputs.AddInteger("Indirect Edges", "Ei", "Indices of all edges whose end points are coincident with the specified vertex.", Grasshopper2.Parameters.Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

@@ -29,8 +29,8 @@ public sealed class VertexFacets : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddInteger("Direct Facets", "Fd", "Indices of all facets which directly rely on the specified vertex.", Grasshopper2.Parameters.Access.List);
-    outputs.AddInteger("Indirect Facets", "Fi", "Indices of all facets which rely on a vertex coincident with the specified vertex.", Grasshopper2.Parameters.Access.List);
+    outputs.AddInteger("Direct Facets", "Fd", "Indices of all facets which directly rely on the specified vertex.", Grasshopper2.Parameters.Access.Twig);
+    outputs.AddInteger("Indirect Facets", "Fi", "Indices of all facets which rely on a vertex coincident with the specified vertex.", Grasshopper2.Parameters.Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

@@ -28,8 +28,8 @@ public sealed class VertexNeighbours : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddInteger("Immediate Neighbours", "N1", "Indices of all vertices directly connected by an edge to the specified index.", Grasshopper2.Parameters.Access.List);
-    outputs.AddInteger("Indirect Neighbours", "N2", "Indices of all vertices indirectly connected to the specified vertex, i.e. antipodal vertices on quads.", Grasshopper2.Parameters.Access.List);
+    outputs.AddInteger("Immediate Neighbours", "N1", "Indices of all vertices directly connected by an edge to the specified index.", Grasshopper2.Parameters.Access.Twig);
+    outputs.AddInteger("Indirect Neighbours", "N2", "Indices of all vertices indirectly connected to the specified vertex, i.e. antipodal vertices on quads.", Grasshopper2.Parameters.Access.Twig);
   }
 
   protected override void Process(IDataAccess access)
@@ -69,7 +69,7 @@ public sealed class VertexNeighbours : Component
       {
         // The same two variables are reused on every face; they are only read when FindNeighbours
         // reports success.
-        if (mesh.Faces[fi].FindNeighbours(vi, ref p, ref t))
+        if (mesh.Faces[fi].FindNeighbours(vi, out p, out t))
         {
           immediate.Add(p);
           immediate.Add(t);
@@ -161,10 +161,10 @@ public sealed class VertexNeighbours_Obsolete : Component
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddInteger("Immediate Neighbours", "N1",
-      "Indices of all vertices directly connected to the specified index.", Grasshopper2.Parameters.Access.List);
+      "Indices of all vertices directly connected to the specified index.", Grasshopper2.Parameters.Access.Twig);
     outputs.AddInteger("Indirect Neighbours", "N2",
       "Indices of all vertices indirectly connected to the specified vertex, i.e. by first crossing an unwelded edge.",
-      Grasshopper2.Parameters.Access.List);
+      Grasshopper2.Parameters.Access.Twig);
   }
 
   protected override void Process(IDataAccess access)
@@ -182,7 +182,7 @@ public sealed class VertexNeighbours_Obsolete : Component
     {
       // Faces that do not use this exact vertex must use a coincident copy; their neighbours are
       // found through that copy and reported as indirect.
-      if (mesh.Faces[fi].FindNeighbours(vi, ref a, ref b))
+      if (mesh.Faces[fi].FindNeighbours(vi, out a, out b))
       {
         neighbours1.Add(a);
         neighbours1.Add(b);
@@ -191,7 +191,7 @@ public sealed class VertexNeighbours_Obsolete : Component
       {
         foreach (int ti2 in mesh.TopologyVertices.MeshVertexIndices(ti))
         {
-          if (ti2 != vi && mesh.Faces[fi].FindNeighbours(ti2, ref a, ref b))
+          if (ti2 != vi && mesh.Faces[fi].FindNeighbours(ti2, out a, out b))
           {
             neighbours2.Add(a);
             neighbours2.Add(b);

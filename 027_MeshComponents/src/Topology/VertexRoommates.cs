@@ -27,7 +27,7 @@ public sealed class VertexRoommates : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddInteger("Roommate Indices", "Ri", "Indices of all vertices coincident with the given vertex.", Grasshopper2.Parameters.Access.List);
+    outputs.AddInteger("Roommate Indices", "Ri", "Indices of all vertices coincident with the given vertex.", Grasshopper2.Parameters.Access.Twig);
     outputs.AddInteger("Roommate Count", "Rc", "Number of coincident vertices. Zero means the vertex is fully welded, one or higher indicates the vertex is on an unwelded edge.");
   }
 

@@ -18,7 +18,7 @@ namespace IntersectComponents;
 [Author("JaneD")]
 public sealed class CarveRegion : Component
 {
-  public CarveRegion() : base(new("Carve Region", "Carve a region into parallel slices using points.", "Intersect", "Region", 50, Rank.Hidden))
+  public CarveRegion() : base(new Nomen("Carve Region", "Carve a region into parallel slices using points.", "Intersect", "Region", 50, Rank.Hidden))
   {
   }
 

@@ -15,6 +15,8 @@ namespace Rhino
     public int I { get; set; }
     public int J { get; set; }
 
+    public int this[int index] => index == 0 ? I : index == 1 ? J : throw new IndexOutOfRangeException();
+
     public static bool operator ==(IndexPair a, IndexPair b) => a.I == b.I && a.J == b.J;
     public static bool operator !=(IndexPair a, IndexPair b) => !(a == b);
     public bool Equals(IndexPair other) => this == other;

@@ -721,7 +721,7 @@ namespace Grasshopper2.Display
     #region Commands
     private void CmdImport()
     {
-      var openFile = new OpenFileDialog
+      var openFile = new global::Eto.Forms.OpenFileDialog
       {
         MultiSelect = true,
         Title = "Display Rule Import",

@@ -240,10 +240,9 @@ namespace Grasshopper2.Expressions
         yield return systemDrawingCommon.Location;
 
       yield return typeof(RhinoApp).Assembly.Location;
-      // Assembly.Load throws if Eto or Rhino.UI cannot be resolved, which would fail the whole
-      // enumeration.
+      // Assembly.Load throws if Eto cannot be resolved, which would fail the whole enumeration.
       yield return Assembly.Load("Eto").Location;
-      yield return Assembly.Load("Rhino.UI").Location;
+      yield return typeof(Rhino.UI.EtoExtensions).Assembly.Location;
     }
 
     private static IEnumerable<string> GetFacadeAssemblies()

@@ -333,7 +333,7 @@ namespace Grasshopper2.Extensions
         /// On macOS the dialog is shown without a parent; elsewhere it defaults to the editor or
         /// Rhino window.
         /// </summary>
-        public static DialogResult Show(this OpenFileDialog dialog, Window parent = null)
+        public static DialogResult Show(this global::Eto.Forms.OpenFileDialog dialog, Window parent = null)
         {
             return Rhino.Runtime.HostUtils.RunningOnOSX
                 ? dialog.ShowDialog(null)

@@ -6,6 +6,11 @@ namespace Grasshopper2.Extensions
 {
   public static class MeshExtensionMethods
   {
+    /// <summary>
+    /// The half-edge form of the mesh; coincident vertices are joined.
+    /// </summary>
+    public static Geometry.HalfEdges.HalfEdgeMesh ToHalfEdgeMesh(this Mesh mesh) => new Geometry.HalfEdges.HalfEdgeMesh(mesh);
+
     public static double Area(this MeshFace face, Mesh mesh)
     {
       return face.Area(mesh, out _);

@@ -243,7 +243,7 @@ namespace Grasshopper2.Framework
 
         private void InstallButtonHandler()
         {
-            var dialog = new OpenFileDialog
+            var dialog = new global::Eto.Forms.OpenFileDialog
             {
                 Title = "Grasshopper 2.0 compatible plugin to install",
                 CheckFileExists = true,

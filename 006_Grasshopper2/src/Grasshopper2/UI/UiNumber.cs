@@ -63,6 +63,10 @@ namespace Grasshopper2.UI
     // constructors
     //
 
+    public UiNumber(int decimals) : this(decimals, 0m)
+    {
+    }
+
     public UiNumber(int decimals, decimal value) : this(decimals, value,
       decimal.MinValue, decimal.MaxValue)
     {

@@ -22,7 +22,7 @@ namespace IntersectComponents.Analysis;
 [Author("JaneD")]
 public sealed class CurveBoolean : Component, IPinCushion
 {
-  public CurveBoolean() : base(new("Curve Boolean", "Find regions bounded by curves.", "Intersect", "Operators", 55, Rank.New2024_10))
+  public CurveBoolean() : base(new Nomen("Curve Boolean", "Find regions bounded by curves.", "Intersect", "Operators", 55, Rank.Normal))
   {
   }
 
@@ -58,7 +58,7 @@ public sealed class CurveBoolean : Component, IPinCushion
     access.GetITwig(0, out var curveTwig);
     access.GetTwig<Point3d>(1, out var endPoints);
     access.GetItem<bool>(2, out var combine);
-    access.GetTolerance(out var tolerance);
+    access.GetTolerance(out double tolerance);
 
     // Original twig indices are kept beside converted curves so maps report input positions, not
     // filtered positions.
@@ -159,7 +159,7 @@ public sealed class CurveBoolean : Component, IPinCushion
         }
       }
 
-      var meta = MetaData.Merge(MergeBehaviour.Simple,
+      var meta = MetaData.Merge(MergeBehaviour.Keep,
         [BooleanMeta.CommonMeta(endPoints, pmap), BooleanMeta.CommonMeta(curveTwig, cmap)]);
       pears.Add(Garden.Pear(Region.CreateFromCurves(outer, inner), meta));
     }

@@ -14,7 +14,7 @@ namespace IntersectComponents.Analysis;
 public sealed class SphereSection : Component
 {
   public SphereSection()
-    : base(new("Sphere Section", "Find the intersection circle between a plane and a sphere.", "Intersect", "Intersection", 40, Rank.New2024_10))
+    : base(new Nomen("Sphere Section", "Find the intersection circle between a plane and a sphere.", "Intersect", "Intersection", 40, Rank.Normal))
   { }
 
   public SphereSection(IReader reader)

@@ -15,7 +15,7 @@ namespace IntersectComponents.Analysis;
 public sealed class SphereSphereIntersection : Component
 {
   public SphereSphereIntersection()
-    : base(new("Sphere-Sphere", "Find the circular intersection of two spheres.", "Intersect", "Intersection", 5, Rank.New2024_10))
+    : base(new Nomen("Sphere-Sphere", "Find the circular intersection of two spheres.", "Intersect", "Intersection", 5, Rank.Normal))
   { }
 
   public SphereSphereIntersection(IReader reader)

@@ -18,7 +18,7 @@ namespace IntersectComponents.Physical;
 public sealed class ArcArcIntersection : Component, IPinCushion
 {
   public ArcArcIntersection()
-    : base(new("Arc-Arc", "Find the intersection points of two circular arcs.", "Intersect", "Intersection", 1, Rank.New2024_10))
+    : base(new Nomen("Arc-Arc", "Find the intersection points of two circular arcs.", "Intersect", "Intersection", 1, Rank.Normal))
   { }
 
   public ArcArcIntersection(IReader reader)
@@ -43,7 +43,7 @@ public sealed class ArcArcIntersection : Component, IPinCushion
     var typePin = outputs.AddInteger("Type", "Ty", "Type of intersection.");
     typePin.Presets.Add("None", "Arcs do not intersect.", (int)ArcArcType.None);
     typePin.Presets.Add("One Point", "Arcs intersect at a single point.", (int)ArcArcType.Single);
-    typePin.Presets.Add("Two Points", "Arcs intersect at two distinct points.", (int)ArcArcType.Double);
+    typePin.Presets.Add("Two Points", "Arcs intersect at two distinct points.", (int)ArcArcType.Multiple);
     typePin.Presets.Add("Overlap", "Arcs fully or partially overlap.", (int)ArcArcType.Overlap);
   }
 
@@ -59,9 +59,9 @@ public sealed class ArcArcIntersection : Component, IPinCushion
   {
     access.GetItem<Arc>(0, out var arcA);
     access.GetItem<Arc>(1, out var arcB);
-    access.GetTolerance(out var tolerance);
+    access.GetTolerance(out double tolerance);
     // Negative tolerances are clamped before use.
-    access.RectifyNonNegative(ref tolerance);
+    access.RectifyNonNegative(ref tolerance, "Tolerance");
 
     // Invalid arcs report type None and leave point outputs empty.
     if (!arcA.IsValid || !arcB.IsValid)
@@ -83,14 +83,14 @@ public sealed class ArcArcIntersection : Component, IPinCushion
         access.SetItem(2, pa0);
         access.SetItem(4, (int)ArcArcType.Single);
         break;
-      case ArcArcType.Double:
+      case ArcArcType.Multiple:
         double pb0 = arcA.ClosestParameter(pt1);
         double pb1 = arcA.ClosestParameter(pt2);
         access.SetItem(0, pt1);
         access.SetItem(1, pt2);
         access.SetItem(2, pb0);
         access.SetItem(3, pb1);
-        access.SetItem(4, (int)ArcArcType.Double);
+        access.SetItem(4, (int)ArcArcType.Multiple);
         break;
       case ArcArcType.Overlap:
         // Overlapping arcs produce only the type, with no points.

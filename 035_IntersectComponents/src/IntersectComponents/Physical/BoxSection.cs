@@ -14,7 +14,7 @@ namespace IntersectComponents.Physical;
 public sealed class BoxSection : Component
 {
   public BoxSection()
-    : base(new("Box Section", "Find the intersection polyline between a plane and a box.", "Intersect", "Intersection", 40, Rank.New2024_10))
+    : base(new Nomen("Box Section", "Find the intersection polyline between a plane and a box.", "Intersect", "Intersection", 40, Rank.Normal))
   { }
 
   public BoxSection(IReader reader)

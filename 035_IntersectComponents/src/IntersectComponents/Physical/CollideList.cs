@@ -42,21 +42,21 @@ public sealed class CollideList : Component, IPinCushion
     var obstacle = new Circle(new Point3d(4, 4, 1), 4);
     var point = new Point3d(-4, 0, 0);
 
-    ((Parameter)inputs.AddGeneric("Colliders", "Co", "Shapes to collide.", Access.List, Requirement.MustExist)).
+    ((Parameter)inputs.AddGeneric("Colliders", "Co", "Shapes to collide.", Access.Twig, Requirement.MustExist)).
       Set(new object[] { point, obstacle, sphere });
 
     inputs.AddNumber("Tolerance", "Tl",
       "Optional distance tolerance for collision detection. If omitted, the Absolute Tolerance Pin is used as a fallback.",
-      Access.Item, Requirement.Hint);
+      Access.Item, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddBoolean("Collision", "Cl",
-      "True if the collider is within the tolerance distance of any of the other shapes.", Access.List);
+      "True if the collider is within the tolerance distance of any of the other shapes.", Access.Twig);
 
     outputs.AddText("Indices", "Ix",
-      "Indices of all colliding obstacles per shape.", Access.List);
+      "Indices of all colliding obstacles per shape.", Access.Twig);
   }
 
   IEnumerable<Guid> IPinCushion.SupportedPins
@@ -80,7 +80,7 @@ public sealed class CollideList : Component, IPinCushion
     if (p.Length == 1)
     {
       access.SetTwig(0, Garden.TwigFromOneValue(false));
-      access.SetTwig(1, Garden.TwigFromOneValue<string>(null));
+      access.SetTwig(1, Garden.TwigFromOneValue<string>(item: null));
       return;
     }
 

@@ -11,7 +11,7 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI;
 using Rhino;
 using Rhino.FileIO;
@@ -26,7 +26,7 @@ namespace IntersectComponents.Physical
     public sealed class CollideWithShapes : Component, IPinCushion
     {
         public CollideWithShapes() : base(new Nomen("Collide With Shapes", "Find collisions between an object and a list of obstacles.",
-          "Intersect", "Intersection", 10, Rank.PrototypeO))
+          "Intersect", "Intersection", 10, Rank.Obscure))
         {
         }
 
@@ -36,19 +36,19 @@ namespace IntersectComponents.Physical
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Collider", "Co", "Shape to collide.", Access.List, Requirement.Essential).Set(new Sphere(Point3d.Origin, 3.0));
-            inputs.AddGeneric("Obstacles", "Ob", "Obstacles for collision.", Access.List, Requirement.Essential)
+            inputs.AddGeneric("Collider", "Co", "Shape to collide.", Access.Twig, Requirement.MustExist).Set(new Sphere(Point3d.Origin, 3.0));
+            inputs.AddGeneric("Obstacles", "Ob", "Obstacles for collision.", Access.Twig, Requirement.MustExist)
                   .Set(new Point3d(-5.0, 5.0, 0.0),
                        new Circle(new Plane(new Point3d(4.0, 0.0, 0.0), Vector3d.ZAxis), 3.0),
                        new Tube(new Plane(new Point3d(0.0, 4.0, 0.0), Vector3d.ZAxis), 5.0, 2.0, 2.0, 0.5));
             inputs.AddNumber("Tolerance", "Tl", "Optional distance tolerance for collision detection. Positive tolerances also count near misses as collisions, negative tolerances only count overlaps deeper than the tolerance. Since only closed shapes can overlap, negative tolerances never yield collisions between points, curves or open surfaces. If omitted, the Absolute Tolerance Pin is used as a fallback.",
-              new UiNumber(3, 0.0m, -1.0m, 1.0m), Access.Item, Requirement.Optional);
+              new UiNumber(3, 0.0m, -1.0m, 1.0m), Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddBoolean("Collision", "Cl", "True if the collider is within the tolerance distance of any of the obstacles.", Access.List);
-            outputs.AddText("Indices", "Ix", "Indices of all obstacles that collide with the shape.", Access.List);
+            outputs.AddBoolean("Collision", "Cl", "True if the collider is within the tolerance distance of any of the obstacles.", Access.Twig);
+            outputs.AddText("Indices", "Ix", "Indices of all obstacles that collide with the shape.", Access.Twig);
         }
 
         IEnumerable<Guid> IPinCushion.SupportedPins
@@ -273,7 +273,7 @@ namespace IntersectComponents.Physical
 
         internal static Shape[] ToShapeArray(IDataAccess access, int index)
         {
-            if (access.AccessIn(index) != Access.List)
+            if (access.AccessIn(index) != Access.Twig)
                 return [];
 
             // Check meta data cache
@@ -606,7 +606,7 @@ namespace IntersectComponents.Physical
 
                 // A clash search with the clearance as distance and a limit of 1 result only needs
                 // to know whether any clash exists.
-                MeshClash[] clashes = MeshClash.Search(mesh, other, clearance, 1);
+                Rhino.Geometry.Intersect.MeshClash[] clashes = Rhino.Geometry.Intersect.MeshClash.Search(mesh, other, clearance, 1);
                 return clashes is not null && clashes.Length > 0;
             }
         }

@@ -16,7 +16,7 @@ namespace IntersectComponents.Physical
   {
     #region component
     public CurveContours()
-    : base(new("Curve Contours", "Create a set of equally spaced curve contour points.", "Intersect", "Intersection", 50))
+    : base(new Nomen("Curve Contours", "Create a set of equally spaced curve contour points.", "Intersect", "Intersection", 50))
     {
     }
 

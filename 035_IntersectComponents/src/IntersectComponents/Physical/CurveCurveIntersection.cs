@@ -28,7 +28,7 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
 {
   public CurveCurveIntersection()
     : base(new Nomen("Curve-Curve", "Find the intersection points between two curves.",
-        "Intersect", "Intersection", 1, Rank.Maximum))
+        "Intersect", "Intersection", 1, Rank.Important))
   {
   }
 
@@ -46,9 +46,9 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddInteger("Count", "Nx", "Number of intersections found.");
-    outputs.AddPoint("Point", "Pt", "All intersection points.", Access.List);
-    outputs.AddCurveLocus("First Loci", "L1", "Loci of all intersections on the first curve.", Access.List);
-    outputs.AddCurveLocus("Second Loci", "L2", "Loci of all intersections on the second curve.", Access.List);
+    outputs.AddPoint("Point", "Pt", "All intersection points.", Access.Twig);
+    outputs.AddCurveLocus("First Loci", "L1", "Loci of all intersections on the first curve.", Access.Twig);
+    outputs.AddCurveLocus("Second Loci", "L2", "Loci of all intersections on the second curve.", Access.Twig);
   }
 
   IEnumerable<Guid> IPinCushion.SupportedPins
@@ -89,7 +89,7 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
     access.GetItem(1, out object crvB);
     access.GetTolerance(out double tolerance);
 
-    access.RectifyNonNegative(ref tolerance);
+    access.RectifyNonNegative(ref tolerance, "Tolerance");
 
     // The Rhino intersector is applied to every input pair without using the specialised paths.
     if (UseRhinoIntersector)
@@ -787,7 +787,7 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
     // A wrapper of Rhino.Geometry.Intersection.ArcArc(Arc arcA, Arc arcB, out Point3d pointA, out Point3d pointA2): Intersects two arcs in 3D.
     var arcArcIntersection = Rhino.Geometry.Intersect.Intersection.ArcArc(a, b, out Point3d pointA, out Point3d pointA2);
 
-    if (arcArcIntersection == ArcArcIntersection.Single || arcArcIntersection == ArcArcIntersection.Multiple)
+    if (arcArcIntersection == Rhino.Geometry.Intersect.ArcArcIntersection.Single || arcArcIntersection == Rhino.Geometry.Intersect.ArcArcIntersection.Multiple)
     {
       var ta = a.ClosestParameter(pointA);
       var tb = b.ClosestParameter(pointA);
@@ -796,7 +796,7 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
         yield return (ta, tb, pointA);
     }
 
-    if (arcArcIntersection == ArcArcIntersection.Multiple)
+    if (arcArcIntersection == Rhino.Geometry.Intersect.ArcArcIntersection.Multiple)
     {
       var ta = a.ClosestParameter(pointA2);
       var tb = b.ClosestParameter(pointA2);
@@ -805,7 +805,7 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
         yield return (ta, tb, pointA2);
     }
 
-    if (arcArcIntersection == ArcArcIntersection.Overlap)
+    if (arcArcIntersection == Rhino.Geometry.Intersect.ArcArcIntersection.Overlap)
     {
       var ta = 0.0;
       var tb = 0.0;
@@ -850,12 +850,12 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
 
     // The undo record is added before the value changes so it captures the previous setting.
     AddUndoRecord(new VerbNoun("Change", "Intersector"),
-    new CustomValueAction(this, nameof(UseRhinoIntersector), Effects.Expire));
+    new CustomValueAction(this, nameof(UseRhinoIntersector), Effects.ExpireSolution));
 
     UseRhinoIntersector = rhino;
     Expire();
 
-    Document?.Solution.Start(SolutionMode.Default);
+    Document?.Solution.Start(SolutionMode.Regular);
   }
 
   public bool UseRhinoIntersector

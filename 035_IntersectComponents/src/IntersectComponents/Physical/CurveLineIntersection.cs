@@ -74,7 +74,7 @@ namespace IntersectComponents.Physical
         "Point",
         "Pt",
         "Intersection points.",
-        Access.List
+        Access.Twig
       );
 
       outputs.AddCurveLocus
@@ -82,7 +82,7 @@ namespace IntersectComponents.Physical
         "Locus",
         "Lc",
         "Curve loci at intersections.",
-        Access.List
+        Access.Twig
       );
 
       outputs.AddNumber
@@ -90,7 +90,7 @@ namespace IntersectComponents.Physical
         "Line Parameter",
         "Lp",
         "Line parameters at intersections.",
-        Access.List
+        Access.Twig
       );
 
       var types = outputs.AddInteger
@@ -98,7 +98,7 @@ namespace IntersectComponents.Physical
         "Type",
         "Ty",
         "Type of intersection.",
-        Access.List
+        Access.Twig
       );
 
       types.Presets.Add("Trailing", "Intersection happens on the infinite extension trailing after the line segment.", 0);
@@ -124,7 +124,7 @@ namespace IntersectComponents.Physical
 
       access.GetItem<object>(0, out var _curve);
       access.GetItem<Line>(1, out var line);
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
       access.RectifyNonNegative(ref tol, "tolerance");
 
       var curve = CurveBroker.ToRhinoCurve(_curve);

@@ -32,7 +32,7 @@ namespace IntersectComponents.Physical
         "Intersect",
         "Intersection",
         40,
-        Rank.Low,
+        Rank.Obscure,
         null
       )
     )
@@ -71,7 +71,7 @@ namespace IntersectComponents.Physical
         "Points",
         "Pt",
         "Intersection points.",
-        Access.List
+        Access.Twig
       );
 
       outputs.AddCurveLocus
@@ -79,7 +79,7 @@ namespace IntersectComponents.Physical
         "Loci",
         "Lc",
         "Curve loci at intersections.",
-        Access.List
+        Access.Twig
       );
 
       var ts = outputs.AddUvPoint
@@ -87,9 +87,9 @@ namespace IntersectComponents.Physical
         "Plane Parameter",
         "Uv",
         "Plane parameters at intersections.",
-        Access.List
+        Access.Twig
       );
-      ts.Display = ObjectDisplay.None;
+      ts.Display = ObjectDisplay.Hidden;
     }
 
 

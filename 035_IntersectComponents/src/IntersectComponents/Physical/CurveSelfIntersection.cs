@@ -81,7 +81,7 @@ namespace IntersectComponents.Physical
         "Points",
         "Pt",
         "All intersection points.",
-        Access.List
+        Access.Twig
       );
 
       outputs.AddCurveLocus
@@ -89,7 +89,7 @@ namespace IntersectComponents.Physical
         "Loci",
         "Lc",
         "Loci of all intersections on the curve.",
-        Access.List
+        Access.Twig
       );
 
     }
@@ -107,7 +107,7 @@ namespace IntersectComponents.Physical
     {
 
       access.GetItem<object>(0, out var _crv);
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
       access.RectifyNonNegative(ref tol, "tolerance");
 
       Line _line = default;
@@ -118,7 +118,7 @@ namespace IntersectComponents.Physical
       Arc _arc = default;
       Curve _gcrv = default;
       // Fills only the ref matching the returned type; the rest keep their defaults.
-      var ctype = CurveBroker.CastOrConvert(_crv, ref _line, ref _tri, ref _rect, ref _poly, ref _circ, ref _arc, ref _gcrv);
+      var ctype = CurveBroker.CastOrConvert(_crv, out _line, out _tri, out _rect, out _poly, out _circ, out _arc, out _gcrv);
 
       Curve curve;
       switch (ctype)
@@ -138,10 +138,7 @@ namespace IntersectComponents.Physical
         case CurveType.Polyline:
           curve = new PolylineCurve(_poly);
           break;
-        case CurveType.Chopped:
-        case CurveType.Polynomial:
-        case CurveType.Rational:
-        case CurveType.MultiSegment:
+        case CurveType.Curve:
           curve = _gcrv;
           break;
         // An unlisted curve type leaves every output unset, even the count.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Eto.Forms;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
+using static Grasshopper2.Data.Garden;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
@@ -31,17 +31,17 @@ public sealed class CurveSurfaceIntersection : Component, IPinCushion
 
    protected override void AddInputs(InputAdder inputs)
    {
-      inputs.AddCurve("Curve", "Cr", "Curve for intersection.", Access.Item, Requirement.Required).Set(new Line(0.0, 0.0, 0.0, 10.0, 10.0, 10.0));
-      inputs.AddSurface("Surface", "Sf", "Surface for intersection.", Access.Item, Requirement.Required).Set(new Sphere(Point3d.Origin, 5.0));
+      inputs.AddCurve("Curve", "Cr", "Curve for intersection.", Access.Item, Requirement.MustExist).Set(new Line(0.0, 0.0, 0.0, 10.0, 10.0, 10.0));
+      inputs.AddSurface("Surface", "Sf", "Surface for intersection.", Access.Item, Requirement.MustExist).Set(new Sphere(Point3d.Origin, 5.0));
    }
 
    protected override void AddOutputs(OutputAdder outputs)
    {
       outputs.AddInteger("Count", "Nx", "Number of intersections found.", Access.Item);
-      outputs.AddPoint("Point", "Pt", "All intersection points.", Access.List);
-      outputs.AddCurve("Overlaps", "Ov", "All overlap curves.", Access.List);
-      outputs.AddCurveLocus("Curve Loci", "Lc", "Loci of all intersections on the curve.", Access.List);
-      outputs.AddSurfaceLocus("Surface Loci", "Ls", "Loci of all intersections on the surface.", Access.List);
+      outputs.AddPoint("Point", "Pt", "All intersection points.", Access.Twig);
+      outputs.AddCurve("Overlaps", "Ov", "All overlap curves.", Access.Twig);
+      outputs.AddCurveLocus("Curve Loci", "Lc", "Loci of all intersections on the curve.", Access.Twig);
+      outputs.AddSurfaceLocus("Surface Loci", "Ls", "Loci of all intersections on the surface.", Access.Twig);
    }
 
    IEnumerable<Guid> IPinCushion.SupportedPins
@@ -57,7 +57,7 @@ public sealed class CurveSurfaceIntersection : Component, IPinCushion
    {
       access.GetItemWithCurveAssistant(0, out var input, out var asstCrv);
       access.GetItemWithSurfaceAssistant(1, out var surface, out var asstSrf);
-      access.GetTolerance(out var t);
+      access.GetTolerance(out double t);
       // The tolerance is forced non-negative before it feeds the intersection calls.
       access.RectifyNonNegative(ref t, "tolerance");
 
@@ -86,7 +86,7 @@ public sealed class CurveSurfaceIntersection : Component, IPinCushion
 
          type = SurfaceLikeType.Brep;
       }
-      else if (type == SurfaceLikeType.Unknown)
+      else if (type == SurfaceLikeType.None)
       {
          brep = asstSrf.ConvertToBrep(surface);
          type = SurfaceLikeType.Brep;
@@ -98,7 +98,7 @@ public sealed class CurveSurfaceIntersection : Component, IPinCushion
 
       switch (type)
       {
-         case SurfaceLikeType.Surface:
+         case SurfaceLikeType.Surf:
             var x = Rhino.Geometry.Intersect.Intersection.CurveSurface(curve, rhSurface, t, t);
 
             for (int i = 0; i < x.Count; i++)

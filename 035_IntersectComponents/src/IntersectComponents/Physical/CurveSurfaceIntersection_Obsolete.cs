@@ -37,7 +37,7 @@ namespace IntersectComponents.Physical
         "Intersect",
         "Intersection",
         5,
-        Rank.Low,
+        Rank.Obscure,
         null
       )
     )
@@ -84,7 +84,7 @@ namespace IntersectComponents.Physical
         "Point",
         "Pt",
         "All intersection points.",
-        Access.List
+        Access.Twig
       );
 
       outputs.AddCurveLocus
@@ -92,7 +92,7 @@ namespace IntersectComponents.Physical
         "Curve Loci",
         "Lc",
         "Loci of all intersections on the curve.",
-        Access.List
+        Access.Twig
       );
 
       outputs.AddSurfaceLocus
@@ -100,7 +100,7 @@ namespace IntersectComponents.Physical
         "Surface Loci",
         "Ls",
         "Loci of all intersections on the surface.",
-        Access.List
+        Access.Twig
       );
     }
 
@@ -118,7 +118,7 @@ namespace IntersectComponents.Physical
 
       access.GetItemWithCurveAssistant(0, out var _curve, out var curveAssistant);
       access.GetItemWithSurfaceAssistant(1, out var surface, out var surfaceAssistant);
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
       access.RectifyNonNegative(ref tol, "tolerance");
 
       // The Rhino curve feeds the solvers, while the original _curve is kept for the assistant's
@@ -139,7 +139,7 @@ namespace IntersectComponents.Physical
       Curve _gcrv = default;
       // Only ctype is used, to decide whether curve parameters from the surface solver can be
       // kept.
-      var ctype = CurveBroker.CastOrConvert(_curve, ref _line, ref _tri, ref _rect, ref _poly, ref _circ, ref _arc, ref _gcrv);
+      var ctype = CurveBroker.CastOrConvert(_curve, out _line, out _tri, out _rect, out _poly, out _circ, out _arc, out _gcrv);
 
       var stype = SurfaceBroker.CastOrConvert(surface, out var surf, out var brep, out var subd);
       // SubD and assistant-backed shapes go through the brep path; only a true Surface uses
@@ -155,7 +155,7 @@ namespace IntersectComponents.Physical
         stype = SurfaceLikeType.Brep;
 
       }
-      else if (stype == SurfaceLikeType.Dealer)
+      else if (stype == SurfaceLikeType.None)
       {
         brep = surfaceAssistant.ConvertToBrep(surface);
         stype = SurfaceLikeType.Brep;
@@ -166,7 +166,7 @@ namespace IntersectComponents.Physical
       
       switch (stype)
       {
-        case SurfaceLikeType.Surface:
+        case SurfaceLikeType.Surf:
           {
 
             // The surface solver returns curve parameters of the converted Rhino curve.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
+using static Grasshopper2.Data.Garden;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
@@ -38,7 +38,7 @@ public sealed class Isovist2D : Component, IPinCushion
       inputs.AddPlane("Plane", "Pl", "Plane encoding the location and orientation of the observer.").Set(Plane.WorldXY);
       inputs.AddInteger("Count", "Cn", "Number of isovist rays.", new UiInteger(100, 10, 5000));
       inputs.AddNumber("Radius", "Rd", "Optional maximum sampling radius. If omitted, the largest meaningful radius is picked and all hit-less rays are omitted from the outputs.", Access.Item, Requirement.MayBeMissing);
-      inputs.AddGeneric("Obstacles", "Ob", "Ray obstacles. May incluce curves, planes, surfaces, and meshes.", Access.List).Set(
+      inputs.AddGeneric("Obstacles", "Ob", "Ray obstacles. May incluce curves, planes, surfaces, and meshes.", Access.Twig).Set(
          new Circle(new Point3d(30, 20, 0), 15),
          new Sphere(new Point3d(-40, 35, 0), 20),
          new Line(new Point3d(-25, -50, 0), new Point3d(55, -35, 0)),
@@ -49,10 +49,10 @@ public sealed class Isovist2D : Component, IPinCushion
 
    protected override void AddOutputs(OutputAdder outputs)
    {
-      outputs.AddPoint("Points", "Pt", "Point where each sample ray stops, either at an obstacle hit or at the horizon.", Access.List);
-      outputs.AddVector("Rays", "Ry", "Ray vector from the origin to each sample point.", Access.List);
-      outputs.AddNumber("Distances", "Ds", "Distance from the origin to each sample point.", Access.List);
-      outputs.AddInteger("Indices", "Ix", "Index of the obstacle hit by each ray, or -1 if no obstacle was hit.", Access.List);
+      outputs.AddPoint("Points", "Pt", "Point where each sample ray stops, either at an obstacle hit or at the horizon.", Access.Twig);
+      outputs.AddVector("Rays", "Ry", "Ray vector from the origin to each sample point.", Access.Twig);
+      outputs.AddNumber("Distances", "Ds", "Distance from the origin to each sample point.", Access.Twig);
+      outputs.AddInteger("Indices", "Ix", "Index of the obstacle hit by each ray, or -1 if no obstacle was hit.", Access.Twig);
    }
 
    IEnumerable<Guid> IPinCushion.SupportedPins
@@ -109,7 +109,7 @@ public sealed class Isovist2D : Component, IPinCushion
       access.VerifyTwigItemCount(obstacles, 1, int.MaxValue, "obstacles");
 
       access.GetItem(4, out RayCastMode mode);
-      access.GetTolerance(out var intersectTolerance);
+      access.GetTolerance(out double intersectTolerance);
       access.RectifyNonNegative(ref intersectTolerance, "tolerance");
 
       var preparedObstacles = _cache.Get(obstacles, mode);

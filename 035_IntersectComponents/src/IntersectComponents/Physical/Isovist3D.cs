@@ -31,7 +31,7 @@ namespace IntersectComponents.Physical
         /// Create a new instance of this component.
         /// </summary>
         public Isovist3D()
-          : base(new("Isovist 3D",
+          : base(new Nomen("Isovist 3D",
               "Compute an isovist by casting sample rays spherically around a location.",
               "Intersect", "Relation", 4))
         { }
@@ -54,9 +54,9 @@ namespace IntersectComponents.Physical
             inputs.AddInteger("Count", "Cn",
               "Number of sample rays.", new UiInteger(200, 10, 10_000));
             inputs.AddNumber("Radius", "Rd",
-              "Sample radius.", Access.Item, Requirement.Start);
+              "Sample radius.", Access.Item, Requirement.MustExist);
             inputs.AddGeneric("Obstacles", "Ob",
-              "Obstacles to sample against (curves, planes, surfaces and meshes are supported).", Access.List)
+              "Obstacles to sample against (curves, planes, surfaces and meshes are supported).", Access.Twig)
               .Set(new object[]
               {
                   new Sphere(new Point3d(45, 10, 25), 18),
@@ -76,13 +76,13 @@ namespace IntersectComponents.Physical
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddPoint("Points", "Pt",
-              "Point where each sample ray stops, either at an intersection or at the horizon.", Access.List);
+              "Point where each sample ray stops, either at an intersection or at the horizon.", Access.Twig);
             outputs.AddVector("Rays", "Ry",
-              "Ray vector from the origin to each sample point.", Access.List);
+              "Ray vector from the origin to each sample point.", Access.Twig);
             outputs.AddNumber("Distances", "Ds",
-              "Distance from the origin to each sample point.", Access.List);
+              "Distance from the origin to each sample point.", Access.Twig);
             outputs.AddInteger("Indices", "Ix",
-              "Index of the obstacle hit by each ray, or -1 if no obstacle was hit.", Access.List);
+              "Index of the obstacle hit by each ray, or -1 if no obstacle was hit.", Access.Twig);
         }
 
         IEnumerable<Guid> IPinCushion.SupportedPins
@@ -223,10 +223,10 @@ namespace IntersectComponents.Physical
                 rayOutPears[i] = Garden.Pear(vector, vectorMeta);
             }
 
-            access.SetTwig(0, (ITwig)TwigFromList(points));
-            access.SetTwig(1, (ITwig)TwigFromPears(rayOutPears));
-            access.SetTwig(2, (ITwig)TwigFromList(distances));
-            access.SetTwig(3, (ITwig)TwigFromList(hitIndices));
+            access.SetTwig(0, (ITwig)Garden.TwigFromList(points));
+            access.SetTwig(1, (ITwig)Garden.TwigFromPears(rayOutPears));
+            access.SetTwig(2, (ITwig)Garden.TwigFromList(distances));
+            access.SetTwig(3, (ITwig)Garden.TwigFromList(hitIndices));
         }
 
         /// <summary>

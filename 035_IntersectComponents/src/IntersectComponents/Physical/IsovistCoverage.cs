@@ -20,7 +20,7 @@ namespace IntersectComponents.Physical
         /// Create a new instance of this component.
         /// </summary>
         public IsovistCoverage()
-          : base(new("Isovist Coverage",
+          : base(new Nomen("Isovist Coverage",
               "Compute coverage and visibility statistics for a collection of isovist rays.",
               "Intersect", "Relation", 4))
         { }
@@ -38,7 +38,7 @@ namespace IntersectComponents.Physical
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddVector("Rays", "Ry",
-              "Isovist rays. Use the Rays output of an Isovist 2D or Isovist 3D component.", Access.List);
+              "Isovist rays. Use the Rays output of an Isovist 2D or Isovist 3D component.", Access.Twig);
         }
 
         /// <summary>
@@ -94,8 +94,8 @@ namespace IntersectComponents.Physical
                 MetaData meta = rays.MetaAt(i);
                 // The factor and fraction are the meta data written by the isovist components:
                 // length over radius, and the ray's share of the domain.
-                if (!meta.TryGet(Isovist.MetaFactor, ref factor)
-                  & !meta.TryGet(Isovist.MetaFraction, ref fraction))
+                if (!meta.TryGet(Isovist.MetaFactor, out factor)
+                  & !meta.TryGet(Isovist.MetaFraction, out fraction))
                 {
                     access.AddWarning("Missing Meta Data", $"Isovist rays that do not contain {Isovist.MetaFactor} and {Isovist.MetaFraction} meta data are skipped.");
                     continue;

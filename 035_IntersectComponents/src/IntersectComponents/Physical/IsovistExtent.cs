@@ -21,7 +21,7 @@ namespace IntersectComponents.Physical
         /// Create a new instance of this component.
         /// </summary>
         public IsovistExtent()
-          : base(new("Isovist Extent",
+          : base(new Nomen("Isovist Extent",
               "Compute the area (2D) or volume (3D) of an isovist, optionally with a distance falloff.",
               "Intersect", "Relation", 4))
         { }
@@ -39,7 +39,7 @@ namespace IntersectComponents.Physical
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddVector("Rays", "Ry",
-              "Isovist rays. Use the Rays output of an Isovist 2D or Isovist 3D component.", Access.List);
+              "Isovist rays. Use the Rays output of an Isovist 2D or Isovist 3D component.", Access.Twig);
             inputs.AddEnum<IsovistExtentWeight>("Weight", "Wt",
               "Distance falloff applied to each ray's contribution.", IsovistExtentWeight.Block);
             inputs.AddNumber("Transition", "Tr",
@@ -128,7 +128,7 @@ namespace IntersectComponents.Physical
                 double fraction = 0.0;
 
                 // The 2D angle is checked first, so a ray carrying both angles counts as 2D.
-                if (meta.TryGet(Isovist.MetaAngle2D, ref phi))
+                if (meta.TryGet(Isovist.MetaAngle2D, out phi))
                 {
                     any2D = true;
                     double radial = Isovist.Radial2D(dist, weight, transition, radius);
@@ -136,7 +136,7 @@ namespace IntersectComponents.Physical
                     {
                         // In normalised mode, a ray without a fraction is skipped and does not set
                         // the any flag.
-                        if (!meta.TryGet(Isovist.MetaFraction, ref fraction))
+                        if (!meta.TryGet(Isovist.MetaFraction, out fraction))
                             continue;
                         term = fraction * radial / normaliser2D;
                     }
@@ -146,13 +146,13 @@ namespace IntersectComponents.Physical
                         term = 2.0 * phi * radial;
                     }
                 }
-                else if (meta.TryGet(Isovist.MetaAngle3D, ref delta))
+                else if (meta.TryGet(Isovist.MetaAngle3D, out delta))
                 {
                     any3D = true;
                     double radial = Isovist.Radial3D(dist, weight, transition, radius);
                     if (normalise)
                     {
-                        if (!meta.TryGet(Isovist.MetaFraction, ref fraction))
+                        if (!meta.TryGet(Isovist.MetaFraction, out fraction))
                             continue;
                         term = fraction * radial / normaliser3D;
                     }
@@ -199,7 +199,7 @@ namespace IntersectComponents.Physical
                     continue;
 
                 var meta = rays.MetaAt(i);
-                if (!meta.TryGet(Isovist.MetaFactor, ref factor) || factor <= 0)
+                if (!meta.TryGet(Isovist.MetaFactor, out factor) || factor <= 0)
                     continue;
 
                 var ray = rays.ItemAt(i);

@@ -160,10 +160,7 @@ namespace IntersectComponents.Physical
 
         // Fewer than three rays cannot enclose a planar isovist; this bound matches the slider
         // minimum.
-        if (!access.VerifyDomain(rayCount, (3, int.MaxValue), "ray count"))
-        {
-          return;
-        }
+        access.VerifyDomain(rayCount, (3, int.MaxValue), "ray count");
 
         if (!access.GetItem(2, out double radius))
         {
@@ -172,20 +169,14 @@ namespace IntersectComponents.Physical
 
         // The lower bound rejects zero and negative radii, since rays are built as observer +
         // radius * direction.
-        if (!access.VerifyDomain(radius, (1e-8, 1e12), "radius"))
-        {
-          return;
-        }
+        access.VerifyDomain(radius, (1e-8, 1e12), "radius");
 
         if (!access.GetITwig(3, out ITwig obstacles))
         {
           return;
         }
 
-        if (!access.VerifyTwigItemCount(obstacles, 1, int.MaxValue, "obstacles"))
-        {
-          return;
-        }
+        access.VerifyTwigItemCount(obstacles, 1, int.MaxValue, "obstacles");
 
         if (!access.GetItem(4, out IsovistFieldMetric metric))
         {

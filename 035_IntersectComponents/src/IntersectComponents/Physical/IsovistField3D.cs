@@ -155,10 +155,7 @@ namespace IntersectComponents.Physical
 
         // Unlike the 2D case, one ray is accepted here, so very coarse direction sets are
         // possible.
-        if (!access.VerifyDomain(rayCount, (1, int.MaxValue), "ray count"))
-        {
-          return;
-        }
+        access.VerifyDomain(rayCount, (1, int.MaxValue), "ray count");
 
         if (!access.GetItem(2, out double radius))
         {
@@ -166,20 +163,14 @@ namespace IntersectComponents.Physical
         }
 
         // The same radius range as the 2D component; zero and negative radii are rejected.
-        if (!access.VerifyDomain(radius, (1e-8, 1e12), "radius"))
-        {
-          return;
-        }
+        access.VerifyDomain(radius, (1e-8, 1e12), "radius");
 
         if (!access.GetITwig(3, out ITwig obstacles))
         {
           return;
         }
 
-        if (!access.VerifyTwigItemCount(obstacles, 1, int.MaxValue, "obstacles"))
-        {
-          return;
-        }
+        access.VerifyTwigItemCount(obstacles, 1, int.MaxValue, "obstacles");
 
         // Inputs are read by index; Domain shifts Metric and Transition to indices 5 and 6, unlike
         // the 2D component.

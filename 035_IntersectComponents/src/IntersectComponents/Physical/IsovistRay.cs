@@ -43,11 +43,11 @@ public sealed class IsovistRay : Component, IPinCushion
         .Set(new Line(0, 0, 0, 1, 0, 0));
       
       inputs.AddNumber("Radius", "Rd",
-        "Sample radius.", Access.Item, Requirement.Optional);
+        "Sample radius.", Access.Item, Requirement.MayBeMissing);
 
       inputs.AddGeneric("Obstacles", "Ob",
         "Obstacles to sample against (curves, planes, surfaces and meshes are supported).",
-        Access.List, Requirement.Required)
+        Access.Twig, Requirement.MustExist)
         .Set(new object[]
         {
           new Circle(new Point3d(60, 0, 0), 15),
@@ -117,7 +117,7 @@ public sealed class IsovistRay : Component, IPinCushion
 
       access.GetITwig(2, out var obstacles);
       // At least one obstacle is required; there is no upper limit.
-      access.VerifyTwigItemCount(obstacles, 1, maxCount: int.MaxValue, "obstacles");
+      access.VerifyTwigItemCount(obstacles, 1, int.MaxValue, "obstacles");
 
       access.GetItem(3, out RayCastMode mode);
 
@@ -137,7 +137,7 @@ public sealed class IsovistRay : Component, IPinCushion
           // The three callbacks let the error offer one-click radius presets of 10, 100 and 1000.
           access.AddError("Unset Radius",
             "If the isovist obstacles contain infinite planes, a sampling radius must be provided.",
-            new(SetRadius10), new(SetRadius100), new(SetRadius1000));
+            new MessageAction(SetRadius10), new MessageAction(SetRadius100), new MessageAction(SetRadius1000));
           return;
         }
 

@@ -41,7 +41,7 @@ public sealed class IsovistVolumeField : ScalarField
 		IsovistDomain domain,
 		IsovistFieldMetric metric,
 		double transition)
-		: this(new(obstacles, RayCastMode.Fast), plane, count, radius, tolerance, domain, metric, transition)
+		: this(new IsovistObstacles(obstacles, RayCastMode.Fast), plane, count, radius, tolerance, domain, metric, transition)
 	{
 	}
 

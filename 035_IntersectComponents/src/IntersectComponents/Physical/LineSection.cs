@@ -5,7 +5,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Utilities;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using GrasshopperIO;

@@ -64,20 +64,20 @@ public sealed class MeshClash : Component, IPinCushion
       }
 
       inputs.AddMesh("Meshes A", "Ma",
-          "First set of meshes.", Access.List)
+          "First set of meshes.", Access.Twig)
         .Set(meshAs);
 
       inputs.AddMesh("Meshes B", "Mb",
-          "Second set of meshes.", Access.List)
+          "Second set of meshes.", Access.Twig)
         .Set(meshBs);
 
       inputs.AddNumber("Tolerance", "Tl",
           "Optional distance tolerance for clash detection. If omitted, the Absolute Tolerance Pin is used as a fallback.", 
-          new UiNumber(3, 0m, 0m, 1m), Access.Item, Requirement.Optional);
+          new UiNumber(3, 0m, 0m, 1m), Access.Item, Requirement.MayBeMissing);
 
       inputs.AddInteger("Limit", "Li",
           "Maximum number of clashes to search for. If omitted, all clashes within the tolerance will be found.",
-          new UiInteger(100, 1, 100), Access.Item, Requirement.Optional);
+          new UiInteger(100, 1, 100), Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -88,19 +88,19 @@ public sealed class MeshClash : Component, IPinCushion
 
       outputs.AddPoint("Points", "Pt",
         "Clash intersection points.",
-        Access.List);
+        Access.Twig);
 
       outputs.AddNumber("Radii", "Rd",
         "Clash radii at each intersection point.",
-        Access.List);
+        Access.Twig);
 
       outputs.AddInteger("Index A", "Ia",
         "Index of clashing mesh from the first set.",
-        Access.List);
+        Access.Twig);
 
       outputs.AddInteger("Index B", "Ib",
         "Index of clashing mesh from the second set.",
-        Access.List);
+        Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -126,8 +126,8 @@ public sealed class MeshClash : Component, IPinCushion
         count = int.MaxValue;
       }
 
-      var meshesA = twigMeshesA.ToItemArray();
-      var meshesB = twigMeshesB.ToItemArray();
+      var meshesA = twigMeshesA.ToItemArray(ToArrayMethod.Always);
+      var meshesB = twigMeshesB.ToItemArray(ToArrayMethod.Always);
 
       // Search for clashes between the two sets of meshes.
       var clashes = Rhino.Geometry.Intersect.MeshClash.Search(meshesA, meshesB, tolerance, count);
@@ -136,10 +136,10 @@ public sealed class MeshClash : Component, IPinCushion
       if (clashes == null || clashes.Length == 0)
       {
         access.SetItem(0, 0);
-        access.SetTwig(1, Garden.TwigNulls<Point3d>());
-        access.SetTwig(2, Garden.TwigNulls<double>());
-        access.SetTwig(3, Garden.TwigNulls<int>());
-        access.SetTwig(4, Garden.TwigNulls<int>());
+        access.SetTwig(1, Garden.TwigEmpty<Point3d>());
+        access.SetTwig(2, Garden.TwigEmpty<double>());
+        access.SetTwig(3, Garden.TwigEmpty<int>());
+        access.SetTwig(4, Garden.TwigEmpty<int>());
         return;
       }
 

@@ -18,7 +18,7 @@ namespace IntersectComponents.Physical;
 [Author("ObleDor")]
 public sealed class MeshContours : Component
 {
-    public MeshContours() : base(new Nomen("Mesh Contours", "Create a set of equally spaced mesh contours.", "Intersect", "Intersection", 50, Rank.Physical_Extrinsic)) { }
+    public MeshContours() : base(new Nomen("Mesh Contours", "Create a set of equally spaced mesh contours.", "Intersect", "Intersection", 50, Rank.Normal)) { }
     public MeshContours(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -71,7 +71,7 @@ public sealed class MeshContours : Component
             }
         }
 
-        access.SetTwig(0, Garden.TwigFromList(outputContours, meta: default, flags: default));
-        access.SetTwig(1, Garden.TwigFromList(outputLayers, meta: default, flags: default));
+        access.SetTwig(0, Garden.TwigFromList(outputContours, metas: default, nulls: default));
+        access.SetTwig(1, Garden.TwigFromList(outputLayers, metas: default, nulls: default));
     }
 }

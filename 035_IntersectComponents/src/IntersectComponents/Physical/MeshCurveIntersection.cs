@@ -21,7 +21,7 @@ namespace IntersectComponents.Physical;
 [Author("VelnefenP")]
 public sealed class MeshCurveIntersection : Component, IPinCushion
 {
-    public MeshCurveIntersection() : base(new Nomen("Mesh-Curve", "Find the intersection of a mesh with a curve.", "Intersect", "Intersection", 10, Rank.Physical_Intrinsic_A)) { }
+    public MeshCurveIntersection() : base(new Nomen("Mesh-Curve", "Find the intersection of a mesh with a curve.", "Intersect", "Intersection", 10, Rank.Normal)) { }
     public MeshCurveIntersection(IReader reader) : base(reader) { }
 
     protected override Grasshopper2.UI.Icon.IIcon IconInternal => Grasshopper2.UI.Icon.AbstractIcon.FromResource("MeshCurveIntersection", typeof(MeshCurveIntersection));
@@ -64,7 +64,7 @@ public sealed class MeshCurveIntersection : Component, IPinCushion
         access.GetItemWithCurveAssistant(1, out var value, out var assistant);
         access.GetTolerance(out double absTol);
         Angle angleTol = default;
-        access.GetTolerance(ref angleTol);
+        access.GetTolerance(out angleTol);
 
         // A negative tolerance is corrected before it drives the polyline approximation.
         access.RectifyNonNegative(ref absTol, nameof(absTol));
@@ -123,7 +123,7 @@ public sealed class MeshCurveIntersection : Component, IPinCushion
         // accurate only to the approximation tolerances.
         var cutPoints = Rhino.Geometry.Intersect.Intersection.MeshPolyline(mesh, crv, out var cutFaces);
 
-        access.SetTwig(0, Garden.TwigFromList(cutPoints, meta: default, flags: default));
-        access.SetTwig(1, Garden.TwigFromList(cutFaces, meta: default, flags: default));
+        access.SetTwig(0, Garden.TwigFromList(cutPoints, metas: default, nulls: default));
+        access.SetTwig(1, Garden.TwigFromList(cutFaces, metas: default, nulls: default));
     }
 }

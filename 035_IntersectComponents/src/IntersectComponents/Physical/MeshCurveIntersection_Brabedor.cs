@@ -21,7 +21,7 @@ namespace IntersectComponents.Physical;
 [Obsolete]
 public sealed class MeshCurveIntersection_BRABEDOR : ModularComponent, IPinCushion
 {
-    public MeshCurveIntersection_BRABEDOR() : base(new Nomen("Mesh-Curve", "Find the intersection of a mesh with a curve.", "Intersect", "Intersection", 10, Rank.Physical_Intrinsic_A)) { }
+    public MeshCurveIntersection_BRABEDOR() : base(new Nomen("Mesh-Curve", "Find the intersection of a mesh with a curve.", "Intersect", "Intersection", 10, Rank.Normal)) { }
     public MeshCurveIntersection_BRABEDOR(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -31,7 +31,7 @@ public sealed class MeshCurveIntersection_BRABEDOR : ModularComponent, IPinCushi
 
     protected override void AddInputs(ModularInputAdder inputs)
     {
-        var mesh = Rhino.Geometry.Mesh.CreateFromBox(new(0, -1, 0, 4, 3, 2), 2, 2, 1);
+        var mesh = Rhino.Geometry.Mesh.CreateFromBox(new BoundingBox(0, -1, 0, 4, 3, 2), 2, 2, 1);
         inputs.RegularAdder.AddMesh("Mesh", "Ms", "Mesh to intersect.", Access.Item).Set(mesh);
 
         var line = new Rhino.Geometry.Line(0, 0, -10, 0, 0, 10);

@@ -20,7 +20,7 @@ namespace IntersectComponents.Physical;
 [Author("ObleDor")]
 public sealed class MeshMeshIntersection : Component, IPinCushion
 {
-    public MeshMeshIntersection() : base(new Nomen("Mesh-Mesh", "Find the intersection polylines between two meshes.", "Intersect", "Intersection", 10, Rank.Physical_Intrinsic_A)) { }
+    public MeshMeshIntersection() : base(new Nomen("Mesh-Mesh", "Find the intersection polylines between two meshes.", "Intersect", "Intersection", 10, Rank.Normal)) { }
     public MeshMeshIntersection(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -74,7 +74,7 @@ public sealed class MeshMeshIntersection : Component, IPinCushion
         else
         {
             access.SetItem(0, intersections.Length);
-            access.SetTwig(1, Garden.TwigFromList(intersections, meta: default, flags: default));
+            access.SetTwig(1, Garden.TwigFromList(intersections, metas: default, nulls: default));
         }
 
         // Overlaps come back as a single mesh, so it is split into its disjoint pieces to give one
@@ -82,7 +82,7 @@ public sealed class MeshMeshIntersection : Component, IPinCushion
         if (overlaps is not null && overlaps.Vertices.Count > 0)
         {
             var split = overlaps.SplitDisjointPieces();
-            access.SetTwig(2, Garden.TwigFromList(split, meta: default, flags: default));
+            access.SetTwig(2, Garden.TwigFromList(split, metas: default, nulls: default));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace IntersectComponents.Physical;
 [Author("ObleDor")]
 public sealed class MeshRayIntersection : Component, IPinCushion
 {
-    public MeshRayIntersection() : base(new Nomen("Mesh-Ray", "Find the first intersection point of a semi-finite ray hitting a mesh.", "Intersect", "Intersection", 10, Rank.Physical_Intrinsic_A)) { }
+    public MeshRayIntersection() : base(new Nomen("Mesh-Ray", "Find the first intersection point of a semi-finite ray hitting a mesh.", "Intersect", "Intersection", 10, Rank.Normal)) { }
     public MeshRayIntersection(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)

@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Rhino.Geometry.Intersect;
 
 using Grasshopper2.Components;
-using Grasshopper2.Components.Bases;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Extensions;
@@ -16,7 +15,7 @@ namespace IntersectComponents.Physical;
 [Author("ObleDor")]
 public sealed class MeshSection : Component
 {
-    public MeshSection() : base(new Nomen("Mesh Section", "Find the intersection polylines between a plane and a mesh.", "Intersect", "Intersection", 40, Rank.Physical_Extrinsic)) { }
+    public MeshSection() : base(new Nomen("Mesh Section", "Find the intersection polylines between a plane and a mesh.", "Intersect", "Intersection", 40, Rank.Normal)) { }
     public MeshSection(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -38,7 +37,7 @@ public sealed class MeshSection : Component
         // A null result leaves the output empty, while an empty array sets an empty twig.
         if (polylines is not null)
         {
-            access.SetTwig(0, Garden.TwigFromList(polylines, meta: default, flags: default));
+            access.SetTwig(0, Garden.TwigFromList(polylines, metas: default, nulls: default));
         }
     }
 }

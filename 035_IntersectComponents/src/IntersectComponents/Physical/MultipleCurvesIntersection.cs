@@ -23,7 +23,7 @@ namespace IntersectComponents.Physical {
         public MultipleCurvesIntersection() : base(
           new Nomen( "Multiple Curves",
                      "Find the intersections between multiple curves.",
-                     "Intersect", "Intersection", 1, Rank.TERTIARY )
+                     "Intersect", "Intersection", 1, Rank.Obscure )
           ) { }
 
         public MultipleCurvesIntersection( GrasshopperIO.IReader reader ) : base( reader ) { }
@@ -34,8 +34,8 @@ namespace IntersectComponents.Physical {
               "Curves", 
               "Cr", 
               "Curves to intersect with each other.", 
-              Grasshopper2.Parameters.Access.LIST,
-              Grasshopper2.Parameters.Requirement.SENSITIVE
+              Grasshopper2.Parameters.Access.Twig,
+              Grasshopper2.Parameters.Requirement.MustExist
               );
 
             // Default input: a diagonal line through the origin, a radius-2 circle and a 4 by 1
@@ -57,35 +57,35 @@ namespace IntersectComponents.Physical {
               "Point",
               "Pt",
               "Intersection points of each curve with all subsequent curves.",
-              Grasshopper2.Parameters.Access.TREE
+              Grasshopper2.Parameters.Access.Tree
               );
 
             var curveIndexA = outputs.AddInteger(
               "First Index",
               "I1",
               "Curve index of first curve for every intersection.",
-              Grasshopper2.Parameters.Access.TREE
+              Grasshopper2.Parameters.Access.Tree
               );
 
             var curveIndexB = outputs.AddInteger(
               "Second Index",
               "I2",
               "Curve index of second curve for every intersection.",
-              Grasshopper2.Parameters.Access.TREE
+              Grasshopper2.Parameters.Access.Tree
               );
 
             var localA = outputs.AddCurveLocus(
               "First Locus",
               "L1",
               "Locus on first curve for every intersection.",
-              Grasshopper2.Parameters.Access.TREE
+              Grasshopper2.Parameters.Access.Tree
               );
 
             var localB = outputs.AddCurveLocus(
               "Second Locus",
               "L2",
               "Locus on second curve for every intersection.",
-              Grasshopper2.Parameters.Access.TREE
+              Grasshopper2.Parameters.Access.Tree
               );
 
         }
@@ -139,7 +139,7 @@ namespace IntersectComponents.Physical {
         protected override void Process( Grasshopper2.Components.IDataAccess access ) {
 
             access.GetITwig( 0, out var curves );
-            access.GetTolerance( out var tolerance );
+            access.GetTolerance( out double tolerance );
             // A negative tolerance is rectified before any intersection uses it.
             access.RectifyNonNegative( ref tolerance, "tolerance" );
 
@@ -160,7 +160,7 @@ namespace IntersectComponents.Physical {
                   out var linA, out var triA, out var recA, 
                   out var plnA, out var cirA, out var arcA, out var crvA );
 
-                if ( typeA == CurveType.Null ) continue; // base curve is invalid, skip
+                if ( typeA == CurveType.None ) continue; // base curve is invalid, skip
                 
                 // Collects the hits of curve i against every later curve in list order, each
                 // tagged with the second curve's index and whether the pair was flipped.
@@ -173,7 +173,7 @@ namespace IntersectComponents.Physical {
                       out var linB, out var triB, out var recB, 
                       out var plnB, out var cirB, out var arcB, out var crvB);
 
-                    if ( typeB == CurveType.Null ) continue; // cutter curve is invalid, skip
+                    if ( typeB == CurveType.None ) continue; // cutter curve is invalid, skip
 
                     var swapOrder = false;
                     // Dispatch only handles pairs whose first type comes no later than the second

@@ -22,7 +22,7 @@ namespace IntersectComponents.Physical
   public sealed class RayShoot : Grasshopper2.Components.Component, IPinCushion
   {
     public RayShoot()
-      : base(new Nomen("Shoot Ray", "Shoot a semi-finite ray into a collection of shapes.", "Intersect", "Intersection", 10, Rank.Default))
+      : base(new Nomen("Shoot Ray", "Shoot a semi-finite ray into a collection of shapes.", "Intersect", "Intersection", 10, Rank.Normal))
     {
     }
 
@@ -34,7 +34,7 @@ namespace IntersectComponents.Physical
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddLine("Ray", "Ry", "Line representing the start of the semi-finite ray.", Access.Item).Set(new Line(0, 0, 0, 0, 1, 0));
-      inputs.AddGeneric("Shapes", "Sh", "Shapes to hit.", Access.List).Set(new Circle(new Point3d(0.5, 3, 0), 2));
+      inputs.AddGeneric("Shapes", "Sh", "Shapes to hit.", Access.Twig).Set(new Circle(new Point3d(0.5, 3, 0), 2));
       inputs.AddNumber("Offset", "Of", "Offset distance at the start of the ray.", Access.Item).Set(0);
     }
 
@@ -106,7 +106,7 @@ namespace IntersectComponents.Physical
       // Deal with output (check for null so that the component shows no error).
       if (hit != null)
       {
-        var meta = MetaData.Merge(MergeBehaviour.Union, access.GetMeta(0), obs.MetaAt(hit.Index));
+        var meta = MetaData.Merge(MergeBehaviour.Keep, access.GetMeta(0), obs.MetaAt(hit.Index));
         // Vector outputs carry the hit point as their display anchor; planes already carry their
         // origin and get the shape metadata alone.
         var tgPerpMeta = MetaData.Empty.Add(StandardNames.Display.Anchor, point);
@@ -118,7 +118,7 @@ namespace IntersectComponents.Physical
         switch (tangent)
         {
           case Vector3d tgV:
-            access.SetPear(2, Garden.Pear(tgV, tgPerpMeta.Merge(meta, MergeBehaviour.Left)));
+            access.SetPear(2, Garden.Pear(tgV, tgPerpMeta.Merge(meta, MergeBehaviour.Keep)));
             break;
           case Plane tgP:
             access.SetPear(2, Garden.Pear(tgP, meta));
@@ -131,7 +131,7 @@ namespace IntersectComponents.Physical
         switch (perpendicular)
         {
           case Vector3d perpendicularV:
-            access.SetPear(3, Garden.Pear(perpendicularV, tgPerpMeta.Merge(meta, MergeBehaviour.Left)));
+            access.SetPear(3, Garden.Pear(perpendicularV, tgPerpMeta.Merge(meta, MergeBehaviour.Keep)));
             break;
           case Plane perpendicularP:
             access.SetPear(3, Garden.Pear(perpendicularP, meta));
@@ -353,7 +353,7 @@ namespace IntersectComponents.Physical
 
           var face = brep.Faces[closestCompInx.Index];
           Vector3d tgU = default, tgV = default;
-          face.EvaluateUvDirections(new Point2d(u, v), ref tgU, ref tgV);
+          face.EvaluateUvDirections(new Point2d(u, v), out tgU, out tgV);
           perpendicular = face.NormalAt(u, v);
           tangent = new Plane(face.PointAt(u, v), tgU, tgV);
         }

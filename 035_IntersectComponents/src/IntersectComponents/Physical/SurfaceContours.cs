@@ -2,7 +2,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Assistant;
@@ -49,8 +49,8 @@ namespace IntersectComponents.Physical
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddCurve("Contours", "Ct", "Contour curves, sorted by layer", Access.List);
-      outputs.AddInteger("Layer", "Ly", "Layer, i.e. contour section offset, given as an integer. Layer zero is the section through the base point.", Access.List);
+      outputs.AddCurve("Contours", "Ct", "Contour curves, sorted by layer", Access.Twig);
+      outputs.AddInteger("Layer", "Ly", "Layer, i.e. contour section offset, given as an integer. Layer zero is the section through the base point.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins

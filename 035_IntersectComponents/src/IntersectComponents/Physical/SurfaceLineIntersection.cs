@@ -22,7 +22,7 @@ namespace IntersectComponents.Physical
   public sealed class SurfaceLineIntersection : Component, Grasshopper2.Parameters.IPinCushion
   {
     public SurfaceLineIntersection()
-      : base(new Nomen("Surface-Line", "Find the intersection points and overlaps between a surface and an infinite line.", "Intersect", "Intersection", 5, Rank.Tweak, null)) { }
+      : base(new Nomen("Surface-Line", "Find the intersection points and overlaps between a surface and an infinite line.", "Intersect", "Intersection", 5, Rank.Obscure, null)) { }
     public SurfaceLineIntersection(GrasshopperIO.IReader reader)
       : base(reader) { }
 
@@ -38,9 +38,9 @@ namespace IntersectComponents.Physical
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddInteger("Count", "Nx", "Number of intersections found.", Grasshopper2.Parameters.Access.Item);
-      outputs.AddPoint("Point", "Pt", "All intersection points.", Grasshopper2.Parameters.Access.List);
-      outputs.AddCurve("Overlaps", "Ov", "All overlap curves.", Grasshopper2.Parameters.Access.List);
-      outputs.AddSurfaceLocus("Surface Loci", "Ls", "Loci of all intersections on the surface.", Grasshopper2.Parameters.Access.List);
+      outputs.AddPoint("Point", "Pt", "All intersection points.", Grasshopper2.Parameters.Access.Twig);
+      outputs.AddCurve("Overlaps", "Ov", "All overlap curves.", Grasshopper2.Parameters.Access.Twig);
+      outputs.AddSurfaceLocus("Surface Loci", "Ls", "Loci of all intersections on the surface.", Grasshopper2.Parameters.Access.Twig);
     }
 
     IEnumerable<Guid> Grasshopper2.Parameters.IPinCushion.SupportedPins
@@ -53,7 +53,7 @@ namespace IntersectComponents.Physical
       access.GetItemWithSurfaceAssistant(0, out var surface, out var assistant);
       access.GetItem(1, out Line line);
 
-      access.GetTolerance(out var tolerance);
+      access.GetTolerance(out double tolerance);
       access.RectifyNonNegative(ref tolerance, "tolerance");
 
       // Expand the line to the size of the surface
@@ -90,7 +90,7 @@ namespace IntersectComponents.Physical
         }
         type = Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep;
       }
-      else if (type is Grasshopper2.Parameters.Standard.SurfaceLikeType.Unknown)
+      else if (type is Grasshopper2.Parameters.Standard.SurfaceLikeType.None)
       {
         // Unknown surface kinds are also forced into the Brep branch; a null result here reaches
         // CurveBrep unchecked.
@@ -102,7 +102,7 @@ namespace IntersectComponents.Physical
       var overlaps = new List<Curve>();
       switch (type)
       {
-        case Grasshopper2.Parameters.Standard.SurfaceLikeType.Surface:
+        case Grasshopper2.Parameters.Standard.SurfaceLikeType.Surf:
           var nis = Intersection.CurveSurface(foo, surface_cast, tolerance, tolerance);
           for (int i = 0; i < nis.Count; i++)
           {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Grasshopper2;
-using Grasshopper2.Aspects;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
@@ -25,7 +24,7 @@ namespace IntersectComponents.Physical
   public sealed class SurfaceSection : Component
   {
     public SurfaceSection()
-      : base(new Nomen("Surface Section", "Find the intersection curves between a plane and a surface.", "Intersect", "Intersection", 40, Rank.Kenobi, null)) { }
+      : base(new Nomen("Surface Section", "Find the intersection curves between a plane and a surface.", "Intersect", "Intersection", 40, Rank.Normal, null)) { }
     public SurfaceSection(GrasshopperIO.IReader reader)
       : base(reader) { }
 
@@ -39,14 +38,14 @@ namespace IntersectComponents.Physical
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddCurve("Curve", "Cr", "Curves at the intersection of the plane and the surface.", Access.List);
+      outputs.AddCurve("Curve", "Cr", "Curves at the intersection of the plane and the surface.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
     {
       access.GetItem(0, out object surface);
       access.GetItem(1, out Plane plane);
-      access.GetTolerance(out var tolerance);
+      access.GetTolerance(out double tolerance);
 
       // Any recognised surface kind is accepted through this Brep conversion; anything else is an
       // error.

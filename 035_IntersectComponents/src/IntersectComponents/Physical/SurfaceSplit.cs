@@ -23,7 +23,7 @@ namespace IntersectComponents.Physical
   public sealed class SurfaceSplit : Component, Grasshopper2.Parameters.IPinCushion
   {
     public SurfaceSplit()
-      : base(new Nomen("Split With Curves", "Split a surface with a set of curves.", "Intersect", "Intersection", 5, Rank.Tweak, null)) { }
+      : base(new Nomen("Split With Curves", "Split a surface with a set of curves.", "Intersect", "Intersection", 5, Rank.Obscure, null)) { }
     public SurfaceSplit(GrasshopperIO.IReader reader)
       : base(reader) { }
 
@@ -32,13 +32,13 @@ namespace IntersectComponents.Physical
       var surface = inputs.AddSurface("Surface", "Sf", "Surface to split.", Grasshopper2.Parameters.Access.Item);
       surface.Set(new Sphere( Point3d.Origin, 5.0));
 
-      var cutter = inputs.AddCurve("Curves", "Cr", "Curves used for splitting.", Grasshopper2.Parameters.Access.List);
+      var cutter = inputs.AddCurve("Curves", "Cr", "Curves used for splitting.", Grasshopper2.Parameters.Access.Twig);
       cutter.Set(new Circle(new Point3d(0, 0, 3.0), Math.Sqrt(16)));
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Surfaces", "Sf", "Split surface fragments.", Grasshopper2.Parameters.Access.List);
+      outputs.AddSurface("Surfaces", "Sf", "Split surface fragments.", Grasshopper2.Parameters.Access.Twig);
     }
 
     IEnumerable<Guid> Grasshopper2.Parameters.IPinCushion.SupportedPins
@@ -52,7 +52,7 @@ namespace IntersectComponents.Physical
       access.GetItemWithSurfaceAssistant(0, out var surface, out var assistant);
       access.GetTwig<Curve>(1, out var curves);
 
-      access.GetTolerance(out var tolerance);
+      access.GetTolerance(out double tolerance);
       access.RectifyNonNegative(ref tolerance, "tolerance");
 
       // Easy bail cases

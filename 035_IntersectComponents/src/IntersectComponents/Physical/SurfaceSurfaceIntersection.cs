@@ -31,7 +31,7 @@ namespace IntersectComponents.Physical
           "Intersect",
           "Intersection",
           5,
-          Rank.Kenobi,
+          Rank.Normal,
           null
           )
         ) { }
@@ -54,7 +54,7 @@ namespace IntersectComponents.Physical
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddInteger("Count", "Nx", "Number of intersections found.", Grasshopper2.Parameters.Access.Item);
-      outputs.AddCurve("Curves", "Cs", "All intersection curves.", Grasshopper2.Parameters.Access.List);
+      outputs.AddCurve("Curves", "Cs", "All intersection curves.", Grasshopper2.Parameters.Access.Twig);
     }
 
     IEnumerable<Guid> Grasshopper2.Parameters.IPinCushion.SupportedPins
@@ -66,7 +66,7 @@ namespace IntersectComponents.Physical
     {
       access.GetItemWithSurfaceAssistant(0, out var surface_a, out var assistant_a);
       access.GetItemWithSurfaceAssistant(1, out var surface_b, out var assistant_b);
-      access.GetTolerance(out var tolerance);
+      access.GetTolerance(out double tolerance);
       access.RectifyNonNegative(ref tolerance, "tolerance");
 
       var type_a = Grasshopper2.Parameters.Standard.SurfaceBroker.CastOrConvert(surface_a, out var srf_a, out var brep_a, out var subd_a);
@@ -85,12 +85,12 @@ namespace IntersectComponents.Physical
       }
 
       // Match surfaces to breps
-      if (type_a is Grasshopper2.Parameters.Standard.SurfaceLikeType.Surface && type_b is Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep)
+      if (type_a is Grasshopper2.Parameters.Standard.SurfaceLikeType.Surf && type_b is Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep)
       {
         type_a = Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep;
         brep_a = srf_a.ToBrep();
       }
-      else if (type_a is Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep && type_b is Grasshopper2.Parameters.Standard.SurfaceLikeType.Surface)
+      else if (type_a is Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep && type_b is Grasshopper2.Parameters.Standard.SurfaceLikeType.Surf)
       {
         type_b = Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep;
         brep_b = srf_b.ToBrep();
@@ -100,7 +100,7 @@ namespace IntersectComponents.Physical
       Point3d[] points;
       // The type of A alone picks the routine, relying on the promotions above to have made B the
       // same kind.
-      if (type_a is Grasshopper2.Parameters.Standard.SurfaceLikeType.Surface)
+      if (type_a is Grasshopper2.Parameters.Standard.SurfaceLikeType.Surf)
         Intersection.SurfaceSurface(srf_a, srf_b, tolerance, out curves, out points);
       else if (type_a is Grasshopper2.Parameters.Standard.SurfaceLikeType.Brep)
         Intersection.BrepBrep(brep_a, brep_b, tolerance, out curves, out points);

@@ -19,7 +19,7 @@ namespace IntersectComponents.Regional
   public sealed class AbovePlane : Component
   {
     public AbovePlane()
-      : base(new Nomen("Above Plane", "Test whether a shape is above or below a plane.", "Intersect", "Relation", 1, Rank.Kenobi, null)) { }
+      : base(new Nomen("Above Plane", "Test whether a shape is above or below a plane.", "Intersect", "Relation", 1, Rank.Normal, null)) { }
     public AbovePlane(GrasshopperIO.IReader reader)
       : base(reader) { }
 

@@ -61,7 +61,7 @@ namespace IntersectComponents.Regional
 
       // Only two or more carriers reach the common-data search.
       IEnumerable<MetaName> names = default;
-      return MetaData.FindCommonData(inputs, indices, ref names);
+      return MetaData.FindCommonData(inputs, indices, out names);
     }
 
     internal static MetaData CommonMeta(ITwig twig, IEnumerable<int> indices)
@@ -94,7 +94,7 @@ namespace IntersectComponents.Regional
         return meta;
 
       IEnumerable<MetaName> names = default;
-      return MetaData.FindCommonData(twig, indices, ref names);
+      return MetaData.FindCommonData(twig, indices, out names);
     }
   }
 }

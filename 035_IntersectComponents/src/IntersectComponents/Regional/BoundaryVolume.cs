@@ -26,10 +26,10 @@ namespace IntersectComponents.Regional
 			: base(
 				new Nomen(
 					name: "Boundary Volume",
-					description: "Create a closed solid from a set of boundary surfaces.",
-					domain: "Intersect",
-					category: "Operators",
-					order: 1,
+					info: "Create a closed solid from a set of boundary surfaces.",
+					chapter: "Intersect",
+					section: "Operators",
+					slot: 1,
 					rank: Rank.Normal))
 		{
 		}
@@ -51,9 +51,9 @@ namespace IntersectComponents.Regional
 		{
 			inputs.AddSurface(
 				name: "Boundaries",
-				nickname: "Bd",
-				description: "Boundary surfaces.",
-				access: Access.List);
+				code: "Bd",
+				info: "Boundary surfaces.",
+				access: Access.Twig);
 		}
 
 		/// <summary>
@@ -64,8 +64,8 @@ namespace IntersectComponents.Regional
 		{
 			outputs.AddSurface(
 				name: "Solid",
-				nickname: "Sd",
-				description: "Closed solid bounded by the input surfaces.");
+				code: "Sd",
+				info: "Closed solid bounded by the input surfaces.");
 		}
 
 		/// <summary>

@@ -26,11 +26,11 @@ namespace IntersectComponents.Regional
 			: base(
 				new Nomen(
 					name: "Curve Containment",
-					description: "Test whether a point is inside or outside a closed curve.",
-					domain: "Intersect",
-					category: "Relation",
-					order: 2,
-					rank: Rank.MainComponent))
+					info: "Test whether a point is inside or outside a closed curve.",
+					chapter: "Intersect",
+					section: "Relation",
+					slot: 2,
+					rank: Rank.Normal))
 		{
 		}
 
@@ -49,22 +49,22 @@ namespace IntersectComponents.Regional
 		/// <param name="inputs">Input adder for registering new parameters.</param>
 		protected override void AddInputs(InputAdder inputs)
 		{
-			PointParameter ptParam = inputs.AddPoint(
+			Point3Parameter ptParam = inputs.AddPoint(
 				name: "Point",
-				nickname: "Pt",
-				description: "Point for curve containment test.");
+				code: "Pt",
+				info: "Point for curve containment test.");
 			ptParam.Set(new Point3d(2, 2, 0));
 
 			var crvParam = inputs.AddCurve(
 				name: "Curve",
-				nickname: "Cr",
-				description: "Boundary curve. If not closed, a line segment will be inserted to close the curve.");
+				code: "Cr",
+				info: "Boundary curve. If not closed, a line segment will be inserted to close the curve.");
 			crvParam.Set(new Circle(Plane.WorldXY, 2));
 			inputs.AddPlane(
 				name: "Plane",
-				nickname: "Pl",
-				description: "Optional override for containment testing plane. If omitted, the curve plane is used.",
-				requirement: Requirement.Optional);
+				code: "Pl",
+				info: "Optional override for containment testing plane. If omitted, the curve plane is used.",
+				requirement: Requirement.MayBeMissing);
 		}
 
 		/// <summary>
@@ -75,13 +75,13 @@ namespace IntersectComponents.Regional
 		{
 			outputs.AddBoolean(
 				name: "Inside",
-				nickname: "In",
-				description: "True if the point is inside the curve.");
+				code: "In",
+				info: "True if the point is inside the curve.");
 
 			outputs.AddBoolean(
 				name: "Outside",
-				nickname: "Ex",
-				description: "True if the point is outside the curve.");
+				code: "Ex",
+				info: "True if the point is outside the curve.");
 		}
 
 		/// <summary>

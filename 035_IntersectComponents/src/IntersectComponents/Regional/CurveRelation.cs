@@ -36,12 +36,12 @@ namespace IntersectComponents.Regional
 			: base(
 				new Nomen(
 					name: "Curve Relation",
-					description: "Test the spatial relationship between a curve and a shape, i.e. whether they are disjoint, " +
+					info: "Test the spatial relationship between a curve and a shape, i.e. whether they are disjoint, " +
 								 "contain each other, or intersect.",
-					domain: "Intersect",
-					category: "Relation",
-					order: 2,
-					rank: Rank.MainComponent))
+					chapter: "Intersect",
+					section: "Relation",
+					slot: 2,
+					rank: Rank.Normal))
 		{
 		}
 
@@ -62,14 +62,14 @@ namespace IntersectComponents.Regional
 		{
 			GenericParameter firstParam = inputs.AddGeneric(
 				name: "First Shape",
-				nickname: "Ca",
-				description: "First curve or shape for relation test.");
+				code: "Ca",
+				info: "First curve or shape for relation test.");
 			firstParam.Set(new Circle(Plane.WorldXY, 5));
 
 			GenericParameter secondParam = inputs.AddGeneric(
 				name: "Second Shape",
-				nickname: "Cb",
-				description: "Second curve or shape for relation test.");
+				code: "Cb",
+				info: "Second curve or shape for relation test.");
 			secondParam.Set(new Point3d(1, 2, 0));
 		}
 
@@ -81,8 +81,8 @@ namespace IntersectComponents.Regional
 		{
 			var typeParam = outputs.AddInteger(
 				name: "Relation",
-				nickname: "Rel",
-				description: $"Containment relationship state:¶{Disjoint} = Disjoint¶" +
+				code: "Rel",
+				info: $"Containment relationship state:¶{Disjoint} = Disjoint¶" +
 							 $"{AInsideB} = A inside B¶" +
 							 $"{BInsideA} = B inside A¶" +
 							 $"{Crossing} = Intersecting");
@@ -93,13 +93,13 @@ namespace IntersectComponents.Regional
 
 			outputs.AddBoolean(
 				name: "A Inside B",
-				nickname: "BAB",
-				description: "True if A is fully inside B.");
+				code: "BAB",
+				info: "True if A is fully inside B.");
 
 			outputs.AddBoolean(
 				name: "B Inside A",
-				nickname: "ABA",
-				description: "True if B is fully inside A.");
+				code: "ABA",
+				info: "True if B is fully inside A.");
 		}
 
 		/// <summary>
@@ -282,7 +282,7 @@ namespace IntersectComponents.Regional
 			if (curve.TryGetPlane(out plane))
 				return true;
 			// For a non-planar curve a best-fit plane is taken from its control points.
-			if (Plane.FitPlaneToPoints(curve.ControlPolygon(), out plane) is PlaneFitResult.Failure)
+			if (Plane.FitPlaneToPoints(curve.ToNurbsCurve().Points.ControlPolygon(), out plane) is PlaneFitResult.Failure)
 				return false;
 			return true;
 		}
@@ -392,16 +392,16 @@ namespace IntersectComponents.Regional
 			{
 				switch (Curve.PlanarClosedCurveRelationship(a, b, plane, tolerance))
 				{
-					case RegionContainment.MutualIntersection:
+					case Rhino.Geometry.RegionContainment.MutualIntersection:
 						relation = Crossing;
 						break;
-					case RegionContainment.Disjoint:
+					case Rhino.Geometry.RegionContainment.Disjoint:
 						relation = Disjoint;
 						break;
-					case RegionContainment.AInsideB:
+					case Rhino.Geometry.RegionContainment.AInsideB:
 						relation = AInsideB;
 						break;
-					case RegionContainment.BInsideA:
+					case Rhino.Geometry.RegionContainment.BInsideA:
 						relation = BInsideA;
 						break;
 					default:

@@ -24,11 +24,11 @@ namespace IntersectComponents.Regional
 			: base(
 				new Nomen(
 					name: "Curve Side",
-					description: "Test whether a point is to the left or the right of a curve.",
-					domain: "Intersect",
-					category: "Relation",
-					order: 2,
-					rank: Rank.MainComponent))
+					info: "Test whether a point is to the left or the right of a curve.",
+					chapter: "Intersect",
+					section: "Relation",
+					slot: 2,
+					rank: Rank.Normal))
 		{
 		}
 
@@ -47,22 +47,22 @@ namespace IntersectComponents.Regional
 		/// <param name="inputs">Input adder for registering new parameters.</param>
 		protected override void AddInputs(InputAdder inputs)
 		{
-			PointParameter ptParam = inputs.AddPoint(
+			Point3Parameter ptParam = inputs.AddPoint(
 				name: "Point",
-				nickname: "Pt",
-				description: "Point for curve side test.");
+				code: "Pt",
+				info: "Point for curve side test.");
 			ptParam.Set(new Point3d(1, 1, 0));
 
 			var crvParam = inputs.AddCurve(
 				name: "Curve",
-				nickname: "Cr",
-				description: "Guide curve.");
+				code: "Cr",
+				info: "Guide curve.");
 			crvParam.Set(new Line(0, -5, 0, 0, 5, 0));
 			inputs.AddPlane(
 				name: "Plane",
-				nickname: "Pl",
-				description: "Optional override for testing plane. If omitted, the curve plane is used.",
-				requirement: Requirement.Optional);
+				code: "Pl",
+				info: "Optional override for testing plane. If omitted, the curve plane is used.",
+				requirement: Requirement.MayBeMissing);
 		}
 
 		/// <summary>
@@ -73,13 +73,13 @@ namespace IntersectComponents.Regional
 		{
 			outputs.AddBoolean(
 				name: "Left",
-				nickname: "Le",
-				description: "True if the shape is to the left of the curve.");
+				code: "Le",
+				info: "True if the shape is to the left of the curve.");
 
 			outputs.AddBoolean(
 				name: "Right",
-				nickname: "Ri",
-				description: "True if the shape is to the right of the curve.");
+				code: "Ri",
+				info: "True if the shape is to the right of the curve.");
 		}
 
 		/// <summary>

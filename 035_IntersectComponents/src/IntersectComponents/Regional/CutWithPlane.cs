@@ -29,12 +29,12 @@ namespace IntersectComponents.Regional
       inputs.AddPlane("Planes", "Pl", "Cutting planes.", Access.Item).Set(new Plane(new Point3d(0, 0, 3), Vector3d.XAxis, new Vector3d(0, 1, 0.2)));
       inputs.AddBoolean("Close", "Cl", "Try to close the cut shape.", ("Close", "Try and close the result."), ("Leave", "Leave the result as-is."), Access.Item).Set(true);
       // The planes input may switch between item and twig access, so Process reads it either way.
-      inputs[1].AccessVariability = AccessVariability.Variadic;
+      inputs[1].AccessVariability = AccessVariability.ItemsAndTwigs;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Shape", "Sh", "Cut shape.", Access.List);
+      outputs.AddGeneric("Shape", "Sh", "Cut shape.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -8,7 +8,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Geometry;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.System;
 using Grasshopper2.Types.Assistant;
 
 using Rhino.Geometry;
@@ -20,7 +19,7 @@ namespace IntersectComponents.Regional
   [Author("ObleDor")]
   public sealed class DecomposeRegion : Component
   {
-    public DecomposeRegion() : base(new Nomen("Dissect Region", "Dissect a region into outer and inner boundary curves.", "Intersect", "Region", 20, Rank.Regional)) { }
+    public DecomposeRegion() : base(new Nomen("Dissect Region", "Dissect a region into outer and inner boundary curves.", "Intersect", "Region", 20, Rank.Normal)) { }
     public DecomposeRegion(GrasshopperIO.IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -30,7 +29,7 @@ namespace IntersectComponents.Regional
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddCurve("Outer", "Ob", "List of all outer boundary curves.", Access.List);
+      outputs.AddCurve("Outer", "Ob", "List of all outer boundary curves.", Access.Twig);
       outputs.AddCurve("Inner", "Ib", "List of all inner boundary, or hole curves.", Access.Tree);
     }
 

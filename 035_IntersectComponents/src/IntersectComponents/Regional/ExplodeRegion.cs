@@ -8,7 +8,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Geometry;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.System;
 using Grasshopper2.Types.Assistant;
 
 using Rhino.Geometry;
@@ -20,7 +19,7 @@ namespace IntersectComponents.Regional
   [Author("ObleDor")]
   public sealed class ExplodeRegion : Component
   {
-    public ExplodeRegion() : base(new Nomen("Explode Region", "Explode a region into all disjoint fragments.", "Intersect", "Region", 20, Rank.Regional)) { }
+    public ExplodeRegion() : base(new Nomen("Explode Region", "Explode a region into all disjoint fragments.", "Intersect", "Region", 20, Rank.Normal)) { }
     public ExplodeRegion(GrasshopperIO.IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -30,7 +29,7 @@ namespace IntersectComponents.Regional
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddRegion("Regions", "Rg", "Disjoint fragments of the region.", Access.List);
+      outputs.AddRegion("Regions", "Rg", "Disjoint fragments of the region.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -9,7 +9,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Geometry;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.System;
 using Grasshopper2.Types.Assistant;
 
 using Rhino.Geometry;
@@ -21,12 +20,12 @@ namespace IntersectComponents.Regional
   [Author("ObleDor")]
   public sealed class HalfSpaceContainment : Component, IPinCushion
   {
-    public HalfSpaceContainment() : base(new Nomen("Half-Space Containment", "Determine whether a point is contained inside one or more half spaces delineated by planes. Containment is taken to mean a negative signed distance. I.e. the plane normal points towards the outside.", "Intersect", "Relation", 3, Rank.Objects)) { }
+    public HalfSpaceContainment() : base(new Nomen("Half-Space Containment", "Determine whether a point is contained inside one or more half spaces delineated by planes. Containment is taken to mean a negative signed distance. I.e. the plane normal points towards the outside.", "Intersect", "Relation", 3, Rank.Normal)) { }
     public HalfSpaceContainment(GrasshopperIO.IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPlane("Spaces", "Bn", "Half space boundaries.", Access.List).Set(Plane.WorldXY);
+      inputs.AddPlane("Spaces", "Bn", "Half space boundaries.", Access.Twig).Set(Plane.WorldXY);
       inputs.AddPoint("Point", "Pt", "Point for inclusion test.", Access.Item).Set(new Point3d(0, 0, 1));
       inputs.AddBoolean("Strict", "St", "If true, the inclusion is strict.", Access.Item).Set(false);
     }
@@ -34,7 +33,7 @@ namespace IntersectComponents.Regional
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddBoolean("Inside", "In", "True if the point is on the inside of at least one of the spaces.", Access.Item);
-      outputs.AddInteger("Indices", "Ix", "Indices of all spaces which contain the point.", Access.List);
+      outputs.AddInteger("Indices", "Ix", "Indices of all spaces which contain the point.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return Grasshopper2.Parameters.Standard.AbsoluteTolerancePin.Id; } }

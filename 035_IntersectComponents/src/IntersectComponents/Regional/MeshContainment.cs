@@ -9,7 +9,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Geometry;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.System;
 using Grasshopper2.Types.Assistant;
 
 using Rhino.Geometry;
@@ -21,13 +20,13 @@ namespace IntersectComponents.Regional
   [Author("EvvaLia")]
   public sealed class MeshContainment : Component, IPinCushion
   {
-    public MeshContainment() : base(new Nomen("Mesh Containment", "Determine whether a point is contained inside one or more closed meshes.", "Intersect", "Relation", 3, Rank.Regional)) { }
+    public MeshContainment() : base(new Nomen("Mesh Containment", "Determine whether a point is contained inside one or more closed meshes.", "Intersect", "Relation", 3, Rank.Normal)) { }
     public MeshContainment(GrasshopperIO.IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
       var mesh = Mesh.CreateFromBox(new BoundingBox(-1, 1, 0, 2, 2, 1), 1, 1, 1);
-      inputs.AddMesh("Meshes", "Ms", "Meshes to include in the search.", Access.List).Set(mesh);
+      inputs.AddMesh("Meshes", "Ms", "Meshes to include in the search.", Access.Twig).Set(mesh);
       inputs.AddPoint("Point", "Pt", "Point for inclusion test.", Access.Item).Set(new Point3d(0, 0, 0));
       inputs.AddBoolean("Strict", "St", "If true, the inclusion is strict.", Access.Item).Set(false);
     }
@@ -35,7 +34,7 @@ namespace IntersectComponents.Regional
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddBoolean("Inside", "In", "True if the point is on the inside of at least one of the meshes.", Access.Item);
-      outputs.AddInteger("Indices", "Ix", "Indices of all meshes which contain the point.", Access.List);
+      outputs.AddInteger("Indices", "Ix", "Indices of all meshes which contain the point.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return Grasshopper2.Parameters.Standard.AbsoluteTolerancePin.Id; } }

@@ -19,7 +19,7 @@ public sealed class MeshSolidDifference : Component, IPinCushion
   internal const string OpenMeshWarning = "Boolean results on open meshes may yield unexpected results.";
 
   public MeshSolidDifference()
-    : base(new Nomen("Mesh Difference", "Compute the solid difference by subtracting a set of meshes from a base mesh.", "Intersect", "Operators", 10, Rank.Advance)) { }
+    : base(new Nomen("Mesh Difference", "Compute the solid difference by subtracting a set of meshes from a base mesh.", "Intersect", "Operators", 10, Rank.Normal)) { }
 
   public MeshSolidDifference(IReader reader)
     : base(reader) { }
@@ -47,7 +47,7 @@ public sealed class MeshSolidDifference : Component, IPinCushion
     Parameter<Mesh> cutters = inputs.AddMesh("Cutters", "Mb", "Set of meshes to subtract.", Access.Twig).Set(input_B);
     // List variability lets the input switch between item and twig access; Process reads whichever
     // access is active.
-    cutters.AccessVariability = AccessVariability.List;
+    cutters.AccessVariability = AccessVariability.ItemsAndTwigs;
   }
   protected override void AddOutputs(OutputAdder outputs) => outputs.AddMesh("Result", "Ms", "Solid difference mesh result.");
 

@@ -12,7 +12,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Geometry;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.System;
 using Grasshopper2.Types.Assistant;
 
 using Rhino.Geometry;
@@ -25,21 +24,21 @@ namespace IntersectComponents.Regional
   [Obsolete]
   public sealed class MeshSolidDifference_Obsolete : Component, IPinCushion
   {
-    public MeshSolidDifference_Obsolete() : base(new Nomen("Mesh Difference", "Compute the solid difference between two closed meshes.", "Intersect", "Operators", 10, Rank.Regional)) { }
+    public MeshSolidDifference_Obsolete() : base(new Nomen("Mesh Difference", "Compute the solid difference between two closed meshes.", "Intersect", "Operators", 10, Rank.Normal)) { }
     public MeshSolidDifference_Obsolete(GrasshopperIO.IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("First Meshes", "Ma", "Meshes to subtract from.", Access.List).Set(
+      inputs.AddMesh("First Meshes", "Ma", "Meshes to subtract from.", Access.Twig).Set(
         Mesh.CreateFromBox(new Box(Plane.WorldXY, new Interval(-12, 1), new Interval(-6, 6), new Interval(-6, 6)), 10, 10, 10));
 
-      inputs.AddMesh("Second Meshes", "Mb", "Meshes to subtract with.", Access.List).Set(
+      inputs.AddMesh("Second Meshes", "Mb", "Meshes to subtract with.", Access.Twig).Set(
         Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 5), 10, 10));
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Result", "Ms", "Solid difference mesh result.", Access.List);
+      outputs.AddMesh("Result", "Ms", "Solid difference mesh result.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return Grasshopper2.Parameters.Standard.AbsoluteTolerancePin.Id; } }

@@ -16,7 +16,7 @@ namespace IntersectComponents.Regional;
 public sealed class MeshSolidIntersection : Component, IPinCushion
 {
   public MeshSolidIntersection()
-    : base(new Nomen("Mesh Intersection", "Compute the solid intersection between two sets of closed meshes.", "Intersect", "Operators", 10, Rank.IntersectRegion)) { }
+    : base(new Nomen("Mesh Intersection", "Compute the solid intersection between two sets of closed meshes.", "Intersect", "Operators", 10, Rank.Normal)) { }
 
   public MeshSolidIntersection(IReader reader)
     : base(reader) { }
@@ -28,8 +28,8 @@ public sealed class MeshSolidIntersection : Component, IPinCushion
 
     Parameter<Mesh> meshA = inputs.AddMesh("First Mesh", "Ma", "First mesh for intersection.", Access.Item).Set(inputBoxMesh);
     Parameter<Mesh> meshB = inputs.AddMesh("Second Mesh", "Mb", "Second mesh for intersection.", Access.Item).Set(inputSphereMesh);
-    meshA.AccessVariability = AccessVariability.List;
-    meshB.AccessVariability = AccessVariability.List;
+    meshA.AccessVariability = AccessVariability.ItemsAndTwigs;
+    meshB.AccessVariability = AccessVariability.ItemsAndTwigs;
   }
 
   protected override void AddOutputs(OutputAdder outputs) => outputs.AddMesh("Result", "Ms", "Solid intersection mesh result.");

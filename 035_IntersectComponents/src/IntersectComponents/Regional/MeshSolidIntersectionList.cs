@@ -17,7 +17,7 @@ namespace IntersectComponents.Regional;
 public sealed class MeshSolidIntersectionList : Component, IPinCushion
 {
   public MeshSolidIntersectionList()
-    : base(new Nomen("Mesh Intersection List", "Compute the volume shared by every mesh in a list of closed meshes.", "Intersect", "Operators", 10, Rank.IntersectRegion)) { }
+    : base(new Nomen("Mesh Intersection List", "Compute the volume shared by every mesh in a list of closed meshes.", "Intersect", "Operators", 10, Rank.Normal)) { }
 
   public MeshSolidIntersectionList(IReader reader)
     : base(reader) { }

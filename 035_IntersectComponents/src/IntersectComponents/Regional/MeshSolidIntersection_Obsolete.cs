@@ -18,7 +18,7 @@ namespace IntersectComponents.Regional;
 public sealed class MeshSolidIntersection_Obsolete : Component, IPinCushion
 {
   public MeshSolidIntersection_Obsolete()
-    : base(new Nomen("Mesh Intersection", "Compute the solid intersection between two closed meshes.", "Intersect", "Operators", 10, Rank.IntersectRegion)) { }
+    : base(new Nomen("Mesh Intersection", "Compute the solid intersection between two closed meshes.", "Intersect", "Operators", 10, Rank.Normal)) { }
 
   public MeshSolidIntersection_Obsolete(IReader reader)
     : base(reader) { }

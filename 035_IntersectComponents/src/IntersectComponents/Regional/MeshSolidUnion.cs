@@ -22,7 +22,7 @@ namespace IntersectComponents.Regional
   [Author("ObleDor")]
   public sealed class MeshSolidUnion : Component, IPinCushion
   {
-    public MeshSolidUnion() : base(new Nomen("Mesh Union", "Compute the solid union of several closed meshes.", "Intersect", "Operators", 10, Rank.Concept)) { }
+    public MeshSolidUnion() : base(new Nomen("Mesh Union", "Compute the solid union of several closed meshes.", "Intersect", "Operators", 10, Rank.Obscure)) { }
     public MeshSolidUnion(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -35,13 +35,13 @@ namespace IntersectComponents.Regional
       interval = new Interval(-2.8, 2.8);
       plane.Transform(Transform.Rotation(0.7853981633974483, plane.Origin)); plane.Transform(Transform.Rotation(0.7853981633974483, plane.XAxis, plane.Origin));
       var p1 = Mesh.CreateFromBox(new Box(plane, interval, interval, interval), 1, 1, 1);
-      inputs.AddMesh("First Mesh", "M1", "First mesh for union.", Access.Item, Requirement.Required).Set(p0);
-      inputs.AddMesh("Second Mesh", "M2", "Second mesh for union.", Access.Item, Requirement.Required).Set(p1);
+      inputs.AddMesh("First Mesh", "M1", "First mesh for union.", Access.Item, Requirement.MustExist).Set(p0);
+      inputs.AddMesh("Second Mesh", "M2", "Second mesh for union.", Access.Item, Requirement.MustExist).Set(p1);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Result", "Un", "Solid union mesh result.", Access.List);
+      outputs.AddMesh("Result", "Un", "Solid union mesh result.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return AbsoluteTolerancePin.Id; } }
@@ -63,7 +63,7 @@ namespace IntersectComponents.Regional
     {
       // Renames every input after adding or removing one, so the names stay sequential: M1, M2, M3
       // and so on.
-      Parameters.AutoInputMaintenance("{ordinal} Mesh", "{ordinal} mesh for union.", "M{index}", i => i + 1, Requirement.Required);
+      Parameters.AutoInputMaintenance("{ordinal} Mesh", "{ordinal} mesh for union.", "M{index}", i => i + 1, Requirement.MustExist);
     }
 
     protected override void Process(IDataAccess access)

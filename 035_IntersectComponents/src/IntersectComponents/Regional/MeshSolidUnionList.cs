@@ -21,7 +21,7 @@ namespace IntersectComponents.Regional
   [Author("TorlaVio")]
   public sealed class MeshSolidUnionList : Component, IPinCushion
   {
-    public MeshSolidUnionList() : base(new Nomen("Mesh Union List", "Compute the solid union of a list of closed meshes.", "Intersect", "Operators", 10, Rank.Concept)) { }
+    public MeshSolidUnionList() : base(new Nomen("Mesh Union List", "Compute the solid union of a list of closed meshes.", "Intersect", "Operators", 10, Rank.Obscure)) { }
     public MeshSolidUnionList(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -43,12 +43,12 @@ namespace IntersectComponents.Regional
       plane.Rotate(rng.NextDouble(0, Math.PI), rng.NextUnitVector3D());
       boxes[2] = Mesh.CreateFromBox(new Box(plane, interval1, interval2, interval3), 1, 1, 1);
 
-      inputs.AddMesh("Meshes", "Ms", "Meshes to union.", Access.List).Set(boxes);
+      inputs.AddMesh("Meshes", "Ms", "Meshes to union.", Access.Twig).Set(boxes);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Result", "Un", "Solid union mesh result.", Access.List);
+      outputs.AddMesh("Result", "Un", "Solid union mesh result.", Access.Twig);
     }
     IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return AbsoluteTolerancePin.Id; } }
 

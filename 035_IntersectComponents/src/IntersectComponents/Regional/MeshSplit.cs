@@ -23,22 +23,22 @@ namespace IntersectComponents.Regional
   [Author("TorlaVio")]
   public sealed class MeshSplit : Component, IPinCushion
   {
-    public MeshSplit() : base(new Nomen("Mesh Split", "Split one set of meshes with another set of meshes.", "Intersect", "Operators", 10, Rank.Concept)) { }
+    public MeshSplit() : base(new Nomen("Mesh Split", "Split one set of meshes with another set of meshes.", "Intersect", "Operators", 10, Rank.Obscure)) { }
     public MeshSplit(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
       // The default box reaches from -12 to 1 on X, so the sphere of radius 5 at the origin cuts
       // only through its end.
-      inputs.AddMesh("Mesh", "Ms", "Meshes to split.", Access.List).Set(
+      inputs.AddMesh("Mesh", "Ms", "Meshes to split.", Access.Twig).Set(
         Mesh.CreateFromBox(new Box(Plane.WorldXY, new Interval(-12, 1), new Interval(-6, 6), new Interval(-6, 6)), 10, 10, 10));
-      inputs.AddMesh("Splitter", "Sp", "Meshes to split with.", Access.List).Set(
+      inputs.AddMesh("Splitter", "Sp", "Meshes to split with.", Access.Twig).Set(
         Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 5), 10, 10));
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddMesh("Result", "Ms", "Result of mesh split.", Access.List);
+      outputs.AddMesh("Result", "Ms", "Result of mesh split.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return AbsoluteTolerancePin.Id; } }

@@ -23,13 +23,13 @@ namespace IntersectComponents.Regional
   [Author("ObleDor")]
   public sealed class PipeContainment : Component, IPinCushion
   {
-    public PipeContainment() : base(new Nomen("Pipe Containment", "Determine whether a point is contained inside one or more implied curve pipes.", "Intersect", "Relation", 3, Rank.Concept)) { }
+    public PipeContainment() : base(new Nomen("Pipe Containment", "Determine whether a point is contained inside one or more implied curve pipes.", "Intersect", "Relation", 3, Rank.Obscure)) { }
     public PipeContainment(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddCurve("Pipe Axes", "Px", "Pipe axis curves.", Access.List).Set(new Line(0, 0, 0, 5, 0, 0));
-      inputs.AddNumber("Pipe Radii", "Pr", "Radius for each pipe.", Access.List).Set(1.0);
+      inputs.AddCurve("Pipe Axes", "Px", "Pipe axis curves.", Access.Twig).Set(new Line(0, 0, 0, 5, 0, 0));
+      inputs.AddNumber("Pipe Radii", "Pr", "Radius for each pipe.", Access.Twig).Set(1.0);
       inputs.AddPoint("Point", "Pt", "Point for inclusion test.", Access.Item).Set(Point3d.Origin);
       inputs.AddBoolean("Strict", "St", "If true, the inclusion is strict.", Access.Item).Set(false);
     }
@@ -37,7 +37,7 @@ namespace IntersectComponents.Regional
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddBoolean("Inside", "In", "True if the point is on the inside of at least one of the pipes.", Access.Item);
-      outputs.AddInteger("Indices", "Ix", "Indices of all pipes which contain the point.", Access.List);
+      outputs.AddInteger("Indices", "Ix", "Indices of all pipes which contain the point.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return AbsoluteTolerancePin.Id; } }

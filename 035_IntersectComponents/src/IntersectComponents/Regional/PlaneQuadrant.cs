@@ -17,7 +17,7 @@ namespace IntersectComponents.Regional
   [Author("ObleDor")]
   public sealed class PlaneQuadrant : Component
   {
-    public PlaneQuadrant() : base(new Nomen("Plane Quadrant", "Test in which plane quadrants a shape resides.", "Intersect", "Relation", 1, Rank.Concept)) { }
+    public PlaneQuadrant() : base(new Nomen("Plane Quadrant", "Test in which plane quadrants a shape resides.", "Intersect", "Relation", 1, Rank.Obscure)) { }
     public PlaneQuadrant(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -28,7 +28,7 @@ namespace IntersectComponents.Regional
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddInteger("Quadrant Indices", "Ri", "List of all plane quadrants that overlap with the shape.", Access.List);
+      outputs.AddInteger("Quadrant Indices", "Ri", "List of all plane quadrants that overlap with the shape.", Access.Twig);
     }
 
     protected override void Process(Grasshopper2.Components.IDataAccess access)

@@ -23,7 +23,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RectangleNonant()
-          : base(new("Rectangle Nonant", "Test in which rectangle nonant regions a shape resides.", "Intersect", "Relation", 1, Rank.Min))
+          : base(new Nomen("Rectangle Nonant", "Test in which rectangle nonant regions a shape resides.", "Intersect", "Relation", 1, Rank.Obscure))
         {
         }
 
@@ -40,7 +40,7 @@ namespace IntersectComponents.Regional
         /// </summary>
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Point or curve to examine.").Set(new Circle(new(1, 1, 0), 0.35));
+            inputs.AddGeneric("Shape", "Sh", "Point or curve to examine.").Set(new Circle(new Point3d(1, 1, 0), 0.35));
             inputs.AddRectangle("Rectangle", "Rc", "Reference rectangle.").Set(new Rectangle3d(Plane.WorldXY, 1, 1));
         }
 
@@ -49,7 +49,7 @@ namespace IntersectComponents.Regional
         /// </summary>
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Nonant Indices", "Ni", "List of all nonant indices that overlap with the shape.", Access.List);
+            outputs.AddInteger("Nonant Indices", "Ni", "List of all nonant indices that overlap with the shape.", Access.Twig);
         }
 
         /// <summary>

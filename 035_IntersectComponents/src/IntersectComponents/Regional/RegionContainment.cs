@@ -23,7 +23,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RegionContainment()
-          : base(new("Region Containment", "Determine whether a point is contained inside one or more planar regions.", "Intersect", "Relation", 3, Rank.Mid))
+          : base(new Nomen("Region Containment", "Determine whether a point is contained inside one or more planar regions.", "Intersect", "Relation", 3, Rank.Normal))
         {
         }
 
@@ -43,8 +43,8 @@ namespace IntersectComponents.Regional
             var defaultCircle = new Circle(Plane.WorldXY, 2);
             var defaultRegion = Region.CreateFromCurves(defaultCircle.Plane, new ArcCurve(defaultCircle));
 
-            inputs.AddRegion("Regions", "Rg", "Regions to include in the search.", Access.List).Set(defaultRegion);
-            inputs.AddPoint("Point", "Pt", "Point for inclusion test.",Access.Item).Set(new(0, 0, 0));
+            inputs.AddRegion("Regions", "Rg", "Regions to include in the search.", Access.Twig).Set(defaultRegion);
+            inputs.AddPoint("Point", "Pt", "Point for inclusion test.",Access.Item).Set(new Point3d(0, 0, 0));
             inputs.AddBoolean("Strict", "St", "If true, then the inclusion is strict.",Access.Item).Set(false);
         }
 
@@ -54,7 +54,7 @@ namespace IntersectComponents.Regional
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddBoolean("Inside", "In", "True if the point is on the inside of at least one of the regions.");
-            outputs.AddInteger("Indices", "Ix", "Indices of all regions which contain the point.", Access.List);
+            outputs.AddInteger("Indices", "Ix", "Indices of all regions which contain the point.", Access.Twig);
         }
 
         /// <summary>
@@ -102,8 +102,8 @@ namespace IntersectComponents.Regional
                         // A point within the tolerance of the boundary reports as coincident on
                         // either side. Strict mode drops both cases, and non-strict mode counts
                         // both as inside.
-                        case RegionRelation.CoincidentInside:
-                        case RegionRelation.CoincidentOutside:
+                        case RegionRelation.OnOuter:
+                        case RegionRelation.OnInner:
                             if (!strict)
                             {
                                 inside = true;

@@ -18,7 +18,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RegionDifference()
-          : base(new("Region Difference", "Compute the boolean difference between two planar regions.", "Intersect", "Operators", 50, Rank.Beg))
+          : base(new Nomen("Region Difference", "Compute the boolean difference between two planar regions.", "Intersect", "Operators", 50, Rank.Normal))
         {
         }
 
@@ -36,8 +36,8 @@ namespace IntersectComponents.Regional
         protected override void AddInputs(InputAdder inputs)
         {
             // Both inputs are optional, so either one can reach the difference call as null.
-            inputs.AddRegion("Region A", "Ra", "Region to subtract from, i.e. the minuend.", required: Requirement.Optional);
-            inputs.AddRegion("Region B", "Rb", "Region to subtract, i.e. the subtrahend.", required: Requirement.Optional);
+            inputs.AddRegion("Region A", "Ra", "Region to subtract from, i.e. the minuend.", required: Requirement.MayBeMissing);
+            inputs.AddRegion("Region B", "Rb", "Region to subtract, i.e. the subtrahend.", required: Requirement.MayBeMissing);
         }
 
         /// <summary>

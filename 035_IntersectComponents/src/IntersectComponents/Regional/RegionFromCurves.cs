@@ -23,7 +23,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RegionFromCurves()
-          : base(new Nomen("Region From Curves", "Create a region out of boundary and hole curves.", "Intersect", "Region", 10, Rank.Beg))
+          : base(new Nomen("Region From Curves", "Create a region out of boundary and hole curves.", "Intersect", "Region", 10, Rank.Normal))
         {
         }
 
@@ -40,13 +40,13 @@ namespace IntersectComponents.Regional
         /// </summary>
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCurve("Boundaries", "Bn", "Outer boundary curves.", Access.List).Set(new Circle(Plane.WorldXY, 10));
-            inputs.AddCurve("Holes", "Ho", "Optional hole curves.", Access.List, required: Requirement.Optional);
-            inputs.AddPlane("Plane", "Pl", "Optional plane for region. If omitted, the best fit plane through the curves is used.", required: Requirement.Optional);
+            inputs.AddCurve("Boundaries", "Bn", "Outer boundary curves.", Access.Twig).Set(new Circle(Plane.WorldXY, 10));
+            inputs.AddCurve("Holes", "Ho", "Optional hole curves.", Access.Twig, requirement: Requirement.MayBeMissing);
+            inputs.AddPlane("Plane", "Pl", "Optional plane for region. If omitted, the best fit plane through the curves is used.", requirement: Requirement.MayBeMissing);
 
             // The boundary input accepts either one item or a list, and Process picks a path from
             // the access used at runtime.
-            inputs[0].AccessVariability = AccessVariability.Both;
+            inputs[0].AccessVariability = AccessVariability.ItemsAndTwigs;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RegionFromPlanes()
-          : base(new("Region From Planes", "Create a region from a sequence of bounding planes.", "Intersect", "Region", 10, Rank.Mid))
+          : base(new Nomen("Region From Planes", "Create a region from a sequence of bounding planes.", "Intersect", "Region", 10, Rank.Normal))
         {
         }
 
@@ -69,7 +69,7 @@ namespace IntersectComponents.Regional
             }
 
             inputs.AddPlane("Plane", "Pl", "Region base plane.").Set(Plane.WorldXY);
-            inputs.AddPlane("Boundaries", "Bn", "Planes that intersect to create the region boundaries.", Access.List).Set(boundaries);
+            inputs.AddPlane("Boundaries", "Bn", "Planes that intersect to create the region boundaries.", Access.Twig).Set(boundaries);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RegionIntersection()
-          : base(new("Region Intersection", "Compute the boolean intersection between two planar regions.", "Intersect", "Operators", 50, Rank.Min))
+          : base(new Nomen("Region Intersection", "Compute the boolean intersection between two planar regions.", "Intersect", "Operators", 50, Rank.Obscure))
         {
         }
 

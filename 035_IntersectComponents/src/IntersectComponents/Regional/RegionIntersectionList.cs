@@ -23,7 +23,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RegionIntersectionList()
-          : base(new("Region Intersection List", "Compute the region intersection of a list of planar regions.", "Intersect", "Operators", 50, Rank.Min))
+          : base(new Nomen("Region Intersection List", "Compute the region intersection of a list of planar regions.", "Intersect", "Operators", 50, Rank.Obscure))
         {
         }
 
@@ -40,7 +40,7 @@ namespace IntersectComponents.Regional
         /// </summary>
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddRegion("Regions", "Rg", "Closed, planar regions to intersect.", Access.List);
+            inputs.AddRegion("Regions", "Rg", "Closed, planar regions to intersect.", Access.Twig);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace IntersectComponents.Regional
         /// Public default constructor.
         /// </summary>
         public RegionRollingDisc()
-          : base(new("Rolling Disc", "Compute the rolling disc coverage of a region.", "Intersect", "Region", 50, Rank.Min))
+          : base(new Nomen("Rolling Disc", "Compute the rolling disc coverage of a region.", "Intersect", "Region", 50, Rank.Obscure))
         {
         }
 
@@ -56,7 +56,7 @@ namespace IntersectComponents.Regional
             inputs.AddRegion("Region", "Rg", "Region to operate on.").Set(region);
             // This sets the radius default to 2.
             inputs.AddNumber("Radius", "Rd", "Radius of rolling disc.", new(2, 1, 0, 10));
-            inputs.AddPoint("Point","Pt","Optional start point for limiting the rolling disc region.", required:Requirement.Optional);
+            inputs.AddPoint("Point","Pt","Optional start point for limiting the rolling disc region.", required:Requirement.MayBeMissing);
         }
 
         /// <summary>

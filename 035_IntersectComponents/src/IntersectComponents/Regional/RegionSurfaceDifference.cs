@@ -12,7 +12,7 @@ public sealed class RegionSurfaceDifference : Component
         "Intersect",
         "Operators",
         55,
-        Rank.Standard))
+        Rank.Normal))
   {
   }
 
@@ -34,7 +34,7 @@ public sealed class RegionSurfaceDifference : Component
     inputs.AddSurface("Surface", "Sf", "Surface to subtract.")
       .Set([surface]);
 
-    inputs[1].AccessVariability = AccessVariability.Static;
+    inputs[1].AccessVariability = AccessVariability.None;
   }
 
   protected override void AddOutputs(OutputAdder outputs)

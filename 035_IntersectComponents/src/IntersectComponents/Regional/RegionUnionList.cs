@@ -12,7 +12,7 @@ public sealed class RegionUnionList : Component
         "Intersect",
         "Operators",
         50,
-        Rank.Standard))
+        Rank.Normal))
   {
   }
 
@@ -23,7 +23,7 @@ public sealed class RegionUnionList : Component
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddRegion("Regions", "Rg", "Closed, planar regions to combine.", Access.List);
+    inputs.AddRegion("Regions", "Rg", "Closed, planar regions to combine.", Access.Twig);
   }
 
   protected override void AddOutputs(OutputAdder outputs)

@@ -12,7 +12,7 @@ public sealed class RegionWithoutHoles : Component
         "Intersect",
         "Region",
         20,
-        Rank.Standard))
+        Rank.Normal))
   {
   }
 

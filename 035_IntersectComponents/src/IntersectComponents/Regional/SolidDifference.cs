@@ -32,23 +32,23 @@ public sealed class SolidDifference : Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddSurface("Surface", "Sf", "Surface to subtract from, i.e. the minuend.", Access.Item, Requirement.Required)
+      inputs.AddSurface("Surface", "Sf", "Surface to subtract from, i.e. the minuend.", Access.Item, Requirement.MustExist)
             .Set(new Box(Plane.WorldXY,
                               new Interval(-4.0, 4.0), new Interval(-4.0, 4.0), new Interval(0.0, 0.5)));
 
       // The default subtrahend is a thin slab rotated in the XY plane that crosses the default
       // minuend, so the sample inputs give a visible cut.
-      inputs.AddSurface("Subtrahends", "Sb", "Set of surfaces to subtract, i.e. the subtrahends", Access.List, Requirement.Required)
+      inputs.AddSurface("Subtrahends", "Sb", "Set of surfaces to subtract, i.e. the subtrahends", Access.Twig, Requirement.MustExist)
             .Set(new Box(new Plane(new Point3d(1.0, 0.0, 0.0),
                                    new Vector3d(2.0, 1.0, 0.0),
                                    new Vector3d(-1.0, 2.0, 0.0)),
                               new Interval(-0.2, 0.2), new Interval(-2.0, 6.0), new Interval(-1.0, 1.0)))
-            .AccessVariability = AccessVariability.Fixed;
+            .AccessVariability = AccessVariability.None;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Result", "Sf", "Remaining surfaces.", Access.List);
+      outputs.AddSurface("Result", "Sf", "Remaining surfaces.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -68,9 +68,9 @@ public sealed class SolidDifference : Component
         _ = access.GetITwig(1, out var twig);
         items = twig.NonNullItems.ToArray();
       }
-      _ = access.GetTolerance(out var tol);
+      _ = access.GetTolerance(out double tol);
 
-      var surfB = items.ToBreps().ToArray();
+      var surfB = SurfaceBroker.ToBreps(items).ToArray();
       // Items that cannot be turned into a Brep come back as null and are dropped before the
       // Boolean call.
       surfB = surfB.RemoveAll(b => b == null);
@@ -82,7 +82,7 @@ public sealed class SolidDifference : Component
         return;
       }
 
-      var surfA = aPear.Item.ToBrep();
+      var surfA = SurfaceBroker.ToBrep(aPear.Item);
 
       var breps = Brep.CreateBooleanDifference(new[] { surfA }, surfB, tol);
       // An empty or null result can mean either that the cutters missed the minuend or that they
@@ -119,7 +119,7 @@ public sealed class SolidDifference : Component
           metas = new MetaData[breps.Length];
           metas.SetAll(aPear.Meta);
         }
-        _ = access.SetTwig(0, breps, metas);
+        access.SetTwig(0, breps, metas);
       }
     }
   }

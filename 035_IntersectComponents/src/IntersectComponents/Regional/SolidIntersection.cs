@@ -27,23 +27,23 @@ public sealed class SolidIntersection : Component
     {
       // Both default boxes are centred near the origin, and B is tilted along (1,2,5), so the
       // sample inputs overlap.
-      var parA = inputs.AddSurface("Surface A", "SA", "First surface for intersection.", Access.Item, Requirement.Required)
+      var parA = inputs.AddSurface("Surface A", "SA", "First surface for intersection.", Access.Item, Requirement.MustExist)
                        .Set(new Box(Plane.WorldXY,
                             new Interval(-5.0, 5.0), new Interval(-5.0, 5.0), new Interval(0.0, 0.5)));
 
-      var parB = inputs.AddSurface("Surface B", "Sb", "Second surface for intesection.", Access.Item, Requirement.Required)
+      var parB = inputs.AddSurface("Surface B", "Sb", "Second surface for intesection.", Access.Item, Requirement.MustExist)
                        .Set(new Box(new Plane(new Point3d(0.0, 0.0, 0.0), new Vector3d(1.0, 2.0, 5.0)),
                                     new Interval(-1.0, 1.0), new Interval(-1.0, 1.0), new Interval(-3.0, 3.0)));
 
       // Fixed access variability stops users switching these inputs to list or tree access,
       // although Process also handles list access.
-      parA.AccessVariability = AccessVariability.Fixed;
-      parB.AccessVariability = AccessVariability.Fixed;
+      parA.AccessVariability = AccessVariability.None;
+      parB.AccessVariability = AccessVariability.None;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Result", "Sf", "Remaining surfaces.", Access.List);
+      outputs.AddSurface("Result", "Sf", "Remaining surfaces.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -56,13 +56,13 @@ public sealed class SolidIntersection : Component
       {
         _ = access.GetIPear(0, out var a);
         pearsA = new[] { a };
-        breps_a = new[] { a.Item.ToBrep() };
+        breps_a = new[] { SurfaceBroker.ToBrep(a.Item) };
       }
       else
       {
         _ = access.GetITwig(0, out var twig);
         pearsA = twig.NonNullPears.ToArray();
-        breps_a = pearsA.Convert(p => p.Item.ToBrep());
+        breps_a = pearsA.Convert(p => SurfaceBroker.ToBrep(p.Item));
       }
 
       IPear[] pearsB = null;
@@ -71,16 +71,16 @@ public sealed class SolidIntersection : Component
       {
         _ = access.GetIPear(1, out var b);
         pearsB = new[] { b };
-        breps_b = new[] { b.Item.ToBrep() };
+        breps_b = new[] { SurfaceBroker.ToBrep(b.Item) };
       }
       else
       {
         _ = access.GetITwig(1, out var twig);
         pearsB = twig.NonNullPears.ToArray();
-        breps_b = pearsB.Convert(p => p.Item.ToBrep());
+        breps_b = pearsB.Convert(p => SurfaceBroker.ToBrep(p.Item));
       }
 
-      _ = access.GetTolerance(out var tol);
+      _ = access.GetTolerance(out double tol);
 
       // Removing nulls here can leave breps_a shorter than pearsA, so the two arrays are not
       // index-aligned after this point.
@@ -125,7 +125,7 @@ public sealed class SolidIntersection : Component
             else
             {
               var metaList = new[] { metadata, pear.Meta };
-              metadata = MetaData.Merge(MergeBehaviour.Union, metaList);
+              metadata = MetaData.Merge(MergeBehaviour.Keep, metaList);
             }
           }
         }

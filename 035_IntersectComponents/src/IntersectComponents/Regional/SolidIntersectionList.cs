@@ -19,7 +19,7 @@ public sealed class SolidIntersectionList : Component
     public SolidIntersectionList()
       : base(new Nomen("Solid Intersection List",
                        "Compute the volume shared by every surface in a list of surfaces.",
-                       "Intersect", "Operators", rank: Rank.XL10))
+                       "Intersect", "Operators", rank: Rank.Important))
     { }
 
     public SolidIntersectionList(IReader reader) : base(reader) { }
@@ -39,26 +39,26 @@ public sealed class SolidIntersectionList : Component
       plane.Rotate(random.NextDouble(0.0, Math.PI), random.NextUnitVector3D());
       var b2 = new Box(plane, x, y, z);
 
-      inputs.AddSurface("Surfaces", "Sf", "Surfaces to intersect.", Access.List, Requirement.Required)
+      inputs.AddSurface("Surfaces", "Sf", "Surfaces to intersect.", Access.Twig, Requirement.MustExist)
             .Set(b1, b2);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Result", "Sf", "Volume shared by all input surfaces.", Access.List);
+      outputs.AddSurface("Result", "Sf", "Volume shared by all input surfaces.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
     {
       _ = access.GetITwig(0, out var surfaceTwig);
-      _ = access.GetTolerance(out var tol);
+      _ = access.GetTolerance(out double tol);
 
       var allPears = new List<IPear>();
       var allBreps = new List<Brep>();
       // The pear is added only when its Brep is too, so allPears and allBreps stay index-aligned.
       foreach (var pear in surfaceTwig.NonNullPears)
       {
-        var brep = pear.Item.ToBrep();
+        var brep = SurfaceBroker.ToBrep(pear.Item);
         if (brep != null)
         {
           allPears.Add(pear);

@@ -35,7 +35,7 @@ public sealed class SolidUnion : Component
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Result", "Sf", "Unioned surfaces.", Access.List);
+      outputs.AddSurface("Result", "Sf", "Unioned surfaces.", Access.Twig);
     }
 
     /// <summary>
@@ -70,11 +70,11 @@ public sealed class SolidUnion : Component
         _ = access.GetIPear(i, out var currentPear);
         pears[i] = currentPear;
       }
-      _ = access.GetTolerance(out var tol);
+      _ = access.GetTolerance(out double tol);
 
       // Every input may be missing, so pears can hold nulls; they go away only after conversion to
       // Brep, and pears is not filtered.
-      var surfaces = pears.Convert(p => p.Item.ToBrep());
+      var surfaces = pears.Convert(p => SurfaceBroker.ToBrep(p.Item));
       surfaces = surfaces.RemoveAll(c => c == null);
       if (surfaces.Length == 0)
       {
@@ -92,6 +92,6 @@ public sealed class SolidUnion : Component
 
       // The union result is not null-checked here, and no metadata is carried over.
       var breps = Brep.CreateBooleanUnion(surfaces, tol);
-      _ = access.SetTwig<Brep>(0, breps);
+      access.SetTwig<Brep>(0, breps);
     }
 }

@@ -19,7 +19,7 @@ public sealed class SolidUnionList : Component
     public SolidUnionList()
       : base(new Nomen("Solid Union List",
                        "Compute the solid union of a list of surfaces.",
-                       "Intersect", "Operators", rank: Rank.L3))
+                       "Intersect", "Operators", rank: Rank.Normal))
     { }
 
     public SolidUnionList(IReader reader) : base(reader) { }
@@ -39,25 +39,25 @@ public sealed class SolidUnionList : Component
       plane.Rotate(random.NextDouble(0.0, Math.PI), random.NextUnitVector3D());
       var b3 = new Box(plane, x, y, z);
 
-      inputs.AddSurface("Surfaces", "Sf", "Surfaces to combine.", Access.List, Requirement.Required)
+      inputs.AddSurface("Surfaces", "Sf", "Surfaces to combine.", Access.Twig, Requirement.MustExist)
             .Set(b1, b2, b3);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Union", "Un", "Combined surfaces.", Access.List);
+      outputs.AddSurface("Union", "Un", "Combined surfaces.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
     {
       _ = access.GetITwig(0, out var surfaceTwig);
-      _ = access.GetTolerance(out var tol);
+      _ = access.GetTolerance(out double tol);
 
       var acceptedBreps = new List<Brep>();
       // Only the raw items are read, so no input metadata reaches the output.
       foreach (var item in surfaceTwig.NonNullItems)
       {
-        var brep = item.ToBrep();
+        var brep = SurfaceBroker.ToBrep(item);
         if (brep != null)
         {
           acceptedBreps.Add(brep);
@@ -84,6 +84,6 @@ public sealed class SolidUnionList : Component
         access.AddError("Union Failure", "Solid union yielded an empty result.");
         return;
       }
-      _ = access.SetTwig<Brep>(0, result);
+      access.SetTwig<Brep>(0, result);
     }
 }

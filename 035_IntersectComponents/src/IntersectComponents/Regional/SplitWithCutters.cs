@@ -31,7 +31,7 @@ namespace IntersectComponents.Regional
     /// </summary>
     public SplitWithCutters() : base(new Nomen("Split With Cutters",
       "Split a surface with one or more cutter shapes.",
-      "Intersect", "Operators", 20, Rank.Prototype0))
+      "Intersect", "Operators", 20, Rank.Obscure))
     { }
 
     public SplitWithCutters(IReader reader) : base(reader) { }
@@ -41,11 +41,11 @@ namespace IntersectComponents.Regional
       SurfaceParameter sf = inputs.AddSurface("Surface", "Sf", "Surface to split.");
       sf.Set(new Box(Plane.WorldXY, new Interval(-4, 4), new Interval(-4, 4), new Interval(0, 4)));
 
-      SurfaceParameter cutters = inputs.AddSurface("Cutters", "Ct", "Cutter shapes.", Access.Item, Requirement.AtLeastOne);
+      SurfaceParameter cutters = inputs.AddSurface("Cutters", "Ct", "Cutter shapes.", Access.Item, Requirement.MustExist);
       cutters.Set(new Sphere(new Point3d(2, 2, 2), 3));
       // Cutters may switch between item and list access, so CollectCutters checks the actual
       // access mode on each solve.
-      cutters.AccessVariability = AccessVariability.Modifying;
+      cutters.AccessVariability = AccessVariability.ItemsAndTwigs;
     }
 
     protected override void AddOutputs(OutputAdder outputs)

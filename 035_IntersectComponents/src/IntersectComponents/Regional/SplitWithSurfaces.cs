@@ -25,7 +25,7 @@ namespace IntersectComponents.Regional
   {
     public SplitWithSurfaces() : base(new Nomen("Split with Surfaces",
       "Split a curve with one or more surfaces.",
-      "Intersect", "Operators", 20, Rank.Prototype0))
+      "Intersect", "Operators", 20, Rank.Obscure))
     { }
 
     public SplitWithSurfaces(IReader reader) : base(reader) { }
@@ -38,7 +38,7 @@ namespace IntersectComponents.Regional
       SurfaceParameter sf = inputs.AddSurface("Cutters", "Sf", "Surface or mesh cutter(s).");
       sf.Set(new PlaneSurface(Plane.WorldXY, new Interval(-5, 5), new Interval(-5, 5)));
       sf.AcceptMeshes = true;
-      sf.AccessVariability = AccessVariability.Modifying;
+      sf.AccessVariability = AccessVariability.ItemsAndTwigs;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -75,7 +75,7 @@ namespace IntersectComponents.Regional
       // The angular tolerance starts at default and is only overwritten if the document supplies
       // one.
       Angle aTol = default;
-      access.GetTolerance(ref aTol);
+      access.GetTolerance(out aTol);
 
       var ts = new List<double>();
       CancellationToken token = access.Solution.Token;
@@ -174,7 +174,7 @@ namespace IntersectComponents.Regional
 
       switch (SurfaceBroker.CastOrConvert(item, out Surface sf, out Brep b, out SubD sd))
       {
-        case SurfaceLikeType.Surface:
+        case SurfaceLikeType.Surf:
           surfs.Add(sf);
           break;
         case SurfaceLikeType.Brep:

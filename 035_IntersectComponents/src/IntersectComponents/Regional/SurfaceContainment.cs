@@ -22,7 +22,7 @@ namespace IntersectComponents.Regional
   {
     public SurfaceContainment() : base(new Nomen("Surface Containment",
       "Determine whether a point is contained inside one or more closed surfaces.",
-      "Intersect", "Relation", 3, Rank.Mathwork))
+      "Intersect", "Relation", 3, Rank.Normal))
     { }
 
     public SurfaceContainment(IReader reader) : base(reader) { }
@@ -34,7 +34,7 @@ namespace IntersectComponents.Regional
       SurfaceParameter sf = inputs.AddSurface("Surfaces", "Sf", "Surfaces to include in the search.", Access.Twig);
       sf.Set(sphere);
 
-      PointParameter pt = inputs.AddPoint("Point", "Pt", "Point for inclusion test.");
+      Point3Parameter pt = inputs.AddPoint("Point", "Pt", "Point for inclusion test.");
       pt.Set(new Point3d(0, 0, 0));
 
       BooleanParameter st = inputs.AddBoolean("Strict", "St", "If true, the inclusion is strict.");

@@ -26,7 +26,7 @@ namespace IntersectComponents.Regional
   {
     public TrimSolid() : base(new Nomen("Trim Solid",
       "Cut holes into a shape with a set of solid cutters.",
-      "Intersect", "Operators", 1, Rank.Prototype0))
+      "Intersect", "Operators", 1, Rank.Obscure))
     { }
 
     public TrimSolid(IReader reader) : base(reader) { }
@@ -38,16 +38,16 @@ namespace IntersectComponents.Regional
 
       SurfaceParameter ct = inputs.RegularAdder.AddSurface("Cutters", "Ct", "Set of solids to cut with.", Access.Twig);
       ct.Set(new Sphere(new Point3d(1.0, 1.0, 0.0), 2.0));
-      ct.AccessVariability = AccessVariability.Modifying;
+      ct.AccessVariability = AccessVariability.ItemsAndTwigs;
     }
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
       outputs.AddSurface("Outside", "Ot", "Trimmed surface fragments falling outside of the cutters.",
-        group: "Side", groupColor: OpenColor.Lime5);
+        category: "Side", colour: OpenColor.Lime5);
 
       outputs.AddHiddenSurface("Inside", "In", "Trimmed surface fragments falling within the cutters.",
-        group: "Side", groupColor: OpenColor.Pink6);
+        category: "Side", colour: OpenColor.Pink6);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins =>
@@ -106,13 +106,13 @@ namespace IntersectComponents.Regional
       {
         // Only the first face of each fragment is sampled, so a fragment whose faces lie on both
         // sides of a cutter is classed by that face alone.
-        Point3d spt = fragment.Faces[0].PointOnIsoInterior(ref _);
+        Point3d spt = fragment.Faces[0].PointOnIsoInterior(out _);
         bool isInside = false;
         for (int i = 0; i < sfBrep.Length; i++)
         {
           // The test is non-strict, so a sample point on a cutter boundary counts as inside; being
           // inside any one cutter is enough.
-          if (sfBrep[i].IsPointInside(spt, tol, strict: false))
+          if (sfBrep[i].IsPointInside(spt, tol, strictlyIn: false))
           {
             isInside = true;
             break;

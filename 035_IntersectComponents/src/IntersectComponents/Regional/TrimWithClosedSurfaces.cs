@@ -36,14 +36,14 @@ namespace IntersectComponents.Regional {
       cutters.Set(new Sphere(Point3d.Origin, 2));
       cutters.AcceptMeshes = true;
       // Access is fixed to item, yet CollectCutters also reads a list when access is not item.
-      cutters.AccessVariability = AccessVariability.Fixed;
+      cutters.AccessVariability = AccessVariability.None;
     }
 
     /// <inheritdoc/>
     protected override void AddOutputs(OutputAdder outputs) {
-      outputs.AddCurve("Outside", "Ex", "Curve fragments outside the cutters.", Access.List);
-      outputs.AddCurve("Inside", "In", "Curve fragments inside the cutters.", Access.List);
-      outputs.AddPoint("Points", "Pt", "Splitting points on the surfaces, ordered along the curve.", Access.List);
+      outputs.AddCurve("Outside", "Ex", "Curve fragments outside the cutters.", Access.Twig);
+      outputs.AddCurve("Inside", "In", "Curve fragments inside the cutters.", Access.Twig);
+      outputs.AddPoint("Points", "Pt", "Splitting points on the surfaces, ordered along the curve.", Access.Twig);
     }
     IEnumerable<Guid> IPinCushion.SupportedPins {
       get {
@@ -67,7 +67,7 @@ namespace IntersectComponents.Regional {
       // Tolerances.
       access.GetTolerance(out double tol);
       Angle maxAngleDeg = default;
-      access.GetTolerance(ref maxAngleDeg);
+      access.GetTolerance(out maxAngleDeg);
 
       // Open cutters were still collected for splitting, so only classification is affected.
       if(anyOpen) {
@@ -202,7 +202,7 @@ namespace IntersectComponents.Regional {
           continue;
         }
         switch(SurfaceBroker.CastOrConvert(item, out var ns, out var b, out var sd)) {
-        case SurfaceLikeType.Nurbs:
+        case SurfaceLikeType.Surf:
           // Add as is for splitting; only a solid Brep can classify.
           surfs.Add(ns);
           // A closed NURBS surface such as the default sphere can yield a solid Brep that

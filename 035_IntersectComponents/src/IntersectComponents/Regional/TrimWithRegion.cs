@@ -33,14 +33,14 @@ namespace IntersectComponents.Regional {
       inputs.AddCurve("Curve", "Cr", "Curve to trim.", Access.Item).Set(
         new LineCurve(new Point3d(-5, 0, 0), new Point3d(5, 0, 0)));
       inputs.AddRegion("Region", "Rg", "Region to trim against.", Access.Item).Set(
-        (Region)new Circle(Plane.WorldXY, 2));
+        Region.CreateFromCurves(new ArcCurve(new Circle(Plane.WorldXY, 2))));
     }
 
     /// <inheritdoc/>
     protected override void AddOutputs(OutputAdder outputs) {
-      outputs.AddCurve("Outside", "Ex", "Curve fragments outside the regions.", Access.List);
-      outputs.AddCurve("Inside", "In", "Curve fragments inside the regions.", Access.List);
-      outputs.AddPoint("Points", "Pt", "Splitting points at region boundaries, ordered along the curve.", Access.List);
+      outputs.AddCurve("Outside", "Ex", "Curve fragments outside the regions.", Access.Twig);
+      outputs.AddCurve("Inside", "In", "Curve fragments inside the regions.", Access.Twig);
+      outputs.AddPoint("Points", "Pt", "Splitting points at region boundaries, ordered along the curve.", Access.Twig);
     }
     IEnumerable<Guid> IPinCushion.SupportedPins {
       get {
@@ -111,7 +111,7 @@ namespace IntersectComponents.Regional {
         // A midpoint on the boundary counts as outside, so only fragments clearly within the
         // region are inside.
         if(relation == RegionRelation.Outside ||
-           relation == RegionRelation.Coincident) {
+           relation == RegionRelation.OnOuter) {
           outsideFrags.Add(frag);
         } else {
           insideFrags.Add(frag);

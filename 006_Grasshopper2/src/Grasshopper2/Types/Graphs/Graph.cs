@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper2.Data.Meta;
 using GrasshopperIO;
 using Rhino.Geometry;
 
@@ -9,7 +12,7 @@ namespace Grasshopper2.Types.Graphs;
 /// attributes.
 /// </summary>
 [IoId("00000000-3b7e-4f1a-8c55-9e2d60a4b7c3")]
-public sealed class Graph : IStorable, IEquatable<Graph>, IComparable<Graph>
+public sealed partial class Graph : IStorable, IEquatable<Graph>, IComparable<Graph>
 {
   public Graph(Nodes nodes, Edges edges)
   {
@@ -54,6 +57,88 @@ public sealed class Graph : IStorable, IEquatable<Graph>, IComparable<Graph>
     }
 
     return new Graph(new Nodes(nodes, null), new Edges(edges, null));
+  }
+
+  /// <summary>
+  /// A graph of located nodes joined by two-way edges given as pairs of node indices.
+  /// </summary>
+  public static Graph Create(IEnumerable<Point3d> points, IEnumerable<(int, int)> edges)
+  {
+    var nodes = points.Select(p => new Node(p)).ToArray();
+    var links = edges.Select(e => new Edge(e.Item1, e.Item2)).ToArray();
+    return new Graph(new Nodes(nodes, null), new Edges(links, null));
+  }
+
+  /// <summary>
+  /// A grid graph of rows by columns: each node is joined to its next neighbour in its row and in its
+  /// column; a wrapped direction also joins the last node back to the first. Node i is at row
+  /// i / columns, column i % columns. Attribute functions may be null.
+  /// </summary>
+  public static Graph CreateOrthogonal(int rows, int columns, bool wrapColumns, bool wrapRows,
+    Func<(int Row, int Column), Point3d> location,
+    Func<(int Row, int Column), MetaData> nodeAttributes,
+    Func<(int Row, int Column), (int Row, int Column), MetaData> edgeAttributes)
+  {
+    var nodes = new List<Node>();
+    var nodeMeta = new List<MetaData>();
+    for (int r = 0; r < rows; r++)
+      for (int c = 0; c < columns; c++)
+      {
+        var meta = nodeAttributes?.Invoke((r, c));
+        int index = -1;
+        if (!meta.IsNullOrEmpty())
+        {
+          index = nodeMeta.Count;
+          nodeMeta.Add(meta);
+        }
+        nodes.Add(new Node(location((r, c)), index));
+      }
+
+    var edges = new List<Edge>();
+    var edgeMeta = new List<MetaData>();
+    void Link((int Row, int Column) a, (int Row, int Column) b)
+    {
+      var meta = edgeAttributes?.Invoke(a, b);
+      int index = -1;
+      if (!meta.IsNullOrEmpty())
+      {
+        index = edgeMeta.Count;
+        edgeMeta.Add(meta);
+      }
+      edges.Add(new Edge(a.Row * columns + a.Column, b.Row * columns + b.Column, true, index));
+    }
+
+    for (int r = 0; r < rows; r++)
+      for (int c = 0; c < columns; c++)
+      {
+        if (c + 1 < columns) Link((r, c), (r, c + 1));
+        else if (wrapColumns && columns > 2) Link((r, c), (r, 0));
+        if (r + 1 < rows) Link((r, c), (r + 1, c));
+        else if (wrapRows && rows > 2) Link((r, c), (0, c));
+      }
+
+    return new Graph(new Nodes(nodes.ToArray(), nodeMeta.ToArray()), new Edges(edges.ToArray(), edgeMeta.ToArray()));
+  }
+
+  /// <summary>
+  /// One graph holding the nodes and edges of all the graphs (null graphs are skipped); edges keep
+  /// pointing at the nodes of their own graph.
+  /// </summary>
+  public static Graph Merge(params Graph[] graphs)
+  {
+    Nodes nodes = new Nodes(null, null);
+    var edges = new List<Edge>();
+    var edgeMeta = new List<MetaData>();
+    foreach (var graph in graphs)
+    {
+      if (graph is null) continue;
+      int shift = nodes.Count, attrShift = edgeMeta.Count;
+      foreach (var e in graph.Edges._edges)
+        edges.Add(new Edge(e.A + shift, e.B + shift, e.Bidirectional, e.Attributes < 0 ? -1 : e.Attributes + attrShift));
+      edgeMeta.AddRange(graph.Edges._attrs);
+      nodes = Nodes.Merge(nodes, graph.Nodes);
+    }
+    return new Graph(nodes, new Edges(edges.ToArray(), edgeMeta.ToArray()));
   }
 
   /// <summary>

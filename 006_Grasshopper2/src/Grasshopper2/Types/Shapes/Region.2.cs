@@ -44,7 +44,7 @@ namespace Grasshopper2.Types.Shapes
     /// A region in the given plane. Every curve is pulled onto the plane; every hole goes to the
     /// first outer boundary that contains it, and holes outside all boundaries are dropped.
     /// </summary>
-    public static Region CreateFromCurves(Plane plane, Curve outer, IEnumerable<Curve> inner)
+    public static Region CreateFromCurves(Plane plane, Curve outer, IEnumerable<Curve> inner = null)
     {
       if (outer is null) return null;
       return Create(plane, new[] { outer }, inner);
@@ -67,6 +67,32 @@ namespace Grasshopper2.Types.Shapes
             return null;
       }
 
+      return Create(plane, outerCurves, inner);
+    }
+
+    /// <summary>
+    /// A region in the plane of a closed planar boundary, with holes pulled onto that plane.
+    /// </summary>
+    public static Region CreateFromCurves(Curve outer, IEnumerable<Curve> inner)
+    {
+      if (outer is null || !outer.TryGetPlane(out Plane plane, Tolerance)) return null;
+      return Create(plane, new[] { outer }, inner);
+    }
+
+    /// <summary>
+    /// A region in the given plane from outer boundaries and holes. With a common plane demanded,
+    /// every curve must lie in that plane; otherwise curves are pulled onto it.
+    /// </summary>
+    public static Region CreateFromCurves(Plane plane, IEnumerable<Curve> outer, IEnumerable<Curve> inner, bool requireCoplanar)
+    {
+      var outerCurves = outer?.Where(c => c is not null).ToArray() ?? Array.Empty<Curve>();
+      if (outerCurves.Length == 0) return null;
+      if (requireCoplanar)
+      {
+        foreach (var curve in outerCurves.Concat(inner ?? Array.Empty<Curve>()))
+          if (curve is not null && !curve.IsInPlane(plane, Tolerance))
+            return null;
+      }
       return Create(plane, outerCurves, inner);
     }
 
@@ -271,6 +297,30 @@ namespace Grasshopper2.Types.Shapes
     /// Where a point given in the coordinates of the region plane lies relative to the region.
     /// </summary>
     public RegionRelation Contains(Point2d point, double tolerance) => Contains(Plane.PointAt(point.X, point.Y), tolerance);
+
+    /// <summary>
+    /// Where a point lies relative to the region, at the region's own tolerance.
+    /// </summary>
+    public RegionRelation Contains(Point3d point) => Contains(point, Tolerance);
+
+    /// <summary>
+    /// Whether a point in the coordinates of the region plane lies strictly inside the region.
+    /// </summary>
+    public bool ContainsFast(Point2d point) => Contains(point, Tolerance) == RegionRelation.Inside;
+
+    /// <summary>
+    /// The map from region plane coordinates to world coordinates.
+    /// </summary>
+    public Transform PlaneToWorld3 => Rhino.Geometry.Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, Plane);
+
+    /// <summary>
+    /// The extents of an outer boundary in the coordinates of the region plane.
+    /// </summary>
+    public (Interval u, Interval v) OuterBounds(int index)
+    {
+      var box = _outer[index].GetBoundingBox(Rhino.Geometry.Transform.PlaneToPlane(Plane, Rhino.Geometry.Plane.WorldXY));
+      return (new Interval(box.Min.X, box.Max.X), new Interval(box.Min.Y, box.Max.Y));
+    }
     #endregion
 
     #region display

@@ -30,6 +30,32 @@ namespace Rhino.Geometry.Collections
 
     public int[] ConnectedTopologyVertices(int topologyVertexIndex, bool sorted) => ConnectedTopologyVertices(topologyVertexIndex);
 
+    /// <summary>
+    /// Puts the edges at the vertex in radial order, walking from face to face; a boundary or
+    /// non-manifold edge comes first if there is one.
+    /// </summary>
+    public bool SortEdges(int topologyVertexIndex)
+    {
+      var t = _mesh.Topo;
+      var edges = t.TopoEdges[topologyVertexIndex];
+      if (edges.Count == 0) return false;
+      int start = edges.FirstOrDefault(e => t.EdgeFaces[e].Count != 2, edges[0]);
+      var sorted = new List<int>();
+      var visited = new HashSet<int>();
+      for (int e = start; e >= 0 && !sorted.Contains(e);)
+      {
+        sorted.Add(e);
+        int face = t.EdgeFaces[e].FirstOrDefault(f => !visited.Contains(f), -1);
+        if (face < 0) break;
+        visited.Add(face);
+        e = t.FaceEdges[face].FirstOrDefault(o => o != e && (t.Edges[o].a == topologyVertexIndex || t.Edges[o].b == topologyVertexIndex), -1);
+      }
+      sorted.AddRange(edges.Where(e => !sorted.Contains(e)).ToList());
+      edges.Clear();
+      edges.AddRange(sorted);
+      return true;
+    }
+
     public int[] ConnectedFaces(int topologyVertexIndex)
     {
       var t = _mesh.Topo;

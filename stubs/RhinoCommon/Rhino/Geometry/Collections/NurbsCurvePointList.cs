@@ -35,6 +35,26 @@ namespace Rhino.Geometry.Collections
 
     public bool MakeRational() { _curve.Rational = true; return true; }
 
+    /// <summary>
+    /// Finds consecutive control points closer than closeTolerance (closeIndices) or stacked
+    /// within stackTolerance (stackedIndices); each index names the first point of a pair. True
+    /// when any are found.
+    /// </summary>
+    public bool ValidateSpacing(double closeTolerance, double stackTolerance, out int[] closeIndices, out int[] stackedIndices)
+    {
+      var close = new List<int>();
+      var stacked = new List<int>();
+      for (int i = 0; i + 1 < Count; i++)
+      {
+        double d = _curve.Location(i).DistanceTo(_curve.Location(i + 1));
+        if (d <= stackTolerance) stacked.Add(i);
+        else if (d < closeTolerance) close.Add(i);
+      }
+      closeIndices = close.ToArray();
+      stackedIndices = stacked.ToArray();
+      return close.Count > 0 || stacked.Count > 0;
+    }
+
     public Polyline ControlPolygon() => new Polyline(Enumerable.Range(0, Count).Select(_curve.Location));
 
     public IEnumerator<ControlPoint> GetEnumerator()
