@@ -15,9 +15,9 @@ public sealed class BendingPoints : Component
 
   protected override void AddOutputs([NotNull] OutputAdder outputs)
   {
-    outputs.AddPoint("Bending Points", "Pb", "Bending points on curve.", Access.List);
-    outputs.AddCurveLocus("Bending Loci", "Lb", "Loci of bending points.", Access.List);
-    outputs.AddCircle("Bending Radii", "Rb", "Osculating circles at bending points.", Access.List);
+    outputs.AddPoint("Bending Points", "Pb", "Bending points on curve.", Access.Twig);
+    outputs.AddCurveLocus("Bending Loci", "Lb", "Loci of bending points.", Access.Twig);
+    outputs.AddCircle("Bending Radii", "Rb", "Osculating circles at bending points.", Access.Twig);
   }
 
   protected override void Process([NotNull] IDataAccess access)

@@ -10,16 +10,16 @@ public sealed class CurveCircularDomains : Component, IPinCushion
   protected override void AddInputs([NotNull] InputAdder inputs)
   {
     var curve = new PolyCurve();
-    curve.Append(new Line(new(-1, 0, 0), new(-1, 1, 0)));
+    curve.Append(new Line(new Point3d(-1, 0, 0), new Point3d(-1, 1, 0)));
     curve.Append(new Arc(new(-1, 1, 0), Vector3d.YAxis, new(0, 1, 0)));
-    curve.Append(new Line(new(0, 1, 0), new(1, 1, 0)));
+    curve.Append(new Line(new Point3d(0, 1, 0), new Point3d(1, 1, 0)));
 
     inputs.AddCurve("Curve", "Cr", "Curve to evaluate.").Set(curve);
   }
 
   protected override void AddOutputs([NotNull] OutputAdder outputs)
   {
-    outputs.AddInterval("Domains", "Ds", "Subdomain where curve is locally circular.", Access.List);
+    outputs.AddInterval("Domains", "Ds", "Subdomain where curve is locally circular.", Access.Twig);
     outputs.AddInteger("Count", "Cn", "Number of locally circular regions.", Access.Item);
   }
 
@@ -37,11 +37,11 @@ public sealed class CurveCircularDomains : Component, IPinCushion
     if (!access.GetItemWithCurveAssistant(0, out var goo, out var assist)) return;
     access.GetTolerance(out double atol);
     Angle aatol = default;
-    access.GetTolerance(ref aatol);
+    access.GetTolerance(out aatol);
 
     Line line = default;
     double devn = default;
-    assist.IsLinear(goo, ref line, ref devn);
+    assist.IsLinear(goo, out line, out devn);
     // A curve within tolerance of a line has no circular stretch, so empty results are returned at
     // once.
     if (devn < atol)
@@ -63,8 +63,8 @@ public sealed class CurveCircularDomains : Component, IPinCushion
       if (locus != goo)
       {
         // Both lengths are measured from the domain start, so t0 and t1 map independently.
-        var dist_0 = locus.GetLength(new(locus.Domain.T0, t0));
-        var dist_1 = locus.GetLength(new(locus.Domain.T0, t1));
+        var dist_0 = locus.GetLength(new Interval(locus.Domain.T0, t0));
+        var dist_1 = locus.GetLength(new Interval(locus.Domain.T0, t1));
 
         assist.ParameterAtLength(goo, dist_0, out t0);
         assist.ParameterAtLength(goo, dist_1, out t1);

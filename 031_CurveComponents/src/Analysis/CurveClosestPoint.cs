@@ -5,7 +5,7 @@ namespace CurveComponents.Analysis;
 public sealed class CurveClosestPoint : Component
 {
   public CurveClosestPoint([NotNull] IReader reader) : base(reader) { }
-  public CurveClosestPoint() : base(new Nomen("Curve Closest Point", "Find the curve locus closest to a given point.", "Curve", "Analysis", rank: Rank.WIPBeta)) { }
+  public CurveClosestPoint() : base(new Nomen("Curve Closest Point", "Find the curve locus closest to a given point.", "Curve", "Analysis", rank: Rank.Obscure)) { }
 
   protected override void AddInputs([NotNull] InputAdder inputs)
   {

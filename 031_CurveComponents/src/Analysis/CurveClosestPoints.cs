@@ -10,7 +10,7 @@ public sealed class CurveClosestPoints : Component
   protected override void AddInputs([NotNull] InputAdder inputs)
   {
     inputs.AddCurve("First Curve", "Ca", "First curve for deviation measurement.").Set(new Circle(Plane.WorldXY, 1));
-    inputs.AddCurve("Second Curve", "Cb", "Second curve for deviation measurement.").Set(new Arc(new(1.5, -0.5, 0), new(1.5, 0.5, 0), new(2, 3, 0)));
+    inputs.AddCurve("Second Curve", "Cb", "Second curve for deviation measurement.").Set(new Arc(new Point3d(1.5, -0.5, 0), new Point3d(1.5, 0.5, 0), new Point3d(2, 3, 0)));
   }
 
   protected override void AddOutputs([NotNull] OutputAdder outputs)

@@ -34,22 +34,22 @@ namespace CurveComponents.Analysis
 
         protected override void AddInputs(InputAdder inputs)
         {
-            IParameter<object>? curve;
+            Parameter? curve;
             IParameter<int>? count;
 
-            curve = inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Regular);
+            curve = inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item);
             curve.Set(new Line(0, 0, 0, 10, 10, 0));
 
-            count = inputs.AddInteger("Count", "Cn", "Number of divisions per span.", new UiInteger(10, 1, 50), Access.Regular);
+            count = inputs.AddInteger("Count", "Cn", "Number of divisions per span.", new UiInteger(10, 1, 50), Access.Item);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
+            outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
 
-            outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.List);
+            outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.Twig);
 
-            outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.List);
+            outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -108,16 +108,16 @@ namespace CurveComponents.Analysis
 
         protected override void AddInputs(InputAdder inputs)
         {
-            IParameter<object>? curve;
+            Parameter? curve;
             IParameter<int>? count;
-            IParameter<ContinuousDistribution>? shaper;
+            Parameter<ContinuousDistribution>? shaper;
 
-            curve = inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Regular);
+            curve = inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item);
             curve.Set(new Line(-10, 0, 0, 10, 0, 0));
 
-            count = inputs.AddInteger("Count", "Cn", "Number of segments.", new UiInteger(100, 1, 1000), Access.Regular);
+            count = inputs.AddInteger("Count", "Cn", "Number of segments.", new UiInteger(100, 1, 1000), Access.Item);
 
-            shaper = inputs.AddContinuous("Distribution", "Cd", "Continuous distribution to apply.", Access.Regular);
+            shaper = inputs.AddContinuous("Distribution", "Cd", "Continuous distribution to apply.", Access.Item);
             shaper.Set(ContinuousDistribution.CreateUniform(0, 1));
 
             inputs.AddRandom("Random engine used to sample distribution.");
@@ -125,9 +125,9 @@ namespace CurveComponents.Analysis
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
-            outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.List);
-            outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.List);
+            outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
+            outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.Twig);
+            outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -222,11 +222,11 @@ namespace CurveComponents.Analysis
         {
             IParameter<int>? count;
 
-            count = inputs.RegularAdder.AddInteger("Count", "N", "Number of steps between loci.", new UiInteger(10, 1, 100), Access.Regular);
+            count = inputs.RegularAdder.AddInteger("Count", "N", "Number of steps between loci.", new UiInteger(10, 1, 100), Access.Item);
 
-            inputs.AddHiddenEnum<DivisionEndOptions>("Start Options", "Os", "Options for the start of the division sequence.", "Options", OpenColor.Yellow5, DivisionEndOptions.Normal, Access.Regular);
+            inputs.AddHiddenEnum<DivisionEndOptions>("Start Options", "Os", "Options for the start of the division sequence.", "Options", OpenColor.Yellow5, DivisionEndOptions.Normal, Access.Item);
 
-            inputs.AddHiddenEnum<DivisionEndOptions>("End Options", "Oe", "Options for the end of the division sequence.", "Options", OpenColor.Yellow6, DivisionEndOptions.Normal, Access.Regular);
+            inputs.AddHiddenEnum<DivisionEndOptions>("End Options", "Oe", "Options for the end of the division sequence.", "Options", OpenColor.Yellow6, DivisionEndOptions.Normal, Access.Item);
 
             inputs[1].CustomValues.Set("__icon", "DivisionStartOptions");
             inputs[2].CustomValues.Set("__icon", "DivisionEndOptions");
@@ -234,7 +234,7 @@ namespace CurveComponents.Analysis
 
         protected override void AddOutputs(ModularOutputAdder outputs)
         {
-            outputs.RegularAdder.AddCurveLocus("Loci", "Ls", "Equally spaced curve loci.", Access.List);
+            outputs.RegularAdder.AddCurveLocus("Loci", "Ls", "Equally spaced curve loci.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -315,13 +315,13 @@ namespace CurveComponents.Analysis
 
         protected override void AddInputs(InputAdder inputs)
         {
-            IParameter<object>? curve;
-            IParameter<CurveLocus>? locus;
+            Parameter? curve;
+            Parameter<CurveLocus>? locus;
 
-            curve = inputs.AddCurve("Curve", "Cr", "Curve to evaluate.", Access.Regular);
+            curve = inputs.AddCurve("Curve", "Cr", "Curve to evaluate.", Access.Item);
             curve.Set(new Circle(Plane.WorldXY, 1));
 
-            locus = inputs.AddCurveLocus("Locus", "Lc", "Curve locus to evaluate at.", Access.Regular);
+            locus = inputs.AddCurveLocus("Locus", "Lc", "Curve locus to evaluate at.", Access.Item);
             locus.Set(CurveLocus.FromRatio(0.5));
         }
 
@@ -352,7 +352,7 @@ namespace CurveComponents.Analysis
             Vector3d tangent;
 
             point = curvaceous.EvaluatePosition(curve, parameter);
-            tangent = curvaceous.EvaluateTangent(curve, parameter);
+            tangent = curvaceous.EvaluateTangent(curve, parameter, CurveEvaluationSide.Default);
 
             access.SetItem(0, point);
             // The tangent carries the point as a display anchor, so it is drawn from the evaluated
@@ -373,17 +373,17 @@ namespace CurveComponents.Analysis
 
         protected override void AddInputs(InputAdder inputs)
         {
-            IParameter<object>? curve;
-            IParameter<double>? length;
-            IParameter<bool>? usePercentage;
+            Parameter? curve;
+            Parameter<double>? length;
+            Parameter<bool>? usePercentage;
 
-            curve = inputs.AddCurve("Curve", "Cr", "Curve to evaluate.", Access.Regular);
+            curve = inputs.AddCurve("Curve", "Cr", "Curve to evaluate.", Access.Item);
             curve.Set(new Circle(Plane.WorldXY, 1));
 
-            length = inputs.AddNumber("Length", "Ln", "Arc- or normalised length along the curve.", Access.Regular);
+            length = inputs.AddNumber("Length", "Ln", "Arc- or normalised length along the curve.", Access.Item);
             length.Set(0.5);
 
-            usePercentage = inputs.AddBoolean("Normalised", "Nr", "If true, the given length is assumed to be normalised. If false, the given length is taken to mean real-world length along the curve.", Access.Regular);
+            usePercentage = inputs.AddBoolean("Normalised", "Nr", "If true, the given length is assumed to be normalised. If false, the given length is taken to mean real-world length along the curve.", Access.Item);
             usePercentage.Set(true);
         }
 
@@ -433,7 +433,7 @@ namespace CurveComponents.Analysis
             Vector3d tangent;
 
             point = curvaceous.EvaluatePosition(curve, parameter);
-            tangent = curvaceous.EvaluateTangent(curve, parameter);
+            tangent = curvaceous.EvaluateTangent(curve, parameter, CurveEvaluationSide.Default);
 
             access.SetItem(0, point);
             access.SetItem(1, tangent, MetaData.Empty.Add(StandardNames.Display.Anchor, point));
@@ -453,14 +453,14 @@ namespace CurveComponents.Analysis
 
         protected override void AddInputs(InputAdder inputs)
         {
-            IParameter<Rectangle3d>? rectangle;
+            Parameter<Rectangle3d>? rectangle;
 
-            rectangle = inputs.AddRectangle("Rectangle", "Rc", "Rectangle to measure.", Access.Regular);
+            rectangle = inputs.AddRectangle("Rectangle", "Rc", "Rectangle to measure.", Access.Item);
             rectangle.Set(new Rectangle3d(Plane.WorldXY, 2, 3));
 
-            inputs.AddNumber("U Parameter", "Ut", "Normalised $u$ parameter, along the width.", new UiNumber(3, 0.5M, 0M, 1M), Access.Regular);
+            inputs.AddNumber("U Parameter", "Ut", "Normalised $u$ parameter, along the width.", new UiNumber(3, 0.5M, 0M, 1M), Access.Item);
 
-            inputs.AddNumber("V Parameter", "Vt", "Normalised $v$ parameter, along the height.", new UiNumber(3, 0.5M, 0M, 1M), Access.Regular);
+            inputs.AddNumber("V Parameter", "Vt", "Normalised $v$ parameter, along the height.", new UiNumber(3, 0.5M, 0M, 1M), Access.Item);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -543,16 +543,16 @@ namespace CurveComponents.Analysis
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCurve("Curve", "Cr", "Curve to explode.", Access.Regular).Set(new Circle(Plane.WorldXY, 1));
+            inputs.AddCurve("Curve", "Cr", "Curve to explode.", Access.Item).Set(new Circle(Plane.WorldXY, 1));
 
-            inputs.Add(CreateRetainParameter(), Requirement.Required);
+            inputs.Add(CreateRetainParameter(), Requirement.MustExist);
         }
 
         static BooleanParameter CreateRetainParameter()
         {
             BooleanParameter
                 retain;
-            retain = new BooleanParameter(new Nomen("Retain Polylines", "Keep consecutive linear segments together as polylines.", null, null, 0, (Rank)21), Access.Regular);
+            retain = new BooleanParameter(new Nomen("Retain Polylines", "Keep consecutive linear segments together as polylines.", null, null, 0, (Rank)21), Access.Item);
             retain.UserName = "Rp";
 
             retain.Presets.Add("Retain", "Consecutive lines and polylines stay one polyline.", true);
@@ -565,9 +565,9 @@ namespace CurveComponents.Analysis
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddCurve("Fragments", "Fr", "Curve fragments which make up the input curve.", Access.List);
+            outputs.AddCurve("Fragments", "Fr", "Curve fragments which make up the input curve.", Access.Twig);
 
-            outputs.AddPoint("Vertices", "Vt", "Vertices at fragment transitions.", Access.List);
+            outputs.AddPoint("Vertices", "Vt", "Vertices at fragment transitions.", Access.Twig);
 
             outputs.AddInteger("Count", "Fn", "Explosion fragment count.");
         }
@@ -613,7 +613,7 @@ namespace CurveComponents.Analysis
                     end;
                 start = end = default;
 
-                curvature.GetEndPoints(curves[i], ref start, ref end);
+                curvature.GetEndPoints(curves[i], out start, out end);
 
                 // Only the first fragment adds its start point; every fragment adds its end,
                 // assuming each fragment starts where the previous one ends.

@@ -10,13 +10,12 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Components;
 using Rhino.Geometry;
 using Rhino.UI;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Extensions;
 
 namespace CurveComponents.Analysis

@@ -7,7 +7,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Components;
 

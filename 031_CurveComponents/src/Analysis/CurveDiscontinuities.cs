@@ -8,7 +8,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Components;
@@ -65,7 +64,7 @@ namespace CurveComponents.Analysis
                 .Set(polycurve);
             // Input index order matters: Process reads curve, level and ends at indices 0, 1 and
             // 2.
-            inputs.AddEnum("Level", "Lv", "Highest level of discontinuity to report.", DiscontinuityLevel.C2);
+            inputs.AddEnum("Level", "Lv", "Highest level of discontinuity to report.", DiscontinuityLevel.G2_Curvature);
             inputs.AddBoolean("Ends", "En", "Include the ends of open curves.",
                     ("Include", "The ends of open curves are marked with G0 discontinuities."),
                     ("Exclude", "The ends of open curves are not marked at all."))
@@ -90,7 +89,7 @@ namespace CurveComponents.Analysis
             var discs = assistant.FindDiscontinuities(curve, level);
             // Open-curve ends come back with level None; when ends are excluded they are removed
             // here.
-            if (!ends) discs = discs.RemoveAll(d => d.Level == DiscontinuityLevel.None);
+            if (!ends) discs = discs.RemoveAll(d => d.Level == DiscontinuityLevel.G0_Position);
             // Anything above the chosen level is dropped, as the finder may still return higher
             // levels.
             discs = discs.RemoveAll(d => d.Level > level);

@@ -2,7 +2,6 @@ using GrasshopperIO;
 
 using Grasshopper2.UI;
 using Grasshopper2.Types;
-using Grasshopper2.Graphics;
 using Grasshopper2.Components;
 
 namespace CurveComponents.Analysis

@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.UI;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Types;
-using Grasshopper2.Graphics;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 

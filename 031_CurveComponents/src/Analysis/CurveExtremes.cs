@@ -3,10 +3,9 @@ using GrasshopperIO;
 using Grasshopper2.UI;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Components;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 
 namespace CurveComponents.Analysis
 {

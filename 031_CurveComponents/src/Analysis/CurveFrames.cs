@@ -82,7 +82,7 @@ namespace CurveComponents.Analysis
         }
         else
         {
-          x = assistant.EvaluateTangent(curve, t);
+          x = assistant.EvaluateTangent(curve, t, CurveEvaluationSide.Default);
         }
 
         // x starts as Unset, so IsValid rejects a tangent that was never evaluated. Unitize fails
@@ -131,7 +131,7 @@ namespace CurveComponents.Analysis
           curvePlaneResolved = true;
           var plane = default(Plane);
           double deviation = default;
-          assistant.IsPlanar(curve, ref plane, ref deviation);
+          assistant.IsPlanar(curve, out plane, out deviation);
 
           // Flatness tolerance scales with length with a floor of 1e-9. A curve of length 50 gets
           // 5e-5.

@@ -58,11 +58,11 @@ namespace CurveComponents.Analysis
       access.GetItemWithCurveAssistant(0, out var input, out var assistant);
       access.GetTolerance(out double absTol);
       Angle angTol = default;
-      access.GetTolerance(ref angTol);
+      access.GetTolerance(out angTol);
 
       Line line = default;
       double error = default;
-      assistant.IsLinear(input, ref line, ref error);
+      assistant.IsLinear(input, out line, out error);
       // If the whole curve is within the absolute tolerance of a line, its full domain is the
       // single result and the search is skipped. The comparison is strict.
       if (error < absTol)

@@ -40,7 +40,7 @@ namespace CurveComponents.Analysis
       Line line = default;
       double error = default;
       // error is the deviation from the best-fit line.
-      assistant.IsLinear(crv, ref line, ref error);
+      assistant.IsLinear(crv, out line, out error);
       // The comparison is inclusive, so an error equal to the tolerance still counts as linear. A
       // tolerance of zero accepts only an error of exactly zero.
       access.SetItem(0, error <= tol);

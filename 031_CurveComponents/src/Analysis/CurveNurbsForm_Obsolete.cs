@@ -25,7 +25,7 @@ public sealed class CurveNurbsForm_Obsolete
   : Component
 {
   public CurveNurbsForm_Obsolete()
-    : base(new Nomen("Curve Control Points", "Get the control points, weights and knots of a curve.", "Curve", "Analysis", 5, Rank.Primary))
+    : base(new Nomen("Curve Control Points", "Get the control points, weights and knots of a curve.", "Curve", "Analysis", 5, Rank.Vital))
   {
   }
 
@@ -36,15 +36,15 @@ public sealed class CurveNurbsForm_Obsolete
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("Curve", "Cr", "Curve to analyse.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Curve", "Cr", "Curve to analyse.", Access.Item, Requirement.MustExist)
       .Set(new Circle(Plane.WorldXY, 1.0));
   }
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPoint("Control Points", "Cp", "Curve control points.", Access.List);
-    outputs.AddNumber("Control Weights", "Cw", "Weights of control points.", Access.List);
-    outputs.AddNumber("Knot Vector", "Kn", "Curve knot vector. Knots are the curve parameters between NURBS spans.", Access.List);
+    outputs.AddPoint("Control Points", "Cp", "Curve control points.", Access.Twig);
+    outputs.AddNumber("Control Weights", "Cw", "Weights of control points.", Access.Twig);
+    outputs.AddNumber("Knot Vector", "Kn", "Curve knot vector. Knots are the curve parameters between NURBS spans.", Access.Twig);
     outputs.AddInteger("Degree", "Dg", "Curve degree. Always equal to the number of control points minus the number of knots, plus one.", Access.Item);
   }
 

@@ -21,7 +21,7 @@ public sealed class CurvePlanarity
   , IPinCushion
 {
   public CurvePlanarity()
-    : base(new Nomen("Curve Planarity", "Determine the planarity of a curve.", "Curve", "Analysis", 3, Rank.Primary))
+    : base(new Nomen("Curve Planarity", "Determine the planarity of a curve.", "Curve", "Analysis", 3, Rank.Vital))
   {
   }
 
@@ -32,7 +32,7 @@ public sealed class CurvePlanarity
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("Curve", "Cr", "Curve to examine.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Curve", "Cr", "Curve to examine.", Access.Item, Requirement.MustExist)
       .Set(new Circle(Plane.WorldZX, 1.0));
 
     // When this input is missing, Process falls back to the document's absolute tolerance, which
@@ -63,9 +63,9 @@ public sealed class CurvePlanarity
       access.GetTolerance(out tolerance);
     }
 
-    // The returned flag is not used; planarity is decided by comparing the reported deviation with
-    // the chosen tolerance, so one curve can pass or fail depending on that tolerance.
-    var planar = curveAssistant.IsPlanar(curve, out var plane, out var planarDeviation);
+    // Planarity is decided by comparing the reported deviation with the chosen tolerance, so one
+    // curve can pass or fail depending on that tolerance.
+    curveAssistant.IsPlanar(curve, out var plane, out var planarDeviation);
 
     // A tolerance of zero passes only a curve with zero deviation.
     access.SetItem(0, planarDeviation <= tolerance);

@@ -8,16 +8,14 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Leaf;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Types.Standard;
 using Grasshopper2.UI;
 
 namespace CurveComponents.Analysis;
@@ -28,7 +26,7 @@ public sealed class CurveProximity
   : Component
 {
   public CurveProximity()
-    : base(new Nomen("Curve Proximity", "Find the point of closest approach between a curve and a shape.", "Curve", "Analysis", 3, Rank.Primary))
+    : base(new Nomen("Curve Proximity", "Find the point of closest approach between a curve and a shape.", "Curve", "Analysis", 3, Rank.Vital))
   {
   }
 
@@ -50,15 +48,15 @@ public sealed class CurveProximity
       new Plane(new Point3d(2.0, 2.0, 0.0), new Vector3d(1.0, -0.5, 0.0), new Vector3d(0.5, 1.0, 0.0)),
       new Interval(-3.0, 3.0), new Interval(0.0, 2.0));
 
-    inputs.AddCurve("Curve", "Cr", "Curve for proximity test.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Curve", "Cr", "Curve for proximity test.", Access.Item, Requirement.MustExist)
       .Set(circle);
 
-    inputs.AddGeneric("Shape", "Sh", "Shapes to approximate.", Access.List, Requirement.Mandatory)
+    inputs.AddGeneric("Shape", "Sh", "Shapes to approximate.", Access.Twig, Requirement.MustExist)
       .Set(rectangle);
 
     // Shapes typically want to follow the grandfathered list rather than the strict correspondence
     // of the Curve pin
-    inputs[1].AccessVariability = AccessVariability.Grandfathered;
+    inputs[1].AccessVariability = AccessVariability.ItemsAndTwigs;
   }
 
   protected override void AddOutputs(OutputAdder outputs)
@@ -76,7 +74,7 @@ public sealed class CurveProximity
     var parameter = new NumberParameter(
       new Nomen("Distance",
         "Distance between the two points at closest approach.",
-        rank: Rank.Secondary),
+        rank: Rank.Important),
       Access.Item
     );
     parameter.UserName = "Dx";
@@ -204,7 +202,7 @@ public sealed class CurveProximity
         continue;
       }
 
-      var name = Naming.Format(item.GetType(), GrammarNumber.Plural, GrammarArticle.None, GrammarCasing.Sentence);
+      var name = Naming.Format(item.GetType(), GrammarNumber.Plural, GrammarArticle.None, GrammarCasing.Upper);
       // An unsupported item only produces a warning; the other shapes are still tested.
       access.AddWarning("Invalid Shape", $"{name} are not a supported type of shape for curve proximity.");
     }

@@ -19,7 +19,7 @@ public sealed class CurveSpans
   : Component
 {
   public CurveSpans()
-    : base(new Nomen("Curve Spans", "Find the domains of all the spans that make up a curve.", "Curve", "Analysis", 5, Rank.Primary))
+    : base(new Nomen("Curve Spans", "Find the domains of all the spans that make up a curve.", "Curve", "Analysis", 5, Rank.Vital))
   {
   }
 
@@ -30,14 +30,14 @@ public sealed class CurveSpans
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("Curve", "Cr", "Curve to examine.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Curve", "Cr", "Curve to examine.", Access.Item, Requirement.MustExist)
       .Set(new Circle(Plane.WorldXY, 1.0));
   }
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddInterval("Span Domains", "Sp", "Domains of all spans.", Access.List);
-    outputs.AddCurveLocus("Span Transitions", "Tr", "Transition parameters between all spans.", Access.List);
+    outputs.AddInterval("Span Domains", "Sp", "Domains of all spans.", Access.Twig);
+    outputs.AddCurveLocus("Span Transitions", "Tr", "Transition parameters between all spans.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

@@ -11,7 +11,6 @@ using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Types.Standard;
 using Grasshopper2.UI;
 
 namespace CurveComponents.Analysis;
@@ -22,7 +21,7 @@ public sealed class CurveTorsion
   : Component
 {
   public CurveTorsion()
-    : base(new Nomen("Curve Torsion", "Compute the torsion of a curve at a given locus.", "Curve", "Analysis", 1, Rank.Primary))
+    : base(new Nomen("Curve Torsion", "Compute the torsion of a curve at a given locus.", "Curve", "Analysis", 1, Rank.Vital))
   {
   }
 
@@ -33,10 +32,10 @@ public sealed class CurveTorsion
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("Curve", "Cr", "Curve to evaluate.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Curve", "Cr", "Curve to evaluate.", Access.Item, Requirement.MustExist)
       .Set(new Circle(Plane.WorldXY, 1.0));
 
-    inputs.AddCurveLocus("Locus", "Lc", "Locus at which curve torsion is computed.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurveLocus("Locus", "Lc", "Locus at which curve torsion is computed.", Access.Item, Requirement.MustExist)
       .Set((CurveLocus)(Math.PI / 4.0));
   }
 

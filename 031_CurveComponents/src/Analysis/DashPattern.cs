@@ -22,7 +22,7 @@ public sealed class DashPattern
   : Component
 {
   public DashPattern()
-    : base(new Nomen("Dash Pattern", "Convert a curve into a sequence of dashes and gaps.", "Curve", "Fragment", 1, Rank.Secondary))
+    : base(new Nomen("Dash Pattern", "Convert a curve into a sequence of dashes and gaps.", "Curve", "Fragment", 1, Rank.Important))
   {
   }
 
@@ -33,18 +33,18 @@ public sealed class DashPattern
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("Curve", "Cr", "Curve to convert into dashes and gaps.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Curve", "Cr", "Curve to convert into dashes and gaps.", Access.Item, Requirement.MustExist)
       .Set(new Circle(Plane.WorldXY, 2.0))
-      .Display = ObjectDisplay.Hide;
-    inputs.AddNumber("Pattern", "Pt", "Sequence of dash and gap lengths.", Access.List, Requirement.Mandatory)
+      .Display = ObjectDisplay.Hidden;
+    inputs.AddNumber("Pattern", "Pt", "Sequence of dash and gap lengths.", Access.Twig, Requirement.MustExist)
       .Set([0.5, 0.25]);
   }
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddCurve("Dashes", "Ds", "Dash fragments.", Access.List);
-    outputs.AddCurve("Gaps", "Gp", "Gap fragments.", Access.List)
-      .Display = ObjectDisplay.Hide;
+    outputs.AddCurve("Dashes", "Ds", "Dash fragments.", Access.Twig);
+    outputs.AddCurve("Gaps", "Gp", "Gap fragments.", Access.Twig)
+      .Display = ObjectDisplay.Hidden;
   }
 
   protected override void Process(IDataAccess access)

@@ -19,7 +19,7 @@ namespace CurveComponents.Analysis
   public sealed class DivideByCount : ModularComponent
   {
     public DivideByCount()
-    : base(new Nomen("Divide By Count", "Place a number of equally spaced points on a curve.", "Curve", "Fragment", 2, Rank.SubObject))
+    : base(new Nomen("Divide By Count", "Place a number of equally spaced points on a curve.", "Curve", "Fragment", 2, Rank.Normal))
     {
     }
 
@@ -31,9 +31,9 @@ namespace CurveComponents.Analysis
     protected override void AddInputs(ModularInputAdder inputs)
     {
       object defCurve = new Circle(Plane.WorldXY, 1.0);
-      inputs.RegularAdder.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.Required).Set(new object[] { defCurve });
+      inputs.RegularAdder.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.MustExist).Set(new object[] { defCurve });
       inputs.RegularAdder.AddInteger("Count", "N", "Number of segments.", new UiInteger(10, 1, 1000));
-      IParameter<bool> kinks = inputs.AddHiddenBoolean("Kinks", "Ks", "True to add additional division points at kinks on the curve interior.", "Options", OpenColor.Cyan4);
+      Parameter<bool> kinks = inputs.AddHiddenBoolean("Kinks", "Ks", "True to add additional division points at kinks on the curve interior.", "Options", OpenColor.Cyan4);
       kinks.Set(new bool[1]);
 
       inputs.AddHiddenEnum("Start Options", "Os", "Options for the start of the division sequence.", "Options", OpenColor.Yellow5, DivisionEndOptions.Normal);
@@ -48,9 +48,9 @@ namespace CurveComponents.Analysis
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      outputs.RegularAdder.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
-      outputs.RegularAdder.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.List);
-      outputs.RegularAdder.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.List);
+      outputs.RegularAdder.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
+      outputs.RegularAdder.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.Twig);
+      outputs.RegularAdder.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.Twig);
 
       // Output 1 is Tangents, so the tangent vectors are computed but not drawn.
       outputs[1].Display = Grasshopper2.Doc.ObjectDisplay.Hidden;
@@ -173,14 +173,14 @@ namespace CurveComponents.Analysis
       // point.
       if (kinks)
       {
-        var discontinuities = curveAssistant.FindDiscontinuities(curve, DiscontinuityLevel.C1);
+        var discontinuities = curveAssistant.FindDiscontinuities(curve, DiscontinuityLevel.G1_Tangency);
         if (!discontinuities.IsNullOrEmpty())
         {
           foreach (var dis in discontinuities)
           {
             // FindDiscontinuities is asked for C1, but only results reported at exactly C1 are
             // used.
-            if (dis.Level == DiscontinuityLevel.C1)
+            if (dis.Level == DiscontinuityLevel.G1_Tangency)
             {
               if (parameters.IsNullOrEmpty())
               {

@@ -17,7 +17,7 @@ namespace CurveComponents.Analysis
   public sealed class DivideByCount_Obsolete : Component
   {
     public DivideByCount_Obsolete()
-    : base(new Nomen("Divide By Count", "Place a number of equally spaced points on a curve.", "Curve", "Fragment", 2, Rank.SubObject))
+    : base(new Nomen("Divide By Count", "Place a number of equally spaced points on a curve.", "Curve", "Fragment", 2, Rank.Normal))
     {
     }
 
@@ -29,15 +29,15 @@ namespace CurveComponents.Analysis
     protected override void AddInputs(InputAdder inputs)
     {
       object defCurve = new Circle(Plane.WorldXY, 1.0);
-      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.Required).Set(new object[] { defCurve });
+      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.MustExist).Set(new object[] { defCurve });
       inputs.AddInteger("Count", "N", "Number of segments.", new UiInteger(10, 1, 1000));
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
-      outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.List);
-      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.List);
+      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
+      outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.Twig);
+      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.Twig);
 
       outputs[1].Display = Grasshopper2.Doc.ObjectDisplay.Hidden;
     }

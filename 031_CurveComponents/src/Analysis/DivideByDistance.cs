@@ -16,7 +16,7 @@ namespace CurveComponents.Analysis
   public sealed class DivideByDistance : Component
   {
     public DivideByDistance()
-    : base(new Nomen("Divide By Distance", "Place points on a curve at constant distance intervals, as measured in 3D space.", "Curve", "Fragment", 2, Rank.Curve))
+    : base(new Nomen("Divide By Distance", "Place points on a curve at constant distance intervals, as measured in 3D space.", "Curve", "Fragment", 2, Rank.Normal))
     {
     }
 
@@ -28,7 +28,7 @@ namespace CurveComponents.Analysis
     protected override void AddInputs(InputAdder inputs)
     {
       object defCurve = new Circle(Plane.WorldXY, 2);
-      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.Required).Set(new object[] { defCurve });
+      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.MustExist).Set(new object[] { defCurve });
       inputs.AddNumber("Distance", "Ds", "Distance between segment ends.").Set(new double[] { 1 });
       inputs.AddBoolean("Include Partial", "Pr", "Include the last segment if it is shorter than the specified distance.",
         ("Include", "Always include trailing segment."),
@@ -38,9 +38,9 @@ namespace CurveComponents.Analysis
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
-      outputs.AddVector("Tangents", "Tn", "Tangent vectors at transitions.", Access.List);
-      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at transitions.", Access.List);
+      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
+      outputs.AddVector("Tangents", "Tn", "Tangent vectors at transitions.", Access.Twig);
+      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at transitions.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

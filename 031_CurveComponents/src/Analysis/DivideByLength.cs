@@ -17,7 +17,7 @@ namespace CurveComponents.Analysis
   public sealed class DivideByLength : Component
   {
     public DivideByLength()
-    : base(new Nomen("Divide By Length", "Place points on a curve at constant length intervals, as measured along the curve.", "Curve", "Fragment", 2, Rank.SubObject))
+    : base(new Nomen("Divide By Length", "Place points on a curve at constant length intervals, as measured along the curve.", "Curve", "Fragment", 2, Rank.Normal))
     {
     }
 
@@ -29,7 +29,7 @@ namespace CurveComponents.Analysis
     protected override void AddInputs(InputAdder inputs)
     {
       object defCurve = new Circle(Plane.WorldXY, 2);
-      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.Required).Set(new object[] { defCurve });
+      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.MustExist).Set(new object[] { defCurve });
       inputs.AddNumber("Length", "Ln", "Length of segments.").Set(new double[] { 1 });
       inputs.AddBoolean("Include Partial", "Pr", "Include the last segment if it is shorter than the specified length.",
         ("Include", "Always include trailing segment."),
@@ -39,9 +39,9 @@ namespace CurveComponents.Analysis
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
-      outputs.AddVector("Tangents", "Tn", "Tangent vectors at transitions.", Access.List);
-      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at transitions.", Access.List);
+      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
+      outputs.AddVector("Tangents", "Tn", "Tangent vectors at transitions.", Access.Twig);
+      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at transitions.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -95,7 +95,7 @@ namespace CurveComponents.Analysis
       for (int i = 0; i < parameters.Length; i++)
       {
         points[i] = assistant.EvaluatePosition(curve, parameters[i]);
-        tangents[i] = assistant.EvaluateTangent(curve, parameters[i]);
+        tangents[i] = assistant.EvaluateTangent(curve, parameters[i], CurveEvaluationSide.Default);
         // Each point is attached as the display anchor for its tangent vector.
         anchors[i] = MetaData.Empty.Add(StandardNames.Display.Anchor, points[i]);
         loci[i] = CurveLocus.FromParameter(parameters[i]);

@@ -18,7 +18,7 @@ namespace CurveComponents.Analysis
   public sealed class DivideByOffset : Component
   {
     public DivideByOffset()
-    : base(new Nomen("Divide By Offset", "Place points on a curve at lengths specified from either the start or the end of the curve.", "Curve", "Fragment", 2, Rank.Curve))
+    : base(new Nomen("Divide By Offset", "Place points on a curve at lengths specified from either the start or the end of the curve.", "Curve", "Fragment", 2, Rank.Normal))
     {
     }
 
@@ -30,8 +30,8 @@ namespace CurveComponents.Analysis
     protected override void AddInputs(InputAdder inputs)
     {
       object defCurve = new Line(0, 0, 0, 10, 10, 0);
-      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.Required).Set(new object[] { defCurve });
-      inputs.AddNumber("Offsets", "Of", "Division offsets. Negative values are offsets from the end of the curve.", Access.List).Set(new double[] { 1, 2, 3, -1.5, -1, -0.5 });
+      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.MustExist).Set(new object[] { defCurve });
+      inputs.AddNumber("Offsets", "Of", "Division offsets. Negative values are offsets from the end of the curve.", Access.Twig).Set(new double[] { 1, 2, 3, -1.5, -1, -0.5 });
       inputs.AddBoolean("Include Start", "Is", "Create a division at the start of the curve.",
         ("Include", "Include the very start of the curve."),
         ("Exclude", "Exclude the very start of the curve.")
@@ -44,9 +44,9 @@ namespace CurveComponents.Analysis
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
-      outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.List);
-      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.List);
+      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
+      outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.Twig);
+      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

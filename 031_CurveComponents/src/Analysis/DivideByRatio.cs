@@ -19,7 +19,7 @@ namespace CurveComponents.Analysis
   public sealed class DivideByRatio : Component
   {
     public DivideByRatio()
-    : base(new Nomen("Divide By Ratio", "Place points on a curve at relative length intervals, scaled to match the curve.", "Curve", "Fragment", 2, Rank.Curve))
+    : base(new Nomen("Divide By Ratio", "Place points on a curve at relative length intervals, scaled to match the curve.", "Curve", "Fragment", 2, Rank.Normal))
     {
     }
 
@@ -31,15 +31,15 @@ namespace CurveComponents.Analysis
     protected override void AddInputs(InputAdder inputs)
     {
       object defCurve = new Circle(Plane.WorldXY, 1);
-      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.Required).Set(new object[] { defCurve });
-      inputs.AddNumber("Ratios", "Rs", "Ratios of segment lengths.", Access.List).Set(new double[] { 1.0, 2.0, 4.0, 8.0, 16.0, 32.0, 64.0 });
+      inputs.AddCurve("Curve", "Cr", "Curve to divide.", Access.Item, Requirement.MustExist).Set(new object[] { defCurve });
+      inputs.AddNumber("Ratios", "Rs", "Ratios of segment lengths.", Access.Twig).Set(new double[] { 1.0, 2.0, 4.0, 8.0, 16.0, 32.0, 64.0 });
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.List);
-      outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.List);
-      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.List);
+      outputs.AddPoint("Points", "Pt", "Points at fragment transitions.", Access.Twig);
+      outputs.AddVector("Tangents", "Tn", "Tangent vectors at fragment transitions.", Access.Twig);
+      outputs.AddCurveLocus("Loci", "Lc", "Curve loci at fragment transitions.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

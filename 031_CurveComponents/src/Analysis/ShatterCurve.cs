@@ -28,7 +28,7 @@ namespace CurveComponents.Analysis
     /// <inheritdoc/>
     public ShatterCurve()
       : base(new Nomen("Shatter Curve", "Split a curve into subcurve fragments at a collection of curve loci.",
-        "Curve", "Fragment", 1, Rank.R5_P3))
+        "Curve", "Fragment", 1, Rank.Normal))
     { }
 
     /// <inheritdoc/>
@@ -40,7 +40,7 @@ namespace CurveComponents.Analysis
     {
       var curveP = inputs.AddCurve("Curve", "Cr", "Curve to shatter into fragments.");
       curveP.Set(new Circle(Plane.WorldXY, 2.0));
-      curveP.Display = Grasshopper2.Doc.ObjectDisplay.Circle;
+      curveP.Display = Grasshopper2.Doc.ObjectDisplay.Visible;
 
       var lociP = inputs.AddCurveLocus("Loci", "Lc", "Collection of splitting loci.",
         Access.Twig);

@@ -22,7 +22,7 @@ namespace CurveComponents.Analysis
   {
     /// <inheritdoc/>
     public SplitCurve()
-      : base(new Nomen("Split Curve", "Split a curve at a given locus.", "Curve", "Fragment", 1, Rank.R1_P2))
+      : base(new Nomen("Split Curve", "Split a curve at a given locus.", "Curve", "Fragment", 1, Rank.Normal))
     { }
 
     /// <inheritdoc/>
@@ -34,7 +34,7 @@ namespace CurveComponents.Analysis
     {
       var curveP = inputs.AddCurve("Curve", "Cr", "Curve to split.");
       curveP.Set(new Arc(new Circle(Plane.WorldXY, 3.0), Math.PI));
-      curveP.Display = Grasshopper2.Doc.ObjectDisplay.Circle;
+      curveP.Display = Grasshopper2.Doc.ObjectDisplay.Visible;
 
       var locusP = inputs.AddCurveLocus("Locus", "Lc", "Splitting locus.");
       locusP.Set(CurveLocus.FromRatio(0.5));

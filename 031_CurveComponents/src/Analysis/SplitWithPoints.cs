@@ -36,7 +36,7 @@ namespace CurveComponents.Analysis
     public SplitWithPoints()
       : base(new Nomen("Split With Points",
         "Split a curve into fragments using implied spheres centred on given points.", "Curve", "Fragment", 1,
-        Rank.R1_P2))
+        Rank.Normal))
     { }
 
     /// <inheritdoc />
@@ -59,7 +59,7 @@ namespace CurveComponents.Analysis
 
       inputs.AddEnum("Method", "Mt", "Splitting method to use.", SplittingMethod.Singleton);
 
-      inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Circle;
+      inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Visible;
     }
 
     /// <inheritdoc />
@@ -69,7 +69,7 @@ namespace CurveComponents.Analysis
 
       outputs.AddCurve("Interior", "In", "Curve fragments inside the splitting spheres.", Access.Twig);
 
-      outputs[1].Display = Grasshopper2.Doc.ObjectDisplay.Circle;
+      outputs[1].Display = Grasshopper2.Doc.ObjectDisplay.Visible;
     }
 
     /// <inheritdoc />

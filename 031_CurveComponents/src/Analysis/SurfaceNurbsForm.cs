@@ -23,7 +23,7 @@ namespace CurveComponents.Analysis
     /// <inheritdoc/>
     public SurfaceNurbsForm()
       : base(new Nomen("Surface Control Points", "Get the control-points, weights and knots of a single NURBS surface.",
-        "Surface", "Analysis", 19, Rank.R1_P2))
+        "Surface", "Analysis", 19, Rank.Normal))
     { }
 
     /// <inheritdoc/>

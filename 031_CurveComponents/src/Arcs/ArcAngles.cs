@@ -8,7 +8,6 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Parameters;
 using Grasshopper2.Components;
-using Grasshopper2.Types.Hierarchy;
 using Grasshopper2.Types.Numeric;
 
 namespace CurveComponents.Arcs
@@ -21,7 +20,7 @@ namespace CurveComponents.Arcs
   public sealed class ArcAngles : Component
   {
     public ArcAngles()
-      : base(new UI.Nomen("Arc Angles", "Find the start, sweep and end angles of an arc within its own plane.", "Curve", "Conic", 30, UI.Rank.Contrib1))
+      : base(new Grasshopper2.UI.Nomen("Arc Angles", "Find the start, sweep and end angles of an arc within its own plane.", "Curve", "Conic", 30, Grasshopper2.UI.Rank.Normal))
     { }
     public ArcAngles(IReader reader)
       : base(reader)
@@ -30,7 +29,7 @@ namespace CurveComponents.Arcs
     protected override void AddInputs(InputAdder inputs)
     {
       // Same default half circle as Dissect Arc: start 0, sweep pi, end pi.
-      inputs.AddArc("Arc", "Ar", "Arc to dissect.", Access.Item, Requirement.Optional).Set(new Arc(new Circle(Plane.WorldXY, 1.0), Math.PI));
+      inputs.AddArc("Arc", "Ar", "Arc to dissect.", Access.Item, Requirement.MayBeMissing).Set(new Arc(new Circle(Plane.WorldXY, 1.0), Math.PI));
     }
     protected override void AddOutputs(OutputAdder outputs)
     {

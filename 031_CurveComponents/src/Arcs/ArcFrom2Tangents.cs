@@ -10,7 +10,7 @@ namespace CurveComponents.Arcs;
 [IoId("00000000-40e7-4f5a-9ade-cd0a90fdc698")]
 public sealed class ArcFrom2Tangents : Component
 {
-  public ArcFrom2Tangents() : base(new Grasshopper2.UI.Nomen("Arc 2 Tangents", "Create an arc out of a start point and two end tangents.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Extended))
+  public ArcFrom2Tangents() : base(new Grasshopper2.UI.Nomen("Arc 2 Tangents", "Create an arc out of a start point and two end tangents.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Obscure))
   { }
 
   public ArcFrom2Tangents(GrasshopperIO.IReader reader) : base(reader)

@@ -11,7 +11,7 @@ namespace CurveComponents.Arcs;
 [IoId("00000000-da19-4be0-a80d-2ebf2f4af349")]
 public sealed class ArcFromAngles : Component
 {
-  public ArcFromAngles() : base(new Grasshopper2.UI.Nomen("Arc From Angles", "Create an arc out of start and sweep angles.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Extended))
+  public ArcFromAngles() : base(new Grasshopper2.UI.Nomen("Arc From Angles", "Create an arc out of start and sweep angles.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Obscure))
   { }
 
   public ArcFromAngles(GrasshopperIO.IReader reader) : base(reader)

@@ -9,7 +9,7 @@ namespace CurveComponents.Arcs;
 public sealed class ArcFromInterval : Component
 {
 
-  public ArcFromInterval() : base(new Grasshopper2.UI.Nomen("Arc From Interval", "Create an arc out of a base circle and an angle interval.", "Curve", "Conic", 30, Grasshopper2.UI.Rank.Extended))
+  public ArcFromInterval() : base(new Grasshopper2.UI.Nomen("Arc From Interval", "Create an arc out of a base circle and an angle interval.", "Curve", "Conic", 30, Grasshopper2.UI.Rank.Obscure))
   { }
 
   public ArcFromInterval(GrasshopperIO.IReader reader) : base(reader)

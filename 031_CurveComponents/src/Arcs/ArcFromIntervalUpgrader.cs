@@ -1,7 +1,7 @@
 using System;
 using CurveComponents.Circles;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Framework;
 using Grasshopper2.Interop;
 using Grasshopper2.Parameters.Standard;
@@ -27,7 +27,7 @@ namespace CurveComponents.Arcs
       MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
       wrapper.Add("circle", circle);
       wrapper.Add("arc", replacement);
-      wrapper.Connect("circle[0]", "arc[0]", Fixed.Start, 0);
+      wrapper.Connect("circle[0]", "arc[0]", Fixed.Left, 0);
 
       // The wrapper is always returned; only the length output decides between extracting and
       // transferring output 0.
@@ -37,7 +37,7 @@ namespace CurveComponents.Arcs
         NumberParameter length = new NumberParameter();
         wrapper.Add("length", length);
         // The length helper sits 30 units along the arc's output 0.
-        wrapper.Connect("arc[0]", "length", Fixed.Start, 30);
+        wrapper.Connect("arc[0]", "length", Fixed.Left, 30);
       }
       else
       {

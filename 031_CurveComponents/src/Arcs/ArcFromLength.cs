@@ -10,7 +10,7 @@ namespace CurveComponents.Arcs;
 public sealed class ArcFromLength : Component
 {
 
-  public ArcFromLength() : base(new Grasshopper2.UI.Nomen("Arc From Length", "Create an arc out of a start point and a length.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Extended))
+  public ArcFromLength() : base(new Grasshopper2.UI.Nomen("Arc From Length", "Create an arc out of a start point and a length.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Obscure))
   { }
 
   public ArcFromLength(GrasshopperIO.IReader reader) : base(reader)

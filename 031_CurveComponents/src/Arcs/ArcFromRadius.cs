@@ -9,7 +9,7 @@ namespace CurveComponents.Arcs;
 [IoId("00000000-8edf-4851-a276-796d6ca1145f")]
 public sealed class ArcFromRadius : Component
 {
-  public ArcFromRadius() : base(new Grasshopper2.UI.Nomen("Arc From Radius", "Create an arc with a specified radius.", "Curve", "Conic", 30, Grasshopper2.UI.Rank.Extended))
+  public ArcFromRadius() : base(new Grasshopper2.UI.Nomen("Arc From Radius", "Create an arc with a specified radius.", "Curve", "Conic", 30, Grasshopper2.UI.Rank.Obscure))
   { }
 
   public ArcFromRadius(GrasshopperIO.IReader reader) : base(reader)

@@ -1,6 +1,6 @@
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Framework;
 using Grasshopper2.Interop;
 using Grasshopper2.Parameters.Standard;
@@ -35,7 +35,7 @@ namespace CurveComponents.Arcs
       // Old outputs 1 and 2 become DissectArc outputs 0 and 1.
       component.TransferOutputs(dissect, (1, 0), (2, 1));
       wrapper.Add("dissect", dissect);
-      wrapper.Connect("arc[0]", "dissect[0]", Fixed.Start, 30);
+      wrapper.Connect("arc[0]", "dissect[0]", Fixed.Left, 30);
       return wrapper;
     }
   }

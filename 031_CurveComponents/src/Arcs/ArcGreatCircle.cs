@@ -13,7 +13,7 @@ namespace CurveComponents.Arcs;
 public sealed class ArcGreatCircle : Component
 {
     public ArcGreatCircle()
-        : base(new Nomen("Arc Along Sphere", "Create an arc out of a great circle trajectory on a sphere.", "Curve", "Conic", 30, Rank.Unranked))
+        : base(new Nomen("Arc Along Sphere", "Create an arc out of a great circle trajectory on a sphere.", "Curve", "Conic", 30, Rank.Normal))
     {
     }
 

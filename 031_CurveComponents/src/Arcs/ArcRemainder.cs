@@ -8,7 +8,7 @@ namespace CurveComponents.Arcs;
 [IoId("00000000-ce77-4516-a4ea-dd223f4b1bab")]
 public sealed class ArcRemainder : Component
 {
-  public ArcRemainder() : base(new Grasshopper2.UI.Nomen("Arc Remainder", "Create the missing part of an arc.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Extended))
+  public ArcRemainder() : base(new Grasshopper2.UI.Nomen("Arc Remainder", "Create the missing part of an arc.", "Curve", "Conic", 20, Grasshopper2.UI.Rank.Obscure))
   { }
 
   public ArcRemainder(GrasshopperIO.IReader reader) : base(reader)

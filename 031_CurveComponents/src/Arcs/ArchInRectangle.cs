@@ -18,7 +18,7 @@ public sealed class ArchInRectangle : Component
     private const double _minShapeAngleDegrees = 0.001;
 
     public ArchInRectangle()
-        : base(new Nomen("Arch In Rectangle", "Create an architectural arch inside a rectangle.", "Curve", "Conic", 50, Rank.Unranked))
+        : base(new Nomen("Arch In Rectangle", "Create an architectural arch inside a rectangle.", "Curve", "Conic", 50, Rank.Normal))
     {
     }
 
@@ -41,9 +41,9 @@ public sealed class ArchInRectangle : Component
         outputs.AddLine("Right Column", "Cr", "The column line from the base to the right impost.");
         outputs.AddCurve("Silhouette", "Sh", "The entire arc silhouette curve.");
 
-        outputs[0].Display = ObjectDisplay.InCanvas;
-        outputs[1].Display = ObjectDisplay.InCanvas;
-        outputs[2].Display = ObjectDisplay.InCanvas;
+        outputs[0].Display = ObjectDisplay.Hidden;
+        outputs[1].Display = ObjectDisplay.Hidden;
+        outputs[2].Display = ObjectDisplay.Hidden;
     }
 
     protected override void Process(IDataAccess access)
@@ -542,7 +542,7 @@ public sealed class ArchInRectangle : Component
         {
             case CircleCircleIntersection.Single:
                 return first;
-            case CircleCircleIntersection.Double:
+            case CircleCircleIntersection.Multiple:
                 double dOuterA = first.DistanceTo(Point3d.Origin);
                 double dOuterB = second.DistanceTo(Point3d.Origin);
                 return dOuterA > dOuterB ? first : second;

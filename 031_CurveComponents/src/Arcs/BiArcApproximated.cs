@@ -3,7 +3,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -35,9 +34,9 @@ namespace CurveComponents.Arcs
         {
             inputs.AddPoint("Start Point", "Pa", "Bi-arc start point.").Set(Point3d.Origin);
             inputs.AddVector("Start Tangent", "Ta", "Bi-arc start tangent.").Set(Vector3d.XAxis);
-            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new(1, 1, 0));
-            inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.").Set(new(1, -1, 0));
-            inputs.AddPoint("Cue Point", "Pc", "Cue point for segment transition.").Set(new(0.5, 1, 0));
+            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new Point3d(1, 1, 0));
+            inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.").Set(new Vector3d(1, -1, 0));
+            inputs.AddPoint("Cue Point", "Pc", "Cue point for segment transition.").Set(new Point3d(0.5, 1, 0));
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -47,7 +46,7 @@ namespace CurveComponents.Arcs
             outputs.AddCurve("Second Segment", "S2", "Second segment of bi-arc. Either null, a line, or an arc.");
             // The combined curve is hidden by default so the two segments show on their own
             // without overdrawing.
-            curve.Display = ObjectDisplay.Hiding;
+            curve.Display = ObjectDisplay.Hidden;
         }
 
         protected override void Process(IDataAccess access)
@@ -83,7 +82,7 @@ namespace CurveComponents.Arcs
                         .Add(StandardNames.Display.Arrow, 3);
 
                     // Only the direction of the stored line is drawn, anchored at its start point.
-                    bag.AddVector(line.UnitTangent.Pear(arrow));
+                    bag.AddVector(Garden.Pear(line.UnitTangent, arrow));
                 }
             }
         }
@@ -92,7 +91,7 @@ namespace CurveComponents.Arcs
         {
             // When either segment output is hidden, the wires of every display parameter are drawn
             // instead of the default wiring.
-            if (Parameters.Output(1).Display == ObjectDisplay.Hiding || Parameters.Output(2).Display == ObjectDisplay.Hiding)
+            if (Parameters.Output(1).Display == ObjectDisplay.Hidden || Parameters.Output(2).Display == ObjectDisplay.Hidden)
             {
                 foreach (var item in DisplayParameters)
                 {

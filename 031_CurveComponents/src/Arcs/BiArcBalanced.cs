@@ -3,7 +3,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -35,8 +34,8 @@ namespace CurveComponents.Arcs
         {
             inputs.AddPoint("Start Point", "Pa", "Bi-arc start point.").Set(Point3d.Origin);
             inputs.AddVector("Start Tangent", "Ta", "Bi-arc start tangent.").Set(Vector3d.XAxis);
-            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new(1, 1, 0));
-            inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.").Set(new(1, -1, 0));
+            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new Point3d(1, 1, 0));
+            inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.").Set(new Vector3d(1, -1, 0));
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -45,7 +44,7 @@ namespace CurveComponents.Arcs
             outputs.AddCurve("First Segment", "S1", "First segment of bi-arc. Either null, a line, or an arc.");
             outputs.AddCurve("Second Segment", "S2", "Second segment of bi-arc. Either null, a line, or an arc.");
             // Hiding the whole bi-arc by default lets the segment outputs show which arc is which.
-            curve.Display = ObjectDisplay.Hiding;
+            curve.Display = ObjectDisplay.Hidden;
         }
 
         protected override void Process(IDataAccess access)
@@ -82,7 +81,7 @@ namespace CurveComponents.Arcs
 
                     // The arrow uses the unit tangent, so its drawn length does not depend on the
                     // stored line.
-                    bag.AddVector(line.UnitTangent.Pear(arrow));
+                    bag.AddVector(Garden.Pear(line.UnitTangent, arrow));
                 }
             }
         }
@@ -91,7 +90,7 @@ namespace CurveComponents.Arcs
         {
             // Either segment being hidden switches drawing to the individual display parameters
             // rather than the base behaviour.
-            if (Parameters.Output(1).Display == ObjectDisplay.Hiding || Parameters.Output(2).Display == ObjectDisplay.Hiding)
+            if (Parameters.Output(1).Display == ObjectDisplay.Hidden || Parameters.Output(2).Display == ObjectDisplay.Hidden)
             {
                 foreach (var item in DisplayParameters)
                 {

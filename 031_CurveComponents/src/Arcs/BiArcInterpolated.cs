@@ -3,7 +3,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -35,8 +34,8 @@ namespace CurveComponents.Arcs
         {
             inputs.AddPoint("Start Point", "Pa", "Bi-arc start point.").Set(Point3d.Origin);
             inputs.AddVector("Start Tangent", "Ta", "Bi-arc start tangent.").Set(Vector3d.XAxis);
-            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new(1, 1, 0));
-            inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.").Set(new(1, -1, 0));
+            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new Point3d(1, 1, 0));
+            inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.").Set(new Vector3d(1, -1, 0));
             // The slider is limited to -1..+1 with three decimals and a default of 0.5.
             inputs.AddNumber("Interpolation", "In", "Interpolation factor between -1 and +1.", new(3, 0.5M, -1, 1), Access.Item).Set(0.5);
         }
@@ -47,7 +46,7 @@ namespace CurveComponents.Arcs
             outputs.AddCurve("First Segment", "S1", "First segment of bi-arc. Either null, a line, or an arc.");
             outputs.AddCurve("Second Segment", "S2", "Second segment of bi-arc. Either null, a line, or an arc.");
             // The joined curve is hidden by default so only the two segments show.
-            curve.Display = ObjectDisplay.Hiding;
+            curve.Display = ObjectDisplay.Hidden;
         }
 
         protected override void Process(IDataAccess access)
@@ -85,7 +84,7 @@ namespace CurveComponents.Arcs
 
                     // Each stored line becomes a vector arrow at its start, showing the tangent at
                     // the join.
-                    bag.AddVector(line.UnitTangent.Pear(arrow));
+                    bag.AddVector(Garden.Pear(line.UnitTangent, arrow));
                 }
             }
         }
@@ -94,7 +93,7 @@ namespace CurveComponents.Arcs
         {
             // With a segment output hidden, wires come from the display parameters rather than the
             // default drawing.
-            if (Parameters.Output(1).Display == ObjectDisplay.Hiding || Parameters.Output(2).Display == ObjectDisplay.Hiding)
+            if (Parameters.Output(1).Display == ObjectDisplay.Hidden || Parameters.Output(2).Display == ObjectDisplay.Hidden)
             {
                 foreach (var item in DisplayParameters)
                 {

@@ -1,6 +1,5 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -32,7 +31,7 @@ namespace CurveComponents.Arcs
         {
             inputs.AddPoint("Start Point", "Pa", "Bi-arc start point.").Set(Point3d.Origin);
             inputs.AddVector("Start Tangent", "Ta", "Bi-arc start tangent.").Set(Vector3d.XAxis);
-            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new(0, 5, 0));
+            inputs.AddPoint("End Point", "Pb", "Bi-arc end point.").Set(new Point3d(0, 5, 0));
             // The defaults give opposite tangents five units apart, which a radius of 0.5 can
             // join.
             inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.").Set(-Vector3d.XAxis);

@@ -5,7 +5,6 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Parameters;
 using Grasshopper2.Components;
-using Grasshopper2.Types.Hierarchy;
 using Grasshopper2.Types.Shapes;
 
 namespace CurveComponents.Arcs
@@ -19,7 +18,7 @@ namespace CurveComponents.Arcs
   public sealed class BiArcSolution : Component
   {
     public BiArcSolution()
-      : base(new UI.Nomen("Bi-Arc Solution", "Compute the two loci on which all valid bi-arc transition points lie.", "Curve", "Conic", 50, UI.Rank.Contrib1))
+      : base(new Grasshopper2.UI.Nomen("Bi-Arc Solution", "Compute the two loci on which all valid bi-arc transition points lie.", "Curve", "Conic", 50, Grasshopper2.UI.Rank.Normal))
     { }
     /// <summary>
     /// Deserialisation constructor; the reader restores the component's stored state.
@@ -32,10 +31,10 @@ namespace CurveComponents.Arcs
     {
       // Each input is optional with a default, so the component solves even when nothing is
       // connected.
-      inputs.AddPoint("Start Point", "Pa", "Bi-arc start point.", Access.Item, Requirement.Optional).Set(Point3d.Origin);
-      inputs.AddVector("Start Tangent", "Ta", "Bi-arc start tangent.", Access.Item, Requirement.Optional).Set(Vector3d.XAxis);
-      inputs.AddPoint("End Point", "Pb", "Bi-arc end point.", Access.Item, Requirement.Optional).Set(new Point3d(1.0, 1.0, 0.0));
-      inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.", Access.Item, Requirement.Optional).Set(new Vector3d(1.0, -1.0, 0.0));
+      inputs.AddPoint("Start Point", "Pa", "Bi-arc start point.", Access.Item, Requirement.MayBeMissing).Set(Point3d.Origin);
+      inputs.AddVector("Start Tangent", "Ta", "Bi-arc start tangent.", Access.Item, Requirement.MayBeMissing).Set(Vector3d.XAxis);
+      inputs.AddPoint("End Point", "Pb", "Bi-arc end point.", Access.Item, Requirement.MayBeMissing).Set(new Point3d(1.0, 1.0, 0.0));
+      inputs.AddVector("End Tangent", "Tb", "Bi-arc end tangent.", Access.Item, Requirement.MayBeMissing).Set(new Vector3d(1.0, -1.0, 0.0));
     }
     protected override void AddOutputs(OutputAdder outputs)
     {

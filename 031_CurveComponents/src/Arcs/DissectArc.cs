@@ -8,7 +8,6 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Parameters;
 using Grasshopper2.Components;
-using Grasshopper2.Types.Hierarchy;
 using Grasshopper2.Types.Numeric;
 
 namespace CurveComponents.Arcs
@@ -21,7 +20,7 @@ namespace CurveComponents.Arcs
   public sealed class DissectArc : Component
   {
     public DissectArc()
-      : base(new UI.Nomen("Dissect Arc", "Dissect an arc into its core properties.", "Curve", "Conic", 30, UI.Rank.Contrib1))
+      : base(new Grasshopper2.UI.Nomen("Dissect Arc", "Dissect an arc into its core properties.", "Curve", "Conic", 30, Grasshopper2.UI.Rank.Normal))
     { }
     public DissectArc(IReader reader)
       : base(reader)
@@ -30,7 +29,7 @@ namespace CurveComponents.Arcs
     protected override void AddInputs(InputAdder inputs)
     {
       // Default is a half circle of radius 1 in world XY, which gives start 0 and sweep pi.
-      inputs.AddArc("Arc", "Ar", "Arc to dissect.", Access.Item, Requirement.Optional).Set(new Arc(new Circle(Plane.WorldXY, 1.0), Math.PI));
+      inputs.AddArc("Arc", "Ar", "Arc to dissect.", Access.Item, Requirement.MayBeMissing).Set(new Arc(new Circle(Plane.WorldXY, 1.0), Math.PI));
     }
     protected override void AddOutputs(OutputAdder outputs)
     {

@@ -28,7 +28,7 @@ namespace CurveComponents.Arcs;
 public sealed class PullCurve : Component, IPinCushion
 {
     public PullCurve()
-        : base(new Nomen("Pull Curve", "Pull a curve ontoa a surface.", "Curve", "Freeform", 30, Rank.Nonary)) { }
+        : base(new Nomen("Pull Curve", "Pull a curve ontoa a surface.", "Curve", "Freeform", 30, Rank.Obscure)) { }
 
     public PullCurve(IReader reader)
         : base(reader) { }
@@ -36,13 +36,13 @@ public sealed class PullCurve : Component, IPinCushion
     protected override void AddInputs(InputAdder inputs)
     {
         inputs
-            .AddCurve("Curve", "Cr", "Curve to pull.", Access.Item, Requirement.Mandatory)
+            .AddCurve("Curve", "Cr", "Curve to pull.", Access.Item, Requirement.MustExist)
             .Set(new Line(-3, 0, 0, 3, 1, 0));
         inputs
-            .AddSurface("Surface", "Sf", "Surface to pull onto.", Access.Item, Requirement.Mandatory)
+            .AddSurface("Surface", "Sf", "Surface to pull onto.", Access.Item, Requirement.MustExist)
             .Set(new Sphere(new Point3d(0, 0, -5), 5));
         inputs
-            .AddBoolean("Nearest", "Nr", "If true, pulled curve segments are trimmed when they are occluded by surfaces in between them and the original curve.", Access.Item, Requirement.Mandatory)
+            .AddBoolean("Nearest", "Nr", "If true, pulled curve segments are trimmed when they are occluded by surfaces in between them and the original curve.", Access.Item, Requirement.MustExist)
             .Set(true);
 
         ((SurfaceParameter)inputs[1]).AcceptMeshes = true;
@@ -50,8 +50,8 @@ public sealed class PullCurve : Component, IPinCushion
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddCurve("Curves", "Cr", "Pulled curve segments.", Access.List);
-        outputs.AddInteger("Indices", "Ix", "The face index linked to each pulled segment.", Access.List);
+        outputs.AddCurve("Curves", "Cr", "Pulled curve segments.", Access.Twig);
+        outputs.AddInteger("Indices", "Ix", "The face index linked to each pulled segment.", Access.Twig);
     }
 
     /// <summary>

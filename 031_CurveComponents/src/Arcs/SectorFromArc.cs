@@ -17,7 +17,7 @@ public sealed class SectorFromArc : Component
     /// Component that turns an outer arc and a width into a closed sector or ring-segment outline.
     /// </summary>
     public SectorFromArc()
-        : base(new Nomen("Sector From Arc", "Create a closed sector curve out of an outer arc.", "Curve", "Conic", 20, Rank.Nonary)) { }
+        : base(new Nomen("Sector From Arc", "Create a closed sector curve out of an outer arc.", "Curve", "Conic", 20, Rank.Obscure)) { }
 
     public SectorFromArc(IReader reader)
         : base(reader) { }
@@ -25,10 +25,10 @@ public sealed class SectorFromArc : Component
     protected override void AddInputs(InputAdder inputs)
     {
         inputs
-            .AddArc("Arc", "Ar", "Segment outer arc.", Access.Item, Requirement.Mandatory)
+            .AddArc("Arc", "Ar", "Segment outer arc.", Access.Item, Requirement.MustExist)
             .Set(new Arc(Plane.WorldXY, 1, 0.5 * Math.PI));
         inputs
-            .AddNumber("Width", "Wd", "Width, or thickness, of sector as measured from the outside inwards.", Access.Item, Requirement.Mandatory)
+            .AddNumber("Width", "Wd", "Width, or thickness, of sector as measured from the outside inwards.", Access.Item, Requirement.MustExist)
             .Set(double.PositiveInfinity);
     }
 

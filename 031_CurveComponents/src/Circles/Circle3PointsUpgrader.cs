@@ -2,8 +2,7 @@ using System;
 
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Lib;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Interop;
 using Grasshopper2.Parameters.Standard;
 
@@ -46,7 +45,7 @@ public sealed class Circle3PointsUpgrader : IUpgradeGh1Component
     // output 0.
     component.Output(1).Transfer(plane);
     multi.Add("pln", plane);
-    multi.Connect("cir[0]", "pln", Fixed.Keep, 30);
+    multi.Connect("cir[0]", "pln", Fixed.Left, 30);
     return multi;
   }
 }

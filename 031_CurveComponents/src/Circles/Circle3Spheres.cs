@@ -2,7 +2,6 @@ using System;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;
@@ -22,7 +21,7 @@ namespace CurveComponents.Circles
         /// Initializes a new instance of the Circle3Spheres class.
         /// </summary>
         public Circle3Spheres()
-          : base(new Nomen("Circle 3 Spheres", "Create the smallest circle which fully surrounds three spheres.", "Curve", "Conic", 10, Rank.VeryLow))
+          : base(new Nomen("Circle 3 Spheres", "Create the smallest circle which fully surrounds three spheres.", "Curve", "Conic", 10, Rank.Obscure))
         {
         }
 
@@ -58,7 +57,7 @@ namespace CurveComponents.Circles
             switch (Plane.FitPlaneToPoints(new Point3d[] { sa.Center, sb.Center, sc.Center }, out data.plane))
             {
                 case PlaneFitResult.Failure: access.AddError("Invalid inputs.", "No valid plane could be fitted through all three sphere centres."); return;
-                case PlaneFitResult.Inconclusive: access.AddWarning("Ambiguous inputs.", "No unambiguous plane could be fitted through all three sphere centres, result will be underconstrained."); break;
+                case PlaneFitResult.Inaccurate: access.AddWarning("Ambiguous inputs.", "No unambiguous plane could be fitted through all three sphere centres, result will be underconstrained."); break;
             }
 
             (double s, double t, double r) a = Project(sa.Center, sa.Radius, ref data);

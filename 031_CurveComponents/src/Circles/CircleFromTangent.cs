@@ -13,27 +13,27 @@ namespace CurveComponents.Circles;
 [IoId("00000000-d1b1-40cd-87cd-d226b64e7cd9"), Author("ObleDor")]
 public sealed class CircleFromTangent : Component
   {
-  public CircleFromTangent() : base(new Nomen(name: "Circle From Tangent", description: "Create a circle tangent to a line.",
-                                              category: "Curve", subcategory: "Conic", index: 1, visibility: Rank.Primary))
+  public CircleFromTangent() : base(new Nomen(name: "Circle From Tangent", info: "Create a circle tangent to a line.",
+                                              chapter: "Curve", section: "Conic", slot: 1, rank: Rank.Vital))
     { }
 
   public CircleFromTangent(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddLine(name: "Tangent Line", nickname: "Ln",
-                     description: "Line tangent for circle.",
+      inputs.AddLine(name: "Tangent Line", code: "Ln",
+                     info: "Line tangent for circle.",
                      access: Access.Item).Set(new Line[] { new Line(0.0, 0.0, 0.0, 1.0, 0.0, 0.0) });
 
-      inputs.AddPoint(name: "Point", nickname: "Pt",
-                     description: "Centre point of circle.",
+      inputs.AddPoint(name: "Point", code: "Pt",
+                     info: "Centre point of circle.",
                      access: Access.Item).Set(new Point3d[] { new Point3d(0.0, 1.0, 0.0) });
     }
 
   protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddCircle(name: "Circle", nickname: "Ci",
-                    description: "Circle tangent to line.", access: Access.Item);
+      outputs.AddCircle(name: "Circle", code: "Ci",
+                    info: "Circle tangent to line.", access: Access.Item);
     }
 
   protected override void Process(IDataAccess access)

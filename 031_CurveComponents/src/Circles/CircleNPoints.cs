@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;
@@ -23,7 +22,7 @@ namespace CurveComponents.Circles
         /// Initializes a new instance of the CircleNPoints class.
         /// </summary>
         public CircleNPoints()
-          : base(new Nomen("Circle N Points", "Fit a circle to a collection of points.", "Curve", "Conic", 10, Rank.Low))
+          : base(new Nomen("Circle N Points", "Fit a circle to a collection of points.", "Curve", "Conic", 10, Rank.Obscure))
         {
         }
 
@@ -37,7 +36,7 @@ namespace CurveComponents.Circles
         /// </summary>
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Points to fit.", Access.List);
+            inputs.AddPoint("Points", "Pt", "Points to fit.", Access.Twig);
         }
 
         /// <summary>
@@ -57,7 +56,7 @@ namespace CurveComponents.Circles
             _ = access.GetTwig<Point3d>(0, out Twig<Point3d> points);
             // Fewer than three items triggers the count message. Execution still continues with
             // whatever points are present.
-            _ = access.VerifyTwigItemCount(points, 3, int.MaxValue, "Points", "At least three points are required for a circle fit.");
+            access.VerifyTwigItemCount(points, 3, int.MaxValue, "Points", "At least three points are required for a circle fit.");
             // Null entries are dropped here, so the array can end up shorter than the count that
             // was checked above.
             Point3d[] array = points.NonNullItems.ToArray();

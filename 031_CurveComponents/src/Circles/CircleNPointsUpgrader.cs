@@ -1,8 +1,7 @@
 using System;
 
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Lib;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Interop;
 
 using CurveComponents.Arcs;
@@ -37,7 +36,7 @@ public sealed class CircleNPointsUpgrader : IUpgradeGh1Component
     multi.Add("circle", circle);
     multi.Add("dissect", dissect);
     // The dissect node reads the circle output, so old output 1 is rebuilt from the new circle.
-    multi.Connect("circle[0]", "dissect[0]", Fixed.Keep);
+    multi.Connect("circle[0]", "dissect[0]", Fixed.Left);
 
     return multi;
   }

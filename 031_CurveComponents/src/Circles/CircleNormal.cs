@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;

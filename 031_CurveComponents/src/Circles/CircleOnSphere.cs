@@ -2,7 +2,6 @@ using System;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;
@@ -23,7 +22,7 @@ namespace CurveComponents.Circles
         /// Initializes a new instance of the CircleOnSphere class.
         /// </summary>
         public CircleOnSphere()
-          : base(new Nomen("Circle On Sphere", "Create a circle whose radius lies within the curved space of a sphere's outer surface.", "Curve", "Conic", 10, Rank.VeryLow))
+          : base(new Nomen("Circle On Sphere", "Create a circle whose radius lies within the curved space of a sphere's outer surface.", "Curve", "Conic", 10, Rank.Obscure))
         {
         }
 

@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;
@@ -22,7 +21,7 @@ namespace CurveComponents.Circles
         /// Initializes a new instance of the CircleRadius class.
         /// </summary>
         public CircleRadius()
-          : base(new Nomen("Circle Radius", "Create a circle out of a plane and a radius.", "Curve", "Conic", 1, Rank.VeryHigh))
+          : base(new Nomen("Circle Radius", "Create a circle out of a plane and a radius.", "Curve", "Conic", 1, Rank.Vital))
         {
         }
 

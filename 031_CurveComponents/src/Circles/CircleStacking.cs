@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;
@@ -25,7 +24,7 @@ namespace CurveComponents.Circles
         /// Initializes a new instance of the CircleStacking class.
         /// </summary>
         public CircleStacking()
-          : base(new Nomen("Circle Stacking", "Stack a collection of circles using various boundary conditions and forces.", "Curve", "Conic", 10, Rank.NoIdea))
+          : base(new Nomen("Circle Stacking", "Stack a collection of circles using various boundary conditions and forces.", "Curve", "Conic", 10, Rank.Normal))
         {
         }
 
@@ -39,8 +38,8 @@ namespace CurveComponents.Circles
         /// </summary>
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCircle("Circles", "Ci", "Circles to stack.", Access.List);
-            inputs.AddNumber("Weight", "Wg", "Optional weight of each circle. If omitted, the area will be used.", Access.List, Requirement.Optional);
+            inputs.AddCircle("Circles", "Ci", "Circles to stack.", Access.Twig);
+            inputs.AddNumber("Weight", "Wg", "Optional weight of each circle. If omitted, the area will be used.", Access.Twig, Requirement.MayBeMissing);
             inputs.AddGeneric("Boundary", "Bn", "Boundary condition. Points, planes, lines, and closed curves are all acceptable values.", Access.Item);
         }
 
@@ -49,7 +48,7 @@ namespace CurveComponents.Circles
         /// </summary>
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddCircle("Circles", "Ci", "Stacked circles.", Access.List);
+            outputs.AddCircle("Circles", "Ci", "Stacked circles.", Access.Twig);
         }
 
         /// <summary>
@@ -61,7 +60,7 @@ namespace CurveComponents.Circles
             _ = access.GetTwig(1, out Twig<double> weights);
             _ = access.GetItem(2, out Plane plane);
 
-            Circle[] cs = circles.ToItemArray();
+            Circle[] cs = circles.ToItemArray(ToArrayMethod.Always);
             // The pull step shrinks by 5% every iteration, starting at 0.475 and falling to about
             // 0.003 after 100 iterations. This lets the motion settle.
             double factor = 0.5;

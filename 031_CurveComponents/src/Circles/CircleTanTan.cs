@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;
@@ -22,7 +21,7 @@ namespace CurveComponents.Circles
         /// Initializes a new instance of the CircleTanTan class.
         /// </summary>
         public CircleTanTan()
-          : base(new Nomen("Circle Tan 2", "Create a circle tangent to two curves.", "Curve", "Conic", 10, Rank.VeryLow))
+          : base(new Nomen("Circle Tan 2", "Create a circle tangent to two curves.", "Curve", "Conic", 10, Rank.Obscure))
         {
         }
 

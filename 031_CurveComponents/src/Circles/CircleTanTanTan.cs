@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Metadata;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
 using Grasshopper2.UI;
@@ -22,7 +21,7 @@ namespace CurveComponents.Circles
         /// Initializes a new instance of the CircleTanTanTan class.
         /// </summary>
         public CircleTanTanTan()
-          : base(new Nomen("Circle Tan 3", "Create a circle tangent to three curves.", "Curve", "Conic", 10, Rank.VeryLow))
+          : base(new Nomen("Circle Tan 3", "Create a circle tangent to three curves.", "Curve", "Conic", 10, Rank.Obscure))
         {
         }
 
@@ -43,7 +42,7 @@ namespace CurveComponents.Circles
             inputs.AddCurve("First Curve", "Ca", "First tangent constraint curve.", Access.Item).Set(circle);
             inputs.AddCurve("Second Curve", "Cb", "Second tangent constraint curve.", Access.Item).Set(line0);
             inputs.AddCurve("Third Curve", "Cc", "Third tangent constraint curve.", Access.Item).Set(line1);
-            inputs.AddPoint("Centre", "Pt", "Optional centre point hint of circle.", Access.Item, Requirement.Optional);
+            inputs.AddPoint("Centre", "Pt", "Optional centre point hint of circle.", Access.Item, Requirement.MayBeMissing);
         }
 
         /// <summary>

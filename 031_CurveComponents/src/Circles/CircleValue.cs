@@ -21,7 +21,7 @@ namespace CurveComponents.Circles
         /// <summary>
         /// The default constructor should contain full name, description and placement of the component.
         /// </summary>
-        public CircleValue() : base(new Nomen("Circle From Value", "Create a circle out of a plane and a value.", "Curve", "Conic", 1, Rank.Ordinary, null))
+        public CircleValue() : base(new Nomen("Circle From Value", "Create a circle out of a plane and a value.", "Curve", "Conic", 1, Rank.Normal, null))
         { }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace CurveComponents.Circles
             inputs.AddPlane(nameof(Plane), "Pl", "Plane for circle centre and orientation.").Set(Plane.WorldXY);
             // The field is sampled at the plane origin, so a varying field gives one value per
             // plane, not one per point on the circle.
-            inputs.AddField("Value", "Vl", "Value for circle.", new(min: 0.1m, max: 100, initialValue: 1));
+            inputs.AddField("Value", "Vl", "Value for circle.", new UiNumber(2, 1m, 0.1m, 100m));
             inputs.AddEnum<CircleMetric>("Metric", "Mt", "Metric to be used for interpreting what the value means.", CircleMetric.Radius);
         }
         /// <summary>

@@ -15,7 +15,7 @@ namespace CurveComponents.Circles
         /// <summary>
         /// Circles sit at exposure 10 in the Conic panel, apart from the ellipses at 55.
         /// </summary>
-        public Circumcircle() : base(new Nomen("Circle Around Triangle", "Create the circumcircle of a triangle.", "Curve", "Conic", 10, Rank.Ordinary, null))
+        public Circumcircle() : base(new Nomen("Circle Around Triangle", "Create the circumcircle of a triangle.", "Curve", "Conic", 10, Rank.Normal, null))
         { }
 
         public Circumcircle(IReader reader) : base(reader)

@@ -4,7 +4,7 @@ using Grasshopper2.Components;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino.Geometry;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using System;
 
 namespace CurveComponents.Circles
@@ -17,7 +17,7 @@ namespace CurveComponents.Circles
         /// The class name counts the centre as a fourth point, while the display name counts only
         /// the three points on the curve.
         /// </summary>
-        public EllipseFrom4Points() : base(new Nomen("Ellipse From 3Pt", "Create an ellipse out of a centre point and three coincident points.", "Curve", "Conic", 55, Rank.ExtraOrdinary, "elK"))
+        public EllipseFrom4Points() : base(new Nomen("Ellipse From 3Pt", "Create an ellipse out of a centre point and three coincident points.", "Curve", "Conic", 55, Rank.Important, "elK"))
         { }
 
         public EllipseFrom4Points(IReader reader) : base(reader)

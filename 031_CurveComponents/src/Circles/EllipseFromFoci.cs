@@ -12,7 +12,7 @@ namespace CurveComponents.Circles
     [IoId("00000000-d6d4-4748-b646-fd2073367f5f")]
     public sealed class EllipseFromFoci : Grasshopper2.Components.Component
     {
-        public EllipseFromFoci() : base(new Nomen("Ellipse From Foci", "Create an ellipse out of focal points and a coincident point.", "Curve", "Conic", 55, Rank.Ordinary, "elD"))
+        public EllipseFromFoci() : base(new Nomen("Ellipse From Foci", "Create an ellipse out of focal points and a coincident point.", "Curve", "Conic", 55, Rank.Normal, "elD"))
         { }
 
         public EllipseFromFoci(IReader reader) : base(reader)

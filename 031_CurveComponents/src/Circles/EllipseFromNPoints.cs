@@ -14,7 +14,7 @@ namespace CurveComponents.Circles
     [IoId("00000000-6cc7-407f-8003-d13beed33fbd")]
     public sealed class EllipseFromNPoints : Grasshopper2.Components.Component
     {
-        public EllipseFromNPoints() : base(new Nomen("Ellipse N Points", "Fit an ellipse to a collection of points.", "Curve", "Conic", 55, Rank.Ordinary, "elL"))
+        public EllipseFromNPoints() : base(new Nomen("Ellipse N Points", "Fit an ellipse to a collection of points.", "Curve", "Conic", 55, Rank.Normal, "elL"))
         { }
 
         public EllipseFromNPoints(IReader reader) : base(reader)
@@ -22,7 +22,7 @@ namespace CurveComponents.Circles
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Points to fit.", Access.List, Requirement.MustExist)
+            inputs.AddPoint("Points", "Pt", "Points to fit.", Access.Twig, Requirement.MustExist)
                 .Set(new Point3d(1, 0, 0), new Point3d(0.5, 0.8, 0), new Point3d(0, 1, 0), new Point3d(-0.5, 0.5, 0), new Point3d(-0.5, -0.25, 0));
         }
         protected override void AddOutputs(OutputAdder outputs)
@@ -56,7 +56,7 @@ namespace CurveComponents.Circles
                 case PlaneFitResult.Failure:
                     access.AddError("Invalid Points", "No plane could be fitted through the points.");
                     return;
-                case PlaneFitResult.Inconclusive:
+                case PlaneFitResult.Inaccurate:
                     access.AddError("Ambiguous Points", "No unambiguous plane could be fitted through the points.");
                     return;
             }

@@ -12,7 +12,7 @@ namespace CurveComponents.Circles
     [IoId("00000000-13ee-463e-b333-6637209dd2d6")]
     public sealed class EllipseFromRadii : Grasshopper2.Components.Component
     {
-        public EllipseFromRadii() : base(new Nomen("Ellipse From Radii", "Create an ellipse out of a plane and two radii.", "Curve", "Conic", 55, Rank.Ordinary, "elA"))
+        public EllipseFromRadii() : base(new Nomen("Ellipse From Radii", "Create an ellipse out of a plane and two radii.", "Curve", "Conic", 55, Rank.Normal, "elA"))
         { }
 
         public EllipseFromRadii(IReader reader) : base(reader)
@@ -21,8 +21,8 @@ namespace CurveComponents.Circles
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddPlane(nameof(Plane), "Pl", "Plane for ellipse centre and orientation.").Set(Plane.WorldXY);
-            inputs.AddField("X Radius", "Rx", "Ellipse radius in plane x-axis direction.", new(min: 0.1m, max: 100, initialValue: 2));
-            inputs.AddField("Y Radius", "Ry", "Ellipse radius in plane y-axis direction.", new(min: 0.1m, max: 100, initialValue: 1));
+            inputs.AddField("X Radius", "Rx", "Ellipse radius in plane x-axis direction.", new UiNumber(2, 2m, 0.1m, 100m));
+            inputs.AddField("Y Radius", "Ry", "Ellipse radius in plane y-axis direction.", new UiNumber(2, 1m, 0.1m, 100m));
         }
         protected override void AddOutputs(OutputAdder outputs)
         {

@@ -12,7 +12,7 @@ namespace CurveComponents.Circles
     [IoId("00000000-6558-4911-82df-b79274e1a6a4")]
     public sealed class EllipseFromRectangle : Grasshopper2.Components.Component
     {
-        public EllipseFromRectangle() : base(new Nomen("Ellipse From Rectangle", "Create an ellipse inside a bounding rectangle.", "Curve", "Conic", 55, Rank.Ordinary, "elB"))
+        public EllipseFromRectangle() : base(new Nomen("Ellipse From Rectangle", "Create an ellipse inside a bounding rectangle.", "Curve", "Conic", 55, Rank.Normal, "elB"))
         { }
 
         public EllipseFromRectangle(IReader reader) : base(reader)

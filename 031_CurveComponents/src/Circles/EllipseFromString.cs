@@ -12,7 +12,7 @@ namespace CurveComponents.Circles
     [IoId("00000000-a2ef-41e2-8d56-737f82ebf11f")]
     public sealed class EllipseFromString : Grasshopper2.Components.Component
     {
-        public EllipseFromString() : base(new Nomen("Ellipse From String", "Create an ellipse out of focal points and the length of a string connecting both points.", "Curve", "Conic", 55, Rank.Ordinary, "elE"))
+        public EllipseFromString() : base(new Nomen("Ellipse From String", "Create an ellipse out of focal points and the length of a string connecting both points.", "Curve", "Conic", 55, Rank.Normal, "elE"))
         { }
 
         public EllipseFromString(IReader reader) : base(reader)

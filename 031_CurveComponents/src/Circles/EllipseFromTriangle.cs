@@ -13,7 +13,7 @@ namespace CurveComponents.Circles
     [IoId("00000000-6d87-4fc1-8e19-2ffecb061750")]
     public sealed class EllipseFromTriangle : Grasshopper2.Components.Component
     {
-        public EllipseFromTriangle() : base(new Nomen("Ellipse In Triangle", "Create the inscribed ellipse, or Steiner ellipse, inside a bounding triangle.", "Curve", "Conic", 55, Rank.Ordinary, "elC"))
+        public EllipseFromTriangle() : base(new Nomen("Ellipse In Triangle", "Create the inscribed ellipse, or Steiner ellipse, inside a bounding triangle.", "Curve", "Conic", 55, Rank.Normal, "elC"))
         { }
         public EllipseFromTriangle(IReader reader) : base(reader)
         { }

@@ -12,7 +12,7 @@ namespace CurveComponents.Circles
     [IoId("00000000-f5e0-4d60-b6c1-06aa3de0b93d")]
     public sealed class InCircle : Grasshopper2.Components.Component
     {
-        public InCircle() : base(new Nomen("Circle In Triangle", "Create a circle tangent to all the edges of a triangle.", "Curve", "Conic", 10, Rank.Ordinary, null))
+        public InCircle() : base(new Nomen("Circle In Triangle", "Create a circle tangent to all the edges of a triangle.", "Curve", "Conic", 10, Rank.Normal, null))
         { }
 
         public InCircle(IReader reader) : base(reader)

@@ -1,8 +1,7 @@
 using System;
 
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Lib;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Interop;
 
 using CurveComponents.Arcs;
@@ -31,7 +30,7 @@ public sealed class InCircleUpgrader : IUpgradeGh1Component
     // Incircle
     var cir = new InCircle();
     multi.Add("cir", cir);
-    multi.Connect("tri[0]", "cir[0]", Fixed.Keep);
+    multi.Connect("tri[0]", "cir[0]", Fixed.Left);
 
     // Hook up other outputs
     if (component.Output(1).TargetCount + component.Output(2).TargetCount == 0)
@@ -47,7 +46,7 @@ public sealed class InCircleUpgrader : IUpgradeGh1Component
       component.Output(1).Transfer(dissect.Parameters.Output(0));
       component.Output(2).Transfer(dissect.Parameters.Output(1));
       multi.Add("arc", dissect);
-      multi.Connect("cir[0]", "arc[0]", Fixed.Keep, 70);
+      multi.Connect("cir[0]", "arc[0]", Fixed.Left, 70);
     }
 
     return multi;

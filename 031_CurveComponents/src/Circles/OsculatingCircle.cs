@@ -83,8 +83,8 @@ public sealed class OsculatingCircle : Component
     }
 
     var p = assistant.EvaluatePosition(curve, t);
-    var tan = assistant.EvaluateTangent(curve, t);
-    var crv = assistant.EvaluateCurvature(curve, t);
+    var tan = assistant.EvaluateTangent(curve, t, CurveEvaluationSide.Default);
+    var crv = assistant.EvaluateCurvature(curve, t, CurveEvaluationSide.Default);
     return Resolve(p, tan, crv);
   }
 

@@ -40,7 +40,7 @@ public sealed class SpanningCircle : Component
   protected override void AddInputs(InputAdder inputs)
   {
     inputs.AddPlane("Plane", "Pl", "Plane for the spanning circle solution.").Set(Plane.WorldXY);
-    inputs.AddPoint("Points", "Pt", "Points to contain.", Access.List).Set(new[]
+    inputs.AddPoint("Points", "Pt", "Points to contain.", Access.Twig).Set(new[]
     {
       new Point3d(0.0, 0.0, 0.0), new Point3d(1.0, 0.0, 0.0), new Point3d(1.0, 1.0, 0.0),
       new Point3d(0.5, 0.5, 0.0), new Point3d(0.3, 1.2, 0.0),
@@ -51,7 +51,7 @@ public sealed class SpanningCircle : Component
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddCircle("Circle", "Ci", "Smallest circle containing all the points.");
-    outputs.AddInteger("Indices", "Ix", "Indices of points which define the circle boundary.", Access.List);
+    outputs.AddInteger("Indices", "Ix", "Indices of points which define the circle boundary.", Access.Twig);
   }
 
   /// <inheritdoc />

@@ -208,7 +208,7 @@ namespace CurveComponents.Circles
     protected override void AddInputs(InputAdder inputs)
     {
       var circ = new Circle(new Point3d(3.0, 2.0, 0), 1.0);
-      inputs.AddPoint("Arc Start", "As", "Start point for tangent arcs.", Access.Item, Requirement.Interested).Set(Point3d.Origin);
+      inputs.AddPoint("Arc Start", "As", "Start point for tangent arcs.", Access.Item, Requirement.MayBeMissing).Set(Point3d.Origin);
       inputs.AddVector("Arc Tangent", "At", "Start direction of tangent arcs.").Set(Vector3d.XAxis);
       inputs.AddCurve("Target Curve", "Ct", "Constraining curve for tangent arcs.").Set(circ);
       inputs.AddEnum<TangentArcConstraint>("Method", "Mt", "Tangent arc output method.", TangentArcConstraint.Any);
@@ -217,9 +217,9 @@ namespace CurveComponents.Circles
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddArc("Arcs", "Ar", "Arcs from the given point to the constraint curve.", Access.List);
-      outputs.AddCurveLocus("Loci", "Lc", "Constraint curve loci at arc end points.", Access.List);
-      outputs.AddAngle("Error", "Xd", "Tangent angle error at the constraint curve.", Access.List);
+      outputs.AddArc("Arcs", "Ar", "Arcs from the given point to the constraint curve.", Access.Twig);
+      outputs.AddCurveLocus("Loci", "Lc", "Constraint curve loci at arc end points.", Access.Twig);
+      outputs.AddAngle("Error", "Xd", "Tangent angle error at the constraint curve.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -238,9 +238,9 @@ namespace CurveComponents.Circles
       access.GetItem<Vector3d>(1, out var t);
       access.GetCurve(2, out var target);
       access.GetItem(3, out TangentArcConstraint required);
-      access.GetTolerance(out var epsilon);
+      access.GetTolerance(out double epsilon);
       Angle angular = default;
-      access.GetTolerance(ref angular);
+      access.GetTolerance(out angular);
 
       var constraint = TangentConstraint.Any;
       switch (required)

@@ -25,48 +25,48 @@ namespace CurveComponents.Circles;
 public sealed class TangentArcs2 : Component, IPinCushion
   {
   public TangentArcs2() : base(new Nomen(name: "Tangent Arcs Point",
-                                         description: "Create 3-point tangent arcs connecting two curves.",
-                                         category: "Curve", subcategory: "Conic", index: 20, visibility: Rank.Primary))
+                                         info: "Create 3-point tangent arcs connecting two curves.",
+                                         chapter: "Curve", section: "Conic", slot: 20, rank: Rank.Vital))
    { }
 
   public TangentArcs2(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs)
    {
-    inputs.AddCurve(name: "First Curve", nickname: "Ca",
-                    description: "First curve for tangent arcs.",
+    inputs.AddCurve(name: "First Curve", code: "Ca",
+                    info: "First curve for tangent arcs.",
                     access: Access.Item).Set(new object[] { new Circle(Plane.WorldXY, 3.0) });
  
-    inputs.AddCurve(name: "Second Curve", nickname: "Cb",
-                    description: "Second curve for tangent arcs.",
+    inputs.AddCurve(name: "Second Curve", code: "Cb",
+                    info: "Second curve for tangent arcs.",
                     access: Access.Item).Set(new object[] { new Circle(new Point3d(8.0, 0.0, 0.0), 2.0) });
     
-    inputs.AddPoint(name: "Interior Point", nickname: "Pt",
-                    description: "Point on arc interior.",
+    inputs.AddPoint(name: "Interior Point", code: "Pt",
+                    info: "Point on arc interior.",
                     access: Access.Item).Set(new Point3d[] { new Point3d(5.0, 0.5, 0.0) });
 
-    inputs.AddEnum(name: "First Constraint", nickname: "Ma",
-                   description: "Tangency constraint along the first curve.",
+    inputs.AddEnum(name: "First Constraint", code: "Ma",
+                   info: "Tangency constraint along the first curve.",
                    TangentArcConstraint.Any);
 
-    inputs.AddEnum(name: "Second Constraint", nickname: "Mb",
-                   description: "Tangency constraint along the second curve.",
+    inputs.AddEnum(name: "Second Constraint", code: "Mb",
+                   info: "Tangency constraint along the second curve.",
                    TangentArcConstraint.Any);
    }
 
   protected override void AddOutputs(OutputAdder outputs)
    {
-    outputs.AddArc(name: "Arcs", nickname: "Ar",
-                   description: "Arcs connecting the first and the second curve.", access: Access.Twig);
+    outputs.AddArc(name: "Arcs", code: "Ar",
+                   info: "Arcs connecting the first and the second curve.", access: Access.Twig);
 
-    outputs.AddCurveLocus(name: "First Loci", nickname: "La",
-                          description: "Loci at arc start points on the first curve.", access: Access.Twig);
+    outputs.AddCurveLocus(name: "First Loci", code: "La",
+                          info: "Loci at arc start points on the first curve.", access: Access.Twig);
 
-    outputs.AddCurveLocus(name: "Second Loci", nickname: "Lb",
-                          description: "Loci at arc end points on the second curve.", access: Access.Twig);
+    outputs.AddCurveLocus(name: "Second Loci", code: "Lb",
+                          info: "Loci at arc end points on the second curve.", access: Access.Twig);
 
-    outputs.AddAngle(name: "Error", nickname: "Xd",
-                     description: "Cumulative tangent angle error.", access: Access.Twig);
+    outputs.AddAngle(name: "Error", code: "Xd",
+                     info: "Cumulative tangent angle error.", access: Access.Twig);
    }
 
   IEnumerable<Guid> IPinCushion.SupportedPins
@@ -126,7 +126,7 @@ public sealed class TangentArcs2 : Component, IPinCushion
 
     access.GetTolerance(out double absoluteTolerance);
     Angle angleTolerance = default;
-    access.GetTolerance(ref angleTolerance);
+    access.GetTolerance(out angleTolerance);
 
     TangentSystem system = new(curveA, ca, curveB, cb, absoluteTolerance, angleTolerance.Radians,
                                access.Solution.Token, point);

@@ -33,7 +33,7 @@ namespace CurveComponents.Freeform
               new Point3d(1.0, 1.0, 0.0),
             };
 
-      inputs.AddPoint("Points", "Pt", "Sequence of points for the curve.", Access.List)
+      inputs.AddPoint("Points", "Pt", "Sequence of points for the curve.", Access.Twig)
         .Set(defaultPts);
       inputs.AddInteger("Degree", "Dg", "Curve degree.", new UiInteger(3, 1, 11));
 

@@ -17,7 +17,7 @@ namespace CurveComponents.Freeform
   {
     public CurveFromPoints()
       : base(new Nomen("Curve From Points", "Create a curve out of a sequence of control points.",
-          "Curve", "Freeform", 1, Rank.Primary)) { }
+          "Curve", "Freeform", 1, Rank.Vital)) { }
 
     public CurveFromPoints(IReader reader)
       : base(reader) { }
@@ -32,7 +32,7 @@ namespace CurveComponents.Freeform
               new Point3d(1.0, 1.0, 0.0),
             };
 
-      inputs.AddPoint("Control Points", "Cp", "Curve control point locations.", Access.List)
+      inputs.AddPoint("Control Points", "Cp", "Curve control point locations.", Access.Twig)
         .Set(defaultPts);
       inputs.AddInteger("Degree", "Dg", "Curve degree.", new UiInteger(3, 1, 11));
       inputs.AddBoolean("Periodic", "Pr", "Create a periodic curve out of the points.", ("Periodic", "The control-points at the ends are duplicated and the curve connects with itself to form a closed loop."), ("Clamped", "The curve terminates exactly at the first and last control points."))
@@ -98,7 +98,7 @@ namespace CurveComponents.Freeform
         return;
       }
 
-      var nCurve = NurbsCurve.Create(periodic, degree, pts);
+      var nCurve = Rhino.Geometry.NurbsCurve.Create(periodic, degree, pts);
 
       // Set output
       access.SetItem(0, nCurve);

@@ -27,7 +27,7 @@ namespace CurveComponents.Freeform
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddCurve("Curve", "Cu", "Curve to approximate.");
-      inputs.AddCurve("Segments", "Sg", "Collection of segments to use.", Access.List);
+      inputs.AddCurve("Segments", "Sg", "Collection of segments to use.", Access.Twig);
       inputs.AddEnum<FittingMetric>("Metric", "Mt", "Deviation metric to use during approximation.",
         FittingMetric.Deviation);
     }
@@ -35,8 +35,8 @@ namespace CurveComponents.Freeform
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddCurve("Curve", "Cr", "Approximation result.");
-      outputs.AddCurve("Segments", "Sg", "Approximation segments.", Access.List);
-      outputs.AddInteger("Indices", "Ix", "Segment indices.", Access.List);
+      outputs.AddCurve("Segments", "Sg", "Approximation segments.", Access.Twig);
+      outputs.AddInteger("Indices", "Ix", "Segment indices.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -112,8 +112,8 @@ namespace CurveComponents.Freeform
 
         curve = remainder;
 
-        linkPears.Add(link.Pear());
-        linkIdxPears.Add(indices[linkIdx].Pear());
+        linkPears.Add(Garden.Pear(link));
+        linkIdxPears.Add(Garden.Pear(indices[linkIdx]));
         rCurve.Append(link);
       }
 

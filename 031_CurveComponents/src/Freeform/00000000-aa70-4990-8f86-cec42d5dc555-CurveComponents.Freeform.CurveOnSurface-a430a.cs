@@ -38,7 +38,7 @@ namespace CurveComponents.Freeform
 
       inputs.AddSurface("Surface", "Sf", "Base surface.")
         .Set(new Sphere(Plane.WorldXY, 5.0));
-      inputs.AddSurfaceLocus("Locus", "Lc", "Sequence of locus points for the curve.", Access.List)
+      inputs.AddSurfaceLocus("Locus", "Lc", "Sequence of locus points for the curve.", Access.Twig)
         .Set(defaultPts);
       inputs.AddBoolean("Closed", "Cl", "If true, the interpolated curve will be closed.")
         .Set(false);
@@ -64,7 +64,7 @@ namespace CurveComponents.Freeform
       access.GetItem<object>(0, out var surfaceObj);
       access.GetTwig(1, out Twig<SurfaceLocus> sTwig);
       access.GetItem(2, out bool closed);
-      access.GetTolerance(out var absTol);
+      access.GetTolerance(out double absTol);
 
       // Process
       var surface = SurfaceBroker.ToSurface(surfaceObj, out var msg);
@@ -88,7 +88,7 @@ namespace CurveComponents.Freeform
           continue;
         }
 
-        if (!locus.ResolveToParameter(surface, ref u, ref v))
+        if (!locus.ResolveToParameter(surface, out u, out v))
         {
           access.AddWarning("Invalid Locus", "Locus point can not be matched to the surface.");
           continue;

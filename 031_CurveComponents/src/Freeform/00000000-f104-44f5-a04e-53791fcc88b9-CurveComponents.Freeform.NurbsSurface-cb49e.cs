@@ -35,14 +35,14 @@ namespace CurveComponents.Freeform
         }
       }
 
-      inputs.AddPoint("Control Points", "Cp", "Linear collection of surface control point locations.", Access.List)
+      inputs.AddPoint("Control Points", "Cp", "Linear collection of surface control point locations.", Access.Twig)
         .Set(randomPts);
       inputs.AddInteger("U Count", "Nu", "Number of control points in the surface U direction.")
         .Set(4);
-      inputs.AddNumber("Point Weights", "Cw", "Optional surface control point weights.", Access.List, Requirement.Optional);
-      inputs.AddNumber("U Knot Vector", "Ku", "Surface knot vector in the U direction.", Access.List)
+      inputs.AddNumber("Point Weights", "Cw", "Optional surface control point weights.", Access.Twig, Requirement.MayBeMissing);
+      inputs.AddNumber("U Knot Vector", "Ku", "Surface knot vector in the U direction.", Access.Twig)
         .Set(0.0, 0.0, 0.0, 1.0, 1.0, 1.0);
-      inputs.AddNumber("V Knot Vector", "Kv", "Surface knot vector in the V direction.", Access.List)
+      inputs.AddNumber("V Knot Vector", "Kv", "Surface knot vector in the V direction.", Access.Twig)
          .Set(0.0, 0.0, 0.0, 1.0, 1.0, 1.0);
     }
 

@@ -24,7 +24,7 @@ public sealed class BlendCurve : Component
         "Blend Curve",
         "Create a smooth blend curve connecting the end of one guide curve to the start of another.",
         "Curve", "Freeform",
-        3, Rank.Obligatory
+        3, Rank.Vital
       )
     )
   {
@@ -38,11 +38,11 @@ public sealed class BlendCurve : Component
   protected override void
   AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("First Curve", "Ca", "Guide curve for the start of the blend curve.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("First Curve", "Ca", "Guide curve for the start of the blend curve.", Access.Item, Requirement.MustExist)
           .Set(new Line(Point3d.Origin, new Point3d(0, 1, 0)));
-    inputs.AddCurve("Second Curve", "Cb", "Guide curve for the end of the blend curve.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Second Curve", "Cb", "Guide curve for the end of the blend curve.", Access.Item, Requirement.MustExist)
           .Set(new Line(new Point3d(1, 2, 0), new Point3d(2, 2, 0)));
-    inputs.AddEnum<CurveContinuity>("Continuity", "Bc", "Blend continuity.", CurveContinuity.Curvature, Access.Item, Requirement.Mandatory);
+    inputs.AddEnum<CurveContinuity>("Continuity", "Bc", "Blend continuity.", CurveContinuity.Curvature, Access.Item, Requirement.MustExist);
   }
 
   protected override void

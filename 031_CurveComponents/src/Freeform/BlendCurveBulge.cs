@@ -25,7 +25,7 @@ public sealed class BlendCurveBulge : Component
         "Blend Curve Custom",
         "Create a smooth blend curve connecting the end of one guide curve to the start of another, with custom bulge factors.",
         "Curve", "Freeform",
-        3, Rank.Obligatory
+        3, Rank.Vital
       )
     )
   {
@@ -39,15 +39,15 @@ public sealed class BlendCurveBulge : Component
   protected override void
   AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("First Curve", "C1", "Guide curve for the start of the blend curve.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("First Curve", "C1", "Guide curve for the start of the blend curve.", Access.Item, Requirement.MustExist)
           .Set(new Line(Point3d.Origin, new Point3d(0, 1, 0)));
-    inputs.AddCurve("Second Curve", "C2", "Guide curve for the end of the blend curve.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Second Curve", "C2", "Guide curve for the end of the blend curve.", Access.Item, Requirement.MustExist)
           .Set(new Line(new Point3d(1, 2, 0), new Point3d(2, 2, 0)));
-    inputs.AddEnum<CurveContinuity>("Continuity", "Cn", "Continuity at the ends of the blend.", CurveContinuity.Curvature, Access.Item, Requirement.Mandatory);
+    inputs.AddEnum<CurveContinuity>("Continuity", "Cn", "Continuity at the ends of the blend.", CurveContinuity.Curvature, Access.Item, Requirement.MustExist);
     // Bulge values scale the distance from the end points to the inner control points, so larger
     // values push the blend further along each guide's direction.
-    inputs.AddNumber("First Bulge", "B1", "Bulge factor at the start of the blend.", Access.Item, Requirement.Mandatory).Set(1d);
-    inputs.AddNumber("Second Bulge", "B2", "Bulge factor at the end of the blend.", Access.Item, Requirement.Mandatory).Set(1d);
+    inputs.AddNumber("First Bulge", "B1", "Bulge factor at the start of the blend.", Access.Item, Requirement.MustExist).Set(1d);
+    inputs.AddNumber("Second Bulge", "B2", "Bulge factor at the end of the blend.", Access.Item, Requirement.MustExist).Set(1d);
   }
 
   protected override void

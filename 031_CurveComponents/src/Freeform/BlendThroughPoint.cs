@@ -29,7 +29,7 @@ public sealed class BlendThroughPoint : Component
         "Blend Through Point",
         "Create a smooth blend curve connecting the end of one guide curve to the start of another, while passing through a point.",
         "Curve", "Freeform",
-        3, Rank.Obligatory
+        3, Rank.Vital
       )
     )
   {
@@ -43,13 +43,13 @@ public sealed class BlendThroughPoint : Component
   protected override void
   AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("First Curve", "Ca", "Guide curve for the start of the blend curve.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("First Curve", "Ca", "Guide curve for the start of the blend curve.", Access.Item, Requirement.MustExist)
           .Set(new Line(Point3d.Origin, new Point3d(0, 1, 0)));
-    inputs.AddCurve("Second Curve", "Cb", "Guide curve for the end of the blend curve.", Access.Item, Requirement.Mandatory)
+    inputs.AddCurve("Second Curve", "Cb", "Guide curve for the end of the blend curve.", Access.Item, Requirement.MustExist)
           .Set(new Line(new Point3d(1, 2, 0), new Point3d(2, 2, 0)));
-    inputs.AddPoint("Point", "Pt", "Point through which the blend curve should pass.", Access.Item, Requirement.Mandatory)
+    inputs.AddPoint("Point", "Pt", "Point through which the blend curve should pass.", Access.Item, Requirement.MustExist)
           .Set(new Point3d(0.25, 1.75, 0));
-    inputs.AddEnum<CurveContinuity>("Continuity", "Bc", "Blend continuity.", CurveContinuity.Curvature, Access.Item, Requirement.Mandatory);
+    inputs.AddEnum<CurveContinuity>("Continuity", "Bc", "Blend continuity.", CurveContinuity.Curvature, Access.Item, Requirement.MustExist);
   }
 
   protected override void

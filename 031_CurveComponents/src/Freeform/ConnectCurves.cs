@@ -4,7 +4,7 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
@@ -29,7 +29,7 @@ public sealed class ConnectCurves : Component, IPinCushion
         "Connect Curves",
         "Create blend curves connecting a sequence of guide curves.",
         "Curve", "Freeform",
-        3, Rank.Obligatory
+        3, Rank.Vital
       )
     )
   {
@@ -43,29 +43,29 @@ public sealed class ConnectCurves : Component, IPinCushion
   protected override void
   AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("Curves", "Cr", "Sequence of guide curves to connect.", Access.List, Requirement.Mandatory)
+    inputs.AddCurve("Curves", "Cr", "Sequence of guide curves to connect.", Access.Twig, Requirement.MustExist)
           .Set(
             new Line(new Point3d(0, 0, 0), new Point3d(0, 1, 0)),
             new Line(new Point3d(1, 2, 0), new Point3d(2, 2, 0)),
             new Line(new Point3d(3, 1, 0), new Point3d(3, 0, 0)),
             new Line(new Point3d(3, 0, 1), new Point3d(3, 1, 1))
           );
-    inputs.AddBoolean("Close", "Cl", "Add a closing segment between the end of the last and the start of the first guide curve.", ("Close", "Connect the last and first segment."), ("Open", "Do not connect the last and first segments."), Access.Item, Requirement.Mandatory)
+    inputs.AddBoolean("Close", "Cl", "Add a closing segment between the end of the last and the start of the first guide curve.", ("Close", "Connect the last and first segment."), ("Open", "Do not connect the last and first segments."), Access.Item, Requirement.MustExist)
           .Set(false);
     inputs.AddNumber
     (
       "Bulge", "Bl", "Bulging factor for tangent and curvature continuous blends.",
       new UiNumber(2, 1m, 0m, 10m),
-      Access.Item, Requirement.Mandatory
+      Access.Item, Requirement.MustExist
     );
-    inputs.AddEnum<CurveContinuity>("Continuity", "Bc", "Blend continuity.", CurveContinuity.Curvature, Access.Item, Requirement.Mandatory);
+    inputs.AddEnum<CurveContinuity>("Continuity", "Bc", "Blend continuity.", CurveContinuity.Curvature, Access.Item, Requirement.MustExist);
   }
 
   protected override void
   AddOutputs(OutputAdder outputs)
   {
     outputs.AddCurve("Curve", "Cr", "Complete curve with all joined guide curves and blend curves.", Access.Item);
-    outputs.AddCurve("Blend Curves", "Bl", "Individual blend curves.", Access.List);
+    outputs.AddCurve("Blend Curves", "Bl", "Individual blend curves.", Access.Twig);
   }
 
   /// <summary>
@@ -117,7 +117,7 @@ public sealed class ConnectCurves : Component, IPinCushion
       var curve = assistant.ConvertToRhinoCurve(ghType) ?? assistant.ConvertToNurbsCurve(ghType);
       if (curve is null)
       {
-        var typeName = Naming.Format(ghType.GetType(), GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.None);
+        var typeName = Naming.Format(ghType.GetType(), GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.Lower);
         access.AddWarning("Invalid curve data.", $"Data of type {typeName} could not be converted to a valid Rhino curve.");
         continue;
       }

@@ -3,7 +3,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 using System;
@@ -137,9 +136,9 @@ namespace CurveComponents.Freeform
     /// Each end point owns two control points and each interior point owns three. Four points
     /// therefore give 2 + 2*3 + 2 = 10 control points on a degree 5 curve.
     /// </summary>
-    private static NurbsCurve FitDegree5(Point3d[] points, Vector3d[] tangents, double blend, double tolerance, out double residualMotion, CancellationToken token)
+    private static Rhino.Geometry.NurbsCurve FitDegree5(Point3d[] points, Vector3d[] tangents, double blend, double tolerance, out double residualMotion, CancellationToken token)
     {
-      var nurbs = new NurbsCurve(5, 2 + (points.Length - 2) * 3 + 2);
+      var nurbs = new Rhino.Geometry.NurbsCurve(5, 2 + (points.Length - 2) * 3 + 2);
       // The uniform knots are set before any control point is placed, because the Greville
       // parameters read later depend on them.
       nurbs.Knots.CreateUniformKnots(1.0); // Affinity requirement
@@ -220,7 +219,7 @@ namespace CurveComponents.Freeform
           ControlPoints[i] = line.PointAt(i * 0.5);
       }
 
-      public void Adjust(NurbsCurve nurbs, double[] greville, out double motion)
+      public void Adjust(Rhino.Geometry.NurbsCurve nurbs, double[] greville, out double motion)
       {
         motion = 0.0; 
  
@@ -229,7 +228,7 @@ namespace CurveComponents.Freeform
           AdjustInterior(nurbs, greville, out motion);
       }
 
-    private void AdjustInterior(NurbsCurve nurbs, double[] greville, out double motion)
+    private void AdjustInterior(Rhino.Geometry.NurbsCurve nurbs, double[] greville, out double motion)
       {
         // This is the index of the middle control point owned by this handle, the same one
         // ApplyInterior writes. Sample 1 maps to index 3.
@@ -256,7 +255,7 @@ namespace CurveComponents.Freeform
         }
       }
 
-      public void Apply(NurbsCurve nurbs)
+      public void Apply(Rhino.Geometry.NurbsCurve nurbs)
       {
         if (Terminal)
         {
@@ -269,7 +268,7 @@ namespace CurveComponents.Freeform
           ApplyInterior(nurbs);
       }
 
-      private void ApplyStart(NurbsCurve nurbs)
+      private void ApplyStart(Rhino.Geometry.NurbsCurve nurbs)
       {
         // The start uses only the on-point and forward handle points, which makes them the first
         // two control points.
@@ -277,7 +276,7 @@ namespace CurveComponents.Freeform
         nurbs.Points.SetPoint(1, ControlPoints[2]);
       }
 
-      private void ApplyEnd(NurbsCurve nurbs)
+      private void ApplyEnd(Rhino.Geometry.NurbsCurve nurbs)
       {
         // The end uses only the backward handle and on-point, which makes them the last two
         // control points.
@@ -285,7 +284,7 @@ namespace CurveComponents.Freeform
         nurbs.Points.SetPoint(nurbs.Points.Count - 1, ControlPoints[1]);
       }
 
-      private void ApplyInterior(NurbsCurve nurbs)
+      private void ApplyInterior(Rhino.Geometry.NurbsCurve nurbs)
       {
         // Sample i owns control points 2+(i-1)*3 through +2. Sample 1 owns indices 2, 3 and 4.
         var ic_0 = 2 + (SampleIndex - 1) * 3;

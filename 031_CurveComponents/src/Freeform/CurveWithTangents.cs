@@ -2,10 +2,8 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 using System.Linq;
@@ -19,7 +17,7 @@ namespace CurveComponents.Freeform
     /// <summary>
     /// Component that interpolates points with fixed tangents at the two ends.
     /// </summary>
-    public CurveWithTangents() : base(new Nomen("Curve With Tangents", "Create a curve through a sequence of points with tangent constraints at the first and last point.", "Curve", "Freeform", 1, Rank.Secondary)) { }
+    public CurveWithTangents() : base(new Nomen("Curve With Tangents", "Create a curve through a sequence of points with tangent constraints at the first and last point.", "Curve", "Freeform", 1, Rank.Important)) { }
     public CurveWithTangents(GrasshopperIO.IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)

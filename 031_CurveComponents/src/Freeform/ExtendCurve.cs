@@ -1,14 +1,11 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Fields;
-using Grasshopper2.Types.Surface;
 
 namespace CurveComponents.Freeform
 {

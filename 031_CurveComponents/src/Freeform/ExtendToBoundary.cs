@@ -1,14 +1,11 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Graphics;
-using Grasshopper2.Graphics.Drawing;
 using Grasshopper2.Parameters;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 using System;
@@ -99,7 +96,7 @@ namespace CurveComponents.Freeform
           }
         }
         // The surface assistant is passed by reference and reused across loop iterations.
-        TypeAssistantServer.FindSurfaceAssistant(obj.GetType(), ref srfAssist);
+        TypeAssistantServer.FindSurfaceAssistant(obj.GetType(), out srfAssist);
         if (srfAssist != null)
         {
           var boundaryBrep = srfAssist.ConvertToBrep(obj);

@@ -1,12 +1,10 @@
 using System;
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 
@@ -20,7 +18,7 @@ namespace CurveComponents.Freeform
     {
         /// <summary>Initialises a new instance of this component.</summary>
         public FairCurve()
-            : base(new Nomen("Fair Curve", "Fair a curve by removing high curvature areas while keeping the global shape as close to the original as possible.", "Curve", "Freeform", 30, Rank.Primary))
+            : base(new Nomen("Fair Curve", "Fair a curve by removing high curvature areas while keeping the global shape as close to the original as possible.", "Curve", "Freeform", 30, Rank.Vital))
             { }
 
         /// <summary>Deserialisation constructor.</summary>

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Random;
-using Grasshopper2.Types.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 using static Rhino.RhinoMath;
@@ -82,18 +79,18 @@ namespace CurveComponents.Freeform
         {
             // Default field and a 10 x 10 x 10 box centred on the origin, so the default seeds
             // land inside the field.
-            var def = new SimplexVectorField(Plane.WorldXY, 1, 1, 0.5, angularOffset: 2.0, radialOffset: 0.5);
+            var def = new SimplexVectorField(Plane.WorldXY, 1, 1, 0.5, 2.0, 0.5);
             var boundary = new Box(Plane.WorldXY, new Interval(-5.0, 5.0), new Interval(-5.0, 5.0), new Interval(-5.0, 5.0));
 
             inputs.AddField("Field", "Fl", "Vector field to sample.")
                 .Set(def);
             inputs.AddBox("Boundary", "Bn", "Boundary for trajectory curves.")
                 .Set(boundary);
-            inputs.AddPoint("Seeds", "Pt", "Optional seed points. If specified, this overrides the count.", Access.List, Requirement.Optional);
+            inputs.AddPoint("Seeds", "Pt", "Optional seed points. If specified, this overrides the count.", Access.Twig, Requirement.MayBeMissing);
             inputs.AddInteger("Count", "Cn", "Number of trajectories.", new UiInteger(100, 1, 500));
             inputs.AddNumber("Separation", "Ms", "Minimal separation between trajectory curves.")
                 .Set(0.5);
-            inputs.AddEnum<FieldUtilities.FieldLineDirection>("Directional behavour", "Di", "Direction in which to solve (forward/backward/alternating/both)");
+            inputs.AddEnum<FieldUtilities.FieldLineDirection>("Directional behavour", "Di", "Direction in which to solve (forward/backward/alternating/both)", FieldUtilities.FieldLineDirection.Forward);
             inputs.AddBoolean("Unitise", "Un", "Unitise the vector field")
                 .Set(false);
         }
@@ -101,8 +98,8 @@ namespace CurveComponents.Freeform
         /// <inheritdoc />
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPolyline("Trajectory", "Tr", "Trajectory polylines.", Access.List);
-            outputs.AddEnum<TrajectoryStoppingReason>("Stopping Reasons", "Rs", "The reason for terminating each trajectory.", Access.List);
+            outputs.AddPolyline("Trajectory", "Tr", "Trajectory polylines.", Access.Twig);
+            outputs.AddEnum<TrajectoryStoppingReason>("Stopping Reasons", "Rs", "The reason for terminating each trajectory.", Access.Twig);
         }
 
         /// <inheritdoc />
@@ -144,7 +141,7 @@ namespace CurveComponents.Freeform
                     // maps to a point inside the box.
                     probes[i] = boundary.PointAt(rnd.NextDouble(), rnd.NextDouble(), rnd.NextDouble());
                 }
-                sP = probes.TwigFromValues();
+                sP = Garden.TwigFromValues(probes);
             }
 
             access.Solution.Id.GetHashCode(out long hashKey);

@@ -1,17 +1,12 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Types.Concrete;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Types.Standard;
-using Grasshopper2.Types.Values;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
@@ -29,7 +24,7 @@ namespace CurveComponents.Freeform
     {
         /// <summary>Initialises a new instance of this component.</summary>
         public FilletCurve()
-            : base(new Nomen("Fillet Curve", "Fillet a curve at a single locus.", "Curve", "Freeform", 2, Rank.Quarternary))
+            : base(new Nomen("Fillet Curve", "Fillet a curve at a single locus.", "Curve", "Freeform", 2, Rank.Obscure))
         { }
 
         /// <summary>Deserialisation constructor.</summary>
@@ -57,7 +52,7 @@ namespace CurveComponents.Freeform
             outputs.AddCurve("Curve", "Fa", "Filleted curve.");
             outputs.AddCurve("Alternate", "Fb", "Alternate fillet solution.");
 
-            ((IDocumentObject)outputs[2]).Display = ObjectDisplay.Hide;
+            ((IDocumentObject)outputs[2]).Display = ObjectDisplay.Hidden;
         }
 
         /// <inheritdoc />
@@ -140,24 +135,24 @@ namespace CurveComponents.Freeform
             // instead of returning a sentinel.
             switch (locus.Kind)
             {
-                case CurveLocusKind.ByLength:
+                case CurveLocusKind.Length:
                     return target.LengthParameter((double)locus.Value, out var t)
                         ? t
                         : throw new MessageException("Locus Failure",
                             "Curve parameter at given length could not be evaluated.");
-                case CurveLocusKind.ByRatio:
+                case CurveLocusKind.Ratio:
                     // Ratio is scaled by total length, e.g. 0.25 on a 12-unit curve resolves the
                     // parameter at length 3.
                     return target.LengthParameter((double)locus.Value * target.GetLength(), out t)
                         ? t
                         : throw new MessageException("Locus Failure",
                             "Curve parameter at given ratio could not be evaluated.");
-                case CurveLocusKind.ByPoint:
+                case CurveLocusKind.Point:
                     return target.ClosestPoint((Point3d)locus.Value, out t)
                         ? t
                         : throw new MessageException("Locus Failure",
                             "Curve parameter closest to given point could not be evaluated.");
-                case CurveLocusKind.ByParameter:
+                case CurveLocusKind.Parameter:
                     // A parameter only carries over unchanged when source and target are the same
                     // object; otherwise it is mapped through the point it evaluates to on the
                     // source.

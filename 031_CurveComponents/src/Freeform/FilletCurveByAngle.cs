@@ -1,6 +1,5 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -10,7 +9,6 @@ using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 using System;
@@ -28,7 +26,7 @@ namespace CurveComponents.Freeform
     {
         /// <summary>Initialises a new instance of this component.</summary>
         public FilletCurveByAngle()
-            : base(new Nomen("Fillet By Angle", "Fillet all the corners of a curve based on their angle.", "Curve", "Freeform", 2, Rank.Primary))
+            : base(new Nomen("Fillet By Angle", "Fillet all the corners of a curve based on their angle.", "Curve", "Freeform", 2, Rank.Vital))
         { }
 
         /// <summary>Deserialisation constructor.</summary>
@@ -63,8 +61,8 @@ namespace CurveComponents.Freeform
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddCurve("Curve", "Cr", "Filleted curve.");
-            outputs.AddArc("Arcs", "Ar", "Filleting arcs.", Access.List);
-            outputs.AddAngle("Angles", "An", "Segment angles at each fillet.", Access.List);
+            outputs.AddArc("Arcs", "Ar", "Filleting arcs.", Access.Twig);
+            outputs.AddAngle("Angles", "An", "Segment angles at each fillet.", Access.Twig);
         }
 
         /// <inheritdoc />

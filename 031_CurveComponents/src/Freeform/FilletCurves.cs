@@ -18,17 +18,17 @@ namespace CurveComponents.Freeform
     public sealed class FilletCurves : Grasshopper2.Components.Component
     {
         public FilletCurves()
-          : base(new Grasshopper2.UI.Nomen("Fillet Curves", "Join two curves with a fillet arc near a given point.", "Curve", "Freeform", 2, Rank.m))
+          : base(new Grasshopper2.UI.Nomen("Fillet Curves", "Join two curves with a fillet arc near a given point.", "Curve", "Freeform", 2, Rank.Normal))
         { }
 
         public FilletCurves(GrasshopperIO.IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            _ = inputs.AddCurve("Curve A", "Ca", "First curve to fillet.", Access.Item, Requirement.Optional).Set(new Line(0, 0, 0, 0, 5, 0));
-            _ = inputs.AddCurve("Curve B", "Cb", "Second curve to fillet.", Access.Item, Requirement.Optional).Set(new Arc(new Point3d(0, 5, 0), Vector3d.XAxis, new Point3d(5, 0, 0)));
-            _ = inputs.AddInterval("Radius", "Rd", "Fillet radius interval. A fillet arc with the biggest possible radius within this range will be created.", Access.Item, Requirement.Optional).Set(new Interval(0.25, 1.0));
-            _ = inputs.AddPoint("Point", "Pt", "Optional cue point for fillet location.", Access.Item, Requirement.InputNeeded);
+            _ = inputs.AddCurve("Curve A", "Ca", "First curve to fillet.", Access.Item, Requirement.MayBeMissing).Set(new Line(0, 0, 0, 0, 5, 0));
+            _ = inputs.AddCurve("Curve B", "Cb", "Second curve to fillet.", Access.Item, Requirement.MayBeMissing).Set(new Arc(new Point3d(0, 5, 0), Vector3d.XAxis, new Point3d(5, 0, 0)));
+            _ = inputs.AddInterval("Radius", "Rd", "Fillet radius interval. A fillet arc with the biggest possible radius within this range will be created.", Access.Item, Requirement.MayBeMissing).Set(new Interval(0.25, 1.0));
+            _ = inputs.AddPoint("Point", "Pt", "Optional cue point for fillet location.", Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -44,7 +44,7 @@ namespace CurveComponents.Freeform
             _ = access.GetItem(2, out Interval radius);
             _ = access.GetTolerance(out double abs);
             Angle ang = default;
-            _ = access.GetTolerance(ref ang);
+            _ = access.GetTolerance(out ang);
             var hasPt = access.GetItem(3, out Point3d pick);
 
             // Reversed or negative bounds are normalised so the search below always runs from a

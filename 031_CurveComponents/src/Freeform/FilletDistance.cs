@@ -25,7 +25,7 @@ namespace CurveComponents.Freeform
         #region Constructor
 
         public FilletDistance()
-          : base(new Grasshopper2.UI.Nomen("Fillet Distance", "Fillet the corners of a curve by distance.", "Curve", "Freeform", 2, Rank.m))
+          : base(new Grasshopper2.UI.Nomen("Fillet Distance", "Fillet the corners of a curve by distance.", "Curve", "Freeform", 2, Rank.Normal))
         { }
 
         public FilletDistance(GrasshopperIO.IReader reader) : base(reader) { }
@@ -34,8 +34,8 @@ namespace CurveComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            _ = inputs.AddCurve("Curve", "Cr", "Curve to fillet.", Access.Item, Requirement.Optional).Set(new Rectangle3d(Plane.WorldXY, new Interval(-2,2), new Interval(-1,1)));
-            _ = inputs.AddField("Distance", "Dx", "Distance from the corner to the fillet start.", new UiNumber(2,1,0.1m,100), Access.Item, Requirement.Optional);
+            _ = inputs.AddCurve("Curve", "Cr", "Curve to fillet.", Access.Item, Requirement.MayBeMissing).Set(new Rectangle3d(Plane.WorldXY, new Interval(-2,2), new Interval(-1,1)));
+            _ = inputs.AddField("Distance", "Dx", "Distance from the corner to the fillet start.", new UiNumber(2,1,0.1m,100), Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -58,7 +58,7 @@ namespace CurveComponents.Freeform
             _ = access.GetItem(1, out Field field);
            _ = access.GetTolerance(out double abs);
             Angle ang = default;
-            _ = access.GetTolerance(ref ang);
+            _ = access.GetTolerance(out ang);
 
             // Inputs that are already Rhino curves are used as they are; only other types go
             // through the assistant.
@@ -190,7 +190,7 @@ namespace CurveComponents.Freeform
             }
 
             // Special check for near-duplicate control points on NURBS curves.
-            if (c is NurbsCurve nurb)
+            if (c is Rhino.Geometry.NurbsCurve nurb)
             {
                 if (nurb.Degree == 1)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CurveComponents.Core;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry;
@@ -21,7 +20,7 @@ namespace CurveComponents.Freeform
     public sealed class FilletEntireCurve : Grasshopper2.Components.Component, IPinCushion
     {
         public FilletEntireCurve()
-            : base(new Nomen("Fillet All", "Fillet an entire curve using a single radius.", "Curve", "Freeform", 2, Rank.h))
+            : base(new Nomen("Fillet All", "Fillet an entire curve using a single radius.", "Curve", "Freeform", 2, Rank.Important))
         { }
 
         public FilletEntireCurve(IReader reader) : base(reader) { }
@@ -30,14 +29,14 @@ namespace CurveComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            _ = inputs.AddCurve("Curve", "Cr", "Curve to fillet.", Access.Item, Requirement.Optional).Set(new Rectangle3d(Plane.WorldXY, new Interval(-2, 2), new Interval(-1, 1)));
-            _ = inputs.AddNumber("Radius", "Rd", "Fillet radius.", Access.Item, Requirement.Optional).Set(1.0);
+            _ = inputs.AddCurve("Curve", "Cr", "Curve to fillet.", Access.Item, Requirement.MayBeMissing).Set(new Rectangle3d(Plane.WorldXY, new Interval(-2, 2), new Interval(-1, 1)));
+            _ = inputs.AddNumber("Radius", "Rd", "Fillet radius.", Access.Item, Requirement.MayBeMissing).Set(1.0);
             _ = inputs.AddBoolean("Bends", "Bn", "Fillet bends whose curvature exceeds the filleting radius.",
                 ("Bends", "Fillet smooth bends whose curvature exceeds the radius."),
-                ("Kinks", "Only fillet sharp kinks."), Access.Item, Requirement.Optional).Set(true);
+                ("Kinks", "Only fillet sharp kinks."), Access.Item, Requirement.MayBeMissing).Set(true);
             _ = inputs.AddBoolean("Ends", "En", "Fillet the open ends of the curve if their curvature exceeds the filleting radius.",
                 ("Ends", "Fillet the ends of the curve."),
-                ("Interior", "Only fillet the interior portion of a curve."), Access.Item, Requirement.Optional).Set(false);
+                ("Interior", "Only fillet the interior portion of a curve."), Access.Item, Requirement.MayBeMissing).Set(false);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -99,7 +98,7 @@ namespace CurveComponents.Freeform
 
             _ = access.GetTolerance(out double abs);
             Angle ang = default;
-            _ = access.GetTolerance(ref ang);
+            _ = access.GetTolerance(out ang);
 
             // Polylines with at least three vertices use the corner fillet path, which shrinks
             // radii that do not fit instead of failing.

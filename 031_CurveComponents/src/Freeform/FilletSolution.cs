@@ -1,5 +1,4 @@
 using System;
-using CurveComponents.Core;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry;
@@ -20,7 +19,7 @@ namespace CurveComponents.Freeform
     public sealed class FilletSolution : Grasshopper2.Components.Component
     {
         public FilletSolution()
-            : base(new Nomen("Fillet Solution", "Find the fillet solution at a specific locus.", "Curve", "Freeform", 2, Rank.m))
+            : base(new Nomen("Fillet Solution", "Find the fillet solution at a specific locus.", "Curve", "Freeform", 2, Rank.Normal))
         { }
 
         public FilletSolution(IReader reader) : base(reader) { }
@@ -29,9 +28,9 @@ namespace CurveComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            _ = inputs.AddCurve("Curve", "Cr", "Curve to fillet.", Access.Item, Requirement.Optional).Set(new Rectangle3d(Plane.WorldXY, new Interval(-2, 2), new Interval(-1, 1)));
-            _ = inputs.AddCurveLocus("Locus", "Lc", "Curve locus for fillet.", Access.Item, Requirement.Optional).Set(CurveLocus.FromParameter(0));
-            _ = inputs.AddField("Radius", "Rd", "Fillet radius.", new UiNumber(2, 1, 0.1m, 100), Access.Item, Requirement.Optional);
+            _ = inputs.AddCurve("Curve", "Cr", "Curve to fillet.", Access.Item, Requirement.MayBeMissing).Set(new Rectangle3d(Rhino.Geometry.Plane.WorldXY, new Interval(-2, 2), new Interval(-1, 1)));
+            _ = inputs.AddCurveLocus("Locus", "Lc", "Curve locus for fillet.", Access.Item, Requirement.MayBeMissing).Set(CurveLocus.FromParameter(0));
+            _ = inputs.AddField("Radius", "Rd", "Fillet radius.", new UiNumber(2, 1, 0.1m, 100), Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

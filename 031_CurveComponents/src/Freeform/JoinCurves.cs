@@ -23,14 +23,14 @@ namespace CurveComponents.Freeform;
 public sealed class JoinCurves : Component, IPinCushion
 {
   /// <inheritdoc/>
-  public JoinCurves() : base(new Nomen("Join Curves", "Join a collection of curves into one or more longer curves when possible.", "Curve", "Freeform", 5, Rank.Primary)) { }
+  public JoinCurves() : base(new Nomen("Join Curves", "Join a collection of curves into one or more longer curves when possible.", "Curve", "Freeform", 5, Rank.Vital)) { }
   /// <inheritdoc/>
   public JoinCurves(IReader reader) : base(reader) { }
 
   /// <inheritdoc/>
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddCurve("Curves", "Cr", "Curve to join.", Access.List);
+    inputs.AddCurve("Curves", "Cr", "Curve to join.", Access.Twig);
     inputs.AddEnum<JoinMethod>("Method", "Mt", "Joining method to use.", JoinMethod.Standard, Access.Item);
     inputs.AddBoolean("Retain Direction", "Rd", "Retain the original direction of curves.", ("Retain", "Retain curve segment directions."), ("Ignore", "Allow segment directions to be flipped."), Access.Item).Set(false);
   }
@@ -38,7 +38,7 @@ public sealed class JoinCurves : Component, IPinCushion
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddCurve("Curves", "Cr", "Joined curves.", Access.List);
+    outputs.AddCurve("Curves", "Cr", "Joined curves.", Access.Twig);
   }
 
   IEnumerable<Guid> IPinCushion.SupportedPins
@@ -109,7 +109,7 @@ public sealed class JoinCurves : Component, IPinCushion
       xs.Add(curve.AsRhinoCurve);
     }
 
-    access.GetTolerance(out var tol);
+    access.GetTolerance(out double tol);
     // The map holds, for each input curve by index, the index of the joined result it ended up in;
     // that is why crvs must stay in input order.
     var rs = Curve.JoinCurves(xs, tol, retain, out var map);
@@ -157,7 +157,7 @@ public sealed class JoinCurves : Component, IPinCushion
       if (continuity >= 2) crv.ComputeG2();
     }
 
-    access.GetTolerance(out var tol);
+    access.GetTolerance(out double tol);
 
     // NaN turns a check off, while positive infinity keeps it on with no upper limit, so the best
     // match by angle or curvature still wins.

@@ -25,7 +25,7 @@ namespace CurveComponents.Freeform;
 public sealed class KinkyCurve : Component
 {
   /// <inheritdoc/>
-  public KinkyCurve() : base(new Nomen("Kinky Curve", "Create a curve through a sequence of points while maintaining sharp kinks.", "Curve", "Freeform", 1, Rank.Secondary)) { }
+  public KinkyCurve() : base(new Nomen("Kinky Curve", "Create a curve through a sequence of points while maintaining sharp kinks.", "Curve", "Freeform", 1, Rank.Important)) { }
   /// <inheritdoc/>
   public KinkyCurve(IReader reader) : base(reader)
   {
@@ -43,7 +43,7 @@ public sealed class KinkyCurve : Component
   /// <inheritdoc/>
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddPoint("Points", "Pt", "Sequence of points for the curve.", Access.List).Set([
+    inputs.AddPoint("Points", "Pt", "Sequence of points for the curve.", Access.Twig).Set([
 
       new Point3d(0, 0, 0),
       new Point3d(1, 0, 0),

@@ -1,6 +1,6 @@
 using System;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Framework;
 using Grasshopper2.Interop;
 using Grasshopper2.Parameters.Standard;
@@ -41,7 +41,7 @@ namespace CurveComponents.Freeform
           NumberParameter number = new NumberParameter();
           component.Output(1).Transfer(number);
           multi.Add("num", number);
-          multi.Connect("crv[0]", "num", Fixed.Start, offset);
+          multi.Connect("crv[0]", "num", Fixed.Left, offset);
           offset += 30;
         }
 
@@ -50,7 +50,7 @@ namespace CurveComponents.Freeform
           IntervalParameter domain = new IntervalParameter();
           component.Output(2).Transfer(domain);
           multi.Add("dom", domain);
-          multi.Connect("crv[0]", "dom", Fixed.Start, offset);
+          multi.Connect("crv[0]", "dom", Fixed.Left, offset);
         }
       }
 

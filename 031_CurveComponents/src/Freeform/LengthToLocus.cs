@@ -21,7 +21,7 @@ namespace CurveComponents.Freeform;
 public sealed class LengthToLocus : Component
 {
   /// <inheritdoc/>
-  public LengthToLocus() : base(new Nomen("Length To Locus", "Evaluate the length of a curve to a locus.", "Curve", "Analysis", 0, Rank.Secondary)) { }
+  public LengthToLocus() : base(new Nomen("Length To Locus", "Evaluate the length of a curve to a locus.", "Curve", "Analysis", 0, Rank.Important)) { }
   /// <inheritdoc/>
   public LengthToLocus(IReader reader) : base(reader) { }
 

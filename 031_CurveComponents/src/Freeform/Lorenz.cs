@@ -4,7 +4,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Utility;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 
@@ -36,7 +35,7 @@ public sealed class Lorenz : Component
     inputs.AddNumber("beta", "beta", "beta", Access.Item).Set(8.0/3);
 
     // solutions
-    inputs.AddPoint("Seeds", "s", "seeds", Access.List);
+    inputs.AddPoint("Seeds", "s", "seeds", Access.Twig);
 
     // ode numerical solver
     inputs.AddNumber("Min Separation", "ms", "Minimal separation between curves", Access.Item);
@@ -54,8 +53,8 @@ public sealed class Lorenz : Component
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPolyline("Res", "r", "Polylines.", Access.List);
-    outputs.AddInteger("Stopping reasons", "sr", "Reasons for stopping the trajectories", Access.List);
+    outputs.AddPolyline("Res", "r", "Polylines.", Access.Twig);
+    outputs.AddInteger("Stopping reasons", "sr", "Reasons for stopping the trajectories", Access.Twig);
   }
 
   /// <summary>

@@ -4,7 +4,7 @@ using System.Linq;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
@@ -29,7 +29,7 @@ namespace CurveComponents.Freeform
     public MatchCurve()
       :base (new Nomen("Match Curve", "Modify the end of one curve until it matches the position, tangency, " +
                                       "or curvature of another.",
-                       "Curve", "Freeform", index:3))
+                       "Curve", "Freeform", slot:3))
     { }
 
     public MatchCurve(IReader reader) : base(reader) { }
@@ -54,17 +54,17 @@ namespace CurveComponents.Freeform
       param.Set(line);
 
       inputs.AddEnum("Match Continuity",
-                     nickname:      "Mc",
-                     prompt:        "Desired continuity at matching end.",
-                     defaultValue:  CurveContinuity.Curvature,
+                     code:          "Mc",
+                     info:          "Desired continuity at matching end.",
+                     initial:       CurveContinuity.Curvature,
                      access:        Params.Access.Item,
-                     requirement:   Params.Requirement.Default);
+                     requirement:   Params.Requirement.MustExist);
       inputs.AddEnum("Preserve Continuity",
-                     nickname:      "Pc",
-                     prompt:        "Level of continuity to preserve at opposite end.",
-                     defaultValue:  PreserveEnd.Position,
+                     code:          "Pc",
+                     info:          "Level of continuity to preserve at opposite end.",
+                     initial:       PreserveEnd.Position,
                      access:        Params.Access.Item,
-                     requirement:   Params.Requirement.Default);
+                     requirement:   Params.Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

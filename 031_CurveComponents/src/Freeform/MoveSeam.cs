@@ -3,7 +3,7 @@ using System;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
@@ -28,7 +28,7 @@ namespace CurveComponents.Freeform
   {
     public MoveSeam()
       :base (new Nomen("Move Seam", "Move the seam of a closed curve.",
-                       "Curve", "Freeform", index:30))
+                       "Curve", "Freeform", slot:30))
     { }
 
     public MoveSeam(IReader reader) : base(reader) { }

@@ -4,7 +4,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 
@@ -26,7 +25,7 @@ public sealed class NurbsCurve : Component
         "NURBS Curve",
         "Create a NURBS curve from control points and a knot vector.",
         "Curve", "Freeform",
-        1, Rank.Obligatory
+        1, Rank.Vital
       )
     )
   {
@@ -40,11 +39,11 @@ public sealed class NurbsCurve : Component
   protected override void
   AddInputs(InputAdder inputs)
   {
-    inputs.AddPoint("Control Points", "Cp", "Curve control point locations.", Access.List, Requirement.Mandatory)
+    inputs.AddPoint("Control Points", "Cp", "Curve control point locations.", Access.Twig, Requirement.MustExist)
           .Set(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, 1, 0), new Point3d(1, 1, 0));
-    inputs.AddNumber("Point Weights", "Cw", "Curve control point weights.", Access.List, Requirement.AddDefaultAndSave);
+    inputs.AddNumber("Point Weights", "Cw", "Curve control point weights.", Access.Twig, Requirement.MayBeMissing);
 
-    inputs.AddNumber("Knot Vector", "Kn", "Curve knot vector.", Access.List, Requirement.Mandatory)
+    inputs.AddNumber("Knot Vector", "Kn", "Curve knot vector.", Access.Twig, Requirement.MustExist)
           .Set(0, 0, 0, 1, 1, 1);
   }
 

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Tracking;
-using Grasshopper2.Doc.Undo;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -34,8 +32,8 @@ namespace CurveComponents.Freeform
   {
     public OffsetCurve()
       :base (new Nomen("Offset Curve", "Offset a curve in a plane.",
-                       "Curve", "Freeform", index:5,
-                       rank:Rank.Rebranded))
+                       "Curve", "Freeform", slot:5,
+                       rank:Rank.Normal))
     { }
 
     public OffsetCurve(IReader reader) : base(reader) { }
@@ -49,19 +47,19 @@ namespace CurveComponents.Freeform
 
        inputs.RegularAdder.AddNumber("Distance", "Ds", "Offset distance.").Set(0.5);
        inputs.RegularAdder.AddEnum("Style", "St", "Offset style to use.",
-                                   defaultValue:OffsetStyle.Round);
-       // No default is given, so the cap style falls back to the enum's first value.
-       inputs.RegularAdder.AddEnum<CurveOffsetEndStyle>("Cap", "Cp", "Cap shapes at open offset ends.");
+                                   initial:OffsetStyle.Round);
+       // The cap style starts at the enum's first value.
+       inputs.RegularAdder.AddEnum<CurveOffsetEndStyle>("Cap", "Cp", "Cap shapes at open offset ends.", default);
 
        AddHiddenPlane(inputs);
     }
 
     internal static void AddHiddenPlane(ModularInputAdder inputs)
     {
-      var opts = inputs.AddHiddenPlane("Plane", nickname:"Pl", prompt:"Optional offset plane.",
-                                       group:"Other", swatch:OpenColor.Blue4,
+      var opts = inputs.AddHiddenPlane("Plane", code:"Pl", info:"Optional offset plane.",
+                                       category:"Other", colour:OpenColor.Blue4,
                                        access:Access.Item,
-                                       requirement:Requirement.Optional);
+                                       requirement:Requirement.MayBeMissing);
 
       // The icon key is picked up by the UI to draw this hidden input.
       opts.CustomValues.Set("__icon", "OffsetPlane");
@@ -69,7 +67,7 @@ namespace CurveComponents.Freeform
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      outputs.RegularAdder.AddCurve("Curve", "Cr", "Offset curve.", Access.List);
+      outputs.RegularAdder.AddCurve("Curve", "Cr", "Offset curve.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -174,14 +172,14 @@ namespace CurveComponents.Freeform
       //Return an error if we can't deduce a valid plane
       access.GetTolerance(out double absTol);
       Angle angTol = default;
-      access.GetTolerance(ref angTol);
+      access.GetTolerance(out angTol);
 
       double deviation = 0.0;
       // Without an explicit plane, the curve's best-fit plane is used; an invalid plane means the
       // curve is not planar enough.
       if(!access.GetItem(planeInput, out Plane plane))
       {
-        curveAsst.IsPlanar(objCurve, ref plane, ref deviation);
+        curveAsst.IsPlanar(objCurve, out plane, out deviation);
         if(!plane.IsValid)
         {
           access.AddError("Non-planar Input", "Input curve does not have a clear plane. You must specify one yourself.");
@@ -261,8 +259,8 @@ namespace CurveComponents.Freeform
   {
     public OffsetCurve_WithoutLoose()
       :base (new Nomen("Offset Curve", "Offset a curve in a plane.",
-                       "Curve", "Freeform", index:5,
-                       rank:Rank.Default.Earlier(3)))
+                       "Curve", "Freeform", slot:5,
+                       rank:Rank.Normal))
     { }
 
     public OffsetCurve_WithoutLoose(IReader reader) : base(reader) { }
@@ -275,10 +273,10 @@ namespace CurveComponents.Freeform
       inputs.AddNumber("Distance", "Ds", "Offset distance.").Set(0.5);
       inputs.AddPlane   ("Plane",    "Pl", "Optional offset plane.",
                          access:     Access.Item,
-                         requirement:Requirement.Optional);
+                         requirement:Requirement.MayBeMissing);
       inputs.AddEnum<CurveOffsetCornerStyle>("Corner Style", "Cs", "Styling applied to sharp curve corners.",
-                                             defaultValue:CurveOffsetCornerStyle.Round);
-      inputs.AddEnum<CurveOffsetEndStyle>("End Style", "Es", "Styling applied to open curve ends.");
+                                             initial:CurveOffsetCornerStyle.Round);
+      inputs.AddEnum<CurveOffsetEndStyle>("End Style", "Es", "Styling applied to open curve ends.", default);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -18,7 +18,7 @@ namespace CurveComponents.Freeform;
 public sealed class OffsetOnSurface : Component, IPinCushion
 {
     public OffsetOnSurface()
-        : base(new Nomen("Offset On Surface", "Offset a curve on a surface.", "Curve", "Freeform", 5.0, Rank.Primary))
+        : base(new Nomen("Offset On Surface", "Offset a curve on a surface.", "Curve", "Freeform", 5, Rank.Vital))
     {
     }
 
@@ -27,7 +27,7 @@ public sealed class OffsetOnSurface : Component, IPinCushion
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddCurve("Curve", "Cr", "Curve to offset.", Access.Item, Requirement.Mandatory)
+        inputs.AddCurve("Curve", "Cr", "Curve to offset.", Access.Item, Requirement.MustExist)
             .Set(new Polyline(new Point3d[4]
             {
                 new Point3d(0.0, -5.0, 3.0),
@@ -35,8 +35,8 @@ public sealed class OffsetOnSurface : Component, IPinCushion
                 new Point3d(0.0, 5.0, 10.0),
                 new Point3d(0.0, 5.0, 3.0)
             }));
-        inputs.AddNumber("Distance", "Ds", "Offset distance.", Access.Item, Requirement.Mandatory).Set(0.5);
-        inputs.AddSurface("Surface", "Sf", "Surface for offset operation.", Access.Item, Requirement.Mandatory)
+        inputs.AddNumber("Distance", "Ds", "Offset distance.", Access.Item, Requirement.MustExist).Set(0.5);
+        inputs.AddSurface("Surface", "Sf", "Surface for offset operation.", Access.Item, Requirement.MustExist)
             .Set(new Box(Plane.WorldXY, new Interval(-5.0, 5.0), new Interval(-5.0, 5.0), new Interval(0.0, 10.0)));
     }
 

@@ -19,7 +19,7 @@ namespace CurveComponents.Freeform;
 public sealed class OffsetToArea : Component, IPinCushion
 {
     public OffsetToArea()
-        : base(new Nomen("Offset To Area", "Offset a closed curve until a given area is reached.", "Curve", "Freeform", 5.0, Rank.Primary))
+        : base(new Nomen("Offset To Area", "Offset a closed curve until a given area is reached.", "Curve", "Freeform", 5, Rank.Vital))
     {
     }
 
@@ -28,11 +28,11 @@ public sealed class OffsetToArea : Component, IPinCushion
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddCurve("Curve", "Cr", "Curve to offset.", Access.Item, Requirement.Mandatory)
+        inputs.AddCurve("Curve", "Cr", "Curve to offset.", Access.Item, Requirement.MustExist)
             .Set(new Rectangle3d(Plane.WorldXY, new Interval(-0.5, 0.5), new Interval(-0.5, 0.5)));
-        inputs.AddNumber("Area", "Ar", "Target area.", Access.Item, Requirement.Mandatory).Set(3.0);
-        inputs.AddPlane("Plane", "Pl", "Optional offset plane.", Access.Item, Requirement.Optional);
-        inputs.AddEnum("Corner Style", "Cs", "Styling applied to kinky curve corners.", CurveOffsetCornerStyle.Sharp, Access.Item, Requirement.Mandatory);
+        inputs.AddNumber("Area", "Ar", "Target area.", Access.Item, Requirement.MustExist).Set(3.0);
+        inputs.AddPlane("Plane", "Pl", "Optional offset plane.", Access.Item, Requirement.MayBeMissing);
+        inputs.AddEnum("Corner Style", "Cs", "Styling applied to kinky curve corners.", CurveOffsetCornerStyle.Sharp, Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -59,7 +59,7 @@ public sealed class OffsetToArea : Component, IPinCushion
         access.RectifyDomain(ref goal, new ValueTuple<double, double>(1e-12, 1e+24), "target area");
         access.GetTolerance(out double abs);
         Angle ang = default;
-        access.GetTolerance(ref ang);
+        access.GetTolerance(out ang);
 
         var rhino = curveAssistant.ConvertToRhinoCurve(curveItem);
         if (rhino == null)

@@ -20,7 +20,7 @@ public sealed class OffsetToLength : ModularComponent, IPinCushion
                      "Curve",
                      "Freeform",
                      5,
-                     Rank.Mid))
+                     Rank.Normal))
   {
   }
 
@@ -91,9 +91,9 @@ public sealed class OffsetToLength : ModularComponent, IPinCushion
     // Clamps the target length into (1e-12, 1e+24), so a zero or negative target never reaches the
     // search.
     access.RectifyDomain(ref targetLength, (1e-12, 1e+24), "target length");
-    access.GetTolerance(out var absoluteTolerance);
+    access.GetTolerance(out double absoluteTolerance);
     var angularTolerance = new Angle();
-    access.GetTolerance(ref angularTolerance);
+    access.GetTolerance(out angularTolerance);
 
     var baseCurve = assistant.ConvertToRhinoCurve(curve);
     if (baseCurve is null)

@@ -20,7 +20,7 @@ public sealed class OffsetToLength_WithoutLoose : Component, IPinCushion
                      "Curve",
                      "Freeform",
                      5,
-                     Rank.Mid))
+                     Rank.Normal))
   {
   }
 

@@ -1,6 +1,7 @@
 namespace CurveComponents.Freeform;
 
 using Grasshopper2.Extensions;
+using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters.Standard;
 
 /// <summary>
@@ -20,7 +21,7 @@ public sealed class ProjectCurve : Component, IPinCushion
                      "Curve",
                      "Freeform",
                      30,
-                     Rank.Mid))
+                     Rank.Normal))
   {
   }
 
@@ -44,7 +45,7 @@ public sealed class ProjectCurve : Component, IPinCushion
     inputs.AddSurface("Surface", "Sf", "Surface or mesh to project onto.", Access.Item, Requirement.MustExist)
           .Set(new Sphere(new Point3d(0.0, 0.0, -5.0), 5.0));
     // Surfaces may arrive as a whole twig, so their order is kept for the occlusion test.
-    inputs[1].AccessVariability = AccessVariability.Tree;
+    inputs[1].AccessVariability = AccessVariability.ItemsAndTwigs;
     ((SurfaceParameter)inputs[1]).AcceptMeshes = true;
 
     inputs.AddVector("Direction", "Dr", "Projection direction.", Access.Item, Requirement.MustExist)
@@ -86,7 +87,7 @@ public sealed class ProjectCurve : Component, IPinCushion
 
     access.GetItem<Vector3d>(2, out var dir);
     access.GetItem<bool>(3, out var occluded);
-    access.GetTolerance(out var tol);
+    access.GetTolerance(out double tol);
 
     // Iterate over surfaces in order. We need this to measure occlusion.
     var surfYs = new List<IPear>();

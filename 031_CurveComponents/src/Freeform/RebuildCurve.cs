@@ -19,7 +19,7 @@ public sealed class RebuildCurve : Component
                      "Curve",
                      "Freeform",
                      30,
-                     Rank.Mid))
+                     Rank.Normal))
   {
   }
 

@@ -65,7 +65,7 @@ namespace CurveComponents.Freeform
                 "Optional curve degree  override.",
                 new UiInteger(3, 1, 11),
                 Access.Item,
-                Requirement.Optional);
+                Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -53,7 +53,7 @@ namespace CurveComponents.Freeform
                 "Optional allowed deviation between input and resampled curve. If omitted, the Absolute Tolerance Pin is used as a fallback.",
                 new UiNumber(3, 0, 0, 1),
                 Access.Item,
-                Requirement.Optional);
+                Requirement.MayBeMissing);
 
             inputs.AddInteger(
                 "Degree",
@@ -61,7 +61,7 @@ namespace CurveComponents.Freeform
                 "Optional curve degree override.",
                 new UiInteger(3, 1, 11),
                 Access.Item,
-                Requirement.Optional);
+                Requirement.MayBeMissing);
 
             ((Parameter<bool>)inputs.AddBoolean(
                 "Keep Tangents",

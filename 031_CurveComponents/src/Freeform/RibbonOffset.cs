@@ -71,7 +71,7 @@ namespace CurveComponents.Freeform
                 "Pl",
                 "Optional offset plane cue.",
                 Access.Item,
-                Requirement.Optional);
+                Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -125,7 +125,7 @@ namespace CurveComponents.Freeform
             {
                 // The plane is inferred from the curve only when no plane is supplied. An invalid
                 // fitted plane means the curve is not planar.
-                γa.IsPlanar(γ, ref π, ref δ);
+                γa.IsPlanar(γ, out π, out δ);
                 if (!π.IsValid)
                 {
                     access.AddError("Non-planar input curve.", "Input curve does not have a clear plane. You must specify one yourself.");

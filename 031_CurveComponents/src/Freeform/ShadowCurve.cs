@@ -1,5 +1,5 @@
 using Grasshopper2.Extensions;
-using Grasshopper2.Utility;
+using Rhino.Geometry.Intersect;
 
 namespace CurveComponents.Freeform;
 
@@ -69,7 +69,7 @@ public class ShadowCurve
       return result;
     }
 
-    var nurbsCurve = curve as NurbsCurve ?? curve.ToNurbsCurve();
+    var nurbsCurve = curve as Rhino.Geometry.NurbsCurve ?? curve.ToNurbsCurve();
     var position = curve.PointAtStart;
 
     // Starts at index 2 because the second control point lies along the degenerate start tangent
@@ -99,7 +99,7 @@ public class ShadowCurve
       return result;
     }
 
-    var nurbsCurve = curve as NurbsCurve ?? curve.ToNurbsCurve();
+    var nurbsCurve = curve as Rhino.Geometry.NurbsCurve ?? curve.ToNurbsCurve();
     var position = curve.PointAtEnd;
 
     // Mirrors the start case: skips the last two control points and walks backwards towards the

@@ -2,7 +2,7 @@ using GrasshopperIO;
 
 namespace CurveComponents.Freeform;
 
-[Io("00000000-ab6f-4c58-806d-0a44e5b73077")]
+[IoId("00000000-ab6f-4c58-806d-0a44e5b73077")]
 [Author("ObleDor")]
 public sealed class SimplifyCurve : Component
 {
@@ -10,8 +10,8 @@ public sealed class SimplifyCurve : Component
     : base(
       new Nomen("Simplify Curve",
         "Simplify a curve by combining compatible consecutive segments.",
-        category: "Curve", subcategory: "Freeform",
-        priority: 30, rank: Rank.Secondary))
+        chapter: "Curve", section: "Freeform",
+        slot: 30, rank: Rank.Important))
   { }
 
   public SimplifyCurve(IReader reader)
@@ -53,9 +53,9 @@ public sealed class SimplifyCurve : Component
     const string angleDesc = "Angle tolerance for simplification.";
 
     inputs.AddCurve(curveName, curveNick, curveDesc);
-    inputs.AddBoolean(mergeName, mergeNick, mergeDesc, (mergeTrue, mergeTrueDesc), (mergeFalse, mergeFalseDesc)).Set(item: true);
+    inputs.AddBoolean(mergeName, mergeNick, mergeDesc, (mergeTrue, mergeTrueDesc), (mergeFalse, mergeFalseDesc)).Set(true);
     inputs.AddNumber(distanceName, distanceNick, distanceDesc, new UiNumber(4, 0.001m, 0m, 0.1m));
-    inputs.AddAngle(angleName, angleNick, angleDesc).Set(item: Angle.FromDegrees(0.1));
+    inputs.AddAngle(angleName, angleNick, angleDesc).Set(Angle.FromDegrees(0.1));
   }
 
   protected override void AddOutputs(OutputAdder outputs)
@@ -74,7 +74,7 @@ public sealed class SimplifyCurve : Component
     const string simplifiedNick = "Sm";
     const string simplifiedDesc = "True if the curve was modified in any way.";
 
-    var parameter = new BooleanParameter(new Nomen(simplifiedName, simplifiedDesc, rank: Rank.Tertiary), Access.Item);
+    var parameter = new BooleanParameter(new Nomen(simplifiedName, simplifiedDesc, rank: Rank.Normal), Access.Item);
     parameter.UserName = simplifiedNick;
     return parameter;
   }

@@ -2,7 +2,7 @@ using GrasshopperIO;
 
 namespace CurveComponents.Freeform;
 
-[Io("00000000-d6af-4a63-b136-6a2c934bbe8b")]
+[IoId("00000000-d6af-4a63-b136-6a2c934bbe8b")]
 [Author("ObleDor")]
 public sealed class SpatialKnotVector : Component
 {
@@ -10,10 +10,10 @@ public sealed class SpatialKnotVector : Component
     : base(
       new Nomen("Spatial Knot Vector",
         "Create a non-uniform knot vector for NURBS curves and surfaces based on control point spacings.",
-        category: "Curve",
-        subcategory: "Freeform",
-        priority: 01,
-        rank: Rank.Secondary))
+        chapter: "Curve",
+        section: "Freeform",
+        slot: 01,
+        rank: Rank.Important))
   { }
 
   public SpatialKnotVector(IReader reader)
@@ -34,14 +34,14 @@ public sealed class SpatialKnotVector : Component
     const string typeNick = "Ty";
     const string typeDesc = "Knot vector spacing algorithm to apply.";
 
-    inputs.AddPoint(pointsName, pointsNick, pointsDesc, Access.List).Set(items: new[]
+    inputs.AddPoint(pointsName, pointsNick, pointsDesc, Access.Twig).Set(new[]
       {
         Point3d.Origin, new Point3d(1.0, 0.0, 0.0),
         new Point3d(2.0, 0.0, 0.0), new Point3d(2.0, 1.0, 0.0),
         new Point3d(2.0, 2.0, 0.0), new Point3d(2.0, 3.0, 0.0),
       });
 
-    inputs.AddInteger(degreeName, degreeNick, degreeDesc, new UiInteger(3, min: 1, max: 11));
+    inputs.AddInteger(degreeName, degreeNick, degreeDesc, new UiInteger(3, lower: 1, upper: 11));
     inputs.AddEnum(typeName, typeNick, typeDesc, KnotSpacing.ClampedChordLength);
   }
 
@@ -51,7 +51,7 @@ public sealed class SpatialKnotVector : Component
     const string knotsNick = "Kn";
     const string knotsDesc = "NURBS knot vector.";
 
-    outputs.AddNumber(knotsName, knotsNick, knotsDesc, Access.List);
+    outputs.AddNumber(knotsName, knotsNick, knotsDesc, Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

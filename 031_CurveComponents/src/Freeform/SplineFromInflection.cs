@@ -1,11 +1,8 @@
 using System;
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Data.Access;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Events;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using GrasshopperIO;

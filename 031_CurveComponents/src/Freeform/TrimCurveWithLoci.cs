@@ -1,10 +1,7 @@
 using System;
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Data.Access;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Events;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Shapes;

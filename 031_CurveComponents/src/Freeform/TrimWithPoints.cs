@@ -4,10 +4,7 @@ using System.Linq;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Access;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Events;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Fields;
@@ -43,7 +40,7 @@ namespace CurveComponents.Freeform
         new Point3d(+8.0, 00.48, 0.0)
       );
       inputs.AddField("Radius", "Rd", "Trimming radius around each point.", new UiNumber(2, 0.5m, 0.1m, 100m));
-      inputs[0].Display = ObjectDisplay.Never;
+      inputs[0].Display = ObjectDisplay.Hidden;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -56,7 +53,7 @@ namespace CurveComponents.Freeform
       access.GetItemWithCurveAssistant(0, out var cr, out var ccr);
       access.GetTwig<Point3d>(1, out var points);
       access.GetItem(2, out Field field);
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
 
       var crvSect = new List<Curve>();
 

@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Data.Access;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Events;
-using Grasshopper2.Graphics;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -94,9 +91,9 @@ namespace CurveComponents.Freeform
       access.SetItem(0, s);
     }
 
-    public static Curve? ExtractMeanWeightsCurve(NurbsCurve curve0, NurbsCurve curve1, double factor)
+    public static Curve? ExtractMeanWeightsCurve(Rhino.Geometry.NurbsCurve curve0, Rhino.Geometry.NurbsCurve curve1, double factor)
     {
-      NurbsCurve? result = null; //Failure Case
+      Rhino.Geometry.NurbsCurve? result = null; //Failure Case
       // Returns null when either input is invalid; the caller turns that into an error.
       if (curve0.IsValid && curve1.IsValid)
       {
@@ -159,11 +156,11 @@ namespace CurveComponents.Freeform
 
       return result;
     }
-    public static Curve? ExtractIsoCurve(NurbsCurve curve0, NurbsCurve curve1, double factor)
+    public static Curve? ExtractIsoCurve(Rhino.Geometry.NurbsCurve curve0, Rhino.Geometry.NurbsCurve curve1, double factor)
     {
       if (curve0.IsValid && curve1.IsValid)
       {
-        NurbsSurface? ruledSrf = NurbsSurface.CreateRuledSurface(curve0, curve1);
+        Rhino.Geometry.NurbsSurface? ruledSrf = Rhino.Geometry.NurbsSurface.CreateRuledSurface(curve0, curve1);
         if (ruledSrf is null) return null;
         // The factor is a ratio mapped into the domain of the second direction, along which the
         // ruled surface runs between the two curves.

@@ -11,7 +11,7 @@ public sealed class WidenCurve : Component, IPinCushion
   {
     inputs.AddCurve("Curve", "Cr", "Curve to widen.").Set(new Arc(Plane.WorldXY, 2.0, 4.0));
     inputs.AddInterval("Width", "Wi", "Widening thickness.").Set(new Interval(-0.5, 0.5));
-    inputs.AddPlane("Plane", "Pl", "Optional offset plane.", Requirement.Optional);
+    inputs.AddPlane("Plane", "Pl", "Optional offset plane.", requirement: Requirement.MayBeMissing);
     inputs.AddBoolean("Round Joins", "Rj", "Use arcs for kink offsets.", ("Round", "Round kink offsets."), ("Sharp", "Sharp kink offsets.")).Set(true);
     inputs.AddBoolean("Round Caps", "Rc", "Use semi-circles to connect the results.", ("Round", "Connect partial offsets with arcs."), ("Flat", "Connect partial offsets with lines.")).Set(true);
   }
@@ -48,14 +48,14 @@ public sealed class WidenCurve : Component, IPinCushion
 
     access.GetTolerance(out double atol);
     Angle aatol = default;
-    access.GetTolerance(ref aatol);
+    access.GetTolerance(out aatol);
 
     // Without a supplied plane, one is fitted to the curve; a curve with no clear plane stops with
     // an error.
     if (!access.GetItem<Plane>(2, out var plane))
     {
       double deviation = default;
-      assist.IsPlanar(goo, ref plane, ref deviation);
+      assist.IsPlanar(goo, out plane, out deviation);
       if (!plane.IsValid)
       {
         access.AddError("Non-planar Input", "Input curve does not have a clear plane. You must specify one yourself.");
@@ -110,7 +110,7 @@ public sealed class WidenCurve : Component, IPinCushion
       if (left_offset.Length > 1)
       {
         access.AddWarning("Ambiguous Offset", $"The offset distance {ti.T0} yielded more than one result.");
-        var s = new MaximumSearch<Curve>();
+        var s = new Maths.MaximumSearch<Curve>();
         foreach (var asym_curve in left_offset) s.Consider(asym_curve.GetLength(), asym_curve);
         temp = s.Instance;
       }
@@ -134,7 +134,7 @@ public sealed class WidenCurve : Component, IPinCushion
       if (right_offset.Length > 1)
       {
         access.AddWarning("Ambiguous Offset", $"The offset distance {ti.T1} yielded more than one result.");
-        var s = new MaximumSearch<Curve>();
+        var s = new Maths.MaximumSearch<Curve>();
         foreach (var asym_curve in right_offset) s.Consider(asym_curve.GetLength(), asym_curve);
         right_curve = s.Instance;
       }

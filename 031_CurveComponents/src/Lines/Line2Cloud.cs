@@ -46,7 +46,7 @@ public sealed class Line2Cloud : Component
         for (int i = 0; i < cloud.Length; ++i)
             cloud[i] = new Point3d(random.NextDouble(-1, 1), random.NextDouble(-1, 1), random.NextDouble(2, 4));
 
-        inputs.AddPoint("Cloud", "Cl", "Point cloud.", Access.List).Set(cloud);
+        inputs.AddPoint("Cloud", "Cl", "Point cloud.", Access.Twig).Set(cloud);
         inputs.AddField("Radius", "Rd", "Cloud thickness around each point.", new UiNumber(2, 0.25M, 0.1M, 100));
     }
 
@@ -92,7 +92,7 @@ public sealed class Line2Cloud : Component
             // The segment-limited test uses the current, possibly already shortened line, so later
             // points only count if they lie before the earlier hit; the final hit is the one
             // nearest the start.
-            var closer = looker.ClosestPoint(center, segment: true);
+            var closer = looker.ClosestPoint(center, limitToFiniteSegment: true);
             if (closer.DistanceTo(center) <= thickness)
             {
                 // Move the end point to where the line enters the sphere around this point.

@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
-using Grasshopper2.Parameters.Standard.BasicTypes;
 using Grasshopper2.UI;
 using GrasshopperIO;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Framework;
 using Grasshopper2.Interop;
 using Grasshopper2.Parameters;
@@ -52,7 +52,7 @@ namespace CurveComponents.Lines
         multi.Add("line", replacement);
         multi.Add("field", loftfield);
         // The helper's output 0 feeds the line's input 1, offset 0 from the start.
-        multi.Connect("field[0]", "line[1]", Fixed.Start, 0);
+        multi.Connect("field[0]", "line[1]", Fixed.Left, 0);
         return multi;
       }
 

@@ -63,7 +63,7 @@ public sealed class LinePerpendicular : Component
 
     // A locus that cannot be combined with the curve only raises a warning. The search then
     // continues from the domain midpoint.
-    if (hasLocus && !locus.ResolveToParameter(curve, ref parameter))
+    if (hasLocus && !locus.ResolveToParameter(curve, out parameter))
     {
       access.AddWarning("Invalid Curve Locus", $"The curve locus in the '{access.NameIn(2)}' input could not be combined with the supplied curve.");
       // Resetting is needed because a failed resolve may have changed the parameter.

@@ -63,7 +63,7 @@ public sealed class LineTangent : Component
 
     // An unresolvable locus is only a warning, and the seed falls back to the middle of the
     // domain.
-    if (hasLocus && !locus.ResolveToParameter(curve, ref parameter))
+    if (hasLocus && !locus.ResolveToParameter(curve, out parameter))
     {
       access.AddWarning("Invalid Curve Locus", $"The curve locus in the '{access.NameIn(2)}' input could not be combined with the supplied curve.");
       // Resetting is needed because a failed resolve may have changed the parameter.

@@ -49,15 +49,15 @@ public sealed class NonCrossingLines : Component
             pointGenerator2[i] = seedGenerator2.NextPointOnUnitDisc().To3d();
         }
 
-        inputs.AddPoint("A Points", "Pa", "First set of points to connect.", Access.List).Set(pointGenerator1);
-        inputs.AddPoint("B Points", "Pb", "Second set of points to connect.", Access.List).Set(pointGenerator2);
+        inputs.AddPoint("A Points", "Pa", "First set of points to connect.", Access.Twig).Set(pointGenerator1);
+        inputs.AddPoint("B Points", "Pb", "Second set of points to connect.", Access.Twig).Set(pointGenerator2);
         inputs.AddPlane("Plane", "Pl", "Plane for crossing test.", Access.Item).Set(Plane.WorldXY);
     }
 
     /// <inheritdoc/>
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddLine("Lines", "Ln", "Lines connecting points in groups A and B.", Access.List);
+        outputs.AddLine("Lines", "Ln", "Lines connecting points in groups A and B.", Access.Twig);
     }
 
     /// <inheritdoc/>

@@ -73,7 +73,7 @@ namespace CurveComponents.Lines
 
       access.GetTolerance(out double apt);
       Angle ant = default;
-      access.GetTolerance(ref ant);
+      access.GetTolerance(out ant);
 
       var system = new TangentSystem(curveA, constraint, curveB, constraint, apt, ant.Radians, access.Solution.Token);
 

@@ -75,7 +75,7 @@ namespace CurveComponents.Lines
 
       access.GetTolerance(out double apt);
       Angle ant = default;
-      access.GetTolerance(ref ant);
+      access.GetTolerance(out ant);
 
       var system = new TangentSystem(curve, constraint, null, TangentConstraint.Any, apt, ant.Radians, access.Solution.Token);
 

@@ -70,17 +70,17 @@ protected override void AddOutputs(OutputAdder outputs)
 {
     outputs.AddLine("Lines", "Ln",
 					"Lines connecting the first and second curves.",
-					Access.List);
+					Access.Twig);
 	outputs.AddCurveLocus("First Loci", "La",
 					"Loci at line start points on the first curve.",
-					Access.List);
+					Access.Twig);
 	outputs.AddCurveLocus("Second Loci", "Lb",
 					"Loci at line end points on the second curve.",
-					Access.List);
+					Access.Twig);
 	outputs.AddAngle("Error", "Xd",
 					"Cumulative tangent angle error, as measured between " +
 					"the line and both curves at the points of coincidence.",
-					Access.List);
+					Access.Twig);
 }
 
 IEnumerable<Guid> IPinCushion.SupportedPins
@@ -100,7 +100,7 @@ protected override void Process(IDataAccess access)
 	access.GetItem(3, out TangentConstraint mb);
 	access.GetTolerance(out double tolerance);
 	Angle atolerance = default;
-	access.GetTolerance(ref atolerance);
+	access.GetTolerance(out atolerance);
 	TangentSystem system = new TangentSystem
 	(
 		ca, ma, cb, mb, tolerance, atolerance.Radians,

@@ -8,10 +8,8 @@ using Grasshopper2.Data;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Grasshopper2.Types;
-using Grasshopper2.Graphs;
 using Grasshopper2.Types.Assistant;
 using Rhino.Geometry.Intersect;
 
@@ -34,10 +32,10 @@ namespace CurveComponents.Polygons
         {
             // The default is a thin box tilted off the world axes, so the default section against
             // WorldXY cuts it in a slanted outline.
-            inputs.AddGeneric("Shapes", "Sh", "Shapes to encompass.", Access.List).Set(new Box(new Plane(Point3d.Origin, new Vector3d(1, 1, 1)), new Interval(-0.2, 0.2), new Interval(-0.2, 0.2), new Interval(-2, 2)));
+            inputs.AddGeneric("Shapes", "Sh", "Shapes to encompass.", Access.Twig).Set(new Box(new Plane(Point3d.Origin, new Vector3d(1, 1, 1)), new Interval(-0.2, 0.2), new Interval(-0.2, 0.2), new Interval(-2, 2)));
             inputs.AddPlane("Plane", "Pl", "Plane for bounding rectangle.").Set(Plane.WorldXY);
             inputs.AddBoolean("Section", "Sc", "Compute the bounds only where the shapes intersect the plane.", ("Local", "Limit bounds to section plane."), ("Global", "Consider entire shape for bounding rectangle.")).Set(true);
-            inputs[0].AccessVariability = AccessVariability.User;
+            inputs[0].AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -61,7 +59,7 @@ namespace CurveComponents.Polygons
                     access.GetItem(0, out object s);
                     shapes.Add(s);
                     break;
-                case Access.List:
+                case Access.Twig:
                     access.GetITwig(0, out ITwig lt);
                     shapes.AddRange(lt.NonNullItems);
                     break;
@@ -144,7 +142,7 @@ namespace CurveComponents.Polygons
 
                         // Shapes with no curve conversion, or whose curve cut returns null, fall
                         // through to a brep cut.
-                        TypeAssistantServer.FindSurfaceAssistant(o.GetType(), ref srfHelper);
+                        TypeAssistantServer.FindSurfaceAssistant(o.GetType(), out srfHelper);
 
                         if (srfHelper != null)
                         {

@@ -34,7 +34,7 @@ public sealed class BreakPolyline : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPolyline("Polyline Fragments", "Fr", "Left over fragments after breaking the input at all indicated vertices.", Access.List);
+    outputs.AddPolyline("Polyline Fragments", "Fr", "Left over fragments after breaking the input at all indicated vertices.", Access.Twig);
     outputs.AddInteger("Fragment Count", "Fn", "Number of fragments.");
   }
 

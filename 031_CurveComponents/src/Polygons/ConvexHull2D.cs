@@ -13,15 +13,15 @@ namespace CurveComponents.Polygons;
 public sealed class ConvexHull2D : Component
 {
   public ConvexHull2D()
-    : base(new Nomen("Convex Hull 2D", "Create a two-dimensional convex hull for a set of points.", "Curve", "Line", 30, Rank.Wip))
+    : base(new Nomen("Convex Hull 2D", "Create a two-dimensional convex hull for a set of points.", "Curve", "Line", 30, Rank.Obscure))
   { }
 
   public ConvexHull2D(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddPlane("Plane", "Pl", "Optional polyline base plane. If omitted, the plane which best approximates the points is used.", Requirement.Optional);
-    inputs.AddPoint("Points", "Pt", "Points to encase within the hull.", Access.List).Set(
+    inputs.AddPlane("Plane", "Pl", "Optional polyline base plane. If omitted, the plane which best approximates the points is used.", requirement: Requirement.MayBeMissing);
+    inputs.AddPoint("Points", "Pt", "Points to encase within the hull.", Access.Twig).Set(
       new Point3d(0.0, 0.0, 0.0),
       new Point3d(1.0, 0.0, 0.0),
       new Point3d(1.0, 1.0, 0.0),
@@ -32,7 +32,7 @@ public sealed class ConvexHull2D : Component
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddPolyline("Polyline", "Pl", "Polyline representing convex hull boundary.");
-    outputs.AddInteger("Indices", "Ix", "Indices of input points used as vertices on the hull.", Access.List);
+    outputs.AddInteger("Indices", "Ix", "Indices of input points used as vertices on the hull.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

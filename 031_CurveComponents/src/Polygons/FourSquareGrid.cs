@@ -21,10 +21,10 @@ public sealed class FourSquareGrid : Component
   {
     inputs.AddRectangle("Boundary Rectangle", "Bn", "Boundary rectangle within which the 4-square grid will be laid out.").Set(new Rectangle3d(Plane.WorldXY, 12.0, 12.0));
 
-    inputs.AddNumber("First Row", "R1", "Relative weighting of the first row.", new(2, 1m, 0m, 10m));
-    inputs.AddNumber("Second Row", "R2", "Relative weighting of the second row.", new(2, 1m, 0m, 10m));
-    inputs.AddNumber("First Column", "C1", "Relative weighting of the first column.", new(2, 1m, 0m, 10m));
-    inputs.AddNumber("Second Column", "C2", "Relative weighting of the second column.", new(2, 1m, 0m, 10m));
+    inputs.AddNumber("First Row", "R1", "Relative weighting of the first row.", new UiNumber(2, 1m, 0m, 10m));
+    inputs.AddNumber("Second Row", "R2", "Relative weighting of the second row.", new UiNumber(2, 1m, 0m, 10m));
+    inputs.AddNumber("First Column", "C1", "Relative weighting of the first column.", new UiNumber(2, 1m, 0m, 10m));
+    inputs.AddNumber("Second Column", "C2", "Relative weighting of the second column.", new UiNumber(2, 1m, 0m, 10m));
   }
 
   protected override void AddOutputs(OutputAdder outputs)

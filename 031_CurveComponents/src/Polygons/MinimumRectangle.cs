@@ -32,7 +32,7 @@ public sealed class MinimumRectangle : Component
 				"Curve",
 				"Polygon",
 				0,
-				Rank.Important + 1
+				Rank.Important
 			)
 		) { }
 

@@ -50,7 +50,7 @@ public sealed class MultiPointBoundingBox : Component
 			"",
 			"",
 			Access.Item,
-			requirement: Requirement.Voluntary
+			requirement: Requirement.MayBeMissing
 		);
 
 		inputs.AddPoint(
@@ -58,7 +58,7 @@ public sealed class MultiPointBoundingBox : Component
 			"",
 			"",
 			Access.Item,
-			requirement: Requirement.Voluntary
+			requirement: Requirement.MayBeMissing
 		);
 	}
 
@@ -103,7 +103,7 @@ public sealed class MultiPointBoundingBox : Component
 			IParameter parameter = Parameters.Input(i);
 			// Every input is voluntary so unconnected inputs are skipped instead of blocking the
 			// solution.
-			parameter.Requirement = Requirement.Voluntary;
+			parameter.Requirement = Requirement.MayBeMissing;
 
 			parameter.ModifyNameAndInfo(
 				$"Point {i + 1}",

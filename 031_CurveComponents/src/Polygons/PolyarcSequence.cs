@@ -22,7 +22,7 @@ namespace CurveComponents.Polygons
   {
     public PolyarcSequence() :
       base(new Nomen("Polyarc From Sequence", "Create a polyarc through a sequence of constraints.",
-        "Curve", "Line", 30, Rank.BuiltIn))
+        "Curve", "Line", 30, Rank.Normal))
     { }
 
     public PolyarcSequence(IReader reader) : base(reader) { }
@@ -32,7 +32,7 @@ namespace CurveComponents.Polygons
       inputs.AddGeneric(
         "Sequence", "Sq",
         "Sequence of constraints. Either points, tangent vectors, or segment lengths.",
-        Grasshopper2.Parameters.Access.List)
+        Grasshopper2.Parameters.Access.Twig)
       .Set(new object[]
             {
               new Point3d(0, 0, 0),

@@ -17,7 +17,7 @@ namespace CurveComponents.Polygons
   {
     public PolygonApothem() :
       base(new Nomen("Polygon From Apothem", "Create a regular polygon based on the apothem.",
-        "Curve", "Polygon", 40, Rank.BuiltIn))
+        "Curve", "Polygon", 40, Rank.Normal))
     { }
 
     public PolygonApothem(IReader reader) : base(reader) { }

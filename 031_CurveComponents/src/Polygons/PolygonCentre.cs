@@ -2,7 +2,6 @@ using System;
 
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Graphics;
 using Grasshopper2.UI;
 using GrasshopperIO;
 
@@ -19,7 +18,7 @@ namespace CurveComponents.Polygons
   {
     public PolygonCentre() :
       base(new Nomen("Polygon Centre", "Compute the various centres of a polygon.",
-        "Curve", "Analysis", 3, Rank.BuiltIn))
+        "Curve", "Analysis", 3, Rank.Normal))
     { }
 
     public PolygonCentre(IReader reader) : base(reader) { }

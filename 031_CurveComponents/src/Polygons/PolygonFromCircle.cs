@@ -15,7 +15,7 @@ namespace CurveComponents.Polygons
   {
     public PolygonFromCircle() :
       base(new Nomen("Polygon From Circle", "Create the inscribed and circumscribed polygons of a circle.",
-        "Curve", "Polygon", 40, Rank.BuiltIn))
+        "Curve", "Polygon", 40, Rank.Normal))
     { }
 
     public PolygonFromCircle(IReader reader) : base(reader) { }

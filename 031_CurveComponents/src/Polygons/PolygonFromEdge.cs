@@ -18,7 +18,7 @@ namespace CurveComponents.Polygons
   {
     public PolygonFromEdge() :
       base(new Nomen("Polygon From Edge", "Create a regular polygon based on a single edge.",
-        "Curve", "Polygon", 40, Rank.BuiltIn))
+        "Curve", "Polygon", 40, Rank.Normal))
     { }
 
     public PolygonFromEdge(IReader reader) : base(reader) { }
@@ -70,8 +70,8 @@ namespace CurveComponents.Polygons
       // circumscribed polygon has an edge on the given one.
       edgePlane = new Plane(
         origin: centre,
-        xAxis: -edgePlane.YAxis,
-        yAxis: edgePlane.XAxis);
+        xDirection: -edgePlane.YAxis,
+        yDirection: edgePlane.XAxis);
       var arc = new Circle(edgePlane, centreDist);
       var polygon = Polyline.CreateCircumscribedPolygon(arc, sides);
 

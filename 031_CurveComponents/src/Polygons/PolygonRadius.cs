@@ -16,7 +16,7 @@ namespace CurveComponents.Polygons
   {
     public PolygonRadius() :
       base(new Nomen("Polygon From Radius", "Create a regular polygon based on a radius.",
-        "Curve", "Polygon", 40, Rank.BuiltIn))
+        "Curve", "Polygon", 40, Rank.Normal))
     { }
 
     public PolygonRadius(IReader reader) : base(reader) { }

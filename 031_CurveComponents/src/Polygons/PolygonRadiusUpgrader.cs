@@ -1,6 +1,6 @@
 using System;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.OCD;
+using static Grasshopper2.Doc.OCD;
 using Grasshopper2.Framework;
 using Grasshopper2.Interop;
 using Grasshopper2.Parameters.Standard;
@@ -35,7 +35,7 @@ namespace CurveComponents.Polygons
 
         NumberParameter length = new NumberParameter();
         multi.Add("length", length);
-        multi.Connect("poly[0]", "length", Fixed.Start, 30);
+        multi.Connect("poly[0]", "length", Fixed.Left, 30);
       }
 
       // The result is discarded, so old input 3 has no effect on the upgrade.

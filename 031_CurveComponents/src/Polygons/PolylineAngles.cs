@@ -7,7 +7,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.UI;
-using Grasshopper2.Utilities;
 using GrasshopperIO;
 
 using Rhino.Geometry;
@@ -25,7 +24,7 @@ namespace CurveComponents.Polygons
   {
     public PolylineAngles() :
       base(new Nomen("Polyline From Angles", "Create a polyline out of segment lengths and angles.",
-        "Curve", "Line", 30, Rank.BuiltIn))
+        "Curve", "Line", 30, Rank.Normal))
     { }
 
     public PolylineAngles(IReader reader) : base(reader) { }
@@ -38,10 +37,10 @@ namespace CurveComponents.Polygons
         Grasshopper2.Parameters.Access.Item).Set(Point3d.Origin);
       inputs.AddNumber("Lengths", "Ln",
         "Polyline segment lengths.",
-        Grasshopper2.Parameters.Access.List).Set(new double[] { 1, 1, 1, 1, 2, 2 });
+        Grasshopper2.Parameters.Access.Twig).Set(new double[] { 1, 1, 1, 1, 2, 2 });
       inputs.AddAngle("Angles", "An",
         "Polyline segment angles. Angles are measured between consecutive segments.",
-        Grasshopper2.Parameters.Access.List).Set(
+        Grasshopper2.Parameters.Access.Twig).Set(
           new Angle[]
           {
             Angle.FromDegrees(0),

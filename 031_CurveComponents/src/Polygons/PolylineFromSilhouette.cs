@@ -16,7 +16,7 @@ namespace CurveComponents.Polygons
   {
     public PolylineFromSilhouette() :
       base(new Nomen("Polyline From Silhouette", "Create the polylines which describe the silhouette of a mesh when its projected onto a plane.",
-        "Curve", "Line", 30, Rank.BuiltIn))
+        "Curve", "Line", 30, Rank.Normal))
     { }
 
     public PolylineFromSilhouette(IReader reader) : base(reader) { }
@@ -35,7 +35,7 @@ namespace CurveComponents.Polygons
     {
       outputs.AddPolyline("Polyline", "Pl",
         "Polyline which describes the mesh silhouette.",
-        Grasshopper2.Parameters.Access.List);
+        Grasshopper2.Parameters.Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -4,7 +4,6 @@ using GrasshopperIO;
 
 using Grasshopper2.Components;
 using Grasshopper2.UI;
-using Grasshopper2.Graphs;
 
 using Rhino.Collections;
 using Rhino.Geometry;
@@ -20,7 +19,7 @@ namespace CurveComponents.Polygons
   public sealed class PolylineNPoints : Component
   {
     /// <summary/>
-    public PolylineNPoints() : base(new Nomen("Polyline From Points", "Create a polyline through a sequence of points.", "Curve", "Line", 30, Rank.Extra))
+    public PolylineNPoints() : base(new Nomen("Polyline From Points", "Create a polyline through a sequence of points.", "Curve", "Line", 30, Rank.Obscure))
     {
     }
     #region component boilerplate
@@ -33,7 +32,7 @@ namespace CurveComponents.Polygons
     {
       // List access hands the whole sequence to one Process call, so vertex order is the input
       // order.
-      inputs.AddPoint("Points", "Pt", "Points.", Grasshopper2.Parameters.Access.List);
+      inputs.AddPoint("Points", "Pt", "Points.", Grasshopper2.Parameters.Access.Twig);
       inputs.AddBoolean("Closed", "Cl", "Close polyline.", ("Close", "Close the polyline if the final vertex is not already coincident with the first vertex."), ("Open", "Do not close the polyline if it isn't already.")).Set(false);
     }
     /// <summary/>

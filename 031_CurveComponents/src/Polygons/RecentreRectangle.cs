@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 using Grasshopper2.Data;
 
 using Rhino.Display;
@@ -20,7 +19,7 @@ namespace CurveComponents.Polygons
   public sealed class RecentreRectangle : Component
   {
     /// <summary/>
-    public RecentreRectangle() : base(new Nomen("Recentre Rectangle", "Reposition the origin of a rectangle's base plane.", "Curve", "Polygon", 0, Rank.Standard))
+    public RecentreRectangle() : base(new Nomen("Recentre Rectangle", "Reposition the origin of a rectangle's base plane.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate
@@ -32,7 +31,7 @@ namespace CurveComponents.Polygons
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddRectangle("Rectangle", "Rc", "Rectangle to recentre.").Set(new Rectangle3d(Plane.WorldXY, new Interval(0.0, 2.0), new Interval(0.0, 0.5)));
-      inputs.AddPoint("Origin", "Pt", "New origin point cue. To use rectangle's centre, pick null.", Access.Item, Requirement.OPX);
+      inputs.AddPoint("Origin", "Pt", "New origin point cue. To use rectangle's centre, pick null.", Access.Item, Requirement.MayBeMissing);
     }
     /// <summary/>
     protected override void AddOutputs(OutputAdder outputs)

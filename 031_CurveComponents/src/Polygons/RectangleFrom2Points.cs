@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 using Rhino.Geometry;
 
 
@@ -17,7 +16,7 @@ namespace CurveComponents.Polygons
   public sealed class RectangleFrom2Points : Component
   {
     /// <summary/>
-    public RectangleFrom2Points() : base(new Nomen("Rectangle From Corners", "Create a rectangle out of two corner points.", "Curve", "Polygon", 0, Rank.Standard + 11))
+    public RectangleFrom2Points() : base(new Nomen("Rectangle From Corners", "Create a rectangle out of two corner points.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate

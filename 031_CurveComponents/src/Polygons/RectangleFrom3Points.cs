@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters.Pickers;
 
 using Rhino.Geometry;
@@ -19,7 +18,7 @@ namespace CurveComponents.Polygons
   public sealed class RectangleFrom3Points : Component
   {
     /// <summary/>
-    public RectangleFrom3Points() : base(new Nomen("Rectangle From 3 Points", "Create a rectangle out of two corner points and a coincidence point.", "Curve", "Polygon", 0, Rank.Standard))
+    public RectangleFrom3Points() : base(new Nomen("Rectangle From 3 Points", "Create a rectangle out of two corner points and a coincidence point.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate

@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 using Grasshopper2.Extensions;
 
 using Rhino.Geometry;
@@ -19,7 +18,7 @@ namespace CurveComponents.Polygons
   public sealed class RectangleFromArea : Component
   {
     /// <summary/>
-    public RectangleFromArea() : base(new Nomen("Rectangle From Area", "Create a rectangle out of an edge and an area.", "Curve", "Polygon", 0, Rank.Standard))
+    public RectangleFromArea() : base(new Nomen("Rectangle From Area", "Create a rectangle out of an edge and an area.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate

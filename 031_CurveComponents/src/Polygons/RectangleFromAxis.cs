@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 
 using Rhino.Geometry;
 
@@ -18,7 +17,7 @@ namespace CurveComponents.Polygons
   public sealed class RectangleFromAxis : Component
   {
     /// <summary/>
-    public RectangleFromAxis() : base(new Nomen("Rectangle From Axis", "Create a rectangle out of a central axis line.", "Curve", "Polygon", 0, Rank.Standard))
+    public RectangleFromAxis() : base(new Nomen("Rectangle From Axis", "Create a rectangle out of a central axis line.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate

@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 
 using Rhino.Geometry;
 
@@ -18,7 +17,7 @@ namespace CurveComponents.Polygons
   public sealed class RectangleFromIntervals : Component
   {
     /// <summary/>
-    public RectangleFromIntervals() : base(new Nomen("Rectangle From Intervals", "Create a rectangle out of two intervals.", "Curve", "Polygon", 0, Rank.Standard))
+    public RectangleFromIntervals() : base(new Nomen("Rectangle From Intervals", "Create a rectangle out of two intervals.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate

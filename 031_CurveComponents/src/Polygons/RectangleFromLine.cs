@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 using Grasshopper2.Extensions;
 
 using Rhino.Geometry;
@@ -19,7 +18,7 @@ namespace CurveComponents.Polygons
   public sealed class RectangleFromLine : Component
   {
     /// <summary/>
-    public RectangleFromLine() : base(new Nomen("Rectangle From Edge", "Create a rectangle by extruding an edge line.", "Curve", "Polygon", 0, Rank.Standard))
+    public RectangleFromLine() : base(new Nomen("Rectangle From Edge", "Create a rectangle by extruding an edge line.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate

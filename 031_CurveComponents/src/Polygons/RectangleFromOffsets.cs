@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 
 using Rhino.Geometry;
 
@@ -18,7 +17,7 @@ namespace CurveComponents.Polygons
   public sealed class RectangleFromOffsets : Component
   {
     /// <summary/>
-    public RectangleFromOffsets() : base(new Nomen("Rectangle From Offsets", "Create a rectangle by offsetting the edges of another rectangle.", "Curve", "Polygon", 0, Rank.Standard))
+    public RectangleFromOffsets() : base(new Nomen("Rectangle From Offsets", "Create a rectangle by offsetting the edges of another rectangle.", "Curve", "Polygon", 0, Rank.Normal))
     {
     }
     #region component boilerplate
@@ -31,9 +30,9 @@ namespace CurveComponents.Polygons
     {
       inputs.AddRectangle("Rectangle", "Rc", "Base rectangle to offset.").Set(new Rectangle3d(Plane.WorldXY, 5, 10));
       inputs.AddNumber("X Minimum", "X-", "Offset for the lower X edge.").Set(0);
-      inputs.AddNumber("X Maximum", "X+", "Optional offset for the upper X edge. If omitted, the x-min value is used.", Access.Item, Requirement.OPX);
-      inputs.AddNumber("Y Minimum", "Y-", "Optional offset for the lower Y edge. If omitted, the x-min value is used.", Access.Item, Requirement.OPX);
-      inputs.AddNumber("Y Maximum", "Y+", "Optional offset for the upper Y edge. If omitted, the y-min value is used.", Access.Item, Requirement.OPX);
+      inputs.AddNumber("X Maximum", "X+", "Optional offset for the upper X edge. If omitted, the x-min value is used.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddNumber("Y Minimum", "Y-", "Optional offset for the lower Y edge. If omitted, the x-min value is used.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddNumber("Y Maximum", "Y+", "Optional offset for the upper Y edge. If omitted, the y-min value is used.", Access.Item, Requirement.MayBeMissing);
     }
     /// <summary/>
     protected override void AddOutputs(OutputAdder outputs)

@@ -168,7 +168,7 @@ namespace CurveComponents.Polygons
             access.GetItem(4, out double vMargin);
             // Factor converts millimetres into the active unit system, e.g. 0.1 when working in
             // centimetres, making A4 21 by 29.7.
-            access.GetUnitScaling(UnitSystem.Millimeters, out double factor);
+            access.GetUnitScaling(Rhino.UnitSystem.Millimeters, out double factor);
 
             // Get the dimensions of the paper
             double w = factor * PaperWidth(size);

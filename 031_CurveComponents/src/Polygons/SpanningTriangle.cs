@@ -31,7 +31,7 @@ namespace CurveComponents.Polygons
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddPlane("Plane", "Pl", "Triangle plane.", Access.Item).Set(Plane.WorldXY);
-            inputs.AddPoint("Points", "Pt", "Points to encompass.", Access.List)
+            inputs.AddPoint("Points", "Pt", "Points to encompass.", Access.Twig)
                   .Set(new Point3d(0, 0, 0), new Point3d(1, 0, 0),
                        new Point3d(1, 1, 0), new Point3d(0.5, 1.5, 0),
                        new Point3d(0.6, 0.5, 0));
@@ -43,7 +43,7 @@ namespace CurveComponents.Polygons
               "all the points.", Access.Item);
 
             outputs.AddInteger("Indices", "Ix", "Indices of points on bounding " +
-              "triangle.", Access.List);
+              "triangle.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -53,7 +53,7 @@ namespace CurveComponents.Polygons
             Point2d[] points = [];
             // Points are projected into the plane's 2D coordinates; the plane may be fitted from
             // the points if the plane input is left empty.
-            access.GetPointsInPlane(0, 1, ref plane, ref points3d, ref points);
+            access.GetPointsInPlane(0, 1, out plane, out points3d, out points);
             // An empty list cannot enclose anything, so it is reported before fitting.
             access.VerifyNonEmpty(points, "points");
 

@@ -11,16 +11,16 @@ namespace CurveComponents.Polygons;
 [Author("ObleDor")]
 public sealed class Triangle3Points : Component
 {
-  public Triangle3Points() : base(new Nomen("Triangle 3 Points", "Create a triangle out of 3 corner points.", "Curve", "Polygon", 20, Rank.TheVoid))
+  public Triangle3Points() : base(new Nomen("Triangle 3 Points", "Create a triangle out of 3 corner points.", "Curve", "Polygon", 20, Rank.Hidden))
   { }
 
   public Triangle3Points(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddPoint("Corner A", "A", "First triangle corner.").Set(new(-1.0, 0.0, 0.0));
-    inputs.AddPoint("Corner B", "B", "Second triangle corner.").Set(new(1.0, 0.0, 0.0));
-    inputs.AddPoint("Corner C", "C", "Third triangle corner.").Set(new(0.0, 0.0, 2.0));
+    inputs.AddPoint("Corner A", "A", "First triangle corner.").Set(new Point3d(-1.0, 0.0, 0.0));
+    inputs.AddPoint("Corner B", "B", "Second triangle corner.").Set(new Point3d(1.0, 0.0, 0.0));
+    inputs.AddPoint("Corner C", "C", "Third triangle corner.").Set(new Point3d(0.0, 0.0, 2.0));
   }
 
   protected override void AddOutputs(OutputAdder outputs)

@@ -126,7 +126,7 @@ public sealed class VolumeSortCurves : Component
 			// The curve assistant is found per item type, so lines and other curve kinds in one
 			// twig are all handled; null items are skipped by NonNullPears.
 			TypeAssistantServer.FindCurveAssistantByType(pear.Type)
-				.GetEndPoints(pear.Item!, ref a, ref b);
+				.GetEndPoints(pear.Item!, out a, out b);
 
 			bool ca = box.Contains(a);
 			bool cb = box.Contains(b);

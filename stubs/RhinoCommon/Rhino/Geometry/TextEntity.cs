@@ -16,6 +16,7 @@ namespace Rhino.Geometry
     public DocObjects.TextVerticalAlignment TextVerticalAlignment { get; set; }
     public DocObjects.TextOrientation TextOrientation { get; set; }
     public Guid DimensionStyleId { get; set; }
+    public DocObjects.Font Font { get; set; }
 
     public override AnnotationType AnnotationType => AnnotationType.Text;
 
@@ -26,6 +27,9 @@ namespace Rhino.Geometry
         PlainText = text, Plane = plane, TextHeight = style.TextHeight, DimensionStyleId = style.Id,
         TextHorizontalAlignment = style.TextHorizontalAlignment, TextVerticalAlignment = style.TextVerticalAlignment
       };
+
+    /// <summary>Glyph outlines come from the host's font engine: a plain stand-in returning null.</summary>
+    public Brep[] CreateSurfaces(DocObjects.DimensionStyle dimStyle, double smallCapsScale, double spacing) => null;
 
     /// <summary>Approximate extent: 0.6 of the height per character on the longest line.</summary>
     public double TextModelWidth => 0.6 * TextHeight * MaxLine();
