@@ -4,7 +4,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Relay;
 using System.Collections.Generic;
 
 namespace MetaComponents.Create
@@ -25,7 +24,7 @@ namespace MetaComponents.Create
                 "Data",
                 "Meta",
                 0,
-                Rank.Meta))
+                Rank.Normal))
         {
         }
 
@@ -35,12 +34,12 @@ namespace MetaComponents.Create
                 "Names",
                 "Nm",
                 "Meta data names. A name may only occur once per list.",
-                Grasshopper2.Parameters.Access.List);
+                Grasshopper2.Parameters.Access.Twig);
             inputs.AddGeneric(
                 "Values",
                 "Vl",
                 "Meta data values, exactly one per name.",
-                Grasshopper2.Parameters.Access.List);
+                Grasshopper2.Parameters.Access.Twig);
         }
 
         protected override void AddOutputs(Grasshopper2.Components.OutputAdder outputs)

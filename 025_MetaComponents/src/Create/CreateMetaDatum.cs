@@ -4,7 +4,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Relay;
 
 namespace MetaComponents.Create
 {
@@ -24,7 +23,7 @@ namespace MetaComponents.Create
                 "Data",
                 "Meta",
                 0,
-                Rank.Meta))
+                Rank.Normal))
         {
         }
 

@@ -4,12 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eto.Forms;
-using Grasshopper2.Attributes;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
-using Grasshopper2.Doc.Serialization.Toolkit;
-using Grasshopper2.Doc.Serialization.Toolkit.Reading;
-using Grasshopper2.Doc.Serialization.Toolkit.Writing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters.Special;
@@ -19,7 +14,8 @@ using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.ColourPicker;
 using Grasshopper2.UI.Flex;
-using Grasshopper2.Types.Serialization;
+using Grasshopper2.UI.Skinning;
+using Grasshopper2.Eto.Forms;
 using Eto.Drawing;
 using Rhino.Display;
 
@@ -87,7 +83,7 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
               case DisplayProperty.Colour:
                 ColourPickerControl.Show(
                   this.Owner.MetaColour,
-                  PickerLayout.Standard,
+                  PickerLayout.Default,
                   null,
                   null,
                   (picker) =>
@@ -102,7 +98,7 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
               case DisplayProperty.Diffuse:
                 ColourPickerControl.Show(
                   this.Owner.MetaDiffuse,
-                  PickerLayout.Standard,
+                  PickerLayout.Default,
                   null,
                   null,
                   (picker) =>
@@ -137,29 +133,29 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
                 _prop = iList;
                 _down = e.ContentLocation;
                 _stateDown = this.Owner.MetaAngle.Degrees;
-                // Sustained keeps receiving drag events for this row; the start value is captured
+                // Capture keeps receiving drag events for this row; the start value is captured
                 // so the drag is relative to it.
-                return Response.Sustained;
+                return Response.Capture;
               case DisplayProperty.Size:
                 _prop = iList;
                 _down = e.ContentLocation;
                 _stateDown = this.Owner.MetaSize;
-                return Response.Sustained;
+                return Response.Capture;
               case DisplayProperty.Glow:
                 _prop = iList;
                 _down = e.ContentLocation;
                 _stateDown = this.Owner.MetaGlow;
-                return Response.Sustained;
+                return Response.Capture;
               case DisplayProperty.Dashes:
                 _prop = iList;
                 _down = e.ContentLocation;
                 _stateDown = this.Owner.MetaDashes;
-                return Response.Sustained;
+                return Response.Capture;
               case DisplayProperty.Stroke:
                 _prop = iList;
                 _down = e.ContentLocation;
                 _stateDown = this.Owner.MetaStroke;
-                return Response.Sustained;
+                return Response.Capture;
             }
           }
         }
@@ -252,7 +248,7 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
   protected override Response HostMouseUp(ResponseMouseArgs e)
   {
     if (e.Buttons == MouseButtons.Primary)
-      return Response.Skipped;
+      return Response.Release;
     return Response.Ignored;
   }
 
@@ -302,7 +298,7 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
 
     var shade = skin.Shades[this.Owner];
 
-    var font2 = StandardFonts.Sans(FontStyle.Bold);
+    var font2 = StandardFonts.Sans(style: FontStyle.Bold);
 
 
     for (int i = 0; i < _items.Length; i++)
@@ -343,7 +339,7 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
     // gives the divider position.
     var rightEdge = _items[0].LabelBounds.Right + 2f;
     var bounds3 = RectangleF.FromSides(bounds.Left, bounds.Top, rightEdge, bounds.Bottom);
-    context.Graphics.DrawInsideShadow(bounds3, ShadowEdge.Right, ShadowSize.Small);
+    context.Graphics.DrawInsideShadow(bounds3, ShadowEdge.Right, ShadowSize.Narrow);
     context.Graphics.DrawLine(shade.Text, 1f, new LineF(rightEdge, bounds.Top, rightEdge, bounds.Bottom));
   }
 
@@ -442,7 +438,7 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
     context.Graphics.DrawTextInFrame(font, c2, this.Owner.MetaDiffuse.ToNamedString(), bounds, TextAlignment.Center);
   }
 
-  private static readonly Gradient _glowGradient = new GripGradient(Progression.Ease, Space3.Hsl, new GradientGrip(0.0, OpenColor.Gray9), new GradientGrip(1.0, OpenColor.Red8), new GradientGrip(1.5, OpenColor.Yellow5), new GradientGrip(2.0, OpenColor.Yellow0));
+  private static readonly Gradient _glowGradient = new GripGradient(Progression.Smooth, Space3.Hsl, new GradientGrip(0.0, OpenColor.Gray9), new GradientGrip(1.0, OpenColor.Red8), new GradientGrip(1.5, OpenColor.Yellow5), new GradientGrip(2.0, OpenColor.Yellow0));
   private Bitmap _glow;
   private string _glowText;
   private void DrawGlow(Context context, ListItem item, Font font)
@@ -639,9 +635,9 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
     /// always agree.
     /// </summary>
     public RectangleF[] SymbolBoxes() => new RectangleF[]{
-      ControlBounds.RectangleAt(0.0f, 0.2f), ControlBounds.RectangleAt(0.2f, 0.4f),
-      ControlBounds.RectangleAt(0.4f, 0.6f), ControlBounds.RectangleAt(0.6f, 0.8f),
-      ControlBounds.RectangleAt(0.8f, 1f) };
+      ControlBounds.RectangleAt(0.0f, 0.2f, 0f, 1f), ControlBounds.RectangleAt(0.2f, 0.4f, 0f, 1f),
+      ControlBounds.RectangleAt(0.4f, 0.6f, 0f, 1f), ControlBounds.RectangleAt(0.6f, 0.8f, 0f, 1f),
+      ControlBounds.RectangleAt(0.8f, 1f, 0f, 1f) };
 
   }
 }

@@ -9,10 +9,8 @@ using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Menus;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Grasshopper2.UI.InputPanel;
 using GrasshopperIO;
 
@@ -44,7 +42,7 @@ public sealed class DisplayMetaObject : Parameter<MetaData>
 	/// <summary>Creates a new instance with a custom display name.</summary>
 	public DisplayMetaObject(string userName)
 		: base(new Nomen("Display Properties", "Manually pick display related meta data.", "Data", "Meta", 120,
-			Rank.Standard))
+			Rank.Normal))
 	{
 		UserName = userName;
 		LoadPropertiesFromCustomValues();

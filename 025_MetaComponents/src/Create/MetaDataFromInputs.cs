@@ -7,7 +7,6 @@ using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Grasshopper2.Undo;
 using GrasshopperIO;
 
@@ -34,7 +33,7 @@ public sealed class MetaDataFromInputs : Component
 	{
 		// Every input is optional, so an unconnected input is skipped instead of blocking the
 		// solution.
-		inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MayBeEmpty);
+		inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MayBeMissing);
 	}
 
 	/// <inheritdoc />
@@ -55,7 +54,7 @@ public sealed class MetaDataFromInputs : Component
 	public override void DoCreateParameter(Side side, int index, ActionList undo)
 	{
 		// New inputs get the same optional generic setup as the first one so they behave alike.
-		if (side == Side.Input) Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Item) { Requirement = Requirement.MayBeEmpty }, index, undo);
+		if (side == Side.Input) Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Item) { Requirement = Requirement.MayBeMissing }, index, undo);
 	}
 
 	/// <inheritdoc />

@@ -45,22 +45,22 @@ namespace MetaComponents.Extract
         }
 
         public DispatchOnMeta()
-            : base(new Nomen("Dispatch Meta Data", "Dispatch items based on meta data compliance.", "Data", "Meta", 2, Rank.AmbiguousPlus))
+            : base(new Nomen("Dispatch Meta Data", "Dispatch items based on meta data compliance.", "Data", "Meta", 2, Rank.Normal))
         {
             _retainTopology = CustomValues.Get("RetainTopology", false);
         }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Data", "Dt", "Data to dispatch.", Access.List);
+            inputs.AddGeneric("Data", "Dt", "Data to dispatch.", Access.Twig);
             // The default rule "*" is used when nothing is connected.
             inputs.AddText("Meta Rules", "Ru", "Meta data rules. All rules are applied to all items.", Access.Tree).Set("*");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Positive", "Ps", "Data with meta data matching at least one of the patterns.", Access.List);
-            outputs.AddGeneric("Negative", "Ng", "Data without meta data, or whose meta data does not match any of the patterns.", Access.List);
+            outputs.AddGeneric("Positive", "Ps", "Data with meta data matching at least one of the patterns.", Access.Twig);
+            outputs.AddGeneric("Negative", "Ng", "Data without meta data, or whose meta data does not match any of the patterns.", Access.Twig);
         }
 
         public bool RetainTopology
@@ -191,7 +191,7 @@ namespace MetaComponents.Extract
                         {
                             // Each rule is parsed as a display rule with a "Hide " prefix, and
                             // only the Hide command's filter is kept.
-                            var rule = DisplayRule.Parse("Hide " + text, ref error);
+                            var rule = DisplayRule.Parse("Hide " + text, out error);
                             if (rule.Command == RuleCommand.Hide)
                             {
                                 filter.Add(rule.Filter);

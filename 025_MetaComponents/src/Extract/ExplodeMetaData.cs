@@ -24,7 +24,7 @@ namespace MetaComponents.Extract
 
         /// <summary>Promoting constructor.</summary>
         public ExplodeMetaData()
-            : base(new Nomen("Explode Meta Data", "Explode meta data into names and values.", "Data", "Meta", 0, Rank.AmbiguousPlus))
+            : base(new Nomen("Explode Meta Data", "Explode meta data into names and values.", "Data", "Meta", 0, Rank.Normal))
         {
         }
 
@@ -35,8 +35,8 @@ namespace MetaComponents.Extract
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddMetaName("Name", "Nm", "Names of each meta data entry.", Access.List);
-            outputs.AddGeneric("Value", "Vl", "Values of each meta data entry.", Access.List);
+            outputs.AddMetaName("Name", "Nm", "Names of each meta data entry.", Access.Twig);
+            outputs.AddGeneric("Value", "Vl", "Values of each meta data entry.", Access.Twig);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace MetaComponents.Extract
                 return;
             }
             
-            meta.GetNamesAndValues(out var names, out var values);
+            meta.GetNamesAndValues(out MetaName[] names, out MetaValue[] values);
 
             access.SetTwig(0, names);
             // Names and values come out in matching order, so index i of each list belongs to one

@@ -24,7 +24,7 @@ namespace MetaComponents.Extract
 
         /// <summary>Promoting constructor.</summary>
         public ExtractMetaData()
-            : base(new Nomen("Extract Meta Data", "Extract the meta data value stored under the specified name and promote it to primary data.", "Data", "Meta", 2, Rank.AmbiguousPlus))
+            : base(new Nomen("Extract Meta Data", "Extract the meta data value stored under the specified name and promote it to primary data.", "Data", "Meta", 2, Rank.Normal))
         {
         }
 

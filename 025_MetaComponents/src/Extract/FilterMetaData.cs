@@ -6,7 +6,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Relay;
 
 namespace MetaComponents.Extract
 {

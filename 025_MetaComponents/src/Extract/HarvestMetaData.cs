@@ -3,7 +3,6 @@ using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Relay;
 
 namespace MetaComponents.Extract
 {
@@ -23,7 +22,7 @@ namespace MetaComponents.Extract
                 "Data",
                 "Meta",
                 1,
-                Rank.Meta))
+                Rank.Normal))
         {
         }
 
@@ -33,7 +32,7 @@ namespace MetaComponents.Extract
                 "Data",
                 "Dt",
                 "Items with meta data to harvest.",
-                requirement: Grasshopper2.Parameters.Requirement.Required);
+                requirement: Grasshopper2.Parameters.Requirement.MustExist);
         }
 
         protected override void AddOutputs(Grasshopper2.Components.OutputAdder outputs)

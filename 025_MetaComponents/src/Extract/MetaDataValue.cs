@@ -4,7 +4,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Relay;
 
 namespace MetaComponents.Extract
 {
@@ -64,7 +63,7 @@ namespace MetaComponents.Extract
             MetaValue value = meta[name];
             // An Undefined type marks a name with no entry, so the output stays empty instead of
             // carrying a placeholder.
-            if (value.Type != MetaType.Undefined)
+            if (value.Type != MetaType.None)
             {
                 access.SetItem(0, value.IntendedData);
             }

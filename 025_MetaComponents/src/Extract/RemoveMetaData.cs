@@ -4,7 +4,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.UI;
 using Grasshopper2.UI.InputPanel;
-using Grasshopper2.UI.Relay;
 using GrasshopperIO;
 
 namespace MetaComponents.Extract
@@ -25,7 +24,7 @@ namespace MetaComponents.Extract
                 "Data",
                 "Meta",
                 1,
-                Rank.RemoveMeta))
+                Rank.Normal))
         {
         }
 
@@ -65,7 +64,7 @@ namespace MetaComponents.Extract
         {
             // Forced before every solution so the meta data written by Process is the one kept on
             // the output.
-            Parameters.MetaMixingBehaviour = MixingBehaviour.Native;
+            Parameters.MetaMixingBehaviour = MixingBehaviour.None;
         }
 
         protected override void Process(Grasshopper2.Components.IDataAccess access)

@@ -4,7 +4,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Relay;
 
 namespace MetaComponents.Extract
 {
@@ -24,7 +23,7 @@ namespace MetaComponents.Extract
                 "Data",
                 "Meta",
                 1,
-                Rank.Meta))
+                Rank.Normal))
         {
         }
 
@@ -86,7 +85,7 @@ namespace MetaComponents.Extract
 
             //Merge
             var mergedMeta = MetaData.Merge(
-                overwrite ? MergeBehaviour.Overwrite : MergeBehaviour.Extend,
+                overwrite ? MergeBehaviour.Overwrite : MergeBehaviour.Keep,
                 oldMeta,
                 newMeta);
 

@@ -24,7 +24,7 @@ namespace MetaComponents.Inspect
 
         /// <summary>Promoting constructor.</summary>
         public InspectAssistants()
-            : base(new Nomen("Inspect Assistants", "Find all type assistants known to be associated with a value of a specific type.", "Data", "Metric", 2, Rank.AmbiguousPlus))
+            : base(new Nomen("Inspect Assistants", "Find all type assistants known to be associated with a value of a specific type.", "Data", "Metric", 2, Rank.Normal))
         {
         }
 

@@ -4,7 +4,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
@@ -27,13 +27,13 @@ namespace MetaComponents.Inspect
 
         /// <summary>Promoting constructor.</summary>
         public InspectDataType()
-            : base(new Nomen("Inspect Data Type", "Determine the exact types of existing data.", "Data", "Metric", 1, Rank.AmbiguousPlus))
+            : base(new Nomen("Inspect Data Type", "Determine the exact types of existing data.", "Data", "Metric", 1, Rank.Normal))
         {
         }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Data", "Dt", "Data to inspect.", Access.Item, Requirement.Filled);
+            inputs.AddGeneric("Data", "Dt", "Data to inspect.", Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -66,7 +66,7 @@ namespace MetaComponents.Inspect
 
             // Processing
 
-            access.SetItem(0, Naming.Format(type, GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.Sentence));
+            access.SetItem(0, Naming.Format(type, GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.Upper));
             access.SetItem(1, type.FullName);
 
             // Known Type is true exactly when a type assistant exists for the type, and the

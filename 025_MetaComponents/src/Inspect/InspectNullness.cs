@@ -24,13 +24,13 @@ namespace MetaComponents.Inspect
 
         /// <summary>Promoting constructor.</summary>
         public InspectNullness()
-            : base(new Nomen("Inspect Nullness", "Determine whether items in a data tree have values or are nulls.", "Data", "Metric", 1, Rank.MinorPlus))
+            : base(new Nomen("Inspect Nullness", "Determine whether items in a data tree have values or are nulls.", "Data", "Metric", 1, Rank.Obscure))
         {
         }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Data", "Dt", "Data to inspect.", Access.Tree, Requirement.Filled);
+            inputs.AddGeneric("Data", "Dt", "Data to inspect.", Access.Tree, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -64,7 +64,7 @@ namespace MetaComponents.Inspect
                     continue;
                 }
 
-                var arr = twig.ToNullArray();
+                var arr = twig.ToNullArray(ToArrayMethod.Always);
                 twigs[p] = Garden.TwigFromList(arr);
             }
 

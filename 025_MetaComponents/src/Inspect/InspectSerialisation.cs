@@ -24,7 +24,7 @@ namespace MetaComponents.Inspect
 
         /// <summary>Promoting constructor.</summary>
         public InspectSerialisation()
-            : base(new Nomen("Inspect Serialisation", "Determine whether data of a given type can be serialised and deserialised.", "Data", "Metric", 2, Rank.AmbiguousPlus))
+            : base(new Nomen("Inspect Serialisation", "Determine whether data of a given type can be serialised and deserialised.", "Data", "Metric", 2, Rank.Normal))
         {
         }
 
@@ -69,7 +69,7 @@ namespace MetaComponents.Inspect
                     Guid ioid = default;
                     // If no IO id can be found, ioid stays at its default value and that value is
                     // output.
-                    IO.TryGetIoId(type, ref ioid);
+                    IO.TryGetIoId(type, out ioid);
 
                     access.SetItem(0, true);
                     access.SetItem(1, "IStorable");

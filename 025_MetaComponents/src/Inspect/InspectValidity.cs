@@ -25,13 +25,13 @@ namespace MetaComponents.Inspect
 
         /// <summary>Promoting constructor.</summary>
         public InspectValidity()
-            : base(new Nomen("Inspect Validity", "Inspect the validity of data.", "Data", "Metric", 1, Rank.MinorPlus))
+            : base(new Nomen("Inspect Validity", "Inspect the validity of data.", "Data", "Metric", 1, Rank.Obscure))
         {
         }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Data", "Dt", "Data to inspect.", Access.Item, Requirement.Filled);
+            inputs.AddGeneric("Data", "Dt", "Data to inspect.", Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

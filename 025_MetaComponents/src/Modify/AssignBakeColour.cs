@@ -5,7 +5,6 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 
 namespace MetaComponents.Modify;
@@ -20,7 +19,7 @@ public sealed class AssignBakeColour : Component
 		: base(
 			new Nomen("Assign Rhino.Colour",
 				"Assign the `Rhino.Colour` meta datum to a value, thus overriding the object colour of the shape " +
-				"once baked.", "Data", "Meta", 110, Rank.Standard)) { }
+				"once baked.", "Data", "Meta", 110, Rank.Normal)) { }
 
 	/// <summary>Initializes a new instance from IO reader.</summary>
 	public AssignBakeColour(IReader reader)
@@ -32,7 +31,7 @@ public sealed class AssignBakeColour : Component
 		inputs.AddGeneric("Value", "Vl", "Value to assign meta data to.");
 		inputs.AddColour("Colour", "Cl",
 			"Colour to assign. Leave blank to remove existing bake colour meta data.",
-			Access.Item, Requirement.MayBeEmpty);
+			Access.Item, Requirement.MayBeMissing);
 	}
 
 	/// <inheritdoc />

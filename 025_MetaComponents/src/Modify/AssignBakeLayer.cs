@@ -4,7 +4,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 
 namespace MetaComponents.Modify;
@@ -19,7 +18,7 @@ public sealed class AssignBakeLayer : Component
 		: base(
 			new Nomen("Assign Rhino.Layer",
 				"Assign the `Rhino.Layer` meta datum to a value, thus overriding the object layer into which " +
-				"the shape once baked.", "Data", "Meta", 110, Rank.Standard)) { }
+				"the shape once baked.", "Data", "Meta", 110, Rank.Normal)) { }
 
 	/// <summary>Initializes a new instance from IO reader.</summary>
 	public AssignBakeLayer(IReader reader)
@@ -31,7 +30,7 @@ public sealed class AssignBakeLayer : Component
 		inputs.AddGeneric("Value", "Vl", "Value to assign meta data to.");
 		inputs.AddText("Name", "Nm",
 			"Layer to assign. Leave blank to remove existing bake layer meta data.",
-			Access.Item, Requirement.MayBeEmpty);
+			Access.Item, Requirement.MayBeMissing);
 	}
 
 	/// <inheritdoc />

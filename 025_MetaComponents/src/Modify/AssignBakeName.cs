@@ -4,7 +4,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 
 namespace MetaComponents.Modify;
@@ -19,7 +18,7 @@ public sealed class AssignBakeName : Component
 		: base(
 			new Nomen("Assign Rhino.Name",
 				"Assign the `Rhino.Name` meta datum to a value, thus overriding the object name of the shape once baked.",
-				"Data", "Meta", 110, Rank.Standard)) { }
+				"Data", "Meta", 110, Rank.Normal)) { }
 
 	/// <summary>Initializes a new instance from IO reader.</summary>
 	public AssignBakeName(IReader reader)
@@ -30,7 +29,7 @@ public sealed class AssignBakeName : Component
 	{
 		inputs.AddGeneric("Value", "Vl", "Value to assign meta data to.");
 		inputs.AddText("Name", "Nm", "Name to assign. Leave blank to remove existing bake object name.",
-			Access.Item, Requirement.MayBeEmpty);
+			Access.Item, Requirement.MayBeMissing);
 	}
 
 	/// <inheritdoc />

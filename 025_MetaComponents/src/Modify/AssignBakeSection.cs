@@ -5,7 +5,6 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 
 namespace MetaComponents.Modify;
@@ -20,7 +19,7 @@ public sealed class AssignBakeSection : Component
 		: base(
 			new Nomen("Assign Rhino.Section",
 				"Assign the section meta data of a value, which affect the hatch pattern drawn on clipping sections.",
-				"Data", "Meta", 110, Rank.Standard)) { }
+				"Data", "Meta", 110, Rank.Normal)) { }
 
 	/// <summary>Initializes a new instance from IO reader.</summary>
 	public AssignBakeSection(IReader reader)
@@ -32,7 +31,7 @@ public sealed class AssignBakeSection : Component
 		inputs.AddGeneric("Value", "Vl", "Value to assign meta data to.");
 		var pattern = inputs.AddInteger("Hatch", "Ht",
 			"Hatch pattern, or leave blank to remove existing section hatch meta data.", Access.Item,
-			Requirement.MayBeEmpty);
+			Requirement.MayBeMissing);
 		// The two lowest int values act as the markers for inheriting from the layer or the plane.
 		// The named built-in patterns use -1 to -9, which leaves non-negative numbers free.
 		pattern.Presets.Add("By Layer", null, int.MinValue);
@@ -48,10 +47,10 @@ public sealed class AssignBakeSection : Component
 		pattern.Presets.Add("Squares", null, -9);
 		inputs.AddNumber("Scale", "Sc",
 			"Hatch scale. This is only relevant when the hatch pattern is " +
-			"not inherited from either layer or section plane.", Access.Item, Requirement.MayBeEmpty);
+			"not inherited from either layer or section plane.", Access.Item, Requirement.MayBeMissing);
 		inputs.AddAngle("Angle", "An",
 			"Hatch angle. This is only relevant when the hatch pattern is " +
-			"not inherited from either layer or section plane.", Access.Item, Requirement.MayBeEmpty);
+			"not inherited from either layer or section plane.", Access.Item, Requirement.MayBeMissing);
 	}
 
 	/// <inheritdoc />

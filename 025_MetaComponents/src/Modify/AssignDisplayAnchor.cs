@@ -4,7 +4,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 
@@ -21,7 +20,7 @@ public sealed class AssignDisplayAnchor : Component
 			new Nomen("Assign Display.Anchor",
 				"Assign the `Display.Anchor` meta datum to a value, allowing " +
 				"vectors to be drawn as pointed line segments in the viewports.",
-				"Data", "Meta", 100, Rank.Standard)) { }
+				"Data", "Meta", 100, Rank.Normal)) { }
 
 	/// <summary>Initializes a new instance from IO reader.</summary>
 	public AssignDisplayAnchor(IReader reader)
@@ -33,7 +32,7 @@ public sealed class AssignDisplayAnchor : Component
 		inputs.AddGeneric("Value", "Vl", "Value to assign meta data to, only makes sense for vectors.");
 		inputs.AddPoint("Anchor", "An",
 			"Anchor position to assign. Leave blank to remove existing anchor meta data.",
-			Access.Item, Requirement.MayBeEmpty);
+			Access.Item, Requirement.MayBeMissing);
 	}
 
 	/// <inheritdoc />

@@ -8,7 +8,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 
 namespace MetaComponents.Modify;
@@ -23,7 +22,7 @@ public sealed class AssignDisplayColour : Component, IPinCushion
 		: base(
 			new Nomen("Assign Display.Colour",
 				"Assign the `Display.Colour` meta datum to a value, thus overriding the colour in which the " +
-				"value is drawn in the viewports.", "Data", "Meta", 100, Rank.Standard)) { }
+				"value is drawn in the viewports.", "Data", "Meta", 100, Rank.Normal)) { }
 
 	/// <summary>Initializes a new instance from IO reader.</summary>
 	public AssignDisplayColour(IReader reader)
@@ -35,7 +34,7 @@ public sealed class AssignDisplayColour : Component, IPinCushion
 		inputs.AddGeneric("Value", "Vl", "Value to assign meta data to.");
 		inputs.AddColour("Colour", "Cl",
 			"Constant colour to assign. Leave blank to remove existing constant colour meta data.",
-			Access.Item, Requirement.MayBeEmpty);
+			Access.Item, Requirement.MayBeMissing);
 	}
 
 	/// <inheritdoc />

@@ -19,7 +19,7 @@ public sealed class AssignDisplayDashes : Component {
 			"Assign Display.Dashes",
 			"Assign the `Display.Dashes` meta datum to a value, " +
 			"thus overriding the dash pattern when the shape is drawn in the viewports.",
-			"Data", "Meta", 100, Grasshopper2.UI.Rank.Experimental) { }
+			"Data", "Meta", 100, Grasshopper2.UI.Rank.Obscure) { }
 	) { }
 
 	/*** IO ***/
@@ -27,12 +27,12 @@ public sealed class AssignDisplayDashes : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		var parameter =
 			inputs.AddText("Dashes", "Ds",
 			"Description of dash pattern to assign. Leave blank to remove existing point symbol meta data.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 		parameter.Presets.Add("Solid", "A solid curve without gaps.", "Solid");
 		parameter.Presets.Add("Short", "A pattern with equal dashes and gaps of length 3.", "Short");
 		parameter.Presets.Add("Medium", "A pattern with equal dashes and gaps of length 6.", "Medium");

@@ -18,7 +18,7 @@ public sealed class AssignDisplayDiffuse : Component {
 			"Assign Display.Diffuse",
 			"Assign the `Display.Diffuse` meta datum to a value, " +
 			"thus overriding the surface colour when the shape is drawn in the viewports.",
-			"Data", "Meta", 100, Grasshopper2.UI.Rank.Experimental) { }
+			"Data", "Meta", 100, Grasshopper2.UI.Rank.Obscure) { }
 	) { }
 
 	/*** IO ***/
@@ -26,11 +26,11 @@ public sealed class AssignDisplayDiffuse : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		inputs.AddColour("Colour", "Cl",
 			"Diffuse colour to assign. Leave blank to remove existing diffuse colour meta data.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 	}
 
 	protected override void AddOutputs(OutputAdder outputs) {

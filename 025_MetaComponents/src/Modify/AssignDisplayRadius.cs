@@ -17,7 +17,7 @@ public sealed class AssignDisplayRadius : Component {
 			"Assign Display.Size",
 			"Assign the `Display.Size` meta datum to a value, " +
 			"thus overriding the size of point symbols when the shape is drawn in the viewports.",
-			"Data", "Meta", 100, Grasshopper2.UI.Rank.Experimental) { }
+			"Data", "Meta", 100, Grasshopper2.UI.Rank.Obscure) { }
 	) { }
 
 	/*** IO ***/
@@ -25,11 +25,11 @@ public sealed class AssignDisplayRadius : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		inputs.AddNumber("Size", "Sz",
 			"Size to assign. Leave blank to remove existing point size meta data.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 	}
 
 	protected override void AddOutputs(OutputAdder outputs) {

@@ -20,7 +20,7 @@ public sealed class AssignDisplaySymbol : Component {
 			"Assign Display.Symbol",
 			"Assign the `Display.Symbol` meta datum to a value, " +
 			"thus overriding the point symbol used when the shape is drawn in the viewports.",
-			"Data", "Meta", 100, Grasshopper2.UI.Rank.Experimental) { }
+			"Data", "Meta", 100, Grasshopper2.UI.Rank.Obscure) { }
 	) { }
 
 	/*** IO ***/
@@ -28,12 +28,12 @@ public sealed class AssignDisplaySymbol : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		var parameter =
 		inputs.AddText("Symbol", "Rd", 
 			"Symbol to assign. Leave blank to remove existing point symbol meta data.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 		// Preset values must be names that ParsePointSymbolMetaValue accepts, because every preset
 		// is checked by it in Process.
 		parameter.Presets.Add("Cross", "An x shape.", "Cross");

@@ -17,7 +17,7 @@ public sealed class AssignDisplayWidth : Component {
 			"Assign Display.Stroke",
 			"Assign the `Display.Stroke` meta datum to a value, " +
 			"thus overriding the curve thickness when the shape is drawn in the viewports.",
-			"Data", "Meta", 100, Grasshopper2.UI.Rank.Experimental) { }
+			"Data", "Meta", 100, Grasshopper2.UI.Rank.Obscure) { }
 	) { }
 
 	/*** IO ***/
@@ -25,11 +25,11 @@ public sealed class AssignDisplayWidth : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		inputs.AddNumber("Stroke", "St",
 			"Stroke width to assign. Leave blank to remove existing curve stroke meta data.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 	}
 
 	protected override void AddOutputs(OutputAdder outputs) {

@@ -1,5 +1,4 @@
 using Grasshopper2.Components;
-using Grasshopper2.Components.Evaluation;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters.Standard;
 
@@ -16,7 +15,7 @@ public sealed class AssignMetaData : Component {
 	public AssignMetaData() : base(
 		new Grasshopper2.UI.Nomen("Assign Meta Data",
 			"Assign meta data to regular data.",
-			"Data", "Meta", 1, Grasshopper2.UI.Rank.Obvious) { }
+			"Data", "Meta", 1, Grasshopper2.UI.Rank.Important) { }
 	) { }
 
 	/*** IO ***/
@@ -24,11 +23,11 @@ public sealed class AssignMetaData : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		inputs.AddMetaData("Meta data", "Md",
 			"Meta data to assign.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 	}
 
 	protected override void AddOutputs(OutputAdder outputs) {
@@ -56,7 +55,7 @@ public sealed class AssignMetaData : Component {
 			var target = value.Meta;
 			// Colliding names are counted and reported as a warning; the merged set takes the
 			// place of the value's meta.
-			assign = assign.Merge(target, MergeBehaviour.Inner, out int inner, out int collisions);
+			assign = assign.Merge(target, MergeBehaviour.Keep, out int inner, out int collisions);
 			// check for collisions
 			if (collisions > 0)
 				access.AddWarning("Meta name collision", MergeMetaData.MetaDataMergeCollisionWarning(collisions));

@@ -16,7 +16,7 @@ public sealed class AssignPhysicalDensity : Component {
 		new Grasshopper2.UI.Nomen(
 			"Assign Physics.Density",
 			"Assign the `Physics.Density` meta datum to a value.",
-			"Data", "Meta", 115, Grasshopper2.UI.Rank.Experimental, "ph2") { }
+			"Data", "Meta", 115, Grasshopper2.UI.Rank.Obscure, "ph2") { }
 	) { }
 
 	/*** IO ***/
@@ -24,14 +24,14 @@ public sealed class AssignPhysicalDensity : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		// The UiNumber settings only shape the input control; Process does not clamp the value to
 		// that range.
 		inputs.AddNumber("Density", "Ds",
 			"Density to assign, specified in grams/cm³.",
 			new UiNumber(2, 1, 0, 25),
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 	}
 
 	protected override void AddOutputs(OutputAdder outputs) {

@@ -15,7 +15,7 @@ public sealed class AssignPhysicalMaterial : Component {
 		new Grasshopper2.UI.Nomen(
 			"Assign Physics.Material",
 			"Assign the `Physics.Material` meta datum to a value.",
-			"Data", "Meta", 115, Grasshopper2.UI.Rank.Experimental, "ph1") { }
+			"Data", "Meta", 115, Grasshopper2.UI.Rank.Obscure, "ph1") { }
 	) { }
 
 	/*** IO ***/
@@ -23,12 +23,12 @@ public sealed class AssignPhysicalMaterial : Component {
 		inputs.AddGeneric("Value", "Vl",
 			"Value to assign meta data to.",
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Required);
+			Grasshopper2.Parameters.Requirement.MustExist);
 		inputs.AddEnum("Material", "Mt",
 			"Material to assign.",
 			Material.ABS,
 			Grasshopper2.Parameters.Access.Item,
-			Grasshopper2.Parameters.Requirement.Optional);
+			Grasshopper2.Parameters.Requirement.MayBeMissing);
 	}
 
 	protected override void AddOutputs(OutputAdder outputs) {

@@ -44,7 +44,7 @@ public sealed class BulkAssignMetaData : ModularComponent
   /// <summary>
   /// Initializes a new instance.
   /// </summary>
-  public BulkAssignMetaData() : base(new Nomen("Bulk Assign", "Assign a collection of meta data values all at once. Note that each input is optional and can be hidden.", "Data", "Meta", 120, Rank.TripleGene))
+  public BulkAssignMetaData() : base(new Nomen("Bulk Assign", "Assign a collection of meta data values all at once. Note that each input is optional and can be hidden.", "Data", "Meta", 120, Rank.Normal))
   {
   }
 
@@ -64,7 +64,7 @@ public sealed class BulkAssignMetaData : ModularComponent
     var adder = inputs.RegularAdder;
 
     // OptionalStaging lets this component run with no value, producing meta data on its own.
-    adder.AddGeneric(Name: "Value", NickName: "Vl", Tooltip: "Optional value to assign meta data to.", Access: Access.Item, Requirement: Requirement.OptionalStaging);
+    adder.AddGeneric(name: "Value", code: "Vl", info: "Optional value to assign meta data to.", access: Access.Item, requirement: Requirement.MayBeMissing);
     // The category and colour passed here only group inputs visually; Process relies on each
     // parameter's Nomen name instead.
     inputs.Add(DisplayColourParameter(), category: DisplayColour, colour: OpenColor.Yellow5);
@@ -97,14 +97,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new ColourParameter(
         new Nomen(
-          Name: DisplayColour,
-          Tooltip: "Optional display colour for wire elements.",
-          Category: "Wire Display",
-          Rank: Rank.DecaGene),
+          name: DisplayColour,
+          info: "Optional display colour for wire elements.",
+          chapter: "Wire Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Colour",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     // "__icon" selects the icon shown for this input. The string must match an existing icon
     // resource name.
@@ -117,14 +117,14 @@ public sealed class BulkAssignMetaData : ModularComponent
     // Generic so that both text and integer symbols can arrive; the type is checked in Process.
     var parameter = new GenericParameter(
         new Nomen(
-          Name: DisplaySymbol,
-          Tooltip: "Optional display symbol for points.",
-          Category: "Wire Display",
-          Rank: Rank.DecaGene),
+          name: DisplaySymbol,
+          info: "Optional display symbol for points.",
+          chapter: "Wire Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Symbol",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplaySymbol");
     return parameter;
@@ -134,14 +134,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new NumberParameter(
         new Nomen(
-          Name: DisplaySize,
-          Tooltip: "Optional display symbol size for points.",
-          Category: "Wire Display",
-          Rank: Rank.DecaGene),
+          name: DisplaySize,
+          info: "Optional display symbol size for points.",
+          chapter: "Wire Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Size",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplayRadius");
     return parameter;
@@ -151,14 +151,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new AngleParameter(
         new Nomen(
-          Name: DisplayAngle,
-          Tooltip: "Optional display symbol angle for points.",
-          Category: "Wire Display",
-          Rank: Rank.DecaGene),
+          name: DisplayAngle,
+          info: "Optional display symbol angle for points.",
+          chapter: "Wire Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Angle",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplayAngle");
     return parameter;
@@ -168,14 +168,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new NumberParameter(
         new Nomen(
-          Name: DisplayWidth,
-          Tooltip: "Optional line width for curves.",
-          Category: "Wire Display",
-          Rank: Rank.DecaGene),
+          name: DisplayWidth,
+          info: "Optional line width for curves.",
+          chapter: "Wire Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Width",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplayWidth");
     return parameter;
@@ -186,14 +186,14 @@ public sealed class BulkAssignMetaData : ModularComponent
     // Generic so that both text and numeric patterns can arrive; the type is checked in Process.
     var parameter = new GenericParameter(
         new Nomen(
-          Name: DisplayDashes,
-          Tooltip: "Optional line pattern for curves.",
-          Category: "Wire Display",
-          Rank: Rank.DecaGene),
+          name: DisplayDashes,
+          info: "Optional line pattern for curves.",
+          chapter: "Wire Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Dashes",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplayDashes");
     return parameter;
@@ -203,14 +203,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new ColourParameter(
         new Nomen(
-          Name: Diffuse,
-          Tooltip: "Optional diffuse colour for shaded faces.",
-          Category: "Face Display",
-          Rank: Rank.DecaGene),
+          name: Diffuse,
+          info: "Optional diffuse colour for shaded faces.",
+          chapter: "Face Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Diffuse",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplayDiffuse");
     return parameter;
@@ -220,14 +220,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new NumberParameter(
         new Nomen(
-          Name: Glow,
-          Tooltip: "Optional glow factor for shaded faces.",
-          Category: "Face Display",
-          Rank: Rank.DecaGene),
+          name: Glow,
+          info: "Optional glow factor for shaded faces.",
+          chapter: "Face Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Glow",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplayGlow");
     return parameter;
@@ -239,14 +239,14 @@ public sealed class BulkAssignMetaData : ModularComponent
     // parameter decides what reaches that check.
     var parameter = new TextParameter(
         new Nomen(
-          Name: Style,
-          Tooltip: "Optional styling for shaded faces.",
-          Category: "Face Display",
-          Rank: Rank.DecaGene),
+          name: Style,
+          info: "Optional styling for shaded faces.",
+          chapter: "Face Display",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Style",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignDisplayStyle");
     return parameter;
@@ -256,14 +256,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new TextParameter(
         new Nomen(
-          Name: ObjectName,
-          Tooltip: "Optional name for baked objects.",
-          Category: "Baking",
-          Rank: Rank.DecaGene),
+          name: ObjectName,
+          info: "Optional name for baked objects.",
+          chapter: "Baking",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Name",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignBakeName");
     return parameter;
@@ -273,14 +273,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new ColourParameter(
         new Nomen(
-          Name: ObjectColour,
-          Tooltip: "Optional colour for baked objects.",
-          Category: "Baking",
-          Rank: Rank.DecaGene),
+          name: ObjectColour,
+          info: "Optional colour for baked objects.",
+          chapter: "Baking",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Colour",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignBakeColour");
     return parameter;
@@ -290,14 +290,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new TextParameter(
         new Nomen(
-          Name: ObjectLayer,
-          Tooltip: "Optional layer for baked objects.",
-          Category: "Baking",
-          Rank: Rank.DecaGene),
+          name: ObjectLayer,
+          info: "Optional layer for baked objects.",
+          chapter: "Baking",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Layer",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignBakeLayer");
     return parameter;
@@ -307,14 +307,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new TextParameter(
         new Nomen(
-          Name: ObjectState,
-          Tooltip: "Optional state for baked objects.",
-          Category: "Baking",
-          Rank: Rank.DecaGene),
+          name: ObjectState,
+          info: "Optional state for baked objects.",
+          chapter: "Baking",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "State",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignBakeState");
     return parameter;
@@ -324,14 +324,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new ColourParameter(
         new Nomen(
-          Name: PlotColour,
-          Tooltip: "Optional plot colour for baked objects.",
-          Category: "Plotting",
-          Rank: Rank.DecaGene),
+          name: PlotColour,
+          info: "Optional plot colour for baked objects.",
+          chapter: "Plotting",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Colour",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     // Only this input sets "__optional" and "__colour" in addition to the icon.
     parameter.CustomValues.Set("__optional", true);
@@ -344,14 +344,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new NumberParameter(
         new Nomen(
-          Name: PlotWeight,
-          Tooltip: "Optional plot weight for baked objects.",
-          Category: "Plotting",
-          Rank: Rank.DecaGene),
+          name: PlotWeight,
+          info: "Optional plot weight for baked objects.",
+          chapter: "Plotting",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Weight",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignPlotWeight");
     return parameter;
@@ -361,14 +361,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new GenericParameter(
         new Nomen(
-          Name: PlotDashes,
-          Tooltip: "Optional plot dash style for baked objects.",
-          Category: "Plotting",
-          Rank: Rank.DecaGene),
+          name: PlotDashes,
+          info: "Optional plot dash style for baked objects.",
+          chapter: "Plotting",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Dashes",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignPlotDashes");
     return parameter;
@@ -378,14 +378,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new NumberParameter(
         new Nomen(
-          Name: PlotScale,
-          Tooltip: "Optional plot line style scale for baked objects.",
-          Category: "Plotting",
-          Rank: Rank.DecaGene),
+          name: PlotScale,
+          info: "Optional plot line style scale for baked objects.",
+          chapter: "Plotting",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Scale",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignPlotScale");
     return parameter;
@@ -395,14 +395,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new GenericParameter(
         new Nomen(
-          Name: SectionHatch,
-          Tooltip: "Optional section hatch for baked objects.",
-          Category: "Sectioning",
-          Rank: Rank.DecaGene),
+          name: SectionHatch,
+          info: "Optional section hatch for baked objects.",
+          chapter: "Sectioning",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Hatch",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignBakeSection");
     return parameter;
@@ -412,14 +412,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new AngleParameter(
         new Nomen(
-          Name: SectionAngle,
-          Tooltip: "Optional section hatching angle for baked objects.",
-          Category: "Sectioning",
-          Rank: Rank.DecaGene),
+          name: SectionAngle,
+          info: "Optional section hatching angle for baked objects.",
+          chapter: "Sectioning",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Angle",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignBakeSectionAngle");
     return parameter;
@@ -429,14 +429,14 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     var parameter = new NumberParameter(
         new Nomen(
-          Name: SectionScale,
-          Tooltip: "Optional section hatching scale for baked objects.",
-          Category: "Sectioning",
-          Rank: Rank.DecaGene),
+          name: SectionScale,
+          info: "Optional section hatching scale for baked objects.",
+          chapter: "Sectioning",
+          rank: Rank.Normal),
         access: Access.Item)
     {
       UserName = "Scale",
-      Requirement = Requirement.OptionalStaging
+      Requirement = Requirement.MayBeMissing
     };
     parameter.CustomValues.Set("__icon", "AssignBakeSectionScale");
     return parameter;
@@ -446,8 +446,8 @@ public sealed class BulkAssignMetaData : ModularComponent
   {
     // Output order matters: Process writes the value to index 0 and the meta data to index 1.
     var adder = outputs.RegularAdder;
-    adder.AddGeneric(Name: "Value", NickName: "Vl", Tooltip: "Value with assigned meta data.", Access: Access.Item);
-    adder.AddMetaData(Name: "Meta Data", NickName: "Md", Tooltip: "Meta data instance containing all the specified input values.", Access: Access.Item);
+    adder.AddGeneric(name: "Value", code: "Vl", info: "Value with assigned meta data.", access: Access.Item);
+    adder.AddMetaData(name: "Meta Data", code: "Md", info: "Meta data instance containing all the specified input values.", access: Access.Item);
   }
 
   protected override void Process(IDataAccess access)
@@ -648,7 +648,7 @@ public sealed class BulkAssignMetaData : ModularComponent
     // the incoming value already carries, and a fresh pear is produced rather than the existing
     // one being altered.
     if (access.GetIPear(0, out var pear) && pear != null)
-      access.SetPear(0, Pear.WithMeta(pear, MetaData.Merge(MergeBehaviour.Internal, pear.Meta, metaData)));
+      access.SetPear(0, Pear.WithMeta(pear, MetaData.Merge(MergeBehaviour.Overwrite, pear.Meta, metaData)));
 
     // Output 1 always receives the collected meta data, even when no value was supplied or when
     // some inputs reported errors.

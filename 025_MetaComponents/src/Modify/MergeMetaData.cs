@@ -50,7 +50,7 @@ namespace MetaComponents.Modify
 
         // Earlier inputs are already accumulated, so on a name collision the existing value wins
         // and the incoming one is dropped.
-        accumulatedMetaData = accumulatedMetaData.Merge(inputMetaData, MergeBehaviour.Normal, out _, out var numCollisions);
+        accumulatedMetaData = accumulatedMetaData.Merge(inputMetaData, MergeBehaviour.Keep, out _, out var numCollisions);
         numTotalCollisions += numCollisions;
       }
 
