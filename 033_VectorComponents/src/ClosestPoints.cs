@@ -24,7 +24,7 @@ namespace VectorComponents
         private readonly DualArray<Twig<Point3d>, SpatialTree<Point3d>> _cache = new DualArray<Twig<Point3d>, SpatialTree<Point3d>>( );
 
         public ClosestPoints( )
-          : base( new Nomen( "Closest Points", "Find the group of closest points within a search radius.", "Vector", "Point", 40, Rank.Default ) )
+          : base( new Nomen( "Closest Points", "Find the group of closest points within a search radius.", "Vector", "Point", 40, Rank.Normal ) )
         {
         }
 
@@ -40,11 +40,11 @@ namespace VectorComponents
             for ( int i = 0; i < u.Length; ++i )
                 examples[i] = new Rhino.Geometry.Point3d( 1.0 + u[i] * 10.0, 1.0 + v[i] * 10.0, 0.0 );
 
-            inputs.RegularAdder.AddPoint("Point", "Pt", "Starting point for nearest point search.", Access.Item, Requirement.Mandatory)
+            inputs.RegularAdder.AddPoint("Point", "Pt", "Starting point for nearest point search.", Access.Item, Requirement.MustExist)
                 .Set(new[] { Point3d.Origin });
-            inputs.RegularAdder.AddPoint("Cloud", "Cl", "Point cloud to search.", Access.List, Requirement.Mandatory)
+            inputs.RegularAdder.AddPoint("Cloud", "Cl", "Point cloud to search.", Access.Twig, Requirement.MustExist)
                 .Set(examples);
-            inputs.RegularAdder.AddInteger("Group", "Gr", "Maximum size of local group.", Access.Item, Requirement.Mandatory)
+            inputs.RegularAdder.AddInteger("Group", "Gr", "Maximum size of local group.", Access.Item, Requirement.MustExist)
                 .Set(new[] { 1 });
             inputs.AddHiddenField("Minimum Radius",
                                   "R-",
@@ -52,29 +52,29 @@ namespace VectorComponents
                                   "Radius",
                                   OpenColor.Yellow4,
                                   Access.Item,
-                                  Requirement.Optional);
+                                  Requirement.MayBeMissing);
             inputs.AddHiddenField("Maximum Radius",
                                   "R+",
                                   "Optional maximum radius. Points further than this value will be omitted from the local group.",
                                   "Radius",
                                   OpenColor.Yellow6,
                                   Access.Item,
-                                  Requirement.Optional);
+                                  Requirement.MayBeMissing);
             inputs[3].CustomValues.Set("__icon", "MinimumRadius");
             inputs[4].CustomValues.Set("__icon", "MaximumRadius");
         }
 
         protected override void AddOutputs(ModularOutputAdder outputs)
         {
-            outputs.RegularAdder.AddPoint("Points", "Pt", "All the points in the local group.");
-            outputs.RegularAdder.AddInteger("Indices", "Ix", "Indices of points in the local group.");
+            outputs.RegularAdder.AddPoint("Points", "Pt", "All the points in the local group.", Access.Twig);
+            outputs.RegularAdder.AddInteger("Indices", "Ix", "Indices of points in the local group.", Access.Twig);
             outputs.RegularAdder.Add(CreateDistancesParameter());
         }
 
         private static Grasshopper2.Parameters.Standard.NumberParameter CreateDistancesParameter()
         {
             return new Grasshopper2.Parameters.Standard.NumberParameter(
-              new Nomen("Distances", "Distance from the search point to each point in the local group.", null, null, 0, Rank.Scene), Access.List
+              new Nomen("Distances", "Distance from the search point to each point in the local group.", null, null, 0, Rank.Normal), Access.Twig
             ) { UserName = "Dx" };
         }
 

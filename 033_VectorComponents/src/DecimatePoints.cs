@@ -22,7 +22,7 @@ namespace VectorComponents
     public sealed class DecimatePoints : Component
     {
         public DecimatePoints( )
-          : base( new Nomen( "Decimate Points", "Remove points from a cloud based on proximity.", "Vector", "Point", 10, Rank.Default ) )
+          : base( new Nomen( "Decimate Points", "Remove points from a cloud based on proximity.", "Vector", "Point", 10, Rank.Normal ) )
         {
         }
 
@@ -37,23 +37,23 @@ namespace VectorComponents
             Rhino.Geometry.Point3d[] pts = new Rhino.Geometry.Point3d[u.Length];
             for ( int i = 0; i < u.Length; ++i )
                 pts[i] = new Rhino.Geometry.Point3d( u[i] * 10.0, v[i] * 20.0, 0.0 );
-            inputs.AddPoint("Points", "Pt", "Point cloud to decimate.", Access.List, Requirement.Mandatory)
+            inputs.AddPoint("Points", "Pt", "Point cloud to decimate.", Access.Twig, Requirement.MustExist)
                 .Set(pts);
             inputs.AddField("Radius", "Rd", "Crater radius around each remaining point.", new UiNumber(2, 2.0m, 0.1m, 100.0m));
-            inputs.AddPoint("Seed", "Sd", "Optional seed point.", Access.Item, Requirement.Optional);
+            inputs.AddPoint("Seed", "Sd", "Optional seed point.", Access.Item, Requirement.MayBeMissing);
             inputs.AddNumber("Bias",
                              "Bs",
                              "Picking bias. -1.0 = closest, 0.0 = random, +1.0 = furthest. (this parameter is currently ignored)",
                              new UiNumber(3, 0.0m, -1.0m, 1.0m));
             inputs.AddRandom( );
 
-            inputs[0].Display = ObjectDisplay.None;
+            inputs[0].Display = ObjectDisplay.Hidden;
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Remaining points.");
-            outputs.AddInteger("Indices", "Ix", "Indices of all remaining points.");
+            outputs.AddPoint("Points", "Pt", "Remaining points.", Access.Twig);
+            outputs.AddInteger("Indices", "Ix", "Indices of all remaining points.", Access.Twig);
         }
 
         /// <summary>

@@ -28,18 +28,18 @@ namespace VectorComponents   .Fields
     [Author("AlexM")]
     public sealed   class FieldIsoCurveDisplay : Component
     {
-                                             public FieldIsoCurveDisplay() : base( new   Nomen("Field Iso Display", "Display field magnitude isocurves in a rectangular slice.", "Vector", "Field", 20, Rank.MajorDark) ) { }
+                                             public FieldIsoCurveDisplay() : base( new   Nomen("Field Iso Display", "Display field magnitude isocurves in a rectangular slice.", "Vector", "Field", 20, Rank.Important) ) { }
 
         public FieldIsoCurveDisplay(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddField("Field", "Fl", "Field to sample.", Access.Item, Requirement.Required).Set(new Field[] { new SimplexScalarField(Plane.WorldXY, 1, -1.0, 1.0, 1.0, 5.0, 1.0) });
-            inputs.AddRectangle("Slice", "Sl", "Boundary of the slice.", Access.Item, Requirement.Required).Set(new Rectangle3d[] { new Rectangle3d(Plane.WorldXY, 10.0, 10.0) });
+            inputs.AddField("Field", "Fl", "Field to sample.", Access.Item, Requirement.MustExist).Set(new Field[] { new SimplexScalarField(Plane.WorldXY, 1, -1.0, 1.0, 1.0, 5.0, 1.0) });
+            inputs.AddRectangle("Slice", "Sl", "Boundary of the slice.", Access.Item, Requirement.MustExist).Set(new Rectangle3d[] { new Rectangle3d(Plane.WorldXY, 10.0, 10.0) });
             inputs.AddInteger("Density", "Dn", "Number of samples per slice.", new UiInteger(1000, 1, 1000));
-            inputs.AddNumber("Value", "Vl", "Optional isocurve value. If omitted, an equally spaced range of values will be picked.", Access.Item, Requirement.Optional);
+            inputs.AddNumber("Value", "Vl", "Optional isocurve value. If omitted, an equally spaced range of values will be picked.", Access.Item, Requirement.MayBeMissing);
         }
-        protected override void AddOutputs(OutputAdder outputs) { outputs.AddCurve("Isocurves", "Ic", "Magnitude isocurves within the slice.", Access.List); }
+        protected override void AddOutputs(OutputAdder outputs) { outputs.AddCurve("Isocurves", "Ic", "Magnitude isocurves within the slice.", Access.Twig); }
 
         protected override void Process(IDataAccess access)
         {

@@ -16,7 +16,7 @@ namespace VectorComponents
     public sealed class PointGroupByChain : Component
     {
         public PointGroupByChain( )
-            : base( new Nomen( "Group By Chain", "Cluster nearby points into groups by chaining each point to its close neighbours.", "Vector", "Point", 40, Rank.Default ) )
+            : base( new Nomen( "Group By Chain", "Cluster nearby points into groups by chaining each point to its close neighbours.", "Vector", "Point", 40, Rank.Normal ) )
         {
         }
 
@@ -28,9 +28,9 @@ namespace VectorComponents
         protected override void AddInputs(InputAdder inputs)
         {
             Point3d[] pts = VectorComponents.Distribution.PopulateRectangle.WhiteNoise( 200, new Interval( -5, 5 ), new Interval( -5, 5 ) );
-            inputs.AddPoint("Points", "Pt", "Points to group.", Access.List, Requirement.Mandatory)
+            inputs.AddPoint("Points", "Pt", "Points to group.", Access.Twig, Requirement.MustExist)
                 .Set(pts);
-            inputs.AddNumber("Distance", "Dt", "Maximum hop distance between points in the same group.", Access.Item, Requirement.Mandatory)
+            inputs.AddNumber("Distance", "Dt", "Maximum hop distance between points in the same group.", Access.Item, Requirement.MustExist)
                 .Set(new[] { 0.75 });
         }
 

@@ -17,7 +17,7 @@ namespace VectorComponents
     public sealed class PointGroupByDensity : ModularComponent
     {
         public PointGroupByDensity( )
-            : base( new Nomen( "Group By Density", "Cluster densely-packed points into groups, leaving sparse outliers out as noise.", "Vector", "Point", 40, Rank.Default ) )
+            : base( new Nomen( "Group By Density", "Cluster densely-packed points into groups, leaving sparse outliers out as noise.", "Vector", "Point", 40, Rank.Normal ) )
         {
         }
 
@@ -29,16 +29,16 @@ namespace VectorComponents
         protected override void AddInputs(ModularInputAdder inputs)
         {
             Point3d[] pts = VectorComponents.Distribution.PopulateRectangle.WhiteNoise( 200, new Interval( -5, 5 ), new Interval( -5, 5 ) );
-            inputs.RegularAdder.AddPoint("Points", "Pt", "Points to group.", Access.List, Requirement.Mandatory)
+            inputs.RegularAdder.AddPoint("Points", "Pt", "Points to group.", Access.Twig, Requirement.MustExist)
                 .Set(pts);
-            inputs.RegularAdder.AddNumber("Distance", "Dt", "Neighbourhood radius used to count how many points sit close to each candidate.", Access.Item, Requirement.Mandatory)
+            inputs.RegularAdder.AddNumber("Distance", "Dt", "Neighbourhood radius used to count how many points sit close to each candidate.", Access.Item, Requirement.MustExist)
                 .Set(new[] { 0.75 });
             inputs.RegularAdder.AddInteger(
                 "Minimum Points",
                 "Mp",
                 "Minimum number of points (including the point itself) inside the neighbourhood radius for a point to anchor a group. Points with fewer neighbours are dropped as noise.",
                 Access.Item,
-                Requirement.Mandatory)
+                Requirement.MustExist)
                 .Set(new[] { 4 });
         }
 
@@ -51,13 +51,15 @@ namespace VectorComponents
                 "Op",
                 "Points classified as noise — those without enough neighbours to anchor or join a group.",
                 "Outliers",
-                OpenColor.Red5);
+                OpenColor.Red5,
+                Access.Twig);
             outputs.AddInteger(
                 "Outliers Indices",
                 "Oi",
                 "Indices of the noise points relative to the input cloud.",
                 "Outliers",
-                OpenColor.Orange5);
+                OpenColor.Orange5,
+                Access.Twig);
             outputs[2].CustomValues.Set("__icon", "OutlierPoint");
             outputs[3].CustomValues.Set("__icon", "OutlierIndex");
         }

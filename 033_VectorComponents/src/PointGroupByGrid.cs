@@ -20,7 +20,7 @@ namespace VectorComponents
     {
         /// <summary>Constructs the component with its <see cref="Nomen"/> fields.</summary>
         public PointGroupByGrid()
-            : base(new Nomen("Group By Grid", "Cluster points that fall into the same grid cell.", "Vector", "Point", 40, Rank.Secondary))
+            : base(new Nomen("Group By Grid", "Cluster points that fall into the same grid cell.", "Vector", "Point", 40, Rank.Normal))
         {
         }
 
@@ -33,11 +33,11 @@ namespace VectorComponents
         /// <inheritdoc />
         protected override void AddInputs(InputAdder inputs)
         {
-            var pointsIn = inputs.AddPoint("Points", "Pt", "Points to group.", Grasshopper2.Parameters.Access.List);
+            var pointsIn = inputs.AddPoint("Points", "Pt", "Points to group.", Grasshopper2.Parameters.Access.Twig);
             pointsIn.Set(PopulateRectangle.WhiteNoise(200, new Interval(-5, 5), new Interval(-5, 5)));
             var cellSizeIn = inputs.AddNumber("Cell Size", "Cs", "Side length of each grid cell. Points sharing a cell form a group.");
             cellSizeIn.Set(1.0);
-            inputs.AddPlane("Plane", "Pl", "Optional plane the grid is aligned to. When omitted, the best-fit plane through the points is used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Optional);
+            inputs.AddPlane("Plane", "Pl", "Optional plane the grid is aligned to. When omitted, the best-fit plane through the points is used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
         }
 
         /// <inheritdoc />

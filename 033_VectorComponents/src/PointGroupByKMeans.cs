@@ -21,7 +21,7 @@ namespace VectorComponents
     {
         /// <summary>Constructs the component with its <see cref="Nomen"/> fields.</summary>
         public PointGroupByKMeans()
-            : base(new Nomen("Group By K Means", "Partition points into a chosen number of clusters by grouping each point with its nearest cluster centre.", "Vector", "Point", 40, Rank.Secondary))
+            : base(new Nomen("Group By K Means", "Partition points into a chosen number of clusters by grouping each point with its nearest cluster centre.", "Vector", "Point", 40, Rank.Normal))
         {
         }
 
@@ -34,11 +34,11 @@ namespace VectorComponents
         /// <inheritdoc />
         protected override void AddInputs(ModularInputAdder inputs)
         {
-            var pointsIn = inputs.RegularAdder.AddPoint("Points", "Pt", "Points to group.", Grasshopper2.Parameters.Access.List);
+            var pointsIn = inputs.RegularAdder.AddPoint("Points", "Pt", "Points to group.", Grasshopper2.Parameters.Access.Twig);
             pointsIn.Set(PopulateRectangle.WhiteNoise(200, new Interval(-5, 5), new Interval(-5, 5)));
             var countIn = inputs.RegularAdder.AddInteger("Count", "Ct", "Number of clusters to form.");
             countIn.Set(5);
-            inputs.RegularAdder.AddPoint("Seeds", "Sd", "Optional starting centroid positions. When provided, used in place of k-means++ initial picks. If fewer seeds than Count are supplied, the remaining slots are filled via k-means++; extra seeds beyond Count are ignored.", Grasshopper2.Parameters.Access.List, Grasshopper2.Parameters.Requirement.Optional);
+            inputs.RegularAdder.AddPoint("Seeds", "Sd", "Optional starting centroid positions. When provided, used in place of k-means++ initial picks. If fewer seeds than Count are supplied, the remaining slots are filled via k-means++; extra seeds beyond Count are ignored.", Grasshopper2.Parameters.Access.Twig, Grasshopper2.Parameters.Requirement.MayBeMissing);
             inputs.RegularAdder.AddRandom();
         }
 
@@ -47,7 +47,7 @@ namespace VectorComponents
         {
             outputs.RegularAdder.AddPoint("Points", "Pt", "Points in each group, one branch per group.", Grasshopper2.Parameters.Access.Tree);
             outputs.RegularAdder.AddInteger("Indices", "Ix", "Indices of points in each group (relative to the input cloud), one branch per group.", Grasshopper2.Parameters.Access.Tree);
-            outputs.AddHiddenPoint("Centroids", "Ce", "Final cluster centres — the mean position of each group's members.", "Centroids", OpenColor.Indigo5, Grasshopper2.Parameters.Access.List);
+            outputs.AddHiddenPoint("Centroids", "Ce", "Final cluster centres — the mean position of each group's members.", "Centroids", OpenColor.Indigo5, Grasshopper2.Parameters.Access.Twig);
         }
 
         /// <inheritdoc />

@@ -71,7 +71,7 @@ namespace VectorComponents
                 for (int m = 0; m < members.Count; m++)
                 {
                     int cloudIndex = members[m];
-                    pearPoints[m] = cloud[cloudIndex].MergeMetaData(tag);
+                    pearPoints[m] = cloud[cloudIndex].MergeMetaData(tag, MergeBehaviour.Overwrite);
                     // Pass the source point's meta through the index pear.
                     pearIndices[m] = Garden.Pear(cloudIndex, cloud.MetaAt(cloudIndex));
                 }

@@ -23,7 +23,7 @@ namespace AnnotationComponents.Analysis
         private const string MassInfo = "Total mass of shapes in {units}, when density meta data has been assigned. {explain}";
 
         public VolumeCentroid()
-        : base(new Nomen("Volume Centroid", "Measure the volume properties of an object or a collection of objects.", "Data", "Metric", 0, Rank.Top))
+        : base(new Nomen("Volume Centroid", "Measure the volume properties of an object or a collection of objects.", "Data", "Metric", 0, Rank.Vital))
         {}
 
         public VolumeCentroid(IReader reader)
@@ -36,11 +36,11 @@ namespace AnnotationComponents.Analysis
             // connected.
             var helpShape = new Box(Plane.WorldXY, new Interval(-2.0, 2.0), new Interval(-0.25, 0.25), new Interval(-0.25, 0.25));
 
-            var pShape = inputs.RegularAdder.AddGeneric("Shape", "Sh", "Meshes or surfaces for volume measurement.", Access.Item, Requirement.Mandatory);
+            var pShape = inputs.RegularAdder.AddGeneric("Shape", "Sh", "Meshes or surfaces for volume measurement.", Access.Item, Requirement.MustExist);
             pShape.Set(helpShape);
             // Lets the input switch between item and list access. Process reads the current mode
             // to choose how to collect shapes.
-            pShape.AccessVariability = AccessVariability.Variable;
+            pShape.AccessVariability = AccessVariability.ItemsAndTwigs;
         }
 
         protected override void AddOutputs(ModularOutputAdder outputs)
@@ -52,8 +52,8 @@ namespace AnnotationComponents.Analysis
             // are filled there.
             string mass = MassInfo.Replace("{units}", ", as of yet, unknown units").Replace("{explain}", string.Empty);
             outputs.AddHiddenNumber("Mass", "Ms", mass, "Physical", OpenColor.Pink7, Access.Item);
-            outputs.AddHiddenVector("Principal Axes", "Ax", "Principal axes of inertia (max=pink, mid=lime, min=blue).", "Physical", OpenColor.Orange7, Access.List);
-            outputs.AddHiddenNumber("Principal Moments", "Mo", "Principal moments of inertia.", "Physical", OpenColor.Yellow8, Access.List);
+            outputs.AddHiddenVector("Principal Axes", "Ax", "Principal axes of inertia (max=pink, mid=lime, min=blue).", "Physical", OpenColor.Orange7, Access.Twig);
+            outputs.AddHiddenNumber("Principal Moments", "Mo", "Principal moments of inertia.", "Physical", OpenColor.Yellow8, Access.Twig);
 
             //Apply them an icon, because they otherwise lack anything
             outputs[2].CustomValues.Set("__icon", "VolumeCentroidMass");

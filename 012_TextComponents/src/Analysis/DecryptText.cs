@@ -16,15 +16,15 @@ namespace TextComponents.Analysis
         /// Registers the component under Text &gt; Encoding.
         /// </summary>
         public DecryptText() :
-          base(new Nomen("Decrypt Text", "Decrypt a text using a key.", "Text", "Encoding", 10, Rank.UnitySystemUncurated)) { }
+          base(new Nomen("Decrypt Text", "Decrypt a text using a key.", "Text", "Encoding", 10, Rank.Normal)) { }
         public DecryptText(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
             // The default input is produced by encrypting the sample text with the same default
             // key, so a fresh component decrypts to "ABCDE12345".
-            inputs.AddText("Text", "Tx", "Encrypted text to decrypt.", Access.Item, Requirement.Required).Set(EncryptText.Encrypt("ABCDE12345", "UseALongKeyToBeMoreSecure"));
-            inputs.AddText("Key", "Ky", "Encryption key.", Access.Item, Requirement.Required).Set("UseALongKeyToBeMoreSecure");
+            inputs.AddText("Text", "Tx", "Encrypted text to decrypt.", Access.Item, Requirement.MustExist).Set(EncryptText.Encrypt("ABCDE12345", "UseALongKeyToBeMoreSecure"));
+            inputs.AddText("Key", "Ky", "Encryption key.", Access.Item, Requirement.MustExist).Set("UseALongKeyToBeMoreSecure");
         }
 
         protected override void AddOutputs(OutputAdder outputs)

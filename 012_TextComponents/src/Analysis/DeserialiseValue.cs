@@ -19,13 +19,13 @@ namespace TextComponents.Analysis
         /// Registers the component under Text &gt; Encoding.
         /// </summary>
         public DeserialiseValue() :
-          base(new Nomen("Deserialise Value", "Deserialise a text and recreate the value encoded therein.", "Text", "Encoding", 1, Rank.UnitySystemUncurated)) { }
+          base(new Nomen("Deserialise Value", "Deserialise a text and recreate the value encoded therein.", "Text", "Encoding", 1, Rank.Normal)) { }
         public DeserialiseValue(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
             const string sample = "A:H4sIAAAAAAAAE2NijP////9/BiYGCGBzSQ1ODakEizkwMGS5FyUWF2fkFxSkFhnphVQWpBbrBWckgqiQ0qRUHQVkeR2FsNSi4sz8PFtLPUsQghI6Cs6lOSWlRam2eamlJUWJOToKAaVJOZnJ3qmVIfnZqXm2eaU5OWCbwxLBNv/5/58X6iDc4IM9ifIOqOIPoPSHegBNlFz8BQEAAA==";
-            inputs.AddText("Code", "Tx", "Text encoding a value.", Access.Item, Requirement.Required).Set(sample);
+            inputs.AddText("Code", "Tx", "Text encoding a value.", Access.Item, Requirement.MustExist).Set(sample);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

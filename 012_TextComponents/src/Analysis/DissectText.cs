@@ -21,14 +21,14 @@ namespace TextComponents.Analysis
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text to dissect.", Access.Item, Requirement.Required).Set("Abc + 123 & (αβɣ)");
+            inputs.AddText("Text", "Tx", "Text to dissect.", Access.Item, Requirement.MustExist).Set("Abc + 123 & (αβɣ)");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddText("Characters", "Ch", "Individual characters.", Access.List);
-            outputs.AddInteger("Unicode", "Uc", "Unicode code points for each character.", Access.List);
-            outputs.AddText("Category", "Ct", "Character category.", Access.List);
+            outputs.AddText("Characters", "Ch", "Individual characters.", Access.Twig);
+            outputs.AddInteger("Unicode", "Uc", "Unicode code points for each character.", Access.Twig);
+            outputs.AddText("Category", "Ct", "Character category.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -21,15 +21,15 @@ namespace TextComponents.Analysis
         /// Registers the component under Text &gt; Encoding.
         /// </summary>
         public EncryptText() :
-          base(new Nomen("Encrypt Text", "Encrypt a text using a key.", "Text", "Encoding", 10, Rank.UnitySystemCurated)) { }
+          base(new Nomen("Encrypt Text", "Encrypt a text using a key.", "Text", "Encoding", 10, Rank.Normal)) { }
         public EncryptText(IReader reader) : base(reader) { }
 
         public const string DefaultKey = "UseALongKeyToBeMoreSecure";
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text to encrypt.", Access.Item, Requirement.Required).Set("ABCDE12345");
-            inputs.AddText("Key", "Ky", "Encryption key.", Access.Item, Requirement.Required).Set(DefaultKey);
+            inputs.AddText("Text", "Tx", "Text to encrypt.", Access.Item, Requirement.MustExist).Set("ABCDE12345");
+            inputs.AddText("Key", "Ky", "Encryption key.", Access.Item, Requirement.MustExist).Set(DefaultKey);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

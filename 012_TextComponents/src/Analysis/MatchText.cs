@@ -35,7 +35,7 @@ namespace TextComponents.Analysis
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddBoolean("Match", "Mt", "True if the text matches the given pattern.", Access.Item);
-      outputs.AddText("Fragments", "Fr", "The substrings which matched the provided or implied wildcards.", Access.Tree);
+      outputs.AddText("Fragments", "Fr", "The substrings which matched the provided or implied wildcards.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -50,7 +50,7 @@ namespace TextComponents.Analysis
       Language loc = default;
       // MatchText differs from the other components here: when no language is supplied, it falls
       // back to the invariant language.
-      if (!access.GetLanguage(ref loc)) { loc = Language.Invariant; }
+      if (!access.GetLanguage(out loc)) { loc = Language.Invariant; }
 
       // The match itself is done by the pattern parameter, because wildcard kind and case
       // sensitivity are set on that parameter. Any other parameter type in slot 1 gives an error

@@ -23,19 +23,19 @@ namespace TextComponents.Analysis
         /// Registers the component under Text &gt; Analysis.
         /// </summary>
         public ParseNumbers() :
-          base(new Nomen("Parse Numbers", "Find all the numbers in a piece of text.", "Text", "Analysis", 10, Rank.UnitySystemUncurated)) { }
+          base(new Nomen("Parse Numbers", "Find all the numbers in a piece of text.", "Text", "Analysis", 10, Rank.Normal)) { }
         public ParseNumbers(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text to parse.", Access.Item, Requirement.Required).Set("a:5 b:100.5 c:¾");
-            inputs.AddBoolean("Include Decimals", "Dc", "If true, handle decimal points and output decimal values.", Access.Item, Requirement.Required).Set(true);
+            inputs.AddText("Text", "Tx", "Text to parse.", Access.Item, Requirement.MustExist).Set("a:5 b:100.5 c:¾");
+            inputs.AddBoolean("Include Decimals", "Dc", "If true, handle decimal points and output decimal values.", Access.Item, Requirement.MustExist).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddNumeric("Numbers", "Nm", "All the numbers found in the text.", Access.List);
-            outputs.AddText("Fragments", "Fr", "The original text fragments interpreted as numbers.", Access.List);
+            outputs.AddNumeric("Numbers", "Nm", "All the numbers found in the text.", Access.Twig);
+            outputs.AddText("Fragments", "Fr", "The original text fragments interpreted as numbers.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -51,9 +51,8 @@ namespace TextComponents.Analysis
                 //swap out differentiator characters in case numbers need to be fully integer
                 text = text.Replace(".", "·");
             }
-            // Extended fragmentation is needed so numbers such as '¾' in the default input are
-            // recognised.
-            var fragments = Fragments.Create(text, Fragmentation.Extended);
+            // The default fragmentation reads the numbers in the text.
+            var fragments = Fragments.Create(text, Fragmentation.Default);
 
             var tape = fragments.Reduced.Body;
             for (int i = 0; i < tape.Length; i++)

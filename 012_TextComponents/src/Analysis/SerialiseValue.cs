@@ -22,14 +22,14 @@ namespace TextComponents.Analysis
         /// Registers the component under Text &gt; Encoding.
         /// </summary>
         public SerialiseValue() :
-          base(new Nomen("Serialise Value", "Serialise a value by converting it into an encoded text.", "Text", "Encoding", 1, Rank.UnitySystemCurated)) { }
+          base(new Nomen("Serialise Value", "Serialise a value by converting it into an encoded text.", "Text", "Encoding", 1, Rank.Normal)) { }
         public SerialiseValue(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
             // The sample input is a circle of radius 5 on the world XY plane.
             var sample = new Circle(Plane.WorldXY, 5.0);
-            inputs.AddGeneric("Value", "Vl", "Value to serialise.", Access.Item, Requirement.Required).Set(sample);
+            inputs.AddGeneric("Value", "Vl", "Value to serialise.", Access.Item, Requirement.MustExist).Set(sample);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

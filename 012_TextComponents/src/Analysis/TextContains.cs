@@ -22,7 +22,7 @@ namespace TextComponents.Analysis
     public TextContains() : base
       (new Nomen("Text Contains",
         "Determine whether a text contains a given text fragment.",
-        "Text", "Analysis", 10, Rank.NumberCruncher))
+        "Text", "Analysis", 10, Rank.Normal))
     { }
     public TextContains(IReader reader) : base(reader) { }
 
@@ -62,7 +62,7 @@ namespace TextComponents.Analysis
       access.GetItem(0, out string txt);
       access.GetItem(1, out string frag);
       Language loc = default;
-      access.GetLanguage(ref loc);
+      access.GetLanguage(out loc);
       var inf = loc.Info();
 
       // The case-insensitive search runs first. A case-sensitive match implies a case-insensitive

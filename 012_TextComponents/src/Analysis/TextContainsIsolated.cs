@@ -19,7 +19,7 @@ namespace TextComponents.Analysis
     public TextContainsIsolated() : base
       (new Nomen("Contains Isolated",
         "Determine whether a text contains a given isolated fragment. I.e. the fragment is not surrounded by alphanumeric characters.",
-        "Text", "Analysis", 10, Rank.NumberCruncher))
+        "Text", "Analysis", 10, Rank.Normal))
     { }
     public TextContainsIsolated(IReader reader) : base(reader) { }
 
@@ -49,7 +49,7 @@ namespace TextComponents.Analysis
       access.GetItem(0, out string txt);
       access.GetItem(1, out string frag);
       Language loc = default;
-      access.GetLanguage(ref loc);
+      access.GetLanguage(out loc);
       var inf = loc.Info();
 
       // This code currently sets the thread culture temporarily to the provided linguistic culture, then runs a function for isolation comparison with settings which ignore case and settings which don't. Then it restores the old state and reports the results.

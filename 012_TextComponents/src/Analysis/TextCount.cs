@@ -18,7 +18,7 @@ namespace TextComponents.Analysis
     public TextCount() : base
       (new Nomen("Fragment Count",
         "Count how often a given fragment appears in a text.",
-        "Text", "Analysis", 2, Rank.NumberCruncher))
+        "Text", "Analysis", 2, Rank.Normal))
     { }
     public TextCount(IReader reader) : base(reader) { }
 
@@ -50,7 +50,7 @@ namespace TextComponents.Analysis
       access.GetItem(0, out string txt);
       access.GetItem(1, out string frag);
       Language loc = default;
-      access.GetLanguage(ref loc);
+      access.GetLanguage(out loc);
 
       // The result is an integer count. With the default inputs, "Apricot, banana, lemon." and
       // "a", it counts every place the fragment is found.

@@ -15,7 +15,7 @@ namespace TextComponents.Analysis
     public TextDistance() : base
       (new Nomen("Text Distance",
         "Compute the distance between two strings of text.",
-        "Text", "Analysis", 1, Rank.RandomStuff))
+        "Text", "Analysis", 1, Rank.Normal))
     { }
     public TextDistance(IReader reader) : base(reader) { }
 

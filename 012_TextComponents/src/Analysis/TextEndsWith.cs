@@ -17,7 +17,7 @@ namespace TextComponents.Analysis
     public TextEndsWith() : base
       (new Nomen("Text Ends With",
         "Determine whether a text ends in a specific way.",
-        "Text", "Analysis", 10, Rank.NumberCruncher))
+        "Text", "Analysis", 10, Rank.Normal))
     { }
     public TextEndsWith(IReader reader) : base(reader) { }
 
@@ -51,7 +51,7 @@ namespace TextComponents.Analysis
       access.GetItem(0, out string txt);
       access.GetItem(1, out string frag);
       Language loc = default;
-      access.GetLanguage(ref loc);
+      access.GetLanguage(out loc);
 
       // The bool argument is ignoreCase, so true here means a case-insensitive comparison under
       // the chosen culture.

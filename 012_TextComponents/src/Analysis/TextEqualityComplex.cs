@@ -19,7 +19,7 @@ namespace TextComponents.Analysis
     public TextEqualityComplex() : base
       (new Nomen("Text Equality Funky",
         "Determine whether two texts are equal given certain comparison rules.",
-        "Text", "Analysis", 1, Rank.RandomStuff))
+        "Text", "Analysis", 1, Rank.Normal))
     { }
     public TextEqualityComplex(IReader reader) : base(reader) { }
 
@@ -54,7 +54,7 @@ namespace TextComponents.Analysis
       access.GetItem(2, out bool ignoreCase);
       access.GetItem(3, out bool ignoreSpaces);
       Language loc = default;
-      access.GetLanguage(ref loc);
+      access.GetLanguage(out loc);
 
       // Whitespace is collapsed to single spaces before comparing, so runs of mixed whitespace in
       // both texts compare equal.

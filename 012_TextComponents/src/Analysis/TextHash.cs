@@ -15,7 +15,7 @@ namespace TextComponents.Analysis
     public TextHash() : base
       (new Nomen("Text Hash",
         "Compute the 32-bit hash of a text.",
-        "Text", "Analysis", 1, Rank.NumberCruncher))
+        "Text", "Analysis", 1, Rank.Normal))
     { }
     public TextHash(IReader reader) : base(reader) { }
 

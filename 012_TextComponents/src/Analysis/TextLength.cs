@@ -17,7 +17,7 @@ namespace TextComponents.Analysis
     public TextLength() : base
       (new Nomen("Text Length",
         "Compute the length of a string of text.",
-        "Text", "Analysis", 1, Rank.RandomStuff))
+        "Text", "Analysis", 1, Rank.Normal))
     { }
     public TextLength(IReader reader) : base(reader) { }
 
@@ -46,7 +46,7 @@ namespace TextComponents.Analysis
     {
       access.GetItem(0, out string txt);
       Language loc = default;
-      access.GetLanguage(ref loc);
+      access.GetLanguage(out loc);
       access.SetItem(0, loc.StringLength(txt));
     }
   }

@@ -17,7 +17,7 @@ namespace TextComponents.Analysis
     public TextStartsWith() : base
       (new Nomen("Text Starts With",
         "Determine whether a text starts in a specific way.",
-        "Text", "Analysis", 10, Rank.NumberCruncher))
+        "Text", "Analysis", 10, Rank.Normal))
     { }
     public TextStartsWith(IReader reader) : base(reader) { }
 
@@ -47,7 +47,7 @@ namespace TextComponents.Analysis
       access.GetItem(0, out string txt);
       access.GetItem(1, out string frag);
       Language loc = default;
-      access.GetLanguage(ref loc);
+      access.GetLanguage(out loc);
 
       // The case-insensitive test comes first. If it fails, the case-sensitive test cannot succeed
       // either.

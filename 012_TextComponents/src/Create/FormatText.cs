@@ -20,7 +20,7 @@ namespace TextComponents.Create
     private const string Info = "Value replacing {0} in the input text.";
 
     public FormatText()
-    : base(new Nomen("Format", "Replace bracketed indices embedded within a text using the input with the same index.", "Text", "Create", 1, Rank.High))
+    : base(new Nomen("Format", "Replace bracketed indices embedded within a text using the input with the same index.", "Text", "Create", 1, Rank.Important))
     {
     }
 
@@ -31,11 +31,11 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text with bracketed indices.", Access.Item, Requirement.Required)
+      inputs.AddText("Text", "Tx", "Text with bracketed indices.", Access.Item, Requirement.MustExist)
             .Set("PI approximately equals {0:0.00}, as Archimedes figured out in {1} B.C.");
-      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Required)
+      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MustExist)
             .Set(3.141592653589793);
-      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Required)
+      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MustExist)
             .Set(250);
     }
 
@@ -56,7 +56,7 @@ namespace TextComponents.Create
     }
     public override bool CanRemoveParameter(Side side, int index) => CanCreateParameter(side, index);
 
-    public override void DoCreateParameter(Side side, int index, Undo.ActionList undo)
+    public override void DoCreateParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
     {
       if (side == Side.Input && index > 0)
       {
@@ -78,7 +78,7 @@ namespace TextComponents.Create
         input.FallbackName = name;
         input.ModifyNameAndInfo("Value", Info.Replace("{0}", name));
         // Value inputs are optional so the template can leave some placeholders unused.
-        input.Requirement = Requirement.Optional_NoDefault;
+        input.Requirement = Requirement.MayBeMissing;
       }
     }
 

@@ -24,9 +24,9 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Required)
+      inputs.AddText(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MustExist)
             .Set("ABC");
-      inputs.AddText(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Required)
+      inputs.AddText(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MustExist)
             .Set("XYZ");
     }
 
@@ -42,7 +42,7 @@ namespace TextComponents.Create
 
     public override bool CanCreateParameter(Side side, int index) => side == Side.Input;
 
-    public override void DoCreateParameter(Side side, int index, Undo.ActionList undo)
+    public override void DoCreateParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
     {
       if (side == Side.Input)
       {
@@ -59,7 +59,7 @@ namespace TextComponents.Create
       {
         var input = Parameters.Input(i);
         // Every fragment is optional; an input with no data is left out of the result.
-        input.Requirement = Requirement.Optional_NoDefault;
+        input.Requirement = Requirement.MayBeMissing;
 
         if (i == 0)
           input.ModifyNameAndInfo(string.Concat((i + 1).ToEnglishOrdinal(), " fragment."), "Text fragment to start with.");

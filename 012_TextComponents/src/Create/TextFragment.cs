@@ -11,7 +11,7 @@ namespace TextComponents.Create
   public sealed class TextFragment : Component
   {
     public TextFragment()
-      : base(new Nomen("Text Fragment", "Extract a fragment from a larger text.", "Text", "Create", 0, Rank.Low))
+      : base(new Nomen("Text Fragment", "Extract a fragment from a larger text.", "Text", "Create", 0, Rank.Obscure))
     {
     }
 
@@ -22,11 +22,11 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text to extract from.", Access.Item, Requirement.Required)
+      inputs.AddText("Text", "Tx", "Text to extract from.", Access.Item, Requirement.MustExist)
             .Set("Bananas");
-      inputs.AddIndex("Start", "St", "Index of first character to include in the fragment.", Access.Item, Requirement.Required)
+      inputs.AddIndex("Start", "St", "Index of first character to include in the fragment.", Access.Item, Requirement.MustExist)
             .Set(1);
-      inputs.AddInteger("Length", "Ln", "Optional length of fragment to extract. Leave blank to consume the entire remainder of the text.", Access.Item, Requirement.Optional_NoDefault);
+      inputs.AddInteger("Length", "Ln", "Optional length of fragment to extract. Leave blank to consume the entire remainder of the text.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

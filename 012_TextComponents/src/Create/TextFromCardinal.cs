@@ -12,7 +12,7 @@ namespace TextComponents.Create
   public sealed class TextFromCardinal : Component
   {
     public TextFromCardinal()
-      : base(new Nomen("Text From Cardinal", "Convert an integer into English text.", "Text", "Create", 1, Rank.Low))
+      : base(new Nomen("Text From Cardinal", "Convert an integer into English text.", "Text", "Create", 1, Rank.Obscure))
     {
     }
 
@@ -23,10 +23,10 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInteger("Integer", "In", "Integer to convert.", Access.Item, Requirement.Required)
+      inputs.AddInteger("Integer", "In", "Integer to convert.", Access.Item, Requirement.MustExist)
             .Set(-5, 0, 12, 99);
 
-      inputs.AddInteger("Transition", "Tr", "Magnitude at which to switch from words to digits.", Access.Item, Requirement.Required)
+      inputs.AddInteger("Transition", "Tr", "Magnitude at which to switch from words to digits.", Access.Item, Requirement.MustExist)
             .Set(20);
     }
 

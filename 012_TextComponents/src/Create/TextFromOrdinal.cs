@@ -22,7 +22,7 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInteger("Integer", "In", "Integer to convert.", Access.Item, Requirement.Required)
+      inputs.AddInteger("Integer", "In", "Integer to convert.", Access.Item, Requirement.MustExist)
             .Set(-5, 0, 12, 99);
     }
 

@@ -11,7 +11,7 @@ namespace TextComponents.Create
   public sealed class TextFromRomanNumeral : Component
   {
     public TextFromRomanNumeral()
-      : base(new Nomen("Text From Roman", "Convert an integer into a Roman numeral.", "Text", "Create", 1, Rank.Low))
+      : base(new Nomen("Text From Roman", "Convert an integer into a Roman numeral.", "Text", "Create", 1, Rank.Obscure))
     {
     }
 
@@ -22,7 +22,7 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInteger("Integer", "In", "Integer to convert.", Access.Item, Requirement.Required)
+      inputs.AddInteger("Integer", "In", "Integer to convert.", Access.Item, Requirement.MustExist)
             .Set(1, 2, 3, 4, 5, 50, 99);
     }
 

@@ -12,7 +12,7 @@ namespace TextComponents.Create
   public sealed class TextJoin : Component
   {
     public TextJoin()
-      : base(new Nomen("Text Join", "Join together two or more text fragments with an optional separator.", "Text", "Create", 0, Rank.High))
+      : base(new Nomen("Text Join", "Join together two or more text fragments with an optional separator.", "Text", "Create", 0, Rank.Important))
     {
     }
 
@@ -23,9 +23,9 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Fragments", "Fr", "Text fragments to join.", Access.List, Requirement.Required)
+      inputs.AddText("Fragments", "Fr", "Text fragments to join.", Access.Twig, Requirement.MustExist)
             .Set("ABC", "def", "UVW", "xyz");
-      inputs.AddText("Separator", "Sp", "Separator to place in between the fragments.", Access.Item, Requirement.Required)
+      inputs.AddText("Separator", "Sp", "Separator to place in between the fragments.", Access.Item, Requirement.MustExist)
             .Set(string.Empty);
     }
 
@@ -43,7 +43,7 @@ namespace TextComponents.Create
 
       // Null entries become empty strings, so they still get separators around them, e.g. "A",
       // null, "B" joined with "-" gives "A--B".
-      var items = fragments.ToItemArray().Convert(text => text ?? string.Empty);
+      var items = fragments.ToItemArray(ToArrayMethod.Always).Convert(text => text ?? string.Empty);
       // The default separator is empty, so the fragments are simply run together.
       access.SetItem(0, string.Join(separator, items));
     }

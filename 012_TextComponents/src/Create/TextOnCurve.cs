@@ -6,7 +6,7 @@ using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
+using Grasshopper2.UI.Icon;
 using Grasshopper2.Types.Fields;
 using GrasshopperIO;
 using Rhino.DocObjects;
@@ -37,17 +37,17 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text to create.", Access.Leaf, Requirement.Needed).Set("Cattywampus");
-      inputs.AddText("Font", "Fn", "Font name and optional properties.", Access.Leaf, Requirement.Needed).Set("Sans Bold:no Italic:no");
-      inputs.AddNumber("Height", "Hg", "Height of text shapes.", Access.Leaf, Requirement.Needed).Set(1.0);
-      inputs.AddField("Depth", "Dp", "Depth of text shapes.", new UiNumber(2, 0.5m, 0.1m, 100.0m), Access.Leaf, Requirement.Needed);
-      inputs.AddCurve("Base Line", "Ln", "Base line for text positioning.", Access.Leaf, Requirement.Needed).Set(new Line(0.0, 0.0, 0.0, 20.0, 0.0, 0.0));
-      inputs.AddField("Normal", "Nr", "Orientation of normal direction.", Access.Leaf, Requirement.Needed).Set(Vector3d.ZAxis);
+      inputs.AddText("Text", "Tx", "Text to create.", Access.Item, Requirement.MustExist).Set("Cattywampus");
+      inputs.AddText("Font", "Fn", "Font name and optional properties.", Access.Item, Requirement.MustExist).Set("Sans Bold:no Italic:no");
+      inputs.AddNumber("Height", "Hg", "Height of text shapes.", Access.Item, Requirement.MustExist).Set(1.0);
+      inputs.AddField("Depth", "Dp", "Depth of text shapes.", new UiNumber(2, 0.5m, 0.1m, 100.0m), Access.Item, Requirement.MustExist);
+      inputs.AddCurve("Base Line", "Ln", "Base line for text positioning.", Access.Item, Requirement.MustExist).Set(new Line(0.0, 0.0, 0.0, 20.0, 0.0, 0.0));
+      inputs.AddField("Normal", "Nr", "Orientation of normal direction.", Access.Item, Requirement.MustExist).Set(Vector3d.ZAxis);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Shapes", "Sh", "Resulting text shapes.", Access.Tree);
+      outputs.AddSurface("Shapes", "Sh", "Resulting text shapes.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -114,7 +114,7 @@ namespace TextComponents.Create
     {
       name = name.ToUpperInvariant();
 
-      Font.FontStyle fontStyle = Font.FontStyle.Upright;
+      Font.FontStyle fontStyle = Font.FontStyle.None;
       if (name.Contains("ITALIC:YES"))
       {
         fontStyle = Font.FontStyle.Italic;
@@ -122,7 +122,7 @@ namespace TextComponents.Create
       }
       else if (name.Contains("ITALIC:NO"))
       {
-        fontStyle = Font.FontStyle.Upright;
+        fontStyle = Font.FontStyle.None;
         name = name.Replace("ITALIC:NO", string.Empty);
       }
       if (name.Contains("ITALIC"))

@@ -24,7 +24,7 @@ namespace TextComponents.Create
       new Nomen(
         "Text Split",
         "Split a text into fragments using a separator.",
-        "Text", "Create", 0, Rank.Secondary))
+        "Text", "Create", 0, Rank.Normal))
     { }
 
     public TextSplit(IReader reader) : base(reader)
@@ -33,13 +33,13 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text block to split.", Access.Leaf, Requirement.Needed).Set("ABC.def.UVW.xyz");
-      inputs.AddText("Separator", "Sp", "Separator used for splitting.", Access.Leaf, Requirement.Needed).Set(".").AccessVariability = AccessVariability.Constant;
+      inputs.AddText("Text", "Tx", "Text block to split.", Access.Item, Requirement.MustExist).Set("ABC.def.UVW.xyz");
+      inputs.AddText("Separator", "Sp", "Separator used for splitting.", Access.Item, Requirement.MustExist).Set(".").AccessVariability = AccessVariability.None;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Fragments", "Fr", "Fragments of the input text without the separator.", Access.Tree);
+      outputs.AddText("Fragments", "Fr", "Fragments of the input text without the separator.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -48,7 +48,7 @@ namespace TextComponents.Create
 
       // Separator access can change at runtime, so the shape actually supplied decides between the
       // single-item and multi-item paths.
-      if (Parameters.Input(1).Access == Access.Leaf)
+      if (Parameters.Input(1).Access == Access.Item)
       {
         _ = access.GetItem(1, out string sep);
         // None keeps empty fragments, so adjacent separators yield empty strings and the fragment

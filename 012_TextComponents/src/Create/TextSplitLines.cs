@@ -22,7 +22,7 @@ namespace TextComponents.Create
       new Nomen(
         "Text Split Lines",
         "Split a text into individual lines.",
-        "Text", "Create", 0, Rank.Secondary))
+        "Text", "Create", 0, Rank.Normal))
     { }
 
     public TextSplitLines(IReader reader) : base(reader)
@@ -31,12 +31,12 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text block to split.", Access.Leaf, Requirement.Needed).Set("Apricot\r\nBanana\r\nCherry\r\nPear");
+      inputs.AddText("Text", "Tx", "Text block to split.", Access.Item, Requirement.MustExist).Set("Apricot\r\nBanana\r\nCherry\r\nPear");
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Lines", "Ln", "Individual lines of text.", Access.Tree);
+      outputs.AddText("Lines", "Ln", "Individual lines of text.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

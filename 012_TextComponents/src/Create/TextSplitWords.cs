@@ -33,13 +33,13 @@ namespace TextComponents.Create
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text to split into words and numbers.", Access.Leaf, Requirement.Needed).Set("Point(4, -6, 9.5)");
-      inputs.AddBoolean("Vectors", "Vc", "Parse embedded coordinates as vectors.", Access.Leaf, Requirement.Needed).Set(false);
+      inputs.AddText("Text", "Tx", "Text to split into words and numbers.", Access.Item, Requirement.MustExist).Set("Point(4, -6, 9.5)");
+      inputs.AddBoolean("Vectors", "Vc", "Parse embedded coordinates as vectors.", Access.Item, Requirement.MustExist).Set(false);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Words", "Wo", "Individual words and numbers.", Access.Tree);
+      outputs.AddGeneric("Words", "Wo", "Individual words and numbers.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -66,7 +66,7 @@ namespace TextComponents.Create
                   indices.Add(f);
               }
 
-              SplitOptions opts = SplitOptions.None;
+              SplitOptions opts = SplitOptions.SegmentsBetweenIndices;
               foreach (string word in frag.SplitAtIndex(indices, opts))
               {
                 // Cutting at separator characters can leave blank pieces, and those are dropped.

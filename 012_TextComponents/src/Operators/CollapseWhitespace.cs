@@ -22,7 +22,7 @@ namespace TextComponents.Operators
       base(new Nomen(
         "Collapse Whitespace",
         "Collapse consecutive whitespace characters into a predefined character sequence.",
-        "Text", "Operators", 5, Rank.Primary))
+        "Text", "Operators", 5, Rank.Important))
     { }
 
     public CollapseWhitespace(IReader reader) :
@@ -33,12 +33,12 @@ namespace TextComponents.Operators
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text whose whitespace to collapse.", Access.Leaf, Requirement.Needed).Set("Text containing  increasing   amounts     of       spaces.");
-      inputs.AddText("Replacement", "Rp", "Text to replace all whitespace sequences.", Access.Leaf, Requirement.Needed).Set(" ");
+      inputs.AddText("Text", "Tx", "Text whose whitespace to collapse.", Access.Item, Requirement.MustExist).Set("Text containing  increasing   amounts     of       spaces.");
+      inputs.AddText("Replacement", "Rp", "Text to replace all whitespace sequences.", Access.Item, Requirement.MustExist).Set(" ");
     }
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Text", "Tx", "Text with collapsed whitespace.", Access.Leaf);
+      outputs.AddText("Text", "Tx", "Text with collapsed whitespace.", Access.Item);
     }
 
     protected override void Process(IDataAccess access)

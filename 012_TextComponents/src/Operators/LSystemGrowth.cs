@@ -24,7 +24,7 @@ namespace TextComponents.Operators
       new Nomen(
         "L-System Growth",
         "Grow an L-System out of an axiom and a set of rules.",
-        "Text", "Operators", 3, Rank.Primary))
+        "Text", "Operators", 3, Rank.Important))
     { }
 
     public LSystemGrowth(IReader reader) : base(reader)
@@ -34,13 +34,13 @@ namespace TextComponents.Operators
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Axiom", "Ax", "L-System axiom.", Access.Leaf, Requirement.Needed).Set("L+L+L+L");
-      inputs.AddText("Rules", "Ru", "L-System rules to apply. Must be in the form `Symbol->Replacement`.", Access.Tree, Requirement.Needed).Set("L->L+L-L-LL+L+L-L");
-      inputs.AddInteger("Iterations", "It", "Number of iterations.", new UiInteger(3, 1, 25), Access.Leaf, Requirement.Needed);
+      inputs.AddText("Axiom", "Ax", "L-System axiom.", Access.Item, Requirement.MustExist).Set("L+L+L+L");
+      inputs.AddText("Rules", "Ru", "L-System rules to apply. Must be in the form `Symbol->Replacement`.", Access.Twig, Requirement.MustExist).Set("L->L+L-L-LL+L+L-L");
+      inputs.AddInteger("Iterations", "It", "Number of iterations.", new UiInteger(3, 1, 25), Access.Item, Requirement.MustExist);
     }
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Result", "Rs", "Grown L-System.", Access.Leaf);
+      outputs.AddText("Result", "Rs", "Grown L-System.", Access.Item);
     }
 
     protected override void Process(IDataAccess access)

@@ -24,7 +24,7 @@ namespace TextComponents.Operators
       new Nomen(
         "Lower Case",
         "Convert all characters in a text block to their lowercase equivalents.",
-        "Text", "Operators", 1, Rank.Secondary))
+        "Text", "Operators", 1, Rank.Normal))
     { }
 
     public Lowercase(IReader reader) : base(reader)
@@ -34,12 +34,12 @@ namespace TextComponents.Operators
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text to make lowercase.", Access.Leaf, Requirement.Needed).Set("AbCdEf");
+      inputs.AddText("Text", "Tx", "Text to make lowercase.", Access.Item, Requirement.MustExist).Set("AbCdEf");
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Text", "tx", "Lower case version of the input text.", Access.Leaf);
+      outputs.AddText("Text", "tx", "Lower case version of the input text.", Access.Item);
     }
 
     /// <summary>

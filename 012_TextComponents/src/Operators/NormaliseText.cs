@@ -22,7 +22,7 @@ namespace TextComponents.Operators
       new Nomen(
         "Normalise Text",
         "Apply one of the standard Unicode normalisation methods to a text.",
-        "Text", "Operators", 3, Rank.Primary))
+        "Text", "Operators", 3, Rank.Important))
     { }
 
     public NormaliseText(IReader reader) : base(reader)
@@ -32,15 +32,15 @@ namespace TextComponents.Operators
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Text", "Tx", "Text to normalise.", Access.Leaf, Requirement.Needed).Set("\u2461 P\u00e4\u00e4ryn\u00e4 \ud83c\udf50");
+      inputs.AddText("Text", "Tx", "Text to normalise.", Access.Item, Requirement.MustExist).Set("\u2461 P\u00e4\u00e4ryn\u00e4 \ud83c\udf50");
       // The default text mixes a circled digit, precomposed diacritics and a surrogate-pair
       // symbol, so the effect of each form is visible.
-      inputs.AddEnum("Method", "Mt", "Normalisation method.", NormalisationMethod.ExactDecomposition, Access.Leaf, Requirement.Needed);
+      inputs.AddEnum("Method", "Mt", "Normalisation method.", NormalisationMethod.ExactDecomposition, Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Text", "TX", "Normalised text.", Access.Leaf);
+      outputs.AddText("Text", "TX", "Normalised text.", Access.Item);
     }
 
     protected override void Process(IDataAccess access)

@@ -30,10 +30,10 @@ namespace TextComponents.Operators
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text whose whitespace to remove.", Access.Item, Requirement.Required).Set("Text containing whitespace such as tabs\tand" + Environment.NewLine + "line breaks. ");
-            inputs.AddBoolean("Start", "St", "Remove all whitespace from the start of the text.", Access.Item, Requirement.Required).Set(true);
-            inputs.AddBoolean("Middle", "Md", "Remove all whitespace from within the text.", Access.Item, Requirement.Required).Set(false);
-            inputs.AddBoolean("End", "En", "Remove all whitespace from the end of the text.", Access.Item, Requirement.Required).Set(true);
+            inputs.AddText("Text", "Tx", "Text whose whitespace to remove.", Access.Item, Requirement.MustExist).Set("Text containing whitespace such as tabs\tand" + Environment.NewLine + "line breaks. ");
+            inputs.AddBoolean("Start", "St", "Remove all whitespace from the start of the text.", Access.Item, Requirement.MustExist).Set(true);
+            inputs.AddBoolean("Middle", "Md", "Remove all whitespace from within the text.", Access.Item, Requirement.MustExist).Set(false);
+            inputs.AddBoolean("End", "En", "Remove all whitespace from the end of the text.", Access.Item, Requirement.MustExist).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

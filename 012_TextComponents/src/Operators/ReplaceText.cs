@@ -22,14 +22,14 @@ namespace TextComponents.Operators
         /// Registers the component under Text &gt; Operators.
         /// </summary>
         public ReplaceText() :
-          base(new Nomen("Replace Text", "Replace occurrences of one character sequence with another within a text.", "Text", "Operators", 3, Rank.UnitySystemUncurated)) { }
+          base(new Nomen("Replace Text", "Replace occurrences of one character sequence with another within a text.", "Text", "Operators", 3, Rank.Normal)) { }
         public ReplaceText(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text to modify.", Access.Item, Requirement.Required).Set("ABCDEFG");
-            inputs.AddText("Find", "Fn", "One or more character sequences to replace.", Access.Tree, Requirement.Required).Set("A", "D", "E", "F");
-            inputs.AddText("Replace", "Rp", "One or more replacement texts.", Access.Tree, Requirement.TreeMatch).Set("[a]", "_");
+            inputs.AddText("Text", "Tx", "Text to modify.", Access.Item, Requirement.MustExist).Set("ABCDEFG");
+            inputs.AddText("Find", "Fn", "One or more character sequences to replace.", Access.Twig, Requirement.MustExist).Set("A", "D", "E", "F");
+            inputs.AddText("Replace", "Rp", "One or more replacement texts.", Access.Twig, Requirement.MustExist).Set("[a]", "_");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -56,7 +56,7 @@ namespace TextComponents.Operators
             access.GetTwig(1, out Twig<string> fs);
             access.GetTwig(2, out Twig<string> rs);
             Language language = default;
-            access.GetLanguage(ref language);
+            access.GetLanguage(out language);
 
             // Null or empty text has nothing to replace, so it passes through; no count is written
             // in this case.
@@ -81,7 +81,7 @@ namespace TextComponents.Operators
 
             // Both arrays are culled of nulls before pairing; the extension reports how many
             // replacements were made.
-            result = result.Replace(fs.ToItemArray(ToArrayMethod.Cull), rs.ToItemArray(ToArrayMethod.Cull), language.Info(), out int replacementCount);
+            result = result.Replace(fs.NonNullItems.ToArray(), rs.NonNullItems.ToArray(), language.Info(), out int replacementCount);
 
             access.SetItem(0, result);
             access.SetItem(1, replacementCount);

@@ -17,16 +17,16 @@ namespace TextComponents.Operators
         /// Registers the component under Text &gt; Operators.
         /// </summary>
         public TextTrimming() :
-          base(new Nomen("Text Trimming", "Trim a text to a maximum length", "Text", "Operators", 3, Rank.UnitySystemUncurated)) { }
+          base(new Nomen("Text Trimming", "Trim a text to a maximum length", "Text", "Operators", 3, Rank.Normal)) { }
         public TextTrimming(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text to trim.", Access.Item, Requirement.Required).Set("Apricot, banana, lemon.");
+            inputs.AddText("Text", "Tx", "Text to trim.", Access.Item, Requirement.MustExist).Set("Apricot, banana, lemon.");
             // The slider offers 0 to 200 with a default of 10, but the limit is clamped in
             // Process.
-            inputs.AddInteger("Limit", "Lm", "Maximum allowed character count.", new UiInteger(10, 0, 200), Access.Item, Requirement.Required);
-            inputs.AddEnum("Method", "Mt", "Trimming method.", TrimmingMethod.Word, Access.Item, Requirement.Required);
+            inputs.AddInteger("Limit", "Lm", "Maximum allowed character count.", new UiInteger(10, 0, 200), Access.Item, Requirement.MustExist);
+            inputs.AddEnum("Method", "Mt", "Trimming method.", TrimmingMethod.TrimEnd, Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -43,8 +43,8 @@ namespace TextComponents.Operators
             // slider never reaches Trim.
             access.RectifyDomain(ref limit, (1, int.MaxValue), "limit");
 
-            // The trimming method decides where the text is cut, for example at a word boundary
-            // when it is Word.
+            // The trimming method decides where the text is cut, for example at the end when it is
+            // TrimEnd.
             access.SetItem(0, text.Trim(limit, method));
         }
     }

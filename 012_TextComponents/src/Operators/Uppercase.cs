@@ -22,12 +22,12 @@ namespace TextComponents.Operators
         /// Registers the component under Text &gt; Operators.
         /// </summary>
         public Uppercase() :
-          base(new Nomen("Upper Case", "Convert all characters in a text block to their uppercase equivalents.", "Text", "Operators", 1, Rank.UnitySystemUncurated)) { }
+          base(new Nomen("Upper Case", "Convert all characters in a text block to their uppercase equivalents.", "Text", "Operators", 1, Rank.Normal)) { }
         public Uppercase(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text to uppercase.", Access.Item, Requirement.Required).Set("AbCdEf");
+            inputs.AddText("Text", "Tx", "Text to uppercase.", Access.Item, Requirement.MustExist).Set("AbCdEf");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -52,7 +52,7 @@ namespace TextComponents.Operators
             access.GetItem(0, out string text);
             // Stays at its default when no culture pin is attached.
             Language language = default;
-            access.GetLanguage(ref language);
+            access.GetLanguage(out language);
 
             // Uppercasing goes through the language, so letters whose case rules depend on culture
             // follow that culture.

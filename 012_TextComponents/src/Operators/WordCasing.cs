@@ -23,12 +23,12 @@ namespace TextComponents.Operators
         /// Registers the component under Text &gt; Operators.
         /// </summary>
         public WordCasing() :
-          base(new Nomen("Word Casing", "Apply both word and sentence casing to a text.", "Text", "Operators", 2, Rank.UnitySystemUncurated)) { }
+          base(new Nomen("Word Casing", "Apply both word and sentence casing to a text.", "Text", "Operators", 2, Rank.Normal)) { }
         public WordCasing(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Text", "Tx", "Text to case.", Access.Item, Requirement.Required).Set("first part. second part.");
+            inputs.AddText("Text", "Tx", "Text to case.", Access.Item, Requirement.MustExist).Set("first part. second part.");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -55,7 +55,7 @@ namespace TextComponents.Operators
             access.GetItem(0, out string text);
             // Stays at its default when no culture pin is attached.
             Language language = default;
-            access.GetLanguage(ref language);
+            access.GetLanguage(out language);
 
             access.SetItem(0, language.StringLowercase(text));
             access.SetItem(1, language.StringUppercase(text));

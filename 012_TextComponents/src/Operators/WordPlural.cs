@@ -21,7 +21,7 @@ namespace TextComponents.Operators
       new Nomen(
         "Word Plural",
         "Apply standard English language rules to create the plural of a noun.",
-        "Text", "Operators", 2, Rank.Secondary))
+        "Text", "Operators", 2, Rank.Normal))
     { }
 
     public WordPlural(IReader reader) : base(reader)
@@ -31,12 +31,12 @@ namespace TextComponents.Operators
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddText("Word", "Sn", "Singular noun.", Access.Leaf, Requirement.Needed).Set("Word");
+      inputs.AddText("Word", "Sn", "Singular noun.", Access.Item, Requirement.MustExist).Set("Word");
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddText("Plural", "Pl", "Best guess at the plural of the input noun.", Access.Leaf);
+      outputs.AddText("Plural", "Pl", "Best guess at the plural of the input noun.", Access.Item);
     }
 
     protected override void Process(IDataAccess access)

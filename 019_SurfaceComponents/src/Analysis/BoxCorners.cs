@@ -26,10 +26,10 @@ namespace SurfaceComponents.Analysis
         public BoxCorners() : base(
           new Nomen(
             name: "Box Corners",
-            description: "Extract the eight corners of a box.",
-            domain: "Surface",
-            subdomain: "Analysis",
-            idx: 2))
+            info: "Extract the eight corners of a box.",
+            chapter: "Surface",
+            section: "Analysis",
+            slot: 2))
         { }
         public BoxCorners(IReader reader) : base(reader) { }
 

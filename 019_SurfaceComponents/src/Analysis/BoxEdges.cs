@@ -28,7 +28,7 @@ namespace SurfaceComponents.Analysis
         /// </summary>
         public BoxEdges() : base(new Nomen("Box Edges",
                                            "Extract the twelve edges of a box.",
-                                           "Surface", "Analysis", 2, Rank.Sixth))
+                                           "Surface", "Analysis", 2, Rank.Obscure))
         { }
 
         /// <summary>
@@ -72,10 +72,10 @@ namespace SurfaceComponents.Analysis
 
                 outputs.AddLine(
                     name: $"Edge ({n})",      // display name
-                    nickname: n,              // short name
-                    description: $"Edge in the {dir} direction.",
-                    section: dir.ToString(),  // collapsible section per axis
-                    color: c,                 // pin colour
+                    code: n,              // short name
+                    info: $"Edge in the {dir} direction.",
+                    category: dir.ToString(),  // collapsible section per axis
+                    colour: c,                 // pin colour
                     access: Grasshopper2.Parameters.Access.Item);
             }
         }

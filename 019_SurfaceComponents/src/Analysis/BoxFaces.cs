@@ -17,7 +17,7 @@ namespace SurfaceComponents.Analysis
     {
         public BoxFaces() : base(new Nomen("Box Faces",
                                            "Extract the six faces of a box as rectangular boundary curves.",
-                                           "Surface", "Analysis", 2, Rank.Sixth))
+                                           "Surface", "Analysis", 2, Rank.Obscure))
         { }
 
         public BoxFaces(GrasshopperIO.IReader reader) : base(reader)
@@ -45,10 +45,10 @@ namespace SurfaceComponents.Analysis
 
                 outputs.AddRectangle(
                     name: $"Face ({n})",                 // display label
-                    nickname: n,                         // short label
-                    description: $"{names[i]} face of the box.",
-                    section: char.ToUpper(n[0]).ToString(), // section per axis (X / Y / Z)
-                    color: colors[i],                    // pin colour
+                    code: n,                         // short label
+                    info: $"{names[i]} face of the box.",
+                    category: char.ToUpper(n[0]).ToString(), // section per axis (X / Y / Z)
+                    colour: colors[i],                    // pin colour
                     access: Grasshopper2.Parameters.Access.Item);
             }
         }

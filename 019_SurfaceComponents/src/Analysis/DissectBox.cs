@@ -20,7 +20,7 @@ namespace SurfaceComponents.Analysis {
         /// </summary>
         public DissectBox() : base(new Nomen("Dissect Box",
                                              "Dissect a box into its base plane and axis intervals.",
-                                             "Surface", "Analysis", 2, Rank.Sixth)) { }
+                                             "Surface", "Analysis", 2, Rank.Obscure)) { }
 
         public DissectBox(GrasshopperIO.IReader reader) : base(reader) { }
 

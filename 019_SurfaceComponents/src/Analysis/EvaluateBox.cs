@@ -18,7 +18,7 @@ namespace SurfaceComponents.Analysis {
     public sealed class EvaluateBox : Component {
         public EvaluateBox() : base(new Nomen("Evaluate Box",
                                               "Compute a set of box properties at normalised $(x,y,z)$ parameters. To wit, the local plane, the nearest corner and the nearest edge.",
-                                              "Surface", "Analysis", 2, Rank.Sixth)) { }
+                                              "Surface", "Analysis", 2, Rank.Obscure)) { }
 
         public EvaluateBox(GrasshopperIO.IReader reader) : base(reader) { }
 
@@ -28,11 +28,11 @@ namespace SurfaceComponents.Analysis {
             box.Set(new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1)));
 
             inputs.AddNumber("X Parameter", "Xt", "Normalised parameter in the box X direction.", new UiNumber(3, .5M, 0, 1),
-                             Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Mandatory);
+                             Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
             inputs.AddNumber("Y Parameter", "Yt", "Normalised parameter in the box Y direction.", new UiNumber(3, .5M, 0, 1),
-                             Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Mandatory);
+                             Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
             inputs.AddNumber("Z Parameter", "Zt", "Normalised parameter in the box Z direction.", new UiNumber(3, .5M, 0, 1),
-                             Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Mandatory);
+                             Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
         }
 
         // ---- outputs ------------------------------------------------------

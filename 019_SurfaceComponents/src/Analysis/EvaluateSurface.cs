@@ -20,7 +20,7 @@ namespace SurfaceComponents.Analysis {
     public sealed class EvaluateSurface : Component {
         public EvaluateSurface() : base(new Nomen("Evaluate Surface",
                                                   "Compute the location and normal direction at a surface locus.",
-                                                  "Surface", "Analysis", 3, Rank.Sixth)) { }
+                                                  "Surface", "Analysis", 3, Rank.Obscure)) { }
 
         public EvaluateSurface(GrasshopperIO.IReader reader) : base(reader) { }
 

@@ -22,7 +22,7 @@ namespace SurfaceComponents.Analysis {
     public sealed class InflateSurface : Component {
         public InflateSurface() : base(new Nomen("Inflate Surface",
                                                  "Inflate a surface by moving its control points up to a set of obstacles.",
-                                                 "Surface", "Modifier", 2, Rank.Sixth)) { }
+                                                 "Surface", "Modifier", 2, Rank.Obscure)) { }
 
         public InflateSurface(GrasshopperIO.IReader reader) : base(reader) { }
 
@@ -33,14 +33,14 @@ namespace SurfaceComponents.Analysis {
             // so the component produces visible output immediately.
             srfItem.Set(NurbsSurface.CreateFromPlane(Plane.WorldZX, new Interval(-5, 5), new Interval(-5, 5), 3, 3, 10, 10));
 
-            var obsItem = inputs.AddGeneric("Obstacles", "Ob", "Obstacle shapes.", Grasshopper2.Parameters.Access.List);
+            var obsItem = inputs.AddGeneric("Obstacles", "Ob", "Obstacle shapes.", Grasshopper2.Parameters.Access.Twig);
             obsItem.Set(new Sphere(new Point3d(0, -2, 0), 5));
 
-            var limField = inputs.AddField("Limit", "Lm", "Optional inflation limit. If omitted, points that do not hit obstacles will not move at all.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Optional);
+            var limField = inputs.AddField("Limit", "Lm", "Optional inflation limit. If omitted, points that do not hit obstacles will not move at all.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
             // Hint only shapes the UI slider; field values outside 0.1..100 are still accepted.
             limField.Hint = new Grasshopper2.UI.UiNumber(2, 1, 0.1M, 100);
 
-            var dirField = inputs.AddField("Direction", "Dr", "Optional inflation direction. If omitted, the surface normal will be used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Optional);
+            var dirField = inputs.AddField("Direction", "Dr", "Optional inflation direction. If omitted, the surface normal will be used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
         }
 
         // ---- outputs ------------------------------------------------------
@@ -57,7 +57,7 @@ namespace SurfaceComponents.Analysis {
 
             // Only plain surfaces produce output; a SubD or other result leaves the output empty.
             switch (SurfaceBroker.CastOrConvert(rawSurface, out Surface surface, out var brep, out var subD)) {
-                case SurfaceLikeType.Surface:
+                case SurfaceLikeType.Surf:
                     access.SetItem(0, Inflate(surface, rawObstacles, limitField, dirField));
                     break;
                 case SurfaceLikeType.SubD:

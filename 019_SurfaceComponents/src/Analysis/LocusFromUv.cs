@@ -23,10 +23,10 @@ namespace SurfaceComponents.Analysis
         public LocusFromUv() : base(
           new Nomen(
             name: "Locus From UV",
-            description: "Create a surface locus out of a UV parameter and an optional face index.",
-            domain: "Surface",
-            subdomain: "Analysis",
-            idx: 3))
+            info: "Create a surface locus out of a UV parameter and an optional face index.",
+            chapter: "Surface",
+            section: "Analysis",
+            slot: 3))
         { }
         public LocusFromUv(IReader reader) : base(reader) { }
 

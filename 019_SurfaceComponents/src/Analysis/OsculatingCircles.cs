@@ -27,10 +27,10 @@ namespace SurfaceComponents.Analysis
         public OsculatingCircles() : base(
           new Nomen(
             name: "Curvature Circles",
-            description: "Compute finite fragments of the osculating circles at a surface locus.",
-            domain: "Surface",
-            subdomain: "Analysis",
-            idx: 3))
+            info: "Compute finite fragments of the osculating circles at a surface locus.",
+            chapter: "Surface",
+            section: "Analysis",
+            slot: 3))
         { }
         public OsculatingCircles(IReader reader) : base(reader) { }
 

@@ -29,10 +29,10 @@ namespace SurfaceComponents.Analysis
         public PrincipalCurvatures() : base(
           new Nomen(
             name: "Principal Curvatures",
-            description: "Compute the principal curvatures at a surface locus.",
-            domain: "Surface",
-            subdomain: "Analysis",
-            idx: 3))
+            info: "Compute the principal curvatures at a surface locus.",
+            chapter: "Surface",
+            section: "Analysis",
+            slot: 3))
         { }
         public PrincipalCurvatures(IReader reader) : base(reader) { }
 

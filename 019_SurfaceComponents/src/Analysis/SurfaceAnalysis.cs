@@ -4,14 +4,11 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using IReader = GrasshopperIO.IReader;
 using IWriter = GrasshopperIO.IWriter;
-using IContext = GrasshopperIO.IContext;
-using IIoForge = GrasshopperIO.IIoForge;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.Extensions;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Types.Standard;
 
 namespace SurfaceComponents.Analysis
 {
@@ -19,7 +16,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-5aae-471b-9ba6-e098bf15a15c")]
   public sealed class SurfaceGeodesic : Component
   {
-    public SurfaceGeodesic() : base(new("Surface Geodesic", "Find the shortest curve connecting two points on a surface.", "Surface", "Analysis", 19, Rank.Normal)) { }
+    public SurfaceGeodesic() : base(new Nomen("Surface Geodesic", "Find the shortest curve connecting two points on a surface.", "Surface", "Analysis", 19, Rank.Normal)) { }
     public SurfaceGeodesic(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -62,7 +59,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-d6d6-489c-b241-9f7615023ae0")]
   public sealed class SurfaceInnermostPoint : Component
   {
-    public SurfaceInnermostPoint() : base(new("Surface Innermost Point", "Find the innermost point on a surface interior.", "Surface", "Analysis", 20, Rank.Normal)) { }
+    public SurfaceInnermostPoint() : base(new Nomen("Surface Innermost Point", "Find the innermost point on a surface interior.", "Surface", "Analysis", 20, Rank.Normal)) { }
     public SurfaceInnermostPoint(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -84,7 +81,7 @@ namespace SurfaceComponents.Analysis
       Brep brep = null;
       switch (SurfaceBroker.CastOrConvert(value, out var surface, out var b, out var subd))
       {
-        case SurfaceLikeType.NurbsSurface:
+        case SurfaceLikeType.Surf:
           brep = surface.ToBrep();
           break;
 
@@ -112,7 +109,7 @@ namespace SurfaceComponents.Analysis
         precision = brep.GetBoundingBox(true).Diagonal.Length * 0.01;
 
       Point2d uv = default;
-      var point = brep.Faces[0].PointOnInterior(precision, ref uv);
+      var point = brep.Faces[0].PointOnInterior(precision, out uv);
       // PointOnInterior returns uv in face parameter space. It is normalised to 0 to 1 per
       // direction because the locus is built with FromNormalised. The locus uses face index 0,
       // which matches the single face.
@@ -128,7 +125,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-2787-4703-8b0d-9b6d5123a7c6")]
   public sealed class SurfaceIsoCurves : Component
   {
-    public SurfaceIsoCurves() : base(new("Surface Isocurves", "Extract the surface isocurves coincident with a given locus. The isocurves will be limited to the interior of trimmed surfaces.", "Surface", "Analysis", 19, Rank.Normal)) { }
+    public SurfaceIsoCurves() : base(new Nomen("Surface Isocurves", "Extract the surface isocurves coincident with a given locus. The isocurves will be limited to the interior of trimmed surfaces.", "Surface", "Analysis", 19, Rank.Normal)) { }
     public SurfaceIsoCurves(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -152,7 +149,7 @@ namespace SurfaceComponents.Analysis
 
       switch (style)
       {
-        case SurfaceLikeType.NurbsSurface:
+        case SurfaceLikeType.Surf:
           if (!locus.ResolveToParameter(surface, out double su, out double sv)) { access.AddError("Invalid Locus", "Locus could not be resolved."); return; }
 
           // Direction 0 gives the curve of constant V, so it runs along U, and it is taken at the
@@ -214,7 +211,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-35e9-4b1b-9190-257d8025f898")]
   public sealed class SurfaceKnotVectors : Component
   {
-    public SurfaceKnotVectors() : base(new("Surface Knot Vectors", "Extract the knot vectors of a NURBS surface.", "Surface", "Analysis", 20, Rank.Normal)) { }
+    public SurfaceKnotVectors() : base(new Nomen("Surface Knot Vectors", "Extract the knot vectors of a NURBS surface.", "Surface", "Analysis", 20, Rank.Normal)) { }
     public SurfaceKnotVectors(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -260,7 +257,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-ea67-460a-a3ae-c859b75cd619")]
   public sealed class SurfacePlanarity : Component, IPinCushion
   {
-    public SurfacePlanarity() : base(new("Surface Planarity", "Determine the planarity of a surface.", "Surface", "Analysis", 20, Rank.Normal)) { }
+    public SurfacePlanarity() : base(new Nomen("Surface Planarity", "Determine the planarity of a surface.", "Surface", "Analysis", 20, Rank.Normal)) { }
     public SurfacePlanarity(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -292,7 +289,7 @@ namespace SurfaceComponents.Analysis
 
       Plane plane = default;
       double error = default;
-      assistant.IsPlanar(surface, ref plane, ref error);
+      assistant.IsPlanar(surface, out plane, out error);
 
       // The surface counts as planar when the deviation returned by IsPlanar is at most the
       // tolerance, so a tolerance of 0 only accepts an exact fit. The plane is output either way.
@@ -305,7 +302,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-5edf-4794-931f-97b75978698e")]
   public sealed class SurfacePointCount : Component
   {
-    public SurfacePointCount() : base(new("Surface Point Count", "Extract the U and V control-point count of a surface.", "Surface", "Analysis", 20, Rank.Normal)) { }
+    public SurfacePointCount() : base(new Nomen("Surface Point Count", "Extract the U and V control-point count of a surface.", "Surface", "Analysis", 20, Rank.Normal)) { }
     public SurfacePointCount(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -340,7 +337,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-5b39-45c0-8ebb-c2437985c63f")]
   public sealed class SurfaceTrimDomains : Component
   {
-    public SurfaceTrimDomains() : base(new("Surface Interior Domains", "Extract the domains on the interior of a natural or trimmed surface, starting at a given locus.", "Surface", "Analysis", 20, Rank.Normal)) { }
+    public SurfaceTrimDomains() : base(new Nomen("Surface Interior Domains", "Extract the domains on the interior of a natural or trimmed surface, starting at a given locus.", "Surface", "Analysis", 20, Rank.Normal)) { }
     public SurfaceTrimDomains(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -366,7 +363,7 @@ namespace SurfaceComponents.Analysis
 
       switch (style)
       {
-        case SurfaceLikeType.NurbsSurface:
+        case SurfaceLikeType.Surf:
           // A natural surface has no faces. A locus that names a face index of zero or more is
           // refused, while a negative index or no index at all is taken as the surface itself.
           if (locus.IndexCount > 0)
@@ -461,7 +458,7 @@ namespace SurfaceComponents.Analysis
   [GrasshopperIO.IoId("00000000-8f54-4a06-b3d2-232918883e23")]
   public sealed class SurfaceUVDirections : Component
   {
-    public SurfaceUVDirections() : base(new("Surface UV Directions", "Compute the U and V directions at a surface locus.", "Surface", "Analysis", 3, Rank.Normal)) { }
+    public SurfaceUVDirections() : base(new Nomen("Surface UV Directions", "Compute the U and V directions at a surface locus.", "Surface", "Analysis", 3, Rank.Normal)) { }
     public SurfaceUVDirections(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs)
@@ -487,7 +484,7 @@ namespace SurfaceComponents.Analysis
       var pos = assistant.EvaluatePosition(surface, location);
 
       Vector3d u = default, v = default;
-      if (!assistant.EvaluateUV(surface, location, ref u, ref v)) { access.AddError("Unsupported Surface", "The U and V directions could not be determined for this surface at this locus."); return; }
+      if (!assistant.EvaluateUV(surface, location, out u, out v)) { access.AddError("Unsupported Surface", "The U and V directions could not be determined for this surface at this locus."); return; }
 
       // Each vector carries its evaluation point as anchor metadata, so it is drawn starting at
       // the locus rather than at the origin.

@@ -24,7 +24,7 @@ namespace SurfaceComponents.Analysis
 		/// <summary>
 		/// Initialises a new instance of the <see cref="SurfaceBoundary"/> class.
 		/// </summary>
-		public SurfaceBoundary() : base(new Nomen("Surface Boundary", "Find the boundary curves of a surface.", category: "Surface", subCategoryName: "Analysis", setNumber: 19, rank: Rank.Center))
+		public SurfaceBoundary() : base(new Nomen("Surface Boundary", "Find the boundary curves of a surface.", chapter: "Surface", section: "Analysis", slot: 19, rank: Rank.Important))
 		{
 		}
 
@@ -70,7 +70,7 @@ namespace SurfaceComponents.Analysis
 			// both outputs unset.
 			switch (SurfaceBroker.CastOrConvert(surface, out Surface ns, out Brep b, out SubD sd))
 			{
-				case SurfaceLikeType.NurbsSurface:
+				case SurfaceLikeType.Surf:
 				{
 					// The four iso-curves run bottom, right, top, left so each one's start can
 					// meet the previous one's end in Combine.

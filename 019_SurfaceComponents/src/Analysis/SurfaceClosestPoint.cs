@@ -20,8 +20,8 @@ namespace SurfaceComponents.Analysis
 		/// <summary>
 		/// Initialises a new instance of the <see cref="SurfaceClosestPoint"/> class.
 		/// </summary>
-		public SurfaceClosestPoint() : base(new Nomen("Surface Closest Point", "Find the surface locus which most closely approaches a point.", category: "Surface",
-		                                              subCategoryName: "Analysis", setNumber: 0, rank: Rank.Center))
+		public SurfaceClosestPoint() : base(new Nomen("Surface Closest Point", "Find the surface locus which most closely approaches a point.", chapter: "Surface",
+		                                              section: "Analysis", slot: 0, rank: Rank.Important))
 		{
 		}
 

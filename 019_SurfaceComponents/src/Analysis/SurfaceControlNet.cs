@@ -6,7 +6,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Graphs;
 using Grasshopper2.UI;
@@ -27,8 +27,8 @@ namespace SurfaceComponents.Analysis
 		/// <summary>
 		/// Initialises a new instance of the <see cref="SurfaceControlNet"/> class.
 		/// </summary>
-		public SurfaceControlNet() : base(new Nomen("Surface Control Net", "Create a node-edge graph out of the control net of a surface.", category: "Surface",
-		                                            subCategoryName: "Analysis", setNumber: 20, rank: Rank.SuperUltra))
+		public SurfaceControlNet() : base(new Nomen("Surface Control Net", "Create a node-edge graph out of the control net of a surface.", chapter: "Surface",
+		                                            section: "Analysis", slot: 20, rank: Rank.Vital))
 		{
 		}
 
@@ -69,7 +69,7 @@ namespace SurfaceComponents.Analysis
 			// Only the out value matching the returned kind is used in each branch.
 			switch (SurfaceBroker.CastOrConvert(surface, out Surface ns, out Brep b, out SubD sd))
 			{
-				case SurfaceLikeType.NurbsSurface:
+				case SurfaceLikeType.Surf:
 					access.SetItem(0, ToGraph(ns));
 					return;
 

@@ -22,7 +22,7 @@ namespace SurfaceComponents.Analysis
 		/// Initialises a new instance of the <see cref="SurfaceControlPoint"/> class.
 		/// </summary>
 		public SurfaceControlPoint() : base(new Nomen("Surface Control Point", "Extract the data associated with the indexed NURBS surface control point.",
-		                                              category: "Surface", subCategoryName: "Analysis", setNumber: 20, rank: Rank.SuperUltra))
+		                                              chapter: "Surface", section: "Analysis", slot: 20, rank: Rank.Vital))
 		{
 		}
 
@@ -54,7 +54,7 @@ namespace SurfaceComponents.Analysis
 		{
 			outputs.AddPoint("Location", "Pt", "Location of control point.");
 			outputs.AddNumber("Weight", "Wg", "Weight of control point.");
-			outputs.AddPoint("Greville", "Gr", "UV coordinate of greville point underneath the control point.").Display = ObjectDisplay.None;
+			outputs.AddPoint("Greville", "Gr", "UV coordinate of greville point underneath the control point.").Display = ObjectDisplay.Hidden;
 		}
 
 		/// <summary>

@@ -24,10 +24,10 @@ namespace SurfaceComponents.Analysis
         public SurfaceCurvature() : base(
           new Nomen(
             name: "Surface Curvature",
-            description: "Compute the Gaussian and Mean curvatures at a surface locus.",
-            domain: "Surface",
-            subdomain: "Analysis",
-            idx: 3))
+            info: "Compute the Gaussian and Mean curvatures at a surface locus.",
+            chapter: "Surface",
+            section: "Analysis",
+            slot: 3))
         { }
         public SurfaceCurvature(IReader reader) : base(reader) { }
 

@@ -18,8 +18,8 @@ namespace SurfaceComponents.Analysis
 		/// <summary>
 		/// Initialises a new instance of the <see cref="SurfaceDegrees"/> class.
 		/// </summary>
-		public SurfaceDegrees() : base(new Nomen("Surface Degrees", "Extract the U and V degrees of a surface.", category: "Surface", subCategoryName: "Analysis",
-		                                         setNumber: 20, rank: Rank.SuperUltra))
+		public SurfaceDegrees() : base(new Nomen("Surface Degrees", "Extract the U and V degrees of a surface.", chapter: "Surface", section: "Analysis",
+		                                         slot: 20, rank: Rank.Vital))
 		{
 		}
 

@@ -23,8 +23,8 @@ namespace SurfaceComponents.Analysis
         /// Initialises a new instance of the <see cref="SurfaceDomainTrim"/> class.
         /// </summary>
         public SurfaceDomainTrim() : base(new Nomen("UV Trim",
-            "Trim a surface using subsets of the U and V domains.", category: "Surface", subCategoryName: "Modifier",
-            setNumber: 2, rank: Rank.SuperUltra))
+            "Trim a surface using subsets of the U and V domains.", chapter: "Surface", section: "Modifier",
+            slot: 2, rank: Rank.Vital))
         {
         }
 
@@ -45,9 +45,9 @@ namespace SurfaceComponents.Analysis
             inputs.AddSurface("Surface", "Sf", "Surface for $(u,v)$ trimmed domain extraction.").Set(
                 new PlaneSurface(Plane.WorldXY, new Interval(-3, 3), new Interval(-3, 3)));
             inputs.AddInterval("U Domain", "Du", "Optional trimming domain for the surface U direction.",
-                requirement: Requirement.Optional);
+                requirement: Requirement.MayBeMissing);
             inputs.AddInterval("V Domain", "Dv", "Optional trimming domain for the surface V direction.",
-                requirement: Requirement.Optional);
+                requirement: Requirement.MayBeMissing);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace SurfaceComponents.Analysis
 
             switch (SurfaceBroker.CastOrConvert(surface, out Surface ns, out Brep brep, out SubD _))
             {
-                case SurfaceLikeType.NurbsSurface:
+                case SurfaceLikeType.Surf:
                     TrimSurface(access, ns, gotU, u, gotV, v);
                     break;
 

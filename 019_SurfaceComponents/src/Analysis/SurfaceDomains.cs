@@ -18,8 +18,8 @@ namespace SurfaceComponents.Analysis
 		/// <summary>
 		/// Initialises a new instance of the <see cref="SurfaceDomains"/> class.
 		/// </summary>
-		public SurfaceDomains() : base(new Nomen("Surface Domains", "Extract the U and V domains of a surface.", category: "Surface", subCategoryName: "Analysis",
-		                                         setNumber: 20, rank: Rank.SuperUltra))
+		public SurfaceDomains() : base(new Nomen("Surface Domains", "Extract the U and V domains of a surface.", chapter: "Surface", section: "Analysis",
+		                                         slot: 20, rank: Rank.Vital))
 		{
 		}
 

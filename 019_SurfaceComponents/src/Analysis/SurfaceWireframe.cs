@@ -71,23 +71,23 @@ namespace SurfaceComponents.Analysis
         {
             outputs.AddCurve("Wireframe", "Wf",
               "Complete wireframe containing all the curves implied by the given density.",
-              "Wireframe", OpenColor.Gray5);
+              "Wireframe", OpenColor.Gray5, Access.Twig);
 
             outputs.AddHiddenCurve("Naked Edges", "En",
               "All the naked edges in the wireframe.",
-              "Edges", OpenColor.Pink7);
+              "Edges", OpenColor.Pink7, Access.Twig);
             outputs.AddHiddenCurve("Creased Edges", "Ec",
               "All the sharp interior edges in the wireframe.",
-              "Edges", OpenColor.Blue6);
+              "Edges", OpenColor.Blue6, Access.Twig);
             outputs.AddHiddenCurve("Tangent Edges", "Et",
               "All the smooth interior edges in the wireframe.",
-              "Edges", OpenColor.Cyan6);
+              "Edges", OpenColor.Cyan6, Access.Twig);
             outputs.AddHiddenCurve("U Curves ", "Cu",
               "All isocurves in the u-direction in the wireframe.",
-              "Isocurves", OpenColor.Red6);
+              "Isocurves", OpenColor.Red6, Access.Twig);
             outputs.AddHiddenCurve("V Curves", "Cv",
               "All isocurves in the v-direction in the wireframe.",
-              "Isocurves", OpenColor.Lime6);
+              "Isocurves", OpenColor.Lime6, Access.Twig);
 
             outputs[1].CustomValues.Set("__icon", "WireframeNaked");
             outputs[2].CustomValues.Set("__icon", "WireframeCreased");
@@ -113,7 +113,7 @@ namespace SurfaceComponents.Analysis
             object surfaceGoo; access.GetItem(0, out surfaceGoo);
             int density; access.GetItem(1, out density);
 
-            access.GetTolerance(ref angularTolerance);
+            access.GetTolerance(out angularTolerance);
 
             // Computation
             Surface surface;
@@ -123,9 +123,9 @@ namespace SurfaceComponents.Analysis
             SurfaceLikeType surfaceType = SurfaceBroker.CastOrConvert(surfaceGoo, out surface, out surfaceB, out surfaceD);
             switch (surfaceType)
             {
-              case SurfaceLikeType.Surface:
+              case SurfaceLikeType.Surf:
               case SurfaceLikeType.Brep:
-                  if (surfaceType == SurfaceLikeType.Surface)
+                  if (surfaceType == SurfaceLikeType.Surf)
                       surfaceB = surface.ToBrep();
 
                   // A list is built when the density puts its category in the wireframe or its own

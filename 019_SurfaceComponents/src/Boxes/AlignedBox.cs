@@ -6,9 +6,8 @@ using Grasshopper2.Data;
 using Rhino.Geometry;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
-using Grasshopper2.Functional;
 
 using System;
 using System.Collections.Generic;
@@ -36,7 +35,7 @@ public sealed class AlignedBox : Component
     protected override void AddInputs(InputAdder inputs)
     {
         inputs.AddPlane("Plane", "Pl", "Alignment plane for bounding box.").Set(Plane.WorldXY);
-        inputs.AddPoint("Points", "Pt", "Points to contain in the bounding box.", Access.List).Set(Point3d.Origin, new Point3d(1, 0, 0), new Point3d(0.5, 1, 1));
+        inputs.AddPoint("Points", "Pt", "Points to contain in the bounding box.", Access.Twig).Set(Point3d.Origin, new Point3d(1, 0, 0), new Point3d(0.5, 1, 1));
     }
 
     protected override void AddOutputs(OutputAdder outputs) =>

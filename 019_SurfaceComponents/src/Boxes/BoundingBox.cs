@@ -1,9 +1,8 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Functional;
 using Grasshopper2.Parameters;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
@@ -39,7 +38,7 @@ public sealed class BoundingBox : Component
             new Line(2.0, 2.0, 2.0, 3.0, 3.0, 3.0),
             new Sphere(new Point3d(3.0, -2.0, -1.0), 2.0));
         inputs.AddPlane("Plane", "Pl", "Bounding box aligment plane.").Set(Plane.WorldXY);
-        inputs[0].AccessVariability = AccessVariability.Multiple;
+        inputs[0].AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
     }
 
     protected override void AddOutputs(OutputAdder outputs) =>
@@ -54,7 +53,7 @@ public sealed class BoundingBox : Component
                 access.GetItem(0, out object ielement);
                 elements.Add(ielement);
                 break;
-            case Grasshopper2.Parameters.Access.List:
+            case Grasshopper2.Parameters.Access.Twig:
                 access.GetITwig(0, out ITwig ilist);
                 elements.AddRange(ilist.NonNullItems);
                 break;
@@ -74,7 +73,7 @@ public sealed class BoundingBox : Component
         foreach (var element in elements)
         {
             // The assistant is reused across elements and swapped only when the type changes.
-            access.VerifyAssistant(element, ref ass);
+            access.VerifyAssistant(element, out ass);
 
             if (!ass.ZupportsTransformBox)
                 access.AddWarning("Unmeasurable data type.", "'" +

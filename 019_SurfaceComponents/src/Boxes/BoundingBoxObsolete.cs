@@ -10,7 +10,7 @@ using GrasshopperIO;
 using Grasshopper2.Data;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 
 namespace SurfaceComponents.Boxes;
 
@@ -41,7 +41,7 @@ public sealed class BoundingBoxObsolete : Component
             new Sphere(new Point3d(3.0, -2.0, -1.0), 2.0));
         // Lets the input switch between item, list and tree access; Process gathers the values
         // according to whichever is active.
-        inputs[0].AccessVariability = AccessVariability.Multiple;
+        inputs[0].AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
     }
 
     protected override void AddOutputs(OutputAdder outputs) => outputs.AddBox("Box", "Bx", "Bounding box, or boxes, for shapes.");
@@ -57,7 +57,7 @@ public sealed class BoundingBoxObsolete : Component
                 access.GetItem(0, out object ielement);
                 elements.Add(ielement);
                 break;
-            case Grasshopper2.Parameters.Access.List:
+            case Grasshopper2.Parameters.Access.Twig:
                 access.GetITwig(0, out ITwig ilist);
                 elements.AddRange(ilist.NonNullItems);
                 break;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
@@ -45,15 +44,15 @@ namespace SurfaceComponents.Boxes
 
             var width = inputs.AddField("Width", "W",
               "Width of box along corner plane x-axis.",
-              new UiNumber(2, min: 0.1m, max: 100m));
+              new UiNumber(2, 1m, lower: 0.1m, upper: 100m));
 
             var depth = inputs.AddField("Depth", "D",
              "Depth of box along corner plane y-axis.",
-             new UiNumber(2, min: 0.1m, max: 100m));
+             new UiNumber(2, 1m, lower: 0.1m, upper: 100m));
 
             var height = inputs.AddField("Height", "H",
              "Height of box along corner plane z-axis.",
-             new UiNumber(2, min: 0.1m, max: 100m));
+             new UiNumber(2, 1m, lower: 0.1m, upper: 100m));
         }
 
         protected override void AddOutputs(OutputAdder outputs)

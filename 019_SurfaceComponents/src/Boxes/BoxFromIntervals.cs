@@ -1,5 +1,4 @@
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
@@ -22,7 +21,7 @@ namespace SurfaceComponents.Boxes
     public BoxFromIntervals()
       : base(new Grasshopper2.UI.Nomen("Box From Intervals", "Create a box out of $(x,y,z)$ intervals.",
         "Surface", "Primitive", 10,
-        Grasshopper2.UI.Rank.Special))
+        Grasshopper2.UI.Rank.Important))
     {
     }
 

@@ -1,5 +1,4 @@
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
@@ -24,7 +23,7 @@ namespace SurfaceComponents.Boxes
     public BoxFromRectangle()
       : base(new Grasshopper2.UI.Nomen("Box From Rectangle", "Create a box from an XY rectangle and an elevation interval.",
         "Surface", "Primitive", 10,
-        Grasshopper2.UI.Rank.Special))
+        Grasshopper2.UI.Rank.Important))
     {
     }
 

@@ -1,7 +1,6 @@
 using System;
 
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI.Icon;

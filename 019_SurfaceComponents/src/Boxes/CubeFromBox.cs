@@ -1,5 +1,4 @@
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using GrasshopperIO;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
@@ -47,7 +46,7 @@ namespace SurfaceComponents.Boxes
         "Point(s)", "Pt", "Point or points to include.");
       // The point input accepts either a single point or a twig, and Process branches on which
       // access mode is active.
-      point.AccessVariability = AccessVariability.ConstantOrCurve;
+      point.AccessVariability = AccessVariability.ItemsAndTwigs;
       point.Set(new Point3d(2.0, 0.0, 0.0));
     }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
@@ -48,7 +47,7 @@ namespace SurfaceComponents.Boxes
 
       Parameter<Point3d> points = inputs.AddPoint(
         "Points", "Pt", "Points at which to split.",
-        Access.Twig, Requirement.PropertyNull);
+        Access.Twig, Requirement.MayBeNull);
       points.Set(new Point3d(0.5, 0.5, 0.5), new Point3d(1.0, 0.5, 0.5));
     }
 

@@ -28,10 +28,10 @@ namespace SurfaceComponents.Boxes
         public SplitBoxY() : base(
           new Nomen(
             name: "Split Box Y",
-            description: "Split a box into smaller boxes along the y-direction.",
-            domain: "Surface",
-            subdomain: "Primitive",
-            idx: 11))
+            info: "Split a box into smaller boxes along the y-direction.",
+            chapter: "Surface",
+            section: "Primitive",
+            slot: 11))
         { }
         public SplitBoxY(IReader reader) : base(reader) { }
 

@@ -28,10 +28,10 @@ namespace SurfaceComponents.Boxes
         public SplitBoxZ() : base(
           new Nomen(
             name: "Split Box Z",
-            description: "Split a box into smaller boxes along the z-direction.",
-            domain: "Surface",
-            subdomain: "Primitive",
-            idx: 11))
+            info: "Split a box into smaller boxes along the z-direction.",
+            chapter: "Surface",
+            section: "Primitive",
+            slot: 11))
         { }
         public SplitBoxZ(IReader reader) : base(reader) { }
 

@@ -18,7 +18,7 @@ namespace SurfaceComponents.Breps
     public sealed class CapHoles : Component, IPinCushion
     {
         public CapHoles()
-        : base(new Nomen("Cap Holes", "Cap all planar holes in a surface.", "Surface", "Modifier", 2, Rank.Primary))
+        : base(new Nomen("Cap Holes", "Cap all planar holes in a surface.", "Surface", "Modifier", 2, Rank.Vital))
         { }
 
         public CapHoles(IReader reader)
@@ -57,7 +57,7 @@ namespace SurfaceComponents.Breps
             access.GetItemWithSurfaceAssistant(0, out object surface, out var assistant);
             access.GetTolerance(out double tolerance);
             Angle angular = default;
-            access.GetTolerance(ref angular);
+            access.GetTolerance(out angular);
 
             if (assistant.IsClosed(surface))
             {

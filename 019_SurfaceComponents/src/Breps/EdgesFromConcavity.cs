@@ -30,7 +30,7 @@ namespace SurfaceComponents.Breps
         public EdgesFromConcavity() : base(new Nomen("Edges From Concavity",
           "Classify all surface edges based on concavity, convexity, or lack thereof.",
           "Surface", "Topology",
-          10, Rank.Tertiary))
+          10, Rank.Normal))
         { }
 
         public EdgesFromConcavity(IReader reader) : base(reader) { }
@@ -55,11 +55,11 @@ namespace SurfaceComponents.Breps
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Convex Edges", "Cv", "Indices of all convex edges.", Access.List);
-            outputs.AddInteger("Concave Edges", "Cc", "Indices of all concave edges.", Access.List);
-            outputs.AddInteger("Mixed Edges", "Mx", "Indices of all edges with mixed concavity.", Access.List);
-            outputs.AddInteger("Tangent Edges", "Tn", "Indices of all tangent edges.", Access.List);
-            outputs.AddInteger("Naked Edged", "Nk", "Indices of all naked edges.", Access.List);
+            outputs.AddInteger("Convex Edges", "Cv", "Indices of all convex edges.", Access.Twig);
+            outputs.AddInteger("Concave Edges", "Cc", "Indices of all concave edges.", Access.Twig);
+            outputs.AddInteger("Mixed Edges", "Mx", "Indices of all edges with mixed concavity.", Access.Twig);
+            outputs.AddInteger("Tangent Edges", "Tn", "Indices of all tangent edges.", Access.Twig);
+            outputs.AddInteger("Naked Edged", "Nk", "Indices of all naked edges.", Access.Twig);
         }
 
         IEnumerable<Guid> IPinCushion.SupportedPins
@@ -74,7 +74,7 @@ namespace SurfaceComponents.Breps
             access.GetItem(0, out object geometry);
             // With no pin attached the tolerance is zero, so any nonzero concavity counts as
             // convex or concave rather than tangent.
-            access.GetPin(AngularTolerancePin.Id, out Angle angle, Angle.Zero); // Default to Zero
+            if (!access.GetItem(AngularTolerancePin.Id, out Angle angle)) angle = Angle.FromRadians(0.0); // Default to Zero
 
             // adjust angle tolerance to be exact
             angle = angle.Reduced;
@@ -197,7 +197,7 @@ namespace SurfaceComponents.Breps
             // 2. Logic
             switch (SurfaceBroker.CastOrConvert(geometry, out var i_srf, out var i_brep, out var i_subd))
             {
-                case SurfaceLikeType.Surface:
+                case SurfaceLikeType.Surf:
                     foreach (var edge in i_srf.ToBrep().Edges)
                         CategoriseBrep(edge);
                     break;

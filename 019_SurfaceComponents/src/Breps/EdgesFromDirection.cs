@@ -27,7 +27,7 @@ namespace SurfaceComponents.Breps
         public EdgesFromDirection() : base(new Nomen("Edges From Direction",
                                                      "Find all surface edges parallel or anti-parallel with a given direction.",
                                                      "Surface", "Topology",
-                                                     10, Rank.Tertiary)) { }
+                                                     10, Rank.Normal)) { }
 
         public EdgesFromDirection(IReader reader) : base(reader) { }
 
@@ -41,9 +41,9 @@ namespace SurfaceComponents.Breps
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddCurve("Edge curves", "Cr", "Curves of found edges.", Access.List);
-            outputs.AddInteger("Edge indices", "Ix", "Indices of found edges.", Access.List);
-            outputs.AddAngle("Angular Deviation", "Dv", "Largest measured angular deviation between the edge and the given direction.", Access.List);
+            outputs.AddCurve("Edge curves", "Cr", "Curves of found edges.", Access.Twig);
+            outputs.AddInteger("Edge indices", "Ix", "Indices of found edges.", Access.Twig);
+            outputs.AddAngle("Angular Deviation", "Dv", "Largest measured angular deviation between the edge and the given direction.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -111,7 +111,7 @@ namespace SurfaceComponents.Breps
 
             switch (SurfaceBroker.CastOrConvert(geometry, out var i_srf, out var i_brep, out var i_subd))
             {
-                case SurfaceLikeType.Surface:
+                case SurfaceLikeType.Surf:
                     // A plain surface has no edge list, so its four boundary isocurves stand in
                     // for the edges, numbered 0 to 3 from West.
                     Parallel(i_srf.IsoCurve(IsoStatus.West), 0);

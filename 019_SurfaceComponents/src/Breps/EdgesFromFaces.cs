@@ -26,7 +26,7 @@ namespace SurfaceComponents.Breps
         public EdgesFromFaces() : base(new Nomen("Edges From Faces",
                                                  "Find all surface edges adjacent to a given set of faces.",
                                                  "Surface", "Topology",
-                                                 30, Rank.Tertiary)) { }
+                                                 30, Rank.Normal)) { }
 
         public EdgesFromFaces(IReader reader) : base(reader) { }
 
@@ -34,13 +34,13 @@ namespace SurfaceComponents.Breps
         {
             inputs.AddSurface("Surface", "Sf", "Surface for edge search.", Access.Item)
                   .Set(new Box(Plane.WorldXY, new Interval(0, 5), new Interval(0, 3), new Interval(0, 1)));
-            inputs.AddInteger("Faces", "Fc", "List of face indices.", Access.List)
+            inputs.AddInteger("Faces", "Fc", "List of face indices.", Access.Twig)
                   .Set(0);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddCurve("Edges", "Ed", "Found edge curves.", Access.List);
-            outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.List);
+            outputs.AddCurve("Edges", "Ed", "Found edge curves.", Access.Twig);
+            outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -58,7 +58,7 @@ namespace SurfaceComponents.Breps
             switch (SurfaceBroker.CastOrConvert(geometry, out var i_srf, out var i_brep, out var i_subd))
             {
                  // Index numbering matches EdgesFromDirection: West 0, South 1, East 2, North 3.
-                 case SurfaceLikeType.Surface:
+                 case SurfaceLikeType.Surf:
                     // A single surface has only face 0, which borders all four edges.
                     if (verifier.Contains(0))
                     {

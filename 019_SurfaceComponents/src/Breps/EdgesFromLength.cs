@@ -19,7 +19,7 @@ namespace SurfaceComponents.Breps;
 [IoId("00000000-94f7-40b0-8d06-e7aeada00338")]
 public sealed class EdgesFromLength : Component {
 
-  public EdgesFromLength() : base(new Nomen("Edges From Length", "Find all surface edges whose length falls within given limits.", "Surface", "Topology", 10, Rank.Contributions)) { }
+  public EdgesFromLength() : base(new Nomen("Edges From Length", "Find all surface edges whose length falls within given limits.", "Surface", "Topology", 10, Rank.Normal)) { }
   public EdgesFromLength(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs) {
@@ -32,8 +32,8 @@ public sealed class EdgesFromLength : Component {
   }
 
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddCurve("Edge curves", "Cr", "Found edge curves.", Access.List);
-    outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.List);
+    outputs.AddCurve("Edge curves", "Cr", "Found edge curves.", Access.Twig);
+    outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access) {
@@ -71,7 +71,7 @@ public sealed class EdgesFromLength : Component {
     }
 
     switch (SurfaceBroker.CastOrConvert(csf, out var srf, out var brp, out var sub)) {
-      case SurfaceLikeType.Surface:
+      case SurfaceLikeType.Surf:
         // A plain surface has four boundary isocurves, numbered West 0, East 1, South 2, North 3.
         // A null isocurve is skipped by Measure.
         Measure(srf!.IsoCurve(IsoStatus.West), 0);

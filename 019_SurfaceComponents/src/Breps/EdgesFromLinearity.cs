@@ -20,7 +20,7 @@ namespace SurfaceComponents.Breps;
 [IoId("00000000-77b7-42aa-9bd8-dbc718ebeb7e")]
 public sealed class EdgesFromLinearity : Component {
 
-  public EdgesFromLinearity() : base(new Nomen("Edges From Linearity", "Find all surface edges which are linear within tolerance.", "Surface", "Topology", 10, Rank.Internals)) { }
+  public EdgesFromLinearity() : base(new Nomen("Edges From Linearity", "Find all surface edges which are linear within tolerance.", "Surface", "Topology", 10, Rank.Obscure)) { }
   public EdgesFromLinearity(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs) {
@@ -33,8 +33,8 @@ public sealed class EdgesFromLinearity : Component {
   }
 
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddCurve("Edge curves", "Cr", "Found edge curves.", Access.List);
-    outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.List);
+    outputs.AddCurve("Edge curves", "Cr", "Found edge curves.", Access.Twig);
+    outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access) {
@@ -86,7 +86,7 @@ public sealed class EdgesFromLinearity : Component {
     }
 
     switch (SurfaceBroker.CastOrConvert(csf, out var srf, out var brp, out var sub)) {
-      case SurfaceLikeType.Surface:
+      case SurfaceLikeType.Surf:
         // Isocurve indices match the other edge components: West 0, East 1, South 2, North 3.
         Measure(srf!.IsoCurve(IsoStatus.West), 0);
         Measure(srf.IsoCurve(IsoStatus.East), 1);

@@ -19,7 +19,7 @@ namespace SurfaceComponents.Breps;
 [IoId("00000000-6ef4-48d2-974f-7943ab84cf19")]
 public sealed class EdgesFromPoints : Component, IPinCushion {
 
-  public EdgesFromPoints() : base(new Nomen("Edges From Point", "Find all surface edges coincident with a point.", "Surface", "Topology", 10, Rank.Contributions)) { }
+  public EdgesFromPoints() : base(new Nomen("Edges From Point", "Find all surface edges coincident with a point.", "Surface", "Topology", 10, Rank.Normal)) { }
   public EdgesFromPoints(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs) {
@@ -30,8 +30,8 @@ public sealed class EdgesFromPoints : Component, IPinCushion {
   }
 
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddCurve("Edge curves", "Cr", "Found edge curves.", Access.List);
-    outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.List);
+    outputs.AddCurve("Edge curves", "Cr", "Found edge curves.", Access.Twig);
+    outputs.AddInteger("Edge indices", "Ix", "Found edge indices.", Access.Twig);
   }
 
   /// <inheritdoc/>
@@ -65,7 +65,7 @@ public sealed class EdgesFromPoints : Component, IPinCushion {
     }
 
     switch (SurfaceBroker.CastOrConvert(csf, out var srf, out var brp, out var sub)) {
-      case SurfaceLikeType.Surface:
+      case SurfaceLikeType.Surf:
         var srfW = srf!.IsoCurve(IsoStatus.West);
         var srfE = srf.IsoCurve(IsoStatus.East);
         var srfS = srf.IsoCurve(IsoStatus.South);

@@ -19,7 +19,7 @@ namespace SurfaceComponents.Breps;
 [IoId("00000000-386a-41f9-8851-ee0d0fc51df3")]
 public sealed class FacesFromArea : Component {
 
-  public FacesFromArea() : base(new Nomen("Faces From Area", "Find all surface faces whose areas fall within a given range.", "Surface", "Topology", 11, Rank.Internals)) { }
+  public FacesFromArea() : base(new Nomen("Faces From Area", "Find all surface faces whose areas fall within a given range.", "Surface", "Topology", 11, Rank.Obscure)) { }
   public FacesFromArea(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs) {
@@ -32,8 +32,8 @@ public sealed class FacesFromArea : Component {
   }
 
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.List);
-    outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.List);
+    outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.Twig);
+    outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access) {
@@ -56,7 +56,7 @@ public sealed class FacesFromArea : Component {
     }
 
     switch (SurfaceBroker.CastOrConvert(csf, out var srf, out var brp, out var sub)) {
-      case SurfaceLikeType.Surface:
+      case SurfaceLikeType.Surf:
         // A single surface counts as one face with index 0.
         if (Matches(AreaMassProperties.Compute(srf, true, false, false, false)!.Area)) {
           srfs.Add(srf!);

@@ -19,19 +19,19 @@ namespace SurfaceComponents.Breps;
 [IoId("00000000-7bde-47b8-9eda-010cf79cb5a7")]
 public sealed class FacesFromEdges : Component {
 
-  public FacesFromEdges() : base(new Nomen("Faces From Edges", "Find all surface faces adjacent to a given set of edges.", "Surface", "Topology", 30, Rank.Internals)) { }
+  public FacesFromEdges() : base(new Nomen("Faces From Edges", "Find all surface faces adjacent to a given set of edges.", "Surface", "Topology", 30, Rank.Obscure)) { }
   public FacesFromEdges(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs) {
     inputs.AddSurface("Surface", "Sf", "Surface for face search.", Access.Item)
       .Set(new Box(Plane.WorldXY, new Interval(0.0, 5.0), new Interval(0.0, 3.0), new Interval(0.0, 1.0)));
-    inputs.AddInteger("Edges", "Ed", "List of edge indices.", Access.List)
+    inputs.AddInteger("Edges", "Ed", "List of edge indices.", Access.Twig)
       .Set(0);
   }
 
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.List);
-    outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.List);
+    outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.Twig);
+    outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access) {
@@ -47,7 +47,7 @@ public sealed class FacesFromEdges : Component {
     var hstEds = new HashSet<int>(eds.NonNullItems);
 
     switch (SurfaceBroker.CastOrConvert(csf, out var srf, out var brp, out var sub)) {
-      case SurfaceLikeType.Surface:
+      case SurfaceLikeType.Surf:
         // A plain surface has boundary edges 0 to 3, so any of them selects the single face 0.
         if (hstEds.Contains(0) || hstEds.Contains(1) || hstEds.Contains(2) || hstEds.Contains(3)) {
           srfs.Add(srf!);

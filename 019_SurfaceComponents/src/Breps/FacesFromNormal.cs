@@ -11,7 +11,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Numeric.Compound;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 
@@ -33,7 +32,7 @@ namespace SurfaceComponents.Breps
                "Surface",
                "Topology",
                11,
-               Rank.Surface, null
+               Rank.Normal, null
              ))
     {
     }
@@ -66,8 +65,8 @@ namespace SurfaceComponents.Breps
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.List);
-      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.List);
+      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.Twig);
+      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.Twig);
     }
     #endregion
 
@@ -123,7 +122,7 @@ namespace SurfaceComponents.Breps
 
       switch (SurfaceBroker.CastOrConvert(geo, out Surface surface, out Brep brep, out SubD subd))
       {
-        case SurfaceLikeType.Surface:
+        case SurfaceLikeType.Surf:
 
           // A planar surface has one normal everywhere, so sampling the middle of the domain
           // replaces meshing.

@@ -9,7 +9,6 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Types.Numeric.Compound;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 
@@ -31,7 +30,7 @@ namespace SurfaceComponents.Breps
                "Surface",
                "Topology",
                11,
-               Rank.Surface, null
+               Rank.Normal, null
              ))
     {
     }
@@ -61,8 +60,8 @@ namespace SurfaceComponents.Breps
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Faces", "Fc", "Found face surfaces. When the lower limit exceeds the upper limit, planarities that fall between the limits are omitted instead.", Access.List);
-      outputs.AddInteger("Face indices", "Ix", "Found face indices. When the upper limit is smaller than the lower limit, planarities that fall between the limits are omitted instead.", Access.List);
+      outputs.AddSurface("Faces", "Fc", "Found face surfaces. When the lower limit exceeds the upper limit, planarities that fall between the limits are omitted instead.", Access.Twig);
+      outputs.AddInteger("Face indices", "Ix", "Found face indices. When the upper limit is smaller than the lower limit, planarities that fall between the limits are omitted instead.", Access.Twig);
     }
     #endregion
 
@@ -114,7 +113,7 @@ namespace SurfaceComponents.Breps
 
       switch (SurfaceBroker.CastOrConvert(geo, out Surface surface, out Brep brep, out SubD subd))
       {
-        case SurfaceLikeType.Surface:
+        case SurfaceLikeType.Surf:
 
           // A planar surface has a deviation of 0, so it can skip meshing only when the lower
           // limit is effectively zero. Otherwise it goes through the mesh test.

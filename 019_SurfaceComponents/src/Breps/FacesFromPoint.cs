@@ -29,7 +29,7 @@ namespace SurfaceComponents.Breps
                "Surface",
                "Topology",
                11,
-               Rank.Solid, null
+               Rank.Normal, null
              ))
     {
     }
@@ -56,8 +56,8 @@ namespace SurfaceComponents.Breps
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.List);
-      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.List);
+      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.Twig);
+      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -83,7 +83,7 @@ namespace SurfaceComponents.Breps
 
       switch (SurfaceBroker.CastOrConvert(geo, out Surface surface, out Brep brep, out SubD subd))
       {
-        case SurfaceLikeType.Surface:
+        case SurfaceLikeType.Surf:
 
           // If no closest point can be found, the surface is treated as not touching the point.
           if (!surface.ClosestPoint(pt, out double u, out double v))
@@ -109,7 +109,7 @@ namespace SurfaceComponents.Breps
           {
             // The interior search respects trims, so a point near the untrimmed part of a face's
             // surface is not matched.
-            var ok = face.ClosestPointToInterior(pt, ref s, ref r);
+            var ok = face.ClosestPointToInterior(pt, out s, out r);
 
             if (ok is false)
               continue;

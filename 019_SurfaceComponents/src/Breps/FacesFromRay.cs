@@ -32,7 +32,7 @@ namespace SurfaceComponents.Breps
                "Surface",
                "Topology",
                11,
-               Rank.Solid, null
+               Rank.Normal, null
              ))
     {
     }
@@ -59,8 +59,8 @@ namespace SurfaceComponents.Breps
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.List);
-      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.List);
+      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.Twig);
+      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -85,7 +85,7 @@ namespace SurfaceComponents.Breps
 
       switch (SurfaceBroker.CastOrConvert(surfaceObject, out Surface surface, out Brep brep, out SubD subd))
       {
-        case SurfaceLikeType.Surface:
+        case SurfaceLikeType.Surf:
 
           // A Line is finite, so it is stretched past the bounding box to act as an infinite ray.
           // The 10*t margin keeps hits at the box boundary inside the segment.

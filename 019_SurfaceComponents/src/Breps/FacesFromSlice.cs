@@ -29,7 +29,7 @@ namespace SurfaceComponents.Breps
                "Surface",
                "Topology",
                11,
-               Rank.Surface, null
+               Rank.Normal, null
              ))
     {
     }
@@ -56,8 +56,8 @@ namespace SurfaceComponents.Breps
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.List);
-      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.List);
+      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.Twig);
+      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -82,7 +82,7 @@ namespace SurfaceComponents.Breps
 
       switch (SurfaceBroker.CastOrConvert(geo, out Surface surface, out Brep brep, out SubD subd))
       {
-        case SurfaceLikeType.Surface:
+        case SurfaceLikeType.Surf:
 
           // The surface is turned into a Brep because the plane intersection takes Brep input.
           bool ok = Intersection.BrepPlane(surface.ToBrep(), plane, t, out var curves, out var points);

@@ -19,22 +19,22 @@ namespace SurfaceComponents.Breps
   [Author("JaneDoe")]
   public sealed class FacesFromVisibility : Component, IPinCushion
   {
-    public FacesFromVisibility() : base (new Nomen("Faces From Visibility", "Find all surface faces visible from a given vantage point.", "Surface", "Topology", 11, Rank.Sortable)) { }
+    public FacesFromVisibility() : base (new Nomen("Faces From Visibility", "Find all surface faces visible from a given vantage point.", "Surface", "Topology", 11, Rank.Normal)) { }
     
     public FacesFromVisibility(IReader reader) : base (reader) { }
     #region Arguments
     protected override void AddInputs(InputAdder inputs)
     {
-      IParameter<object> surface = inputs.AddSurface("Surface", "Sf", "Surface for face search.", Access.Item);
+      var surface = inputs.AddSurface("Surface", "Sf", "Surface for face search.", Access.Item);
       surface.Set(new Box(Plane.WorldXY, new Interval(1, 5), new Interval(-1, 3), new Interval(1, 2)));
 
-      IParameter<Point3d> point = inputs.AddPoint("View Point", "Pt", "Vantage point location.", Access.Item);
+      var point = inputs.AddPoint("View Point", "Pt", "Vantage point location.", Access.Item);
       point.Set(Point3d.Origin);
     }
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.List);
-      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.List);
+      outputs.AddSurface("Faces", "Fc", "Found face surfaces.", Access.Twig);
+      outputs.AddInteger("Face indices", "Ix", "Found face indices.", Access.Twig);
     }
     IEnumerable<Guid> IPinCushion.SupportedPins
     {
@@ -144,7 +144,7 @@ namespace SurfaceComponents.Breps
 
       switch(sf_type)
       {
-        case(SurfaceLikeType.Surface):
+        case(SurfaceLikeType.Surf):
           // A single surface has only face 0, so it is returned without a visibility test.
           outSurfaces.Add(surface);
           outIndices.Add(0);
@@ -157,7 +157,7 @@ namespace SurfaceComponents.Breps
             outIndices.Add(ix);
           }
         break;
-        case(SurfaceLikeType.SubDSurface):
+        case(SurfaceLikeType.SubD):
           var facePatches = new SubDFacePatches(subd);
           var activeFaces = new bool[facePatches.Ids.Length];
 
@@ -182,7 +182,7 @@ namespace SurfaceComponents.Breps
             }
           }
         break;
-        case(SurfaceLikeType.Unknown):
+        case(SurfaceLikeType.None):
           access.AddError("Invalid Type", "This surface type is not supported.");
           // Returning here leaves both outputs unset.
           return;

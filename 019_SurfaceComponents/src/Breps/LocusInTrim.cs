@@ -20,15 +20,15 @@ namespace SurfaceComponents.Breps
   [Author("JaneDoe")]
   public sealed class LocusInTrim : Component
   {
-    public LocusInTrim() : base (new Nomen("Locus In Trim", "Test whether a locus is within the boundaries of a surface.", "Surface", "Analysis", 3, Rank.Sortable)) { }
+    public LocusInTrim() : base (new Nomen("Locus In Trim", "Test whether a locus is within the boundaries of a surface.", "Surface", "Analysis", 3, Rank.Normal)) { }
     public LocusInTrim(IReader reader) : base (reader) { }
     #region Arguments
     protected override void AddInputs(InputAdder inputs)
     {
-      IParameter<object> surface = inputs.AddSurface("Surface", "Sf", "Surface to examine.", Access.Item);
+      var surface = inputs.AddSurface("Surface", "Sf", "Surface to examine.", Access.Item);
       surface.Set(new Sphere(Plane.WorldXY, 2));
 
-      IParameter<SurfaceLocus> locus = inputs.AddSurfaceLocus("Locus", "Lc", "Surface locus to test.", Access.Item);
+      var locus = inputs.AddSurfaceLocus("Locus", "Lc", "Surface locus to test.", Access.Item);
       locus.Set(SurfaceLocus.FromNormalised(new Point2d(0.5, 0.5)));
     }
     protected override void AddOutputs(OutputAdder outputs)
@@ -59,10 +59,10 @@ namespace SurfaceComponents.Breps
           access.SetItem(0, includes);
           access.SetItem(1, message);
         break; 
-        case(SurfaceLocusKind.InternalUV):
+        case(SurfaceLocusKind.IntrinsicUV):
         case(SurfaceLocusKind.NormalisedUV):
-        case(SurfaceLocusKind.Isocurve):
-        case(SurfaceLocusKind.NormalisedIsocurve):
+        case(SurfaceLocusKind.IntrinsicUVFace):
+        case(SurfaceLocusKind.NormalisedUVFace):
           // check the uv-parameter for validity    
           includes = CheckLocus(s, locus, out message);
           access.SetItem(0, includes);
@@ -115,7 +115,7 @@ namespace SurfaceComponents.Breps
 
       switch (sf_type)
       {
-        case (SurfaceLikeType.Surface):
+        case (SurfaceLikeType.Surf):
           if (faceIndex != 0)
           {
             message = "The locus face index does not match any of the faces of the surface.";
@@ -124,7 +124,7 @@ namespace SurfaceComponents.Breps
 
           // Raw parameters are checked against the real surface domains; normalised ones only
           // against 0..1, both inclusive.
-          if (locus.Kind is SurfaceLocusKind.InternalUV or SurfaceLocusKind.Isocurve)
+          if (locus.Kind is SurfaceLocusKind.IntrinsicUV or SurfaceLocusKind.IntrinsicUVFace)
           {
             domain = surface.Domain(0);
             if (!domain.IncludesParameter(locus.UV.X))
@@ -142,7 +142,7 @@ namespace SurfaceComponents.Breps
           }
           else
           {
-            // SurfaceLocusKind.NormalisedUV or SurfaceLocusKind.NormalisedIsocurve
+            // SurfaceLocusKind.NormalisedUV or SurfaceLocusKind.NormalisedUVFace
             if (locus.UV.X is < 0 or > 1)
             {
               message = "Locus normalised U-parameter exceeds the surface U-domain.";
@@ -170,7 +170,7 @@ namespace SurfaceComponents.Breps
           double u = locus.UV.X;
           double v = locus.UV.Y;
 
-          if (locus.Kind is SurfaceLocusKind.NormalisedUV or SurfaceLocusKind.NormalisedIsocurve)
+          if (locus.Kind is SurfaceLocusKind.NormalisedUV or SurfaceLocusKind.NormalisedUVFace)
           {
             domain = face.Domain(0);
             // Normalised values are mapped onto the face domain first; for example 0.5 on a
@@ -192,7 +192,7 @@ namespace SurfaceComponents.Breps
             message = $"The locus (uv) coordinate lies on the surface boundary or interior.";
             return true;
           }
-        case (SurfaceLikeType.SubDSurface):
+        case (SurfaceLikeType.SubD):
           // The SubD is converted to a brep and then checked with the Brep rules, so its face
           // index refers to faces of that converted brep.
           brep = SubDSurfaceAssistant.RiskyButCachedBrepConversion(subd);

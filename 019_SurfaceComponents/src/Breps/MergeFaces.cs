@@ -30,7 +30,7 @@ namespace SurfaceComponents.Breps
       }
     }
 
-    public MergeFaces() : base (new Nomen("Merge Faces", "Merge all adjacent coplanar faces of a polysurface.", "Surface", "Modifier", 1, Rank.Sortable)) { }
+    public MergeFaces() : base (new Nomen("Merge Faces", "Merge all adjacent coplanar faces of a polysurface.", "Surface", "Modifier", 1, Rank.Normal)) { }
     public MergeFaces(IReader reader) : base(reader) { }
 
     #region Arguments
@@ -41,7 +41,7 @@ namespace SurfaceComponents.Breps
       pln.Faces.ConvertQuadsToTriangles();
       Brep box = Brep.CreateFromMesh(pln, true);
 
-      IParameter<object> surface = inputs.AddSurface("Surface", "Sf", "Surface to simplify.", Access.Item);
+      var surface = inputs.AddSurface("Surface", "Sf", "Surface to simplify.", Access.Item);
       surface.Set(box);
     }
 
@@ -89,13 +89,13 @@ namespace SurfaceComponents.Breps
       SurfaceLikeType sf = SurfaceBroker.CastOrConvert(surface, out Surface _, out Brep brep, out SubD subD);
       switch (sf)
       {
-        case (SurfaceLikeType.Unknown):
+        case (SurfaceLikeType.None):
           access.AddError("Invalid Surface", "Unrecognised surface type.");
           break;
-        case (SurfaceLikeType.Surface):
+        case (SurfaceLikeType.Surf):
           AssignDefaults(1);
           break;
-        case (SurfaceLikeType.SubDSurface):
+        case (SurfaceLikeType.SubD):
           // The SubD input is still passed through, so downstream data stays aligned with the
           // error.
           access.AddError("Incompatible Surface", "Coplanar SubD faces cannot be merged with this component.");
@@ -110,7 +110,7 @@ namespace SurfaceComponents.Breps
 
           access.GetTolerance(out double linear);
           Angle angular = default;
-          access.GetTolerance(ref angular);
+          access.GetTolerance(out angular);
 
           // MergeCoplanarFaces changes the brep in place, so it works on a copy to leave the input
           // unchanged.

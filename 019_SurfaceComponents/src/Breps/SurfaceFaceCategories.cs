@@ -7,7 +7,6 @@ using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino.Collections;
 using Rhino.Geometry;
-using Grasshopper2.Functional;
 using Grasshopper2.Types;
 
 using System;
@@ -49,8 +48,8 @@ public sealed class SurfaceFaceCategories : Component
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddInteger("Indices", "Ix", "Indices of all faces.", Access.List);
-        outputs.AddInteger("Categories", "Ct", "Topological category of each face.", Access.List).Presets.AddEnum<
+        outputs.AddInteger("Indices", "Ix", "Indices of all faces.", Access.Twig);
+        outputs.AddInteger("Categories", "Ct", "Topological category of each face.", Access.Twig).Presets.AddEnum<
             FaceCategory>();
     }
 
@@ -66,10 +65,10 @@ public sealed class SurfaceFaceCategories : Component
         {
             // A plain surface has a single face, reported as index 0, and is Closed only when the
             // surface itself is solid.
-            case SurfaceLikeType.Surface:
+            case SurfaceLikeType.Surf:
                 indices.Add(0);
-                if (genericSurface.IsSolid) categories.Add((int) FaceCategory.Closed);
-                else categories.Add((int) FaceCategory.Regular);
+                if (genericSurface.IsSolid) categories.Add((int) FaceCategory.Interior);
+                else categories.Add((int) FaceCategory.Naked);
                 break;
             case SurfaceLikeType.Brep:
                 foreach (var face in brep.Faces)
@@ -87,7 +86,7 @@ public sealed class SurfaceFaceCategories : Component
                             border = true; 
                             break; 
                         }
-                    categories.Add(border ? (int) FaceCategory.Regular : (int) FaceCategory.Closed);
+                    categories.Add(border ? (int) FaceCategory.Naked : (int) FaceCategory.Interior);
                 }
                 break;
             case SurfaceLikeType.SubD:
@@ -103,7 +102,7 @@ public sealed class SurfaceFaceCategories : Component
                             border = true;
                             break;
                         }
-                    categories.Add(border ? (int) FaceCategory.Regular : (int) FaceCategory.Closed);
+                    categories.Add(border ? (int) FaceCategory.Naked : (int) FaceCategory.Interior);
                 }
                 break;
             // Unsupported input sets an error and leaves both outputs unassigned.

@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Extensions.Collections;
 using Grasshopper2.Geometry.Surface;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -10,8 +9,6 @@ using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino.Geometry;
 using Grasshopper2.Extensions;
-using Grasshopper2.Functional;
-using Grasshopper2.Parameters.Standard.Sets;
 using Grasshopper2.Types;
 
 using System;
@@ -48,7 +45,7 @@ public sealed class Untrim : Component, IPinCushion
         var trim = Brep.CreatePlanarBreps(new[]{disc, hole},1e-6)[0];
         inputs.AddSurface("Surface", "Sf", "Surface to untrim.").Set(trim);
         inputs.AddIndex("Edge indices", "Ix", "Optional edge indices to trim. " +
-            "If omitted, all edges will be trimmed.", Access.List, Requirement.Optional);
+            "If omitted, all edges will be trimmed.", Access.Twig, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs) =>
@@ -107,7 +104,7 @@ public sealed class Untrim : Component, IPinCushion
                 // alongside the error.
                 if (edgeIndices.Count == 0)
                 {
-                    Brep result = brep.FullUntrim(tol);
+                    Brep result = Untrimming.FullUntrim(brep, tol);
                     if (result is null)
                         access.AddError("Untrim Failed", "Could not extract underlying surfaces.");
                     access.SetItem(0,result ?? surface);
@@ -141,7 +138,7 @@ public sealed class Untrim : Component, IPinCushion
                 (string, string)[] warnings = default;
                 (string, string) error = default;
                 var result2 = 
-                    brep.PartialUntrim(indexSet, tol, ref warnings, ref error);
+                    Untrimming.PartialUntrim(brep, indexSet, tol, out warnings, out error);
 
                 // Warnings are reported even when an error follows, so the user sees both.
                 if (!warnings.IsNullOrEmpty())
@@ -180,7 +177,7 @@ public sealed class Untrim : Component, IPinCushion
                 access.SetItem(0, result2);
 
                 return;
-            case SurfaceLikeType.Surface:
+            case SurfaceLikeType.Surf:
             case SurfaceLikeType.SubD:
                 WarnAboutAllNaturalEdges();
                 access.SetItem(0, surface);

@@ -29,7 +29,7 @@ public sealed class Sweep1Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , "Surface"
           , "Freeform"
           , 6
-          , Rank.Surprising )
+          , Rank.Obscure )
         )
     { }
 
@@ -44,8 +44,8 @@ public sealed class Sweep1Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           ( "Shapes"
           , "Sh"
           , "One or more sweep shape curves."
-          , Access.List
-          , Requirement.Required
+          , Access.Twig
+          , Requirement.MustExist
           );
 
         inputs.AddCurve
@@ -53,7 +53,7 @@ public sealed class Sweep1Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , "Rc"
           , "Sweep rail curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
 
         inputs.AddTuple
@@ -61,7 +61,7 @@ public sealed class Sweep1Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , "Op"
           , "Sweep options. These options can be created using separate components available in the Surface-Freeform panel."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           ).Set( FreeformSweepOptions.DefaultOptions );
     }
 
@@ -71,7 +71,7 @@ public sealed class Sweep1Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           ( "Surfaces"
           , "Sf"
           , "One or more surfaces based on sweep curves and options."
-          , Access.List
+          , Access.Twig
           );
     }
 
@@ -115,7 +115,7 @@ public sealed class Sweep1Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , out var rail_end_point );
 
         // Auto closes the sweep only when the rail itself is closed.
-        bool closed = options_closed is GhSweepClosed.Closed || (options_closed is GhSweepClosed.Auto && rail_crv.IsClosed);
+        bool closed = options_closed is GhSweepClosed.Closed || (options_closed is GhSweepClosed.Implied && rail_crv.IsClosed);
 
         SweepRebuild rebuild = SweepRebuild.None;
         // A rebuild point count takes precedence over a refit distance; with neither the sweep is
@@ -123,7 +123,7 @@ public sealed class Sweep1Exotic_OBSOLETE : Grasshopper2.Components.Component, I
         if ( refit > 0 ) rebuild = SweepRebuild.Rebuild;
         else if ( refit_dist > 0.0 ) rebuild = SweepRebuild.Refit;
 
-        access.GetTolerance( out var abs_tol );
+        access.GetTolerance( out double abs_tol );
         var breps = Brep.CreateFromSweep
           ( rail_crv
           , shape_crvs
@@ -166,7 +166,7 @@ public sealed class SweepFromRail_OBSOLETE : Grasshopper2.Components.Component, 
           , "Surface"
           , "Freeform"
           , 6
-          , Rank.Ordinary )
+          , Rank.Normal )
         )
     { }
 
@@ -179,7 +179,7 @@ public sealed class SweepFromRail_OBSOLETE : Grasshopper2.Components.Component, 
           , "Sh"
           , "Sweep shape curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
 
         inputs.AddCurve
@@ -187,7 +187,7 @@ public sealed class SweepFromRail_OBSOLETE : Grasshopper2.Components.Component, 
           , "Rl"
           , "Sweep rail curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
     }
 
@@ -214,7 +214,7 @@ public sealed class SweepFromRail_OBSOLETE : Grasshopper2.Components.Component, 
         var shape = CurveBroker.ToRhinoCurve( shape_obj );
         var rail = CurveBroker.ToRhinoCurve( rail_obj );
 
-        access.GetTolerance( out var abs_tol );
+        access.GetTolerance( out double abs_tol );
         // Shape and rail conversions are not checked for null here, and the sweep is closed only
         // when the rail is closed.
         var breps = Brep.CreateFromSweepSegmented( rail, shape, rail.IsClosed, abs_tol );
@@ -257,7 +257,7 @@ public sealed class Sweep2Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , "Surface"
           , "Freeform"
           , 6
-          , Rank.Surprising )
+          , Rank.Obscure )
         )
     { }
 
@@ -269,8 +269,8 @@ public sealed class Sweep2Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           ( "Shapes"
           , "Sh"
           , "One or more sweep shape curves."
-          , Access.List
-          , Requirement.Required
+          , Access.Twig
+          , Requirement.MustExist
           );
 
         inputs.AddCurve
@@ -278,7 +278,7 @@ public sealed class Sweep2Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , "R1"
           , "First sweep rail curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
 
         inputs.AddCurve
@@ -286,7 +286,7 @@ public sealed class Sweep2Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , "R2"
           , "Second sweep rail curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
 
         inputs.AddTuple
@@ -294,7 +294,7 @@ public sealed class Sweep2Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           , "Op"
           , "Sweep options. These options can be created using separate components available in the Surface-Freeform panel."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           ).Set( DoubleSweepOptions.DefaultOptions );
     }
 
@@ -304,7 +304,7 @@ public sealed class Sweep2Exotic_OBSOLETE : Grasshopper2.Components.Component, I
           ( "Surfaces"
           , "Sf"
           , "One or more surfaces based on sweep curves and options."
-          , Access.List
+          , Access.Twig
           );
     }
 
@@ -350,7 +350,7 @@ public sealed class Sweep2Exotic_OBSOLETE : Grasshopper2.Components.Component, I
 
         // Auto closes a double-rail sweep only when both rails are closed.
         bool closed = options_closed is GhSweepClosed.Closed
-                    || ( options_closed is GhSweepClosed.Auto && rail1_crv.IsClosed && rail2_crv.IsClosed );
+                    || ( options_closed is GhSweepClosed.Implied && rail1_crv.IsClosed && rail2_crv.IsClosed );
 
         SweepRebuild rebuild = SweepRebuild.None;
         // As in the single-rail sweep, a point count wins over a refit distance.
@@ -397,7 +397,7 @@ public sealed class SweepFromRails_OBSOLETE : Grasshopper2.Components.Component,
           , "Surface"
           , "Freeform"
           , 6
-          , Rank.Ordinary )
+          , Rank.Normal )
         )
     { }
 
@@ -410,7 +410,7 @@ public sealed class SweepFromRails_OBSOLETE : Grasshopper2.Components.Component,
           , "Sh"
           , "Sweep shape curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
 
         inputs.AddCurve
@@ -418,7 +418,7 @@ public sealed class SweepFromRails_OBSOLETE : Grasshopper2.Components.Component,
           , "R1"
           , "First sweep rail curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
 
         inputs.AddCurve
@@ -426,7 +426,7 @@ public sealed class SweepFromRails_OBSOLETE : Grasshopper2.Components.Component,
           , "R2"
           , "Second sweep rail curve."
           , Access.Item
-          , Requirement.Required
+          , Requirement.MustExist
           );
     }
 
@@ -455,7 +455,7 @@ public sealed class SweepFromRails_OBSOLETE : Grasshopper2.Components.Component,
         var rail1 = CurveBroker.ToRhinoCurve( rail1_obj );
         var rail2 = CurveBroker.ToRhinoCurve( rail2_obj );
 
-        access.GetTolerance( out var abs_tol );
+        access.GetTolerance( out double abs_tol );
         // The sweep is closed only when both rails are closed; conversions are not checked for
         // null here.
         var breps = Brep.CreateFromSweep( rail1, rail2, shape, rail1.IsClosed && rail2.IsClosed, abs_tol );

@@ -66,7 +66,7 @@ namespace SurfaceComponents.Freeform
             access.RectifyDomain(ref size, (0, double.PositiveInfinity), "radius");
             access.GetTolerance(out double tol);
             Angle ang = default(Angle);
-            access.GetTolerance(ref ang);
+            access.GetTolerance(out ang);
 
             // Sizes at or below 1e-6 mean no chamfer, so the input is passed through.
             if (size <= 1e-6)

@@ -17,7 +17,6 @@ using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
 using Rhino.Display;
-using Grasshopper2.Undo;
 using Rhino.Geometry;
 
 namespace SurfaceComponents.Freeform;
@@ -34,7 +33,7 @@ public sealed class DivideSurface : ModularComponent
   const int GraphIndex = 4;
 
   public DivideSurface()
-    : base(new Nomen("Divide Surface", "Divide a surface into a grid of UV points.", "Surface", "Modifier", 1, Rank.Canonical))
+    : base(new Nomen("Divide Surface", "Divide a surface into a grid of UV points.", "Surface", "Modifier", 1, Rank.Important))
     {
     }
 

@@ -39,13 +39,13 @@ namespace SurfaceComponents.Freeform
         {
             inputs.AddBoolean("Closed", "Cl", "If true, the surface will be closed in the direction of the sweep. Leave blank to inherit the closed state from the rail curves.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.List);
+                G::Parameters.Requirement.MayBeMissing);
             inputs.AddBoolean("Preserve Height", "Ph", "If true, the sweep surface will be vertically scaled to reduce variations in the height of the resulting surface.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(false);
+                G::Parameters.Requirement.MayBeMissing).Set(false);
             inputs.AddBoolean("Align Rails", "Ar", "If true, the direction of the second rail will be flipped when deemed to be counter to the first.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(false);
+                G::Parameters.Requirement.MayBeMissing).Set(false);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -46,16 +46,16 @@ namespace SurfaceComponents.Freeform
         {
             inputs.AddInteger("Edge Index", "Ex", "Index of edge these radii pertain to.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(0);
+                G::Parameters.Requirement.MayBeMissing).Set(0);
             inputs.AddNumber("Radii", "Rd", "List of easing radii. One for each length marker.",
-                G::Parameters.Access.List,
-                G::Parameters.Requirement.SoftDefault).Set(0.5, 1.0);
+                G::Parameters.Access.Twig,
+                G::Parameters.Requirement.MayBeMissing).Set(0.5, 1.0);
             inputs.AddNumber("Lengths", "Ln", "List of length markers. One for each radius.",
-                G::Parameters.Access.List,
-                G::Parameters.Requirement.SoftDefault).Set(0.0, 1.0);
+                G::Parameters.Access.Twig,
+                G::Parameters.Requirement.MayBeMissing).Set(0.0, 1.0);
             inputs.AddBoolean("Normalised", "Nr", "If true, the length markers are considered normalised; 0.0=start and 1.0=end. If false, the lengths are interpreted as physical lengths along the edge, with negative lengths indicating backwards motion from the end of the curve.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(true);
+                G::Parameters.Requirement.MayBeMissing).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -37,13 +37,13 @@ namespace SurfaceComponents.Freeform
         {
             inputs.AddTuple("Options", "Op", "Surface creation options to modify.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(NTuple.Empty);
+                G::Parameters.Requirement.MayBeMissing).Set(NTuple.Empty);
             inputs.AddPoint("Start Point", "P0", "Optional start point for surface.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.OptionalData);
+                G::Parameters.Requirement.MayBeNull);
             inputs.AddPoint("End Point", "P1", "Optional end point for surface.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.OptionalData);
+                G::Parameters.Requirement.MayBeNull);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -43,17 +43,17 @@ namespace SurfaceComponents.Freeform
         {
             inputs.AddSurface("Surface", "Sf", "Surface to explode.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault);
+                G::Parameters.Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddSurface("Faces", "Fc", "Individual faces of the input surface.",
-                G::Parameters.Access.List);
+                G::Parameters.Access.Twig);
             outputs.AddCurve("Edges", "Ed", "Individual edges of the input surface.",
-                G::Parameters.Access.List);
+                G::Parameters.Access.Twig);
             outputs.AddText("Types", "Ty", "Edge type descriptors.",
-                G::Parameters.Access.List);
+                G::Parameters.Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -111,9 +111,9 @@ namespace SurfaceComponents.Freeform
                 types[i] = type;
             }
 
-            _ = access.SetTwig<Brep>(0, faces);
-            _ = access.SetTwig<Curve>(1, edges);
-            _ = access.SetTwig<string>(2, types);
+            access.SetTwig<Brep>(0, faces);
+            access.SetTwig<Curve>(1, edges);
+            access.SetTwig<string>(2, types);
         }
     }
 }

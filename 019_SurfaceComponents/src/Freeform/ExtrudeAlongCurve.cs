@@ -1,7 +1,5 @@
 using Grasshopper2.Components;
-using Grasshopper2.Components.Basic;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Shapes;
 using GrasshopperIO;
@@ -48,15 +46,15 @@ namespace SurfaceComponents.Freeform
         {
             inputs.AddGeneric("Profile", "Pr", "Profile curve or face surfaces.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(new Circle(Plane.WorldXY, 1.0));
+                G::Parameters.Requirement.MayBeMissing).Set(new Circle(Plane.WorldXY, 1.0));
             inputs.AddCurve("Curve", "Cr", "Extrusion rail curve.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(new Line(0, 0, 0, 2, 2, 8));
+                G::Parameters.Requirement.MayBeMissing).Set(new Line(0, 0, 0, 2, 2, 8));
             inputs.AddBoolean("Cap", "Cp", "Cap extrusion ends.",
                 ("Cap", "Close extrusion by capping the ends."),
                 ("Open", "Leave extrusion open at both ends."),
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(true);
+                G::Parameters.Requirement.MayBeMissing).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -82,7 +80,7 @@ namespace SurfaceComponents.Freeform
             if (profile_curve is not null)
             {
                 // A null SumSurface and a failed ToBrep are both reported as one failure.
-                Brep brep = SumSurface.Create(profile_curve, rail_)?.ToBrep();
+                Brep brep = Rhino.Geometry.SumSurface.Create(profile_curve, rail_)?.ToBrep();
                 if (brep is null)
                 {
                     access.AddError("Failed Extrusion", "Curve extrusion failed for unknown reasons.");
@@ -127,7 +125,7 @@ namespace SurfaceComponents.Freeform
                     List<Brep> breps = new List<Brep>();
                     foreach (var join in joins)
                     {
-                        Brep brep = SumSurface.Create(join, rail_)?.ToBrep();
+                        Brep brep = Rhino.Geometry.SumSurface.Create(join, rail_)?.ToBrep();
                         if (brep is not null)
                         {
                             brep.Faces.SplitKinkyFaces();

@@ -1,7 +1,5 @@
 using Grasshopper2.Components;
-using Grasshopper2.Components.Basic;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Shapes;
 using GrasshopperIO;
@@ -48,16 +46,16 @@ namespace SurfaceComponents.Freeform
         {
             inputs.AddGeneric("Profile", "Pr", "Profile curve or single-face surfaces.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(new Triangle(
+                G::Parameters.Requirement.MayBeMissing).Set(new Triangle(
                     new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0.5, 0.7, 0)));
             inputs.AddVector("Span", "Sp", "Extrusion vector, controlling both the direction and length of the extrusion.",
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(Vector3d.ZAxis);
+                G::Parameters.Requirement.MayBeMissing).Set(Vector3d.ZAxis);
             inputs.AddBoolean("Cap", "Cp", "If true, extrusion ends wil be capped.",
                 ("Cap", "Close extrusion by capping the ends."),
                 ("Open", "Leave extrusion open at both ends."),
                 G::Parameters.Access.Item,
-                G::Parameters.Requirement.SoftDefault).Set(true);
+                G::Parameters.Requirement.MayBeMissing).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -27,7 +27,7 @@ namespace SurfaceComponents.Freeform
         /// Public constructor with component meta data.
         /// This constructor is called when the component is first instantiated.
         /// </summary>
-        public ExtrudeSlab() : base(new Nomen("Extrude Slab", "Extrude a profile curve or single-face surface as a slab.", "Surface", "Freeform", 6, rank: Rank.V))
+        public ExtrudeSlab() : base(new Nomen("Extrude Slab", "Extrude a profile curve or single-face surface as a slab.", "Surface", "Freeform", 6, rank: Rank.Normal))
         {
         }
         /// <summary>
@@ -46,19 +46,19 @@ namespace SurfaceComponents.Freeform
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGeneric("Profile", "Pr", "Slab profile curve or face. The profile must be planar and closed.",
-                Access.Item, Requirement.Essential)
+                Access.Item, Requirement.MustExist)
                 .Set(new Rectangle3d(Plane.WorldXY, 6.0, 3.0));
             inputs.AddNumber("Above", "Z+", "Extrusion height above the profile.",
-                Access.Item, Requirement.Essential)
+                Access.Item, Requirement.MustExist)
                 .Set(0.2);
             inputs.AddNumber("Below", "Z-", "Extrusion height below the profile.",
-                Access.Item, Requirement.Essential)
+                Access.Item, Requirement.MustExist)
                 .Set(0.1);
             inputs.AddNumber("Offset Above", "O+", "Slab offset distance above the profile.",
-                Access.Item, Requirement.Essential)
+                Access.Item, Requirement.MustExist)
                 .Set(0.0);
             inputs.AddNumber("Offset Below", "O-", "Slab offset distance below the profile.",
-                Access.Item, Requirement.Essential)
+                Access.Item, Requirement.MustExist)
                 .Set(-0.2);
         }
         /// <summary>

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Types.Inventory.Cell;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -22,7 +20,7 @@ namespace SurfaceComponents.Freeform
 	[Author("JaneDoe")]
 	public sealed class ExtrudeToPoint : Component
 	{
-		public ExtrudeToPoint() : base(new Nomen("Extrude To Point", "Extrude a profile curve or single-face surface to a single point.", "Surface", "Freeform", 6, rank: Rank.W))
+		public ExtrudeToPoint() : base(new Nomen("Extrude To Point", "Extrude a profile curve or single-face surface to a single point.", "Surface", "Freeform", 6, rank: Rank.Normal))
 		{
 		}
 		public ExtrudeToPoint(IReader reader) : base(reader)
@@ -32,15 +30,15 @@ namespace SurfaceComponents.Freeform
 		protected override void AddInputs(InputAdder inputs)
 		{
 			inputs.AddGeneric("Profile", "Pr", "Profile curve or face surfaces.",
-				Access.Item, Requirement.Essential)
+				Access.Item, Requirement.MustExist)
 				.Set(new Triangle(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0.5, 0.7, 0)));
 			inputs.AddPoint("Point", "Pt", "Tip of extrusion.",
-				Access.Item, Requirement.Essential)
+				Access.Item, Requirement.MustExist)
 				.Set(new Point3d(0.0, 0.0, 5.0));
 			inputs.AddBoolean("Cap", "Cp", "Cap extrusion base.",
 				("Cap", "Close extrusion by capping the bottom."),
 				("Open", "Leave extrusion open at the bottom."),
-				Access.Item, Requirement.Essential)
+				Access.Item, Requirement.MustExist)
 				.Set(true);
 		}
 

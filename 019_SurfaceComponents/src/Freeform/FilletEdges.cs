@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2;
-using Grasshopper2.Appendix;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Document;
 using Grasshopper2.Documentation;
-using Grasshopper2.Exceptions;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry;
-using Grasshopper2.Graphics.Display;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
@@ -22,11 +17,7 @@ using GrasshopperIO;
 using Grasshopper2.Parameters;
 using System.Runtime.CompilerServices;
 using Rhino.Geometry;
-using Grasshopper2.Types.Numbers;
-using Grasshopper2.Types.Inventory.Cell;
-using Grasshopper2.Types.Inventory.Number;
 using System.Diagnostics;
-using Grasshopper2.UI.Theming;
 using Grasshopper2.UI.Canvas;
 
 namespace SurfaceComponents.Freeform
@@ -49,18 +40,18 @@ namespace SurfaceComponents.Freeform
         {
             var cube = new Box(Plane.WorldXY, new Interval(-4,4), new Interval(-2,2), new Interval(0,2));
             inputs.AddSurface("Surface", "Sf", "Surface whose edges to fillet.",
-                            Access.Item, Requirement.Essential)
+                            Access.Item, Requirement.MustExist)
                             .Set(cube);
             inputs.AddInteger("Edges", "Ed", "Edge indices to fillet.",
-                            Access.List, Requirement.Essential)
+                            Access.Twig, Requirement.MustExist)
                             .Set(new int[] { 0 });
             inputs.AddNumber("Radius", "Rd", "Fillet radius.",
-                            Access.Item, Requirement.Essential)
+                            Access.Item, Requirement.MustExist)
                             .Set(1);
             inputs.AddEnum<FilletType>("Type", "Ty", "Fillet type.", FilletType.RollingBall,
-                            Access.Item, Requirement.Essential);
+                            Access.Item, Requirement.MustExist);
             inputs.AddBoolean("Setback", "Sb", "Set back fillet corners.",
-                            Access.Item, Requirement.Essential)
+                            Access.Item, Requirement.MustExist)
                             .Set(true);
         }
 
@@ -90,7 +81,7 @@ namespace SurfaceComponents.Freeform
 
             access.GetTolerance(out double tol);
             Angle ang = default;
-            access.GetTolerance(ref ang);
+            access.GetTolerance(out ang);
             
             if (radius <= 1e-6)
             {
@@ -150,7 +141,7 @@ namespace SurfaceComponents.Freeform
             var t = SurfaceBroker.CastOrConvert(shape, out Surface srf, out Brep brp, out SubD sbd);
             switch (t)
             {
-                case SurfaceLikeType.Surface:
+                case SurfaceLikeType.Surf:
                     target = srf.ToBrep();
                     foreach (int e in edges.NonNullItems)
                     {
@@ -175,7 +166,7 @@ namespace SurfaceComponents.Freeform
                         }
                     }
                     break;
-                case SurfaceLikeType.BRep:
+                case SurfaceLikeType.Brep:
                     target = brp;
                     foreach (int e in edges.NonNullItems)
                     {
@@ -231,7 +222,7 @@ namespace SurfaceComponents.Freeform
                     access.AddWarning("Non-manifold Edge", "Non-manifold edges cannot be processed and will be omitted automatically.");
                     indexList.RemoveAt(i);
                 }
-                else if (edge.IsSmoothManifoldEdge(1.0.ToRadians()))
+                else if (edge.IsSmoothManifoldEdge(RhinoMath.ToRadians(1.0)))
                 {
                     access.AddWarning("Smooth Edge", "Smooth edges cannot be processed and will be omitted automatically.");
                     indexList.RemoveAt(i);

@@ -1,5 +1,4 @@
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Documentation;
 using Grasshopper2.Parameters;
@@ -16,7 +15,7 @@ namespace SurfaceComponents.Freeform
     [Author("JaneDoe")]
     public sealed class FitSurface : Component
 	{
-		public FitSurface() : base(new Nomen("Fit Surface", "Fit a surface to a new tolerance.", "Surface", "Modifier", 1, rank: Rank.V))
+		public FitSurface() : base(new Nomen("Fit Surface", "Fit a surface to a new tolerance.", "Surface", "Modifier", 1, rank: Rank.Normal))
 		{
 		}
 		public FitSurface(IReader reader) : base(reader)
@@ -26,15 +25,15 @@ namespace SurfaceComponents.Freeform
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddSurface("Surface", "Sf", "Surface to fit.",
-                            Access.Item, Requirement.Essential);
+                            Access.Item, Requirement.MustExist);
             // Tolerance slider runs from 0 to 1 in steps of 0.1 with a default of 3 on the
             // control; values are clamped in Process.
             inputs.AddNumber("Tolerance", "Tl", "Fitting tolerance.", new UiNumber(3, 0.1M, 0, 1),
-                            Access.Item, Requirement.Essential);
+                            Access.Item, Requirement.MustExist);
             inputs.AddInteger("U Degree", "Du", "Optional new degree for the surface U direction.", new UiInteger(3, 1, 11),
-                Access.Item, Requirement.Optional);
+                Access.Item, Requirement.MayBeMissing);
             inputs.AddInteger("V Degree", "Dv", "Optional new degree for the surface V direction.", new UiInteger(3, 1, 11),
-                Access.Item, Requirement.Optional);
+                Access.Item, Requirement.MayBeMissing);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {

@@ -7,15 +7,11 @@ using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using Grasshopper2.Parameters;
-using Grasshopper2.Graphs;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Document;
-using Grasshopper2.UI.Controls;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.Types.Shapes;
 using Rhino.Geometry;
-using Grasshopper2.Types.Inventory.Number;
 using Grasshopper2.Extensions;
 
 namespace SurfaceComponents.Freeform
@@ -27,7 +23,7 @@ namespace SurfaceComponents.Freeform
     [Author("JaneDoe")]
     public sealed class FlipSurface : Component
 	{
-		public FlipSurface() : base(new Nomen("Flip Surface", "Flip the normal direction of a surface.", "Surface", "Modifier", 1, rank: Rank.V))
+		public FlipSurface() : base(new Nomen("Flip Surface", "Flip the normal direction of a surface.", "Surface", "Modifier", 1, rank: Rank.Normal))
 		{
 		}
 		public FlipSurface(IReader reader) : base(reader)
@@ -37,9 +33,9 @@ namespace SurfaceComponents.Freeform
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddSurface("Surface", "Sf", "Surface to rebuild.",
-                Access.Item, Requirement.Essential);
+                Access.Item, Requirement.MustExist);
             inputs.AddSurface("Guide", "Gd", "Optional guide. The surface will only be flipped if it's orientation is counter to the guide.",
-                Access.Item, Requirement.Optional);
+                Access.Item, Requirement.MayBeMissing);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
@@ -69,7 +65,7 @@ namespace SurfaceComponents.Freeform
                 else
                 {
                     // Get mesh for guide analysis.
-                    var guideMesh = assist.ConvertToBrep(shape).ToMeshSafe();
+                    var guideMesh = assist.ConvertToBrep(shape).ToMeshSafe(MeshingParameters.DefaultAnalysisMesh);
 
                     // Get point sample.
                     List<Point3d> allPoints = new List<Point3d>();

@@ -15,7 +15,7 @@ namespace SurfaceComponents.Freeform
     [Author("JaneDoe")]
     public sealed class FlipSurface_Obsolete : Component
 	{
-		public FlipSurface_Obsolete() : base(new Nomen("Flip Surface", "Flip the normal direction of a surface.", "Surface", "Modifier", 1, rank: Rank.V))
+		public FlipSurface_Obsolete() : base(new Nomen("Flip Surface", "Flip the normal direction of a surface.", "Surface", "Modifier", 1, rank: Rank.Normal))
 		{
 		}
 		public FlipSurface_Obsolete(IReader reader) : base(reader)
@@ -25,7 +25,7 @@ namespace SurfaceComponents.Freeform
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddSurface("Surface", "Sf", "Surface to rebuild.",
-                            Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Essential);
+                            Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MustExist);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {

@@ -4,7 +4,6 @@ using Eto.Drawing;
 using Rhino.Display;
 using Rhino.Geometry;
 using Grasshopper2.Components;
-using Grasshopper2.Data.Icons;
 using Grasshopper2.Eto;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
@@ -22,7 +21,7 @@ namespace SurfaceComponents.Freeform
     public sealed class FreeformSweepOptions : Component
     {
         public FreeformSweepOptions()
-          : base(new Nomen("Freeform Sweep Options", "Create a set of options used in the Sweep 1 Exotic component. YAdditional option components such as Refit Option, Rebuild Option, or End Point Option can be chained to this component to add more exotic settings.", "Surface", "Freeform", 10, Rank.Secondary - 21)) { }
+          : base(new Nomen("Freeform Sweep Options", "Create a set of options used in the Sweep 1 Exotic component. YAdditional option components such as Refit Option, Rebuild Option, or End Point Option can be chained to this component to add more exotic settings.", "Surface", "Freeform", 10, Rank.Normal)) { }
 
         public FreeformSweepOptions(IReader reader)
           : base(reader) { }
@@ -31,10 +30,10 @@ namespace SurfaceComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddBoolean("Closed", "Cl", "If true, the surface will be closed in the direction of the sweep. Leave blank to inherit the closed state from the rail curves.", Access.Item, Requirement.Optional);
+            inputs.AddBoolean("Closed", "Cl", "If true, the surface will be closed in the direction of the sweep. Leave blank to inherit the closed state from the rail curves.", Access.Item, Requirement.MayBeMissing);
 
-            inputs.AddEnum<SweepBlend>("Blend", "Bl", "Sweep blend type.", SweepBlend.Local, Access.Item, Requirement.Essential);
-            inputs.AddEnum<SweepMiter>("Miter", "Mt", "Sweep corner miter type.", SweepMiter.Trimmed, Access.Item, Requirement.Essential);
+            inputs.AddEnum<SweepBlend>("Blend", "Bl", "Sweep blend type.", SweepBlend.Local, Access.Item, Requirement.MustExist);
+            inputs.AddEnum<SweepMiter>("Miter", "Mt", "Sweep corner miter type.", SweepMiter.Trimmed, Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -135,7 +134,7 @@ namespace SurfaceComponents.Freeform
         /// </summary>
         internal static bool ParseFrame(NTuple options, ref SweepFrame type)
         {
-            if (options.TryGet("type", out string st, StringComparison.OrdinalIgnoreCase))
+            if (options.Get("type", StringComparison.OrdinalIgnoreCase, out string st))
             {
                 switch (st.ToLowerInvariant())
                 {
@@ -157,7 +156,7 @@ namespace SurfaceComponents.Freeform
         }
         internal static bool ParseBlend(NTuple options, ref SweepBlend blend)
         {
-            if (options.TryGet("blend", out string st, StringComparison.OrdinalIgnoreCase))
+            if (options.Get("blend", StringComparison.OrdinalIgnoreCase, out string st))
             {
                 switch (st.ToLowerInvariant())
                 {
@@ -176,7 +175,7 @@ namespace SurfaceComponents.Freeform
         }
         internal static bool ParseMiter(NTuple options, ref SweepMiter miter)
         {
-            if (options.TryGet("miter", out string st, StringComparison.OrdinalIgnoreCase))
+            if (options.Get("miter", StringComparison.OrdinalIgnoreCase, out string st))
             {
                 switch (st.ToLowerInvariant())
                 {
@@ -205,21 +204,21 @@ namespace SurfaceComponents.Freeform
         /// </summary>
         internal static bool ParseNormal(NTuple options, ref Vector3d normal)
         {
-            if (options.TryGet("normal", out Vector3d v3d, StringComparison.OrdinalIgnoreCase))
+            if (options.Get("normal", StringComparison.OrdinalIgnoreCase, out Vector3d v3d))
             {
                 normal = v3d;
                 return true;
             }
 
             var p3d = Point3d.Unset;
-            if (options.TryGet("normal", out p3d, StringComparison.OrdinalIgnoreCase))
+            if (options.Get("normal", StringComparison.OrdinalIgnoreCase, out p3d))
             {
                 normal = new Vector3d(p3d.X, p3d.Y, p3d.Z);
                 return true;
             }
 
             var plane = Plane.Unset;
-            if (options.TryGet("normal", out plane, StringComparison.OrdinalIgnoreCase))
+            if (options.Get("normal", StringComparison.OrdinalIgnoreCase, out plane))
             {
                 normal = plane.ZAxis;
                 return true;

@@ -4,23 +4,16 @@ using Eto.Drawing;
 using Rhino.Geometry;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Icons;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Internal;
 using Grasshopper2.Eto;
 using Grasshopper2.Extensions;
-using Grasshopper2.Geometry.Curve;
-using Grasshopper2.Geometry.Curve.Analysis;
-using Grasshopper2.Geometry.Curve.Popping;
 using Grasshopper2.Geometry.Surface;
-using Grasshopper2.Geometry.Surface.Surfacing;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using Grasshopper2.Forms.Editors;
 
 namespace SurfaceComponents.Freeform
 {
@@ -29,7 +22,7 @@ namespace SurfaceComponents.Freeform
     public sealed class JoinSurfaces : Component, IPinCushion
     {
         public JoinSurfaces()
-          : base(new Nomen("Join Surfaces", "Join surfaces into connected pieces.", "Surface", "Modifier", 2, Rank.Secondary + 23)) { }
+          : base(new Nomen("Join Surfaces", "Join surfaces into connected pieces.", "Surface", "Modifier", 2, Rank.Important)) { }
 
         public JoinSurfaces(IReader reader)
           : base(reader) { }
@@ -56,19 +49,19 @@ namespace SurfaceComponents.Freeform
                 new Rhino.Geometry.Interval(0, 5),
                 new Rhino.Geometry.Interval(0, 3));
             
-            inputs.AddSurface("Surfaces", "Sf", "Surfaces to join.", Access.List)
+            inputs.AddSurface("Surfaces", "Sf", "Surfaces to join.", Access.Twig)
   .Set(new object[] {rs, rs1});
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddSurface("Surfaces", "Sf", "The joined surfaces' connected pieces.", Access.List);
+            outputs.AddSurface("Surfaces", "Sf", "The joined surfaces' connected pieces.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
         {
             access.GetITwig(0, out var twig);
-            access.GetTolerance(out var tolerance);
+            access.GetTolerance(out double tolerance);
 
             // Arrays are sized by the item count but filled only up to count, so with null leaves
             // the tail stays null. The join and sourceMap indexing below receive these trailing

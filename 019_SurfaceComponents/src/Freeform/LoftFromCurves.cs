@@ -5,10 +5,8 @@ using Eto.Drawing;
 using Rhino;
 using Rhino.Geometry;
 using Grasshopper2.Components;
-using Grasshopper2.Data.Icons;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Internal;
-using Grasshopper2.Eto;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -22,7 +20,7 @@ namespace SurfaceComponents.Freeform
     public sealed class LoftFromCurves : ModularComponent
     {
         public LoftFromCurves()
-          : base(new Nomen("Loft From Curves", "Create a lofted surface which passes through given section curves.", "Surface", "Freeform", 5, Rank.Secondary + 1)) { }
+          : base(new Nomen("Loft From Curves", "Create a lofted surface which passes through given section curves.", "Surface", "Freeform", 5, Rank.Important)) { }
 
         public LoftFromCurves(IReader reader)
           : base(reader) { }
@@ -31,17 +29,17 @@ namespace SurfaceComponents.Freeform
 
         protected override void AddInputs(ModularInputAdder inputs)
         {
-            inputs.RegularAdder.AddCurve("Curves", "Cr", "Loft section curves.", Access.List);
+            inputs.RegularAdder.AddCurve("Curves", "Cr", "Loft section curves.", Access.Twig);
 
 
-            inputs.AddEnum<GrasshopperLoft>("Type", "Ty", "Loft type.", "Shape", OpenColor.Lime5, GrasshopperLoft.Normal, Access.Item, Requirement.Essential);
-            inputs.AddHiddenBoolean("Closed", "Cl", "If true, the lofted surfaces will wrap from the last to the first section curve.", "Shape", OpenColor.Lime6, Access.Item, Requirement.Essential).Set(new[] { false });
+            inputs.AddEnum<GrasshopperLoft>("Type", "Ty", "Loft type.", "Shape", OpenColor.Lime5, GrasshopperLoft.Normal, Access.Item, Requirement.MustExist);
+            inputs.AddHiddenBoolean("Closed", "Cl", "If true, the lofted surfaces will wrap from the last to the first section curve.", "Shape", OpenColor.Lime6, Access.Item, Requirement.MustExist).Set(new[] { false });
 
-            inputs.AddHiddenPoint("Start Point", "Pa", "Optional start point of lofted surface.", "Points", OpenColor.Blue5, Access.Item, Requirement.Optional);
-            inputs.AddHiddenPoint("End Point", "Pb", "Optional end point of lofted surface.", "Points", OpenColor.Blue6, Access.Item, Requirement.Optional);
+            inputs.AddHiddenPoint("Start Point", "Pa", "Optional start point of lofted surface.", "Points", OpenColor.Blue5, Access.Item, Requirement.MayBeMissing);
+            inputs.AddHiddenPoint("End Point", "Pb", "Optional end point of lofted surface.", "Points", OpenColor.Blue6, Access.Item, Requirement.MayBeMissing);
 
-            inputs.AddHiddenInteger("Rebuild", "Rb", "Optional rebuild control point count. If omitted, the resulting surface will not be rebuild.", "Process", OpenColor.Pink7, Access.Item, Requirement.Optional);
-            inputs.AddHiddenNumber("Refit", "Rf", "Optional refit tolerance. If omitted, the resulting surface will not be refitted.", "Process", OpenColor.Pink8, Access.Item, Requirement.Optional);
+            inputs.AddHiddenInteger("Rebuild", "Rb", "Optional rebuild control point count. If omitted, the resulting surface will not be rebuild.", "Process", OpenColor.Pink7, Access.Item, Requirement.MayBeMissing);
+            inputs.AddHiddenNumber("Refit", "Rf", "Optional refit tolerance. If omitted, the resulting surface will not be refitted.", "Process", OpenColor.Pink8, Access.Item, Requirement.MayBeMissing);
 
             inputs[3].CustomValues.Set("__icon", "StartPointOption");
             inputs[4].CustomValues.Set("__icon", "EndPointOption");
@@ -110,7 +108,7 @@ namespace SurfaceComponents.Freeform
             // The null filter runs after conversion as well as before, because items that cannot
             // be turned into Rhino curves become null. The warning below compares against
             // ItemCount so that both kinds of removal are reported.
-            var sections = curves.NonNullItems.ToRhinoCurves().ToArray().RemoveAll(c => c is null);
+            var sections = CurveBroker.ToRhinoCurves(curves.NonNullItems).ToArray().RemoveAll(c => c is null);
 
             if (sections.Length < 2)
             {

@@ -17,7 +17,7 @@ namespace SurfaceComponents.Freeform
     [Obsolete]
     public sealed class LoftFromCurves_OBSOLETE : Component
     {
-        public LoftFromCurves_OBSOLETE() : base(new Nomen("Loft From Curves", "Create a lofted surface which passes through given section curves.", "Surface", "Freeform", 5, Rank.Defaults))
+        public LoftFromCurves_OBSOLETE() : base(new Nomen("Loft From Curves", "Create a lofted surface which passes through given section curves.", "Surface", "Freeform", 5, Rank.Normal))
         { }
 
         public LoftFromCurves_OBSOLETE(IReader reader) : base(reader)
@@ -25,7 +25,7 @@ namespace SurfaceComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCurve("Curves", "Cr", "Loft section curves.", Access.List);
+            inputs.AddCurve("Curves", "Cr", "Loft section curves.", Access.Twig);
             inputs.AddTuple("Options", "Op", "Lofting options. These options can be created using separate components available in the Surface-Freeform panel.").Set(LoftOptions.DefaultOptions);
         }
 

@@ -6,19 +6,13 @@ using Rhino.Collections;
 using Rhino.Geometry;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Icons;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Internal;
 using Grasshopper2.Eto;
 using Grasshopper2.Extensions;
-using Grasshopper2.Geometry.Curve;
-using Grasshopper2.Geometry.Curve.Analysis;
-using Grasshopper2.Geometry.Surface.Surfacing;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using Grasshopper2.Forms.Editors;
 
 namespace SurfaceComponents.Freeform
 {
@@ -27,7 +21,7 @@ namespace SurfaceComponents.Freeform
     public sealed class LoftFromGreville : Component
     {
         public LoftFromGreville()
-          : base(new Nomen("Loft From Greville", "Create a surface by interpolating the greville points of a set of section curves.", "Surface", "Freeform", 5, Rank.Secondary - 10)) { }
+          : base(new Nomen("Loft From Greville", "Create a surface by interpolating the greville points of a set of section curves.", "Surface", "Freeform", 5, Rank.Important)) { }
 
         public LoftFromGreville(IReader reader)
           : base(reader) { }
@@ -36,9 +30,9 @@ namespace SurfaceComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCurve("Curves", "Cr", "Loft section curves. The interpolation works best when all curves have the same number of control-points.", Access.List);
+            inputs.AddCurve("Curves", "Cr", "Loft section curves. The interpolation works best when all curves have the same number of control-points.", Access.Twig);
 
-            inputs.AddInteger("Degree", "Dg", "Optional surface degree across the section curves. If omitted, the surface U and V degrees will be the same.", new UiInteger(3, 1, 11), Access.Item, Requirement.Optional);
+            inputs.AddInteger("Degree", "Dg", "Optional surface degree across the section curves. If omitted, the surface U and V degrees will be the same.", new UiInteger(3, 1, 11), Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -52,7 +46,7 @@ namespace SurfaceComponents.Freeform
             if (!access.GetItem(1, out int preferredDegree))
                 preferredDegree = -1;
 
-            var sections = curves.NonNullItems.ToRhinoCurves().ToArray().RemoveAll(c => c is null);
+            var sections = CurveBroker.ToRhinoCurves(curves.NonNullItems).ToArray().RemoveAll(c => c is null);
 
             if (sections.Length < 2)
             {
@@ -105,7 +99,7 @@ namespace SurfaceComponents.Freeform
             // points allow at most degree 2, and Math.Max keeps the upper bound at least 1.
             access.RectifyDomain(ref sectionDegree, (1, Math.Max(1, maxPointCount - 1)), "section degree");
 
-            var section0 = NurbsSurface.CreateThroughPoints(grevillePoints, sections.Length, maxPointCount, preferredDegree, sectionDegree, false, closedSide);
+            var section0 = Rhino.Geometry.NurbsSurface.CreateThroughPoints(grevillePoints, sections.Length, maxPointCount, preferredDegree, sectionDegree, false, closedSide);
             access.SetItem(0, section0);
         }
         #endregion

@@ -15,7 +15,7 @@ namespace SurfaceComponents.Freeform
     [Author("ObleDor")]
     public sealed class LoftFromPoints : Component
     {
-        public LoftFromPoints() : base(new Nomen("Loft From Points", "Create a surface whose control-points are coincident with the control-points of a set of curves.", "Surface", "Freeform", 5, Rank.RhinoModellingTab))
+        public LoftFromPoints() : base(new Nomen("Loft From Points", "Create a surface whose control-points are coincident with the control-points of a set of curves.", "Surface", "Freeform", 5, Rank.Important))
         { }
 
         public LoftFromPoints(IReader reader) : base(reader)
@@ -46,8 +46,8 @@ namespace SurfaceComponents.Freeform
                 Curve.CreateControlPointCurve(Points(2), 3),
             };
 
-            inputs.AddCurve("Curves", "Cr", "Loft section curves. The lofting works best when all curves have the same degree and the same number of control-points.", Access.List).Set(curves);
-            inputs.AddInteger("Degree", "Dg", "Optional surface degree across the section curves. If omitted, the surface U and V degrees will be the same.", new UiInteger(3, 1, 11), Access.Item, Requirement.Optional);
+            inputs.AddCurve("Curves", "Cr", "Loft section curves. The lofting works best when all curves have the same degree and the same number of control-points.", Access.Twig).Set(curves);
+            inputs.AddInteger("Degree", "Dg", "Optional surface degree across the section curves. If omitted, the surface U and V degrees will be the same.", new UiInteger(3, 1, 11), Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -14,7 +14,7 @@ namespace SurfaceComponents.Freeform
     [Author("ObleDor")]
     public sealed class NetworkSurface : Component, IPinCushion
     {
-        public NetworkSurface() : base(new Nomen("Network Surface", "Create a surface out of a network of curves.", "Surface", "Freeform", 2, Rank.Defaults))
+        public NetworkSurface() : base(new Nomen("Network Surface", "Create a surface out of a network of curves.", "Surface", "Freeform", 2, Rank.Normal))
         { }
 
         public NetworkSurface(IReader reader) : base(reader)
@@ -22,8 +22,8 @@ namespace SurfaceComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCurve("U Curves", "Cu", "Curves in the U direction of the network.", Access.List);
-            inputs.AddCurve("V Curves", "Cv", "Curves in the V direction of the network. If left blank, all the curves in the U input will be automatically divided into U and V curves.", Access.List, Requirement.Optional);
+            inputs.AddCurve("U Curves", "Cu", "Curves in the U direction of the network.", Access.Twig);
+            inputs.AddCurve("V Curves", "Cv", "Curves in the V direction of the network. If left blank, all the curves in the U input will be automatically divided into U and V curves.", Access.Twig, Requirement.MayBeMissing);
             inputs.AddEnum<NetworkContinuity>("Continuity", "Ct", "Continuity of surface at network boundaries.", NetworkContinuity.Position);
         }
 
@@ -61,7 +61,7 @@ namespace SurfaceComponents.Freeform
 
             access.GetTolerance(out double absolute);
             Angle angular = default;
-            access.GetTolerance(ref angular);
+            access.GetTolerance(out angular);
             Rhino.Geometry.NurbsSurface surface;
             int error;
 

@@ -15,7 +15,7 @@ namespace SurfaceComponents.Freeform
     [Obsolete]
     public sealed class NurbsSurface : Component
     {
-        public NurbsSurface() : base(new Nomen("NURBS Surface (Obsolete)", "Create a NURBS surface out of control points and knot vectors.", "Surface", "Freeform", 1, Rank.RhinoModellingTab))
+        public NurbsSurface() : base(new Nomen("NURBS Surface (Obsolete)", "Create a NURBS surface out of control points and knot vectors.", "Surface", "Freeform", 1, Rank.Important))
         { }
 
         public NurbsSurface(IReader reader) : base(reader)
@@ -23,16 +23,16 @@ namespace SurfaceComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Control Points", "Cp", "Linear collection of control point locations.", Access.List).Set(new Point3d[]
+            inputs.AddPoint("Control Points", "Cp", "Linear collection of control point locations.", Access.Twig).Set(new Point3d[]
             {
                 new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(2, 0, 0), new Point3d(3, 0, 0),
                 new Point3d(0, 1, 0.5), new Point3d(1, 1, 0.5), new Point3d(2, 1, 0.2), new Point3d(3, 1, 0.4),
                 new Point3d(0, 2, 0), new Point3d(1, 2, 0.2), new Point3d(2, 2, 0.5), new Point3d(3, 2, 0.4)
             });
-            inputs.AddNumber("Point Weights", "Cw", "Optional surface control point weights.", Access.List, Requirement.Optional);
+            inputs.AddNumber("Point Weights", "Cw", "Optional surface control point weights.", Access.Twig, Requirement.MayBeMissing);
             inputs.AddInteger("U Count", "Nu", "Number of points in the surface U direction.", new UiInteger(3, 2, 200));
-            inputs.AddNumber("U Knots", "Ku", "Surface U knot vector.", Access.List).Set(new double[] { 0, 0, 1, 1 });
-            inputs.AddNumber("V Knots", "Kv", "Surface V knot vector.", Access.List).Set(new double[] { 0, 0, 0, 1, 1, 1 });
+            inputs.AddNumber("U Knots", "Ku", "Surface U knot vector.", Access.Twig).Set(new double[] { 0, 0, 1, 1 });
+            inputs.AddNumber("V Knots", "Kv", "Surface V knot vector.", Access.Twig).Set(new double[] { 0, 0, 0, 1, 1, 1 });
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -18,7 +18,7 @@ namespace SurfaceComponents.Freeform
     [Author("ZalriTix")]
     public sealed class OffsetSurface : Component, IPinCushion
     {
-        public OffsetSurface() : base(new Nomen("Offset Surface", "Offset a surface by a given distance.", "Surface", "Freeform", 6, Rank.Developer_Tertiary))
+        public OffsetSurface() : base(new Nomen("Offset Surface", "Offset a surface by a given distance.", "Surface", "Freeform", 6, Rank.Normal))
         {
         }
 

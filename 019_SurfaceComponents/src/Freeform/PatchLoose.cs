@@ -28,15 +28,15 @@ namespace SurfaceComponents.Freeform
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddCurve("Curves", "Cr", "Boundary and interior curves to patch.", tree: Access.List);
-            inputs.AddPoint("Points", "Pt", "Optional points to coincide with the patch.", tree: Access.List, optional: Requirement.OptionalParameter);
-            inputs.AddInteger("Spans", "Sp", "Number of spans of the patch surface.", new UiInteger(20, 1, 100), tree: Access.Item);
-            inputs.AddNumber("Flexibility", "Fx", "Flexibility of the surface in areas with few or distant constraints. Flexibility must be between zero (most stiff) and ten (most flexible).", new UiNumber(2, 5m, 0m, 10m), tree: Access.Item);
+            inputs.AddCurve("Curves", "Cr", "Boundary and interior curves to patch.", access: Access.Twig);
+            inputs.AddPoint("Points", "Pt", "Optional points to coincide with the patch.", access: Access.Twig, requirement: Requirement.MayBeMissing);
+            inputs.AddInteger("Spans", "Sp", "Number of spans of the patch surface.", new UiInteger(20, 1, 100), access: Access.Item);
+            inputs.AddNumber("Flexibility", "Fx", "Flexibility of the surface in areas with few or distant constraints. Flexibility must be between zero (most stiff) and ten (most flexible).", new UiNumber(2, 5m, 0m, 10m), access: Access.Item);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddSurface("Patch", "Pa", "Patch surface fitted to the curves and points.", tree: Access.Item);
+            outputs.AddSurface("Patch", "Pa", "Patch surface fitted to the curves and points.", access: Access.Item);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace SurfaceComponents.Freeform
 
             // Both null items and curves that fail conversion are dropped, so an empty list is
             // passed on rather than an error raised.
-            IEnumerable<Curve> curves = twCurves.NonNullItems.ToRhinoCurves();
+            IEnumerable<Curve> curves = CurveBroker.ToRhinoCurves(twCurves.NonNullItems);
             foreach (var curve in curves)
             {
                 if (curve is not null)
@@ -122,7 +122,7 @@ namespace SurfaceComponents.Freeform
                 return;
             }
 
-            access.SetItem<object?>(0, patch);
+            access.SetItem(0, patch);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace SurfaceComponents.Freeform
     [Author("ObleDor")]
     public sealed class Patch : ModularComponent, IPinCushion
     {
-        public Patch() : base(new Nomen("Patch", "Create a smooth patch surface through curves and points.", "Surface", "Freeform", 2, Rank.Developer_Quinary))
+        public Patch() : base(new Nomen("Patch", "Create a smooth patch surface through curves and points.", "Surface", "Freeform", 2, Rank.Obscure))
         {
         }
 
@@ -33,13 +33,13 @@ namespace SurfaceComponents.Freeform
         {
             inputs.RegularAdder.AddCurve("Boundary", "Bn",
                 "Optional boundary curves. A closed boundary trims the patch, open curves only shape it.",
-                Access.List, Requirement.Optional);
+                Access.Twig, Requirement.MayBeMissing);
 
             VariationalPatching.SetIcon(inputs.AddHiddenCurve("Interior Curves", "Ic", "Optional curves inside the boundary which the patch must pass through.", "Constraints", OpenColor.Orange5,
-                Access.List, Requirement.Optional), "PatchInteriorCurvesOption");
+                Access.Twig, Requirement.MayBeMissing), "PatchInteriorCurvesOption");
 
             VariationalPatching.SetIcon(inputs.AddPoint("Points", "Pt", "Optional points which the patch must pass through.", "Constraints", OpenColor.Orange6,
-                Access.List, Requirement.Optional), "PatchInteriorPointsOption");
+                Access.Twig, Requirement.MayBeMissing), "PatchInteriorPointsOption");
 
             VariationalPatching.AddSettingsInputs(inputs);
         }
@@ -111,7 +111,7 @@ namespace SurfaceComponents.Freeform
     public sealed class PatchEdges : ModularComponent, IPinCushion
     {
         public PatchEdges() : base(new Nomen("Patch Edges", "Create a patch surface which fills the gap between surfaces, with tangency or curvature continuity along their edges.",
-            "Surface", "Freeform", 2, Rank.Developer_Quinary))
+            "Surface", "Freeform", 2, Rank.Obscure))
         {
         }
 
@@ -123,20 +123,20 @@ namespace SurfaceComponents.Freeform
         {
             inputs.RegularAdder.AddCurve("Boundary", "Bn",
                 "Curves forming a closed boundary. Curves which coincide with naked edges of the surfaces inherit the continuity, other curves only constrain position.",
-                Access.List);
+                Access.Twig);
 
             inputs.RegularAdder.AddSurface("Surfaces", "Sf", "Surfaces surrounding the gap.",
-                Access.List);
+                Access.Twig);
 
             VariationalPatching.SetIcon(inputs.AddEnum<PatchContinuity>("Continuity", "Cn",
                 "Continuity between the patch and the surfaces.", "Constraints", OpenColor.Lime5,
                 PatchContinuity.Tangency), "PatchContinuityOption");
 
             VariationalPatching.SetIcon(inputs.AddHiddenCurve("Interior Curves", "Ic", "Optional curves inside the boundary which the patch must pass through.", "Constraints", OpenColor.Orange5,
-                Access.List, Requirement.Optional), "PatchInteriorCurvesOption");
+                Access.Twig, Requirement.MayBeMissing), "PatchInteriorCurvesOption");
 
             VariationalPatching.SetIcon(inputs.AddHiddenPoint("Interior Points", "Ip", "Optional points inside the boundary which the patch must pass through.", "Constraints", OpenColor.Orange6,
-                Access.List, Requirement.Optional), "PatchInteriorPointsOption");
+                Access.Twig, Requirement.MayBeMissing), "PatchInteriorPointsOption");
 
             VariationalPatching.AddSettingsInputs(inputs);
         }
@@ -234,7 +234,7 @@ namespace SurfaceComponents.Freeform
     public sealed class PatchHoles : ModularComponent, IPinCushion
     {
         public PatchHoles() : base(new Nomen("Patch Holes", "Patch holes in a surface.",
-            "Surface", "Modifier", 2, Rank.Developer_Quinary))
+            "Surface", "Modifier", 2, Rank.Obscure))
         {
         }
 
@@ -257,7 +257,7 @@ namespace SurfaceComponents.Freeform
             VariationalPatching.SetIcon(inputs.AddHiddenPoint("Holes", "Ho",
                 "Optional points near the holes to patch. If omitted, all holes are patched, except for a longest boundary which spans most of the surface, as that is considered to be the outer edge rather than a hole.",
                 "Constraints", OpenColor.Lime6,
-                Access.List, Requirement.Optional), "PatchHolesOption");
+                Access.Twig, Requirement.MayBeMissing), "PatchHolesOption");
 
             VariationalPatching.AddSettingsInputs(inputs);
         }
@@ -265,7 +265,7 @@ namespace SurfaceComponents.Freeform
         protected override void AddOutputs(ModularOutputAdder outputs)
         {
             outputs.RegularAdder.AddSurface("Surface", "Sf", "Surface with patched holes.", Access.Item);
-            outputs.RegularAdder.AddSurface("Patches", "Pa", "Patches covering the holes.", Access.List);
+            outputs.RegularAdder.AddSurface("Patches", "Pa", "Patches covering the holes.", Access.Twig);
         }
 
         IEnumerable<Guid> IPinCushion.SupportedPins

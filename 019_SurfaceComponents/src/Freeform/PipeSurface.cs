@@ -76,7 +76,7 @@ namespace SurfaceComponents.Freeform
             // Filled in by the tolerance pin; it stays default if no angular tolerance is
             // supplied.
             Angle angularTolerance = default;
-            access.GetTolerance(ref angularTolerance);
+            access.GetTolerance(out angularTolerance);
 
             double radius = double.NaN;
             // Any non-constant field leaves radius as NaN, so no pipe is built and no error is

@@ -10,10 +10,8 @@ using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Types.Curve;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Shapes;
-using Grasshopper2.Types.Shapes.Standard;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 
@@ -38,9 +36,9 @@ namespace SurfaceComponents.Freeform
         {
             inputs.AddCurve("Rail", "Rl", "Rail curve at the centre of pipe.")
                 .Set(new Circle(Plane.WorldXY, 3.0));
-            inputs.AddCurveLocus("Radius Loci", "Lc", "Loci of specified radii.", tree: Access.List)
+            inputs.AddCurveLocus("Radius Loci", "Lc", "Loci of specified radii.", access: Access.Twig)
                 .Set(new CurveLocus[] { CurveLocus.FromRatio(0.0), CurveLocus.FromRatio(0.25), CurveLocus.FromRatio(0.5), CurveLocus.FromRatio(0.75), CurveLocus.FromRatio(1.0) });
-            inputs.AddNumber("Radii", "Rd", "Radii at loci.", tree: Access.List)
+            inputs.AddNumber("Radii", "Rd", "Radii at loci.", access: Access.Twig)
                 .Set(new double[] { 0.25, 1.0, 0.25, 1.0, 0.25 });
             // Cap is read as a boolean at the same index that the newer component uses for its
             // enum.

@@ -6,11 +6,10 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
-using Grasshopper2.Workspacing;
 using GrasshopperIO;
 using Rhino;
 using Rhino.Geometry;
@@ -24,24 +23,24 @@ namespace SurfaceComponents.Freeform
     {
         #region Classes
         public PlaneThroughShape() : base(new Nomen(name: "Plane Through Shape",
-                                                    description: "Create a rectangular surface that is larger than a given shape.",
-                                                    category: "Surface",
-                                                    subCategory: "Primitive",
-                                                    order: 0, rank: Rank.Secondary))
+                                                    info: "Create a rectangular surface that is larger than a given shape.",
+                                                    chapter: "Surface",
+                                                    section: "Primitive",
+                                                    slot: 0, rank: Rank.Important))
         { }
         public PlaneThroughShape(IReader reader) : base(reader)
         { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shapes", "Sh", "Shapes to encompass.", Access.Twig, Requirement.Needed).Set(new Sphere(Point3d.Origin, 5.0));
+            inputs.AddGeneric("Shapes", "Sh", "Shapes to encompass.", Access.Twig, Requirement.MustExist).Set(new Sphere(Point3d.Origin, 5.0));
             inputs.AddPlane("Plane", "Pl", "Surface plane.", Access.Item).Set(Plane.WorldXY);
             inputs.AddNumber("Inflate", "In", "Boundary inflation amount.").Set(1.0);
             inputs.AddBoolean("Section", "Sc", "Compute the bounds only where the shapes intersect the plane.", ("Local", "Limit bounds to section plane."), ("Global", "Consider entire shape for bounding surface.")).Set(false);
 
             // Heterogeneous access lets the shapes input take an item, twig or tree, so Process
             // branches on the actual access and gathers everything into one flat list.
-            inputs[0].AccessVariability = AccessVariability.Heterogeneous;
+            inputs[0].AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
         }
         protected override void AddOutputs(OutputAdder outputs)
         {

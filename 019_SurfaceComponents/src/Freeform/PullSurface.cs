@@ -17,10 +17,10 @@ namespace SurfaceComponents.Freeform
     {
         #region Classes
         public PullSurface() : base(new Nomen(name: "Pull Surface",
-                                              description: "Pull a surface towards a collection of curves and points.",
-                                              category: "Surface",
-                                              subCategory: "Modifier",
-                                              order: 2, rank: Rank.Secondary))
+                                              info: "Pull a surface towards a collection of curves and points.",
+                                              chapter: "Surface",
+                                              section: "Modifier",
+                                              slot: 2, rank: Rank.Important))
         { }
         public PullSurface(IReader reader) : base(reader)
         {
@@ -30,8 +30,8 @@ namespace SurfaceComponents.Freeform
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddSurface("Surface", "Sf", "Surface to tweak.", Access.Item);
-            inputs.AddCurve("Curves", "Cr", "Optional curves to pull towards.", Access.Twig, Requirement.Optional);
-            inputs.AddPoint("Points", "Pt", "Optional points to pull towards.", Access.Twig, Requirement.Optional);
+            inputs.AddCurve("Curves", "Cr", "Optional curves to pull towards.", Access.Twig, Requirement.MayBeMissing);
+            inputs.AddPoint("Points", "Pt", "Optional points to pull towards.", Access.Twig, Requirement.MayBeMissing);
             inputs.AddNumber("Flexibility", "Fx", "Flexibility of the surface in areas with few or distant constraints. Flexibility is defined in the range zero (most stiff) to ten (most flexible).", new UiNumber(2, 5m, 0m, 10m));
             inputs.AddBoolean("Lock Edges", "Le", "Locked edge state. If true, the surface edges will remain in place.").Set(false);
         }

@@ -5,7 +5,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -21,10 +21,10 @@ namespace SurfaceComponents.Freeform
     {
         #region Classes
         public RailRevSurface() : base(new Nomen(name: "Rail Rev Surface",
-                                                 description: "Create a surface of revolution by sweeping a profile curve along a rail curve.",
-                                                 category: "Surface",
-                                                 subCategory: "Freeform",
-                                                 order: 3, rank: Rank.Secondary))
+                                                 info: "Create a surface of revolution by sweeping a profile curve along a rail curve.",
+                                                 chapter: "Surface",
+                                                 section: "Freeform",
+                                                 slot: 3, rank: Rank.Important))
         { }
         public RailRevSurface(IReader reader) : base(reader)
         { }
@@ -55,7 +55,7 @@ namespace SurfaceComponents.Freeform
             // Starts from the default angle and is overwritten by the angular tolerance pin when
             // one is set.
             Angle tolerance = default;
-            access.GetTolerance(ref tolerance);
+            access.GetTolerance(out tolerance);
 
             // Profile curve
             Curve profile = CurveBroker.ToRhinoCurve(inputProfile);
@@ -81,7 +81,7 @@ namespace SurfaceComponents.Freeform
             }
 
             // Revolve
-            NurbsSurface surface = NurbsSurface.CreateRailRevolvedSurface(profile, rail, inputAxis, scale);
+            Rhino.Geometry.NurbsSurface surface = Rhino.Geometry.NurbsSurface.CreateRailRevolvedSurface(profile, rail, inputAxis, scale);
             if (surface is null)
                 access.AddError($"Failed revolved surface creation.", $"Surface creation failed for unknown reasons.");
             else

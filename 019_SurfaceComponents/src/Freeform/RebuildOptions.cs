@@ -17,10 +17,10 @@ namespace SurfaceComponents.Freeform
     {
         #region Classes
         public RebuildOptions() : base(new Nomen(name: "Rebuild Options",
-                                                 description: "Modify surface creation options to include a rebuilding post-process step. Components in the Loft and Sweep categories support rebuilding steps.",
-                                                 category: "Surface",
-                                                 subCategory: "Modifier",
-                                                 order: 1, rank: Rank.Unknown))
+                                                 info: "Modify surface creation options to include a rebuilding post-process step. Components in the Loft and Sweep categories support rebuilding steps.",
+                                                 chapter: "Surface",
+                                                 section: "Modifier",
+                                                 slot: 1, rank: Rank.Normal))
         { }
 
         public RebuildOptions(IReader reader) : base(reader)

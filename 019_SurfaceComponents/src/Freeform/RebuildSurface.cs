@@ -25,7 +25,7 @@ namespace SurfaceComponents.Freeform
           "Rebuild a surface to a new control point count.",
           "Surface",
           "Modifier",
-          1, 10))
+          1, (Rank)10))
     {
     }
 
@@ -43,20 +43,20 @@ namespace SurfaceComponents.Freeform
         "Optional point count along the U direction. " +
         "When left blank, the surface will not be rebuild in the U direction.",
         new UiInteger(10, 2, 100),
-        Access.Item, Requirement.NotSpecified);
+        Access.Item, Requirement.MayBeMissing);
       inputs.AddInteger("V Count", "Nv",
         "Optional point count along the V direction. " +
         "When left blank, the surface will not be rebuild in the V direction.",
         new UiInteger(10, 2, 100),
-        Access.Item, Requirement.NotSpecified);
+        Access.Item, Requirement.MayBeMissing);
       inputs.AddInteger("U Degree", "Du",
         "Optional surface degree override along the U direction.",
         new UiInteger(3, 1, 11),
-        Access.Item, Requirement.NotSpecified);
+        Access.Item, Requirement.MayBeMissing);
       inputs.AddInteger("V Degree", "Dv",
         "Optional surface degree override along the V direction.",
         new UiInteger(3, 1, 11),
-        Access.Item, Requirement.NotSpecified);
+        Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -93,7 +93,7 @@ namespace SurfaceComponents.Freeform
         return;
       }
 
-      NurbsSurface rebuild;
+      Rhino.Geometry.NurbsSurface rebuild;
       if (u < 0)
       {
         // Counts are clamped to at least 2 and degrees to 1 through 11; the degree is clamped here

@@ -24,7 +24,7 @@ namespace SurfaceComponents.Freeform
           "categories support refitting steps.",
           "Surface",
           "Modifier",
-          1, 10))
+          1, (Rank)10))
     {
     }
 

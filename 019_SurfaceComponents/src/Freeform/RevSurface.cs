@@ -25,7 +25,7 @@ namespace SurfaceComponents.Freeform
         "Rev Surface",
         "Create a surface of revolution by sweeping a curve around a plane normal.",
         "Surface", "Freeform",
-        3, 10))
+        3, (Rank)10))
     {
     }
 

@@ -21,7 +21,7 @@ namespace SurfaceComponents.Freeform
         "Rev Surface Axis",
         "Create a surface of revolution by fully sweeping a curve around an axis.",
         "Surface", "Freeform",
-        3, 10))
+        3, (Rank)10))
     {
     }
 

@@ -32,7 +32,7 @@ namespace SurfaceComponents.Freeform
         "Reverse Surface",
         "Reverse or swap the $(u,v)$ parameterisation of a surface, or flip the normal.",
         "Surface", "Modifier",
-        2, 10))
+        2, (Rank)10))
     {
     }
 
@@ -45,7 +45,7 @@ namespace SurfaceComponents.Freeform
     {
       // Builds a default 5 by 5 point, degree 3 surface with random heights; the fixed seed 3
       // gives the same shape every time.
-      var tempSurface = NurbsSurface.Create(3, false, 4, 4, 5, 5);
+      var tempSurface = Rhino.Geometry.NurbsSurface.Create(3, false, 4, 4, 5, 5);
       var rnd = new Random(3);
       for (int i = 0; i < tempSurface.Points.CountU; i++)
         for (int j = 0; j < tempSurface.Points.CountV; j++)
@@ -86,7 +86,7 @@ namespace SurfaceComponents.Freeform
         Access.Item);
       outputs.AddVector("Directions", "Dr",
         "New U (red), V (green) and normal (blue) directions of surface faces.",
-        Access.List);
+        Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -216,7 +216,7 @@ namespace SurfaceComponents.Freeform
       var evalPoint = new Point2d(surface.Domain(0).Mid, surface.Domain(1).Mid);
       var point = surface.PointAt(evalPoint.X, evalPoint.Y);
       Vector3d u = default, v = default;
-      surface.EvaluateUvDirections(evalPoint, ref u, ref v);
+      surface.EvaluateUvDirections(evalPoint, out u, out v);
       var n = surface.NormalAt(evalPoint.X, evalPoint.Y);
 
       return Garden.TwigFromPears(new[]
@@ -236,10 +236,10 @@ namespace SurfaceComponents.Freeform
       foreach (var face in brep.Faces)
       {
         // An interior point is used so that the arrows of a trimmed face lie on the face.
-        face.PointOnIsoInterior(ref evalPoint);
+        face.PointOnIsoInterior(out evalPoint);
         point = face.PointAt(evalPoint.X, evalPoint.Y);
         n = face.NormalAt(evalPoint.X, evalPoint.Y);
-        face.EvaluateUvDirections(evalPoint, ref u, ref v);
+        face.EvaluateUvDirections(evalPoint, out u, out v);
 
         vectors.Add(CreateVector(point, u, U));
         vectors.Add(CreateVector(point, v, V));

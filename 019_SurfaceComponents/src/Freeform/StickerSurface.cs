@@ -53,8 +53,8 @@ public sealed class StickerSurface : Component
   {
     inputs.AddSurface("Surface", "Sf", "Target surface.").Set(new Sphere(Plane.WorldXY, 5.0));
     inputs.AddSurfaceLocus("Locus", "Lc", "Locus on target surface for centre of sticker.").Set(SurfaceLocus.Unset);
-    inputs.AddInteger("U Count", "Nu", "Number of samples along the target surface U direction.", new(5, 1, 100));
-    inputs.AddInteger("V Count", "Nv", "Number of samples along the target surface V direction.", new(5, 1, 100));
+    inputs.AddInteger("U Count", "Nu", "Number of samples along the target surface U direction.", new UiInteger(5, 1, 100));
+    inputs.AddInteger("V Count", "Nv", "Number of samples along the target surface V direction.", new UiInteger(5, 1, 100));
     inputs.AddNumber("Step size", "Ss", "Step size between adjacent samples.").Set(0.5);
     inputs.AddGeneric("Direction", "Dr", "Primary direction vector or rotational angle with respect to the target surface U direction.").Set(Angle.FromDegrees(0.0));
   }
@@ -168,7 +168,7 @@ public sealed class StickerSurface : Component
 
     // The samples are used first as control points of a degree-3 surface. That surface does not
     // pass through them yet.
-    var grid = NurbsSurface.CreateFromPoints(cv, Nu, Nv, 3, 3);
+    var grid = Rhino.Geometry.NurbsSurface.CreateFromPoints(cv, Nu, Nv, 3, 3);
 
     // Iteratively move control points by the gap between each sample and the surface evaluated at
     // that control point's Greville parameters. This stops after 128 rounds or once the largest

@@ -22,7 +22,7 @@ public sealed class SumSurface : Component
   /// <summary>
   /// Create the Sum Surface component.
   /// </summary>
-  public SumSurface() : base(new("Sum Surface", "Create a sum surface by sliding one curve along another.", "Surface", "Freeform", 2))
+  public SumSurface() : base(new Nomen("Sum Surface", "Create a sum surface by sliding one curve along another.", "Surface", "Freeform", 2))
   {
   }
   

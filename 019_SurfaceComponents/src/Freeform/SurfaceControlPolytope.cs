@@ -23,9 +23,9 @@ namespace SurfaceComponents.Freeform
         public SurfaceControlPolytope() : base(
             new Nomen(
                 name: "Surface Polytope",
-                description: "Extract the control-polytope of a surface",
-                category: "Surface", subcategory: "Analysis",
-                order: 20, rank: Rank.Primary))
+                info: "Extract the control-polytope of a surface",
+                chapter: "Surface", section: "Analysis",
+                slot: 20, rank: Rank.Vital))
         {}
 
         public SurfaceControlPolytope(IReader reader) : base(reader)
@@ -63,7 +63,7 @@ namespace SurfaceComponents.Freeform
                     access.SetItem(0, BoxToMesh(b));
                 } else {
                     switch (SurfaceBroker.CastOrConvert(random, out Surface surf, out Brep brep, out SubD subD)) {
-                        case SurfaceLikeType.Surface:
+                        case SurfaceLikeType.Surf:
                             access.SetItem(0, SurfToMesh(surf));
                             break;
                         case SurfaceLikeType.Brep:
@@ -81,7 +81,7 @@ namespace SurfaceComponents.Freeform
                     access.SetItem(1, BoxToGraph(b));
                 } else {
                     switch (SurfaceBroker.CastOrConvert(random, out Surface surf, out Brep brep, out SubD subD)) {
-                        case SurfaceLikeType.Surface:
+                        case SurfaceLikeType.Surf:
                             access.SetItem(1, SurfToGraph(surf));
                             break;
                         case SurfaceLikeType.Brep:

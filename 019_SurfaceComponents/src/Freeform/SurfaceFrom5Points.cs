@@ -21,9 +21,9 @@ namespace SurfaceComponents.Freeform
         public SurfaceFrom5Points() : base(
             new Nomen(
                 name: "Surface From 5 Points",
-                description: "Create a surface from four corner points and a bulge point.",
-                category: "Surface", subcategory: "Freeform",
-                order: 1, rank: Rank.Primary))
+                info: "Create a surface from four corner points and a bulge point.",
+                chapter: "Surface", section: "Freeform",
+                slot: 1, rank: Rank.Vital))
         { }
 
         public SurfaceFrom5Points(IReader reader) : base(reader)
@@ -136,7 +136,7 @@ namespace SurfaceComponents.Freeform
         /// order is C1, mid(C1,C2), C2 / mid(C1,C4), bulge, mid(C2,C3) / C4, mid(C3,C4), C3. With
         /// degree 2 in both directions, 9 points give exactly one span each way.
         /// </summary>
-        private static NurbsSurface CreateNaturalSurface(params Point3d[] points)
+        private static Rhino.Geometry.NurbsSurface CreateNaturalSurface(params Point3d[] points)
         {
             var targets = new Point3d[]
             {
@@ -153,7 +153,7 @@ namespace SurfaceComponents.Freeform
                 At(points, 2),
             };
 
-            return NurbsSurface.CreateThroughPoints(
+            return Rhino.Geometry.NurbsSurface.CreateThroughPoints(
               targets,
               3,
               3,
@@ -168,7 +168,7 @@ namespace SurfaceComponents.Freeform
         /// midpoint through the bulge to the opposite midpoint. Collinear points give an invalid
         /// arc, which shows up as a network error.
         /// </summary>
-        private static NurbsSurface CreateArchedSurface(IDataAccess access, params Point3d[] p)
+        private static Rhino.Geometry.NurbsSurface CreateArchedSurface(IDataAccess access, params Point3d[] p)
         {
             var curvesU = new Curve[3];
             var curvesV = new Curve[3];
@@ -185,9 +185,9 @@ namespace SurfaceComponents.Freeform
             // both edge and interior tolerance.
             access.GetTolerance(out double tol);
             var ang = default(Grasshopper2.Types.Numeric.Angle);
-            access.GetTolerance(ref ang);
+            access.GetTolerance(out ang);
 
-            var nurbs = NurbsSurface.CreateNetworkSurface(
+            var nurbs = Rhino.Geometry.NurbsSurface.CreateNetworkSurface(
                 curvesU,
                 1, 1,
                 curvesV,

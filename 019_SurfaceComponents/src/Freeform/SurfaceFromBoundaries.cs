@@ -23,9 +23,9 @@ namespace SurfaceComponents.Freeform
         public SurfaceFromBoundaries() : base(
             new Nomen(
                 name: "Surface From Boundaries",
-                description: "Create a surface from coplanar boundary curves.",
-                category: "Surface", subcategory: "Freeform",
-                order: 1, rank: Rank.Quinary))
+                info: "Create a surface from coplanar boundary curves.",
+                chapter: "Surface", section: "Freeform",
+                slot: 1, rank: Rank.Obscure))
         { }
 
         public SurfaceFromBoundaries(IReader reader) : base(reader)

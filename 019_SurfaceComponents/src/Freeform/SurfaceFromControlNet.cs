@@ -22,7 +22,7 @@ namespace SurfaceComponents.Freeform;
 public sealed class SurfaceFromControlNet : Component
 {
   public SurfaceFromControlNet()
-    : base(new Nomen("Surface From Control Net", "Create a NURBS surface from a control net and knot vectors.", "Surface", "Freeform", 0, Rank.NONE))
+    : base(new Nomen("Surface From Control Net", "Create a NURBS surface from a control net and knot vectors.", "Surface", "Freeform", 0, Rank.Normal))
   {
   }
 
@@ -60,15 +60,15 @@ public sealed class SurfaceFromControlNet : Component
       MetaData attributes;
       (node, attributes) = entry;
       int u = 0;
-      if (!attributes.Get<int>((MetaName) "U", ref u))
+      if (!attributes.Get<int>((MetaName) "U", out u))
         u = -1;
       int v = 0;
-      if (!attributes.Get<int>((MetaName) "V", ref v))
+      if (!attributes.Get<int>((MetaName) "V", out v))
         v = -1;
       double weight = 0.0;
       // Weights are only used to decide whether the surface is rational. A node without a "W"
       // attribute does not make it rational.
-      if (attributes.Get<double>((MetaName) "W", ref weight) && weight != 1.0)
+      if (attributes.Get<double>((MetaName) "W", out weight) && weight != 1.0)
         rational = true;
       if (u >= 0 && v >= 0)
       {
@@ -121,7 +121,7 @@ public sealed class SurfaceFromControlNet : Component
       int degreeU = (maxU - 1).Clip(1, 3);
       int degreeV = (maxV - 1).Clip(1, 3);
       // NurbsSurface.Create takes the order, which is degree + 1, not the degree itself.
-      NurbsSurface nurbsSurface = NurbsSurface.Create(3, rational, degreeU + 1, degreeV + 1, maxU + 1, maxV + 1);
+      Rhino.Geometry.NurbsSurface nurbsSurface = Rhino.Geometry.NurbsSurface.Create(3, rational, degreeU + 1, degreeV + 1, maxU + 1, maxV + 1);
       for (int uIndex = 0; uIndex <= maxU; ++uIndex)
       {
         for (int vIndex = 0; vIndex <= maxV; ++vIndex)

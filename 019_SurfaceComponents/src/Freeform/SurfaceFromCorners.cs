@@ -16,7 +16,7 @@ namespace SurfaceComponents.Freeform;
 public sealed class SurfaceFromCorners : Component
 {
   public SurfaceFromCorners()
-    : base(new Nomen("Surface From Corners", "Create a surface from three or four corner points.", "Surface", "Freeform", 1, Rank.PLATINUM))
+    : base(new Nomen("Surface From Corners", "Create a surface from three or four corner points.", "Surface", "Freeform", 1, Rank.Vital))
   {
   }
 
@@ -49,8 +49,8 @@ public sealed class SurfaceFromCorners : Component
     // The fourth corner is optional, so whether GetItem succeeds chooses between the four-corner
     // and three-corner overloads.
     if (access.GetItem<Point3d>(3, out var corner4))
-      access.SetItem(0, NurbsSurface.CreateFromCorners(corner1, corner2, corner3, corner4));
+      access.SetItem(0, Rhino.Geometry.NurbsSurface.CreateFromCorners(corner1, corner2, corner3, corner4));
     else
-      access.SetItem(0, NurbsSurface.CreateFromCorners(corner1, corner2, corner3));
+      access.SetItem(0, Rhino.Geometry.NurbsSurface.CreateFromCorners(corner1, corner2, corner3));
   }
 }

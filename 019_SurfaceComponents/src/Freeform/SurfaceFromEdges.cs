@@ -20,7 +20,7 @@ namespace SurfaceComponents.Freeform;
 public sealed class SurfaceFromEdges : Component, IPinCushion
 {
   public SurfaceFromEdges()
-    : base(new Nomen("Surface From Edges", "Create a surface from one up to four edge curves.", "Surface", "Freeform", 1, Rank.DIAMOND))
+    : base(new Nomen("Surface From Edges", "Create a surface from one up to four edge curves.", "Surface", "Freeform", 1, Rank.Vital))
   {
   }
 
@@ -82,7 +82,7 @@ public sealed class SurfaceFromEdges : Component, IPinCushion
           access.AddError("Singular open edge.", "A surface cannot be created from a single, open edge curve.");
           break;
         }
-        access.GetTolerance(out var tolerance);
+        access.GetTolerance(out double tolerance);
         // The curve's span count is used for both the U and V spans of the patch, so the patch
         // resolution follows the complexity of the boundary.
         Brep patch = Brep.CreatePatch(curves, curves[0].SpanCount, curves[0].SpanCount, tolerance);

@@ -17,7 +17,7 @@ namespace SurfaceComponents.Freeform;
 public sealed class SurfaceFromMesh : Component
 {
   public SurfaceFromMesh()
-    : base(new Nomen("Surface From Mesh", "Fit a NURBS surface to an open mesh with a single boundary loop.", "Surface", "Freeform", 1, Rank.DIAMOND))
+    : base(new Nomen("Surface From Mesh", "Fit a NURBS surface to an open mesh with a single boundary loop.", "Surface", "Freeform", 1, Rank.Vital))
   {
   }
 
@@ -56,8 +56,8 @@ public sealed class SurfaceFromMesh : Component
     access.GetItem<BertWeighting>(7, out BertWeighting weighting);
     // The counts are clamped into 4..24 here, so a value typed outside the slider range still
     // yields a valid fit.
-    access.RectifyDomain<int>(ref uCount, new ValueTuple<int, int>(4, 24), "U count");
-    access.RectifyDomain<int>(ref vCount, new ValueTuple<int, int>(4, 24), "V count");
+    access.RectifyDomain(ref uCount, new ValueTuple<int, int>(4, 24), "U count");
+    access.RectifyDomain(ref vCount, new ValueTuple<int, int>(4, 24), "V count");
     // If even one corner is missing, all four are passed in so that the missing ones are placed
     // relative to the given ones. When every corner is supplied, this step is skipped.
     if (!hasA || !hasB || !hasC || !hasD)
@@ -79,7 +79,7 @@ public sealed class SurfaceFromMesh : Component
     }
     List<Grasshopper2.Doc.Message> messages = new List<Grasshopper2.Doc.Message>();
     // The weighting enum is reduced to a single flag: Angular versus everything else.
-    NurbsSurface nurbsSurface = Grasshopper2.Geometry.Surface.Bert.FitSurface(mesh, cornerA, cornerB, cornerC, cornerD, uCount, vCount, weighting == BertWeighting.Angular, messages);
+    Rhino.Geometry.NurbsSurface nurbsSurface = Grasshopper2.Geometry.Surface.Bert.FitSurface(mesh, cornerA, cornerB, cornerC, cornerD, uCount, vCount, weighting == BertWeighting.Angular, messages);
     // Fitting reports problems through messages instead of failing, so they are forwarded even
     // when a surface is produced.
     foreach (Grasshopper2.Doc.Message message in messages)

@@ -25,8 +25,8 @@ public sealed class Sweep1Exotic : Component, IPinCushion
     /// <summary>
     /// Initialises a new instance of the <see cref="Sweep1Exotic"/> class.
     /// </summary>
-    public Sweep1Exotic() : base(new("Sweep 1 Exotic", "Create a sweep surface from one rail, several shape curves and advanced options.", "Surface", "Freeform", 6,
-      Rank.Maxima))
+    public Sweep1Exotic() : base(new Nomen("Sweep 1 Exotic", "Create a sweep surface from one rail, several shape curves and advanced options.", "Surface", "Freeform", 6,
+      Rank.Vital))
     {
     }
 
@@ -43,7 +43,7 @@ public sealed class Sweep1Exotic : Component, IPinCushion
     protected override void AddInputs(InputAdder inputs)
     {
       // List access so every shape curve on a branch reaches a single sweep call.
-      inputs.AddCurve("Shapes", "Sh", "One or more sweep shape curves.", Access.List);
+      inputs.AddCurve("Shapes", "Sh", "One or more sweep shape curves.", Access.Twig);
       inputs.AddCurve("Rail Curve", "Rc", "Sweep rail curve.", Access.Item);
       ((Parameter<NTuple>)inputs.AddTuple("Sweep Options", "Op", "Sweep options. These options can be created using separate components available in the Surface-Freeform panel.", Access.Item))
         .Set([FreeformSweepOptions.DefaultOptions]);
@@ -51,7 +51,7 @@ public sealed class Sweep1Exotic : Component, IPinCushion
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Surfaces", "Sf", "One or more surfaces based on sweep curves and options.", Access.List);
+      outputs.AddSurface("Surfaces", "Sf", "One or more surfaces based on sweep curves and options.", Access.Twig);
     }
 
     #region IPinCushion interface

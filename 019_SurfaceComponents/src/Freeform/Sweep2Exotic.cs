@@ -25,8 +25,8 @@ public sealed class Sweep2Exotic : Component, IPinCushion
     /// <summary>
     /// Initialises a new instance of the <see cref="Sweep2Exotic"/> class.
     /// </summary>
-    public Sweep2Exotic() : base(new("Sweep 2 Exotic", "Create a sweep surface from two rails, several shape curves and advanced options.", "Surface", "Freeform", 6,
-      Rank.Maxima))
+    public Sweep2Exotic() : base(new Nomen("Sweep 2 Exotic", "Create a sweep surface from two rails, several shape curves and advanced options.", "Surface", "Freeform", 6,
+      Rank.Vital))
     {
     }
 
@@ -42,7 +42,7 @@ public sealed class Sweep2Exotic : Component, IPinCushion
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddCurve("Shapes", "Sh", "One or more sweep shape curves.", Access.List);
+      inputs.AddCurve("Shapes", "Sh", "One or more sweep shape curves.", Access.Twig);
       inputs.AddCurve("First Rail", "R1", "First sweep rail curve.", Access.Item);
       inputs.AddCurve("Second Rail", "R2", "Second sweep rail curve.", Access.Item);
       ((Parameter<NTuple>)inputs.AddTuple("Sweep Options", "Op", "Sweep options. These options can be created using separate components available in the Surface-Freeform panel.", Access.Item))
@@ -51,7 +51,7 @@ public sealed class Sweep2Exotic : Component, IPinCushion
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Surfaces", "Sf", "One or more surfaces based on sweep curves and options.", Access.List);
+      outputs.AddSurface("Surfaces", "Sf", "One or more surfaces based on sweep curves and options.", Access.Twig);
     }
 
     #region IPinCushion interface

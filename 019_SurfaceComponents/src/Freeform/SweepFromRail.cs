@@ -17,7 +17,7 @@ namespace SurfaceComponents.Freeform
   [Author("JordanK")]
   public sealed class SweepFromRail : ModularComponent, IPinCushion
   {
-    public SweepFromRail() : base(new Nomen("Sweep From Rail", "Create a surface by sweeping a shape curve over a rail curve.", "Surface", "Freeform", 6, Rank.Alpha_6)) {}
+    public SweepFromRail() : base(new Nomen("Sweep From Rail", "Create a surface by sweeping a shape curve over a rail curve.", "Surface", "Freeform", 6, Rank.Normal)) {}
     public SweepFromRail(IO.IReader reader) : base(reader){}
 
     protected override void AddInputs(Components.ModularInputAdder inputs)
@@ -25,17 +25,17 @@ namespace SurfaceComponents.Freeform
       inputs.RegularAdder.AddCurve("Sections", "Sc", "Sweep section curves.");
       inputs.RegularAdder.AddCurve("Rail", "Rl", "Sweep rail curve.");
       const string shp = "Shape", pt = "Points", prc = "Process";
-      inputs.AddHiddenVector("Normal", "Nr", "Optional frame normal vector. When set, the sweep type is 'road-like' rather than 'free-form'.", shp, OpenColor.Lime5, Access.Item, Requirement.Optional);
-      inputs.AddHiddenBoolean("Blend Global", "Gl", "If true, the blending between adjacent sections is .", shp, OpenColor.Lime6, Access.Item, Requirement.Required).Set(false);
-      inputs.AddHiddenBoolean("Trim Miters", "Mi", "If true, miters due to kinks in the rail curve become trimmed surfaces.", shp, OpenColor.Lime7, Access.Item, Requirement.Required).Set(false);
-      inputs.AddHiddenPoint("Start Point", "Pa", "Optional start point of lofted surface.", pt, OpenColor.Blue5, Access.Item, Requirement.Optional);
-      inputs.AddHiddenPoint("End Point", "Pb", "Optional end point of lofted surface.", pt, OpenColor.Blue6, Access.Item, Requirement.Optional);
-      inputs.AddHiddenInteger("Rebuild", "Rb", "Optional rebuild control point count. If omitted, the resulting surface will not be rebuild.", prc, OpenColor.Pink7, Access.Item, Requirement.Optional);
-      inputs.AddHiddenNumber("Refit", "Rf", "Optional refit tolerance. If omitted, the resulting surface will not be refitted.", prc, OpenColor.Pink8, Access.Item, Requirement.Optional);
+      inputs.AddHiddenVector("Normal", "Nr", "Optional frame normal vector. When set, the sweep type is 'road-like' rather than 'free-form'.", shp, OpenColor.Lime5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenBoolean("Blend Global", "Gl", "If true, the blending between adjacent sections is .", shp, OpenColor.Lime6, Access.Item, Requirement.MustExist).Set(false);
+      inputs.AddHiddenBoolean("Trim Miters", "Mi", "If true, miters due to kinks in the rail curve become trimmed surfaces.", shp, OpenColor.Lime7, Access.Item, Requirement.MustExist).Set(false);
+      inputs.AddHiddenPoint("Start Point", "Pa", "Optional start point of lofted surface.", pt, OpenColor.Blue5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenPoint("End Point", "Pb", "Optional end point of lofted surface.", pt, OpenColor.Blue6, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenInteger("Rebuild", "Rb", "Optional rebuild control point count. If omitted, the resulting surface will not be rebuild.", prc, OpenColor.Pink7, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenNumber("Refit", "Rf", "Optional refit tolerance. If omitted, the resulting surface will not be refitted.", prc, OpenColor.Pink8, Access.Item, Requirement.MayBeMissing);
 
       // The section input may arrive as a single item or as a list, so Process checks which access
       // it actually received.
-      inputs[0].AccessVariability = AccessVariability.Mixed;
+      inputs[0].AccessVariability = AccessVariability.ItemsAndTwigs;
       const string icon = "__icon";
       inputs[ 2].CustomValues.Set(icon, "RoadLikeOption");
       inputs[ 3].CustomValues.Set(icon, "BlendGlobalOption");
@@ -67,7 +67,7 @@ namespace SurfaceComponents.Freeform
         access.GetCurve(0, out var item);
         shape = new Curve[]{item.ToRhinoCurve()};
       }
-      else if(access.AccessIn(0) == Access.List)
+      else if(access.AccessIn(0) == Access.Twig)
       {
         access.GetITwig(0, out var twig);
         // Null twig entries are dropped before conversion, so an empty list here means no usable
@@ -99,7 +99,7 @@ namespace SurfaceComponents.Freeform
       // chosen.
       LoftFromCurves.FixConflictingRefitAndRebuildOptions(access, ref rebuildSuccess, ref refitSuccess, ref rebuildCount, ref refitTol);
       //数学
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
       // Rebuild wins over refit when both are still flagged, and with neither the surface is left
       // as swept.
       var rebuild = SweepRebuild.None;

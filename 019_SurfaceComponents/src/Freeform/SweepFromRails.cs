@@ -17,7 +17,7 @@ namespace SurfaceComponents.Freeform
   [Author("JordanK")]
   public sealed class SweepFromRails : ModularComponent, IPinCushion
   {
-    public SweepFromRails() : base(new Nomen("Sweep From Rails", "Create a surface by sweeping a shape curve over two rail curves.", "Surface", "Freeform", 6, Rank.Alpha_6)) {}
+    public SweepFromRails() : base(new Nomen("Sweep From Rails", "Create a surface by sweeping a shape curve over two rail curves.", "Surface", "Freeform", 6, Rank.Normal)) {}
     public SweepFromRails(IO.IReader reader) : base(reader){}
 
     protected override void AddInputs(Components.ModularInputAdder inputs)
@@ -26,13 +26,13 @@ namespace SurfaceComponents.Freeform
       inputs.RegularAdder.AddCurve("Rail 1", "R1", "First sweep rail curve.");
       inputs.RegularAdder.AddCurve("Rail 2", "R2", "Second sweep rail curve.");
       const string shp = "Shape", prc = "Process";
-      inputs.AddHiddenBoolean("Preserve Height", "Hg", "If true, sweep segments retain the height of the section curves rather than scale along with the rail separation.", shp, OpenColor.Lime5, Access.Item, Requirement.Required).Set(false);
-      inputs.AddHiddenBoolean("Adjust Sections", "Aj", "If true, section curves are automatically sorted and modified just like the Rhino command does.", shp, OpenColor.Lime6, Access.Item, Requirement.Required).Set(true);
-      inputs.AddHiddenInteger("Rebuild", "Rb", "Optional rebuild control point count. If omitted, the resulting surface will not be rebuild.", prc, OpenColor.Pink7, Access.Item, Requirement.Optional);
-      inputs.AddHiddenNumber("Refit", "Rf", "Optional refit tolerance. If omitted, the resulting surface will not be refitted.", prc, OpenColor.Pink8, Access.Item, Requirement.Optional);
+      inputs.AddHiddenBoolean("Preserve Height", "Hg", "If true, sweep segments retain the height of the section curves rather than scale along with the rail separation.", shp, OpenColor.Lime5, Access.Item, Requirement.MustExist).Set(false);
+      inputs.AddHiddenBoolean("Adjust Sections", "Aj", "If true, section curves are automatically sorted and modified just like the Rhino command does.", shp, OpenColor.Lime6, Access.Item, Requirement.MustExist).Set(true);
+      inputs.AddHiddenInteger("Rebuild", "Rb", "Optional rebuild control point count. If omitted, the resulting surface will not be rebuild.", prc, OpenColor.Pink7, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenNumber("Refit", "Rf", "Optional refit tolerance. If omitted, the resulting surface will not be refitted.", prc, OpenColor.Pink8, Access.Item, Requirement.MayBeMissing);
       // The section input may arrive as a single item or as a list, so Process checks which access
       // it actually received.
-      inputs[0].AccessVariability = AccessVariability.Mixed;
+      inputs[0].AccessVariability = AccessVariability.ItemsAndTwigs;
       const string icon = "__icon";
       inputs[ 3].CustomValues.Set(icon, "PreserveHeightOption");
       inputs[ 4].CustomValues.Set(icon, "AdjustSectionOption");
@@ -61,7 +61,7 @@ namespace SurfaceComponents.Freeform
         access.GetCurve(0, out var item);
         shape = new Curve[]{item.ToRhinoCurve()};
       }
-      else if(access.AccessIn(0) == Access.List)
+      else if(access.AccessIn(0) == Access.Twig)
       {
         access.GetITwig(0, out var twig);
         shape = CurveBroker.ToRhinoCurves(twig.NonNullItems);
@@ -88,7 +88,7 @@ namespace SurfaceComponents.Freeform
       else if(refitSuccess) { rebuild = SweepRebuild.Refit; }
       access.GetItem<bool>(3, out var preserveHeight);
       access.GetItem<bool>(4, out var adjustSections);
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
 
       // The sweep is closed only when both rails are closed; one closed rail alone gives an open
       // sweep.

@@ -226,7 +226,7 @@ namespace SurfaceComponents.Freeform
       unit = '\0';
       error = null;
 
-      var fragments = Fragments.Create(text, Fragmentation.Defaults)
+      var fragments = Fragments.Create(text, Fragmentation.Default)
         .Reduced; // Ignore whitespaces
 
       var body = fragments.Body;

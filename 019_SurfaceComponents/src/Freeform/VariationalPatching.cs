@@ -62,7 +62,7 @@ namespace SurfaceComponents.Freeform
             inputs.AddHiddenSurface(
                 "Initial", "Is",
                 "Optional non-rational surface to start the patch from.",
-                "Initial", OpenColor.Cyan5, Access.Item, Requirement.Optional);
+                "Initial", OpenColor.Cyan5, Access.Item, Requirement.MayBeMissing);
 
             BooleanParameter preserve = inputs.AddHiddenBoolean(
                 "Preserve", "Pe",
@@ -102,7 +102,7 @@ namespace SurfaceComponents.Freeform
 
             access.GetTolerance(out double linear);
             Angle angular = default;
-            access.GetTolerance(ref angular);
+            access.GetTolerance(out angular);
 
             // One span count and one degree serve both directions, and RocBending is always the
             // complement of Bending, so 0.3 bending gives 0.7 for the change in bending.
@@ -111,7 +111,7 @@ namespace SurfaceComponents.Freeform
                 Tolerance = linear,
                 InternalTolerance = linear,
                 AngleToleranceRadians = angular.Radians,
-                Domain = method,
+                Domain = (RhinoVariationalDomain)method,
                 SpanCountU = spans,
                 SpanCountV = spans,
                 DegreeU = degree,
@@ -127,7 +127,7 @@ namespace SurfaceComponents.Freeform
             if (hasInitial && !(initial is null))
             {
                 Surface surface = SurfaceBroker.ToSurface(initial, out string? reason);
-                NurbsSurface nurbs = surface?.ToNurbsSurface();
+                Rhino.Geometry.NurbsSurface nurbs = surface?.ToNurbsSurface();
                 // A null nurbs covers both a failed conversion and a surface that would not
                 // convert to NURBS, so either case gets the same warning.
                 if (nurbs is null)

@@ -10,6 +10,7 @@ using Grasshopper2.Doc;
 using Grasshopper2.Data;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
+using SurfaceComponents.Freeform;
 using Components = Grasshopper2.Components;
 using IO = GrasshopperIO;
 
@@ -20,23 +21,23 @@ namespace SurfaceComponents.Modify
   [Author("CaseyM, JordanK")]
   public sealed class VariableEaseEdge : Components.Component, IPinCushion
   {
-    public VariableEaseEdge() : base(new Nomen("Ease Edges", "Ease surface edges by filleting, blending or chamfering them with varying radii.", "Surface", "Modifier", 20, Rank.Alpha_0)) {}
+    public VariableEaseEdge() : base(new Nomen("Ease Edges", "Ease surface edges by filleting, blending or chamfering them with varying radii.", "Surface", "Modifier", 20, Rank.Normal)) {}
     public VariableEaseEdge(IO.IReader reader) : base(reader){}
 
     protected override void AddInputs(Components.InputAdder inputs)
     {
       var sample = new Box(Plane.WorldXY, new Interval(-4.0,4.0), new Interval(-2.0,2.0), new Interval(0.0,2.0));
       inputs.AddSurface("Surface", "Sf", "Surface with sharp edges to ease.").Set(sample);
-      inputs.AddText("Edges", "Ed", "Edge and radii descriptions. These can be generated with the 'Easing Radii' component.", Access.List).Set(new string[]{ "4: (0%, 50%, 100%) -> (1.0, 1.0, 0.0)", "5: (0%, 50%, 100%) -> (0.0, 0.5, 0.0)"});
+      inputs.AddText("Edges", "Ed", "Edge and radii descriptions. These can be generated with the 'Easing Radii' component.", Access.Twig).Set(new string[]{ "4: (0%, 50%, 100%) -> (1.0, 1.0, 0.0)", "5: (0%, 50%, 100%) -> (0.0, 0.5, 0.0)"});
       inputs.AddEnum<EasingType>("Type", "Ty", "Easing cross-section geometry and corner behaviour.", EasingType.Chamfer);
       inputs.AddEnum<FilletType>("Rail", "Rl", "Radius/Rail interaction algorithm to apply.", FilletType.RollingBall);
-      inputs[0].Display = ObjectDisplay.Wires;
+      inputs[0].Display = ObjectDisplay.Visible;
     }
 
     protected override void AddOutputs(Components.OutputAdder outputs)
     {
       outputs.AddSurface("Surface", "Sf", "Surface with eased edges.");
-      outputs.AddPoint("Markers", "Ms", "Resolved easing markers.", Access.List);
+      outputs.AddPoint("Markers", "Ms", "Resolved easing markers.", Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins
@@ -56,7 +57,7 @@ namespace SurfaceComponents.Modify
       access.GetItem(3, out RailType rail);
       access.GetTolerance(out double tol);
       var ang = default(Angle);
-      access.GetTolerance(ref ang);
+      access.GetTolerance(out ang);
 
       var descriptions = new List<VariableRadii>();
       var markers = new List<Point3d>();
@@ -76,7 +77,7 @@ namespace SurfaceComponents.Modify
 
       // A single surface is turned into a brep so edges can be eased; edge indices are later
       // mapped back onto it.
-      if(styl == SurfaceLikeType.NurbsSurface) { brep = casted.ToBrep(); }
+      if(styl == SurfaceLikeType.Surf) { brep = casted.ToBrep(); }
 
       //NOTE: SubD Prep
       SubDEdgeProxy proxy = null;
@@ -170,7 +171,7 @@ namespace SurfaceComponents.Modify
       reversed = new bool[1];
       switch (kind)
       {
-        case SurfaceLikeType.NurbsSurface:
+        case SurfaceLikeType.Surf:
           // A single surface has four boundary edges, so only indices 0 to 3 are accepted.
           if(userIndex < 0 || userIndex > 3) { return null; }
           //NOTE: Map plane edges to brep edges by their unchanging midpoints.

@@ -20,7 +20,7 @@ namespace SurfaceComponents.Spheres
                 "Sphere Between",
                 "Create a sphere tucked in between two other spheres.",
                 "Surface", "Primitive",
-                21, Rank.Obvious)) { }
+                21, Rank.Important)) { }
 
         public SphereBetween(IReader reader) : base(reader) { }
 

@@ -22,7 +22,7 @@ namespace SurfaceComponents.Spheres
                     "Sphere Circle",
                     "Create a sphere out of a circle and a point.",
                     "Surface", "Primitive",
-                    21, Rank.Obvious)) { }
+                    21, Rank.Important)) { }
 
         public SphereCircle(IReader reader) : base(reader) { }
 

@@ -30,7 +30,7 @@ namespace SurfaceComponents.Spheres
                 "Sphere Exotic",
                 "Create a spherical surface or mesh using one of several predefined methods.",
                 "Surface", "Primitive",
-                21, Rank.Obvious))
+                21, Rank.Important))
         { }
 
         public SphereExotic(IReader reader) : base(reader) { }

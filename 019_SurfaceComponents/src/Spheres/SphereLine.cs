@@ -20,7 +20,7 @@ namespace SurfaceComponents.Spheres
                 "Sphere From Line",
                 "Create the smallest sphere which contains a line.",
                 "Surface", "Primitive",
-                21, Rank.Obvious)) { }
+                21, Rank.Important)) { }
 
         public SphereLine(IReader reader) : base(reader) { }
 

@@ -28,14 +28,14 @@ namespace SurfaceComponents.Spheres
                 "Sphere N Points",
                 "Fit a sphere to a collection of points.",
                 "Surface", "Primitive",
-                20, Rank.WhyNot))
+                20, Rank.Obscure))
         { }
 
         public SphereNPoints(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Points to fit sphere to.", Access.List).Set(
+            inputs.AddPoint("Points", "Pt", "Points to fit sphere to.", Access.Twig).Set(
                 Point3d.Origin, new Point3d(1, 0, 0), new Point3d(1, 1, 0),
                 new Point3d(0.5, 0.5, -1), new Point3d(1, 1, 1));
         }

@@ -22,7 +22,7 @@ namespace SurfaceComponents.Spheres
                 "Sphere Point Normal",
                 "Create a sphere normal to one point and coincident with another.",
                 "Surface", "Primitive",
-                21, Rank.Obvious)) { }
+                21, Rank.Important)) { }
 
         public SpherePointNormal(IReader reader) : base(reader) { }
 

@@ -10,7 +10,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using Rhino.Geometry;
 
@@ -29,7 +28,7 @@ namespace SurfaceComponents.SubDs
       // The two default planes meet along x = 4 so the example has a shared edge to join.
       var subd_c1 = SubD.CreateFromMesh(Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-4, 4), new Interval(-4, 4), 2, 2));
       var subd_c2 = SubD.CreateFromMesh(Mesh.CreateFromPlane(new Plane(new Point3d(4, 0, 0), Vector3d.YAxis, Vector3d.ZAxis), new Interval(-4, 4), new Interval(0, 8), 2, 2));
-      ((Parameter)inputs.AddSurface("SubD Surfaces", "Sd", "Subdivision surfaces to join.", Access.List)).Set([subd_c1, subd_c2]);
+      ((Parameter)inputs.AddSurface("SubD Surfaces", "Sd", "Subdivision surfaces to join.", Access.Twig)).Set([subd_c1, subd_c2]);
 
       ((Parameter<bool>)inputs.AddBoolean("Retain Creases", "Cr", "If true, joined edges remain sharp.")).Set([false]);
       inputs.AddNumber("Alignment", "Al", "Alignment tolerance for vertices.", new UiNumber(3));
@@ -37,7 +36,7 @@ namespace SurfaceComponents.SubDs
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddSurface("Result", "Sd", "Joined subdivision surfaces.", Access.List);
+      outputs.AddSurface("Result", "Sd", "Joined subdivision surfaces.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

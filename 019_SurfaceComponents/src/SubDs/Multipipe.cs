@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Grasshopper2.Components;
-using Grasshopper2.Components.SubD;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
-using Grasshopper2.Utility;
 using Rhino.Geometry;
 using Rhino.Runtime;
 
@@ -22,7 +20,7 @@ namespace SurfaceComponents.SubDs
         /// <summary>
         /// Initializes a new instance of the <see cref="Multipipe"/> component.
         /// </summary>
-        public Multipipe() : base(new Nomen("Multipipe", "Create a multipipe with a constant radius from a set of curves.", "Surface", "SubD", 2, Rank.Mega)) { }
+        public Multipipe() : base(new Nomen("Multipipe", "Create a multipipe with a constant radius from a set of curves.", "Surface", "SubD", 2, Rank.Vital)) { }
         /// <summary>
         /// Initializes a new instance of the <see cref="Multipipe"/> component.
         /// </summary>
@@ -54,7 +52,7 @@ namespace SurfaceComponents.SubDs
                 new Line(x7,x8),
                 new Line(x9,x10)
             };
-            inputs.AddCurve("Curves", "Cs", "The curve network to pipe. Curve discontinuities and end-points become nodes.", Grasshopper2.Parameters.Access.List).Set(linesA);
+            inputs.AddCurve("Curves", "Cs", "The curve network to pipe. Curve discontinuities and end-points become nodes.", Grasshopper2.Parameters.Access.Twig).Set(linesA);
 
             inputs.AddNumber("Radius", "Rd", "Radius of multipipe surface across all the nodes."
             ).Set(1.0);
@@ -65,7 +63,7 @@ namespace SurfaceComponents.SubDs
 
             // Spacing is optional. Process checks whether it was supplied and passes 0.0 when it
             // is missing or invalid.
-            inputs.AddNumber("Segment Spacing", "Sp", "Optional approximate spacing of loops along each connecting pipe. If not specified, no additional edge loops are added.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.NotSpecified);
+            inputs.AddNumber("Segment Spacing", "Sp", "Optional approximate spacing of loops along each connecting pipe. If not specified, no additional edge loops are added.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
 
             inputs.AddAngle(
                 "Kink Angle", "Ka", 

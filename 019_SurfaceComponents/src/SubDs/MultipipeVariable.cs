@@ -5,12 +5,9 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Data.Trees;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Rhino;
 using Grasshopper2.UI;
 using GrasshopperIO;
 
@@ -25,7 +22,7 @@ namespace SurfaceComponents.SubDs
   public sealed class MultipipeVariable : Component
   {
     public MultipipeVariable () : base(new Nomen("Varying Multipipe", "Create a multipipe with varying radii from a set of curves.", "Surface", "SubD",
-      2, Rank.Invalid, "Multipipe Variable"))
+      2, Rank.Hidden, "Multipipe Variable"))
     {
     }
 
@@ -44,16 +41,16 @@ namespace SurfaceComponents.SubDs
         new Line(0, 0, 4, 8, 0, 6), new Line(8, 0, 6, 8, 8, 8), new Line(8, 8, 8, 0, 8, 6), new Line(0, 8, 6, 0, 0, 4),
       };
 
-      inputs.AddCurve("Curves", "Cs", "The curve network to pipe.", Access.List).Set(dragonfruit);
-      inputs.AddPoint("Radius Points", "Rp", "Locations where a radius is specified. Radii across all unspecified nodes are interpolated.", Access.List)
+      inputs.AddCurve("Curves", "Cs", "The curve network to pipe.", Access.Twig).Set(dragonfruit);
+      inputs.AddPoint("Radius Points", "Rp", "Locations where a radius is specified. Radii across all unspecified nodes are interpolated.", Access.Twig)
         .Set(new[] { new Point3d(0, 0, 0), new Point3d(8, 8, 8) });
-      inputs.AddNumber("Radii", "Rd", "Radius of multipipe surface at each of the radius nodes.", Access.List).Set(new[] { 1.0, 0.2 });
+      inputs.AddNumber("Radii", "Rd", "Radius of multipipe surface at each of the radius nodes.", Access.Twig).Set(new[] { 1.0, 0.2 });
       inputs.AddNumber("Bulge", "Bg",
         "Radius multiplier along the connecting pipes. Factors below 1.0 pinch, values above 1.0 bulge.", new UiNumber(2, 1m, 0m, 5m));
       inputs.AddNumber("Transition", "Tr",
         "Size of the transition from a node into its pipes, as a factor of the node radius. Zero omits the transition section entirely, leading to a smoother result.", new UiNumber(2, 1m, 0m, 10m));
       inputs.AddNumber("Segment Spacing", "Sp",
-        "Optional approximate spacing of loops along each connecting pipe. If not specified, no additional edge loops are added.", Access.Item, Requirement.Optional);
+        "Optional approximate spacing of loops along each connecting pipe. If not specified, no additional edge loops are added.", Access.Item, Requirement.MayBeMissing);
       inputs.AddAngle("Kink Angle", "Ka", "Maximum angle between consecutive segments along curves and across nodes.")
         .Set(new[] { Angle.FromDegrees(30) });
       inputs.AddNumber("Cube Insertion", "Cu",
@@ -72,17 +69,17 @@ namespace SurfaceComponents.SubDs
     {
       // Input indices follow the order of AddInputs, so reordering inputs there means renumbering
       // every read here.
-      access.GetITwig(inputs: 0, out var curveTwig);
-      access.GetTwig(inputs: 1, out Twig<Point3d> nodeTwig);
-      access.GetTwig(inputs: 2, out Twig<double> radiusTwig);
-      access.GetItem(inputs: 3, out double bulge);
-      access.GetItem(inputs: 4, out double tr);
+      access.GetITwig(index: 0, out var curveTwig);
+      access.GetTwig(index: 1, out Twig<Point3d> nodeTwig);
+      access.GetTwig(index: 2, out Twig<double> radiusTwig);
+      access.GetItem(index: 3, out double bulge);
+      access.GetItem(index: 4, out double tr);
       // The return value tells whether the optional spacing was supplied; when it is not, segSp
       // keeps its default and no extra loops are requested.
-      bool useSegmentSpacing = access.GetItem(inputs: 5, out double segSp);
-      access.GetItem(inputs: 6, out Angle kinkAngle);
-      access.GetItem(inputs: 7, out double cubeInsertion);
-      access.GetItem(inputs: 8, out MultipipeCapType caps);
+      bool useSegmentSpacing = access.GetItem(index: 5, out double segSp);
+      access.GetItem(index: 6, out Angle kinkAngle);
+      access.GetItem(index: 7, out double cubeInsertion);
+      access.GetItem(index: 8, out MultipipeCapType caps);
 
       // Pairing runs before the curve checks, so missing radii are reported even when the curves
       // are also bad.

@@ -5,7 +5,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -22,7 +21,7 @@ namespace SurfaceComponents.SubDs
   [Author("Contributor2")]
   public sealed class SubDEdgeTags : Component
   {
-    public SubDEdgeTags () : base(new Nomen("SubD Edge Tags", "Crease or smooth some of the edges of a SubD.", "Surface", "SubD", 10, Rank.Invalid))
+    public SubDEdgeTags () : base(new Nomen("SubD Edge Tags", "Crease or smooth some of the edges of a SubD.", "Surface", "SubD", 10, Rank.Hidden))
     {
     }
 
@@ -38,8 +37,8 @@ namespace SurfaceComponents.SubDs
       var unamused = SubD.CreateFromMesh(Mesh.CreateFromBox(box, 1, 1, 1));
     
       inputs.AddSurface("SubD", "Sd", "Subdivision surface to affect.").Set(new object[] { unamused });
-      inputs.AddInteger("Smooth", "Sm", "Optional indices of edges to smooth.", Access.List, Requirement.Optional);
-      inputs.AddInteger("Crease", "Cr", "Optional indices of edges to crease.", Access.List, Requirement.Optional);
+      inputs.AddInteger("Smooth", "Sm", "Optional indices of edges to smooth.", Access.Twig, Requirement.MayBeMissing);
+      inputs.AddInteger("Crease", "Cr", "Optional indices of edges to crease.", Access.Twig, Requirement.MayBeMissing);
     }
 
 
@@ -51,8 +50,8 @@ namespace SurfaceComponents.SubDs
 
     protected override void Process (IDataAccess access)
     {
-      access.GetItem<object>(inputs: 0, out var g);
-      var s = g.ToSubD(out var failure);
+      access.GetItem<object>(index: 0, out var g);
+      var s = SurfaceBroker.ToSubD(g, out var failure);
 
       if (s is null)
       {
@@ -61,8 +60,8 @@ namespace SurfaceComponents.SubDs
         return;
       }
 
-      access.GetTwig(inputs: 1, out Twig<int> sm);
-      access.GetTwig(inputs: 2, out Twig<int> cr);
+      access.GetTwig(index: 1, out Twig<int> sm);
+      access.GetTwig(index: 2, out Twig<int> cr);
 
       var creases = new HashSet<int>();
       var invalid = new HashSet<int>();

@@ -3,7 +3,6 @@ using System.Numerics;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -20,7 +19,7 @@ namespace SurfaceComponents.SubDs
   [Author("Contributor2")]
   public sealed class SubDEdges : Component
   {
-    public SubDEdges () : base(new Nomen("SubD Edges", "Extract all edge data from a SubD.", "Surface", "SubD", 10, Rank.Invalid))
+    public SubDEdges () : base(new Nomen("SubD Edges", "Extract all edge data from a SubD.", "Surface", "SubD", 10, Rank.Hidden))
     {
     }
 
@@ -41,19 +40,19 @@ namespace SurfaceComponents.SubDs
 
     protected override void AddOutputs (OutputAdder outputs)
     {
-      outputs.AddLine("Edge Lines", "Ln", "Lines in the control-polygon corresponding to all edges.", Access.List);
-      outputs.AddCurve("Edge Curves", "Cu", "Curves on the subdivision limit surface corresponding to all edges.", Access.List);
-      outputs.AddText("Edge Tags", "Tg", "Tag descriptors of all edges.", Access.List);
-      outputs.AddNumeric("Edge Ids", "Id", "Identifiers of all edges.", Access.List).ExoticFilter = NumericFilter.Whole;
+      outputs.AddLine("Edge Lines", "Ln", "Lines in the control-polygon corresponding to all edges.", Access.Twig);
+      outputs.AddCurve("Edge Curves", "Cu", "Curves on the subdivision limit surface corresponding to all edges.", Access.Twig);
+      outputs.AddText("Edge Tags", "Tg", "Tag descriptors of all edges.", Access.Twig);
+      outputs.AddNumeric("Edge Ids", "Id", "Identifiers of all edges.", Access.Twig).ExoticFilter = NumericFilter.None;
     }
 
 
     protected override void Process (IDataAccess access)
     {
-      access.GetItem<object>(inputs: 0, out var g);
+      access.GetItem<object>(index: 0, out var g);
       // Accepts any input that can be converted to a SubD; failure holds the reason shown to the
       // user when the conversion does not succeed.
-      var s = g.ToSubD(out var failure);
+      var s = SurfaceBroker.ToSubD(g, out var failure);
 
       if (s is null)
       {

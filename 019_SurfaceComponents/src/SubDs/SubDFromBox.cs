@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -49,11 +48,11 @@ namespace SurfaceComponents.SubDs
 
     protected override void Process (IDataAccess access)
     {
-      access.GetItem(inputs: 0, out Box b);
-      access.GetItem(inputs: 1, out int x);
-      access.GetItem(inputs: 2, out int y);
-      access.GetItem(inputs: 3, out int z);
-      access.GetItem(inputs: 4, out bool creases);
+      access.GetItem(index: 0, out Box b);
+      access.GetItem(index: 1, out int x);
+      access.GetItem(index: 2, out int y);
+      access.GetItem(index: 3, out int z);
+      access.GetItem(index: 4, out bool creases);
       // The slider allows 1 to 25, but wired inputs are accepted up to 100000. Zero or negative
       // counts are brought back to at least 1.
       access.RectifyDomain(ref x, (1, 100000), "x faces");

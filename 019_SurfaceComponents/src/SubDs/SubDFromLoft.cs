@@ -5,7 +5,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -22,7 +21,7 @@ namespace SurfaceComponents.SubDs
   [Author("Contributor2")]
   public sealed class SubDFromLoft : Component
   {
-    public SubDFromLoft () : base(new Nomen("SubD From Loft", "Create a SubD surface from a set of lofting curves.", "Surface", "SubD", 1, Rank.Invalid))
+    public SubDFromLoft () : base(new Nomen("SubD From Loft", "Create a SubD surface from a set of lofting curves.", "Surface", "SubD", 1, Rank.Hidden))
     {
     }
 
@@ -38,7 +37,7 @@ namespace SurfaceComponents.SubDs
       var b = new Arc(new Point3d(0, 2, 0), new Point3d(1, 2, -.25), new Point3d(2, 2, 0));
       var c = new Arc(new Point3d(0, 4, .25), new Point3d(1, 4, 0), new Point3d(2, 4, .3));
 
-      inputs.AddCurve("Sections", "Sc", "Sequence of loft section curves.", Access.List).Set(new object[] { a, b, c });
+      inputs.AddCurve("Sections", "Sc", "Sequence of loft section curves.", Access.Twig).Set(new object[] { a, b, c });
       inputs.AddBoolean("Closed", "Cl", "Close the SubD surface.").Set(new[] { false });
       inputs.AddBoolean("Corners", "Cn", "Add sharp corners to the SubD surface.").Set(new[] { false });
       inputs.AddBoolean("Creases", "Cr", "Add sharp creases to the SubD surface.").Set(new[] { true });
@@ -54,18 +53,18 @@ namespace SurfaceComponents.SubDs
 
     protected override void Process (IDataAccess access)
     {
-      access.GetITwig(inputs: 0, out var o);
-      access.GetItem(inputs: 1, out bool closed);
-      access.GetItem(inputs: 2, out bool corners);
-      access.GetItem(inputs: 3, out bool creases);
-      access.GetItem(inputs: 4, out int divisions);
+      access.GetITwig(index: 0, out var o);
+      access.GetItem(index: 1, out bool closed);
+      access.GetItem(index: 2, out bool corners);
+      access.GetItem(index: 3, out bool creases);
+      access.GetItem(index: 4, out int divisions);
       // Division counts below 1 are raised to 1. The upper bound reaches far beyond the slider's
       // limit of 25.
       access.RectifyDomain(ref divisions, (1, 100000), "divisions");
 
       // Null items are skipped. Values that cannot be converted to curves are assumed to be
       // dropped before the count below.
-      var v = o.NonNullItems.ToRhinoCurves().ToArray();
+      var v = CurveBroker.ToRhinoCurves(o.NonNullItems).ToArray();
       
       // At least two sections are needed, because a loft needs something to span between.
       if (v.Length < 2)

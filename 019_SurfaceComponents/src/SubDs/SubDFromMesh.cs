@@ -8,7 +8,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using Rhino.Geometry;
 
@@ -31,8 +30,8 @@ namespace SurfaceComponents.SubDs
 
       ((Parameter<bool>)inputs.AddBoolean("Interior Creases", "Ic", "Interior crease state. When true, unwelded edges in the mesh become creases in the subd.")).Set([false]);
 
-      inputs.AddAngle("Convex Corner", "Cv", "Optional convex corner angle threshold.", Access.Item, Requirement.Optional);
-      inputs.AddAngle("Concave Corner", "Cc", "Optional concave corner angle threshold.", Access.Item, Requirement.Optional);
+      inputs.AddAngle("Convex Corner", "Cv", "Optional convex corner angle threshold.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddAngle("Concave Corner", "Cc", "Optional concave corner angle threshold.", Access.Item, Requirement.MayBeMissing);
 
       ((Parameter<bool>)inputs.AddBoolean("Interpolate", "Ip", "If true, the SubD surface passes through the mesh vertices.")).Set([false]);
     }

@@ -2,7 +2,6 @@ using System;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Numeric;
@@ -37,8 +36,8 @@ namespace SurfaceComponents.SubDs
       inputs.AddMesh("Mesh", "Ms", "Mesh to convert.").Set(new[] { mesh });
       inputs.AddBoolean("Interior Creases", "Ic", "Interior crease state. When true, unwelded edges in the mesh become creases in the subd.")
         .Set(new[] { false });
-      inputs.AddAngle("Convex Corner", "Cv", "Optional convex corner angle threshold.", Access.Item, Requirement.Optional);
-      inputs.AddAngle("Concave Corner", "Cc", "Optional concave corner angle threshold.", Access.Item, Requirement.Optional);
+      inputs.AddAngle("Convex Corner", "Cv", "Optional convex corner angle threshold.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddAngle("Concave Corner", "Cc", "Optional concave corner angle threshold.", Access.Item, Requirement.MayBeMissing);
     }
 
 
@@ -50,12 +49,12 @@ namespace SurfaceComponents.SubDs
 
     protected override void Process (IDataAccess access)
     {
-      access.GetItem(inputs: 0, out Mesh o);
-      access.GetItem(inputs: 1, out bool creases);
+      access.GetItem(index: 0, out Mesh o);
+      access.GetItem(index: 1, out bool creases);
       // Each corner test is switched on only when its optional angle was supplied, and both start
       // at None.
-      var convexValid = access.GetItem(inputs: 2, out Angle convex);
-      var concave = access.GetItem(inputs: 3, out Angle taproot);
+      var convexValid = access.GetItem(index: 2, out Angle convex);
+      var concave = access.GetItem(index: 3, out Angle taproot);
 
       var opt = new SubDCreationOptions()
       {

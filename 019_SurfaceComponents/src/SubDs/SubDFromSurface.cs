@@ -8,7 +8,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using Rhino.Geometry;
 

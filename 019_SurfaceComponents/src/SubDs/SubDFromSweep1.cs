@@ -10,11 +10,9 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using Rhino.Geometry;
 
-using EnumerableEx = Grasshopper2.Extensions.EnumerableEx;
 
 namespace SurfaceComponents.SubDs
 {
@@ -35,12 +33,12 @@ namespace SurfaceComponents.SubDs
       Arc arc_c2 = new(arc_c1.StartPoint, new Vector3d(-1, 0, 1), arc_c1.StartPoint - Vector3d.XAxis);
       Arc arc_c3 = new(arc_c1.EndPoint, new Vector3d(0, 1, -0.5), arc_c1.EndPoint + Vector3d.YAxis);
       ((Parameter)inputs.AddCurve("Rail", "Rl", "Sweep rail curve.")).Set([arc_c1]);
-      ((Parameter)inputs.AddCurve("Sections", "Sc", "Sequence of sweep section curves.", Access.List)).Set([arc_c2, arc_c3]);
+      ((Parameter)inputs.AddCurve("Sections", "Sc", "Sequence of sweep section curves.", Access.Twig)).Set([arc_c2, arc_c3]);
 
       ((Parameter<bool>)inputs.AddBoolean("Corners", "Cn", "Corner state of SubD sweep.")).Set([false]);
       // Optional: when absent, the sweep orientation is left to the sweep itself rather than a
       // fixed normal.
-      inputs.AddVector("Normal", "Nr", "Optional normal for roadlike sweep orientations.", Access.Item, Requirement.Optional);
+      inputs.AddVector("Normal", "Nr", "Optional normal for roadlike sweep orientations.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

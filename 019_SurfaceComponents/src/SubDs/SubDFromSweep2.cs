@@ -10,7 +10,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using Rhino.Geometry;
 
@@ -34,7 +33,7 @@ namespace SurfaceComponents.SubDs
       Arc arc_c3 = new(arc_c1.EndPoint, new Vector3d(-1, 1, -0.5), line_r2.To);
       ((Parameter)inputs.AddCurve("Rail 1", "R1", "First sweep rail curve.")).Set([arc_c1]);
       ((Parameter)inputs.AddCurve("Rail 2", "R2", "Second sweep rail curve.")).Set([line_r2]);
-      ((Parameter)inputs.AddCurve("Sections", "Sc", "Sequence of sweep section curves.", Access.List)).Set([arc_c2, arc_c3]);
+      ((Parameter)inputs.AddCurve("Sections", "Sc", "Sequence of sweep section curves.", Access.Twig)).Set([arc_c2, arc_c3]);
 
       ((Parameter<bool>)inputs.AddBoolean("Corners", "Cn", "Corner state of SubD sweep.")).Set([false]);
     }

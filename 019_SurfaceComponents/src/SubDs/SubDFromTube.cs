@@ -12,7 +12,6 @@ using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using Rhino.Geometry;
 

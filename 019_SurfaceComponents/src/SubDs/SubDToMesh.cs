@@ -38,7 +38,7 @@ namespace SurfaceComponents.SubDs
       {
         // Density is clamped to -1..5 even though the UI slider allows up to 8, which keeps
         // requests for high subdivision levels bounded.
-        access.RectifyDomain(ref density, (-1, 5));
+        access.RectifyDomain(ref density, (-1, 5), "density");
         // -1 is a sentinel meaning the control net itself, not a subdivision level.
         if (density == -1) access.SetItem(MeshParam, Mesh.CreateFromSubDControlNet(surface));
         else access.SetItem(MeshParam, Mesh.CreateFromSubD(surface, density));

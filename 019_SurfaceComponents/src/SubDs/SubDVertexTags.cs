@@ -26,8 +26,8 @@ namespace SurfaceComponents.SubDs
       // before anything is connected.
       var subD = SubD.CreateFromMesh(Mesh.CreateFromBox(new BoundingBox(-4, -4, -4, 4, 4, 4), 1, 1, 1));
       inputs.AddSurface("SubD", "Sd", "Subdivision surface to affect.", access: Access.Item).Set(subD);
-      inputs.AddInteger("Smooth", "Sm", "Optional indices of vertices to smooth.", access: Access.List, requirement: Requirement.Optional);
-      inputs.AddInteger("Corner", "Cr", "Optional indices of vertices to sharpen.", access: Access.List, requirement: Requirement.Optional);
+      inputs.AddInteger("Smooth", "Sm", "Optional indices of vertices to smooth.", access: Access.Twig, requirement: Requirement.MayBeMissing);
+      inputs.AddInteger("Corner", "Cr", "Optional indices of vertices to sharpen.", access: Access.Twig, requirement: Requirement.MayBeMissing);
     }
     protected override void AddOutputs(OutputAdder outputs) => outputs.AddSurface("SubD", "Sd", "Modified subdivision surface.");
     protected override void Process(IDataAccess access)

@@ -28,12 +28,12 @@ namespace SurfaceComponents.SubDs
     }
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Control Points", "Cp", "Points in the control-polygon corresponding to all vertices.", access: Access.List);
-      outputs.AddPoint("Surface Points", "Sp", "Points on the subdivision limit surface corresponding to all vertices.", access: Access.List);
-      outputs.AddText("Vertex Tags", "Tg", "Tag descriptors of all vertices.", access: Access.List);
+      outputs.AddPoint("Control Points", "Cp", "Points in the control-polygon corresponding to all vertices.", access: Access.Twig);
+      outputs.AddPoint("Surface Points", "Sp", "Points on the subdivision limit surface corresponding to all vertices.", access: Access.Twig);
+      outputs.AddText("Vertex Tags", "Tg", "Tag descriptors of all vertices.", access: Access.Twig);
       // Ids are output as BigInteger so that unsigned integer ids keep their full range when put
       // into a numeric parameter.
-      outputs.AddNumeric("Vertex Ids", "Id", "Identifiers of all vertices.", Access.List).ExoticFilter = NumericFilter.Exotic;
+      outputs.AddNumeric("Vertex Ids", "Id", "Identifiers of all vertices.", Access.Twig).ExoticFilter = NumericFilter.All;
     }
     protected override void Process(IDataAccess access)
     {

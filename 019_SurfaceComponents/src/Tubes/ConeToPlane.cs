@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumerables;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -25,7 +24,7 @@ namespace SurfaceComponents.Tubes
   [Author("JDoe")]
   public sealed class ConeToPlane : Component
   {
-    public ConeToPlane() : base(new Nomen("Cone To Plane", "Create a cone which extends to a plane.", "Surface", "Primitive", 40, Rank.Tertiary))
+    public ConeToPlane() : base(new Nomen("Cone To Plane", "Create a cone which extends to a plane.", "Surface", "Primitive", 40, Rank.Normal))
     {
     }
 

@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumerables;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -24,7 +23,7 @@ namespace SurfaceComponents.Tubes
   [Author("JDoe")]
   public sealed class CylinderFromAxis : Component
   {
-    public CylinderFromAxis() : base(new Nomen("Cylinder From Axis", "Create a cylinder from an axis line.", "Surface", "Primitive", 40, Rank.Quaternary))
+    public CylinderFromAxis() : base(new Nomen("Cylinder From Axis", "Create a cylinder from an axis line.", "Surface", "Primitive", 40, Rank.Obscure))
     {
     }
 

@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumerables;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -24,7 +23,7 @@ namespace SurfaceComponents.Tubes
   [Author("JDoe")]
   public sealed class EvaluateTube : Component
   {
-    public EvaluateTube() : base(new Nomen("Evaluate Tube", "Compute the location and normal of a tube at a $(u,v)$ parameter.", "Surface", "Analysis", 3, Rank.Tertiary))
+    public EvaluateTube() : base(new Nomen("Evaluate Tube", "Compute the location and normal of a tube at a $(u,v)$ parameter.", "Surface", "Analysis", 3, Rank.Normal))
     {
     }
 

@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumerables;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -24,7 +23,7 @@ namespace SurfaceComponents.Tubes
   [Author("JDoe")]
   public sealed class InnerTube : Component
   {
-    public InnerTube() : base(new Nomen("Inner Tube", "Create a tube which exactly fills up the interior hole of another tube.", "Surface", "Primitive", 41, Rank.Tertiary))
+    public InnerTube() : base(new Nomen("Inner Tube", "Create a tube which exactly fills up the interior hole of another tube.", "Surface", "Primitive", 41, Rank.Normal))
     {
     }
 

@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumerables;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -24,7 +23,7 @@ namespace SurfaceComponents.Tubes
   [Author("JDoe")]
   public sealed class ModifyTube : Component
   {
-    public ModifyTube() : base(new Nomen("Modify Tube", "Modify various properties of a tube shape.", "Surface", "Primitive", 41, Rank.Tertiary))
+    public ModifyTube() : base(new Nomen("Modify Tube", "Modify various properties of a tube shape.", "Surface", "Primitive", 41, Rank.Normal))
     {
     }
 
@@ -37,10 +36,10 @@ namespace SurfaceComponents.Tubes
       inputs.AddTube("Tube", "Tb", "Tube to modify.").Set(new Tube(Plane.WorldXY, 2, 1, 1, double.PositiveInfinity));
       // The numeric inputs are optional, so GetItem returning false means the input was left
       // empty.
-      inputs.AddNumber("Height", "Hg", "New height. Omit this value to retain the original height.", Access.Item, Requirement.Optional);
-      inputs.AddNumber("Radius 1", "R1", "New radius at base plane. Omit this value to retain the original radius.", Access.Item, Requirement.Optional);
-      inputs.AddNumber("Radius 2", "R2", "New radius at height. Omit this value to retain the original radius.", Access.Item, Requirement.Optional);
-      inputs.AddNumber("Wall", "Wa", "New wall thickness. Omit this value to retain the original wall thickness.", Access.Item, Requirement.Optional);
+      inputs.AddNumber("Height", "Hg", "New height. Omit this value to retain the original height.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddNumber("Radius 1", "R1", "New radius at base plane. Omit this value to retain the original radius.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddNumber("Radius 2", "R2", "New radius at height. Omit this value to retain the original radius.", Access.Item, Requirement.MayBeMissing);
+      inputs.AddNumber("Wall", "Wa", "New wall thickness. Omit this value to retain the original wall thickness.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

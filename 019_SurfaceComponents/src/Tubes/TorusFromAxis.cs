@@ -6,7 +6,6 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumerables;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -28,7 +27,7 @@ namespace SurfaceComponents.Tubes
   [Author("JDoe")]
   public sealed class TorusFromAxis : Component
   {
-    public TorusFromAxis() : base(new Nomen("Torus From Axis", "Create a toroidal surface from a circular axis and optional lumpiness.", "Surface", "Primitive", 21, Rank.Tertiary))
+    public TorusFromAxis() : base(new Nomen("Torus From Axis", "Create a toroidal surface from a circular axis and optional lumpiness.", "Surface", "Primitive", 21, Rank.Normal))
     {
     }
 

@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumerables;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -24,7 +23,7 @@ namespace SurfaceComponents.Tubes
   [Author("JDoe")]
   public sealed class TubeFromAxis : Component
   {
-    public TubeFromAxis() : base(new Nomen("Tube From Axis", "Create a tube from an axis.", "Surface", "Primitive", 40, Rank.Octonary))
+    public TubeFromAxis() : base(new Nomen("Tube From Axis", "Create a tube from an axis.", "Surface", "Primitive", 40, Rank.Obscure))
     {
     }
 

@@ -18,7 +18,7 @@ namespace TransformComponents.Affine
     /// Initialise a new instance of the <see cref="BoxMapping"/> component.
     /// </summary>
     public BoxMapping()
-      : base(new Nomen("Box Mapping", "Transform a shape using source and target reference boxes. The specifics of the transformation are encoded by the differences between the boxes. If an input shape is provided, it will be transformed accordingly.", "Transform", "Affine", 5, Rank.Exploratory))
+      : base(new Nomen("Box Mapping", "Transform a shape using source and target reference boxes. The specifics of the transformation are encoded by the differences between the boxes. If an input shape is provided, it will be transformed accordingly.", "Transform", "Affine", 5, Rank.Obscure))
     {
     }
     /// <summary>
@@ -33,7 +33,7 @@ namespace TransformComponents.Affine
     /// <inheritdoc/>
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Shape", "Sh", "Optional shape to transform.", requirement: Grasshopper2.Parameters.Requirement.DefaultOptional);
+      inputs.AddGeneric("Shape", "Sh", "Optional shape to transform.", requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
       inputs.AddBox("Source", "Sb", "Box representing the initial state.");
       inputs.AddBox("Target", "Tb", "Box representing the final state.");
     }

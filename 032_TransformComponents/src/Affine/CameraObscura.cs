@@ -19,7 +19,7 @@ namespace TransformComponents.Affine
     /// Initialise a new instance of the <see cref="CameraObscura"/> component.
     /// </summary>
     public CameraObscura()
-      : base(new Nomen("Camera Obscura", "Invert a shape through the pinhole point of a camera obscura. If an input shape is provided, it will be transformed accordingly.", "Transform", "Affine", 2, Rank.Exploratory))
+      : base(new Nomen("Camera Obscura", "Invert a shape through the pinhole point of a camera obscura. If an input shape is provided, it will be transformed accordingly.", "Transform", "Affine", 2, Rank.Obscure))
     {
     }
     /// <summary>
@@ -34,7 +34,7 @@ namespace TransformComponents.Affine
     /// <inheritdoc/>
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Shape", "Sh", "Optional shape to mirror.", requirement: Grasshopper2.Parameters.Requirement.DefaultOptional);
+      inputs.AddGeneric("Shape", "Sh", "Optional shape to mirror.", requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
 
       var pParameter = inputs.AddPoint("Pinhole", "Ph", "Pinhole location for camera inversion.");
       pParameter.Set(Point3d.Origin);

@@ -18,7 +18,7 @@ namespace TransformComponents.Affine
     /// Initialise a new instance of the <see cref="Mirror"/> component.
     /// </summary>
     public Mirror()
-      : base(new Nomen("Mirror", "Create a reflection transformation in a plane. If an input shape is provided, it will be transformed accordingly.", "Transform", "Affine", 2, Rank.Primary))
+      : base(new Nomen("Mirror", "Create a reflection transformation in a plane. If an input shape is provided, it will be transformed accordingly.", "Transform", "Affine", 2, Rank.Vital))
     {
     }
     /// <summary>
@@ -33,7 +33,7 @@ namespace TransformComponents.Affine
     /// <inheritdoc/>
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Shape", "Sh", "Optional shape to mirror.", requirement: Grasshopper2.Parameters.Requirement.DefaultOptional);
+      inputs.AddGeneric("Shape", "Sh", "Optional shape to mirror.", requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
 
       var mirrorParameter = inputs.AddPlane("Mirror", "Mr", "Mirroring plane.");
       mirrorParameter.Set(Plane.WorldYZ);

@@ -22,7 +22,7 @@ namespace TransformComponents.Affine
       "Create a dilation, or scaling transformation, which is equal " +
       "in all directions. If an input shape is provided, it will be scaled " +
       "accordingly.",
-      "Transform", "Affine", 1, Rank.Primary))
+      "Transform", "Affine", 1, Rank.Vital))
     { }
 
     public Scale3D(GrasshopperIO.IReader reader) : base(reader)

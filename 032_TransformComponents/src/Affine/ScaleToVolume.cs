@@ -21,7 +21,7 @@ namespace TransformComponents.Affine
     public sealed class ScaleToVolume : Component
     {
         public ScaleToVolume() : base(new Nomen("Scale To Volume", "Resize a shape equally in all directions until its volume falls within an allowed range. This component assumes the volume of a shape changes with the cube of the scaling factor.",
-          "Transform", "Affine", 1, Rank.T, null))
+          "Transform", "Affine", 1, Rank.Normal, null))
         {
         }
 

@@ -15,7 +15,7 @@ namespace TransformComponents.Affine
     public sealed class TetrahedronMapping : Component
     {
         public TetrahedronMapping() : base(new Nomen("Tetrahedron Mapping", "Transform a shape using source and target reference tetrahedra. The specifics of the transformation are encoded by the differences between the tetrahedra.",
-          "Transform", "Affine", 5, Rank.T, null))
+          "Transform", "Affine", 5, Rank.Normal, null))
         {
         }
 
@@ -25,9 +25,9 @@ namespace TransformComponents.Affine
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to transform.", Access.Item, Requirement.Optional);
-            inputs.AddPoint("Source", "St", "The four vertices of the tetrahedron representing the initial state.", Access.List);
-            inputs.AddPoint("Target", "Tt", "The four vertices of the tetrahedron representing the final state.", Access.List);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to transform.", Access.Item, Requirement.MayBeMissing);
+            inputs.AddPoint("Source", "St", "The four vertices of the tetrahedron representing the initial state.", Access.Twig);
+            inputs.AddPoint("Target", "Tt", "The four vertices of the tetrahedron representing the final state.", Access.Twig);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

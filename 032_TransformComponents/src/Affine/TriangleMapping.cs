@@ -14,7 +14,7 @@ namespace TransformComponents.Affine
     public sealed class TriangleMapping : Component
     {
         public TriangleMapping() : base(new Nomen("Triangle Mapping", "Transform a shape using source and target reference triangles. The specifics of the transformation are encoded by the differences between the triangles.",
-          "Transform", "Affine", 5, Rank.T, null))
+          "Transform", "Affine", 5, Rank.Normal, null))
         {
         }
 
@@ -24,7 +24,7 @@ namespace TransformComponents.Affine
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to transform.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to transform.", Access.Item, Requirement.MayBeMissing);
             inputs.AddTriangle("Source", "St", "Triangle representing the initial state.", Access.Item);
             inputs.AddTriangle("Target", "Tt", "Triangle representing the final state.", Access.Item);
         }

@@ -21,7 +21,7 @@ namespace TransformComponents.Analysis
               Group.Transform,
               SubGroup.Analysis,
               10,
-              Rank.Invisible))
+              Rank.Hidden))
         { }
 
         public DecomposeSimilarity(IReader reader) : base(reader) { }

@@ -22,7 +22,7 @@ namespace TransformComponents.Analysis
               Group.Transform,
               SubGroup.Analysis,
               1,
-              Rank.Invisible))
+              Rank.Hidden))
         { }
 
         public DilationVector(IReader reader) : base(reader) { }

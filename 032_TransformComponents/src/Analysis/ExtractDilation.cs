@@ -22,7 +22,7 @@ namespace TransformComponents.Analysis
               Group.Transform,
               SubGroup.Analysis,
               9,
-              Rank.Invisible))
+              Rank.Hidden))
         { }
 
         public ExtractDilation(IReader reader) : base(reader) { }

@@ -2,9 +2,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
-using Grasshopper2.Doc.Structure;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Rhino;
@@ -27,7 +25,7 @@ namespace TransformComponents.Analysis
         "Extract the translation vector of a transformation matrix. Note that rotation and dilation will manifest as a kind of translation too, but are not included in these outputs.",
         "Transform",
         "Analysis",
-        1, Rank.Primary
+        1, Rank.Vital
         ))
         {
 

@@ -5,7 +5,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Fields;
@@ -28,7 +28,7 @@ namespace TransformComponents.Exotic
 
         public ApplyDeform()
           : base(new Nomen("Apply Deform", "Apply a non-linear spatial deformation to a shape.",
-              "Transform", "Exotic", 9, Rank.Octonary))
+              "Transform", "Exotic", 9, Rank.Obscure))
         {
         }
 

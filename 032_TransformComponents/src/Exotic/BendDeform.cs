@@ -24,7 +24,7 @@ namespace TransformComponents.Exotic
 
         public BendDeform()
           : base(new Nomen("Bend Deform", "Create a bending deformation. If an input shape is provided, it will be deformed accordingly.",
-              "Transform", "Exotic", 10, Rank.Quinary))
+              "Transform", "Exotic", 10, Rank.Obscure))
         {
         }
 
@@ -39,7 +39,7 @@ namespace TransformComponents.Exotic
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to bend.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to bend.", Access.Item, Requirement.MayBeMissing);
             // Default arc passes through (0,2,0) and (2,0,0) with start tangent along world X.
             inputs.AddArc("Bending Arc", "Ar", "Arc defining the start, length, and angles of the bending portion of the deformation.", Access.Item).Set(
                 new Arc(new Point3d(0.0, 2.0, 0.0), Vector3d.XAxis, new Point3d(2.0, 0.0, 0.0))

@@ -6,7 +6,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using Rhino.Geometry;
 
@@ -26,7 +25,7 @@ namespace TransformComponents.Exotic
         "Transform",
         "Exotic",
         20,
-        Rank.High))
+        Rank.Important))
     {
     }
 
@@ -39,7 +38,7 @@ namespace TransformComponents.Exotic
         "Sh",
         "Optional shape to deform.",
         Access.Item,
-        Requirement.Optional);
+        Requirement.MayBeMissing);
 
       inputs.AddBox(
         "Source",

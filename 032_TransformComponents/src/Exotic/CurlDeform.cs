@@ -85,9 +85,9 @@ namespace TransformComponents.Exotic
             // so the unit carried by the angle itself wins over the Degrees toggle.
             switch (a.Kind)
             {
-              case AngleKind.gon:
-              case AngleKind.degrees:
-              case AngleKind.arcminute:
+              case AngleKind.Grade:
+              case AngleKind.Degree:
+              case AngleKind.Seximal:
                 deform = new Grasshopper2.Types.Shapes.CurlDeform(axis, a.Degrees, true);
                 break;
 

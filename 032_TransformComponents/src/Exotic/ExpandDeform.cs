@@ -89,7 +89,7 @@ namespace TransformComponents.Exotic
               if (curve != null)
                 deform = new Grasshopper2.Types.Shapes.ExpandDeform(curve, factor);
             }
-            else if (ConversionServer.Convert(seed, ref point))
+            else if (ConversionServer.Convert(seed, out point))
             {
               deform = new Grasshopper2.Types.Shapes.ExpandDeform(point, factor);
             }

@@ -12,7 +12,6 @@ using Grasshopper2.Types.Shapes;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Parameters.Special;
-using Grasshopper2.Utility;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
 
@@ -30,7 +29,7 @@ namespace TransformComponents.Exotic
     /// Public constructor.
     /// </summary>
     public FlowAlongSurface()
-      : base(new Nomen("Flow Along Surface", "Create a flow deformation which maps onto a surface UVW space. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 11, Rank.Exp))
+      : base(new Nomen("Flow Along Surface", "Create a flow deformation which maps onto a surface UVW space. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 11, Rank.Obscure))
     {
     }
 

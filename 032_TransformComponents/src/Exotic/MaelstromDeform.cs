@@ -14,7 +14,6 @@ using Grasshopper2.Types.Numeric;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Parameters.Special;
-using Grasshopper2.Utility;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
 
@@ -32,7 +31,7 @@ namespace TransformComponents.Exotic
     /// Public constructor.
     /// </summary>
     public MaelstromDeform()
-      : base(new Nomen("Maelstrom Deform", "Create a spiral deformation. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Exp))
+      : base(new Nomen("Maelstrom Deform", "Create a spiral deformation. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Obscure))
     {
     }
 

@@ -15,11 +15,10 @@ using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Parameters.Special;
-using Grasshopper2.Utility;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
 using Rhino.Runtime;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types.Conversion;
 
 namespace TransformComponents.Exotic
@@ -35,7 +34,7 @@ namespace TransformComponents.Exotic
     /// Public constructor.
     /// </summary>
     public OffsetDeform()
-      : base(new Nomen("Offset Deform", "Create an offset deformation. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Exp))
+      : base(new Nomen("Offset Deform", "Create an offset deformation. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Obscure))
     {
     }
 
@@ -58,7 +57,7 @@ namespace TransformComponents.Exotic
       inputs.AddGeneric("Seed", "Sd", "Seed from which the offset is measured. May be a point, a plane, an infinite line, or a curve.", Access.Item, Requirement.MustExist).Set(new object[] { Point3d.Origin });
       // The default factor eases from (0,0) to (5,2), so the offset is zero at the seed and
       // reaches 2 at distance 5.
-      inputs.AddFunction("Factor", "Fc", "Function encoding the offset amount based on the distance to the seed. Ideally the function intersects $(0,0)$.", Access.Item, Requirement.MustExist).Set(new Function[] { new BlendFunction(BlendFunction.Kind.AcceleratingEase, new Point2d(0, 0),  new Point2d(5, 2)) });
+      inputs.AddFunction("Factor", "Fc", "Function encoding the offset amount based on the distance to the seed. Ideally the function intersects $(0,0)$.", Access.Item, Requirement.MustExist).Set(new Function[] { new BlendFunction(BlendFunction.Kind.Cubic, new Point2d(0, 0),  new Point2d(5, 2)) });
     }
 
 
@@ -113,7 +112,7 @@ namespace TransformComponents.Exotic
           if (curve is object)
             deform = new Grasshopper2.Types.Shapes.OffsetDeform(curve, factor);
         }
-        else if (ConversionServer.Convert(seed, ref pt))
+        else if (ConversionServer.Convert(seed, out pt))
           deform = new Grasshopper2.Types.Shapes.OffsetDeform(pt, factor);
       }
 

@@ -12,7 +12,6 @@ using Grasshopper2.Types.Shapes;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Parameters.Special;
-using Grasshopper2.Utility;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
 
@@ -29,7 +28,7 @@ namespace TransformComponents.Exotic
     /// Public constructor.
     /// </summary>
     public StretchDeform()
-      : base(new Nomen("Stretch Deform", "Create a stretching deformation. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Exp))
+      : base(new Nomen("Stretch Deform", "Create a stretching deformation. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Obscure))
     {
     }
 

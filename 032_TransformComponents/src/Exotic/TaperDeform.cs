@@ -32,7 +32,7 @@ namespace TransformComponents.Exotic
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to taper.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to taper.", Access.Item, Requirement.MayBeMissing);
             inputs.AddLine("Axis", "Ax", "Tapering axis.").Set(new Line(0, 0, 0, 0, 0, 10));
             inputs.AddField("Start Radius", "R1", "Radius at the start of the taper axis.", new UiNumber(2, 5, 0.1m, 100));
             inputs.AddField("End Radius", "R2", "Radius at the end of the taper axis.", new UiNumber(2, 3, 0.1m, 100));

@@ -30,7 +30,7 @@ namespace TransformComponents.Exotic
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to twist.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to twist.", Access.Item, Requirement.MayBeMissing);
             inputs.AddLine("Axis", "Ax", "Twisting axis.").Set(new Line(0, 0, 0, 0, 0, 10));
             inputs.AddAngle("Angle 1", "A1", "Rotational angle at the start of the axis.").Set(Angle.FromDegrees(0));
             inputs.AddAngle("Angle 2", "A2", "Rotational angle at the end of the axis.").Set(Angle.FromDegrees(90));

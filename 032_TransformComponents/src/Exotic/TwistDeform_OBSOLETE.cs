@@ -32,7 +32,7 @@ namespace TransformComponents.Exotic
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to twist.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to twist.", Access.Item, Requirement.MayBeMissing);
             inputs.AddLine("Axis", "Ax", "Twisting axis.").Set(new Line(0, 0, 0, 0, 0, 10));
             inputs.AddAngle("Angle 1", "A1", "Rotational angle at the start of the axis.").Set(Angle.FromDegrees(0));
             inputs.AddAngle("Angle 2", "A2", "Rotational angle at the end of the axis.").Set(Angle.FromDegrees(90));
@@ -64,8 +64,8 @@ namespace TransformComponents.Exotic
             _ = access.GetItem(4, out bool infinite);
 
             // Maps the old boolean onto the newer profile enum: true gives Infinite, false gives
-            // Logarithmic rather than a plain linear finite twist.
-            var profile = infinite ? TwistProfile.Infinite : TwistProfile.Logarithmic;
+            // Smooth (the eased finite twist) rather than a plain linear finite twist.
+            var profile = infinite ? TwistProfile.Infinite : TwistProfile.Smooth;
             var deform = new TwistDeformStruct(axis, angle1.Radians, angle2.Radians, profile);
             access.SetItem(1, deform);
 

@@ -20,7 +20,7 @@ namespace TransformComponents.Exotic
     [Author("ObleDor")]
     public sealed class WringDeform : Component, IPinCushion
     {
-        public WringDeform() : base(new Nomen("Wring Deform", "Create a wringing deformation. Wringing is similar to twisting, but with a variable angle progression. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Capped))
+        public WringDeform() : base(new Nomen("Wring Deform", "Create a wringing deformation. Wringing is similar to twisting, but with a variable angle progression. If an input shape is provided, it will be deformed accordingly.", "Transform", "Exotic", 10, Rank.Normal))
         { }
 
         public WringDeform(IReader reader) : base(reader)
@@ -28,12 +28,12 @@ namespace TransformComponents.Exotic
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to wring.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to wring.", Access.Item, Requirement.MayBeMissing);
             inputs.AddPlane("Plane", "Pl", "Orientation plane. The wringing axis is coincident with the plane z-axis.").Set(Plane.WorldXY);
             // Default function gives 90 at distance -10 and +10 and 0 at the plane itself, so with
             // Degrees on the shape is untwisted at the plane and turned a quarter turn 10 units
             // away on either side.
-            inputs.AddFunction("Angle", "An", "Function describing the wringing angle based on distance to plane.").Set(new BlendFunction(BlendFunction.Kind.Biart, new Point2d(-10, 90), new Point2d(0, 0), new Point2d(10, 90)));
+            inputs.AddFunction("Angle", "An", "Function describing the wringing angle based on distance to plane.").Set(new BlendFunction(BlendFunction.Kind.Cubic, new Point2d(-10, 90), new Point2d(0, 0), new Point2d(10, 90)));
             // Controls how the function values are read; the default of true matches the degree
             // values in the default function above.
             inputs.AddBoolean("Degrees", "Dg", "If true, the function values represent angles measured in degrees instead of radians.").Set(true);

@@ -2,9 +2,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
-using Grasshopper2.Doc.Structure;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Rhino;
@@ -27,7 +25,7 @@ namespace TransformComponents.Quaternions
             "Dissect Quaternion",
             "Dissect a quaternion by extracting the A, B, C, and D coefficients.",
             "Transform", "IJK",
-            10, Rank.Primary
+            10, Rank.Vital
         ))
         {
 

@@ -2,9 +2,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
-using Grasshopper2.Doc.Structure;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Rhino;
@@ -39,7 +37,7 @@ namespace TransformComponents.Quaternions
 
         protected override void AddInputs(InputAdder inputs)
         {
-            Parameter<Standard> standard_in = inputs.AddEnum("Standard", "St", "Standard to create.", Standard.Identity);
+            IntegerParameter standard_in = inputs.AddEnum("Standard", "St", "Standard to create.", Standard.Identity);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -2,9 +2,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
-using Grasshopper2.Doc.Structure;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Rhino;
@@ -25,7 +23,7 @@ namespace TransformComponents.Quaternions
                 "Quaternion From Coefficients",
                 "Create a quaternion out of A, B, C, and D coefficients.",
                 "Transform", "IJK",
-                1, Rank.Primary
+                1, Rank.Vital
         ))
         {
 

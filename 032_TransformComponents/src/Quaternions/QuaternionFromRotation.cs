@@ -3,9 +3,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
-using Grasshopper2.Doc.Structure;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Rhino;
@@ -27,7 +25,7 @@ namespace TransformComponents.Quaternions
                 "Quaternion From Rotation",
                 "Convert an axial rotation into an equivalent quaternion.",
                 "Transform", "IJK",
-                1, Rank.Primary
+                1, Rank.Vital
         ))
         {
 

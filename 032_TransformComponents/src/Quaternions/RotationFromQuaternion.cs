@@ -3,9 +3,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using GrasshopperIO;
-using Grasshopper2.Doc.Structure;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Rhino;
@@ -28,7 +26,7 @@ namespace TransformComponents.Quaternions
                 "Rotation From Quaternion",
                 "Convert a quaternion into an equivalent axial rotation.",
                 "Transform", "IJK",
-                10, Rank.Primary
+                10, Rank.Vital
         ))
         {
 

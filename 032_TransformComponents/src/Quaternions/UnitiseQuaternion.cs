@@ -19,7 +19,7 @@ namespace TransformComponents.Quaternions
     /// Initialise a new instance of the <see cref="UnitiseQuaternion"/> component.
     /// </summary>
     public UnitiseQuaternion()
-      : base(new Nomen("Unitise Quaternion", "Unitise a quaternion so that $A²+B²+C²+D²$ equals $1$.", "Transform", "IJK", 2, Rank.Exploratory))
+      : base(new Nomen("Unitise Quaternion", "Unitise a quaternion so that $A²+B²+C²+D²$ equals $1$.", "Transform", "IJK", 2, Rank.Obscure))
     {
     }
     /// <summary>

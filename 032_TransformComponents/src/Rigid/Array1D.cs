@@ -15,7 +15,7 @@ namespace TransformComponents.Rigid
     public sealed class Array1D : Component
     {
         public Array1D() : base(new Nomen("Array Linear", "Create a linear array of translations. If an input shape is provided, it will be transformed accordingly.",
-          "Transform", "Rigid", 10, Rank.T, "Array AA"))
+          "Transform", "Rigid", 10, Rank.Normal, "Array AA"))
         {
         }
 
@@ -25,7 +25,7 @@ namespace TransformComponents.Rigid
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.MayBeMissing);
             inputs.AddVector("Motion", "Vc", "Motion vector describing the spacing between adjacent array elements.", Access.Item)
               .Set(Vector3d.XAxis);
 
@@ -37,8 +37,8 @@ namespace TransformComponents.Rigid
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-            outputs.AddTransform("Transformations", "Tr", "List of translations applied to each element in the array.", Access.List);
+            outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+            outputs.AddTransform("Transformations", "Tr", "List of translations applied to each element in the array.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

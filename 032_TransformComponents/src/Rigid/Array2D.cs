@@ -13,7 +13,7 @@ namespace TransformComponents.Rigid
     public sealed class Array2D : Component
     {
         public Array2D() : base(new Nomen("Array Rectangular", "Create a rectangular array of translations. If an input shape is provided, it will be transformed accordingly.",
-          "Transform", "Rigid", 10, Rank.T, "Array AB"))
+          "Transform", "Rigid", 10, Rank.Normal, "Array AB"))
         {
         }
 
@@ -23,7 +23,7 @@ namespace TransformComponents.Rigid
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.MayBeMissing);
             inputs.AddRectangle("Cell", "Rc", "Grid cell describing the spacing between adjacent array elements.", Access.Item)
               .Set(new Rectangle3d(Plane.WorldXY, 2, 1));
 
@@ -36,8 +36,8 @@ namespace TransformComponents.Rigid
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-            outputs.AddTransform("Transformations", "Tr", "List of translations applied to each element in the array.", Access.List);
+            outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+            outputs.AddTransform("Transformations", "Tr", "List of translations applied to each element in the array.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

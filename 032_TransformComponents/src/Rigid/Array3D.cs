@@ -13,7 +13,7 @@ namespace TransformComponents.Rigid
     public sealed class Array3D : Component
     {
         public Array3D() : base(new Nomen("Array Boxular", "Create a volumetric, orthogonal array of translations. If an input shape is provided, it will be transformed accordingly.",
-          "Transform", "Rigid", 10, Rank.T, "Array AC"))
+          "Transform", "Rigid", 10, Rank.Normal, "Array AC"))
         {
         }
 
@@ -23,7 +23,7 @@ namespace TransformComponents.Rigid
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.MayBeMissing);
             // The cell box contributes only its plane axes and side lengths; its corner position
             // does not affect the offsets.
             inputs.AddBox("Cell", "Rc", "Grid cell describing the spacing between adjacent array elements.", Access.Item)
@@ -41,8 +41,8 @@ namespace TransformComponents.Rigid
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-            outputs.AddTransform("Transformations", "Tr", "List of translations applied to each element in the array.", Access.List);
+            outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+            outputs.AddTransform("Transformations", "Tr", "List of translations applied to each element in the array.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -25,7 +25,7 @@ namespace TransformComponents.Rigid
     : base(  
         new Nomen("Array Along Curve", 
           "Create an array of transformations along a rail curve. If an input shape is provided, it will be transformed accordingly.",
-          "Transform", "Rigid", 11, Rank.SectionHead, "Array CA") )
+          "Transform", "Rigid", 11, Rank.Normal, "Array CA") )
     {
     }
 
@@ -36,7 +36,7 @@ namespace TransformComponents.Rigid
 
     protected override void AddInputs(InputAdder inputs)
     {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.MayBeMissing);
       inputs.AddCurve("Curve", "Cr", "Rail curve.");
       inputs.AddInteger("Count", "Cn", "Number of transformed elements along the curve.", new UiInteger(10, 1, 100));
       inputs.AddEnum("Orientation", "Or", "Orientation constraint for the arrayed shapes.", ArrayOrientation.Free);
@@ -44,8 +44,8 @@ namespace TransformComponents.Rigid
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-      outputs.AddTransform("Transformations", "Tr", "List of transformations applied to each element in the array.", Access.List);
+      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+      outputs.AddTransform("Transformations", "Tr", "List of transformations applied to each element in the array.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

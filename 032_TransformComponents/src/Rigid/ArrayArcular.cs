@@ -20,7 +20,7 @@ namespace TransformComponents.Rigid
     : base(
         new Nomen("Array Arcular",
           "Create an arc shaped array of rotations spanning a sweep angle. If an input shape is provided, it will be transformed accordingly.",
-            "Transform", "Rigid", 11, Rank.SectionHead, "Array AM"))
+            "Transform", "Rigid", 11, Rank.Normal, "Array AM"))
     {
     }
 
@@ -31,7 +31,7 @@ namespace TransformComponents.Rigid
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.Optional);
+      inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.MayBeMissing);
       inputs.AddPlane("Plane", "Pl", "Centre and orientation of the array.").Set(Plane.WorldXY);
       inputs.AddAngle("Angle", "An", "Sweep angle of the array, measured counter-clockwise from the plane x-axis.").Set(Angle.FromDegrees(180));
       inputs.AddInteger("Count", "Cn", "Number of elements in the array.", new UiInteger(6, 1, 100));
@@ -40,8 +40,8 @@ namespace TransformComponents.Rigid
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-      outputs.AddTransform("Transformations", "Tr", "List of rotations applied to each element in the array.", Access.List);
+      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+      outputs.AddTransform("Transformations", "Tr", "List of rotations applied to each element in the array.", Access.Twig);
     }
 
     /// <summary>

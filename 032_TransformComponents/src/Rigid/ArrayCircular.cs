@@ -19,7 +19,7 @@ namespace TransformComponents.Rigid
     : base(
         new Nomen("Array Circular",
           "Create a circular array of rotations. If an input shape is provided, it will be transformed accordingly.",
-            "Transform", "Rigid", 11, Rank.SectionHead, "Array AK"))
+            "Transform", "Rigid", 11, Rank.Normal, "Array AK"))
     {
     }
 
@@ -30,15 +30,15 @@ namespace TransformComponents.Rigid
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.Optional);
+      inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.MayBeMissing);
       inputs.AddPlane("Plane", "Pl", "Centre and orientation of circular array.").Set(Plane.WorldXY);
       inputs.AddInteger("Count", "Cn", "Number of elements in the array.", new UiInteger(12, 1, 100));
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-      outputs.AddTransform("Transformations", "Tr", "List of rotations applied to each element in the array.", Access.List);
+      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+      outputs.AddTransform("Transformations", "Tr", "List of rotations applied to each element in the array.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -22,7 +22,7 @@ namespace TransformComponents.Rigid
     : base(
         new Nomen("Array From Gaps",
           "Create a sequence of shapes along a curve with a specific gap size. If an input shape is provided, it will be transformed accordingly.",
-          "Transform", "Rigid", 11, Rank.SectionFoot, "Array CB"))
+          "Transform", "Rigid", 11, Rank.Normal, "Array CB"))
     {
     }
 
@@ -44,8 +44,8 @@ namespace TransformComponents.Rigid
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-      outputs.AddTransform("Transformations", "Tr", "Motion transformations.", Access.List);
+      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+      outputs.AddTransform("Transformations", "Tr", "Motion transformations.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -21,7 +21,7 @@ namespace TransformComponents.Rigid
     : base(
         new Nomen("Array Polar",
           "Create a polar array of rotations. If an input shape is provided, it will be transformed accordingly.",
-          "Transform", "Rigid", 11, Rank.SectionHead, "Array AL"))
+          "Transform", "Rigid", 11, Rank.Normal, "Array AL"))
     {
     }
 
@@ -32,19 +32,19 @@ namespace TransformComponents.Rigid
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.Optional);
+      inputs.AddGeneric("Shape", "Sh", "Optional shape to array.", Access.Item, Requirement.MayBeMissing);
       inputs.AddPlane("Plane", "Pl", "Centre and orientation of polar array.").Set(Plane.WorldXY);
       inputs.AddAngle("Angle", "An", "Angle between adjacent elements.").Set(Angle.FromDegrees(15));
       inputs.AddInterval("Range", "Rn", "Number of array elements.").Set(new Interval(0, 18));
       inputs.AddFunction("Elevation", "El",
         "Optional function giving the elevation of each array element. The function must be scaled to element index, rather than element angle.",
-          Access.Item, Requirement.Optional);
+          Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.List);
-      outputs.AddTransform("Transformations", "Tr", "List of transformations applied to each element in the array.", Access.List);
+      outputs.AddGeneric("Shapes", "Sh", "Arrayed shapes.", Access.Twig);
+      outputs.AddTransform("Transformations", "Tr", "List of transformations applied to each element in the array.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

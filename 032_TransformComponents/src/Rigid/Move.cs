@@ -15,7 +15,7 @@ public sealed class Move : Component
       new Nomen(
         "Move", 
         "Create a translation transformation along a vector. If an input shape is provided, it will be transformed accordingly.",
-        "Transform", "Rigid", 0, Rank.High))
+        "Transform", "Rigid", 0, Rank.Important))
   { }
 
   /// <summary>
@@ -39,7 +39,7 @@ public sealed class Move : Component
       "Motion", "Vc",
       "Motion vector for translation.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(Vector3d.ZAxis);
   }
 

@@ -15,7 +15,7 @@ public sealed class MoveOntoPlane : Component
       new Nomen(
         "Move Onto Plane",
         "Move a shape in a direction perpendicular to a plane, until the plane and shape come into contact.",
-        "Transform", "Rigid", 0, Rank.Low))
+        "Transform", "Rigid", 0, Rank.Obscure))
   { }
 
   /// <summary>
@@ -36,21 +36,21 @@ public sealed class MoveOntoPlane : Component
       "Plane", "Pl",
       "Plane to move up to.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(Plane.WorldXY);
 
     inputs.AddBoolean(
       "Above", "Ab",
       "If true, move objects above the plane.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(true);
 
     inputs.AddBoolean(
       "Below", "Be",
       "If true, move objects below the plane.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(true);
   }
 

@@ -38,21 +38,21 @@ public sealed class MovePolar : Component
       "Distance", "Ds",
       "Distance to move shape.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(1.0);
     
     inputs.AddAngle(
       "XY Angle", "XY",
       "Angle in world XY direction.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(Angle.FromDegrees(45.0));
     
     inputs.AddAngle(
       "Z Angle", "Z",
       "Angle in world Z direction.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(Angle.FromDegrees(0.0));
   }
 

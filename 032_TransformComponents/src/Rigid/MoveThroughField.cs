@@ -28,7 +28,7 @@ public sealed class MoveThroughField : Component
       new Nomen(
         "Move With Field",
         "Move a shape using the flow of a vector field, as measured at the centre of the shape bounding box.",
-        "Transform", "Rigid", 0, Rank.Low))
+        "Transform", "Rigid", 0, Rank.Obscure))
   { }
 
   /// <summary>
@@ -165,7 +165,7 @@ public sealed class MoveThroughField : Component
     access.SetItem(1, transformation);
   }
 
-  private static void Identity(IDataAccess access, Data.IPear shape)
+  private static void Identity(IDataAccess access, Grasshopper2.Data.IPear shape)
   {
     access.SetPear(0, shape);
     access.SetItem(1, Transform.Identity);
@@ -207,7 +207,7 @@ public sealed class MoveThroughField : Component
     var mass = start;
     path = 0.0;
 
-    foreach (var reached in field.Trace(start, time / steps))
+    foreach (var reached in field.Trace(start, time / steps, DifferentialSolver.RungeKutta4))
     {
       path += mass.DistanceTo(reached);
       mass = reached;
@@ -244,7 +244,7 @@ public sealed class MoveThroughField : Component
     var remainder = length;
     covered = 0.0;
 
-    foreach (var head in field.Trace(start, TrajectoryAngle))
+    foreach (var head in field.Trace(start, TrajectoryAngle, DifferentialSolver.RungeKutta4))
     {
       // Check in every segment, not once in Process. The field is independent per element,
       // so a long trajectory for every element of a large set is the one place this could run

@@ -16,7 +16,7 @@ public sealed class MoveThroughField_OBSOLETE : Component
       new Nomen(
         "Move With Field", 
         "Move a shape using the direction and magnitude of a vector field, as measured at the centre of the shape bounding box.",
-        "Transform", "Rigid", 0, Rank.Low))
+        "Transform", "Rigid", 0, Rank.Obscure))
   { }
 
   /// <summary>

@@ -39,14 +39,14 @@ public sealed class Orient : Component
       "Source Plane", "Ps",
       "Initial plane for orient transformation.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(Plane.WorldXY);
 
     inputs.AddPlane(
       "Target Plane", "Pt",
       "Final plane for orient transformation.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(Plane.WorldYZ);
   }
 

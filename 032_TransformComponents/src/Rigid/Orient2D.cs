@@ -39,21 +39,21 @@ public sealed class Orient2D : Component
       "Base Plane", "Pl",
       "Plane for two-dimensional orient transformation.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(Plane.WorldXY);
 
     inputs.AddLine(
       "Source Axis", "Ls",
       "Initial axis for orient transformation.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(new Line(0.0, 0.0, 0.0, 1.0, 0.0, 0.0));
 
     inputs.AddLine(
       "Target Axis", "Lt",
       "Final axis for orient transformation.",
       Access.Item,
-      Requirement.Required
+      Requirement.MustExist
       ).Set(new Line(0.0, 1.0, 0.0, 2.0, 3.0, 0.0));
   }
 

@@ -23,7 +23,7 @@ namespace TransformComponents.Rigid
         #region Constructors
 
         public OrientDirection()
-          : base(new Nomen("Orient Direction", "Create an orientation transformation from one direction to another in 3D space.", "Transform", "Rigid", 1, Rank.Octonary))
+          : base(new Nomen("Orient Direction", "Create an orientation transformation from one direction to another in 3D space.", "Transform", "Rigid", 1, Rank.Obscure))
         {
         }
 
@@ -41,17 +41,17 @@ namespace TransformComponents.Rigid
         /// </summary>
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to orient.", Access.Item, Requirement.Optional);
-            inputs.AddPoint("Source Anchor", "P0", "Motion start point.", Access.Item, Requirement.Required).Set(
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to orient.", Access.Item, Requirement.MayBeMissing);
+            inputs.AddPoint("Source Anchor", "P0", "Motion start point.", Access.Item, Requirement.MustExist).Set(
                 Point3d.Origin
             );
-            inputs.AddField("Source Direction", "D0", "Motion start direction and magnitude.", Access.Item, Requirement.Required).Set(
+            inputs.AddField("Source Direction", "D0", "Motion start direction and magnitude.", Access.Item, Requirement.MustExist).Set(
                 Vector3d.XAxis
             );
-            inputs.AddPoint("Target Anchor", "P1", "Motion end point.", Access.Item, Requirement.Required).Set(
+            inputs.AddPoint("Target Anchor", "P1", "Motion end point.", Access.Item, Requirement.MustExist).Set(
                 Point3d.Origin
             );
-            inputs.AddField("Target Direction", "D1", "Motion end direction and magnitude.", Access.Item, Requirement.Required).Set(
+            inputs.AddField("Target Direction", "D1", "Motion end direction and magnitude.", Access.Item, Requirement.MustExist).Set(
                 Vector3d.YAxis
             );
         }

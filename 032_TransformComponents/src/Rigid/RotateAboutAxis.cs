@@ -23,7 +23,7 @@ namespace TransformComponents.Rigid
 
         public RotateAboutAxis()
           : base(new Nomen("Rotate About Axis", "Create a rotation around an origin point and an axis direction. If an input shape is provided, it will be rotated accordingly.",
-              "Transform", "Rigid", 2, Rank.Secondary))
+              "Transform", "Rigid", 2, Rank.Important))
         {
         }
 
@@ -38,7 +38,7 @@ namespace TransformComponents.Rigid
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to rotate.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to rotate.", Access.Item, Requirement.MayBeMissing);
             inputs.AddPoint("Origin", "Pt", "Rotation origin point.", Access.Item).Set(
                 Point3d.Origin
             );

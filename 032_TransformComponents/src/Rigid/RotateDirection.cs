@@ -22,7 +22,7 @@ namespace TransformComponents.Rigid
 
         public RotateDirection()
           : base(new Nomen("Rotate Direction", "Create a rotation from one direction to another. If an input shape is provided, it will be rotated accordingly.",
-              "Transform", "Rigid", 2, Rank.Octonary))
+              "Transform", "Rigid", 2, Rank.Obscure))
         {
         }
 
@@ -37,7 +37,7 @@ namespace TransformComponents.Rigid
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to rotate.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to rotate.", Access.Item, Requirement.MayBeMissing);
             inputs.AddPoint("Origin", "Pt", "Rotation origin point.", Access.Item).Set(
                 Point3d.Origin
             );

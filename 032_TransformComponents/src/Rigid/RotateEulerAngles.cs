@@ -22,7 +22,7 @@ namespace TransformComponents.Rigid
 
         public RotateEulerAngles()
           : base(new Nomen("Rotate Euler Angles", "Create a rotation through Euler angles.",
-              "Transform", "Rigid", 3, Rank.Octonary))
+              "Transform", "Rigid", 3, Rank.Obscure))
         {
         }
 

@@ -22,7 +22,7 @@ namespace TransformComponents.Rigid
 
         public RotateInPlane()
           : base(new Nomen("Rotate In Plane", "Create a rotation around the origin and the normal axis of a plane. If an input shape is provided, it will be rotated accordingly.",
-              "Transform", "Rigid", 2, Rank.Quinary))
+              "Transform", "Rigid", 2, Rank.Obscure))
         {
         }
 
@@ -37,7 +37,7 @@ namespace TransformComponents.Rigid
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Optional shape to rotate.", Access.Item, Requirement.Optional);
+            inputs.AddGeneric("Shape", "Sh", "Optional shape to rotate.", Access.Item, Requirement.MayBeMissing);
             // Default world XY plane gives rotation about world Z through the origin.
             inputs.AddPlane("Plane", "Pl", "Rotation plane.", Access.Item).Set(
                 Plane.WorldXY

@@ -23,7 +23,7 @@ namespace TransformComponents.Rigid
 
         public YawPitchRoll()
           : base(new Nomen("Yaw Pitch Roll", "Create a rotation through Tait-Bryan angles, commonly known as Yaw, Pitch, and Roll.",
-              "Transform", "Rigid", 3, Rank.Octonary))
+              "Transform", "Rigid", 3, Rank.Obscure))
         {
         }
 

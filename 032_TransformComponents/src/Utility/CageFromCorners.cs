@@ -19,7 +19,7 @@ namespace TransformComponents.Utility
     /// Initialise a new instance of the <see cref="CageFromCorners"/> component.
     /// </summary>
     public CageFromCorners()
-      : base(new Nomen("Cage From Corners", "Create a twisted box cage with straight edges out of eight corner points.", "Transform", "Exotic", 20, Rank.Primary))
+      : base(new Nomen("Cage From Corners", "Create a twisted box cage with straight edges out of eight corner points.", "Transform", "Exotic", 20, Rank.Vital))
     {
     }
     /// <summary>

@@ -21,7 +21,7 @@ namespace TransformComponents.Utility
     /// Initialise a new instance of the <see cref="CombineTransforms"/> component.
     /// </summary>
     public CombineTransforms()
-      : base(new Nomen("Combine Transformations", "Combine multiple transformations into a single one.", "Transform", "Util", 1, Rank.Exploratory | Rank.Fallback))
+      : base(new Nomen("Combine Transformations", "Combine multiple transformations into a single one.", "Transform", "Util", 1, Rank.Obscure))
     {
     }
     /// <summary>
@@ -36,8 +36,8 @@ namespace TransformComponents.Utility
     /// <inheritdoc/>
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddTransform("First Transformation", "T1", "First transformation to combine.", requirement: Requirement.DefaultOnly);
-      inputs.AddTransform("Second Transformation", "T2", "Second transformation to combine.", requirement: Requirement.DefaultOnly);
+      inputs.AddTransform("First Transformation", "T1", "First transformation to combine.", requirement: Requirement.MayBeMissing);
+      inputs.AddTransform("Second Transformation", "T2", "Second transformation to combine.", requirement: Requirement.MayBeMissing);
     }
     /// <inheritdoc/>
     protected override void AddOutputs(OutputAdder outputs)
@@ -109,7 +109,7 @@ namespace TransformComponents.Utility
         var p = Parameters.Input(i);
         // Every input is reset here, including ones added by hand, so the names stay T1, T2, … in
         // order after inputs are inserted or removed.
-        p.Requirement = Requirement.DefaultOnly;
+        p.Requirement = Requirement.MayBeMissing;
         p.FallbackName = $"T{i + 1}";
 
         p.ModifyNameAndInfo($"{(i + 1).ToEnglishOrdinal()} Transformation", $"{(i + 1).ToEnglishOrdinal()} transformation to combine.");

@@ -17,7 +17,7 @@ namespace TransformComponents.Utility
     /// Initialise a new instance of the <see cref="InvertTransform"/> component.
     /// </summary>
     public InvertTransform()
-      : base(new Nomen("Invert Transformation", "Create the inverse of a transformation, when possible.", "Transform", "Util", 1, Rank.Primary))
+      : base(new Nomen("Invert Transformation", "Create the inverse of a transformation, when possible.", "Transform", "Util", 1, Rank.Vital))
     {
     }
     /// <summary>

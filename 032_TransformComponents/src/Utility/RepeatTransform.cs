@@ -19,7 +19,7 @@ namespace TransformComponents.Utility
     /// Initialise a new instance of the <see cref="RepeatTransform"/> component.
     /// </summary>
     public RepeatTransform()
-      : base(new Nomen("Repeat Transformation", "Fully repeat a transformation a given number of times.", "Transform", "Util", 1, Rank.Exploratory))
+      : base(new Nomen("Repeat Transformation", "Fully repeat a transformation a given number of times.", "Transform", "Util", 1, Rank.Obscure))
     {
     }
     /// <summary>

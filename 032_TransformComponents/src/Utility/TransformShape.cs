@@ -16,7 +16,7 @@ namespace TransformComponents.Utility
     /// Initialise a new instance of the <see cref="TransformShape"/> component.
     /// </summary>
     public TransformShape()
-      : base(new Nomen("Transform Shape", "Transform a shape and its meta data with a given transformation.", "Transform", "Util", 0, Rank.Exploratory | Rank.Fallback))
+      : base(new Nomen("Transform Shape", "Transform a shape and its meta data with a given transformation.", "Transform", "Util", 0, Rank.Obscure))
     {
     }
     /// <summary>

@@ -20,7 +20,7 @@ namespace TransformComponents.Utility
     /// Initialise a new instance of the <see cref="TransformWithoutRotation"/> component.
     /// </summary>
     public TransformWithoutRotation()
-      : base(new Nomen("Transform Without Rotate", "Transform a shape and its meta data with a given transformation, while retaining the original orientation.", "Transform", "Util", 0, Rank.Primary))
+      : base(new Nomen("Transform Without Rotate", "Transform a shape and its meta data with a given transformation, while retaining the original orientation.", "Transform", "Util", 0, Rank.Vital))
     {
     }
     /// <summary>

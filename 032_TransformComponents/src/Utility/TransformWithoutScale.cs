@@ -18,7 +18,7 @@ namespace TransformComponents.Utility
     /// Initialise a new instance of the <see cref="TransformWithoutScale"/> component.
     /// </summary>
     public TransformWithoutScale()
-      : base(new Nomen("Transform Without Scale", "Transform a shape and its meta data with a given transformation, while retaining the original size.", "Transform", "Util", 0, Rank.Exploratory))
+      : base(new Nomen("Transform Without Scale", "Transform a shape and its meta data with a given transformation, while retaining the original size.", "Transform", "Util", 0, Rank.Obscure))
     {
     }
     /// <summary>

@@ -14,7 +14,7 @@ public sealed class PointDistance : Component
 {
     /// <summary>Constructs the component with its <see cref="Nomen"/> fields.</summary>
     public PointDistance()
-        : base(new Nomen("Distance", "Compute the Euclidean distance between two points.", "Vector", "Point", 2, Rank.Quinary))
+        : base(new Nomen("Distance", "Compute the Euclidean distance between two points.", "Vector", "Point", 2, Rank.Obscure))
     {
     }
 

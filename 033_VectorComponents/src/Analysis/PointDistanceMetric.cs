@@ -1,6 +1,6 @@
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Coordinates;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
@@ -16,7 +16,7 @@ public sealed class PointDistanceMetric : Component
 {
     /// <summary>Constructs the component with its <see cref="Nomen"/> fields.</summary>
     public PointDistanceMetric()
-        : base(new Nomen("Distance With Metric", "Compute the distance between two coordinates using a specific metric.", "Vector", "Point", 2, Rank.Secondary))
+        : base(new Nomen("Distance With Metric", "Compute the distance between two coordinates using a specific metric.", "Vector", "Point", 2, Rank.Normal))
     {
     }
 

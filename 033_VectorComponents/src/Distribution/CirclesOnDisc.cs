@@ -1,7 +1,7 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
@@ -56,7 +56,7 @@ namespace VectorComponents.Distribution
         /// <param name="outputs">The output adder.</param>
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddCircle("Circles", "Ci", "Circle packing on disc.", Access.List);
+            outputs.AddCircle("Circles", "Ci", "Circle packing on disc.", Access.Twig);
             outputs.AddNumber("Efficiency", "Ef", "Efficiency of packing. Total circle area divided by disc area.");
         }
 

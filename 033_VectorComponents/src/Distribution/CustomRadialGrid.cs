@@ -36,7 +36,7 @@ namespace VectorComponents.Distribution
 		/// </summary>
 		public CustomRadialGrid() : base(new Nomen(
 			"Custom Radial Grid", "Generate a two-dimensional grid consisting of radial lines and concentric circles with custom radii.",
-			"Vector", "Spread", 0, Rank.Component)) { }
+			"Vector", "Spread", 0, Rank.Normal)) { }
 
 		/// <summary>
 		/// Load an existing <see cref="CustomRadialGrid"/> component from disk.
@@ -50,22 +50,22 @@ namespace VectorComponents.Distribution
 
 		/// <inheritdoc/>
 		protected override void AddInputs(ModularInputAdder inputs) {
-			inputs.RegularAdder.AddPlane("Plane", "Pl", "Grid origin and orientation plane.", Access.Item, Requirement.Hint).Set(Plane.WorldXY);
-			inputs.RegularAdder.AddInteger("Lines", "Ln", "Number of radial spokes.", Access.Item, Requirement.Hint).Set(12);
+			inputs.RegularAdder.AddPlane("Plane", "Pl", "Grid origin and orientation plane.", Access.Item, Requirement.MustExist).Set(Plane.WorldXY);
+			inputs.RegularAdder.AddInteger("Lines", "Ln", "Number of radial spokes.", Access.Item, Requirement.MustExist).Set(12);
 			// The default lists paired radii (1.0 with 1.1, 2.0 with 2.1, and so on), so each pair
 			// encloses a thin band of cells. Only the description asks for increasing,
 			// non-negative values; nothing here enforces that.
-			inputs.RegularAdder.AddNumber("Radii", "Rd", "Radii of concentric circles. Radii should be increasing and non-negative.", Access.List, Requirement.Hint).Set(1.0, 1.1, 2.0, 2.1, 3.0, 3.1);
+			inputs.RegularAdder.AddNumber("Radii", "Rd", "Radii of concentric circles. Radii should be increasing and non-negative.", Access.Twig, Requirement.MustExist).Set(1.0, 1.1, 2.0, 2.1, 3.0, 3.1);
 		}
 
 		/// <inheritdoc/>
 		protected override void AddOutputs(ModularOutputAdder outputs) {
-			outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, radial, or concentric) can be modified from the component menu.", Access.List).Display = ObjectDisplay.None;
-			outputs.RegularAdder.AddCurve("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, radial, or concentric) can be modified from the component menu.", Access.List);
+			outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, radial, or concentric) can be modified from the component menu.", Access.Twig).Display = ObjectDisplay.Hidden;
+			outputs.RegularAdder.AddCurve("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, radial, or concentric) can be modified from the component menu.", Access.Twig);
 			// Lines and circles come out on hidden outputs, so the visible points and cells stay
 			// uncluttered.
-			outputs.AddHiddenLine("Lines", "Ln", "Radial lines.", "Grid Elements", OpenColor.Teal6, Access.List);
-			outputs.AddHiddenCircle("Circles", "Ci", "Concentric circles.", "Grid Elements", OpenColor.Yellow7, Access.List);
+			outputs.AddHiddenLine("Lines", "Ln", "Radial lines.", "Grid Elements", OpenColor.Teal6, Access.Twig);
+			outputs.AddHiddenCircle("Circles", "Ci", "Concentric circles.", "Grid Elements", OpenColor.Yellow7, Access.Twig);
 		}
 
 		/// <inheritdoc/>

@@ -35,7 +35,7 @@ namespace VectorComponents.Distribution
 		/// </summary>
 		public CustomRectangleGrid() : base(new Nomen(
 			"Custom Rectangle Grid", "Generate a two-dimensional grid consisting of custom spaced perpendicular lines.",
-			"Vector", "Spread", 0, Rank.Component)) { }
+			"Vector", "Spread", 0, Rank.Normal)) { }
 
 		/// <summary>
 		/// Load an existing <see cref="CustomRectangleGrid"/> component from disk.
@@ -49,20 +49,20 @@ namespace VectorComponents.Distribution
 
 		/// <inheritdoc/>
 		protected override void AddInputs(ModularInputAdder inputs) {
-			inputs.RegularAdder.AddPlane("Plane", "Pl", "Grid origin and orientation plane.", Access.Item, Requirement.Hint).Set(Plane.WorldXY);
+			inputs.RegularAdder.AddPlane("Plane", "Pl", "Grid origin and orientation plane.", Access.Item, Requirement.MustExist).Set(Plane.WorldXY);
 			// Transitions are absolute coordinates along the plane X axis, not widths. The default
 			// puts lines at -2, -1, -0.2, 0.2, 1 and 2, which gives five columns including a
 			// narrow 0.4-wide middle one.
-			inputs.RegularAdder.AddNumber("X Transitions", "Tx", "Transitions between adjacent columns in the grid.", Access.List, Requirement.Hint).Set(-2.0, -1.0, -0.2, 0.2, 1.0, 2.0);
-			inputs.RegularAdder.AddNumber("Y Transitions", "Ty", "Transitions between adjacent rows in the grid.", Access.List, Requirement.Hint).Set(0.0, 0.25, 2.0, 3.0, 4.75, 5.0);
+			inputs.RegularAdder.AddNumber("X Transitions", "Tx", "Transitions between adjacent columns in the grid.", Access.Twig, Requirement.MustExist).Set(-2.0, -1.0, -0.2, 0.2, 1.0, 2.0);
+			inputs.RegularAdder.AddNumber("Y Transitions", "Ty", "Transitions between adjacent rows in the grid.", Access.Twig, Requirement.MustExist).Set(0.0, 0.25, 2.0, 3.0, 4.75, 5.0);
 		}
 
 		/// <inheritdoc/>
 		protected override void AddOutputs(ModularOutputAdder outputs) {
-			outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.", Access.List).Display = ObjectDisplay.None;
-			outputs.RegularAdder.AddRectangle("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.", Access.List);
-			outputs.AddHiddenLine("X Lines", "Lx", "Lines in the grid X direction.", "Grid Elements", OpenColor.Teal6, Access.List);
-			outputs.AddHiddenLine("Y Lines", "Ly", "Lines in the grid Y direction.", "Grid Elements", OpenColor.Yellow7, Access.List);
+			outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig).Display = ObjectDisplay.Hidden;
+			outputs.RegularAdder.AddRectangle("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig);
+			outputs.AddHiddenLine("X Lines", "Lx", "Lines in the grid X direction.", "Grid Elements", OpenColor.Teal6, Access.Twig);
+			outputs.AddHiddenLine("Y Lines", "Ly", "Lines in the grid Y direction.", "Grid Elements", OpenColor.Yellow7, Access.Twig);
 		}
 
 		/// <inheritdoc/>

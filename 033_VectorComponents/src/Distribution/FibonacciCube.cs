@@ -17,7 +17,7 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Doc;
 using Grasshopper2.Types;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 
 namespace VectorComponents.Distribution
 {
@@ -36,7 +36,7 @@ namespace VectorComponents.Distribution
 		/// </summary>
 		public FibonacciCube() : base(new Nomen(
 			"Fibonacci Cube", "Generate a three-dimensional Fibonacci distribution of points in a cube.",
-			"Vector", "Spread", 10, Rank.Unknown)) { }
+			"Vector", "Spread", 10, Rank.Obscure)) { }
 
 		/// <summary>
 		/// Load an existing <see cref="FibonacciCube"/> component from disk.
@@ -50,13 +50,13 @@ namespace VectorComponents.Distribution
 
 		/// <inheritdoc/>
 		protected override void AddInputs(InputAdder inputs) {
-			inputs.AddInteger("Count", "N", "Sample count.", new UiInteger(100, 1, 1000), Access.Item, Requirement.Hint);
-			inputs.AddBox("Cube", "C", "Cubic or box shaped region to fill.", Access.Item, Requirement.Hint).Set(new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)));
+			inputs.AddInteger("Count", "N", "Sample count.", new UiInteger(100, 1, 1000), Access.Item, Requirement.MustExist);
+			inputs.AddBox("Cube", "C", "Cubic or box shaped region to fill.", Access.Item, Requirement.MustExist).Set(new Rhino.Geometry.Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)));
 		}
 
 		/// <inheritdoc/>
 		protected override void AddOutputs(OutputAdder outputs) {
-			outputs.AddPoint("Points", "Pt", "Point distribution in the cube.", Access.List);
+			outputs.AddPoint("Points", "Pt", "Point distribution in the cube.", Access.Twig);
 		}
 
 		/// <inheritdoc/>
@@ -64,7 +64,7 @@ namespace VectorComponents.Distribution
 			// Count is read into n, which sets the length of the point array returned by
 			// PopulateBox.BCCHarmony.
 			access.GetItem(0, out int n);
-			access.GetItem(1, out Box box);
+			access.GetItem(1, out Rhino.Geometry.Box box);
 
 			// Ensure that the sample count is valid.
 			access.RectifyNonNegative(ref n, "n");

@@ -17,8 +17,7 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Doc;
 using Grasshopper2.Types;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
-using Grasshopper2.Utility;
+using static Grasshopper2.Maths;
 using Grasshopper2.Undo;
 
 namespace VectorComponents.Distribution
@@ -39,7 +38,7 @@ namespace VectorComponents.Distribution
 		/// </summary>
 		public FibonacciDisc() : base(new Nomen(
 			"Fibonacci Disc", "Generate a two-dimensional Fibonacci distribution of points on a disc.",
-			"Vector", "Spread", 10, Rank.Unknown)) { }
+			"Vector", "Spread", 10, Rank.Obscure)) { }
 
 		/// <summary>
 		/// Load an existing <see cref="FibonacciDisc"/> component from disk.
@@ -49,7 +48,7 @@ namespace VectorComponents.Distribution
 			// Older files saved with only the Count input get the Disc input added on load, with a
 			// unit circle default, so existing documents keep working.
 			if (Parameters.InputCount == 1) {
-				var param = new CircleParameter(new Nomen("Disc", "Circular disc to fill.", null, null, 0, Rank.Geometry), Access.Item).Set(new Circle(Plane.WorldXY, 1));
+				var param = new CircleParameter(new Nomen("Disc", "Circular disc to fill.", null, null, 0, Rank.Normal), Access.Item).Set(new Circle(Plane.WorldXY, 1));
 				param.UserName = "D";
 				Parameters.AddInput(param, null);
 			}
@@ -61,13 +60,13 @@ namespace VectorComponents.Distribution
 
 		/// <inheritdoc/>
 		protected override void AddInputs(InputAdder inputs) {
-			inputs.AddInteger("Count", "N", "Sample count.", new UiInteger(100, 1, 1000), Access.Item, Requirement.Hint);
-			inputs.AddCircle("Disc", "D", "Circular disc to fill.", Access.Item, Requirement.Hint).Set(new Circle(Plane.WorldXY, 1));
+			inputs.AddInteger("Count", "N", "Sample count.", new UiInteger(100, 1, 1000), Access.Item, Requirement.MustExist);
+			inputs.AddCircle("Disc", "D", "Circular disc to fill.", Access.Item, Requirement.MustExist).Set(new Circle(Plane.WorldXY, 1));
 		}
 
 		/// <inheritdoc/>
 		protected override void AddOutputs(OutputAdder outputs) {
-			outputs.AddPoint("Points", "Pt", "Point distribution on the disc.", Access.List);
+			outputs.AddPoint("Points", "Pt", "Point distribution on the disc.", Access.Twig);
 		}
 
 		/// <inheritdoc/>

@@ -17,8 +17,7 @@ using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Doc;
 using Grasshopper2.Types;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
-using Grasshopper2.Utility;
+using static Grasshopper2.Maths;
 using Grasshopper2.Undo;
 
 namespace VectorComponents.Distribution
@@ -38,7 +37,7 @@ namespace VectorComponents.Distribution
 		/// </summary>
 		public FibonacciSphere() : base(new Nomen(
 			"Fibonacci Sphere", "Generate a three-dimensional Fibonacci distribution of points on the surface of a sphere.",
-			"Vector", "Spread", 10, Rank.Component)) { }
+			"Vector", "Spread", 10, Rank.Normal)) { }
 
 		/// <summary>
 		/// Load an existing <see cref="FibonacciSphere"/> component from disk.
@@ -48,7 +47,7 @@ namespace VectorComponents.Distribution
 			// Older files saved with only the Count input get the Sphere input added on load, with
 			// a unit sphere default.
 			if (Parameters.InputCount == 1) {
-				var param = new SphereParameter(new Nomen("Sphere", "Spherical volume to cover.", null, null, 0, Rank.Geometry), Access.Item).Set(new Sphere(Plane.WorldXY, 1));
+				var param = new SphereParameter(new Nomen("Sphere", "Spherical volume to cover.", null, null, 0, Rank.Normal), Access.Item).Set(new Sphere(Plane.WorldXY, 1));
 				param.UserName = "S";
 				Parameters.AddInput(param, null);
 			}
@@ -60,13 +59,13 @@ namespace VectorComponents.Distribution
 
 		/// <inheritdoc/>
 		protected override void AddInputs(InputAdder inputs) {
-			inputs.AddInteger("Count", "N", "Sample count.", new UiInteger(100, 1, 1000), Access.Item, Requirement.Hint);
-			inputs.AddSphere("Sphere", "S", "Spherical volume to cover.", Access.Item, Requirement.Hint).Set(new Sphere(Plane.WorldXY, 1));
+			inputs.AddInteger("Count", "N", "Sample count.", new UiInteger(100, 1, 1000), Access.Item, Requirement.MustExist);
+			inputs.AddSphere("Sphere", "S", "Spherical volume to cover.", Access.Item, Requirement.MustExist).Set(new Sphere(Plane.WorldXY, 1));
 		}
 
 		/// <inheritdoc/>
 		protected override void AddOutputs(OutputAdder outputs) {
-			outputs.AddPoint("Points", "Pt", "Point distribution on the sphere.", Access.List);
+			outputs.AddPoint("Points", "Pt", "Point distribution on the sphere.", Access.Twig);
 		}
 
 		/// <inheritdoc/>

@@ -6,7 +6,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
@@ -37,7 +37,7 @@ public sealed class FibonacciSquare : Component, ICustomTooltipPainter
         UserName = "S",
       };
       _ = square.Set(new[] { new Rectangle3d(Plane.WorldXY, new Interval(0.0, 1.0), new Interval(0.0, 1.0)) });
-      _ = Parameters.AddInput(square);
+      Parameters.AddInput(square);
     }
   }
 
@@ -47,7 +47,7 @@ public sealed class FibonacciSquare : Component, ICustomTooltipPainter
   }
 
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddPoint("Points", "Pt", "Point distribution on the square.");
+    outputs.AddPoint("Points", "Pt", "Point distribution on the square.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access) {
@@ -55,7 +55,7 @@ public sealed class FibonacciSquare : Component, ICustomTooltipPainter
     _ = access.GetItem(1, out Rectangle3d square);
 
     // ReSharper disable once RedundantArgumentDefaultValue
-    _ = access.RectifyNonNegative(ref n, "n");
+    access.RectifyNonNegative(ref n, "n");
     // A negative count was clamped to zero above, so zero gives an empty output instead of
     // sampling.
     if (n <= 0)
@@ -88,13 +88,13 @@ public sealed class FibonacciSquare : Component, ICustomTooltipPainter
   {
     get {
       var builder = new Builder(100);
-      using (builder.WithFill(SpecialColour.Milk)) {
+      using (builder.WithFill(SpecialColour.Shine)) {
         PseudoRandom.FibonacciUnitSquare(50, out var x, out var y);
         for (int i = 0; i < x.Length; i++) {
           // 100 pixel icon with a 10 pixel margin, so the unit square spans 80 pixels.
           float cx = 10F + ((float)x[i] * 80F);
           float cy = 10F + ((float)y[i] * 80F);
-          _ = builder.Circle(cx, cy, 2.0);
+          builder.Circle(cx, cy, 2.0);
         }
       }
       return builder.PainterDelegate();

@@ -38,8 +38,8 @@ public sealed class HexagonGrid : StructuredGridComponent
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    _ = outputs.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.").Display = ObjectDisplay.None;
-    _ = outputs.AddPolyline("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.");
+    _ = outputs.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig).Display = ObjectDisplay.Hidden;
+    _ = outputs.AddPolyline("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig);
   }
 
   protected override IEnumerable<int> StructureOutputIndices

@@ -99,14 +99,14 @@ namespace VectorComponents.Distribution
 
             var action = new Grasshopper2.Undo.VerbNoun("Change", nameof(Structure));
             // Created before the value changes so undo restores the current value.
-            var record = new Grasshopper2.Undo.Actions.CustomValueAction(this, nameof(Structure), Grasshopper2.Undo.Effects.SolutionClear);
+            var record = new Grasshopper2.Undo.Actions.CustomValueAction(this, nameof(Structure), Grasshopper2.Undo.Effects.ExpireSolution);
             AddUndoRecord(action, record);
 
             Structure = structure;
 
             // Expire before starting so the outputs are rebuilt with the new structure.
             Expire();
-            Document?.Solution.Start(Grasshopper2.Doc.SolutionMode.Automatic);
+            Document?.Solution.Start(Grasshopper2.Doc.SolutionMode.Regular);
         }
     }
 }

@@ -3,7 +3,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Fields.Standard;
 using GrasshopperIO;
 using Grasshopper2.Extensions;
@@ -20,7 +20,7 @@ namespace VectorComponents.Distribution;
 public sealed class PoissonDistribution : Component
 {
   public PoissonDistribution()
-    : base(new Nomen("Poisson Distribution", "Generate a two-dimensional Poisson distribution of points.", "Vector", "Spread", 11, Rank.Untested))
+    : base(new Nomen("Poisson Distribution", "Generate a two-dimensional Poisson distribution of points.", "Vector", "Spread", 11, Rank.Obscure))
   {
   }
 
@@ -37,7 +37,7 @@ public sealed class PoissonDistribution : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    _ = outputs.AddPoint("Points", "Pt", "Point distribution within region.");
+    _ = outputs.AddPoint("Points", "Pt", "Point distribution within region.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

@@ -8,7 +8,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry.SpatialTree;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -31,25 +31,25 @@ namespace VectorComponents.Distribution
         protected override void AddInputs(InputAdder inputs)
         {
             inputs
-              .AddBox("Box", "Bx", "Distribution boundary.", Access.Item, Requirement.Required)
+              .AddBox("Box", "Bx", "Distribution boundary.", Access.Item, Requirement.MustExist)
               .Set(new Box(Plane.WorldXY, new Interval(-10, 10), new Interval(-10, 10), new Interval(-10, 10)));
-            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Preview;
+            inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Visible;
 
             inputs.AddInteger
             (
               "Count", "Ct", "The number of points to generate.",
-              new UiInteger(500, 1, 1000), Access.Item, Requirement.Required
+              new UiInteger(500, 1, 1000), Access.Item, Requirement.MustExist
             );
 
             inputs.AddEnum(
                 "Algorithm", "Al", "Algorithm used to determine point set distribution",
-                NoiseType3D.BodyCenteredCubic, Access.Item, Requirement.Required
+                NoiseType3D.BodyCenteredCubic, Access.Item, Requirement.MustExist
             );
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Point distribution within the box.", Access.List);
+            outputs.AddPoint("Points", "Pt", "Point distribution within the box.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

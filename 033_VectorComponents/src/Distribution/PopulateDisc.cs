@@ -8,7 +8,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry.SpatialTree;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -31,25 +31,25 @@ namespace VectorComponents.Distribution
         protected override void AddInputs(InputAdder inputs)
         {
             inputs
-              .AddCircle("Circle", "Ci", "Distribution boundary.", Access.Item, Requirement.Required)
+              .AddCircle("Circle", "Ci", "Distribution boundary.", Access.Item, Requirement.MustExist)
               .Set(new Circle(Plane.WorldXY, 10));
 
             inputs.AddInteger
             (
               "Count", "Ct", "The number of points to generate.",
-              new UiInteger(500, 1, 1000), Access.Item, Requirement.Required
+              new UiInteger(500, 1, 1000), Access.Item, Requirement.MustExist
             );
 
             inputs.AddEnum
             (
               "Algorithm", "Al", "Algorithm used to determine point set distribution",
-              NoiseType2D.Fibonacci, Access.Item, Requirement.Required
+              NoiseType2D.Fibonacci, Access.Item, Requirement.MustExist
             );
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Point distribution within region.", Access.List);
+            outputs.AddPoint("Points", "Pt", "Point distribution within region.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

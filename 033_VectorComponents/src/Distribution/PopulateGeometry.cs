@@ -38,25 +38,25 @@ namespace VectorComponents.Distribution
         protected override void AddInputs(InputAdder inputs)
         {
             inputs
-              .AddGeneric("Shapes", "Sh", "Shapes to populate.", Access.List, Requirement.Required)
+              .AddGeneric("Shapes", "Sh", "Shapes to populate.", Access.Twig, Requirement.MustExist)
               .Set(new Box(Plane.WorldXY, new Interval(-10, 10), new Interval(-10, 10), new Interval(-10, 10)));
 
             inputs.AddInteger
             (
               "Count", "Ct", "The number of points to generate.",
-              new UiInteger(500, 1, 1000), Access.Item, Requirement.Required
+              new UiInteger(500, 1, 1000), Access.Item, Requirement.MustExist
             );
 
-            inputs.AddPoint("Points", "Pt", "Optional pre-existing population.", Access.List, Requirement.Optional);
+            inputs.AddPoint("Points", "Pt", "Optional pre-existing population.", Access.Twig, Requirement.MayBeMissing);
 
             inputs
-              .AddRandom("Random", "Rd", "Random engine for point insertion.", Access.Item, Requirement.Required)
+              .AddRandom("Random", "Rd", "Random engine for point insertion.", Access.Item, Requirement.MustExist)
               .Set(RandomEngine.Default);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Point distribution on geometry.", Access.List);
+            outputs.AddPoint("Points", "Pt", "Point distribution on geometry.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -1,7 +1,7 @@
 using Grasshopper2;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using System;
@@ -582,21 +582,21 @@ namespace VectorComponents.Distribution
     [Author("EvvaLia")]
     public sealed class PopulateInSphere : Grasshopper2.Components.Component
     {
-        public PopulateInSphere() : base(new Nomen("Populate In Sphere", "Generate a three-dimensional distribution of points within the volume of a sphere using different sampling algorithms.", "Vector", "Spread", 11, Rank.Main)) { }
+        public PopulateInSphere() : base(new Nomen("Populate In Sphere", "Generate a three-dimensional distribution of points within the volume of a sphere using different sampling algorithms.", "Vector", "Spread", 11, Rank.Important)) { }
         public PopulateInSphere(IReader reader) : base(reader) { }
 
         protected override void AddInputs(Grasshopper2.Components.InputAdder inputs)
         {
             inputs.AddSphere("Sphere", "Sp", "Distribution boundary.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing).
                 Set(new Sphere[] { new Sphere(Plane.WorldXY, 10.0) });
-            inputs[0].Display = ObjectDisplay.None;
+            inputs[0].Display = ObjectDisplay.Hidden;
             inputs.AddInteger("Count", "Ct", "The number of points to generate.", new UiInteger(500, 1, 1000), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
             inputs.AddEnum("Algorithm", "Al", "Algorithm used to determine point set distribution.", NoiseType3D.BodyCenteredCubic, Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(Grasshopper2.Components.OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Point distribution within the sphere.", Grasshopper2.Parameters.Access.List);
+            outputs.AddPoint("Points", "Pt", "Point distribution within the sphere.", Grasshopper2.Parameters.Access.Twig);
         }
 
         protected override void Process(Grasshopper2.Components.IDataAccess access)

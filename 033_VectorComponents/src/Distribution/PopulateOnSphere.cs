@@ -9,7 +9,7 @@ using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino.Geometry;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Collections;
 
 namespace VectorComponents.Distribution
@@ -17,7 +17,7 @@ namespace VectorComponents.Distribution
     [Author("JohnS"), IoId("00000000-7bb6-46e6-864d-838a264d472f")]
     public sealed class PopulateOnSphere : Component
     {
-        public PopulateOnSphere() : base(new Nomen("Populate On Sphere", "Generate a two-dimensional distribution of points on the surface of a sphere using different sampling algorithms.", "Vector", "Spread", 11, Rank.Alpha)) { }
+        public PopulateOnSphere() : base(new Nomen("Populate On Sphere", "Generate a two-dimensional distribution of points on the surface of a sphere using different sampling algorithms.", "Vector", "Spread", 11, Rank.Obscure)) { }
         public PopulateOnSphere(GrasshopperIO.IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
@@ -29,7 +29,7 @@ namespace VectorComponents.Distribution
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Point distribution on the given sphere.", Grasshopper2.Parameters.Access.List);
+            outputs.AddPoint("Points", "Pt", "Point distribution on the given sphere.", Grasshopper2.Parameters.Access.Twig);
         }
         protected override void Process(IDataAccess access)
         {
@@ -239,7 +239,7 @@ namespace VectorComponents.Distribution
             var toRemove = new int[points.Count - count]; int i0 = 0; double priority = 0.0;
             for (int i = 0; i < toRemove.Length; i++)
             {
-                planar.TryDequeue(ref i0, ref priority);
+                planar.TryDequeue(out i0, out priority);
                 toRemove[i] = i0;
                 if (planar.Count == 0)
                 {

@@ -5,7 +5,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Geometry.SpatialTree;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -16,7 +16,7 @@ namespace VectorComponents.Distribution
     [Author("MaryK"), IoId("00000000-672b-4b27-87d1-8c0ffe82a5c4")]
     public sealed class PopulateRectangle : Component
     {
-        public PopulateRectangle() : base(new Nomen("Populate Rectangle", "Generate a two-dimensional distribution of points within a rectangular region using different sampling algorithms.", "Vector", "Spread", 11, Rank.Alpha)) { }
+        public PopulateRectangle() : base(new Nomen("Populate Rectangle", "Generate a two-dimensional distribution of points within a rectangular region using different sampling algorithms.", "Vector", "Spread", 11, Rank.Obscure)) { }
         public PopulateRectangle(GrasshopperIO.IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
@@ -28,7 +28,7 @@ namespace VectorComponents.Distribution
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Point distribution within region.", Grasshopper2.Parameters.Access.List);
+            outputs.AddPoint("Points", "Pt", "Point distribution within region.", Grasshopper2.Parameters.Access.Twig);
         }
         protected override void Process(IDataAccess access)
         {

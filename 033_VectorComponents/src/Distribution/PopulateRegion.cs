@@ -8,7 +8,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
-using Grasshopper2.Attributes;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Shapes;
@@ -58,7 +57,7 @@ namespace VectorComponents.Distribution
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Point distribution within region.");
+      outputs.AddPoint("Points", "Pt", "Point distribution within region.", Access.Twig);
     }
 
     #endregion

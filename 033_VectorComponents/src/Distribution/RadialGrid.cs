@@ -1,5 +1,4 @@
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
@@ -36,7 +35,7 @@ namespace VectorComponents.Distribution
 
     #region Structors
 
-    public RadialGrid() : base(new Nomen("Radial Grid", "Generate a two-dimensional grid consisting of radial lines and concentric circles.", "Vector", "Spread", 0, Rank.Extended)) { }
+    public RadialGrid() : base(new Nomen("Radial Grid", "Generate a two-dimensional grid consisting of radial lines and concentric circles.", "Vector", "Spread", 0, Rank.Obscure)) { }
     public RadialGrid(IReader reader) : base(reader) { }
 
     #endregion
@@ -54,13 +53,13 @@ namespace VectorComponents.Distribution
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      var pointOU = (DocumentObject)outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, radial, or concentric) can be modified from the component menu.");
-      pointOU.Display = ObjectDisplay.None;
+      var pointOU = (DocumentObject)outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, radial, or concentric) can be modified from the component menu.", Access.Twig);
+      pointOU.Display = ObjectDisplay.Hidden;
 
-      outputs.RegularAdder.AddCurve("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, radial, or concentric) can be modified from the component menu.");
+      outputs.RegularAdder.AddCurve("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, radial, or concentric) can be modified from the component menu.", Access.Twig);
 
-      outputs.AddHiddenLine("Lines", "Ln", "Radial lines.", "Grid Elements", GH.OpenColor.Teal6);
-      outputs.AddHiddenCircle("Circles", "Ci", "Concentric circles.", "Grid Elements", GH.OpenColor.Yellow7);
+      outputs.AddHiddenLine("Lines", "Ln", "Radial lines.", "Grid Elements", GH.OpenColor.Teal6, Access.Twig);
+      outputs.AddHiddenCircle("Circles", "Ci", "Concentric circles.", "Grid Elements", GH.OpenColor.Yellow7, Access.Twig);
     }
     /// <summary>
     /// Only points and cells follow the menu structure; lines and circles always come out flat.

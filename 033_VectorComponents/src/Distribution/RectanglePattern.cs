@@ -20,7 +20,7 @@ namespace VectorComponents.Distribution
     /// <summary>
     /// Create a new instance of this component.
     /// </summary>
-    public RectanglePattern() : base(new Nomen("Rectangle Pattern", "Generate a two-dimensional grid by repeating a rectangular cell.", "Vector", "Spread", 5, Rank.Tertiary))
+    public RectanglePattern() : base(new Nomen("Rectangle Pattern", "Generate a two-dimensional grid by repeating a rectangular cell.", "Vector", "Spread", 5, Rank.Obscure))
     {
     }
 
@@ -38,8 +38,8 @@ namespace VectorComponents.Distribution
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      ((DocumentObject)outputs.AddPoint("Points", "Pt", "Points on the grid.")).Display = ObjectDisplay.Display;
-      outputs.AddRectangle("Cells", "Cl", "Repeating grid cells.");
+      ((DocumentObject)outputs.AddPoint("Points", "Pt", "Points on the grid.", Access.Twig)).Display = ObjectDisplay.Visible;
+      outputs.AddRectangle("Cells", "Cl", "Repeating grid cells.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -32,7 +32,7 @@ namespace VectorComponents.Distribution
     /// <summary>
     /// Create a new instance of this component.
     /// </summary>
-    public SquareGrid() : base(new Nomen("Square Grid", "Generate a two-dimensional grid consisting of equally spaced perpendicular lines.", "Vector", "Spread", 0, Rank.Primary))
+    public SquareGrid() : base(new Nomen("Square Grid", "Generate a two-dimensional grid consisting of equally spaced perpendicular lines.", "Vector", "Spread", 0, Rank.Important))
     {
     }
 
@@ -53,10 +53,10 @@ namespace VectorComponents.Distribution
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      ((DocumentObject)outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.")).Display = ObjectDisplay.Display;
-      outputs.RegularAdder.AddRectangle("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.");
-      outputs.AddHiddenLine("X Lines", "Lx", "Lines in the grid X direction.", "Grid Elements", OpenColor.Teal6, Access.List);
-      outputs.AddHiddenLine("Y Lines", "Ly", "Lines in the grid Y direction.", "Grid Elements", OpenColor.Yellow7, Access.List);
+      ((DocumentObject)outputs.RegularAdder.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig)).Display = ObjectDisplay.Visible;
+      outputs.RegularAdder.AddRectangle("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig);
+      outputs.AddHiddenLine("X Lines", "Lx", "Lines in the grid X direction.", "Grid Elements", OpenColor.Teal6, Access.Twig);
+      outputs.AddHiddenLine("Y Lines", "Ly", "Lines in the grid Y direction.", "Grid Elements", OpenColor.Yellow7, Access.Twig);
     }
 
     protected override IEnumerable<int> StructureOutputIndices

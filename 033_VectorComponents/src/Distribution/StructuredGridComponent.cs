@@ -105,7 +105,7 @@ namespace VectorComponents.Distribution
 
             var action = new Grasshopper2.Undo.VerbNoun("Change", nameof(Structure));
             // The record is made before the value changes so that undo restores the current value.
-            var record = new Grasshopper2.Undo.Actions.CustomValueAction(this, nameof(Structure), Grasshopper2.Undo.Effects.SolutionClear);
+            var record = new Grasshopper2.Undo.Actions.CustomValueAction(this, nameof(Structure), Grasshopper2.Undo.Effects.ExpireSolution);
             AddUndoRecord(action, record);
 
             Structure = structure;
@@ -113,7 +113,7 @@ namespace VectorComponents.Distribution
             // The outputs must be expired first, or the new solution would keep data shaped by the
             // old structure.
             Expire();
-            Document?.Solution.Start(Grasshopper2.Doc.SolutionMode.Automatic);
+            Document?.Solution.Start(Grasshopper2.Doc.SolutionMode.Regular);
         }
     }
 }

@@ -37,8 +37,8 @@ namespace VectorComponents.Distribution
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.").Display = Grasshopper2.Doc.ObjectDisplay.Preview;
-            outputs.AddTriangle("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.");
+            outputs.AddPoint("Points", "Pt", "Points on the grid. Point structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig).Display = Grasshopper2.Doc.ObjectDisplay.Visible;
+            outputs.AddTriangle("Cells", "Cl", "Grid cell outlines. Cell structuring (flat, rows, or columns) can be modified from the component menu.", Access.Twig);
         }
 
         /// <summary>
@@ -117,20 +117,20 @@ namespace VectorComponents.Distribution
 
                     var (triangle, upright) = Create(plane, radius, u, v);
                     {
-                        cells.Add(Pear.Create(triangle, meta));
+                        cells.Add(Garden.Pear(triangle, meta));
                         if (upright)
                         {
                             // Node U counts half-edge steps, matching the cell column spacing. B
                             // lies one full edge to the right, at u+2, and the apex C lies at u+1.
-                            if (IsUnique(triangle.A)) { nodes.Add(Pear.Create(triangle.A, MetaData.Empty.Add("U", u + 0).Add("V", v + 0))); }
-                            if (IsUnique(triangle.B)) { nodes.Add(Pear.Create(triangle.B, MetaData.Empty.Add("U", u + 2).Add("V", v + 0))); }
-                            if (IsUnique(triangle.C)) { nodes.Add(Pear.Create(triangle.C, MetaData.Empty.Add("U", u + 1).Add("V", v + 1))); }
+                            if (IsUnique(triangle.A)) { nodes.Add(Garden.Pear(triangle.A, MetaData.Empty.Add("U", u + 0).Add("V", v + 0))); }
+                            if (IsUnique(triangle.B)) { nodes.Add(Garden.Pear(triangle.B, MetaData.Empty.Add("U", u + 2).Add("V", v + 0))); }
+                            if (IsUnique(triangle.C)) { nodes.Add(Garden.Pear(triangle.C, MetaData.Empty.Add("U", u + 1).Add("V", v + 1))); }
                         }
                         else
                         {
-                            if (IsUnique(triangle.A)) { nodes.Add(Pear.Create(triangle.A, MetaData.Empty.Add("U", u + 0).Add("V", v + 1))); }
-                            if (IsUnique(triangle.B)) { nodes.Add(Pear.Create(triangle.B, MetaData.Empty.Add("U", u + 2).Add("V", v + 1))); }
-                            if (IsUnique(triangle.C)) { nodes.Add(Pear.Create(triangle.C, MetaData.Empty.Add("U", u + 1).Add("V", v + 0))); }
+                            if (IsUnique(triangle.A)) { nodes.Add(Garden.Pear(triangle.A, MetaData.Empty.Add("U", u + 0).Add("V", v + 1))); }
+                            if (IsUnique(triangle.B)) { nodes.Add(Garden.Pear(triangle.B, MetaData.Empty.Add("U", u + 2).Add("V", v + 1))); }
+                            if (IsUnique(triangle.C)) { nodes.Add(Garden.Pear(triangle.C, MetaData.Empty.Add("U", u + 1).Add("V", v + 0))); }
                         }
                     }
                 }

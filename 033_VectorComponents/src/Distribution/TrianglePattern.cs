@@ -34,9 +34,9 @@ namespace VectorComponents.Distribution
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint("Points", "Pt", "Points on the grid.").Display = Grasshopper2.Doc.ObjectDisplay.Preview;
-            outputs.AddTriangle("Upright Cells", "Ca", "Repeating grid cells.");
-            outputs.AddTriangle("Inverted Cells", "Cb", "Inverted triangle cells.");
+            outputs.AddPoint("Points", "Pt", "Points on the grid.", Access.Twig).Display = Grasshopper2.Doc.ObjectDisplay.Visible;
+            outputs.AddTriangle("Upright Cells", "Ca", "Repeating grid cells.", Access.Twig);
+            outputs.AddTriangle("Inverted Cells", "Cb", "Inverted triangle cells.", Access.Twig);
         }
 
         /// <summary>
@@ -69,21 +69,21 @@ namespace VectorComponents.Distribution
 
                     var shifted = tri.Transform(Transform.Translation(vecU + vecV));
 
-                    cells.Add(Pear.Create(shifted, MetaData.Empty.Add("x", u).Add("y", v)));
+                    cells.Add(Garden.Pear(shifted, MetaData.Empty.Add("x", u).Add("y", v)));
                     // Every cell adds its A corner. The B and C corners come from neighbours,
                     // except at row ends and in the top row.
-                    nodes.Add(Pear.Create(shifted.A, MetaData.Empty.Add("x", u).Add("y", v)));
+                    nodes.Add(Garden.Pear(shifted.A, MetaData.Empty.Add("x", u).Add("y", v)));
 
                     // This is the last cell in the row. Nothing lies to its right, so its B corner
                     // is added here.
                     if (u == (bcv - v))
                     {
-                        nodes.Add(Pear.Create(shifted.B, MetaData.Empty.Add("x", u + 1).Add("y", v)));
+                        nodes.Add(Garden.Pear(shifted.B, MetaData.Empty.Add("x", u + 1).Add("y", v)));
 
                         // The top row has one cell, so its apex C is the peak of the pattern.
                         if (v == (bcv + cau))
                         {
-                            nodes.Add(Pear.Create(shifted.C, MetaData.Empty.Add("x", u).Add("y", v + 1)));
+                            nodes.Add(Garden.Pear(shifted.C, MetaData.Empty.Add("x", u).Add("y", v + 1)));
                         }
                     }
                     else
@@ -93,7 +93,7 @@ namespace VectorComponents.Distribution
                         // Row-end cells have no right neighbour, so they get none.
                         var t0 = new Triangle(shifted.B, shifted.C, shifted.C + baseAB);
 
-                        inverted.Add(Pear.Create(t0, MetaData.Empty.Add("x", u).Add("y", v)));
+                        inverted.Add(Garden.Pear(t0, MetaData.Empty.Add("x", u).Add("y", v)));
                     }
                 }
             }

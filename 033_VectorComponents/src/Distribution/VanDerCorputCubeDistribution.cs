@@ -3,7 +3,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino.Geometry;
@@ -19,7 +19,7 @@ namespace VectorComponents.Distribution
   [Obsolete]
   public sealed class VanDerCorputCubeDistribution : Component
   {
-    public VanDerCorputCubeDistribution() : base(new Nomen("Van-der-Corput Cube", "Generate a three-dimensional van-der-Corput distribution of points in a cube.", Name.CategoryVector, Name.SubCategorySpread, 11, Rank.Hidden)) {}
+    public VanDerCorputCubeDistribution() : base(new Nomen("Van-der-Corput Cube", "Generate a three-dimensional van-der-Corput distribution of points in a cube.", "Vector", "Spread", 11, Rank.Hidden)) {}
     #region I/O
     public VanDerCorputCubeDistribution(IReader reader) : base(reader) {}
 
@@ -31,7 +31,7 @@ namespace VectorComponents.Distribution
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      _ = outputs.AddPoint("Points", "Pt", "Point distribution in the cube.", Grasshopper2.Parameters.Access.List);
+      _ = outputs.AddPoint("Points", "Pt", "Point distribution in the cube.", Grasshopper2.Parameters.Access.Twig);
       }
     #endregion
 
@@ -55,7 +55,7 @@ namespace VectorComponents.Distribution
 
       // The base plane is moved to the box corner so unit-cube samples starting at (0,0,0) map
       // onto that corner.
-      _ = cube.RepositionBasePlane(cube.PointAt(0, 0, 0));
+      cube.RepositionBasePlane(cube.PointAt(0, 0, 0));
       // Edge lengths scale the unit samples, so a 2×3×4 box sends (0.5,0.5,0.5) to (1,1.5,2)
       // before the plane mapping orients it.
       var destination = Rhino.Geometry.Transform.Scale(Plane.WorldXY, cube.X.Length, cube.Y.Length, cube.Z.Length);

@@ -7,7 +7,7 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -28,7 +28,7 @@ namespace VectorComponents.Distribution
   [Obsolete]
   public sealed class VanDerCorputDistribution : Component, ICustomTooltipPainter
   {
-    public VanDerCorputDistribution() : base(new Nomen("Van-der-Corput Square", "Generate a two-dimensional van-der-Corput distribution of points in a square.", Name.CategoryVector, Name.SubCategorySpread, 11, Rank.Hidden)) {}
+    public VanDerCorputDistribution() : base(new Nomen("Van-der-Corput Square", "Generate a two-dimensional van-der-Corput distribution of points in a square.", "Vector", "Spread", 11, Rank.Hidden)) {}
     #region I/O
 
     /// <summary>
@@ -42,7 +42,7 @@ namespace VectorComponents.Distribution
       {
         var p = new RectangleParameter(new Nomen("Square", "Square or rectangular region to fill."), Grasshopper2.Parameters.Access.Item).Set(new Rectangle3d(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1)));
         p.UserName = "S";
-        _ = this.Parameters.AddInput(p);
+        this.Parameters.AddInput(p);
       }
     }
 
@@ -54,7 +54,7 @@ namespace VectorComponents.Distribution
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      _ = outputs.AddPoint("Points", "Pt", "Point distribution in the square.", Grasshopper2.Parameters.Access.List);
+      _ = outputs.AddPoint("Points", "Pt", "Point distribution in the square.", Grasshopper2.Parameters.Access.Twig);
     }
     #endregion
 
@@ -108,14 +108,14 @@ namespace VectorComponents.Distribution
       get
       {
         var vb = new Builder(100);
-        using (vb.WithFill(SpecialColour.CornflowerBlue))
+        using (vb.WithFill(StandardColours.CornflowerBlue))
         {
           PseudoRandom.VanDerCorputUnitSquare(50, out double[] x, out double[] y);
           for (int i = 0; i < x.Length; i++)
           {
             float xi = 10 + ((float) x[i] * 80.0f);
             float yi = 10 + ((float) y[i] * 80.0f);
-            _ = vb.Circle(xi, yi, 2, null);
+            vb.Circle(xi, yi, 2, null);
           }
         }
         return vb.PainterDelegate();

@@ -7,7 +7,6 @@ using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 using System;
 
@@ -41,7 +40,7 @@ namespace VectorComponents.Fields
             // result is computed as usual.
             if (field1.Type == FieldType.Scalar || field2.Type == FieldType.Scalar)
                 access.AddWarning("Scalar Input", "Scalar fields always point up and thus will probably not yield meaningful angles.");
-            access.SetItem(0, new Grasshopper2.Types.Fields.Standard.AngleField(field1, field2, degrees ? AngleKind.Degrees : AngleKind.Radians));
+            access.SetItem(0, new Grasshopper2.Types.Fields.Standard.AngleField(field1, field2, degrees ? AngleKind.Degree : AngleKind.Radian));
         }
     }
 }

@@ -5,7 +5,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using GrasshopperIO;
 
 namespace VectorComponents.Fields

@@ -3,26 +3,14 @@ using Grasshopper2;
 
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Defaults;
-using Grasshopper2.Elements;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Parameters;
-using Grasshopper2.Serialisation;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Curves.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Types.Helpers;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Surfaces;
-using Grasshopper2.Types.Volumes;
-using Grasshopper2.Types.Volumes.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Utility;
 
 using Rhino.Geometry;
 using Rhino.Runtime;
@@ -36,7 +24,7 @@ namespace VectorComponents.Fields
 	[IoId("00000000-4077-4b1d-aaf4-a7fbe6ba3e95"), Author("ObleDor")]
 	public sealed class ClippingField : Component
 	{
-		public ClippingField() : base(new Nomen("Clipping Field", "Limit a field to a spatial region.", "Vector", "Field", 5, Rank.Explicit))
+		public ClippingField() : base(new Nomen("Clipping Field", "Limit a field to a spatial region.", "Vector", "Field", 5, Rank.Normal))
 		{
 		}
 

@@ -3,26 +3,13 @@ using Grasshopper2;
 
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Defaults;
-using Grasshopper2.Elements;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Parameters;
-using Grasshopper2.Rhinoceros;
-using Grasshopper2.Serialisation;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Curves.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Types.Helpers;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Surfaces;
-using Grasshopper2.Types.Volumes;
-using Grasshopper2.Types.Volumes.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Utility;
 
 using Rhino.Geometry;
 using Rhino.Runtime;
@@ -36,7 +23,7 @@ namespace VectorComponents.Fields
 	[IoId("00000000-c0f8-445e-be3b-4759b2eb3029"), Author("ObleDor")]
 	public sealed class CurlNoise2D : Component
 	{
-		public CurlNoise2D() : base(new Nomen("Curl Noise 2D", "Create a divergence-free vector field parallel to a plane, based on the curl of simplex noise.", "Vector", "Field", 2, Rank.Explicit))
+		public CurlNoise2D() : base(new Nomen("Curl Noise 2D", "Create a divergence-free vector field parallel to a plane, based on the curl of simplex noise.", "Vector", "Field", 2, Rank.Normal))
 		{
 		}
 

@@ -3,25 +3,13 @@ using Grasshopper2;
 
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Defaults;
-using Grasshopper2.Elements;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Parameters;
-using Grasshopper2.Serialisation;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Curves.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Types.Helpers;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Surfaces;
-using Grasshopper2.Types.Volumes;
-using Grasshopper2.Types.Volumes.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Utility;
 
 using Rhino.Geometry;
 using Rhino.Runtime;
@@ -34,7 +22,7 @@ namespace VectorComponents.Fields
 	[IoId("00000000-3927-420c-8cf2-cd2a1c914ba8"), Author("ObleDor")]
 	public sealed class DeformerField : Component
 	{
-		public DeformerField() : base(new Nomen("Deform Field", "Deform a field with another field.", "Vector", "Field", 5, Rank.Explicit))
+		public DeformerField() : base(new Nomen("Deform Field", "Deform a field with another field.", "Vector", "Field", 5, Rank.Normal))
 		{
 		}
 

@@ -6,27 +6,15 @@ using Grasshopper2;
 
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Defaults;
-using Grasshopper2.Elements;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Parameters;
-using Grasshopper2.Serialisation;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Curves.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Types.Helpers;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Surfaces;
-using Grasshopper2.Types.Volumes;
-using Grasshopper2.Types.Volumes.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Utility;
 
 using Rhino.Geometry;
 using Rhino.Runtime;
@@ -41,9 +29,9 @@ namespace VectorComponents.Fields
 	public sealed class DistanceField : Component
 	{
 		/// <summary>
-		/// Rank.Major, unlike the other field components here, which use Rank.Explicit.
+		/// Rank.Important, unlike the other field components here, which use Rank.Normal.
 		/// </summary>
-		public DistanceField() : base(new Nomen("Distance Field", "Create a field encoding the distance from any point in space to one or more shapes.", "Vector", "Field", 1, Rank.Major))
+		public DistanceField() : base(new Nomen("Distance Field", "Create a field encoding the distance from any point in space to one or more shapes.", "Vector", "Field", 1, Rank.Important))
 		{
 		}
 
@@ -53,8 +41,8 @@ namespace VectorComponents.Fields
 
 		protected override void AddInputs(InputAdder inputs)
 		{
-			inputs.AddGeneric("Shapes", "Sh", "Collection of shapes. Allowed types are limited to points, planes, curves, and surfaces.", Access.List);
-			inputs.AddFunction("Falloff Function", "Ff", "Field magnitude as a function of distance.", Access.Item).Set(new LinearFunction(1.0));
+			inputs.AddGeneric("Shapes", "Sh", "Collection of shapes. Allowed types are limited to points, planes, curves, and surfaces.", Access.Twig);
+			inputs.AddFunction("Falloff Function", "Ff", "Field magnitude as a function of distance.", Access.Item).Set(new LinearFunction(1.0, 0.0));
 			inputs.AddBoolean("Limit Nearest", "Ln", "If true, the field magnitude is affected by the nearest shape only.", ("Nearest", "Consider only the nearest object."), ("All", "Consider the combined effects of all objects."), Access.Item).Set(true);
 		}
 

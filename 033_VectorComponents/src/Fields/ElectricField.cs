@@ -6,27 +6,15 @@ using Grasshopper2;
 
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Defaults;
-using Grasshopper2.Elements;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Serialisation;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Curves.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Types.Helpers;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Surfaces;
-using Grasshopper2.Types.Volumes;
-using Grasshopper2.Types.Volumes.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Utility;
 
 using Rhino.Geometry;
 using Rhino.Runtime;
@@ -40,7 +28,7 @@ namespace VectorComponents.Fields
 	[IoId("00000000-46a8-516e-e374-1082f8dc1692"), Author("ZalriTix")]
 	public sealed class ElectricField : Component, IPinCushion
 	{
-		public ElectricField() : base(new Nomen("Electric Wire Field", "Create a field representing the electric potential caused by one or more uniformly charged curves.", "Vector", "Field", 3, Rank.Explicit))
+		public ElectricField() : base(new Nomen("Electric Wire Field", "Create a field representing the electric potential caused by one or more uniformly charged curves.", "Vector", "Field", 3, Rank.Normal))
 		{
 		}
 
@@ -66,7 +54,7 @@ namespace VectorComponents.Fields
 			var el = new Ellipse(Plane.WorldXY.Origin, new Point2d(1.0, 1.0).To3d(), new Point2d(1.0, 2.0).To3d());
 			var nc = el.ToNurbsCurve();
 
-			inputs.AddCurve("Curves", "Cr", "The uniformly charged curves causing the electric field.", Access.List).Set(nc);
+			inputs.AddCurve("Curves", "Cr", "The uniformly charged curves causing the electric field.", Access.Twig).Set(nc);
 			inputs.AddNumber("Charge", "Ch", "Total charge to distribute across all curves.", Access.Item).Set(1.0);
 			inputs.AddInteger("Alpha", "Dc", "The decay exponent in the falloff function.", new UiInteger(1, 1, 10), Access.Item);
 
@@ -87,7 +75,7 @@ namespace VectorComponents.Fields
 			access.RectifyDomain(ref alpha, (1, 8), "decay exponent");
 
 			Angle ang = default;
-			access.GetTolerance(ref ang);
+			access.GetTolerance(out ang);
 			// When no absolute tolerance is available, the fallback tolerance is made ten times
 			// coarser.
 			if (!access.GetTolerance(out double tol))

@@ -7,29 +7,17 @@ using Grasshopper2;
 
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Defaults;
-using Grasshopper2.Elements;
-using Grasshopper2.Evaluation;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
-using Grasshopper2.Serialisation;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Curves.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Types.Helpers;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Surfaces;
-using Grasshopper2.Types.Volumes;
-using Grasshopper2.Types.Volumes.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.Utility;
 
 using Rhino.Geometry;
 using Rhino.Runtime;
@@ -43,7 +31,7 @@ namespace VectorComponents.Fields
 	[IoId("00000000-7006-4c99-8357-81a3bc1f5304"), Author("ObleDor")]
 	public sealed class FieldBarDisplay : Component
 	{
-		public FieldBarDisplay() : base(new Nomen("Field Bar Display", "Display a sampling of field values as a two-dimensional bar graph.", "Vector", "Field", 20, Rank.Explicit))
+		public FieldBarDisplay() : base(new Nomen("Field Bar Display", "Display a sampling of field values as a two-dimensional bar graph.", "Vector", "Field", 20, Rank.Normal))
 		{
 		}
 
@@ -75,7 +63,7 @@ namespace VectorComponents.Fields
 
 			// A missing magnitude falls back to the linear function with argument 1.0, which is
 			// also used as a default elsewhere in this file.
-			magnitude ??= new LinearFunction(1.0);
+			magnitude ??= new LinearFunction(1.0, 0.0);
 			// Splits the density into h columns by v rows to suit the rectangle's proportions.
 			FieldVectorDisplay.SamplingDensity(slice, density, out int h, out int v);
 

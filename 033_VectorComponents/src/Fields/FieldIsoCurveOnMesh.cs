@@ -30,21 +30,21 @@ namespace VectorComponents.Fields
     public sealed class FieldIsoCurveOnMesh : Component, IPinCushion
     {
         public
-                FieldIsoCurveOnMesh() : base(new Nomen("Field Iso On Shape", "Display field magnitude isocurves on a surface or mesh.", "Vector", "Field", 20, Rank.MajorDark)) { }
+                FieldIsoCurveOnMesh() : base(new Nomen("Field Iso On Shape", "Display field magnitude isocurves on a surface or mesh.", "Vector", "Field", 20, Rank.Important)) { }
 
         public FieldIsoCurveOnMesh(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder          inputs)
         {
-            inputs.AddField ("Field"       ,  "Fl", "Field to contour.", Access.Item, Requirement.Required ).Set(new Field[] { new SimplexScalarField(
+            inputs.AddField ("Field"       ,  "Fl", "Field to contour.", Access.Item, Requirement.MustExist ).Set(new Field[] { new SimplexScalarField(
                 Plane.WorldXY, 1, -1.0, 1.0, 1.0, 5.0,
                 1.0) });
-            var surface = inputs.AddSurface("Surface", "Sf", "Surface or mesh to contour on.", Access.Item, Requirement.Required );
+            var surface = inputs.AddSurface("Surface", "Sf", "Surface or mesh to contour on.", Access.Item, Requirement.MustExist );
             surface.Set(Mesh.CreateQuadSphere(new Sphere(Point3d.Origin, 10), 5));
             surface.AcceptMeshes = true;
-            inputs.AddNumber (  "Iso Values"    ,  "Vl", "Value thresholds for field isocurves.", Access.List, Requirement.Required).Set(-0.6, -0.3, 0.0, 0.3, 0.6);
+            inputs.AddNumber (  "Iso Values"    ,  "Vl", "Value thresholds for field isocurves.", Access.Twig, Requirement.MustExist).Set(-0.6, -0.3, 0.0, 0.3, 0.6);
         }
-        protected override void AddOutputs( OutputAdder        outputs) { outputs.AddCurve("Isocurves", "Ic", "Isocurves on the Mesh.", Access.List); }
+        protected override void AddOutputs( OutputAdder        outputs) { outputs.AddCurve("Isocurves", "Ic", "Isocurves on the Mesh.", Access.Twig); }
 
         IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return AbsoluteTolerancePin.Id; } }
 
@@ -63,7 +63,7 @@ namespace VectorComponents.Fields
             {
                 switch (SurfaceBroker.CastOrConvert(geometry, out Surface surface, out Brep brep, out SubD subd))
                 {
-                    case SurfaceLikeType.Surface:
+                    case SurfaceLikeType.Surf:
                     {
                         var parameters = MeshingParameters.QualityRenderMesh;
                         // Capping edge length at 1% of the bounding-box diagonal keeps triangles

@@ -24,15 +24,15 @@ namespace VectorComponents.Fields
     {
         public const int MaxResolution = 200;
         
-        public FieldIsoMesh() : base(new Nomen("Field Isosurface", "Create the isosurface of a field at a given value.", "Vector", "Field", 20, Rank.MajorDark) ) { }
+        public FieldIsoMesh() : base(new Nomen("Field Isosurface", "Create the isosurface of a field at a given value.", "Vector", "Field", 20, Rank.Important) ) { }
 
         public FieldIsoMesh(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddField(  "Field" , "Fl", "Scalar field to sample."  , Access.Item, Requirement.Required).Set(new Field[] { new SimplexScalarField(-1.0, 1.0, 5.0) });
-            ((DocumentObject)inputs.AddBox  ( "Box"    , "Bx", "Boundary box of the isosurface." , Access.Item, Requirement.Required).Set(new Box  [] { new Box(Plane.WorldXY, new Rhino.Geometry.Interval(-3.0, 3.0), new Rhino.Geometry.Interval(-3.0, 3.0), new Rhino.Geometry.Interval(0.0, 2.0)) })).Display = ObjectDisplay.Surface;
-            inputs.AddNumber("Value"  , "Vl", "Field scalar value at isosurface.", Access.Item, Requirement.Required).Set(0.0);
+            inputs.AddField(  "Field" , "Fl", "Scalar field to sample."  , Access.Item, Requirement.MustExist).Set(new Field[] { new SimplexScalarField(-1.0, 1.0, 5.0) });
+            ((DocumentObject)inputs.AddBox  ( "Box"    , "Bx", "Boundary box of the isosurface." , Access.Item, Requirement.MustExist).Set(new Box  [] { new Box(Plane.WorldXY, new Rhino.Geometry.Interval(-3.0, 3.0), new Rhino.Geometry.Interval(-3.0, 3.0), new Rhino.Geometry.Interval(0.0, 2.0)) })).Display = ObjectDisplay.Visible;
+            inputs.AddNumber("Value"  , "Vl", "Field scalar value at isosurface.", Access.Item, Requirement.MustExist).Set(0.0);
 
             inputs.AddInteger("Density", "Dn", "Number of initial volumetric samples.", new Grasshopper2.UI.UiInteger(1000, 1, 10000));
             inputs.AddInteger("Max Steps", "Mx", "Maximum number of root-finding iterations when improving the isosurface accuracy.", new Grasshopper2.UI.UiInteger(1, 1, 64));

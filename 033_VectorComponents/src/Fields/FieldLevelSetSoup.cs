@@ -1,4 +1,11 @@
 using System.Collections.Concurrent;
+using Grasshopper2.Data.Meta;
+using Grasshopper2.Display;
+using Grasshopper2.Types.Colour;
+using Grasshopper2.Types.Fields;
+using Grasshopper2.Types.Fields.Standard;
+using Grasshopper2.Types.Random;
+using System.Threading;
 namespace VectorComponents.Fields;
 
 /// <summary>
@@ -24,7 +31,7 @@ public sealed class FieldLevelSetSoup : Component, IPinCushion {
       new Interval(+0.0, +1.0));
       inputs.AddField("Field", "Fl", "Scalar field to sample.").Set(new SimplexScalarField(-1.0, +1.0));
       inputs.AddField("Isovalue", "Iv", "Scalar value for isosurface intersection.", new UiNumber(2, 0m, -1m, 1m));
-      inputs.AddBox("Box", "Bx", "Sampling volume.").Set(identity).Display = ObjectDisplay.Never;
+      inputs.AddBox("Box", "Bx", "Sampling volume.").Set(identity).Display = ObjectDisplay.Hidden;
       inputs.AddInteger("Samples", "Ns", "Number of sampling attempts.", new UiInteger(10000, 1, 100000));
       inputs.AddNumber("Size", "Sz", "Optional size of the soup elements.", Access.Item, Requirement.MayBeMissing);
       inputs.AddRandom("Random", "Rd", "Random engine to use during sampling.").Set(RandomEngine.Default);

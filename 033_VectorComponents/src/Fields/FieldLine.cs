@@ -1,3 +1,6 @@
+using Grasshopper2.Types.Fields;
+using Grasshopper2.Types.Fields.Standard;
+using Grasshopper2.Types.Numeric;
 namespace VectorComponents.Fields;
 
 /// <summary>
@@ -20,7 +23,7 @@ public sealed class FieldLine : Component {
       .Set(Angle.FromDegrees(5.0));
     inputs.AddNumber("Length", "Ln", "Maximum allowed length of trajectory.").Set(100.0);
     inputs.AddEnum("Solver", "Sl", "Differential solver to use while sampling the trajectory.",
-      DifferentialSolver.RK4);
+      DifferentialSolver.RungeKutta4);
   }
   protected override void AddOutputs(OutputAdder outputs) {
     outputs.AddCurve("Trajectory", "Tj", "Trajectory curve.");

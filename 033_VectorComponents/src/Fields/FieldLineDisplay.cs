@@ -1,3 +1,5 @@
+using Grasshopper2.Types.Fields;
+using Grasshopper2.Types.Fields.Standard;
 namespace VectorComponents.Fields;
 
 /// <summary>
@@ -15,11 +17,11 @@ public sealed class FieldLineDisplay : Component {
     inputs.AddField("Field", "Fl", "Field to display.").Set(new SimplexVectorField());
     inputs.AddBox("Slice", "Sl", "Display slice boundary")
       .Set(new Rhino.Geometry.Box(Plane.WorldXY, new Interval(-5.0, +5.0), new Interval(-5.0, +5.0), 
-      new Interval(-5.0, +5.0))).Display = ObjectDisplay.Never;
+      new Interval(-5.0, +5.0))).Display = ObjectDisplay.Hidden;
     inputs.AddNumber("Spacing", "Sp", "Spacing guide distance between field lines.").Set(0.5);
   }
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddCurve("Field Lines", "Fl", "Field line curves.", Access.List);
+    outputs.AddCurve("Field Lines", "Fl", "Field line curves.", Access.Twig);
     outputs.AddEnum<FieldUtilities.FieldLineStoppingReason>("Reason", "Rs", "Stopping reasons for each field trajectory line.");
   }
   protected override void Process(IDataAccess access) {

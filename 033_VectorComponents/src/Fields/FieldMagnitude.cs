@@ -1,3 +1,6 @@
+using Grasshopper2.Types.Fields;
+using Grasshopper2.Types.Fields.Standard;
+using Grasshopper2.Types.Functions.Standard;
 namespace VectorComponents.Fields;
 
 /// <summary>
@@ -15,7 +18,7 @@ public sealed class FieldMagnitude : Component {
     // The default guide is a distance field, so the rotational field is scaled by a falloff around
     // the origin.
     var rotational = new SimplexVectorField(Plane.WorldXY, 1, 1.0, 0.5, 4.0, 0.5);
-    var distance = new DistanceField(new GaussianFunction(0.0, 5.0, 3.0), true, Garden.Pear(Point3d.Origin));
+    var distance = new Grasshopper2.Types.Fields.Standard.DistanceField(new GaussianFunction(0.0, 5.0, 3.0), true, new IPear[] { Garden.Pear(Point3d.Origin) });
     inputs.AddField("Field", "Fl", "Vector field whose magnitude to adjust.").Set(rotational);
     inputs.AddField("Guide", "Gd", "Guide field whose magnitude " +
         "to mimic, can be either a vector or a scalar field.")

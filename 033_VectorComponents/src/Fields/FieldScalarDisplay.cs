@@ -1,3 +1,10 @@
+using Grasshopper2.Data.Meta;
+using Grasshopper2.Extensions;
+using Grasshopper2.Types.Colour;
+using Grasshopper2.Types.Fields;
+using Grasshopper2.Types.Fields.Standard;
+using Grasshopper2.Types.Functions;
+using Grasshopper2.Types.Functions.Standard;
 namespace VectorComponents.Fields;
 
 /// <summary>
@@ -23,7 +30,7 @@ public sealed class FieldScalarDisplay : Component {
           Requirement.MayBeMissing).Set(FieldVectorDisplay.LogarithmicGradient());
     }
     protected override void AddOutputs(OutputAdder outputs) {
-        outputs.AddPoint("Scalars", "Sc", "Scalar display.", Access.List);
+        outputs.AddPoint("Scalars", "Sc", "Scalar display.", Access.Twig);
     }
     protected override void Process(IDataAccess access) {
         access.GetItem(0, out Field field);
@@ -69,10 +76,10 @@ public sealed class FieldScalarDisplay : Component {
             // The sign of the radius picks the marker, with a negative radius drawn as an open
             // circle and a positive one as a solid circle, and both sizes clipped to 4 to 500.
             if (radius < 0.0) {
-                meta = meta.Add(StandardNames.Display.Symbol, KnownSymbol.MarkerCircle);
+                meta = meta.Add(StandardNames.Display.Symbol, (int)PointStyle.Circle);
                 meta = meta.Add(StandardNames.Display.Size, (-radius).Clip(4.0, 500.0));
             } else if (radius > 0.0) {
-                meta = meta.Add(StandardNames.Display.Symbol, KnownSymbol.SolidCircle);
+                meta = meta.Add(StandardNames.Display.Symbol, (int)PointStyle.RoundSimple);
                 meta = meta.Add(StandardNames.Display.Size, radius.Clip(4.0, 500.0));
             }
 

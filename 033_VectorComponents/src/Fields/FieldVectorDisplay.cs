@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using Rhino.Geometry;
 using Eto.Drawing;
 
@@ -12,7 +11,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Internal.Grids;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Fields;
@@ -27,18 +25,18 @@ namespace VectorComponents.Fields
     /// vector per sample, anchored at its sample point.
     /// </summary>
     [IoId("00000000-91f0-4b9a-a524-0a7589c1ae2b")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class FieldVectorDisplay : Component
     {
         public FieldVectorDisplay()
           : base(
             nomen: new Nomen(
               name: "Field Vector Display",
-              description: "Display a sampling of field vectors within a rectangular boundary.",
-              category: "Vector",
-              subCategory: "Field",
-              sort: 20,
-              rank: Rank.Secondary
+              info: "Display a sampling of field vectors within a rectangular boundary.",
+              chapter: "Vector",
+              section: "Field",
+              slot: 20,
+              rank: Rank.Normal
             )
           )
         {
@@ -56,7 +54,7 @@ namespace VectorComponents.Fields
         public static Gradient LogarithmicGradient()
         {
             return new GripGradient(
-              progression: Progression.Logarithmic,
+              progression: Progression.Linear,
               space: Space3.Hsl,
               grips: new GradientGrip[]
               {
@@ -110,7 +108,7 @@ namespace VectorComponents.Fields
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddVector("Vectors", "Vc", "Vector display.", Access.List);
+            outputs.AddVector("Vectors", "Vc", "Vector display.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -17,18 +17,18 @@ namespace VectorComponents.Fields
     /// shapes.
     /// </summary>
     [IoId("00000000-6d07-4289-933c-993aa06a4474")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class FleeField : Component
     {
         public FleeField()
           : base(
               nomen: new Nomen(
                   name: "Flee Field",
-                  description: "Create a field out of directions moving away from the nearest shape.",
-                  category: "Vector",
-                  subCategory: "Field",
-                  sort: 1,
-                  rank: Rank.Tertiary
+                  info: "Create a field out of directions moving away from the nearest shape.",
+                  chapter: "Vector",
+                  section: "Field",
+                  slot: 1,
+                  rank: Rank.Obscure
                 )
             )
         {
@@ -42,7 +42,7 @@ namespace VectorComponents.Fields
         protected override void AddInputs(InputAdder inputs)
         {
             inputs
-                .AddGeneric("Shapes", "Sh", "Collection of shapes. Allowed types are limited to points, planes, curves and surfaces.", Access.List);
+                .AddGeneric("Shapes", "Sh", "Collection of shapes. Allowed types are limited to points, planes, curves and surfaces.", Access.Twig);
             // The default constant function of 1.0 gives the same falloff at every distance.
             inputs
                 .AddFunction("Falloff Function", "Ff", "Motion falloff as a function of distance.")
@@ -51,9 +51,9 @@ namespace VectorComponents.Fields
             inputs
                 .AddBoolean(
                     "Limit Nearest", "Ln",
-                    trueText: ("Nearest", "Consider only the nearest object."),
-                    falseText: ("All", "Consider the combined effects of all objects."),
-                    description: "If true, the fleeing direction only takes into account the nearest shape."
+                    truePreset: ("Nearest", "Consider only the nearest object."),
+                    falsePreset: ("All", "Consider the combined effects of all objects."),
+                    info: "If true, the fleeing direction only takes into account the nearest shape."
                 )
                 .Set(true);
         }

@@ -16,18 +16,18 @@ namespace VectorComponents.Fields
     /// Grasshopper component that builds a field following the direction of the given curves.
     /// </summary>
     [IoId("00000000-f6b8-4360-8aff-b98cfe9b75fb")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class FlowField : Component
     {
         public FlowField()
           : base(
               nomen: new Nomen(
                   name: "Flow Field",
-                  description: "Create a field with flow directions along curves.",
-                  category: "Vector",
-                  subCategory: "Field",
-                  sort: 3,
-                  rank: Rank.Tertiary
+                  info: "Create a field with flow directions along curves.",
+                  chapter: "Vector",
+                  section: "Field",
+                  slot: 3,
+                  rank: Rank.Obscure
                 )
             )
         {
@@ -41,7 +41,7 @@ namespace VectorComponents.Fields
         protected override void AddInputs(InputAdder inputs)
         {
             inputs
-                .AddCurve("Curves", "Cr", "Direction guiding curves.", Access.List);
+                .AddCurve("Curves", "Cr", "Direction guiding curves.", Access.Twig);
             // The default reciprocal function weakens the influence of a curve as distance from it
             // grows.
             inputs
@@ -50,9 +50,9 @@ namespace VectorComponents.Fields
             inputs
                .AddBoolean(
                     "Limit Nearest", "Ln",
-                    trueText: ("Nearest", "Consider only the nearest object."),
-                    falseText: ("All", "Consider the combined effects of all objects."),
-                    description: "Limit the direction of any locus to the nearest curve only."
+                    truePreset: ("Nearest", "Consider only the nearest object."),
+                    falsePreset: ("All", "Consider the combined effects of all objects."),
+                    info: "Limit the direction of any locus to the nearest curve only."
                 )
                .Set(false);
         }

@@ -17,18 +17,18 @@ namespace VectorComponents.Fields
     /// returns.
     /// </summary>
     [IoId("00000000-382c-4d28-a6ff-1779e9df2de3")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class FunctionField : Component
     {
         public FunctionField()
           : base(
             nomen: new Nomen(
               name: "Function Field",
-              description: "Apply a function to all the values in a field.",
-              category: "Vector",
-              subCategory: "Field",
-              sort: 5,
-              rank: Rank.Secondary
+              info: "Apply a function to all the values in a field.",
+              chapter: "Vector",
+              section: "Field",
+              slot: 5,
+              rank: Rank.Normal
             )
           )
         {

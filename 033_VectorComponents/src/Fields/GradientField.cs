@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Rhino.Geometry;
 
 using Grasshopper2;
@@ -19,18 +18,18 @@ namespace VectorComponents.Fields
     /// derivatives.
     /// </summary>
     [IoId("00000000-d1cc-4249-b8d4-6c2bb2a362bb")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class GradientField : Component
     {
         public GradientField()
           : base(
             nomen: new Nomen(
               name: "Gradient Field",
-              description: "Create a vector gradient field out of a scalar field by approximating its partial derivatives.",
-              category: "Vector",
-              subCategory: "Field",
-              sort: 5,
-              rank: Rank.Secondary
+              info: "Create a vector gradient field out of a scalar field by approximating its partial derivatives.",
+              chapter: "Vector",
+              section: "Field",
+              slot: 5,
+              rank: Rank.Normal
             )
           )
         {
@@ -45,10 +44,10 @@ namespace VectorComponents.Fields
         {
             // The default input is a decaying distance field around the origin, giving a visible
             // gradient with nothing connected.
-            var distance = new DistanceField(
-                function: new DecayFunction(reciprocal: 0.0, sharpness: 10.0, exponent: 1.0),
-                autoScale: true,
-                geometry: Garden.Pear(Point3d.Origin)
+            var distance = new Grasshopper2.Types.Fields.Standard.DistanceField(
+                falloff: new DecayFunction(0.0, 10.0, 1.0),
+                nearestOnly: true,
+                shapes: new IPear[] { Garden.Pear(Point3d.Origin) }
             );
             inputs
               .AddField("Field", "Fl", "Scalar field to operate on.")

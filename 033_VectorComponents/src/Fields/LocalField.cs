@@ -19,19 +19,19 @@ namespace VectorComponents.Fields
     /// values must be numbers or all vectors.
     /// </summary>
     [IoId("00000000-d393-42cb-b255-86d4910276e5")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class LocalField : Component
     {
         public LocalField()
           : base(
             nomen: new Nomen(
               name: "Local Field",
-              description: "Create a field seeded by a limited number of known values at given locations. " +
+              info: "Create a field seeded by a limited number of known values at given locations. " +
               "Samples are only affected by the nearest known value to them.",
-              category: "Vector",
-              subCategory: "Field",
-              sort: 1,
-              rank: Rank.Secondary
+              chapter: "Vector",
+              section: "Field",
+              slot: 1,
+              rank: Rank.Normal
             )
           )
         {
@@ -45,7 +45,7 @@ namespace VectorComponents.Fields
         protected override void AddInputs(InputAdder inputs)
         {
             inputs
-              .AddPoint("Value Points", "Pt", "Points with defined values.", Access.List)
+              .AddPoint("Value Points", "Pt", "Points with defined values.", Access.Twig)
               .Set(
                 new Point3d(-1, 0, 0),
                 new Point3d(1, 0, 0)
@@ -53,7 +53,7 @@ namespace VectorComponents.Fields
             // The default values 1 and 2 pair with the two default points on either side of the
             // origin.
             inputs
-              .AddGeneric("Values", "Vs", "Defined values for each point. These must be either numbers or vectors.", Access.List)
+              .AddGeneric("Values", "Vs", "Defined values for each point. These must be either numbers or vectors.", Access.Twig)
               .Set(1, 2);
         }
 

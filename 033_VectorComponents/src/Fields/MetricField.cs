@@ -14,18 +14,18 @@ namespace VectorComponents.Fields
     /// Grasshopper component that maps a vector field to the scalar field of its vector lengths.
     /// </summary>
     [IoId("00000000-f1d5-4154-b85f-407b2929337e")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class MetricField : Component
     {
         public MetricField()
           : base(
             nomen: new Nomen(
               name: "Metric Field",
-              description: "Create a scalar field from a vector field by measuring the vector magnitudes.",
-              category: "Vector",
-              subCategory: "Field",
-              sort: 5,
-              rank: Rank.Secondary
+              info: "Create a scalar field from a vector field by measuring the vector magnitudes.",
+              chapter: "Vector",
+              section: "Field",
+              slot: 5,
+              rank: Rank.Normal
             )
           )
         {

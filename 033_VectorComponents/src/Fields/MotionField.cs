@@ -21,18 +21,18 @@ namespace VectorComponents.Fields
     /// them to a DragField whose influence falls off with distance.
     /// </summary>
     [IoId("00000000-5ffa-4f6e-8746-8c9db82f9d61")]
-    [Author(Author.ObleDor)]
+    [Author("ObleDor")]
     sealed public class MotionField : Component
     {
         public MotionField()
           : base(
             nomen: new Nomen(
               name: "Drag Field",
-              description: "Create a field based on decaying linear motions.",
-              category: "Vector",
-              subCategory: "Field",
-              sort: 3,
-              rank: Rank.Secondary
+              info: "Create a field based on decaying linear motions.",
+              chapter: "Vector",
+              section: "Field",
+              slot: 3,
+              rank: Rank.Normal
             )
           )
         {
@@ -46,10 +46,10 @@ namespace VectorComponents.Fields
         protected override void AddInputs(InputAdder inputs)
         {
             inputs
-              .AddPoint("Anchor Points", "Pt", "Anchor points for drag motions.", Access.List)
+              .AddPoint("Anchor Points", "Pt", "Anchor points for drag motions.", Access.Twig)
               .Set(Point3d.Origin);
             inputs
-              .AddVector("Drag Motions", "Vc", "Drag vectors at anchors.", Access.List)
+              .AddVector("Drag Motions", "Vc", "Drag vectors at anchors.", Access.Twig)
               .Set(Vector3d.ZAxis);
             inputs
               .AddFunction("Falloff Function", "Ff", "Drag strength falloff as a function of distance from anchor.")

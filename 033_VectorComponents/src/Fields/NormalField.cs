@@ -3,10 +3,8 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Parameters.Specialized;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
@@ -26,7 +24,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class NormalField : Component
     {
-        public NormalField() : base(new Nomen("Normal Field", "Create a field out of the normal directions of a shape.", "Vector", "Field", 3, Rank.Object, null))
+        public NormalField() : base(new Nomen("Normal Field", "Create a field out of the normal directions of a shape.", "Vector", "Field", 3, Rank.Normal, null))
         {
         }
         
@@ -36,8 +34,8 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shape", "Sh", "Shape for normal directions. The most common types include planes and surfaces.", Access.Item, Requirement.Required);
-            inputs.AddFunction("Falloff Function", "Ff", "Magnitude falloff as a function of distance.", Access.Item, Requirement.Required).Set(1.0);
+            inputs.AddGeneric("Shape", "Sh", "Shape for normal directions. The most common types include planes and surfaces.", Access.Item, Requirement.MustExist);
+            inputs.AddFunction("Falloff Function", "Ff", "Magnitude falloff as a function of distance.", Access.Item, Requirement.MustExist).Set(1.0);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

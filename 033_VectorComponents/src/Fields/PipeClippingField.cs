@@ -5,10 +5,8 @@ using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Parameters.Specialized;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
@@ -29,7 +27,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class PipeClippingField : Component
     {
-        public PipeClippingField() : base(new Nomen("Pipe Clipping Field", "Clip a field to the boundary implied by a collection of pipes.", "Vector", "Field", 5, Rank.Object, null))
+        public PipeClippingField() : base(new Nomen("Pipe Clipping Field", "Clip a field to the boundary implied by a collection of pipes.", "Vector", "Field", 5, Rank.Normal, null))
         {
         }
         
@@ -41,12 +39,12 @@ namespace VectorComponents.Fields
         {
             // Defaults to a constant field of 1, so an unconnected input still clips a uniform
             // value.
-            inputs.AddField("Field", "Fl", "Field to clip.", Access.Item, Requirement.Required).Set(1.0);
-            inputs.AddCurve("Curves", "Cs", "Centre curves for pipes.", Access.List, Requirement.Required).Set(new Circle(Plane.WorldXY, 4.0), new Line(0.0, 0.0, 0.0, 7.0, 7.0, 0.0));
+            inputs.AddField("Field", "Fl", "Field to clip.", Access.Item, Requirement.MustExist).Set(1.0);
+            inputs.AddCurve("Curves", "Cs", "Centre curves for pipes.", Access.Twig, Requirement.MustExist).Set(new Circle(Plane.WorldXY, 4.0), new Line(0.0, 0.0, 0.0, 7.0, 7.0, 0.0));
             // The radius is itself a field, so the pipe thickness can vary in space rather than
             // being one number.
-            inputs.AddField("Radius", "Rd", "Radius of pipes.", new UiNumber(2, 1m, 0.1m, 100m), Access.Item, Requirement.Required);
-            inputs.AddBoolean("Invert", "In", "If true, the field is clipped inside the pipe boundary.", Access.Item, Requirement.Required).Set(false);
+            inputs.AddField("Radius", "Rd", "Radius of pipes.", new UiNumber(2, 1m, 0.1m, 100m), Access.Item, Requirement.MustExist);
+            inputs.AddBoolean("Invert", "In", "If true, the field is clipped inside the pipe boundary.", Access.Item, Requirement.MustExist).Set(false);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -25,7 +25,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class PointField : Component
     {
-        public PointField() : base(new Nomen("Point Field", "Create a field based on point charges.", "Vector", "Field", 3, Rank.Surface, null))
+        public PointField() : base(new Nomen("Point Field", "Create a field based on point charges.", "Vector", "Field", 3, Rank.Normal, null))
         {
         }
         
@@ -35,10 +35,10 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Location of point charges.", Access.List, Requirement.Required).Set(Point3d.Origin);
+            inputs.AddPoint("Points", "Pt", "Location of point charges.", Access.Twig, Requirement.MustExist).Set(Point3d.Origin);
             // Default falloff is a reciprocal function with exponent 2, giving inverse-square
             // behaviour with distance.
-            inputs.AddFunction("Falloff Function", "Ff", "Charge falloff as a function of distance.", Access.Item, Requirement.Required).Set(new ReciprocalFunction(1E-6, 0, 2));
+            inputs.AddFunction("Falloff Function", "Ff", "Charge falloff as a function of distance.", Access.Item, Requirement.MustExist).Set(new ReciprocalFunction(1E-6, 0, 2));
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -3,10 +3,8 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Parameters.Specialized;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
@@ -26,7 +24,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class PolarField : Component
     {
-        public PolarField() : base(new Nomen("Polar Field", "Create a field out of polar angle fields.", "Vector", "Field", 6, Rank.Object, null))
+        public PolarField() : base(new Nomen("Polar Field", "Create a field out of polar angle fields.", "Vector", "Field", 6, Rank.Normal, null))
         {
         }
         
@@ -38,11 +36,11 @@ namespace VectorComponents.Fields
         {
             // Slider ranges match degree mode (0 to 360 around Z, 0 to 180 from Z); in radian mode
             // the same fields are read as radians.
-            inputs.AddField("XY Angle", "XY", "Field encoding the vector angles in the XY plane.", new UiNumber(1, 45m, 0m, 360m), Access.Item, Requirement.Required);
-            inputs.AddField("Z Angle", "Z", "Field encoding the vector angles with the Z vector.", new UiNumber(1, 45m, 0m, 180m), Access.Item, Requirement.Required);
-            inputs.AddField("Magnitude", "Ma", "Field encoding the vector magnitudes.", new UiNumber(2, 1m, 0m, 10m), Access.Item, Requirement.Required);
+            inputs.AddField("XY Angle", "XY", "Field encoding the vector angles in the XY plane.", new UiNumber(1, 45m, 0m, 360m), Access.Item, Requirement.MustExist);
+            inputs.AddField("Z Angle", "Z", "Field encoding the vector angles with the Z vector.", new UiNumber(1, 45m, 0m, 180m), Access.Item, Requirement.MustExist);
+            inputs.AddField("Magnitude", "Ma", "Field encoding the vector magnitudes.", new UiNumber(2, 1m, 0m, 10m), Access.Item, Requirement.MustExist);
             // Defaults to degrees so the slider defaults of 45 mean 45 degrees, not 45 radians.
-            inputs.AddBoolean("Degrees", "Dg", "If true, the angle fields are interpreted as degrees rather than radians.", ("Degrees", "The values of the input fields are treated as degree angles."), ("Radians", "The values of the input fields are treated as radian angles."), Access.Item, Requirement.Required).Set(true);
+            inputs.AddBoolean("Degrees", "Dg", "If true, the angle fields are interpreted as degrees rather than radians.", ("Degrees", "The values of the input fields are treated as degree angles."), ("Radians", "The values of the input fields are treated as radian angles."), Access.Item, Requirement.MustExist).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -25,7 +25,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class ScalarExpressionField : Component
     {
-        public ScalarExpressionField() : base(new Nomen("Field From Expression", "Create a scalar field out of an x, y, and z coordinate expression.", "Vector", "Field", 6, Rank.Object, null))
+        public ScalarExpressionField() : base(new Nomen("Field From Expression", "Create a scalar field out of an x, y, and z coordinate expression.", "Vector", "Field", 6, Rank.Normal, null))
         {
         }
         
@@ -35,7 +35,7 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Expression", "Ex", "Scalar value as an expression of x, y, and z variables.", Access.Item, Requirement.Required).Set("cos(x) + cos(y)");
+            inputs.AddText("Expression", "Ex", "Scalar value as an expression of x, y, and z variables.", Access.Item, Requirement.MustExist).Set("cos(x) + cos(y)");
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -4,7 +4,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Parameters.Specialized;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.Types;
@@ -26,7 +25,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class ScalarNoise : Component
     {
-        public ScalarNoise() : base(new Nomen("Scalar Noise", "Create a scalar noise field based on simplex noise.", "Vector", "Field", 2, Rank.Object, null))
+        public ScalarNoise() : base(new Nomen("Scalar Noise", "Create a scalar noise field based on simplex noise.", "Vector", "Field", 2, Rank.Normal, null))
         {
         }
         
@@ -36,18 +35,18 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPlane("Origin Plane", "Pl", "Origin and orientation of noise.", Access.Item, Requirement.Required).Set(Plane.WorldXY);
+            inputs.AddPlane("Origin Plane", "Pl", "Origin and orientation of noise.", Access.Item, Requirement.MustExist).Set(Plane.WorldXY);
             // Slider allows zero octaves; the library field decides what that yields.
-            inputs.AddInteger("Octaves", "Oc", "Number of superimposed noise octaves.", new UiInteger(2, 0, 8), Access.Item, Requirement.Required);
-            inputs.AddNumber("Minimum", "Mn", "Lowest noise value.", Access.Item, Requirement.Required).Set(0.0);
-            inputs.AddNumber("Maximum", "Mx", "Highest noise value.", Access.Item, Requirement.Required).Set(1.0);
+            inputs.AddInteger("Octaves", "Oc", "Number of superimposed noise octaves.", new UiInteger(2, 0, 8), Access.Item, Requirement.MustExist);
+            inputs.AddNumber("Minimum", "Mn", "Lowest noise value.", Access.Item, Requirement.MustExist).Set(0.0);
+            inputs.AddNumber("Maximum", "Mx", "Highest noise value.", Access.Item, Requirement.MustExist).Set(1.0);
             // Each octave scales the previous amplitude by this factor, e.g. 0.5 gives layer
             // amplitudes 1, 0.5, 0.25.
-            inputs.AddNumber("Amplitude Decay", "Ad", "Decay factor for the amplitude in each layer.", new UiNumber(3, 0.5m, 0m, 1m), Access.Item, Requirement.Required);
-            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.Required).Set(1.0);
+            inputs.AddNumber("Amplitude Decay", "Ad", "Decay factor for the amplitude in each layer.", new UiNumber(3, 0.5m, 0m, 1m), Access.Item, Requirement.MustExist);
+            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.MustExist).Set(1.0);
             // Each octave scales the previous wavelength by this factor, e.g. wavelength 1 and
             // decay 0.5 give 1, 0.5, 0.25.
-            inputs.AddNumber("Wavelength Decay", "Wd", "Decay factor for the wavelength in each layer.", new UiNumber(3, 0.5m, 0m, 1m), Access.Item, Requirement.Required);
+            inputs.AddNumber("Wavelength Decay", "Wd", "Decay factor for the wavelength in each layer.", new UiNumber(3, 0.5m, 0m, 1m), Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -25,7 +25,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class SimpleCurl2D : Component
     {
-        public SimpleCurl2D() : base(new Nomen("Simple Curl 2D", "Create a simple divergence-free vector field parallel to a plane, based on the curl of simplex noise.", "Vector", "Field", 2, Rank.Object, null))
+        public SimpleCurl2D() : base(new Nomen("Simple Curl 2D", "Create a simple divergence-free vector field parallel to a plane, based on the curl of simplex noise.", "Vector", "Field", 2, Rank.Normal, null))
         {
         }
         
@@ -35,9 +35,9 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPlane("Plane", "Pl", "Origin and orientation of noise. All vectors are parallel to this plane.", Access.Item, Requirement.Required).Set(Plane.WorldXY);
-            inputs.AddNumber("Amplitude", "Am", "Amplitude of noise.", Access.Item, Requirement.Required).Set(1.0);
-            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.Required).Set(1.0);
+            inputs.AddPlane("Plane", "Pl", "Origin and orientation of noise. All vectors are parallel to this plane.", Access.Item, Requirement.MustExist).Set(Plane.WorldXY);
+            inputs.AddNumber("Amplitude", "Am", "Amplitude of noise.", Access.Item, Requirement.MustExist).Set(1.0);
+            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.MustExist).Set(1.0);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -25,7 +25,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class SimpleCurl3D : Component
     {
-        public SimpleCurl3D() : base(new Nomen("Simple Curl 3D", "Create a simple divergence-free vector field based on the curl of simplex noise.", "Vector", "Field", 2, Rank.Object, null))
+        public SimpleCurl3D() : base(new Nomen("Simple Curl 3D", "Create a simple divergence-free vector field based on the curl of simplex noise.", "Vector", "Field", 2, Rank.Normal, null))
         {
         }
         
@@ -35,8 +35,8 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddNumber("Amplitude", "Am", "Amplitude of noise.", Access.Item, Requirement.Required).Set(1.0);
-            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.Required).Set(1.0);
+            inputs.AddNumber("Amplitude", "Am", "Amplitude of noise.", Access.Item, Requirement.MustExist).Set(1.0);
+            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.MustExist).Set(1.0);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -25,7 +25,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class SimpleScalarNoise : Component
     {
-        public SimpleScalarNoise() : base(new Nomen("Simple Scalar Noise", "Create a simple scalar field based on single-octave simplex noise.", "Vector", "Field", 2, Rank.Object, null))
+        public SimpleScalarNoise() : base(new Nomen("Simple Scalar Noise", "Create a simple scalar field based on single-octave simplex noise.", "Vector", "Field", 2, Rank.Normal, null))
         {
         }
         
@@ -35,9 +35,9 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddNumber("Minimum", "Mn", "Lowest noise value.", Access.Item, Requirement.Required).Set(0.0);
-            inputs.AddNumber("Maximum", "Mx", "Highest noise value.", Access.Item, Requirement.Required).Set(1.0);
-            inputs.AddNumber("Wavelength", "Wl", "Field wavelength.", Access.Item, Requirement.Required).Set(1.0);
+            inputs.AddNumber("Minimum", "Mn", "Lowest noise value.", Access.Item, Requirement.MustExist).Set(0.0);
+            inputs.AddNumber("Maximum", "Mx", "Highest noise value.", Access.Item, Requirement.MustExist).Set(1.0);
+            inputs.AddNumber("Wavelength", "Wl", "Field wavelength.", Access.Item, Requirement.MustExist).Set(1.0);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

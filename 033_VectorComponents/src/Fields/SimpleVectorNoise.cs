@@ -25,7 +25,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class SimpleVectorNoise : Component
     {
-        public SimpleVectorNoise() : base(new Nomen("Simple Vector Noise", "Create a simple vector field based on simplex noise.", "Vector", "Field", 2, Rank.Object, null))
+        public SimpleVectorNoise() : base(new Nomen("Simple Vector Noise", "Create a simple vector field based on simplex noise.", "Vector", "Field", 2, Rank.Normal, null))
         {
         }
         
@@ -35,8 +35,8 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddNumber("Amplitude", "Am", "Amplitude of noise.", Access.Item, Requirement.Required).Set(1.0);
-            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.Required).Set(1.0);
+            inputs.AddNumber("Amplitude", "Am", "Amplitude of noise.", Access.Item, Requirement.MustExist).Set(1.0);
+            inputs.AddNumber("Wavelength", "Wl", "Wavelength of strongest octave.", Access.Item, Requirement.MustExist).Set(1.0);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

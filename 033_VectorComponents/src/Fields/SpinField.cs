@@ -3,10 +3,8 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Parameters.Specialized;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
@@ -26,7 +24,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class SpinField : Component
     {
-        public SpinField() : base(new Nomen("Spin Field", "Create a vector spin field.", "Vector", "Field", 3, Rank.Object, null))
+        public SpinField() : base(new Nomen("Spin Field", "Create a vector spin field.", "Vector", "Field", 3, Rank.Normal, null))
         {
         }
         
@@ -36,10 +34,10 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPlane("Plane", "Pl", "Orientation and origin of spin vortex.", Access.Item, Requirement.Required).Set(Plane.WorldXY);
+            inputs.AddPlane("Plane", "Pl", "Orientation and origin of spin vortex.", Access.Item, Requirement.MustExist).Set(Plane.WorldXY);
             // Both falloffs default to the constant 1, giving uniform spin regardless of distance.
-            inputs.AddFunction("Radial Falloff", "Rf", "Angular falloff as a function of radial distance.", Access.Item, Requirement.Required).Set(1);
-            inputs.AddFunction("Perpendicular Falloff", "Pf", "Angular falloff as a function of perpendicular distance", Access.Item, Requirement.Required).Set(1);
+            inputs.AddFunction("Radial Falloff", "Rf", "Angular falloff as a function of radial distance.", Access.Item, Requirement.MustExist).Set(1);
+            inputs.AddFunction("Perpendicular Falloff", "Pf", "Angular falloff as a function of perpendicular distance", Access.Item, Requirement.MustExist).Set(1);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -9,7 +9,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
@@ -29,7 +28,7 @@ namespace VectorComponents.Fields
     [Author("ObleDor")]
     public sealed class ThinPlate2dField : Component
     {
-        public ThinPlate2dField() : base(new Nomen("Thin-Plate Field", "Create a field seeded by a limited number of known values at given locations. Samples are interpolated based on the surrounding known values.", "Vector", "Field", 1, Rank.Object, null))
+        public ThinPlate2dField() : base(new Nomen("Thin-Plate Field", "Create a field seeded by a limited number of known values at given locations. Samples are interpolated based on the surrounding known values.", "Vector", "Field", 1, Rank.Normal, null))
         {
         }
         
@@ -39,8 +38,8 @@ namespace VectorComponents.Fields
         
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddPoint("Points", "Pt", "Sample points.", Access.List, Requirement.Required).Set(new Point3d(0.0, 0.0, 0.0), new Point3d(1.0, 0.0, 0.0), new Point3d(1.0, 1.0, 0.0), new Point3d(2.0, 3.0, 0.0), new Point3d(1.0, 4.0, 0.0));
-            inputs.AddNumber("Values", "Vl", "Sample values.", Access.List, Requirement.Required).Set(0, 1.0, 2.0, 3.0, 4.0);
+            inputs.AddPoint("Points", "Pt", "Sample points.", Access.Twig, Requirement.MustExist).Set(new Point3d(0.0, 0.0, 0.0), new Point3d(1.0, 0.0, 0.0), new Point3d(1.0, 1.0, 0.0), new Point3d(2.0, 3.0, 0.0), new Point3d(1.0, 4.0, 0.0));
+            inputs.AddNumber("Values", "Vl", "Sample values.", Access.Twig, Requirement.MustExist).Set(0, 1.0, 2.0, 3.0, 4.0);
         }
         
         protected override void AddOutputs(OutputAdder outputs)

@@ -21,13 +21,7 @@ public sealed class ThinPlate3dField : Component
   public ThinPlate3dField() : base(
     new Nomen("Scalar Sample Field",
       "Create a field seeded by a limited number of known values at given locations. Samples" +
-      " are interpolated based on the surrounding known values.")
-    {
-      Category = "Vector",
-      SubCategory = "Field",
-      AxialOrder = 1,
-      RadialOrder = 21
-    })
+      " are interpolated based on the surrounding known values.", "Vector", "Field", 1, Rank.Normal))
   {
   }
 
@@ -39,7 +33,7 @@ public sealed class ThinPlate3dField : Component
   /// <inheritdoc />
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddPoint("Points", "Pt", "Sample points.", Access.List)
+    inputs.AddPoint("Points", "Pt", "Sample points.", Access.Twig)
       .Set(new Rhino.Geometry.Point3d[]
       {
         new(0.0, 0.0, 0.0),
@@ -49,7 +43,7 @@ public sealed class ThinPlate3dField : Component
         new(1.0, 4.0, 0.0)
       });
 
-    inputs.AddNumber("Values", "Vl", "Sample values.", Access.List)
+    inputs.AddNumber("Values", "Vl", "Sample values.", Access.Twig)
       .Set(new double[] { 0.0, 1.0, 2.0, 3.0, 4.0 });
   }
 

@@ -21,13 +21,7 @@ public sealed class ThinPlate3dVectorField : Component
   /// Create a 3d interpolation field out of unstructured vector samples.
   /// </summary>
   public ThinPlate3dVectorField() : base(
-    new Nomen("Vector Sample Field", "Create a 3D interpolation field out of unstructured vector samples.")
-    {
-      Category = "Vector",
-      SubCategory = "Field",
-      AxialOrder = 1,
-      RadialOrder = 21
-    })
+    new Nomen("Vector Sample Field", "Create a 3D interpolation field out of unstructured vector samples.", "Vector", "Field", 1, Rank.Normal))
   {
   }
 
@@ -39,8 +33,8 @@ public sealed class ThinPlate3dVectorField : Component
   /// <inheritdoc />
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddPoint("Points", "Pt", "Sample points. Can be omitted if all vectors have anchor meta data.", Access.List, Requirement.OptionalNull);
-    inputs.AddVector("Values", "Vl", "Sample values.", Access.List);
+    inputs.AddPoint("Points", "Pt", "Sample points. Can be omitted if all vectors have anchor meta data.", Access.Twig, Requirement.MayBeMissing);
+    inputs.AddVector("Values", "Vl", "Sample values.", Access.Twig);
   }
 
   /// <inheritdoc />

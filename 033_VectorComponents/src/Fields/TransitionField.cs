@@ -17,13 +17,7 @@ public sealed class TransitionField : Component
   /// Transition between two fields.
   /// </summary>
   public TransitionField() : base(
-    new Nomen("Transition Field", "Transition between two fields.")
-    {
-      Category = "Vector",
-      SubCategory = "Field",
-      AxialOrder = 5,
-      RadialOrder = 10
-    })
+    new Nomen("Transition Field", "Transition between two fields.", "Vector", "Field", 5, Rank.Obscure))
   {
   }
 

@@ -16,13 +16,7 @@ public sealed class VectorExpressionField : Component
   /// Create a field out of three number expressions.
   /// </summary>
   public VectorExpressionField() : base(
-    new Nomen("Field From Expressions", "Create a vector field out of x, y, and z coordinate expressions.")
-    {
-      Category = "Vector",
-      SubCategory = "Field",
-      AxialOrder = 6,
-      RadialOrder = 10
-    })
+    new Nomen("Field From Expressions", "Create a vector field out of x, y, and z coordinate expressions.", "Vector", "Field", 6, Rank.Obscure))
   {
   }
 
@@ -36,9 +30,9 @@ public sealed class VectorExpressionField : Component
   {
     // Each expression is optional; an empty or whitespace entry leaves that component as a null
     // expression.
-    inputs.AddText("X Expression", "Ex", "Vector field component in the world X direction.", Access.Item, Requirement.OptionalNull);
-    inputs.AddText("Y Expression", "Ey", "Vector field component in the world Y direction.", Access.Item, Requirement.OptionalNull);
-    inputs.AddText("Z Expression", "Ez", "Vector field component in the world Z direction.", Access.Item, Requirement.OptionalNull)
+    inputs.AddText("X Expression", "Ex", "Vector field component in the world X direction.", Access.Item, Requirement.MayBeMissing);
+    inputs.AddText("Y Expression", "Ey", "Vector field component in the world Y direction.", Access.Item, Requirement.MayBeMissing);
+    inputs.AddText("Z Expression", "Ez", "Vector field component in the world Z direction.", Access.Item, Requirement.MayBeMissing)
       .Set("sin(x) + sinc(y)");
   }
 

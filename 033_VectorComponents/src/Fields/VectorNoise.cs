@@ -16,13 +16,7 @@ public sealed class VectorNoise : Component
   /// Create a vector field based on simplex noise.
   /// </summary>
   public VectorNoise() : base(
-    new Nomen("Vector Noise", "Create a vector field based on simplex noise.")
-    {
-      Category = "Vector",
-      SubCategory = "Field",
-      AxialOrder = 2,
-      RadialOrder = 10
-    })
+    new Nomen("Vector Noise", "Create a vector field based on simplex noise.", "Vector", "Field", 2, Rank.Obscure))
   {
   }
 

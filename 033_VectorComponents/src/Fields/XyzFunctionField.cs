@@ -19,13 +19,7 @@ public sealed class XyzFunctionField : Component
   /// Create a cartesian field out of three number functions.
   /// </summary>
   public XyzFunctionField() : base(
-    new Nomen("Field From Functions", "Create a field out of x, y, and z coordinate functions.")
-    {
-      Category = "Vector",
-      SubCategory = "Field",
-      AxialOrder = 6,
-      RadialOrder = 10
-    })
+    new Nomen("Field From Functions", "Create a field out of x, y, and z coordinate functions.", "Vector", "Field", 6, Rank.Obscure))
   {
   }
 

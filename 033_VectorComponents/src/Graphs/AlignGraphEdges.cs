@@ -15,7 +15,7 @@ namespace VectorComponents.Graphs
     [Author("ObleDor")]
     public sealed class AlignGraphEdges : Component
     {
-        public AlignGraphEdges() : base(new Nomen("Align Graph Edges", "Align the edges in a graph to follow a vector field.", "Mesh", "Graph", x: 100, Rank.Ternary)) { }
+        public AlignGraphEdges() : base(new Nomen("Align Graph Edges", "Align the edges in a graph to follow a vector field.", "Mesh", "Graph", 100, Rank.Obscure)) { }
         public AlignGraphEdges(GrasshopperIO.IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)

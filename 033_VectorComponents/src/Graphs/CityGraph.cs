@@ -22,7 +22,7 @@ namespace VectorComponents.Graphs
     [Author("ObleDor")]
     public sealed class CityGraph : Component, IPinCushion
     {
-        public CityGraph() : base(new Nomen("Dutch City Graph", "Create the car road network of a few Dutch cities. The data for these are offline.", "Mesh", "Graph", x: 20, Rank.Ternary)) { }
+        public CityGraph() : base(new Nomen("Dutch City Graph", "Create the car road network of a few Dutch cities. The data for these are offline.", "Mesh", "Graph", 20, Rank.Obscure)) { }
         public CityGraph(GrasshopperIO.IReader reader) : base(reader) { }
 
         IEnumerable<Guid> IPinCushion.SupportedPins { get { yield return UnitSystemPin.Id; } }
@@ -48,7 +48,7 @@ namespace VectorComponents.Graphs
 
             // s converts the stored metre coordinates into the document's units, and is applied to
             // Z as well.
-            access.GetUnitScaling(UnitSystem.Meters, out double s);
+            access.GetUnitScaling(Rhino.UnitSystem.Meters, out double s);
 
             MiniGraph net = Load(city);
 
@@ -103,7 +103,7 @@ namespace VectorComponents.Graphs
                 edges[i] = new Edge(net.A[i], net.B[i], !net.OneWay[i], metaDatas.Add(attributes));
             }
 
-            access.SetItem(0, new Graph(new Nodes(nodes), new Edges(edges, metaDatas.ToArray())));
+            access.SetItem(0, new Graph(new Nodes(nodes, null), new Edges(edges, metaDatas.ToArray())));
         }
 
         static MiniGraph Load(RoadNetworkCity area)

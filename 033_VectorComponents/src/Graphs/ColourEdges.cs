@@ -17,13 +17,13 @@ namespace VectorComponents.Graphs
     [Author("ObleDor")]
     public sealed class ColourEdges : Component
     {
-        public ColourEdges() : base(new Nomen("Colour Edges", "Assign colours to graph edges based on a gradient and an edge metric.", "Mesh", "Graph", x: 110, Rank.Ternary)) { }
+        public ColourEdges() : base(new Nomen("Colour Edges", "Assign colours to graph edges based on a gradient and an edge metric.", "Mesh", "Graph", 110, Rank.Obscure)) { }
         public ColourEdges(GrasshopperIO.IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGraph("Graph", "Gf", "Graph to colour.");
-            inputs.AddNumber("Metric", "Mt", "Per-edge values to use for colouring.", Access.List);
+            inputs.AddNumber("Metric", "Mt", "Per-edge values to use for colouring.", Access.Twig);
             inputs.AddGradient("Gradient", "Gr", "Gradient to apply.").Set(StandardGradients.Matter.WithAutomaticLimits());
         }
 
@@ -92,7 +92,7 @@ namespace VectorComponents.Graphs
 
                     // Edges with a null metric, or a value the gradient cannot colour, keep their
                     // original metadata without a colour.
-                    if (metric.NullAt(i) || !gradient.ColourAt(metric.ItemAt(i), ref colour))
+                    if (metric.NullAt(i) || !gradient.ColourAt(metric.ItemAt(i), out colour))
                     {
                         // Every edge gets its own metadata entry, so the attribute indices match
                         // the new MetaDataList rather than the old one.

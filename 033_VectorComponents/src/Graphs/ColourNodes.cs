@@ -17,13 +17,13 @@ namespace VectorComponents.Graphs
     [Author("ObleDor")]
     public sealed class ColourNodes : Component
     {
-        public ColourNodes() : base(new Nomen("Colour Nodes", "Assign colours to graph nodes based on a gradient and a node metric.", "Mesh", "Graph", x: 110, Rank.Ternary)) { }
+        public ColourNodes() : base(new Nomen("Colour Nodes", "Assign colours to graph nodes based on a gradient and a node metric.", "Mesh", "Graph", 110, Rank.Obscure)) { }
         public ColourNodes(GrasshopperIO.IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGraph("Graph", "Gf", "Graph to colour.");
-            inputs.AddNumber("Metric", "Mt", "Per-node values to use for colouring.", Access.List);
+            inputs.AddNumber("Metric", "Mt", "Per-node values to use for colouring.", Access.Twig);
             inputs.AddGradient("Gradient", "Gr", "Gradient to apply.").Set(StandardGradients.Matter.WithAutomaticLimits());
         }
 
@@ -92,7 +92,7 @@ namespace VectorComponents.Graphs
 
                     // Nodes with a null metric, or a value the gradient cannot colour, keep their
                     // original metadata without a colour.
-                    if (metric.NullAt(i) || !gradient.ColourAt(metric.ItemAt(i), ref colour))
+                    if (metric.NullAt(i) || !gradient.ColourAt(metric.ItemAt(i), out colour))
                     {
                         // Each node's metadata is copied into a new list, so node attribute
                         // indices refer to it and not to the old list.

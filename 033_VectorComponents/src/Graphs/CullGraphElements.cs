@@ -23,7 +23,7 @@ namespace VectorComponents.Graphs
         // Methods:
         public CullGraphElements() : base(new GN(
             "Cull Graph", "Cull nodes and edges from a graph.",
-            "Mesh", "Graph", 200, G.UI.Rank.Exp10))
+            "Mesh", "Graph", 200, G.UI.Rank.Normal))
         {
             // No more initialization required.
         }
@@ -36,11 +36,11 @@ namespace VectorComponents.Graphs
         protected override void AddInputs(G.Components.InputAdder inputs)
         {
             inputs.AddGraph("Graph", "Gf", "Graph to modify.",
-                G.Parameters.Access.Item, G.Parameters.Requirement.Required);
+                G.Parameters.Access.Item, G.Parameters.Requirement.MustExist);
             inputs.AddIndex("Node Indices", "Nx", "Indices of nodes to cull.",
-                G.Parameters.Access.List, G.Parameters.Requirement.Optional);
+                G.Parameters.Access.Twig, G.Parameters.Requirement.MayBeMissing);
             inputs.AddIndex("Edge Indices", "Ex", "Indices of edges to cull.",
-                G.Parameters.Access.List, G.Parameters.Requirement.Optional);
+                G.Parameters.Access.Twig, G.Parameters.Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(G.Components.OutputAdder outputs)

@@ -23,7 +23,7 @@ namespace VectorComponents.Graphs
         // Methods:
         public DissectGraph() : base(new GN(
             "Dissect Graph", "Extract all nodes and edges that make up a graph.",
-            "Mesh", "Graph", 200, G.UI.Rank.Exp10))
+            "Mesh", "Graph", 200, G.UI.Rank.Normal))
         {
             // No more initialization required.
         }

@@ -20,7 +20,7 @@ namespace VectorComponents.Graphs
         // Methods:
         public DissectGraphMeta() : base(new GN(
             "Dissect Graph Meta", "Extract all node and edge meta data that make up a graph.",
-            "Mesh", "Graph", 200, G.UI.Rank.Exp10))
+            "Mesh", "Graph", 200, G.UI.Rank.Normal))
         {
             // No more initialization required.
         }

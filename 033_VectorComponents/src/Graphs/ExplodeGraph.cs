@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -15,7 +14,7 @@ namespace VectorComponents.Graphs
     /// Splits one graph into its disjoint subgraphs and outputs them as a list, one item per
     /// connected part.
     /// </summary>
-    [Io("00000000-8d7b-4f57-b862-0d1de7b6f029")]
+    [IoId("00000000-8d7b-4f57-b862-0d1de7b6f029")]
     [Author("ObleDor")]
     public sealed class ExplodeGraph : Component
     {
@@ -35,7 +34,7 @@ namespace VectorComponents.Graphs
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            _ = outputs.AddGraph("Sub Graphs", "Sg", "All disjoint subgraphs making up the input graph.", Access.List);
+            _ = outputs.AddGraph("Sub Graphs", "Sg", "All disjoint subgraphs making up the input graph.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -4,7 +4,6 @@ using System.Linq;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -19,7 +18,7 @@ namespace VectorComponents.Graphs
     /// Finds the cheapest route between two node indices, using costs built from the user's
     /// variable, edge and node expressions.
     /// </summary>
-    [Io("00000000-417e-4f6a-bee9-6461879d380a")]
+    [IoId("00000000-417e-4f6a-bee9-6461879d380a")]
     [Author("ObleDor")]
     public sealed class FindRoute : ModularComponent
     {
@@ -47,9 +46,9 @@ namespace VectorComponents.Graphs
         {
             _ = outputs.AddPolyline("Route", "Rt", "Polyline through the nodes of the cheapest route.", "Route", OpenColor.Teal6, Access.Item);
             _ = outputs.AddNumber("Cost", "Cs", "Total cost of the cheapest route.", "Route", OpenColor.Teal7, Access.Item);
-            _ = outputs.AddHiddenInteger("Nodes", "Nd", "Indices of the nodes along the route.", "Steps", OpenColor.Indigo5, Access.List);
-            _ = outputs.AddHiddenInteger("Edges", "Ed", "Indices of the edges along the route.", "Steps", OpenColor.Indigo6, Access.List);
-            _ = outputs.AddHiddenNumber("Arrivals", "Ar", "Accumulated cost on arrival at each node along the route.", "Steps", OpenColor.Indigo7, Access.List);
+            _ = outputs.AddHiddenInteger("Nodes", "Nd", "Indices of the nodes along the route.", "Steps", OpenColor.Indigo5, Access.Twig);
+            _ = outputs.AddHiddenInteger("Edges", "Ed", "Indices of the edges along the route.", "Steps", OpenColor.Indigo6, Access.Twig);
+            _ = outputs.AddHiddenNumber("Arrivals", "Ar", "Accumulated cost on arrival at each node along the route.", "Steps", OpenColor.Indigo7, Access.Twig);
         }
 
         /// <summary>
@@ -61,7 +60,7 @@ namespace VectorComponents.Graphs
             // Variables, edge and node expressions must stay in this order, because Process in
             // both components reads them by position.
             TextParameter variables = inputs.AddHiddenText("Variables", "Vr", "Variable declarations of the form 'name = Meta.Name ?? fallback', one per line.",
-                                                           "Costs", OpenColor.Orange5, Access.List, Requirement.MayBeMissing);
+                                                           "Costs", OpenColor.Orange5, Access.Twig, Requirement.MayBeMissing);
 
             TextParameter edgeExpression = inputs.AddHiddenText("Edge Expression", "Ex", "Expression for the cost of travelling an edge. Built-in variables are `length`, `run`, `rise`, `grade` and `inf`.",
                                                                 "Costs", OpenColor.Yellow7, Access.Item, Requirement.MayBeMissing);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Graphs;
@@ -15,7 +14,7 @@ namespace VectorComponents.Graphs
     /// Connects every input point to every other point. With n points this gives n(n-1)/2 edges, so
     /// 11 points give 55 edges.
     /// </summary>
-    [Io("00000000-439b-483d-85ae-55aaf36339d1")]
+    [IoId("00000000-439b-483d-85ae-55aaf36339d1")]
     [Author("ObleDor")]
     public sealed class GraphComplete : Component
     {
@@ -40,7 +39,7 @@ namespace VectorComponents.Graphs
                 points[i] = new Point3d(5 * Math.Cos(a), 5 * Math.Sin(a), 0);
             }
 
-            _ = inputs.AddPoint("Points", "Pt", "Graph nodes to connect.", Access.List).Set(points);
+            _ = inputs.AddPoint("Points", "Pt", "Graph nodes to connect.", Access.Twig).Set(points);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Graphs;
@@ -16,7 +15,7 @@ namespace VectorComponents.Graphs
     /// Reports the cost of each edge in both directions and, when a start node is given, the
     /// cheapest cost of reaching every node.
     /// </summary>
-    [Io("00000000-db2e-4bb8-88b4-706e81434291")]
+    [IoId("00000000-db2e-4bb8-88b4-706e81434291")]
     [Author("ObleDor")]
     public sealed class GraphCosts : ModularComponent
     {
@@ -42,13 +41,13 @@ namespace VectorComponents.Graphs
         protected override void AddOutputs(ModularOutputAdder outputs)
         {
             _ = outputs.AddNumber("Node Costs", "Nc", "Cheapest cost of reaching each node from the start node, or null for unreachable nodes.",
-                                  "Nodes", Grasshopper2.Eto.Drawing.OpenColor.Teal6, Access.List);
+                                  "Nodes", Grasshopper2.Eto.Drawing.OpenColor.Teal6, Access.Twig);
 
             _ = outputs.AddNumber("Edge Costs", "Ec", "Cost of travelling each edge from its start to its end node, null for impassable edges.",
-                                  "Edges", Grasshopper2.Eto.Drawing.OpenColor.Cyan5, Access.List);
+                                  "Edges", Grasshopper2.Eto.Drawing.OpenColor.Cyan5, Access.Twig);
 
             _ = outputs.AddHiddenNumber("Reverse Costs", "Rc", "Cost of travelling each edge from its end to its start node, null for one-way and impassable edges.",
-                                        "Edges", Grasshopper2.Eto.Drawing.OpenColor.Cyan6, Access.List);
+                                        "Edges", Grasshopper2.Eto.Drawing.OpenColor.Cyan6, Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Graphs;
@@ -16,7 +15,7 @@ namespace VectorComponents.Graphs
     /// Looks up nodes and edges by index and returns their points, lines and two-way flags,
     /// carrying each element's meta data.
     /// </summary>
-    [Io("00000000-76cb-4456-8f3d-0be7101011ec")]
+    [IoId("00000000-76cb-4456-8f3d-0be7101011ec")]
     [Author("ObleDor")]
     public sealed class GraphElement : Component
     {
@@ -34,15 +33,15 @@ namespace VectorComponents.Graphs
             _ = inputs.AddGraph("Graph", "Gf", "Graph to examine.", Access.Item);
             // Both index inputs default to element 0, so a graph connected to the component shows
             // its first node and edge straight away.
-            _ = inputs.AddIndex("Node Indices", "Nx", "Indices of nodes to retrieve.", Access.List, Requirement.MayBeMissing).Set(new[] { 0 });
-            _ = inputs.AddIndex("Edge Indices", "Ex", "Indices of edges to retrieve.", Access.List, Requirement.MayBeMissing).Set(new[] { 0 });
+            _ = inputs.AddIndex("Node Indices", "Nx", "Indices of nodes to retrieve.", Access.Twig, Requirement.MayBeMissing).Set(new[] { 0 });
+            _ = inputs.AddIndex("Edge Indices", "Ex", "Indices of edges to retrieve.", Access.Twig, Requirement.MayBeMissing).Set(new[] { 0 });
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            _ = outputs.AddPoint("Nodes", "Pt", "Points coincident with indexed graph nodes.", Access.List);
-            _ = outputs.AddLine("Edges", "Ln", "Lines coincident with indexed graph edges.", Access.List);
-            _ = outputs.AddBoolean("Two-Way", "2W", "True for two-way edges, false for one-way edges.", Access.List);
+            _ = outputs.AddPoint("Nodes", "Pt", "Points coincident with indexed graph nodes.", Access.Twig);
+            _ = outputs.AddLine("Edges", "Ln", "Lines coincident with indexed graph edges.", Access.Twig);
+            _ = outputs.AddBoolean("Two-Way", "2W", "True for two-way edges, false for one-way edges.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

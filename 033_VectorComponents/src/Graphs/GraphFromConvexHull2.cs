@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Components;
-using Grasshopper2.Components.Views;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -19,7 +17,7 @@ namespace VectorComponents.Graphs
     /// Builds a graph from the 2D convex hull of the points, optionally connecting interior points,
     /// with separate meta data for hull and interior elements.
     /// </summary>
-    [Io("00000000-df91-4c69-a8ab-a8d486a1d610")]
+    [IoId("00000000-df91-4c69-a8ab-a8d486a1d610")]
     [Author("ObleDor")]
     public sealed class GraphFromConvexHull2 : ModularComponent
     {
@@ -44,7 +42,7 @@ namespace VectorComponents.Graphs
                 points[i] = new Point3d(ax[i], ay[i], 0);
             }
 
-            _ = inputs.RegularAdder.AddPoint("Points", "Pt", "Points for graph.", Access.List).Set(points);
+            _ = inputs.RegularAdder.AddPoint("Points", "Pt", "Points for graph.", Access.Twig).Set(points);
             _ = inputs.RegularAdder.AddBoolean("Connect Interior", "Cn", "If true, points on the interior of the hull are connected as well.", Access.Item).Set(true);
 
             // The hidden meta data inputs sit at indices 2 to 5, in the order hull nodes, hull

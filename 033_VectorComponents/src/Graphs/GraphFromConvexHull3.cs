@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Components;
-using Grasshopper2.Components.Views;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Primitives;
 using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types.Random;
 using GrasshopperIO;
@@ -21,7 +18,7 @@ namespace VectorComponents.Graphs
     /// Builds a graph from the 3D convex hull of the points, optionally connecting interior points,
     /// with separate meta data for hull and interior elements.
     /// </summary>
-    [Io("00000000-2389-4a2e-9c5c-dd11e8914966")]
+    [IoId("00000000-2389-4a2e-9c5c-dd11e8914966")]
     [Author("ObleDor")]
     public sealed class GraphFromConvexHull3 : Component
     {
@@ -46,7 +43,7 @@ namespace VectorComponents.Graphs
                 points[i] = new Point3d(random.NextDouble(-2, +2), random.NextDouble(-2, +2), random.NextDouble(-2, +2));
             }
 
-            _ = inputs.AddPoint("Points", "Pt", "Points for graph.", Access.List).Set(points);
+            _ = inputs.AddPoint("Points", "Pt", "Points for graph.", Access.Twig).Set(points);
             _ = inputs.AddBoolean("Connect Interior", "Cn", "If true, points on the interior of the hull are connected as well.", Access.Item).Set(true);
             _ = inputs.AddMetaData("Hull Nodes", "Hn", "Optional meta data to assign to nodes on the hull.", Access.Item, Requirement.MayBeMissing);
             _ = inputs.AddMetaData("Hull Edges", "He", "Optional meta data to assign to edges along the hull.", Access.Item, Requirement.MayBeMissing);

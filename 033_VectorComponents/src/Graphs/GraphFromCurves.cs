@@ -35,7 +35,7 @@ namespace VectorComponents.Graphs
 
     protected override void AddInputs(InputAdder inputs)
     {
-      var i1 = inputs.AddCurve("One-way Curves", "C1", "Curves which allow travel in their own direction only.", Access.List, Requirement.MayBeMissing);
+      var i1 = inputs.AddCurve("One-way Curves", "C1", "Curves which allow travel in their own direction only.", Access.Twig, Requirement.MayBeMissing);
       i1.Set(new IPear[]
       {
         Garden.Pear<Line>(new Line(new Point3d(-8.0, 0.0, 0.0), new Point3d(8.0, 0.0, 0.0))),
@@ -43,7 +43,7 @@ namespace VectorComponents.Graphs
         Garden.Pear<Line>(new Line(new Point3d(2.0, 7.0, 0.0), new Point3d(2.0, -7.0, 0.0))),
       });
 
-      var i2 = inputs.AddCurve("Two-way Curves", "C2", "Curves which allow travel in both directions.", Access.List, Requirement.MayBeMissing);
+      var i2 = inputs.AddCurve("Two-way Curves", "C2", "Curves which allow travel in both directions.", Access.Twig, Requirement.MayBeMissing);
       i2.Set(new IPear[]
       {
         Garden.Pear<Circle>(new Circle(Plane.WorldXY, 5.0)),
@@ -69,7 +69,7 @@ namespace VectorComponents.Graphs
     {
       access.GetITwig(0, out var owen);
       access.GetITwig(1, out var twen);
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
       if (!access.GetItem(2, out double app))
         app = 0.0;
       if (owen == null)
@@ -187,12 +187,12 @@ namespace VectorComponents.Graphs
 
             // Segments that shrink to a single node are dropped rather than kept as self-loops.
             if (fromIndex != toIndex)
-              edges.Add(new Edge(fromIndex, toIndex, !owens[i]));
+              edges.Add(new Edge(fromIndex, toIndex, !owens[i], -1));
           }
         }
       }
 
-      var graph = new Graph(new Nodes(nodes.ToArray()), new Edges(edges.ToArray()));
+      var graph = new Graph(new Nodes(nodes.ToArray(), null), new Edges(edges.ToArray(), null));
       access.SetItem(0, graph);
     }
 

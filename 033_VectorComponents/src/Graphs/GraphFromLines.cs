@@ -53,8 +53,8 @@ namespace VectorComponents.Graphs
         Garden.Pear<Line>(new Line(new Point3d(0.0, 2.0, 0.0), new Point3d(4.0, 2.0, 0.0))),
       };
 
-      inputs.AddLine("One-way Lines", "L1", "Lines which allow travel in their own direction only.", Access.List, Requirement.MayBeMissing).Set(owens);
-      inputs.AddLine("Two-way Lines", "L2", "Lines which allow travel in both directions.", Access.List, Requirement.MayBeMissing).Set(twen);
+      inputs.AddLine("One-way Lines", "L1", "Lines which allow travel in their own direction only.", Access.Twig, Requirement.MayBeMissing).Set(owens);
+      inputs.AddLine("Two-way Lines", "L2", "Lines which allow travel in both directions.", Access.Twig, Requirement.MayBeMissing).Set(twen);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -66,7 +66,7 @@ namespace VectorComponents.Graphs
     {
       access.GetTwig<Line>(0, out var owen);
       access.GetTwig<Line>(1, out var twen);
-      access.GetTolerance(out var tol);
+      access.GetTolerance(out double tol);
 
       var nodes = new List<Node>();
       var edgeX = new List<Edge>();
@@ -145,7 +145,7 @@ namespace VectorComponents.Graphs
         }
       }
 
-      var graph = new Graph(new Nodes(nodes.ToArray()), new Edges(edgeX.ToArray(), edgeMeta.ToArray()));
+      var graph = new Graph(new Nodes(nodes.ToArray(), null), new Edges(edgeX.ToArray(), edgeMeta.ToArray()));
       access.SetItem(0, graph);
     }
   }

@@ -48,7 +48,7 @@ namespace VectorComponents.Graphs
       for (int i = 0; i < pts.Length; ++i)
         pts[i] = new Point3d(as2[i] * Math.Cos(as1[i]), as2[i] * Math.Sin(as1[i]), 0.0);
 
-      var p = inputs.AddPoint("Points", "Pt", "Points to connect.", Access.List);
+      var p = inputs.AddPoint("Points", "Pt", "Points to connect.", Access.Twig);
       p.Set(pts);
       inputs.AddField("Group Size", "Gr", "Maximum number of connections per node.", new UiNumber(0, 5M, 1M, 20M), Access.Item);
       inputs.AddField("Minimum Radius", "R-", "Minimum search radius for neighbouring points.", new UiNumber(2, 0M, 0M, 100M), Access.Item);
@@ -117,7 +117,7 @@ namespace VectorComponents.Graphs
       foreach (var x in dupes)
       {
         // Pairs found from both ends become two-way edges.
-        var e = new Edge(x.A, x.B, true);
+        var e = new Edge(x.A, x.B, true, -1);
         graphEdges.Add(e);
       }
       // Leaves only pairs found from one end, which become one-way edges from the searching point
@@ -125,11 +125,11 @@ namespace VectorComponents.Graphs
       uniques.ExceptWith(dupes);
       foreach (var x in uniques)
       {
-        var e = new Edge(x.A, x.B, false);
+        var e = new Edge(x.A, x.B, false, -1);
         graphEdges.Add(e);
       }
 
-      var graph = new Graph(new Nodes(graphNodes.ToArray(), nodeMetas.ToArray()), new Edges(graphEdges.ToArray()));
+      var graph = new Graph(new Nodes(graphNodes.ToArray(), nodeMetas.ToArray()), new Edges(graphEdges.ToArray(), null));
       access.SetItem(0, graph);
     }
 

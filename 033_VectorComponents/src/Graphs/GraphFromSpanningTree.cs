@@ -38,7 +38,7 @@ namespace VectorComponents.Graphs
                 p[i] = new Point3d(xi, yi, 0.0);
             }
 
-            inputs.AddPoint("Points", "Pt", "Points representing graph nodes to connect.", Access.List, Requirement.Required).Set(p);
+            inputs.AddPoint("Points", "Pt", "Points representing graph nodes to connect.", Access.Twig, Requirement.MustExist).Set(p);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -32,16 +32,16 @@ namespace VectorComponents.Graphs
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGraph("Graph", "Gf", "Graph to operate on.", Access.Item, Requirement.Required);
-            inputs.AddEnum<Metric>("Metric", "Mt", "Metric to apply.", Metric.NodeValence, Access.Item, Requirement.Required);
+            inputs.AddGraph("Graph", "Gf", "Graph to operate on.", Access.Item, Requirement.MustExist);
+            inputs.AddEnum<Metric>("Metric", "Mt", "Metric to apply.", Metric.NodeValence, Access.Item, Requirement.MustExist);
 
-            inputs.AddGradient("Gradient", "Gr", "Optional gradient used to assign the metric values to the graph elements.", Access.Item, Requirement.Optional).Set(StandardGradients.Matter.WithAutomaticLimits(true, true));
+            inputs.AddGradient("Gradient", "Gr", "Optional gradient used to assign the metric values to the graph elements.", Access.Item, Requirement.MayBeMissing).Set(StandardGradients.Matter.WithAutomaticLimits(true, true));
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddGraph("Graph", "Gf", "Graph with modified node or edge meta data when the gradient input is set.", Access.Item);
-            outputs.AddGeneric("Values", "Vl", "Measured or computed values for the given metric.", Access.List);
+            outputs.AddGeneric("Values", "Vl", "Measured or computed values for the given metric.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -6,7 +6,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Data;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types;
@@ -30,8 +30,8 @@ namespace VectorComponents.Graphs
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGraph("Graph", "Gf", "Graph to search.", Access.Item, Requirement.Required);
-            inputs.AddPoint("Point", "Pt", "Point for nearest node search.", Access.Item, Requirement.Required).Set(Point3d.Origin);
+            inputs.AddGraph("Graph", "Gf", "Graph to search.", Access.Item, Requirement.MustExist);
+            inputs.AddPoint("Point", "Pt", "Point for nearest node search.", Access.Item, Requirement.MustExist).Set(Point3d.Origin);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -6,7 +6,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Data;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Graphs;
 using Grasshopper2.Types;
@@ -30,18 +30,18 @@ namespace VectorComponents.Graphs
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGraph("Graph", "Gf", "Graph to examine.", Access.Item, Requirement.Required);
-            inputs.AddPoint("Point", "Pt", "Point for nearest node search.", Access.Item, Requirement.Required).Set(Point3d.Origin);
+            inputs.AddGraph("Graph", "Gf", "Graph to examine.", Access.Item, Requirement.MustExist);
+            inputs.AddPoint("Point", "Pt", "Point for nearest node search.", Access.Item, Requirement.MustExist).Set(Point3d.Origin);
             // Group count is restricted in the interface to the range 1 to 100.
-            inputs.AddInteger("Group", "Gr", "Number of nearest points to include in the results.", new UiInteger(1, 1, 100), Access.Item, Requirement.Required);
+            inputs.AddInteger("Group", "Gr", "Number of nearest points to include in the results.", new UiInteger(1, 1, 100), Access.Item, Requirement.MustExist);
 
-            inputs.AddInterval("Radius", "Rd", "Optional search radius limits around point.", Access.Item, Requirement.Optional);
+            inputs.AddInterval("Radius", "Rd", "Optional search radius limits around point.", Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Nodes", "Ns", "Indices of nearest nodes.", Access.List);
-            outputs.AddNumber("Distances", "Ds", "Distances from the point to each nearest node.", Access.List);
+            outputs.AddInteger("Nodes", "Ns", "Indices of nearest nodes.", Access.Twig);
+            outputs.AddNumber("Distances", "Ds", "Distances from the point to each nearest node.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -77,8 +77,8 @@ public sealed class GraphSetMeta : Component, IPinCushion
       switch (mt)
       {
         case GraphMetaOverwrite.Full: toAssign = newData; break;
-        case GraphMetaOverwrite.Hard: toAssign = MetaData.Merge(MergeBehaviour.NoDuplicates, newData, origData); break;
-        case GraphMetaOverwrite.Soft: toAssign = MetaData.Merge(MergeBehaviour.NoDuplicates, origData, newData); break;
+        case GraphMetaOverwrite.Hard: toAssign = MetaData.Merge(MergeBehaviour.Keep, newData, origData); break;
+        case GraphMetaOverwrite.Soft: toAssign = MetaData.Merge(MergeBehaviour.Keep, origData, newData); break;
       }
 
       // An enum value outside the three cases leaves toAssign null, and null is added as it
@@ -99,8 +99,8 @@ public sealed class GraphSetMeta : Component, IPinCushion
       switch (mt)
       {
         case GraphMetaOverwrite.Full: toAssign = newData; break;
-        case GraphMetaOverwrite.Hard: toAssign = MetaData.Merge(MergeBehaviour.NoDuplicates, newData, origData); break;
-        case GraphMetaOverwrite.Soft: toAssign = MetaData.Merge(MergeBehaviour.NoDuplicates, origData, newData); break;
+        case GraphMetaOverwrite.Hard: toAssign = MetaData.Merge(MergeBehaviour.Keep, newData, origData); break;
+        case GraphMetaOverwrite.Soft: toAssign = MetaData.Merge(MergeBehaviour.Keep, origData, newData); break;
       }
 
       attributes = edgeAttributes.Add(toAssign);

@@ -131,7 +131,7 @@ public sealed class GraphStructureAttributes : ModularComponent
 
       Node oldNode = g.Nodes[n];
       // The structural data is passed first and the node's existing attributes second.
-      nodeMeta = MetaData.Merge(MergeBehaviour.NoDuplicates, nodeMeta, g.Nodes.Attributes(oldNode.Attributes));
+      nodeMeta = MetaData.Merge(MergeBehaviour.Keep, nodeMeta, g.Nodes.Attributes(oldNode.Attributes));
       nodes[n] = new Node(oldNode.Location, metaData.Add(nodeMeta));
     }
 
@@ -160,13 +160,13 @@ public sealed class GraphStructureAttributes : ModularComponent
         // edge between a chain node and a tip node receives tip data only.
         if (jointNodesMask[edge.A] || jointNodesMask[edge.B])
         {// Joint edge
-          edgeMeta = MetaData.Merge(MergeBehaviour.NoDuplicates, edgeMeta, jntEdges);
+          edgeMeta = MetaData.Merge(MergeBehaviour.Keep, edgeMeta, jntEdges);
         }
       }
 
       // Existing edge attributes are merged after the structural data, matching the order used for
       // nodes.
-      edgeMeta = MetaData.Merge(MergeBehaviour.NoDuplicates, edgeMeta, g.Edges.Attributes(edge.Attributes));
+      edgeMeta = MetaData.Merge(MergeBehaviour.Keep, edgeMeta, g.Edges.Attributes(edge.Attributes));
       // Endpoints and direction are copied unchanged, so only the attribute index differs from the
       // input edge.
       edges[e] = new Edge(edge.A, edge.B, edge.Bidirectional, edgeMetaData.Add(edgeMeta));

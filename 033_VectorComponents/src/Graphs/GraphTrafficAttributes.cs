@@ -69,7 +69,7 @@ namespace VectorComponents.Graphs
       fixer.AddHiddenMetaData("Dead-end Edges", "De", "Optional meta data to assign to one-way edges which lead into a sink. Layered over the one-way edge meta data.", "Edges", OpenColor.Blue3);
       fixer[9].CustomValues.Set("__icon", "NodeCulDeSac");
       fixer[10].CustomValues.Set("__icon", "EdgeDeadEnd");
-      Parameters.SortInputs(0, 1, 2, 3, 4, 6, 7, 9, 10, CulDeSacIndex, DeadEndIndex);
+      Parameters.SortInputs(new[] { 0, 1, 2, 3, 4, 6, 7, 9, 10, CulDeSacIndex, DeadEndIndex });
     }
 
     void RestoreLegacyVisibility(IReader reader)
@@ -110,7 +110,7 @@ namespace VectorComponents.Graphs
       access.GetItem(9, out MetaData? circuit);
       access.GetItem(10, out MetaData? branch);
 
-      var newNodes = new Node[graph.Nodes.Count];
+      var newNodes = new Grasshopper2.Types.Graphs.Node[graph.Nodes.Count];
       var metaList = new MetaDataList();
 
       var isCulDeSac = new bool[newNodes.Length];
@@ -130,12 +130,12 @@ namespace VectorComponents.Graphs
           isCulDeSac[i] = true;
         }
         else if (inDeg + outDeg == 0 && bthDeg == 1)
-          md = MetaData.Merge(MergeBehaviour.Override, culDeSac, transit);
+          md = MetaData.Merge(MergeBehaviour.Overwrite, culDeSac, transit);
         else
           md = transit;
         var originalNode = graph.Nodes[i];
-        md = MetaData.Merge(MergeBehaviour.Override, md, graph.Nodes.Attributes(originalNode.Attributes));
-        newNodes[i] = new Node(originalNode.Location, metaList.Add(md));
+        md = MetaData.Merge(MergeBehaviour.Overwrite, md, graph.Nodes.Attributes(originalNode.Attributes));
+        newNodes[i] = new Grasshopper2.Types.Graphs.Node(originalNode.Location, metaList.Add(md));
       }
 
       var newEdges = new Edge[graph.Edges.Count];
@@ -146,16 +146,16 @@ namespace VectorComponents.Graphs
         var edge = graph.Edges[i];
         var md = graph.Edges.Attributes(edge.Attributes);
         if (cycles.IsCircuitEdge(i))
-          md = MetaData.Merge(MergeBehaviour.Preserve, md, circuit);
+          md = MetaData.Merge(MergeBehaviour.Keep, md, circuit);
         else
-          md = MetaData.Merge(MergeBehaviour.Preserve, md, branch);
+          md = MetaData.Merge(MergeBehaviour.Keep, md, branch);
         if (edge.Bidirectional)
-          md = MetaData.Merge(MergeBehaviour.Preserve, md, bothWay);
+          md = MetaData.Merge(MergeBehaviour.Keep, md, bothWay);
         else
         {
-          md = MetaData.Merge(MergeBehaviour.Preserve, md, oneWay);
+          md = MetaData.Merge(MergeBehaviour.Keep, md, oneWay);
           if (isCulDeSac[edge.B])
-            md = MetaData.Merge(MergeBehaviour.Preserve, md, deadEnd);
+            md = MetaData.Merge(MergeBehaviour.Keep, md, deadEnd);
         }
 
         newEdges[i] = new Edge(edge.A, edge.B, edge.Bidirectional, edgeMeta.Add(md));

@@ -22,10 +22,10 @@ namespace VectorComponents.Graphs
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddBoolean("Vertical Offsets", "Vo", "Vertical pattern offsets.", Access.List)
+      inputs.AddBoolean("Vertical Offsets", "Vo", "Vertical pattern offsets.", Access.Twig)
         .Set(true, false, true, false, false, true, true, true, false, true);
 
-      inputs.AddBoolean("Horizontal Offsets", "Ho", "Horizontal pattern offsets.", Access.List)
+      inputs.AddBoolean("Horizontal Offsets", "Ho", "Horizontal pattern offsets.", Access.Twig)
         .Set(false, false, false, true, true, false, true, true, false, false);
     }
 
@@ -39,8 +39,8 @@ namespace VectorComponents.Graphs
       access.GetTwig(0, out Twig<bool> verticals);
       access.GetTwig(1, out Twig<bool> horizontals);
 
-      var vs = verticals.ToItemArray();
-      var hs = horizontals.ToItemArray();
+      var vs = verticals.ToItemArray(ToArrayMethod.Always);
+      var hs = horizontals.ToItemArray(ToArrayMethod.Always);
 
       var pts = new Point3d[vs.Length * hs.Length];
       var edges = new List<(int, int)>();

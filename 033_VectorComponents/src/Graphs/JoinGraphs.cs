@@ -28,7 +28,7 @@ namespace VectorComponents.Graphs
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGraph("Graphs", "Gf", "Graphs to join.", Access.List);
+      inputs.AddGraph("Graphs", "Gf", "Graphs to join.", Access.Twig);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -24,7 +24,7 @@ namespace VectorComponents.Graphs
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGraph("Graph", "Gf", "Graph to modify.", Access.Item);
-            var modifiers = (Parameter<int>)inputs.AddInteger("Modifiers", "Md", "List of graph modifier actions.", Access.List, Requirement.Required);
+            var modifiers = (Parameter<int>)inputs.AddInteger("Modifiers", "Md", "List of graph modifier actions.", Access.Twig, Requirement.MustExist);
             modifiers.Presets.AddEnum<GraphAction>();
         }
 

@@ -138,7 +138,7 @@ namespace VectorComponents.Graphs
             "Road Graph",
             "Download part of a national road network as a graph. " +
             "This component is in development, currently only the Netherlands and Finland are available.",
-            "Mesh", "Graph", 20, Rank.Sandbox)) { }
+            "Mesh", "Graph", 20, Rank.Obscure)) { }
 
         public RoadGraph(IReader reader) : base(reader) { }
 
@@ -202,7 +202,7 @@ namespace VectorComponents.Graphs
             outputs.RegularAdder.AddText("Attribution", "At", "Data sources used to create the graph.", Access.Twig);
 
             outputs.AddHiddenUvPoint("Centre", "Ce", "Centre of the area in national grid metres, which can be used as a Location.", "Location",
-              OpenColor.Teal6, Access.Item).Display = ObjectDisplay.Preview;
+              OpenColor.Teal6, Access.Item).Display = ObjectDisplay.Visible;
 
             outputs.AddHiddenMesh("Terrain", "Tr", "Terrain mesh of the area, available in the Netherlands when Elevation is not zero.", "Location",
               OpenColor.Teal7, Access.Item);
@@ -227,7 +227,7 @@ namespace VectorComponents.Graphs
             access.GetItem(7, out double tolerance);
             access.GetItem(8, out bool connected);
 
-            access.GetUnitScaling(UnitSystem.Meters, out double scale);
+            access.GetUnitScaling(Rhino.UnitSystem.Meters, out double scale);
 
             if (!RhinoApp.IsInternetAccessAllowed)
             {
@@ -398,7 +398,7 @@ namespace VectorComponents.Graphs
                     edges[i] = new Edge(graph.A[i], graph.B[i], !graph.OneWay[i], edgeMeta.Add(meta));
                 }
 
-                access.SetItem(0, new Graph(new Nodes(nodes), new Edges(edges, edgeMeta.ToArray())));
+                access.SetItem(0, new Graph(new Nodes(nodes, null), new Edges(edges, edgeMeta.ToArray())));
                 access.SetTwig(1, sources.Select(s => s.source).ToArray());
                 access.SetItem(CentreOutput, new Point2d(origin.x, origin.y));
                 access.SetTwig(LicenceOutput, sources.Select(s => s.licence).ToArray());
@@ -437,7 +437,7 @@ namespace VectorComponents.Graphs
                 // new value are recorded in one undo step.
                 var input = (IntegerParameter)Parameters.Input(CountryInput);
                 var undo = new Grasshopper2.Undo.ActionList();
-                undo.Add(new Grasshopper2.Undo.Actions.PersistentDataAction(input));
+                undo.Add(new Grasshopper2.Undo.Actions.PersistentDataAction(input, Guid.NewGuid()));
                 if (!ModularInputs.IsVisible(CountryInput)) ModularInputs.Show(CountryInput, undo);
                 input.Set((int)OptionFromCountry(country));
                 Document?.Undo.Do(new Grasshopper2.Undo.VerbNoun("Assign", "Country"), undo);
@@ -532,7 +532,7 @@ namespace VectorComponents.Graphs
                 }
 
                 country = resolved.Country;
-                origin = (Math.Round(resolved.Location.x), Math.Round(resolved.Location.y));
+                origin = (Math.Round(resolved.Location.X), Math.Round(resolved.Location.Y));
                 if (resolved.SearchSource != null) sources.Add(resolved.SearchSource.Value);
 
                 string why = resolved.Reason == null ? string.Empty
@@ -742,7 +742,7 @@ namespace VectorComponents.Graphs
 
         static GeoCache DiskCache
         {
-            get { return _diskCache ?? (_diskCache = new GeoCache(Path.Combine(Folders.LocalAppDataFolder, "Geodata Caches"))); }
+            get { return _diskCache ?? (_diskCache = new GeoCache(System.IO.Path.Combine(Folders.LocalAppDataFolder, "Geodata Caches"))); }
         }
 
         static (double west, double south, double east, double north, string key) Box(RoadCountry country, (double x, double y)[] boundary)
@@ -761,7 +761,7 @@ namespace VectorComponents.Graphs
 
         static GeoSettings Settings
         {
-            get { return _settings ?? (_settings = new GeoSettings(Path.Combine(Folders.LocalAppDataFolder, "Geodata Caches"))); }
+            get { return _settings ?? (_settings = new GeoSettings(System.IO.Path.Combine(Folders.LocalAppDataFolder, "Geodata Caches"))); }
         }
 
         MessageAction BrowseForSpeedData(RoadCountry country)
@@ -804,7 +804,7 @@ namespace VectorComponents.Graphs
 
             // The last write time is part of the key, so replacing the file at the same path makes
             // its cached speeds go stale.
-            return $"{Path.GetFullPath(path)} {File.GetLastWriteTimeUtc(path).Ticks}";
+            return $"{System.IO.Path.GetFullPath(path)} {File.GetLastWriteTimeUtc(path).Ticks}";
         }
 
         #endregion

@@ -6,17 +6,13 @@ using Rhino.Geometry;
 
 using GrasshopperIO;
 using Grasshopper2;
-using Grasshopper2.PluginInfo;
 using Grasshopper2.UI;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Parameters;
 using Grasshopper2.Components;
 
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Geometry;
 using Grasshopper2.Types.Graphs;
-using Grasshopper2.Types.Meshes;
 using Grasshopper2.Types.Shapes;
 
 namespace VectorComponents.Graphs
@@ -76,7 +72,7 @@ namespace VectorComponents.Graphs
                 var isContains = region.Contains(pt);
                 // Boundary points count as interior. Any other relation, including points off the
                 // region plane, goes to the exterior.
-                if (isContains == RegionRelation.CoplanarInside | isContains == RegionRelation.CoplanarOn | isContains == RegionRelation.PointOn)
+                if (isContains == RegionRelation.Inside | isContains == RegionRelation.OnOuter | isContains == RegionRelation.OnInner)
                 {
                     // An inside node is removed from the exterior graph.
                     removeEx[i] = true;

@@ -151,7 +151,7 @@ public readonly struct HyLine
         {
             if (arcB.IsValid)
             {
-                Intersection.ArcArc(arcA, arcB, ref intersectA, ref intersectB);
+                Intersection.ArcArc(arcA, arcB, out intersectA, out intersectB);
             }
             else
             {

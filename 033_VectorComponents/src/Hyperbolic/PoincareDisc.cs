@@ -19,13 +19,13 @@ namespace VectorComponents.Hyperbolic
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Shapes", "Sh", "Points, lines and other shapes to map.", Access.List, Requirement.Required);
+            inputs.AddGeneric("Shapes", "Sh", "Points, lines and other shapes to map.", Access.Twig, Requirement.MustExist);
             inputs.AddCircle("Disc", "Pd", "Outline of the Poincaré disc.").Set(new Circle(Plane.WorldXY, 10.0));
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Shapes", "Sh", "Mapped shapes.");
+            outputs.AddGeneric("Shapes", "Sh", "Mapped shapes.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

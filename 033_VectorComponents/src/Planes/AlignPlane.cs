@@ -19,13 +19,7 @@ public sealed class AlignPlane : Component
   /// Align a plane with a direction.
   /// </summary>
   public AlignPlane() : base(
-    new Nomen("Orient Plane", "Align a plane with a direction by minimally rotating one of its axes.")
-    {
-      Category = "Vector",
-      SubCategory = "Plane",
-      AxialOrder = 2,
-      RadialOrder = 10
-    })
+    new Nomen("Orient Plane", "Align a plane with a direction by minimally rotating one of its axes.", "Vector", "Plane", 2, Rank.Obscure))
   {
   }
 

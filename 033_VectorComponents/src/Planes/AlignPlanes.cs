@@ -22,13 +22,7 @@ public sealed class AlignPlanes : Component
   /// Align a plane with a direction.
   /// </summary>
   public AlignPlanes() : base(
-    new Nomen("Align Planes", "Align a sequence of planes.")
-    {
-      Category = "Vector",
-      SubCategory = "Plane",
-      AxialOrder = 2,
-      RadialOrder = 10
-    })
+    new Nomen("Align Planes", "Align a sequence of planes.", "Vector", "Plane", 2, Rank.Obscure))
   {
   }
 
@@ -53,17 +47,17 @@ public sealed class AlignPlanes : Component
       p.Rotate(r.NextDouble(-0.5, 0.5), p.Normal);
       planes[i] = p;
     }
-    inputs.AddPlane("Planes", "Pl", "Planes to align.", Access.List)
+    inputs.AddPlane("Planes", "Pl", "Planes to align.", Access.Twig)
       .Set(planes);
-    inputs.AddPlane("Reference", "Rf", "Optional reference plane. If omitted, the first valid plane in the sequence is used.", Access.Item, Requirement.OptionalNull);
+    inputs.AddPlane("Reference", "Rf", "Optional reference plane. If omitted, the first valid plane in the sequence is used.", Access.Item, Requirement.MayBeMissing);
     inputs.AddEnum("Method", "Mt", "Alignment method.", PlaneAlignMethod.Serial);
   }
 
   /// <inheritdoc />
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPlane("Planes", "Pl", "Aligned planes.", Access.List);
-    outputs.AddAngle("Angles", "An", "Applied rotation angles.", Access.List);
+    outputs.AddPlane("Planes", "Pl", "Aligned planes.", Access.Twig);
+    outputs.AddAngle("Angles", "An", "Applied rotation angles.", Access.Twig);
   }
 
   /// <inheritdoc />

@@ -15,13 +15,7 @@ public sealed class DissectPlane : Component
   /// Dissect a plane into its component parts.
   /// </summary>
   public DissectPlane() : base(
-    new Nomen("Dissect Plane", "Dissect a plane into its component parts.")
-    {
-      Category = "Vector",
-      SubCategory = "Plane",
-      AxialOrder = 1,
-      RadialOrder = 21
-    })
+    new Nomen("Dissect Plane", "Dissect a plane into its component parts.", "Vector", "Plane", 1, Rank.Normal))
   {
   }
 

@@ -1,15 +1,10 @@
 using Grasshopper2;
-using Grasshopper2.Common;
 using Grasshopper2.Components;
-using Grasshopper2.Elements;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 using GrasshopperIO;
-using Grasshopper2.Components.Bases;
-using Grasshopper2.Doc.History;
 using Grasshopper2.Doc;
 using Grasshopper2.Undo.Actions;
-using GrasshopperIO.Reading;
 
 namespace VectorComponents.Planes
 {
@@ -27,7 +22,7 @@ namespace VectorComponents.Planes
     , "Vector"
     , "Plane"
     , 5
-    , Rank.Tertiary
+    , Rank.Obscure
     , null))
         {
         }

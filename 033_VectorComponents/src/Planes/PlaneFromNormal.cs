@@ -1,16 +1,11 @@
 using Grasshopper2;
-using Grasshopper2.Common;
 using Grasshopper2.Components;
-using Grasshopper2.Elements;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 using GrasshopperIO;
-using Grasshopper2.Components.Bases;
-using Grasshopper2.Doc.History;
 using Grasshopper2.Doc;
 using Grasshopper2.Undo.Actions;
 using Grasshopper2.Types.Fields;
-using GrasshopperIO.Reading;
 using VectorComponents;
 
 namespace VectorComponents.Planes
@@ -29,7 +24,7 @@ namespace VectorComponents.Planes
     , "Vector"
     , "Plane"
     , 1
-    , Rank.Primary
+    , Rank.Important
     , null))
         {
         }

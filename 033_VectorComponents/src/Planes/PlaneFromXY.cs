@@ -3,10 +3,8 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
-using Grasshopper2.Rhino;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Spatial;
 using Grasshopper2.Types.Numeric;
 using Rhino;
 using Rhino.Collections;
@@ -21,7 +19,7 @@ namespace VectorComponents.Planes
   [IoId("00000000-f1a6-46d4-a196-520f0985cd4f"), Author("ObleDor")]
   public sealed class PlaneFromXY : Component
   {
-    public PlaneFromXY() : base(new("Plane From Axes",
+    public PlaneFromXY() : base(new Nomen("Plane From Axes",
           "Create a plane out of an origin point and (X,Y) axis directions.",
           "Vector", "Plane"))
     { }

@@ -3,10 +3,8 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
-using Grasshopper2.Rhino;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Spatial;
 using Grasshopper2.Types.Numeric;
 using Rhino;
 using Rhino.Collections;
@@ -23,9 +21,9 @@ namespace VectorComponents.Planes
 
   public sealed class PlaneFromXZ : Component
   {
-    public PlaneFromXZ() : base(new("Plane From XZ",
+    public PlaneFromXZ() : base(new Nomen("Plane From XZ",
           "Create a plane out of an origin point and (X,Z) axis directions.",
-          "Vector", "Plane", rank:Rank.PlaneFromZ))
+          "Vector", "Plane", rank:Rank.Normal))
     { }
     public PlaneFromXZ(IReader reader) : base(reader) { }
 

@@ -3,10 +3,8 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
-using Grasshopper2.Rhino;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Spatial;
 using Grasshopper2.Types.Numeric;
 using Rhino;
 using Rhino.Collections;
@@ -23,9 +21,9 @@ namespace VectorComponents.Planes
 
   public sealed class PlaneFromYZ : Component
   {
-    public PlaneFromYZ() : base(new("Plane From YZ",
+    public PlaneFromYZ() : base(new Nomen("Plane From YZ",
           "Create a plane out of an origin point and (Y,Z) axis directions.",
-          "Vector", "Plane", rank:Rank.PlaneFromZ))
+          "Vector", "Plane", rank:Rank.Normal))
     { }
     public PlaneFromYZ(IReader reader) : base(reader) { }
 

@@ -3,10 +3,8 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
-using Grasshopper2.Rhino;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Spatial;
 using Grasshopper2.Types.Numeric;
 using Rhino;
 using Rhino.Collections;
@@ -22,9 +20,9 @@ namespace VectorComponents.Planes
   [IoId("00000000-a7a8-47e4-8283-5886f46e4db8"), Author("ObleDor")]
   public sealed class PlaneHesseNormal : Component
   {
-    public PlaneHesseNormal() : base(new("Plane Hesse Normal",
+    public PlaneHesseNormal() : base(new Nomen("Plane Hesse Normal",
           "Create a plane from Hesse Normal parameterisation.", "Vector", "Plane",
-          1, Rank.PlaneFromZ))
+          1, Rank.Normal))
     { }
     public PlaneHesseNormal(IReader reader) : base(reader) { }
 

@@ -5,11 +5,9 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
-using Grasshopper2.Rhino;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Spatial;
 using Grasshopper2.Types.Numeric;
 using Rhino;
 using Rhino.Collections;
@@ -35,9 +33,9 @@ namespace VectorComponents.Planes
   [IoId("00000000-d468-4bd8-b335-21a640bdd819"), Author("ObleDor")]
   public sealed class PlaneNPoints : Component
   {
-    public PlaneNPoints() : base(new("Plane N Points", 
+    public PlaneNPoints() : base(new Nomen("Plane N Points", 
           "Create a best fit plane through a cloud of points.", "Vector", "Plane",
-          1, Rank.PlaneFromZ))
+          1, Rank.Normal))
     { }
     public PlaneNPoints(IReader reader) : base(reader) { }
 
@@ -97,7 +95,7 @@ namespace VectorComponents.Planes
         return;
       }
       // An inconclusive fit produces no outputs, not only a warning.
-      if (result == PlaneFitResult.Inconclusive)
+      if (result == PlaneFitResult.Inaccurate)
       {
         access.AddWarning("Inconclusive Fit", "The plane fit was inconclusive.");
         return;

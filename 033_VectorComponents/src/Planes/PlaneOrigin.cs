@@ -2,10 +2,8 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
-using Grasshopper2.Rhino;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Spatial;
 using Grasshopper2.Types.Numeric;
 using Rhino;
 using Rhino.Collections;
@@ -17,9 +15,9 @@ namespace VectorComponents.Planes
   [IoId("00000000-b59b-4322-b73c-41b82b9dd64f"), Author("ObleDor")]
   public sealed class PlaneOrigin : Component
   {
-    public PlaneOrigin() : base(new("Plane Origin", 
+    public PlaneOrigin() : base(new Nomen("Plane Origin", 
           "Change the origin location of a plane.", "Vector", "Plane",
-          2, Rank.PlaneFromZ))
+          2, Rank.Normal))
     { }
     public PlaneOrigin(IReader reader) : base(reader) { }
 

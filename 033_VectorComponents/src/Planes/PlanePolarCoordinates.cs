@@ -4,10 +4,8 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
-using Grasshopper2.Rhino;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Spatial;
 using Grasshopper2.Types.Numeric;
 using Rhino;
 using Rhino.Collections;
@@ -19,9 +17,9 @@ namespace VectorComponents.Planes
     [IoId("00000000-cd71-4eab-87fd-21f831ab7e07"), Author("ObleDor")]
     public sealed class PlanePolarCoordinates : Component
     {
-        public PlanePolarCoordinates() : base(new("Plane Polar Coordinates",
+        public PlanePolarCoordinates() : base(new Nomen("Plane Polar Coordinates",
               "Compute the polar plane coordinates of a point in world space.", "Vector", "Plane",
-              3, Rank.PlaneFromZ))
+              3, Rank.Normal))
         { }
         public PlanePolarCoordinates(IReader reader) : base(reader) { }
 

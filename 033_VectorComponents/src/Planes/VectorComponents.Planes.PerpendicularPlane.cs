@@ -21,7 +21,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public PerpendicularPlane() : base(new Nomen("Perpendicular Plane", "Create a plane perpendicular to a given plane, using a line segment as a guide.", "Vector", "Plane", 1, Rank.Secondary))
+    public PerpendicularPlane() : base(new Nomen("Perpendicular Plane", "Create a plane perpendicular to a given plane, using a line segment as a guide.", "Vector", "Plane", 1, Rank.Normal))
     {
     }
 
@@ -33,10 +33,10 @@ namespace VectorComponents.Planes
     }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPlane("Plane", "Pl", "Input plane.", Access.Item, Requirement.Required).Set(
+      inputs.AddPlane("Plane", "Pl", "Input plane.", Access.Item, Requirement.MustExist).Set(
         Plane.WorldXY
         );
-      inputs.AddLine("Line", "Ln", "Guiding line.", Access.Item, Requirement.Required).Set(
+      inputs.AddLine("Line", "Ln", "Guiding line.", Access.Item, Requirement.MustExist).Set(
         new Line(0, 2, 0, 2, 0, 0)
         );
     }

@@ -19,7 +19,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public PlaneRotate() : base(new Nomen("Rotate Plane", "Rotate a plane about its normal vector.", "Vector", "Plane", 2, Rank.Main))
+    public PlaneRotate() : base(new Nomen("Rotate Plane", "Rotate a plane about its normal vector.", "Vector", "Plane", 2, Rank.Important))
     {
     }
 
@@ -32,9 +32,9 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.Required).
+      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.MustExist).
         Set(Rhino.Geometry.Plane.WorldXY);
-      inputs.AddAngle("Angle", "An", "Rotation angle.", Access.Item, Requirement.Required).
+      inputs.AddAngle("Angle", "An", "Rotation angle.", Access.Item, Requirement.MustExist).
         Set(Angle.FromDegrees(45));
     }
 

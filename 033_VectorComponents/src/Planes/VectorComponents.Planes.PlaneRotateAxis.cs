@@ -17,7 +17,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public PlaneRotateAxis() : base(new Nomen("Rotate Plane Axis", "Rotate a plane about a custom axis vector.", "Vector", "Plane", 2, Rank.Secondary))
+    public PlaneRotateAxis() : base(new Nomen("Rotate Plane Axis", "Rotate a plane about a custom axis vector.", "Vector", "Plane", 2, Rank.Normal))
     {
     }
 
@@ -30,11 +30,11 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.Required).
+      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.MustExist).
         Set(Rhino.Geometry.Plane.WorldXY);
-      inputs.AddVector("Axis", "Ax", "Rotation axis vector.", Access.Item, Requirement.Required).
+      inputs.AddVector("Axis", "Ax", "Rotation axis vector.", Access.Item, Requirement.MustExist).
         Set(new Rhino.Geometry.Vector3d(1, 1, 1));
-      inputs.AddAngle("Angle", "An", "Rotation angle.", Access.Item, Requirement.Required).
+      inputs.AddAngle("Angle", "An", "Rotation angle.", Access.Item, Requirement.MustExist).
         Set(Angle.FromDegrees(45));
     }
 

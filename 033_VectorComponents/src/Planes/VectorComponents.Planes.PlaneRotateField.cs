@@ -19,7 +19,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public PlaneRotateField() : base(new Nomen("Rotate Plane Field", "Rotate a plane to align with a field.", "Vector", "Plane", 2, Rank.Secondary))
+    public PlaneRotateField() : base(new Nomen("Rotate Plane Field", "Rotate a plane to align with a field.", "Vector", "Plane", 2, Rank.Normal))
     {
     }
 
@@ -32,11 +32,11 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.Required).
+      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.MustExist).
         Set(Rhino.Geometry.Plane.WorldXY);
-      inputs.AddField("Field", "Fl", "Rotation field.", Access.Item, Requirement.Required).
+      inputs.AddField("Field", "Fl", "Rotation field.", Access.Item, Requirement.MustExist).
         Set(new Rhino.Geometry.Vector3d(1, 1, 0));
-      inputs.AddBoolean("Rotate 3D", "3D", "Allow the plane to rotate freely. If false, the plane z-axis is used as the rotation axis.", Access.Item, Requirement.Required).
+      inputs.AddBoolean("Rotate 3D", "3D", "Allow the plane to rotate freely. If false, the plane z-axis is used as the rotation axis.", Access.Item, Requirement.MustExist).
         Set(false);
     }
 

@@ -19,7 +19,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public PlaneRotateX() : base(new Nomen("Rotate Plane X", "Rotate a plane about its x-axis vector.", "Vector", "Plane", 2, Rank.Secondary))
+    public PlaneRotateX() : base(new Nomen("Rotate Plane X", "Rotate a plane about its x-axis vector.", "Vector", "Plane", 2, Rank.Normal))
     {
     }
 
@@ -32,9 +32,9 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.Required).
+      inputs.AddPlane("Plane", "Pl", "Plane to rotate.", Access.Item, Requirement.MustExist).
         Set(Rhino.Geometry.Plane.WorldXY);
-      inputs.AddAngle("Angle", "An", "Rotation angle.", Access.Item, Requirement.Required).
+      inputs.AddAngle("Angle", "An", "Rotation angle.", Access.Item, Requirement.MustExist).
         Set(Angle.FromDegrees(45));
     }
 

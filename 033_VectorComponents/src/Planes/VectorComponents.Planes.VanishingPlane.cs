@@ -32,10 +32,10 @@ namespace VectorComponents.Planes
     }
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddCircle("First Circle", "A", "First circle in transformation bundle.", Access.Item, Requirement.Required).Set(
+      inputs.AddCircle("First Circle", "A", "First circle in transformation bundle.", Access.Item, Requirement.MustExist).Set(
         new Circle(Point3d.Origin, 2)
         );
-      inputs.AddCircle("Second Circle", "B", "Second circle in transformation bundle.", Access.Item, Requirement.Required).Set(
+      inputs.AddCircle("Second Circle", "B", "Second circle in transformation bundle.", Access.Item, Requirement.MustExist).Set(
         new Circle(new Plane(
           new Point3d(4, 0, 0),
           Vector3d.YAxis,

@@ -20,7 +20,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public VerticalPlane() : base(new Nomen("Vertical Plane", "Create a vertical plane based on a line segment.", "Vector", "Plane", 1, Rank.Secondary))
+    public VerticalPlane() : base(new Nomen("Vertical Plane", "Create a vertical plane based on a line segment.", "Vector", "Plane", 1, Rank.Normal))
     {
     }
 
@@ -33,7 +33,7 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddLine("Line", "Ln", "Line in plane.", Access.Item, Requirement.Required).Set(
+      inputs.AddLine("Line", "Ln", "Line in plane.", Access.Item, Requirement.MustExist).Set(
         new Line(0, 0, 0, 2, 2, 0)
         );
     }

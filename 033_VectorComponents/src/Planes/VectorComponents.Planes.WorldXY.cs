@@ -17,7 +17,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public WorldXY() : base(new Nomen("World XY", "Create a plane aligned with the World XY system.", "Vector", "Plane", 0, Rank.Main))
+    public WorldXY() : base(new Nomen("World XY", "Create a plane aligned with the World XY system.", "Vector", "Plane", 0, Rank.Important))
     {
     }
 
@@ -30,7 +30,7 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPoint("Origin", "Or", "Plane origin point.", Access.Item, Requirement.Required).
+      inputs.AddPoint("Origin", "Or", "Plane origin point.", Access.Item, Requirement.MustExist).
         Set(Rhino.Geometry.Point3d.Origin);
     }
 

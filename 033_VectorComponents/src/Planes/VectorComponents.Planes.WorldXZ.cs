@@ -17,7 +17,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public WorldXZ() : base(new Nomen("World XZ", "Create a plane aligned with the World XZ system.", "Vector", "Plane", 0, Rank.Secondary))
+    public WorldXZ() : base(new Nomen("World XZ", "Create a plane aligned with the World XZ system.", "Vector", "Plane", 0, Rank.Normal))
     {
     }
 
@@ -30,7 +30,7 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPoint("Origin", "Or", "Plane origin point.", Access.Item, Requirement.Required).
+      inputs.AddPoint("Origin", "Or", "Plane origin point.", Access.Item, Requirement.MustExist).
         Set(Rhino.Geometry.Point3d.Origin);
     }
 

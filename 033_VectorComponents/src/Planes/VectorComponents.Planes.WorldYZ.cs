@@ -17,7 +17,7 @@ namespace VectorComponents.Planes
     /// <summary>
     /// Initializes a new instance.
     /// </summary>
-    public WorldYZ() : base(new Nomen("World YZ", "Create a plane aligned with the World YZ system.", "Vector", "Plane", 0, Rank.Secondary))
+    public WorldYZ() : base(new Nomen("World YZ", "Create a plane aligned with the World YZ system.", "Vector", "Plane", 0, Rank.Normal))
     {
     }
 
@@ -30,7 +30,7 @@ namespace VectorComponents.Planes
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPoint("Origin", "Or", "Plane origin point.", Access.Item, Requirement.Required).
+      inputs.AddPoint("Origin", "Or", "Plane origin point.", Access.Item, Requirement.MustExist).
         Set(Rhino.Geometry.Point3d.Origin);
     }
 

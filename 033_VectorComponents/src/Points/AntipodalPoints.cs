@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -15,22 +15,22 @@ namespace VectorComponents.Points
   [Author("AlexK")]
   public sealed class AntipodalPoints : Component
   {
-    public AntipodalPoints() : base(new Nomen("Antipodal Points", "Find all antipodal point pairs in a planar collection of points.", Name.CategoryVector, Name.SubCategoryPoint, 2, Rank.P0)) {}
+    public AntipodalPoints() : base(new Nomen("Antipodal Points", "Find all antipodal point pairs in a planar collection of points.", "Vector", "Point", 2, Rank.Normal)) {}
     #region I/O
 
     public AntipodalPoints(IReader reader) : base(reader) {}
 
     protected override void AddInputs(InputAdder inputs)
     {
-      _ = inputs.AddPoint("Points", "Pt", "Points for antipodal pair search.", Grasshopper2.Parameters.Access.List).Set(new Point3d(0, 0, 0), new Point3d(1, 0.0, 0), new Point3d(1.5, 0.5, 0), new Point3d(1, 1.2, 0), new Point3d(0.5, 1.25, 0), new Point3d(0.1, 1.1, 0), new Point3d(0.5, 0.5, 0));
-      _ = inputs.AddPlane("Projection plane", "Pl", "Optional plane for planar projection. If not specified, the plane which best approximates the input points will be used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.DefaultNone);
+      _ = inputs.AddPoint("Points", "Pt", "Points for antipodal pair search.", Grasshopper2.Parameters.Access.Twig).Set(new Point3d(0, 0, 0), new Point3d(1, 0.0, 0), new Point3d(1.5, 0.5, 0), new Point3d(1, 1.2, 0), new Point3d(0.5, 1.25, 0), new Point3d(0.1, 1.1, 0), new Point3d(0.5, 0.5, 0));
+      _ = inputs.AddPlane("Projection plane", "Pl", "Optional plane for planar projection. If not specified, the plane which best approximates the input points will be used.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      _ = outputs.AddLine("Lines", "Ln", "Lines connecting antipodal point pairs, sorted anti-clockwise.", Grasshopper2.Parameters.Access.List);
-      _ = outputs.AddInteger("Index A", "Ia", "Index of first point in each pair.", Grasshopper2.Parameters.Access.List);
-      _ = outputs.AddInteger("Index B", "Ib", "Index of second point in each pair.", Grasshopper2.Parameters.Access.List);
+      _ = outputs.AddLine("Lines", "Ln", "Lines connecting antipodal point pairs, sorted anti-clockwise.", Grasshopper2.Parameters.Access.Twig);
+      _ = outputs.AddInteger("Index A", "Ia", "Index of first point in each pair.", Grasshopper2.Parameters.Access.Twig);
+      _ = outputs.AddInteger("Index B", "Ib", "Index of second point in each pair.", Grasshopper2.Parameters.Access.Twig);
     }
     #endregion
 

@@ -22,7 +22,7 @@ namespace VectorComponents.Points
   [Author("ChrisM")]
   public sealed class CullDuplicatePoints : Component, IPinCushion
   {
-    public CullDuplicatePoints() : base(new Nomen("Cull Duplicate Points", "Cull points that are coincident within a tolerance.", Name.CategoryVector, Name.SubCategoryPoint, 10, Rank.P0)) {}
+    public CullDuplicatePoints() : base(new Nomen("Cull Duplicate Points", "Cull points that are coincident within a tolerance.", "Vector", "Point", 10, Rank.Normal)) {}
     #region I/O
 
 
@@ -61,16 +61,16 @@ namespace VectorComponents.Points
         data[j] = temp;
       }
 
-      _ = inputs.AddPoint("Points", "Pt", "Point to evaluate.", Grasshopper2.Parameters.Access.List).Set(data.ToArray());
-      _ = inputs.AddNumber("Tolerance", "Tl", "Optional proximity tolerance distance. If omitted, the Absolute Tolerance Pin is used as a fallback.", new UiNumber(3, 0, 0, 1), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.DefaultNone);
+      _ = inputs.AddPoint("Points", "Pt", "Point to evaluate.", Grasshopper2.Parameters.Access.Twig).Set(data.ToArray());
+      _ = inputs.AddNumber("Tolerance", "Tl", "Optional proximity tolerance distance. If omitted, the Absolute Tolerance Pin is used as a fallback.", new UiNumber(3, 0, 0, 1), Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
       _ = inputs.AddEnum("Method", "Md", "Culling method to apply.", CullingMethod.LeaveOne);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      _ = outputs.AddPoint("Points", "Pt", "Culled points.", Grasshopper2.Parameters.Access.List);
-      _ = outputs.AddInteger("Indices", "Ix", "Index map of culled points.", Grasshopper2.Parameters.Access.List);
-      _ = outputs.AddInteger("Occurrences", "Oc", "Number of input points represented by this output point.", Grasshopper2.Parameters.Access.List);
+      _ = outputs.AddPoint("Points", "Pt", "Culled points.", Grasshopper2.Parameters.Access.Twig);
+      _ = outputs.AddInteger("Indices", "Ix", "Index map of culled points.", Grasshopper2.Parameters.Access.Twig);
+      _ = outputs.AddInteger("Occurrences", "Oc", "Number of input points represented by this output point.", Grasshopper2.Parameters.Access.Twig);
     }
     #endregion
 
@@ -170,7 +170,7 @@ namespace VectorComponents.Points
               // The old cluster is removed so the merged centroid can be reinserted or merged
               // again; counts and metas are removed at the same index to stay aligned with the
               // tree.
-              _ = tree.RemoveAt(index);
+              tree.RemoveAt(index);
               counts.RemoveAt(index);
               metas.RemoveAt(index);
 

@@ -5,7 +5,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino.Geometry;
@@ -16,20 +16,20 @@ namespace VectorComponents.Points
   [Author("AlexK")]
   public sealed class CyclePoints : Component
   {
-    public CyclePoints() : base(new Nomen("Cycle Points", "Cycle the order of a point list until the point with the most extreme value comes first.", Name.CategoryVector, Name.SubCategoryPoint, 4, Rank.P0)) {}
+    public CyclePoints() : base(new Nomen("Cycle Points", "Cycle the order of a point list until the point with the most extreme value comes first.", "Vector", "Point", 4, Rank.Normal)) {}
     #region I/O
     public CyclePoints(IReader reader) : base(reader) {}
 
     protected override void AddInputs(InputAdder inputs)
     {
-      _ = inputs.AddPoint("Points", "Pt", "Pointlist to cycle.", Grasshopper2.Parameters.Access.List).Set(new Point3d(0.0, 0.0, 0.0), new Point3d(1.0, 0.1, 0.1),
+      _ = inputs.AddPoint("Points", "Pt", "Pointlist to cycle.", Grasshopper2.Parameters.Access.Twig).Set(new Point3d(0.0, 0.0, 0.0), new Point3d(1.0, 0.1, 0.1),
         new Point3d(1.1, 1.0, 0.2), new Point3d(0.5, 1.2, 0.1), new Point3d(0.1, 1.0, 1.0));
       _ = inputs.AddEnum("Cycling Metric", "Cm", "Metric which determines what point is moved to the start of the list.", CycleRule.MinX);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      _ = outputs.AddPoint("Points", "Pt", "Cycled point list.", Grasshopper2.Parameters.Access.List);
+      _ = outputs.AddPoint("Points", "Pt", "Cycled point list.", Grasshopper2.Parameters.Access.Twig);
     }
     #endregion
 

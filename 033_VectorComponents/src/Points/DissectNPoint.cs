@@ -30,7 +30,7 @@ namespace VectorComponents.Points
 		}
 		protected override void AddOutputs(OutputAdder outputs)
 		{
-			outputs.AddNumber("Coordinates", "Co", "List of coordinates that make up the N-point.", Grasshopper2.Parameters.Access.Item);
+			outputs.AddNumber("Coordinates", "Co", "List of coordinates that make up the N-point.", Grasshopper2.Parameters.Access.Twig);
 		}
 		protected override void Process(IDataAccess access)
 		{

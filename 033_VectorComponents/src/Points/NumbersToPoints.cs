@@ -20,7 +20,7 @@ namespace VectorComponents.Points
     /// </summary>
     public NumbersToPoints()
       : base(new Nomen("Numbers To Points", "Convert a list of numbers into a list of points.",
-        "Vector", "Point", 50, Rank.Secondary))
+        "Vector", "Point", 50, Rank.Normal))
     {
     }
 
@@ -36,14 +36,14 @@ namespace VectorComponents.Points
     /// <inheritdoc />
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddNumber("Numbers", "Nm", "Numbers to convert.", Access.List).Set(0, 1, 2, 0.1, 0.2, 0.3);
+      inputs.AddNumber("Numbers", "Nm", "Numbers to convert.", Access.Twig).Set(0, 1, 2, 0.1, 0.2, 0.3);
       PointsToNumbers.AddPresetPatterns(inputs.AddText("Pattern", "Pt", "Pattern text for the construction of the coordinates.").Set("XYZ"));
     }
 
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Points", "Pt", "Points made by applying the pattern to the number list.", Access.List);
+      outputs.AddPoint("Points", "Pt", "Points made by applying the pattern to the number list.", Access.Twig);
     }
 
     /// <inheritdoc />

@@ -16,7 +16,7 @@ namespace VectorComponents.Points
 	public sealed class PointCartesian : Component
 	{
 		public PointCartesian()
-		: base(new Nomen("Cartesian Point", "Create a point in a Cartesian (xyz) coordinate system.", "Vector", "Point", 0, rank: Rank.Exploratory))
+		: base(new Nomen("Cartesian Point", "Create a point in a Cartesian (xyz) coordinate system.", "Vector", "Point", 0, rank: Rank.Obscure))
 		{ }
 		public PointCartesian(IReader reader)
 		: base(reader)

@@ -18,7 +18,7 @@ namespace VectorComponents.Points
 	public sealed class PointCylindrical : Component
 	{
 		public PointCylindrical()
-		: base(new Nomen("Cylindrical Point", "Create a point out of cylindrical polar coordinates.", "Vector", "Point", 1, rank: Rank.Exploratory))
+		: base(new Nomen("Cylindrical Point", "Create a point out of cylindrical polar coordinates.", "Vector", "Point", 1, rank: Rank.Obscure))
 		{ }
 		public PointCylindrical(IReader reader)
 		: base(reader)

@@ -16,7 +16,7 @@ namespace VectorComponents.Points
 	public sealed class PointFromXyz : Component
 	{
 		public PointFromXyz()
-		: base(new Nomen("Point XYZ", "Create a point in world XYZ space.", "Vector", "Point", 0, rank: Rank.Standard))
+		: base(new Nomen("Point XYZ", "Create a point in world XYZ space.", "Vector", "Point", 0, rank: Rank.Normal))
 		{ }
 		public PointFromXyz(IReader reader)
 		: base(reader)

@@ -1,5 +1,5 @@
 using Grasshopper2.Components;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI;
 
 namespace VectorComponents.Points
@@ -16,7 +16,7 @@ namespace VectorComponents.Points
         /// </summary>
         public PointHilbert()
           : base(new Nomen("Hilbert Point", "Create a point in the unit square at a Hilbert parameter.",
-              "Vector", "Point", 1, Rank.Secondary))
+              "Vector", "Point", 1, Rank.Normal))
         {
         }
 
@@ -32,7 +32,7 @@ namespace VectorComponents.Points
         /// <inheritdoc />
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddNumber("Parameter", "t", "Hilbert curve parameter in the range $[0,1]$.", new UiNumber(3));
+            inputs.AddNumber("Parameter", "t", "Hilbert curve parameter in the range $[0,1]$.", new UiNumber(3, 0m));
         }
 
         /// <inheritdoc />

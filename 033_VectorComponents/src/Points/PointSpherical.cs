@@ -17,7 +17,7 @@ namespace VectorComponents.Points
     /// </summary>
     public PointSpherical()
       : base(new Nomen("Spherical Point", "Create a point out of spherical polar coordinates.",
-          "Vector", "Point", 1, Rank.Quaternary))
+          "Vector", "Point", 1, Rank.Obscure))
     {
     }
 

@@ -24,7 +24,7 @@ namespace VectorComponents.Points
     /// </summary>
     public PointsBetweenPlanes()
       : base(new Nomen("Points Between Planes", "Group points based on their signed distances to a number of separator planes.",
-        "Vector", "Point", 10, Rank.Secondary))
+        "Vector", "Point", 10, Rank.Normal))
     {
     }
 
@@ -47,10 +47,10 @@ namespace VectorComponents.Points
       for (int i=0; i<pts.Length; i++)
         pts[i] = new Point3d(rnd.NextDouble(-5, 5), rnd.NextDouble(-5, 5), rnd.NextDouble(-5, 5));
       inputs.AddPoint("Points", "Pt", "Points to group.", access: Access.Item).Set(pts);
-      inputs.AddPlane("Planes", "Pl", "Separator planes", access: Access.List).Set(Plane.WorldXY);
+      inputs.AddPlane("Planes", "Pl", "Separator planes", access: Access.Twig).Set(Plane.WorldXY);
       // The default points come from a random source, which is why the point input is marked as
       // volatile data.
-      inputs[0].AccessVariability = AccessVariability.VolatileData;
+      inputs[0].AccessVariability = AccessVariability.None;
     }
 
     /// <inheritdoc />
@@ -73,7 +73,7 @@ namespace VectorComponents.Points
         (Parameters.Output(0) as AbstractParameter)?.OverrideAccess(Access.Item, false);
         (Parameters.Output(1) as AbstractParameter)?.OverrideAccess(Access.Item, false);
       }
-      else if (input.Access == Access.List)
+      else if (input.Access == Access.Twig)
       {
         (Parameters.Output(0) as AbstractParameter)?.OverrideAccess(Access.Tree, false);
         (Parameters.Output(1) as AbstractParameter)?.OverrideAccess(Access.Tree, false);
@@ -121,7 +121,7 @@ namespace VectorComponents.Points
           access.SetItem(1, null);
         else access.SetItem(1, GroupName(pt.Item));
       }
-      else if (access.AccessIn(0) == Access.List)
+      else if (access.AccessIn(0) == Access.Twig)
       {
         access.GetTwig(0, out Twig<Point3d> pts);
         // A sorted list keeps the branch order fixed by group name; for example "AB" always

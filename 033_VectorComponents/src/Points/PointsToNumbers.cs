@@ -20,7 +20,7 @@ namespace VectorComponents.Points
     /// </summary>
     public PointsToNumbers()
       : base(new Nomen("Points To Numbers", "Convert a list of points to a list of numbers.",
-        "Vector", "Point", 50, Rank.Secondary))
+        "Vector", "Point", 50, Rank.Normal))
     {
     }
 
@@ -36,7 +36,7 @@ namespace VectorComponents.Points
     /// <inheritdoc />
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPoint("Points", "Pt", "Points to convert.", Access.List)
+      inputs.AddPoint("Points", "Pt", "Points to convert.", Access.Twig)
         .Set(new Rhino.Geometry.Point3d(0, 1, 2), new Rhino.Geometry.Point3d(0.1, 0.2, 0.3));
       // Both conversion components share the same pattern presets, so the patterns stay symmetric.
       AddPresetPatterns(inputs.AddText("Pattern", "Pr", "Pattern text for the extraction of the coordinates.").Set("XYZ"));
@@ -45,7 +45,7 @@ namespace VectorComponents.Points
     /// <inheritdoc />
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddNumber("Numbers", "Nm", "Numbers representing the point coordinates in the specified order.", Access.List);
+      outputs.AddNumber("Numbers", "Nm", "Numbers representing the point coordinates in the specified order.", Access.Twig);
     }
 
     /// <summary>

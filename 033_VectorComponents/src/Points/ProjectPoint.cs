@@ -12,7 +12,6 @@ using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
-using Grasshopper2.Utilities;
 using GrasshopperIO;
 using Rhino;
 using Rhino.Geometry;
@@ -31,7 +30,7 @@ namespace VectorComponents.Points
     public sealed class ProjectPoint : Component, IPinCushion
     {
         public ProjectPoint()
-          : base(new Nomen("Project Point", "Project a point onto a collection of shapes.", "Vector", "Point", 4, Rank.Polar)) { }
+          : base(new Nomen("Project Point", "Project a point onto a collection of shapes.", "Vector", "Point", 4, Rank.Normal)) { }
 
         public ProjectPoint(IReader reader)
             : base(reader) { }
@@ -40,7 +39,7 @@ namespace VectorComponents.Points
         {
             inputs.AddPoint(nameof(Point), "Pt", "Point to project.", Access.Item).Set(new Point3d(0.0, 0.0, 0.0));
             inputs.AddField("Direction", "Dr", "Direction to project the point.", Access.Item).Set(new ConstantVectorField(Vector3d.ZAxis));
-            inputs.AddGeneric("Shapes", "Sh", "Shapes to project onto.", Access.List).Set(new Sphere(new Point3d(0.0, 0.0, 2.0), 1.0));
+            inputs.AddGeneric("Shapes", "Sh", "Shapes to project onto.", Access.Twig).Set(new Sphere(new Point3d(0.0, 0.0, 2.0), 1.0));
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -580,7 +579,7 @@ namespace VectorComponents.Points
 
             access.GetITwig(2, out var twg);
 
-            access.GetTolerance(out var tol);
+            access.GetTolerance(out double tol);
             access.RectifyNonNegative(ref tol, "tolerance");
 
             var list = new List<Shape>(twg.LeafCount);

@@ -8,7 +8,6 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
-using Grasshopper2.Utilities;
 using GrasshopperIO;
 using Rhino.Geometry;
 
@@ -24,7 +23,7 @@ namespace VectorComponents.Points
     public sealed class PullPoint : Component
     {
         public PullPoint()
-          : base(new Nomen("Pull Point", "Pull a point to the nearest shape.", "Vector", "Point", 4, Rank.Polar)) { }
+          : base(new Nomen("Pull Point", "Pull a point to the nearest shape.", "Vector", "Point", 4, Rank.Normal)) { }
 
         public PullPoint(IReader reader)
             : base(reader) { }
@@ -32,7 +31,7 @@ namespace VectorComponents.Points
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddPoint(nameof(Point), "Pt", "Point to pull.", Access.Item).Set(new Point3d(0.0, 0.0, 0.0));
-            inputs.AddGeneric("Shapes", "Sh", "Shapes to consider", Access.List).Set(new Circle(new Point3d(-1.0, 0.5, 0.0), 0.6));
+            inputs.AddGeneric("Shapes", "Sh", "Shapes to consider", Access.Twig).Set(new Circle(new Point3d(-1.0, 0.5, 0.0), 0.6));
         }
 
         protected override void AddOutputs(OutputAdder outputs)

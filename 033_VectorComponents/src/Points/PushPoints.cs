@@ -5,11 +5,10 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.UI;
-using Grasshopper2.Utilities;
 using GrasshopperIO;
 using Rhino.Geometry;
 
@@ -26,7 +25,7 @@ namespace VectorComponents.Points
     public sealed class PushPoints : Component
     {
         public PushPoints()
-          : base(new Nomen("Push Points", "Push all points in a list towards or away from each other according to a function.", "Vector", "Point", 4, Rank.Polar)) { }
+          : base(new Nomen("Push Points", "Push all points in a list towards or away from each other according to a function.", "Vector", "Point", 4, Rank.Normal)) { }
 
         public PushPoints(IReader reader)
             : base(reader) { }
@@ -40,14 +39,14 @@ namespace VectorComponents.Points
             {
                 pts[i] = new Point3d(3.0 * x[i], 3.0 * y[i], 0.0);
             }
-            inputs.AddPoint(nameof(Points), "Pt", "Point to push.", Access.List).Set(pts);
+            inputs.AddPoint(nameof(Points), "Pt", "Point to push.", Access.Twig).Set(pts);
             inputs.AddFunction(nameof(Function), "Fn", "Function controlling the pushing force between points along their axis. Positive values indicate points are pushed apart", Access.Item).Set(0.1);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPoint(nameof(Points), "Pt", "Pushed points.", Access.List);
-            outputs.AddVector("Motion", "Mt", "Pushing motion per point.", Access.List);
+            outputs.AddPoint(nameof(Points), "Pt", "Pushed points.", Access.Twig);
+            outputs.AddVector("Motion", "Mt", "Pushing motion per point.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -55,7 +54,7 @@ namespace VectorComponents.Points
             access.GetTwig(0, out Twig<Point3d> twg);
             access.GetItem(1, out Function fct);
 
-            var raw = twg.ToPearArray();
+            var raw = twg.ToPearArray(ToArrayMethod.Always);
             var motion = new Vector3d[raw.Length];
             // Each unordered pair is visited once. The outer loop stops at the second-to-last item
             // because the inner loop covers the last one. Null entries are skipped but keep their

@@ -4,11 +4,10 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using GrasshopperIO;
 

@@ -4,7 +4,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 using GrasshopperIO;
 

@@ -1,6 +1,5 @@
 using Eto.Forms;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -13,7 +12,7 @@ namespace VectorComponents.Vectors
     public sealed class CrossProduct : Component
     {
         public CrossProduct() : base(new Nomen("Cross Product", "Compute the cross product of two vectors.", "Maths", "Operator",
-                                               20, Rank.Secondary, "ProductB")) { }
+                                               20, Rank.Normal, "ProductB")) { }
         public CrossProduct(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)

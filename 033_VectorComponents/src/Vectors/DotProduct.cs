@@ -1,6 +1,5 @@
 using Eto.Forms;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -12,7 +11,7 @@ namespace VectorComponents.Vectors
     public sealed class DotProduct : Component
     {
         public DotProduct() : base(new Nomen("Dot Product", "Compute the dot product of two vectors.", "Maths", "Operator",
-                                   20, Rank.Secondary, "ProductA")) { }
+                                   20, Rank.Normal, "ProductA")) { }
         public DotProduct(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)

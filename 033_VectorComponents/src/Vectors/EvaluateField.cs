@@ -3,7 +3,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using static Grasshopper2.Data.Garden;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.UI;
@@ -16,7 +15,7 @@ namespace VectorComponents.Vectors
     [Author("ObleDor")]
     public sealed class EvaluateField : ModularComponent
     {
-        public EvaluateField() : base(new Nomen("Evaluate Field", "Measure the scalar and vector values of a field at a given location.", "Vector", "Field", 10, Rank.Secondary)) { }
+        public EvaluateField() : base(new Nomen("Evaluate Field", "Measure the scalar and vector values of a field at a given location.", "Vector", "Field", 10, Rank.Normal)) { }
         public EvaluateField(IReader reader) : base(reader) { }
 
         protected override void AddInputs(ModularInputAdder inputs)
@@ -59,7 +58,7 @@ namespace VectorComponents.Vectors
     [Author("ObleDor")]
     public sealed class EvaluateFieldFuzzy : ModularComponent
     {
-        public EvaluateFieldFuzzy() : base(new Nomen("Evaluate Field Fuzzy", "Measure the value of a field around a given location in a fuzzy manner.", "Vector", "Field", 10, Rank.Secondary)) { }
+        public EvaluateFieldFuzzy() : base(new Nomen("Evaluate Field Fuzzy", "Measure the value of a field around a given location in a fuzzy manner.", "Vector", "Field", 10, Rank.Normal)) { }
         public EvaluateFieldFuzzy(IReader reader) : base(reader) { }
 
         protected override void AddInputs(ModularInputAdder inputs)

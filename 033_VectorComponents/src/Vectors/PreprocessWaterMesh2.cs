@@ -1,6 +1,5 @@
 using System;
 using Eto.Forms;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
@@ -8,8 +7,7 @@ using GrasshopperIO;
 
 using Rhino.Geometry;
 
-using Grasshopper2.Maths;
-using Grasshopper2.Doc.Internal;
+using static Grasshopper2.Maths;
 
 namespace VectorComponents.Vectors
 {
@@ -20,7 +18,7 @@ namespace VectorComponents.Vectors
 
         public PreprocessWaterMesh2() : base(new Nomen("Preprocess Water Mesh",
                                            "Preprocess a mesh to make it suitable for surface water shedding analysis",
-                                           "Vector", "Vector", 0, Rank.Meta))
+                                           "Vector", "Vector", 0, Rank.Normal))
         {
         }
         public PreprocessWaterMesh2(IReader reader) : base(reader) { }

@@ -5,7 +5,7 @@ using System.Linq;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Colour;
 
@@ -96,24 +96,24 @@ namespace VectorComponents.Vectors
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddMesh("Mesh", "Ms", "Mesh to evaluate.", Access.Item, Requirement.Required);
+      inputs.AddMesh("Mesh", "Ms", "Mesh to evaluate.", Access.Item, Requirement.MustExist);
       // Read from the input but not passed to the flow solver below, which receives null for
       // inflows.
-      inputs.AddNumber("Face inflows", "Is", "The external inflow per face - most often, the rain. If not specified, vertically projected face areas", Access.List, Requirement.Optional);
-      inputs.AddBoolean("Integral streamlines", "Is", "A boolean flag to enable global streamline visualisation", Access.Item, Requirement.Required)
+      inputs.AddNumber("Face inflows", "Is", "The external inflow per face - most often, the rain. If not specified, vertically projected face areas", Access.Twig, Requirement.MayBeMissing);
+      inputs.AddBoolean("Integral streamlines", "Is", "A boolean flag to enable global streamline visualisation", Access.Item, Requirement.MustExist)
         .Set(new bool[] { false });
-      inputs.AddGradient("Gradient", "Gr", "A color gradient to colour the result with.", Access.Item, Requirement.Required);
-      inputs.AddNumber("Scale", "Sc", "A convenience scale parameter for visualisation", Access.Item, Requirement.Required)
+      inputs.AddGradient("Gradient", "Gr", "A color gradient to colour the result with.", Access.Item, Requirement.MustExist);
+      inputs.AddNumber("Scale", "Sc", "A convenience scale parameter for visualisation", Access.Item, Requirement.MustExist)
         .Set(new double[] {1.0});
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddMesh("Mesh with colours", "Ms", "A mesh with vertices coloured according to the normalised flow and the supplied colour gradient.", Access.Item);
-      outputs.AddLine("Drainage points", "Dr", "The points at which the water accumulates or drains off the mesh", Access.List);
-      outputs.AddCurve("Flow lines", "Fl", "Water flow lines", Access.List);
-      outputs.AddMesh("Rivers", "R", "River meshes", Access.List);
-      outputs.AddNumber("Vertex results", "Vr", "Results accumulated on the vertices", Access.List);
+      outputs.AddLine("Drainage points", "Dr", "The points at which the water accumulates or drains off the mesh", Access.Twig);
+      outputs.AddCurve("Flow lines", "Fl", "Water flow lines", Access.Twig);
+      outputs.AddMesh("Rivers", "R", "River meshes", Access.Twig);
+      outputs.AddNumber("Vertex results", "Vr", "Results accumulated on the vertices", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

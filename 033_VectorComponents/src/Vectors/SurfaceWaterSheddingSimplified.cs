@@ -6,7 +6,7 @@ using Rhino.Geometry.Collections;
 
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
@@ -106,7 +106,7 @@ namespace VectorComponents.Vectors
         /// </summary>
         public SurfaceWaterSheddingSimplified()
             : base(new Nomen("Water Flow", "Simulate the flow of water on an inclined mesh", "Vector", "Vector",
-                   0, Rank.Easy))
+                   0, Rank.Normal))
         {
         }
 
@@ -136,10 +136,10 @@ namespace VectorComponents.Vectors
                             "A mesh with vertices coloured according to the normalised flow and the supplied colour gradient.",
                             Access.Item);
             outputs.AddPoint("Drainage points", "Dr",
-                             "The points at which the water accumulates or drains off the mesh", Access.List);
-            outputs.AddCurve("Flow lines", "Fl", "Water flow lines", Access.List);
-            outputs.AddMesh("Rivers", "R", "River meshes", Access.List);
-            outputs.AddNumber("Vertex results", "Vr", "Results accumulated on the vertices", Access.List);
+                             "The points at which the water accumulates or drains off the mesh", Access.Twig);
+            outputs.AddCurve("Flow lines", "Fl", "Water flow lines", Access.Twig);
+            outputs.AddMesh("Rivers", "R", "River meshes", Access.Twig);
+            outputs.AddNumber("Vertex results", "Vr", "Results accumulated on the vertices", Access.Twig);
         }
         protected override void Process(IDataAccess access)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Eto.Forms;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Numeric;
@@ -16,7 +15,7 @@ namespace VectorComponents.Vectors
     [Author("ObleDor")]
     public sealed class VectorAngle2D : Component
     {
-        public VectorAngle2D() : base(new Nomen("Vector Angle 2D", "Measure the angle between vectors in a plane.", "Vector", "Vector", 5, Rank.Secondary)) { }
+        public VectorAngle2D() : base(new Nomen("Vector Angle 2D", "Measure the angle between vectors in a plane.", "Vector", "Vector", 5, Rank.Normal)) { }
         public VectorAngle2D(IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)

@@ -17,7 +17,7 @@ namespace VectorComponents.Vectors
     /// Registered in the secondary rank of the Vector subcategory.
     /// </summary>
     public VectorAngle3D() : base(
-      new Nomen("Vector Angle 3D", "Measure the angle between vectors in 3D.", "Vector", "Vector",5,Grasshopper2.UI.Rank.Secondary)
+      new Nomen("Vector Angle 3D", "Measure the angle between vectors in 3D.", "Vector", "Vector",5,Grasshopper2.UI.Rank.Normal)
     )
     {}
 
@@ -26,8 +26,8 @@ namespace VectorComponents.Vectors
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddVector("First Vector", "Va", "First vector for angle measurement.", Access.Item, Requirement.Required);
-      inputs.AddVector("Second Vector", "Vb", "Second vector for angle measurement.",Access.Item, Requirement.Required);
+      inputs.AddVector("First Vector", "Va", "First vector for angle measurement.", Access.Item, Requirement.MustExist);
+      inputs.AddVector("Second Vector", "Vb", "Second vector for angle measurement.",Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -16,7 +16,7 @@ namespace VectorComponents.Vectors
     /// Registered in the secondary rank of the Vector subcategory.
     /// </summary>
     public VectorFlip() : base(
-      new Nomen("Flip Vector","Reverse the direction of a vector.", "Vector", "Vector",1,Grasshopper2.UI.Rank.Secondary)
+      new Nomen("Flip Vector","Reverse the direction of a vector.", "Vector", "Vector",1,Grasshopper2.UI.Rank.Normal)
     )
     {}
 
@@ -25,7 +25,7 @@ namespace VectorComponents.Vectors
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddVector("Vector", "Vc", "Vector to flip.", Access.Item, Requirement.Required);
+      inputs.AddVector("Vector", "Vc", "Vector to flip.", Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

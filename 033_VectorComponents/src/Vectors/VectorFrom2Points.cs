@@ -20,7 +20,7 @@ namespace VectorComponents.Vectors
     /// Registered in the quinary rank of the Vector subcategory.
     /// </summary>
     public VectorFrom2Points() : base(
-      new Nomen("Vector From 2 Points", "Create a vector between two points.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Quinary)
+      new Nomen("Vector From 2 Points", "Create a vector between two points.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Obscure)
     )
     {}
 
@@ -29,8 +29,8 @@ namespace VectorComponents.Vectors
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddPoint("Start Point", "A", "Vector start point.", Access.Item,Requirement.Required);
-      inputs.AddPoint("End Point", "B", "Vector end point.", Access.Item, Requirement.Required);
+      inputs.AddPoint("Start Point", "A", "Vector start point.", Access.Item,Requirement.MustExist);
+      inputs.AddPoint("End Point", "B", "Vector end point.", Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -21,7 +21,7 @@ namespace VectorComponents.Vectors
     /// Registered in the primary rank of the Vector subcategory.
     /// </summary>
     public VectorFromAngles() : base(
-      new Nomen("Vector From Angles", "Create a unit vector out of angles.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Primary)
+      new Nomen("Vector From Angles", "Create a unit vector out of angles.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Important)
     )
     {}
 
@@ -31,12 +31,12 @@ namespace VectorComponents.Vectors
     protected override void AddInputs(InputAdder inputs)
     {
       // Both angles are measured in the given plane, not in world coordinates.
-      inputs.AddAngle("XY Angle", "XY", "Angle within the coordinate system XY plane.", Access.Item, Requirement.Required)
+      inputs.AddAngle("XY Angle", "XY", "Angle within the coordinate system XY plane.", Access.Item, Requirement.MustExist)
         .Set(new Angle[] {Angle.FromDegrees(0)});
       // The Z default of 90 degrees turns the default result toward the plane normal.
-      inputs.AddAngle("Z Angle", "Z", "Angle perpendicular to the coordinate system XY plane.", Access.Item, Requirement.Required)
+      inputs.AddAngle("Z Angle", "Z", "Angle perpendicular to the coordinate system XY plane.", Access.Item, Requirement.MustExist)
         .Set(new Angle[] {Angle.FromDegrees(90)});
-      inputs.AddPlane("Plane", "Pl","Coordinate system for the angles.", Access.Item, Requirement.Required)
+      inputs.AddPlane("Plane", "Pl","Coordinate system for the angles.", Access.Item, Requirement.MustExist)
         .Set(new Plane[] {Plane.WorldXY});
     }
 

@@ -21,7 +21,7 @@ namespace VectorComponents.Vectors
     /// Registered in the primary rank of the Vector subcategory.
     /// </summary>
     public VectorFromField() : base(
-      new Nomen("Vector From Field", "Create a vector by evaluating a field.", "Vector", "Vector", 0, Grasshopper2.UI.Rank.Primary)
+      new Nomen("Vector From Field", "Create a vector by evaluating a field.", "Vector", "Vector", 0, Grasshopper2.UI.Rank.Important)
     )
     {}
 
@@ -32,9 +32,9 @@ namespace VectorComponents.Vectors
     {
       // The default field is the constant world Z vector, so an unconnected component still
       // evaluates.
-      inputs.AddField("Field", "Fl", "Vector field to evaluate.", Access.Item, Requirement.Required)
+      inputs.AddField("Field", "Fl", "Vector field to evaluate.", Access.Item, Requirement.MustExist)
         .Set(new Field[] { Vector3d.ZAxis });
-      inputs.AddPoint("Point", "Pt", "Sampling location.", Access.Item, Requirement.Required)
+      inputs.AddPoint("Point", "Pt", "Sampling location.", Access.Item, Requirement.MustExist)
         .Set(new Point3d[] { Point3d.Origin });
     }
 

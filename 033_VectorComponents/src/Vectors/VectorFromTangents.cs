@@ -20,7 +20,7 @@ namespace VectorComponents.Vectors
     /// Registered in the primary rank of the Vector subcategory.
     /// </summary>
     public VectorFromTangents() : base(
-      new Nomen("Vector From Tangents", "Create a unit vector out of two tangent ratios.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Primary)
+      new Nomen("Vector From Tangents", "Create a unit vector out of two tangent ratios.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Important)
     )
     {}
 
@@ -29,9 +29,9 @@ namespace VectorComponents.Vectors
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddNumber("XY Ratio", "XY", "Tangent ratio within the world XY plane.", Access.Item, Requirement.Required)
+      inputs.AddNumber("XY Ratio", "XY", "Tangent ratio within the world XY plane.", Access.Item, Requirement.MustExist)
         .Set(new double[] {0});
-      inputs.AddNumber("Z Ratio", "Z", "Tangent ratio perpendicular to the world XY plane.", Access.Item, Requirement.Required)
+      inputs.AddNumber("Z Ratio", "Z", "Tangent ratio perpendicular to the world XY plane.", Access.Item, Requirement.MustExist)
         .Set(new double[] {0});
     }
 

@@ -16,7 +16,7 @@ namespace VectorComponents.Vectors
     /// Registered in the quinary rank of the Vector subcategory.
     /// </summary>
     public VectorFromXyz() : base(
-      new Nomen("Vector XYZ", "Create a vector from three numeric components.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Quinary)
+      new Nomen("Vector XYZ", "Create a vector from three numeric components.", "Vector", "Vector",0, Grasshopper2.UI.Rank.Obscure)
     )
     {}
 
@@ -26,11 +26,11 @@ namespace VectorComponents.Vectors
     protected override void AddInputs(InputAdder inputs)
     {
       // All three components default to 0, so an unconnected component gives the zero vector.
-      inputs.AddNumber("X Component", "X", "Vector x component.", Access.Item, Requirement.Required)
+      inputs.AddNumber("X Component", "X", "Vector x component.", Access.Item, Requirement.MustExist)
         .Set(new double[] {0});
-      inputs.AddNumber("Y Component", "Y", "Vector y component.", Access.Item, Requirement.Required)
+      inputs.AddNumber("Y Component", "Y", "Vector y component.", Access.Item, Requirement.MustExist)
         .Set(new double[] {0});
-      inputs.AddNumber("Z Component", "Z", "Vector z component.", Access.Item, Requirement.Required)
+      inputs.AddNumber("Z Component", "Z", "Vector z component.", Access.Item, Requirement.MustExist)
         .Set(new double[] {0});
     }
 

@@ -18,7 +18,7 @@ namespace VectorComponents.Vectors
     /// Registered in the primary rank of the Vector subcategory.
     /// </summary>
     public VectorPerpendicular() : base(
-      new Nomen("Perpendicular Vector", "Construct the perpendicular to a vector.", "Vector", "Vector", 1, Grasshopper2.UI.Rank.Primary)
+      new Nomen("Perpendicular Vector", "Construct the perpendicular to a vector.", "Vector", "Vector", 1, Grasshopper2.UI.Rank.Important)
     )
     {}
 
@@ -30,7 +30,7 @@ namespace VectorComponents.Vectors
       // The default input is world Z anchored at the origin, so an unconnected component still
       // produces a result.
       MetaData metaData = MetaData.Empty.Add(StandardNames.Display.Anchor, Rhino.Geometry.Point3d.Origin);
-      inputs.AddVector("Vector", "Vc", "Input Vector.", Access.Item, Requirement.Required)
+      inputs.AddVector("Vector", "Vc", "Input Vector.", Access.Item, Requirement.MustExist)
         .Set(new Grasshopper2.Data.Pear<Vector3d>[] { Grasshopper2.Data.Pear<Vector3d>.Create(Vector3d.ZAxis,metaData) });
     }
 

@@ -22,7 +22,7 @@ namespace VectorComponents.Vectors
         /// <summary>
         /// Initialises a new instance of the <see cref="VectorResize"/> class.
         /// </summary>
-        public VectorResize() : base(new Nomen("Resize Vector", "Adjust the magnitude of a vector.", "Vector", "Vector", 1, Rank.Normal + 11))
+        public VectorResize() : base(new Nomen("Resize Vector", "Adjust the magnitude of a vector.", "Vector", "Vector", 1, Rank.Normal))
         {
         }
         /// <summary>

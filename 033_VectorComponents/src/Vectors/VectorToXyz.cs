@@ -21,7 +21,7 @@ namespace VectorComponents.Vectors
         /// <summary>
         /// Initialises a new instance of the <see cref="VectorToXyz"/> class.
         /// </summary>
-        public VectorToXyz() : base(new Nomen("Dissect Vector", "Dissect a vector into three numeric components.", "Vector", "Vector", 5, Rank.Inner))
+        public VectorToXyz() : base(new Nomen("Dissect Vector", "Dissect a vector into three numeric components.", "Vector", "Vector", 5, Rank.Normal))
         {
         }
         /// <summary>

@@ -1,6 +1,5 @@
 using Eto.Forms;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;

@@ -17,7 +17,7 @@ namespace VectorComponents.Vectors
     /// other axis-vector components.
     /// </summary>
     public VectorWorldY() : base(
-      new Nomen("World Y", "Create a vector in the world Y direction.", "Vector", "Vector", 0, Grasshopper2.UI.Rank.Primary)
+      new Nomen("World Y", "Create a vector in the world Y direction.", "Vector", "Vector", 0, Grasshopper2.UI.Rank.Important)
     )
     {}
 
@@ -28,7 +28,7 @@ namespace VectorComponents.Vectors
     {
       // Defaults to 1 so an unconnected input still yields a unit world Y vector; a negative
       // magnitude points along minus Y.
-      inputs.AddNumber("Magnitude", "M", "Vector magnitude.", Access.Item, Requirement.Required)
+      inputs.AddNumber("Magnitude", "M", "Vector magnitude.", Access.Item, Requirement.MustExist)
         .Set(new double[] {1.0});
     }
 

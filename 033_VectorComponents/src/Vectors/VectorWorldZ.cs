@@ -17,7 +17,7 @@ namespace VectorComponents.Vectors
     /// other axis-vector components.
     /// </summary>
     public VectorWorldZ() : base(
-      new Nomen("World Z", "Create a vector in the world Z direction.", "Vector", "Vector", 0, Grasshopper2.UI.Rank.Primary)
+      new Nomen("World Z", "Create a vector in the world Z direction.", "Vector", "Vector", 0, Grasshopper2.UI.Rank.Important)
     )
     {}
 
@@ -28,7 +28,7 @@ namespace VectorComponents.Vectors
     {
       // Defaults to 1 so an unconnected input still yields a unit world Z vector; a negative
       // magnitude points along minus Z.
-      inputs.AddNumber("Magnitude", "M", "Vector magnitude.", Access.Item, Requirement.Required)
+      inputs.AddNumber("Magnitude", "M", "Vector magnitude.", Access.Item, Requirement.MustExist)
         .Set(new double[] {1.0});
     }
 

@@ -3,7 +3,7 @@ using System.Linq;
 
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -21,11 +21,11 @@ namespace VectorComponents.Vectors
         /// </summary>
         public WaterLevel()
           : base(new Nomen("Water level mesh",
-            "Preprocess a mesh to detect water surfaces", "Vector", "Vector", 0, Rank.Ops))
+            "Preprocess a mesh to detect water surfaces", "Vector", "Vector", 0, Rank.Normal))
         {
             // Marks the component for CPU threading; the token passed to DeSinkQueue lets a
             // running solution stop the work.
-            Threading = ThreadingState.Cpu;
+            Threading = ThreadingState.MultiThreaded;
         }
 
         public WaterLevel(IReader reader)

@@ -41,8 +41,8 @@ namespace VectorComponents.Graphs.Geodata
         public GeoCache(string folder)
         {
             _folder = folder;
-            _heightFolder = Path.Combine(folder, "AHN");
-            _speedFolder = Path.Combine(folder, "WKD");
+            _heightFolder = System.IO.Path.Combine(folder, "AHN");
+            _speedFolder = System.IO.Path.Combine(folder, "WKD");
         }
 
         // Roads
@@ -58,7 +58,7 @@ namespace VectorComponents.Graphs.Geodata
         }
 
         string RoadTileFile(RoadCountry country, (int X, int Y) tile) =>
-            Path.Combine(_folder, country.CacheFolder, $"{tile.X}_{tile.Y}.bin.gz");
+            System.IO.Path.Combine(_folder, country.CacheFolder, $"{tile.X}_{tile.Y}.bin.gz");
 
         /// <summary>
         /// Counts the road tiles that would be downloaded, using the same freshness test as Roads.
@@ -127,7 +127,7 @@ namespace VectorComponents.Graphs.Geodata
         }
 
         string HeightTileFile(int level, (int X, int Y) tile) =>
-            Path.Combine(_heightFolder, $"L{level}", $"{tile.X}_{tile.Y}.bin.gz");
+            System.IO.Path.Combine(_heightFolder, $"L{level}", $"{tile.X}_{tile.Y}.bin.gz");
 
         public int MissingHeightTiles(double minX, double minY, double maxX, double maxY)
         {
@@ -247,10 +247,10 @@ namespace VectorComponents.Graphs.Geodata
             var info = new FileInfo(path);
             // The cache name includes the source size and modification ticks, so an edited table
             // gets a new cache file instead of a stale hit.
-            string name = Path.GetFileNameWithoutExtension(path) + "_" + info.Length + "_" + info.LastWriteTimeUtc.Ticks;
+            string name = System.IO.Path.GetFileNameWithoutExtension(path) + "_" + info.Length + "_" + info.LastWriteTimeUtc.Ticks;
             // Replaces characters that are invalid in file names with underscores.
-            foreach (char c in Path.GetInvalidFileNameChars()) name = name.Replace(c, '_');
-            return Path.Combine(_speedFolder, name + ".bin.gz");
+            foreach (char c in System.IO.Path.GetInvalidFileNameChars()) name = name.Replace(c, '_');
+            return System.IO.Path.Combine(_speedFolder, name + ".bin.gz");
         }
 
         public bool HasSpeeds(string path) => File.Exists(SpeedFile(path));
@@ -305,7 +305,7 @@ namespace VectorComponents.Graphs.Geodata
         {
             // The data is written to a unique temporary name first. Readers then never see a
             // half-written file, and parallel writers do not clash.
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
             string temp = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
             using (var stream = File.Create(temp))
             using (var gzip = new GZipStream(stream, System.IO.Compression.CompressionLevel.Optimal))

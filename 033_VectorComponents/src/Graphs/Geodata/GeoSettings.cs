@@ -14,7 +14,7 @@ namespace VectorComponents.Graphs.Geodata
 
         public GeoSettings(string folder)
         {
-            _file = Path.Combine(folder, "Settings.txt");
+            _file = System.IO.Path.Combine(folder, "Settings.txt");
         }
 
         public string Get(RoadCountry country, string name)
@@ -32,7 +32,7 @@ namespace VectorComponents.Graphs.Geodata
                 // A blank value removes the key instead of storing an empty one.
                 if (string.IsNullOrWhiteSpace(value)) settings.Remove(Key(country, name));
                 else settings[Key(country, name)] = value.Trim();
-                Directory.CreateDirectory(Path.GetDirectoryName(_file));
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_file));
                 File.WriteAllLines(_file, settings.OrderBy(p => p.Key, StringComparer.Ordinal)
                     .Select(p => p.Key + "=" + p.Value));
             }

@@ -5,17 +5,13 @@ using Rhino;
 using Rhino.Geometry;
 
 using GrasshopperIO;
-using Grasshopper2.PluginInfo;
 using Grasshopper2.UI;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Parameters;
 using Grasshopper2.Components;
 
-using Grasshopper2.Types.Curves;
-using Grasshopper2.Types.Geometry;
 using Grasshopper2.Types.Graphs;
-using Grasshopper2.Types.Meshes;
 
 namespace VectorComponents.Graphs.Geodata
 {

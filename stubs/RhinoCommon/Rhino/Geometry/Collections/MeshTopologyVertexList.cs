@@ -39,16 +39,16 @@ namespace Rhino.Geometry.Collections
       var t = _mesh.Topo;
       var edges = t.TopoEdges[topologyVertexIndex];
       if (edges.Count == 0) return false;
-      int start = edges.FirstOrDefault(e => t.EdgeFaces[e].Count != 2, edges[0]);
+      int start = edges.Where(e => t.EdgeFaces[e].Count != 2).DefaultIfEmpty(edges[0]).First();
       var sorted = new List<int>();
       var visited = new HashSet<int>();
       for (int e = start; e >= 0 && !sorted.Contains(e);)
       {
         sorted.Add(e);
-        int face = t.EdgeFaces[e].FirstOrDefault(f => !visited.Contains(f), -1);
+        int face = t.EdgeFaces[e].Where(f => !visited.Contains(f)).DefaultIfEmpty(-1).First();
         if (face < 0) break;
         visited.Add(face);
-        e = t.FaceEdges[face].FirstOrDefault(o => o != e && (t.Edges[o].a == topologyVertexIndex || t.Edges[o].b == topologyVertexIndex), -1);
+        e = t.FaceEdges[face].Where(o => o != e && (t.Edges[o].a == topologyVertexIndex || t.Edges[o].b == topologyVertexIndex)).DefaultIfEmpty(-1).First();
       }
       sorted.AddRange(edges.Where(e => !sorted.Contains(e)).ToList());
       edges.Clear();
