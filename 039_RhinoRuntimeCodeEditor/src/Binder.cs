@@ -59,6 +59,20 @@ public abstract class Binder
   }
 
   /// <summary>
+  /// Stores the value and raises the change only when it differs from the one held.
+  /// </summary>
+  protected bool SetField<T>(ref T field, T value, [CallerMemberName] string propName = null)
+  {
+    if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value))
+    {
+      return false;
+    }
+    field = value;
+    OnPropertyChanged(propName);
+    return true;
+  }
+
+  /// <summary>
   /// The flag is set before the virtual overload runs, so derived cleanup already sees the object
   /// as disposed.
   /// </summary>

@@ -93,8 +93,8 @@ public class Console : BaseForm {
     Menu = menu;
 
     // Together with the next line, this routes model Zoom changes into OnZoomChanged.
-    var zoomBinding = Binding.Delegate<Console, float>(null, (c, z) => c.OnZoomChanged(z));
-    var modelZoom = Binding.Property<IConsole, float>(m => m.Zoom);
+    var zoomBinding = Eto.Forms.Binding.Delegate<Console, float>(null, (c, z) => c.OnZoomChanged(z));
+    var modelZoom = Eto.Forms.Binding.Property<IConsole, float>(m => m.Zoom);
     this.BindDataContext(zoomBinding, modelZoom);
     TitleBinding.BindDataContext<IConsole>(m => m.Title);
 
@@ -226,8 +226,8 @@ public class Console : BaseForm {
 
     public M() {
       // The Edit system menu is included only on macOS.
-      IncludeSystemItems = TargetOS.OSX == RhinoCode.TargetOS
-        ? MenuBarSystemItems.Edit
+      IncludeSystemItems = TargetOS.Mac == RhinoCode.TargetOS
+        ? MenuBarSystemItems.Common
         : MenuBarSystemItems.None;
     }
 
@@ -280,7 +280,7 @@ public class Console : BaseForm {
       m_header.LeftTray.InsertSeparatorToTray(0, true)
         .ThemeBinding.Bind(this, t => t.Theme);
 
-      var toggleErrors = new ToggleButton(true);
+      var toggleErrors = new RhinoCodeEditor.Components.ToggleButton(true);
       toggleErrors.CommandBinding.BindDataContext<IConsole>(m => m.ToggleErrorsCommand);
       toggleErrors.ThemeBinding.Bind(this, t => t.Theme);
       m_header.LeftTray.InsertToTray(0, toggleErrors, false);

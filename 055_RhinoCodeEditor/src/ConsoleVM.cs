@@ -144,7 +144,7 @@ namespace RhinoCodeEditor
     #endregion
 
     #region Commands
-    [CommandIdentity("logConsole.toggleErrors", CommandExposure.None)]
+    [CommandIdentity("logConsole.toggleErrors", CommandExposure.Hidden)]
     public class ToggleErrorsOnlyCommand : AspectToggleCommand<IConsole>
     {
       protected readonly LogLevel m_level = LogLevel.Error;
@@ -179,7 +179,7 @@ namespace RhinoCodeEditor
       }
     }
 
-    [CommandIdentity("logConsole.saveContents", CommandExposure.None)]
+    [CommandIdentity("logConsole.saveContents", CommandExposure.Hidden)]
     public class SaveCommand : AspectCommand<IConsole, Window>, IWindowCommand
     {
       /// <summary>
@@ -187,7 +187,7 @@ namespace RhinoCodeEditor
       /// </summary>
       protected readonly Guid m_errId = Guid.NewGuid();
       protected string m_defaultLogsFileName = "ScriptEditor";
-      public Keys Shortcut { get; } = UI.Extensions.Modifier | Keys.S;
+      public Keys Shortcut { get; } = UI.Extensions.Modifier | Eto.Forms.Keys.S;
 
       public SaveCommand() : base(default)
       {
@@ -240,12 +240,12 @@ namespace RhinoCodeEditor
       }
     }
 
-    [CommandIdentity("logConsole.copyContents", CommandExposure.None)]
+    [CommandIdentity("logConsole.copyContents", CommandExposure.Hidden)]
     public class CopyCommand : AspectCommand<IConsole>
     {
       protected string m_copyContents = Localization.LocalizeString("Copy Contents", 917);
       protected string m_copySelected = Localization.LocalizeString("Copy Selected", 918);
-      public Keys Shortcut { get; } = UI.Extensions.Modifier | Keys.C;
+      public Keys Shortcut { get; } = UI.Extensions.Modifier | Eto.Forms.Keys.C;
 
       public CopyCommand()
       {
@@ -281,10 +281,10 @@ namespace RhinoCodeEditor
       }
     }
 
-    [CommandIdentity("logConsole.clearContents", CommandExposure.None)]
+    [CommandIdentity("logConsole.clearContents", CommandExposure.Hidden)]
     public class ClrsCommand : AspectCommand<IConsole>
     {
-      public Keys Shortcut { get; } = UI.Extensions.Modifier | Keys.X;
+      public Keys Shortcut { get; } = UI.Extensions.Modifier | Eto.Forms.Keys.X;
 
       public ClrsCommand()
       {

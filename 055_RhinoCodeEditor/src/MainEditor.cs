@@ -102,11 +102,11 @@ public class MainEditor : CodeEditorForm<IMainEditor>
         base.InitForm();
 
         this.BindDataContext(
-            Binding.Delegate((MainEditor p, bool v) => p.OnCodesHasError(v)),
+            Binding.Delegate(null, (MainEditor p, bool v) => p.OnCodesHasError(v)),
             Binding.Property((IMainEditor m) => m.Codes.HasRunFailures));
 
         this.BindDataContext(
-            Binding.Delegate((MainEditor p, bool v) => p.OnIsUpsideDownChanged(v)),
+            Binding.Delegate(null, (MainEditor p, bool v) => p.OnIsUpsideDownChanged(v)),
             Binding.Property((IMainEditor m) => m.Languages.IsUpsideDown));
 
         StayOnTopBinding.BindDataContext((IMainEditor m) => m.Options.GeneralOptionsAspect.KeepOnTop);
@@ -273,11 +273,11 @@ public class MainEditor : CodeEditorForm<IMainEditor>
         var vm  = GetModel();
         if (vm == null) return false;
 
-        // Minimizes only while running with the option on, and never in the RunningUnDebug state,
+        // Minimizes only while running with the option on, and never in the Active (debugging) state,
         // so the window stays visible for that state.
         return vm.Options.GeneralOptionsAspect.MinimizeOnExecute
             && vm.Codes.IsRunning
-            && DebugControlsState.RunningUnDebug != vm.Codes.DebugControlsState;
+            && DebugControlsState.Active != vm.Codes.DebugControlsState;
     }
 
     /// <summary>

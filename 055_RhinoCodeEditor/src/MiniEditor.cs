@@ -82,9 +82,9 @@ public class MiniEditor : CodeEditorForm<IMiniEditor>
         var dropdowns = new MiniCodesDrop(tabs, contexts);
         dropdowns.ThemeBinding.Bind(this, c => c.Theme, DualBindingMode.OneWay);
         var consoles = new MiniConsoles();
-        // Developer mode on the consoles follows the command exposure filter: any level above User
+        // Developer mode on the consoles follows the command exposure filter: any level above Public
         // turns it on.
-        consoles.DeveloperModeBinding.Convert<CommandExposureFilter>(null, f => f > CommandExposureFilter.User).BindDataContext<IMainEditor>(m => m.Commands.ExposureFilter, DualBindingMode.OneWay);
+        consoles.DeveloperModeBinding.Convert<Rhino.Runtime.Code.Editor.Commands.CommandExposureFilter>(null, f => f > Rhino.Runtime.Code.Editor.Commands.CommandExposureFilter.Public).BindDataContext<IMainEditor>(m => m.Commands.ExposureFilter, DualBindingMode.OneWay);
         consoles.ThemeBinding.Bind(this, c => c.Theme, DualBindingMode.OneWay);
         var browsers = new MiniBrowsers();
         browsers.ThemeBinding.Bind(this, c => c.Theme, DualBindingMode.OneWay);

@@ -9,7 +9,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
     /// </summary>
     public abstract class EditorItemCommand<TEditor, TItem> :
       EditorCommand<TEditor>,
-      IOneAnyCommand<TItem>
+      IOneCommand<TItem>
       where TEditor:IEditor
     {
         protected TItem m_item;

@@ -101,7 +101,7 @@ namespace RhinoWindows.Forms
       var wpf_control = nativeObject as System.Windows.FrameworkElement;
       if (wpf_control != null)
       {
-        var wpfhost = new WpfElementHost(wpf_control);
+        var wpfhost = new WpfElementHost(wpf_control, null);
         host = wpfhost;
 
         // Keeps the WPF element's visibility in step with its host; the comparison avoids

@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using Eto.Forms;
 using Rhino.Commands;
-using Rhino.PersistentSettings;
+using static Rhino.PersistentSettings;
 using Rhino.Runtime;
 using Rhino.Runtime.InteropWrappers;
 using Rhino.UI;

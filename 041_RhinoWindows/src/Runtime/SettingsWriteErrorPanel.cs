@@ -1,7 +1,7 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Commands;
-using Rhino.PersistentSettings;
+using static Rhino.PersistentSettings;
 using System;
 using System.Text;
 using System.Net;
@@ -117,7 +117,7 @@ namespace RhinoWindows.Runtime
 
           // Lists explicit and inherited rules as account names so the report shows who can write
           // to the folder.
-          var rules = System.IO.Directory.GetAccessControl(directory, System.Security.AccessControl.AccessControlSections.Access)?
+          var rules = new System.IO.DirectoryInfo(directory).GetAccessControl(System.Security.AccessControl.AccessControlSections.Access)?
             .GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
           if (rules == null)
           {

@@ -192,7 +192,7 @@ namespace RhinoWindows.Runtime
       }
       else if (options.Content is System.Windows.FrameworkElement wpfContent)
       {
-        SetContentControl(new WpfElementHost(wpfContent));
+        SetContentControl(new WpfElementHost(wpfContent, null));
       }
       else if (options.Content is Eto.Forms.Control etoContent)
       {

@@ -38,7 +38,7 @@ public class CodeItem : CodesEditAspect<CodeItem, ICodeEditItem, ICodesList>.Cod
     }
 
     // Otherwise the language supplies its own editor control.
-    return code.Edit<Control>(options, theme);
+    return (ITextEditor)code.Edit<Control>(options, theme);
   }
 
   protected override string GetNotSavedMessage()

@@ -13,7 +13,7 @@ public class CommandGroupMenu : GroupMenu
   /// </summary>
   protected readonly List<Menu> m_pymenus = [];
 
-  public CommandGroupMenu(string id, string title)
+  public CommandGroupMenu(string id, string title = "")
     : base(id, title)
   { }
 

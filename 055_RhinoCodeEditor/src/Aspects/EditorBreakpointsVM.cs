@@ -66,7 +66,7 @@ public class EditorBreakpointsVM : BreakpointsAspect, IEditorBreakpoints
     /// Breakpoints form a flat list: each item is a leaf with no parent, and expansion set by the
     /// grid is ignored.
     /// </summary>
-    public class TreeBreakpointItem : BreakpointItem, ITreeGridItem
+    public class TreeBreakpointItem : BreakpointItem, ITreeGridItem<ITreeGridItem>
     {
         public TreeBreakpointItem(EditorBreakpointsVM vm, DebugBreakpoint breakpoint, string title, string line) : base(vm, breakpoint, title, line) { }
 

@@ -8,6 +8,7 @@ using System.Linq;
 using Rhino.Runtime.Code.Serialization;
 using RhinoCodeEditor.Models;
 using Rhino.UI;
+using RhinoCodeEditor.UI;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -216,7 +217,7 @@ namespace RhinoCodeEditor.Aspects
     // Overriding base class methods to create items that implement ITreeGridItem
     // in order to work with Eto controls.
 
-    public class TreeContextItem : ContextItem, ITreeGridItem
+    public class TreeContextItem : ContextItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeContextItem(EditorCallStackVM vm, ContextIdentity context,
         CallStackTaskState state, bool current, string description,
@@ -243,7 +244,7 @@ namespace RhinoCodeEditor.Aspects
       ITreeGridItem IDataStore<ITreeGridItem>.this[int index] => m_childs[index] as ITreeGridItem;
     }
 
-    public class TreeContextThreadItem : ContextThreadItem, ITreeGridItem
+    public class TreeContextThreadItem : ContextThreadItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeContextThreadItem(EditorCallStackVM vm, ContextIdentity context,
         CallStackTaskState state, ExecThread thread, bool current,
@@ -259,7 +260,7 @@ namespace RhinoCodeEditor.Aspects
       ITreeGridItem IDataStore<ITreeGridItem>.this[int index] => m_childs[index] as ITreeGridItem;
     }
 
-    public class TreeThreadItem : ThreadItem, ITreeGridItem
+    public class TreeThreadItem : ThreadItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeThreadItem(EditorCallStackVM vm, CallStackTaskState state,
         ExecThread thread, bool current, string title, bool expanded,
@@ -275,7 +276,7 @@ namespace RhinoCodeEditor.Aspects
       ITreeGridItem IDataStore<ITreeGridItem>.this[int index] => m_childs[index] as ITreeGridItem;
     }
 
-    public class TreeFrameItem : FrameItem, ITreeGridItem
+    public class TreeFrameItem : FrameItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeFrameItem(EditorCallStackVM vm, ExecThread thread, ExecFrame frame,
         bool current, BaseTaskItem parent)

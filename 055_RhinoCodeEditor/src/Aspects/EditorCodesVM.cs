@@ -81,7 +81,7 @@ namespace RhinoCodeEditor.Aspects
     protected override string GetReloadWarningMessage()
       => Localization.LocalizeString("Script reloaded to match file", 22);
 
-    protected override string GetItemOpenErrorMessage(CodeItem _1, TextEditorOpenCodeArgs _2)
+    protected override string GetItemOpenErrorMessage(RhinoCodeEditor.Aspects.CodeItem _1, TextEditorOpenCodeArgs _2)
       => Localization.LocalizeString("Error Opening Linked Script", 23);
 
     /// <summary>
@@ -117,8 +117,8 @@ namespace RhinoCodeEditor.Aspects
     /// <summary>
     /// Every item shares this view model's debug controls and profiler.
     /// </summary>
-    protected override CodeItem CreateCodeItem(Code code, bool locked, bool readOnly)
-      => new CodeItem(this, code, locked, readOnly, m_debugControls, m_profiler);
+    protected override RhinoCodeEditor.Aspects.CodeItem CreateCodeItem(Code code, bool locked, bool readOnly)
+      => new RhinoCodeEditor.Aspects.CodeItem(this, code, locked, readOnly, m_debugControls, m_profiler);
 
     protected virtual void OnThemeChanged()
     {

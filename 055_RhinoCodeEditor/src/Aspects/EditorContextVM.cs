@@ -8,7 +8,6 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Languages;
-using Rhino.Runtime.Code.Reflection;
 
 namespace RhinoCodeEditor.Aspects
 {

@@ -10,6 +10,7 @@ using Rhino.UI;
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.Models;
 using RhinoCodeEditor.UI;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -76,7 +77,7 @@ public class EditorExamplesVM : ExamplesAspect<EditorExamplesVM.TreeExampleItem>
     /// Tree node for a library folder, a script, or a URI; its children come from m_childs as
     /// loaded by the base.
     /// </summary>
-    public class TreeExampleItem : ExampleItem, ITreeGridItem
+    public class TreeExampleItem : ExampleItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeExampleItem(EditorExamplesVM model, ILibraryPath path) : base(model, path) { }
 

@@ -267,7 +267,7 @@ public class EditorGeneralOptionsVM : GeneralOptionsAspect, IEditorGeneralOption
     // The ?? binds tighter than ?:, so this reads as (ValueOrDefault ?? current-style-has-icons) ?
     // TextImage : TextOnly. A null toggle keeps the console's current icon state; true or false
     // picks the style directly.
-    TabStyleConsole = ConsoleIconsAspect.ValueOrDefault ?? m_tabStyleConsole != TabStyle.TextOnly ? TabStyle.TextImage : TabStyle.TextOnly;
+    TabStyleConsole = ConsoleIconsAspect.ValueOrDefault ?? m_tabStyleConsole != TabStyle.TextOnly ? TabStyle.IconAndText : TabStyle.TextOnly;
 
     ShowTipDotsAspect.Apply();
     // A null toggle value keeps the current property, so the setter raises no change notification.

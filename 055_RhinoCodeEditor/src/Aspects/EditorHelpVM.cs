@@ -10,6 +10,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code;
 using Eto.Forms;
+using RhinoCodeEditor.UI;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -188,7 +189,7 @@ namespace RhinoCodeEditor.Aspects
       return list.ToArray();
     }
 
-    public class TreeHelpLibrary : HelpLibrary, ITreeGridItem
+    public class TreeHelpLibrary : HelpLibrary, ITreeGridItem<ITreeGridItem>
     {
       public TreeHelpLibrary(EditorHelpVM model, EditorLibrary library) : base(model, library) { }
       public TreeHelpLibrary(EditorHelpVM model, EditorLibrary library, string title) : base(model, library, title) { }
@@ -208,7 +209,7 @@ namespace RhinoCodeEditor.Aspects
       public bool Expandable => base.IsExpandable;
     }
 
-    public class TreeHelpPath : HelpLibraryPath, ITreeGridItem
+    public class TreeHelpPath : HelpLibraryPath, ITreeGridItem<ITreeGridItem>
     {
       public TreeHelpPath(EditorHelpVM model, EditorLibrary library, EditorLibraryPath path, HelpLibraryPath parent) : base(model, library, path, parent) { }
 
@@ -219,7 +220,7 @@ namespace RhinoCodeEditor.Aspects
       public bool Expandable => base.IsExpandable;
     }
 
-    public class TreeHelpEntry : HelpEntry, ITreeGridItem
+    public class TreeHelpEntry : HelpEntry, ITreeGridItem<ITreeGridItem>
     {
       public TreeHelpEntry(EditorHelpVM model, EditorLibrary library, EditorLibraryEntry entry, HelpLibraryPath parent) : base(model, library, entry, parent) { }
 

@@ -125,6 +125,8 @@ namespace RhinoCodeEditor.Aspects
             /// </summary>
             protected readonly Guid m_msgId;
 
+            public ToggleBoundKeysCommand(EditorKeyboardBindingsVM model) : base(model, false) { }
+
             public override Task Switch(bool mode, CancellationToken token)
             {
                 try

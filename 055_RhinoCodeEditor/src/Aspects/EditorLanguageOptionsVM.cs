@@ -127,7 +127,7 @@ namespace RhinoCodeEditor.Aspects
         /// </summary>
         protected override ModuleSearchPaths CreateSearchPathsAspect()
         {
-            return new ModuleSearchPaths(new TipAspect(MessageKind.Info, m_searchPathsTipHeader, m_searchPathsTip));
+            return new ModuleSearchPaths(new TipAspect(MessageKind.Information, m_searchPathsTipHeader, m_searchPathsTip));
         }
 
         protected override IToggle3WayAspect CreateLineNumbersAspect()

@@ -3,6 +3,7 @@ using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Registry;
 using Rhino.UI;
+using RhinoCodeEditor.Extensions;
 
 namespace RhinoCodeEditor.Aspects
 {

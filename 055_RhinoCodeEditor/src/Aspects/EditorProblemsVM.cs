@@ -94,7 +94,7 @@ public class EditorProblemsVM : ProblemsAspect, IEditorProblems
     /// A problem is always a leaf: it reports no children, is never expanded and has no parent, so
     /// setters ignore the grid.
     /// </summary>
-    public class TreeProblemItem : ProblemItem, ITreeGridItem
+    public class TreeProblemItem : ProblemItem, ITreeGridItem<ITreeGridItem>
     {
         public TreeProblemItem(EditorProblemsVM vm, Diagnostic diagnostic) : base(vm, diagnostic) { }
 
@@ -119,7 +119,7 @@ public class EditorProblemsVM : ProblemsAspect, IEditorProblems
     }
 
 
-    [CommandIdentity("editor.problemsCopyOne", CommandExposure.Default)]
+    [CommandIdentity("editor.problemsCopyOne", CommandExposure.Public)]
     public class CopyValueCommand : Rhino.Runtime.Code.Editor.Commands.Command
     {
         protected readonly IProblemItem m_item;
@@ -139,7 +139,7 @@ public class EditorProblemsVM : ProblemsAspect, IEditorProblems
         {
             try
             {
-                Extensions.SetClipboardText(m_item.Title);
+                UI.Extensions.SetClipboardText(m_item.Title);
                 return Task.CompletedTask;
             }
             catch (System.Exception exc)

@@ -39,8 +39,8 @@ public class EditorPromptsVM: PromptsAspect<Window>, IEditorPrompts
 
     public EditorPromptsVM(LaunchConfigs configs) : base(configs) { }
 
-    protected Theme m_theme;
-    public Theme Theme { get => m_theme; set {
+    protected RhinoCodeEditor.UI.Theme m_theme;
+    public RhinoCodeEditor.UI.Theme Theme { get => m_theme; set {
             m_theme = value;
             OnPropertyChanged();
             // The change notification fires on every set, but OnThemeChanged runs only for a
@@ -120,7 +120,7 @@ public class EditorPromptsVM: PromptsAspect<Window>, IEditorPrompts
 
     public override async Task<TextPosition> GetTextPosition()
     {
-        using (var getter = new TextPositionGetter())
+        using (var getter = new RhinoCodeEditor.Components.TextPositionGetter())
         {
             var prompt = new ValueGetter<TextPosition>(m_window, getter);
             prompt.ThemeBinding.Bind(RhinoCodeEditor.UI.ThemeRegistry.Service, s => s.CurrentTheme);
@@ -330,7 +330,7 @@ public class EditorPromptsVM: PromptsAspect<Window>, IEditorPrompts
     {
         using var picker = new ItemSelectorAspect<Item<V>, V>(items);
         // The header is shown as a message inside the picker, keyed by m_promptId.
-        picker.Messages.Push(new Message(m_promptId, header, MessageKind.Message));
+        picker.Messages.Push(new Message(m_promptId, header, MessageKind.Information));
         using var prompt = new ItemSelector<Item<V>, V>(m_window, picker);
         prompt.ThemeBinding.Bind(this, m => m.Theme);
         await prompt.ShowAsync();

@@ -7,6 +7,7 @@ using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.UI;
 using RhinoCodeEditor.Models;
+using RhinoCodeEditor.UI;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -38,7 +39,7 @@ namespace RhinoCodeEditor.Aspects
     /// <summary>
     /// Top-level tree node for one script; its children are the matches found in it.
     /// </summary>
-    public class TreeCodesItem : SearchCodesItem, ITreeGridItem
+    public class TreeCodesItem : SearchCodesItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeCodesItem(EditorSearchVM search, ICode code) : base(search, code) { }
 
@@ -84,7 +85,7 @@ namespace RhinoCodeEditor.Aspects
     /// <summary>
     /// Leaf node for a single match; it never has children.
     /// </summary>
-    public class TreeMatchItem : SearchMatchItem, ITreeGridItem
+    public class TreeMatchItem : SearchMatchItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeMatchItem(EditorSearchVM search, SearchMatch match) : base(search, match) { }
 

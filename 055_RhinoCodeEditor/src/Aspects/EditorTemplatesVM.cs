@@ -10,6 +10,7 @@ using Rhino.UI;
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.Models;
 using RhinoCodeEditor.UI;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -78,7 +79,7 @@ namespace RhinoCodeEditor.Aspects
     /// Tree node for a library folder, a script, or a URI; its children are whatever the base has
     /// loaded into m_childs.
     /// </summary>
-    public class TreeTemplateItem : TemplatesItem, ITreeGridItem
+    public class TreeTemplateItem : TemplatesItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeTemplateItem(EditorTemplatesVM model, ILibraryPath path) : base(model, path) { }
 

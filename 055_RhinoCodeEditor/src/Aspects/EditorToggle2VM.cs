@@ -24,7 +24,7 @@ namespace RhinoCodeEditor.Aspects
 
         #region Construction
 
-        public EditorToggle2VM(string title, string tip, MessageKind kind = MessageKind.Hint) : base(new TipAspect(kind, Localization.LocalizeString("Tip", 147), tip))
+        public EditorToggle2VM(string title, string tip, MessageKind kind = MessageKind.Information) : base(new TipAspect(kind, Localization.LocalizeString("Tip", 147), tip))
         {
             Title        = title ?? string.Empty;
             DefaultText  = m_defaultOptionText;

@@ -22,7 +22,7 @@ namespace RhinoCodeEditor.Aspects
 
         #region Construction
 
-        public EditorToggle3VM(string title, string tip, MessageKind kind = MessageKind.Hint) : base(new TipAspect(kind, Localization.LocalizeString("Tip", 148), tip))
+        public EditorToggle3VM(string title, string tip, MessageKind kind = MessageKind.Information) : base(new TipAspect(kind, Localization.LocalizeString("Tip", 148), tip))
         {
             Title        = title ?? string.Empty;
             DefaultText  = m_defaultOptionText;
@@ -34,7 +34,7 @@ namespace RhinoCodeEditor.Aspects
         /// <summary>
         /// Runs the basic constructor first, then replaces the yes and no labels.
         /// </summary>
-        public EditorToggle3VM(string title, string tip, string yesText, string noText, MessageKind kind = MessageKind.Hint) : this(title, tip, kind)
+        public EditorToggle3VM(string title, string tip, string yesText, string noText, MessageKind kind = MessageKind.Information) : this(title, tip, kind)
         {
             YesText      = yesText;
             NoText       = noText;
@@ -44,7 +44,7 @@ namespace RhinoCodeEditor.Aspects
         /// Runs the basic constructor first, then replaces the label shown when the option is not
         /// supported.
         /// </summary>
-        public EditorToggle3VM(string title, string tip, string disabledText, MessageKind kind = MessageKind.Hint) : this(title, tip, kind)
+        public EditorToggle3VM(string title, string tip, string disabledText, MessageKind kind = MessageKind.Information) : this(title, tip, kind)
         {
             DisabledText = disabledText;
         }
@@ -60,15 +60,15 @@ namespace RhinoCodeEditor.Aspects
     {
         #region Construction
 
-        public EditorToggle3InvertedVM(string title, string tip, MessageKind kind = MessageKind.Hint) : base(title, tip, kind)
+        public EditorToggle3InvertedVM(string title, string tip, MessageKind kind = MessageKind.Information) : base(title, tip, kind)
         {
         }
 
-        public EditorToggle3InvertedVM(string title, string tip, string yesText, string noText, MessageKind kind = MessageKind.Hint) : base(title, tip, yesText, noText, kind)
+        public EditorToggle3InvertedVM(string title, string tip, string yesText, string noText, MessageKind kind = MessageKind.Information) : base(title, tip, yesText, noText, kind)
         {
         }
 
-        public EditorToggle3InvertedVM(string title, string tip, string disabledText, MessageKind kind = MessageKind.Hint) : base(title, tip, disabledText, kind)
+        public EditorToggle3InvertedVM(string title, string tip, string disabledText, MessageKind kind = MessageKind.Information) : base(title, tip, disabledText, kind)
         {
         }
 

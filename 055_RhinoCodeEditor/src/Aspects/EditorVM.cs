@@ -10,21 +10,16 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Metadata;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Tracking;
 using Rhino.Runtime.Code.Editor.UI;
 using Rhino.Runtime.Code.Editing;
-using Rhino.Runtime.Code.Editor.BuiltIns;
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.Properties;
 using Rhino.Runtime.Code.Display;
-using Rhino.Runtime.Code.Execution.Diagnostics;
-using Rhino.Runtime.Code.Editing.Services;
 
 using Panel = Eto.Forms.Panel;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -69,8 +64,8 @@ namespace RhinoCodeEditor.Aspects
     protected ConsoleTray m_console;
     protected Window  m_hostWindow;
     protected Window  m_window;
-    protected ThemeService<Theme> m_themeRegistry;
-    protected Theme    m_theme;
+    protected ThemeService<RhinoCodeEditor.UI.Theme> m_themeRegistry;
+    protected RhinoCodeEditor.UI.Theme    m_theme;
 
     #region Properties
 
@@ -217,7 +212,7 @@ namespace RhinoCodeEditor.Aspects
       }
     }
 
-    public ThemeService<Theme> ThemeRegistry
+    public ThemeService<RhinoCodeEditor.UI.Theme> ThemeRegistry
     {
       get => m_themeRegistry;
       set {
@@ -235,7 +230,7 @@ namespace RhinoCodeEditor.Aspects
       }
     }
 
-    public Theme Theme
+    public RhinoCodeEditor.UI.Theme Theme
     {
       get => m_theme;
       set {
@@ -293,10 +288,10 @@ namespace RhinoCodeEditor.Aspects
 
       Bind<bool>(v =>
         m_options.ShowTipDots = v,
-        m_options.GeneralOptionsAspect, nameof(IGeneralOptionsAspect.ShowTipDots)
+        m_options.GeneralOptionsAspect, nameof(IEditorGeneralOptions.ShowTipDots)
       );
 
-      Bind<Theme>(t => m_options.Theme = t,
+      Bind<RhinoCodeEditor.UI.Theme>(t => m_options.Theme = t,
         this, nameof(Theme)
       );
 
@@ -305,7 +300,7 @@ namespace RhinoCodeEditor.Aspects
         // kept.
         if (Theme != null)
           Theme.ZenMode = z;
-      },  m_options.GeneralOptionsAspect, nameof(IGeneralOptionsAspect.ZenMode));
+      },  m_options.GeneralOptionsAspect, nameof(IEditorGeneralOptions.ZenMode));
 
       #endregion
 
@@ -331,7 +326,7 @@ namespace RhinoCodeEditor.Aspects
         m_codes.Options = (IOptionsAspect)a, this, nameof(Options)
       );
 
-      Bind<Theme>(t => m_codes.Theme = t,
+      Bind<RhinoCodeEditor.UI.Theme>(t => m_codes.Theme = t,
         this, nameof(Theme)
       );
 
@@ -349,17 +344,17 @@ namespace RhinoCodeEditor.Aspects
         // This relies on the ConsoleTray declaration order, where the debug-only trays lie between
         // Watches and CallStack inclusive. When debugging becomes unavailable, a console showing
         // one of them falls back to Terminal.
-        if (!v && CurrentConsole >= ConsoleTray.Watches &&
+        if (!v && CurrentConsole >= ConsoleTray.Watch &&
             CurrentConsole <= ConsoleTray.CallStack) {
           CurrentConsole = ConsoleTray.Terminal;
         }
-      },  m_codes, nameof(ICodes.CanDebug));
+      },  m_codes, nameof(ICodesAspect.CanDebug));
 
       m_codes.CollectionChanged += (s, e) => {
         if (m_codes.HasCodes) {
           // Python menus show only while at least one open code is Python. With no codes open they
           // stay visible by default.
-          m_menus.ShowPythonMenus = m_codes.Any(
+          m_menus.ShowPythonMenus = m_codes.GetItems().Any(
             c => LanguageSpec.Python.Matches(c.Code.Language.Id)
           );
         } else
@@ -368,7 +363,7 @@ namespace RhinoCodeEditor.Aspects
           // Any tray at or after Watches counts as debug-related here, except HelpCard. This
           // assumes HelpCard is declared after Watches and must stay visible whatever the debug
           // state.
-          if (CurrentConsole >= ConsoleTray.Watches && 
+          if (CurrentConsole >= ConsoleTray.Watch && 
               CurrentConsole != ConsoleTray.HelpCard &&
               m_codes.TryGetCurrent(out Code c)) {
             // A null DebugControls counts as zero runs. A debuggable code that has never run still
@@ -420,7 +415,7 @@ namespace RhinoCodeEditor.Aspects
         this, nameof(Window)
       );
 
-      Bind<Theme>(t => m_prompts.Theme = t,
+      Bind<RhinoCodeEditor.UI.Theme>(t => m_prompts.Theme = t,
         this, nameof(Theme)
       );
 
@@ -430,18 +425,18 @@ namespace RhinoCodeEditor.Aspects
 
       Bind<ICodesList>(
         codes => m_search.Codes = codes,
-        m_codes, nameof(ICodes.CodesList)
+        m_codes, nameof(ICodesAspect.CodesList)
       );
 
       // The search panel tracks the previewed code so matches can target the preview editor.
       Bind<ICode>(c => 
         m_search.Preview = c,
-        m_codes, nameof(ICodes.Preview)
+        m_codes, nameof(ICodesAspect.Preview)
       );
 
       Bind<bool>(v =>
         m_search.Previewing = v,
-        m_preview, nameof(IPreview.IsViewing)
+        m_preview, nameof(IPreviewAspect.IsViewing)
       );
 
       Bind<IToggleCommand>(c => m_search.ToggleMatchCaseCommand = c,
@@ -481,7 +476,7 @@ namespace RhinoCodeEditor.Aspects
 
       Bind<bool>(v =>
         m_templates.ShowPanelTipDots = v,
-        m_options.GeneralOptionsAspect, nameof(IGeneralOptionsAspect.ShowTipDots)
+        m_options.GeneralOptionsAspect, nameof(IEditorGeneralOptions.ShowTipDots)
       );
 
       Bind<ICommand>(c => m_templates.ClearSearchCommand = c,
@@ -497,7 +492,7 @@ namespace RhinoCodeEditor.Aspects
 
       Bind<bool>(v =>
         m_examples.ShowPanelTipDots = v,
-        m_options.GeneralOptionsAspect, nameof(IGeneralOptionsAspect.ShowTipDots)
+        m_options.GeneralOptionsAspect, nameof(IEditorGeneralOptions.ShowTipDots)
       );
 
       Bind<ICommand>(c => m_examples.ClearSearchCommand = c,
@@ -559,7 +554,7 @@ namespace RhinoCodeEditor.Aspects
 
       Bind<ICodesList>(codes =>
         m_terminal.Codes = codes,
-        m_codes, nameof(ICodes.CodesList)
+        m_codes, nameof(ICodesAspect.CodesList)
       );
 
       #endregion
@@ -568,7 +563,7 @@ namespace RhinoCodeEditor.Aspects
 
       Bind<ICodesList>(codes =>
         m_problems.Codes = codes,
-        m_codes, nameof(ICodes.CodesList)
+        m_codes, nameof(ICodesAspect.CodesList)
       );
       
       Bind<IToggleCommand>(c => m_problems.ToggleWarningsCommand = c,
@@ -590,7 +585,7 @@ namespace RhinoCodeEditor.Aspects
             m_codes.Current = e;
           }
         }
-      }, m_problems, nameof(IProblems.Selected));
+      }, m_problems, nameof(IProblemsAspect.Selected));
 
       #endregion
 
@@ -606,11 +601,11 @@ namespace RhinoCodeEditor.Aspects
         m_commands, "BreakpointsClearCommand");
 
       Bind<IDebugControls>(c => m_breakpoints.DebugControls = c,
-        m_codes, nameof(ICodes.DebugControls));
+        m_codes, nameof(ICodesAspect.DebugControls));
 
       Bind<ICodesList>(codes =>
         m_breakpoints.Codes = codes,
-        m_codes, nameof(ICodes.CodesList)
+        m_codes, nameof(ICodesAspect.CodesList)
       );
 
       Bind<IBreakpointItem>(i => {
@@ -625,7 +620,7 @@ namespace RhinoCodeEditor.Aspects
             m_codes.Current = e;
           }
         }
-      }, m_breakpoints, nameof(IBreakpoints.Selected));
+      }, m_breakpoints, nameof(IBreakpointsAspect.Selected));
 
       #endregion
 
@@ -635,10 +630,10 @@ namespace RhinoCodeEditor.Aspects
         this, nameof(CallStack));
 
       Bind<IRunContextAspect>(c => m_variables.RunContext = c,
-        m_codes, nameof(ICodes.RunContext));
+        m_codes, nameof(ICodesAspect.RunContext));
 
       Bind<IDebugControls>(c => m_variables.DebugControls = c,
-        m_codes, nameof(ICodes.DebugControls));
+        m_codes, nameof(ICodesAspect.DebugControls));
 
       Bind<IToggleCommand>(c => m_variables.ToggleIncludePrivateScopeCommand = c,
         m_commands, "VariablesToggleIncludePrivateScopeCommand");
@@ -670,20 +665,20 @@ namespace RhinoCodeEditor.Aspects
       #region Watches Bindings
 
       Bind<IRunContextAspect>(c => m_watches.RunContext = c,
-        m_codes, nameof(ICodes.RunContext));
+        m_codes, nameof(ICodesAspect.RunContext));
 
       Bind<IDebugControls>(c => m_watches.DebugControls = c,
-        m_codes, nameof(ICodes.DebugControls));
+        m_codes, nameof(ICodesAspect.DebugControls));
 
       #endregion
 
       #region CallStack Bindings
 
       Bind<IRunContextAspect>(c => m_callstack.RunContext = c,
-        m_codes, nameof(ICodes.RunContext));
+        m_codes, nameof(ICodesAspect.RunContext));
 
       Bind<IDebugControls>(c => m_callstack.DebugControls = c,
-        m_codes, nameof(ICodes.DebugControls));
+        m_codes, nameof(ICodesAspect.DebugControls));
 
       Bind<IToggleCommand>(c => m_callstack.ToggleLockingContextsCommand = c,
         m_commands, "CallStackToggleLockingContextsCommand");
@@ -703,7 +698,7 @@ namespace RhinoCodeEditor.Aspects
         m_callstack.LockedContexts =
           i?.LockedContexts;
       }, m_codes,
-        nameof(ICodes.Current)
+        nameof(ICodesAspect.Current)
       );
 
       Bind<ExecFrame>(f => {
@@ -722,7 +717,7 @@ namespace RhinoCodeEditor.Aspects
             m_codes.Current = c;
           }
         }
-      }, m_callstack, nameof(ICallStack.CurrentFrame)
+      }, m_callstack, nameof(ICallStackAspect.CurrentFrame)
       );
 
       #endregion
@@ -731,7 +726,7 @@ namespace RhinoCodeEditor.Aspects
 
       Bind<EditorLibraryCard>(c => 
         m_helpCard.Card = c,
-        m_preview, nameof(IPreview.HelpCard)
+        m_preview, nameof(IPreviewAspect.HelpCard)
       );
 
       Bind<bool>(v => 
@@ -745,9 +740,9 @@ namespace RhinoCodeEditor.Aspects
 
       // Templates and examples share the single codes preview. Whichever changed last wins.
       Bind<ICode>(c => m_codes.Preview = c,
-        m_templates, nameof(ITemplates.Preview));
+        m_templates, nameof(ITemplatesAspect.Preview));
       Bind<ICode>(c => m_codes.Preview = c,
-        m_examples, nameof(IExamples.Preview));
+        m_examples, nameof(IExamplesAspect.Preview));
       Bind<MessageStack>(ms => m_prompts.Messages = ms,
         this, nameof(Messages));
       Bind<MessageStack>(ms => m_languages.Messages = ms,
@@ -762,7 +757,7 @@ namespace RhinoCodeEditor.Aspects
         this, nameof(Help));
       // Any change of the current code ends previewing, whatever the new value.
       Bind<ICodeItem>(i => m_preview.IsViewing = false,
-        m_codes, nameof(ICodes.Current));
+        m_codes, nameof(ICodesAspect.Current));
 
       #endregion
     }
@@ -814,7 +809,7 @@ namespace RhinoCodeEditor.Aspects
             // Every exposed, executable binding whose keys match is run. The loop does not stop at
             // the first hit, so several commands bound to the same keys all execute.
             CommandHelpers.ExecuteCommand(
-              b.Command, m_window
+              b.Command, m_window, CancellationToken.None
             );
             handled = true;
           }

@@ -71,12 +71,12 @@ public class EditorVariablesVM : VariablesAspect, IEditorVariables
     {
         // Global scopes get the globals title; every other kind falls back to the non-public
         // title.
-        return new TreeScopeItem(this, kind, kind == ScopeItemKind.Global ? m_globScopeTitle : m_privScopeTitle, expanded);
+        return new TreeScopeItem(this, kind, kind == ScopeItemKind.Module ? m_globScopeTitle : m_privScopeTitle, expanded);
     }
 
     protected override ExecScopeItem CreateScopeItem(ScopeItemKind kind, ExecValue value, bool expanded)
     {
-        return new TreeScopeItem(this, kind, value, kind == ScopeItemKind.Global ? m_globScopeTitle : m_privScopeTitle, expanded);
+        return new TreeScopeItem(this, kind, value, kind == ScopeItemKind.Module ? m_globScopeTitle : m_privScopeTitle, expanded);
     }
 
     protected override ExecValueItem CreateValueItem(ScopeItemKind kind, ExecValue value, bool isModified, Message message)
@@ -148,7 +148,7 @@ public class EditorVariablesVM : VariablesAspect, IEditorVariables
     /// Tree nodes map onto the item's own child list and parent; Expanded and Parent setters from
     /// the grid are ignored, so state stays with the base item.
     /// </summary>
-    public class TreeScopeItem : ExecScopeItem, ITreeGridItem
+    public class TreeScopeItem : ExecScopeItem, ITreeGridItem<ITreeGridItem>
     {
         public TreeScopeItem(EditorVariablesVM vm, ScopeItemKind kind, string title, bool expanded) : base(vm, kind, title, expanded) { }
         public TreeScopeItem(EditorVariablesVM vm, ScopeItemKind kind, ExecValue value, string title, bool expanded) : base(vm, kind, value, title, expanded) { }
@@ -173,7 +173,7 @@ public class EditorVariablesVM : VariablesAspect, IEditorVariables
         }
     }
 
-    public class TreeWatchItem : ExecValueItem, ITreeGridItem
+    public class TreeWatchItem : ExecValueItem, ITreeGridItem<ITreeGridItem>
     {
         /// <summary>
         /// Preview availability is worked out once, from the value given at construction.
@@ -212,7 +212,7 @@ public class EditorVariablesVM : VariablesAspect, IEditorVariables
         }
     }
 
-    public class TreeVSlotItem : ExecVSlotItem, ITreeGridItem
+    public class TreeVSlotItem : ExecVSlotItem, ITreeGridItem<ITreeGridItem>
     {
         public TreeVSlotItem(EditorVariablesVM vm, ScopeItemKind kind, ExecSlot slot, bool isModified, Message message) : base(vm, kind, slot, isModified, message)
         {
@@ -241,14 +241,14 @@ public class EditorVariablesVM : VariablesAspect, IEditorVariables
             {
                 // Lambda and private scopes label static slots as members; unknown scopes never
                 // get a label; all other kinds label them as variables.
-                case ScopeItemKind.Lambda:
-                case ScopeItemKind.Private:
+                case ScopeItemKind.Member:
+                case ScopeItemKind.MemberPrivate:
                     if (isStatic) return Localization.LocalizeString("Static Member", 51);
                     return string.Empty;
-                case ScopeItemKind.Unknown:
+                case ScopeItemKind.Expression:
                     return string.Empty;
-                case ScopeItemKind.Global:
-                case ScopeItemKind.Public:
+                case ScopeItemKind.Module:
+                case ScopeItemKind.Frame:
                 default:
                     if (isStatic) return Localization.LocalizeString("Static Variable", 52);
                     return string.Empty;
@@ -275,7 +275,7 @@ public class EditorVariablesVM : VariablesAspect, IEditorVariables
     }
 
 
-    [CommandIdentity("editor.variablesCopyOne", CommandExposure.Default)]
+    [CommandIdentity("editor.variablesCopyOne", CommandExposure.Public)]
     public class CopyValueCommand : Rhino.Runtime.Code.Editor.Commands.Command
     {
         protected readonly IExecExprItem m_item;
@@ -303,7 +303,7 @@ public class EditorVariablesVM : VariablesAspect, IEditorVariables
                 }
                 else val = string.Empty;
 
-                Extensions.SetClipboardText(val);
+                UI.Extensions.SetClipboardText(val);
             }
             catch (Exception exc)
             {

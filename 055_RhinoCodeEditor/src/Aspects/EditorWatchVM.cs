@@ -106,7 +106,7 @@ public class EditorWatchVM : WatchAspect, IEditorWatch
     /// <summary>
     /// Expansion and parent are read from the watch item; values the grid assigns are ignored.
     /// </summary>
-    public class TreeVarItem : WatchItem, ITreeGridItem
+    public class TreeVarItem : WatchItem, ITreeGridItem<ITreeGridItem>
     {
         public TreeVarItem(EditorWatchVM vm,  ExecExpression expression, ExecValue result) : base(vm, expression, result) { }
 

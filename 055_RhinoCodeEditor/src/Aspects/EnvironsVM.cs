@@ -9,6 +9,8 @@ using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Languages;
 using Rhino.UI;
 using RhinoCodeEditor.Models;
+using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Extensions;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -22,7 +24,7 @@ namespace RhinoCodeEditor.Aspects
     /// Tree node adapter: exposes the base item's children and parent to the grid's tree
     /// interfaces.
     /// </summary>
-    public class TreeEnvironsItem : EnvironsItem, ITreeGridItem
+    public class TreeEnvironsItem : EnvironsItem, ITreeGridItem<ITreeGridItem>
     {
       /// <summary>
       /// Language nodes are labelled by language name with major and minor version.
@@ -101,7 +103,7 @@ namespace RhinoCodeEditor.Aspects
     /// <summary>
     /// Command that clears the search term and so shows every package again.
     /// </summary>
-    [Rhino.Runtime.Code.Editor.Commands.CommandIdentity("editor.environsClearSearch", exposure: Rhino.Runtime.Code.Editor.Commands.CommandExposure.Control)]
+    [Rhino.Runtime.Code.Editor.Commands.CommandIdentity("editor.environsClearSearch", exposure: Rhino.Runtime.Code.Editor.Commands.CommandExposure.Public)]
     public class EnvironsClearSearchCommand : AspectCommand<EnvironsVM>
     {
       public EnvironsClearSearchCommand(EnvironsVM model)

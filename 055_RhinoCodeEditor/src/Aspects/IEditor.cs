@@ -1,10 +1,7 @@
 using Eto.Forms;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Bindings;
-using Rhino.Runtime.Code.Editor.Configuration;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Presentation;
 using Rhino.Runtime.Code.Editor.UI;
 using Rhino.Runtime.Code.Serialization;
 

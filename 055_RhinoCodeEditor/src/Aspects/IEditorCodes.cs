@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Aspects
     /// <summary>
     /// Theme applied to the code tabs; settable so the editor can switch it at runtime.
     /// </summary>
-    Theme Theme { get; set; }
+    RhinoCodeEditor.UI.Theme Theme { get; set; }
 
   }
 }

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using Eto.Forms;
-using Rhino.Runtime.Code.Execution.Handling;
 using Rhino.Runtime.Code.Editor;
 
 namespace RhinoCodeEditor.Aspects;

@@ -4,15 +4,14 @@ using Eto.Forms;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Projects;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
-using Rhino.Runtime.Code.Texts;
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.UI;
 using Localization = Rhino.UI.Localization;
 using MessageKind = Rhino.Runtime.Code.Editor.Models.MessageKind;
+using Rhino.Runtime.Code.Editor.Aspects;
 
 namespace RhinoCodeEditor.Aspects;
 
@@ -52,7 +51,7 @@ public abstract class ProjectCodeCreateVM : ProjectCodeCreateAspect, IMainProjec
     /// <summary>
     /// Shared by all instances and passed to the base as the tip for the command name.
     /// </summary>
-    protected static readonly MessageTipVM s_tip = new(MessageKind.Info,
+    protected static readonly MessageTipVM s_tip = new(MessageKind.Information,
         Localization.LocalizeString("Command Name", 399),
         Localization.LocalizeString("Must be a valid Rhino command name.", 400));
     
@@ -140,7 +139,7 @@ public abstract class ProjectCodeEditVM : ProjectCodeEditAspect, IMainProjectCod
     /// <summary>
     /// Uses its own localization ids (397, 398), separate from the create view model's 399 and 400.
     /// </summary>
-    protected static readonly MessageTipVM s_tip = new(MessageKind.Info,
+    protected static readonly MessageTipVM s_tip = new(MessageKind.Information,
         Localization.LocalizeString("Command Name", 397),
         Localization.LocalizeString("Must be a valid Rhino command name.", 398));
     

@@ -1,13 +1,12 @@
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
-using IRcpMiniEditor = Rhino.Runtime.Code.Editor.IMiniEditor;
 
 namespace RhinoCodeEditor.Aspects;
 
 /// <summary>
 ///   <para>A mini code editor which doesn't declare scripts, html, etc.</para>
 /// </summary>
-public interface IMiniEditor : IRcpMiniEditor, IEditor
+public interface IMiniEditor : IEditor
 {
   bool ShowSearchBar { get; set; }
   bool ShowReplaceBar { get; set; }

@@ -51,7 +51,7 @@ namespace RhinoCodeEditor.Aspects
     /// <summary>
     /// Theme is settable here and on the prompts, so each holds its own copy of the value.
     /// </summary>
-    Theme Theme { get; set; }
+    RhinoCodeEditor.UI.Theme Theme { get; set; }
   }
 
   public interface IEditorPackageSpec
@@ -80,7 +80,7 @@ namespace RhinoCodeEditor.Aspects
     : IPromptsAspect
   {
     Window Window { get; set; }
-    Theme Theme { get; set; }
+    RhinoCodeEditor.UI.Theme Theme { get; set; }
   }
 
   public interface IEditorScriptCompare

@@ -11,6 +11,7 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Languages;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -19,8 +20,8 @@ namespace RhinoCodeEditor.Aspects
   /// </summary>
   public abstract class MainCommandsVM : EditorCommandsVM<IMainEditor>, IMainCommands
   {
-    protected CodeNewCommand<IMainEditor> m_codeNewCmd;
-    protected CodeNewCommand<IMainEditor> m_codeNewTabCmd;
+    protected RhinoCodeEditor.Commands.Main.CodeNewCommand<IMainEditor> m_codeNewCmd;
+    protected RhinoCodeEditor.Commands.Main.CodeNewCommand<IMainEditor> m_codeNewTabCmd;
     protected CodeNewFromTemplateCommand<IMainEditor> m_codeNewTemplateCmd;
 
     /// <summary>
@@ -64,9 +65,9 @@ namespace RhinoCodeEditor.Aspects
     public virtual IToggleCommand ToggleTestsTrayCommand =>
       GetInstance<ToggleTestsTrayCommand<IMainEditor>>();
     public virtual IToggleCommand ToggleMinimizeOnExecuteCommand =>
-      GetInstance<ToggleMinimizeOnExecuteCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ToggleMinimizeOnExecuteCommand<IMainEditor>>();
     public virtual IToggleCommand ToggleRecordUndoOnExecuteCommand =>
-      GetInstance<ToggleRecordUndoOnExecuteCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ToggleRecordUndoOnExecuteCommand<IMainEditor>>();
     public virtual IToggleCommand ToggleUpsideDownCommand =>
       GetInstance<ToggleUpsideDownCommand<IMainEditor>>();
     /// <summary>
@@ -84,7 +85,7 @@ namespace RhinoCodeEditor.Aspects
     public virtual ICommand OpenRecentsCommand =>
       GetInstance<OpenRecentsCommand<IMainEditor>>();
     public virtual ICommand ClearRecentsCommand =>
-      GetInstance<ClearRecentsCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ClearRecentsCommand<IMainEditor>>();
     public virtual ICommand SetRhinoCodeDirectoryCommand =>
       GetInstance<SetRhinoCodeDirectoryCommand<IMainEditor>>();
     public virtual ICommand ResetRhinoCodeDirectoryCommand =>
@@ -126,9 +127,9 @@ namespace RhinoCodeEditor.Aspects
         {
           // This instance opens new code in the editor itself and appears in every exposure.
           // CodeNewTabCommand uses the same command type with different arguments.
-          m_codeNewCmd = new CodeNewCommand<IMainEditor>(
+          m_codeNewCmd = new RhinoCodeEditor.Commands.Main.CodeNewCommand<IMainEditor>(
             "editor.newCode",
-            true, CommandExposure.Both);
+            true, CommandExposure.Public);
 
           Register(m_codeNewCmd);
         }
@@ -149,9 +150,9 @@ namespace RhinoCodeEditor.Aspects
         {
           // Passes false where CodeNewCommand passes true, and is exposed only on the toolbar and
           // in context menus.
-          m_codeNewTabCmd = new CodeNewCommand<IMainEditor>(
+          m_codeNewTabCmd = new RhinoCodeEditor.Commands.Main.CodeNewCommand<IMainEditor>(
             "editor.newTab",
-            false, CommandExposure.Toolbar | CommandExposure.Context);
+            false, CommandExposure.Public);
 
           Register(m_codeNewTabCmd);
         }
@@ -170,7 +171,7 @@ namespace RhinoCodeEditor.Aspects
         if (m_codeNewTemplateCmd == null)
         {
           m_codeNewTemplateCmd = new CodeNewFromTemplateCommand<IMainEditor>(
-            true, CommandExposure.Both);
+            true, CommandExposure.Public);
 
           Register(m_codeNewTemplateCmd);
         }
@@ -187,7 +188,7 @@ namespace RhinoCodeEditor.Aspects
     public virtual ICommand CodesSaveAllCommand =>
       GetInstance<CodeSaveAllCommand<IMainEditor>>();
     public virtual ICommand CodeDuplicateCommand =>
-      GetInstance<CodeDuplicateCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.CodeDuplicateCommand<IMainEditor>>();
     public virtual ICommand CodeCompareCommand =>
       GetInstance<CodeCompareCommand<IMainEditor>>();
     public virtual ICommand CodeRenameCommand =>
@@ -195,7 +196,7 @@ namespace RhinoCodeEditor.Aspects
     public virtual ICommand CodeDeleteCommand =>
       GetInstance<CodeDeleteCommand<IMainEditor>>();
     public virtual ICommand CodeExplorerChangeDirectoryCommand =>
-      GetInstance<ExplorerChangeDirectoryToCurrentCodeCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ExplorerChangeDirectoryToCurrentCodeCommand<IMainEditor>>();
     /// <summary>
     /// The preview property is served by the render command.
     /// </summary>
@@ -235,14 +236,14 @@ namespace RhinoCodeEditor.Aspects
     public virtual ICommand ProjectAddCodeCommand =>
       GetInstance<ProjectAddCodeCommand<IMainEditor>>();
     public virtual ICommand ProjectOpenSelectedCommand =>
-      GetInstance<ProjectOpenSelectedCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ProjectOpenSelectedCommand<IMainEditor>>();
 
     public virtual IOneCommand<IProjectItem> ProjectBrowseOneCommand =>
-      GetInstance<ProjectBrowseOneCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ProjectBrowseOneCommand<IMainEditor>>();
     public virtual IOneCommand<IProjectItem> ProjectRevealOneCommand =>
       GetInstance<ProjectRevealOneCommand<IMainEditor>>();
     public virtual IOneCommand<IProjectItem> ProjectRemoveOneCommand =>
-      GetInstance<ProjectRemoveOneCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ProjectRemoveOneCommand<IMainEditor>>();
     public virtual ICommand ProjectClearSearchCommand =>
       GetInstance<ProjectClearSearchCommand<IMainEditor>>();
     public virtual ICommand ProjectRevealCommand =>
@@ -260,24 +261,24 @@ namespace RhinoCodeEditor.Aspects
     /// gets back.
     /// </summary>
     public virtual ICommand GetProjectOpenOneCommand(IProjectItem item) =>
-      new ProjectOpenOneCommand<IMainEditor>(m_editor, item);
+      new RhinoCodeEditor.Commands.Main.ProjectOpenOneCommand<IMainEditor>(m_editor, item);
     /// <summary>
     /// The index overload passes a position on to the open command along with the item.
     /// </summary>
     public virtual ICommand GetProjectOpenOneCommand(IProjectItem item, int index) =>
-      new ProjectOpenOneCommand<IMainEditor>(m_editor, item, index);
+      new RhinoCodeEditor.Commands.Main.ProjectOpenOneCommand<IMainEditor>(m_editor, item, index);
     public virtual ICommand GetProjectRunOneCommand(IProjectItem item) =>
-      new ProjectRunOneCommand<IMainEditor>(m_editor, item);
+      new RhinoCodeEditor.Commands.Main.ProjectRunOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetProjectBrowseOneCommand(IProjectItem item) =>
-      new ProjectBrowseOneCommand<IMainEditor>(m_editor, item);
+      new RhinoCodeEditor.Commands.Main.ProjectBrowseOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetProjectCopyPathOneCommand(IProjectItem item) =>
-        new ProjectCopyPathOneCommand<IMainEditor>(m_editor, item);
+        new RhinoCodeEditor.Commands.Main.ProjectCopyPathOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetProjectRevealOneCommand(IProjectItem item) =>
       new ProjectRevealOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetProjectRelinkOneCommand(IProjectItem item) =>
       new ProjectRelinkOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetProjectRemoveOneCommand(IProjectItem item) =>
-      new ProjectRemoveOneCommand<IMainEditor>(m_editor, item);
+      new RhinoCodeEditor.Commands.Main.ProjectRemoveOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetProjectMoveUpOneCommand(IProjectItem item) =>
       new ProjectMoveUpOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetProjectMoveDownOneCommand(IProjectItem item) =>
@@ -324,9 +325,9 @@ namespace RhinoCodeEditor.Aspects
     #region files
 
     public override ICommand SearchFindReplaceTextCommand =>
-      GetInstance<SearchFindReplaceTextCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.SearchFindReplaceTextCommand<IMainEditor>>();
     public virtual IToggleCommand SearchToggleActiveOnlyCommand =>
-      GetInstance<SearchToggleActiveOnlyCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.SearchToggleActiveOnlyCommand<IMainEditor>>();
 
     #endregion
 
@@ -466,7 +467,7 @@ namespace RhinoCodeEditor.Aspects
     public virtual ICommand ExamplesChangeDirectoryCommand =>
       GetInstance<ExamplesChangeDirectoryCommand<IMainEditor>>();
     public virtual ICommand ExamplesClearDirectoryCommand =>
-      GetInstance<ExamplesClearDirectoryCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.ExamplesClearDirectoryCommand<IMainEditor>>();
     public virtual ICommand ExamplesOpenSelectedCommand =>
       GetInstance<ExamplesOpenSelectedCommand<IMainEditor>>();
     public virtual ICommand ExamplesAddScriptCommand =>
@@ -520,17 +521,17 @@ namespace RhinoCodeEditor.Aspects
     public virtual ICommand TestsChangeDirectoryCommand =>
       GetInstance<TestsChangeDirectoryCommand<IMainEditor>>();
     public virtual ICommand TestsClearDirectoryCommand =>
-      GetInstance<TestsClearDirectoryCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsClearDirectoryCommand<IMainEditor>>();
     public virtual ICommand TestsOpenSelectedCommand =>
-      GetInstance<TestsOpenSelectedCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsOpenSelectedCommand<IMainEditor>>();
     public virtual ICommand TestsAddCodeCommand =>
       GetInstance<TestsAddCodeCommand<IMainEditor>>();
     public virtual ICommand TestsClearFilterCommand =>
-      GetInstance<TestsClearFilterCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsClearFilterCommand<IMainEditor>>();
     public virtual ICommand TestsClearSearchCommand =>
-      GetInstance<TestsClearSearchCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsClearSearchCommand<IMainEditor>>();
     public virtual ICommand TestsReloadCommand =>
-      GetInstance<TestsReloadCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsReloadCommand<IMainEditor>>();
     public virtual IToggleCommand TestsFilterCommand =>
       GetInstance<TestsFilterCommand<IMainEditor>>();
     public virtual IToggleCommand TestsToggleFilterFailedCommand =>
@@ -538,18 +539,18 @@ namespace RhinoCodeEditor.Aspects
     public virtual ICommand TestsRunOrCancelCommand =>
       GetInstance<TestsRunOrCancelCommand<IMainEditor>>();
     public virtual ICommand TestsRunSelectedCommand =>
-      GetInstance<TestsRunSelectedCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsRunSelectedCommand<IMainEditor>>();
     public virtual ICommand TestsRunManySelectedCommand =>
-      GetInstance<TestsRunManySelectedCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsRunManySelectedCommand<IMainEditor>>();
     public virtual ICommand TestsCancelRunCommand =>
-      GetInstance<TestsCancelRunCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsCancelRunCommand<IMainEditor>>();
     public virtual ICommand TestsClearResultsCommand =>
-      GetInstance<TestsClearResultsCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TestsClearResultsCommand<IMainEditor>>();
 
     public virtual ICommand GetTestsOpenOneCommand(ITestItem item) =>
-      new TestsOpenOneCommand<IMainEditor>(m_editor, item);
+      new RhinoCodeEditor.Commands.Main.TestsOpenOneCommand<IMainEditor>(m_editor, item);
     public virtual ICommand GetTestsOpenOneCommand(ITestItem item, int index) =>
-      new TestsOpenOneCommand<IMainEditor>(m_editor, item, index);
+      new RhinoCodeEditor.Commands.Main.TestsOpenOneCommand<IMainEditor>(m_editor, item, index);
 
     public virtual IOneCommand<Window, ILibraryItem> TestsRenameOneCommand =>
       GetInstance<TestsRenameOneCommand<IMainEditor>>();
@@ -589,7 +590,7 @@ namespace RhinoCodeEditor.Aspects
     #region terminal
 
     public override ICommand TerminalClearCommand =>
-      GetInstance<TerminalClearCommand<IMainEditor>>();
+      GetInstance<RhinoCodeEditor.Commands.Main.TerminalClearCommand<IMainEditor>>();
 
     #endregion
 

@@ -18,6 +18,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Registry;
 using Rhino.Runtime.Code.Serialization;
 using RhinoCode = Rhino.Runtime.Code.RhinoCode;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -59,15 +60,15 @@ namespace RhinoCodeEditor.Aspects
     IMainCodes IMainEditor.Codes => (IMainCodes)m_codes;
     IMainTemplates IMainEditor.Templates => (IMainTemplates)m_templates;
     IMainExamples IMainEditor.Examples => (IMainExamples)m_examples;
-    IRecentsAspect IMainEditor.Recents => m_recents;
+    IRecentsAspect Rhino.Runtime.Code.Editor.IMainEditor.Recents => m_recents;
     public IMainRecents Recents => m_recents;
-    IProjectsAspect IMainEditor.Projects => m_projects;
+    IProjectsAspect Rhino.Runtime.Code.Editor.IMainEditor.Projects => m_projects;
     public IMainProjects Projects => m_projects;
-    IPublisherAspect IMainEditor.Publisher => m_publisher;
+    IPublisherAspect Rhino.Runtime.Code.Editor.IMainEditor.Publisher => m_publisher;
     public IMainPublisher Publisher => m_publisher;
-    IExplorerAspect IMainEditor.Explorer => m_explorer;
+    IExplorerAspect Rhino.Runtime.Code.Editor.IMainEditor.Explorer => m_explorer;
     public IMainExplorer Explorer => m_explorer;
-    ITestsAspect IMainEditor.Tests => m_tests;
+    ITestsAspect Rhino.Runtime.Code.Editor.IMainEditor.Tests => m_tests;
     public IMainTests Tests => m_tests;
 
     protected string m_dropErrorMsg;
@@ -531,7 +532,7 @@ namespace RhinoCodeEditor.Aspects
     {
       var backup = IsTestingInBackground;
       // Cancelling counts as activity, so the indicator stays on until cancellation finishes.
-      var check = CurrentBrowser != BrowserTray.Tests && (m_tests.Status == TestingState.Cancelling || m_tests.Status == TestingState.Testing);
+      var check = CurrentBrowser != BrowserTray.Tests && (m_tests.Status == TestingState.Cancelling || m_tests.Status == TestingState.Running);
       if (backup != check)
       {
         IsTestingInBackground = check;

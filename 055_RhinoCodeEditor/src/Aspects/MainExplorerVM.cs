@@ -284,7 +284,7 @@ namespace RhinoCodeEditor.Aspects
 
     #region Model
 
-    public class TreeExplorerItem : ExplorerAspect<TreeExplorerItem>.ExplorerItem, ITreeGridItem
+    public class TreeExplorerItem : ExplorerAspect<TreeExplorerItem>.ExplorerItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeExplorerItem(MainExplorerVM model, ILibraryPath path) :
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Services;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Storage;
 

@@ -96,14 +96,14 @@ namespace RhinoCodeEditor.Aspects
 
       var bannerTxt   = m_showBannerText;
       var bannerTip   = m_showBannerTip;
-      var bannerKind  = MessageKind.MainShowBanner;
+      var bannerKind  = MessageKind.Information;
       // Default is copied from the field at construction, so later changes to m_showBanner do not
       // move this default.
       ShowBannerAspect = new EditorToggle3VM(bannerTxt, bannerTip, bannerKind) {  Default = m_showBanner };
 
       var topText     = m_keepOnTopText;
       var topTip      = m_keepOnTopTip;
-      var topKind     = MessageKind.MainKeepOnTop;
+      var topKind     = MessageKind.Information;
       KeepOnTopAspect = new EditorToggle3VM(topText, topTip, topKind) { Default = m_keepOnTop };
     }
 

@@ -133,7 +133,7 @@ namespace RhinoCodeEditor.Aspects
     public IMainCommands Commands { get; set; } = null;
 
     public TreeGridItemCollection Tree => m_tree;
-    protected readonly Models.TreeCollection m_tree = new Models.TreeCollection();
+    protected readonly UI.TreeCollection m_tree = new UI.TreeCollection();
 
 
     protected bool m_showTips = true;
@@ -190,7 +190,7 @@ namespace RhinoCodeEditor.Aspects
         menu = m;
         return true;
       }
-      if (item.Kind is ProjectItemKind.Shared)
+      if (item.Kind is ProjectItemKind.Resources)
       {
         var m = new CommandGroupMenu("editor.projects.resources.menu");
         foreach (var cmd in Commands?.GetProjectsAddSharedCommands(this))
@@ -299,7 +299,7 @@ namespace RhinoCodeEditor.Aspects
     protected override TreeProjectItem CreateResourcesItem()
     {
       var uri = new Uri(Localization.LocalizeString("Shared/", 414), UriKind.Relative);
-      return new TreeProjectItem(ProjectItemKind.Shared, uri);
+      return new TreeProjectItem(ProjectItemKind.Resources, uri);
     }
     protected override TreeProjectItem CreateItem(ProjectPath path) => new TreeProjectItem(this, path);
     protected override TreeProjectItem CreateItem(ProjectCode code) => new TreeProjectItem(this, code);
@@ -358,7 +358,7 @@ namespace RhinoCodeEditor.Aspects
     /// Tree node exposing a project item to Eto's TreeGridView. Children come from m_childs, kept
     /// by the base item.
     /// </summary>
-    public class TreeProjectItem : ProjectsAspect<TreeProjectItem>.ProjectItem, ITreeGridItem
+    public class TreeProjectItem : ProjectsAspect<TreeProjectItem>.ProjectItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeProjectItem(MainProjectsVM model, ProjectPath path) : base(model, path) { }
       public TreeProjectItem(MainProjectsVM model, ProjectCode code) : base(model, code)

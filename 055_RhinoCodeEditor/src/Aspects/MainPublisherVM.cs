@@ -8,7 +8,6 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Components;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Serialization;
@@ -540,7 +539,7 @@ namespace RhinoCodeEditor.Aspects
       Title = m_defaultPublishTitle;
       // Picks the platform wording for the reveal button, so "Finder" on macOS and "File Explorer"
       // elsewhere. TargetOS is read once, at construction.
-      PathOpenButtonTip = RhinoCode.TargetOS == TargetOS.macOS ? m_pathOpenTipMacOS : m_pathOpenTip;
+      PathOpenButtonTip = RhinoCode.TargetOS == TargetOS.Mac ? m_pathOpenTipMacOS : m_pathOpenTip;
       // Events
       Bind(OnPostPackageActionChanged, this, nameof(PackageAction));
       PackageButtonText = PackageButtonDefaultText;
@@ -583,16 +582,16 @@ namespace RhinoCodeEditor.Aspects
           // be taken as a mnemonic marker.
           var title = Localization.LocalizeString("Build && Test Package", 1481);
           var desc = Localization.LocalizeString("Build plugin package, load in Rhino and Grasshopper, and run tests.", 1503);
-          root.Add(new CommandMenu(new PackageActionCommand(this, Rhino.Runtime.Code.Editor.Aspects.PackageAction.Test, title, desc)));
+          root.Add(new CommandMenu(new PackageActionCommand(this, Rhino.Runtime.Code.Editor.Aspects.PackageAction.PackAndTest, title, desc)));
         }
 
         var loadTitle = Localization.LocalizeString("Build && Load Package", 1504);
         var loadDesc = Localization.LocalizeString("Build plugin package, and load in Rhino and Grasshopper for manual testing", 1505);
-        root.Add(new CommandMenu(new PackageActionCommand(this, Rhino.Runtime.Code.Editor.Aspects.PackageAction.Load, loadTitle, loadDesc)));
+        root.Add(new CommandMenu(new PackageActionCommand(this, Rhino.Runtime.Code.Editor.Aspects.PackageAction.PackAndPreview, loadTitle, loadDesc)));
 
         var buildOnlyTitle = Localization.LocalizeString("Build Package", 1506);
         var buildOnlyDesc = Localization.LocalizeString("Just build the plugin package", 1507);
-        root.Add(new CommandMenu(new PackageActionCommand(this, Rhino.Runtime.Code.Editor.Aspects.PackageAction.Build, buildOnlyTitle, buildOnlyDesc)));
+        root.Add(new CommandMenu(new PackageActionCommand(this, Rhino.Runtime.Code.Editor.Aspects.PackageAction.JustPack, buildOnlyTitle, buildOnlyDesc)));
         menu = root;
         return true;
       }
@@ -762,15 +761,15 @@ namespace RhinoCodeEditor.Aspects
     {
       switch (PackageAction)
       {
-        case Rhino.Runtime.Code.Editor.Aspects.PackageAction.Load:
+        case Rhino.Runtime.Code.Editor.Aspects.PackageAction.PackAndPreview:
           PackageButtonText = PackageButtonLoadText;
           break;
 
-        case Rhino.Runtime.Code.Editor.Aspects.PackageAction.Test:
+        case Rhino.Runtime.Code.Editor.Aspects.PackageAction.PackAndTest:
           PackageButtonText = PackageButtonTestText;
           break;
 
-        case Rhino.Runtime.Code.Editor.Aspects.PackageAction.Build:
+        case Rhino.Runtime.Code.Editor.Aspects.PackageAction.JustPack:
         default:
           PackageButtonText = PackageButtonDefaultText;
           break;

@@ -11,13 +11,13 @@ using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Testing;
 using Rhino.UI;
 
-using Eto.Containers;
 using Eto.Drawing;
 using Eto.Forms;
 
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.Models;
 using RhinoCodeEditor.UI;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -200,7 +200,7 @@ namespace RhinoCodeEditor.Aspects
       base.Dispose(disposing);
     }
 
-    public class TreeTestItem : TestsAspect<TreeTestItem>.TestItem, ITreeGridItem
+    public class TreeTestItem : TestsAspect<TreeTestItem>.TestItem, ITreeGridItem<ITreeGridItem>
     {
       public TreeTestItem(MainTestsVM vm, StoredTestGroup group) : base(vm, group) { }
       public TreeTestItem(MainTestsVM vm, StoredTest test) : base(vm, test) { }
@@ -237,7 +237,7 @@ namespace RhinoCodeEditor.Aspects
       protected string m_failHeader = Localization.LocalizeString("FAIL", 386);
 
       protected ITestItem? m_item;
-      protected MessageKind m_kind = MessageKind.Pass;
+      protected MessageKind m_kind = MessageKind.Ok;
       protected string m_header = string.Empty;
       protected string m_description = string.Empty;
       protected string m_traceback = string.Empty;
@@ -319,7 +319,7 @@ namespace RhinoCodeEditor.Aspects
         Description = item.Uri.ToNormPath();
         // Only failures carry a traceback; pass and no-result items clear it so a stale traceback
         // from a previous hover never lingers.
-        Traceback = (Kind is MessageKind.Fail) ? GetTraceback(item) : string.Empty;
+        Traceback = (Kind is MessageKind.Error) ? GetTraceback(item) : string.Empty;
         // Whitespace-only tracebacks count as none, so a group reporting an empty message still
         // gets the delayed card.
         HasTraceback = !string.IsNullOrWhiteSpace(m_traceback);
@@ -351,9 +351,9 @@ namespace RhinoCodeEditor.Aspects
           return MessageKind.Information;
 
         if (!result.Success)
-          return MessageKind.Fail;
+          return MessageKind.Error;
 
-        return MessageKind.Pass;
+        return MessageKind.Ok;
       }
 
       protected string GetHeader()
@@ -400,7 +400,7 @@ namespace RhinoCodeEditor.Aspects
 
   public class FilePromptVM<TEditor> : SitePromptAspect<TEditor, IExplorerAspect> where TEditor :IMainEditor
   {
-    public FilePromptVM(TEditor editor) : base(editor, editor.Explorer, EnumerateProjectKind.None)
+    public FilePromptVM(TEditor editor) : base(editor, editor.Explorer, EnumerateProjectKind.Exclude)
     {
       ToggleEnumerateProjectsCommand = new RhinoCodeEditor.Commands.Main.ToggleEnumProjectsOnlyCommand(this);
       ToggleEnumerateAnyCommand = new RhinoCodeEditor.Commands.Main.ToggleEnumAnyCommand(this);

@@ -66,13 +66,13 @@ public class MessageTipVM : MessageTipAspect
     // Critical, Exception and Error share one header; unknown kinds fall back to Tip.
     switch (message.Kind)
     {
-      case MessageKind.Critical:
-      case MessageKind.Exception:
+      case MessageKind.CriticalError:
+      case MessageKind.PlatformError:
       case MessageKind.Error:
         return Localization.LocalizeString("Error", 173);
       case MessageKind.Warning:
         return Localization.LocalizeString("Warning", 182);
-      case MessageKind.Info:
+      case MessageKind.Information:
       default:
         return Localization.LocalizeString("Tip", 183);
     }

@@ -72,6 +72,6 @@ namespace RhinoCodeEditor.Aspects
     => GetInstance<SearchReplaceBarToggleCommand<IMiniEditor>>();
 
     public override ICommand TerminalClearCommand
-    => GetInstance<TerminalClearCommand<IMiniEditor>>();
+    => GetInstance<RhinoCodeEditor.Commands.Mini.TerminalClearCommand<IMiniEditor>>();
   }
 }

@@ -30,7 +30,7 @@ namespace RhinoCodeEditor.Aspects
     IMiniOptions IMiniEditor.Options => m_options;
 
     /// <summary>
-    /// The add-ons, Python packages and tests browsers are not offered in the mini editor, so
+    /// The project, explorer and tests browsers are not offered in the mini editor, so
     /// requests for them are ignored.
     /// </summary>
     public override BrowserTray CurrentBrowser
@@ -40,8 +40,8 @@ namespace RhinoCodeEditor.Aspects
       {
         switch (value)
         {
-          case BrowserTray.AddOns: return;
-          case BrowserTray.PythonPackages: return;
+          case BrowserTray.Project: return;
+          case BrowserTray.Explorer: return;
           case BrowserTray.Tests: return;
         }
 

@@ -1,7 +1,6 @@
 using System;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Utilities;
 using Localization = Rhino.UI.Localization;
 
 
@@ -165,7 +164,7 @@ namespace RhinoCodeEditor.Aspects
             CompactDashboardAspect.Default = m_compactDashboard;
             // Compact dashboard only means something while the dashboard shows; an unset
             // ShowDashboard value falls back to the current field.
-            Bind(v =>
+            Bind<bool?>(v =>
             {
                 CompactDashboardAspect.Enabled = v ?? m_showDashboard;
             }, ShowDashboardAspect, nameof(ShowDashboardAspect.ValueOrDefault));

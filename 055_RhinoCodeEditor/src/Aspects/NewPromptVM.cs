@@ -4,29 +4,17 @@ using Rhino.UI;
 using System;
 using System.Linq;
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Git;
 using Rhino.Runtime.Code.Text;
-using Rhino.Runtime.Code.Status;
 using Rhino.Runtime.Code.Editor;
 using RhinoCodeEditor.Commands;
-using Rhino.Runtime.Code.Systems;
 using Rhino.Runtime.Code.Editor.Commands;
 using RhinoCodeEditor.Commands.Main;
-using Rhino.Runtime.Code.Editor.Commands.Script;
 using Rhino.Runtime.Code.Editor.Aspects;
-using RhinoCodeEditor.Dialogs;
-using Rhino.Runtime.Code.Editing.Git;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
-using Rhino.Runtime.Code.Terminal;
-using Rhino.Runtime.Code.Debugging;
 using Rhino.Runtime.Code.Registry;
-using Rhino.Runtime.Code.Evaluation;
-using RhinoCodeEditor.Tools.Settings;
-using Rhino.Runtime.Code.Utility.Pip;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Utility.System;
-using Rhino.Runtime.Code.Editor.Environments;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -68,7 +56,7 @@ namespace RhinoCodeEditor.Aspects
           ? CommandHelpers.GetCodeUriString(m_siteAspect.Library.Base, code)
           : string.Empty;
 
-        command = new CodeNewOfTemplateCommand<TEditor>(editor, code, name, description, uriString, options, m_afterCurrent);
+        command = new RhinoCodeEditor.Commands.Main.CodeNewOfTemplateCommand<TEditor>(editor, code, name, description, uriString, options, m_afterCurrent);
 
         return true;
       }
@@ -160,7 +148,7 @@ namespace RhinoCodeEditor.Aspects
         // a {0} slot for the language name.
         var descr = string.Format(l.Capabilities.CanExecute ? scriptTitle : fileTitle, name);
         var shortcut = GetNewShortcut(l.Id);
-        var command = new CodeNewOfLanguageCommand<TEditor>(editor, l.Id, title, descr, shortcut, options, afterCurrent);
+        var command = new RhinoCodeEditor.Commands.Main.CodeNewOfLanguageCommand<TEditor>(editor, l.Id, title, descr, shortcut, options, afterCurrent);
         command.Bind(editor);
         return command;
       }).ToArray();

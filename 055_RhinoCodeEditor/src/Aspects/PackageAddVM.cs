@@ -8,6 +8,7 @@ using Rhino.Runtime.Code.Editor.Models;
 using Rhino.UI;
 
 using RhinoCodeEditor.Components;
+using Rhino.Runtime.Code.Environments;
 
 namespace RhinoCodeEditor.Aspects
 {
@@ -97,15 +98,15 @@ namespace RhinoCodeEditor.Aspects
       // it. Unknown kinds leave label and state as they were.
       switch (AddActionKind) 
       {
-        case AddActionKind.Install:
+        case AddActionKind.AddPackage:
           AddButtonText = m_addButtonInstallText;
           CanAdd = true;
           break;
-        case AddActionKind.Upgrade:
+        case AddActionKind.UpgradePackage:
           AddButtonText = m_addButtonUpgradeText;
           CanAdd = true;
           break;
-        case AddActionKind.Reference:
+        case AddActionKind.AddReference:
           AddButtonText = m_addButtonAddRefText;
           CanAdd = true;
           break;

@@ -3,6 +3,7 @@ using Rhino.UI;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Languages;
 
 namespace RhinoCodeEditor.Aspects
 {

@@ -29,9 +29,9 @@ sealed class CommandIdAttribute : Attribute
 	{
 		ID = id;
 		// The platform modifier is added only to a real shortcut, so Keys.None stays None. For
-		// example, Keys.S becomes Keys.S with FormExtensions.Modifier added.
+		// example, Keys.S becomes Keys.S with UI.Extensions.Modifier added.
 		Shortcut = addAppKey && shortcut != Keys.None ? 
-			shortcut | FormExtensions.Modifier : shortcut;
+			shortcut | UI.Extensions.Modifier : shortcut;
 		IsPublicCommand = isPublic;
 	}
 

@@ -7,7 +7,6 @@ using RhinoCodeEditor.Components;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Menus;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Symbols;
 
 namespace RhinoCodeEditor.Commands
 {

@@ -11,7 +11,7 @@ namespace RhinoCodeEditor.Commands
   /// Close command tied to an Eto Window; it supplies the theme and all the save-prompt wording the
   /// base class uses while closing.
   /// </summary>
-  [CommandIdentity("editor.closeCode", CommandExposure.Opti)]
+  [CommandIdentity("editor.closeCode", CommandExposure.Public)]
   public class CodeCloseOneCommand<TEditor> : CodeCloseOneCommand<TEditor, Window>, IWindowCommand where TEditor : IEditor
   {
     public CodeCloseOneCommand()

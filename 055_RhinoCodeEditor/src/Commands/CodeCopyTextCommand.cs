@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Commands
     public CodeCopyTextCommand()
     {
       // Extensions.Modifier lets one binding serve every platform.
-      Shortcut = Extensions.Modifier | Eto.Forms.Keys.C;
+      Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.C;
 
       Title = Rhino.UI.Localization.LocalizeString("Copy", 176);
       Description = Rhino.UI.Localization.LocalizeString("Copy selected text", 177);

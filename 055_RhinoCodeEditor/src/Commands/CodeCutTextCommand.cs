@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Commands
     public CodeCutTextCommand()
     {
       // Extensions.Modifier lets one binding serve every platform.
-      Shortcut = Extensions.Modifier | Eto.Forms.Keys.X;
+      Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.X;
 
       Title = Rhino.UI.Localization.LocalizeString("Cut", 178);
       Description = Rhino.UI.Localization.LocalizeString("Cut selected text", 179);

@@ -49,7 +49,7 @@ public class CodeNewCommand : EditorCommand<IMainEditor>, IKeyboardCommand
     {
       RhinoCode.Logger.Error($"Error creating new script | {e}");
       // Reuses this command's error id, so repeated failures refer to the same message slot.
-      m_editor.Prompts.Messages.Push(new(m_errId, GetErrorMessage(), MessageKind.Warning));
+      m_editor.Prompts.Messages.Push(new(m_msgId, GetErrorMessage(), MessageKind.Warning));
     }
   }
 

@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Exposed always, so paste stays available even when this editor is not the active one.
     /// </summary>
-    [CommandIdentity("editor.pasteClipboard", CommandExposure.Always)]
+    [CommandIdentity("editor.pasteClipboard", CommandExposure.Public)]
     public class CodePasteTextCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.CodePasteTextCommand<TEditor> where TEditor : IEditor
     {
         public Keys Shortcut { get; }
@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Commands
         {
             // The platform modifier is combined with V, so the shortcut follows the host's usual
             // paste key.
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.V;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.V;
 
             Title = Rhino.UI.Localization.LocalizeString("Paste", 180);
             Description = Rhino.UI.Localization.LocalizeString("Paste clipboard text", 181);

@@ -58,9 +58,9 @@ namespace RhinoCodeEditor.Commands
 
     public override Task Execute(CancellationToken token)
     {
-      // When the code can debug this runs a Release build, otherwise a Debug build, mirroring the
+      // When the code can debug this runs a Run build, otherwise a Debug build, mirroring the
       // identity chosen in ResetIdentity.
-      BuildKind kind = m_editor.Codes.CanDebug ? BuildKind.Release : BuildKind.Debug;
+      BuildKind kind = m_editor.Codes.CanDebug ? BuildKind.Run : BuildKind.Debug;
       return ExecuteCode(kind);
     }
 

@@ -11,7 +11,7 @@ namespace RhinoCodeEditor.Commands
   /// Run command variant that ignores breakpoints; its title and description switch between sync
   /// and async wording whenever the base toggles async mode.
   /// </summary>
-  [CommandIdentity("editor.runNotDebugCode", CommandExposure.Programmatic)]
+  [CommandIdentity("editor.runNotDebugCode", CommandExposure.Hidden)]
   public class CodeRunNoDebugCommand<TEditor> : RunCommand<TEditor>, IKeyboardCommand
     where TEditor : IEditor
   {
@@ -45,7 +45,7 @@ namespace RhinoCodeEditor.Commands
 
       // Ctrl+F5 is the run-without-debugging binding; the getter-only property fixes it at
       // construction.
-      Shortcut = Keys.Control | Keys.F5;
+      Shortcut = Eto.Forms.Keys.Control | Eto.Forms.Keys.F5;
 
       Title = m_titleSync;
       Description = m_descriptionSync;

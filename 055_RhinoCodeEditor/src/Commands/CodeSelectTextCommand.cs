@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Exposed always, like paste, so select all works outside the active editor too.
     /// </summary>
-    [CommandIdentity("editor.selectAll", CommandExposure.Always)]
+    [CommandIdentity("editor.selectAll", CommandExposure.Public)]
     public class CodeSelectTextCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.CodeSelectTextCommand<TEditor> where TEditor : IEditor
     {
         public Keys Shortcut { get; }
@@ -16,7 +16,7 @@ namespace RhinoCodeEditor.Commands
         public CodeSelectTextCommand()
         {
             // The platform modifier is combined with A, matching the host's usual select-all key.
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.A;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.A;
 
             Title = Rhino.UI.Localization.LocalizeString("Select All", 174);
             Description = Rhino.UI.Localization.LocalizeString("Select all the text", 175);

@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Only offered for the active editor, since it rewrites that editor's selection.
     /// </summary>
-    [CommandIdentity("editor.transformSelectedToCamel", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.transformSelectedToCamel", CommandExposure.Public)]
     public class CodeTransformSelectedToCamelCaseCommand<TEditor> : CodeTransformSelectedToCaseCommand<TEditor> where TEditor : IEditor
     {
         /// <summary>

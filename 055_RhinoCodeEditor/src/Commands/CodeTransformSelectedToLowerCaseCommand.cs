@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Only offered for the active editor, since it rewrites that editor's selection.
     /// </summary>
-    [CommandIdentity("editor.transformSelectedToLower", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.transformSelectedToLower", CommandExposure.Public)]
     public class CodeTransformSelectedToLowerCaseCommand<TEditor> : CodeTransformSelectedToCaseCommand<TEditor> where TEditor : IEditor
     {
         /// <summary>

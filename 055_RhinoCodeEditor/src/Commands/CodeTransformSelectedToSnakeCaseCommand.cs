@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Only offered for the active editor, since it rewrites that editor's selection.
     /// </summary>
-    [CommandIdentity("editor.transformSelectedToSnake", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.transformSelectedToSnake", CommandExposure.Public)]
     public class CodeTransformSelectedToSnakeCaseCommand<TEditor> : CodeTransformSelectedToCaseCommand<TEditor> where TEditor : IEditor
     {
         /// <summary>

@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Only offered for the active editor, since it rewrites that editor's selection.
     /// </summary>
-    [CommandIdentity("editor.transformSelectedToTitle", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.transformSelectedToTitle", CommandExposure.Public)]
     public class CodeTransformSelectedToTitleCaseCommand<TEditor> : CodeTransformSelectedToCaseCommand<TEditor> where TEditor : IEditor
     {
         /// <summary>

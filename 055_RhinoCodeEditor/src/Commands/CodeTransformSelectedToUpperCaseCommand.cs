@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Only offered for the active editor, since it rewrites that editor's selection.
     /// </summary>
-    [CommandIdentity("editor.transformSelectedToUpper", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.transformSelectedToUpper", CommandExposure.Public)]
     public class CodeTransformSelectedToUpperCaseCommand<TEditor> : CodeTransformSelectedToCaseCommand<TEditor> where TEditor : IEditor
     {
         /// <summary>

@@ -15,6 +15,7 @@ using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Commands
 {
@@ -309,7 +310,7 @@ namespace RhinoCodeEditor.Commands
         /// Runs a command and never throws. A null command is ignored, window commands receive the
         /// parent window, and any exception is logged instead of reaching the UI caller.
         /// </summary>
-        public async static Task ExecuteCommand(ICommand command, Window parent, CancellationToken token)
+        public async static Task ExecuteCommand(Rhino.Runtime.Code.Editor.Commands.ICommand command, Window parent, CancellationToken token)
         {
             if (command is null) return;
 

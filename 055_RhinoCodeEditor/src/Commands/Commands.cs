@@ -11,6 +11,7 @@ using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
 using Eto.Forms;
 using RhinoCodeEditor.UI;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Commands
 {
@@ -18,7 +19,7 @@ namespace RhinoCodeEditor.Commands
     /// Switches the command registry between normal and developer exposure, which controls whether
     /// developer-only commands are listed.
     /// </summary>
-    [CommandIdentity("editor.toggleDevMode", CommandExposure.Normal)]
+    [CommandIdentity("editor.toggleDevMode", CommandExposure.Public)]
     public class ToggleDevModeCommand<TEditor> : EditorToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleDevModeCommand() : base(false)
@@ -32,7 +33,7 @@ namespace RhinoCodeEditor.Commands
         {
             // On selects the Dev filter and off selects Normal. Any other filter value is replaced
             // when the command runs.
-            m_editor.Commands.ExposureFilter = mode ? CommandExposureFilter.Dev : CommandExposureFilter.Normal;
+            m_editor.Commands.ExposureFilter = mode ? CommandExposureFilter.Public | CommandExposureFilter.Developer : CommandExposureFilter.Public;
 
             return Task.CompletedTask;
         }
@@ -43,13 +44,13 @@ namespace RhinoCodeEditor.Commands
 
             // Mode is derived from the filter after every mode change. Any filter ranked above
             // Normal counts as developer mode, even when it was set elsewhere.
-            Mode = m_editor.Commands.ExposureFilter > CommandExposureFilter.Normal;
+            Mode = m_editor.Commands.ExposureFilter > CommandExposureFilter.Public;
         }
 
         protected override string GetErrorMessage() => $"Error Toggling Monaco Inspector";
     }
 
-    [CommandIdentity("editor.toggleWebInspector", CommandExposure.Normal)]
+    [CommandIdentity("editor.toggleWebInspector", CommandExposure.Public)]
     public class ToggleWebInspectorCommand<TEditor> : EditorToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleWebInspectorCommand() : base(false)
@@ -80,7 +81,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => $"Error Toggling Monaco Inspector";
     }
 
-    [CommandIdentity("editor.toggleZenMode", CommandExposure.Normal)]
+    [CommandIdentity("editor.toggleZenMode", CommandExposure.Public)]
     public class ToggleZenModeCommand<TEditor> : ToggleGeneralOptionCommand<TEditor> where TEditor : IEditor
     {
         public ToggleZenModeCommand() : base(false)
@@ -115,7 +116,7 @@ namespace RhinoCodeEditor.Commands
     /// Compiles the current script to a .NET assembly and saves it. The save dialog takes its look
     /// from the registered storage theme, and the work itself is done by the base command.
     /// </summary>
-    [CommandIdentity("editor.saveDotNetBinary", CommandExposure.Normal)]
+    [CommandIdentity("editor.saveDotNetBinary", CommandExposure.Public)]
     public class CodeSaveCommonLanguageBinaryCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.CodeSaveCommonLanguageBinaryCommand<TEditor, Window>, IWindowCommand
         where TEditor : IEditor
     {
@@ -134,7 +135,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Saving DLL", 1107);
     }
 
-    [CommandIdentity("editor.codeOpenCompiled", CommandExposure.Normal)]
+    [CommandIdentity("editor.codeOpenCompiled", CommandExposure.Public)]
     public class CodeOpenCompiledCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.CodeOpenCompiledCommand<TEditor>
         where TEditor : IEditor
     {
@@ -147,7 +148,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening Traced Code", 1451);
     }
 
-    [CommandIdentity("editor.codeOpenTraced", CommandExposure.Normal)]
+    [CommandIdentity("editor.codeOpenTraced", CommandExposure.Public)]
     public class CodeOpenTracedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.CodeOpenTracedCommand<TEditor>
        where TEditor : IEditor
     {
@@ -160,7 +161,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening Traced Code", 1454);
     }
 
-    [CommandIdentity("editor.openLogs", CommandExposure.Invisible)]
+    [CommandIdentity("editor.openLogs", CommandExposure.Hidden)]
     public class OpenLogsCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand
         where TEditor : IEditor
     {
@@ -195,7 +196,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening Logs", 579);
     }
 
-    [CommandIdentity("editor.openErrors", CommandExposure.Invisible)]
+    [CommandIdentity("editor.openErrors", CommandExposure.Hidden)]
     public class OpenErrorsCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand
         where TEditor : IEditor
     {
@@ -219,7 +220,7 @@ namespace RhinoCodeEditor.Commands
                 var vm = new ConsoleVM();
                 // The report prompt is pushed before the window opens, so it is the first entry
                 // the user sees.
-                vm.Messages.Push(new Message(m_msgId, s_saveLogsMsg, MessageKind.Report));
+                vm.Messages.Push(new Message(m_msgId, s_saveLogsMsg, MessageKind.Information));
                 Console.Open(owner, vm);
                 return Task.CompletedTask;
             }
@@ -235,7 +236,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening Error Logs", 459);
     }
 
-    [CommandIdentity("editor.dismissMessage", CommandExposure.Invisible)]
+    [CommandIdentity("editor.dismissMessage", CommandExposure.Hidden)]
     public class DismissMessageCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.DismissMessageCommand<TEditor>
         where TEditor : IEditor
     {
@@ -248,7 +249,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Clearing Message", 597);
     }
 
-    [CommandIdentity("editor.openCommandPrompt", CommandExposure.Invisible)]
+    [CommandIdentity("editor.openCommandPrompt", CommandExposure.Hidden)]
     public class OpenCommandPromptCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.OpenCommandPromptCommand<TEditor, Window>, IWindowCommand
         where TEditor : IEditor
     {
@@ -260,7 +261,7 @@ namespace RhinoCodeEditor.Commands
         public OpenCommandPromptCommand()
         {
             // The platform modifier plus Shift+P.
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.P;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.P;
             Title = Localization.LocalizeString("Open Command Prompt", 460);
             Description = Localization.LocalizeString("Open editor command prompt", 461);
             // Keys is built from the same value, so the registered shortcut and the Shortcut
@@ -274,13 +275,13 @@ namespace RhinoCodeEditor.Commands
         /// Commands chosen from the prompt go through CommandHelpers, so they get the parent window
         /// and their errors are logged instead of thrown.
         /// </summary>
-        protected override Task ExecuteCommand(ICommand command, Window parent, CancellationToken token)
+        protected override Task ExecuteCommand(Rhino.Runtime.Code.Editor.Commands.ICommand command, Window parent, CancellationToken token)
         {
             return CommandHelpers.ExecuteCommand(command, parent, token);
         }
     }
 
-    [CommandIdentity("editor.toggleWhitespaces", CommandExposure.Invisible)]
+    [CommandIdentity("editor.toggleWhitespaces", CommandExposure.Hidden)]
     public class ToggleWhiteSpacesCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ToggleWhiteSpacesCommand<TEditor>
         where TEditor : IEditor
     {
@@ -293,7 +294,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Toggling Whitespaces", 466);
     }
 
-    [CommandIdentity("editor.toggleLineNumbers", CommandExposure.Invisible)]
+    [CommandIdentity("editor.toggleLineNumbers", CommandExposure.Hidden)]
     public class ToggleLineNumbersCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ToggleLineNumbersCommand<TEditor>
         where TEditor : IEditor
     {
@@ -306,7 +307,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Toggling Line Numbers", 469);
     }
 
-    [CommandIdentity("editor.toggleMinimap", CommandExposure.Invisible)]
+    [CommandIdentity("editor.toggleMinimap", CommandExposure.Hidden)]
     public class ToggleMiniMapCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ToggleMiniMapCommand<TEditor>
         where TEditor : IEditor
     {
@@ -319,7 +320,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Toggling Minimap", 472);
     }
 
-    [CommandIdentity("editor.toggleWordBasedComplete", CommandExposure.Invisible)]
+    [CommandIdentity("editor.toggleWordBasedComplete", CommandExposure.Hidden)]
     public class ToggleWordBasedCompleteCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ToggleWordBasedCompleteCommand<TEditor>
         where TEditor : IEditor
     {
@@ -332,7 +333,7 @@ namespace RhinoCodeEditor.Commands
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Toggling Word-based Autocomplete", 475);
     }
 
-    [CommandIdentity("editor.toggleNestedComplete", CommandExposure.Invisible)]
+    [CommandIdentity("editor.toggleNestedComplete", CommandExposure.Hidden)]
     public class ToggleNestedCompleteCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ToggleNestedCompleteCommand<TEditor>
         where TEditor : IEditor
     {

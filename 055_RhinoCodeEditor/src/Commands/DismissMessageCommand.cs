@@ -5,7 +5,7 @@ using RhinoCodeEditor.Aspects;
 namespace RhinoCodeEditor.Commands;
 
 [CommandIdentity("editor.dismissNotification",
-  CommandExposure.All)
+  CommandExposure.Public)
 ]
 public class DismissMessageCommand : Rhino.Runtime.Code.Editor.Commands.DismissMessageCommand<IEditor>
 {

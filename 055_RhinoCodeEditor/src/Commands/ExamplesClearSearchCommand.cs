@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to clear examples search
   // </summary>
-  [CommandIdentity("editor.examplesClearSearch", CommandExposure.Tool)]
+  [CommandIdentity("editor.examplesClearSearch", CommandExposure.Public)]
   public class ExamplesClearSearchCommand<TEditor> : LibraryClearSearchCommand<TEditor, IEditorExamples> where TEditor : IEditor
   {
     public ExamplesClearSearchCommand()
@@ -33,7 +33,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to filter examples
   // </summary>
-  [CommandIdentity("editor.examplesFilter", CommandExposure.Tool)]
+  [CommandIdentity("editor.examplesFilter", CommandExposure.Public)]
   public class ExamplesFilterCommand<TEditor> : SiteFilterCommand<TEditor, IEditorExamples> where TEditor : IEditor
   {
     public ExamplesFilterCommand()
@@ -50,7 +50,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to clear examples filter and show all examples
   // </summary>
-  [CommandIdentity("editor.examplesClearFilter", CommandExposure.Tool)]
+  [CommandIdentity("editor.examplesClearFilter", CommandExposure.Public)]
   public class ExamplesClearFilterCommand<TEditor> : SiteClearFilterCommand<TEditor, IEditorExamples> where TEditor : IEditor
   {
     public ExamplesClearFilterCommand()

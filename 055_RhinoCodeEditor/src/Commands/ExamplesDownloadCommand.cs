@@ -42,7 +42,7 @@ public class ExamplesDownloadCommand : EditorCommand<IMainEditor>
     catch (Exception e)
     {
       RhinoCode.Logger.Error($"Error opening rhino examples library | {e}");
-      m_editor.Prompts.Messages.Push(new(m_errId, Rhino.UI.Localization.LocalizeString("Error Exploring Rhino Examples", 829) /* Error Exploring Rhino Examples */, MessageKind.Warning));
+      m_editor.Prompts.Messages.Push(new(m_msgId, Rhino.UI.Localization.LocalizeString("Error Exploring Rhino Examples", 829) /* Error Exploring Rhino Examples */, MessageKind.Warning));
     }
   }
 

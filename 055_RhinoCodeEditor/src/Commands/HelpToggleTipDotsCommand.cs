@@ -5,6 +5,7 @@ using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Commands
 {
@@ -128,7 +129,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to choose previous search term
   // </summary>
-  [CommandIdentity("editor.prevSearchTerm", CommandExposure.Tool)]
+  [CommandIdentity("editor.prevSearchTerm", CommandExposure.Public)]
   public class HelpPrevTermCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.HelpPrevTermCommand<TEditor> where TEditor : IEditor
   {
     public HelpPrevTermCommand()
@@ -143,7 +144,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to choose next search term
   // </summary>
-  [CommandIdentity("editor.nextSearchTerm", CommandExposure.Tool)]
+  [CommandIdentity("editor.nextSearchTerm", CommandExposure.Public)]
   public class HelpNextTermCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.HelpNextTermCommand<TEditor> where TEditor : IEditor
   {
     public HelpNextTermCommand()
@@ -158,7 +159,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to clear search results
   // </summary>
-  [CommandIdentity("editor.helpClearSearch", CommandExposure.Tool)]
+  [CommandIdentity("editor.helpClearSearch", CommandExposure.Public)]
   public class HelpClearCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.HelpClearCommand<TEditor> where TEditor : IEditor
   {
     public HelpClearCommand()
@@ -173,7 +174,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to open help item in browser
   // </summary>
-  [CommandIdentity("editor.helpOpenOneInBrowser", CommandExposure.Tool)]
+  [CommandIdentity("editor.helpOpenOneInBrowser", CommandExposure.Public)]
   public class HelpOpenOneInBrowserCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.HelpOpenOneInBrowserCommand<TEditor> where TEditor : IEditor
   {
     public HelpOpenOneInBrowserCommand(TEditor editor, IHelpItem item)

@@ -6,7 +6,7 @@ namespace RhinoCodeEditor.Commands;
 /// <summary>
 /// Interface for keyboard Commands.
 /// </summary>
-public interface IKeyboardCommand : ICommand
+public interface IKeyboardCommand : Rhino.Runtime.Code.Editor.Commands.ICommand
 {
     /// <summary>
     /// The shortcut of the Command.

@@ -3,7 +3,7 @@ using Rhino.Runtime.Code.Languages;
 
 namespace RhinoCodeEditor.Commands;
 
-public interface ILanguageItemCommand : ICommand
+public interface ILanguageItemCommand : Rhino.Runtime.Code.Editor.Commands.ICommand
 {
   /// <summary>
   /// The language that this command item stands for.

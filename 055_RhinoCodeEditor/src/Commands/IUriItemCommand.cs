@@ -3,7 +3,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 
 namespace RhinoCodeEditor.Commands;
 
-public interface IUriItemCommand : ICommand
+public interface IUriItemCommand : Rhino.Runtime.Code.Editor.Commands.ICommand
 {
   /// <summary>
   /// UriString gives the same target as text for display.

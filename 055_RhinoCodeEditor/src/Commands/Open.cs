@@ -12,7 +12,7 @@ using RhinoCodeEditor.Aspects;
 namespace RhinoCodeEditor.Commands;
 
 [CommandIdentity("editor.openLogs",
-  CommandExposure.All)
+  CommandExposure.Public)
 ]
 public class OpenLogsCommand : EditorCommand<IEditor, Window>, IWindowCommand
 {
@@ -34,7 +34,7 @@ public class OpenLogsCommand : EditorCommand<IEditor, Window>, IWindowCommand
       return Task.CompletedTask;
     } catch (Exception ex) {
       RhinoCode.Logger.Error($"Error opening logs | {ex}");
-      m_editor.Prompts.Messages.Push(new Message(m_errId, GetErrorMessage(), MessageKind.Error));
+      m_editor.Prompts.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
     }
 
     return Task.CompletedTask;
@@ -51,7 +51,7 @@ public class OpenLogsCommand : EditorCommand<IEditor, Window>, IWindowCommand
 /// clears messages nor reports errors in one.
 /// </summary>
 [CommandIdentity("editor.openLogs",
-  CommandExposure.Manual)
+  CommandExposure.Hidden)
 ]
 public class InspectLogsCommand : Command<Window>, IWindowCommand
 {

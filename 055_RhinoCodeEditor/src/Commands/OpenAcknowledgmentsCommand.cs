@@ -6,7 +6,7 @@ namespace RhinoCodeEditor.Commands
   /// <summary>
   /// Opens the acknowledgments page in the browser; only the title and description are localized.
   /// </summary>
-  [CommandIdentity("editor.openAcknowledgments", CommandExposure.Opti)]
+  [CommandIdentity("editor.openAcknowledgments", CommandExposure.Public)]
   public class OpenAcknowledgmentsCommand<TEditor> : OpenUrlCommand where TEditor : IEditor
   {
     public OpenAcknowledgmentsCommand()

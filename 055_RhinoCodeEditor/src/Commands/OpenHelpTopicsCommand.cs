@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
   /// Opens a fixed address in the browser; the same address is also used by the Python basics
   /// command.
   /// </summary>
-  [CommandIdentity("editor.openHelpTopics", CommandExposure.Opti)]
+  [CommandIdentity("editor.openHelpTopics", CommandExposure.Public)]
   public class OpenHelpTopicsCommand<TEditor> : OpenUrlCommand where TEditor : IEditor
   {
     public OpenHelpTopicsCommand()

@@ -6,7 +6,7 @@ namespace RhinoCodeEditor.Commands
   /// <summary>
   /// Shares its address with the help topics command, so the two open the same page.
   /// </summary>
-  [CommandIdentity("editor.openRhinoPythonBasics", CommandExposure.Opti)]
+  [CommandIdentity("editor.openRhinoPythonBasics", CommandExposure.Public)]
   public class OpenRhinoPythonBasicsCommand<TEditor> : OpenUrlCommand where TEditor : IEditor
   {
     public OpenRhinoPythonBasicsCommand()

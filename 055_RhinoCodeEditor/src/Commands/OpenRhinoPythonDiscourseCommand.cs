@@ -6,7 +6,7 @@ namespace RhinoCodeEditor.Commands
   /// <summary>
   /// The identity says forum while the class name says Discourse; both refer to this one command.
   /// </summary>
-  [CommandIdentity("editor.openScriptingForum", CommandExposure.Opti)]
+  [CommandIdentity("editor.openScriptingForum", CommandExposure.Public)]
   public class OpenRhinoPythonDiscourseCommand<TEditor> : OpenUrlCommand where TEditor : IEditor
   {
     public OpenRhinoPythonDiscourseCommand()

@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
   /// Opens the online Rhino.Python guide in the browser; only the title and description are
   /// localized.
   /// </summary>
-  [CommandIdentity("editor.openRhinoPythonGuide", CommandExposure.Opti)]
+  [CommandIdentity("editor.openRhinoPythonGuide", CommandExposure.Public)]
   public class OpenRhinoPythonGuideCommand<TEditor> : OpenUrlCommand where TEditor : IEditor
   {
     public OpenRhinoPythonGuideCommand()

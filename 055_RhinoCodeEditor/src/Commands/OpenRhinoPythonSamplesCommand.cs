@@ -6,7 +6,7 @@ namespace RhinoCodeEditor.Commands
   /// <summary>
   /// Opens the Rhino.Python samples in the browser; only the title and description are localized.
   /// </summary>
-  [CommandIdentity("editor.openRhinoPythonSamples", CommandExposure.Opti)]
+  [CommandIdentity("editor.openRhinoPythonSamples", CommandExposure.Public)]
   public class OpenRhinoPythonSamplesCommand<TEditor> : OpenUrlCommand where TEditor : IEditor
   {
     public OpenRhinoPythonSamplesCommand()

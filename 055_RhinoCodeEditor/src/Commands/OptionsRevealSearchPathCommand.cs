@@ -38,8 +38,8 @@ public class OptionsRevealSearchPathCommand<TEditor, TOptions> : Rhino.Runtime.C
   {
     // Title and description both follow the host platform so the menu names the native file
     // browser; only macOS gets the Finder wording.
-    Title = RhinoCode.TargetOS is TargetOS.MacOS ? s_titleMacOS : s_title;
-    Description = RhinoCode.TargetOS is TargetOS.MacOS ? s_titleMacOS : s_title;
+    Title = RhinoCode.TargetOS is TargetOS.Mac ? s_titleMacOS : s_title;
+    Description = RhinoCode.TargetOS is TargetOS.Mac ? s_titleMacOS : s_title;
   }
 
   #endregion

@@ -10,7 +10,7 @@ using Eto.Forms;
 
 namespace RhinoCodeEditor.Commands
 {
-  [CommandIdentity("editor.addPackage", CommandExposure.Static)]
+  [CommandIdentity("editor.addPackage", CommandExposure.Public)]
   public class PackageAddCommand :
     PackageAddCommand<EditorVM, Window>
   {

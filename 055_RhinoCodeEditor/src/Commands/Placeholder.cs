@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands;
 /// Shares its identity with PlaceholderToggleCommand; both are Manual exposure only.
 /// </summary>
 [CommandIdentity("editor.controls.placeholder",
-  CommandExposure.Manual)
+  CommandExposure.Hidden)
 ]
 public class PlaceholderCommand : EditorCommand<IEditor>
 {
@@ -41,7 +41,7 @@ public class PlaceholderCommand : EditorCommand<IEditor>
 }
 
 [CommandIdentity("editor.controls.placeholder",
-  CommandExposure.Manual)
+  CommandExposure.Hidden)
 ]
 public class PlaceholderToggleCommand : EditorToggleCommand<IEditor>
 {

@@ -18,7 +18,7 @@ namespace RhinoCodeEditor.Commands
   /// <summary>
   /// Command to test a command.
   /// </summary>
-  [CommandIdentity("editor.controls.placeholder", CommandExposure.Menu)]
+  [CommandIdentity("editor.controls.placeholder", CommandExposure.Public)]
   public class PlaceholderCommand<TEditor> : EditorCommand<TEditor>
     where TEditor : IEditor
   {
@@ -60,7 +60,7 @@ namespace RhinoCodeEditor.Commands
   /// <summary>
   /// Command to test a toggle command.
   /// </summary>
-  [CommandIdentity("editor.controls.placeholder", CommandExposure.Menu)]
+  [CommandIdentity("editor.controls.placeholder", CommandExposure.Public)]
   public class PlaceholderToggleCommand<TEditor> : EditorToggleCommand<TEditor>
     where TEditor : IEditor
   {

@@ -6,7 +6,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Redoes editor actions rather than script edits and has no shortcut of its own.
     /// </summary>
-    [CommandIdentity("editor.redoLastAction", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.redoLastAction", CommandExposure.Public)]
     public class RedoLastActionCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.RedoLastActionCommand<TEditor>
         where TEditor : IEditor
     {

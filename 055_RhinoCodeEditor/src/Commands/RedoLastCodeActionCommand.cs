@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Redoes changes made to a script, paired with UndoLastCodeActionCommand.
     /// </summary>
-    [CommandIdentity("editor.redoLastCodeAction", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.redoLastCodeAction", CommandExposure.Public)]
     public class RedoLastCodeActionCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.RedoLastCodeActionCommand<TEditor>
         where TEditor : IEditor
     {
@@ -19,7 +19,7 @@ namespace RhinoCodeEditor.Commands
         {
             // Shift is added to the undo key, so the two commands must not share the same modifier
             // set.
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.Z;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.Z;
             // The overrides without arguments give the text shown before any action is known.
             Title = GetTitle();
             Description = GetDescription();

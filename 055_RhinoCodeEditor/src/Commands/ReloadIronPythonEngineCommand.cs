@@ -5,13 +5,13 @@ namespace RhinoCodeEditor.Commands
   using RhinoCodeEditor.Aspects;
 
   /// <summary>
-  /// Reloads the runtime chosen by LanguageSpec.IronPython2, which is fixed at construction.
+  /// Reloads the runtime chosen by LanguageSpec.Python2, which is fixed at construction.
   /// </summary>
   [CommandIdentity("editor.reloadIronPythonEngine")]
   public class ReloadIronPythonEngineCommand<TEditor> : ReloadRuntimeCommand<TEditor> where TEditor : IEditor
   {
     public ReloadIronPythonEngineCommand()
-      : base(LanguageSpec.IronPython2)
+      : base(LanguageSpec.Python2)
     {
       Title = Rhino.UI.Localization.LocalizeString("Reload Python 2 (IronPython) Engine", 531);
       Description = Rhino.UI.Localization.LocalizeString("Reloads IronPython 2 engine. This attempts to reload all imported python modules. Use this when creating and testing a python module.", 534);

@@ -8,6 +8,7 @@ using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code;
 
 using Eto.Forms;
+using Command = Rhino.Runtime.Code.Editor.Commands.Command;
 
 namespace RhinoCodeEditor.Commands
 {
@@ -15,7 +16,7 @@ namespace RhinoCodeEditor.Commands
   /// Reveals one fixed URI on one storage site; always enabled, and it reports failures only to the
   /// log.
   /// </summary>
-  [CommandIdentity("editor.revealUrl", CommandExposure.Context)]
+  [CommandIdentity("editor.revealUrl", CommandExposure.Public)]
   public class RevealUrlCommand : Command
   {
     protected static readonly string s_title = Localization.LocalizeString(
@@ -32,8 +33,8 @@ namespace RhinoCodeEditor.Commands
       m_site = site;
       m_uri = uri;
       // The description reuses the title text, chosen by the target OS.
-      Title = RhinoCode.TargetOS == TargetOS.MacOS ? s_titleMacOS : s_title;
-      Description = RhinoCode.TargetOS == TargetOS.MacOS ? s_titleMacOS : s_title;
+      Title = RhinoCode.TargetOS == TargetOS.Mac ? s_titleMacOS : s_title;
+      Description = RhinoCode.TargetOS == TargetOS.Mac ? s_titleMacOS : s_title;
       CanExecute = true;
     }
 

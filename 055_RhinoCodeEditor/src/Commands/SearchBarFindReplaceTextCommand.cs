@@ -65,6 +65,6 @@ namespace RhinoCodeEditor.Commands
                876);
     }
 
-    public Keys Shortcut { get; } = Extensions.Modifier | Keys.F;
+    public Keys Shortcut { get; } = UI.Extensions.Modifier | Eto.Forms.Keys.F;
   }
 }

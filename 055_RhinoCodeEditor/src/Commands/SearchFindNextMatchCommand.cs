@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// F3 moves to the next search match; the base class performs the search.
     /// </summary>
-    [CommandIdentity("editor.findNext", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.findNext", CommandExposure.Public)]
     public class SearchFindNextMatchCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.SearchFindNextMatchCommand<TEditor>
         where TEditor : IEditor
     {

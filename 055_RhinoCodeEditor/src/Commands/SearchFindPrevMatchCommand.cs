@@ -6,7 +6,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Has no shortcut of its own; the base class moves to the previous search match.
     /// </summary>
-    [CommandIdentity("editor.findPrev", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.findPrev", CommandExposure.Public)]
     public class SearchFindPrevMatchCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.SearchFindPrevMatchCommand<TEditor>
         where TEditor : IEditor
     {

@@ -60,7 +60,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to choose previous search term
   // </summary>
-  [CommandIdentity("editor.prevSearchTerm", CommandExposure.Tool)]
+  [CommandIdentity("editor.prevSearchTerm", CommandExposure.Public)]
   public class SearchPrevTermCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.SearchPrevTermCommand<TEditor> where TEditor : IEditor
   {
     public SearchPrevTermCommand()
@@ -75,7 +75,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to choose next search term
   // </summary>
-  [CommandIdentity("editor.nextSearchTerm", CommandExposure.Tool)]
+  [CommandIdentity("editor.nextSearchTerm", CommandExposure.Public)]
   public class SearchNextTermCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.SearchNextTermCommand<TEditor> where TEditor : IEditor
   {
     public SearchNextTermCommand()

@@ -4,13 +4,14 @@ using Rhino.UI;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands
 {
   // <summary>
   // Command to copy path of item
   // </summary>
-  [CommandIdentity("editor.siteRevealOne", CommandExposure.Tool)]
+  [CommandIdentity("editor.siteRevealOne", CommandExposure.Public)]
   public class SiteCopyPathOneCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.SiteCopyPathOneCommand<TEditor, ISiteAspect> where TEditor : IMainEditor
   {
     /// <summary>
@@ -35,7 +36,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Clipboard access goes through the host extension so it works on every target OS.
     /// </summary>
-    protected override void CopyToClipboard(string text) => Extensions.SetClipboardText(text);
+    protected override void CopyToClipboard(string text) => UI.Extensions.SetClipboardText(text);
 
     protected override string GetErrorMessage() => Localization.LocalizeString("Error Copying Path", 251);
   }

@@ -5,13 +5,14 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands
 {
   // <summary>
   // Command to reveal site item in file manager
   // </summary>
-  [CommandIdentity("editor.siteRevealOne", CommandExposure.Tool)]
+  [CommandIdentity("editor.siteRevealOne", CommandExposure.Public)]
   public class SiteRevealOneCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.SiteRevealOneCommand<TEditor, Window, ISiteAspect> where TEditor : IMainEditor
   {
     protected readonly ISiteAspect m_aspect;

@@ -33,7 +33,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to filter templates
   // </summary>
-  [CommandIdentity("editor.templatesFilter", CommandExposure.Tool)]
+  [CommandIdentity("editor.templatesFilter", CommandExposure.Public)]
   public class TemplatesFilterCommand<TEditor> : SiteFilterCommand<TEditor, IEditorTemplates> where TEditor : IEditor
   {
     public TemplatesFilterCommand()
@@ -50,7 +50,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to clear templates filter and show all templates
   // </summary>
-  [CommandIdentity("editor.templatesClearFilter", CommandExposure.Tool)]
+  [CommandIdentity("editor.templatesClearFilter", CommandExposure.Public)]
   public class TemplatesClearFilterCommand<TEditor> : SiteClearFilterCommand<TEditor, IEditorTemplates> where TEditor : IEditor
   {
     public TemplatesClearFilterCommand()

@@ -2,6 +2,7 @@ using Rhino.UI;
 using RhinoCodeEditor.Aspects;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Commands
 {

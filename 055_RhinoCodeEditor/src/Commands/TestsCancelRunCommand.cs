@@ -1,7 +1,6 @@
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Tests;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands;

@@ -1,7 +1,6 @@
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Tests;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands;
@@ -9,7 +8,7 @@ namespace RhinoCodeEditor.Commands;
 /// <summary>
 /// Tests run command
 /// </summary>
-[CommandIdentity("editor.testsRunCases", CommandExposure.Main)]
+[CommandIdentity("editor.testsRunCases", CommandExposure.Public)]
 public class TestsRunCommand : Rhino.Runtime.Code.Editor.Commands.TestsRunCommand<IMainEditor>
 {
   /// <summary>

@@ -1,7 +1,6 @@
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Tests;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands;
@@ -9,7 +8,7 @@ namespace RhinoCodeEditor.Commands;
 /// <summary>
 /// Run selected tests from view
 /// </summary>
-[CommandIdentity("editor.testsRunManyCases", CommandExposure.Main)]
+[CommandIdentity("editor.testsRunManyCases", CommandExposure.Public)]
 public class TestsRunManySelectedCommand : Rhino.Runtime.Code.Editor.Commands.TestsRunManySelectedCommand<IMainEditor>
 {
   /// <summary>

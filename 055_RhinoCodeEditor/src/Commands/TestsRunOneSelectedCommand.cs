@@ -2,7 +2,6 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Tests;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands;
@@ -10,7 +9,7 @@ namespace RhinoCodeEditor.Commands;
 /// <summary>
 /// Run the selected test from view
 /// </summary>
-[CommandIdentity("editor.testsRunOneCase", CommandExposure.Main)]
+[CommandIdentity("editor.testsRunOneCase", CommandExposure.Public)]
 public class TestsRunOneSelectedCommand : Rhino.Runtime.Code.Editor.Commands.TestsRunOneSelectedCommand<IMainEditor>
 {
   /// <summary>

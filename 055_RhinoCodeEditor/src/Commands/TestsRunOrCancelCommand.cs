@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Tests;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands;

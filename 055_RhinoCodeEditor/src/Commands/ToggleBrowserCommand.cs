@@ -9,13 +9,14 @@ using Rhino.UI;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Commands
 {
     /// <summary>
     /// A two-state command that mirrors the editor's ShowBrowser flag.
     /// </summary>
-    [CommandIdentity("editor.toggleBrowser", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleBrowser", CommandExposure.Public)]
     public class ToggleBrowserCommand<TEditor> : EditorToggleCommand<TEditor> where TEditor : IEditor
     {
         public Keys Shortcut { get; }
@@ -25,7 +26,7 @@ namespace RhinoCodeEditor.Commands
         /// </summary>
         public ToggleBrowserCommand() : base(state: true)
         {
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.B;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.B;
 
             Title = Localization.LocalizeString("Toggle Browser", 120);
             Description = Localization.LocalizeString("Toggle browser side panel", 121);

@@ -8,13 +8,14 @@ using Rhino.UI;
 
 using System.Threading;
 using System.Threading.Tasks;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Commands
 {
     /// <summary>
     /// A two-state command that mirrors the editor's ShowConsole flag.
     /// </summary>
-    [CommandIdentity("editor.toggleConsole", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleConsole", CommandExposure.Public)]
     public class ToggleConsoleCommand<TEditor> : EditorToggleCommand<TEditor> where TEditor : IEditor
     {
         /// <summary>
@@ -63,7 +64,7 @@ namespace RhinoCodeEditor.Commands
     /// Shows or hides the search tray of the browser side panel; the base class handles binding and
     /// switching.
     /// </summary>
-    [CommandIdentity("editor.toggleSearchTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleSearchTray", CommandExposure.Public)]
     public class ToggleSearchTrayCommand<TEditor> : BrowserTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleSearchTrayCommand() : base(BrowserTray.Search)
@@ -77,7 +78,7 @@ namespace RhinoCodeEditor.Commands
     /// Shows or hides the help tray of the browser side panel; the base class handles binding and
     /// switching.
     /// </summary>
-    [CommandIdentity("editor.toggleHelpTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleHelpTray", CommandExposure.Public)]
     public class ToggleHelpTrayCommand<TEditor> : BrowserTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleHelpTrayCommand() : base(BrowserTray.Help)
@@ -91,7 +92,7 @@ namespace RhinoCodeEditor.Commands
     /// The terminal tray can only be toggled when the base class allows it and the current script
     /// can run.
     /// </summary>
-    [CommandIdentity("editor.toggleTerminalTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleTerminalTray", CommandExposure.Public)]
     public class ToggleTerminalTrayCommand<TEditor> : ConsoleTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public Keys Shortcut { get; }
@@ -125,7 +126,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// Bound to the diagnostics tray; CanExecute is left entirely to the base class.
     /// </summary>
-    [CommandIdentity("editor.toggleProblemsTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleProblemsTray", CommandExposure.Public)]
     public class ToggleProblemsTrayCommand<TEditor> : ConsoleTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleProblemsTrayCommand() : base(ConsoleTray.Diagnostics)
@@ -146,7 +147,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// The breakpoints tray is only available when the scripts can be traced.
     /// </summary>
-    [CommandIdentity("editor.toggleBreakpointsTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleBreakpointsTray", CommandExposure.Public)]
     public class ToggleDebuggerBreakpointsTrayCommand<TEditor> : ConsoleTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleDebuggerBreakpointsTrayCommand() : base(ConsoleTray.Breakpoints)
@@ -172,7 +173,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// The variables tray is only available when the scripts can be debugged.
     /// </summary>
-    [CommandIdentity("editor.toggleVariablesTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleVariablesTray", CommandExposure.Public)]
     public class ToggleDebuggerVariablesTrayCommand<TEditor> : ConsoleTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleDebuggerVariablesTrayCommand() : base(ConsoleTray.Variables)
@@ -199,7 +200,7 @@ namespace RhinoCodeEditor.Commands
     /// The call stack tray is only available when the scripts can be debugged, the same rule as the
     /// variables tray.
     /// </summary>
-    [CommandIdentity("editor.toggleCallStackTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleCallStackTray", CommandExposure.Public)]
     public class ToggleDebuggerCallStackTrayCommand<TEditor> : ConsoleTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleDebuggerCallStackTrayCommand() : base(ConsoleTray.CallStack)
@@ -225,7 +226,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// The help card tray depends on the help card having something to show.
     /// </summary>
-    [CommandIdentity("editor.toggleHelpCardTray", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.toggleHelpCardTray", CommandExposure.Public)]
     public class ToggleHelpCardTrayCommand<TEditor> : ConsoleTrayToggleCommand<TEditor> where TEditor : IEditor
     {
         public ToggleHelpCardTrayCommand() : base(ConsoleTray.HelpCard)

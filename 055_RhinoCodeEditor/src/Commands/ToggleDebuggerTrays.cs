@@ -6,10 +6,8 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Languages.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Editor.UI;
-using Rhino.Runtime.Code.Editor.UI.Dockables;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Registry;
@@ -22,6 +20,8 @@ using RhinoCodeEditor.UI;
 using ConsoleTray = RhinoCodeEditor.Aspects.ConsoleTray;
 
 using Localization = Rhino.UI.Localization;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands
 {
@@ -160,7 +160,7 @@ namespace RhinoCodeEditor.Commands
     /// <summary>
     /// F3 is exposed as the keyboard shortcut for moving to the next match.
     /// </summary>
-    public Keys Shortcut { get; } = Keys.F3;
+    public Keys Shortcut { get; } = Eto.Forms.Keys.F3;
     
 
     public SearchFindNextMatchCommand()
@@ -248,7 +248,7 @@ namespace RhinoCodeEditor.Commands
   }
 
 
-  [CommandIdentity("editor.prevSearchTerm", CommandExposure.Private)]
+  [CommandIdentity("editor.prevSearchTerm", CommandExposure.Hidden)]
   public class SearchPrevTermCommand : Rhino.Runtime.Code.Editor.Commands.SearchPrevTermCommand<IEditor>
   {
     public SearchPrevTermCommand()
@@ -262,7 +262,7 @@ namespace RhinoCodeEditor.Commands
   }
 
 
-  [CommandIdentity("editor.nextSearchTerm", CommandExposure.Private)]
+  [CommandIdentity("editor.nextSearchTerm", CommandExposure.Hidden)]
   public class SearchNextTermCommand : Rhino.Runtime.Code.Editor.Commands.SearchNextTermCommand<IEditor>
   {
     public SearchNextTermCommand()

@@ -17,7 +17,7 @@ public class ToggleDiagnosticsTrayCommand : ConsoleTrayToggleCommand<IEditor>, I
     public Keys Shortcut
     {
         get;
-    } = UI.Extensions.Modifier | Keys.F2;
+    } = UI.Extensions.Modifier | Eto.Forms.Keys.F2;
 
     public ToggleDiagnosticsTrayCommand() : base(ConsoleTray.Diagnostics)
     {

@@ -7,7 +7,7 @@ using RhinoCodeEditor.Components;
 
 namespace RhinoCodeEditor.Commands;
 
-[CommandIdentity("editor.toggleMonacoDevMode", CommandExposure.EditorMenu)]
+[CommandIdentity("editor.toggleMonacoDevMode", CommandExposure.Public)]
 public class ToggleMonacoDevModeCommand<TEditor> : EditorToggleCommand<TEditor> where
     TEditor : IEditor
 {

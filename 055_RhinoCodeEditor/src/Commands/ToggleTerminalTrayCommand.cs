@@ -17,7 +17,7 @@ public class ToggleTerminalTrayCommand : ConsoleTrayToggleCommand<IEditor>, IKey
     public Keys Shortcut
     {
         get;
-    } = UI.Extensions.Modifier | Keys.Grave;
+    } = UI.Extensions.Modifier | Eto.Forms.Keys.Grave;
 
     public ToggleTerminalTrayCommand() : base(ConsoleTray.Terminal)
     {

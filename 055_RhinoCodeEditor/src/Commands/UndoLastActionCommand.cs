@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands
     /// Undoes editor actions rather than script edits, and has no shortcut, so it cannot clash with
     /// the code undo key.
     /// </summary>
-    [CommandIdentity("editor.undoLastAction", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.undoLastAction", CommandExposure.Public)]
     public class UndoLastActionCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.UndoLastActionCommand<TEditor>
         where TEditor : IEditor
     {

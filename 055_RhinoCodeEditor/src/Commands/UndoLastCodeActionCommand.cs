@@ -11,7 +11,7 @@ namespace RhinoCodeEditor.Commands
     /// Undoes changes made to a script, as opposed to editor actions, which UndoLastActionCommand
     /// handles.
     /// </summary>
-    [CommandIdentity("editor.undoLastCodeAction", CommandExposure.ActiveEditor)]
+    [CommandIdentity("editor.undoLastCodeAction", CommandExposure.Public)]
     public class UndoLastCodeActionCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.UndoLastCodeActionCommand<TEditor>
         where TEditor : IEditor
     {
@@ -20,7 +20,7 @@ namespace RhinoCodeEditor.Commands
         public UndoLastCodeActionCommand()
         {
             // The modifier plus Z is the undo key; redo adds Shift to the same key.
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.Z;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Z;
             // The overrides without arguments give the text shown before any action is known.
             Title = GetTitle();
             Description = GetDescription();

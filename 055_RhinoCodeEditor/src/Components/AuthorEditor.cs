@@ -3,6 +3,7 @@ using Eto.Drawing;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

@@ -17,7 +17,6 @@ using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Editor;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.Editor.Panels;
-using RhinoCodeEditor.Editor.Documents.Text.Tabs;
 using RhinoCodeEditor.Editor.Panels.Browsers;
 
 using RCE= RhinoCodeEditor.Editor.RCE;

@@ -5,6 +5,7 @@ using RhinoCodeEditor.UI;
 
 
 using static System.String;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 
 namespace RhinoCodeEditor.Components;

@@ -8,6 +8,7 @@ using RhinoCodeEditor.UI;
 
 
 using static System.String;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components;
 

@@ -6,6 +6,7 @@ using RhinoCodeEditor.UI;
 
 
 using static System.String;
+using Theme = RhinoCodeEditor.UI.Theme;
 namespace RhinoCodeEditor.Components;
 
 /// <summary>

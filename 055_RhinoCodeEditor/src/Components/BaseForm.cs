@@ -5,6 +5,7 @@ using RhinoCodeEditor.UI;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {
@@ -175,7 +176,9 @@ namespace RhinoCodeEditor.Components
         StyleProvider = null;
         Owner = null;
         // The merged WPF resource dictionaries are cleared before the native window is released.
+#if WINDOWS
         WpfHelpers.ToNative(this)?.Resources.MergedDictionaries.Clear();
+#endif
       }
       base.Dispose(disposing);
     }

@@ -1,11 +1,16 @@
 using Eto.Forms;
+#if WINDOWS
 using Eto.Wpf;
 using Eto.Wpf.Forms.Controls;
+#endif
 using RhinoCodeEditor.UI;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+#if WINDOWS
 using System.Windows;
+#endif
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {
@@ -51,6 +56,7 @@ namespace RhinoCodeEditor.Components
     protected void SetBorder()
     {
       // When the native control is not an EtoDataGrid, nothing changes.
+#if WINDOWS
       var n = this.ToNative(false);
       if (n is EtoDataGrid internalToolbar)
       {
@@ -58,6 +64,7 @@ namespace RhinoCodeEditor.Components
         // With no theme or border colour, the system inactive border brush is used.
         internalToolbar.BorderBrush = m_theme?.BorderColor != null ? new System.Windows.Media.SolidColorBrush(m_theme.BorderColor.ToWpf()) : System.Windows.SystemColors.InactiveBorderBrush;
       }
+#endif
     }
 
     public event PropertyChangedEventHandler PropertyChanged;

@@ -1,8 +1,11 @@
 using Eto.Forms;
+#if WINDOWS
 using Eto.Wpf.Forms.Controls;
+#endif
 using RhinoCodeEditor.UI;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {
@@ -43,7 +46,9 @@ namespace RhinoCodeEditor.Components
     /// </summary>
     public BaseScrollable()
     {
+#if WINDOWS
       ((ScrollableHandler)Handler).Border = BorderType.None;
+#endif
     }
 
     public event PropertyChangedEventHandler PropertyChanged;

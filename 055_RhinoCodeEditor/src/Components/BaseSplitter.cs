@@ -2,6 +2,7 @@ using Eto.Forms;
 using RhinoCodeEditor.UI;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

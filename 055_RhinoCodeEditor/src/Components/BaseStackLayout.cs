@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Eto.Forms;
 using RhinoCodeEditor.UI;
 using Control = Eto.Forms.Control;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Eto.Forms;
 using RhinoCodeEditor.UI;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

@@ -1,12 +1,17 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+#if WINDOWS
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+#endif
 using Eto.Drawing;
 using Eto.Forms;
+#if WINDOWS
 using Eto.Wpf.Forms;
+#endif
 using RhinoCodeEditor.UI;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {
@@ -17,10 +22,12 @@ namespace RhinoCodeEditor.Components
   public abstract class BaseTreeGridView : TreeGridView, INotifyPropertyChanged
   {
     protected Theme m_theme;
+#if WINDOWS
     /// <summary>
     /// Native WPF DataGrid behind this control, fetched once in the constructor.
     /// </summary>
     protected readonly DataGrid m_dg;
+#endif
 
     public BindableBinding<BaseTreeGridView, Theme> ThemeBinding => new BindableBinding<BaseTreeGridView, Theme>(this, Binding.Property<Theme>("Theme"));
     public Theme Theme
@@ -53,9 +60,11 @@ namespace RhinoCodeEditor.Components
     {
       // Only works on the WPF platform, where the native control is a DataGrid; the cast throws
       // otherwise.
+#if WINDOWS
       m_dg = (DataGrid)this.ToNative(false);
       UpdateScrollBarStyle();
       UpdateCellStyles();
+#endif
     }
 
     /// <summary>
@@ -72,6 +81,7 @@ namespace RhinoCodeEditor.Components
       PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(memberName));
     }
 
+#if WINDOWS
     protected void UpdateScrollBarStyle()
     {
       // Removed first because Add throws when the key is already in the dictionary.
@@ -102,5 +112,6 @@ namespace RhinoCodeEditor.Components
       m_dg.RowStyle = rowStyle;
       m_dg.CellStyle = cellStyle;
     }
+#endif
   }
 }

@@ -6,6 +6,7 @@ using Eto.Forms;
 using Rhino.Runtime.Code.Text;
 using RhinoCodeEditor.UI;
 using Control = Eto.Forms.Control;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

@@ -213,7 +213,7 @@ namespace RhinoCodeEditor.Components
 
     public class PushButton : CommandButton<ICommand>
     {
-        public PushButton(bool compact) : base(compact)
+        public PushButton(bool compact = false) : base(compact)
         { }
 
         protected override async Task ExecuteCommandAsync()
@@ -248,7 +248,7 @@ namespace RhinoCodeEditor.Components
     {
         protected bool m_toggled = false;
 
-        public ToggleButton(bool compact) : base(compact)
+        public ToggleButton(bool compact = false) : base(compact)
         {
             this.Bind(
                 Binding.Delegate<ToggleButton, bool>(null, (c, mode) => c.OnCommandModeChanged(mode)),

@@ -11,6 +11,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.UI;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Components
 {

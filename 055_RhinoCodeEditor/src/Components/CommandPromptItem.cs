@@ -7,6 +7,7 @@ using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.UI;
+using Binding = Eto.Forms.Binding;
 
 namespace RhinoCodeEditor.Components;
 

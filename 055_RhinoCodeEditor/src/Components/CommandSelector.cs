@@ -9,8 +9,8 @@ namespace RhinoCodeEditor.Components
   using Rhino.Runtime.Code.Editor.Aspects;
   using Rhino.Runtime.Code.Editor.Commands;
   using Rhino.Runtime.Code.Editor.Models;
-  using Extensions = UI.Extensions;
   using Ruler = UI.Ruler;
+  using Binding = Eto.Forms.Binding;
 
   public class CommandSelector : SelectItemPrompt<ICommand>
   {
@@ -64,7 +64,7 @@ namespace RhinoCodeEditor.Components
 
     protected override void OnPromptShowing()
     {
-      Extensions.GetPromptGeometry(Owner, 550, 400, out var size, out var location);
+      UI.Extensions.GetPromptGeometry(Owner, 550, 400, out var size, out var location);
       ClientSize = size;
       Location = location;
     }
@@ -164,7 +164,7 @@ namespace RhinoCodeEditor.Components
 
         // Hints appear while the platform modifier is held. Group keys are handled before command
         // keys, so a group shortcut is applied before any command shortcut.
-        m_groups.DrawKeys(e.Modifiers.HasFlag(Extensions.Modifier));
+        m_groups.DrawKeys(e.Modifiers.HasFlag(UI.Extensions.Modifier));
         HandleGroupsEvents(e, model);
         HandleCommandsEvents(e, model);
       };
@@ -183,21 +183,21 @@ namespace RhinoCodeEditor.Components
         {
           case Keys.Left:
             // Only the modifier alone counts, so modifier plus Shift does not switch groups.
-            if (Extensions.Modifier == e.Modifiers)
+            if (UI.Extensions.Modifier == e.Modifiers)
             {
               e.Handled = true;
               model.Groups.TrySelectPrev();
             }
             break;
           case Keys.Right:
-            if (Extensions.Modifier == e.Modifiers)
+            if (UI.Extensions.Modifier == e.Modifiers)
             {
               e.Handled = true;
               model.Groups.TrySelectNext();
             }
             break;
           default:
-            if(Extensions.TryHandleSelectorShortcut(e, out var index))
+            if(UI.Extensions.TryHandleSelectorShortcut(e, out var index))
               model.Groups.CurrentIndex = index;
             break;
         }
@@ -213,7 +213,7 @@ namespace RhinoCodeEditor.Components
           var mods = keys.Keys & Keys.ModifierMask;
           var cmds = keys.Keys & Keys.KeyMask;
 
-          if (Extensions.TryHandleDigitShortcut(e, cmds) || cmds == e.Key)
+          if (UI.Extensions.TryHandleDigitShortcut(e, cmds) || cmds == e.Key)
           {
             // Passes when the pressed modifiers are a subset of the command's modifiers. With no
             // modifiers pressed this always passes.
@@ -323,7 +323,7 @@ namespace RhinoCodeEditor.Components
             {
               // The hint uses the full-store index, so after a disabled group the digits skip,
               // e.g. Ctrl+1 then Ctrl+3.
-              var keys = Extensions.Modifier | (Keys.D1 + i);
+              var keys = UI.Extensions.Modifier | (Keys.D1 + i);
               CommandSelector.DrawKeys(vm, Theme, g, font, width2 - Ruler.Padding - 1, yy, keys);
             }
 

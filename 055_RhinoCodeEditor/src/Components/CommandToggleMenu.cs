@@ -3,9 +3,9 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Projects;
 using Rhino.Runtime.Code.Projects;
 using RhinoCodeEditor.UI;
+using Binding = Eto.Forms.Binding;
 
 namespace RhinoCodeEditor.Components;
 

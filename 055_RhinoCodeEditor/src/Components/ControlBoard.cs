@@ -8,6 +8,8 @@ using Rhino.Runtime.Code.Editor.Models;
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

@@ -5,6 +5,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
+using Binding = Eto.Forms.Binding;
 
 namespace RhinoCodeEditor.Components
 {

@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 namespace RhinoCodeEditor.Components;
 
 /// <summary>

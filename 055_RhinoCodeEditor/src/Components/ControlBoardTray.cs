@@ -9,18 +9,6 @@ using Control = Eto.Forms.Control;
 
 namespace RhinoCodeEditor.Components
 {
-  /// <summary>
-  /// Values are 0, 1 and 2, not distinct bits, so they act as plain choices and are compared by
-  /// equality.
-  /// </summary>
-  [Flags]
-  public enum ControlBoardTrayStyle
-  {
-    Hidden,
-    Normal,
-    TextOnMessage,
-  }
-
   public class ControlBoardTray : BasePanel
   {
     public int Spacing

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Eto.Forms;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Editor.Aspects;
+using Theme = RhinoCodeEditor.UI.Theme;
 namespace RhinoCodeEditor.Components;
 /// <summary>
 /// Takes care of creation and update of drawable.

@@ -11,6 +11,7 @@ using Rhino.Runtime.Code.Text;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.UI;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Components;
 

@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using System.Collections.Specialized;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Editor.Aspects;

@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Editor;
 using RhinoCodeEditor.Editor.Panels.Browsers;

@@ -9,6 +9,8 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Execution;
 using RhinoCodeEditor.Extensions;
+using Binding = Eto.Forms.Binding;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Components
 {

@@ -4,6 +4,8 @@ using Rhino.Runtime.Code.Editor;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using Binding = Eto.Forms.Binding;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Components;
 

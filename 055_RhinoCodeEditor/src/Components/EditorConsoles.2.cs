@@ -5,6 +5,9 @@ using Rhino.Runtime.Code.Editor;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using Binding = Eto.Forms.Binding;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
+using IMiniEditor = RhinoCodeEditor.Aspects.IMiniEditor;
 
 namespace RhinoCodeEditor.Components;
 

@@ -13,6 +13,8 @@ namespace RhinoCodeEditor.Components
 
   using RhinoCodeEditor.Aspects;
   using RhinoCodeEditor.UI;
+  using IEditor = RhinoCodeEditor.Aspects.IEditor;
+  using IMiniEditor = RhinoCodeEditor.Aspects.IMiniEditor;
 
   /// <summary>
   /// Collection of <see cref="ConsoleTray"/> panels into a single consoles panel,

@@ -9,6 +9,7 @@ using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
 namespace RhinoCodeEditor.Components;
 /// <summary>
 /// Base view for showing <see cref="IEditor.Codes"/> in section UI.

@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using System.Diagnostics.CodeAnalysis;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;

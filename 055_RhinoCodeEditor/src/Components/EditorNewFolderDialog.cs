@@ -2,7 +2,6 @@ using Rhino.Runtime.Code.Editor.Aspects;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.UI.Commands;
 
 using Eto.Drawing;
 using Eto.Forms;

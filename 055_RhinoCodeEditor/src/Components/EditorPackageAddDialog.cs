@@ -12,6 +12,7 @@ using Rhino.UI;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using Binding = Eto.Forms.Binding;
 
 namespace RhinoCodeEditor.Components;
 

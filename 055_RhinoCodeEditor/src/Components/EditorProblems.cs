@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Components.Constants;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Editor.Aspects;

@@ -1,5 +1,4 @@
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Components.Constants;
 using RhinoCodeEditor.Controls;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Display;

@@ -6,8 +6,8 @@ using Eto.Forms;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Drawing;
 using RhinoCodeEditor.UI;
+using Binding = Eto.Forms.Binding;
 
 namespace RhinoCodeEditor.Components
 {

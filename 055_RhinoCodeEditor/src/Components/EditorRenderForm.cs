@@ -6,7 +6,6 @@ using Eto.Forms;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Drawing;
 using Rhino.Runtime.Code.Editor.UI;
 using RhinoCodeEditor.UI;
 

@@ -8,8 +8,9 @@ using Rhino.Runtime.Code.Execution;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Extensions;
-using RhinoCodeEditor.Resources;
 using RhinoCodeEditor.UI;
+using Binding = Eto.Forms.Binding;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
 
 namespace RhinoCodeEditor.Components;
 

@@ -20,6 +20,9 @@ using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using Color = Eto.Drawing.Color;
+using Font = Eto.Drawing.Font;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

@@ -2,14 +2,9 @@ using System;
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino;
-using Rhino.Runtime.Code.Commands;
-using Rhino.Runtime.Code.Commands.EditorCommands;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Templates;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Document;
-using RhinoCodeEditor.State;
 using RhinoCodeEditor.UI;
 using Editor = RhinoCodeEditor.Document.Editor;
 

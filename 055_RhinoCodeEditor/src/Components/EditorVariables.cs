@@ -21,6 +21,8 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 
 using Point = Eto.Drawing.Point;
+using Binding = Eto.Forms.Binding;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

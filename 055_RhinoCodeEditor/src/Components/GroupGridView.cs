@@ -6,7 +6,6 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.UI.Commands;
 
 using Eto.Drawing;
 using Eto.Forms;

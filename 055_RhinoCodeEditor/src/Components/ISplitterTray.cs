@@ -1,4 +1,3 @@
-using Rhino.Runtime.Code.Editor.Components;
 
 namespace RhinoCodeEditor.Components;
 

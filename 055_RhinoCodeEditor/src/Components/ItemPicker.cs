@@ -10,7 +10,6 @@ namespace RhinoCodeEditor.Components
   using Rhino.Runtime.Code.Editor;
   using Rhino.Runtime.Code.Editor.Aspects;
 
-  using Extensions = UI.Extensions;
   using Ruler = UI.Ruler;
 
   public class Item<V>
@@ -76,7 +75,7 @@ namespace RhinoCodeEditor.Components
     protected override void OnPromptShowing()
     {
       // Fixed 550x400 client size, placed relative to the owner window.
-      Extensions.GetPromptGeometry(Owner, 550, 400, out var size, out var location);
+      UI.Extensions.GetPromptGeometry(Owner, 550, 400, out var size, out var location);
       ClientSize = size;
       Location = location;
     }
@@ -93,7 +92,7 @@ namespace RhinoCodeEditor.Components
       // over.
       if(hover && !args.IsSelected)
       {
-        using var path = Extensions.CreateRoundedRectanglePath(rect, 3);
+        using var path = UI.Extensions.CreateRoundedRectanglePath(rect, 3);
         g.FillPath(Theme.PromptHoverColor, path);
       }
 
@@ -106,7 +105,7 @@ namespace RhinoCodeEditor.Components
       }
 
       var f = Theme.FontPrimary; var c = Theme.TextActiveColor;
-      var yy = Extensions.GetVisuallyAlignedY(f, rect.Height);
+      var yy = UI.Extensions.GetVisuallyAlignedY(f, rect.Height);
       g.DrawText(f, c, x, yy, item.Title);
     }
   }
@@ -123,7 +122,7 @@ namespace RhinoCodeEditor.Components
     {
       // Zero height with AutoSize on, so only the width is fixed here and the height follows the
       // content.
-      Extensions.GetPromptGeometry(Owner, 550, 0, out var size, out var location);
+      UI.Extensions.GetPromptGeometry(Owner, 550, 0, out var size, out var location);
       Width = size.Width;
       Location = location;
     }
@@ -140,7 +139,7 @@ namespace RhinoCodeEditor.Components
 
     protected override void OnPromptShowing()
     {
-      Extensions.GetPromptGeometry(Owner, 550, 250, out var size, out var location);
+      UI.Extensions.GetPromptGeometry(Owner, 550, 250, out var size, out var location);
       ClientSize = size;
       Location = location;
     }
@@ -157,12 +156,12 @@ namespace RhinoCodeEditor.Components
 
       if (hover && !args.IsSelected)
       {
-        using var path = Extensions.CreateRoundedRectanglePath(rect, 3);
+        using var path = UI.Extensions.CreateRoundedRectanglePath(rect, 3);
         g.FillPath(Theme.PromptHoverColor, path);
       }
 
       var text = value.ToString(); var font = Theme.FontPrimary; var color = Theme.TextActiveColor;
-      var y = Extensions.GetVisuallyAlignedY(font, rect.Height);
+      var y = UI.Extensions.GetVisuallyAlignedY(font, rect.Height);
       g.DrawText(font, color, x, y, text);
     }
   }

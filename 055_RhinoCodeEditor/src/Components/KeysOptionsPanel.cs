@@ -1,6 +1,5 @@
 using Eto.Drawing;
 using Eto.Forms;
-using Ed;
 using RhinoCodeEditor.Aspects;
 using System.ComponentModel;
 using RhinoCodeEditor.Commands;
@@ -8,6 +7,7 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Command = Rhino.Runtime.Code.Editor.Commands.Command;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Editor;
+using Binding = Eto.Forms.Binding;
 
 namespace RhinoCodeEditor.Components
 {

@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor.Editor;
 using Rhino.Runtime.Code;

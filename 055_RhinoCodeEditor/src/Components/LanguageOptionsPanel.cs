@@ -1,5 +1,4 @@
 using Eto.Forms;
-using Rhino.Runtime.Code.Aspects;
 using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;

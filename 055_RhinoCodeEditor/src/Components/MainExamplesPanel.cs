@@ -1,6 +1,7 @@
+using Eto.Drawing;
+using Eto.Forms;
 using System.Diagnostics.CodeAnalysis;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.ComponentModel;
 using RhinoCodeEditor.UI;
 using IExampleItem = Rhino.Runtime.Code.Editor.Aspects.IExampleItem;
 

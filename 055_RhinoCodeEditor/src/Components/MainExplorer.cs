@@ -8,6 +8,7 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Models;
 using System;
+using Binding = Eto.Forms.Binding;
 namespace RhinoCodeEditor.Components
 {
   /// <summary>
@@ -43,41 +44,41 @@ namespace RhinoCodeEditor.Components
       boardCard.VisibleBinding.Bind(this, c => c.ShowTipDots);
       boardCard.ThemeBinding.Bind(this, t => t.Theme);
 
-      var errorButton = new PushButton(transparent: true);
+      var errorButton = new PushButton();
       errorButton.CommandBinding.BindDataContext<IMainExplorer>(m => m.OpenErrorsCommand);
       errorButton.VisibleBinding.BindDataContext<IMainExplorer>(m => m.HasErrors);
       errorButton.ThemeBinding.Bind(this, t => t.Theme);
 
       // The order of AddToTray calls sets the order of the buttons in the right tray.
-      this.m_header.RightTray.AddToTray(errorButton, shrink: false);
+      this.m_header.RightTray.AddToTray(errorButton, fit: false);
       // This separator belongs to the error button, so it is shown only while HasErrors is true.
       var dividingError = this.m_header.RightTray.AddSeparatorToTray(true);
       dividingError.ThemeBinding.Bind(this, t => t.Theme);
       dividingError.VisibleBinding.BindDataContext<IMainExplorer>(m => m.HasErrors);
 
-      var filterButton = new ToggleButton(transparent: true);
+      var filterButton = new ToggleButton();
       filterButton.CommandBinding.BindDataContext<IMainExplorer>(m => m.FilterCommand);
       filterButton.ThemeBinding.Bind(this, t => t.Theme);
-      this.m_header.RightTray.AddToTray(filterButton, shrink: false);
+      this.m_header.RightTray.AddToTray(filterButton, fit: false);
       this.m_header.RightTray.AddSeparatorToTray(true).ThemeBinding.Bind(this, t => t.Theme);
 
-      var addCodeButton = new PushButton(transparent: true);
+      var addCodeButton = new PushButton();
       addCodeButton.CommandBinding.BindDataContext<IMainExplorer>(m => m.AddCodeCommand);
       addCodeButton.ThemeBinding.Bind(this, t => t.Theme);
-      this.m_header.RightTray.AddToTray(addCodeButton, shrink: false);
+      this.m_header.RightTray.AddToTray(addCodeButton, fit: false);
 
-      var clearDirectoryButton = new PushButton(transparent: true);
+      var clearDirectoryButton = new PushButton();
       clearDirectoryButton.CommandBinding.BindDataContext<IMainExplorer>(m => m.ClearDirectoryCommand);
       clearDirectoryButton.ThemeBinding.Bind(this, t => t.Theme);
-      this.m_header.RightTray.AddToTray(clearDirectoryButton, shrink: false);
+      this.m_header.RightTray.AddToTray(clearDirectoryButton, fit: false);
 
-      var changeDirectoryButton = new PushButton(transparent: true);
+      var changeDirectoryButton = new PushButton();
       changeDirectoryButton.CommandBinding.BindDataContext<IMainExplorer>(m => m.ChangeDirectoryCommand);
       changeDirectoryButton.ThemeBinding.Bind(this, t => t.Theme);
-      this.m_header.RightTray.AddToTray(changeDirectoryButton, shrink: false);
+      this.m_header.RightTray.AddToTray(changeDirectoryButton, fit: false);
 
       this.m_header.MessagesBinding.BindDataContext<IMainExplorer>(m => m.LibraryMessages);
-      this.m_header.LeftTray.AddToTray(boardCard, shrink: false);
+      this.m_header.LeftTray.AddToTray(boardCard, fit: false);
 
       // Two-way, so typing updates the filter aspect and clearing the term in the view model
       // empties the box.

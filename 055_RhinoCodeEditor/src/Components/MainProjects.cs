@@ -14,6 +14,7 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 using System;
 using System.Text;
+using Binding = Eto.Forms.Binding;
 
 namespace RhinoCodeEditor.Components
 {

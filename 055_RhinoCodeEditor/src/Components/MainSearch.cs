@@ -25,7 +25,7 @@ public class MainSearch : EditorSearch<IEditorSearch>
 
     // The toggle runs the model's active-only command and is shown only while searching is
     // possible.
-    var i = new ToggleButton(useThemeColors: true);
+    var i = new ToggleButton();
     i.CommandBinding.BindDataContext<IEditorSearch>(m => m.ToggleActiveOnlyCommand);
     i.VisibleBinding.BindDataContext<IEditorSearch>(m => m.CanSearch);
     i.ThemeBinding.Bind(this, t => t.Theme);

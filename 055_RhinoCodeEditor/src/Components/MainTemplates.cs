@@ -4,10 +4,8 @@ using Eto.Forms;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.State;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Commands.EditorCommands;
 
 namespace RhinoCodeEditor.Components
 {

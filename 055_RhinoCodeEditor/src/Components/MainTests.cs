@@ -14,6 +14,7 @@ using Rhino.Runtime.Code.Execution;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
 
 namespace RhinoCodeEditor.Components
 {

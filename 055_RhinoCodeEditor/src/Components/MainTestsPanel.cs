@@ -5,7 +5,6 @@ using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Characters;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.UI;
 using Rhino.Runtime.Code.Execution;
@@ -13,6 +12,7 @@ using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Testing;
 using Rhino.UI;
 using TextAlignment = Eto.Drawing.TextAlignment;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
 #pragma warning disable CS1591
 
 namespace RhinoCodeEditor.Components

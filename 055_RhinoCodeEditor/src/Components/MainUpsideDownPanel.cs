@@ -15,6 +15,10 @@ using RhinoCodeEditor.UI;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Color = Eto.Drawing.Color;
+using Font = Eto.Drawing.Font;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
 
 namespace RhinoCodeEditor.Components
 {

@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using System.Collections.Specialized;
 using System.IO;
 using System.Text.RegularExpressions;

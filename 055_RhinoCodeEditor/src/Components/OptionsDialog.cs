@@ -4,6 +4,7 @@ using Rhino.Runtime.Code.Display;
 using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;
 using System.ComponentModel;
+using Font = Eto.Drawing.Font;
 
 namespace RhinoCodeEditor.Components
 {

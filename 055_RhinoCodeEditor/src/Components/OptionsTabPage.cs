@@ -2,7 +2,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Serialization;
 using RhinoCodeEditor.UI;
 
 namespace RhinoCodeEditor.Components

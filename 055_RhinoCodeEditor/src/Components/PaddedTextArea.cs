@@ -1,12 +1,10 @@
 using System.Timers;
 
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Models;
 
 using Eto.Drawing;
 using Eto.Forms;
 
-using RhinoCodeEditor.Editor;
 using RhinoCodeEditor.Extensions;
 
 namespace RhinoCodeEditor.Components

@@ -8,6 +8,10 @@ using Rhino.Runtime.Code.Editor.Models;
 using System;
 using System.ComponentModel;
 using RhinoCodeEditor.Aspects;
+using Binding = Eto.Forms.Binding;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using IMiniEditor = RhinoCodeEditor.Aspects.IMiniEditor;
 
 #endregion
 

@@ -7,7 +7,6 @@ using Rhino.Runtime.Code.Editor.Aspects;
 
 using RhinoCodeEditor.UI;
 using RhinoCodeEditor.Models;
-using RhinoCodeEditor.UI.Controls;
 
 namespace RhinoCodeEditor.Components;
 

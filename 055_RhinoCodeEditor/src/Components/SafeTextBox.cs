@@ -1,6 +1,5 @@
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Models;
 
 using Eto.Drawing;
 using Eto.Forms;

@@ -5,9 +5,7 @@ using Eto.Drawing;
 using Eto.Forms;
 
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Models;
 
-using RhinoCodeEditor.Editor;
 using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.UI;
 

@@ -2,6 +2,7 @@ using RhinoCodeEditor.UI;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Eto.Forms;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

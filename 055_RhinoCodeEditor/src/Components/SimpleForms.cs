@@ -16,11 +16,13 @@ namespace RhinoCodeEditor.Components
             TextReplacements = TextReplacements.None;
             // Border and background are cleared on the underlying WPF TextBox, which assumes the
             // platform is WPF.
+#if WINDOWS
             var native = (System.Windows.Controls.TextBox)WpfHelpers.ToNative(this);
             native.BorderBrush = null;
             native.BorderThickness = new System.Windows.Thickness(0);
 
             native.Background = System.Windows.Media.Brushes.Transparent;
+#endif
         }
     }
 

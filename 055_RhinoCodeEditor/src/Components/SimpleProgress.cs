@@ -3,6 +3,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Editor.UI;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
 
 namespace RhinoCodeEditor.Components
 {

@@ -14,6 +14,8 @@ using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.UI;
 
 using DrawingColor = Eto.Drawing.Color;
+using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
 
 namespace RhinoCodeEditor.Components
 {

@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Components;
 
 namespace RhinoCodeEditor.Components;
 

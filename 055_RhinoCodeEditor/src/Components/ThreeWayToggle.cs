@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using System.ComponentModel;
 using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;

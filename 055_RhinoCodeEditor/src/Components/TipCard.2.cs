@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using Rhino.Runtime.Code.Editor.Models;
 using RhinoCodeEditor.Extensions;
 

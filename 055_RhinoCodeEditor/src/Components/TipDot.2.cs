@@ -1,3 +1,5 @@
+using Eto.Drawing;
+using Eto.Forms;
 using RhinoCodeEditor.UI;
 
 namespace RhinoCodeEditor.Components;

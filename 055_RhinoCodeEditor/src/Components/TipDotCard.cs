@@ -4,6 +4,7 @@ using Eto.Drawing;
 using Eto.Forms;
 
 using System.Linq.Expressions;
+using Theme = RhinoCodeEditor.UI.Theme;
 
 namespace RhinoCodeEditor.Components
 {

@@ -27,16 +27,16 @@ namespace RhinoCodeEditor.Components
         /// </summary>
         protected const ulong BUSY_ANIM_DURATION = 1500;
 
-        protected readonly Forms.Orientation m_orientation;
+        protected readonly Eto.Forms.Orientation m_orientation;
         protected readonly Icons? m_icon;
         protected bool m_drawSeparator;
         protected int m_spacing = 5;
-        protected Drawing.Font m_font;
+        protected Eto.Drawing.Font m_font;
         protected string m_title = string.Empty;
         protected GH.Commands.IToggleCommand m_command;
         protected TabStyle m_style;
         protected bool m_highlightMarker = true;
-        protected Drawing.Color? m_highlightColor;
+        protected Eto.Drawing.Color? m_highlightColor;
         protected GH.Models.ProgressMessageKind m_busyKind;
         protected GH.UI.Loop m_busyAnim;
         protected bool m_busy;
@@ -45,7 +45,7 @@ namespace RhinoCodeEditor.Components
         protected bool m_errored;
         protected bool m_hover;
 
-        public Forms.BindableBinding<TrayTab, GH.Commands.IToggleCommand> CommandBinding => new(this, Forms.Binding.Property<GH.Commands.IToggleCommand>(nameof(Command)));
+        public Eto.Forms.BindableBinding<TrayTab, GH.Commands.IToggleCommand> CommandBinding => new(this, Eto.Forms.Binding.Property<GH.Commands.IToggleCommand>(nameof(Command)));
         public virtual GH.Commands.IToggleCommand Command
         {
             get => m_command;
@@ -64,7 +64,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTab, TabStyle> TabStyleBinding => new(this, Forms.Binding.Property<TabStyle>(nameof(TabStyle)));
+        public Eto.Forms.BindableBinding<TrayTab, TabStyle> TabStyleBinding => new(this, Eto.Forms.Binding.Property<TabStyle>(nameof(TabStyle)));
         public virtual TabStyle TabStyle
         {
             get => m_style;
@@ -81,7 +81,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTab, string> TitleBinding => new(this, Forms.Binding.Property<string>(nameof(Title)));
+        public Eto.Forms.BindableBinding<TrayTab, string> TitleBinding => new(this, Eto.Forms.Binding.Property<string>(nameof(Title)));
         public virtual string Title
         {
             get => m_title;
@@ -101,7 +101,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTab, bool> DrawSeparatorBinding => new(this, Forms.Binding.Property<bool>(nameof(DrawSeparator)));
+        public Eto.Forms.BindableBinding<TrayTab, bool> DrawSeparatorBinding => new(this, Eto.Forms.Binding.Property<bool>(nameof(DrawSeparator)));
         public bool DrawSeparator
         {
             get => m_drawSeparator;
@@ -116,7 +116,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTab, bool> ToggledBinding => new(this, Forms.Binding.Property<bool>(nameof(Toggled)));
+        public Eto.Forms.BindableBinding<TrayTab, bool> ToggledBinding => new(this, Eto.Forms.Binding.Property<bool>(nameof(Toggled)));
         public bool Toggled
         {
             get => m_toggled;
@@ -133,7 +133,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTab, bool> ErroredBinding => new(this, Forms.Binding.Property<bool>(nameof(Errored)));
+        public Eto.Forms.BindableBinding<TrayTab, bool> ErroredBinding => new(this, Eto.Forms.Binding.Property<bool>(nameof(Errored)));
         public bool Errored
         {
             get => m_errored;
@@ -150,7 +150,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Drawing.Color? HighlightColor
+        public Eto.Drawing.Color? HighlightColor
         {
             get => m_highlightColor;
             set
@@ -213,7 +213,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTab, bool> ShowBusyBinding => new(this, Forms.Binding.Property<bool>(nameof(ShowBusy)));
+        public Eto.Forms.BindableBinding<TrayTab, bool> ShowBusyBinding => new(this, Eto.Forms.Binding.Property<bool>(nameof(ShowBusy)));
         public bool ShowBusy
         {
             get => m_busy;
@@ -244,7 +244,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTab, GH.Models.ProgressMessageKind> BusyKindBinding => new(this, Forms.Binding.Property<GH.Models.ProgressMessageKind>(nameof(BusyKind)));
+        public Eto.Forms.BindableBinding<TrayTab, GH.Models.ProgressMessageKind> BusyKindBinding => new(this, Eto.Forms.Binding.Property<GH.Models.ProgressMessageKind>(nameof(BusyKind)));
         public GH.Models.ProgressMessageKind BusyKind
         {
             get => m_busyKind;
@@ -284,19 +284,19 @@ namespace RhinoCodeEditor.Components
             Invalidate();
         }
 
-        public TrayTab(Forms.Orientation orientation)
+        public TrayTab(Eto.Forms.Orientation orientation)
         {
             // These bindings follow the Command.Id, Command.Description, Command.CanExecute and
             // Command.Mode paths of this tab, so they keep working when Command is replaced.
-            Forms.BindableExtensions.Bind(this, Forms.Binding.Delegate<TrayTab, string>(null, (c, id) => c.OnCommandIdChanged(id)), this, Forms.Binding.Property<TrayTab, string>(m => m.Command.Id));
-            Forms.BindableExtensions.Bind(this, Forms.Binding.Delegate<TrayTab, string>(null, (c, desc) => c.OnCommandDescriptionChanged(desc)), this, Forms.Binding.Property<TrayTab, string>(m => m.Command.Description));
-            Forms.BindableExtensions.Bind(this, Forms.Binding.Delegate<TrayTab, bool>(null, (c, ce) => c.OnCommandCanExecuteChanged(ce)), this, Forms.Binding.Property<TrayTab, bool>(m => m.Command.CanExecute));
-            Forms.BindableExtensions.Bind(this, Forms.Binding.Delegate<TrayTab, bool>(null, (c, m) => c.Invalidate()), this, Forms.Binding.Property<TrayTab, bool>(m => m.Command.Mode));
+            Eto.Forms.BindableExtensions.Bind(this, Eto.Forms.Binding.Delegate<TrayTab, string>(null, (c, id) => c.OnCommandIdChanged(id)), this, Eto.Forms.Binding.Property<TrayTab, string>(m => m.Command.Id));
+            Eto.Forms.BindableExtensions.Bind(this, Eto.Forms.Binding.Delegate<TrayTab, string>(null, (c, desc) => c.OnCommandDescriptionChanged(desc)), this, Eto.Forms.Binding.Property<TrayTab, string>(m => m.Command.Description));
+            Eto.Forms.BindableExtensions.Bind(this, Eto.Forms.Binding.Delegate<TrayTab, bool>(null, (c, ce) => c.OnCommandCanExecuteChanged(ce)), this, Eto.Forms.Binding.Property<TrayTab, bool>(m => m.Command.CanExecute));
+            Eto.Forms.BindableExtensions.Bind(this, Eto.Forms.Binding.Delegate<TrayTab, bool>(null, (c, m) => c.Invalidate()), this, Eto.Forms.Binding.Property<TrayTab, bool>(m => m.Command.Mode));
 
             m_orientation = orientation;
         }
 
-        public TrayTab(Forms.Orientation orientation, RhinoCodeEditor.UI.Icons icon) : this(orientation)
+        public TrayTab(Eto.Forms.Orientation orientation, RhinoCodeEditor.UI.Icons icon) : this(orientation)
         {
             m_icon = icon;
         }
@@ -333,7 +333,7 @@ namespace RhinoCodeEditor.Components
             Invalidate();
         }
 
-        protected override void OnPaint(Forms.PaintEventArgs e)
+        protected override void OnPaint(Eto.Forms.PaintEventArgs e)
         {
             if (Theme == null)
             { return; }
@@ -349,7 +349,7 @@ namespace RhinoCodeEditor.Components
 
             switch (m_orientation)
             {
-                case Forms.Orientation.Vertical:
+                case Eto.Forms.Orientation.Vertical:
                     DrawV(g, bounds);
                     break;
                 default:
@@ -358,15 +358,15 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        protected virtual void DrawProgress(Drawing.Graphics g, Drawing.Rectangle bounds)
+        protected virtual void DrawProgress(Eto.Drawing.Graphics g, Eto.Drawing.Rectangle bounds)
         {
             g.SaveTransform();
 
             // When the highlight marker is drawn, the perimeter excludes its one-pixel edge so the
             // snake does not run over it.
             bool hl = (m_command?.Mode ?? false) && m_highlightMarker;
-            var w = Forms.Orientation.Vertical == m_orientation && hl ? bounds.Width - BORDER_WIDTH : bounds.Width;
-            var h = Forms.Orientation.Horizontal == m_orientation && hl ? bounds.Height - BORDER_WIDTH : bounds.Height;
+            var w = Eto.Forms.Orientation.Vertical == m_orientation && hl ? bounds.Width - BORDER_WIDTH : bounds.Width;
+            var h = Eto.Forms.Orientation.Horizontal == m_orientation && hl ? bounds.Height - BORDER_WIDTH : bounds.Height;
             // The snake walks the perimeter: top, right, bottom, left. It spans [c - l, c], where
             // c is the current step times the perimeter.
             int p = w * 2 + h * 2;
@@ -381,11 +381,11 @@ namespace RhinoCodeEditor.Components
             var ls = s < 0;
 
             var messageColor = Theme.GetMessageColor(m_busyKind);
-            using var bg = new Drawing.SolidBrush(messageColor);
+            using var bg = new Eto.Drawing.SolidBrush(messageColor);
             g.FillRectangle(bg, bounds);
 
             int lt = 0;
-            using var fg = new Drawing.SolidBrush(messageColor.AdjustByTheme(Theme.Appearance, 0.7f));
+            using var fg = new Eto.Drawing.SolidBrush(messageColor.AdjustByTheme(Theme.Appearance, 0.7f));
             // Each side is drawn along the local x axis, then the origin moves to its end and
             // rotates 90 degrees. This lets one rectangle call draw every edge.
             for (int i = 0; i < 4; i++)
@@ -405,7 +405,7 @@ namespace RhinoCodeEditor.Components
                 var eep = (ee > re ? length : ee - rs) - ssp;
                 if (eep > 0)
                 {
-                    g.FillRectangle(fg, new Drawing.Rectangle(ssp, 0, eep, SNAKE_THICK));
+                    g.FillRectangle(fg, new Eto.Drawing.Rectangle(ssp, 0, eep, SNAKE_THICK));
                 }
 
                 // Rotate on y
@@ -426,10 +426,10 @@ namespace RhinoCodeEditor.Components
         /// <summary>
         /// Draw method for Vertical orientation.
         /// </summary>
-        protected virtual void DrawV(Drawing.Graphics g, Drawing.Rectangle bounds)
+        protected virtual void DrawV(Eto.Drawing.Graphics g, Eto.Drawing.Rectangle bounds)
         {
-            using var borderBrush = new Drawing.SolidBrush(Theme.BorderColor);
-            using var border = new Drawing.Pen(borderBrush, BORDER_WIDTH);
+            using var borderBrush = new Eto.Drawing.SolidBrush(Theme.BorderColor);
+            using var border = new Eto.Drawing.Pen(borderBrush, BORDER_WIDTH);
 
             if ((m_command?.Mode ?? false) && !m_busy)
             {
@@ -483,8 +483,8 @@ namespace RhinoCodeEditor.Components
                 {
                     var x = bounds.Width - BORDER_WIDTH;
 
-                    using var brush = new Drawing.SolidBrush(Theme.TrayTextColor);
-                    using var pen = new Drawing.Pen(brush, 1);
+                    using var brush = new Eto.Drawing.SolidBrush(Theme.TrayTextColor);
+                    using var pen = new Eto.Drawing.Pen(brush, 1);
 
                     g.DrawLine(pen, x, 0, x, bounds.Height);
                 }
@@ -499,11 +499,11 @@ namespace RhinoCodeEditor.Components
         /// <summary>
         /// Draw method for Horizontal orientation.
         /// </summary>
-        protected virtual void DrawH(Drawing.Graphics g, Drawing.Rectangle bounds)
+        protected virtual void DrawH(Eto.Drawing.Graphics g, Eto.Drawing.Rectangle bounds)
         {
-            using var fg = new Drawing.SolidBrush(Theme.TextActiveColor);
-            using var borderBrush = new Drawing.SolidBrush(Theme.BorderColor);
-            using var border = new Drawing.Pen(borderBrush, BORDER_WIDTH);
+            using var fg = new Eto.Drawing.SolidBrush(Theme.TextActiveColor);
+            using var borderBrush = new Eto.Drawing.SolidBrush(Theme.BorderColor);
+            using var border = new Eto.Drawing.Pen(borderBrush, BORDER_WIDTH);
 
             if ((m_command?.Mode ?? false) && !m_busy)
             {
@@ -536,7 +536,7 @@ namespace RhinoCodeEditor.Components
             if (TabStyle.IconOnly < m_style && hasTitle)
             {
                 origin += hasIcon ? m_spacing : 0;
-                var size = (Drawing.Size)m_font.MeasureString(Title);
+                var size = (Eto.Drawing.Size)m_font.MeasureString(Title);
                 var y = Convert.ToInt32((bounds.Height - size.Height) / 2f);
 
                 g.DrawText(m_font, fg, origin, y, Title);
@@ -556,8 +556,8 @@ namespace RhinoCodeEditor.Components
             {
                 if (m_highlightMarker)
                 {
-                    using var brush = new Drawing.SolidBrush(Theme.TrayTextColor);
-                    using var pen = new Drawing.Pen(brush, 1);
+                    using var brush = new Eto.Drawing.SolidBrush(Theme.TrayTextColor);
+                    using var pen = new Eto.Drawing.Pen(brush, 1);
 
                     g.DrawLine(pen, 0, 0, bounds.Width, 0);
                 }
@@ -568,7 +568,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        protected override void OnMouseMove(Forms.MouseEventArgs e)
+        protected override void OnMouseMove(Eto.Forms.MouseEventArgs e)
         {
             base.OnMouseMove(e);
 
@@ -579,7 +579,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        protected override void OnMouseLeave(Forms.MouseEventArgs e)
+        protected override void OnMouseLeave(Eto.Forms.MouseEventArgs e)
         {
             base.OnMouseLeave(e);
             m_hover = false;
@@ -590,7 +590,7 @@ namespace RhinoCodeEditor.Components
         /// async void: the toggle is not awaited by the caller, so exceptions are caught and logged
         /// here rather than lost. A null Command also ends up in this catch.
         /// </summary>
-        protected override async void OnMouseDown(Forms.MouseEventArgs e)
+        protected override async void OnMouseDown(Eto.Forms.MouseEventArgs e)
         {
             base.OnMouseDown(e);
 
@@ -613,7 +613,7 @@ namespace RhinoCodeEditor.Components
         {
             switch (m_orientation)
             {
-                case Forms.Orientation.Vertical:
+                case Eto.Forms.Orientation.Vertical:
                     bool hasIcon = false;
                     int porigin = Padding.Vertical;
                     if (TabStyle.TextOnly != m_style && TryGetIcon(out var icon))
@@ -640,7 +640,7 @@ namespace RhinoCodeEditor.Components
                     {
                         // The font is null before the first theme change, so the title then counts
                         // as zero width.
-                        var size = (Drawing.Size)(m_font?.MeasureString(Title) ?? Drawing.Size.Empty);
+                        var size = (Eto.Drawing.Size)(m_font?.MeasureString(Title) ?? Eto.Drawing.Size.Empty);
                         horigin += (hasIcon2 ? m_spacing : 0) + size.Width;
                     }
                     Width = horigin + (m_endEdge ? BORDER_WIDTH : 0);
@@ -648,7 +648,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        protected bool TryGetIcon(out Drawing.Icon icon)
+        protected bool TryGetIcon(out Eto.Drawing.Icon icon)
         {
             if (Theme == null)
             {

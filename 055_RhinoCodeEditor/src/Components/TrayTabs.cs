@@ -13,12 +13,12 @@ namespace RhinoCodeEditor.Components
     public class TrayTabs : BaseDrawable, IEnumerable<TrayTab>
     {
         protected const int BORDER_WIDTH = 1;
-        protected readonly Forms.Orientation m_orientation;
+        protected readonly Eto.Forms.Orientation m_orientation;
 
-        protected readonly Forms.StackLayout m_tabs = new();
+        protected readonly Eto.Forms.StackLayout m_tabs = new();
         protected bool m_drawSeparator;
 
-        public Forms.BindableBinding<TrayTabs, bool> DrawSeparatorBinding => new(this, Forms.Binding.Property<bool>(nameof(DrawSeparator)));
+        public Eto.Forms.BindableBinding<TrayTabs, bool> DrawSeparatorBinding => new(this, Eto.Forms.Binding.Property<bool>(nameof(DrawSeparator)));
         public bool DrawSeparator
         {
             get => m_drawSeparator;
@@ -33,7 +33,7 @@ namespace RhinoCodeEditor.Components
             }
         }
 
-        public Forms.BindableBinding<TrayTabs, bool> CompactBinding => new(this, Forms.Binding.Property<bool>(nameof(Compact)));
+        public Eto.Forms.BindableBinding<TrayTabs, bool> CompactBinding => new(this, Eto.Forms.Binding.Property<bool>(nameof(Compact)));
         /// <summary>
         /// Compact is the inverse of Visible. The guard is "Visible == value" because compacting
         /// changes state only when it is currently visible; the event fires only on an actual
@@ -53,7 +53,7 @@ namespace RhinoCodeEditor.Components
         }
         public event EventHandler CompactChanged;
 
-        public TrayTabs(Forms.Orientation orientation)
+        public TrayTabs(Eto.Forms.Orientation orientation)
         {
             m_orientation = orientation;
             m_tabs.Orientation = orientation;
@@ -87,7 +87,7 @@ namespace RhinoCodeEditor.Components
             m_tabs.Items.Add(tab);
         }
 
-        protected override void OnPaint(Forms.PaintEventArgs e)
+        protected override void OnPaint(Eto.Forms.PaintEventArgs e)
         {
             base.OnPaint(e);
 
@@ -99,10 +99,10 @@ namespace RhinoCodeEditor.Components
                 var g = e.Graphics;
                 var bounds = e.ClipRectangle;
 
-                using var borderBrush = new Drawing.SolidBrush(Theme.BorderColor);
-                using var border = new Drawing.Pen(borderBrush, BORDER_WIDTH);
+                using var borderBrush = new Eto.Drawing.SolidBrush(Theme.BorderColor);
+                using var border = new Eto.Drawing.Pen(borderBrush, BORDER_WIDTH);
 
-                if (Forms.Orientation.Vertical == m_orientation)
+                if (Eto.Forms.Orientation.Vertical == m_orientation)
                 {
                     var x = bounds.Width - BORDER_WIDTH;
                     g.DrawLine(border, x, 0, x, bounds.Height);
@@ -128,7 +128,7 @@ namespace RhinoCodeEditor.Components
             {
                 switch (m_orientation)
                 {
-                    case Forms.Orientation.Vertical:
+                    case Eto.Forms.Orientation.Vertical:
                         tab.Width = Width;
                         break;
                     default:

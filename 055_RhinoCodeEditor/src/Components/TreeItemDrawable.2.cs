@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using RhinoCodeEditor.Menus;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Storage;
+using Theme = RhinoCodeEditor.UI.Theme;
 namespace RhinoCodeEditor.Components;
 
 /// <summary>

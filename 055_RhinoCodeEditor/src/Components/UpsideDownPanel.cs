@@ -15,6 +15,11 @@ using Rhino.UI;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.UI;
+using Color = Eto.Drawing.Color;
+using Font = Eto.Drawing.Font;
+using Binding = Eto.Forms.Binding;
+using IEditor = RhinoCodeEditor.Aspects.IEditor;
+using PictureProcessor = RhinoCodeEditor.UI.PictureProcessor;
 
 namespace RhinoCodeEditor.Components;
 

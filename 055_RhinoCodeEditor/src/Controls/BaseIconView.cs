@@ -1,7 +1,7 @@
 using Eto.Drawing;
 using Eto.Forms;
 using RhinoCodeEditor.Components;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 using System;
 
 namespace RhinoCodeEditor.Controls;
@@ -81,11 +81,11 @@ public abstract class BaseIconView : ImageView, IThemeable
 
     protected virtual void UpdateImage()
     {
-        var style = m_isHigh ? IconStyle.Highlight : IconStyle.Default;
+        var style = m_isHigh ? IconStyle.Highlighted : IconStyle.Default;
         // The Hover flag is added on top of the highlight or default style.
         style |= m_isHover ? IconStyle.Hover : style;
         // A disabled view adds the Disable flag to the current style.
-        style |= Enabled ? style : IconStyle.Disable;
+        style |= Enabled ? style : IconStyle.Disabled;
 
         Image = m_iconSet.GetIcon(style);
     }

@@ -1,5 +1,5 @@
 using Eto.Forms;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Controls
 {

@@ -5,11 +5,14 @@ using RhinoCodeEditor.UI;
 
 namespace RhinoCodeEditor.Controls
 {
+#if MAC
   using AppKit;
+#endif
   public abstract class BaseTreeGridView : TreeGridView, IThemeable
   {
     public BaseTreeGridView() : base()
     {
+#if MAC
       #region Mac11 workaround https://github.com/picoe/Eto/issues/2162
       // see also: https://developer.apple.com/documentation/appkit/nsoutlineview/1527669-indentationpermarkdown
       // should remain a const. value regardless of UI size.
@@ -19,6 +22,7 @@ namespace RhinoCodeEditor.Controls
         outline.IndentationPerLevel = 8;
       }
       #endregion Mac11 workaround https://github.com/picoe/Eto/issues/2162
+#endif
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 using Eto.Forms;
 using RhinoCodeEditor.Commands;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Controls;
 

@@ -1,5 +1,6 @@
 using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.Themes;
+using RhinoCodeEditor.Components;
 using Rhino.Runtime;
 using Rhino.Runtime.Code;
 using System;

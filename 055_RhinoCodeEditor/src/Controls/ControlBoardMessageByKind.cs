@@ -1,4 +1,3 @@
-using Rhino.Runtime.Code.IO;
 using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.Themes;
 

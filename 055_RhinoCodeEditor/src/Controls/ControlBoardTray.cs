@@ -3,6 +3,7 @@ using Eto.Forms;
 using Rhino.Runtime.Code.Text;
 using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.Themes;
+using RhinoCodeEditor.Components;
 using System.Collections.Generic;
 using System.Linq;
 

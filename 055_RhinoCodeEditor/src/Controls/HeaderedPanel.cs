@@ -1,6 +1,7 @@
 using Eto.Forms;
 using RhinoCodeEditor.Components;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
+using Theme = RhinoCodeEditor.Themes.Theme;
 using System;
 
 namespace RhinoCodeEditor.Controls
@@ -42,7 +43,7 @@ namespace RhinoCodeEditor.Controls
       m_container = new Panel();
       _headerText = string.Empty;
 
-      m_header.LeftTray.AddToTray(m_headerLabel, compact: false);
+      m_header.LeftTray.AddToTray(m_headerLabel, fit: false);
       m_header.Clicked += OnHeaderClicked;
 
       Content = new TableLayout

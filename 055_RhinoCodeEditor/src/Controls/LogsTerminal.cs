@@ -1,5 +1,5 @@
 using Eto.Drawing;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Logging;
 using Eto.Forms;

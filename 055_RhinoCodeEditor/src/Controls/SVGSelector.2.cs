@@ -1,11 +1,7 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.Runtime.Code.Display;
-using Rhino.Runtime.Code.Editor.IO;
-using Rhino.Runtime.Code.Editor.Properties;
-using Rhino.Runtime.Code.Editor.Theming;
 using Rhino.Runtime.Code.Editor.UI;
-using Rhino.Runtime.Code.Properties;
 using RhinoCodeEditor.UI;
 
 namespace RhinoCodeEditor.Controls;

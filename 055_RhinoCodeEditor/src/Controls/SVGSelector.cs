@@ -3,7 +3,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using RhinoCodeEditor.Components;
 using Rhino.Runtime.Code.Display;
-using Rhino.UI.Internal.TabPanels.Controls;
 
 
 using static RhinoCodeEditor.UI.Extensions;

@@ -1,7 +1,7 @@
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.UI;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 using System;
 using System.Timers;
 

@@ -74,10 +74,10 @@ namespace RhinoCodeEditor.Controls
             m_restore = theme.MessageRestoreColor;
             // The progress colour is derived from the base colour by a 0.7 factor adapted to the
             // theme appearance.
-            m_restoreProgress = m_restore.AdjustByTheme(theme.Appearance, factor: 0.7f);
+            m_restoreProgress = m_restore.AdjustByTheme(theme.Appearance, adjustment: 0.7f);
 
             m_busy = theme.MessageBusyColor;
-            m_busyProgress = m_busy.AdjustByTheme(theme.Appearance, factor: 0.7f);
+            m_busyProgress = m_busy.AdjustByTheme(theme.Appearance, adjustment: 0.7f);
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using Eto.Forms;
 using Rhino.Runtime.Code.Languages;
-using Rhino.Runtime.Code.Scripting;
 using Rhino.UI;
 using System;
 

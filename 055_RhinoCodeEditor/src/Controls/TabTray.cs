@@ -1,7 +1,6 @@
 using Eto.Drawing;
 using Rhino.UI;
-using Rhino.UI.Internal.TabPanels.Controls;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,10 @@
 using System;
 using Eto.Drawing;
 using Eto.Forms;
-using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Display;
+using Font = Eto.Drawing.Font;
 
 namespace RhinoCodeEditor.Controls
 {

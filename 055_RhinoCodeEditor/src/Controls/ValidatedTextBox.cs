@@ -1,7 +1,7 @@
 using Eto.Drawing;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editing;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Controls;
 

@@ -273,7 +273,7 @@ namespace RhinoCodeEditor.Extensions
                 return null;
 
             if (image is Eto.Drawing.Icon icon)
-                image = icon.GetFrame()?.Bitmap;
+                image = icon.GetFrame(1f)?.Bitmap;
 
             if (image is not Eto.Drawing.Bitmap etoBitmap)
                 return null;

@@ -41,6 +41,11 @@ namespace RhinoCodeEditor.Extensions
         public static string GetNameWithVersion(this ILanguage lang) => lang.Id.GetNameWithVersion();
         public static string GetNameWithVersion(this LanguageIdentity langId) => $"{langId.Name} {langId.Version.ToString()}";
 
+        /// <summary>
+        /// The value kept inside min and max (min when max is below min).
+        /// </summary>
+        public static int Clamp(this int value, int min, int max) => Math.Max(min, Math.Min(max, value));
+
         public static string Format(this TimeSpan timeSpan)
         {
             // Positive spans use hours:minutes:seconds.milliseconds. Zero and negative spans fall

@@ -3,10 +3,10 @@ using Eto.Forms;
 using System.Linq.Expressions;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.Views;
 using System.Collections.Specialized;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
+using RhinoCodeEditor.Components;
 
 namespace RhinoCodeEditor.Menus;
 
@@ -86,7 +86,7 @@ public class CommandContextMenu : BaseContextMenu
 				Items.Add(subMenu);
 			break;
 
-			case SeparatorMenu separator:
+			case Rhino.Runtime.Code.Editor.Aspects.SeparatorMenu separator:
 				// Order zero keeps separators at their place in the list.
 				var sep = new SeparatorMenuItem { Order = 0 };
 				sep.Bind(i => i.Visible, separator, s => s.Visible);
@@ -100,14 +100,14 @@ public class CommandContextMenu : BaseContextMenu
 				break;
 
 			case Aspects.CommandToggleMenu toggle:
-				var toggleItem = new CommandToggleMenu();
+				var toggleItem = new Components.CommandToggleMenu();
 				toggleItem.CommandBinding.Bind(toggle, b => b.Command);
                 toggleItem.VisibleBinding.Bind(toggle, b => b.Visible);
 				toggleItem.ThemeBinding.Bind(this, m => m.Theme);
                 Items.Add(toggleItem);
 				break;
 
-            case CommandMenu command:
+            case Aspects.CommandMenu command:
                 var commandItem = new CommandButtonMenu();
                 commandItem.CommandBinding.Bind(command, b => b.Command);
                 commandItem.VisibleBinding.Bind(command, b => b.Visible);

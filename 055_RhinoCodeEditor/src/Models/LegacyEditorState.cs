@@ -4,6 +4,7 @@ using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Aspects;
+using Snapshot = Rhino.Runtime.Code.Editor.Models.Snapshot;
 
 namespace RhinoCodeEditor.Models
 {

@@ -3,10 +3,10 @@ using Eto.Drawing;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Display;
-using Rhino.Runtime.Code.Dml;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
+using Color = Eto.Drawing.Color;
 
 namespace RhinoCodeEditor.Themes;
 
@@ -39,7 +39,7 @@ public abstract class Theme
   /// </summary>
   public static int SplitterGrabBarWidth => RhinoCode.TargetOS switch
   {
-    TargetOS.MacOS => 2,
+    TargetOS.Mac => 2,
     _ => 4
   };
 
@@ -48,7 +48,7 @@ public abstract class Theme
   /// </summary>
   public static Size WindowMinimumSize => RhinoCode.TargetOS switch
   {
-    TargetOS.MacOS => new Size(450, 400),
+    TargetOS.Mac => new Size(450, 400),
     _ => new Size(450, 350)
   };
 

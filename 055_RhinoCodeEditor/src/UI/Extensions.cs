@@ -8,7 +8,6 @@ namespace RhinoCodeEditor.UI {
   using global::Rhino.UI;
   using global::Rhino.Runtime.Code.Projects;
   using global::Rhino.Runtime.Code.Storage;
-  using global::Rhino.Runtime.Code.Editor.Texting;
   using global::Rhino.Runtime.Code.Editor.Aspects;
   using global::Rhino.Runtime.Code.Editor.Commands;
 
@@ -17,7 +16,6 @@ namespace RhinoCodeEditor.UI {
 
   using System;
   using System.Collections.Generic;
-  using Styles = global::Rhino.Runtime.Code.Editor.Styles;
 
   using Dsp = global::System.Drawing;
 
@@ -31,8 +29,6 @@ namespace RhinoCodeEditor.UI {
   using Interop = global::System.Runtime.InteropServices;
   using Md = global::Markdig;
   using Encoding = global::System.Text.Encoding;
-  using PointerEventArgs = global::Rhino.Runtime.Code.Editor.Aspects.PointerEventArgs;
-  using ScrollEventArgs = global::Rhino.Runtime.Code.Editor.Aspects.ScrollEventArgs;
 
   using ColorPalette = global::System.Drawing.Imaging.ColorPalette;
   using BitmapPixelFormat = global::System.Drawing.Imaging.PixelFormat;
@@ -174,7 +170,7 @@ namespace RhinoCodeEditor.UI {
       // On Windows the result is a plain half of the slack above the height of "X", rounded to a
       // whole pixel; other platforms centre on the midpoint between x-height and ascent measured
       // from the baseline.
-      if (TargetOS.Win == Rhino.Runtime.Code.RhinoCode.TargetOS) {
+      if (TargetOS.Windows == Rhino.Runtime.Code.RhinoCode.TargetOS) {
         return Convert.ToInt32((height - font.MeasureString("X").Height) / 2f);
       }
       // visualMid lies halfway between the top of lowercase letters and the top of capitals, e.g.
@@ -350,7 +346,7 @@ namespace RhinoCodeEditor.UI {
         appendKey(isMac ? "⌃" : "Ctrl");
       }
       // Outside Mac the Application key reads "Win" on Windows and "App" elsewhere.
-      var command = isMac ? "⌘" : TargetOS.Win == Rhino.Runtime.Code.RhinoCode.TargetOS ? "Win" : "App";
+      var command = isMac ? "⌘" : TargetOS.Windows == Rhino.Runtime.Code.RhinoCode.TargetOS ? "Win" : "App";
       var option = isMac ? "⌥" : "Alt";
       // Mac lists Option before Command, other systems list Win/App before Alt, matching each
       // platform's usual modifier order.
@@ -424,7 +420,7 @@ namespace RhinoCodeEditor.UI {
 
     public static bool TrySetDrag(this ILibraryItem item, BrowserTray tray, out DataObject? data) {
       data = null;
-      if (item.TryGet(out var resource) && resource.HasUri()) {
+      if (item.TryGet(out ICode resource) && resource.HasUri()) {
         var dataObject = new DataObject();
         dataObject.Uris = new[] { resource.Uri! };
         data = dataObject;
@@ -437,7 +433,7 @@ namespace RhinoCodeEditor.UI {
     }
 
     public static bool TrySetDrag(this IProjectItem item, out DataObject? data) {
-      if (item.TryGet(out var entry)) {
+      if (item.TryGet(out ProjectCode entry)) {
         var fullPath = entry.Uri;
         if (fullPath is object) {
           var dataObject = new DataObject();
@@ -531,7 +527,7 @@ namespace RhinoCodeEditor.UI {
           return true;
         }
 
-        case SeparatorMenu s: {
+        case Rhino.Runtime.Code.Editor.Aspects.SeparatorMenu s: {
           var separator = new SeparatorMenuItem {
             Order = 0,
           };
@@ -565,7 +561,7 @@ namespace RhinoCodeEditor.UI {
         Enabled = enabled
       };
       reset.Click += (s, e) => onClick();
-      var style = toggled && enabled ? IconStyle.Toggled : IconStyle.Standard;
+      var style = toggled && enabled ? IconStyle.Toggled : IconStyle.Default;
       if (theme is not null && theme.TryGetIcon(Icons.Cancel, out var icon, style)) reset.Image = icon;
       menu.Items.Add(reset);
     }
@@ -577,7 +573,7 @@ namespace RhinoCodeEditor.UI {
         Enabled = enabled,
       };
       button.Click += (s, e) => onClick();
-      var style = toggled && enabled ? IconStyle.Toggled : IconStyle.Standard;
+      var style = toggled && enabled ? IconStyle.Toggled : IconStyle.Default;
       if (theme is not null && theme.TryGetIcon(Icons.Toggle, out var icon, style)) button.Image = icon;
       return button;
     }

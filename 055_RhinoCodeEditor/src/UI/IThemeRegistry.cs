@@ -1,7 +1,5 @@
 using Eto.Drawing;
 using Eto.Forms;
-using Rhino.Runtime.Code.Editor.Properties;
-using Rhino.Runtime.Code.Editor.Theming;
 
 namespace RhinoCodeEditor.UI;
 

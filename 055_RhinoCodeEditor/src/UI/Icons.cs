@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Display;
-using Rhino.Runtime.Code.References;
 
 namespace RhinoCodeEditor.UI;
 

@@ -1,3 +1,12 @@
+using Eto.Forms;
+using Rhino.UI;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Editor.Commands;
+using RhinoCodeEditor.Aspects;
+using RhinoCodeEditor.Components;
+using RhinoCodeEditor.UI;
+
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>Represents a command to rename a codes.</summary>

@@ -1,3 +1,10 @@
+using Eto.Forms;
+using Rhino.UI;
+using Rhino.Runtime.Code.Editor.Commands;
+using RhinoCodeEditor.Aspects;
+using RhinoCodeEditor.Components;
+using RhinoCodeEditor.UI;
+
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>Represents a command to open language options.</summary>
@@ -12,7 +19,7 @@ public class CodeLanguageOptionsCommand< TEditor > : EditorCommand< TEditor, Win
     public CodeLanguageOptionsCommand()
     {
         // The shortcut adds Alt+X to the platform modifier from Extensions.Modifier.
-        Shortcut = Extensions.Modifier | Eto.Forms.Keys.Alt | Eto.Forms.Keys.X;
+        Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Alt | Eto.Forms.Keys.X;
 
         Title = Localization.LocalizeString( "Language Options", 1108 );
 

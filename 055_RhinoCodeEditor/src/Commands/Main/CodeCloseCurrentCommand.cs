@@ -10,6 +10,7 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 
 using Keys = Eto.Forms.Keys;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
@@ -30,7 +31,7 @@ public class CodeCloseCurrentCommand<TEditor>
   public CodeCloseCurrentCommand() : base()
   {
     // The platform modifier plus W.
-    Shortcut = Extensions.Modifier | Eto.Forms.Keys.W;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.W;
 
     Title = Localization.LocalizeString("Close", 1047);
     LongTitle = Localization.LocalizeString("Close Script", 1048);
@@ -39,7 +40,7 @@ public class CodeCloseCurrentCommand<TEditor>
   }
 
   /// <inheritdoc />
-  protected override ICommand GetCloseEditorCommand() => m_editor.Commands.CloseEditorCommand;
+  protected override Rhino.Runtime.Code.Editor.Commands.ICommand GetCloseEditorCommand() => m_editor.Commands.CloseEditorCommand;
 
   /// <inheritdoc />
   protected override StorageSiteTheme GetStorageSiteTheme() => ThemeRegistry.Service.GetStorageSiteTheme();

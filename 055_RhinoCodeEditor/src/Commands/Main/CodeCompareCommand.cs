@@ -14,6 +14,7 @@ using Rhino.UI;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
@@ -88,7 +89,7 @@ public class CodeCompareCommand<TEditor> : EditorCommand<TEditor> where TEditor 
     catch (Exception ex)
     {
       RhinoCode.Logger.Error($"Error comparing scripts | {ex}");
-      var msg = new Message(m_msgId, GetErrorMessage(), MessageKind.Negative);
+      var msg = new Message(m_msgId, GetErrorMessage(), MessageKind.Error);
       m_editor.Messages.Push(msg);
     }
   }

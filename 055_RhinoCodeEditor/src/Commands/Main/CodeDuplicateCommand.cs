@@ -5,6 +5,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.UI;
 
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 

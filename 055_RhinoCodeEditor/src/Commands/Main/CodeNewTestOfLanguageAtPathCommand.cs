@@ -13,6 +13,7 @@ using Rhino.UI;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 

@@ -9,6 +9,7 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 
 using Keys = Eto.Forms.Keys;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
@@ -30,7 +31,7 @@ public class CodeOpenCommand<TEditor>
   {
     // The platform modifier plus O. The same value feeds both the exposed shortcut and the key
     // binding below, so they cannot drift apart.
-    Shortcut = Extensions.Modifier | Eto.Forms.Keys.O;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.O;
 
     Title = Localization.LocalizeString("Open", 1014);
     LongTitle = Localization.LocalizeString("Open Script", 1015);

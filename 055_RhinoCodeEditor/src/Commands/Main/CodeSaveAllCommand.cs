@@ -10,6 +10,7 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 
 using Keys = Eto.Forms.Keys;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
@@ -31,7 +32,7 @@ public class CodeSaveAllCommand<TEditor>
   {
     // The modifier plus Alt plus S. This must stay distinct from Save and Save As, which use the
     // same key.
-    Shortcut = Extensions.Modifier | Eto.Forms.Keys.Alt | Eto.Forms.Keys.S;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Alt | Eto.Forms.Keys.S;
 
     Title = Localization.LocalizeString("Save All", 1034);
     Description = Localization.LocalizeString("Save all open scripts", 1035);

@@ -10,6 +10,7 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 
 using Keys = Eto.Forms.Keys;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
@@ -31,7 +32,7 @@ public class CodeSaveAsCommand<TEditor>
   {
     // The modifier plus Shift plus S, one step away from plain Save so that the two do not
     // collide.
-    Shortcut = Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.S;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.S;
 
     Title = Localization.LocalizeString("Save As", 1030);
     Description = Localization.LocalizeString("Save active script as", 1031);

@@ -10,6 +10,7 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 
 using Keys = Eto.Forms.Keys;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
@@ -31,7 +32,7 @@ public class CodeSaveCommand<TEditor>
   {
     // The platform modifier plus S. Save As and Save All add Shift or Alt to the same key, so
     // these three combinations must stay distinct.
-    Shortcut = Extensions.Modifier | Eto.Forms.Keys.S;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.S;
 
     Title = Localization.LocalizeString("Save", 1021);
     Description = Localization.LocalizeString("Save active script", 1022);

@@ -5,20 +5,17 @@ using Eto;
 using Eto.Forms;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Languages;
 using Rhino.UI;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Commands.Arguments;
-using RhinoCodeEditor.Controllers;
-using RhinoCodeEditor.Resources;
 using MarkdownLanguage = RhinoCodeEditor.Languages.MarkdownLanguage;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Command that toggles a markdown or html file preview mode.
 /// </summary>
-[CommandIdentity("editor.showMarkdownPreview", CommandExposure.Shortcut)]
+[CommandIdentity("editor.showMarkdownPreview", CommandExposure.Public)]
 public class CodeTogglePreviewCommand<TEditor> : CodesTogglePreviewCommand<TEditor>
     where TEditor : IMainEditor
 {

@@ -1,11 +1,12 @@
 using Eto.Forms;
+using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor;
+using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Commands.Menus;
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.UI;
 using System;
@@ -14,12 +15,13 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Rhino.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main
 {
     #region Goto Upside Down
 
-    [CommandIdentity("editor.showUpsideDown", CommandExposure.All)]
+    [CommandIdentity("editor.showUpsideDown", CommandExposure.Public)]
     public class ToggleUpsideDownCommand<TEditor> : EditorToggleCommand<TEditor> where TEditor : IMainEditor
     {
         /// <summary>
@@ -78,7 +80,7 @@ namespace RhinoCodeEditor.Commands.Main
     
     #region Main Editor Options
 
-    [CommandIdentity("editor.editorOptions", CommandExposure.All)]
+    [CommandIdentity("editor.editorOptions", CommandExposure.Public)]
     public class OpenOptionsCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand where TEditor : IMainEditor
     {
         public Keys Shortcut { get; }
@@ -87,7 +89,7 @@ namespace RhinoCodeEditor.Commands.Main
         {
             // Modifier plus comma opens options; Modifier is the platform's primary command key as
             // defined by Extensions.
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.Comma;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Comma;
             Title = Localization.LocalizeString("Options", 983);
             Description = Localization.LocalizeString("Open script editor options", 984);
             Keys = new ShortKeys(Shortcut, false);
@@ -135,19 +137,19 @@ namespace RhinoCodeEditor.Commands.Main
 
     #region Goto File Prompt
     
-    [CommandIdentity("editor.openFilePrompt", CommandExposure.All)]
+    [CommandIdentity("editor.openFilePrompt", CommandExposure.Public)]
     public class OpenFilePromptCommand<TEditor> : ExplorerOpenFilePromptCommand<TEditor, Window> where TEditor : IMainEditor
     {
         public Keys Shortcut { get; }
         public OpenFilePromptCommand()
         {
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.P;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.P;
             Title = Localization.LocalizeString("Open File Prompt", 986);
             Description = Localization.LocalizeString("Open from a list of files shown in explorer panel", 987);
             Keys = new ShortKeys(Shortcut, false);
         }
 
-        protected override Task ExecuteCommand(ICommand command, Window parent, CancellationToken token) => CommandHelpers.ExecuteCommand(command, parent, token);
+        protected override Task ExecuteCommand(Rhino.Runtime.Code.Editor.Commands.ICommand command, Window parent, CancellationToken token) => CommandHelpers.ExecuteCommand(command, parent, token);
         protected override ISitePromptAspect CreatePromptAspect() => new FilePromptVM<TEditor>(m_editor);
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening File Prompt", 988);
     }
@@ -156,7 +158,7 @@ namespace RhinoCodeEditor.Commands.Main
     
     #region Goto Python Shell
 
-    [CommandIdentity("editor.openPythonShell", CommandExposure.All)]
+    [CommandIdentity("editor.openPythonShell", CommandExposure.Public)]
     public class OpenPythonShellCommand<TEditor> : PythonOpenShellCommand<TEditor> where TEditor : IMainEditor
     {
         public OpenPythonShellCommand()
@@ -171,7 +173,7 @@ namespace RhinoCodeEditor.Commands.Main
     
     #region Close Editor
 
-    [CommandIdentity("editor.closeEditor", CommandExposure.All)]
+    [CommandIdentity("editor.closeEditor", CommandExposure.Public)]
     public class CloseEditorCommand<TEditor> : CloseWindowCommand<TEditor> where TEditor : IMainEditor
     {
         public CloseEditorCommand()
@@ -188,14 +190,14 @@ namespace RhinoCodeEditor.Commands.Main
     
     #region Goto Recent 
     
-    [CommandIdentity("editor.openRecents", CommandExposure.All)]
+    [CommandIdentity("editor.openRecents", CommandExposure.Public)]
     public class OpenRecentsCommand<TEditor> : OpenRecentsCommand<TEditor, Window> where TEditor : IMainEditor
     {
         public Keys Shortcut { get; }
 
         public OpenRecentsCommand()
         {
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.T;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.T;
             Title = Localization.LocalizeString("Open Recent", 998);
             Description = Localization.LocalizeString("Open recently opened script, project, or other file", 999);
             Keys = new ShortKeys(Shortcut, false);
@@ -205,7 +207,7 @@ namespace RhinoCodeEditor.Commands.Main
         /// Project entries are titled as the recent title followed by the file name in parentheses.
         /// For example, "Main" at ".../proj/main.py" gives "Main (main.py)".
         /// </summary>
-        protected override ICommand CreateRecentOpenCommand(TEditor editor, RecentProject recent)
+        protected override Rhino.Runtime.Code.Editor.Commands.ICommand CreateRecentOpenCommand(TEditor editor, RecentProject recent)
         {
             var title = $"{recent.Title} ({recent.Uri.GetName()})";
             // An entry with no parent location falls back to an empty string rather than null.
@@ -213,7 +215,7 @@ namespace RhinoCodeEditor.Commands.Main
             return new ProjectOpenOneFileCommand<TEditor>(editor, title, recent.Uri, parentStr);
         }
 
-        protected override ICommand CreateRecentOpenCommand(TEditor editor, RecentCode recent)
+        protected override Rhino.Runtime.Code.Editor.Commands.ICommand CreateRecentOpenCommand(TEditor editor, RecentCode recent)
         {
             // Unlike projects, a recent code entry may have a null Uri. It then gets an empty
             // parent string too.
@@ -221,7 +223,7 @@ namespace RhinoCodeEditor.Commands.Main
             return new CodeOpenOneCommand<TEditor>(editor, recent, parentStr);
         }
 
-        protected override Task ExecuteCommand(ICommand command, Window parent, CancellationToken token) => CommandHelpers.ExecuteCommand(command, parent, token);
+        protected override Task ExecuteCommand(Rhino.Runtime.Code.Editor.Commands.ICommand command, Window parent, CancellationToken token) => CommandHelpers.ExecuteCommand(command, parent, token);
         protected override string GetRecentsPrompt() => Localization.LocalizeString("Search recently opened scripts, projects, or files", 1000);
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening Recents", 1001);
     }
@@ -256,15 +258,15 @@ namespace RhinoCodeEditor.Commands.Main
         /// Only commands exposed everywhere get the Modifier+N shortcut. Narrower exposures get no
         /// keys, so the same shortcut is not registered twice by several instances.
         /// </summary>
-        public CodeNewCommand(string id, bool afterCurrent, CommandExposure exposure = CommandExposure.All) : base(afterCurrent)
+        public CodeNewCommand(string id, bool afterCurrent, CommandExposure exposure = CommandExposure.Public) : base(afterCurrent)
         {
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.N;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.N;
             Id = id;
             Title = Localization.LocalizeString("New", 445);
             LongTitle = Localization.LocalizeString("New Script / File", 944);
             Description = Localization.LocalizeString("Edit new script or file", 1007);
             Exposure = exposure;
-            Keys = exposure == CommandExposure.All ? new ShortKeys(Shortcut, false) : CommandKeys.None;
+            Keys = exposure == CommandExposure.Public ? new ShortKeys(Shortcut, false) : CommandKeys.None;
         }
 
         protected override SitePromptGroupsAspect<TEditor> CreateNewPromptAspect() => new NewPromptVM<TEditor>(m_editor, m_afterCurrent);
@@ -280,15 +282,15 @@ namespace RhinoCodeEditor.Commands.Main
     {
         public Keys Shortcut { get; }
 
-        public CodeNewFromTemplateCommand(bool afterCurrent, CommandExposure exposure = CommandExposure.All) : base(afterCurrent)
+        public CodeNewFromTemplateCommand(bool afterCurrent, CommandExposure exposure = CommandExposure.Public) : base(afterCurrent)
         {
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.N;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.N;
             Title = Localization.LocalizeString("New From Template", 1008);
             Description = Localization.LocalizeString("Edit new script from existing template", 1009);
             Exposure = exposure;
             // Same rule as for the plain new command: the Modifier+Shift+N shortcut applies only
             // when the exposure is All.
-            Keys = exposure == CommandExposure.All ? new ShortKeys(Shortcut, false) : CommandKeys.None;
+            Keys = exposure == CommandExposure.Public ? new ShortKeys(Shortcut, false) : CommandKeys.None;
         }
         public override void Bind(TEditor editor)
         {
@@ -400,7 +402,7 @@ namespace RhinoCodeEditor.Commands.Main
         /// </summary>
         protected override ScriptCreateVM CreateTestCreateAspect(LanguageIdentity language, IStorageSiteLibraryMutable library, ILibraryPath path) => new(
             title: string.Format(Localization.LocalizeString("Add Script ({0})", 399), m_editor.Languages.GetLanguageName(m_language)),
-            language: m_language,
+            identity: m_language,
             library: library,
             path: m_path
         ) 

@@ -7,9 +7,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Languages;
 
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Common;
 using RhinoCodeEditor.Components;
-using RhinoCodeEditor.Util;
 
 using Localization = Rhino.UI.Localization;
 
@@ -18,7 +16,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// This command adds a new example script to examples directory
   /// </summary>
-  [ CommandIdentity( "editor.examplesAddCode", CommandExposure.MenuOnly ) ]
+  [ CommandIdentity( "editor.examplesAddCode", CommandExposure.Public ) ]
   public class ExamplesAddScriptCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand
     where TEditor : IMainEditor
   {

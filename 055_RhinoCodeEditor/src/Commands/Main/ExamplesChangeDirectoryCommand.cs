@@ -7,9 +7,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Common;
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.Util;
 
 using Localization = Rhino.UI.Localization;
 

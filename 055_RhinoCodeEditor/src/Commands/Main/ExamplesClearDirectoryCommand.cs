@@ -4,7 +4,6 @@ using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.Util;
 
 using Eto.Forms;
 

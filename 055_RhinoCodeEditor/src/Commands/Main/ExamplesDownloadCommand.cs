@@ -11,6 +11,7 @@ using Rhino.Runtime.Code.Editor.Models;
 using RhinoCodeEditor.Aspects;
 
 using Localization = Rhino.UI.Localization;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main
 {

@@ -2,7 +2,6 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Util;
 
 using Localization = Rhino.UI.Localization;
 
@@ -11,7 +10,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// This command opens selected examples in new temporary doc
   /// </summary>
-  [ CommandIdentity( "editor.examplesOpenSelected", CommandExposure.MenuOnly ) ]
+  [ CommandIdentity( "editor.examplesOpenSelected", CommandExposure.Public ) ]
   public class ExamplesOpenSelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ExamplesOpenSelectedCommand<TEditor, IMainExamples>
     where TEditor : IMainEditor
   {
@@ -43,7 +42,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// This command opens one example in new doc
   /// </summary>
-  [ CommandIdentity( "editor.examplesOpenOne", CommandExposure.MenuOnly ) ]
+  [ CommandIdentity( "editor.examplesOpenOne", CommandExposure.Public ) ]
   public class ExamplesOpenOneCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ExamplesOpenOneCommand<TEditor, IMainExamples>
     where TEditor : IMainEditor
   {

@@ -7,7 +7,6 @@ using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Common;
 
 using Localization = Rhino.UI.Localization;
 
@@ -17,7 +16,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Remove examples script
   /// </summary>
-  [ CommandIdentity( "editor.examplesRemoveOne", CommandExposure.MenuOnly ) ]
+  [ CommandIdentity( "editor.examplesRemoveOne", CommandExposure.Public ) ]
   public class ExamplesRemoveOneCommand<TEditor> : SiteRemoveOneCommand<TEditor, Window, IMainExamples>, IWindowCommand
     where TEditor : IMainEditor
   {

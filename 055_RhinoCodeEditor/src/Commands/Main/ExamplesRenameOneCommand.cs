@@ -6,7 +6,6 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Languages;
 
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Common;
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.UI;
 
@@ -17,7 +16,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// This command renames an example script
   /// </summary>
-  [ CommandIdentity( "editor.examplesRenameOne", CommandExposure.MenuOnly ) ]
+  [ CommandIdentity( "editor.examplesRenameOne", CommandExposure.Public ) ]
   public class ExamplesRenameOneCommand<TEditor> : SiteRenameOneCommand<TEditor, Window, IMainExamples, ScriptRenameVM, EditorRenameDialog>, IWindowCommand
     where TEditor : IMainEditor
   {

@@ -9,13 +9,14 @@ using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Components;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Command to add a new script to the Explorer.
 /// </summary>
-[CommandIdentity("editor.explorerAddCode", exposure: CommandExposure.Internal)]
+[CommandIdentity("editor.explorerAddCode", exposure: CommandExposure.Hidden)]
 public class ExplorerAddScriptCommand<TEditor>
 	: EditorCommand<TEditor, Window>
 	where TEditor : IMainEditor

@@ -10,10 +10,10 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.UI.Controls;
 using RhinoCodeEditor.Aspects;
 
 using Eto.Drawing;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 

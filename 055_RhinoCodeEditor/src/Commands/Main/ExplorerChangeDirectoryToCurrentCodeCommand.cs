@@ -5,7 +5,6 @@ using Eto.Forms;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Storage;
-using RhinoCodeEditor.UI.Controls;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands.Main;

@@ -6,6 +6,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 

@@ -5,13 +5,14 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Command to clear the filter for the Explorer panel.
 /// </summary>
-[CommandIdentity("editor.explorerClearFilter", exposure: CommandExposure.Internal)]
+[CommandIdentity("editor.explorerClearFilter", exposure: CommandExposure.Hidden)]
 public class ExplorerClearFilterCommand<TEditor>
 	: SiteClearFilterCommand<TEditor, IMainExplorer>
 	where TEditor : IMainEditor

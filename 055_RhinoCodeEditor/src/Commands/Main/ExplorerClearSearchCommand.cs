@@ -5,13 +5,14 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Command to clear the search text from the Explorer panel.
 /// </summary>
-[CommandIdentity("editor.explorerClearSearch", exposure: CommandExposure.Internal)]
+[CommandIdentity("editor.explorerClearSearch", exposure: CommandExposure.Hidden)]
 public class ExplorerClearSearchCommand<TEditor>
 	: LibraryClearSearchCommand<TEditor, IMainExplorer>
 	where TEditor : IMainEditor

@@ -6,13 +6,14 @@ using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.UI;
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Represents a filter command for the Explorer panel.
 /// </summary>
-[CommandIdentity("editor.explorerFilter", exposure: CommandExposure.Internal)]
+[CommandIdentity("editor.explorerFilter", exposure: CommandExposure.Hidden)]
 public class ExplorerFilterCommand<TEditor> : SiteFilterCommand<TEditor, IMainExplorer>
 	where TEditor : IMainEditor
 {
@@ -46,7 +47,7 @@ public class ExplorerFilterCommand<TEditor> : SiteFilterCommand<TEditor, IMainEx
 		// The toggle shows as checked when the kind is OnlyCommands, and this value is captured
 		// once when the menu is built.
 		bool includesProjects = filters.EnumerateProjectsKind
-			== EnumerateProjectKind.OnlyCommands;
+			== EnumerateProjectKind.Only;
 
 		// The toggle is enabled only when the filters report that projects can be enumerated.
 		var includeProjects = CreateToggleMenu(
@@ -57,8 +58,8 @@ public class ExplorerFilterCommand<TEditor> : SiteFilterCommand<TEditor, IMainEx
 			// becomes OnlyCommands. The menu is rebuilt on the next open, so the captured value
 			// stays current.
 			filters.EnumerateProjectsKind = includesProjects
-				? EnumerateProjectKind.Any
-				: EnumerateProjectKind.OnlyCommands;
+				? EnumerateProjectKind.Include
+				: EnumerateProjectKind.Only;
 		});
 
 		// The item is inserted just before the last existing item, so the base's final entry stays

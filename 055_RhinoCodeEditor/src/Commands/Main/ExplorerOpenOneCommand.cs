@@ -5,13 +5,14 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Command to open a single script from the Explorer panel.
 /// </summary>
-[CommandIdentity("editor.explorerOpenOne", exposure: CommandExposure.Internal)]
+[CommandIdentity("editor.explorerOpenOne", exposure: CommandExposure.Hidden)]
 public class ExplorerOpenOneCommand<TEditor>
 	: ExplorerOpenOneCommand<TEditor, IMainExplorer>
 	where TEditor : IMainEditor

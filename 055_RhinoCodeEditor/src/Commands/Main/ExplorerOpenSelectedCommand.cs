@@ -5,13 +5,14 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Command to open selected scripts in the Explorer panel.
 /// </summary>
-[CommandIdentity("editor.explorerOpenSelected", exposure: CommandExposure.Internal)]
+[CommandIdentity("editor.explorerOpenSelected", exposure: CommandExposure.Hidden)]
 public class ExplorerOpenSelectedCommand<TEditor>
 	: ExplorerOpenSelectedCommand<TEditor, IMainExplorer>
 	where TEditor : IMainEditor

@@ -10,7 +10,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// Command that deletes one explorer item (a script or a folder path) after the base class shows
   /// a confirmation prompt built from the overrides below.
   /// </summary>
-  [CommandIdentity("editor.explorerRemoveOne", CommandExposure.Application)]
+  [CommandIdentity("editor.explorerRemoveOne", CommandExposure.Public)]
   public class ExplorerRemoveOneCommand<TEditor> : SiteRemoveOneCommand<TEditor, Eto.Forms.Window, IMainExplorer>
     where TEditor : IMainEditor
   {

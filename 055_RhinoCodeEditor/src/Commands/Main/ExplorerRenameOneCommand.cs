@@ -7,13 +7,14 @@ using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.UI;
 using RhinoCodeEditor.Aspects;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>
 /// Command to rename a single script in the Explorer panel.
 /// </summary>
-[CommandIdentity("editor.explorerRenameOne", exposure: CommandExposure.Internal)]
+[CommandIdentity("editor.explorerRenameOne", exposure: CommandExposure.Hidden)]
 public class ExplorerRenameOneCommand<TEditor>
 	: SiteRenameOneCommand<
 		TEditor, Window, IMainExplorer, ScriptRenameVM, EditorRenameDialog>

@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Copies the selected explorer item's path; the library comes from the explorer aspect.
   /// </summary>
-  [CommandIdentity("editor.explorerCopySelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.explorerCopySelectedPath", CommandExposure.Public)]
   public class ExplorerCopySelectedPathCommand<TEditor>
     : LibraryCopySelectedPathCommand<TEditor, IMainExplorer>
     where TEditor : IMainEditor
@@ -31,7 +31,7 @@ namespace RhinoCodeEditor.Commands.Main
     protected override IMainExplorer GetLibraryAspect(TEditor editor) => editor.Explorer;
     protected override ILibraryFiltersAspect GetFilters(IMainExplorer aspect) => aspect.FiltersAspect;
     protected override Rhino.Runtime.Code.ILibrary GetLibrary(IMainExplorer aspect) => aspect.Library;
-    protected override void CopyToClipboard(string text) => Extensions.SetClipboardText(text);
+    protected override void CopyToClipboard(string text) => UI.Extensions.SetClipboardText(text);
 
     protected override string GetErrorMessage() => Localization.LocalizeString("Error Copying Path", 1263);
   }
@@ -40,7 +40,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// Reveals the selected explorer item in the system file browser, with wording picked by
   /// operating system.
   /// </summary>
-  [CommandIdentity("editor.explorerRevealSelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.explorerRevealSelectedPath", CommandExposure.Public)]
   public class ExplorerRevealSelectedPathCommand<TEditor>
     : LibraryRevealSelectedPathCommand<TEditor, Window, IMainExplorer>, IWindowCommand
     where TEditor : IMainEditor
@@ -48,7 +48,7 @@ namespace RhinoCodeEditor.Commands.Main
     public ExplorerRevealSelectedPathCommand() : base()
     {
       // Checked once here, so the labels do not change after construction.
-      bool isMacOS = RhinoCode.TargetOS == TargetOS.MacOS;
+      bool isMacOS = RhinoCode.TargetOS == TargetOS.Mac;
 
       Title = isMacOS ? 
         Localization.LocalizeString("Reveal in Finder", 1264) :

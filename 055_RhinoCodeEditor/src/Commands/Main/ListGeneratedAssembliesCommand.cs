@@ -10,7 +10,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.listGeneratedAssemblies", CommandExposure.Global)]
+[CommandIdentity("editor.listGeneratedAssemblies", CommandExposure.Public)]
 public class ListGeneratedAssembliesCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand where TEditor : IMainEditor
 {
     protected string m_header;

@@ -9,7 +9,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.listPlatformAssemblies", CommandExposure.Global)]
+[CommandIdentity("editor.listPlatformAssemblies", CommandExposure.Public)]
 public class ListPlatformAssembliesCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand where TEditor : IMainEditor
 {
     protected string m_header;

@@ -8,7 +8,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.listInstalledPythonPackages", CommandExposure.Global)]
+[CommandIdentity("editor.listInstalledPythonPackages", CommandExposure.Public)]
 public class ListPythonPackagesCommand<TEditor> : ListEnvironPackagesCommand<TEditor, Window, EnvironsVM, EditorEnvironsDialog>, IWindowCommand where TEditor : IMainEditor
 {
     protected string m_header;

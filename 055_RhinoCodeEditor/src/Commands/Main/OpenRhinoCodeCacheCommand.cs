@@ -9,7 +9,7 @@ using System;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.openRhinoCodeCache", CommandExposure.Global)]
+[CommandIdentity("editor.openRhinoCodeCache", CommandExposure.Public)]
 public class OpenRhinoCodeCacheCommand<TEditor> : EditorCommand<TEditor> where TEditor : IMainEditor
 {
     public OpenRhinoCodeCacheCommand()

@@ -1,7 +1,17 @@
+using Eto.Forms;
+using Rhino.UI;
+using Rhino.Runtime.Code.Projects;
+using Rhino.Runtime.Code.Storage;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editor.Commands;
+using RhinoCodeEditor.Aspects;
+using RhinoCodeEditor.Components;
+using RhinoCodeEditor.UI;
+
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>Represents a command to add new code to a project.</summary>
-[CommandIdentity( "editor.projectAddCode", CommandExposure.Explorer  )]
+[CommandIdentity( "editor.projectAddCode", CommandExposure.Public  )]
 public class ProjectAddCodeCommand<TEditor> : EditorCommand<TEditor, Window>
     where TEditor : IMainEditor
 {

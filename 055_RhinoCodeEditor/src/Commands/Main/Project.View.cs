@@ -1,3 +1,10 @@
+using Eto.Forms;
+using Rhino.UI;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Editor.Commands;
+using Rhino.Runtime.Code.Editor.Models;
+using RhinoCodeEditor.Aspects;
+
 namespace RhinoCodeEditor.Commands.Main;
 
 /// <summary>Represents a command to toggling rendering icons.</summary>

@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Projects;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
 using RhinoCodeEditor.Aspects;

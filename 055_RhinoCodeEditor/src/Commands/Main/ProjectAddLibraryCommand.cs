@@ -7,6 +7,8 @@ using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Languages;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -14,7 +16,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// One instance is created per language; title and description come from the caller, not from
     /// localization here.
     /// </summary>
-    [CommandIdentity("editor.projectAddLibrary", CommandExposure.PopupOnly)]
+    [CommandIdentity("editor.projectAddLibrary", CommandExposure.Public)]
     public class ProjectAddLibraryCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectAddLibraryCommand<
         TEditor,
         Window>, IWindowCommand, ILanguageItemCommand where TEditor : IMainEditor

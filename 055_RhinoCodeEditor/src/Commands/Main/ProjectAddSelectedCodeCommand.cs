@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// Editor-side wrapper over the runtime command; it supplies only localized labels and the error
   /// text.
   /// </summary>
-  [CommandIdentity("editor.projectAddCode", CommandExposure.Programmatic)]
+  [CommandIdentity("editor.projectAddCode", CommandExposure.Hidden)]
   public class ProjectAddSelectedCodeCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectAddSelectedCodeCommand<TEditor> 
     where TEditor : IMainEditor
   {

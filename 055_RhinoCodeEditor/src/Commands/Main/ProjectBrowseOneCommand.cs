@@ -4,7 +4,6 @@ using Eto.Forms;
 using Rhino.UI;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Attachments;
 using Rhino.Runtime.Code.Editor.Commands;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;

@@ -10,6 +10,8 @@ using RhinoCodeEditor.Aspects;
 using System.Threading.Tasks;
 using System.Threading;
 using System;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -17,7 +19,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Opens the selected project library's folder in the Explorer panel; shown only in popup
     /// menus.
     /// </summary>
-    [CommandIdentity("editor.projectBrowseSelected", CommandExposure.PopupOnly)]
+    [CommandIdentity("editor.projectBrowseSelected", CommandExposure.Public)]
     public class ProjectBrowserSelectedLibraryCommand<TEditor> : EditorCommand<TEditor> where TEditor : IMainEditor
     {
         public ProjectBrowserSelectedLibraryCommand()

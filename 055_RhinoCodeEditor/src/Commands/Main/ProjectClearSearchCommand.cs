@@ -2,13 +2,14 @@ using Rhino.Runtime.Code.Editor.Commands;
 using RhinoCodeEditor.Aspects;
 using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Commands.Main;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
     /// <summary>
     /// This can only be exposed in menus---not on command bar.
     /// </summary>
-    [CommandIdentity("editor.projectClearSearch", CommandExposure.PopupOnly)]
+    [CommandIdentity("editor.projectClearSearch", CommandExposure.Public)]
     public class ProjectClearSearchCommand<TEditor> : 
         LibraryClearSearchCommand<TEditor, IMainProjects>
         where TEditor : IMainEditor

@@ -5,6 +5,7 @@ using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.UI;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -12,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Before closing, the base flow may ask to save unsaved changes, and then handle an expired or
     /// deleted file like the save command does.
     /// </summary>
-    [CommandIdentity("editor.projectClose", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectClose", CommandExposure.Public)]
     public class ProjectCloseCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectCloseCommand<
         TEditor,
         Window>, IWindowCommand where TEditor : IMainEditor

@@ -8,6 +8,8 @@ using RhinoCodeEditor.Aspects;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Editor;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -15,7 +17,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Creating a project goes straight into the edit dialog, so its details are filled in before
     /// the first save.
     /// </summary>
-    [CommandIdentity("editor.projectCreate", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectCreate", CommandExposure.Public)]
     public class ProjectCreateCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectCreateCommand<
         TEditor,
         Window>, IWindowCommand where TEditor : IMainEditor

@@ -6,6 +6,8 @@ using RhinoCodeEditor.Components;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor;
 using RhinoCodeEditor.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -13,7 +15,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Window-hosted authors editor; it is reached from the project edit dialog through its authors
     /// sub-command.
     /// </summary>
-    [CommandIdentity("editor.projectEditAuthors", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectEditAuthors", CommandExposure.Public)]
     public class ProjectEditAuthorsCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectAuthorsEditCommand<
         TEditor,
         Window,

@@ -7,6 +7,8 @@ using RhinoCodeEditor.Components;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor;
 using RhinoCodeEditor.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -14,7 +16,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Window-hosted variant of the shared project edit command; the base class drives the dialog
     /// and calls these overrides for aspect, sub-commands, prompts and cleanup.
     /// </summary>
-    [CommandIdentity("editor.projectEdit", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectEdit", CommandExposure.Public)]
     public class ProjectEditCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectEditCommand<
         TEditor,
         Window,

@@ -4,13 +4,14 @@ using Rhino.Runtime.Code.Editor;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 using Rhino.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main
 {
     /// <summary>
     /// Copying only reads the id, so unlike reset and paste there is no confirmation prompt.
     /// </summary>
-    [CommandIdentity("editor.copyProjectId", CommandExposure.All)]
+    [CommandIdentity("editor.copyProjectId", CommandExposure.Public)]
     public class ProjectEditIdCopyCommand<TEditor> : ProjectEditIdCopyCommand<TEditor, Window>, IWindowCommand
       where TEditor : IMainEditor
     {

@@ -4,6 +4,7 @@ using Rhino.Runtime.Code.Editor;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 using Rhino.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -11,7 +12,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// The clipboard text is read through the UI helper and replaces the id only after
     /// confirmation.
     /// </summary>
-    [CommandIdentity("editor.pasteProjectId", CommandExposure.All)]
+    [CommandIdentity("editor.pasteProjectId", CommandExposure.Public)]
     public class ProjectEditIdPasteCommand<TEditor> : ProjectEditIdPasteCommand<TEditor, Window>, IWindowCommand
       where TEditor : IMainEditor
     {

@@ -3,13 +3,14 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Editor;
 using RhinoCodeEditor.Aspects;
 using Rhino.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main
 {
     /// <summary>
     /// The base asks for confirmation with the prompt and caption below before replacing the id.
     /// </summary>
-    [CommandIdentity("editor.resetProjectId", CommandExposure.All)]
+    [CommandIdentity("editor.resetProjectId", CommandExposure.Public)]
     public class ProjectEditIdResetCommand<TEditor> : ProjectEditIdResetCommand<TEditor, Window>, IWindowCommand
       where TEditor : IMainEditor
     {

@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// Remove command for project items; the base shows a confirmation built from these prompt and
   /// caption overrides.
   /// </summary>
-  [CommandIdentity("editor.projectEditSelected", CommandExposure.Context)]
+  [CommandIdentity("editor.projectEditSelected", CommandExposure.Public)]
   public class ProjectRemoveSelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectRemoveSelectedCommand<TEditor, Window>, IWindowCommand
     where TEditor : IMainEditor
   {
@@ -83,7 +83,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Runs the selected project script; only the labels and error text are set here.
   /// </summary>
-  [CommandIdentity("editor.projectRunSelected", CommandExposure.Context)]
+  [CommandIdentity("editor.projectRunSelected", CommandExposure.Public)]
   public class ProjectRunSelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectRunSelectedCommand<TEditor> 
     where TEditor : IMainEditor
   {

@@ -5,6 +5,7 @@ using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.UI;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -12,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Opens project files from a storage site picked by the user; it is bound to a keyboard
     /// shortcut and stays enabled even with no project open.
     /// </summary>
-    [CommandIdentity("editor.projectOpen", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectOpen", CommandExposure.Public)]
     public class ProjectOpenCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectOpenCommand<
         TEditor,
         Window>, IWindowCommand where TEditor : IMainEditor
@@ -23,7 +24,7 @@ namespace RhinoCodeEditor.Commands.Main
         {
             // Extensions.Modifier is the platform's main modifier key, combined here with Shift
             // and O.
-            Shortcut = Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.O;
+            Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Shift | Eto.Forms.Keys.O;
             Title = Localization.LocalizeString("Open Project", 1174);
             Description = Localization.LocalizeString("Open project files.", 1175);
             // Keys is set from Shortcut after Shortcut is assigned, so both always hold the same

@@ -2,6 +2,8 @@ using Rhino.Runtime.Code.Editor.Commands;
 using RhinoCodeEditor.Commands.Main;
 using Rhino.Runtime.Code;
 using System;
+using Rhino.UI;
+using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -9,7 +11,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Opens a single known project URI; it is made for listing in searchable recent or known
     /// project lists.
     /// </summary>
-    [CommandIdentity("editor.projectOpenOne", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectOpenOne", CommandExposure.Public)]
     public class ProjectOpenOneFileCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectOpenOneCommand<TEditor>, IUriItemCommand where TEditor : IMainEditor
     {
         /// <summary>

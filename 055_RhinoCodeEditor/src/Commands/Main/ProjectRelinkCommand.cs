@@ -6,13 +6,14 @@ using Rhino.Runtime.Code.Projects;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
 
 namespace RhinoCodeEditor.Commands.Main
 {
     /// <summary>
     /// Points a project code entry at a different script file chosen by the user.
     /// </summary>
-    [CommandIdentity("editor.relinkProjectCode", CommandExposure.All)]
+    [CommandIdentity("editor.relinkProjectCode", CommandExposure.Public)]
     public class ProjectRelinkCommand<TEditor> : ProjectRelinkCommand<TEditor, Window>, IWindowCommand
       where TEditor : IMainEditor
     {

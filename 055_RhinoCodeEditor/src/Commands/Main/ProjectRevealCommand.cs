@@ -7,6 +7,7 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.UI;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -14,7 +15,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Opens the project's location in the system file browser; the title follows the platform's
     /// name for that browser.
     /// </summary>
-    [CommandIdentity("editor.projectReveal", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectReveal", CommandExposure.Public)]
     public class ProjectRevealCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectRevealCommand<
         TEditor,
         Window>, IWindowCommand where TEditor : IMainEditor

@@ -6,6 +6,8 @@ using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -13,7 +15,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Always asks for a new location, so it has no expired or deleted file prompts like the plain
     /// save command.
     /// </summary>
-    [CommandIdentity("editor.projectSaveAs", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectSaveAs", CommandExposure.Public)]
     public class ProjectSaveAsCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectSaveAsCommand<
         TEditor,
         Window>, IWindowCommand where TEditor : IMainEditor

@@ -6,6 +6,8 @@ using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.UI;
+using IMainEditor = RhinoCodeEditor.Aspects.IMainEditor;
+using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -13,7 +15,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Supplies the prompts the base save flow shows when the file changed or was deleted outside
     /// the editor, or when a storage site must be chosen.
     /// </summary>
-    [CommandIdentity("editor.projectSave", CommandExposure.Visible)]
+    [CommandIdentity("editor.projectSave", CommandExposure.Public)]
     public class ProjectSaveCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ProjectSaveCommand<
         TEditor,
         Window>, IWindowCommand where TEditor : IMainEditor

@@ -15,7 +15,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// Copies the selected project item's path, resolved through the current project rather than a
   /// fixed library.
   /// </summary>
-  [CommandIdentity("editor.projectCopySelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.projectCopySelectedPath", CommandExposure.Public)]
   public class ProjectCopySelectedPathCommand<TEditor>
     : LibraryCopySelectedPathCommand<TEditor, IMainProjects>
     where TEditor : IMainEditor
@@ -35,7 +35,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// runs.
     /// </summary>
     protected override Rhino.Runtime.Code.ILibrary GetLibrary(IMainProjects aspect) => aspect.Current;
-    protected override void CopyToClipboard(string text) => Extensions.SetClipboardText(text);
+    protected override void CopyToClipboard(string text) => UI.Extensions.SetClipboardText(text);
 
     protected override string GetErrorMessage() => Localization.LocalizeString("Error Copying Path", 1211);
   }
@@ -44,7 +44,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// Reveals the selected project item in the system file browser, with labels chosen by operating
   /// system.
   /// </summary>
-  [CommandIdentity("editor.projectRevealSelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.projectRevealSelectedPath", CommandExposure.Public)]
   public class ProjectRevealSelectedPathCommand<TEditor>
     : LibraryRevealSelectedPathCommand<TEditor, Window, IMainProjects>, IWindowCommand
     where TEditor : IMainEditor
@@ -53,7 +53,7 @@ namespace RhinoCodeEditor.Commands.Main
     {
       // The OS is read once at construction, so the title and description are fixed for the
       // command's lifetime.
-      bool isMacOS = RhinoCode.TargetOS == TargetOS.MacOS;
+      bool isMacOS = RhinoCode.TargetOS == TargetOS.Mac;
 
       Title = isMacOS ? 
         Localization.LocalizeString("Reveal in Finder", 1212) :

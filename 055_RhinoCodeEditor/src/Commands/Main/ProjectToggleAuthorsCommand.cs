@@ -7,7 +7,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// <summary>
     /// Behaviour comes from the author group base; this only supplies localized text.
     /// </summary>
-    [CommandIdentity("editor.toggleProjectAuthors", CommandExposure.All)]
+    [CommandIdentity("editor.toggleProjectAuthors", CommandExposure.Public)]
     public class ProjectToggleAuthorsCommand<TEditor> : ProjectToggleAuthorGroupCommand<TEditor>
       where TEditor : IMainEditor
     {

@@ -5,7 +5,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.resetCPythonRuntime", CommandExposure.Global)]
+[CommandIdentity("editor.resetCPythonRuntime", CommandExposure.Public)]
 public class ResetCPythonRuntimeCommand<TEditor> : ResetRuntimeCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>

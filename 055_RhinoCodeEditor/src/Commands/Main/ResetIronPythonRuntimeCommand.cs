@@ -5,13 +5,13 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.resetIronPythonEngine", CommandExposure.Global)]
+[CommandIdentity("editor.resetIronPythonEngine", CommandExposure.Public)]
 public class ResetIronPythonRuntimeCommand<TEditor> : ResetRuntimeCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>
     /// Targets the IronPython 2 runtime; the base class does the reset itself.
     /// </summary>
-    public ResetIronPythonRuntimeCommand() : base(LanguageSpec.IronPython2)
+    public ResetIronPythonRuntimeCommand() : base(LanguageSpec.Python2)
     {
         Title = Localization.LocalizeString("Reset IronPython Runtime", 950);
         // The purge takes effect only after Rhino restarts, which the description tells the user.

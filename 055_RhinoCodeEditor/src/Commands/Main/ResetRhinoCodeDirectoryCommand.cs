@@ -9,7 +9,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.resetRhinoCodeRootPath", CommandExposure.Prerelease)]
+[CommandIdentity("editor.resetRhinoCodeRootPath", CommandExposure.Tester)]
 public class ResetRhinoCodeDirectoryCommand<TEditor> : EditorCommand<TEditor> where TEditor : IMainEditor
 {
     protected string m_changedMsg = Localization.LocalizeString("Scripting root changed. Restart Rhino", 970);
@@ -37,7 +37,7 @@ public class ResetRhinoCodeDirectoryCommand<TEditor> : EditorCommand<TEditor> wh
             {
                 // Clearing RootPath makes the default directory apply after restart.
                 settings.SetString("RootPath", null);
-                m_editor.Messages.Push(new(m_msgId, m_changedMsg, MessageKind.Confirm));
+                m_editor.Messages.Push(new(m_msgId, m_changedMsg, MessageKind.Ok));
             }
         }
         catch (Exception e)

@@ -7,7 +7,6 @@ using Rhino.UI;
 using RhinoCodeEditor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using RhinoCodeEditor.UI;
-using Rhino.Runtime.Code.Editor.Attachments;
 
 namespace RhinoCodeEditor.Commands.Main
 {
@@ -24,7 +23,7 @@ namespace RhinoCodeEditor.Commands.Main
     {
       // Shortcut is built before Keys because Keys wraps it. The meaning of the true flag is
       // defined by ShortKeys.
-      Shortcut = Extensions.Modifier | Keys.F;
+      Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.F;
       Title = Localization.LocalizeString("Search and Replace", 824);
       Description = Localization.LocalizeString("Search for text and replace", 825);
       Keys = new ShortKeys(Shortcut, true);

@@ -1,20 +1,18 @@
 using System;
 using Eto.Forms;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Ext;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Commands;
 using MessageKind = Rhino.Runtime.Code.Editor.Models.MessageKind;
 using System.Threading.Tasks;
 using System.Threading;
-using RhinoCodeEditor.Utilities;
 using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.setRhinoCodeRootPath", CommandExposure.Prerelease)]
+[CommandIdentity("editor.setRhinoCodeRootPath", CommandExposure.Tester)]
 public class SetRhinoCodeDirectoryCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand where TEditor : IMainEditor
 {
     protected string m_changedMsg;
@@ -54,7 +52,7 @@ public class SetRhinoCodeDirectoryCommand<TEditor> : EditorCommand<TEditor, Wind
                             // The path is normalised before storing so the saved value is in one
                             // consistent form.
                             settings.SetString("RootPath", src.ToNormPath());
-                            m_editor.Messages.Push(new(m_msgId, m_changedMsg, MessageKind.Confirm));
+                            m_editor.Messages.Push(new(m_msgId, m_changedMsg, MessageKind.Ok));
                         }
                     }
                 }

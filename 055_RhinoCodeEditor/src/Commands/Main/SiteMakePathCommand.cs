@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// The base command drives the flow: create the make aspect, show the dialog parented to the
     /// window, then report failures with the error message below.
     /// </summary>
-    [CommandIdentity("editor.addFolder", CommandExposure.All)]
+    [CommandIdentity("editor.addFolder", CommandExposure.Public)]
     public class SiteMakePathCommand<TEditor, TAspect> : SiteMakeCommand<TEditor, Window, TAspect, IEditorMakePath, EditorNewFolderDialog>, IWindowCommand
       where TEditor : RhinoCodeEditor.Aspects.IEditor
       where TAspect : ISiteAspect

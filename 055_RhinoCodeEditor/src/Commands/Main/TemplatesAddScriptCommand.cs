@@ -13,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Shows a menu of script kinds that can be added as templates to the current templates folder.
   /// </summary>
-  [CommandIdentity("editor.templatesAddCode", CommandExposure.Application)]
+  [CommandIdentity("editor.templatesAddCode", CommandExposure.Public)]
   public class TemplatesAddScriptCommand<TEditor> : EditorCommand<TEditor, Window>
     where TEditor : IMainEditor
   {

@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Opens a folder picker for the templates site and then reveals the Templates browser.
   /// </summary>
-  [CommandIdentity("editor.templatesChangeDir", CommandExposure.All)]
+  [CommandIdentity("editor.templatesChangeDir", CommandExposure.Public)]
   public class TemplatesChangeDirectoryCommand<TEditor> : SiteChangeDirectoryCommand<TEditor, Window, ContextMenu>
     where TEditor : IMainEditor
   {

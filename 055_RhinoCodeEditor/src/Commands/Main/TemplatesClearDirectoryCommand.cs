@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Clears the folder set for the Templates panel so that it shows no files.
   /// </summary>
-  [CommandIdentity("editor.templatesClearDir", CommandExposure.Application)]
+  [CommandIdentity("editor.templatesClearDir", CommandExposure.Public)]
   public class TemplatesClearDirectoryCommand<TEditor> : SiteClearDirectoryCommand<TEditor, Eto.Forms.Window>
     where TEditor : IMainEditor
   {

@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Opens the selected template itself for editing, rather than a new script made from it.
   /// </summary>
-  [CommandIdentity("editor.templatesEditSelected", CommandExposure.Application)]
+  [CommandIdentity("editor.templatesEditSelected", CommandExposure.Public)]
   public class TemplatesEditSelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TemplatesEditSelectedCommand<TEditor, IMainTemplates>
     where TEditor : IMainEditor
   {

@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Creates a new script from one given template item, for example when it is clicked directly.
   /// </summary>
-  [CommandIdentity("editor.templatesOpenOne", CommandExposure.Application)]
+  [CommandIdentity("editor.templatesOpenOne", CommandExposure.Public)]
   public class TemplatesOpenOneCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TemplatesOpenOneCommand<TEditor, IMainTemplates>
     where TEditor : IMainEditor
   {

@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Creates a new script from the template currently selected in the Templates panel.
   /// </summary>
-  [CommandIdentity("editor.templatesOpenSelected", CommandExposure.Application)]
+  [CommandIdentity("editor.templatesOpenSelected", CommandExposure.Public)]
   public class TemplatesOpenSelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TemplatesOpenSelectedCommand<TEditor, IMainTemplates>
     where TEditor : IMainEditor
   {

@@ -10,7 +10,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// Deletes one template script or folder after confirmation. It mirrors ExplorerRemoveOneCommand
   /// but works on the Templates library.
   /// </summary>
-  [CommandIdentity("editor.templatesRemoveOne", CommandExposure.Application)]
+  [CommandIdentity("editor.templatesRemoveOne", CommandExposure.Public)]
   public class TemplatesRemoveOneCommand<TEditor> : SiteRemoveOneCommand<TEditor, Eto.Forms.Window, IMainTemplates>
     where TEditor : IMainEditor
   {

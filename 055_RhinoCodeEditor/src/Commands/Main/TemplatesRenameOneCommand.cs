@@ -13,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Renames a template script or folder through a themed rename dialog.
   /// </summary>
-  [CommandIdentity("editor.templatesRenameOne", CommandExposure.Application)]
+  [CommandIdentity("editor.templatesRenameOne", CommandExposure.Public)]
   public class TemplatesRenameOneCommand<TEditor> : SiteRenameOneCommand<TEditor, Window, IMainTemplates, ScriptRenameVM, EditorRenameDialog>
     where TEditor : IMainEditor
   {

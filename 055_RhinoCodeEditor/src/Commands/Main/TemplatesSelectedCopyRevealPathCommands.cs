@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Copies the selected template's path, using the templates aspect's library and filters.
   /// </summary>
-  [CommandIdentity("editor.templatesCopySelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.templatesCopySelectedPath", CommandExposure.Public)]
   public class TemplatesCopySelectedPathCommand<TEditor>
     : LibraryCopySelectedPathCommand<TEditor, IMainTemplates>
     where TEditor : IMainEditor
@@ -31,7 +31,7 @@ namespace RhinoCodeEditor.Commands.Main
     protected override IMainTemplates GetLibraryAspect(TEditor editor) => editor.Templates;
     protected override ILibraryFiltersAspect GetFilters(IMainTemplates aspect) => aspect.FiltersAspect;
     protected override Rhino.Runtime.Code.ILibrary GetLibrary(IMainTemplates aspect) => aspect.Library;
-    protected override void CopyToClipboard(string text) => Extensions.SetClipboardText(text);
+    protected override void CopyToClipboard(string text) => UI.Extensions.SetClipboardText(text);
 
     protected override string GetErrorMessage() => Localization.LocalizeString("Error Copying Path", 1312);
   }
@@ -39,7 +39,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Reveals the selected template in the system file browser; macOS gets Finder wording.
   /// </summary>
-  [CommandIdentity("editor.templatesRevealSelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.templatesRevealSelectedPath", CommandExposure.Public)]
   public class TemplatesRevealSelectedPathCommand<TEditor>
     : LibraryRevealSelectedPathCommand<TEditor, Window, IMainTemplates>, IWindowCommand
     where TEditor : IMainEditor
@@ -47,7 +47,7 @@ namespace RhinoCodeEditor.Commands.Main
     public TemplatesRevealSelectedPathCommand() : base()
     {
       // Labels are chosen once from the target OS and are not updated later.
-      bool isMacOS = RhinoCode.TargetOS == TargetOS.MacOS;
+      bool isMacOS = RhinoCode.TargetOS == TargetOS.Mac;
 
       Title = isMacOS ?
         Localization.LocalizeString("Reveal in Finder", 1313) :

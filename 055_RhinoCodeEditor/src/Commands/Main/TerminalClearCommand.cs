@@ -7,7 +7,7 @@ using Rhino.Runtime.Code.Editor.Aspects;
 
 namespace RhinoCodeEditor.Commands.Main
 {
-    [CommandIdentity("editor.clearTerminal", CommandExposure.None)]
+    [CommandIdentity("editor.clearTerminal", CommandExposure.Public)]
     public class TerminalClearCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TerminalClearCommand<TEditor>
       where TEditor : IMainEditor
     {

@@ -1,7 +1,6 @@
 using Eto.Forms;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.IO;
 using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.Aspects;
@@ -19,7 +18,7 @@ namespace RhinoCodeEditor.Commands.Main;
 ///   Provides a command to add a new or existing file to Tests library.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor instance to manage.</typeparam>
-[CommandIdentity("editor.testsAddCode", CommandExposure.ContextMenu)]
+[CommandIdentity("editor.testsAddCode", CommandExposure.Public)]
 public class TestsAddCodeCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand
   where TEditor : IMainEditor
 {
@@ -76,7 +75,7 @@ public class TestsAddCodeCommand<TEditor> : EditorCommand<TEditor, Window>, IWin
   /// </summary>
   protected virtual void OnModelChanged()
   {
-    CanExecute = m_editor.Tests.IsMutable && TestingState.Ready == m_editor.Tests.Status;
+    CanExecute = m_editor.Tests.IsMutable && TestingState.Idle == m_editor.Tests.Status;
   }
 
   protected override string GetErrorMessage()

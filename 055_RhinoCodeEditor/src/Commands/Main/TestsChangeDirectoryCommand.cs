@@ -19,7 +19,7 @@ namespace RhinoCodeEditor.Commands.Main;
 /// menu will open the directory in a file browser.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor instance to manage.</typeparam>
-[CommandIdentity("editor.testsChangeDir", CommandExposure.Menu)]
+[CommandIdentity("editor.testsChangeDir", CommandExposure.Public)]
 public class TestsChangeDirectoryCommand<TEditor> : SiteChangeDirectoryCommand<TEditor, Window, ContextMenu>, IWindowCommand where TEditor : IMainEditor
 {
   /// <summary>
@@ -175,7 +175,7 @@ public class TestsChangeDirectoryCommand<TEditor> : SiteChangeDirectoryCommand<T
   /// </summary>
   protected override void OnModelChanged()
   {
-    CanExecute = (m_editor.Tests.Status == TestingState.Uninitialized) ||
-      (TestingState.Ready == m_editor.Tests.Status);
+    CanExecute = (m_editor.Tests.Status == TestingState.Empty) ||
+      (TestingState.Idle == m_editor.Tests.Status);
   }
 }

@@ -16,7 +16,7 @@ namespace RhinoCodeEditor.Commands.Main;
 /// Provides a command to clear the Tests library path and stored tests in the UI.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor instance to manage.</typeparam>
-[CommandIdentity("editor.testsClearDir", CommandExposure.Menu)]
+[CommandIdentity("editor.testsClearDir", CommandExposure.Public)]
 public class TestsClearDirectoryCommand<TEditor> : SiteClearDirectoryCommand<TEditor, Window>, IWindowCommand where TEditor : IMainEditor
 {
 
@@ -82,6 +82,6 @@ public class TestsClearDirectoryCommand<TEditor> : SiteClearDirectoryCommand<TEd
   /// </summary>
   protected override void OnModelChanged()
   {
-    CanExecute = TestingState.Ready == m_editor.Tests.Status;
+    CanExecute = TestingState.Idle == m_editor.Tests.Status;
   }
 }

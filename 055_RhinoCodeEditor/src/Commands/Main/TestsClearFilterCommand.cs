@@ -11,7 +11,7 @@ namespace RhinoCodeEditor.Commands.Main;
 ///   all scripts in the editor.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor to manage.</typeparam>
-[CommandIdentity("editor.testsClearFilter", CommandExposure.ContextMenu)]
+[CommandIdentity("editor.testsClearFilter", CommandExposure.Public)]
 public class TestsClearFilterCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsClearFilterCommand<TEditor>
   where TEditor : IMainEditor
 {

@@ -8,7 +8,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Exposure is None, so this command is bound and invoked by the editor but not offered as a
     /// user-facing command.
     /// </summary>
-    [CommandIdentity("editor.testsClearResults", CommandExposure.None)]
+    [CommandIdentity("editor.testsClearResults", CommandExposure.Public)]
     public class TestsClearResultsCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsClearResultsCommand<TEditor>
       where TEditor : IMainEditor
     {

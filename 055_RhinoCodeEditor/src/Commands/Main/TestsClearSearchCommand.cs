@@ -1,5 +1,4 @@
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Search;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands.Main;
@@ -8,7 +7,7 @@ namespace RhinoCodeEditor.Commands.Main;
 /// Provides a command to clear test search pattern and show all test items.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor instance to manage.</typeparam>
-[CommandIdentity("editor.testsClearSearch", CommandExposure.ContextMenu)]
+[CommandIdentity("editor.testsClearSearch", CommandExposure.Public)]
 public class TestsClearSearchCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsClearSearchCommand<TEditor>
   where TEditor : IMainEditor
 {

@@ -15,7 +15,7 @@ namespace RhinoCodeEditor.Commands.Main;
 ///   previous applied filters; last option is clearing elected filter.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor instance to manage.</typeparam>
-[CommandIdentity("editor.testsFilter", CommandExposure.ContextMenu)]
+[CommandIdentity("editor.testsFilter", CommandExposure.Public)]
 public class TestsFilterCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsFilterCommand<TEditor, ContextMenu>
   where TEditor : IMainEditor
 {
@@ -70,18 +70,18 @@ public class TestsFilterCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.Te
     // Filter kinds not listed here add no item, so an unknown kind leaves the menu unchanged.
     switch (filter)
     {
-      case TestsFilterKind.Pass:
+      case TestsFilterKind.Passed:
         var passed = m_editor.Theme.CreateToggleMenu(
           m_showPassesTitle, m_showPassedDesc, enabled, toggled, onClick);
         menu.Items.Add(passed);
         break;
-      case TestsFilterKind.Fail:
+      case TestsFilterKind.Failed:
         var failed = m_editor.Theme.CreateToggleMenu(
           m_showFailedTitle, m_showFailedDesc, enabled, toggled, onClick);
         menu.Items.Add(failed);
         break;
       // NotTestedOnly corresponds to the untested strings.
-      case TestsFilterKind.NotTestedOnly:
+      case TestsFilterKind.UnTested:
         var untested = m_editor.Theme.CreateToggleMenu(
           m_showUnTestedTitle, m_showUnTestedDesc, enabled, toggled, onClick);
         menu.Items.Add(untested);

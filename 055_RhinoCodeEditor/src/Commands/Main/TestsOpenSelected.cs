@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Opens whichever test items are selected, unlike the single-item command below, which is
     /// built around one given item.
     /// </summary>
-    [CommandIdentity("editor.testsOpenSelected", CommandExposure.All)]
+    [CommandIdentity("editor.testsOpenSelected", CommandExposure.Public)]
     public class TestsOpenSelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsOpenSelectedCommand<TEditor>
       where TEditor : IMainEditor
     {
@@ -22,7 +22,7 @@ namespace RhinoCodeEditor.Commands.Main
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening Test", 872);
     }
 
-    [CommandIdentity("editor.testsOpenOne", CommandExposure.All)]
+    [CommandIdentity("editor.testsOpenOne", CommandExposure.Public)]
     public class TestsOpenOneCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsOpenOneCommand<TEditor>
       where TEditor : IMainEditor
     {

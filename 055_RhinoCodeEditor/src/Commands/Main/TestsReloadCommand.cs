@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Main;
 /// Provides a command to reload the existing files in tests library.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor instance to manage.</typeparam>
-[CommandIdentity("editor.testsReload", CommandExposure.Menu)]
+[CommandIdentity("editor.testsReload", CommandExposure.Public)]
 public class TestsReloadCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsReloadCommand<TEditor> where TEditor : IMainEditor
 {
 

@@ -12,7 +12,7 @@ namespace RhinoCodeEditor.Commands.Main;
 ///   Provide a command to remove a file in the tests library.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor to manage.</typeparam>
-[CommandIdentity("editor.testsRemoveOne", CommandExposure.ContextMenu)]
+[CommandIdentity("editor.testsRemoveOne", CommandExposure.Public)]
 public class TestsRemoveOneCommand<TEditor> : SiteRemoveOneCommand<TEditor, Window, IMainTests>, IWindowCommand
   where TEditor : IMainEditor
 {

@@ -13,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Main;
 ///   Provide a command to rename a single file in the tests library.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor to manage.</typeparam>
-[CommandIdentity("editor.testsRenameOne", CommandExposure.ContextMenu)]
+[CommandIdentity("editor.testsRenameOne", CommandExposure.Public)]
 public class TestsRenameOneCommand<TEditor> : SiteRenameOneCommand<TEditor, Window, IMainTests, ScriptRenameVM, EditorRenameDialog>, IWindowCommand
   where TEditor : IMainEditor
 {

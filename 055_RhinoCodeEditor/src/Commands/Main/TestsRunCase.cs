@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// The identity says "Cases" while the class runs all tests; commands are looked up by this id
     /// string, so renaming it breaks bindings.
     /// </summary>
-    [CommandIdentity("editor.testsRunCases", CommandExposure.All)]
+    [CommandIdentity("editor.testsRunCases", CommandExposure.Public)]
     public class TestsRunCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsRunCommand<TEditor>
       where TEditor : IMainEditor
     {
@@ -22,7 +22,7 @@ namespace RhinoCodeEditor.Commands.Main
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Running Tests", 858);
     }
 
-    [CommandIdentity("editor.testsRunOneCase", CommandExposure.All)]
+    [CommandIdentity("editor.testsRunOneCase", CommandExposure.Public)]
     public class TestsRunSelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsRunSelectedCommand<TEditor>
       where TEditor : IMainEditor
     {
@@ -38,7 +38,7 @@ namespace RhinoCodeEditor.Commands.Main
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Running Tests", 861);
     }
 
-    [CommandIdentity("editor.testsRunManyCases", CommandExposure.All)]
+    [CommandIdentity("editor.testsRunManyCases", CommandExposure.Public)]
     public class TestsRunManySelectedCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsRunManySelectedCommand<TEditor>
       where TEditor : IMainEditor
     {
@@ -51,7 +51,7 @@ namespace RhinoCodeEditor.Commands.Main
         protected override string GetErrorMessage() => Localization.LocalizeString("Error Running Tests", 864);
     }
 
-    [CommandIdentity("editor.testsCancelCases", CommandExposure.All)]
+    [CommandIdentity("editor.testsCancelCases", CommandExposure.Public)]
     public class TestsCancelRunCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TestsCancelRunCommand<TEditor>
       where TEditor : IMainEditor
     {
@@ -68,7 +68,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// <summary>
     /// Pairs run and cancel behind one id so a single button can swap between them.
     /// </summary>
-    [CommandIdentity("editor.testsRunOrCancelCases", CommandExposure.All)]
+    [CommandIdentity("editor.testsRunOrCancelCases", CommandExposure.Public)]
     public class TestsRunOrCancelCommand<TEditor> : EditorCommandSwapperCommand<TEditor>
       where TEditor : IMainEditor
     {

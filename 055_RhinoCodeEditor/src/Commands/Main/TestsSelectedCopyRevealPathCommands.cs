@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Copies the selected test item's path, using the tests aspect's library and filters.
   /// </summary>
-  [CommandIdentity("editor.testsCopySelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.testsCopySelectedPath", CommandExposure.Public)]
   public class TestsCopySelectedPathCommand<TEditor>
     : LibraryCopySelectedPathCommand<TEditor, IMainTests>
     where TEditor : IMainEditor
@@ -31,7 +31,7 @@ namespace RhinoCodeEditor.Commands.Main
     protected override IMainTests GetLibraryAspect(TEditor editor) => editor.Tests;
     protected override ILibraryFiltersAspect GetFilters(IMainTests aspect) => aspect.FiltersAspect;
     protected override Rhino.Runtime.Code.ILibrary GetLibrary(IMainTests aspect) => aspect.Library;
-    protected override void CopyToClipboard(string text) => Extensions.SetClipboardText(text);
+    protected override void CopyToClipboard(string text) => UI.Extensions.SetClipboardText(text);
 
     protected override string GetErrorMessage() => Localization.LocalizeString("Error Copying Path", 1338);
   }
@@ -39,7 +39,7 @@ namespace RhinoCodeEditor.Commands.Main
   /// <summary>
   /// Reveals the selected test item in the system file browser; macOS gets Finder wording.
   /// </summary>
-  [CommandIdentity("editor.testsRevealSelectedPath", CommandExposure.Context)]
+  [CommandIdentity("editor.testsRevealSelectedPath", CommandExposure.Public)]
   public class TestsRevealSelectedPathCommand<TEditor>
     : LibraryRevealSelectedPathCommand<TEditor, Window, IMainTests>, IWindowCommand
     where TEditor : IMainEditor
@@ -48,7 +48,7 @@ namespace RhinoCodeEditor.Commands.Main
     {
 
       // Labels are fixed at construction from the target OS.
-      bool isMacOS = RhinoCode.TargetOS == TargetOS.MacOS;
+      bool isMacOS = RhinoCode.TargetOS == TargetOS.Mac;
 
       Title = isMacOS ?
         Localization.LocalizeString("Reveal in Finder", 1339) :

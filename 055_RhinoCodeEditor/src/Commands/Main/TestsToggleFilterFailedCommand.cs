@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Main;
 ///   Provides a command to toggle filtering failed test results.
 /// </summary>
 /// <typeparam name="TEditor">The type of editor instance to manage.</typeparam>
-[CommandIdentity("editor.testsFilterFailed", CommandExposure.ContextMenu)]
+[CommandIdentity("editor.testsFilterFailed", CommandExposure.Public)]
 public class TestsToggleFilterFailedCommand<TEditor> : ToggleTestsResultFilterCommand<TEditor>
   where TEditor : IMainEditor
 {
@@ -20,7 +20,7 @@ public class TestsToggleFilterFailedCommand<TEditor> : ToggleTestsResultFilterCo
   /// The base command is fixed to the Fail filter kind.
   /// </summary>
   public TestsToggleFilterFailedCommand()
-    : base(TestsFilterKind.Fail)
+    : base(TestsFilterKind.Failed)
   {
     Title = Rhino.UI.Localization.LocalizeString("Show Failed Tests Only", 1354);
     Description = Rhino.UI.Localization.LocalizeString("Only show failed tests in Test panel", 1355);

@@ -13,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// <summary>
     /// Toggles whether files of unrecognized kinds are listed in the file prompt.
     /// </summary>
-    [CommandIdentity("editor.toggleEnumAny", CommandExposure.All)]
+    [CommandIdentity("editor.toggleEnumAny", CommandExposure.Public)]
     public class ToggleEnumAnyCommand : AspectToggleCommand<ISitePromptAspect>
     {
         public ToggleEnumAnyCommand(ISitePromptAspect prompt) : base(prompt, false)

@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Same id as the plain "Include Others" toggle; both bind the same filter property, here on a
     /// grouped prompt.
     /// </summary>
-    [CommandIdentity("editor.toggleEnumAny", CommandExposure.All)]
+    [CommandIdentity("editor.toggleEnumAny", CommandExposure.Public)]
     public class ToggleEnumAnyOfGroupCommand : AspectToggleCommand<ISitePromptAspect>
     {
         /// <summary>

@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// Shares the EnumerateProjectsKind property with the projects-only toggle; turning this on
     /// resets to IncludeAll and clears that toggle.
     /// </summary>
-    [CommandIdentity("editor.toggleEnumProjects", CommandExposure.All)]
+    [CommandIdentity("editor.toggleEnumProjects", CommandExposure.Public)]
     public class ToggleEnumProjectsCommand : AspectToggleCommand<ISitePromptAspect>
     {
         public ToggleEnumProjectsCommand(ISitePromptAspect prompt) : base(prompt, false)
@@ -30,7 +30,7 @@ namespace RhinoCodeEditor.Commands.Main
             try
             {
                 // Off hides projects entirely rather than listing them as files.
-                m_model.FiltersAspect.EnumerateProjectsKind = mode ? EnumerateProjectKind.IncludeAll : EnumerateProjectKind.ExcludeProjects;
+                m_model.FiltersAspect.EnumerateProjectsKind = mode ? EnumerateProjectKind.Include : EnumerateProjectKind.Exclude;
             }
             catch (Exception ex)
             {
@@ -43,7 +43,7 @@ namespace RhinoCodeEditor.Commands.Main
         protected virtual void OnModelChanged()
         {
             // IncludeFilesOnly shows as off here even though projects are still listed.
-            Mode = m_model.FiltersAspect.EnumerateProjectsKind == EnumerateProjectKind.IncludeAll;
+            Mode = m_model.FiltersAspect.EnumerateProjectsKind == EnumerateProjectKind.Include;
         }
     }
 }

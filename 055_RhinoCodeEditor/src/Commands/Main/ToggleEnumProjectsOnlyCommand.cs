@@ -13,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// <summary>
     /// On means projects are listed only as files; off means everything is listed.
     /// </summary>
-    [CommandIdentity("editor.toggleEnumProjectsOnly", CommandExposure.All)]
+    [CommandIdentity("editor.toggleEnumProjectsOnly", CommandExposure.Public)]
     public class ToggleEnumProjectsOnlyCommand : AspectToggleCommand<ISitePromptAspect>
     {
         public ToggleEnumProjectsOnlyCommand(ISitePromptAspect prompt) : base(prompt, false)
@@ -32,7 +32,7 @@ namespace RhinoCodeEditor.Commands.Main
             {
                 // Failures are logged, not rethrown, so a filter error never faults the command
                 // task.
-                m_model.FiltersAspect.EnumerateProjectsKind = mode ? EnumerateProjectKind.IncludeFilesOnly : EnumerateProjectKind.IncludeAll;
+                m_model.FiltersAspect.EnumerateProjectsKind = mode ? EnumerateProjectKind.Only : EnumerateProjectKind.Include;
             }
             catch (Exception ex)
             {
@@ -45,7 +45,7 @@ namespace RhinoCodeEditor.Commands.Main
         protected virtual void OnModelChanged()
         {
             // Any value other than IncludeFilesOnly, including ExcludeProjects, shows as off.
-            Mode = m_model.FiltersAspect.EnumerateProjectsKind == EnumerateProjectKind.IncludeFilesOnly;
+            Mode = m_model.FiltersAspect.EnumerateProjectsKind == EnumerateProjectKind.Only;
         }
     }
 }

@@ -4,7 +4,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.toggleExamplesTray", CommandExposure.Global)]
+[CommandIdentity("editor.toggleExamplesTray", CommandExposure.Public)]
 public class ToggleExamplesTrayCommand<TEditor> : BrowserTrayToggleCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>

@@ -4,7 +4,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.toggleExplorerTray", CommandExposure.Global)]
+[CommandIdentity("editor.toggleExplorerTray", CommandExposure.Public)]
 public class ToggleExplorerTrayCommand<TEditor> : BrowserTrayToggleCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>

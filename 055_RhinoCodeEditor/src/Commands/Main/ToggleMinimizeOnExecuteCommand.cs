@@ -4,7 +4,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.toggleMinimizeOnExec", CommandExposure.Global)]
+[CommandIdentity("editor.toggleMinimizeOnExec", CommandExposure.Public)]
 public class ToggleMinimizeOnExecuteCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ToggleMinimizeOnExecuteCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>

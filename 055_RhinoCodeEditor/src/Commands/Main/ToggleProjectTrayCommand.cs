@@ -5,7 +5,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.toggleProjectTray", CommandExposure.Global)]
+[CommandIdentity("editor.toggleProjectTray", CommandExposure.Public)]
 public class ToggleProjectTrayCommand<TEditor> : BrowserTrayToggleCommand<TEditor> where TEditor : IMainEditor
 {
     public ToggleProjectTrayCommand() : base(BrowserTray.Project)

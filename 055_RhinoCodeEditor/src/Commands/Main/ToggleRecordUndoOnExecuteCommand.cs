@@ -4,7 +4,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.toggleRecordUndoOnExec", CommandExposure.Global)]
+[CommandIdentity("editor.toggleRecordUndoOnExec", CommandExposure.Public)]
 public class ToggleRecordUndoOnExecuteCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.ToggleRecordUndoOnExecuteCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>

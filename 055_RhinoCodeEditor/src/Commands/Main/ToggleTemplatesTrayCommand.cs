@@ -4,7 +4,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.toggleTemplatesTray", CommandExposure.Global)]
+[CommandIdentity("editor.toggleTemplatesTray", CommandExposure.Public)]
 public class ToggleTemplatesTrayCommand<TEditor> : BrowserTrayToggleCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>

@@ -4,7 +4,7 @@ using Rhino.UI;
 
 namespace RhinoCodeEditor.Commands.Main;
 
-[CommandIdentity("editor.toggleTestsTray", CommandExposure.Global)]
+[CommandIdentity("editor.toggleTestsTray", CommandExposure.Public)]
 public class ToggleTestsTrayCommand<TEditor> : BrowserTrayToggleCommand<TEditor> where TEditor : IMainEditor
 {
     /// <summary>

@@ -10,7 +10,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Close script editor command.
 /// </summary>
-[CommandIdentity("editor.closeEditor", CommandExposure.None)]
+[CommandIdentity("editor.closeEditor", CommandExposure.Public)]
 public class CloseEditorCommand<TEditor> : CloseWindowCommand<TEditor>, IWindowCommand
   where TEditor : IMiniEditor
 {
@@ -28,7 +28,7 @@ public class CloseEditorCommand<TEditor> : CloseWindowCommand<TEditor>, IWindowC
   public CloseEditorCommand()
   {
     // Modifier+W follows the common close-window convention on both platforms.
-    Shortcut = UI.Extensions.Modifier | Keys.W;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.W;
     
     Title = Localization.LocalizeString("Close Editor", 1496);
     Description = Localization.LocalizeString("Close script editor", 1497);

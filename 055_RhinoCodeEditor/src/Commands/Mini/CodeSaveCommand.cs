@@ -15,11 +15,11 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Saves current script.
 /// </summary>
-[CommandIdentity("editor.saveCode", CommandExposure.None)]
+[CommandIdentity("editor.saveCode", CommandExposure.Public)]
 public class CodeSaveCommand<TEditor> : EditorCommand<TEditor>
   where TEditor : IMiniEditor
 {
-  public Keys Shortcut { get; } = UI.Extensions.Modifier | Keys.S;
+  public Keys Shortcut { get; } = UI.Extensions.Modifier | Eto.Forms.Keys.S;
   
   #region Constructor
 

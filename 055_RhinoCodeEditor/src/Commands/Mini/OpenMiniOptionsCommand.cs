@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Open mini options command.
 /// </summary>
-[CommandIdentity("editor.editorOptions", CommandExposure.None)]
+[CommandIdentity("editor.editorOptions", CommandExposure.Public)]
 public class OpenMiniOptionsCommand<TEditor> : EditorCommand<TEditor, Window>, IWindowCommand
   where TEditor : IMiniEditor
 {
@@ -33,7 +33,7 @@ public class OpenMiniOptionsCommand<TEditor> : EditorCommand<TEditor, Window>, I
   : base(owner: null)
   {
     // Modifier is the platform's primary modifier, so this is Ctrl+Comma or Cmd+Comma.
-    Shortcut = UI.Extensions.Modifier | Keys.Comma;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Comma;
     
     Title = Localization.LocalizeString("Options", 1382);
     Description = Localization.LocalizeString("Open script editor options", 1383);

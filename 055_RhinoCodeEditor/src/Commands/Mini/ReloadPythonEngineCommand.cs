@@ -12,7 +12,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Reload python engine command.
 /// </summary>
-[CommandIdentity("gh1Editor.reloadPythonEngine", CommandExposure.None)]
+[CommandIdentity("gh1Editor.reloadPythonEngine", CommandExposure.Public)]
 public class ReloadPythonEngineCommand<TEditor> : ReloadRuntimeCommand<TEditor>
   where TEditor : IEditor
 {

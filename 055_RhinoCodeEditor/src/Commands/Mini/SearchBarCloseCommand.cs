@@ -12,7 +12,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Closes search bar.
 /// </summary>
-[CommandIdentity("editor.closeSearchBar", CommandExposure.None)]
+[CommandIdentity("editor.closeSearchBar", CommandExposure.Public)]
 public class SearchBarCloseCommand<TEditor> : EditorCommand<TEditor>
   where TEditor : IMiniEditor
 {

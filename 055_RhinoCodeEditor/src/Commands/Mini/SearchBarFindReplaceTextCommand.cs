@@ -13,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Search and replace command with ability to toggle the replace section.
 /// </summary>
-[CommandIdentity("editor.findReplace", CommandExposure.None)]
+[CommandIdentity("editor.findReplace", CommandExposure.Public)]
 public class SearchBarFindReplaceTextCommand<TEditor> : SearchFindReplaceTextCommand<TEditor>
   where TEditor : IMiniEditor
 {
@@ -27,7 +27,7 @@ public class SearchBarFindReplaceTextCommand<TEditor> : SearchFindReplaceTextCom
 
   public SearchBarFindReplaceTextCommand()
   {
-    Shortcut = UI.Extensions.Modifier | Keys.F;
+    Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.F;
     
     Title = Localization.LocalizeString("Search and Replace", 874);
     Description = Localization.LocalizeString("Search for text and replace", 875);

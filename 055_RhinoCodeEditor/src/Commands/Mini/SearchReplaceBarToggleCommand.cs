@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Rhino;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Controllers.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.UI;
 
@@ -14,7 +13,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Search & replace bar toggle command.
 /// </summary>
-[CommandIdentity("editor.toggleReplaceBar", CommandExposure.None)]
+[CommandIdentity("editor.toggleReplaceBar", CommandExposure.Public)]
 public class SearchReplaceBarToggleCommand<TEditor> : EditorToggleCommand<TEditor>
   where TEditor : IMiniEditor
 {

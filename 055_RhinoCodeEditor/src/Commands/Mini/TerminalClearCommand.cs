@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace RhinoCodeEditor.Commands.Mini;
 
-[CommandIdentity("editor.clearTerminal", CommandExposure.Global)]
+[CommandIdentity("editor.clearTerminal", CommandExposure.Public)]
 public class TerminalClearCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.TerminalClearCommand<TEditor> where TEditor : IMiniEditor
 {
     public TerminalClearCommand()

@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// Global command that moves the browser selector tabs into the status tray; the toggle logic
 /// itself lives in the general-option base class.
 /// </summary>
-[CommandIdentity("editor.toggleCompactBrowser", CommandExposure.Global)]
+[CommandIdentity("editor.toggleCompactBrowser", CommandExposure.Public)]
 public class ToggleCompactBrowserCommand<TEditor> : ToggleGeneralOptionCommand<TEditor> where TEditor : IMiniEditor
 {
     public ToggleCompactBrowserCommand() : base(true)

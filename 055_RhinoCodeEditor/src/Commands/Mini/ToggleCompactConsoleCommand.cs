@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// Global command that moves the console selector tabs into the status tray; the toggle logic
 /// itself lives in the general-option base class.
 /// </summary>
-[CommandIdentity("editor.toggleCompactConsole", CommandExposure.Global)]
+[CommandIdentity("editor.toggleCompactConsole", CommandExposure.Public)]
 public class ToggleCompactConsoleCommand<TEditor> : ToggleGeneralOptionCommand<TEditor> where TEditor : IMiniEditor
 {
     public ToggleCompactConsoleCommand() : base(true)

@@ -10,7 +10,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Toggle compact dashboard command.
 /// </summary>
-[CommandIdentity("editor.toggleCompactDashboard", CommandExposure.None)]
+[CommandIdentity("editor.toggleCompactDashboard", CommandExposure.Public)]
 public class ToggleCompactDashboardCommand<TEditor> : ToggleGeneralOptionCommand<TEditor>
   where TEditor : IMiniEditor
 {

@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Toggle compact script tabs command.
 /// </summary>
-[CommandIdentity("editor.toggleCompactScriptTabs", CommandExposure.None)]
+[CommandIdentity("editor.toggleCompactScriptTabs", CommandExposure.Public)]
 public class ToggleCompactScriptTabsCommand<TEditor> : ToggleGeneralOptionCommand<TEditor>
   where TEditor : IMiniEditor
 {

@@ -10,7 +10,7 @@ namespace RhinoCodeEditor.Commands.Mini;
 /// <summary>
 /// Toggle auxiliary toolbar command.
 /// </summary>
-[CommandIdentity("editor.toggleDashboard", CommandExposure.None)]
+[CommandIdentity("editor.toggleDashboard", CommandExposure.Public)]
 public class ToggleDashboardCommand<TEditor> : ToggleGeneralOptionCommand<TEditor>
   where TEditor : IMiniEditor
 {

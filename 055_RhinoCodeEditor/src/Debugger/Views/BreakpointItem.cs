@@ -1,7 +1,7 @@
 using Eto.Drawing;
 using Rhino.Runtime.Code.Execution.Debugging;
 using RhinoCodeEditor.Components;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 
 namespace RhinoCodeEditor.Debugger.Views
 {

@@ -3,7 +3,6 @@ using RhinoCodeEditor.UI;
 using Eto.Drawing;
 using Eto.Forms;
 
-using Rhino.Runtime.Code.Debugging;
 using Rhino.Runtime.Code.Execution;
 
 using System.Linq.Expressions;

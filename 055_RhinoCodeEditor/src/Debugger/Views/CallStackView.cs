@@ -9,8 +9,7 @@ using Eto.Forms;
 
 using RhinoCodeEditor.Components;
 using RhinoCodeEditor.Controls;
-using RhinoCodeEditor.Debugger.Services;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution;

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Execution.Contracts;
 
 namespace RhinoCodeEditor.Debugger.Views;
 

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Execution.Contracts;
 
 namespace RhinoCodeEditor.Debugger.Views;
 

@@ -1,4 +1,3 @@
-using Rhino.Runtime.Code.Debugging;
 
 namespace RhinoCodeEditor.Debugger.Views
 {

@@ -1,10 +1,8 @@
 using RhinoCodeEditor.UI;
-using RhinoCodeEditor.Util;
 
 using Eto.Drawing;
 using Eto.Forms;
 
-using Rhino.Runtime.Code.Debugging;
 
 using System.Linq.Expressions;
 

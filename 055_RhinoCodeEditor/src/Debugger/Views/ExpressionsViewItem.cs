@@ -5,7 +5,7 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Text;
 using RhinoCodeEditor.Controls;
-using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Themes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -102,7 +102,7 @@ namespace Rhino.Runtime.Code.Serialization {
             {
                 this.Uri = uri;
                 hasPath = true;
-                storeText |= code.StoredStatus == Rhino.Runtime.Code.Storage.StorageStatus.Modified;
+                storeText |= code.StoredStatus == Rhino.Runtime.Code.Storage.StorageStatus.Stored;
             }
 
             global::System.Uri stagePath = code.StageStorage?.Uri;
@@ -110,7 +110,7 @@ namespace Rhino.Runtime.Code.Serialization {
             {
                 StagePath = stagePath;
                 hasPath = true;
-                storeText |= code.StoredStageStatus == Rhino.Runtime.Code.Storage.StageStatus.Modified;
+                storeText |= code.StoredStageStatus == Rhino.Runtime.Code.Storage.StageStatus.Outdated;
             }
 
             // For example, a saved file with no stage location leaves Text unset.
@@ -126,7 +126,7 @@ namespace Rhino.Runtime.Code.Serialization {
             {
                 // Keeps only breakpoints that belong to this code, not every breakpoint on the
                 // shared controls.
-                Breakpoints = Rhino.Runtime.Code.Execution.Debugging.DebugBreakpointExtensions.WhereBreaks(code.DebugControls.Breakpoints, this).ToArray();
+                Breakpoints = code.DebugControls.Breakpoints.WhereBreaks(this).ToArray();
             }
 
             m_readOnly = ((Rhino.Runtime.Code.Text.TextContainer)code.Text).IsReadOnly;

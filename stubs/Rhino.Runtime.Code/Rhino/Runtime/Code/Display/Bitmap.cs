@@ -4,11 +4,14 @@ namespace Rhino.Runtime.Code.Display;
 
 public sealed class Bitmap
 {
-  public Bitmap(int width, int height, byte[] bytes)
+  public static Bitmap Empty { get; } = new Bitmap(Array.Empty<byte>(), 0);
+
+  /// <summary>A bitmap of the given width; the height follows from 4 bytes a pixel.</summary>
+  public Bitmap(byte[] bytes, int width)
   {
-    Width = width;
-    Height = height;
     Bytes = bytes ?? Array.Empty<byte>();
+    Width = width;
+    Height = width > 0 ? Bytes.Length / (4 * width) : 0;
   }
 
   public int Width { get; }

@@ -13,8 +13,10 @@ public class BitmapSet : ImageSet
     Dark = dark;
   }
 
-  public Bitmap Light { get; private set; }
-  public Bitmap Dark { get; private set; }
+  public new Bitmap Light { get; private set; }
+  public new Bitmap Dark { get; private set; }
+
+  protected override object GetImage(bool dark) => dark ? Dark : Light;
 
   public override bool HasImage => Light is not null || Dark is not null;
 }

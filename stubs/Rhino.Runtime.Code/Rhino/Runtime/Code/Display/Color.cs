@@ -1,26 +1,26 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a colour (red, green, blue, alpha).
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a colour (alpha, red, green, blue).
 
 namespace Rhino.Runtime.Code.Display;
 
 public readonly struct Color : IEquatable<Color>
 {
-  public Color(byte r, byte g, byte b, byte a = 255)
+  public Color(byte alpha, byte red, byte green, byte blue)
   {
-    R = r;
-    G = g;
-    B = b;
-    A = a;
+    Alpha = alpha;
+    Red = red;
+    Green = green;
+    Blue = blue;
   }
 
-  public byte R { get; }
-  public byte G { get; }
-  public byte B { get; }
-  public byte A { get; }
+  public byte Alpha { get; }
+  public byte Red { get; }
+  public byte Green { get; }
+  public byte Blue { get; }
 
-  public bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
+  public bool Equals(Color other) => Red == other.Red && Green == other.Green && Blue == other.Blue && Alpha == other.Alpha;
   public override bool Equals(object obj) => obj is Color c && Equals(c);
-  public override int GetHashCode() => (R, G, B, A).GetHashCode();
+  public override int GetHashCode() => (Red, Green, Blue, Alpha).GetHashCode();
   public static bool operator ==(Color a, Color b) => a.Equals(b);
   public static bool operator !=(Color a, Color b) => !a.Equals(b);
-  public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
+  public override string ToString() => $"#{Alpha:X2}{Red:X2}{Green:X2}{Blue:X2}";
 }

@@ -11,6 +11,12 @@ public class ImageSet : ISerializable
 
   public virtual bool HasImage => false;
 
+  /// <summary>The light and dark images (an Svg or a Bitmap, by the kind of set).</summary>
+  public object Light => GetImage(dark: false);
+  public object Dark => GetImage(dark: true);
+
+  protected virtual object GetImage(bool dark) => null;
+
   public virtual void Read(IReader reader) { }
   public virtual void Write(IWriter writer) { }
 }

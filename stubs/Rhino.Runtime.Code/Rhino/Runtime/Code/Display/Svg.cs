@@ -6,14 +6,14 @@ public sealed class Svg : IEquatable<Svg>
 {
   public static Svg Empty { get; } = new Svg(string.Empty);
 
-  public Svg(string text) { Text = text ?? string.Empty; }
+  public Svg(string text) { SvgData = text ?? string.Empty; }
 
-  public string Text { get; }
-  public bool HasImage => Text.Length > 0;
+  public string SvgData { get; }
+  public bool HasImage => SvgData.Length > 0;
 
-  public bool Equals(Svg other) => other is not null && Text == other.Text;
+  public bool Equals(Svg other) => other is not null && SvgData == other.SvgData;
   public override bool Equals(object obj) => Equals(obj as Svg);
-  public override int GetHashCode() => Text.GetHashCode();
+  public override int GetHashCode() => SvgData.GetHashCode();
   public static bool operator ==(Svg a, Svg b) => a is null ? b is null : a.Equals(b);
   public static bool operator !=(Svg a, Svg b) => !(a == b);
 }

@@ -12,8 +12,10 @@ public class SvgSet : ImageSet
     Dark = dark ?? Svg.Empty;
   }
 
-  public Svg Light { get; private set; }
-  public Svg Dark { get; private set; }
+  public new Svg Light { get; private set; }
+  public new Svg Dark { get; private set; }
+
+  protected override object GetImage(bool dark) => dark ? Dark : Light;
 
   public override bool HasImage => Light != Svg.Empty || Dark != Svg.Empty;
 
@@ -25,7 +27,7 @@ public class SvgSet : ImageSet
 
   public override void Write(IWriter writer)
   {
-    writer.WriteString("light", Light.Text);
-    writer.WriteString("dark", Dark.Text);
+    writer.WriteString("light", Light.SvgData);
+    writer.WriteString("dark", Dark.SvgData);
   }
 }

@@ -6,4 +6,7 @@ public interface IEditContext
 {
   /// <summary>The code being edited.</summary>
   Code Code { get; }
+
+  /// <summary>The editor's control, when it is of the type (null otherwise).</summary>
+  TWidget GetWidget<TWidget>() where TWidget : class;
 }

@@ -6,4 +6,7 @@ public enum TextCasing
 {
   Lower,
   Upper,
+  Title,
+  Camel,
+  Snake,
 }

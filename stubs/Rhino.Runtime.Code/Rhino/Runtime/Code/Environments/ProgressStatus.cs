@@ -28,7 +28,7 @@ public sealed class ProgressStatus<T>
   }
 
   public string Message { get; private set; } = string.Empty;
-  public float Progress { get; private set; }
+  public ProgressReport Progress { get; private set; } = new ProgressReport(0f, string.Empty);
   public Exception Error { get; private set; }
 
   /// <summary>The question initialisation waits on (nobody answers it in the stand-in).</summary>
@@ -41,16 +41,16 @@ public sealed class ProgressStatus<T>
 
   public void BeginStep(string message, float progress)
   {
-    lock (m_lock) { m_initializing = true; Message = message; Progress = progress; }
+    lock (m_lock) { m_initializing = true; Message = message; Progress = new ProgressReport(progress, message); }
   }
 
   public void EndInit()
   {
-    lock (m_lock) { m_initializing = false; Query = null; Error = null; Message = string.Empty; Progress = 1; }
+    lock (m_lock) { m_initializing = false; Query = null; Error = null; Message = string.Empty; Progress = ProgressReport.Complete; }
   }
 
   public void EndInit(string message, Exception error)
   {
-    lock (m_lock) { m_initializing = false; Query = null; Error = error; Message = message; Progress = 1; }
+    lock (m_lock) { m_initializing = false; Query = null; Error = error; Message = message; Progress = new ProgressReport(1f, message); }
   }
 }

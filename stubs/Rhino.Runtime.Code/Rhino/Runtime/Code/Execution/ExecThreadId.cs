@@ -10,6 +10,9 @@ public class ExecThreadId : IEquatable<ExecThreadId>
 
   public int Id { get; }
 
+  /// <summary>The name of the thread (none unless the debugger reports one).</summary>
+  public virtual string Name => string.Empty;
+
   public bool Equals(ExecThreadId other) => other is not null && other.Id == Id;
   public override bool Equals(object obj) => Equals(obj as ExecThreadId);
   public override int GetHashCode() => Id;

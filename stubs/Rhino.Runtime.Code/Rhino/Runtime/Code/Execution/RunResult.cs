@@ -32,6 +32,9 @@ public class RunResult
   public bool Failure => m_success == false;
   public bool Skipped => m_success is null;
 
+  /// <summary>The run succeeded or failed (it was not skipped).</summary>
+  public bool HasResult => m_success is not null;
+
   /// <summary>The run failed restoring the code's packages.</summary>
   public bool IsRestoreError { get; }
 

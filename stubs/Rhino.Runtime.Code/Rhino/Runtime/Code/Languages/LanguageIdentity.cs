@@ -1,10 +1,10 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the identity of a language: name, taxonomy and version.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the identity of a language: name, taxonomy and version; a language spec of that taxonomy and version.
 
 namespace Rhino.Runtime.Code.Languages;
 
-public sealed class LanguageIdentity : IEquatable<LanguageIdentity>
+public sealed class LanguageIdentity : LanguageSpec, IEquatable<LanguageIdentity>
 {
-  public LanguageIdentity(string name, string taxon, Version version)
+  public LanguageIdentity(string name, string taxon, Version version) : base(taxon, version?.ToString())
   {
     Name = name;
     Taxon = new LanguageTaxon(taxon);
@@ -12,12 +12,10 @@ public sealed class LanguageIdentity : IEquatable<LanguageIdentity>
   }
 
   public string Name { get; }
-  public LanguageTaxon Taxon { get; }
-  public Version Version { get; }
+  public new LanguageTaxon Taxon { get; }
+  public new Version Version { get; }
 
   public bool Equals(LanguageIdentity other) => other is not null && Taxon.Equals(other.Taxon) && Equals(Version, other.Version);
-  public override bool Equals(object obj) => Equals(obj as LanguageIdentity);
-  public override int GetHashCode() => Taxon.GetHashCode() ^ (Version?.GetHashCode() ?? 0);
   public string GetNameWithVersion() => Version is null ? Name : $"{Name} {Version}";
 
   public override string ToString() => $"{Taxon.Id}@{Version}";

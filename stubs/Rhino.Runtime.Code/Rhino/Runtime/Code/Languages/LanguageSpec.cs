@@ -34,6 +34,14 @@ public class LanguageSpec : IEquatable<LanguageSpec>, IComparable<LanguageSpec>,
   public LanguageTaxonSpec Taxon { get; private set; }
   public LanguageVersionSpec Version { get; private set; }
 
+  /// <summary>Any language of this spec's family, of any version.</summary>
+  public LanguageSpec LanguageFamilySpec => new LanguageSpec($"*.*.{Taxon.Family}");
+
+  /// <summary>Any language of this spec's family with its major version (any version when it has none).</summary>
+  public LanguageSpec LanguageFamilyMajorSpec => new LanguageSpec($"*.*.{Taxon.Family}", Version.Major >= 0 ? $"{Version.Major}.*" : "*");
+
+  /// <summary>The spec a snapshot keeps: this taxonomy with the major and minor version.</summary>
+  public LanguageSpec LanguageSnaphotSpec => new LanguageSpec(Taxon.Id, Version.Major < 0 ? "*" : Version.Minor < 0 ? $"{Version.Major}.*" : $"{Version.Major}.{Version.Minor}.*");
   public void Read(Rhino.Runtime.Code.Serialization.IReader reader)
   {
     reader.TryReadString("taxon", out var taxon);
@@ -113,9 +121,6 @@ public class LanguageSpec : IEquatable<LanguageSpec>, IComparable<LanguageSpec>,
     }
     return true;
   }
-
-  public static implicit operator LanguageSpec(LanguageIdentity identity)
-    => identity is null ? null : new LanguageSpec(identity.Taxon.Id, identity.Version?.ToString());
 
   public static bool operator ==(LanguageSpec a, LanguageSpec b) => a is null ? b is null : a.Equals(b);
   public static bool operator !=(LanguageSpec a, LanguageSpec b) => !(a == b);

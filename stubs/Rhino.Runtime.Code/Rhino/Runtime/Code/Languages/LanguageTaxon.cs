@@ -11,6 +11,9 @@ public sealed class LanguageTaxon : IEquatable<LanguageTaxon>
   /// <summary>The last segment of the id (the language, e.g. "python").</summary>
   public string Family => Id.Split('.').Last();
 
+  /// <summary>A spec of any taxonomy of this family.</summary>
+  public LanguageTaxonSpec OfFamily => new LanguageTaxonSpec(Family);
+
   public bool Equals(LanguageTaxon other) => other is not null && string.Equals(Id, other.Id, StringComparison.OrdinalIgnoreCase);
   public override bool Equals(object obj) => Equals(obj as LanguageTaxon);
   public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(Id);

@@ -22,6 +22,16 @@ public sealed class LanguageTaxonSpec : IEquatable<LanguageTaxonSpec>
   public string Implementation { get; }
   public string Family { get; }
 
+  /// <summary>True when the taxonomy fits this spec, segment by segment ('*' fits any segment).</summary>
+  public bool Matches(LanguageTaxon taxon)
+  {
+    if (taxon is null) return false;
+    var other = new LanguageTaxonSpec(taxon.Id);
+    return Fits(Developer, other.Developer) && Fits(Implementation, other.Implementation) && Fits(Family, other.Family);
+  }
+
+  static bool Fits(string spec, string value) => spec == Any || string.Equals(spec, value, StringComparison.OrdinalIgnoreCase);
+
   public bool Equals(LanguageTaxonSpec other) => other is not null && string.Equals(Id, other.Id, StringComparison.OrdinalIgnoreCase);
   public override bool Equals(object obj) => Equals(obj as LanguageTaxonSpec);
   public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(Id);

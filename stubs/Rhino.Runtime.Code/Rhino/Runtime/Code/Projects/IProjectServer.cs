@@ -5,6 +5,8 @@ namespace Rhino.Runtime.Code.Projects;
 
 public interface IProjectServer
 {
+  ProjectServerIdentity Id { get; }
+
   /// <summary>The files the server reads projects from (e.g. "*.rhproj").</summary>
   IEnumerable<IStorageFilter> StorageFilters { get; }
 

@@ -17,7 +17,28 @@ public interface IReader : IDisposable
   Guid ReadGuid(string name);
   int ReadInt32(string name);
   bool TryRead<T>(string name, out T value) where T : ISerializable;
+
+  /// <summary>Reads the named object into <paramref name=value/>; false when it is missing.</summary>
+  bool TryRead<T>(string name, T value) where T : ISerializable;
+
+  /// <summary>The named object; throws when it is missing.</summary>
+  T Read<T>(string name) where T : ISerializable;
+
+  /// <summary>The whole value as a string; throws when it is not one.</summary>
+  string ReadString();
+
+  /// <summary>The named string; throws when it is missing.</summary>
+  string ReadString(string name);
+
+  /// <summary>The named date and time; throws when it is missing.</summary>
+  DateTime ReadDateTime(string name);
+
+  /// <summary>Reads the whole value as an array of objects.</summary>
+  bool TryReadArray<T>(out T[] values) where T : ISerializable;
   bool TryReadArray<T>(string name, out T[] values) where T : ISerializable;
+
+  /// <summary>The named array of objects; throws when it is missing.</summary>
+  T[] ReadArray<T>(string name) where T : ISerializable;
   IReader GetReader(string name);
   bool TryGetReader(string name, out IReader reader);
 

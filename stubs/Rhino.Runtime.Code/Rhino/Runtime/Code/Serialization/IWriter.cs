@@ -15,7 +15,13 @@ public interface IWriter : IDisposable
   void WriteDateTime(string name, DateTime value);
   void Write<T>(string name, T value) where T : ISerializable;
   void WriteArray<T>(string name, IEnumerable<T> values) where T : ISerializable;
+
+  /// <summary>Writes the whole value as an array of objects.</summary>
+  void WriteArray<T>(IEnumerable<T> values) where T : ISerializable;
   void WriteElement(string name, Element element);
+
+  /// <summary>A writer of the values of the named object, which is closed when the writer is disposed.</summary>
+  IWriter GetWriter(string name);
 
   /// <summary>Writes the values of kept elements into the object.</summary>
   IElementWriter ToElement();

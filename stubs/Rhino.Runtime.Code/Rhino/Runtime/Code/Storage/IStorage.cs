@@ -30,5 +30,8 @@ public interface IStorage
   IEnumerable<StorageState> States { get; }
 
   StorageState Load();
+
+  /// <summary>When the storage was last written (UTC); default when it never was.</summary>
+  DateTime GetLastWrite();
   void Store(StorageData data);
 }

@@ -6,7 +6,4 @@ namespace Rhino.Runtime.Code.Storage;
 public class StageStorage : FileStorage
 {
   public StageStorage(Uri uri) : base(uri.LocalPath) { }
-
-  /// <summary>When the stage file was last written (UTC); default when it does not exist.</summary>
-  public DateTime GetLastWrite() => Exists ? File.GetLastWriteTimeUtc(Uri.LocalPath) : default;
 }

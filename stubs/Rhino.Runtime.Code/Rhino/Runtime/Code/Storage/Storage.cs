@@ -6,6 +6,7 @@ public class Storage : IStorage
 {
   readonly ICode m_code;
   byte[] m_data;
+  DateTime m_lastWrite;
 
   public Storage(ICode code, Uri uri)
   {
@@ -29,6 +30,9 @@ public class Storage : IStorage
   public bool IsExpired => false;
   public IEnumerable<StorageState> States => m_states.ToArray();
 
+  /// <summary>When data was last stored (UTC); default when none was.</summary>
+  public DateTime GetLastWrite() => m_lastWrite;
+
   /// <summary>The data last stored, or else the code's text.</summary>
   public StorageState Load()
   {
@@ -41,6 +45,7 @@ public class Storage : IStorage
   public void Store(StorageData data)
   {
     m_data = data.Bytes;
+    m_lastWrite = DateTime.UtcNow;
     m_states.Add(new StorageState(Uri, m_data));
     Stored?.Invoke(this);
     if (Events && EventsFilter.HasFlag(StorageEventFilter.Modified)) Changed?.Invoke(this, new StorageChangedEventArgs(Uri));

@@ -18,6 +18,11 @@ public class StorageEntry : ICode, ISerializable
     LanguageSpec = spec ?? LanguageSpec.Any;
   }
 
+  public StorageEntry(LanguageSpec spec, Uri uri, string title) : this(spec, uri)
+  {
+    Title = title ?? Title;
+  }
+
   /// <summary>An entry of <paramref name="code"/> (same id, title, language and text).</summary>
   public StorageEntry(ICode code) : this(code.LanguageSpec, code.Uri)
   {
@@ -46,14 +51,31 @@ public class StorageEntry : ICode, ISerializable
 
   bool IsFile => Uri is not null && Uri.IsAbsoluteUri && Uri.IsFile;
 
-  /// <summary>Reads the text of the file at <see cref="Uri"/>; false when there is no such file.</summary>
-  public virtual async Task<bool> TryReadAsync()
+  /// <summary>True once the text was read.</summary>
+  protected bool m_read;
+
+  /// <summary>Reads the text of the file at <see cref="Uri"/> (nothing when there is no such file).</summary>
+  public virtual async Task ReadAsync()
   {
     if (!IsFile || !File.Exists(Uri.LocalPath))
-      return false;
+      return;
     using var reader = new StreamReader(Uri.LocalPath);
     m_text = await reader.ReadToEndAsync().ConfigureAwait(false);
-    return true;
+    m_read = true;
+  }
+
+  /// <summary>Reads the text (see <see cref="ReadAsync"/>); false when it was not read.</summary>
+  public virtual async Task<bool> TryReadAsync()
+  {
+    try
+    {
+      await ReadAsync().ConfigureAwait(false);
+      return m_read;
+    }
+    catch (IOException)
+    {
+      return false;
+    }
   }
 
   protected void ReadLanguageSpec(IReader reader, string name)

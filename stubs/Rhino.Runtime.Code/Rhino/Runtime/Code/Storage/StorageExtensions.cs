@@ -7,6 +7,14 @@ public static class StorageExtensions
 {
   public static Uri EmptyUri { get; } = new Uri("memory:///");
 
+  /// <summary>The text of stored bytes (UTF-8, with or without a byte order mark).</summary>
+  public static string GetCharacters(this byte[] bytes)
+  {
+    if (bytes is null || bytes.Length == 0) return string.Empty;
+    using var reader = new StreamReader(new MemoryStream(bytes), Encoding.UTF8, detectEncodingFromByteOrderMarks: true);
+    return reader.ReadToEnd();
+  }
+
   /// <summary>The storage of a file uri.</summary>
   public static IStorage GetStorage(this Uri uri)
   {
@@ -24,7 +32,7 @@ public static class StorageExtensions
   }
 
   /// <summary>A uri of <paramref name="kind"/> from a path or uri string; relative uris resolve against <paramref name="baseUri"/> when given; null when the string is neither.</summary>
-  public static Uri ToUri(this string path, UriKind kind, Uri baseUri)
+  public static Uri ToUri(this string path, UriKind kind, Uri baseUri = null)
   {
     if (path.ToUri() is { } absolute) return absolute;
     if (kind == UriKind.Absolute || !Uri.TryCreate(path, UriKind.Relative, out var relative)) return null;

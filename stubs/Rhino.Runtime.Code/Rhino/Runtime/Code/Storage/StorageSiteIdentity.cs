@@ -11,6 +11,9 @@ public sealed class StorageSiteIdentity : IEquatable<StorageSiteIdentity>, ISeri
 
   public string Id { get; private set; } = string.Empty;
 
+  /// <summary>The name shown for the site (its id).</summary>
+  public string Name => Id;
+
   public bool Equals(StorageSiteIdentity other) => other is not null && Id == other.Id;
   public override bool Equals(object obj) => Equals(obj as StorageSiteIdentity);
   public override int GetHashCode() => Id.GetHashCode();

@@ -5,4 +5,7 @@ namespace Rhino.Runtime.Code.Storage;
 public class StorageSiteTheme
 {
   public static StorageSiteTheme Empty { get; } = new StorageSiteTheme();
+
+  /// <summary>Light or dark look.</summary>
+  public Rhino.Runtime.Code.Display.Appearance Appearance { get; set; }
 }

@@ -7,7 +7,7 @@ public static class TextExtensions
   static readonly string[] s_newLines = { "\r\n", "\n", "\r" };
 
   /// <summary>The lines of the text, trimmed when <paramref name="trim"/>.</summary>
-  public static string[] ToLines(this string text, bool trim)
+  public static string[] ToLines(this string text, bool trim = false)
     => text.ToLinesLazy(trim, trim).ToArray();
 
   /// <summary>The first line of the text (all of it when it has one line).</summary>

@@ -68,6 +68,29 @@ public sealed class JsonStreamReader : IReader
     return true;
   }
 
+  public bool TryRead<T>(string name, T value) where T : ISerializable
+  {
+    if (value is null || !TryGet(name, JsonValueKind.Object, out var e)) return false;
+    value.Read(new JsonStreamReader(e));
+    return true;
+  }
+
+  public T Read<T>(string name) where T : ISerializable => TryRead(name, out T value) ? value : throw new KeyNotFoundException(name);
+
+  public T[] ReadArray<T>(string name) where T : ISerializable => TryReadArray(name, out T[] values) ? values : throw new KeyNotFoundException(name);
+
+  public string ReadString(string name) => TryReadString(name, out var value) ? value : throw new KeyNotFoundException(name);
+
+  public DateTime ReadDateTime(string name) => TryReadDateTime(name, out var value) ? value : throw new KeyNotFoundException(name);
+
+  public bool TryReadArray<T>(out T[] values) where T : ISerializable
+  {
+    using var reader = ToArray<T>();
+    return reader.TryReadArray(out values);
+  }
+
+  public string ReadString() => m_element.ValueKind == JsonValueKind.String ? m_element.GetString() : throw new InvalidOperationException("Value is not a String");
+
   public bool TryReadArray<T>(string name, out T[] values) where T : ISerializable
   {
     values = TryGet(name, JsonValueKind.Array, out var e) ? e.EnumerateArray().Select(Create<T>).ToArray() : null;

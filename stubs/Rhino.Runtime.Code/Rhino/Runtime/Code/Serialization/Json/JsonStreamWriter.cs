@@ -12,7 +12,18 @@ public sealed class JsonStreamWriter : IWriter
   readonly bool m_ownsDocument;
   bool m_rootStarted;
 
+  // A writer of a named object (made with GetWriter) closes that object when disposed.
+  readonly bool m_endObject;
+
   public JsonStreamWriter(Utf8JsonWriter writer) { m_writer = writer; }
+
+  JsonStreamWriter(Utf8JsonWriter writer, bool endObject) { m_writer = writer; m_endObject = endObject; }
+
+  public IWriter GetWriter(string name)
+  {
+    Named.WriteStartObject(name);
+    return new JsonStreamWriter(m_writer, endObject: true);
+  }
 
   public JsonStreamWriter(Stream stream, JsonWriterOptions options)
   {
@@ -46,6 +57,7 @@ public sealed class JsonStreamWriter : IWriter
 
   public void Dispose()
   {
+    if (m_endObject) m_writer.WriteEndObject();
     if (!m_ownsDocument) return;
     if (m_rootStarted && m_writer.CurrentDepth > 0) m_writer.WriteEndObject();
     m_writer.Flush();
@@ -127,6 +139,12 @@ public sealed class JsonStreamWriter : IWriter
     }
 
     public void Dispose() { }
+  }
+
+  public void WriteArray<T>(IEnumerable<T> values) where T : ISerializable
+  {
+    using var writer = ToArray<T>();
+    writer.WriteArray(values.ToArray());
   }
 
   public void WriteArray<T>(string name, IEnumerable<T> values) where T : ISerializable

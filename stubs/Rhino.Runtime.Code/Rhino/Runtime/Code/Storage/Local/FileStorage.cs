@@ -28,6 +28,9 @@ public class FileStorage : IStorage
   public bool IsExpired => Exists && m_states.Count > 0 && File.GetLastWriteTimeUtc(m_path) != m_lastWrite;
   public IEnumerable<StorageState> States => m_states.ToArray();
 
+  /// <summary>When the file was last written (UTC); default when it does not exist.</summary>
+  public DateTime GetLastWrite() => Exists ? File.GetLastWriteTimeUtc(m_path) : default;
+
   public StorageState Load()
   {
     var state = new StorageState(Uri, File.Exists(m_path) ? File.ReadAllBytes(m_path) : Array.Empty<byte>());

@@ -1,0 +1,10 @@
+namespace RhinoCodeEditor.Aspects
+{
+  /// <summary>
+  /// Menu bar view-model of the main editor.
+  /// </summary>
+  public interface IMainMenuBar
+    : IEditorMenuBar<IMainCommands>
+  {
+  }
+}

@@ -1,0 +1,10 @@
+namespace RhinoCodeEditor.Aspects
+{
+  /// <summary>
+  /// Examples view-model of the mini editor.
+  /// </summary>
+  public interface IMiniExamples
+    : IEditorExamples
+  {
+  }
+}

@@ -1,0 +1,13 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Eto.Forms;
+
+namespace Rhino.Runtime.Code.Editor.Commands;
+
+/// <summary>
+/// A command that runs with the window it was invoked from as its parent.
+/// </summary>
+public interface IWindowCommand
+{
+    Task Execute(Window parent, CancellationToken token);
+}
