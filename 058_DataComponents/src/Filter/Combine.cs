@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Globbing;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
@@ -22,7 +21,7 @@ namespace DataComponents.Filter
   public sealed class Combine : Component
   {
     public Combine()
-    : base(new Nomen("Combine", "Replace the null values in the first list with the parallel values of following lists. This component functions as the inverse of the Sift component. The Sift and Combine components are the preferred tools for conditional logic in Grasshopper.", "Data", "Filter", 1, Rank.RefineAdded))
+    : base(new Nomen("Combine", "Replace the null values in the first list with the parallel values of following lists. This component functions as the inverse of the Sift component. The Sift and Combine components are the preferred tools for conditional logic in Grasshopper.", "Data", "Filter", 1, Rank.Normal))
     { }
 
 
@@ -37,16 +36,16 @@ namespace DataComponents.Filter
       // second list.
       var tmpList1 = new object[] { "Apricot", "Banana", null, null, "Kumquat", "Lime" };
       var tmpList2 = new object[] { null, null, "Lemon", "Orange", "Pear", "Eggplant" };
-      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List)
+      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig)
             .Set(tmpList1);
-      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List)
+      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig)
             .Set(tmpList2);
     }
 
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Combined List", "Li", "List with inserted non-null values.", Access.List);
+      outputs.AddGeneric("Combined List", "Li", "List with inserted non-null values.", Access.Twig);
     }
 
 
@@ -69,7 +68,7 @@ namespace DataComponents.Filter
 
 
     public override void DoCreateParameter(Side side, int index, ActionList undo)
-    { Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.List), index, undo); }
+    { Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Twig), index, undo); }
 
 
     /// <summary>
@@ -121,7 +120,7 @@ namespace DataComponents.Filter
 
       // There are null slots - try to fix.
       // -------------------------------------------
-      var tmpOutput = twigs[0].ToPearArray(ToArrayMethod.IncludeNulls);
+      var tmpOutput = twigs[0].ToPearArray(ToArrayMethod.Always);
       for (int i = 0; i < tmpOutput.Length; ++i)
       {
         if (tmpOutput[i] == null)

@@ -4,9 +4,7 @@ using System.Linq;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Globbing;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Data.Meta.Swatches;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -33,25 +31,25 @@ namespace DataComponents.Filter
     : base(reader)
     {
       // Done after load as well, so Start is optional even when the component is read from a file.
-      Parameters.Input(2).Requirement = Requirement.Optional;
+      Parameters.Input(2).Requirement = Requirement.MayBeMissing;
     }
 
 
     protected override void AddInputs(InputAdder inputs)
     {
       var tmpList1 = new object[] { "Apricot", "Banana", "Cherry", "Dewberry", "EggPlant" };
-      inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.List)
+      inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.Twig)
             .Set(tmpList1);
 
       inputs.AddInteger("Frequency", "Fq", "Culling frequency. From a given starting point, every Nth item will be culled.", new UiInteger(2, 2, 100), Access.Item);
-      inputs.AddIndex("Start", "St", "Index of first item to cull. If no start is given, culling begins at the last item of the first cycle, so every Nth item is culled.", Access.Item, Requirement.Optional);
+      inputs.AddIndex("Start", "St", "Index of first item to cull. If no start is given, culling begins at the last item of the first cycle, so every Nth item is culled.", Access.Item, Requirement.MayBeMissing);
     }
 
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.List);
-      outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.List);
+      outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.Twig);
+      outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.Twig);
     }
 
 
@@ -110,7 +108,7 @@ namespace DataComponents.Filter
 
 
       // Return results.
-      access.SetTwig(0, list.RemovePattern(cullingPattern));
+      access.SetTwig(0, list.RemovePattern(cullingPattern, RemovalMethod.RemoveWhenTrue));
       access.SetTwig(1, cullingPattern);
     }
   }

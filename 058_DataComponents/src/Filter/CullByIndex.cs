@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Globbing;
 using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -23,7 +22,7 @@ namespace DataComponents.Filter
   public sealed class CullByIndex : Component
   {
     public CullByIndex()
-    : base(new Nomen("Cull By Index", "Remove all specified items from a list.", "Data", "Filter", 10, Rank.DuplicatesOutput))
+    : base(new Nomen("Cull By Index", "Remove all specified items from a list.", "Data", "Filter", 10, Rank.Normal))
     { }
 
 
@@ -35,19 +34,19 @@ namespace DataComponents.Filter
     protected override void AddInputs(InputAdder inputs)
     {
       var tmpList1 = new object[] { "Apricot", "Banana", "Cherry", "Dewberry" };
-      inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.List)
+      inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.Twig)
             .Set(tmpList1);
 
       var tmpList2 = new int[] { 0 };
-      inputs.AddIndex("Indices", "Ix", "Indices of the items to be culled.", Access.List)
+      inputs.AddIndex("Indices", "Ix", "Indices of the items to be culled.", Access.Twig)
             .Set(tmpList2);
     }
 
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.List);
-      outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.List);
+      outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.Twig);
+      outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.Twig);
     }
 
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Globbing;
 using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -22,7 +21,7 @@ namespace DataComponents.Filter
   public sealed class CullByPattern : Component
   {
     public CullByPattern()
-    : base(new Nomen("Cull By Pattern", "Remove all indicated items from a list.", "Data", "Filter", 10, Rank.DuplicatesOutput))
+    : base(new Nomen("Cull By Pattern", "Remove all indicated items from a list.", "Data", "Filter", 10, Rank.Normal))
     { }
 
 
@@ -34,19 +33,19 @@ namespace DataComponents.Filter
     protected override void AddInputs(InputAdder inputs)
     {
       var tmpList = new object[] { "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant" };
-      inputs.AddGeneric("List", "Li", "List whose values to cull.", Access.List)
+      inputs.AddGeneric("List", "Li", "List whose values to cull.", Access.Twig)
             .Set(tmpList);
 
       // With the default pattern of false then true, every second item is culled.
       var tmpFlags = new bool[] { false, true };
-      inputs.AddBoolean("Pattern", "Pt", "Culling pattern. Items paired up with the value `false` in the pattern are retained, while those paired up with the value `true` are culled.", Access.List)
+      inputs.AddBoolean("Pattern", "Pt", "Culling pattern. Items paired up with the value `false` in the pattern are retained, while those paired up with the value `true` are culled.", Access.Twig)
             .Set(tmpFlags);
     }
 
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.List);
+      outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.Twig);
       outputs.AddInteger("Count", "Ct", "Number of removed items.", Access.Item);
     }
 
@@ -94,7 +93,7 @@ namespace DataComponents.Filter
       else
       {
         // Just cull items.
-        var culled = data.RemovePattern(tmpPattern);
+        var culled = data.RemovePattern(tmpPattern, RemovalMethod.RemoveWhenTrue);
         access.SetTwig(0, culled);
         // The count comes from the length difference, so it holds however RemovePattern repeats
         // the pattern.

@@ -23,7 +23,7 @@ public sealed class CullByProbability : Component {
                                               "Data",
                                               "Filter",
                                               11,
-                                              Rank.Tertiary)) { }
+                                              Rank.Obscure)) { }
 
   /// <inheritdoc/>
   public CullByProbability(IReader reader) : base(reader) { }
@@ -31,15 +31,15 @@ public sealed class CullByProbability : Component {
   /// <inheritdoc/>
   protected override void AddInputs(InputAdder inputs) {
     // The default list holds the integers 1 through 100, boxed so the generic input accepts them.
-    inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.List).Set(1.ArrayTo(100).Convert(i => (object)i));
+    inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.Twig).Set(1.ArrayTo(100).Convert(i => (object)i));
     inputs.AddFunction("Probability", "Pr", "Probability function between zero (definitely keep) and one (definitely cull). The function is evaluated at the list's indices to yield per-item probabilities.", Access.Item).Set(0.5);
     inputs.AddRandom("Random engine used for culling.");
   }
 
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.List);
-    outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.List);
+    outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.Twig);
+    outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.Twig);
   }
 
   /// <inheritdoc/>
@@ -80,7 +80,7 @@ public sealed class CullByProbability : Component {
       cull[i] = probability > randoms[i];
     }
 
-    access.SetTwig(0, twigIn.RemovePattern(cull));
+    access.SetTwig(0, twigIn.RemovePattern(cull, RemovalMethod.RemoveWhenTrue));
     access.SetTwig(1, cull);
   }
 }

@@ -16,7 +16,7 @@ namespace DataComponents.Filter;
 [Author("ObleDor")]
 public sealed class CullBySites : Component {
   /// <inheritdoc />
-  public CullBySites() : base(new Nomen("Cull By Sites", "Remove a specific set of items from a tree.", "Data", "Filter", 10, Rank.Tertiary)) { }
+  public CullBySites() : base(new Nomen("Cull By Sites", "Remove a specific set of items from a tree.", "Data", "Filter", 10, Rank.Obscure)) { }
 
   /// <inheritdoc />
   public CullBySites(IReader reader) : base(reader) { }
@@ -32,7 +32,7 @@ public sealed class CullBySites : Component {
     inputs.AddGeneric("Tree", "Tr", "Tree whose items to cull.", Access.Tree);
     inputs[0].PersistentDataWeak = tree;
 
-    inputs.AddSite("Sites", "St", "Sites of tree items to be removed.", Access.List)
+    inputs.AddSite("Sites", "St", "Sites of tree items to be removed.", Access.Twig)
           .Set(new Site(Path.Zero, 0));
   }
 

@@ -15,21 +15,21 @@ namespace DataComponents.Filter;
 [Author("ObleDor")]
 public sealed class CullByValue : Component {
   /// <inheritdoc/>
-  public CullByValue() : base(new Nomen("Cull By Value", "Remove all items which are equal to one or more filter values.", "Data", "Filter", 10, Rank.Tertiary)) { }
+  public CullByValue() : base(new Nomen("Cull By Value", "Remove all items which are equal to one or more filter values.", "Data", "Filter", 10, Rank.Obscure)) { }
 
   /// <inheritdoc/>
   public CullByValue(IReader reader) : base(reader) { }
 
   /// <inheritdoc/>
   protected override void AddInputs(InputAdder inputs) {
-    inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.List).Set("Apricot", "Banana", "Cherry", "Dewberry", "EggPlant");
-    inputs.AddGeneric("Filter Values", "Fv", "Values to remove from the list.", Access.List).Set("Cherry", "Dewberry");
+    inputs.AddGeneric("List", "Li", "List whose items to cull.", Access.Twig).Set("Apricot", "Banana", "Cherry", "Dewberry", "EggPlant");
+    inputs.AddGeneric("Filter Values", "Fv", "Values to remove from the list.", Access.Twig).Set("Cherry", "Dewberry");
   }
 
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.List);
-    outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.List);
+    outputs.AddGeneric("Culled List", "Li", "List without the culled items.", Access.Twig);
+    outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.Twig);
   }
 
   /// <inheritdoc/>
@@ -100,7 +100,7 @@ public sealed class CullByValue : Component {
       }
     }
 
-    access.SetTwig(0, twigMain.RemovePattern(cullPattern));
+    access.SetTwig(0, twigMain.RemovePattern(cullPattern, RemovalMethod.RemoveWhenTrue));
     access.SetTwig(1, cullPattern);
   }
 }

@@ -14,7 +14,7 @@ namespace DataComponents.Filter;
 [Author("ObleDor")]
 public sealed class CullNulls : Component {
   /// <inheritdoc/>
-  public CullNulls() : base(new Nomen("Cull Nulls", "Remove all null values from a list.", "Data", "Filter", 10, Rank.Tertiary)) { }
+  public CullNulls() : base(new Nomen("Cull Nulls", "Remove all null values from a list.", "Data", "Filter", 10, Rank.Obscure)) { }
 
   /// <inheritdoc/>
   public CullNulls(IReader reader) : base(reader) { }
@@ -22,14 +22,14 @@ public sealed class CullNulls : Component {
   /// <inheritdoc/>
   protected override void AddInputs(InputAdder inputs) {
     // The default list mixes nulls with strings so the effect is visible.
-    inputs.AddGeneric("List", "Li", "List whose null values to remove.", Access.List)
+    inputs.AddGeneric("List", "Li", "List whose null values to remove.", Access.Twig)
           .Set("Pear", null!, null!, "Kumquat", null!, "Orange");
   }
 
   /// <inheritdoc/>
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddGeneric("Culled List", "Li", "List without null values.", Access.List);
-    outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.List);
+    outputs.AddGeneric("Culled List", "Li", "List without null values.", Access.Twig);
+    outputs.AddBoolean("Culling Pattern", "Cp", "The applied culling pattern.", Access.Twig);
   }
 
   /// <inheritdoc />
@@ -37,6 +37,6 @@ public sealed class CullNulls : Component {
     access.GetITwig(0, out var twig);
     access.SetTwig(0, twig.RemoveNulls());
     // Presumably this marks the null positions, which are the positions that were removed.
-    access.SetTwig(1, twig.ToNullArray());
+    access.SetTwig(1, twig.ToNullArray(ToArrayMethod.Always));
   }
 }

@@ -28,7 +28,7 @@ public sealed class Dispatch : Component {
   private bool _retainTopology;
 
   /// <inheritdoc />
-  public Dispatch() : base(new Nomen("Dispatch", "Dispatch values to one of two outputs based on a boolean pattern.", "Data", "Filter", 1, Rank.Tertiary)) {
+  public Dispatch() : base(new Nomen("Dispatch", "Dispatch values to one of two outputs based on a boolean pattern.", "Data", "Filter", 1, Rank.Obscure)) {
     // Both constructors read the stored flag, so a loaded component keeps its topology mode.
     _retainTopology = CustomValues.Get("RetainTopology", false);
   }
@@ -40,14 +40,14 @@ public sealed class Dispatch : Component {
 
   /// <inheritdoc />
   protected override void AddInputs(InputAdder inputs) {
-    inputs.AddGeneric("Items", "It", "Items to dispatch.", Access.List).Set("Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Lemon", "Lime");
-    inputs.AddBoolean("Pattern", "Pt", "Dispatching pattern to apply.", Access.List).Set(true, false);
+    inputs.AddGeneric("Items", "It", "Items to dispatch.", Access.Twig).Set("Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Lemon", "Lime");
+    inputs.AddBoolean("Pattern", "Pt", "Dispatching pattern to apply.", Access.Twig).Set(true, false);
   }
 
   /// <inheritdoc />
   protected override void AddOutputs(OutputAdder outputs) {
-    outputs.AddGeneric("True", "A", "Destination output for all items matched up with a `true` pattern value.", Access.List);
-    outputs.AddGeneric("False", "B", "Destination output for all items matched up with a `false` pattern value.", Access.List);
+    outputs.AddGeneric("True", "A", "Destination output for all items matched up with a `true` pattern value.", Access.Twig);
+    outputs.AddGeneric("False", "B", "Destination output for all items matched up with a `false` pattern value.", Access.Twig);
   }
 
   /// <summary>
@@ -87,7 +87,7 @@ public sealed class Dispatch : Component {
           }
           // The undo record is added before the property changes so it can restore the previous
           // value.
-          AddUndoRecord(new VerbNoun("Break", "Topology"), new PropertyAction(this, nameof(RetainTopology), Effects.Solution, true));
+          AddUndoRecord(new VerbNoun("Break", "Topology"), new PropertyAction(this, nameof(RetainTopology), Effects.ExpireSolution, true));
           RetainTopology = false;
           Expire();
           Document?.Solution.Start();
@@ -98,7 +98,7 @@ public sealed class Dispatch : Component {
           if (RetainTopology) {
             return;
           }
-          AddUndoRecord(new VerbNoun("Retain", "Topology"), new PropertyAction(this, nameof(RetainTopology), Effects.Solution, true));
+          AddUndoRecord(new VerbNoun("Retain", "Topology"), new PropertyAction(this, nameof(RetainTopology), Effects.ExpireSolution, true));
           RetainTopology = true;
           Expire();
           Document?.Solution.Start();

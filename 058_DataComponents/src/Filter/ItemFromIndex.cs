@@ -28,14 +28,14 @@ public sealed class ItemFromIndex : Component {
   public ItemFromIndex() : base(new Nomen("Item From Index",
                                           "Find an item in a list, based on its index.",
                                           "Data",
-                                          "Filter", 0, Rank.Quaternary)) { }
+                                          "Filter", 0, Rank.Obscure)) { }
 
   /// <inheritdoc/>
   public ItemFromIndex(IReader reader) : base(reader) { }
 
   /// <inheritdoc/>
   protected override void AddInputs(InputAdder inputs) {
-    inputs.AddGeneric("List", "Li", "List of items.", Access.List).Set("Apricot", "Banana", "Cherry", "Dewberry");
+    inputs.AddGeneric("List", "Li", "List of items.", Access.Twig).Set("Apricot", "Banana", "Cherry", "Dewberry");
     inputs.AddIndex("Index", "Ix", "Index of the item to be retrieved.", Access.Item).Set(0);
   }
   

@@ -29,7 +29,7 @@ public sealed class ItemFromIndexObsolete : Component {
 
   /// <inheritdoc/>
   protected override void AddInputs(InputAdder inputs) {
-    inputs.AddGeneric("List", "Li", "List of items.", Access.List)
+    inputs.AddGeneric("List", "Li", "List of items.", Access.Twig)
           .Set("Apricot", "Banana", "Cherry", "Dewberry");
     inputs.AddIndex("Index", "Ix", "Index of the item to be retrieved.", Access.Item).Set(0);
   }

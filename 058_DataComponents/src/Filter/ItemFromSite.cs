@@ -19,7 +19,7 @@ public sealed class ItemFromSite : Component {
                                          "Data",
                                          "Filter",
                                          0,
-                                         Rank.Tertiary)) { }
+                                         Rank.Obscure)) { }
 
   /// <inheritdoc/>
   public ItemFromSite(IReader reader) : base(reader) { }

@@ -5,11 +5,11 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using static Grasshopper2.Maths;
+using Grasshopper2.Parameters.Special;
 
 namespace DataComponents.Filter
 {
@@ -41,7 +41,7 @@ namespace DataComponents.Filter
 		protected override void AddInputs
 		  (InputAdder inputs)
 		{
-			inputs.AddGeneric   ( "List",  "Li", "List of value and meta pairs.",     Access.List, Requirement.MustExist );
+			inputs.AddGeneric   ( "List",  "Li", "List of value and meta pairs.",     Access.Twig, Requirement.MustExist );
 			inputs.AddIndex     ( "Index", "Ix", "Index of item whose meta data to retrieve.", Access.Item, Requirement.MustExist ).Set(0);
 
 			// Each default item pairs a fruit name with a comment record taken from the named

@@ -5,7 +5,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Random;
 using GrasshopperIO;
@@ -40,7 +39,7 @@ namespace DataComponents.Filter
 		protected override void AddInputs
 		  (InputAdder inputs)
 		{
-			inputs.AddGeneric(  "List",   "Li", "List whose items to cull.",            Access.List, Requirement.MustExist ).Set(1.ArrayTo(100).Convert(i => (object)i));
+			inputs.AddGeneric(  "List",   "Li", "List whose items to cull.",            Access.Twig, Requirement.MustExist ).Set(1.ArrayTo(100).Convert(i => (object)i));
 			inputs.AddInteger(  "Remove", "Rm", "Optional number of items to remove. If unspecified, the `Retain` input must be set.",   Access.Item, Requirement.MayBeMissing );
 			inputs.AddInteger(  "Retain", "Rt", "Optional number of items to retain. If unspecified, the `Remove` input must be set.", Access.Item, Requirement.MayBeMissing );
 			inputs.AddRandom("Random engine used for removal.");
@@ -52,8 +51,8 @@ namespace DataComponents.Filter
 		protected override void AddOutputs
 		  (OutputAdder outputs)
 		{
-			outputs.AddGeneric   ( "Culled List", "Li", "List without the culled items.", Access.List );
-			outputs.AddBoolean( "Culling Pattern",   "Cp", "The applied culling pattern.", Access.List );
+			outputs.AddGeneric   ( "Culled List", "Li", "List without the culled items.", Access.Twig );
+			outputs.AddBoolean( "Culling Pattern",   "Cp", "The applied culling pattern.", Access.Twig );
 		}
 		#endregion
 
@@ -121,7 +120,7 @@ namespace DataComponents.Filter
 			// random keys, so a fixed number of items is removed at random positions. The same
 			// mask is output as the culling pattern.
 			System.Array.Sort(engine.CreateInstance().CreateDoubleArray(mask.Length), mask);
-			access.SetTwig(0, input.RemovePattern(mask));
+			access.SetTwig(0, input.RemovePattern(mask, RemovalMethod.RemoveWhenTrue));
 			access.SetTwig(1, mask);
 		}
 		#endregion

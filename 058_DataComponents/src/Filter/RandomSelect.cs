@@ -5,7 +5,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Random;
 using GrasshopperIO;
@@ -40,7 +39,7 @@ namespace DataComponents.Filter
 		protected override void AddInputs
 		  (InputAdder inputs)
 		{
-			inputs.AddGeneric ( "List",  "Li", "List of items to select from.", Access.List, Requirement.MustExist ).Set(1.ArrayTo(6).Convert(i => (object)i));
+			inputs.AddGeneric ( "List",  "Li", "List of items to select from.", Access.Twig, Requirement.MustExist ).Set(1.ArrayTo(6).Convert(i => (object)i));
 			inputs.AddInteger ( "Count", "Cn", "Number of items to select.",    new UiInteger(10, 1, 1000), Access.Item, Requirement.MustExist );
 			inputs.AddRandom("Random engine used for selection.");
 		}
@@ -51,8 +50,8 @@ namespace DataComponents.Filter
 		protected override void AddOutputs
 		  (OutputAdder outputs)
 		{
-			outputs.AddGeneric   ( "Selected Items",   "Li", "List of randomly selected items.",    Access.List );
-			outputs.AddInteger( "Selected Indices", "Ix", "Indices of randomly selected items.", Access.List );
+			outputs.AddGeneric   ( "Selected Items",   "Li", "List of randomly selected items.",    Access.Twig );
+			outputs.AddInteger( "Selected Indices", "Ix", "Indices of randomly selected items.", Access.Twig );
 		}
 		#endregion
 

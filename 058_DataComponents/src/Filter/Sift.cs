@@ -3,7 +3,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -40,10 +39,10 @@ namespace DataComponents.Filter
 		protected override void AddInputs
 		  (InputAdder inputs)
 		{
-			inputs.AddGeneric ( "List",    "Li", "List to sift.", Access.List, Requirement.MustExist ).Set(new object[]{ "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Lemon", "Lime" });
+			inputs.AddGeneric ( "List",    "Li", "List to sift.", Access.Twig, Requirement.MustExist ).Set(new object[]{ "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Lemon", "Lime" });
 			// The default pattern sends the first two items to output 0 and the next two to output
 			// 1, and then repeats.
-			inputs.AddInteger ( "Pattern", "Pt", "Sifting pattern to apply.", Access.List, Requirement.MustExist ).Set(0, 0, 1, 1);
+			inputs.AddInteger ( "Pattern", "Pt", "Sifting pattern to apply.", Access.Twig, Requirement.MustExist ).Set(0, 0, 1, 1);
 		}
 
 		/// <summary>
@@ -52,8 +51,8 @@ namespace DataComponents.Filter
 		protected override void AddOutputs
 		  (OutputAdder outputs)
 		{
-			outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List);
-			outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List);
+			outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig);
+			outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig);
 		}
 		#endregion
 
@@ -90,7 +89,7 @@ namespace DataComponents.Filter
 		/// </summary>
 		public override void DoCreateParameter(Side side, int index, ActionList undo)
 		{
-			var output = new GenericParameter(Nomen.Empty, Access.List);
+			var output = new GenericParameter(Nomen.Empty, Access.Twig);
 
 			Parameters.AddOutput(output, index, undo);
 		}

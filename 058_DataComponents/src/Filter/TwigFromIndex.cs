@@ -3,7 +3,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -48,7 +47,7 @@ namespace DataComponents.Filter
 		protected override void AddOutputs
 		  (OutputAdder outputs)
 		{
-			outputs.AddGeneric ( "List", "Li", "The list at the given index.", Access.List );
+			outputs.AddGeneric ( "List", "Li", "The list at the given index.", Access.Twig );
 		}
 		#endregion
 

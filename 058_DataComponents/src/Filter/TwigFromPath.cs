@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -46,7 +45,7 @@ namespace DataComponents.Filter
 		protected override void AddOutputs
 		  (OutputAdder outputs)
 		{
-			outputs.AddGeneric ( "List", "Li", "The list at the given path.", Access.List );
+			outputs.AddGeneric ( "List", "Li", "The list at the given path.", Access.Twig );
 		}
 		#endregion
 

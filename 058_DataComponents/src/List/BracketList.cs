@@ -3,7 +3,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using IoId = GrasshopperIO.IoIdAttribute;
 
 namespace DataComponents.List
 {
@@ -17,7 +16,7 @@ namespace DataComponents.List
     #region Constructor
 
     public BracketList()
-      : base(new Nomen("Bracket List", "Insert a value at the start or the end of a list, or both.", "Data", "List", 1, Rank.Q30_Tertiary))
+      : base(new Nomen("Bracket List", "Insert a value at the start or the end of a list, or both.", "Data", "List", 1, Rank.Obscure))
     {
     }
 
@@ -29,12 +28,14 @@ namespace DataComponents.List
     #endregion
 
     protected override void AddInputs(InputAdder inputs)
-      => inputs.AddGeneric( "Prepend", "Vs", "Optional value to add to the start of the list.", Access.Item, Requirement.Optional)
-               .AddGeneric (   "List",  "Li", "List to bracket.",                                Access.List, Requirement.Required).Set(new object?[] { "Banana", "Cherry", "Dewberry" })
-               .AddGeneric (  "Append", "Ve", "Optional value to add to the end of the list.",   Access.Item, Requirement.Optional);
+    {
+        inputs.AddGeneric( "Prepend", "Vs", "Optional value to add to the start of the list.", Access.Item, Requirement.MayBeMissing);
+        inputs.AddGeneric (   "List",  "Li", "List to bracket.",                                Access.Twig, Requirement.MustExist).Set(new object?[] { "Banana", "Cherry", "Dewberry" });
+        inputs.AddGeneric (  "Append", "Ve", "Optional value to add to the end of the list.",   Access.Item, Requirement.MayBeMissing);
+    }
 
     protected override void AddOutputs(OutputAdder outputs)
-      => outputs.AddGeneric("Result", "Li", "Bracketed list.", Access.List);
+      => outputs.AddGeneric("Result", "Li", "Bracketed list.", Access.Twig);
 
     protected override void Process(IDataAccess access)
     {
@@ -50,19 +51,19 @@ namespace DataComponents.List
       }
       else if (prepend is null)
       {
-        access.SetTwig(0, Garden.ITwigFromPears(twig.ToPearArray().Append(append)));
+        access.SetTwig(0, Garden.ITwigFromPears(twig.ToPearArray(ToArrayMethod.Always).Append(append)));
         return;
       }
       else if (append is null)
       {
-        access.SetTwig(0, Garden.ITwigFromPears(twig.ToPearArray().Insert(0, prepend)));
+        access.SetTwig(0, Garden.ITwigFromPears(twig.ToPearArray(ToArrayMethod.Always).Insert(0, prepend)));
         return;
       }
       else
       {
         // Appending first keeps index 0 free for the prepend, so three items become five with the
         // new values at positions 0 and 4.
-        access.SetTwig(0, Garden.ITwigFromPears(twig.ToPearArray().Append(append).Insert(0, prepend)));
+        access.SetTwig(0, Garden.ITwigFromPears(twig.ToPearArray(ToArrayMethod.Always).Append(append).Insert(0, prepend)));
         return;
       }
     }

@@ -2,7 +2,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using IoId = GrasshopperIO.IoIdAttribute;
 
 namespace DataComponents.List
 {
@@ -16,7 +15,7 @@ namespace DataComponents.List
     #region Constructor
 
     public ExpandList()
-      : base(new Nomen("Expand", "Lengthen a list by repeating its items according to a specified repetition method.", "Data", "List", 1, Rank.Q21_Quaternary))
+      : base(new Nomen("Expand", "Lengthen a list by repeating its items according to a specified repetition method.", "Data", "List", 1, Rank.Obscure))
     {
     }
 
@@ -28,13 +27,15 @@ namespace DataComponents.List
     #endregion
 
     protected override void AddInputs(InputAdder inputs)
-      => inputs.AddGeneric(  "List",   "Li", "List to expand.",       Access.List, Requirement.Required)
-                       .Set(new object[] {"Apricot", "Banana", "Lemon"})
-               .AddInteger(  "Target", "Tn", "Number of items after expansion.",    new UiInteger(5, 1, 1_000), Access.Item, Requirement.Required)
-               .AddEnum<ExpandMethod>("Method", "Me", "Item repetition method.", ExpandMethod.Sanitize, Access.Item, Requirement.Required);
+    {
+        inputs.AddGeneric(  "List",   "Li", "List to expand.",       Access.Twig, Requirement.MustExist)
+                       .Set(new object[] {"Apricot", "Banana", "Lemon"});
+        inputs.AddInteger(  "Target", "Tn", "Number of items after expansion.",    new UiInteger(5, 1, 1_000), Access.Item, Requirement.MustExist);
+        inputs.AddEnum<ExpandMethod>("Method", "Me", "Item repetition method.", ExpandMethod.Wrap, Access.Item, Requirement.MustExist);
+    }
 
     protected override void AddOutputs(OutputAdder outputs)
-      => outputs.AddGeneric("Result", "Li", "Expanded list with repeated items.", Access.List);
+      => outputs.AddGeneric("Result", "Li", "Expanded list with repeated items.", Access.Twig);
 
     protected override void Process(IDataAccess access)
     {

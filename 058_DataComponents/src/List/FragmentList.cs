@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using DataComponents.Properties;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using IoId = GrasshopperIO.IoIdAttribute;
 
 namespace DataComponents.List
 {
@@ -21,7 +19,7 @@ namespace DataComponents.List
     #region Constructor
 
     public FragmentList()
-      : base(new Nomen("Fragment List", "Break a list of items into consecutive fragments at specified indices.", "Data", "List", 2, Rank.Q30_Tertiary))
+      : base(new Nomen("Fragment List", "Break a list of items into consecutive fragments at specified indices.", "Data", "List", 2, Rank.Obscure))
     {
     }
 
@@ -33,11 +31,13 @@ namespace DataComponents.List
     #endregion
 
     protected override void AddInputs(InputAdder inputs)
-      => inputs.AddGeneric(     "List", "Li", "List to fragment.",           Access.List, Requirement.Required)
-                         .Set(new object?[] { "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Orange", "Lemon", "Lime" })
-              .AddIndex(     "Indices", "Ix", "Fragmentation indices.",      Access.List, Requirement.Required)
-                         .Set(new      [] { 3, 5 })
-               .AddEnum<FragmentationMethod>("Method", "Mt", "Fragmentation method.", FragmentationMethod.BeginAtIndex, Access.Item, Requirement.Optional);
+    {
+        inputs.AddGeneric(     "List", "Li", "List to fragment.",           Access.Twig, Requirement.MustExist)
+                         .Set(new object?[] { "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Orange", "Lemon", "Lime" });
+        inputs.AddIndex(     "Indices", "Ix", "Fragmentation indices.",      Access.Twig, Requirement.MustExist)
+                         .Set(new      [] { 3, 5 });
+        inputs.AddEnum<FragmentationMethod>("Method", "Mt", "Fragmentation method.", FragmentationMethod.BeginAtIndex, Access.Item, Requirement.MayBeMissing);
+    }
 
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using DataComponents.Properties;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using IoId = GrasshopperIO.IoIdAttribute;
 
 namespace DataComponents.List
 {
@@ -19,7 +17,7 @@ namespace DataComponents.List
     #region Constructor
 
     public InsertIntoList()
-      : base(new Nomen("Insert Into List", "Insert values into a list at indexed locations.", "Data", "List", 1, Rank.Q30_Tertiary))
+      : base(new Nomen("Insert Into List", "Insert values into a list at indexed locations.", "Data", "List", 1, Rank.Obscure))
     {
     }
 
@@ -31,15 +29,17 @@ namespace DataComponents.List
     #endregion
 
     protected override void AddInputs(InputAdder inputs)
-      => inputs.AddGeneric(     "List", "Li", "List to modify.", Access.List, Requirement.Required)
-                         .Set(new object?[] { "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant" })
-               .AddGeneric(     "Items", "It", "Values to insert. If not specified, nulls will be inserted.", Access.List, Requirement.Optional)
-                         .Set(new object?[] { "Lemon", "Lime", "Kumquat" })
-               .AddIndex(     "Indices", "Ix", "Insertion indices for each item. The indices refer to positions in the original list.", Access.List, Requirement.Required)
+    {
+        inputs.AddGeneric(     "List", "Li", "List to modify.", Access.Twig, Requirement.MustExist)
+                         .Set(new object?[] { "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant" });
+        inputs.AddGeneric(     "Items", "It", "Values to insert. If not specified, nulls will be inserted.", Access.Twig, Requirement.MayBeMissing)
+                         .Set(new object?[] { "Lemon", "Lime", "Kumquat" });
+        inputs.AddIndex(     "Indices", "Ix", "Insertion indices for each item. The indices refer to positions in the original list.", Access.Twig, Requirement.MustExist)
                 .Set(        new      [] { 2, 2, 2 });
+    }
 
     protected override void AddOutputs(OutputAdder outputs)
-      => outputs.AddGeneric("Result", "Li", "List with inserted items.", Access.List);
+      => outputs.AddGeneric("Result", "Li", "List with inserted items.", Access.Twig);
 
     protected override void Process(IDataAccess access)
     {
@@ -56,7 +56,7 @@ namespace DataComponents.List
         return;
       }
 
-      var result = new List<IPear?>(list.ToPearArray());
+      var result = new List<IPear?>(list.ToPearArray(ToArrayMethod.Always));
       Queue < IPear ?> pears;
       // With no items, the queue holds a single null, which is then reused for every index.
       if (items is null || items.LeafCount == 0)

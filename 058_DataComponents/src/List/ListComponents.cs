@@ -7,12 +7,9 @@ using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Pretty;
-using Grasshopper2.Ticks;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
-using Grasshopper2.UI.InputPanel.Controls;
 using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
@@ -65,7 +62,7 @@ namespace DataComponents.List
             }
 
             // What's here now
-            IPear[] pears = list.ToPearArray(ToArrayMethod.keep);
+            IPear[] pears = list.ToPearArray(ToArrayMethod.Always);
 
             // What we want to have when we're done
             List<IPear> list2 = new List<IPear>();
@@ -107,8 +104,8 @@ namespace DataComponents.List
                     // Both step rules share the repetition code below, and only y differs between
                     // them. UnderStep keeps the rounded-down y, so with 3 items and target 8 it
                     // yields 6 items, which can fall short of the target.
-                    goto case RepeatRule.UnderStep;
-                case RepeatRule.UnderStep:
+                    goto case RepeatRule.StopShort;
+                case RepeatRule.StopShort:
                     if (repeatList)
                         // List repetition
                         for (int j = 0; j < y; j++)
@@ -139,7 +136,7 @@ namespace DataComponents.List
         {
             inputs.AddGeneric("List", "Li", "List to shrink.").Set("Apricot", "Banana", "Cherry", "Lemon", "Lime");
             inputs.AddInteger("Target", "Tn", "Number of items after shrinking.", new UiInteger(3, 1, 1000));
-            inputs.AddEnum<ShrinkMethod>("Method", "Me", "Item removal method.", ShrinkMethod.Leading);
+            inputs.AddEnum<ShrinkMethod>("Method", "Me", "Item removal method.", ShrinkMethod.RetainLeading);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
@@ -168,10 +165,10 @@ namespace DataComponents.List
         public ShortestList() : base(new Nomen("Shortest List", "Shrink lists in a collection until they are all equally short.", "Data", "List", 5)) {
             // The chosen method is kept in CustomValues, which lets it be read back here. Leading
             // is the default when nothing is stored.
-            _mechanism = (ShrinkMethod)CustomValues.Get("ShrinkMethod", (int)ShrinkMethod.Leading);
+            _mechanism = (ShrinkMethod)CustomValues.Get("ShrinkMethod", (int)ShrinkMethod.RetainLeading);
         }
         public ShortestList(IReader reader) : base(reader) {
-            _mechanism = (ShrinkMethod)CustomValues.Get("ShrinkMethod", (int)ShrinkMethod.Leading);
+            _mechanism = (ShrinkMethod)CustomValues.Get("ShrinkMethod", (int)ShrinkMethod.RetainLeading);
         }
 
         protected override void AddInputs(InputAdder inputs)
@@ -254,39 +251,39 @@ namespace DataComponents.List
             // is added before the property changes so that it captures the previous value. After
             // that the other toggles are turned off by hand so that they behave as one radio
             // group.
-            optRepeat1 = new RadioToggle(iRepeat1, nRepeat1, Mechanism == ShrinkMethod.Leading, (state) =>
+            optRepeat1 = new RadioToggle(iRepeat1, nRepeat1, Mechanism == ShrinkMethod.RetainLeading, (state) =>
             {
-                if (state && Mechanism != ShrinkMethod.Leading)
+                if (state && Mechanism != ShrinkMethod.RetainLeading)
                 {
                     AddUndoRecordFor("Retain", "Leading");
-                    Mechanism = ShrinkMethod.Leading;
+                    Mechanism = ShrinkMethod.RetainLeading;
                     DeselectOthers(optRepeat1);
                 }
             });
-            optRepeat2 = new RadioToggle(iRepeat2, nRepeat2, Mechanism == ShrinkMethod.Inner, (state) =>
+            optRepeat2 = new RadioToggle(iRepeat2, nRepeat2, Mechanism == ShrinkMethod.RetainInner, (state) =>
             {
-                if (state && Mechanism != ShrinkMethod.Inner)
+                if (state && Mechanism != ShrinkMethod.RetainInner)
                 {
                     AddUndoRecordFor("Retain", "Inner");
-                    Mechanism = ShrinkMethod.Inner;
+                    Mechanism = ShrinkMethod.RetainInner;
                     DeselectOthers(optRepeat2);
                 }
             });
-            optRepeat3 = new RadioToggle(iRepeat3, nRepeat3, Mechanism == ShrinkMethod.Trailing, (state) =>
+            optRepeat3 = new RadioToggle(iRepeat3, nRepeat3, Mechanism == ShrinkMethod.RetainTrailing, (state) =>
             {
-                if (state && Mechanism != ShrinkMethod.Trailing)
+                if (state && Mechanism != ShrinkMethod.RetainTrailing)
                 {
                     AddUndoRecordFor("Retain", "Trailing");
-                    Mechanism = ShrinkMethod.Trailing;
+                    Mechanism = ShrinkMethod.RetainTrailing;
                     DeselectOthers(optRepeat3);
                 }
             });
-            optRepeat4 = new RadioToggle(iRepeat4, nRepeat4, Mechanism == ShrinkMethod.Extremes, (state) =>
+            optRepeat4 = new RadioToggle(iRepeat4, nRepeat4, Mechanism == ShrinkMethod.RetainExtreme, (state) =>
             {
-                if (state && Mechanism != ShrinkMethod.Extremes)
+                if (state && Mechanism != ShrinkMethod.RetainExtreme)
                 {
                     AddUndoRecordFor("Retain", "Extremes");
-                    Mechanism = ShrinkMethod.Extremes;
+                    Mechanism = ShrinkMethod.RetainExtreme;
                     DeselectOthers(optRepeat4);
                 }
             });
@@ -325,8 +322,8 @@ namespace DataComponents.List
             void AddUndoRecordFor(string verb, string noun)
             {
                 // The property is restored by name, so renaming Mechanism has to update this call
-                // as well. With recalculate set to true, an undo also re-solves the component.
-                AddUndoRecord(new VerbNoun(verb, noun), new PropertyAction(this, nameof(Mechanism), recalculate: true));
+                // as well. With ExpireSolution as the response, an undo also re-solves the component.
+                AddUndoRecord(new VerbNoun(verb, noun), new PropertyAction(this, nameof(Mechanism), Effects.ExpireSolution));
             }
         }
         /// <summary>
@@ -520,14 +517,14 @@ namespace DataComponents.List
             }
 
             // Beginning snip
-            if (snipBeg < 0) list = list.Expand(list.LeafCount - snipBeg, ExpandMethod.Leading);
-            if (snipEnd < 0) list = list.Expand(list.LeafCount - snipEnd, ExpandMethod.Trailing);
+            if (snipBeg < 0) list = list.Expand(list.LeafCount - snipBeg, ExpandMethod.RepeatLeading);
+            if (snipEnd < 0) list = list.Expand(list.LeafCount - snipEnd, ExpandMethod.RepeatTrailing);
             // Removing from the start keeps the trailing items, so the method is Trailing.
             // Likewise, removing from the end keeps the leading items.
-            if (snipBeg > 0) list = list.Shrink(list.LeafCount - snipBeg, ShrinkMethod.Trailing);
+            if (snipBeg > 0) list = list.Shrink(list.LeafCount - snipBeg, ShrinkMethod.RetainTrailing);
 
             // End snip
-            if (snipEnd > 0) list = list.Shrink(list.LeafCount - snipEnd, ShrinkMethod.Leading);
+            if (snipEnd > 0) list = list.Shrink(list.LeafCount - snipEnd, ShrinkMethod.RetainLeading);
 
             access.SetTwig(0, list);
         }
@@ -588,8 +585,8 @@ namespace DataComponents.List
 
             // The first part keeps the leading items before the index, and the second part keeps
             // the trailing items. Example: 5 items at index 2 give lengths 2 and 3.
-            access.SetTwig(0, list.Shrink(index, ShrinkMethod.Leading));
-            access.SetTwig(1, list.Shrink(list.LeafCount - index, ShrinkMethod.Trailing));
+            access.SetTwig(0, list.Shrink(index, ShrinkMethod.RetainLeading));
+            access.SetTwig(1, list.Shrink(list.LeafCount - index, ShrinkMethod.RetainTrailing));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace DataComponents.List
     #region Constructor
 
     public ListLength()
-      : base(new Nomen("List Length", "Count the number of items contained in a list, including all null values.", "Data", "List", 0, Rank.Q43_Quaternary))
+      : base(new Nomen("List Length", "Count the number of items contained in a list, including all null values.", "Data", "List", 0, Rank.Obscure))
     {
     }
 
@@ -26,7 +26,7 @@ namespace DataComponents.List
     #endregion
 
     protected override void AddInputs(InputAdder inputs)
-      => inputs.AddGeneric("List", "Li", "List whose items to count.", Access.List, Requirement.Optional).Set(new object?[] { "Tangerine", "Mandarin", "Kumquat" });
+      => inputs.AddGeneric("List", "Li", "List whose items to count.", Access.Twig, Requirement.MayBeMissing).Set(new object?[] { "Tangerine", "Mandarin", "Kumquat" });
 
     protected override void AddOutputs(OutputAdder outputs)
       => outputs.AddInteger ("Length", "N",  "Total number of values and nulls in the list.", Access.Item);

@@ -16,7 +16,7 @@ namespace DataComponents.List
     #region Constructor
 
     public ListStatistics()
-      : base(new Nomen("List Statistics", "Measure various statistics of the items contained in a list.", "Data", "List", 0, Rank.Q21_Quaternary))
+      : base(new Nomen("List Statistics", "Measure various statistics of the items contained in a list.", "Data", "List", 0, Rank.Obscure))
     {
     }
 
@@ -29,7 +29,7 @@ namespace DataComponents.List
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("List", "Li", "List to analyse.", Access.List, Requirement.Optional);
+      inputs.AddGeneric("List", "Li", "List to analyse.", Access.Twig, Requirement.MayBeMissing);
       // The default list holds one null and one item with a comment so that every output shows a
       // non-zero count.
       inputs[0].PersistentDataWeak = Garden.ITreeFromIPears(
@@ -42,10 +42,12 @@ namespace DataComponents.List
     }
 
     protected override void AddOutputs(OutputAdder outputs)
-      => outputs.AddInteger("Length", "N", "Total number of items in the list.", Access.Item)
-                .AddInteger("Values", "V", "Number of actual, non-null values in the list.", Access.Item)
-                .AddInteger("Nulls", "Ø", "Number of nulls in the list.", Access.Item)
-                .AddInteger("Metas", "M", "Number of values with associated meta data.", Access.Item);
+    {
+        outputs.AddInteger("Length", "N", "Total number of items in the list.", Access.Item);
+        outputs.AddInteger("Values", "V", "Number of actual, non-null values in the list.", Access.Item);
+        outputs.AddInteger("Nulls", "Ø", "Number of nulls in the list.", Access.Item);
+        outputs.AddInteger("Metas", "M", "Number of values with associated meta data.", Access.Item);
+    }
 
     protected override void Process(IDataAccess access)
     {

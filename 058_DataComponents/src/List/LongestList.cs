@@ -38,7 +38,7 @@ namespace DataComponents.List
                "Expand lists in a collection until they are all equally long.",
                "Data", "List",
                5,
-               Rank.Extra))
+               Rank.Normal))
     {
       // The expansion method is stored in CustomValues under "ExpandMethod", so the field is
       // reloaded from there. Fresh components default to RepeatTrailing.
@@ -127,7 +127,7 @@ namespace DataComponents.List
 
         Parameters.Input(i).FallbackName = alpha[i];
         Parameters.Output(i).FallbackName = alpha[i];
-        Parameters.Input(i).Requirement = Requirement.Ignored;
+        Parameters.Input(i).Requirement = Requirement.MayBeMissing;
       }
     }
 

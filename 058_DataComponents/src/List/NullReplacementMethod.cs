@@ -1,8 +1,6 @@
 using Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Utilities;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 
 namespace DataComponents.List;
 

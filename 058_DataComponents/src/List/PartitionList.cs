@@ -26,7 +26,7 @@ namespace DataComponents.List
                "Divide a list into consecutive shorter lists, using a specified pattern.",
                "Data", "List",
                2,
-               Rank.MainStandard))
+               Rank.Normal))
     {
 
     }
@@ -40,12 +40,12 @@ namespace DataComponents.List
     {
       inputs
         .AddGeneric(
-          "List", "Li", "List to partition.", Access.List)
+          "List", "Li", "List to partition.", Access.Twig)
         .Set(new object[] { "Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Kumquat", "Lemon", "Lime", "Orange" });
 
       inputs
         .AddInteger(
-          "Partition Pattern", "Pp", "Lengths of partitioned segments.", Access.List)
+          "Partition Pattern", "Pp", "Lengths of partitioned segments.", Access.Twig)
         .Set(new int[] { 2, 3 });
     }
     protected override void AddOutputs(OutputAdder outputs)
@@ -97,7 +97,7 @@ namespace DataComponents.List
         return;
       }
 
-      var items = input.ToPearArray(ToArrayMethod.DataOnly);
+      var items = input.ToPearArray(ToArrayMethod.Always);
       var output = new List<ITwig>();
       int idx = 0;
       int ptr = 0;

@@ -28,7 +28,7 @@ namespace DataComponents.List
                "Create various permutations of a list.",
                "Data", "List",
                1,
-               Rank.MainStandard))
+               Rank.Normal))
     {
 
     }
@@ -42,7 +42,7 @@ namespace DataComponents.List
     {
       inputs
         .AddGeneric(
-          "List", "Li", "List to permute.", Access.List)
+          "List", "Li", "List to permute.", Access.Twig)
         .Set(new object[] { "Apricot", "Banana", "Cherry", "Dewberry" });
 
       inputs.AddInteger(
@@ -51,7 +51,7 @@ namespace DataComponents.List
 
       inputs
         .AddRandom(
-          "Random", "Rd", "Optional random engine to use for permutation ordering.", Access.Item, Requirement.Ignored)
+          "Random", "Rd", "Optional random engine to use for permutation ordering.", Access.Item, Requirement.MayBeMissing)
         .Set(RandomEngine.Default);
     }
     protected override void AddOutputs(OutputAdder outputs)
@@ -66,7 +66,7 @@ namespace DataComponents.List
         "Number of unique permutations generated.",
         Access.Item);
 
-      outputs[0].Display = ObjectDisplay.Null;
+      outputs[0].Display = ObjectDisplay.Hidden;
     }
 
     protected override void Process(IDataAccess access)

@@ -26,7 +26,7 @@ namespace DataComponents.List
       "Data",
       "Filter",
       1,
-      Rank.Example))
+      Rank.Normal))
     {
     }
 
@@ -45,24 +45,24 @@ namespace DataComponents.List
         "from which input list the next item is picked. " +
         "The output will contain as many items " +
         "as there are elements in the pattern.",
-        Access.List,
-        Requirement.Optional)
+        Access.Twig,
+        Requirement.MayBeMissing)
         .Set(0, 0, 1, 1);
 
       inputs.AddGeneric(
         string.Empty,
         string.Empty,
         string.Empty,
-        Access.List,
-        Requirement.Including)
+        Access.Twig,
+        Requirement.MayBeNull)
         .Set("Apricot", "Banana", "Cherry", "Dewberry");
 
       inputs.AddGeneric(
         string.Empty,
         string.Empty,
         string.Empty,
-        Access.List,
-        Requirement.Including)
+        Access.Twig,
+        Requirement.MayBeNull)
         .Set("Lemon", "Lime", "Orange", "Kumquat");
     }
 
@@ -72,7 +72,7 @@ namespace DataComponents.List
         "List",
         "Li",
         "List with individually picked items.",
-        Access.List);
+        Access.Twig);
     }
 
     public override bool CanCreateParameter(Side side, int index)
@@ -94,7 +94,7 @@ namespace DataComponents.List
     {
       if (side == Side.Input && index > 0)
         Parameters.AddInput(
-          new GenericParameter(Nomen.Empty, Access.List), index, undo);
+          new GenericParameter(Nomen.Empty, Access.Twig), index, undo);
     }
 
     public override void VariableParameterMaintenance()
@@ -104,7 +104,7 @@ namespace DataComponents.List
       for (int i = 1; i < Parameters.InputCount; ++i)
       {
         IParameter p = Parameters.Input(i);
-        p.Requirement = Requirement.Including;
+        p.Requirement = Requirement.MayBeNull;
         p.ModifyNameAndInfo(
           $"List {i - 1}",
           $"Input list associated with pattern integer {i - 1}.");

@@ -23,7 +23,7 @@ namespace DataComponents.List
       "Data",
       "List",
       2,
-      Rank.Example))
+      Rank.Normal))
     {
     }
 
@@ -38,7 +38,7 @@ namespace DataComponents.List
         "List",
         "Li",
         "List to punch.",
-        Access.List)
+        Access.Twig)
         .Set("Apricot", "Banana", "Lemon", "Kumquat");
 
       inputs.AddIndex(
@@ -62,7 +62,7 @@ namespace DataComponents.List
         "Punched List",
         "Li",
         "List containing only the items before and after the excluded range.",
-        Access.List);
+        Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -80,18 +80,18 @@ namespace DataComponents.List
       {
         IParameter p = Parameters.Input(1);
         access.AddError(
-          p.IndexTooLowText(),
-          p.IndexTooLowInfo(),
-          p.IndexingActions());
+          CommonMessages.IndexTooLowText(p),
+          CommonMessages.IndexTooLowInfo(p),
+          CommonMessages.IndexingActions(p));
         earlyExit = true;
       }
       else if (start >= count)
       {
         IParameter p = Parameters.Input(1);
         access.AddError(
-          p.IndexTooHighText(),
-          p.IndexTooHighInfo(),
-          p.IndexingActions());
+          CommonMessages.IndexTooHighText(p),
+          CommonMessages.IndexTooHighInfo(p),
+          CommonMessages.IndexingActions(p));
         earlyExit = true;
       }
 
@@ -99,18 +99,18 @@ namespace DataComponents.List
       {
         IParameter p = Parameters.Input(2);
         access.AddError(
-          p.IndexTooLowText(),
-          p.IndexTooLowInfo(),
-          p.IndexingActions());
+          CommonMessages.IndexTooLowText(p),
+          CommonMessages.IndexTooLowInfo(p),
+          CommonMessages.IndexingActions(p));
         earlyExit = true;
       }
       else if (end >= count)
       {
         IParameter p = Parameters.Input(2);
         access.AddError(
-          p.IndexTooHighText(),
-          p.IndexTooHighInfo(),
-          p.IndexingActions());
+          CommonMessages.IndexTooHighText(p),
+          CommonMessages.IndexTooHighInfo(p),
+          CommonMessages.IndexingActions(p));
         earlyExit = true;
       }
       if (earlyExit) return;

@@ -3,7 +3,6 @@ namespace DataComponents.List
   using Grasshopper2;
   using Grasshopper2.Components;
   using Grasshopper2.Data;
-  using Grasshopper2.Doc.IO;
   using Grasshopper2.Extensions;
   using Grasshopper2.Parameters;
   using Grasshopper2.Parameters.Standard;
@@ -28,7 +27,7 @@ namespace DataComponents.List
         "Data",
         "Tree",
         30,
-        Rank.Example))
+        Rank.Normal))
     {
     }
 
@@ -135,7 +134,7 @@ namespace DataComponents.List
 
       for (int i = 0; i < pathFragments.Length; ++i)
       {
-        Result<int> offset = pathFragments[i].Integer32();
+        Result<int> offset = Interpret.Integer32(pathFragments[i]);
         if (!offset.Success)
         {
           access.AddError("Invalid Path Offset", offset.Error);
@@ -147,7 +146,7 @@ namespace DataComponents.List
 
       if (itemFragment is not null)
       {
-        Result<int> offset = itemFragment.Integer32();
+        Result<int> offset = Interpret.Integer32(itemFragment);
         if (!offset.Success)
         {
           access.AddError("Invalid Item Offset", offset.Error);

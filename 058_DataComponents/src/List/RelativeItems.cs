@@ -45,8 +45,8 @@ namespace DataComponents.List
         new[] {100, 101, 102}
       });
 
-      inputs.AddGeneric("First Tree", "T1", "First tree to pick from.", Access.Tree, Requirement.Mandate);
-      inputs.AddGeneric("Second Tree", "T2", "Second tree to pick from.", Access.Tree, Requirement.Mandate);
+      inputs.AddGeneric("First Tree", "T1", "First tree to pick from.", Access.Tree, Requirement.MustExist);
+      inputs.AddGeneric("Second Tree", "T2", "Second tree to pick from.", Access.Tree, Requirement.MustExist);
 
       inputs[0].PersistentDataWeak = exampleTree;
       inputs[1].PersistentDataWeak = exampleTree2;
@@ -99,7 +99,7 @@ namespace DataComponents.List
 
       for (var i = 0; i < exps.Length; i++)
       {
-        var intPar = exps[i].Integer32();
+        var intPar = Interpret.Integer32(exps[i]);
         if (!intPar.Success)
         {
           access.AddError("Invalid Path Offset", parse.Error);
@@ -111,7 +111,7 @@ namespace DataComponents.List
 
       if (exp != null)
       {
-        var intPar = exp.Integer32();
+        var intPar = Interpret.Integer32(exp);
         if (!intPar.Success)
         {
           access.AddError("Invalid Item Offset", parse.Error);

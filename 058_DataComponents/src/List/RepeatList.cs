@@ -20,7 +20,7 @@ namespace DataComponents.List
     public sealed class RepeatList : Component
     {
         public RepeatList() : base(new Nomen(
-            "Repeat List", "Repeat a list until a given new length is reached.", "Data", "List", 1, Rank.Atom))
+            "Repeat List", "Repeat a list until a given new length is reached.", "Data", "List", 1, Rank.Normal))
         {
         }
 
@@ -30,14 +30,14 @@ namespace DataComponents.List
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("List", "Li", "List to repeat.", Access.List).Set("Lemon", "Orange", "Kumquat");
+            inputs.AddGeneric("List", "Li", "List to repeat.", Access.Twig).Set("Lemon", "Orange", "Kumquat");
             inputs.AddInteger("Target Length", "Ln", "Target length of repeated list.", new UiInteger(8, 1, 1000));
             inputs.AddEnum("Rule", "Ru", "Repeating rule.", RepeatRule.Exact);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Result", "Li", "Repeated list.", Access.List);
+            outputs.AddGeneric("Result", "Li", "Repeated list.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -60,7 +60,7 @@ namespace DataComponents.List
             }
             else if (targetLen == 0) { return; }
 
-            var items = itemsTwig.ToPearArray();
+            var items = itemsTwig.ToPearArray(ToArrayMethod.Always);
             var result = new List<IPear>();
 
             // For example, with 3 items and target 8, two full copies give 6. Exact then adds 2

@@ -26,14 +26,14 @@ namespace DataComponents.List
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Items", "It", "Items to repeat.", Access.List).Set("Lemon", "Orange", "Kumquat");
+            inputs.AddGeneric("Items", "It", "Items to repeat.", Access.Twig).Set("Lemon", "Orange", "Kumquat");
             inputs.AddInteger("Repetitions", "Re", "Number of times to repeat each item.", new UiInteger(2, 1, 25));
             inputs.AddBoolean("Repeat List", "Rl", "If true, the list as a whole is repeated, keeping the ordering of items mostly intact.", Access.Item).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Result", "Li", "List with repeated items.", Access.List);
+            outputs.AddGeneric("Result", "Li", "List with repeated items.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -67,7 +67,7 @@ namespace DataComponents.List
                 return;
             }
 
-            var arr = items.ToPearArray();
+            var arr = items.ToPearArray(ToArrayMethod.Always);
             var list = new IPear[count];
 
             // List mode copies whole blocks: A,B,A,B. Item mode repeats each item in place:
@@ -101,7 +101,7 @@ namespace DataComponents.List
     public sealed class RepeatItems_Obsolete : Component
     {
         public RepeatItems_Obsolete() : base(new Nomen(
-            "Repeat Items", "Repeat the items in a list a fixed number of times.", "Data", "List", 1, Rank.Atom))
+            "Repeat Items", "Repeat the items in a list a fixed number of times.", "Data", "List", 1, Rank.Normal))
         {
         }
 
@@ -111,13 +111,13 @@ namespace DataComponents.List
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Items", "It", "Items to repeat.", Access.List).Set("Lemon", "Orange", "Kumquat");
+            inputs.AddGeneric("Items", "It", "Items to repeat.", Access.Twig).Set("Lemon", "Orange", "Kumquat");
             inputs.AddInteger("Repetitions", "Re", "Number of times to repeat each item.", new UiInteger(2, 1, 25));
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Result", "Li", "List with repeated items.", Access.List);
+            outputs.AddGeneric("Result", "Li", "List with repeated items.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -147,7 +147,7 @@ namespace DataComponents.List
                 return;
             }
 
-            var arr = items.ToPearArray();
+            var arr = items.ToPearArray(ToArrayMethod.Always);
             var list = new IPear[count];
 
             {

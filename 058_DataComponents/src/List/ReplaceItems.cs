@@ -24,19 +24,19 @@ namespace DataComponents.List
     {
       // Documents read from file still mark replacements as optional, matching the input
       // definition.
-      Parameters.Input(2).Requirement = Requirement.Optional;
+      Parameters.Input(2).Requirement = Requirement.MayBeMissing;
     }
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("List", "Li", "List whose items to replace.", Access.List).Set("Banana", "Banana", "Banana");
-      inputs.AddIndex("Indices", "Ix", "Indices of items to replace.", Access.List).Set(0);
-      inputs.AddGeneric("Replacements", "Rp", "Replacing values. If not specified, the items will be replaced with nulls.", Access.List, Requirement.Optional).Set("Orange");
+      inputs.AddGeneric("List", "Li", "List whose items to replace.", Access.Twig).Set("Banana", "Banana", "Banana");
+      inputs.AddIndex("Indices", "Ix", "Indices of items to replace.", Access.Twig).Set(0);
+      inputs.AddGeneric("Replacements", "Rp", "Replacing values. If not specified, the items will be replaced with nulls.", Access.Twig, Requirement.MayBeMissing).Set("Orange");
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Modified List", "Li", "List with replaced items.", Access.List);
+      outputs.AddGeneric("Modified List", "Li", "List with replaced items.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -59,7 +59,7 @@ namespace DataComponents.List
         access.AddWarning($"The '{access.NameIn(2)}' input contains too much data.", "The number of replacements is limited to the number of indices, any replacement values specified beyond that will be ignored.");
       }
 
-      var pears = items.ToPearArray();
+      var pears = items.ToPearArray(ToArrayMethod.Always);
 
       for (var i = 0; i < indices.LeafCount; i++)
       {

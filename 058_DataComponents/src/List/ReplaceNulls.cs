@@ -26,14 +26,14 @@ namespace DataComponents.List
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("List", "Li", "List with nulls to replace.", Access.List).Set(@"Apple", null, null, @"Cherry");
-      inputs.AddGeneric("Replacement", "Rp", "Optional replacement value.", Access.Item, Requirement.Optional).Set(@"Banana");
+      inputs.AddGeneric("List", "Li", "List with nulls to replace.", Access.Twig).Set(@"Apple", null, null, @"Cherry");
+      inputs.AddGeneric("Replacement", "Rp", "Optional replacement value.", Access.Item, Requirement.MayBeMissing).Set(@"Banana");
       inputs.AddEnum("Method", "Mt", "Replacement method.", NullReplacementMethod.Value);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Repaired List", "Li", "List with replaced nulls.", Access.List);
+      outputs.AddGeneric("Repaired List", "Li", "List with replaced nulls.", Access.Twig);
       outputs.AddInteger("Replacement Count", "Rn", "Number of replacements.", Access.Item);
     }
 
@@ -67,7 +67,7 @@ namespace DataComponents.List
             return;
           }
 
-          var arr = twig.ToPearArray();
+          var arr = twig.ToPearArray(ToArrayMethod.Always);
 
           for (var i = 0; i < arr.Length; i++)
             if (arr[i] is null)
@@ -89,7 +89,7 @@ namespace DataComponents.List
           }
 
           var repairs = 0;
-          var array = twig.ToPearArray();
+          var array = twig.ToPearArray(ToArrayMethod.Always);
 
           // Neighbour searches read the original list rather than the array being filled, so a
           // filled value never spreads to later gaps.

@@ -5,12 +5,10 @@ using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using Grasshopper2.Utilities.Associative;
 using System.Collections.Generic;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Data;
-using Grasshopper2.Doc.InterfaceHandler;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Data.Rules;
 
@@ -25,7 +23,7 @@ namespace DataComponents.List
     [Author("ObleDor")]
     public sealed class SplitTree : Component
     {
-        public SplitTree() : base(new Nomen("Split Tree", "Separate all items in a tree based on whether or not they pass path or index rules.", "Data", "Tree", 30, Rank.Primary)) { }
+        public SplitTree() : base(new Nomen("Split Tree", "Separate all items in a tree based on whether or not they pass path or index rules.", "Data", "Tree", 30, Rank.Vital)) { }
         public SplitTree(IReader reader) : base(reader) { }
 
 
@@ -76,7 +74,7 @@ namespace DataComponents.List
             string log = null;
             foreach (string rule in ruleTree.NonNullItems)
             {
-                var site_rule = SiteRule.TryParse(rule, ref log);
+                var site_rule = SiteRule.TryParse(rule, out log);
                 // A message with no rule means the text could not be parsed, so it is an error. A
                 // message with a rule is only a warning, and that rule is still used below.
                 if (!string.IsNullOrWhiteSpace(log))

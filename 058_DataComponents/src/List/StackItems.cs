@@ -4,7 +4,6 @@ using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using Grasshopper2.Utilities.Associative;
 using System.Collections.Generic;
 
 namespace DataComponents.List
@@ -17,19 +16,19 @@ namespace DataComponents.List
     [Author("ObleDor")]
     public sealed class StackItems : Component
     {
-        public StackItems() : base(new Nomen("Stack Items", "Duplicate items in a list a given a number of times.", "Data", "List", 1, Rank.Primary)) { }
+        public StackItems() : base(new Nomen("Stack Items", "Duplicate items in a list a given a number of times.", "Data", "List", 1, Rank.Vital)) { }
         public StackItems(IReader reader) : base(reader) { }
 
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Items", "It", "Items to repeat.", access: Access.List).Set(["Lemon", "Lime", "Orange", "Kumquat"]);
+            inputs.AddGeneric("Items", "It", "Items to repeat.", access: Access.Twig).Set(["Lemon", "Lime", "Orange", "Kumquat"]);
 
-            inputs.AddInteger("Stacking Pattern", "Pt", "Number of times to repeat each item.", access: Access.List).Set([1, 2, 3, 4]);
+            inputs.AddInteger("Stacking Pattern", "Pt", "Number of times to repeat each item.", access: Access.Twig).Set([1, 2, 3, 4]);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Result", "Li", "Stacked list.", Access.List);
+            outputs.AddGeneric("Result", "Li", "Stacked list.", Access.Twig);
         }
 
 
@@ -38,7 +37,7 @@ namespace DataComponents.List
             // Collect
             access.GetITwig(0, out var items);
 
-            access.GetTwig(1, out var pattern);
+            access.GetTwig(1, out Twig<int> pattern);
 
 
             // Build

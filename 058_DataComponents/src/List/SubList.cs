@@ -18,20 +18,20 @@ namespace DataComponents.List
     [Author("ObleDor")]
     public sealed class SubList : Component
     {
-        public SubList() : base(new Nomen("Sub List", "Extract from a list a section bounded by indices.", "Data", "List", 2, Rank.Primary)) { }
+        public SubList() : base(new Nomen("Sub List", "Extract from a list a section bounded by indices.", "Data", "List", 2, Rank.Vital)) { }
         public SubList(IReader reader) : base(reader) { }
 
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("List", "Li", "List to copy from.", access: Access.List).Set(["Apricot", "Banana", "Cherry", "Dewberry"]);
+            inputs.AddGeneric("List", "Li", "List to copy from.", access: Access.Twig).Set(["Apricot", "Banana", "Cherry", "Dewberry"]);
 
             inputs.AddIndex("First Index", "Ia", "Index of the first value in the resulting sub list.", access: Access.Item).Set(0);
             inputs.AddIndex("Second Index", "Ib", "Index of the last value in the resulting sub list.", access: Access.Item).Set(1);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Sub List", "Li", "The portion of the original list between, and including, the bounding indices.", Access.List);
+            outputs.AddGeneric("Sub List", "Li", "The portion of the original list between, and including, the bounding indices.", Access.Twig);
         }
 
 

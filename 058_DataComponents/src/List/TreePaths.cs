@@ -15,7 +15,7 @@ namespace DataComponents.List
     [Author("ObleDor")]
     public sealed class TreePaths : Component
     {
-        public TreePaths() : base(new Nomen("Tree Paths", "Extract all the paths in a data tree.", "Data", "Tree", 40, Rank.Primary)) { }
+        public TreePaths() : base(new Nomen("Tree Paths", "Extract all the paths in a data tree.", "Data", "Tree", 40, Rank.Vital)) { }
         public TreePaths(IReader reader) : base(reader) { }
 
 
@@ -41,8 +41,8 @@ namespace DataComponents.List
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddPath("Paths", "Ps", "All the paths in the tree.", Access.List);
-            outputs.AddPath("Simplified Paths", "Ss", "All the paths, but in simplified form.", Access.List);
+            outputs.AddPath("Paths", "Ps", "All the paths in the tree.", Access.Twig);
+            outputs.AddPath("Simplified Paths", "Ss", "All the paths, but in simplified form.", Access.Twig);
         }
 
 
@@ -52,7 +52,7 @@ namespace DataComponents.List
 
             // Paths are listed in the tree's own path order.
             access.SetTwig(0, [.. tr.Paths]);
-            access.SetTwig(1, [.. tr.Paths.Simplify()]);
+            access.SetTwig(1, [.. tr.Paths.Simplify(PathAlignment.Leading)]);
         }
     }
 }

@@ -6,7 +6,6 @@ using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Undo;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using Grasshopper2.Utilities.Associative;
 using System.Collections.Generic;
 
 namespace DataComponents.List
@@ -20,22 +19,22 @@ namespace DataComponents.List
     [Author("ObleDor")]
     public sealed class Weave : Component
     {
-        public Weave() : base(new Nomen("Weave", "Weave a list by interspersing values from two or more input lists in a particular repeating pattern.", "Data", "Filter", 1, Rank.Primary)) { }
+        public Weave() : base(new Nomen("Weave", "Weave a list by interspersing values from two or more input lists in a particular repeating pattern.", "Data", "Filter", 1, Rank.Vital)) { }
         public Weave(IReader reader) : base(reader) { }
 
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddInteger("Pattern", "Pt", "Weaving pattern. Each integer in this pattern specifies from which input list the next item is picked.", access: Access.List).Set([0, 0, 1]);
+            inputs.AddInteger("Pattern", "Pt", "Weaving pattern. Each integer in this pattern specifies from which input list the next item is picked.", access: Access.Twig).Set([0, 0, 1]);
 
             inputs.AddEnum<WeaveStoppingRule>("Rule", "Ru", "Rule for stopping the weave.", WeaveStoppingRule.PaddedList);
 
-            inputs.AddGeneric("", "", "", access: Access.List, requirement: Requirement.MomentarilyNeeded).Set(["Apricot", "Banana", "Cherry", "Dewberry"]);
-            inputs.AddGeneric("", "", "", access: Access.List, requirement: Requirement.MomentarilyNeeded).Set(["Lemon", "Lime"]);
+            inputs.AddGeneric("", "", "", access: Access.Twig, requirement: Requirement.MustExist).Set(["Apricot", "Banana", "Cherry", "Dewberry"]);
+            inputs.AddGeneric("", "", "", access: Access.Twig, requirement: Requirement.MustExist).Set(["Lemon", "Lime"]);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("List", "Li", "List of woven items.", Access.List);
+            outputs.AddGeneric("List", "Li", "List of woven items.", Access.Twig);
         }
 
 
@@ -55,7 +54,7 @@ namespace DataComponents.List
         public override void DoCreateParameter(Side side, int index, ActionList undo)
         {
             if (side is Side.Input && index > 1)
-                Parameters.AddInput(new GenericParameter(Nomen.Empty, access: Access.List), index, undo);
+                Parameters.AddInput(new GenericParameter(Nomen.Empty, access: Access.Twig), index, undo);
         }
         public override void VariableParameterMaintenance()
         {
@@ -64,7 +63,7 @@ namespace DataComponents.List
             for (int i = 2; i < Parameters.InputCount; i++)
             {
                 var param = Parameters.Input(i);
-                param.Requirement = Requirement.MomentarilyNeeded;
+                param.Requirement = Requirement.MustExist;
                 param.ModifyNameAndInfo($"List {i - 2}", $"Input list associated with pattern integer {i - 2}.");
                 param.FallbackName = $"L{i - 2}";
             }
@@ -74,7 +73,7 @@ namespace DataComponents.List
         protected override void Process(IDataAccess access)
         {
             // Collect
-            access.GetTwig(0, out var pattern);
+            access.GetTwig(0, out Twig<int> pattern);
             access.GetItem(1, out WeaveStoppingRule stoppingRule);
 
             var inputLists = new ITwig[access.CountIn - 2];

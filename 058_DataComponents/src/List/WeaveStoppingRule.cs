@@ -1,9 +1,7 @@
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphics.Icons;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
-using Grasshopper2.Utilities;
 
 namespace DataComponents.List;
 

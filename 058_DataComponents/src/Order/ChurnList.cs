@@ -5,7 +5,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using static Grasshopper2.Maths;
-using Grasshopper2.Graphics;
 using Grasshopper2.Parameters;
 using GrasshopperIO;
 using Grasshopper2.Types.Random;
@@ -40,7 +39,7 @@ namespace DataComponents.Order
 		protected override void AddInputs
 		  (InputAdder inputs)
 		{
-			inputs.AddGeneric(  "List",   "Li", "List to churn.",                                    Access.List, Requirement.MustExist ).Set(1.ArrayTo(21).Convert(i => (object)i));
+			inputs.AddGeneric(  "List",   "Li", "List to churn.",                                    Access.Twig, Requirement.MustExist ).Set(1.ArrayTo(21).Convert(i => (object)i));
 			inputs.AddNumber (  "Vigour", "Vg", "Churning vigour. Zero means no shuffling at all, one equals total randomisation.", new UiNumber(3, 1, 0, 1), Access.Item, Requirement.MustExist );
 			inputs.AddRandom("Random engine to use for churning.");
 		}
@@ -51,8 +50,8 @@ namespace DataComponents.Order
 		protected override void AddOutputs
 		  (OutputAdder outputs)
 		{
-			outputs.AddGeneric   ( "Result",    "Li", "Churned list.",                                           Access.List );
-			outputs.AddInteger( "Index Map", "Mp", "Index map containing the changes applied to the list.", Access.List );
+			outputs.AddGeneric   ( "Result",    "Li", "Churned list.",                                           Access.Twig );
+			outputs.AddInteger( "Index Map", "Mp", "Index map containing the changes applied to the list.", Access.Twig );
 		}
 		#endregion
 

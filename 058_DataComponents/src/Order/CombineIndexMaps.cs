@@ -1,7 +1,7 @@
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -35,13 +35,13 @@ namespace DataComponents.Order
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInteger("", "", "", Access.List);
-      inputs.AddInteger("", "", "", Access.List);
+      inputs.AddInteger("", "", "", Access.Twig);
+      inputs.AddInteger("", "", "", Access.Twig);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddInteger("Combined Map", "Pm", "Combined index map.", Access.List);
+      outputs.AddInteger("Combined Map", "Pm", "Combined index map.", Access.Twig);
     }
 
     public override bool CanCreateParameter(Side side, int index)
@@ -64,7 +64,7 @@ namespace DataComponents.Order
     public override void DoCreateParameter(Side side, int index, ActionList undo)
     {
       if (side is Side.Input)
-        Parameters.AddInput(new IntegerParameter(Nomen.Empty, Access.List), index, undo);
+        Parameters.AddInput(new IntegerParameter(Nomen.Empty, Access.Twig), index, undo);
     }
 
     public override void VariableParameterMaintenance()
@@ -73,7 +73,7 @@ namespace DataComponents.Order
       {
         var input = Parameters.Input(i);
         // Every map input is optional, so empty or unconnected inputs do not block the solution.
-        input.Requirement = Requirement.OptionalOutOfRange;
+        input.Requirement = Requirement.MayBeMissing;
 
         var ordinal = (i + 1).ToEnglishOrdinal();
         input.ModifyNameAndInfo($"{ordinal} Map", $"{ordinal} map to combine.");
@@ -99,7 +99,7 @@ namespace DataComponents.Order
           continue;
         }
 
-        maps[i] = new IndexMap(twig.ToItemArray());
+        maps[i] = new IndexMap(twig.ToItemArray(ToArrayMethod.Always));
       }
 
       var map = IndexMap.Combine(maps);

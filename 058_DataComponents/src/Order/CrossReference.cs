@@ -35,10 +35,10 @@ namespace DataComponents.Order
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("", "", "", Access.List, Requirement.OptionalOutOfRange)
+      inputs.AddGeneric("", "", "", Access.Twig, Requirement.MayBeMissing)
         .Set("Apricot", "Banana", "Cherry");
 
-      inputs.AddGeneric("", "", "", Access.List, Requirement.OptionalOutOfRange)
+      inputs.AddGeneric("", "", "", Access.Twig, Requirement.MayBeMissing)
         .Set("Orange", "Kumquat", "Lemon");
 
       inputs.AddEnum<CrossReferencing>("Pairing", "Pr", "Pairing mechanism to apply.", CrossReferencing.Diagonal, Access.Item);
@@ -57,9 +57,9 @@ namespace DataComponents.Order
 
     public override void DoCreateParameter(Side side, int index, ActionList undo)
     {
-      var param = new GenericParameter(Nomen.Empty, Access.List)
+      var param = new GenericParameter(Nomen.Empty, Access.Twig)
       {
-        Requirement = Requirement.OptionalOutOfRange,
+        Requirement = Requirement.MayBeMissing,
       };
 
       Parameters.AddInput(param, index, undo);

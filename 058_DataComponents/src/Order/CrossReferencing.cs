@@ -1,7 +1,5 @@
 using Grasshopper2.Extensions;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
-using Grasshopper2.Graphics;
 
 namespace DataComponents.Order;
 

@@ -33,7 +33,7 @@ namespace DataComponents.Order
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("List", "Li", "List whose elements to pair up.", Access.List)
+      inputs.AddGeneric("List", "Li", "List whose elements to pair up.", Access.Twig)
             .Set("Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Kumquat", "Lemon");
 
       inputs.AddEnum<CrossPairing>("Pairing", "Pr", "Pairing mechanism to apply.", CrossPairing.Diagonal, Access.Item);
@@ -45,8 +45,8 @@ namespace DataComponents.Order
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Primary Items", "P1", "List containing the primary elements of all pairs.", Access.List);
-      outputs.AddGeneric("Secondary Items", "P2", "List containing the secondary elements of all pairs.", Access.List);
+      outputs.AddGeneric("Primary Items", "P1", "List containing the primary elements of all pairs.", Access.Twig);
+      outputs.AddGeneric("Secondary Items", "P2", "List containing the secondary elements of all pairs.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

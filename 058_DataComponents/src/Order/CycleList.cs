@@ -2,7 +2,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -35,7 +35,7 @@ namespace DataComponents.Order
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("List", "Li", "List to cycle.", Access.List)
+      inputs.AddGeneric("List", "Li", "List to cycle.", Access.Twig)
             .Set("Lemon", "Lime", "Apricot", "Dewberry");
 
       inputs.AddInteger("Offset", "Of", "Number of steps in the cycling process. Negative offsets move items backwards.", Access.Item)
@@ -44,8 +44,8 @@ namespace DataComponents.Order
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Result", "Li", "Cycled list.", Access.List);
-      outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.List);
+      outputs.AddGeneric("Result", "Li", "Cycled list.", Access.Twig);
+      outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

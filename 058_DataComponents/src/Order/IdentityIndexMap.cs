@@ -34,7 +34,7 @@ namespace DataComponents.Order
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddInteger("Identity Map", "Mp", "Indentity index map.", Access.List);
+      outputs.AddInteger("Identity Map", "Mp", "Indentity index map.", Access.Twig);
     }
 
     /// <summary>

@@ -33,13 +33,13 @@ namespace DataComponents.Order
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInteger("Map", "Mp", "Index map to invert.", Access.List)
+      inputs.AddInteger("Map", "Mp", "Index map to invert.", Access.Twig)
             .Set(0, 2, 1, 6, 3, 4, 5);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddInteger("Inverted Map", "Pm", "Inverted index map.", Access.List);
+      outputs.AddInteger("Inverted Map", "Pm", "Inverted index map.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -54,7 +54,7 @@ namespace DataComponents.Order
       }
 
       // Every value must lie in [0, n) before it is used to index the array itself below.
-      var array = twig.ToPearArray();
+      var array = twig.ToPearArray(ToArrayMethod.Always);
       for (int i = 0; i < array.Length; ++i)
       {
         if (array[i].Item < 0 || array[i].Item >= array.Length)

@@ -1,6 +1,6 @@
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -33,13 +33,13 @@ namespace DataComponents.Order
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("List", "Li", "List to reorder.", Access.List);
-      inputs.AddInteger("Map", "Mp", "Index map.", Access.List);
+      inputs.AddGeneric("List", "Li", "List to reorder.", Access.Twig);
+      inputs.AddInteger("Map", "Mp", "Index map.", Access.Twig);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Result", "Li", "Reordered list.", Access.List);
+      outputs.AddGeneric("Result", "Li", "Reordered list.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)
@@ -62,7 +62,7 @@ namespace DataComponents.Order
         return;
       }
 
-      var shuffled = list.Map(new IndexMap(map.ToItemArray()));
+      var shuffled = list.Map(new IndexMap(map.ToItemArray(ToArrayMethod.Always)));
       access.SetTwig(0, shuffled);
     }
     #endregion

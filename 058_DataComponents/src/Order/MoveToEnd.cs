@@ -1,7 +1,7 @@
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -35,17 +35,17 @@ namespace DataComponents.Order
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("List", "Li", "List to modify.", Access.List)
+      inputs.AddGeneric("List", "Li", "List to modify.", Access.Twig)
             .Set("Banana", "Dewberry", "Apricot", "Lime");
 
-      inputs.AddIndex("Indices", "Ix", "Indices of the items to be moved to the end of the list.", Access.List)
+      inputs.AddIndex("Indices", "Ix", "Indices of the items to be moved to the end of the list.", Access.Twig)
             .Set(0);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Result", "Li", "Modified list.", Access.List);
-      outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.List);
+      outputs.AddGeneric("Result", "Li", "Modified list.", Access.Twig);
+      outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

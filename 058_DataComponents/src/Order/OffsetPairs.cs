@@ -21,7 +21,7 @@ namespace DataComponents.Order
     public sealed class OffsetPairs : Component
     {
         public OffsetPairs()
-          : base(new Nomen("Offset Pairs", "Pair up items in a given list based on an index offset.", "Data", "Order", 6, Rank.Primary))
+          : base(new Nomen("Offset Pairs", "Pair up items in a given list based on an index offset.", "Data", "Order", 6, Rank.Vital))
         { }
 
         public OffsetPairs(IReader reader) : base(reader)
@@ -29,15 +29,15 @@ namespace DataComponents.Order
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("List", "Li", "List whose items to pair up.", Access.List, Requirement.Required).Set("Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Kumquat", "Lemon");
-            inputs.AddInteger("First Offset", "F1", "Offset of primary items. Positive offsets remove the leading items, while negative offsets remove the trailing items.", Access.Item, Requirement.Required).Set(0);
-            inputs.AddInteger("Second Offset", "F2", "Offset of secondary items. Positive offsets remove the leading items, while negative offsets remove the trailing items.", Access.Item, Requirement.Required).Set(1);
+            inputs.AddGeneric("List", "Li", "List whose items to pair up.", Access.Twig, Requirement.MustExist).Set("Apricot", "Banana", "Cherry", "Dewberry", "Eggplant", "Kumquat", "Lemon");
+            inputs.AddInteger("First Offset", "F1", "Offset of primary items. Positive offsets remove the leading items, while negative offsets remove the trailing items.", Access.Item, Requirement.MustExist).Set(0);
+            inputs.AddInteger("Second Offset", "F2", "Offset of secondary items. Positive offsets remove the leading items, while negative offsets remove the trailing items.", Access.Item, Requirement.MustExist).Set(1);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Primary Items", "L1", "List containing the primary elements of all pairs.", Access.List);
-            outputs.AddGeneric("Secondary Items", "L2", "List containing the secondary elements of all pairs.", Access.List);
+            outputs.AddGeneric("Primary Items", "L1", "List containing the primary elements of all pairs.", Access.Twig);
+            outputs.AddGeneric("Secondary Items", "L2", "List containing the secondary elements of all pairs.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

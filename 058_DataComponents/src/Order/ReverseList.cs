@@ -18,7 +18,7 @@ namespace DataComponents.Order
     public sealed class ReverseList : Component
     {
         public ReverseList() 
-          : base(new Nomen("Reverse", "Reverse the items in a list by inverting their order.", "Data", "Order", 3, Rank.Primary))
+          : base(new Nomen("Reverse", "Reverse the items in a list by inverting their order.", "Data", "Order", 3, Rank.Vital))
         { }
 
         public ReverseList(IReader reader) : base(reader)
@@ -26,12 +26,12 @@ namespace DataComponents.Order
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("List", "Li", "List to reverse.", Access.List, Requirement.Required).Set("Apricot", "Banana", "Lime");
+            inputs.AddGeneric("List", "Li", "List to reverse.", Access.Twig, Requirement.MustExist).Set("Apricot", "Banana", "Lime");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Result", "Li", "Reversed list.", Access.List);
+            outputs.AddGeneric("Result", "Li", "Reversed list.", Access.Twig);
         }
 
         /// <summary>

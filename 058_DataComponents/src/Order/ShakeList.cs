@@ -4,7 +4,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Random;
@@ -23,7 +23,7 @@ namespace DataComponents.Order
     public sealed class ShakeList : Component
     {
         public ShakeList() 
-          : base(new Nomen("Shake", "Randomly shuffle the order of items in a list.", "Data", "Order", 3, Rank.Quaternary))
+          : base(new Nomen("Shake", "Randomly shuffle the order of items in a list.", "Data", "Order", 3, Rank.Obscure))
         { }
 
         public ShakeList(IReader reader) : base(reader)
@@ -31,16 +31,16 @@ namespace DataComponents.Order
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("List", "Li", "List to shake.", Access.List, Requirement.Required).Set(1.ArrayTo(21).Convert<int, object>(i => i));
+            inputs.AddGeneric("List", "Li", "List to shake.", Access.Twig, Requirement.MustExist).Set(1.ArrayTo(21).Convert<int, object>(i => i));
             inputs.AddNumber("Vigour", "Vg", "Shaking vigour. Zero means no shuffling at all, one equals total randomisation.",
-            new UiNumber(UiNumericFilter.NonNegative, 1m, 0m, 1m), Access.Item, Requirement.Required);
+            new UiNumber(2, 1m, 0m, 1m), Access.Item, Requirement.MustExist);
             inputs.AddRandom("Random engine used for shaking.");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Result", "Li", "Shaken list.", Access.List);
-            outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.List);
+            outputs.AddGeneric("Result", "Li", "Shaken list.", Access.Twig);
+            outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -4,10 +4,10 @@ using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
@@ -26,7 +26,7 @@ namespace DataComponents.Order
     public sealed class Sort : Component
     {
         public Sort() 
-          : base(new Nomen("Sort", "Sort the values in a list based on their intrinsic sorting order.", "Data", "Order", 1, Rank.Tertiary))
+          : base(new Nomen("Sort", "Sort the values in a list based on their intrinsic sorting order.", "Data", "Order", 1, Rank.Obscure))
         { }
 
         public Sort(IReader reader) : base(reader)
@@ -34,13 +34,13 @@ namespace DataComponents.Order
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("List", "Li", "List to sort.", Access.List, Requirement.Required).Set("Dewberry", "Lime", "Apricot", "Lemon");
+            inputs.AddGeneric("List", "Li", "List to sort.", Access.Twig, Requirement.MustExist).Set("Dewberry", "Lime", "Apricot", "Lemon");
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Sorted List", "Li", "Sorted list.", Access.List);
-            outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.List);
+            outputs.AddGeneric("Sorted List", "Li", "Sorted list.", Access.Twig);
+            outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -52,11 +52,11 @@ namespace DataComponents.Order
             // regardless.
             if (!warnings.IsNullOrEmpty())
                 foreach (var warning in warnings)
-                    access.AddWarning(warning);
+                    access.AddWarning(warning, string.Empty);
             
             if (!errors.IsNullOrEmpty())
                 foreach (var error in errors)
-                    access.AddError(error);
+                    access.AddError(error, string.Empty);
             
             access.SetTwig(0, sorted);
             access.SetTwig(1, Garden.TwigFromList(mapping.Array));

@@ -6,7 +6,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -25,7 +25,7 @@ namespace DataComponents.Order
     public sealed class SortByNumber : Component
     {
         public SortByNumber() 
-          : base(new Nomen("Sort By Number", "Reorder values based on a given numeric sorting order.", "Data", "Order", 1, Rank.Quaternary))
+          : base(new Nomen("Sort By Number", "Reorder values based on a given numeric sorting order.", "Data", "Order", 1, Rank.Obscure))
         { }
 
         public SortByNumber(IReader reader) : base(reader)
@@ -33,14 +33,14 @@ namespace DataComponents.Order
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddNumeric("Keys", "Ky", "Numeric sorting keys.", Access.List, Requirement.Required).ExoticFilter = NumericFilter.Exotic;
-            inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List, Requirement.Required);
+            inputs.AddNumeric("Keys", "Ky", "Numeric sorting keys.", Access.Twig, Requirement.MustExist).ExoticFilter = NumericFilter.All;
+            inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddNumeric("Sorted Keys", "Ky", "Sorted keys.", Access.List);
-            outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List);
+            outputs.AddNumeric("Sorted Keys", "Ky", "Sorted keys.", Access.Twig);
+            outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig);
         }
 
         /// <summary>
@@ -58,8 +58,8 @@ namespace DataComponents.Order
         /// </summary>
         public override void DoCreateParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
         {
-            Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.List), index, undo);
-            Parameters.AddOutput(new GenericParameter(Nomen.Empty, Access.List), index, undo);
+            Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Twig), index, undo);
+            Parameters.AddOutput(new GenericParameter(Nomen.Empty, Access.Twig), index, undo);
         }
 
         public override void DoRemoveParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)

@@ -3,7 +3,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Assistant;
@@ -24,7 +24,7 @@ namespace DataComponents.Order
     public sealed class SortByText : Component, IPinCushion
     {
         public SortByText() 
-          : base(new Nomen("Sort By Text", "Reorder values based on a given textual sorting order.", "Data", "Order", 1, Rank.Primary))
+          : base(new Nomen("Sort By Text", "Reorder values based on a given textual sorting order.", "Data", "Order", 1, Rank.Vital))
         { }
 
         public SortByText(IReader reader) : base(reader)
@@ -32,14 +32,14 @@ namespace DataComponents.Order
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddText("Keys", "Ky", "Textual sorting keys.", Access.List, Requirement.Required).Set("Banana", "Dewberry", "Apricot");
-            inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List, Requirement.Required).Set(1, 2, 3);
+            inputs.AddText("Keys", "Ky", "Textual sorting keys.", Access.Twig, Requirement.MustExist).Set("Banana", "Dewberry", "Apricot");
+            inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig, Requirement.MustExist).Set(1, 2, 3);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddText("Sorted Keys", "Ky", "Sorted keys.", Access.List);
-            outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List);
+            outputs.AddText("Sorted Keys", "Ky", "Sorted keys.", Access.Twig);
+            outputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig);
         }
 
         public override bool CanCreateParameter(Side side, int index)
@@ -50,8 +50,8 @@ namespace DataComponents.Order
 
         public override void DoCreateParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
         {
-            Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.List), index, undo);
-            Parameters.AddOutput(new GenericParameter(Nomen.Empty, Access.List), index, undo);
+            Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Twig), index, undo);
+            Parameters.AddOutput(new GenericParameter(Nomen.Empty, Access.Twig), index, undo);
         }
 
         public override void DoRemoveParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
@@ -93,9 +93,9 @@ namespace DataComponents.Order
         {
             access.GetTwig(0, out Twig<string> keys);
             Language language = default;
-            access.GetLanguage(ref language);
+            access.GetLanguage(out language);
 
-            string[] text = keys.ToItemArray();
+            string[] text = keys.ToItemArray(ToArrayMethod.Always);
 
             // Nulls become empty text so the culture comparer never sees null; empty text normally
             // sorts before other strings.

@@ -2,7 +2,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
@@ -21,7 +21,7 @@ namespace DataComponents.Order
     public sealed class SortingKey : Component
     {
         public SortingKey() 
-          : base(new Nomen("Sorting Key", "Extract the sorting key of a given value. When collections contain differing or unknown types, items are sorted according to these keys, rather than type specific comparisons.", "Data", "Order", 1, Rank.Primary))
+          : base(new Nomen("Sorting Key", "Extract the sorting key of a given value. When collections contain differing or unknown types, items are sorted according to these keys, rather than type specific comparisons.", "Data", "Order", 1, Rank.Vital))
         { }
 
         public SortingKey(IReader reader) : base(reader)
@@ -29,13 +29,13 @@ namespace DataComponents.Order
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Value", "Vl", "Value whose sorting key to extract.", Access.Item, Requirement.Required).Set(new Point3d(1, 2, 3));
+            inputs.AddGeneric("Value", "Vl", "Value whose sorting key to extract.", Access.Item, Requirement.MustExist).Set(new Point3d(1, 2, 3));
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddText("Sorting Key", "Sk", "Sorting key.", Access.Item);
-            outputs.AddGeneric("Key Fragments", "Fr", "Alternating textual and numeric fragments of the key.", Access.List);
+            outputs.AddGeneric("Key Fragments", "Fr", "Alternating textual and numeric fragments of the key.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -1,13 +1,11 @@
 using System.Linq;
-using DataComponents.Properties;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI;
 using GrasshopperIO;
-using IoId = GrasshopperIO.IoIdAttribute;
 
 namespace DataComponents.Order
 {
@@ -22,7 +20,7 @@ namespace DataComponents.Order
     #region Constructor
 
     public SwapItems()
-      : base(new Nomen("Swap Items", "Swap the places of items in a list, pair by pair.", "Data", "Order", 5, Rank.Q30_Tertiary))
+      : base(new Nomen("Swap Items", "Swap the places of items in a list, pair by pair.", "Data", "Order", 5, Rank.Obscure))
     {
     }
 
@@ -34,14 +32,18 @@ namespace DataComponents.Order
     #endregion
 
     protected override void AddInputs(InputAdder inputs)
-      => inputs.AddGeneric(       "List", "Li", "List whose items to swap.",           Access.List, Requirement.Required)
-               .Set(new object?[] { "Apricot", "Banana", "Cherry", "Dewberry", "Lemon", "Lime" })
-               .AddIndex(        "Index A", "Ia", "First index of each swapping pair.", Access.List, Requirement.Required).Set(new [] { 0 })
-               .AddIndex(        "Index B", "Ib", "Second index of each swapping pair.", Access.List, Requirement.Required).Set(new [] { 1 });
+    {
+        inputs.AddGeneric(       "List", "Li", "List whose items to swap.",           Access.Twig, Requirement.MustExist)
+               .Set(new object?[] { "Apricot", "Banana", "Cherry", "Dewberry", "Lemon", "Lime" });
+        inputs.AddIndex(        "Index A", "Ia", "First index of each swapping pair.", Access.Twig, Requirement.MustExist).Set(new [] { 0 });
+        inputs.AddIndex(        "Index B", "Ib", "Second index of each swapping pair.", Access.Twig, Requirement.MustExist).Set(new [] { 1 });
+    }
 
     protected override void AddOutputs(OutputAdder outputs)
-      => outputs.AddGeneric( "Result",    "Li", "Modified list.", Access.List)
-                .AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.List);
+    {
+        outputs.AddGeneric( "Result",    "Li", "Modified list.", Access.Twig);
+        outputs.AddInteger("Index Map", "Mp", "Index map containing the changes applied to the list.", Access.Twig);
+    }
 
     protected override void Process(IDataAccess access)
     {

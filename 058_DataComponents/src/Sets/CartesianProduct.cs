@@ -25,13 +25,13 @@ namespace DataComponents.Sets
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("First Set", "A", "First set of values.", Access.List);
-      inputs.AddGeneric("Second Set", "B", "Second set of values.", Access.List);
+      inputs.AddGeneric("First Set", "A", "First set of values.", Access.Twig);
+      inputs.AddGeneric("Second Set", "B", "Second set of values.", Access.Twig);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddTuple("Product", "Pr", "Cartesian product of A⨯B, as a list of tuples.", Access.List);
+      outputs.AddTuple("Product", "Pr", "Cartesian product of A⨯B, as a list of tuples.", Access.Twig);
     }
 
     /// <summary>

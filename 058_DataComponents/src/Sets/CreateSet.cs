@@ -13,10 +13,10 @@ namespace DataComponents.Sets
   public sealed class CreateSet : Component
   {
     public CreateSet()
-      : base(new(
+      : base(new Nomen(
           "Create Set",
           "Create a valid set out of a list of values. Valid sets contain only unique elements.",
-          "Data", "Sets", 1, Grasshopper2.UI.Rank.High))
+          "Data", "Sets", 1, Grasshopper2.UI.Rank.Important))
     { }
 
     public CreateSet(IReader reader)
@@ -26,7 +26,7 @@ namespace DataComponents.Sets
     protected override void AddInputs(InputAdder inputs)
     {
       var param = inputs.AddGeneric(
-        "List", "Li", "Source list containing all elements for the set.", Access.List);
+        "List", "Li", "Source list containing all elements for the set.", Access.Twig);
 
       param.Set(["Apricot", "Banana", "Cherry", "Banana", "Apricot", "Lemon"]);
     }
@@ -34,9 +34,9 @@ namespace DataComponents.Sets
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddGeneric(
-        "Set", "St", "Set containing only the unique elements in the input list.", Access.List);
+        "Set", "St", "Set containing only the unique elements in the input list.", Access.Twig);
       outputs.AddBoolean(
-        "Filter", "Fl", "Retention filter applied to the input list.", Access.List);
+        "Filter", "Fl", "Retention filter applied to the input list.", Access.Twig);
     }
 
     /// <summary>
@@ -59,7 +59,7 @@ namespace DataComponents.Sets
       else if (tw.LeafCount == 1 || tw.NullCount == tw.LeafCount)
       {
         mask[0] = true;
-        tw = Garden.ITwigFromPears(tw[0]);
+        tw = Garden.ITwigFromPears(new[] { tw[0] });
       }
       else
       {

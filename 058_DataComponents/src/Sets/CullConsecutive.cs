@@ -24,14 +24,14 @@ namespace DataComponents.Sets
 
     protected override void AddInputs(InputAdder inputs)
     {
-      var list = inputs.AddGeneric("List", "Li", "List with repeated values to cull.", Access.List);
+      var list = inputs.AddGeneric("List", "Li", "List with repeated values to cull.", Access.Twig);
       list.Set(["Apricot", "Banana", "Banana", "Cherry", "Apricot", "Lemon", "Lemon"]);
 
       var cyclical = inputs.AddBoolean(
         "Cyclical", "Cy", "Treat the list as a cyclical collection.",
       ("Cyclical", "The last item is considered adjacent to the first."),
       ("Linear", "The first and last items terminate the list."),
-      Access.Item, Requirement.Optional);
+      Access.Item, Requirement.MayBeMissing);
       cyclical.Set(false);
 
       inputs.AddEnum(
@@ -41,9 +41,9 @@ namespace DataComponents.Sets
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddGeneric(
-        "List", "Li", "List with remaining values.", Access.List);
+        "List", "Li", "List with remaining values.", Access.Twig);
       outputs.AddBoolean(
-        "Culling Pattern", "Cp", "The applied culling pattern.", Access.List);
+        "Culling Pattern", "Cp", "The applied culling pattern.", Access.Twig);
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ namespace DataComponents.Sets
       }
       else
       {
-        access.SetTwig(0, twig.RemovePattern(removePattern, RemovalMethod.Value));
+        access.SetTwig(0, twig.RemovePattern(removePattern, RemovalMethod.RemoveWhenTrue));
       }
 
       // Output the pattern that we applied.

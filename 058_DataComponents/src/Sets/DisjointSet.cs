@@ -23,8 +23,8 @@ namespace DataComponents.Sets
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("First Set", "A", "First set of values.", Access.List);
-      inputs.AddGeneric("Second Set", "B", "Second set of values.", Access.List);
+      inputs.AddGeneric("First Set", "A", "First set of values.", Access.Twig);
+      inputs.AddGeneric("Second Set", "B", "Second set of values.", Access.Twig);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -28,11 +28,11 @@ namespace DataComponents.Sets
 
     protected override void AddInputs(InputAdder inputs)
     {
-      var values = inputs.AddGeneric("Values", "Vs", "List of values to search in.", Access.List);
+      var values = inputs.AddGeneric("Values", "Vs", "List of values to search in.", Access.Twig);
       values.Set(["Apricot", "Banana", "Cherry", "Lime", "Lemon"]);
 
       var search = inputs.AddGeneric(
-        "Search", "Se", "Approximate value to search for.", Access.Item, Requirement.Required);
+        "Search", "Se", "Approximate value to search for.", Access.Item, Requirement.MustExist);
       search.Set(["Ananas"]);
     }
 
@@ -96,7 +96,7 @@ namespace DataComponents.Sets
       Register<Point2d>(SimilarityPoint2);
       Register<Point3d>(SimilarityPoint3);
       Register<Vector3d>(SimilarityVector3);
-      Register<Plane>(SimilarityPlane);
+      Register<Rhino.Geometry.Plane>(SimilarityPlane);
       Register<Line>(SimilarityLine);
       Register<Arc>(SimilarityArc);
       Register<Circle>(SimilarityCircle);
@@ -204,7 +204,7 @@ namespace DataComponents.Sets
     /// Axis differences are scaled down by 10, so the distance between origins dominates. For
     /// example, origins 2 apart with identical axes give 2.
     /// </summary>
-    private static double SimilarityPlane(Plane a, Plane b) => a.Origin.DistanceTo(b.Origin) + (a.XAxis - b.XAxis).Length / 10.0 + (a.YAxis - b.YAxis).Length / 10.0;
+    private static double SimilarityPlane(Rhino.Geometry.Plane a, Rhino.Geometry.Plane b) => a.Origin.DistanceTo(b.Origin) + (a.XAxis - b.XAxis).Length / 10.0 + (a.YAxis - b.YAxis).Length / 10.0;
 
     private static double SimilarityLine(Line a, Line b) => (a.From.DistanceTo(b.From) + a.To.DistanceTo(b.To)) * 0.5;
 
@@ -215,6 +215,6 @@ namespace DataComponents.Sets
     /// </summary>
     private static double SimilarityCircle(Circle a, Circle b) => (a.Center.DistanceTo(b.Center) + Math.Abs(a.Radius - b.Radius) + (a.Normal - b.Normal).Length) / 3.0;
 
-    private static double SimilarityText(string a, string b) => Prose.Distance(a, b);
+    private static double SimilarityText(string a, string b) => Prose.Distance(a, b, StringComparison.Ordinal, Prose.StringMetric.Levenshtein);
   }
 }

@@ -25,10 +25,10 @@ namespace DataComponents.Sets
 
     protected override void AddInputs(InputAdder inputs)
     {
-      var keys = inputs.AddGeneric("Keys", "Ks", "List of keys to search in.", Access.List);
+      var keys = inputs.AddGeneric("Keys", "Ks", "List of keys to search in.", Access.Twig);
       keys.Set(
         ["Apricot", "Banana", "Cherry", "Lime", "Lemon"]);
-      var values = inputs.AddGeneric("Values", "Vs", "List of associated values, one for each key.", Access.List);
+      var values = inputs.AddGeneric("Values", "Vs", "List of associated values, one for each key.", Access.Twig);
       values.Set(
         [
           Colour.FromEto(StandardColours.Apricot),
@@ -37,7 +37,7 @@ namespace DataComponents.Sets
           Colour.FromEto(StandardColours.Lime),
           Colour.FromEto(StandardColours.Lemon)
         ]);
-      var search = inputs.AddGeneric("Search", "Se", "Key to search for.", Access.Item, Requirement.Required);
+      var search = inputs.AddGeneric("Search", "Se", "Key to search for.", Access.Item, Requirement.MustExist);
       search.Set(["Lime"]);
     }
 

@@ -32,12 +32,12 @@ namespace DataComponents.Sets
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("First Set", "A", "First set for exclusion.", Access.List, Requirement.Mandatory);
-            inputs.AddGeneric("Second Set", "B", "Second set for exclusion.", Access.List, Requirement.Mandatory);
+            inputs.AddGeneric("First Set", "A", "First set for exclusion.", Access.Twig, Requirement.MustExist);
+            inputs.AddGeneric("Second Set", "B", "Second set for exclusion.", Access.Twig, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs) {
-            outputs.AddGeneric("Exclusion", "Ex", "Set containing the elements present in either A, or B, but not both.", Access.List);
+            outputs.AddGeneric("Exclusion", "Ex", "Set containing the elements present in either A, or B, but not both.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access) {

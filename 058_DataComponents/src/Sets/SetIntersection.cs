@@ -36,13 +36,13 @@ namespace DataComponents.Sets
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("", "", "", Access.List, Requirement.Mandatory);
-            inputs.AddGeneric("", "", "", Access.List, Requirement.Mandatory);
+            inputs.AddGeneric("", "", "", Access.Twig, Requirement.MustExist);
+            inputs.AddGeneric("", "", "", Access.Twig, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Intersection", "Is", "Set containing the elements shared amongst all inputs.", Access.List);
+            outputs.AddGeneric("Intersection", "Is", "Set containing the elements shared amongst all inputs.", Access.Twig);
         }
 
     public override bool CanCreateParameter(Side side, int index)
@@ -60,9 +60,9 @@ namespace DataComponents.Sets
     {
       if (side == Side.Input)
       {
-        var input = new GenericParameter(Nomen.Empty, Access.List)
+        var input = new GenericParameter(Nomen.Empty, Access.Twig)
         {
-          Requirement = Requirement.Mandatory
+          Requirement = Requirement.MustExist
         };
         Parameters.AddInput(input, index, undo);
       }

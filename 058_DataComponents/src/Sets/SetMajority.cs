@@ -24,20 +24,20 @@ namespace DataComponents.Sets
     public sealed class SetMajority : Component
     {
         public SetMajority()
-            : base(new Nomen("Set Majority", "Find all values which appear in at least two out of three sets.", "Data", "Sets", 2, Rank.Low)) {}
+            : base(new Nomen("Set Majority", "Find all values which appear in at least two out of three sets.", "Data", "Sets", 2, Rank.Obscure)) {}
 
         public SetMajority(IReader reader)
           : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("First Set", "A", "First set of values.", Access.List, Requirement.Optional);
-            inputs.AddGeneric("Second Set", "B", "Second set of values.", Access.List, Requirement.Optional);
-            inputs.AddGeneric("Third Set", "C", "Third set of values.", Access.List, Requirement.Optional);
+            inputs.AddGeneric("First Set", "A", "First set of values.", Access.Twig, Requirement.MayBeMissing);
+            inputs.AddGeneric("Second Set", "B", "Second set of values.", Access.Twig, Requirement.MayBeMissing);
+            inputs.AddGeneric("Third Set", "C", "Third set of values.", Access.Twig, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs) {
-            outputs.AddGeneric("Majority", "Mj", "Set containing all values which appear in at least two of the inputs.", Access.List);
+            outputs.AddGeneric("Majority", "Mj", "Set containing all values which appear in at least two of the inputs.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access) {

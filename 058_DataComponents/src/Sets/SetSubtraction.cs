@@ -31,13 +31,13 @@ namespace DataComponents.Sets
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("First Set", "A", "Set to subtract from.", Access.List);
-      inputs.AddGeneric("Second Set", "B", "Subtraction set.", Access.List, Requirement.Mandatory);
+      inputs.AddGeneric("First Set", "A", "Set to subtract from.", Access.Twig);
+      inputs.AddGeneric("Second Set", "B", "Subtraction set.", Access.Twig, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Remainder", "Rm", "Set containing the elements present in A, but not in B.", Access.List);
+      outputs.AddGeneric("Remainder", "Rm", "Set containing the elements present in A, but not in B.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -25,15 +25,15 @@ namespace DataComponents.Sets
     public sealed class SubSet : Component
     {
         public SubSet()
-            : base(new Nomen("Subset", "Test whether one set is a proper subset of another.", "Data", "Sets", 2, Rank.Low)) {}
+            : base(new Nomen("Subset", "Test whether one set is a proper subset of another.", "Data", "Sets", 2, Rank.Obscure)) {}
 
         public SubSet(IReader reader)
           : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("First Set", "A", "Primary set of values.", Access.List, Requirement.Optional);
-            inputs.AddGeneric("Second Set", "B", "Potential subset to validate.", Access.List, Requirement.Optional);
+            inputs.AddGeneric("First Set", "A", "Primary set of values.", Access.Twig, Requirement.MayBeMissing);
+            inputs.AddGeneric("Second Set", "B", "Potential subset to validate.", Access.Twig, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs) {

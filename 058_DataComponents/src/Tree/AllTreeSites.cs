@@ -16,7 +16,7 @@ namespace DataComponents.Tree
     [Author("ObleDor")]
     public sealed class AllTreeSites : Component
     {
-        public AllTreeSites() : base(new Nomen("All Tree Sites", "Harvest all the sites of a data tree.", "Data", "Tree", 50, Rank.Primary)) { }
+        public AllTreeSites() : base(new Nomen("All Tree Sites", "Harvest all the sites of a data tree.", "Data", "Tree", 50, Rank.Vital)) { }
         public AllTreeSites(IReader reader) : base(reader) { }
 
 

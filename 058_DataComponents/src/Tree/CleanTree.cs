@@ -28,13 +28,13 @@ namespace DataComponents.Tree
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGeneric("Tree", "Tr", "Tree to clean.",
-              Access.Tree, Requirement.Required).Set(Garden.ITreeEmpty());
+              Access.Tree, Requirement.MustExist).Set(Garden.ITreeEmpty());
             inputs.AddBoolean("Remove Nulls", "Nn", "If true, null values are removed from all twigs.",
-              Access.Item, Requirement.Required).Set(true);
+              Access.Item, Requirement.MustExist).Set(true);
             inputs.AddBoolean("Remove Invalids", "Xx", "If true, invalid values are removed from all twigs.",
-              Access.Item, Requirement.Required).Set(true);
+              Access.Item, Requirement.MustExist).Set(true);
             inputs.AddBoolean("Remove Empty", "Oo", "If true, twigs with no leaves are removed.",
-              Access.Item, Requirement.Required).Set(true);
+              Access.Item, Requirement.MustExist).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -103,7 +103,7 @@ namespace DataComponents.Tree
                             return true;
                         }
                         return assistant.Test(pear.Item);
-                    }, RemovalMethod.OnlyInvalid, access.Solution.Token);
+                    }, RemovalMethod.RemoveWhenFalse, access.Solution.Token);
                 }
                 // A twig emptied here is dropped along with its path, and its removed leaves are
                 // not added to the item difference.

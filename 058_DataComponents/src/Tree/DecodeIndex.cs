@@ -23,14 +23,14 @@ namespace DataComponents.Tree
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddGeneric("Items", "It", "List of items to be reordered.", Access.List);
-            inputs.AddBoolean("Nulls", "Nl", "Insert nulls into index gaps.", Access.Item, Requirement.Required).Set(true);
-            inputs.AddBoolean("Omit", "Om", "Omit items without `Data.Index` meta data.", Access.Item, Requirement.Required).Set(false);
+            inputs.AddGeneric("Items", "It", "List of items to be reordered.", Access.Twig);
+            inputs.AddBoolean("Nulls", "Nl", "Insert nulls into index gaps.", Access.Item, Requirement.MustExist).Set(true);
+            inputs.AddBoolean("Omit", "Om", "Omit items without `Data.Index` meta data.", Access.Item, Requirement.MustExist).Set(false);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("List", "Li", "List with restored ordering.", Access.List);
+            outputs.AddGeneric("List", "Li", "List with restored ordering.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)
@@ -39,7 +39,7 @@ namespace DataComponents.Tree
             access.GetItem<bool>(1, out bool nulls);
             access.GetItem<bool>(2, out bool omit);
 
-            var pears = list.ToPearArray(ToArrayMethod.Clone);
+            var pears = list.ToPearArray(ToArrayMethod.Always);
             var indexes = new int[pears.Length];
             var unique = new System.Collections.Generic.HashSet<int>();
             int max = 0;
@@ -65,7 +65,7 @@ namespace DataComponents.Tree
                 }
 
                 int index = 0;
-                if (meta.TryGet<int>(StandardNames.Data.Index, ref index))
+                if (meta.TryGet<int>(StandardNames.Data.Index, out index))
                 {
                     if (index < 0)
                     {
@@ -153,7 +153,7 @@ namespace DataComponents.Tree
                     for (int j = i; j < index; j++)
                     {
                         indexes = indexes.Insert(j, negative);
-                        pears = pears.Insert(j, null);
+                        pears = pears.Insert(j, (IPear)null);
                     }
                 }
             }

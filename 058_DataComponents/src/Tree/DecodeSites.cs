@@ -26,7 +26,7 @@ namespace DataComponents.Tree
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGeneric("Items", "It", "Items to decode.", Access.Tree);
-            inputs[0].AccessVariability = AccessVariability.Dynamic;
+            inputs[0].AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -43,7 +43,7 @@ namespace DataComponents.Tree
             var access0 = access.AccessIn(0);
             switch (access0)
             {
-                case Access.List:
+                case Access.Twig:
                     access.GetITwig(0, out ITwig twig);
                     pears = twig.NonNullPears;
                     break;
@@ -66,7 +66,7 @@ namespace DataComponents.Tree
 
                 var meta = Pear.TryMeta(pear);
                 Site site = null;
-                if (!(meta is null) && meta.Get<int>(StandardNames.Data.Index, ref index) && index >= 0 && meta.Get<string>(StandardNames.Data.Path, ref path))
+                if (!(meta is null) && meta.Get<int>(StandardNames.Data.Index, out index) && index >= 0 && meta.Get<string>(StandardNames.Data.Path, out path))
                 {
                     var pathResult = Path.TryParse(path);
                     if (pathResult.Success)

@@ -19,12 +19,12 @@ namespace DataComponents.Tree
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddPath("Path", "Pa", "Original path.",
-              Access.Item, Requirement.Required).Set(Path.Zero);
+              Access.Item, Requirement.MustExist).Set(Path.Zero);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddInteger("Elements", "El", "Path elements.", Access.List);
+            outputs.AddInteger("Elements", "El", "Path elements.", Access.Twig);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace DataComponents.Tree
             for (int i = 0; i < tree.PathCount; i++)
             {
                 var key = tree.Paths[i];
-                var pears = tree.Twigs[i].ToPearArray(ToArrayMethod.Clone);
+                var pears = tree.Twigs[i].ToPearArray(ToArrayMethod.Always);
                 for (int j = 0; j < pears.Length; j++)
                 {
                     // Nulls get no meta data, but they still take up a position, so in a, null, b
@@ -49,7 +49,7 @@ namespace DataComponents.Tree
                     MetaData meta = MetaData.Empty.Add(StandardNames.Data.Index, j);
                     // The existing meta data is merged in rather than replaced, so other entries
                     // the item already carries are kept.
-                    meta = MetaData.Merge(MergeBehaviour.MergeOnConflict, meta, pears[j].Meta);
+                    meta = MetaData.Merge(MergeBehaviour.Keep, meta, pears[j].Meta);
                     pears[j] = Pear.WithMeta(pears[j], meta);
                 }
                 twigs[i] = Garden.ITwigFromPears(pears);

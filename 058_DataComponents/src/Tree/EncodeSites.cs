@@ -42,7 +42,7 @@ namespace DataComponents.Tree
             for (int i = 0; i < tree.PathCount; i++)
             {
                 var key = tree.Paths[i];
-                var pears = tree.Twigs[i].ToPearArray(ToArrayMethod.Clone);
+                var pears = tree.Twigs[i].ToPearArray(ToArrayMethod.Always);
                 for (int j = 0; j < pears.Length; j++)
                 {
                     // Nulls are not encoded, but they still take up a position, so the stored
@@ -52,7 +52,7 @@ namespace DataComponents.Tree
                     // The path is stored as text, and Decode Sites reads it back with
                     // Path.TryParse. Both ends must use the same text form.
                     MetaData meta = MetaData.Empty.Add(StandardNames.Data.Path, key.ToString()).Add(StandardNames.Data.Index, j);
-                    meta = MetaData.Merge(MergeBehaviour.MergeOnConflict, meta, pears[j].Meta);
+                    meta = MetaData.Merge(MergeBehaviour.Keep, meta, pears[j].Meta);
                     pears[j] = Pear.WithMeta(pears[j], meta);
                 }
                 twigs[i] = Garden.ITwigFromPears(pears);

@@ -137,7 +137,7 @@ namespace DataComponents.Tree
         {
           // Inputs are optional so that an empty input only drops out of the result and does not
           // block the solution.
-          p.Requirement = Requirement.Optional;
+          p.Requirement = Requirement.MayBeMissing;
           p.ModifyNameAndInfo($"Tree {(i + 1)}", IntegerExtensionMethods.ToEnglishOrdinal(i + 1) + " tree to entwine.");
           p.DisplayIndex = i;
           p.FallbackName = prefix;
@@ -215,7 +215,7 @@ namespace DataComponents.Tree
     {
       MatchBehaviour = matching;
       Expire();
-      Document?.Solution.Start(SolutionMode.Default);
+      Document?.Solution.Start(SolutionMode.Regular);
     }
 
     #endregion

@@ -40,7 +40,7 @@ namespace DataComponents.Tree
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Tree", "Tr", "Tree to explode.", Access.Tree, Requirement.Optional);
+      inputs.AddGeneric("Tree", "Tr", "Tree to explode.", Access.Tree, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -82,7 +82,7 @@ namespace DataComponents.Tree
       if (actions.Count > 0)
         Document.Undo.Do(new VerbNoun("Update", "Explode Tree"), actions);
       Expire();
-      Document?.Solution.Start(SolutionMode.Default);
+      Document?.Solution.Start(SolutionMode.Regular);
     }
 
     protected override void Process(IDataAccess access)

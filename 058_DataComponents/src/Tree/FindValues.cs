@@ -5,7 +5,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
-using Grasshopper2.Types.AgnosticHashSet;
+using static Grasshopper2.Types.AgnosticHashSet;
 using GrasshopperIO;
 
 namespace DataComponents.Tree
@@ -28,7 +28,7 @@ namespace DataComponents.Tree
       // Default sample data includes nulls, so the default null search finds indices 1 and 3.
       list.Set(new object?[] { "Apricot", null, "Cherry", null, "Lime" });
 
-      var find = inputs.AddGeneric("Find", "Fi", "Value to search for.", Access.Item, Requirement.OptionalAndCorrect);
+      var find = inputs.AddGeneric("Find", "Fi", "Value to search for.", Access.Item, Requirement.MayBeMissing);
       // The single null default makes the component search for null entries.
       find.Set(new IPear[] { null! });
     }

@@ -14,7 +14,7 @@ namespace DataComponents.Tree
   public sealed class FlattenTree : Component
   {
     public FlattenTree()
-      : base(new Nomen("Flatten Tree", "Flatten a tree by moving all its items into a single list.", "Data", "Tree", 20, Rank.Primary))
+      : base(new Nomen("Flatten Tree", "Flatten a tree by moving all its items into a single list.", "Data", "Tree", 20, Rank.Vital))
     {
     }
 

@@ -6,7 +6,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
-using Grasshopper2.Prose;
+using static Grasshopper2.Prose;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -53,9 +53,9 @@ namespace DataComponents.Tree
       if (key.NullCount > 0)
       {
         // One mask is applied to both lists, so the keys and values stay aligned by index.
-        bool[] pattern = key.ToNullArray(ToArrayMethod.Flatten);
-        list = list.RemovePattern(pattern, RemovalMethod.RemoveMatching);
-        key = key.RemovePattern(pattern, RemovalMethod.RemoveMatching);
+        bool[] pattern = key.ToNullArray(ToArrayMethod.Always);
+        list = list.RemovePattern(pattern, RemovalMethod.RemoveWhenTrue);
+        key = key.RemovePattern(pattern, RemovalMethod.RemoveWhenTrue);
       }
 
       ITree output;

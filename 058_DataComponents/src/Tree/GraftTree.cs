@@ -14,7 +14,7 @@ namespace DataComponents.Tree
   public sealed class GraftTree : Component
   {
     public GraftTree()
-      : base(new Nomen("Graft Tree", "Graft a tree by moving each value into its own list.", "Data", "Tree", 20, Rank.Primary))
+      : base(new Nomen("Graft Tree", "Graft a tree by moving each value into its own list.", "Data", "Tree", 20, Rank.Vital))
     {
     }
 

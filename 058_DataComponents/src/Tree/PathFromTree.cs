@@ -22,7 +22,7 @@ public sealed class PathFromTree : Component
   /// <inheritdoc />
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddGeneric("Tree", "Tr", "Tree for path extraction.", Access.Tree, Requirement.Optional);
+    inputs.AddGeneric("Tree", "Tr", "Tree for path extraction.", Access.Tree, Requirement.MayBeMissing);
 
     var IFruits = Garden.TreeFromPears
     (

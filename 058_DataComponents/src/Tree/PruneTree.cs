@@ -29,8 +29,8 @@ public sealed class PruneTree : Component
     var tree = Garden.TreeFromTwigs(new[] { a, b, e });
 
     inputs.AddGeneric("Tree", "Tr", "Tree to prune.", Access.Tree).Set(tree);
-    inputs.AddInteger("Short Limit", "Sh", "Optional lower limit. Twigs with this many leaves or fewer will be removed.", new UiInteger(0, 0, 100), Access.Item, Requirement.Optional);
-    inputs.AddInteger("Long Limit", "Ln", "Optional upper limit. Twigs with this many leaves or more will be removed.", new UiInteger(1, 1, 1000), Access.Item, Requirement.Optional);
+    inputs.AddInteger("Short Limit", "Sh", "Optional lower limit. Twigs with this many leaves or fewer will be removed.", new UiInteger(0, 0, 100), Access.Item, Requirement.MayBeMissing);
+    inputs.AddInteger("Long Limit", "Ln", "Optional upper limit. Twigs with this many leaves or more will be removed.", new UiInteger(1, 1, 1000), Access.Item, Requirement.MayBeMissing);
     inputs.AddBoolean("Count Values", "Cv", "If true, only the non-null values are counted in each twig.").Set(false);
   }
 

@@ -113,7 +113,7 @@ public sealed class ReplaceSites : Component
       {
         // Keep preserves null slots, so leaf indices line up with site indices. If the same index
         // appears twice, the later site wins.
-        IPear[] pears = twig.ToPearArray(ToArrayMethod.Keep);
+        IPear[] pears = twig.ToPearArray(ToArrayMethod.Always);
         for (int j = 0; j < indexList.Count; ++j)
           pears[indexList[j]] = replacementList[j];
 

@@ -79,7 +79,7 @@ public sealed class ReplaceValues : Component
     int count = 0;
     // Keep retains null slots so output positions match the input. Count is the number of replaced
     // items, not the number of distinct keys.
-    IPear[] pears = target.ToPearArray(ToArrayMethod.Keep);
+    IPear[] pears = target.ToPearArray(ToArrayMethod.Always);
     for (int i = 0; i < pears.Length; ++i)
     {
       if (lookup.Contains(pears[i], out IPear v))

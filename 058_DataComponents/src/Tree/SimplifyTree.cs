@@ -24,7 +24,7 @@ public sealed class SimplifyTree : Component
     inputs.AddGeneric("Tree", "Tr", "Tree to simplify.", Access.Tree);
     // Alignment decides how paths of different lengths are lined up when finding their shared
     // elements; it defaults to aligning from the start.
-    inputs.AddEnum("Alignment", "Al", "Path alignment in case of differently sized paths.", PathAlignment.Start);
+    inputs.AddEnum("Alignment", "Al", "Path alignment in case of differently sized paths.", PathAlignment.Leading);
   }
 
   /// <inheritdoc />

@@ -2,12 +2,12 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics.Icons;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using DataTree = Grasshopper2.Data.Tree;
+using Grasshopper2.Parameters.Special;
 
 namespace DataComponents.Tree;
 
@@ -19,7 +19,7 @@ namespace DataComponents.Tree;
 [Author("ObleDor")]
 public sealed class TreeStatistics : Component
 {
-    public TreeStatistics() : base(new Nomen("Tree Statistics", "Calculate various statistics of the items contained in a data tree.", "Data", "Tree", 0, Rank.Quad))
+    public TreeStatistics() : base(new Nomen("Tree Statistics", "Calculate various statistics of the items contained in a data tree.", "Data", "Tree", 0, Rank.Obscure))
     { }
 
     public TreeStatistics(GrasshopperIO.IReader reader) : base(reader)
@@ -27,7 +27,7 @@ public sealed class TreeStatistics : Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddGeneric("Tree", "Tr", "Tree to analyse.", Access.Tree, Requirement.Required);
+        inputs.AddGeneric("Tree", "Tr", "Tree to analyse.", Access.Tree, Requirement.MustExist);
         // Default data mixes plain values, a null and a value carrying meta data, so every output
         // shows a non-zero count before anything is connected.
         inputs[0].PersistentDataWeak = Garden.ITreeFromIPears(new IPear[]

@@ -2,7 +2,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Graphics.Icons;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -18,7 +17,7 @@ namespace DataComponents.Tree;
 [Author("ObleDor")]
 public sealed class TreeTopology : Component
 {
-    public TreeTopology() : base(new Nomen("Tree Topology", "Extract the topology of a data tree.", "Data", "Tree", 0, Rank.Tertiary))
+    public TreeTopology() : base(new Nomen("Tree Topology", "Extract the topology of a data tree.", "Data", "Tree", 0, Rank.Obscure))
     { }
 
     public TreeTopology(GrasshopperIO.IReader reader) : base(reader)
@@ -39,8 +38,8 @@ public sealed class TreeTopology : Component
     protected override void AddOutputs(OutputAdder outputs)
     {
         outputs.AddInteger("List Count", "N", "Total number of lists in the tree.", Access.Item);
-        outputs.AddPath("List Paths", "P", "The path associated with each list.", Access.List);
-        outputs.AddInteger("List Lengths", "L", "Length of each list.", Access.List);
+        outputs.AddPath("List Paths", "P", "The path associated with each list.", Access.Twig);
+        outputs.AddInteger("List Lengths", "L", "Length of each list.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -1,6 +1,5 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Graphics.Icons;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -17,7 +16,7 @@ namespace DataComponents.Tree;
 [Author("ObleDor")]
 public sealed class TrimTree : Component
 {
-    public TrimTree() : base(new Nomen("Trim Tree", "Trim a tree by merging lists which share the last N elements of their paths.", "Data", "Tree", 10, Rank.Tertiary))
+    public TrimTree() : base(new Nomen("Trim Tree", "Trim a tree by merging lists which share the last N elements of their paths.", "Data", "Tree", 10, Rank.Obscure))
     { }
 
     public TrimTree(GrasshopperIO.IReader reader) : base(reader)
@@ -26,7 +25,7 @@ public sealed class TrimTree : Component
     protected override void AddInputs(InputAdder inputs)
     {
         inputs.AddGeneric("Tree", "Tr", "Tree to trim.", Access.Tree);
-        inputs.AddInteger("Depth", "Dp", "Trimming depth.", new UiInteger(1, min: 0, max: 20), Access.Tree);
+        inputs.AddInteger("Depth", "Dp", "Trimming depth.", new UiInteger(1, 0, 20), Access.Tree);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -1,6 +1,5 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Graphics.Icons;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -16,7 +15,7 @@ namespace DataComponents.Tree;
 [Author("ObleDor")]
 public sealed class UnflattenTree : Component
 {
-    public UnflattenTree() : base(new Nomen("Unflatten Tree", "Unflatten a tree by copying the topology of another tree.", "Data", "Tree", 20, Rank.Tertiary))
+    public UnflattenTree() : base(new Nomen("Unflatten Tree", "Unflatten a tree by copying the topology of another tree.", "Data", "Tree", 20, Rank.Obscure))
     { }
 
     public UnflattenTree(GrasshopperIO.IReader reader) : base(reader)

@@ -27,7 +27,7 @@ namespace DataComponents.Tuples
   public sealed class CreateTuple : Component
   {
     public CreateTuple()
-        : base(new Nomen("Create Tuple", "Combine several named values into a single tuple.", "Data", "Sets", 100, Rank.Low))
+        : base(new Nomen("Create Tuple", "Combine several named values into a single tuple.", "Data", "Sets", 100, Rank.Obscure))
     {
       // The rename handler re-solves because element names come from parameter names, so a rename
       // changes the output.
@@ -36,7 +36,7 @@ namespace DataComponents.Tuples
         this.Parameters.ParameterRenamed += (sender, e) =>
         {
           Expire();
-          Document?.Solution.Start(SolutionMode.Background);
+          Document?.Solution.Start(SolutionMode.Regular);
         };
       }
     }
@@ -47,7 +47,7 @@ namespace DataComponents.Tuples
       Parameters.ParameterRenamed += (sender, e) =>
       {
         Expire();
-        Document?.Solution.Start(SolutionMode.Background);
+        Document?.Solution.Start(SolutionMode.Regular);
       };
     }
 
@@ -96,7 +96,7 @@ namespace DataComponents.Tuples
         string info = $"{(i+1).ToEnglishOrdinal()} value for the tuple. The name of this input becomes the name of this element.";
 
         input.ModifyNameAndInfo(name, info);
-        input.Requirement = Requirement.Mandatory;
+        input.Requirement = Requirement.MustExist;
       }
     }
 

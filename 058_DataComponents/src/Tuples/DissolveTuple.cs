@@ -8,7 +8,6 @@ using GrasshopperIO;
 
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Components.Meta;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
@@ -72,7 +71,7 @@ namespace DataComponents.Tuples
     NameList _names;
 
     public DissolveTuple()
-        : base(new Nomen("Dissolve Tuple", "Dissolve a tuple into individual values.", "Data", "Sets", 100, Rank.Low)) {}
+        : base(new Nomen("Dissolve Tuple", "Dissolve a tuple into individual values.", "Data", "Sets", 100, Rank.Obscure)) {}
 
     public DissolveTuple(IReader reader) : base(reader)
     {
@@ -190,7 +189,7 @@ namespace DataComponents.Tuples
         RenameOutputs(names, id, out int _);
         Attributes?.InvalidateLayout();
         // Re-solves so the changed outputs receive data.
-        Document?.Solution.Start(SolutionMode.Background);
+        Document?.Solution.Start(SolutionMode.Regular);
       }
 
       return true;

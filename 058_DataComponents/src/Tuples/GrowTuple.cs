@@ -24,7 +24,7 @@ namespace DataComponents.Tuples
   public sealed class GrowTuple : Component
   {
     public GrowTuple()
-        : base(new Nomen("Grow Tuple", "Add or overwrite a single element to a tuple of named values.", "Data", "Sets", 100, Rank.Low))
+        : base(new Nomen("Grow Tuple", "Add or overwrite a single element to a tuple of named values.", "Data", "Sets", 100, Rank.Obscure))
     { }
 
     public GrowTuple(IReader reader) : base(reader) { }

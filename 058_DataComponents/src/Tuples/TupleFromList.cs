@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Globbing;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -34,7 +33,7 @@ namespace DataComponents.Tuples
     protected override void AddInputs(InputAdder inputs)
     {
       var tmpList = new object[] { "apple", "banana" };
-      inputs.AddGeneric("List", "Li", "List to convert into a tuple.", Access.List)
+      inputs.AddGeneric("List", "Li", "List to convert into a tuple.", Access.Twig)
             .Set(tmpList);
 
       inputs.AddText("Element Name", "Nm", "Name for all elements. The index will be appended as a suffix to ensure uniqueness.", Access.Item)
@@ -55,7 +54,7 @@ namespace DataComponents.Tuples
       string[] issues = null;
       // IsValidName may rewrite baseName through ref; issues stays null when the name is
       // acceptable.
-      NTuple.IsValidName(baseName, ref baseName, ref issues);
+      NTuple.IsValidName(baseName, out baseName, out issues);
       if (issues != null)
         foreach (string issue in issues)
           access.AddError("Invalid element name.", issue);

@@ -4,7 +4,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Data.Meta.Swatches;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -35,10 +34,10 @@ namespace DataComponents.Tuples
     protected override void AddInputs(InputAdder inputs)
     {
       var tmpValue = Pear<string>.Create("Fruit", MetaData.Empty.Add("Type", "Apricot"));
-      inputs.AddGeneric("Value", "Vl", "A value with meta data.", Access.Item, Requirement.Required)
+      inputs.AddGeneric("Value", "Vl", "A value with meta data.", Access.Item, Requirement.MustExist)
             .Set(tmpValue);
 
-      inputs.AddMetaData("Meta Data", "Md", "Optional meta data to use in case the value input lacks meta data.", Access.Item, Requirement.Optional);
+      inputs.AddMetaData("Meta Data", "Md", "Optional meta data to use in case the value input lacks meta data.", Access.Item, Requirement.MayBeMissing);
     }
 
 

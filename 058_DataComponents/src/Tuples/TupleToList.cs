@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Globbing;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Data.Meta.Swatches;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -42,8 +40,8 @@ namespace DataComponents.Tuples
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Items", "Li", "List of items matching the tuple elements.", Access.List);
-      outputs.AddText("Names", "Nm", "List of tuple element names.", Access.List);
+      outputs.AddGeneric("Items", "Li", "List of items matching the tuple elements.", Access.Twig);
+      outputs.AddText("Names", "Nm", "List of tuple element names.", Access.Twig);
     }
 
 
