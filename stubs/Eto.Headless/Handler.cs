@@ -1,7 +1,8 @@
 // Stand-in for the widget handlers of an Eto.Forms platform package: one proxy serves every handler
 // interface. It keeps property values (Enabled and Visible start true), raises the widget callbacks a
 // platform raises (On<Property>Changed on a change; Run: Initialized; Show: LoadComplete, Shown;
-// Close: Closing, Closed), runs Invoke/AsyncInvoke at once, never lays out and draws nothing.
+// Close: Closing, Closed), runs Invoke/AsyncInvoke on the UI thread (at once when called there), never lays out
+// and draws nothing. A file or folder dialog takes its path from Platform.DialogAnswer.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,7 +52,27 @@ namespace Eto.Headless
         case "Invoke":
         case "AsyncInvoke":
           if (args.Length == 1 && args[0] is Action action)
-            action();
+          {
+            if (Eto.Forms.Application.Instance?.IsUIThread != false)
+              action();
+            else if (name == "AsyncInvoke")
+              Platform.UIQueue.Add(action);
+            else
+            {
+              ExceptionDispatchInfo error = null;
+              using (var done = new System.Threading.ManualResetEventSlim())
+              {
+                Platform.UIQueue.Add(() =>
+                {
+                  try { action(); }
+                  catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
+                  finally { done.Set(); }
+                });
+                done.Wait();
+              }
+              error?.Throw();
+            }
+          }
           break;
         case "Create":
           if (args.Length >= 2 && args[0] is int width && args[1] is int height)
@@ -78,6 +99,18 @@ namespace Eto.Headless
             Raise("OnLoadComplete", EventArgs.Empty);
           }
           Raise("OnShown", EventArgs.Empty);
+          break;
+        case "ShowDialog":
+          if (Values.TryGetValue("Widget", out var dialog) && (dialog is Eto.Forms.FileDialog || dialog is Eto.Forms.SelectFolderDialog))
+          {
+            var title = Values.TryGetValue("Title", out var t) ? t as string : null;
+            var path = Platform.DialogAnswer?.Invoke(string.IsNullOrEmpty(title) ? (dialog is Eto.Forms.FileDialog ? "File" : "Folder") : title);
+            if (string.IsNullOrEmpty(path))
+              return Eto.Forms.DialogResult.Cancel;
+            Set(dialog is Eto.Forms.FileDialog ? "FileName" : "Directory", path);
+            Values["Filenames"] = new[] { path };
+            return Eto.Forms.DialogResult.Ok;
+          }
           break;
         case "Close":
           var closing = new CancelEventArgs();

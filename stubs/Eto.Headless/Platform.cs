@@ -1,10 +1,13 @@
 // Stand-in for an Eto.Forms platform package (Eto.Wpf, Eto.Gtk, Eto.Mac): a platform with no screen.
 // Every handler interface of Eto and of the loaded assemblies gets a factory; widgets keep their state
-// in a Handler proxy and draw nothing.
+// in a Handler proxy and draw nothing. The Application lives on a UI thread of its own, which runs what
+// Invoke and AsyncInvoke hand it from other threads, as a platform's message loop does.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Eto.Drawing;
 using Eto.Forms;
 
@@ -13,11 +16,19 @@ namespace Eto.Headless
   public class Platform : Eto.Platform
   {
     static readonly object gate = new object();
+    static Platform started;
+    internal static readonly BlockingCollection<Action> UIQueue = new BlockingCollection<Action>();
     readonly HashSet<Type> registered = new HashSet<Type>();
 
     public override string ID => "Headless";
 
     public override bool IsDesktop => true;
+
+    /// <summary>
+    /// Answers file and folder dialogs, as there is no screen to pick on: given the dialog's title, the
+    /// path chosen (null or empty cancels). The host example answers from its command line.
+    /// </summary>
+    public static Func<string, string> DialogAnswer { get; set; }
 
     public Platform()
     {
@@ -27,16 +38,34 @@ namespace Eto.Headless
     }
 
     /// <summary>
-    /// Creates the Application on a headless platform the first time, and returns the one already made
-    /// after that (from any thread), so that tests and the host example may all call it.
+    /// Creates the Application on a headless platform the first time (on its UI thread), and returns the
+    /// one already made after that (from any thread), so that tests and the host example may all call it.
     /// </summary>
     public static Application Start()
     {
       lock (gate)
       {
-        if (Eto.Platform.Instance is Platform && Application.Instance != null)
-          return Application.Instance;
-        return new Application(Eto.Platform.Instance as Platform ?? new Platform());
+        if (started == null)
+        {
+          var platform = started = Eto.Platform.Instance as Platform ?? new Platform();
+          using (var made = new ManualResetEventSlim())
+          {
+            new Thread(() =>
+            {
+              new Application(platform);
+              made.Set();
+              foreach (var action in UIQueue.GetConsumingEnumerable())
+              {
+                try { action(); }
+                catch (Exception e) { Console.Error.WriteLine(e); } // an unhandled exception on the UI thread
+              }
+            }) { IsBackground = true, Name = "UI" }.Start();
+            made.Wait();
+          }
+        }
+        if (Eto.Platform.Instance != started)
+          Eto.Platform.Initialize(started); // Eto keeps the platform (and so the Application) per thread
+        return Application.Instance;
       }
     }
 

@@ -50,6 +50,7 @@ namespace Host
       foreach (var (file, inFolder) in PlugInFiles(plugins))
         LoadPlugIn(file, inFolder);
       HostInput.Reader = NextAnswer;
+      Eto.Headless.Platform.DialogAnswer = NextAnswer; // a file or folder dialog reads its path as a prompt does
       RhinoApp.ScriptRunner = (script, echo) => RunScript(script);
       RhinoApp.RaiseInitialized();
 

@@ -247,7 +247,7 @@ namespace DocStaticSite
 
     private string SafeDecrypt(string encrypted)
     {
-      try { return _database.DecryptUri(encrypted); }
+      try { return Database.DecryptUri(encrypted); }
       catch { return null; }
     }
 

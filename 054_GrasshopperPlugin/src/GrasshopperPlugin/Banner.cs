@@ -134,7 +134,7 @@ namespace GrasshopperPlugin
         Logger.Add(Level.Warning, "Alice embedded font failed to load. Reverting to default.");
       }
 
-      return StandardFonts.Serif(FontSize.Tiny).Family;
+      return StandardFonts.Serif(FontSize.Small).Family;
     }
 
     private static string LoadBuild()
@@ -336,7 +336,7 @@ namespace GrasshopperPlugin
 
       // The decelerating easing is applied to the raw progress, so the camera moves fast at first
       // and settles into each view.
-      float x = (float)MotionEquations.Blend(Motion.Decelerating, ViewProgress());
+      float x = (float)MotionEquations.Blend(Motion.EaseOut, ViewProgress());
       view = Blend(_viewA, _viewB, x);
 
       // The label fade is derived from the blended radius. It is 1 at radius 400 or less and 0 at
@@ -502,20 +502,20 @@ namespace GrasshopperPlugin
 
       var color = _fore.WithA(alpha);
 
-      var font = Fonts.Serif(20, FontStyle.Italic, FontDecoration.None);
+      var font = Eto.Drawing.Fonts.Serif(20, FontStyle.Italic, FontDecoration.None);
 
       foreach (var (text, point, anchor) in AnatomicalLabels())
       {
         var p = point;
         switch (anchor)
         {
-          case TextAnchor.TopLeft:
+          case TextAnchor.UpperLeft:
             p = p.Move(5, 0);
             break;
-          case TextAnchor.TopRight:
+          case TextAnchor.UpperRight:
             p = p.Move(-5, 0);
             break;
-          case TextAnchor.BottomCenter:
+          case TextAnchor.LowerMiddle:
             p = p.Move(0, -5);
             break;
         }
@@ -535,18 +535,18 @@ namespace GrasshopperPlugin
     {
       return new[]
       {
-        ("1a. Compound eye",        new Point(760, 160), TextAnchor.TopLeft),
-        ("1b. Ocellus",             new Point(760,  60), TextAnchor.TopLeft),
-        ("2. Antenna",              new Point(300, 340), TextAnchor.TopRight),
-        ("3. Palp",                 new Point(580, 500), TextAnchor.TopRight),
-        ("4a. Femur",               new Point(790, 660), TextAnchor.TopRight),
-        ("4b. Tibia",               new Point(860, 780), TextAnchor.TopRight),
-        ("4c. Tarsus",              new Point(940, 840), TextAnchor.TopRight),
-        ("5. Spiracles",            new Point(1040,920), TextAnchor.TopRight),
-        ("6a. Sternite",            new Point(1140,1100), TextAnchor.TopRight),
-        ("6b. Tergite",             new Point(1430, 790), TextAnchor.TopLeft),
-        ("7. Ovipositor",           new Point(1470, 920), TextAnchor.BottomCenter),
-        ("8. Tympanum",             new Point(1090, 140), TextAnchor.TopLeft),
+        ("1a. Compound eye",        new Point(760, 160), TextAnchor.UpperLeft),
+        ("1b. Ocellus",             new Point(760,  60), TextAnchor.UpperLeft),
+        ("2. Antenna",              new Point(300, 340), TextAnchor.UpperRight),
+        ("3. Palp",                 new Point(580, 500), TextAnchor.UpperRight),
+        ("4a. Femur",               new Point(790, 660), TextAnchor.UpperRight),
+        ("4b. Tibia",               new Point(860, 780), TextAnchor.UpperRight),
+        ("4c. Tarsus",              new Point(940, 840), TextAnchor.UpperRight),
+        ("5. Spiracles",            new Point(1040,920), TextAnchor.UpperRight),
+        ("6a. Sternite",            new Point(1140,1100), TextAnchor.UpperRight),
+        ("6b. Tergite",             new Point(1430, 790), TextAnchor.UpperLeft),
+        ("7. Ovipositor",           new Point(1470, 920), TextAnchor.LowerMiddle),
+        ("8. Tympanum",             new Point(1090, 140), TextAnchor.UpperLeft),
       };
     }
 

@@ -72,7 +72,7 @@ namespace GrasshopperPlugin
                         return Result.Cancel;
                     // A custom colour is stored as Eto colour text, which ParseColour reads back
                     // through Color.TryParse.
-                    col = dlg.ToEto().ToString();
+                    col = ColourExtensionMethods.ToEto(dlg).ToString();
                 }
                 else
                 {
@@ -155,7 +155,7 @@ namespace GrasshopperPlugin
                 case "suit": return AssetColourExtensions.Encode(AssetColour.Suit, luminance);
                 case "garb": return AssetColourExtensions.Encode(AssetColour.Garb, luminance);
                 case "shoe": return AssetColourExtensions.Encode(AssetColour.Shoe, luminance);
-                case "trou": return AssetColourExtensions.Encode(AssetColour.Trou, luminance);
+                case "trou": return AssetColourExtensions.Encode(AssetColour.Pant, luminance);
                 case "gear": return AssetColourExtensions.Encode(AssetColour.Gear, luminance);
                 case "pack": return AssetColourExtensions.Encode(AssetColour.Pack, luminance);
                 case "gamp": return AssetColourExtensions.Encode(AssetColour.Gamp, luminance);

@@ -114,13 +114,13 @@ namespace GrasshopperPlugin
             var dat = obj.Object().Attributes.GetUserString("AssetSeason");
             if (string.IsNullOrWhiteSpace(dat))
             {
-                season = AssetSeason.Original;
+                season = default;
                 return false;
             }
 
             if (Enum.TryParse<AssetSeason>(dat, true, out season) == false)
             {
-                season = AssetSeason.Original;
+                season = default;
                 return false;
             }
 

@@ -116,7 +116,7 @@ namespace GrasshopperPlugin
 
 			// File.Exists returns false for null, so no open happens without a path.
 			if (File.Exists(openPath)) {
-				Editor.Instance?.Documents.TryOpenDocument(openPath, OpenDocumentOptions.Edit | OpenDocumentOptions.Views | OpenDocumentOptions.Owner);
+				Editor.Instance?.Documents.TryOpenDocument(openPath, OpenDocumentOptions.Default);
 			}
 
 			return Result.Success;

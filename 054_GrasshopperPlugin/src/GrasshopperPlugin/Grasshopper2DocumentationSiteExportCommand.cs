@@ -280,8 +280,8 @@ namespace GrasshopperPlugin
 
         Log($"Building the renderer. Images collected into: {imagesOutDir}");
 
-        var renderer = StaticDocumentation.Renderer.Build(rendererSource, imagesOutDir, progress: null,
-          database: database, fullName: fullName);
+        var renderer = StaticDocumentation.Renderer.Build(rendererSource, imagesOutDir,
+          database: database, specNamer: fullName);
         Log($"  Renderer ready: {renderer.Terms.Count} terms, {renderer.Topics.Count} topics, {renderer.Specs.Count} specs to write.");
 
         Log($"Writing the static site to {outputFolder}…");

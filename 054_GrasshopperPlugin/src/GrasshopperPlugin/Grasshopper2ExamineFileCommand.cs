@@ -1,7 +1,6 @@
 using System;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.UI.Desktop;
 using Rhino;
 using Rhino.Commands;
 using Grasshopper2.Eto.Drawing;

@@ -155,7 +155,7 @@ namespace GrasshopperPlugin
           Padding = 0,
           Size = this.Settings.GetInteger(IdSize),
           Background = Eto.Drawing.Colors.Transparent,
-          Substrate = this.Settings.GetColor(IdSubstrate, System.Drawing.Color.LightGray).ToEto(),
+          Substrate = ColourExtensionMethods.ToEto(this.Settings.GetColor(IdSubstrate, System.Drawing.Color.LightGray)),
         };
 
         using (Eto.Drawing.Bitmap bitmap = IconToBitmap(icon, options))
@@ -271,8 +271,8 @@ namespace GrasshopperPlugin
             Size = size.CurrentValue,
             Padding = padding.CurrentValue,
             ObjectScale = (float)scale.CurrentValue,
-            Background = background.CurrentValue.ToEto(),
-            Substrate = substrate.CurrentValue.ToEto(),
+            Background = ColourExtensionMethods.ToEto(background.CurrentValue),
+            Substrate = ColourExtensionMethods.ToEto(substrate.CurrentValue),
           };
 
           // Settings are saved before the export loop so a failure partway still keeps the chosen
@@ -345,7 +345,7 @@ namespace GrasshopperPlugin
         if (options.DrawIcon)
         {
           // Objects without an icon get a red delete glyph so the gap is visible in the output.
-          icon = IconToBitmap(proxy.Icon ?? StandardIcons.Delete(SpecialColour.MildRed), options);
+          icon = IconToBitmap(proxy.Icon ?? StandardIcons.Delete(SpecialColour.Error), options);
         }
 
         if (options.DrawObject)

@@ -196,7 +196,7 @@ namespace GrasshopperPlugin
           text = string.Empty;
 
         // Whitespace is encoded so each entry stays on a single line of the output.
-        text = text.EncodeWhitespace();
+        text = text.EncodeWhitespace(WhitespaceType.LineFeed);
         textList.Add(text);
       }
     }

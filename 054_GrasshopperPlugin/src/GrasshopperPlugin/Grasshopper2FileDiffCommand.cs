@@ -41,7 +41,7 @@ namespace GrasshopperPlugin
         }
         else
         {
-          path = DocumentIO.ShowOpenDialog(null, descriptor + " File to Compare");
+          path = DocumentIO.ShowOpenDialog(null, descriptor + " File to Compare", null);
         }
 
         if (string.IsNullOrWhiteSpace(path))

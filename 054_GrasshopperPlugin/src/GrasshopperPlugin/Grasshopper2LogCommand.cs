@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 
-using GrasshopperPlugin.Settings;
 
 using Grasshopper2;
 using Grasshopper2.Diagnostics;
@@ -162,8 +161,8 @@ public class Grasshopper2LogCommand : Grasshopper2AbstractCommand
                         option_density.SetCommandPrompt("Set the default logging density when Grasshopper starts.");
 
                         option_density.AddOption(nameof(Density.None));
-                        option_density.AddOption(nameof(Density.Sparse));
-                        option_density.AddOption(nameof(Density.Medium));
+                        option_density.AddOption(nameof(Density.Concise));
+                        option_density.AddOption(nameof(Density.Middling));
                         option_density.AddOption(nameof(Density.Verbose));
 
                         var res = option_density.Get();
@@ -179,11 +178,11 @@ public class Grasshopper2LogCommand : Grasshopper2AbstractCommand
                           case nameof(Density.None):
                             Grasshopper2RhinoPlugIn.LogDensity = Density.None;
                             break;
-                          case nameof(Density.Sparse):
-                            Grasshopper2RhinoPlugIn.LogDensity = Density.Sparse;
+                          case nameof(Density.Concise):
+                            Grasshopper2RhinoPlugIn.LogDensity = Density.Concise;
                             break;
-                          case nameof(Density.Medium):
-                            Grasshopper2RhinoPlugIn.LogDensity = Density.Medium;
+                          case nameof(Density.Middling):
+                            Grasshopper2RhinoPlugIn.LogDensity = Density.Middling;
                             break;
                           case nameof(Density.Verbose):
                             Grasshopper2RhinoPlugIn.LogDensity = Density.Verbose;

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Text;
 
-using GrasshopperPlugin.Settings;
 
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 
-using GrasshopperPlugin.Settings;
 
 using Grasshopper2.Testing;
 

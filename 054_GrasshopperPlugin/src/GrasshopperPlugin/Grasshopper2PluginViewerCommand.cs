@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 
-using GrasshopperPlugin.Settings;
 
 using Grasshopper2.Framework;
 
@@ -22,7 +21,7 @@ public class Grasshopper2PluginViewerCommand : Grasshopper2AbstractCommand
   protected override Result Run(RhinoDoc doc, RunMode mode)
   {
     // Interactive runs always use the internal view; only scripted runs prompt for filters.
-    var filter = PluginStoreFilter.INTERNAL_VIEW;
+    var filter = PluginStoreFilter.Full;
     if (mode == RunMode.Scripted)
     {
       // Each filter defaults to on the first time and is remembered between runs.
@@ -105,41 +104,41 @@ public class Grasshopper2PluginViewerCommand : Grasshopper2AbstractCommand
 
       // The filter is built again from none, so an all-off choice opens the viewer with an empty
       // filter.
-      filter = PluginStoreFilter.NONE;
+      filter = PluginStoreFilter.None;
       if (scoped)
       {
-        filter |= PluginStoreFilter.SCOPED;
+        filter |= PluginStoreFilter.ScopedPlugins;
       }
 
       if (loaded)
       {
-        filter |= PluginStoreFilter.LOADED;
+        filter |= PluginStoreFilter.LoadedPlugins;
       }
       
       if (failed)
       {
-        filter |= PluginStoreFilter.FAILED;
+        filter |= PluginStoreFilter.FailedPlugins;
       }
       
       if (operators)
       {
-        filter |= PluginStoreFilter.OPERATORS;
+        filter |= PluginStoreFilter.Operators;
       }
 
       if (components)
       {
-        filter |= PluginStoreFilter.COMPONENTS;
+        filter |= PluginStoreFilter.PluginObjects;
       }
 
       if (storables)
       {
         // The Storables option maps to the TYPES flag.
-        filter |= PluginStoreFilter.TYPES;
+        filter |= PluginStoreFilter.PluginStorables;
       }
 
       if (details)
       {
-        filter |= PluginStoreFilter.ASSEMBLIES;
+        filter |= PluginStoreFilter.AssemblyDetails;
       }
     }
 

@@ -6,9 +6,7 @@ using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
 using Grasshopper2.Testing;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Canvas.Operations;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Style;
 using Grasshopper2.UI.Tooltip;
 using Grasshopper2.UI.Typography;
 using GrasshopperIO;
@@ -144,7 +142,7 @@ namespace GrasshopperPlugin
 
         private static Assembly Answer(Assembly assembly, string request)
         {
-            Logger.Add(Level.Progress, $"The assembly request for '{request}' was answered with the loaded '{assembly.FullName}'.");
+            Logger.Add(Level.Info, $"The assembly request for '{request}' was answered with the loaded '{assembly.FullName}'.");
             return assembly;
         }
 
@@ -160,7 +158,7 @@ namespace GrasshopperPlugin
         {
             Editor.Instance?.Documents.FlushModifiedAutoSavesForShutdown();
             FleetingPlugins.FlushOnShutdown();
-            Logger.Add(Level.Declaration, $"Rhino {RhinoApp.Version} is closing shop.");
+            Logger.Add(Level.Info, $"Rhino {RhinoApp.Version} is closing shop.");
         }
 
         /// <summary>
@@ -220,7 +218,7 @@ namespace GrasshopperPlugin
             // half-initialised core.
             RhinoApp.Closing += RhinoClosingHandler;
 
-            Logger.Add(Level.Declaration, "GH2 has been loaded from the location " + typeof(Grasshopper2RhinoPlugIn).Assembly.Location.ToString());
+            Logger.Add(Level.Info, "GH2 has been loaded from the location " + typeof(Grasshopper2RhinoPlugIn).Assembly.Location.ToString());
             return LoadReturnCode.Success;
         }
 
@@ -228,7 +226,7 @@ namespace GrasshopperPlugin
         {
             MessagePumpMonitor.Stop();
 
-            Logger.Add(Level.Declaration, "Grasshopper " + Version + " shutdown completed.");
+            Logger.Add(Level.Info, "Grasshopper " + Version + " shutdown completed.");
         }
 
         #endregion

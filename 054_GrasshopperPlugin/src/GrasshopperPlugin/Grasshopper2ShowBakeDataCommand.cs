@@ -48,7 +48,7 @@ namespace GrasshopperPlugin
 
             switch (BakeKey.HarvestFromObject(ideal.Object(0).Object(), out BakeKey bakeKey))
             {
-                case BakeDataState.Nonexistent:
+                case BakeDataState.None:
                     RhinoApp.WriteLine("This object does not contain any Grasshopper bake data.");
                     break;
                 case BakeDataState.Invalid:
@@ -57,11 +57,11 @@ namespace GrasshopperPlugin
                     break;
                 // ForOtherSketch means the key belongs to a different object, which is how a copy
                 // of a baked object shows up.
-                case BakeDataState.ForOtherSketch:
+                case BakeDataState.Divorced:
                     RhinoApp.WriteLine("Expired Grasshopper bake data.");
                     RhinoApp.WriteLine("This object is a copy of a baked object.");
                     break;
-                case BakeDataState.Outdated:
+                case BakeDataState.Expired:
                     RhinoApp.WriteLine("Expired Grasshopper bake data.");
                     RhinoApp.WriteLine("This object was modified some time after baking.");
                     break;

@@ -1,5 +1,4 @@
 using Grasshopper2.Extensions;
-using Grasshopper2.UI.Canvas.Operations;
 using Grasshopper2.UI.Typography;
 using Rhino;
 using Rhino.Commands;
@@ -55,7 +54,7 @@ namespace GrasshopperPlugin
             // Lines are broken to a width of 450, and the boxes are laid out from a top-left
             // origin of (50, 50).
             TeXLayout lay = TeXLayout.Create(450);
-            TeXCache typ = body.BestBreak(lay, dem).ToTeXCache(new Eto.Drawing.PointF(50, 50), lay);
+            TeXCache typ = body.BestBreak(lay, dem, System.Threading.CancellationToken.None).ToTeXCache(new Eto.Drawing.PointF(50, 50), lay);
 
             // Do the units for size.
             float factor = 0.0f;
@@ -110,7 +109,7 @@ namespace GrasshopperPlugin
             }
 
             // Returns without waiting for the redraw to finish.
-            _ = doc.RedrawAndReturnImmediately();
+            doc.RedrawAndReturnImmediately();
 
             return Result.Success;
         }

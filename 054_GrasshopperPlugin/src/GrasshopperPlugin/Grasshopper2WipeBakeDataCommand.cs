@@ -61,11 +61,11 @@ namespace GrasshopperPlugin
                 // expired; Nonexistent objects are left untouched.
                 switch (BakeKey.HarvestFromObject(no.Object(), out _))
                 {
-                    case BakeDataState.Nonexistent:
+                    case BakeDataState.None:
                         none++;
                         break;
-                    case BakeDataState.ForOtherSketch:
-                    case BakeDataState.Outdated:
+                    case BakeDataState.Divorced:
+                    case BakeDataState.Expired:
                     case BakeDataState.Invalid:
                         Wipe(no.Geometry());
                         rest++;

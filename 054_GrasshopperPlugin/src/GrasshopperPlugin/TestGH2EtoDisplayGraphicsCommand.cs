@@ -14,6 +14,7 @@ using Rhino.Display;
 using Rhino.UI;
 
 using Editor = Grasshopper2.UI.Editor;
+using MouseState = Rhino.UI.MouseState;
 
 namespace GrasshopperPlugin
 {

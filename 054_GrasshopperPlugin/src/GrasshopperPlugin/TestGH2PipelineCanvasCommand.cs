@@ -30,7 +30,7 @@ namespace GrasshopperPlugin;
 /// </remarks>
 [Guid("6B1E4D2A-93C7-4F0E-8A55-2D7C9E31B6F8")]
 [CommandStyle(Style.ScriptRunner)]
-public class TestGH2PipelineCanvasCommand : Command
+public class TestGH2PipelineCanvasCommand : Rhino.Commands.Command
 {
   // Anything still painted after a pipeline draw is redrawn in bright magenta.
   private static readonly PropertyInfo _magentaSwitch =
@@ -90,7 +90,7 @@ public class TestGH2PipelineCanvasCommand : Command
     // the chosen mode.
     _magentaSwitch?.SetValue(null, magenta.CurrentValue);
 
-    if (!canvas.HostOnDisplayPipeline(option.CurrentValue, ref status))
+    if (!canvas.HostOnDisplayPipeline(option.CurrentValue, out status))
     {
       RhinoApp.WriteLine(status);
       return Result.Failure;

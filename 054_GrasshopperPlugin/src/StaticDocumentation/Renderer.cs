@@ -254,8 +254,8 @@ internal sealed class Renderer
     return SearchEntry.ToJson(entries);
   }
 
-  public string Css => Template.Css;
-  public string Js => Template.Js;
+  public string Css => Assets.Css;
+  public string Js => Assets.Js;
 
   /// <summary>Writes the complete static site into <paramref name="outDir"/>.</summary>
   public void WriteStaticSite(string outDir)

@@ -122,9 +122,9 @@ namespace GrasshopperPlugin.IconTools;
           obj.FillType = RhinoIconObject.RhinoFillType.Pattern;
           obj.DrawFill = true;
           obj.DrawEdge = false;
-          obj.EdgeColour = SpecialColour.IconForeground.ToEto();
-          obj.FillColour1 = SpecialColour.IconForeground.ToEto();
-          obj.FillColour2 = SpecialColour.IconForeground.ToEto();
+          obj.EdgeColour = SpecialColour.Foreground.ToEto();
+          obj.FillColour1 = SpecialColour.Foreground.ToEto();
+          obj.FillColour2 = SpecialColour.Foreground.ToEto();
         });
 
         return Result.Success;
@@ -145,9 +145,9 @@ namespace GrasshopperPlugin.IconTools;
           obj.FillType = RhinoIconObject.RhinoFillType.Pattern;
           obj.DrawFill = true;
           obj.DrawEdge = false;
-          obj.EdgeColour = SpecialColour.IconForeground.ToEto();
-          obj.FillColour1 = SpecialColour.IconForeground.ToEto();
-          obj.FillColour2 = SpecialColour.IconForeground.ToEto();
+          obj.EdgeColour = SpecialColour.Foreground.ToEto();
+          obj.FillColour1 = SpecialColour.Foreground.ToEto();
+          obj.FillColour2 = SpecialColour.Foreground.ToEto();
         });
 
         return Result.Success;
@@ -631,23 +631,23 @@ namespace GrasshopperPlugin.IconTools;
       // in any symbol mode applies to every symbol created afterwards.
       switch (GetState(Palette.Input)) {
         case Palette.Input:
-          obj.EdgeColour = SpecialColour.InputParameterEdge.ToEto();
-          obj.FillColour1 = SpecialColour.InputParameterFill.ToEto();
+          obj.EdgeColour = SpecialColour.InputEdge.ToEto();
+          obj.FillColour1 = SpecialColour.Input.ToEto();
           obj.FillColour2 = obj.FillColour1;
           break;
         case Palette.Output:
-          obj.EdgeColour = SpecialColour.OutputParameterEdge.ToEto();
-          obj.FillColour1 = SpecialColour.OutputParameterFill.ToEto();
+          obj.EdgeColour = SpecialColour.OutputEdge.ToEto();
+          obj.FillColour1 = SpecialColour.Output.ToEto();
           obj.FillColour2 = obj.FillColour1;
           break;
         case Palette.Analysis:
-          obj.EdgeColour = SpecialColour.AnalysisParameterEdge.ToEto();
-          obj.FillColour1 = SpecialColour.AnalysisParameterFill.ToEto();
+          obj.EdgeColour = SpecialColour.AnalysisEdge.ToEto();
+          obj.FillColour1 = SpecialColour.Analysis.ToEto();
           obj.FillColour2 = obj.FillColour1;
           break;
         case Palette.Foreground:
-          obj.EdgeColour = SpecialColour.IconForeground.ToEto();
-          obj.FillColour1 = SpecialColour.IconBackground.ToEto();
+          obj.EdgeColour = SpecialColour.Foreground.ToEto();
+          obj.FillColour1 = SpecialColour.Background.ToEto();
           obj.FillColour2 = obj.FillColour1;
           break;
       }

@@ -44,7 +44,7 @@ namespace GrasshopperPlugin.IconTools
     /// </summary>
     public ObjectIconPropertiesPanel()
     {
-      Logger.Add(Level.Debug, "Grasshopper 2 icon properties panel constructed.");
+      Logger.Add(Level.Info, "Grasshopper 2 icon properties panel constructed.");
 
       // Top level UI state
       PanelVisible = false;
@@ -75,7 +75,7 @@ namespace GrasshopperPlugin.IconTools
       _drawEdge.Checked = true;
       _drawFill.Checked = true;
       _fillFirst.Checked = true;
-      _edgeWidth.Slider.GripDisplay = GripShape.Line;
+      _edgeWidth.Slider.GripDisplay = GripShape.Bar;
       _edgeWidth.Slider.GripColour = Colors.MediumAquamarine;
       _edgeWidth.Slider.AddPreset(1, "1 pix");
       _edgeWidth.Slider.AddPreset(2, "2 pix");
@@ -143,7 +143,7 @@ namespace GrasshopperPlugin.IconTools
       );
       _fillType.Bar.AddPushButton
       (
-        StandardIcons.Text("Set", SpecialColour.Swatch),
+        StandardIcons.Text("Set", SpecialColour.Foreground, 1f),
         new Nomen("Set Axis", "Set the gradient axis.", "Fill", "Set"),
         SetFillAxisClicked
       );
@@ -157,7 +157,7 @@ namespace GrasshopperPlugin.IconTools
       _states.ToolTip = "Name of state associated with shape animation.";
 
       _background.Slider.GripColour = new Color(0.9f, 0.9f, 0.9f);
-      _background.Slider.GripDisplay = GripShape.Diamond;
+      _background.Slider.GripDisplay = GripShape.Knob;
       _background.Slider.Format = "Background: {1}";
       _background.Slider.AddPreset(25, "Dark Theme");
       _background.Slider.AddPreset(90, "Light Theme");
@@ -626,7 +626,7 @@ namespace GrasshopperPlugin.IconTools
 
     public void PanelShown(uint documentSerialNumber, ShowPanelReason reason)
     {
-      Logger.Add(Level.Informational, "Grasshopper 2 icon properties panel shown.");
+      Logger.Add(Level.Info, "Grasshopper 2 icon properties panel shown.");
       _display.Enabled = true;
       _display.Reevaluate();
 
@@ -643,7 +643,7 @@ namespace GrasshopperPlugin.IconTools
 
     public void PanelHidden(uint documentSerialNumber, ShowPanelReason reason)
     {
-      Logger.Add(Level.Informational, "Grasshopper 2 icon properties panel hidden.");
+      Logger.Add(Level.Info, "Grasshopper 2 icon properties panel hidden.");
       _display.Enabled = false;
 
       // Act only if it is transitioning from shown to hidden.
@@ -659,7 +659,7 @@ namespace GrasshopperPlugin.IconTools
 
     public void PanelClosing(uint documentSerialNumber, bool onCloseDocument)
     {
-      Logger.Add(Level.Informational, "Grasshopper 2 icon properties panel closing.");
+      Logger.Add(Level.Info, "Grasshopper 2 icon properties panel closing.");
       _display.Enabled = false;
       // Always unsubscribes, even when already hidden. Removing a handler that is not attached has
       // no effect on a C# event.
@@ -1037,7 +1037,7 @@ namespace GrasshopperPlugin.IconTools
       }
       if (colours.Count == 0)
       {
-        colours.Add(SpecialColour.Default.ToEto());
+        colours.Add(SpecialColour.Foreground.ToEto());
       }
       _edgeColour.Values.Assign(colours);
     }
@@ -1057,8 +1057,8 @@ namespace GrasshopperPlugin.IconTools
       // The two lists always grow together, so checking one count covers both.
       if (colours1.Count == 0)
       {
-        colours1.Add(SpecialColour.ContextBorder.ToEto());
-        colours2.Add(SpecialColour.ContextBorder.ToEto());
+        colours1.Add(SpecialColour.Background.ToEto());
+        colours2.Add(SpecialColour.Background.ToEto());
       }
       _fillColour1.Values.Assign(colours1);
       _fillColour2.Values.Assign(colours2);

@@ -4,7 +4,7 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Colour;
 using Rhino;
 using Rhino.UI;
@@ -213,21 +213,21 @@ internal sealed class MessagePumpMonitorForm : Form
 		string heading = s.Running ? "Monitoring the Rhino UI thread" : "Monitor is off";
 		if (starved)
 			heading += "  -  VIEWPORT REPAINT STARVED";
-		g.DrawAnchoredText(sans, starved ? Alarm : fg, heading, TextAnchor.TopLeft, new PointF(frame.Left, y));
+		g.DrawAnchoredText(sans, starved ? Alarm : fg, heading, TextAnchor.UpperLeft, new PointF(frame.Left, y));
 		y += 18;
 
 		string line1 = $"threshold {s.ThresholdMs} ms | retrieved {s.TotalMessages} ({s.RetrievedLastSecond}/s) | sent {s.TotalSent} ({s.TotalSentCrossThread} cross-thread){(s.SentHooked ? "" : ", sent hook off")} | viewports {s.ViewportCount}";
-		g.DrawAnchoredText(mono, fg, line1, TextAnchor.TopLeft, new PointF(frame.Left, y));
+		g.DrawAnchoredText(mono, fg, line1, TextAnchor.UpperLeft, new PointF(frame.Left, y));
 		y += 15;
 
 		string line2 = $"last viewport WM_PAINT {(s.LastPaintMs == 0 ? "never" : $"{s.NowMs - s.LastPaintMs} ms ago")} | viewport dirty: {(s.ViewportDirty ? "yes" : "no")}{(s.PendingSinceMs == 0 ? "" : $", pending {pending} ms")} | pump silent {silent} ms | capture: {s.Capture}";
-		g.DrawAnchoredText(mono, starved ? Alarm : fg, line2, TextAnchor.TopLeft, new PointF(frame.Left, y));
+		g.DrawAnchoredText(mono, starved ? Alarm : fg, line2, TextAnchor.UpperLeft, new PointF(frame.Left, y));
 		y += 15;
 
 		string line3 = s.DispatcherHooked
 			? $"WPF Dispatcher operations {s.DispatcherTotal} ({s.DispatcherLastSecond}/s)"
 			: $"WPF Dispatcher probe not attached{(string.IsNullOrEmpty(s.DispatcherError) ? "" : ": " + s.DispatcherError)}";
-		g.DrawAnchoredText(mono, fg, line3, TextAnchor.TopLeft, new PointF(frame.Left, y));
+		g.DrawAnchoredText(mono, fg, line3, TextAnchor.UpperLeft, new PointF(frame.Left, y));
 	}
 
 	static void DrawMessageBars(Graphics g, RectangleF frame, Snapshot s, Color fg)
@@ -244,7 +244,7 @@ internal sealed class MessagePumpMonitorForm : Form
 		}
 		else
 		{
-			var lastStarvation = s.Episodes.LastOrDefault(e => e.Kind == EpisodeKind.PaintStarvation && e.Top.Length > 0);
+			var lastStarvation = s.Episodes.LastOrDefault(e => e.Kind == EpisodeKind.PaintStarved && e.Top.Length > 0);
 			if (lastStarvation != null)
 			{
 				counts = lastStarvation.Top;
@@ -300,7 +300,7 @@ internal sealed class MessagePumpMonitorForm : Form
 	{
 		var sans = StandardFonts.Sans(default, FontStyle.Bold);
 		var mono = StandardFonts.Mono();
-		g.DrawAnchoredText(sans, fg, caption, TextAnchor.TopLeft, frame.TopLeft);
+		g.DrawAnchoredText(sans, fg, caption, TextAnchor.UpperLeft, frame.TopLeft);
 		frame.Y += 20;
 		frame.Height -= 20;
 		g.DrawRectangle(fg.WithA(0.25f), frame);
@@ -347,7 +347,7 @@ internal sealed class MessagePumpMonitorForm : Form
 				label = "…" + label.Substring(label.Length - (labelChars - 1));
 
 			float centre = ty + y * 0.5f;
-			g.DrawAnchoredText(mono, fg, label, TextAnchor.MiddleLeft, new PointF(frame.Left + 4, centre));
+			g.DrawAnchoredText(mono, fg, label, TextAnchor.CentreLeft, new PointF(frame.Left + 4, centre));
 
 			// Bars scale against the largest value, so the top bar spans maxLength and a zero
 			// value still gets a 1 px stub from the width clamp below.
@@ -356,7 +356,7 @@ internal sealed class MessagePumpMonitorForm : Form
 			var colour = gradient.ColourAt(bar.Value);
 			g.FillRectangle(colour, r);
 			g.DrawRectangle(colour.Darken(0.3f), r);
-			g.DrawAnchoredText(mono, fg, bar.ValueText, TextAnchor.MiddleLeft, new PointF(r.Right + 4, centre));
+			g.DrawAnchoredText(mono, fg, bar.ValueText, TextAnchor.CentreLeft, new PointF(r.Right + 4, centre));
 			ty += y;
 		}
 	}
@@ -369,7 +369,7 @@ internal sealed class MessagePumpMonitorForm : Form
 	{
 		var sans = StandardFonts.Sans(default, FontStyle.Bold);
 		var mono = StandardFonts.Mono();
-		g.DrawAnchoredText(sans, fg, $"Viewport dirty to WM_PAINT, ms ({s.PaintWaits.Length} samples)", TextAnchor.TopLeft, frame.TopLeft);
+		g.DrawAnchoredText(sans, fg, $"Viewport dirty to WM_PAINT, ms ({s.PaintWaits.Length} samples)", TextAnchor.UpperLeft, frame.TopLeft);
 		frame.Y += 20;
 		frame.Height -= 20;
 		g.DrawRectangle(fg.WithA(0.25f), frame);
@@ -428,20 +428,20 @@ internal sealed class MessagePumpMonitorForm : Form
 			float tx = X(s.ThresholdMs);
 			using (var pen = new Pen(Alarm.WithA(0.8f), 1) { DashStyle = DashStyles.Dash })
 				g.DrawLine(pen, tx, plot.Top, tx, plot.Bottom);
-			g.DrawAnchoredText(mono, Alarm, "threshold", TextAnchor.TopLeft, new PointF(tx + 3, plot.Top));
+			g.DrawAnchoredText(mono, Alarm, "threshold", TextAnchor.UpperLeft, new PointF(tx + 3, plot.Top));
 		}
 
 		if (!double.IsNaN(hist.Mean) && hist.Mean > lower && hist.Mean < upper)
 		{
 			float mx = X(hist.Mean);
 			g.DrawLine(fg.WithA(0.6f), mx, plot.Top, mx, plot.Bottom);
-			g.DrawAnchoredText(mono, fg.WithA(0.8f), $"mean {hist.Mean:0}", TextAnchor.TopRight, new PointF(mx - 3, plot.Top));
+			g.DrawAnchoredText(mono, fg.WithA(0.8f), $"mean {hist.Mean:0}", TextAnchor.UpperRight, new PointF(mx - 3, plot.Top));
 		}
 
 		g.DrawLine(fg.WithA(0.5f), plot.Left, plot.Bottom, plot.Right, plot.Bottom);
-		g.DrawAnchoredText(mono, fg, $"{Math.Max(0, hist.Minimum):0}", TextAnchor.TopLeft, new PointF(plot.Left, plot.Bottom + 2));
-		g.DrawAnchoredText(mono, fg, $"{hist.Maximum:0}", TextAnchor.TopRight, new PointF(plot.Right, plot.Bottom + 2));
-		g.DrawAnchoredText(mono, fg, $"max {hist.Maximum:0} ms, median {hist.Median:0} ms", TextAnchor.TopCenter, new PointF(plot.MiddleX, plot.Bottom + 2));
+		g.DrawAnchoredText(mono, fg, $"{Math.Max(0, hist.Minimum):0}", TextAnchor.UpperLeft, new PointF(plot.Left, plot.Bottom + 2));
+		g.DrawAnchoredText(mono, fg, $"{hist.Maximum:0}", TextAnchor.UpperRight, new PointF(plot.Right, plot.Bottom + 2));
+		g.DrawAnchoredText(mono, fg, $"max {hist.Maximum:0} ms, median {hist.Median:0} ms", TextAnchor.UpperMiddle, new PointF(plot.MiddleX, plot.Bottom + 2));
 	}
 
 	/// <summary>
@@ -455,8 +455,8 @@ internal sealed class MessagePumpMonitorForm : Form
 		int starvations = 0;
 		int blocks = 0;
 		foreach (var e in s.Episodes)
-			if (e.Kind == EpisodeKind.PaintStarvation) starvations++; else blocks++;
-		g.DrawAnchoredText(sans, fg, $"Episodes: {starvations} repaint starvations, {blocks} pump blocks", TextAnchor.TopLeft, frame.TopLeft);
+			if (e.Kind == EpisodeKind.PaintStarved) starvations++; else blocks++;
+		g.DrawAnchoredText(sans, fg, $"Episodes: {starvations} repaint starvations, {blocks} pump blocks", TextAnchor.UpperLeft, frame.TopLeft);
 		frame.Y += 20;
 		frame.Height -= 20;
 		g.DrawRectangle(fg.WithA(0.25f), frame);
@@ -480,7 +480,7 @@ internal sealed class MessagePumpMonitorForm : Form
 		{
 			var episode = s.Episodes[i];
 			var colour = episode.IsOpen ? Alarm : fg;
-			g.DrawAnchoredText(mono, colour, MessagePumpMonitor.Describe(episode, s.NowMs, s.StartedMs), TextAnchor.TopLeft, new PointF(frame.Left + 4, y));
+			g.DrawAnchoredText(mono, colour, MessagePumpMonitor.Describe(episode, s.NowMs, s.StartedMs), TextAnchor.UpperLeft, new PointF(frame.Left + 4, y));
 			y += 15;
 		}
 		g.ResetClip();
