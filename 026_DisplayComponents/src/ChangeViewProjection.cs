@@ -11,7 +11,7 @@ namespace DisplayComponents
         /// Initializes a new instance of the <see cref="ChangeViewProjection"/> class.
         /// </summary>
         public ChangeViewProjection()
-            : base("Change Projection", "Change the projection of a view to either parallel or perspective.", "Display", "View", 10, (Rank)21)
+            : base(new Nomen("Change Projection", "Change the projection of a view to either parallel or perspective.", "Display", "View", 10, (Rank)21))
         {
         }
 

@@ -11,7 +11,7 @@ namespace DisplayComponents
         /// Initializes a new instance of the <see cref="CreateComplexParallelView"/> class.
         /// </summary>
         public CreateComplexParallelView()
-            : base("Parallel View Complex", "Create a parallel view projection from advanced properties.", "Display", "View")
+            : base(new Nomen("Parallel View Complex", "Create a parallel view projection from advanced properties.", "Display", "View"))
         {
         }
 
@@ -27,8 +27,8 @@ namespace DisplayComponents
             _ = inputs.AddPoint("Target", "Pt", "Location of target point.", Access.Item).Set(Rhino.Geometry.Point3d.Origin);
 
             // Both points show as draggable widgets in the viewport.
-            inputs[0].Display = ObjectDisplay.Widget;
-            inputs[1].Display = ObjectDisplay.Widget;
+            inputs[0].Display = ObjectDisplay.Visible;
+            inputs[1].Display = ObjectDisplay.Visible;
 
             _ = inputs.AddInterval("Frustum Width", "Wi", "Horizontal range of the parallel frustum box in model units.", Access.Item).Set(new Rhino.Geometry.Interval(-50, 50));
             _ = inputs.AddInterval("Frustum Height", "Hg", "Vertical range of the parallel frustum box in model units.", Access.Item).Set(new Rhino.Geometry.Interval(-30, 30));

@@ -38,7 +38,7 @@ namespace DisplayComponents
         /// Initializes a new instance of the <see cref="CreateSimpleParallelView"/> class.
         /// </summary>
         public CreateSimpleParallelView()
-            : base("Parallel View", "Create a parallel view projection from basic properties.", "Display", "View", 0, Rank.Views)
+            : base(new Nomen("Parallel View", "Create a parallel view projection from basic properties.", "Display", "View", 0, Rank.Normal))
         {
         }
 
@@ -53,8 +53,8 @@ namespace DisplayComponents
             _ = inputs.AddPoint("Camera", "Pc", "Location of view point.", Access.Item).Set(new Rhino.Geometry.Point3d(50, 50, 20));
             _ = inputs.AddPoint("Target", "Pt", "Location of target point.", Access.Item).Set(Rhino.Geometry.Point3d.Origin);
 
-            inputs[0].Display = ObjectDisplay.Widget;
-            inputs[1].Display = ObjectDisplay.Widget;
+            inputs[0].Display = ObjectDisplay.Visible;
+            inputs[1].Display = ObjectDisplay.Visible;
 
             _ = inputs.AddNumber("Frame Size", "Sz", "Width of the parallel frustum box in model units.", Access.Item).Set(100);
             // Slider defaults to 4:3, spans 0.1 to 10, and shows two decimals.

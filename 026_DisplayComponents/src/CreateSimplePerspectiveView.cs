@@ -30,7 +30,7 @@ namespace DisplayComponents
         /// Initializes a new instance of the <see cref="CreateSimplePerspectiveView"/> class.
         /// </summary>
         public CreateSimplePerspectiveView()
-            : base("Perspective View", "Create a perspective view projection from basic properties.", "Display", "View", 0, Rank.Views)
+            : base(new Nomen("Perspective View", "Create a perspective view projection from basic properties.", "Display", "View", 0, Rank.Normal))
         {
         }
 
@@ -45,8 +45,8 @@ namespace DisplayComponents
             _ = inputs.AddPoint("Camera", "Pc", "Location of view point.", Access.Item).Set(new Rhino.Geometry.Point3d(50, 50, 20));
             _ = inputs.AddPoint("Target", "Pt", "Location of target point.", Access.Item).Set(Rhino.Geometry.Point3d.Origin);
 
-            inputs[0].Display = ObjectDisplay.Widget;
-            inputs[1].Display = ObjectDisplay.Widget;
+            inputs[0].Display = ObjectDisplay.Visible;
+            inputs[1].Display = ObjectDisplay.Visible;
 
             Grasshopper2.Parameters.Standard.NumberParameter lens = inputs.AddNumber("Lens Length", "Ll", "Lens length (in millimetres) for a canonical 36mm sensor.", new UiNumber(0, 50m, 25m, 500m), Access.Item);
             Grasshopper2.Parameters.Standard.NumberParameter ratio = inputs.AddNumber("Aspect Ratio", "As", "Frustum width to height aspect ratio.", new UiNumber(2, 1.33333333333333m, 0.1m, 10m), Access.Item);

@@ -11,7 +11,7 @@ namespace DisplayComponents
         /// Initializes a new instance of the <see cref="CropView"/> class.
         /// </summary>
         public CropView()
-            : base("Crop View", "Adjust the near and far plane limits of a view.", "Display", "View", 10)
+            : base(new Nomen("Crop View", "Adjust the near and far plane limits of a view.", "Display", "View", 10))
         {
         }
 
@@ -24,8 +24,8 @@ namespace DisplayComponents
         protected override void AddInputs(InputAdder inputs)
         {
             _ = inputs.AddView("View", "Vw", "View to crop.");
-            _ = inputs.AddInterval("Range", "Rn", "Optional depth range measured from the view camera location.", Access.Item, Requirement.Optional).Set(new Rhino.Geometry.Interval(1, 10));
-            _ = inputs.AddBox("Box", "Bx", "Optional content box to be contained.", Access.Item, Requirement.Optional);
+            _ = inputs.AddInterval("Range", "Rn", "Optional depth range measured from the view camera location.", Access.Item, Requirement.MayBeMissing).Set(new Rhino.Geometry.Interval(1, 10));
+            _ = inputs.AddBox("Box", "Bx", "Optional content box to be contained.", Access.Item, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -1,3 +1,4 @@
+using Grasshopper2.Framework;
 using Grasshopper2.UI.Icon;
 
 namespace DisplayComponents;
@@ -16,7 +17,7 @@ public sealed class DisplayComponentsPluginInfo : Plugin
         Icon = AbstractIcon.FromResource("DisplayLibrary", typeof(DisplayComponentsPluginInfo));
 
         // hook up documentation images
-        Documentation.Docs.ImageRequest += Scene.FigurineDocumentation.FigurineRequestHandler;
+        Grasshopper2.Documentation.Docs.ImageRequest += Scene.FigurineDocumentation.FigurineRequestHandler;
     }
 
     /// <summary>

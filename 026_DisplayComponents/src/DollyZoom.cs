@@ -12,7 +12,7 @@ namespace DisplayComponents
         /// Initializes a new instance of the <see cref="DollyZoom"/> class.
         /// </summary>
         public DollyZoom()
-            : base("Dolly Zoom", "Perform a dolly zoom transformation on a view.", "Display", "View", 10, (Rank)(-1))
+            : base(new Nomen("Dolly Zoom", "Perform a dolly zoom transformation on a view.", "Display", "View", 10, (Rank)(-1)))
         {
         }
 

@@ -23,9 +23,7 @@ using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Theme;
 
-using DisplayComponents.Properties;
 
 namespace DisplayComponents
 {

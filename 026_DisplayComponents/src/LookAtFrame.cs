@@ -11,7 +11,7 @@ namespace DisplayComponents
         /// Initializes a new instance of the <see cref="LookAtFrame"/> class.
         /// </summary>
         public LookAtFrame()
-            : base("Look At Frame", "Create a perspective view anchored at a camera location which exactly covers a rectangular frame.", "Display", "View", 0)
+            : base(new Nomen("Look At Frame", "Create a perspective view anchored at a camera location which exactly covers a rectangular frame.", "Display", "View", 0))
         {
         }
 
@@ -28,8 +28,8 @@ namespace DisplayComponents
             _ = inputs.AddRectangle("Frame", "Fr", "Framing rectangle of the view.", Access.Item).Set(defaultFrame);
             _ = inputs.AddPoint("Camera", "Pc", "Location of view point.", Access.Item).Set(new Rhino.Geometry.Point3d(0, -50, 15));
 
-            inputs[0].Display = ObjectDisplay.Widget;
-            inputs[1].Display = ObjectDisplay.Widget;
+            inputs[0].Display = ObjectDisplay.Visible;
+            inputs[1].Display = ObjectDisplay.Visible;
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -34,7 +34,7 @@ namespace DisplayComponents
   [Author("ObleDor")]
   public sealed class Make2D : ModularComponent, IPinCushion
   {
-    public Make2D() : base(new("Make 2D", "Create a hidden line drawing of a collection of objects.", "Display", "View", 50, Rank.Important))
+    public Make2D() : base(new Nomen("Make 2D", "Create a hidden line drawing of a collection of objects.", "Display", "View", 50, Rank.Important))
     {
       FlattenDrawing = true;
       TangentEdges = true;
@@ -86,25 +86,25 @@ namespace DisplayComponents
 
       var p4 = new Rectangle3d(Plane.WorldXY, new Interval(20, 40), new Interval(0, 10));
 
-      inputs.RegularAdder.AddGeneric("Shapes", "Sh", "Shapes to draw.", Access.List).Set(ex);
+      inputs.RegularAdder.AddGeneric("Shapes", "Sh", "Shapes to draw.", Access.Twig).Set(ex);
       inputs.RegularAdder.AddView("View", "Vw", "View of objects.", Access.Item).Set([vx]);
-      inputs.RegularAdder.AddPlane("Clipping Planes", "Pl", "Clipping planes to include in the drawing.", Access.List, Requirement.Optional);
+      inputs.RegularAdder.AddPlane("Clipping Planes", "Pl", "Clipping planes to include in the drawing.", Access.Twig, Requirement.MayBeMissing);
       inputs.RegularAdder.AddRectangle("Page", "Pg", "Page for hidden line drawing.", Access.Item).Set([p4]);
     }
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      outputs.RegularAdder.AddCurve("Curves", "Cr", "Visible curves in the drawing.", Access.List);
-      outputs.RegularAdder.AddCurve("Clipped Curves", "Cc", "Clipped curves in the drawing.", Access.List);
+      outputs.RegularAdder.AddCurve("Curves", "Cr", "Visible curves in the drawing.", Access.Twig);
+      outputs.RegularAdder.AddCurve("Clipped Curves", "Cc", "Clipped curves in the drawing.", Access.Twig);
 
-      var items = outputs.AddCurve("Hidden Curves", "Cx", "Hidden curves in the drawing.", "Curves", OpenColor.Yellow2, Access.List);
-      var items2 = outputs.AddHiddenCurve("Scene Silhouette", "Cs", "Silhouette curves of the entire scene.", "Curves", OpenColor.Yellow3, Access.List);
+      var items = outputs.AddCurve("Hidden Curves", "Cx", "Hidden curves in the drawing.", "Curves", OpenColor.Yellow2, Access.Twig);
+      var items2 = outputs.AddHiddenCurve("Scene Silhouette", "Cs", "Silhouette curves of the entire scene.", "Curves", OpenColor.Yellow3, Access.Twig);
       
       items.CustomValues.Set("__icon", "Make2DHiddenCurves");
       items2.CustomValues.Set("__icon", "Make2DSilhouette");
 
-      var pts = outputs.AddHiddenPoint("Visible Points", "Pt", "Visible points in the drawing.", "Points", OpenColor.Yellow4, Access.List);
-      var pts2 = outputs.AddHiddenPoint("Hidden Points", "Px", "Hidden points in the drawing.", "Points", OpenColor.Yellow5, Access.List);
+      var pts = outputs.AddHiddenPoint("Visible Points", "Pt", "Visible points in the drawing.", "Points", OpenColor.Yellow4, Access.Twig);
+      var pts2 = outputs.AddHiddenPoint("Hidden Points", "Px", "Hidden points in the drawing.", "Points", OpenColor.Yellow5, Access.Twig);
 
       pts.CustomValues.Set("__icon", "Make2DVisiblePoints");
       pts2.CustomValues.Set("__icon", "Make2DHiddenPoints");

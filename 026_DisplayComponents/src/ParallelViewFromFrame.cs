@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 
@@ -20,7 +19,7 @@ namespace DisplayComponents
   [Author("ObleDor")]
   public sealed class ParallelViewFromFrame : Component
   {
-    public ParallelViewFromFrame() : base(new("Parallel From Frame", "Create a parallel view looking through the centre of a rectangular frame.", "Display", "View", 0))
+    public ParallelViewFromFrame() : base(new Nomen("Parallel From Frame", "Create a parallel view looking through the centre of a rectangular frame.", "Display", "View", 0))
     {}
 
     public ParallelViewFromFrame(IReader reader) : base(reader)
@@ -33,7 +32,7 @@ namespace DisplayComponents
 
       inputs.AddRectangle("Frame", "Fr", "Framing rectangle of the view.", Access.Item).Set([p4]);
       inputs.AddBoolean("Flip", "Fl", "Flip the view direction to be counter to the rectangle normal.", Access.Item).Set([false]);
-      inputs[0].Display = ObjectDisplay.Blank;
+      inputs[0].Display = ObjectDisplay.Hidden;
     }
 
     protected override void AddOutputs(OutputAdder outputs)

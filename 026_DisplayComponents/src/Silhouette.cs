@@ -9,7 +9,6 @@ using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using IoId = GrasshopperIO.IoIdAttribute;
 using IReader = GrasshopperIO.IReader;
 
 namespace DisplayComponents;
@@ -65,9 +64,9 @@ public sealed class Silhouette : Component, IPinCushion
     protected override void AddOutputs(OutputAdder outputs)
     {
         outputs.AddCurve("Silhouette 2D", "S2", "Silhouette curves projected onto the view plane.",
-            Access.List);
+            Access.Twig);
         outputs.AddCurve("Silhouette 3D", "S3", "Silhouette curves coincident with the shape.",
-            Access.List);
+            Access.Twig);
     }
 
     IEnumerable<Guid> IPinCushion.SupportedPins

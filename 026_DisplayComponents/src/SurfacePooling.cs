@@ -7,14 +7,13 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 using Rhino.UI;
-using IoId = GrasshopperIO.IoIdAttribute;
 using IReader = GrasshopperIO.IReader;
 
 namespace DisplayComponents;
@@ -95,8 +94,8 @@ public sealed class SurfacePooling : Component
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddMesh("Mesh", "Ms", "Mesh results of pooling analysis.", Access.List);
-        outputs.AddPolyline("Lake Shores", "Lk", "Boundary curves of all shores.", Access.List);
+        outputs.AddMesh("Mesh", "Ms", "Mesh results of pooling analysis.", Access.Twig);
+        outputs.AddPolyline("Lake Shores", "Lk", "Boundary curves of all shores.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -6,7 +6,6 @@ using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using IoId = GrasshopperIO.IoIdAttribute;
 using IReader = GrasshopperIO.IReader;
 
 namespace DisplayComponents;
@@ -19,7 +18,7 @@ public sealed class TiltView : Component
         : base(new Nomen(
             "Tilt View",
             "Rotate a view around the camera-target axis.",
-            "Display", "View", 10, Rank.Exotic))
+            "Display", "View", 10, Rank.Obscure))
     {
     }
 

@@ -8,7 +8,6 @@ using Grasshopper2.UI;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using IoId = GrasshopperIO.IoIdAttribute;
 using IReader = GrasshopperIO.IReader;
 
 namespace DisplayComponents;
@@ -21,7 +20,7 @@ public sealed class ViewFromFrame : Component
         : base(new Nomen(
             "Perspective From Frame",
             "Create a perspective view looking through the centre of a rectangular frame.",
-            "Display", "View", 0, Rank.Exotic))
+            "Display", "View", 0, Rank.Obscure))
     {
     }
 
@@ -48,7 +47,7 @@ public sealed class ViewFromFrame : Component
         );
 
         // The frame input is not drawn in the viewport.
-        inputs[0].Display = ObjectDisplay.Never;
+        inputs[0].Display = ObjectDisplay.Hidden;
     }
 
     protected override void AddOutputs(OutputAdder outputs)

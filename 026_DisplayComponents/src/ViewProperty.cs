@@ -20,7 +20,7 @@ namespace DisplayComponents
     public sealed class ViewProperty : Component
     {
         /// <summary/>
-        public ViewProperty() : base(new("View Property", "Compute a given property of a view.", "Display", "View", 10, Rank._10)) { }
+        public ViewProperty() : base(new Nomen("View Property", "Compute a given property of a view.", "Display", "View", 10, Rank.Obscure)) { }
         /// <summary/>
         public ViewProperty(IReader reader) : base(reader) { }
         /// <inheritdoc/>

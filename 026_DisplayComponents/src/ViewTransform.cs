@@ -20,7 +20,7 @@ namespace DisplayComponents
     public sealed class ViewTransform : Component
     {
         /// <summary/>
-        public ViewTransform() : base(new("View Transform", "Compute the transformation from one view coordinate system to another.", "Display", "View", 10, Rank._10)) { }
+        public ViewTransform() : base(new Nomen("View Transform", "Compute the transformation from one view coordinate system to another.", "Display", "View", 10, Rank.Obscure)) { }
         /// <summary/>
         public ViewTransform(IReader reader) : base(reader) { }
         /// <inheritdoc/>

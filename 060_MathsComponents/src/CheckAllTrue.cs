@@ -35,7 +35,7 @@ public sealed class CheckAllTrue : Component
   protected override void AddInputs(InputAdder inputs)
   {
     // The default list holds both false and true values, so out of the box the output is false.
-    inputs.AddBoolean("States", "St", "Boolean states to inspect.", Access.List)
+    inputs.AddBoolean("States", "St", "Boolean states to inspect.", Access.Twig)
       .Set(false, false, true, true);
   }
 

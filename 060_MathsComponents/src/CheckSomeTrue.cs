@@ -35,7 +35,7 @@ public sealed class CheckSomeTrue : Component
   protected override void AddInputs(InputAdder inputs)
   {
     // With these defaults and a threshold of 1, two true values clear it and the output is true.
-    inputs.AddBoolean("States", "St", "Boolean states to inspect.", Access.List)
+    inputs.AddBoolean("States", "St", "Boolean states to inspect.", Access.Twig)
       .Set(false, false, true, true);
     inputs.AddInteger("Count", "Cn", "Threshold to clear.", Access.Item)
       .Set(1);

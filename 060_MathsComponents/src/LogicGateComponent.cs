@@ -180,7 +180,7 @@ public sealed class LogicGateComponent : Component
         Bar b = (i < 2) ? bar0 : (i < 4) ? bar1 : bar2;
 
         // Create the button
-        Nomen n = new(op, prompt.Replace("_", op), rank: Rank.Thin);
+        Nomen n = new(op, prompt.Replace("_", op), rank: Rank.Obscure);
         // The initial checked state compares names case-sensitively. This holds because Operator
         // always stores the upper-case form.
         options[i] = b.AddRadioToggle(null, n, Operator == op, (s) =>

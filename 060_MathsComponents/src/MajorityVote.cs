@@ -70,7 +70,7 @@ public sealed class MajorityVote : Component
     // Added votes are variably optional, so an empty vote input does not block the solution.
     BooleanParameter param = new(Nomen.Empty)
     {
-      Requirement = Requirement.InputVariablyOptional
+      Requirement = Requirement.MayBeMissing
     };
     this.Parameters.AddInput(param, index, undo);
   }

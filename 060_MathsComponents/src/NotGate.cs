@@ -4,7 +4,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
-using Grasshopper2.Types.Primitive;
 using Grasshopper2.UI;
 
 namespace MathsComponents;

@@ -21,7 +21,7 @@ namespace DisplayComponents.Analysis
   public sealed class CurvatureGraph : Component
   {
     public CurvatureGraph()
-    : base(new Nomen("Curvature Graph", "Draw the curvature graph for a given curve.", "Display", "Analysis", 2, Rank.Light))
+    : base(new Nomen("Curvature Graph", "Draw the curvature graph for a given curve.", "Display", "Analysis", 2, Rank.Normal))
     {
 
     }
@@ -49,8 +49,8 @@ namespace DisplayComponents.Analysis
         new Point3d(1, 1, 0),
         new Point3d(1, 1, 1)
       }, 3);
-      inputs.AddCurve("Curve", "Cr", "Curve to analyze.", Access.Item, Requirement.Required).Set(test);
-      inputs.AddNumber("Scale", "Sc", "Scaling factor.", new UiNumber(2, 2M, 0.1M, 100), Access.Item, Requirement.Required);
+      inputs.AddCurve("Curve", "Cr", "Curve to analyze.", Access.Item, Requirement.MustExist).Set(test);
+      inputs.AddNumber("Scale", "Sc", "Scaling factor.", new UiNumber(2, 2M, 0.1M, 100), Access.Item, Requirement.MustExist);
       inputs.AddInterval("Range", "Rn", "Optional range limit for graph. When specified, curvatures outside of the range will not be drawn.", Access.Item);
     }
 

@@ -12,7 +12,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Types.Reflection;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
 using Rhino.Geometry;
@@ -30,7 +29,7 @@ namespace DisplayComponents.Analysis
   : Component, IPinCushion
   {
     public CurvatureShader()
-    : base(new Nomen("Curvature Display", "Display the curvature of a surface.", "Display", "Analysis", 3, Rank.Light))
+    : base(new Nomen("Curvature Display", "Display the curvature of a surface.", "Display", "Analysis", 3, Rank.Normal))
     {
 
     }
@@ -59,25 +58,25 @@ namespace DisplayComponents.Analysis
         "Sh",
         "Surface to analyse.",
         Access.Item,
-        Requirement.Required);
+        Requirement.MustExist);
       inputs.AddEnum(
         "Type",
         "Ty",
         "Type of curvature to display.",
         CurvatureKind.Gaussian,
         Access.Item,
-        Requirement.Required);
+        Requirement.MustExist);
       inputs.AddGradient(
         "Gradient",
         "Gr",
         "Visualisation gradient.",
         Access.Item,
-        Requirement.Required).Set
+        Requirement.MustExist).Set
       (
         StandardGradients.HappyHappy.WithAutomaticLimits(true, true)
       );
 
-      inputs[0].Display = ObjectDisplay.None;
+      inputs[0].Display = ObjectDisplay.Hidden;
     }
 
     protected override void

@@ -24,7 +24,7 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
   private readonly List<CurveOrderDisplay> _displays = new List<CurveOrderDisplay>();
 
   public CurveOrder()
-    : base(new Nomen("Curve Order Display", "Display connecting lines and indices for lists of curves.", "Display", "Visuals", 1, Rank.Alpha))
+    : base(new Nomen("Curve Order Display", "Display connecting lines and indices for lists of curves.", "Display", "Visuals", 1, Rank.Normal))
   {
   }
 
@@ -40,7 +40,7 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
         "Curves",
         "Cr",
         "Curve list to display.",
-        access: Grasshopper2.Parameters.Access.List)
+        access: Grasshopper2.Parameters.Access.Twig)
       .Set(new Arc(new Point3d(0, 0, 0), new Point3d(-0.5, 2, 0), new Point3d(0, 4, 0)), new Arc(new Point3d(2, 0, 0), new Point3d(2, 2, 2), new Point3d(2, 4, 0)), new Arc(new Point3d(4, 0, 0), new Point3d(5, 2, 0), new Point3d(4, 4, 0)));
 
     inputs.AddEnum(

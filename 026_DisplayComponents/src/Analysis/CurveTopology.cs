@@ -17,7 +17,7 @@ namespace DisplayComponents.Analysis;
 public sealed class CurveTopology : Component
 {
   public CurveTopology()
-    : base(new Nomen("Curve Topology", "Display symbols identifiying topological and geometrical properties of a curve.", "Display", "Analysis", 1, Rank.Alpha))
+    : base(new Nomen("Curve Topology", "Display symbols identifiying topological and geometrical properties of a curve.", "Display", "Analysis", 1, Rank.Normal))
   {
   }
 
@@ -48,10 +48,10 @@ public sealed class CurveTopology : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPoint("Spans", "Sp", "Points marking the transitions between all curve spans.", Grasshopper2.Parameters.Access.List).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Teal8;
-    outputs.AddVector("Tangents", "St", "Tangent vectors at all span transitions.", Grasshopper2.Parameters.Access.List).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Teal8;
-    outputs.AddPoint("Curvatures", "Cx", "Points marking the local maximum curvatures.", Grasshopper2.Parameters.Access.List).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Yellow8;
-    outputs.AddPoint("Inflections", "If", "Points marking the curve inflections.", Grasshopper2.Parameters.Access.List).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Blue8;
+    outputs.AddPoint("Spans", "Sp", "Points marking the transitions between all curve spans.", Grasshopper2.Parameters.Access.Twig).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Teal8;
+    outputs.AddVector("Tangents", "St", "Tangent vectors at all span transitions.", Grasshopper2.Parameters.Access.Twig).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Teal8;
+    outputs.AddPoint("Curvatures", "Cx", "Points marking the local maximum curvatures.", Grasshopper2.Parameters.Access.Twig).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Yellow8;
+    outputs.AddPoint("Inflections", "If", "Points marking the curve inflections.", Grasshopper2.Parameters.Access.Twig).ColourOverride = Grasshopper2.Eto.Drawing.OpenColor.Blue8;
   }
   
   protected override void Process(IDataAccess access)

@@ -25,9 +25,9 @@ namespace DisplayComponents.Analysis
   {
     #region constructors
     public DistanceShader()
-      : base(new Nomen(Name: "Distance Display",
-                       Description: "Display a colour gradient on a surface representing the distance from that surface to one or more shapes.",
-                       Group: "Display", SubGroup: "Analysis", Tier1: 3, Rank.Concept)) { }
+      : base(new Nomen(name: "Distance Display",
+                       info: "Display a colour gradient on a surface representing the distance from that surface to one or more shapes.",
+                       chapter: "Display", section: "Analysis", slot: 3, Rank.Normal)) { }
 
     public DistanceShader(IReader reader) : base(reader)
     { }
@@ -37,10 +37,10 @@ namespace DisplayComponents.Analysis
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddGeneric("Surface", "Sf", "Surface or mesh to analyse.", Access.Item);
-      inputs.AddGeneric("Shapes", "Sh", "Shapes for distance measurements.", Access.List).Set(Plane.WorldXY);
+      inputs.AddGeneric("Shapes", "Sh", "Shapes for distance measurements.", Access.Twig).Set(Plane.WorldXY);
       inputs.AddFunction("Falloff", "Ff", "Distance falloff function.", Access.Item).Set(new IdentityFunction());
       inputs.AddGradient("Gradient", "Gr", "Visualisation gradient.", Access.Item).Set(StandardGradients.Logarithmic);
-      inputs[0].Display = ObjectDisplay.Selector;
+      inputs[0].Display = ObjectDisplay.Visible;
     }
 
     protected override void AddOutputs(OutputAdder outputs)

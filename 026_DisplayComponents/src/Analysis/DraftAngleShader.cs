@@ -21,9 +21,9 @@ namespace DisplayComponents.Analysis
   {
     #region constructors
     public DraftAngleShader()
-      : base(new Nomen(Name: "Draft Angle Display",
-                       Description: "Display the draft angle analysis of a surface.",
-                       Group: "Display", SubGroup: "Analysis", Tier1: 3, Rank.Concept)) { }
+      : base(new Nomen(name: "Draft Angle Display",
+                       info: "Display the draft angle analysis of a surface.",
+                       chapter: "Display", section: "Analysis", slot: 3, Rank.Normal)) { }
 
     public DraftAngleShader(IReader reader) : base(reader)
     {
@@ -40,7 +40,7 @@ namespace DisplayComponents.Analysis
       inputs.AddGeneric("Shape", "Sh", "Surface or mesh to analyse.", Access.Item);
       inputs.AddVector("Direction", "Up", "Up direction.", Access.Item).Set(Rhino.Geometry.Vector3d.ZAxis);
       inputs.AddGradient("Gradient", "Gr", "Visualisation gradient, parameterised to degrees.", Access.Item).Set(StandardGradients.Curl.Remap(-10.0, 10.0));
-      inputs[0].Display = ObjectDisplay.Selector;
+      inputs[0].Display = ObjectDisplay.Visible;
     }
 
     protected override void AddOutputs(OutputAdder outputs)

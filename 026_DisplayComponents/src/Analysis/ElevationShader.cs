@@ -21,9 +21,9 @@ namespace DisplayComponents.Analysis
   {
     #region constructors
     public ElevationShader()
-      : base(new Nomen(Name: "Elevation Display",
-                       Description: "Paint a surface based on elevation.",
-                       Group: "Display", SubGroup: "Analysis", Tier1: 3, Rank.Enhanced)) { }
+      : base(new Nomen(name: "Elevation Display",
+                       info: "Paint a surface based on elevation.",
+                       chapter: "Display", section: "Analysis", slot: 3, Rank.Normal)) { }
 
     public ElevationShader(IReader reader) : base(reader)
     { }
@@ -35,8 +35,8 @@ namespace DisplayComponents.Analysis
       inputs.AddGeneric("Shape", "Sh", "Surface or mesh to analyse.", Access.Item);
       inputs.AddPlane("Zero", "Zr", "Zero elevation plane.", Access.Item).Set(Plane.WorldXY);
       inputs.AddGradient("Above", "Ab", "Colour gradient for elevations.", Access.Item).Set(StandardGradients.Logarithmic);
-      inputs.AddGradient("Below", "Bl", "Optional override gradient for the below zero elevations.", Access.Item, Requirement.Nothing);
-      inputs[0].Display = ObjectDisplay.Selector;
+      inputs.AddGradient("Below", "Bl", "Optional override gradient for the below zero elevations.", Access.Item, Requirement.MayBeMissing);
+      inputs[0].Display = ObjectDisplay.Visible;
     }
 
     protected override void AddOutputs(OutputAdder outputs)

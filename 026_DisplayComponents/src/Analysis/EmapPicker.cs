@@ -4,7 +4,6 @@ using Eto.Drawing;
 using Eto.Forms;
 using Grasshopper2.Diagnostics;
 using Grasshopper2.Extensions;
-using Grasshopper2.UI.Theme;
 
 namespace DisplayComponents.Analysis
 {

@@ -28,9 +28,9 @@ namespace DisplayComponents.Analysis
   {
     #region constructors
     public EmapShader()
-      : base(new Nomen(Name: "Emap Display",
-                       Description: "Visualise the reflective properties of a shape using an environmental map.",
-                       Group: "Display", SubGroup: "Analysis", Tier1: 3, Rank.Enhanced))
+      : base(new Nomen(name: "Emap Display",
+                       info: "Visualise the reflective properties of a shape using an environmental map.",
+                       chapter: "Display", section: "Analysis", slot: 3, Rank.Normal))
     { }
 
     public EmapShader(IReader reader) : base(reader)
@@ -53,7 +53,7 @@ namespace DisplayComponents.Analysis
     protected override void AddInputs(InputAdder inputs)
     {
       var shape = inputs.AddSurface("Shape", "Sh", "Surface or mesh to display.", Access.Tree);
-      shape.Display = ObjectDisplay.Selector;
+      shape.Display = ObjectDisplay.Visible;
       shape.AcceptMeshes = true;
     }
 

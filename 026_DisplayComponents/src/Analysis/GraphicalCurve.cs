@@ -17,12 +17,9 @@ using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
-using Grasshopper2.UI.Theme;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Arcs;
 
 using DisplayComponents.Analysis;
-using DisplayComponents.Properties;
 
 namespace DisplayComponents.Analysis
 {

@@ -5,8 +5,6 @@ using Rhino.Geometry;
 using GrasshopperIO;
 
 using Grasshopper2;
-using Grasshopper2.Audits;
-using Grasshopper2.Colour;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
@@ -15,10 +13,8 @@ using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
-using Grasshopper2.Streams;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Games;
 
 using System;
 using System.Collections.Generic;
@@ -56,9 +52,9 @@ namespace DisplayComponents.Analysis
         /// </summary>
         public LabelCoordinate() : base(new Nomen(
             name: "Label Coordinate",
-            description: "Draw coordinate labels along the edges of the Rhino viewports.",
-            category: "Display", subcategory: "Visuals",
-            icon: 1, exposure: Rank.GadgetIcon))
+            info: "Draw coordinate labels along the edges of the Rhino viewports.",
+            chapter: "Display", section: "Visuals",
+            slot: 1, rank: Rank.Normal))
         { }
 
         /// <summary>

@@ -5,7 +5,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumeration;
 using Grasshopper2.UI;
 using Eto.Drawing;
 using GrasshopperIO;
@@ -30,7 +29,7 @@ namespace DisplayComponents.Analysis
       "Display",
       "Analysis",
       1,
-      Rank.Params
+      Rank.Normal
     )) { }
 
     public MeshTopology(IReader reader) : base(reader)
@@ -55,7 +54,7 @@ namespace DisplayComponents.Analysis
         "Bn",
         "Optional boundary. Elements outside the boundary will be omitted.",
         Grasshopper2.Parameters.Access.Item,
-        Grasshopper2.Parameters.Requirement.CanBeEmpty
+        Grasshopper2.Parameters.Requirement.MayBeMissing
       );
 
       inputs.AddInterval
@@ -63,14 +62,14 @@ namespace DisplayComponents.Analysis
         "Intervals",
         "Iv",
         "Optional index intervals. Indices outside the intervals will be omitted.",
-        Grasshopper2.Parameters.Access.List,
-        Grasshopper2.Parameters.Requirement.CanBeEmpty
+        Grasshopper2.Parameters.Access.Twig,
+        Grasshopper2.Parameters.Requirement.MayBeMissing
       );
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddDot("Dots", "Dt", "Marker dots with indices.", Grasshopper2.Parameters.Access.List);
+      outputs.AddDot("Dots", "Dt", "Marker dots with indices.", Grasshopper2.Parameters.Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -27,7 +27,7 @@ namespace DisplayComponents.Analysis
       "Display",
       "Analysis",
       3,
-      Rank.Params
+      Rank.Normal
     )) { }
 
     public OrthogonalityShader(IReader reader) : base(reader)
@@ -55,7 +55,7 @@ namespace DisplayComponents.Analysis
       );
       gradient.Set(StandardGradients.Delta);
 
-      ((IDocumentObject)inputs[0]).Display = ObjectDisplay.None;
+      ((IDocumentObject)inputs[0]).Display = ObjectDisplay.Hidden;
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -6,7 +6,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Enumeration;
 using Grasshopper2.UI;
 using Eto.Drawing;
 using GrasshopperIO;
@@ -68,14 +67,14 @@ namespace DisplayComponents.Analysis
         "Gr",
         "Optional gradient to be applied to the circles, based on their radii.",
         Grasshopper2.Parameters.Access.Item,
-        Grasshopper2.Parameters.Requirement.CanBeEmpty
+        Grasshopper2.Parameters.Requirement.MayBeMissing
       );
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddCircle("Circles", "Cs", "Osculating circles.", Grasshopper2.Parameters.Access.List);
-      outputs.AddDot("Radii", "Rd", "Circle radii.", Grasshopper2.Parameters.Access.List);
+      outputs.AddCircle("Circles", "Cs", "Osculating circles.", Grasshopper2.Parameters.Access.Twig);
+      outputs.AddDot("Radii", "Rd", "Circle radii.", Grasshopper2.Parameters.Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

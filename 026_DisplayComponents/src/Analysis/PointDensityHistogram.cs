@@ -6,7 +6,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Functions;
@@ -29,7 +29,7 @@ namespace DisplayComponents.Analysis
     public PointDensityHistogram() : base(new Nomen(
       "Density Bar Graph",
       "Create a 3D bar graph in the viewport, representing the density of points underneath each bar.",
-      "Display", "Analysis", 3, Rank.ExtendedUtility))
+      "Display", "Analysis", 3, Rank.Normal))
     {
     }
 
@@ -57,11 +57,11 @@ namespace DisplayComponents.Analysis
         new UiInteger(200, 1, 100));
       inputs.AddInteger("Y Count", "Ny",
         "Optional number of bars along the graph y-axis. If omitted, the Nx value controls the total number of bars.",
-        new UiInteger(50, 1, 100), Access.Item, Requirement.Optional);
+        new UiInteger(50, 1, 100), Access.Item, Requirement.MayBeMissing);
       inputs.AddGradient("Gradient", "Gr",
-        "Optional gradient which maps bar valence to bar colour.", Access.Item, Requirement.Optional);
+        "Optional gradient which maps bar valence to bar colour.", Access.Item, Requirement.MayBeMissing);
       inputs.AddFunction("Height Function", "Fh",
-        "Optional function which bar valence to bar height.", Access.Item, Requirement.Optional);
+        "Optional function which bar valence to bar height.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -108,9 +108,9 @@ namespace DisplayComponents.Analysis
         IIcon iconDiffuse = AbstractIcon.FromResource("HistogramDiffuse", typeof(PointDensityHistogram));
         IIcon iconShaded = AbstractIcon.FromResource("HistogramShaded", typeof(PointDensityHistogram));
 
-        Nomen nameFlat = new Nomen("Flat", "All bar sides have the same colour.", "Styling", "Styling", 0, Rank.SubCategory);
-        Nomen nameDiffuse = new Nomen("Diffuse", "Bar sides are lighter or darker depending on their orientation.", "Styling", "Styling", 0, Rank.SubCategory);
-        Nomen nameShaded = new Nomen("Shaded", "Bar sides are shaded based on their occlusion and exposure.", "Styling", "Styling", 0, Rank.SubCategory);
+        Nomen nameFlat = new Nomen("Flat", "All bar sides have the same colour.", "Styling", "Styling", 0, Rank.Normal);
+        Nomen nameDiffuse = new Nomen("Diffuse", "Bar sides are lighter or darker depending on their orientation.", "Styling", "Styling", 0, Rank.Normal);
+        Nomen nameShaded = new Nomen("Shaded", "Bar sides are shaded based on their occlusion and exposure.", "Styling", "Styling", 0, Rank.Normal);
 
         bar.AddRadioToggle(iconFlat, nameFlat, this.HistogramStyle == 2, (state) =>
         {

@@ -116,7 +116,7 @@ namespace DisplayComponents.Analysis
     public PointOrder() : base(new Nomen(
       "Point Order Display",
       "Draw connecting lines and indices in the viewports for lists of points.",
-      "Display", "Visuals", 1, Rank.Option))
+      "Display", "Visuals", 1, Rank.Normal))
     {
     }
 

@@ -36,16 +36,16 @@ public sealed class SurfaceTopology : Component
     // Default input is a 4 by 2 by 1 box sitting on the XY plane, so the component shows markers
     // before anything is wired in.
     var defaultShape = new Box(Plane.WorldXY, new Interval(-2.0, 2.0), new Interval(-1.0, 1.0), new Interval(0.0, 1.0));
-    inputs.AddSurface("Surface", "Sf", "Base surface.", requirement: Requirement.Required)
+    inputs.AddSurface("Surface", "Sf", "Base surface.", requirement: Requirement.MustExist)
       .Set(defaultShape);
-    inputs.AddEnum("Type", "Ty", "Topological elements to mark.", SurfaceElementType.Edge, requirement: Requirement.Required);
-    inputs.AddBox("Boundary", "Bn", "Optional boundary. Elements outside the boundary will be omitted.", requirement: Requirement.Optional);
-    inputs.AddInterval("Intervals", "Iv", "Optional index intervals. Indices outside the intervals will be omitted.", Access.List, requirement: Requirement.Optional);
+    inputs.AddEnum("Type", "Ty", "Topological elements to mark.", SurfaceElementType.Edge, requirement: Requirement.MustExist);
+    inputs.AddBox("Boundary", "Bn", "Optional boundary. Elements outside the boundary will be omitted.", requirement: Requirement.MayBeMissing);
+    inputs.AddInterval("Intervals", "Iv", "Optional index intervals. Indices outside the intervals will be omitted.", Access.Twig, requirement: Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddDot("Dots", "Dt", "Marker dots with indices.", Access.List);
+    outputs.AddDot("Dots", "Dt", "Marker dots with indices.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

@@ -8,7 +8,7 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types;
@@ -30,7 +30,7 @@ public sealed class ThicknessShader : Component
   public ThicknessShader()
     : base(new Nomen("Thickness Display", "Display the local thickness of a surface or a mesh.",
       "Display", "Analysis", 3,
-      rank: Rank.Primitive)) { }
+      rank: Rank.Normal)) { }
   public ThicknessShader(IReader reader)
     : base(reader) { }
 
@@ -39,11 +39,11 @@ public sealed class ThicknessShader : Component
     inputs.AddGeneric("Shape", "Sh", "Surface or mesh to analyse.");
     inputs.AddNumber("Lower Limit", "Mn", "Lower thickness limit. Regions thinner than this limit will be drawn in red.")
       .Set(1.0);
-    inputs.AddNumber("Upper Limit", "Mx", "Optional upper thickness limit. Regions thicker than this limit will be drawn in yellow.", requirement: Requirement.Optional);
+    inputs.AddNumber("Upper Limit", "Mx", "Optional upper thickness limit. Regions thicker than this limit will be drawn in yellow.", requirement: Requirement.MayBeMissing);
     inputs.AddGradient("Gradient", "Gr", "Visualisation gradient to be used between the limits.")
       .Set(StandardGradients.Delta);
 
-    inputs[0].Display = ObjectDisplay.Input;
+    inputs[0].Display = ObjectDisplay.Visible;
   }
 
   protected override void AddOutputs(OutputAdder outputs)

@@ -3,7 +3,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Colour;
@@ -27,7 +27,7 @@ public sealed class TreeTopology : Component, IPinCushion
     : base(new Nomen("Tree Diagram",
       "Draw a diagrammatical representation of a data tree.",
       "Display", "Analysis",
-      rank: Rank.All)) { }
+      rank: Rank.Normal)) { }
   public TreeTopology(IReader reader)
     : base(reader) { }
 
@@ -42,8 +42,8 @@ public sealed class TreeTopology : Component, IPinCushion
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddCurve("Twigs", "Tw", "Twig curves.", Access.List);
-    outputs.AddDot("Paths", "Pt", "Twig paths.", Access.List);
+    outputs.AddCurve("Twigs", "Tw", "Twig curves.", Access.Twig);
+    outputs.AddDot("Paths", "Pt", "Twig paths.", Access.Twig);
   }
 
   public IEnumerable<System.Guid> SupportedPins

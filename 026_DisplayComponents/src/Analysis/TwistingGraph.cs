@@ -4,7 +4,7 @@ using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using GrasshopperIO;
 using Rhino.Geometry; using Grasshopper2.Types.Colour; using Grasshopper2.Data; using Grasshopper2.Data.Meta; using Grasshopper2.Types.Assistant; using System.Collections.Generic;
 
@@ -19,7 +19,7 @@ namespace DisplayComponents.Analysis
     public sealed class TwistingGraph : Component
     {
         public TwistingGraph()
-          : base(new Grasshopper2.UI.Nomen("Twist Graph", "Draw the graph of the minimum twisting frames for a given curve.","Display","Analysis", order: 2, rank: Grasshopper2.UI.Rank.ViewportDisplay)) { }
+          : base(new Grasshopper2.UI.Nomen("Twist Graph", "Draw the graph of the minimum twisting frames for a given curve.","Display","Analysis", slot: 2, rank: Grasshopper2.UI.Rank.Normal)) { }
         public TwistingGraph(GrasshopperIO.IReader reader) : base(reader) { }
 
         protected override void AddInputs(InputAdder inputs)
@@ -31,10 +31,10 @@ namespace DisplayComponents.Analysis
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-          outputs.AddPolyline("Graph X","Gx","Graph curve connecting the frame x directions.",Access.List).ColourOverride = OpenColor.Red8;
-          outputs.AddLine("Spokes X","Sx","Spokes for the x graph.",Access.List).ColourOverride = OpenColor.Red8;
-          outputs.AddPolyline("Graph Y","Gy","Graph curve connecting the frame y directions.",Access.List).ColourOverride = OpenColor.Lime8;
-          outputs.AddLine("Spokes Y","Sy","Spokes for the y graph.",Access.List).ColourOverride = OpenColor.Lime8;
+          outputs.AddPolyline("Graph X","Gx","Graph curve connecting the frame x directions.",Access.Twig).ColourOverride = OpenColor.Red8;
+          outputs.AddLine("Spokes X","Sx","Spokes for the x graph.",Access.Twig).ColourOverride = OpenColor.Red8;
+          outputs.AddPolyline("Graph Y","Gy","Graph curve connecting the frame y directions.",Access.Twig).ColourOverride = OpenColor.Lime8;
+          outputs.AddLine("Spokes Y","Sy","Spokes for the y graph.",Access.Twig).ColourOverride = OpenColor.Lime8;
         }
 
         protected override void Process(IDataAccess access)

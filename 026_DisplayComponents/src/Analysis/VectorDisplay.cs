@@ -9,7 +9,7 @@ using Grasshopper2.Display;
 using Grasshopper2.Doc;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Functions;
@@ -32,7 +32,7 @@ namespace DisplayComponents.Analysis
   public sealed class VectorDisplay : ModularComponent
   {
     public VectorDisplay()
-      : base(new Nomen("Vector Display","Draw vectors with the available display styling options.","Display","Visuals",1,Rank.Geometry))
+      : base(new Nomen("Vector Display","Draw vectors with the available display styling options.","Display","Visuals",1,Rank.Normal))
     {
     }
     public VectorDisplay(GrasshopperIO.IReader reader) : base(reader) { }
@@ -50,17 +50,17 @@ namespace DisplayComponents.Analysis
         vo[i] = 2 * (1+z[i]) * new Vector3d(x[i],y[i],z[i]);
       }
 
-      inputs.RegularAdder.AddVector("Vectors","Vc","Vectors to style.",access:Access.List,optionality:Requirement.Mandatory).Set(vo);
-      inputs.RegularAdder.AddPoint("Anchors","Pt","Optional vector anchor points. If not specified, the incoming vectors must already have anchors.",access:Access.List,optionality:Requirement.Valued).Set(po);
-      inputs.AddHiddenEnum<ArrowStyle>("Style","St","Optional vector shape style.","Shape",OpenColor.Cyan4,optionality:Requirement.Valued);
-      inputs.AddHiddenNumber("Weights","Wg","Optional line weights for each vector.","Shape",OpenColor.Teal4,access:Access.List,optionality:Requirement.Valued);
-      inputs.AddGradient("Gradient","Gr","Optional gradient to apply to vector lengths.","Colour",OpenColor.Yellow6,optionality:Requirement.Valued).Set(StandardGradients.Matter.WithAutomaticLimits());
-      inputs.AddHiddenFunction("Function","Fn","Optional function to apply to vector lengths prior to gradient colouring.","Colour",OpenColor.Yellow7,optionality:Requirement.Valued).Set(new IdentityFunction());
+      inputs.RegularAdder.AddVector("Vectors","Vc","Vectors to style.",access:Access.Twig,optionality:Requirement.MustExist).Set(vo);
+      inputs.RegularAdder.AddPoint("Anchors","Pt","Optional vector anchor points. If not specified, the incoming vectors must already have anchors.",access:Access.Twig,optionality:Requirement.MustExist).Set(po);
+      inputs.AddHiddenEnum<ArrowStyle>("Style","St","Optional vector shape style.","Shape",OpenColor.Cyan4,optionality:Requirement.MustExist);
+      inputs.AddHiddenNumber("Weights","Wg","Optional line weights for each vector.","Shape",OpenColor.Teal4,access:Access.Twig,optionality:Requirement.MustExist);
+      inputs.AddGradient("Gradient","Gr","Optional gradient to apply to vector lengths.","Colour",OpenColor.Yellow6,optionality:Requirement.MustExist).Set(StandardGradients.Matter.WithAutomaticLimits());
+      inputs.AddHiddenFunction("Function","Fn","Optional function to apply to vector lengths prior to gradient colouring.","Colour",OpenColor.Yellow7,optionality:Requirement.MustExist).Set(new IdentityFunction());
     }
 
     protected override void AddOutputs(ModularOutputAdder outputs)
     {
-      outputs.RegularAdder.AddVector("Vectors","Vs","Styled vectors.",Access.List);
+      outputs.RegularAdder.AddVector("Vectors","Vs","Styled vectors.",Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

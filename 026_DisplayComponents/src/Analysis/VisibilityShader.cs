@@ -26,7 +26,7 @@ namespace DisplayComponents.Analysis
     private readonly ConcurrentBag<Cache> _cache = new ConcurrentBag<Cache>();
 
     public VisibilityShader()
-      : base(new Grasshopper2.UI.Nomen("Visibility Display","Paint the visible part of a surface or a mesh.","Display","Analysis",3,Grasshopper2.UI.Rank.Geometry))
+      : base(new Grasshopper2.UI.Nomen("Visibility Display","Paint the visible part of a surface or a mesh.","Display","Analysis",3,Grasshopper2.UI.Rank.Normal))
     {
     }
     public VisibilityShader(GrasshopperIO.IReader reader) : base(reader) { }
@@ -38,7 +38,7 @@ namespace DisplayComponents.Analysis
       inputs.AddColour("Hidden Colour","Hd","Colour for invisible part of surface.").Set(Grasshopper2.Eto.Drawing.OpenColor.Red8);
       inputs.AddGradient("Visibility Gradient","Vs","Colour of visible part of surface based on incidence angle in degrees.").Set(StandardGradients.Speed.Remap(0,90));
 
-      inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.None;
+      inputs[0].Display = Grasshopper2.Doc.ObjectDisplay.Hidden;
     }
 
     protected override void AddOutputs(Grasshopper2.Components.OutputAdder outputs)

@@ -5,21 +5,17 @@ using Rhino.Geometry.Intersect;
 using GrasshopperIO;
 
 using Grasshopper2;
-using Grasshopper2.Audits;
-using Grasshopper2.Colour;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Display;
 using Grasshopper2.Doc;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
-using Grasshopper2.Streams;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Games;
 
 using System;
 using System.Collections.Generic;
@@ -42,9 +38,9 @@ namespace DisplayComponents.Analysis
         /// </summary>
         public VolumeCooling() : base(new Nomen(
             name: "Volumetric Cooling",
-            description: "Simulate the volumetric cooling of a surface or a mesh.",
-            category: "Display", subcategory: "Analysis",
-            icon: 3, exposure: Rank.GadgetIcon))
+            info: "Simulate the volumetric cooling of a surface or a mesh.",
+            chapter: "Display", section: "Analysis",
+            slot: 3, rank: Rank.Normal))
         { }
 
         /// <summary>
@@ -63,18 +59,18 @@ namespace DisplayComponents.Analysis
 
             inputs.AddNumber(
                 "Unit", "Un", "Optional voxel accuracy. Smaller values drastically increase computation time.",
-                Access.Item, Requirement.Optional);
+                Access.Item, Requirement.MayBeMissing);
 
             inputs.AddGradient("Gradient", "Gr", "Normalised temperature gradient.")
                 .Set(StandardGradients.Thermal);
 
             inputs.AddFunction(
                 "Function", "Fn", "Optional function for post-processing subsurface temperature gradient values.",
-                Access.Item, Requirement.Optional);
+                Access.Item, Requirement.MayBeMissing);
 
             inputs.AddPlane(
                 "Sections", "Sc", "Optional planar sections through the shape.",
-                Access.Twig, Requirement.Optional);
+                Access.Twig, Requirement.MayBeMissing);
 
             // Hide geometric input.
             inputs[0].Display = ObjectDisplay.Hidden;

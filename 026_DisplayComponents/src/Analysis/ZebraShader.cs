@@ -122,7 +122,7 @@ namespace DisplayComponents.Analysis
 
     public ZebraShader()
       : base(new Nomen("Zebra Display","Visualise the curvature continuity of a shape using zebra stripes.",
-        "Display","Analysis",3,Rank.GeometryDisplay))
+        "Display","Analysis",3,Rank.Normal))
     {
     }
 
@@ -131,7 +131,7 @@ namespace DisplayComponents.Analysis
     protected override void AddInputs(Grasshopper2.Components.InputAdder inputs)
     {
       var input = inputs.AddSurface("Shape","Sh","Surface to analyse.",Access.Tree);
-      input.Display = ObjectDisplay.None;
+      input.Display = ObjectDisplay.Hidden;
       input.AcceptMeshes = true; // zebra reflects on shapes, not just trimmed breps
     }
     protected override void AddOutputs(Grasshopper2.Components.OutputAdder outputs) { }

@@ -39,8 +39,8 @@ namespace DisplayComponents.Colours
 
       // Saturation and luminance deltas are additive offsets. A result is clipped to [0,1], so
       // large deltas saturate instead of wrapping.
-      inputs.AddNumber("Saturation Delta", "ΔS", "Saturation adjustment in the range $[-1,1]$.", new UiNumber(UiNumber.Decimals3, 0, -1, 1));
-      inputs.AddNumber("Luminance Delta", "ΔL", "Luminance adjustment in the range $[-1,1]$.", new UiNumber(UiNumber.Decimals3, 0, -1, 1));
+      inputs.AddNumber("Saturation Delta", "ΔS", "Saturation adjustment in the range $[-1,1]$.", new UiNumber(3, 0, -1, 1));
+      inputs.AddNumber("Luminance Delta", "ΔL", "Luminance adjustment in the range $[-1,1]$.", new UiNumber(3, 0, -1, 1));
     }
 
     /// <summary>

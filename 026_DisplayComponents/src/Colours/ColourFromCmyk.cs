@@ -15,9 +15,9 @@ namespace DisplayComponents.Colours
   public sealed class ColourFromCmyk : Component
   {
     /// <summary>
-    /// Rank.Advanced places this builder among the less prominent components.
+    /// Rank.Obscure places this builder among the less prominent components.
     /// </summary>
-    public ColourFromCmyk() : base(new Nomen("Colour From CMYK", "Create a colour out of CMYK channel values.", "Display", "Colour", 1, Rank.Advanced))
+    public ColourFromCmyk() : base(new Nomen("Colour From CMYK", "Create a colour out of CMYK channel values.", "Display", "Colour", 1, Rank.Obscure))
     { }
 
     /// <summary>
@@ -34,10 +34,10 @@ namespace DisplayComponents.Colours
     {
       // The UiNumber bounds only shape the slider, within [0,1] and starting at 0. Wired values
       // outside that range are passed on unchanged.
-      inputs.AddNumber("Cyan Channel", "C", "Value of the cyan channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 0, 0, 1));
-      inputs.AddNumber("Magenta Channel", "M", "Value of the magenta channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 0, 0, 1));
-      inputs.AddNumber("Yellow Channel", "Y", "Value of the yellow channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 0, 0, 1));
-      inputs.AddNumber("Key Channel", "K", "Value of the key channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 0, 0, 1));
+      inputs.AddNumber("Cyan Channel", "C", "Value of the cyan channel in the $[0,1]$ range.", new UiNumber(3, 0, 0, 1));
+      inputs.AddNumber("Magenta Channel", "M", "Value of the magenta channel in the $[0,1]$ range.", new UiNumber(3, 0, 0, 1));
+      inputs.AddNumber("Yellow Channel", "Y", "Value of the yellow channel in the $[0,1]$ range.", new UiNumber(3, 0, 0, 1));
+      inputs.AddNumber("Key Channel", "K", "Value of the key channel in the $[0,1]$ range.", new UiNumber(3, 0, 0, 1));
     }
 
     /// <summary>

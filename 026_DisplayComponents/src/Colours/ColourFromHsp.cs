@@ -15,9 +15,9 @@ namespace DisplayComponents.Colours
   public sealed class ColourFromHsp : Component
   {
     /// <summary>
-    /// Rank.Advanced places this builder among the less prominent components.
+    /// Rank.Obscure places this builder among the less prominent components.
     /// </summary>
-    public ColourFromHsp() : base(new Nomen("Colour From HSP", "Create a colour from H*SP channel values.", "Display", "Colour", 1, Rank.Advanced))
+    public ColourFromHsp() : base(new Nomen("Colour From HSP", "Create a colour from H*SP channel values.", "Display", "Colour", 1, Rank.Obscure))
     { }
 
     /// <summary>
@@ -33,11 +33,11 @@ namespace DisplayComponents.Colours
     protected override void AddInputs(InputAdder inputs)
     {
       // The slider covers [0,360] in whole degrees. Wired values are not limited by these bounds.
-      inputs.AddNumber("Hue Channel", "H*", "Value of the hue* channel in the $[0,360)$ range.", new UiNumber(UiNumber.Decimals0, 0, 0, 360));
+      inputs.AddNumber("Hue Channel", "H*", "Value of the hue* channel in the $[0,360)$ range.", new UiNumber(0, 0, 0, 360));
       // Saturation and perceived luminance both default to 1, so the unwired result is a fully
       // saturated, full-brightness colour at hue 0.
-      inputs.AddNumber("Saturation Channel", "S", "Value of the saturation channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 1, 0, 1));
-      inputs.AddNumber("Luminance Channel", "P", "Value of the perceived luminance channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 1, 0, 1));
+      inputs.AddNumber("Saturation Channel", "S", "Value of the saturation channel in the $[0,1]$ range.", new UiNumber(3, 1, 0, 1));
+      inputs.AddNumber("Luminance Channel", "P", "Value of the perceived luminance channel in the $[0,1]$ range.", new UiNumber(3, 1, 0, 1));
     }
 
     /// <summary>

@@ -16,9 +16,9 @@ namespace DisplayComponents.Colours
   {
 
     /// <summary>
-    /// Rank.Advanced places this builder among the less prominent components.
+    /// Rank.Obscure places this builder among the less prominent components.
     /// </summary>
-    public ColourFromHsv() : base(new Nomen("Colour From HSV", "Create a colour from HSV channel values.", "Display", "Colour", 1, Rank.Advanced))
+    public ColourFromHsv() : base(new Nomen("Colour From HSV", "Create a colour from HSV channel values.", "Display", "Colour", 1, Rank.Obscure))
     { }
 
     /// <summary>
@@ -34,11 +34,11 @@ namespace DisplayComponents.Colours
     protected override void AddInputs(InputAdder inputs)
     {
       // The slider covers [0,360] in whole degrees. Wired values are not limited by these bounds.
-      inputs.AddNumber("Hue Channel", "H", "Value of the hue channel in the $[0,360)$ range.", new UiNumber(UiNumber.Decimals0, 0, 0, 360));
+      inputs.AddNumber("Hue Channel", "H", "Value of the hue channel in the $[0,360)$ range.", new UiNumber(0, 0, 0, 360));
       // Saturation and value both default to 1, so the unwired result is a fully saturated,
       // full-brightness colour at hue 0.
-      inputs.AddNumber("Saturation Channel", "S", "Value of the saturation channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 1, 0, 1));
-      inputs.AddNumber("Value Channel", "V", "Value of the value channel in the $[0,1]$ range.", new UiNumber(UiNumber.Decimals3, 1, 0, 1));
+      inputs.AddNumber("Saturation Channel", "S", "Value of the saturation channel in the $[0,1]$ range.", new UiNumber(3, 1, 0, 1));
+      inputs.AddNumber("Value Channel", "V", "Value of the value channel in the $[0,1]$ range.", new UiNumber(3, 1, 0, 1));
     }
 
     /// <summary>

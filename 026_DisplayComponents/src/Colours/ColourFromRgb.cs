@@ -18,7 +18,7 @@ public sealed class ColourFromRgb : Component {
   /// <summary>
   /// Initialises a new instance.
   /// </summary>
-  public ColourFromRgb() : base(new Nomen("Colour From RGB", "Create a colour from standard RGB channel values.", "Display", "Colour", 1, Rank.Primary)) { }
+  public ColourFromRgb() : base(new Nomen("Colour From RGB", "Create a colour from standard RGB channel values.", "Display", "Colour", 1, Rank.Vital)) { }
 
   /// <summary>
   /// Initialises a new instance.

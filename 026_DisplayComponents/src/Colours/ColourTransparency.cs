@@ -35,8 +35,8 @@ public sealed class ColourTransparency : Component {
     // Both number inputs are optional, so an unset one leaves the alpha path below unchanged.
     inputs.AddColour("Colour", "Cl", "Colour to make more or less transparent.").Set(OpenColor.Yellow8);
 
-    inputs.AddNumber("Transparency", "Tr", "Optional specific transparency, from fully transparent at zero to fully opaque at one.", new UiNumber(3, 0.5M, 0.0M, 1.0M), requirement: Requirement.Optional);
-    inputs.AddNumber("Adjustment", "Ad", "Optional transparency adjustment factor. When specified, the colour's original transparency is multiplied by this factor.", new UiNumber(3, 1.0M, 0.0M, 5.0M), requirement: Requirement.Optional);
+    inputs.AddNumber("Transparency", "Tr", "Optional specific transparency, from fully transparent at zero to fully opaque at one.", new UiNumber(3, 0.5M, 0.0M, 1.0M), requirement: Requirement.MayBeMissing);
+    inputs.AddNumber("Adjustment", "Ad", "Optional transparency adjustment factor. When specified, the colour's original transparency is multiplied by this factor.", new UiNumber(3, 1.0M, 0.0M, 5.0M), requirement: Requirement.MayBeMissing);
     // This clears the stored default of 0.5 on the Transparency input. That input then stays empty
     // unless the user sets or wires it, so the colour's own alpha is kept.
     inputs[1].PersistentDataWeak = default(ITree);

@@ -20,7 +20,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 
-using DisplayComponents.Properties;
 
 namespace DisplayComponents.Colours
 {
@@ -53,7 +52,7 @@ namespace DisplayComponents.Colours
             MetaData m1 = MetaData.Empty.Add(StandardNames.Display.Colour, StandardColours.Capri);
 
             inputs.AddGeneric("Shape", "Sh", "Shape with metadata attached.", Access.Item).Set(Garden.Pear(c0, m0), Garden.Pear(c1, m1));
-            inputs.AddMetaName("Names", "Nm", "Names of meta values to display.", Access.List).Set(StandardNames.Display.Colour);
+            inputs.AddMetaName("Names", "Nm", "Names of meta values to display.", Access.Twig).Set(StandardNames.Display.Colour);
             inputs.AddBoolean("Include Name", "In", "Specifies whether to include the meta name in the text dot.", ("Include", "Draw the name in front of the value."), ("Exclude", "Only draw the value."), Access.Item).Set(false);
         }
 

@@ -14,7 +14,6 @@ using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 
-using DisplayComponents.Properties;
 
 namespace DisplayComponents.Colours
 {

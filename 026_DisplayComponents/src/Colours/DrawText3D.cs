@@ -26,9 +26,7 @@ using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Theme;
 
-using DisplayComponents.Properties;
 using Rhino.UI;
 using Rhino;
 
@@ -98,8 +96,8 @@ namespace DisplayComponents.Colours
             // "Styling"; their indices 3 to 8 must match the GetItem calls in Process.
             inputs.AddHiddenEnum<AlignH>("Horizontal", "Ha", "Horizontal alignment of text with respect to the plane origin.", "Alignment", OpenColor.Red4, AlignH.Centre, Access.Item);
             inputs.AddHiddenEnum<AlignV>("Vertical", "Va", "Vertical alignment of text with respect to the plane origin.", "Alignment", OpenColor.Red6, AlignV.Middle, Access.Item);
-            inputs.AddHiddenColour("Colour", "Cl", "Optional colour override.", "Styling", OpenColor.Orange6, Access.Item, Requirement.Optional);
-            inputs.AddHiddenText("Font", "Ft", "Optional fontface override.", "Styling", OpenColor.Violet5, Access.Item, Requirement.Optional);
+            inputs.AddHiddenColour("Colour", "Cl", "Optional colour override.", "Styling", OpenColor.Orange6, Access.Item, Requirement.MayBeMissing);
+            inputs.AddHiddenText("Font", "Ft", "Optional fontface override.", "Styling", OpenColor.Violet5, Access.Item, Requirement.MayBeMissing);
             inputs.AddHiddenBoolean("Bold", "Bb", "If true, and if the fontface supports it, the text will be bolded.", "Styling", OpenColor.Indigo5, Access.Item).Set(false);
             inputs.AddHiddenBoolean("Italic", "Ii", "If true, and if the fontface supports it, the text will be italicised.", "Styling", OpenColor.Blue5, Access.Item).Set(false);
         }

@@ -7,12 +7,11 @@ using Grasshopper2.Data.Meta;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
-using Grasshopper2.Prose.Tokens;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Conversion;
 using Grasshopper2.UI;
+using static Grasshopper2.Prose;
 using GrasshopperIO;
 using Rhino.UI;
 
@@ -191,14 +190,14 @@ namespace DisplayComponents.Cycles
         {
             shader = new CyclesShader(number);
             message = "Shader created from a numeric constant.";
-            return Merit.Exact;
+            return Merit.Direct;
         }
 
         public static Merit FromColour(Color colour, out CyclesShader shader, out string message)
         {
             shader = new CyclesShader(colour);
             message = "Shader created from a colour constant.";
-            return Merit.Exact;
+            return Merit.Direct;
         }
     }
 

@@ -1,7 +1,6 @@
 using Rhino.Geometry;
 using Grasshopper2.UI;
 using Grasshopper2.Types;
-using Grasshopper2.Fields;
 using Grasshopper2.Parameters;
 using Drawing = System.Drawing;
 

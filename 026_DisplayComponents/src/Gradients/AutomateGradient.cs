@@ -10,10 +10,6 @@ using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Eto.Forms;
-using Grasshopper2.Serialization.JSON;
-using Grasshopper2.Config;
-using Grasshopper2.Etching;
-using Grasshopper2.Interface;
 
 namespace DisplayComponents.Gradients
 {
@@ -25,7 +21,7 @@ namespace DisplayComponents.Gradients
     [Author("ObleDor")]
     public sealed class AutomateGradient : Component
     {
-        public AutomateGradient() : base(new Nomen("Auto Gradient Limits", "Make the gradient limits automatically adapt to local conditions.", "Display", "Gradient", 1, Rank.Algorithm))
+        public AutomateGradient() : base(new Nomen("Auto Gradient Limits", "Make the gradient limits automatically adapt to local conditions.", "Display", "Gradient", 1, Rank.Normal))
         {
 
         }
@@ -38,11 +34,11 @@ namespace DisplayComponents.Gradients
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGradient("Gradient", "Gr", "Gradient to modify.",
-                Access.Item, Requirement.Needed).Set(StandardGradients.Matter);
+                Access.Item, Requirement.MustExist).Set(StandardGradients.Matter);
             inputs.AddBoolean("Lower", "Lo", "If true, the lower gradient limit will automatically adapt to local conditions. If false, the lower gradient limit remains constant. If omitted, the existing lower limit behaviour remains intact.",
-                Access.Item, Requirement.Optional).Set(true);
+                Access.Item, Requirement.MayBeMissing).Set(true);
             inputs.AddBoolean("Upper", "Up", "If true, the upper gradient limit will automatically adapt to local conditions. If false, the upper gradient limit remains constant. If omitted, the existing upper limit behaviour remains intact.",
-                Access.Item, Requirement.Optional).Set(true);
+                Access.Item, Requirement.MayBeMissing).Set(true);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -6,17 +6,8 @@ using System.Runtime.CompilerServices;
 
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Config;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Views;
-using Grasshopper2.Etching;
-using Grasshopper2.UI.Etching;
-using Grasshopper2.Interface.Menus;
-using Grasshopper2.Interface;
 using Grasshopper2.Parameters;
-using Grasshopper2.Pointer;
-using Grasshopper2.Serialization;
-using Grasshopper2.Serialization.JSON;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
@@ -24,9 +15,7 @@ using GrasshopperIO;
 using Rhino.Geometry;
 using Grasshopper2.Data;
 using Eto.Forms;
-using Grasshopper2.Geometry.Defaults;
 using Grasshopper2.Extensions;
-using Grasshopper2.Types.Geometry;
 
 namespace DisplayComponents.Gradients
 {
@@ -38,7 +27,7 @@ namespace DisplayComponents.Gradients
     [Author("ObleDor")]
     public sealed class DissectGradient : Component
     {
-        public DissectGradient() : base(new Nomen("Dissect Gradient", "Dissect a colour gradient into grip parameters, colours, an interpolation scheme and a colour space.", "Display", "Gradient", 10, Rank.Reflective))
+        public DissectGradient() : base(new Nomen("Dissect Gradient", "Dissect a colour gradient into grip parameters, colours, an interpolation scheme and a colour space.", "Display", "Gradient", 10, Rank.Normal))
         {
 
         }
@@ -51,13 +40,13 @@ namespace DisplayComponents.Gradients
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGradient("Gradient", "Gr", "Gradient to dissect.",
-                Access.Item, Requirement.Needed).Set(StandardGradients.Matter);
+                Access.Item, Requirement.MustExist).Set(StandardGradients.Matter);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddNumber("Grips", "Gr", "Grip parameters.", Access.List);
-            outputs.AddColour("Colour", "Cl", "Grip colours.", Access.List);
+            outputs.AddNumber("Grips", "Gr", "Grip parameters.", Access.Twig);
+            outputs.AddColour("Colour", "Cl", "Grip colours.", Access.Twig);
             outputs.AddEnum<Progression>("Interpolation", "In", "Gradient interpolation scheme.", Access.Item);
             outputs.AddEnum<Space>("Colour Space", "Sp", "Gradient colour space.", Access.Item);
         }

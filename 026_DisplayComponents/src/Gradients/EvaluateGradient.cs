@@ -2,26 +2,15 @@ using System.Runtime.CompilerServices;
 
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Config;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Views;
-using Grasshopper2.Etching;
-using Grasshopper2.UI.Etching;
-using Grasshopper2.Interface.Menus;
-using Grasshopper2.Interface;
 using Grasshopper2.Parameters;
-using Grasshopper2.Pointer;
-using Grasshopper2.Serialization;
-using Grasshopper2.Serialization.JSON;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.UI;
 using GrasshopperIO;
 using Rhino.Geometry;
 using Grasshopper2.Data;
 using Eto.Forms;
-using Grasshopper2.Geometry.Defaults;
 using Grasshopper2.Extensions;
-using Grasshopper2.Types.Geometry;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Numeric;
@@ -36,7 +25,7 @@ namespace DisplayComponents.Gradients
     [Author("ObleDor")]
     public sealed class EvaluateGradient : Component
     {
-        public EvaluateGradient() : base(new Nomen("Evaluate Gradient", "Compute the colour of a gradient at a given parameter.", "Display", "Gradient", 10, Rank.Complex))
+        public EvaluateGradient() : base(new Nomen("Evaluate Gradient", "Compute the colour of a gradient at a given parameter.", "Display", "Gradient", 10, Rank.Normal))
         {
 
         }
@@ -49,11 +38,11 @@ namespace DisplayComponents.Gradients
         protected override void AddInputs(InputAdder inputs)
         {
             inputs.AddGradient("Gradient", "Gr", "Gradient to evaluate.",
-                Access.Item, Requirement.Needed).Set(StandardGradients.Matter);
+                Access.Item, Requirement.MustExist).Set(StandardGradients.Matter);
 
             // The UiNumber only sets how the input appears in the interface. The value passed to
             // ColourAt is not clamped here.
-            inputs.AddNumber("Parameter", "t", "Evaluation parameter.", new UiNumber(3, 0m, -1m, 2m), Access.Item, Requirement.Needed);
+            inputs.AddNumber("Parameter", "t", "Evaluation parameter.", new UiNumber(3, 0m, -1m, 2m), Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

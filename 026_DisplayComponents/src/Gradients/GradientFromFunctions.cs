@@ -10,27 +10,13 @@ using Grasshopper2.UI;
 using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.UI.Etching;
-using Grasshopper2.Doc.Views;
 using Grasshopper2.Extensions;
-using Grasshopper2.Etching;
-using Grasshopper2.Interface;
-using Grasshopper2.Serialization;
-using Grasshopper2.Interface.Menus;
-using Grasshopper2.Pointer;
-using Grasshopper2.Serialization.JSON;
-using Grasshopper2.Config;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Data;
 using Eto.Forms;
-using Grasshopper2.Geometry.Defaults;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Extensions.Naming;
-using Grasshopper2.Extensions.Tasks;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
-using Grasshopper2.Doc.Details;
 
 namespace DisplayComponents.Gradients
 {
@@ -42,7 +28,7 @@ namespace DisplayComponents.Gradients
     [Author("ObleDor")]
     public sealed class GradientFromFunctions : Component
     {
-        public GradientFromFunctions() : base(new Nomen("Gradient From Functions", "Create a colour gradient out of colour channel functions.", "Display", "Gradient", 1, Rank.Algorithm))
+        public GradientFromFunctions() : base(new Nomen("Gradient From Functions", "Create a colour gradient out of colour channel functions.", "Display", "Gradient", 1, Rank.Normal))
         {
 
         }
@@ -59,10 +45,10 @@ namespace DisplayComponents.Gradients
             var Function0 = new SNoiseFunction(0.0, 0.5, 2.0, 0.5, 1.0, 0.5, 0.0);
             var Function1 = new SNoiseFunction(1.0, 0.5, 1.0, 0.5, 1.0, 0.5, 10.0);
             var Function2 = new SNoiseFunction(2.0, 0.5, 3.0, 0.5, 1.0, 0.5, 20.0);
-            inputs.AddFunction("Function 1", "", "Function for first colour channel.", Access.Item, Requirement.Needed).Set(Function0);
-            inputs.AddFunction("Function 2", "", "Function for second colour channel.", Access.Item, Requirement.Needed).Set(Function1);
-            inputs.AddFunction("Function 3", "", "Function for third colour channel.", Access.Item, Requirement.Needed).Set(Function2);
-            inputs.AddEnum("Colour Space", "Sp", "Gradient colour space.", Space3.RgbLinear, Access.Item, Requirement.Needed);
+            inputs.AddFunction("Function 1", "", "Function for first colour channel.", Access.Item, Requirement.MustExist).Set(Function0);
+            inputs.AddFunction("Function 2", "", "Function for second colour channel.", Access.Item, Requirement.MustExist).Set(Function1);
+            inputs.AddFunction("Function 3", "", "Function for third colour channel.", Access.Item, Requirement.MustExist).Set(Function2);
+            inputs.AddEnum("Colour Space", "Sp", "Gradient colour space.", Space3.RgbLinear, Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

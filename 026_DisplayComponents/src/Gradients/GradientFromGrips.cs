@@ -10,24 +10,11 @@ using Grasshopper2.UI;
 using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.UI.Etching;
-using Grasshopper2.Doc.Views;
 using Grasshopper2.Extensions;
-using Grasshopper2.Etching;
-using Grasshopper2.Interface;
-using Grasshopper2.Serialization;
-using Grasshopper2.Interface.Menus;
-using Grasshopper2.Pointer;
-using Grasshopper2.Serialization.JSON;
-using Grasshopper2.Config;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Data;
 using Eto.Forms;
-using Grasshopper2.Geometry.Defaults;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Extensions.Naming;
-using Grasshopper2.Extensions.Tasks;
 
 namespace DisplayComponents.Gradients
 {
@@ -38,7 +25,7 @@ namespace DisplayComponents.Gradients
     [Author("ObleDor")]
     public sealed class GradientFromGrips : Component
     {
-        public GradientFromGrips() : base(new Nomen("Gradient From Grips", "Create a colour gradient out of a sequence of grips.", "Display", "Gradient", 1, Rank.Reflective))
+        public GradientFromGrips() : base(new Nomen("Gradient From Grips", "Create a colour gradient out of a sequence of grips.", "Display", "Gradient", 1, Rank.Normal))
         {
 
         }
@@ -50,10 +37,10 @@ namespace DisplayComponents.Gradients
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddNumber("Locations", "Lc", "List of grip parameters.", Access.List, Requirement.Needed).Set(0.0, 0.5, 1.0);
-            inputs.AddColour("Colours", "Cl", "List of grip colours.", Access.List, Requirement.Needed).Set(OpenColor.Yellow4, OpenColor.Yellow8, OpenColor.Orange8);
-            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.CColumb, Access.Item, Requirement.Needed);
-            inputs.AddEnum("Colour Space", "Sp", "Gradient colour space.", Space3.RgbLinear, Access.Item, Requirement.Needed);
+            inputs.AddNumber("Locations", "Lc", "List of grip parameters.", Access.Twig, Requirement.MustExist).Set(0.0, 0.5, 1.0);
+            inputs.AddColour("Colours", "Cl", "List of grip colours.", Access.Twig, Requirement.MustExist).Set(OpenColor.Yellow4, OpenColor.Yellow8, OpenColor.Orange8);
+            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.CColumb, Access.Item, Requirement.MustExist);
+            inputs.AddEnum("Colour Space", "Sp", "Gradient colour space.", Space3.RgbLinear, Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -10,23 +10,11 @@ using Grasshopper2.UI;
 using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.UI.Etching;
-using Grasshopper2.Doc.Views;
 using Grasshopper2.Extensions;
-using Grasshopper2.Etching;
-using Grasshopper2.Interface;
-using Grasshopper2.Serialization;
-using Grasshopper2.Interface.Menus;
-using Grasshopper2.Pointer;
-using Grasshopper2.Serialization.JSON;
-using Grasshopper2.Config;
 using Rhino.Geometry;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Data;
 using Eto.Forms;
-using Grasshopper2.Geometry.Defaults;
-using Grasshopper2.Types.Geometry;
-using Grasshopper2.Extensions.Naming;
 
 namespace DisplayComponents.Gradients
 {
@@ -38,7 +26,7 @@ namespace DisplayComponents.Gradients
     [Author("ObleDor")]
     public sealed class GradientFromInterval : Component
     {
-        public GradientFromInterval() : base(new Nomen("Gradient From Interval", "Create a colour gradient within a given numeric interval.", "Display", "Gradient", 1, Rank.Reflective))
+        public GradientFromInterval() : base(new Nomen("Gradient From Interval", "Create a colour gradient within a given numeric interval.", "Display", "Gradient", 1, Rank.Normal))
         {
 
         }
@@ -50,11 +38,11 @@ namespace DisplayComponents.Gradients
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddInterval("Interval", "In", "Interval within which to distribute the colours.", Access.Item, Requirement.Needed).Set(new Interval(0.0, 1.0));
-            inputs.AddColour("Colours", "Cl", "Sequence of grip colours.", Access.List, Requirement.Needed).Set(
+            inputs.AddInterval("Interval", "In", "Interval within which to distribute the colours.", Access.Item, Requirement.MustExist).Set(new Interval(0.0, 1.0));
+            inputs.AddColour("Colours", "Cl", "Sequence of grip colours.", Access.Twig, Requirement.MustExist).Set(
                 OpenColor.Lime4, OpenColor.Teal5, OpenColor.Cyan6, OpenColor.Blue7
             );
-            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.CColumb, Access.Item, Requirement.Needed);
+            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.CColumb, Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

@@ -20,7 +20,7 @@ namespace DisplayComponents.Gradients
   public sealed class GradientFunctions : Component
   {
     public GradientFunctions()
-    : base(new Nomen("Gradient Functions", "Extract the interpolation functions for each colour channel in a gradient.", "Display", "Gradient", 10, Rank.Exposure))
+    : base(new Nomen("Gradient Functions", "Extract the interpolation functions for each colour channel in a gradient.", "Display", "Gradient", 10, Rank.Normal))
     {
     }
     public GradientFunctions(GrasshopperIO.IReader reader) : base(reader) { }

@@ -18,7 +18,7 @@ namespace DisplayComponents.Gradients
   public sealed class NumbersToColours : Component
   {
     public NumbersToColours()
-    : base(new Nomen("Numbers To Colours", "Map a collection of numbers onto a gradient to yield the associated colours.", "Display", "Gradient", 10, Rank.Exposure))
+    : base(new Nomen("Numbers To Colours", "Map a collection of numbers onto a gradient to yield the associated colours.", "Display", "Gradient", 10, Rank.Normal))
     {
     }
     public NumbersToColours(GrasshopperIO.IReader reader) : base(reader) { }

@@ -14,7 +14,7 @@ namespace DisplayComponents.Gradients
   public sealed class RemapGradient : Component
   {
     public RemapGradient()
-    : base(new Nomen("Remap Gradient", "Remap a gradient from a source interval into a target interval.", "Display", "Gradient", 1, Rank.Exposure))
+    : base(new Nomen("Remap Gradient", "Remap a gradient from a source interval into a target interval.", "Display", "Gradient", 1, Rank.Normal))
     {
     }
     public RemapGradient(GrasshopperIO.IReader reader) : base(reader) { }
@@ -22,7 +22,7 @@ namespace DisplayComponents.Gradients
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddGradient("Gradient", "Gr", "Gradient to map.").Set(StandardGradients.Matter);
-      inputs.AddInterval("Source", "Si", "Optional source interval to map from. If omitted, the gradient's own interval is used.", Access.Item, Requirement.Optional);
+      inputs.AddInterval("Source", "Si", "Optional source interval to map from. If omitted, the gradient's own interval is used.", Access.Item, Requirement.MayBeMissing);
       inputs.AddInterval("Target", "Ti", "Target interval to map into.").Set(new Interval(0, 10));
     }
     protected override void AddOutputs(OutputAdder outputs)

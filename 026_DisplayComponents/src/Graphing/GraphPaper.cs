@@ -7,8 +7,6 @@ using GrasshopperIO;
 using Rhino.Display;
 using Rhino.Geometry;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Numbers;
-using Grasshopper2.Utilities;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Display;
@@ -139,9 +137,9 @@ namespace DisplayComponents.Graphing
         {
             Rectangle3d rectangle = new Rectangle3d(Plane.WorldXY, new Interval(-10, 10), new Interval(-10, 10));
             inputs.AddRectangle("Boundary", "Bn", "Graph boundary.", Access.Item).Set(new[] { rectangle });
-            inputs.AddInterval("Domain", "Dx", "Optional domain of graph along the boundary X direction.", Access.Item, Requirement.Hint);
-            inputs.AddInterval("Codomain", "Dy", "Optional codomain of graph along the boundary Y direction.", Access.Item, Requirement.Hint);
-            inputs.AddFunction("Functions", "Fn", "Optional functions to display in the graph.", Access.Twig, Requirement.Hint);
+            inputs.AddInterval("Domain", "Dx", "Optional domain of graph along the boundary X direction.", Access.Item, Requirement.MayBeMissing);
+            inputs.AddInterval("Codomain", "Dy", "Optional codomain of graph along the boundary Y direction.", Access.Item, Requirement.MayBeMissing);
+            inputs.AddFunction("Functions", "Fn", "Optional functions to display in the graph.", Access.Twig, Requirement.MayBeMissing);
         }
 
         protected override void AddOutputs(OutputAdder outputs)

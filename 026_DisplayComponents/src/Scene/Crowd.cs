@@ -29,7 +29,7 @@ namespace DisplayComponents.Scene
     public sealed class Crowd : Component, IPinCushion
     {
         /// <summary/>
-        public Crowd() : base(new("Crowd", "Populate a region with figurines.", "Display", "Scene", 1, Rank._21)) { }
+        public Crowd() : base(new Nomen("Crowd", "Populate a region with figurines.", "Display", "Scene", 1, Rank.Normal)) { }
         /// <summary/>
         public Crowd(IReader reader) : base(reader) { }
         /// <inheritdoc/>

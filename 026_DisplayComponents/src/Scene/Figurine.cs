@@ -8,7 +8,6 @@ using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
-using Grasshopper2.UI.Menu;
 using Grasshopper2.UI.Toolbar;
 using Rhino.DocObjects;
 using Rhino.Geometry;
@@ -31,7 +30,7 @@ namespace DisplayComponents.Scene
             FigurinePerson.Father, FigurinePerson.Dame, FigurinePerson.Wheelchair, FigurinePerson.Grandmom };
 
         /// <summary/>
-        public Figurine() : base(new("Figurine", "Draw a model figurine in the viewport.", "Display", "Scene", 1, Rank._43))
+        public Figurine() : base(new Nomen("Figurine", "Draw a model figurine in the viewport.", "Display", "Scene", 1, Rank.Important))
         {
             // New components get a random seed; components read without a stored seed use a hash
             // of their instance id.
@@ -78,12 +77,12 @@ namespace DisplayComponents.Scene
             {
                 var prev = new PushButton(
                     icon: AbstractIcon.FromResource("PrevSeed", typeof(Vehicle)),
-                    nomen: new Nomen("Previous Seed", "Decrement the random seed for the colour palette resolver.", rank: Rank._21),
-                    action: () => { Seed--; Expire(); Document?.Solution.Start(SolutionMode.Automated); });
+                    nomen: new Nomen("Previous Seed", "Decrement the random seed for the colour palette resolver.", rank: Rank.Normal),
+                    callback: () => { Seed--; Expire(); Document?.Solution.Start(SolutionMode.Regular); });
                 var next = new PushButton(
                     icon: AbstractIcon.FromResource("NextSeed", typeof(Vehicle)),
-                    nomen: new Nomen("Next Seed", "Increment the random seed for the colour palette resolver.", rank: Rank._21),
-                    action: () => { Seed++; Expire(); Document?.Solution.Start(SolutionMode.Automated); });
+                    nomen: new Nomen("Next Seed", "Increment the random seed for the colour palette resolver.", rank: Rank.Normal),
+                    callback: () => { Seed++; Expire(); Document?.Solution.Start(SolutionMode.Regular); });
                 panel.AddBar(false, prev, next);
             }
         }
@@ -108,7 +107,7 @@ namespace DisplayComponents.Scene
             {
                 if (ParseStandardFigurine(text, out figurine, out string failure))
                     text = null;
-                else if (!File.Exists(text))
+                else if (!System.IO.File.Exists(text))
                 {
                     isRecognisedFigurine = false;
                     text = null;

@@ -133,10 +133,10 @@ namespace DisplayComponents.Scene
       (
         Create("stander","skin", AssetColour.Skin, NoAutumn),
         Create("stander","skin autumn", AssetColour.Skin, AssetSeason.Autumn),
-        Create("stander","trousers", AssetColour.Trousers, NoAutumn),
-        Create("stander","trousers autumn", AssetColour.Trousers, AssetSeason.Autumn),
-        Create("stander","jacket", AssetColour.Trousers, AssetSeason.Spring | AssetSeason.Winter),
-        Create("stander","jacket autumn", AssetColour.Trousers, AssetSeason.Autumn),
+        Create("stander","trousers", AssetColour.Pant, NoAutumn),
+        Create("stander","trousers autumn", AssetColour.Pant, AssetSeason.Autumn),
+        Create("stander","jacket", AssetColour.Pant, AssetSeason.Spring | AssetSeason.Winter),
+        Create("stander","jacket autumn", AssetColour.Pant, AssetSeason.Autumn),
         Create("stander","shirt", OpenColor.Gray1, NoAutumn),
         Create("stander","shirt autumn", OpenColor.Gray1, AssetSeason.Autumn),
         Create("stander","tie", OpenColor.Red8, AllYear),
@@ -158,10 +158,10 @@ namespace DisplayComponents.Scene
         Create(prefix,"skin",AssetColour.Skin, AllYear),
         Create(prefix,"hair", AssetColour.Hair, AllYear),
         Create(prefix,"shirt",OpenColor.Gray1, AllYear),
-        Create(prefix,"trousers",AssetColour.Trousers, AllYear),
-        Create(prefix,"vest",AssetColour.Trousers.Darken(2), AllYear),
-        Create(prefix,"jacket",AssetColour.Trousers, AssetSeason.Spring | AssetSeason.Autumn | AssetSeason.Winter),
-        Create(prefix,"coat",AssetColour.Trousers.Darken(4), AssetSeason.Winter),
+        Create(prefix,"trousers",AssetColour.Pant, AllYear),
+        Create(prefix,"vest",AssetColour.Pant.Darken(2), AllYear),
+        Create(prefix,"jacket",AssetColour.Pant, AssetSeason.Spring | AssetSeason.Autumn | AssetSeason.Winter),
+        Create(prefix,"coat",AssetColour.Pant.Darken(4), AssetSeason.Winter),
         Create(prefix,"tie", OpenColor.Red8 , AllYear),
         Create(prefix,"shoes", AssetColour.Shoe, AllYear),
         Create(prefix,"suitcase", AssetColour.Shoe.Lighten(3), AllYear)
@@ -206,13 +206,13 @@ namespace DisplayComponents.Scene
         Create(prefix, "hair", AssetColour.Hair, AllYear),
         Create(prefix, "shirt", OpenColor.Gray1, NoAutumn),
         Create(prefix, "shirt autumn", OpenColor.Gray1, AssetSeason.Autumn),
-        Create(prefix, "jacket",AssetColour.Trousers, NoAutumn),
-        Create(prefix, "jacket autumn", AssetColour.Trousers, AssetSeason.Autumn),
-        Create(prefix, "coat", AssetColour.Trousers.Darken(4) , AssetSeason.Winter),
-        Create(prefix, "skirt", AssetColour.Trousers, AllYear),
-        Create(prefix, "umbrella", AssetColour.Trousers.Lighten(3), AssetSeason.Autumn),
+        Create(prefix, "jacket",AssetColour.Pant, NoAutumn),
+        Create(prefix, "jacket autumn", AssetColour.Pant, AssetSeason.Autumn),
+        Create(prefix, "coat", AssetColour.Pant.Darken(4) , AssetSeason.Winter),
+        Create(prefix, "skirt", AssetColour.Pant, AllYear),
+        Create(prefix, "umbrella", AssetColour.Pant.Lighten(3), AssetSeason.Autumn),
         Create(prefix, "phone", OpenColor.Gray9, AllYear),
-        Create(prefix, "shoes", AssetColour.Trousers.Darken(6), AllYear));
+        Create(prefix, "shoes", AssetColour.Pant.Darken(6), AllYear));
     }
 
     /// <summary>
@@ -264,11 +264,11 @@ namespace DisplayComponents.Scene
         Create(prefix,"hair", AssetColour.Hair, AllYear),
         Create(prefix,"soles", OpenColor.Gray8, AllYear),
         Create(prefix,"shoes", OpenColor.Gray6, AllYear),
-        Create(prefix,"shorts", AssetColour.Shadow , AssetSeason.Summer),
-        Create(prefix,"trousers", AssetColour.Shadow.Darken(1) , AssetSeason.Winter | AssetSeason.Spring),
-        Create(prefix,"rain trousers", AssetColour.Shadow.Darken(2) , AssetSeason.Autumn),
+        Create(prefix,"shorts", AssetColour.Garb , AssetSeason.Summer),
+        Create(prefix,"trousers", AssetColour.Garb.Darken(1) , AssetSeason.Winter | AssetSeason.Spring),
+        Create(prefix,"rain trousers", AssetColour.Garb.Darken(2) , AssetSeason.Autumn),
         Create(prefix,"parka", OpenColor.Yellow7 , AssetSeason.Autumn),
-        Create(prefix,"shirt", AssetColour.Umbrella, AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"shirt", AssetColour.Gamp, AssetSeason.Summer | AssetSeason.Spring),
         Create(prefix,"gloves", OpenColor.Gray9, AssetSeason.Winter),
         Create(prefix,"hat", OpenColor.Gray8, AssetSeason.Winter),
         Create(prefix,"jacket", StandardColours.CendreBlue, AssetSeason.Winter),
@@ -293,9 +293,9 @@ namespace DisplayComponents.Scene
         Create(prefix,"cap", OpenColor.Red7, AssetSeason.Winter),
         Create(prefix,"shoes", OpenColor.Gray6, AllYear),
         Create(prefix,"pack", OpenColor.Gray7, AllYear),
-        Create(prefix,"shorts", AssetColour.Trousers.Darken(3), AssetSeason.Summer),
-        Create(prefix,"trousers", AssetColour.Trousers.Darken(3), AssetSeason.Spring | AssetSeason.Autumn | AssetSeason.Winter),
-        Create(prefix,"sweater", AssetColour.Trousers, AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"shorts", AssetColour.Pant.Darken(3), AssetSeason.Summer),
+        Create(prefix,"trousers", AssetColour.Pant.Darken(3), AssetSeason.Spring | AssetSeason.Autumn | AssetSeason.Winter),
+        Create(prefix,"sweater", AssetColour.Pant, AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"collar", OpenColor.Gray3 , AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"shirt", OpenColor.Gray1, AssetSeason.Summer | AssetSeason.Spring),
         Create(prefix,"socks", OpenColor.Gray9, AssetSeason.Summer)
@@ -314,16 +314,16 @@ namespace DisplayComponents.Scene
         (
         Create(prefix,"skin", AssetColour.Skin, AllYear), 
         Create(prefix,"hair", AssetColour.Hair, AllYear),
-        Create(prefix,"trousers", AssetColour.Trouser.Darken(2), AllYear),
-        Create(prefix,"child trousers", AssetColour.Trouser.Lighten(2), AllYear),
-        Create(prefix,"raincoat", AssetColour.Shadow, AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"trousers", AssetColour.Pant.Darken(2), AllYear),
+        Create(prefix,"child trousers", AssetColour.Pant.Lighten(2), AllYear),
+        Create(prefix,"raincoat", AssetColour.Garb, AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"shirt", OpenColor.Gray2, AssetSeason.Summer | AssetSeason.Spring),
-        Create(prefix,"child coat" , AssetColour.Shadow , AssetSeason.Winter),
-        Create(prefix,"child padding" , AssetColour.Shadow.Darken(4) , AssetSeason.Winter),
+        Create(prefix,"child coat" , AssetColour.Garb , AssetSeason.Winter),
+        Create(prefix,"child padding" , AssetColour.Garb.Darken(4) , AssetSeason.Winter),
         Create(prefix,"child raincoat" , OpenColor.Yellow5 , AssetSeason.Autumn),
-        Create(prefix,"child sweater" , AssetColour.Trousers, AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"child sweater" , AssetColour.Pant, AssetSeason.Summer | AssetSeason.Spring),
         Create(prefix,"shoes", OpenColor.Gray8, AllYear),
-        Create(prefix, "balloon", AssetColour.Balloon, AssetSeason.Winter | AssetSeason.Summer | AssetSeason.Spring | AssetSeason.Autumn)
+        Create(prefix, "balloon", AssetColour.Pack, AssetSeason.Winter | AssetSeason.Summer | AssetSeason.Spring | AssetSeason.Autumn)
       );
     }
 
@@ -338,15 +338,15 @@ namespace DisplayComponents.Scene
       (
         Create(prefix,"skin", AssetColour.Skin, AllYear),
         Create(prefix,"hair", AssetColour.Hair, AllYear),
-        Create(prefix,"dress", AssetColour.Shadow.Lighten(5), AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"dress", AssetColour.Garb.Lighten(5), AssetSeason.Summer | AssetSeason.Spring),
         Create(prefix, "belt", OpenColor.Gray1, AssetSeason.Summer | AssetSeason.Spring),
         Create(prefix,"shoes", OpenColor.Gray7, AllYear),
-        Create(prefix, "coat", AssetColour.Shadow, AssetSeason.Winter | AssetSeason.Autumn),
-        Create(prefix, "dress autumn", AssetColour.Shadow.Lighten(5), AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix, "coat", AssetColour.Garb, AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix, "dress autumn", AssetColour.Garb.Lighten(5), AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"pram frame", OpenColor.Gray9, AllYear),
-        Create(prefix,"pram A", AssetColour.Pram, AllYear),
-        Create(prefix,"pram B", AssetColour.Pram.Darken(3), AllYear),
-        Create(prefix,"pram C", AssetColour.Pram.Darken(5), AssetSeason.Winter)
+        Create(prefix,"pram A", AssetColour.Gear, AllYear),
+        Create(prefix,"pram B", AssetColour.Gear.Darken(3), AllYear),
+        Create(prefix,"pram C", AssetColour.Gear.Darken(5), AssetSeason.Winter)
         );
     }
 
@@ -360,7 +360,7 @@ namespace DisplayComponents.Scene
       (
         Create(prefix,"skin", AssetColour.Skin, AllYear),
         Create(prefix,"hair", AssetColour.Hair, AllYear),
-        Create(prefix,"trousers", AssetColour.Trouser, AllYear),
+        Create(prefix,"trousers", AssetColour.Pant, AllYear),
         Create(prefix,"shoes", OpenColor.Gray9, AllYear),
         Create(prefix,"coat", OpenColor.Gray6, AllYear),
         Create(prefix,"hat", OpenColor.Yellow8, AllYear),
@@ -381,10 +381,10 @@ namespace DisplayComponents.Scene
       (
         Create(prefix,"skin", AssetColour.Skin, AllYear),
         Create(prefix,"hair", AssetColour.Hair, AllYear),
-        Create(prefix,"trousers", AssetColour.Trouser, AllYear),
+        Create(prefix,"trousers", AssetColour.Pant, AllYear),
         Create(prefix,"shoes", OpenColor.Gray9, AllYear),
         Create(prefix,"shirt", OpenColor.Gray2, AllYear),
-        Create(prefix, "coat", AssetColour.Shadow.Darken(3), AssetSeason.Winter)
+        Create(prefix, "coat", AssetColour.Garb.Darken(3), AssetSeason.Winter)
       );
     }
 
@@ -398,11 +398,11 @@ namespace DisplayComponents.Scene
       (
         Create(prefix,"skin", AssetColour.Skin, AllYear),
         Create(prefix,"hair", AssetColour.Hair, AllYear),
-        Create(prefix,"trousers", AssetColour.Trouser, AllYear),
+        Create(prefix,"trousers", AssetColour.Pant, AllYear),
         Create(prefix,"shoes", OpenColor.Gray9, AllYear),
         Create(prefix,"shirt", OpenColor.Gray2, AllYear),
-        Create(prefix, "coat", AssetColour.Shadow, AllYear),
-        Create(prefix, "bags", AssetColour.Pram.Darken(2), AllYear)
+        Create(prefix, "coat", AssetColour.Garb, AllYear),
+        Create(prefix, "bags", AssetColour.Gear.Darken(2), AllYear)
       );
     }
 
@@ -418,8 +418,8 @@ namespace DisplayComponents.Scene
         Create(prefix,"hair", AssetColour.Hair, AllYear),
         Create(prefix,"trousers", OpenColor.Gray7, AllYear),
         Create(prefix,"shoes", OpenColor.Gray9, AllYear),
-        Create(prefix,"shirt", AssetColour.Shadow.Lighten(5), AllYear),
-        Create(prefix, "coat", AssetColour.Shadow, AllYear),
+        Create(prefix,"shirt", AssetColour.Garb.Lighten(5), AllYear),
+        Create(prefix, "coat", AssetColour.Garb, AllYear),
         Create(prefix,"blanket", StandardColours.GrenadineRed, AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"seat", OpenColor.Gray7, AllYear),
         Create(prefix,"frame", OpenColor.Gray9, AllYear)
@@ -436,12 +436,12 @@ namespace DisplayComponents.Scene
       (
         Create(prefix,"skin", AssetColour.Skin, AllYear),
         Create(prefix,"beard", OpenColor.Gray1, AllYear),
-        Create(prefix,"suit", AssetColour.Trousers, AllYear),
+        Create(prefix,"suit", AssetColour.Pant, AllYear),
         Create(prefix,"shoes", OpenColor.Gray9, AllYear),
         Create(prefix,"shirt", OpenColor.Gray1, AllYear),
         Create(prefix,"socks", OpenColor.Red7, AllYear),
-        Create(prefix,"tie", AssetColour.Trousers.Darken(6), AllYear),
-        Create(prefix,"hat", AssetColour.Trousers.Darken(4),AllYear),
+        Create(prefix,"tie", AssetColour.Pant.Darken(6), AllYear),
+        Create(prefix,"hat", AssetColour.Pant.Darken(4),AllYear),
         Create(prefix,"stick", OpenColor.Gray5 , AllYear)
       );
     }
@@ -462,17 +462,17 @@ namespace DisplayComponents.Scene
         Create(prefix,"sandals", OpenColor.Gray8, AssetSeason.Summer | AssetSeason.Spring),
         Create(prefix,"shoes", OpenColor.Gray8, AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"tights", OpenColor.Gray9 , AssetSeason.Winter | AssetSeason.Autumn),
-        Create(prefix,"dress summer", AssetColour.Shadow, AssetSeason.Summer | AssetSeason.Spring),
-        Create(prefix,"dress autumn", AssetColour.Shadow , AssetSeason.Winter | AssetSeason.Autumn),
-        Create(prefix,"sweater", AssetColour.Shadow.Darken(4), AssetSeason.Summer | AssetSeason.Spring),
-        Create(prefix,"coat", AssetColour.Shadow.Darken(4), AssetSeason.Winter | AssetSeason.Autumn),
-        Create(prefix,"stole", AssetColour.Shadow.Darken(2), AssetSeason.Winter),
+        Create(prefix,"dress summer", AssetColour.Garb, AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"dress autumn", AssetColour.Garb , AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"sweater", AssetColour.Garb.Darken(4), AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"coat", AssetColour.Garb.Darken(4), AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"stole", AssetColour.Garb.Darken(2), AssetSeason.Winter),
         Create(prefix,"muffs", OpenColor.Gray6, AssetSeason.Winter),
         Create(prefix,"gloves", OpenColor.Red7, AssetSeason.Winter),
-        Create(prefix,"scarf summer", AssetColour.Shadow.Lighten(3), AssetSeason.Summer | AssetSeason.Spring),
-        Create(prefix,"scarf autumn", AssetColour.Shadow.Lighten(3), AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"scarf summer", AssetColour.Garb.Lighten(3), AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"scarf autumn", AssetColour.Garb.Lighten(3), AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"frame rubber", OpenColor.Gray8, AllYear),
-        Create(prefix,"frame metal", AssetColour.Pram, AllYear)
+        Create(prefix,"frame metal", AssetColour.Gear, AllYear)
       );
     }
 
@@ -490,10 +490,10 @@ namespace DisplayComponents.Scene
         Create(prefix,"hair", AssetColour.Hair, AllYear),
         Create(prefix,"shirt spring", OpenColor.Gray5, NoAutumn),
         Create(prefix,"shirt autumn", OpenColor.Gray5, AssetSeason.Autumn),
-        Create(prefix,"trousers", AssetColour.Trouser, AllYear),
+        Create(prefix,"trousers", AssetColour.Pant, AllYear),
         Create(prefix,"shoes", AssetColour.Shoe, AllYear),
         Create(prefix,"suitcase edges", OpenColor.Gray9, AllYear),
-        Create(prefix,"suitcase shell", AssetColour.Trouser, AllYear),
+        Create(prefix,"suitcase shell", AssetColour.Pant, AllYear),
         Create(prefix,"hat", StandardColours.HairBrown, NoAutumn),
         Create(prefix,"umbrella", OpenColor.Gray7, AssetSeason.Autumn)
       );
@@ -510,9 +510,9 @@ namespace DisplayComponents.Scene
       (
         Create(prefix,"skin", AssetColour.Skin, AllYear),
         Create(prefix,"hair", AssetColour.Hair, AllYear),
-        Create(prefix,"shirt", AssetColour.Shadow.Lighten(2), AllYear),
-        Create(prefix,"shorts", AssetColour.Shadow.Darken(2), AssetSeason.Summer | AssetSeason.Spring),
-        Create(prefix,"trousers", AssetColour.Shadow.Darken(2), AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"shirt", AssetColour.Garb.Lighten(2), AllYear),
+        Create(prefix,"shorts", AssetColour.Garb.Darken(2), AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"trousers", AssetColour.Garb.Darken(2), AssetSeason.Winter | AssetSeason.Autumn),
         Create(prefix,"shoes", AssetColour.Shoe, AllYear),
         Create(prefix,"scarf", OpenColor.Gray8, AssetSeason.Winter),
         Create(prefix, "phone", OpenColor.Gray9, AllYear)
@@ -539,11 +539,11 @@ namespace DisplayComponents.Scene
         Create(prefix,"woman winter hair", AssetColour.Hair.Darken(4), AssetSeason.Winter),
         Create(prefix,"shoes", StandardColours.Puce, AllYear),
         Create(prefix,"soles", OpenColor.Gray6, AllYear),
-        Create(prefix,"shirts", AssetColour.Shadow.Darken(5), AssetSeason.Summer | AssetSeason.Spring),
-        Create(prefix,"winter shirts", AssetColour.Shadow.Darken(5), AssetSeason.Winter | AssetSeason.Autumn),
-        Create(prefix,"shorts", AssetColour.Shadow.Darken(6), AssetSeason.Summer | AssetSeason.Spring),
-        Create(prefix,"winter trousers", AssetColour.Shadow.Darken(8), AssetSeason.Winter | AssetSeason.Autumn),
-        Create(prefix,"woollen caps", AssetColour.Shadow.Darken(8), AssetSeason.Winter)
+        Create(prefix,"shirts", AssetColour.Garb.Darken(5), AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"winter shirts", AssetColour.Garb.Darken(5), AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"shorts", AssetColour.Garb.Darken(6), AssetSeason.Summer | AssetSeason.Spring),
+        Create(prefix,"winter trousers", AssetColour.Garb.Darken(8), AssetSeason.Winter | AssetSeason.Autumn),
+        Create(prefix,"woollen caps", AssetColour.Garb.Darken(8), AssetSeason.Winter)
       );
     }
 
@@ -560,22 +560,22 @@ namespace DisplayComponents.Scene
         Create(prefix,"man skin", AssetColour.Skin.Darken(2), AssetSeason.Summer | AssetSeason.Spring | AssetSeason.Winter),
         Create(prefix,"man skin autumn", AssetColour.Skin.Darken(2), AssetSeason.Autumn),
         Create(prefix,"man hair", AssetColour.Hair.Darken(4), AllYear),
-        Create(prefix,"man coat", AssetColour.Trousers, AssetSeason.Summer | AssetSeason.Spring | AssetSeason.Winter),
-        Create(prefix,"man coat autumn", AssetColour.Trousers, AssetSeason.Autumn),
+        Create(prefix,"man coat", AssetColour.Pant, AssetSeason.Summer | AssetSeason.Spring | AssetSeason.Winter),
+        Create(prefix,"man coat autumn", AssetColour.Pant, AssetSeason.Autumn),
         Create(prefix,"man shirt", OpenColor.Gray1, AssetSeason.Summer | AssetSeason.Spring | AssetSeason.Winter),
         Create(prefix,"man shirt autumn", OpenColor.Gray1, AssetSeason.Autumn),
-        Create(prefix,"man trousers", AssetColour.Trousers.Lighten(3), AllYear),
+        Create(prefix,"man trousers", AssetColour.Pant.Lighten(3), AllYear),
         Create(prefix,"man shoes", OpenColor.Gray7, AllYear),
         Create(prefix,"soles", OpenColor.Gray7, AllYear),
-        Create(prefix,"umbrella", AssetColour.Umbrella, AssetSeason.Autumn),
+        Create(prefix,"umbrella", AssetColour.Gamp, AssetSeason.Autumn),
         Create(prefix, "hats", OpenColor.Gray9, AssetSeason.Winter),
         Create(prefix,"woman skin", AssetColour.Skin, AllYear),
         Create(prefix,"woman hair", AssetColour.Hair, AssetSeason.Summer | AssetSeason.Spring | AssetSeason.Autumn),
         Create(prefix,"woman hair winter", AssetColour.Hair, AssetSeason.Winter),
         Create(prefix,"woman shirt", OpenColor.Gray3, AllYear),
         Create(prefix,"woman shoes", OpenColor.Gray5, AllYear),
-        Create(prefix,"woman trousers", AssetColour.Shadow.Darken(5), AllYear),
-        Create(prefix,"woman coat", AssetColour.Shadow, AllYear)
+        Create(prefix,"woman trousers", AssetColour.Garb.Darken(5), AllYear),
+        Create(prefix,"woman coat", AssetColour.Garb, AllYear)
       );
     }
 
@@ -591,11 +591,11 @@ namespace DisplayComponents.Scene
         Create(prefix,"skin", AssetColour.Skin, AllYear),
         Create(prefix,"shoes", OpenColor.Gray7, AllYear),
         Create(prefix,"man hair", AssetColour.Hair.Darken(5), AllYear),
-        Create(prefix,"man sweater", AssetColour.Trousers, AllYear),
-        Create(prefix,"man trousers", AssetColour.Trouser.Darken(3), AllYear),
+        Create(prefix,"man sweater", AssetColour.Pant, AllYear),
+        Create(prefix,"man trousers", AssetColour.Pant.Darken(3), AllYear),
         Create(prefix,"woman hair", AssetColour.Hair, AllYear),
-        Create(prefix,"woman shirt", AssetColour.Shadow.Darken(5), AllYear),
-        Create(prefix,"woman trousers", AssetColour.Trouser, AllYear)
+        Create(prefix,"woman shirt", AssetColour.Garb.Darken(5), AllYear),
+        Create(prefix,"woman trousers", AssetColour.Pant, AllYear)
       );
     }
     #endregion

@@ -21,11 +21,11 @@ namespace DisplayComponents.Scene
          // Compares names case-insensitively; a request matching neither name is left unfulfilled.
          if (e.Name.Equals("WalkerColourStyling", StringComparison.OrdinalIgnoreCase))
          {
-            Bitmap w1 = Walker(AssetColouring.Surface, 1);
-            Bitmap w2 = Walker(AssetColouring.Prestige, 1);
-            Bitmap w3 = Walker(AssetColouring.Game, 1);
+            Bitmap w1 = Walker(AssetColouring.Colour, 1);
+            Bitmap w2 = Walker(AssetColouring.Grey, 1);
+            Bitmap w3 = Walker(AssetColouring.Light, 1);
 
-            Bitmap rs = w1.StackHorizontal(w2,w3);
+            Bitmap rs = w1.StackHorizontal(w2).StackHorizontal(w3);
             e.Fulfill(rs);
          }
 
@@ -33,12 +33,12 @@ namespace DisplayComponents.Scene
          // keeps the mesh's unshaded colours.
          if (e.Name.Equals("WalkerShadeStyling", StringComparison.OrdinalIgnoreCase))
          {
-            Bitmap w1 = Walker(AssetColouring.Surface, 0);
-            Bitmap w2 = Walker(AssetColouring.Surface, 1);
-            Bitmap w3 = Walker(AssetColouring.Surface, 2);
+            Bitmap w1 = Walker(AssetColouring.Colour, 0);
+            Bitmap w2 = Walker(AssetColouring.Colour, 1);
+            Bitmap w3 = Walker(AssetColouring.Colour, 2);
 
 
-            Bitmap rs = w1.StackHorizontal(w2, w3);
+            Bitmap rs = w1.StackHorizontal(w2).StackHorizontal(w3);
             e.Fulfill(rs);
          }
       }

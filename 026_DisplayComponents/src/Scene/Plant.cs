@@ -12,12 +12,12 @@ namespace DisplayComponents.Scene
    using Grasshopper2.Components;
    using Grasshopper2.Data;
    using Grasshopper2.Extensions;
-   using Grasshopper2.Folders;
-   using Grasshopper2.Maths;
+   using static Grasshopper2.Maths;
    using Grasshopper2.Parameters;
    using Grasshopper2.Parameters.Standard;
    using Grasshopper2.Types;
    using Grasshopper2.Types.Fields;
+   using Grasshopper2.Types.Functions;
    using Grasshopper2.Types.Functions.Standard;
    using Grasshopper2.Types.Shapes;
    using Grasshopper2.UI;
@@ -45,15 +45,15 @@ namespace DisplayComponents.Scene
       {
          inputs.AddPlane(
             "Plane", "Pl", "Tree base plane.",
-            Access.Item, Requirement.OptionalWithFallback)
+            Access.Item, Requirement.MayBeMissing)
             .Set(Plane.WorldXY);
          inputs.AddEnum(
            "Species", "Sp", "Tree species.",
-           PlantSpecies.Oak, Access.Item, Requirement.OptionalWithFallback);
+           PlantSpecies.Oak, Access.Item, Requirement.MayBeMissing);
          inputs.AddField(
             "Age", "Yr", "Age of tree (in years).",
             new UiNumber(0, 10, 1, 100),
-            Access.Item, Requirement.OptionalWithFallback);
+            Access.Item, Requirement.MayBeMissing);
       }
       protected override void AddOutputs(OutputAdder outputs)
       {
@@ -76,11 +76,11 @@ namespace DisplayComponents.Scene
          // items pass through unchanged.
          if (tree.Type == typeof(Point3d))
          {
-            return tree.ConvertItems<object>(PointToPlane);
+            return tree.ConvertItems<object>(PointToPlane, null, default);
          }
          else if (tree.Type == typeof(object))
          {
-            return tree.ConvertItems<object>(PointToPlane);
+            return tree.ConvertItems<object>(PointToPlane, null, default);
          }
 
          return tree;
@@ -142,7 +142,7 @@ namespace DisplayComponents.Scene
 
          PlantAsset.SpanningCircles(tree, out var trunkSC, out var canopySC);
 
-         Xform sc = Xform.PlaneToPlane(Plane.WorldXY, plane);
+         Transform sc = Transform.PlaneToPlane(Plane.WorldXY, plane);
          Function? fn = PlantAsset.GrowthCurve(species);
          if (fn is not null)
          {
@@ -152,7 +152,7 @@ namespace DisplayComponents.Scene
              // scale grows by 1.2.
              ius *= w / opaque.GetBoundingBox(true).Max.Z;
          }
-         Xform sz = Xform.Scale(Point3d.Origin, ius);
+         Transform sz = Transform.Scale(Point3d.Origin, ius);
          // Scales about the world origin first, then moves to the plane, so the base stays on the
          // plane origin.
          opaque.Transform(sc * sz);
@@ -282,7 +282,7 @@ namespace DisplayComponents.Scene
                AssetMesh am = _cache.Load(files[i].Item1);
                data[i] = new Point2d(files[i].Item2, am.BoundingBox.Max.Z);
             }
-            fn = new BlendFunction(BlendFunction.Kind.Catmull, data.ToArray());
+            fn = new BlendFunction(BlendFunction.Kind.Cubic, data.ToArray());
             _curves.Add(species, fn);
             return fn;
          }

@@ -6,11 +6,11 @@ using GrasshopperIO;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parsing;
-using Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
+using static Grasshopper2.Prose;
 using Grasshopper2.UI.Icon;
 
 using Rhino.UI;
@@ -27,7 +27,7 @@ namespace DisplayComponents.Scene
       public static readonly Guid Id = IO.GetIoId(typeof(SeasonPin));
       public SeasonPin() : base(new Nomen(
          "Scene Season", "A seasonal cue for scenic model objects.",
-         "Display", "Scene", 100, Rank.Special))
+         "Display", "Scene", 100, Rank.Normal))
       {
          UserName = "season";
          // Spring is the default, matching the fallback in Plant.Process.

@@ -5,14 +5,12 @@ using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
-using Grasshopper2.Disambiguation;
 using Grasshopper2.Types.Shapes;
 using Grasshopper2.UI;
+using static Grasshopper2.Prose;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.Parsing;
 using Grasshopper2.Data;
-using Grasshopper2.Prose;
-using Grasshopper2.UI.Human;
 
 namespace DisplayComponents.Scene
 {
@@ -26,12 +24,12 @@ namespace DisplayComponents.Scene
       public static readonly Guid Id = IO.GetIoId(typeof(StylePin));
       public StylePin() : base(new Nomen(
          "Scene Style", "A shading and colour override for scenic model objects.",
-         "Display", "Scene", 100, Rank.Special))
+         "Display", "Scene", 100, Rank.Normal))
       {
          UserName = "style";
          // Defaults to flat shading with surface colours. When the pin is absent, Plant falls back
          // to AssetStyling.Default instead.
-         Set(new AssetStyling(AssetShading.Flat, AssetColouring.Surface));
+         Set(new AssetStyling(AssetShading.Flat, AssetColouring.Colour));
       }
       public StylePin(IReader reader) : base(reader)
       {

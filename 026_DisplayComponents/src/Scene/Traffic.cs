@@ -13,8 +13,6 @@ using GrasshopperIO;
 using Rhino.Geometry;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Extensions.Valency;
-using Grasshopper2.Doc.NodeKeys;
 using Grasshopper2.Parameters;
 
 namespace DisplayComponents.Scene
@@ -28,7 +26,7 @@ namespace DisplayComponents.Scene
     public sealed class Traffic : Component, IPinCushion
         {
         public Traffic ()
-            : base (new Grasshopper2.UI.Nomen ("Traffic", "Populate a region with vehicles.", "Display", "Scene", 2, Grasshopper2.UI.Rank.Default))
+            : base (new Grasshopper2.UI.Nomen ("Traffic", "Populate a region with vehicles.", "Display", "Scene", 2, Grasshopper2.UI.Rank.Normal))
             { }
 
         public Traffic (GrasshopperIO.IReader reader)
@@ -36,14 +34,14 @@ namespace DisplayComponents.Scene
 
         protected override void AddInputs (InputAdder inputs)
             {
-            ((Parameter)inputs.AddCurve ("Roads", "Rd", "Road centre lines.", Access.Twig, Requirement.Required)).Set (new object []
+            ((Parameter)inputs.AddCurve ("Roads", "Rd", "Road centre lines.", Access.Twig, Requirement.MustExist)).Set (new object []
                 {
                 new Line (-20.0, 0.0, 0.0, 20.0, 0.0, 0.0),
                 new Line (0.0, -20.0, 0.0, 0.0, 20.0, 0.0),
                 new Line (10.0, -10.0, 0.0, 20.0, 20.0, 0.0)
                 });
-            inputs.AddText ("Vehicles", "Ve", "Optional vehicle filter.", Access.Twig, Requirement.Optional);
-            inputs.AddField ("Spacing", "Sp", "Field encoding the empty additional space between neighbouring vehicles.", new UiNumber (2, 4m, 0m, 100m), Access.Item, Requirement.Required);
+            inputs.AddText ("Vehicles", "Ve", "Optional vehicle filter.", Access.Twig, Requirement.MayBeMissing);
+            inputs.AddField ("Spacing", "Sp", "Field encoding the empty additional space between neighbouring vehicles.", new UiNumber (2, 4m, 0m, 100m), Access.Item, Requirement.MustExist);
             }
 
         protected override void AddOutputs (OutputAdder outputs)
@@ -169,7 +167,7 @@ namespace DisplayComponents.Scene
                 }
 
             // An inclined fit falls back to a world-aligned plane through the first sample.
-            if (Plane.FitPlaneToPoints (samples, out plane) == PlaneFitResult.Inclined)
+            if (Plane.FitPlaneToPoints (samples, out plane) == PlaneFitResult.Inaccurate)
                 plane = new Plane (samples [0], Vector3d.XAxis, Vector3d.YAxis);
 
             return roads.ToArray ();

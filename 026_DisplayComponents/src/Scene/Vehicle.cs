@@ -5,8 +5,6 @@ using Eto.Drawing;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.NodeKeys;
-using Grasshopper2.Extensions.Valency;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Colour;
@@ -59,9 +57,9 @@ namespace DisplayComponents.Scene
 
         protected override void AddInputs (InputAdder inputs)
             {
-            inputs.AddPlane ("Plane", "Pl", "Vehicle base plane.", Access.Item, Requirement.Required).Set (Plane.WorldXY);
-            inputs.AddText ("Vehicle", "Vh", "Optional vehicle make. If omitted, a random vehicle will be chosen.", Access.Item, Requirement.Optional).Presets.AddEnum<VehicleMake> ();
-            inputs.AddColour ("Colour", "Bc", "Optional body colour override.", Access.Item, Requirement.Optional);
+            inputs.AddPlane ("Plane", "Pl", "Vehicle base plane.", Access.Item, Requirement.MustExist).Set (Plane.WorldXY);
+            inputs.AddText ("Vehicle", "Vh", "Optional vehicle make. If omitted, a random vehicle will be chosen.", Access.Item, Requirement.MayBeMissing).Presets.AddEnum<VehicleMake> ();
+            inputs.AddColour ("Colour", "Bc", "Optional body colour override.", Access.Item, Requirement.MayBeMissing);
             }
 
         protected override void AddOutputs (OutputAdder outputs)

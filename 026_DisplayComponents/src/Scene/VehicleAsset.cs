@@ -11,7 +11,7 @@ namespace DisplayComponents.Scene
         /// Every vehicle part uses this season value, so vehicles appear the same throughout the
         /// year.
         /// </summary>
-        const Grasshopper2.Types.Shapes.AssetSeason AllYear = AssetSeason.All;
+        const Grasshopper2.Types.Shapes.AssetSeason AllYear = AssetSeason.Spring | AssetSeason.Summer | AssetSeason.Autumn | AssetSeason.Winter;
 
         /// <summary>
         /// Meshes are read from resources embedded in this assembly and cached by name. Parts that
@@ -114,8 +114,8 @@ namespace DisplayComponents.Scene
                 var trans = Transform.Translation((Point3d)points[i] - Point3d.Origin);
                 var rim = rims.Transform(trans * xform);
                 var tyre = tyres.Transform(trans * xform);
-                wheelList[i * 2] = new AssetPart(rim, "wheels rim", AllYear, AssetColour.Metal);
-                wheelList[i * 2 + 1] = new AssetPart(tyre, "wheels tyre", AllYear, AssetColour.Rubber);
+                wheelList[i * 2] = new AssetPart(rim, "wheels rim", AllYear, AssetColour.Rims);
+                wheelList[i * 2 + 1] = new AssetPart(tyre, "wheels tyre", AllYear, AssetColour.Tyre);
             }
 
             return wheelList;
@@ -131,13 +131,13 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("hatchback wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("hatchback body"), "body", AllYear, AssetColour.PaintA),
-                new AssetPart(_meshCache.Load("hatchback front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("hatchback rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("hatchback chrome"), "chrome", AllYear, AssetColour.Chrome),
-                new AssetPart(_meshCache.Load("hatchback plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("hatchback body"), "body", AllYear, AssetColour.Body),
+                new AssetPart(_meshCache.Load("hatchback front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("hatchback rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("hatchback chrome"), "chrome", AllYear, AssetColour.Trim),
+                new AssetPart(_meshCache.Load("hatchback plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("hatchback bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("hatchback windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("hatchback windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -146,12 +146,12 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("hatchback2 wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("hatchback2 body"), "body", AllYear, AssetColour.PaintA),
-                new AssetPart(_meshCache.Load("hatchback2 front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("hatchback2 rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("hatchback2 plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("hatchback2 body"), "body", AllYear, AssetColour.Body),
+                new AssetPart(_meshCache.Load("hatchback2 front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("hatchback2 rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("hatchback2 plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("hatchback2 bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("hatchback2 windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("hatchback2 windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -160,13 +160,13 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("sedan wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("sedan body"), "body", AllYear, AssetColour.PaintA),
-                new AssetPart(_meshCache.Load("sedan front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("sedan rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("sedan chrome"), "chrome", AllYear, AssetColour.Chrome),
-                new AssetPart(_meshCache.Load("sedan plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("sedan body"), "body", AllYear, AssetColour.Body),
+                new AssetPart(_meshCache.Load("sedan front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("sedan rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("sedan chrome"), "chrome", AllYear, AssetColour.Trim),
+                new AssetPart(_meshCache.Load("sedan plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("sedan bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("sedan windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("sedan windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -175,12 +175,12 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("sedan2 wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("sedan2 body"), "body", AllYear, AssetColour.PaintA),
-                new AssetPart(_meshCache.Load("sedan2 front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("sedan2 rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("sedan2 plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("sedan2 body"), "body", AllYear, AssetColour.Body),
+                new AssetPart(_meshCache.Load("sedan2 front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("sedan2 rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("sedan2 plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("sedan2 bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("sedan2 windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("sedan2 windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -189,12 +189,12 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("coupe wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("coupe body"), "body", AllYear, AssetColour.PaintA),
-                new AssetPart(_meshCache.Load("coupe front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("coupe rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("coupe plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("coupe body"), "body", AllYear, AssetColour.Body),
+                new AssetPart(_meshCache.Load("coupe front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("coupe rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("coupe plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("coupe bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("coupe windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("coupe windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -203,12 +203,12 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("suv wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("suv body"), "body", AllYear, AssetColour.PaintA),
-                new AssetPart(_meshCache.Load("suv front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("suv rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("suv plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("suv body"), "body", AllYear, AssetColour.Body),
+                new AssetPart(_meshCache.Load("suv front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("suv rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("suv plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("suv bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("suv windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("suv windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -221,13 +221,13 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("city wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("city body"), "body", AllYear, AssetColour.PaintB),
-                new AssetPart(_meshCache.Load("city front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("city rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("city plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
-                new AssetPart(_meshCache.Load("city chrome"), "plastic", AllYear, AssetColour.Chrome),
+                new AssetPart(_meshCache.Load("city body"), "body", AllYear, AssetColour.BodyLoud),
+                new AssetPart(_meshCache.Load("city front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("city rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("city plastic"), "plastic", AllYear, AssetColour.Tyre),
+                new AssetPart(_meshCache.Load("city chrome"), "plastic", AllYear, AssetColour.Trim),
                 new AssetPart(_meshCache.Load("city bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("city windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("city windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -236,12 +236,12 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("minivan wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("minivan body"), "body", AllYear, AssetColour.PaintA),
-                new AssetPart(_meshCache.Load("minivan front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("minivan rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("minivan plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("minivan body"), "body", AllYear, AssetColour.Body),
+                new AssetPart(_meshCache.Load("minivan front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("minivan rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("minivan plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("minivan bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("minivan windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("minivan windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -254,14 +254,14 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("van wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("van body"),"body", AllYear, AssetColour.PaintB),
-                new AssetPart(_meshCache.Load("van front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("van rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("van plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
-                new AssetPart(_meshCache.Load("van chrome"), "plastic", AllYear, AssetColour.Chrome),
+                new AssetPart(_meshCache.Load("van body"),"body", AllYear, AssetColour.BodyLoud),
+                new AssetPart(_meshCache.Load("van front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("van rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("van plastic"), "plastic", AllYear, AssetColour.Tyre),
+                new AssetPart(_meshCache.Load("van chrome"), "plastic", AllYear, AssetColour.Trim),
                 new AssetPart(_meshCache.Load("van bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
                 new AssetPart(_meshCache.Load("van roof"), "roof", AllYear, Eto.Drawing.Colors.LightGrey),
-                new AssetPart(_meshCache.Load("van windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("van windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -277,15 +277,15 @@ namespace DisplayComponents.Scene
                 new AssetPart(_meshCache.Load("policecar body"), "body", AllYear, OpenColor.Gray8),
                 new AssetPart(_meshCache.Load("policecar body edge"),"body edge", AllYear, OpenColor.Yellow3),
                 new AssetPart(_meshCache.Load("policecar body stripe"),"body stripe", AllYear, OpenColor.Cyan6),
-                new AssetPart(_meshCache.Load("policecar front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("policecar rear lights"), "rear light", AllYear, AssetColour.LightRed),
-                new AssetPart(_meshCache.Load("policecar plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
-                new AssetPart(_meshCache.Load("policecar top"), "top", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("policecar front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("policecar rear lights"), "rear light", AllYear, AssetColour.LampRear),
+                new AssetPart(_meshCache.Load("policecar plastic"), "plastic", AllYear, AssetColour.Tyre),
+                new AssetPart(_meshCache.Load("policecar top"), "top", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("policecar top light A"),"light a", AllYear, OpenColor.Blue6),
                 new AssetPart(_meshCache.Load("policecar top light B"),"light b", AllYear, OpenColor.Red6),
-                new AssetPart(_meshCache.Load("policecar top"), "top", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("policecar top"), "top", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("policecar bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
-                new AssetPart(_meshCache.Load("policecar windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("policecar windows"), "window", AllYear, AssetColour.Pane)
             });
         }
 
@@ -298,12 +298,12 @@ namespace DisplayComponents.Scene
             var wheels = LoadWheels("citybus wheels");
             return new Asset(wheels, new[]
             {
-                new AssetPart(_meshCache.Load("citybus body"), "body", AllYear, AssetColour.PaintB),
-                new AssetPart(_meshCache.Load("citybus front lights"), "front light", AllYear, AssetColour.LightGlass),
-                new AssetPart(_meshCache.Load("citybus plastic"), "plastic", AllYear, AssetColour.PlasticBlack),
+                new AssetPart(_meshCache.Load("citybus body"), "body", AllYear, AssetColour.BodyLoud),
+                new AssetPart(_meshCache.Load("citybus front lights"), "front light", AllYear, AssetColour.LampFore),
+                new AssetPart(_meshCache.Load("citybus plastic"), "plastic", AllYear, AssetColour.Tyre),
                 new AssetPart(_meshCache.Load("citybus bottom"), "bottom", AllYear, Eto.Drawing.Colors.Black),
                 new AssetPart(_meshCache.Load("citybus top"), "top", AllYear, OpenColor.Gray1),
-                new AssetPart(_meshCache.Load("citybus windows"), "window", AllYear, AssetColour.GlassClear)
+                new AssetPart(_meshCache.Load("citybus windows"), "window", AllYear, AssetColour.Pane)
             });
         }
     }

@@ -16,7 +16,7 @@ namespace DisplayComponents.Time
   public sealed class Analemma : Component
   {
     public Analemma()
-    : base(new Nomen("Analemma", "Create the solar analemma curve for a specific location on Earth.", "Display", "Time", 10, Rank.Exposure))
+    : base(new Nomen("Analemma", "Create the solar analemma curve for a specific location on Earth.", "Display", "Time", 10, Rank.Normal))
     {
     }
     public Analemma(GrasshopperIO.IReader reader) : base(reader) { }
@@ -31,7 +31,7 @@ namespace DisplayComponents.Time
       inputs.AddAngle("Latitude", "La", "Latitude of position.").Set(latitude);
       inputs.AddAngle("Longitude", "Lo", "Longitude of position.").Set(longitude);
 
-      inputs[0].Display = ObjectDisplay.Intrusive;
+      inputs[0].Display = ObjectDisplay.Visible;
     }
     protected override void AddOutputs(OutputAdder outputs)
     {

@@ -12,7 +12,7 @@ namespace DisplayComponents.Time
   public sealed class CombineDateAndTime : Component
   {
     public CombineDateAndTime()
-    : base(new Nomen("Combine Date And Time", "Create a moment in time by combining a pure date and a pure time.", "Display", "Time", 2, Rank.Exposure))
+    : base(new Nomen("Combine Date And Time", "Create a moment in time by combining a pure date and a pure time.", "Display", "Time", 2, Rank.Normal))
     {
     }
     public CombineDateAndTime(GrasshopperIO.IReader reader) : base(reader) { }

@@ -14,7 +14,7 @@ namespace DisplayComponents.Time
   public sealed class DateFromCalendar : Component
   {
     public DateFromCalendar()
-    : base(new Nomen("Date From Calendar", "Construct a date within a specific calendar.", "Display", "Time", 0, Rank.Exposure))
+    : base(new Nomen("Date From Calendar", "Construct a date within a specific calendar.", "Display", "Time", 0, Rank.Normal))
     {
     }
     public DateFromCalendar(GrasshopperIO.IReader reader) : base(reader) { }

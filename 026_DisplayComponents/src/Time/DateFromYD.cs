@@ -12,7 +12,7 @@ namespace DisplayComponents.Time
   public sealed class DateFromYD : Component
   {
     public DateFromYD()
-    : base(new Nomen("Date From Y/D", "Construct a date out of a year and a day of the year.", "Display", "Time", 0, Rank.Bevel | Rank.Exposure))
+    : base(new Nomen("Date From Y/D", "Construct a date out of a year and a day of the year.", "Display", "Time", 0, Rank.Normal | Rank.Normal))
     {
     }
     public DateFromYD(GrasshopperIO.IReader reader) : base(reader) { }

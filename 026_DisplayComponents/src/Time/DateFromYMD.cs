@@ -12,7 +12,7 @@ namespace DisplayComponents.Time
   public sealed class DateFromYMD : Component
   {
     public DateFromYMD()
-    : base(new Nomen("Date From Y/M/D", "Construct a date out of a year, a month and a day.", "Display", "Time", 0, Rank.Bevel | Rank.Exposure))
+    : base(new Nomen("Date From Y/M/D", "Construct a date out of a year, a month and a day.", "Display", "Time", 0, Rank.Normal | Rank.Normal))
     {
     }
     public DateFromYMD(GrasshopperIO.IReader reader) : base(reader) { }

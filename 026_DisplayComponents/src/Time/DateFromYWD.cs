@@ -10,7 +10,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class DateFromYWD : Component {
 
-    public DateFromYWD() : base(new Nomen("Date From Y/W/D", "Construct a date out of a year, a week number and a day.", "Display", "Time", position: 0, rank: Rank.Secondary)) { }
+    public DateFromYWD() : base(new Nomen("Date From Y/W/D", "Construct a date out of a year, a week number and a day.", "Display", "Time", slot: 0, rank: Rank.Important)) { }
     public DateFromYWD(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

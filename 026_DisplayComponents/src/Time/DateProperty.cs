@@ -10,7 +10,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class DateProperty : Component {
 
-    public DateProperty() : base(new Nomen("Date Property", "Extract a specific property from a date.", "Display", "Time", position: 3)) { }
+    public DateProperty() : base(new Nomen("Date Property", "Extract a specific property from a date.", "Display", "Time", slot: 3)) { }
     public DateProperty(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

@@ -16,7 +16,7 @@ namespace DisplayComponents.Time {
     private const long TicksPerDecimalMinute = TicksPerDecimalHour / 100;
     private const long TicksPerDecimalSecond = TicksPerDecimalMinute / 100;
 
-    public DecimalTime() : base(new Nomen("Decimal Time", "Construct a time out of decimal hours, minutes and seconds.", "Display", "Time", position: 1, rank: Rank.Secondary)) { }
+    public DecimalTime() : base(new Nomen("Decimal Time", "Construct a time out of decimal hours, minutes and seconds.", "Display", "Time", slot: 1, rank: Rank.Important)) { }
     public DecimalTime(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

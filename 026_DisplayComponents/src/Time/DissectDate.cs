@@ -10,7 +10,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class DissectDate : Component {
 
-    public DissectDate() : base(new Nomen("Dissect Date", "Extract the year, month, day and time from a date.", "Display", "Time", position: 3, rank: Rank.Tertiary)) { }
+    public DissectDate() : base(new Nomen("Dissect Date", "Extract the year, month, day and time from a date.", "Display", "Time", slot: 3, rank: Rank.Normal)) { }
     public DissectDate(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

@@ -9,7 +9,7 @@ namespace DisplayComponents.Time {
   [IoId("00000000-F870-4BA6-9FF8-FA00A06E9AE3")]
   [Author("ObleDor")]
   public sealed class DissectTime : Component {
-    public DissectTime() : base(new Nomen("Dissect Time", "Extract the days, hours, minutes and seconds from a time.", "Display", "Time", position: 3, rank: Rank.Tertiary)) { }
+    public DissectTime() : base(new Nomen("Dissect Time", "Extract the days, hours, minutes and seconds from a time.", "Display", "Time", slot: 3, rank: Rank.Normal)) { }
     public DissectTime(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

@@ -3,7 +3,6 @@ using System.Linq;
 using Rhino.Geometry;
 using Grasshopper2.UI;
 using Grasshopper2.Types;
-using Grasshopper2.Fields;
 using Grasshopper2.Parameters;
 
 namespace DisplayComponents.Time

@@ -9,7 +9,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class OffsetTime : Component {
 
-    public OffsetTime() : base(new Nomen("Offset Time", "Offset a date or a time span by a given number of hours, minutes or seconds.", "Display", "Time", position: 2)) { }
+    public OffsetTime() : base(new Nomen("Offset Time", "Offset a date or a time span by a given number of hours, minutes or seconds.", "Display", "Time", slot: 2)) { }
     public OffsetTime(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

@@ -9,7 +9,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class SmoothTime : Component {
 
-    public SmoothTime() : base(new Nomen("Smooth Time", "Create a time duration out of partial time units.", "Display", "Time", position: 1, rank: Rank.Secondary)) { }
+    public SmoothTime() : base(new Nomen("Smooth Time", "Create a time duration out of partial time units.", "Display", "Time", slot: 1, rank: Rank.Important)) { }
     public SmoothTime(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

@@ -24,7 +24,7 @@ namespace DisplayComponents.Time {
       _ = inputs.AddDateTime("Time", "Ti", "Date and time for the sun's position.").Set(DateTime.Now);
       _ = inputs.AddAngle("Latitude", "La", "Latitude of position.").Set(Angle.FromDegrees(51.5));
       _ = inputs.AddAngle("Longitude", "Lo", "Longitude of position.").Set(Angle.FromDegrees(0));
-      inputs[0].Display = ObjectDisplay.Invisible;
+      inputs[0].Display = ObjectDisplay.Hidden;
     }
 
     protected override void AddOutputs(OutputAdder outputs) {

@@ -9,7 +9,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class TimeFromDays : Component {
 
-    public TimeFromDays() : base(new Nomen("Time From Days", "Construct a time out of partial and whole days.", "Display", "Time", position: 1, rank: Rank.Tertiary)) { }
+    public TimeFromDays() : base(new Nomen("Time From Days", "Construct a time out of partial and whole days.", "Display", "Time", slot: 1, rank: Rank.Normal)) { }
     public TimeFromDays(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

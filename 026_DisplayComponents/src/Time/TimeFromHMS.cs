@@ -9,7 +9,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class TimeFromHMS : Component {
 
-    public TimeFromHMS() : base(new Nomen("Time From H/M/S", "Construct a time of day out of an hour, minute and second.", "Display", "Time", position: 1, rank: Rank.Tertiary)) { }
+    public TimeFromHMS() : base(new Nomen("Time From H/M/S", "Construct a time of day out of an hour, minute and second.", "Display", "Time", slot: 1, rank: Rank.Normal)) { }
     public TimeFromHMS(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

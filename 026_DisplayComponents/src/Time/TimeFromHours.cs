@@ -9,7 +9,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class TimeFromHours : Component {
 
-    public TimeFromHours() : base(new Nomen("Time From Hours", "Construct a time of day out of a number of partial and whole hours.", "Display", "Time", position: 1, rank: Rank.Secondary)) { }
+    public TimeFromHours() : base(new Nomen("Time From Hours", "Construct a time of day out of a number of partial and whole hours.", "Display", "Time", slot: 1, rank: Rank.Important)) { }
     public TimeFromHours(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

@@ -9,7 +9,7 @@ namespace DisplayComponents.Time {
   [Author("ObleDor")]
   public sealed class TimeFromSeconds : Component {
 
-    public TimeFromSeconds() : base(new Nomen("Time From Seconds", "Construct a time out of a number of partial and whole seconds.", "Display", "Time", position: 1, rank: Rank.Secondary)) { }
+    public TimeFromSeconds() : base(new Nomen("Time From Seconds", "Construct a time out of a number of partial and whole seconds.", "Display", "Time", slot: 1, rank: Rank.Important)) { }
     public TimeFromSeconds(IReader reader) : base(reader) { }
 
     protected override void AddInputs(InputAdder inputs) {

@@ -5,7 +5,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Numeric;
@@ -46,7 +46,7 @@ public sealed class Airy: Component, ICustomTooltipPainter
     protected override void AddInputs(InputAdder inputs)
     {
         inputs.AddNumeric("Argument", "z", "Real or complex argument.")
-            .ExoticFilter = NumericFilter.RealOrComplex;
+            .ExoticFilter = NumericFilter.Complex;
 
         inputs.AddInteger("Function", "f", "Airy function.")
             .SetEnum(new[] { default(AiryKind) });
@@ -55,7 +55,7 @@ public sealed class Airy: Component, ICustomTooltipPainter
     protected override void AddOutputs(OutputAdder outputs)
     {
         outputs.AddNumeric("Result", "y", "Result of $Airy(z)$.")
-            .ExoticFilter = NumericFilter.RealOrComplex;
+            .ExoticFilter = NumericFilter.Complex;
     }
 
     protected override void Process(IDataAccess access)
@@ -73,17 +73,17 @@ public sealed class Airy: Component, ICustomTooltipPainter
 
         var type = NumberLikeData.CastOrConvert(
             arg,
-            ref integer,
-            ref real,
-            ref angle,
-            ref complex,
-            ref big);
+            out integer,
+            out real,
+            out angle,
+            out complex,
+            out big);
 
         switch (type)
         {
-            case NumberLikeType.Double:
+            case NumberLikeType.Decimal:
             // Fractions are read from the real field, so they are evaluated as doubles.
-            case NumberLikeType.Fraction:
+            case NumberLikeType.Decimal:
                 access.SetItem(0, Maths.Airy(kind, real));
                 break;
             case NumberLikeType.Complex:

@@ -1,6 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Numeric;
@@ -52,9 +52,9 @@ public sealed class ArithmeticDerivative: Component
         // The derivative's numerator and denominator are written through a numeric output rather
         // than an integer one.
         outputs.AddNumeric("Numerator", "Aʹ", "Numerator of derivative.")
-            .ExoticFilter = NumericFilter.IsNotInteger;
+            .ExoticFilter = NumericFilter.BigInteger;
         outputs.AddNumeric("Denominator", "Bʹ", "Denominator of derivative.")
-            .ExoticFilter = NumericFilter.IsNotInteger;
+            .ExoticFilter = NumericFilter.BigInteger;
     }
 
     protected override void Process(IDataAccess access)

@@ -4,7 +4,7 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;

@@ -1,6 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;

@@ -1,6 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -44,7 +44,7 @@ public sealed class BifurcationSlice : Component
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddInterval("Intervals", "In", "Bifurcation intervals containing the iterated values of the logistic map.", Access.List);
+        outputs.AddInterval("Intervals", "In", "Bifurcation intervals containing the iterated values of the logistic map.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

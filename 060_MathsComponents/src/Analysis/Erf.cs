@@ -1,9 +1,7 @@
 using GrasshopperIO;
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Models;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;

@@ -1,9 +1,7 @@
 using GrasshopperIO;
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Models;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Numeric;
@@ -56,14 +54,14 @@ namespace MathsComponents.Analysis
 
       // Only integer and double inputs are handled. Any other number-like type, such as complex,
       // angle or big integer, throws.
-      switch (NumberLikeData.CastOrConvert(data, ref i1, ref d1, ref angle, ref complex, ref big))
+      switch (NumberLikeData.CastOrConvert(data, out i1, out d1, out angle, out complex, out big))
       {
         case NumberLikeType.Integer:
           access.SetItem(0, Process(i1, access.Solution.Token));
           access.SetItem(1, Maths.GammaLn(i1));
           break;
 
-        case NumberLikeType.Double:
+        case NumberLikeType.Decimal:
           access.SetItem(0, Process(d1, access.Solution.Token));
           access.SetItem(1, Maths.GammaLn(d1));
           break;

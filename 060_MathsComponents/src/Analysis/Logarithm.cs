@@ -1,9 +1,7 @@
 using GrasshopperIO;
 using Grasshopper2;
-using Grasshopper2.Attributes;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Doc.Models;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
@@ -27,7 +25,7 @@ namespace MathsComponents.Analysis
         "Maths",
         "Special",
         2,
-        Rank.Term,
+        Rank.Normal,
         "aaa"))
     { }
     public Logarithm(IReader reader)

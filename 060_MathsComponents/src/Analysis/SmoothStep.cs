@@ -1,12 +1,8 @@
 using System.ComponentModel;
 using Eto.Drawing;
 using Eto.Forms;
-using MathsComponents.GUI;
 using Grasshopper2;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
-using Grasshopper2.Doc.Undo;
-using Grasshopper2.GUI.Gestures;
 using Grasshopper2.Imaging;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -31,7 +27,7 @@ public sealed class SmoothStep : Component, ICustomTooltipPainter
         , "Maths"
         , "Special"
         , 8
-        , Rank.Exp
+        , Rank.Obscure
       )
     ) { }
 

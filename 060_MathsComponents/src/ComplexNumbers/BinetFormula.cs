@@ -17,7 +17,7 @@ namespace MathsComponents.ComplexNumbers
         /// </summary>
         private static readonly double _φ = 1.618033988749895, _ψ = -0.6180339887498949, _5SqRt = 0.4472135954999579;
 
-        public BinetFormula() : base(new Nomen("Binet Formula", "Compute the Binet formula for a real or complex exponent.", "Maths", "Complex", 1, Rank.Exposure))
+        public BinetFormula() : base(new Nomen("Binet Formula", "Compute the Binet formula for a real or complex exponent.", "Maths", "Complex", 1, Rank.Normal))
         { }
         public BinetFormula(IReader reader) : base(reader)
         { }

@@ -13,7 +13,7 @@ namespace MathsComponents.ComplexNumbers
     [Author("ObleDor")]
     public sealed class ComplexConjugate : Component
     {
-        public ComplexConjugate() : base(new Nomen("Complex Conjugate", "Create the conjugate of a complex number.", "Maths", "Complex", 0, Rank.Exposure))
+        public ComplexConjugate() : base(new Nomen("Complex Conjugate", "Create the conjugate of a complex number.", "Maths", "Complex", 0, Rank.Normal))
         {}
         public ComplexConjugate(IReader reader) : base(reader)
         { }

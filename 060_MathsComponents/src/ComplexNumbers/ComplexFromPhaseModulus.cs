@@ -17,7 +17,7 @@ namespace MathsComponents.ComplexNumbers
     [Author("ObleDor")]
     public sealed class ComplexFromPhaseModulus : Component
     {
-        public ComplexFromPhaseModulus() : base(new Nomen("Complex Polar", "Create a complex number from an argument and a modulus.", "Maths", "Complex", 0, Rank.Norm))
+        public ComplexFromPhaseModulus() : base(new Nomen("Complex Polar", "Create a complex number from an argument and a modulus.", "Maths", "Complex", 0, Rank.Normal))
         { }
         public ComplexFromPhaseModulus(IReader reader) : base(reader)
         { }

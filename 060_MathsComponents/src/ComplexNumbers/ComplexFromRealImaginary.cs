@@ -15,7 +15,7 @@ namespace MathsComponents.ComplexNumbers
     [Author("ObleDor")]
     public sealed class ComplexFromRealImaginary : Component
     {
-        public ComplexFromRealImaginary() : base(new Nomen("Complex Real/Imaginary", "Create a complex number from a real and an imaginary component.", "Maths", "Complex", 0, Rank.Norm))
+        public ComplexFromRealImaginary() : base(new Nomen("Complex Real/Imaginary", "Create a complex number from a real and an imaginary component.", "Maths", "Complex", 0, Rank.Normal))
         { }
         public ComplexFromRealImaginary(IReader reader) : base(reader)
         { }

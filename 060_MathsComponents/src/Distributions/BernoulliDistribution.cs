@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// All the discrete distributions share panel value 20.
     /// </summary>
-    public BernoulliDistribution() : base(new Nomen("Bernoulli Distribution", "Generate a discrete Bernoulli distribution.", "Maths", "Statistics", 20, Rank.FourthAspect)) { }
+    public BernoulliDistribution() : base(new Nomen("Bernoulli Distribution", "Generate a discrete Bernoulli distribution.", "Maths", "Statistics", 20, Rank.Normal)) { }
     /// <summary>
     /// Deserialisation constructor needed to restore saved documents.
     /// </summary>
@@ -32,7 +30,7 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // Probability is a real number. Its default is 0.5, and the input bounds are 0 and 1.
-      inputs.AddNumber("Probability", "p", "Probability of single trial.", new(3, 0.5m, 0, 1));
+      inputs.AddNumber("Probability", "p", "Probability of single trial.", new UiNumber(3, 0.5m, 0, 1));
     }
 
     /// <summary>
@@ -62,6 +60,6 @@ namespace MathsComponents.Distributions
     /// The preview is drawn for the Bernoulli type, not for the probability entered.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.DiscreteBernoulli).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Bernoulli).Draw;
   }
 }

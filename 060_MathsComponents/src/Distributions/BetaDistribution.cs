@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class BetaDistribution : Component, ICustomTooltipPainter
   {
-  public BetaDistribution() : base(new Nomen("Beta Distribution","Generate a beta distribution.","Maths","Statistics",12,Rank.Primary)) { }
+  public BetaDistribution() : base(new Nomen("Beta Distribution","Generate a beta distribution.","Maths","Statistics",12,Rank.Vital)) { }
 
   public BetaDistribution(IReader reader) : base(reader) { }
 
@@ -39,11 +39,11 @@ public sealed class BetaDistribution : Component, ICustomTooltipPainter
     _=access.GetItem<double>(1,out double beta);
     // Alpha and beta are only required to be non-negative here, a weaker rule than the positivity
     // checks in the other components.
-    _=access.RectifyNonNegative(ref alpha,"alpha");
-    _=access.RectifyNonNegative(ref beta,"beta");
-    _=access.SetItem(0,ContinuousDistribution.CreateBeta(alpha,beta));
+    access.RectifyNonNegative(ref alpha,"alpha");
+    access.RectifyNonNegative(ref beta,"beta");
+    access.SetItem(0,ContinuousDistribution.CreateBeta(alpha,beta));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.BetaDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Beta).Draw;
   }

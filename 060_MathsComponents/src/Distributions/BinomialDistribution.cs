@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Shares panel value 20 with the other discrete distributions.
     /// </summary>
-    public BinomialDistribution() : base(new Nomen("Binomial Distribution", "Generate a discrete binomial distribution.", "Maths", "Statistics", 20, Rank.FourthAspect)) { }
+    public BinomialDistribution() : base(new Nomen("Binomial Distribution", "Generate a discrete binomial distribution.", "Maths", "Statistics", 20, Rank.Normal)) { }
     public BinomialDistribution(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -30,9 +28,9 @@ namespace MathsComponents.Distributions
     {
       // The probability is a real number bounded by 0 and 1. Process reads it at index 0, before
       // Trials.
-      inputs.AddNumber("Probability", "p", "Probability of single trial.", new(3, 0.5m, 0, 1));
+      inputs.AddNumber("Probability", "p", "Probability of single trial.", new UiNumber(3, 0.5m, 0, 1));
       // Trials is an integer input, read at index 1.
-      inputs.AddInteger("Trials", "n", "Number of trials.", new(25, 1, 100));
+      inputs.AddInteger("Trials", "n", "Number of trials.", new UiInteger(25, 1, 100));
     }
 
     /// <summary>
@@ -64,6 +62,6 @@ namespace MathsComponents.Distributions
     /// The tooltip graph is the generic binomial preview and ignores p and n.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.DiscreteBinomial).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Binomial).Draw;
   }
 }

@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class CauchyDistribution : Component, ICustomTooltipPainter
   {
-  public CauchyDistribution() : base(new Nomen("Cauchy Distribution","Generate a Cauchy distribution.","Maths","Statistics",10,Rank.Primary)) { }
+  public CauchyDistribution() : base(new Nomen("Cauchy Distribution","Generate a Cauchy distribution.","Maths","Statistics",10,Rank.Vital)) { }
 
   public CauchyDistribution(IReader reader) : base(reader) { }
 
@@ -38,10 +38,10 @@ public sealed class CauchyDistribution : Component, ICustomTooltipPainter
     _=access.GetItem<double>(0,out double mode);
     _=access.GetItem<double>(1,out double scale);
     // The scale must be positive. The mode can be any value because it only shifts the curve.
-    _=access.RectifyPositive(ref scale,"scale");
-    _=access.SetItem(0,ContinuousDistribution.CreateCauchy(mode,scale));
+    access.RectifyPositive(ref scale,"scale");
+    access.SetItem(0,ContinuousDistribution.CreateCauchy(mode,scale));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.CauchyDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Cauchy).Draw;
   }

@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class ChiDistribution : Component, ICustomTooltipPainter
   {
-  public ChiDistribution() : base(new Nomen("Chi Distribution","Generate a chi distribution.","Maths","Statistics",11,Rank.Primary)) { }
+  public ChiDistribution() : base(new Nomen("Chi Distribution","Generate a chi distribution.","Maths","Statistics",11,Rank.Vital)) { }
 
   public ChiDistribution(IReader reader) : base(reader) { }
 
@@ -38,10 +38,10 @@ public sealed class ChiDistribution : Component, ICustomTooltipPainter
     _=access.GetItem<double>(0,out double freedom);
     // Freedom is a double here, so non-integer degrees of freedom such as 2.5 are accepted as long
     // as they are positive.
-    _=access.RectifyPositive(ref freedom,"freedom");
-    _=access.SetItem(0,ContinuousDistribution.CreateChi(freedom));
+    access.RectifyPositive(ref freedom,"freedom");
+    access.SetItem(0,ContinuousDistribution.CreateChi(freedom));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.ChiDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Chi).Draw;
   }

@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class ChiSquareDistribution : Component, ICustomTooltipPainter
   {
-  public ChiSquareDistribution() : base(new Nomen("Chi\u00B2 Distribution","Generate a $chi\u00B2$ distribution.","Maths","Statistics",11,Rank.Primary)) { }
+  public ChiSquareDistribution() : base(new Nomen("Chi\u00B2 Distribution","Generate a $chi\u00B2$ distribution.","Maths","Statistics",11,Rank.Vital)) { }
 
   public ChiSquareDistribution(IReader reader) : base(reader) { }
 
@@ -36,10 +36,10 @@ public sealed class ChiSquareDistribution : Component, ICustomTooltipPainter
     {
     _=access.GetItem<double>(0,out double freedom);
     // Freedom must be positive. Fractional values pass through unchanged.
-    _=access.RectifyPositive(ref freedom,"freedom");
-    _=access.SetItem(0,ContinuousDistribution.CreateChiSquare(freedom));
+    access.RectifyPositive(ref freedom,"freedom");
+    access.SetItem(0,ContinuousDistribution.CreateChiSquare(freedom));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.ChiSquareDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.ChiSquare).Draw;
   }

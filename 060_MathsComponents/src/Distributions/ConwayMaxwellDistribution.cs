@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Shares panel value 20 with the other discrete distributions.
     /// </summary>
-    public ConwayMaxwellDistribution() : base(new Nomen("Conway-Maxwell Distribution", "Generate a discrete Conway-Maxwell (Poisson) distribution.", "Maths", "Statistics", 20, Rank.FourthAspect)) { }
+    public ConwayMaxwellDistribution() : base(new Nomen("Conway-Maxwell Distribution", "Generate a discrete Conway-Maxwell (Poisson) distribution.", "Maths", "Statistics", 20, Rank.Normal)) { }
     public ConwayMaxwellDistribution(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -29,8 +27,8 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // Lambda and Nu are both real-valued inputs. Lambda sits at index 0 and Nu at index 1.
-      inputs.AddNumber("Lambda", "λ", "Lambda parameter.", new(1, 7, 0, 100));
-      inputs.AddNumber("Nu", "ν", "Nu parameter.", new(2, 1, 0, 10));
+      inputs.AddNumber("Lambda", "λ", "Lambda parameter.", new UiNumber(1, 7, 0, 100));
+      inputs.AddNumber("Nu", "ν", "Nu parameter.", new UiNumber(2, 1, 0, 10));
     }
 
     /// <summary>
@@ -71,6 +69,6 @@ namespace MathsComponents.Distributions
     /// The tooltip is the generic Conway-Maxwell preview and ignores lambda and nu.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.DiscreteConwayMaxwell).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.ConwayMaxwell).Draw;
   }
 }

@@ -1,6 +1,5 @@
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
-using Grasshopper2.Types.Default;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI;
@@ -13,7 +12,7 @@ namespace MathsComponents.Distributions;
 public sealed class DistributionFunctions : Component
 {
   public DistributionFunctions()
-    : base(new Nomen("Distribution Functions", "Extract the PDF and CDF functions of a statistical distribution.", nameof(Maths), nameof(Statistics), 3, Rank.High))
+    : base(new Nomen("Distribution Functions", "Extract the PDF and CDF functions of a statistical distribution.", nameof(Maths), nameof(Statistics), 3, Rank.Important))
   {
   }
 

@@ -10,7 +10,7 @@ namespace MathsComponents.Distributions;
 public sealed class DistributionStatistics : Component
 {
   public DistributionStatistics()
-    : base(new Nomen("Distribution Statistics", "Analyse properties of a statistical distribution.", nameof(Maths), nameof(Statistics), 3, Rank.High))
+    : base(new Nomen("Distribution Statistics", "Analyse properties of a statistical distribution.", nameof(Maths), nameof(Statistics), 3, Rank.Important))
   {
   }
 

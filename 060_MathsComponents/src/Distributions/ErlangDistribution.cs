@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -17,7 +15,7 @@ namespace MathsComponents.Distributions
   [Author("AlexM")]
   public sealed class ErlangDistribution : Component, ICustomTooltipPainter
   {
-    public ErlangDistribution() : base(new Nomen("Erlang Distribution", "Generate an Erlang distribution.", "Maths", "Statistics", 11, Rank.FourthAspect)) { }
+    public ErlangDistribution() : base(new Nomen("Erlang Distribution", "Generate an Erlang distribution.", "Maths", "Statistics", 11, Rank.Normal)) { }
     /// <summary>
     /// Documents saved while the second input was still called Scale are renamed to Rate on load.
     /// The value itself is left unchanged.
@@ -50,8 +48,8 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // Shape is an integer, as the Erlang distribution requires. Process reads it as an int.
-      inputs.AddInteger("Shape", "Sh", "Shape parameter.", new(6, 1, 10));
-      inputs.AddNumber("Rate", "Rt", RateInfo, new(2));
+      inputs.AddInteger("Shape", "Sh", "Shape parameter.", new UiInteger(6, 1, 10));
+      inputs.AddNumber("Rate", "Rt", RateInfo, new UiNumber(2));
     }
 
     /// <summary>
@@ -81,6 +79,6 @@ namespace MathsComponents.Distributions
     }
 
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.ContinuousErlang).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Erlang).Draw;
   }
 }

@@ -19,7 +19,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class FoldedNormalDistribution : Component, ICustomTooltipPainter
   {
-  public FoldedNormalDistribution() : base(new Nomen("Folded-Normal Distribution","Generate a folded normal distribution.","Maths","Statistics",11,Rank.Primary)) { }
+  public FoldedNormalDistribution() : base(new Nomen("Folded-Normal Distribution","Generate a folded normal distribution.","Maths","Statistics",11,Rank.Vital)) { }
 
   public FoldedNormalDistribution(IReader reader) : base(reader) { }
 
@@ -38,9 +38,9 @@ public sealed class FoldedNormalDistribution : Component, ICustomTooltipPainter
     _=access.GetItem(1,out double deviation);
     // Nothing here validates the deviation apart from the sign flip, so a deviation of -2 behaves
     // exactly like 2.
-    _=access.SetItem(0,ContinuousDistribution.CreateFoldedNormal(mean,Math.Abs(deviation)));
+    access.SetItem(0,ContinuousDistribution.CreateFoldedNormal(mean,Math.Abs(deviation)));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.FoldedNormalDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.FoldedNormal).Draw;
   }

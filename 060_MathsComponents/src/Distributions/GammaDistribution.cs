@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class GammaDistribution : Component, ICustomTooltipPainter
   {
-  public GammaDistribution() : base(new Nomen("Gamma Distribution","Generate a gamma distribution.","Maths","Statistics",12,Rank.Primary)) { }
+  public GammaDistribution() : base(new Nomen("Gamma Distribution","Generate a gamma distribution.","Maths","Statistics",12,Rank.Vital)) { }
 
   public GammaDistribution(IReader reader) : base(reader) { }
 
@@ -38,11 +38,11 @@ public sealed class GammaDistribution : Component, ICustomTooltipPainter
     _=access.GetItem<double>(0,out double shape);
     _=access.GetItem<double>(1,out double rate);
     // Shape and rate are only required to be non-negative, so zero can still reach the factory.
-    _=access.RectifyNonNegative(ref shape,"shape");
-    _=access.RectifyNonNegative(ref rate,"rate");
-    _=access.SetItem(0,ContinuousDistribution.CreateGamma(shape,rate));
+    access.RectifyNonNegative(ref shape,"shape");
+    access.RectifyNonNegative(ref rate,"rate");
+    access.SetItem(0,ContinuousDistribution.CreateGamma(shape,rate));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.GammaDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Gamma).Draw;
   }

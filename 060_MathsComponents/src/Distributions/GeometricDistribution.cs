@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Shares panel value 20 with the other discrete distributions.
     /// </summary>
-    public GeometricDistribution() : base(new Nomen("Geometric Distribution", "Generate a discrete geometric distribution.", "Maths", "Statistics", 20, Rank.FourthAspect)) { }
+    public GeometricDistribution() : base(new Nomen("Geometric Distribution", "Generate a discrete geometric distribution.", "Maths", "Statistics", 20, Rank.Normal)) { }
     public GeometricDistribution(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -29,7 +27,7 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // The input's own bounds start at 0, but Process raises the lower limit further.
-      inputs.AddNumber("Probability", "p", "Probability of single trial.", new(3, 0.5m, 0, 1));
+      inputs.AddNumber("Probability", "p", "Probability of single trial.", new UiNumber(3, 0.5m, 0, 1));
     }
 
     /// <summary>
@@ -59,6 +57,6 @@ namespace MathsComponents.Distributions
     /// The preview shows the generic geometric shape, not one for the current p.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.DiscreteGeometric).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Geometric).Draw;
   }
 }

@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Gompertz shares panel value 11 with Weibull and Erlang.
     /// </summary>
-    public GompertzDistribution() : base(new Nomen("Gompertz Distribution", "Generate a Gompertz distribution.", "Maths", "Statistics", 11, Rank.FourthAspect)) { }
+    public GompertzDistribution() : base(new Nomen("Gompertz Distribution", "Generate a Gompertz distribution.", "Maths", "Statistics", 11, Rank.Normal)) { }
     /// <summary>
     /// This constructor is required so saved Gompertz components can be read back under their IoId.
     /// </summary>
@@ -33,8 +31,8 @@ namespace MathsComponents.Distributions
     {
       // Process reads Shape at index 0 and Scale at index 1, so the two inputs must stay in this
       // order.
-      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new(2));
-      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new(2));
+      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new UiNumber(2));
+      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new UiNumber(2));
     }
 
     /// <summary>
@@ -66,6 +64,6 @@ namespace MathsComponents.Distributions
     /// The tooltip graph shows the generic Gompertz shape, not the one set by the inputs.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.ContinuousGompertz).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Gompertz).Draw;
   }
 }

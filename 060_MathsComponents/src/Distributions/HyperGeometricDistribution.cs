@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Shares panel value 20 with the other discrete distributions.
     /// </summary>
-    public HyperGeometricDistribution() : base(new Nomen("Hyper-Geometric Distribution", "Generate a discrete hyper-geometric distribution.", "Maths", "Statistics", 20, Rank.FourthAspect)) { }
+    public HyperGeometricDistribution() : base(new Nomen("Hyper-Geometric Distribution", "Generate a discrete hyper-geometric distribution.", "Maths", "Statistics", 20, Rank.Normal)) { }
     public HyperGeometricDistribution(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -30,9 +28,9 @@ namespace MathsComponents.Distributions
     {
       // The three integer inputs are read by index in Process, so their order of population,
       // successes and draws must be kept.
-      inputs.AddInteger("Population", "Pp", "Population size.", new(100, 1, 10000));
-      inputs.AddInteger("Success", "Sc", "Number of successes.", new(30, 0, 1000));
-      inputs.AddInteger("Draws", "Dr", "Number of draws.", new(50, 1, 1000));
+      inputs.AddInteger("Population", "Pp", "Population size.", new UiInteger(100, 1, 10000));
+      inputs.AddInteger("Success", "Sc", "Number of successes.", new UiInteger(30, 0, 1000));
+      inputs.AddInteger("Draws", "Dr", "Number of draws.", new UiInteger(50, 1, 1000));
     }
 
     /// <summary>
@@ -68,6 +66,6 @@ namespace MathsComponents.Distributions
     /// The tooltip is the generic hyper-geometric preview and does not reflect these inputs.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.DiscreteHyperGeometric).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.HyperGeometric).Draw;
   }
 }

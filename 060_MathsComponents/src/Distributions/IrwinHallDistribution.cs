@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class IrwinHallDistribution : Component, ICustomTooltipPainter
   {
-  public IrwinHallDistribution() : base(new Nomen("Irwin-Hall Distribution","Generate an Irwin-Hall distribution.","Maths","Statistics",12,Rank.Primary)) { }
+  public IrwinHallDistribution() : base(new Nomen("Irwin-Hall Distribution","Generate an Irwin-Hall distribution.","Maths","Statistics",12,Rank.Vital)) { }
 
   public IrwinHallDistribution(IReader reader) : base(reader) { }
 
@@ -38,10 +38,10 @@ public sealed class IrwinHallDistribution : Component, ICustomTooltipPainter
     {
     _=access.GetItem<int>(0,out int valence);
     // Valence counts summed variables, so it is forced positive before building the distribution.
-    _=access.RectifyPositive(ref valence,"valence");
-    _=access.SetItem(0,ContinuousDistribution.CreateIrwinHall(valence));
+    access.RectifyPositive(ref valence,"valence");
+    access.SetItem(0,ContinuousDistribution.CreateIrwinHall(valence));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.IrwinHallDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.IrwinHall).Draw;
   }

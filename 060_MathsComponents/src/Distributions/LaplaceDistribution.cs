@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class LaplaceDistribution : Component, ICustomTooltipPainter
   {
-  public LaplaceDistribution() : base(new Nomen("Laplace Distribution","Generate a Laplace distribution.","Maths","Statistics",12,Rank.Primary)) { }
+  public LaplaceDistribution() : base(new Nomen("Laplace Distribution","Generate a Laplace distribution.","Maths","Statistics",12,Rank.Vital)) { }
 
   public LaplaceDistribution(IReader reader) : base(reader) { }
 
@@ -38,10 +38,10 @@ public sealed class LaplaceDistribution : Component, ICustomTooltipPainter
     _=access.GetItem<double>(0,out double mode);
     _=access.GetItem<double>(1,out double scale);
     // The scale must be positive. The mode can be any value because it only shifts the curve.
-    _=access.RectifyPositive(ref scale,"scale");
-    _=access.SetItem(0,ContinuousDistribution.CreateLaplace(mode,scale));
+    access.RectifyPositive(ref scale,"scale");
+    access.SetItem(0,ContinuousDistribution.CreateLaplace(mode,scale));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.LaplaceDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Laplace).Draw;
   }

@@ -20,7 +20,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class LogNormalDistribution : Component, ICustomTooltipPainter
   {
-  public LogNormalDistribution() : base(new Nomen("Log-Normal Distribution","Generate a log-normal distribution.","Maths","Statistics",12,Rank.Primary)) { }
+  public LogNormalDistribution() : base(new Nomen("Log-Normal Distribution","Generate a log-normal distribution.","Maths","Statistics",12,Rank.Vital)) { }
 
   public LogNormalDistribution(IReader reader) : base(reader) { }
 
@@ -39,10 +39,10 @@ public sealed class LogNormalDistribution : Component, ICustomTooltipPainter
     _=access.GetItem(1,out double logDeviation);
     // Sigma works on the log scale and must be positive. Mu is left unconstrained because any real
     // log-mean is valid.
-    _=access.RectifyPositive(ref logDeviation,"sigma");
-    _=access.SetItem(0,ContinuousDistribution.CreateLogNormal(logMean,logDeviation));
+    access.RectifyPositive(ref logDeviation,"sigma");
+    access.SetItem(0,ContinuousDistribution.CreateLogNormal(logMean,logDeviation));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.LogNormalDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.LogNormal).Draw;
   }

@@ -19,7 +19,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class NormalDistribution : Component, ICustomTooltipPainter
   {
-  public NormalDistribution() : base(new Nomen("Normal Distribution","Generate a normal, or Gaussian, distribution.","Maths","Statistics",10,Rank.Primary)) { }
+  public NormalDistribution() : base(new Nomen("Normal Distribution","Generate a normal, or Gaussian, distribution.","Maths","Statistics",10,Rank.Vital)) { }
 
   public NormalDistribution(IReader reader) : base(reader) { }
 
@@ -37,12 +37,12 @@ public sealed class NormalDistribution : Component, ICustomTooltipPainter
     _=access.GetItem(0,out double mean);
     _=access.GetItem(1,out double deviation);
     // A deviation that is not positive is corrected here with a message, and only then passed on.
-    _=access.RectifyPositive(ref deviation,"deviation");
+    access.RectifyPositive(ref deviation,"deviation");
     // The absolute value is kept as a final guard so a negative deviation never reaches the
     // factory.
-    _=access.SetItem(0,ContinuousDistribution.CreateNormal(mean,Math.Abs(deviation)));
+    access.SetItem(0,ContinuousDistribution.CreateNormal(mean,Math.Abs(deviation)));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.NormalDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Normal).Draw;
   }

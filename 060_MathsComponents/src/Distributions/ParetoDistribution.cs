@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -20,7 +18,7 @@ namespace MathsComponents.Distributions
     /// The fourth value and the rank set where the component sits on its Statistics panel. Pareto
     /// and Student's t share the value 10.
     /// </summary>
-    public ParetoDistribution() : base(new Nomen("Pareto Distribution", "Generate a Pareto distribution.", "Maths", "Statistics", 10, Rank.FourthAspect)) { }
+    public ParetoDistribution() : base(new Nomen("Pareto Distribution", "Generate a Pareto distribution.", "Maths", "Statistics", 10, Rank.Normal)) { }
     /// <summary>
     /// Deserialisation constructor. Saved documents are restored through it, so the inputs and
     /// outputs come from the reader rather than from AddInputs.
@@ -34,8 +32,8 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // Input order matters, because Process reads Shape from index 0 and Scale from index 1.
-      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new(2));
-      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new(2));
+      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new UiNumber(2));
+      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new UiNumber(2));
     }
 
     /// <summary>
@@ -70,6 +68,6 @@ namespace MathsComponents.Distributions
     /// scale inputs.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.ContinuousPareto).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Pareto).Draw;
   }
 }

@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Rayleigh is alone at panel value 12 in Statistics.
     /// </summary>
-    public RayleighDistribution() : base(new Nomen("Rayleigh Distribution", "Generate a Rayleigh distribution.", "Maths", "Statistics", 12, Rank.FourthAspect)) { }
+    public RayleighDistribution() : base(new Nomen("Rayleigh Distribution", "Generate a Rayleigh distribution.", "Maths", "Statistics", 12, Rank.Normal)) { }
     /// <summary>
     /// Deserialisation constructor. Without it, saved Rayleigh components cannot be reopened.
     /// </summary>
@@ -32,7 +30,7 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // Scale is the only parameter Rayleigh takes, so Process reads just index 0.
-      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new(2, 2));
+      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new UiNumber(2, 2));
     }
 
     /// <summary>
@@ -62,6 +60,6 @@ namespace MathsComponents.Distributions
     /// The preview is tied to the Rayleigh type and ignores the current scale input.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.ContinuousRayleigh).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Rayleigh).Draw;
   }
 }

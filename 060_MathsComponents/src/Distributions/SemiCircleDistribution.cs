@@ -22,7 +22,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class SemiCircleDistribution : Component, ICustomTooltipPainter
   {
-  public SemiCircleDistribution() : base(new Nomen("Wigner Distribution","Generate a semi-elliptical, or Wigner, distribution between two limits.","Maths","Statistics",11,Rank.Primary)) { }
+  public SemiCircleDistribution() : base(new Nomen("Wigner Distribution","Generate a semi-elliptical, or Wigner, distribution between two limits.","Maths","Statistics",11,Rank.Vital)) { }
 
   public SemiCircleDistribution(IReader reader) : base(reader) { }
 
@@ -43,14 +43,14 @@ public sealed class SemiCircleDistribution : Component, ICustomTooltipPainter
     // Swapped limits are accepted with a warning rather than rejected, so 1 and -1 become -1 and
     // 1.
     if(Maths.Sort(ref min,ref max))
-      _=access.AddWarning("Decreasing limits","The lower limit may not exceed the upper limit.");
+      access.AddWarning("Decreasing limits","The lower limit may not exceed the upper limit.");
     // This must follow the sort, since it widens an ordered pair that is too narrow before the
     // distribution is built.
     if(ContinuousDistribution.AdjustInterval(ref min,ref max))
-      _=access.AddWarning("Coincident limits","The limits are too close together.");
-    _=access.SetItem(0,ContinuousDistribution.CreateWignerSemiCircle(min,max));
+      access.AddWarning("Coincident limits","The limits are too close together.");
+    access.SetItem(0,ContinuousDistribution.CreateWignerSemiCircle(min,max));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.SemiCircleDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Wigner).Draw;
   }

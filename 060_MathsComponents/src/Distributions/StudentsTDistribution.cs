@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Student's t shares panel value 10 with Pareto.
     /// </summary>
-    public StudentsTDistribution() : base(new Nomen("Student's t-Distribution", "Generate a Student's t-distribution.", "Maths", "Statistics", 10, Rank.FourthAspect)) { }
+    public StudentsTDistribution() : base(new Nomen("Student's t-Distribution", "Generate a Student's t-distribution.", "Maths", "Statistics", 10, Rank.Normal)) { }
     public StudentsTDistribution(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -34,7 +32,7 @@ namespace MathsComponents.Distributions
       inputs.AddNumber("Deviation", "Dv", "Standard deviation of the sample set.").Set(1);
       // The degrees of freedom are a real number, not an integer, so fractional values such as 2.5
       // are allowed.
-      inputs.AddNumber("Freedom", "Fr", "Degrees of freedom, or the sample set size minus one.", new(2, 2, 0, 20));
+      inputs.AddNumber("Freedom", "Fr", "Degrees of freedom, or the sample set size minus one.", new UiNumber(2, 2, 0, 20));
     }
 
     /// <summary>
@@ -68,6 +66,6 @@ namespace MathsComponents.Distributions
     /// The tooltip shows the generic Student's t curve, not one for the current inputs.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.ContinuousStudentT).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.StudentT).Draw;
   }
 }

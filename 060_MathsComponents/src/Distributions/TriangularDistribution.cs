@@ -26,7 +26,7 @@ public sealed class TriangularDistribution : Component, ICustomTooltipPainter
   private const string ModeMessage="Invalid mode";
   private const string ModeExplanation="The mode of a triangular interval must lie in between the lower and upper limits.";
 
-  public TriangularDistribution() : base(new Nomen("Triangular Distribution","Generate a triangular distribution between two limits.","Maths","Statistics",11,Rank.Primary)) { }
+  public TriangularDistribution() : base(new Nomen("Triangular Distribution","Generate a triangular distribution between two limits.","Maths","Statistics",11,Rank.Vital)) { }
 
   public TriangularDistribution(IReader reader) : base(reader) { }
 
@@ -49,22 +49,22 @@ public sealed class TriangularDistribution : Component, ICustomTooltipPainter
     // Limits are put in order first, so every later check can assume adjMin is no greater than
     // adjMax.
     if(Maths.Sort(ref adjMin,ref adjMax))
-      _=access.AddWarning("Decreasing limits","The lower limit may not exceed the upper limit.");
+      access.AddWarning("Decreasing limits","The lower limit may not exceed the upper limit.");
     // This runs after sorting because it takes an ordered pair and may widen it in place, so the
     // mode is clipped against the final interval.
     if(ContinuousDistribution.AdjustInterval(ref adjMin,ref adjMax))
-      _=access.AddWarning("Coincident limits","The limits are too close together.");
+      access.AddWarning("Coincident limits","The limits are too close together.");
     // The mode is tested only after both limits are settled. Otherwise a mode that sat inside the
     // raw limits could end up outside the adjusted ones.
     if(adjMode<adjMin||adjMode>adjMax)
       {
-      _=access.AddWarning(ModeMessage,ModeExplanation);
+      access.AddWarning(ModeMessage,ModeExplanation);
       // Example: limits 0 and 1 with mode 1.5 clip the mode to 1, giving a right-angled triangle.
       adjMode=adjMode.Clip(adjMin,adjMax);
       }
-    _=access.SetItem(0,ContinuousDistribution.CreateTriangular(adjMin,adjMode,adjMax));
+    access.SetItem(0,ContinuousDistribution.CreateTriangular(adjMin,adjMode,adjMax));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.TriangularDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.Triangular).Draw;
   }

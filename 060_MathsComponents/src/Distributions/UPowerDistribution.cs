@@ -21,7 +21,7 @@ using Grasshopper2.UI.Graphing;
 [Author("QuinnM")]
 public sealed class UPowerDistribution : Component, ICustomTooltipPainter
   {
-  public UPowerDistribution() : base(new Nomen("U-Power Distribution","Generate a U-power distribution.","Maths","Statistics",12,Rank.Primary)) { }
+  public UPowerDistribution() : base(new Nomen("U-Power Distribution","Generate a U-power distribution.","Maths","Statistics",12,Rank.Vital)) { }
 
   public UPowerDistribution(IReader reader) : base(reader) { }
 
@@ -42,15 +42,15 @@ public sealed class UPowerDistribution : Component, ICustomTooltipPainter
     _=access.GetItem<int>(2,out int power);
     // Unlike the triangular and Wigner components, swapped limits are reordered here without any
     // warning.
-    _=Maths.Sort(ref min,ref max);
+    Maths.Sort(ref min,ref max);
     // Equal limits are reported but not adjusted, so they are still passed to the factory as
     // given.
-    _=access.VerifyNonEqual(min,max,"lower","upper");
+    access.VerifyNonEqual(min,max,"lower","upper");
     // The power is checked for non-negative rather than positive, so zero is let through.
-    _=access.RectifyNonNegative(ref power,"power");
-    _=access.SetItem(0,ContinuousDistribution.CreateUPower(min,max,power));
+    access.RectifyNonNegative(ref power,"power");
+    access.SetItem(0,ContinuousDistribution.CreateUPower(min,max,power));
     }
 
   Action<Context,Rectangle> ICustomTooltipPainter.TooltipPainter
-    => FxBundle.CreateStandardPdfCdf(DistributionType.UPowerDistribution).Draw;
+    => FxBundle.CreateStandardPdfCdf(DistributionType.UPower).Draw;
   }

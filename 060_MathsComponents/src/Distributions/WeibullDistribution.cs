@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Weibull sits at panel value 11 in Statistics, alongside Erlang and Gompertz.
     /// </summary>
-    public WeibullDistribution() : base(new Nomen("Weibull Distribution", "Generate a Weibull distribution.", "Maths", "Statistics", 11, Rank.FourthAspect)) { }
+    public WeibullDistribution() : base(new Nomen("Weibull Distribution", "Generate a Weibull distribution.", "Maths", "Statistics", 11, Rank.Normal)) { }
     /// <summary>
     /// Deserialisation constructor used when a saved document is opened. It must stay so the IoId
     /// can be restored.
@@ -33,8 +31,8 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // Unlike Scale, Shape is given a second setting value. Process still reads it from index 0.
-      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new(2, 2));
-      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new(2));
+      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new UiNumber(2, 2));
+      inputs.AddNumber("Scale", "Sc", "Scale parameter.", new UiNumber(2));
     }
 
     /// <summary>
@@ -67,6 +65,6 @@ namespace MathsComponents.Distributions
     /// tooltip graph.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.ContinuousWeibull).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Weibull).Draw;
   }
 }

@@ -1,10 +1,8 @@
 using System;
 using Grasshopper2.UI;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Annotations;
 using Grasshopper2.Doc.Attributes;
 using GrasshopperIO;
-using Grasshopper2.Attributes;
 using Grasshopper2;
 
 namespace MathsComponents.Distributions
@@ -19,7 +17,7 @@ namespace MathsComponents.Distributions
     /// <summary>
     /// Shares panel value 20 with the other discrete distributions.
     /// </summary>
-    public ZipfDistribution() : base(new Nomen("Zipf Distribution", "Generate a discrete Zipf distribution.", "Maths", "Statistics", 20, Rank.FourthAspect)) { }
+    public ZipfDistribution() : base(new Nomen("Zipf Distribution", "Generate a discrete Zipf distribution.", "Maths", "Statistics", 20, Rank.Normal)) { }
     public ZipfDistribution(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -29,8 +27,8 @@ namespace MathsComponents.Distributions
     protected override void AddInputs(InputAdder inputs)
     {
       // Population is read first, at index 0, and Shape second, at index 1.
-      inputs.AddInteger("Population", "Pp", "Population size.", new(100, 1, 10000));
-      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new(2, 0.5m, 0, 10));
+      inputs.AddInteger("Population", "Pp", "Population size.", new UiInteger(100, 1, 10000));
+      inputs.AddNumber("Shape", "Sh", "Shape parameter.", new UiNumber(2, 0.5m, 0, 10));
     }
 
     /// <summary>
@@ -64,6 +62,6 @@ namespace MathsComponents.Distributions
     /// The preview shows the generic Zipf shape only.
     /// </summary>
     System.Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter =>
-  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.DiscreteZipf).Draw;
+  Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(Grasshopper2.Types.Random.DistributionType.Zipf).Draw;
   }
 }

@@ -17,7 +17,7 @@ namespace MathsComponents.Functions
     [Author("ObleDor")]
     public sealed class EvaluateDerivative : Component
     {
-        public EvaluateDerivative() : base(new Nomen("Evaluate Derivative", "Evaluate the derivative of a function at a given parameter.", "Maths", "Function", rank: Rank.Quaternary)) { }
+        public EvaluateDerivative() : base(new Nomen("Evaluate Derivative", "Evaluate the derivative of a function at a given parameter.", "Maths", "Function", rank: Rank.Obscure)) { }
         /// <summary>
         /// Deserialisation constructor; the IoId above ties saved documents to this class, so it
         /// must not change.

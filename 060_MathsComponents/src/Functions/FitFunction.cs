@@ -27,9 +27,9 @@ namespace MathsComponents.Functions
 
         protected override void AddInputs(ModularInputAdder inputs)
         {
-            (inputs.RegularAdder.AddUvPoint("Samples", "Sm", "Two-dimensional samples to fit.", Access.List, Requirement.Required) as Parameter<Point2d>).Set(new[] { new Point2d(0, 1), new Point2d(1, 0), new Point2d(2, 2), new Point2d(3, 1), new Point2d(4, 4) });
+            (inputs.RegularAdder.AddUvPoint("Samples", "Sm", "Two-dimensional samples to fit.", Access.Twig, Requirement.MustExist) as Parameter<Point2d>).Set(new[] { new Point2d(0, 1), new Point2d(1, 0), new Point2d(2, 2), new Point2d(3, 1), new Point2d(4, 4) });
             inputs.RegularAdder.AddEnum("Type", "Tp", "Type of function to fit.", FitKind.Polynomial);
-            inputs.RegularAdder.AddEnum("Metric", "Mt", "Error metric to minimise during fitting.", FitMetric.RootMeanSquare);
+            inputs.RegularAdder.AddEnum("Metric", "Mt", "Error metric to minimise during fitting.", FitMetric.LeastSquares);
             // The trimming mode and threshold are hidden inputs, so the threshold is usually
             // absent and gets replaced by an automatic value.
             inputs.AddHiddenEnum("Trimming", "Tr", "Mechanism for discarding badly fitted samples between fitting rounds.", "Trimming", OpenColor.Red8, FitTrimming.None);
@@ -39,8 +39,8 @@ namespace MathsComponents.Functions
         protected override void AddOutputs(ModularOutputAdder outputs)
         {
             outputs.RegularAdder.AddFunction("Function", "Fn", "Function of the chosen type which best fits the samples.");
-            outputs.RegularAdder.AddNumber("Deviations", "Dv", "Signed vertical deviation of the fitted function from each sample.", Access.List);
-            outputs.AddHiddenInteger("Indices", "Ix", "Indices of the samples used in the final fit.", "Trimming", OpenColor.Red8, Access.List);
+            outputs.RegularAdder.AddNumber("Deviations", "Dv", "Signed vertical deviation of the fitted function from each sample.", Access.Twig);
+            outputs.AddHiddenInteger("Indices", "Ix", "Indices of the samples used in the final fit.", "Trimming", OpenColor.Red8, Access.Twig);
             outputs.RegularAdder.AddNumber("Error", "Er", "Total deviation of the samples used in the final fit, according to the chosen metric. `Root Mean Square` for least squares, `Mean Absolute Deviation` for least deviations, and `Largest Absolute Deviation` for minimax.");
         }
 
@@ -62,8 +62,8 @@ namespace MathsComponents.Functions
             if (trimming == FitTrimming.Deviation) { tag = "3 sigma"; return 3.0 * noise; }
             switch (metric)
             {
-                case FitMetric.RootMeanSquare: tag = "1 sigma"; return noise;
-                case FitMetric.MeanAbsoluteDeviation: tag = "0.8 sigma"; return 0.8 * noise;
+                case FitMetric.LeastSquares: tag = "1 sigma"; return noise;
+                case FitMetric.LeastDeviations: tag = "0.8 sigma"; return 0.8 * noise;
                 default: tag = "3 sigma"; return 3.0 * noise;
             }
         }
@@ -74,7 +74,7 @@ namespace MathsComponents.Functions
         /// </summary>
         private static double NoiseEstimate(FitKind kind, Point2d[] points)
         {
-            var fn = FunctionFitter.Fit(points, kind, FitMetric.MeanAbsoluteDeviation, FitTrimming.None, 0.0, out var inliers);
+            var fn = FunctionFitter.Fit(points, kind, FitMetric.LeastDeviations, FitTrimming.None, 0.0, out var inliers);
             // A failed fit gives zero noise, so any automatic threshold derived from it is also
             // zero.
             if (fn == null) return 0.0;
@@ -133,9 +133,9 @@ namespace MathsComponents.Functions
                 double dev = residuals[ix];
                 switch (metric)
                 {
-                    case FitMetric.RootMeanSquare: error += dev * dev; break;
-                    case FitMetric.MeanAbsoluteDeviation: error += Math.Abs(dev); break;
-                    case FitMetric.LargestAbsoluteDeviation: error = Math.Max(error, Math.Abs(dev)); break;
+                    case FitMetric.LeastSquares: error += dev * dev; break;
+                    case FitMetric.LeastDeviations: error += Math.Abs(dev); break;
+                    case FitMetric.Minimax: error = Math.Max(error, Math.Abs(dev)); break;
                 }
             }
             // The guard avoids dividing by zero when no inliers remain; in that case the error
@@ -144,8 +144,8 @@ namespace MathsComponents.Functions
             {
                 switch (metric)
                 {
-                    case FitMetric.RootMeanSquare: error = Math.Sqrt(error / inliers.Length); break;
-                    case FitMetric.MeanAbsoluteDeviation: error /= inliers.Length; break;
+                    case FitMetric.LeastSquares: error = Math.Sqrt(error / inliers.Length); break;
+                    case FitMetric.LeastDeviations: error /= inliers.Length; break;
                 }
             }
 

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Grasshopper2.Types;
 using Grasshopper2.UI.Icon;
@@ -18,7 +17,7 @@ namespace MathsComponents.Functions;
 public sealed class FunctionIntegral : Component
 {
     public FunctionIntegral()
-      : base(new Nomen("Function Integral", "Find the indefinite integral of a function.", "Maths", "Function", 0, Rank.Primary))
+      : base(new Nomen("Function Integral", "Find the indefinite integral of a function.", "Maths", "Function", 0, Rank.Vital))
     {
     }
 

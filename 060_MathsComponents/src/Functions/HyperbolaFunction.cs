@@ -3,7 +3,6 @@
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using System.Numerics;
 using Grasshopper2.Types.Numeric;
@@ -15,7 +14,7 @@ namespace MathsComponents.Functions;
 public sealed class HyperbolaFunction : Component
 {
     public HyperbolaFunction()
-      : base(new Nomen("Hyperbola Function", "Create a hyperbola in the form $f(x) = (ax+b) + d/(x-c)$.", "Maths", "Function", 1, Rank.Primary))
+      : base(new Nomen("Hyperbola Function", "Create a hyperbola in the form $f(x) = (ax+b) + d/(x-c)$.", "Maths", "Function", 1, Rank.Vital))
     {
     }
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 using Grasshopper2.Data;
@@ -16,7 +15,7 @@ namespace MathsComponents.Functions;
 public sealed class InterpolationFunction : Component
 {
     public InterpolationFunction()
-      : base(new Nomen("Interpolation Function", "Create a function which interpolates a collection of $(x,y)$ samples.", "Maths", "Function", 2, Rank.Primary))
+      : base(new Nomen("Interpolation Function", "Create a function which interpolates a collection of $(x,y)$ samples.", "Maths", "Function", 2, Rank.Vital))
     {
     }
 
@@ -24,7 +23,7 @@ public sealed class InterpolationFunction : Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddUvPoint("Samples", "Sm", "Two-dimensional samples to interpolate.", Grasshopper2.Parameters.Access.List).Set(new Point2d(0.0, 0.0), new Point2d(1.0, 0.0), new Point2d(2.0, 1.0));
+        inputs.AddUvPoint("Samples", "Sm", "Two-dimensional samples to interpolate.", Grasshopper2.Parameters.Access.Twig).Set(new Point2d(0.0, 0.0), new Point2d(1.0, 0.0), new Point2d(2.0, 1.0));
         inputs.AddEnum("Algorithm", "Al", "Interpolation algorithm to use.", Grasshopper2.Types.Functions.Standard.InterpolationAlgorithm.Linear);
     }
 

@@ -3,7 +3,6 @@
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Grasshopper2.Undo;
 using Grasshopper2.Parameters.Standard;
@@ -15,7 +14,7 @@ namespace MathsComponents.Functions;
 public sealed class LimitFunction : Component
 {
     public LimitFunction()
-      : base(new Nomen("Limit Function", "Clip a function to a lower and upper limit.", "Maths", "Function", 3, Rank.Primary))
+      : base(new Nomen("Limit Function", "Clip a function to a lower and upper limit.", "Maths", "Function", 3, Rank.Vital))
     {
     }
 
@@ -28,11 +27,11 @@ public sealed class LimitFunction : Component
     {
         if (Parameters.InputCount == 3)
         {
-            BooleanParameter clip = new BooleanParameter(new Nomen("Clip", "Clip function when it exceeds the limits.", null, null, 0, Rank.Quartic), Grasshopper2.Parameters.Access.Item) { UserName = "Cl" };
+            BooleanParameter clip = new BooleanParameter(new Nomen("Clip", "Clip function when it exceeds the limits.", null, null, 0, Rank.Normal), Grasshopper2.Parameters.Access.Item) { UserName = "Cl" };
             clip.Set(false);
 
-            Parameters.Input(1).Requirement = Grasshopper2.Parameters.Requirement.Optional;
-            Parameters.Input(2).Requirement = Grasshopper2.Parameters.Requirement.Optional;
+            Parameters.Input(1).Requirement = Grasshopper2.Parameters.Requirement.MayBeMissing;
+            Parameters.Input(2).Requirement = Grasshopper2.Parameters.Requirement.MayBeMissing;
 
             Parameters.AddInput(clip, null);
         }
@@ -42,8 +41,8 @@ public sealed class LimitFunction : Component
     {
         inputs.AddFunction("Base Function", "Fn", "Function to clip.").Set(new Grasshopper2.Types.Functions.Standard.CosineFunction());
         // The lower limit defaults to the constant function 0. The upper limit has no default.
-        inputs.AddFunction("Lower Limit", "Ll", "Optional lower limit.", Grasshopper2.Parameters.Requirement.Optional).Set((Function)0);
-        inputs.AddFunction("Upper Limit", "Ul", "Optional upper limit.", Grasshopper2.Parameters.Requirement.Optional);
+        inputs.AddFunction("Lower Limit", "Ll", "Optional lower limit.", Grasshopper2.Parameters.Requirement.MayBeMissing).Set((Function)0);
+        inputs.AddFunction("Upper Limit", "Ul", "Optional upper limit.", Grasshopper2.Parameters.Requirement.MayBeMissing);
         inputs.AddBoolean("Clip", "Cl", "Clip function when it exceeds the limits.", ("Clip", "The function doesn't exist when it exceeds the limits."), ("Limit", "The function adopts the values of the limits when it exceeds them.")).Set(false);
     }
 

@@ -4,7 +4,6 @@ using System;
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using System.Drawing;
@@ -19,7 +18,7 @@ namespace MathsComponents.Functions;
 public sealed class LinearFunction : Component
 {
     public LinearFunction()
-      : base(new Nomen("Linear Function", "Create a linear function in the form $f(x) = ax+b$.", "Maths", "Function", 1, Rank.Linear))
+      : base(new Nomen("Linear Function", "Create a linear function in the form $f(x) = ax+b$.", "Maths", "Function", 1, Rank.Normal))
     {
     }
 

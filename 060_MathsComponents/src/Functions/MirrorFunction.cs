@@ -3,7 +3,6 @@
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 
 namespace MathsComponents.Functions;
@@ -13,7 +12,7 @@ namespace MathsComponents.Functions;
 public sealed class MirrorFunction : Component
 {
     public MirrorFunction()
-      : base(new Nomen("Mirror Function", "Mirror an existing function horizontally.", "Maths", "Function", 10, Rank.Primary))
+      : base(new Nomen("Mirror Function", "Mirror an existing function horizontally.", "Maths", "Function", 10, Rank.Vital))
     {
     }
 

@@ -3,7 +3,6 @@
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Rhino.Geometry;
 
@@ -14,7 +13,7 @@ namespace MathsComponents.Functions;
 public sealed class MoveFunction : Component
 {
     public MoveFunction()
-      : base(new Nomen("Move Function", "Move an existing function along X and Y axis directions.", "Maths", "Function", 10, Rank.Primary))
+      : base(new Nomen("Move Function", "Move an existing function along X and Y axis directions.", "Maths", "Function", 10, Rank.Vital))
     {
     }
 

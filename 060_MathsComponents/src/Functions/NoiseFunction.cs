@@ -3,7 +3,6 @@
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Grasshopper2.Types.Numeric;
 
@@ -14,7 +13,7 @@ namespace MathsComponents.Functions;
 public sealed class NoiseFunction : Component
 {
     public NoiseFunction()
-      : base(new Nomen("Noise Function", "Create an S-noise function out of all given parameters.", "Maths", "Function", 5, Rank.Primary))
+      : base(new Nomen("Noise Function", "Create an S-noise function out of all given parameters.", "Maths", "Function", 5, Rank.Vital))
     {
     }
 

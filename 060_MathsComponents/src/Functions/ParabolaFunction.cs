@@ -3,7 +3,6 @@
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Grasshopper2.Types.Numeric;
 
@@ -14,7 +13,7 @@ namespace MathsComponents.Functions;
 public sealed class ParabolaFunction : Component
 {
     public ParabolaFunction()
-      : base(new Nomen("Parabola Function", "Create a parabola in the form $f(x) = a(x-h)²+v$.", "Maths", "Function", 1, Rank.Quartic))
+      : base(new Nomen("Parabola Function", "Create a parabola in the form $f(x) = a(x-h)²+v$.", "Maths", "Function", 1, Rank.Normal))
     {
     }
 

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 using Grasshopper2.Types.Functions.Standard;
 
@@ -16,7 +15,7 @@ namespace MathsComponents.Functions;
 public sealed class PolynomialCoefficients : Component
 {
     public PolynomialCoefficients()
-      : base(new Nomen("Polynomial Coefficients", "Find the coefficients of a polynomial function in the form $ax⁵ + bx⁴ + … + c$.", "Maths", "Function", 1, Rank.Primary))
+      : base(new Nomen("Polynomial Coefficients", "Find the coefficients of a polynomial function in the form $ax⁵ + bx⁴ + … + c$.", "Maths", "Function", 1, Rank.Vital))
     {
     }
 
@@ -29,7 +28,7 @@ public sealed class PolynomialCoefficients : Component
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddNumber("Coefficients", "Cf", "Coefficients for the given polynomial from lowest to highest degree.", Grasshopper2.Parameters.Access.List);
+        outputs.AddNumber("Coefficients", "Cf", "Coefficients for the given polynomial from lowest to highest degree.", Grasshopper2.Parameters.Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

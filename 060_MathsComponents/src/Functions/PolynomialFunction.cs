@@ -21,7 +21,7 @@ public sealed class PolynomialFunction : Component
   /// <summary>
   /// Default constructor for a polynomial component.
   /// </summary>
-  public PolynomialFunction() : base(new Nomen("Polynomial Function", "Create a polynomial in the form $f(x) = ax⁵ + bx⁴ + … + c$.", "Maths", "Function", 1, Rank.Markets)) { }
+  public PolynomialFunction() : base(new Nomen("Polynomial Function", "Create a polynomial in the form $f(x) = ax⁵ + bx⁴ + … + c$.", "Maths", "Function", 1, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.
@@ -32,8 +32,8 @@ public sealed class PolynomialFunction : Component
   /// Coefficients are listed lowest degree first, so the default list gives 0 + x + 0.25x² + 0.15x³
   /// - 0.05x⁴. Reordering the list changes which power each value multiplies.
   /// </summary>
-  protected override void AddInputs(InputAdder inputs) => inputs.AddNumber("Polynomial Coefficients", "Pc", "List of polynomial coefficients, ordered from lowest to highest degree.", Access.List).Set(new double[] { 0, 1, 0.25, 0.15, -0.05 });
-  protected override void AddOutputs(OutputAdder outputs) => outputs.AddFunction("Result", "Fn", "Nth degree polynomial in the form $f(x) = ax⁵ + bx⁴ + … + c$.", Access.Single);
+  protected override void AddInputs(InputAdder inputs) => inputs.AddNumber("Polynomial Coefficients", "Pc", "List of polynomial coefficients, ordered from lowest to highest degree.", Access.Twig).Set(new double[] { 0, 1, 0.25, 0.15, -0.05 });
+  protected override void AddOutputs(OutputAdder outputs) => outputs.AddFunction("Result", "Fn", "Nth degree polynomial in the form $f(x) = ax⁵ + bx⁴ + … + c$.", Access.Item);
 
   protected override IIcon IconInternal => AbstractIcon.FromResource(typeof(Grasshopper2.Types.Functions.Standard.PolynomialFunction));
 

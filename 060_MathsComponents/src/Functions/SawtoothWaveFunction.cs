@@ -21,7 +21,7 @@ public sealed class SawtoothWaveFunction : Component
   /// <summary>
   /// Default constructor for a sawtooth function component.
   /// </summary>
-  public SawtoothWaveFunction() : base(new Nomen("Sawtooth Function", "Create a sawtooth wave function.", "Maths", "Function", 2, Rank.Markets)) { }
+  public SawtoothWaveFunction() : base(new Nomen("Sawtooth Function", "Create a sawtooth wave function.", "Maths", "Function", 2, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.

@@ -3,7 +3,6 @@
 
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Components;
-using Grasshopper2.Attributes;
 using Grasshopper2.UI;
 
 namespace MathsComponents.Functions;
@@ -13,7 +12,7 @@ namespace MathsComponents.Functions;
 public sealed class SimpleNoiseFunction : Component
 {
     public SimpleNoiseFunction()
-    : base(new Nomen("Simple Noise Function", "Create a single-octave S-noise function out of commonly used parameters.", "Maths", "Function", 5, Rank.Primary))
+    : base(new Nomen("Simple Noise Function", "Create a single-octave S-noise function out of commonly used parameters.", "Maths", "Function", 5, Rank.Vital))
     {
     }
 

@@ -20,7 +20,7 @@ public sealed class SincFunction : Component
   /// <summary>
   /// Default constructor for a sinc component.
   /// </summary>
-  public SincFunction() : base(new Nomen("Sinc Function", "Create a sinus cardinalis function in the form $f(x) = a·sin(fx-o)/x+c$.", "Maths", "Function", 2, Rank.Markets)) { }
+  public SincFunction() : base(new Nomen("Sinc Function", "Create a sinus cardinalis function in the form $f(x) = a·sin(fx-o)/x+c$.", "Maths", "Function", 2, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.

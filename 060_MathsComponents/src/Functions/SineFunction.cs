@@ -20,7 +20,7 @@ public sealed class SineFunction : Component
   /// <summary>
   /// Default constructor for a sine function component.
   /// </summary>
-  public SineFunction() : base(new Nomen("Sine Function", "Create a sine function in the form $f(x) = a·sin(fx-o)+(sx+c)$.", "Maths", "Function", 2, Rank.Markets)) { }
+  public SineFunction() : base(new Nomen("Sine Function", "Create a sine function in the form $f(x) = a·sin(fx-o)+(sx+c)$.", "Maths", "Function", 2, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.

@@ -21,7 +21,7 @@ public sealed class SmoothStepFunction : Component
   /// <summary>
   /// Default constructor for a smoothstep component.
   /// </summary>
-  public SmoothStepFunction() : base(new Nomen("Smoothstep Function", "Create the three types of smoothstep function out of given limits.", "Maths", "Function", 1, Rank.Markets)) { }
+  public SmoothStepFunction() : base(new Nomen("Smoothstep Function", "Create the three types of smoothstep function out of given limits.", "Maths", "Function", 1, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.

@@ -20,7 +20,7 @@ public sealed class TransitionFunction : Component
   /// <summary>
   /// Default constructor for a transition component.
   /// </summary>
-  public TransitionFunction() : base(new Nomen("Transition Function", "Transition between two functions.", "Maths", "Function", 5, Rank.Markets)) { }
+  public TransitionFunction() : base(new Nomen("Transition Function", "Transition between two functions.", "Maths", "Function", 5, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.
@@ -36,7 +36,7 @@ public sealed class TransitionFunction : Component
     // The blend parameter is itself a function; the constant 0.5 is set as its default value.
     inputs.AddFunction("Transition Function", "Ft", "Transition parameter which controls the blending.").Set(0.5);
   }
-  protected override void AddOutputs(OutputAdder outputs) => outputs.AddFunction("Result", "Fn", "Transition function.", Access.Single);
+  protected override void AddOutputs(OutputAdder outputs) => outputs.AddFunction("Result", "Fn", "Transition function.", Access.Item);
 
   protected override IIcon IconInternal => AbstractIcon.FromResource(typeof(Grasshopper2.Types.Functions.Standard.TransitionFunction));
 

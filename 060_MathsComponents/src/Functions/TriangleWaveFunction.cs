@@ -22,7 +22,7 @@ public sealed class TriangleWaveFunction : Component
   /// <summary>
   /// Default constructor for wave function component.
   /// </summary>
-  public TriangleWaveFunction() : base(new Nomen("Triangle Function", "Create a triangle wave function.", "Maths", "Function", 2, Rank.Markets)) { }
+  public TriangleWaveFunction() : base(new Nomen("Triangle Function", "Create a triangle wave function.", "Maths", "Function", 2, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.

@@ -27,7 +27,7 @@ namespace MathsComponents.Intervals
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddInterval("Intervals", "In", "Numeric intervals to search.", Access.List)
+      inputs.AddInterval("Intervals", "In", "Numeric intervals to search.", Access.Twig)
         .Set(new Interval(-1, 0), new Interval(0, 1), new Interval(1, 2));
       inputs.AddNumber("Number", "Nm", "Number to search with.")
         .Set(0.5);

@@ -16,7 +16,7 @@ namespace MathsComponents.Intervals
   {
     public IntervalFromLimits() : base(new Nomen("Interval From Limits",
       "Create an interval from limit values.",
-      "Vector", "Interval", 0, Rank.Interdisciplinary))
+      "Vector", "Interval", 0, Rank.Obscure))
     { }
 
     public IntervalFromLimits(IReader reader) : base(reader)

@@ -27,13 +27,13 @@ namespace MathsComponents.Intervals
     protected override void AddInputs(InputAdder inputs)
     {
       // The default 0, 1, 2, 5 gives [0,1], [1,2], [2,5].
-      inputs.AddNumber("Numbers", "Nm", "Numbers at interval transitions.", Access.List)
+      inputs.AddNumber("Numbers", "Nm", "Numbers at interval transitions.", Access.Twig)
         .Set(0, 1, 2, 5);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddInterval("Intervals", "In", "Interval sequence.", Access.List);
+      outputs.AddInterval("Intervals", "In", "Interval sequence.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -16,7 +16,7 @@ namespace MathsComponents.Intervals
   {
     public LimitNumber() : base(new Nomen("Limit Number",
       "Limit a number to the interior of an interval.",
-      "Vector", "Interval", 5, Rank.Elementary))
+      "Vector", "Interval", 5, Rank.Normal))
     { }
 
     public LimitNumber(IReader reader) : base(reader)

@@ -19,7 +19,7 @@ namespace MathsComponents.Intervals
   {
     public NumericBounds() : base(new Nomen("Numeric Bounds",
       "Find the bounds for a collection of numbers.",
-      "Vector", "Interval", 0, Rank.Elementary))
+      "Vector", "Interval", 0, Rank.Normal))
     { }
 
     public NumericBounds(IReader reader) : base(reader)
@@ -28,8 +28,8 @@ namespace MathsComponents.Intervals
     protected override void AddInputs(InputAdder inputs)
     {
       // Mixed access lets Process branch on how the data actually arrived.
-      inputs.AddNumber("Numbers", "Nm", "Collection of numbers.", Access.List)
-        .AccessVariability = AccessVariability.Mixed;
+      inputs.AddNumber("Numbers", "Nm", "Collection of numbers.", Access.Twig)
+        .AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -48,7 +48,7 @@ namespace MathsComponents.Intervals
               access.SetItem(0, new Interval(number, number));
             break;
           }
-        case Access.List:
+        case Access.Twig:
           {
             if (access.GetTwig(0, out Twig<double> numbers))
             {

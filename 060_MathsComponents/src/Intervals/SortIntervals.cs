@@ -40,7 +40,7 @@ public sealed class SortIntervals : Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddInterval("Intervals", "In", "Intervals to sort.", Access.List)
+        inputs.AddInterval("Intervals", "In", "Intervals to sort.", Access.Twig)
             .Set(new Interval(0.0, 1.0), new Interval(0.5, 2.0), new Interval(0.8, 0.9));
 
         inputs.AddEnum<IntervalSortingRule>("Sorting Rule", "Ru", "Sorting rule to apply.", IntervalSortingRule.FirstEndThenLength);
@@ -48,8 +48,8 @@ public sealed class SortIntervals : Component
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddInterval("Sorted Intervals", "In", "List of sorted intervals.", Access.List);
-        outputs.AddInteger("Index Map", "Im", "Index map representing the sort order.", Access.List);
+        outputs.AddInterval("Sorted Intervals", "In", "List of sorted intervals.", Access.Twig);
+        outputs.AddInteger("Index Map", "Im", "Index map representing the sort order.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

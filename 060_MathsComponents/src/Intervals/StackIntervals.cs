@@ -37,16 +37,16 @@ public sealed class StackIntervals: Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddInterval("Intervals", "In", "Intervals to stack.", Access.List)
+        inputs.AddInterval("Intervals", "In", "Intervals to stack.", Access.Twig)
             .Set(new Interval(0.0, 1.0), new Interval(0.5, 1.5), new Interval(8.25, 8.75));
 
-        inputs.AddNumber("Stack Start", "Ss", "Optional start of first interval in the stack.", Access.Item, Requirement.Optional);
+        inputs.AddNumber("Stack Start", "Ss", "Optional start of first interval in the stack.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddInterval("Stacked Intervals", "St", "List of consecutive intervals.", Access.List);
-        outputs.AddNumber("Element Offsets", "Eo", "Offset applied to each interval in the stack.", Access.List);
+        outputs.AddInterval("Stacked Intervals", "St", "List of consecutive intervals.", Access.Twig);
+        outputs.AddNumber("Element Offsets", "Eo", "Offset applied to each interval in the stack.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

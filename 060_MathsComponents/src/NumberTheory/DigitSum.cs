@@ -15,14 +15,14 @@ namespace MathsComponents.NumberTheory
   public sealed class DigitSum : Component
   {
     public DigitSum()
-      : base(new Grasshopper2.UI.Nomen("Digit Sum", "Compute the digit sum of an integer.", "Maths", "Special", 2, Grasshopper2.UI.Rank.Eighth, "ccc"))
+      : base(new Grasshopper2.UI.Nomen("Digit Sum", "Compute the digit sum of an integer.", "Maths", "Special", 2, Grasshopper2.UI.Rank.Obscure, "ccc"))
     { }
     public DigitSum(IReader reader) : base(reader) { }
 
     #region Inputs and Outputs
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddNumeric("Integer", "In", "Integer for digit summation.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.Null)
+      inputs.AddNumeric("Integer", "In", "Integer for digit summation.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeNull)
             .Set(12345).ExoticFilter = NumericFilter.Complex;
     }
     protected override void AddOutputs(OutputAdder outputs)
@@ -44,12 +44,12 @@ namespace MathsComponents.NumberTheory
 
       switch(type)
       {
-        case NumberLikeType.Int:
-        case NumberLikeType.BigInt:
-          number = type == NumberLikeType.Int ? @int : bi;
+        case NumberLikeType.Integer:
+        case NumberLikeType.IntegerX:
+          number = type == NumberLikeType.Integer ? @int : bi;
           break;
 
-        case NumberLikeType.Double:
+        case NumberLikeType.Decimal:
           // Whole doubles within 64-bit range convert exactly, so 1e15 gives digit sum 1.
           if (dbl.IsInteger64()) number = (BigInteger)dbl;
           else

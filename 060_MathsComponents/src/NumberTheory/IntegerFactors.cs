@@ -5,20 +5,15 @@ using GrasshopperIO;
 using Eto.Forms;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Attributes.Flair;
-using Grasshopper2.Doc.Drawing;
 using Eto.Drawing;
-using Grasshopper2.Doc.Drawing.Menus;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.RH;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.UI;
 using Rectangle = Rhino.Geometry.Rectangle3d;
 using Line = Rhino.Geometry.Line;
 using GeometryBase = Rhino.Geometry.GeometryBase;
-using Grasshopper2.UI.Theatre;
 using System.Drawing;
 using System.Diagnostics;
 using System.Drawing.Imaging;
@@ -36,7 +31,7 @@ namespace MathsComponents.NumberTheory
     [Author("ObleDor")]
     public sealed class IntegerFactors : Component
     {
-        public IntegerFactors() : base(new Nomen("Integer Factors", "Factorise an integer.", "Maths", "Special", 2, Rank.Exposure, "ccb"))
+        public IntegerFactors() : base(new Nomen("Integer Factors", "Factorise an integer.", "Maths", "Special", 2, Rank.Normal, "ccb"))
         { }
         public IntegerFactors(GrasshopperIO.IReader reader) : base(reader)
         { }
@@ -49,8 +44,8 @@ namespace MathsComponents.NumberTheory
         protected override void AddOutputs(OutputAdder outputs)
         {
             outputs.AddInteger("Count", "C", "Number of factor pairs. Prime numbers have no factors.");
-            outputs.AddInteger("A Factors", "A", "First operand in factor pairs. This operand inherits its sign from the input value.", Access.List);
-            outputs.AddInteger("B Factors", "B", "Second operand in factor pairs. This operand is always positive.", Access.List);
+            outputs.AddInteger("A Factors", "A", "First operand in factor pairs. This operand inherits its sign from the input value.", Access.Twig);
+            outputs.AddInteger("B Factors", "B", "Second operand in factor pairs. This operand is always positive.", Access.Twig);
         }
 
         protected override void Process(IDataAccess access)

@@ -3,20 +3,15 @@ using GrasshopperIO;
 using Eto.Forms;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Attributes.Flair;
-using Grasshopper2.Doc.Drawing;
 using Eto.Drawing;
-using Grasshopper2.Doc.Drawing.Menus;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.RH;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.UI;
 using Rectangle = Rhino.Geometry.Rectangle3d;
 using Line = Rhino.Geometry.Line;
 using GeometryBase = Rhino.Geometry.GeometryBase;
-using Grasshopper2.UI.Theatre;
 using System.Drawing;
 using System.Diagnostics;
 using System.Drawing.Imaging;
@@ -33,7 +28,7 @@ namespace MathsComponents.NumberTheory
     [Author("ObleDor")]
     public sealed class LeastCommonMultiple : Component
     {
-        public LeastCommonMultiple() : base(new Nomen("Least Common Multiple", "Compute the least common multiple of two numbers.", "Maths", "Special", 2, Rank.Exposure, "bbb"))
+        public LeastCommonMultiple() : base(new Nomen("Least Common Multiple", "Compute the least common multiple of two numbers.", "Maths", "Special", 2, Rank.Normal, "bbb"))
         { }
         public LeastCommonMultiple(GrasshopperIO.IReader reader) : base(reader)
         { }
@@ -70,39 +65,39 @@ namespace MathsComponents.NumberTheory
             Complex complex = default;
 
             var aLike = Grasshopper2.Parameters.Standard.NumberLikeData.CastOrConvert(
-              a, ref aInt, ref aDouble, ref angle, ref complex, ref aBig);
+              a, out aInt, out aDouble, out angle, out complex, out aBig);
 
             var bLike = Grasshopper2.Parameters.Standard.NumberLikeData.CastOrConvert(
-              b, ref bInt, ref bDouble, ref angle, ref complex, ref bBig);
+              b, out bInt, out bDouble, out angle, out complex, out bBig);
 
             switch (aLike)
             {
                 case Grasshopper2.Parameters.Standard.NumberLikeType.Integer:
                     aBig = aInt;
-                    goto case Grasshopper2.Parameters.Standard.NumberLikeType.BigInteger;
+                    goto case Grasshopper2.Parameters.Standard.NumberLikeType.IntegerX;
                 case Grasshopper2.Parameters.Standard.NumberLikeType.Decimal:
                     // Fractional values truncate toward zero. A NaN or infinite double throws
                     // OverflowException.
                     aBig = (BigInteger)aDouble;
-                    goto case Grasshopper2.Parameters.Standard.NumberLikeType.BigInteger;
-                case Grasshopper2.Parameters.Standard.NumberLikeType.Fail:
+                    goto case Grasshopper2.Parameters.Standard.NumberLikeType.IntegerX;
+                case Grasshopper2.Parameters.Standard.NumberLikeType.None:
                     return;
                 default:
                     throw new ArgumentOutOfRangeException();
-                case Grasshopper2.Parameters.Standard.NumberLikeType.BigInteger:
+                case Grasshopper2.Parameters.Standard.NumberLikeType.IntegerX:
                     switch (bLike)
                     {
                         case Grasshopper2.Parameters.Standard.NumberLikeType.Integer:
                             bBig = bInt;
-                            goto case Grasshopper2.Parameters.Standard.NumberLikeType.BigInteger;
+                            goto case Grasshopper2.Parameters.Standard.NumberLikeType.IntegerX;
                         case Grasshopper2.Parameters.Standard.NumberLikeType.Decimal:
                             bBig = (BigInteger)bDouble;
-                            goto case Grasshopper2.Parameters.Standard.NumberLikeType.BigInteger;
-                        case Grasshopper2.Parameters.Standard.NumberLikeType.Fail:
+                            goto case Grasshopper2.Parameters.Standard.NumberLikeType.IntegerX;
+                        case Grasshopper2.Parameters.Standard.NumberLikeType.None:
                             return;
                         default:
                             throw new ArgumentOutOfRangeException();
-                        case Grasshopper2.Parameters.Standard.NumberLikeType.BigInteger:
+                        case Grasshopper2.Parameters.Standard.NumberLikeType.IntegerX:
 
                             // The zero case returns early, so the division below never divides by
                             // a zero GCD.

@@ -2,20 +2,15 @@ using GrasshopperIO;
 using Eto.Forms;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Attributes.Flair;
-using Grasshopper2.Doc.Drawing;
 using Eto.Drawing;
-using Grasshopper2.Doc.Drawing.Menus;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.RH;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.UI;
 using Rectangle = Rhino.Geometry.Rectangle3d;
 using Line = Rhino.Geometry.Line;
 using GeometryBase = Rhino.Geometry.GeometryBase;
-using Grasshopper2.UI.Theatre;
 using System.Drawing;
 using System.Diagnostics;
 using System.Drawing.Imaging;
@@ -31,14 +26,14 @@ namespace MathsComponents.NumberTheory
     [Author("ObleDor")]
     public sealed class NthPrime : Component
     {
-        public NthPrime() : base(new Nomen("Nth Prime", "Compute the Nth prime number.", "Maths", "Special", 2, Rank.Exposure))
+        public NthPrime() : base(new Nomen("Nth Prime", "Compute the Nth prime number.", "Maths", "Special", 2, Rank.Normal))
         { }
         public NthPrime(GrasshopperIO.IReader reader) : base(reader)
         { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddInteger("Prime index", "N", "Prime number index (2 is the first prime, 3 the second, 5 the third, …).", new(1, 1, 1000));
+            inputs.AddInteger("Prime index", "N", "Prime number index (2 is the first prime, 3 the second, 5 the third, …).", new UiInteger(1, 1, 1000));
         }
         protected override void AddOutputs(OutputAdder outputs)
         {

@@ -5,39 +5,24 @@ using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Serialization.Reading.Exceptions;
 using MathsComponents.NumberTheory;
-using Grasshopper2.Parameters.Access;
-using Grasshopper2.Doc.Attributes.Flair;
-using Grasshopper2.Doc.Drawing;
 using Eto.Drawing;
-using Grasshopper2.Doc.Drawing.Menus;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.RH;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.UI;
 using Rectangle = Rhino.Geometry.Rectangle3d;
 using Line = Rhino.Geometry.Line;
 using GeometryBase = Rhino.Geometry.GeometryBase;
-using Grasshopper2.UI.Theatre;
 using System.Drawing;
 using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.Numerics;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.Data.Meta;
-using Grasshopper2.UI.Zui.Nodes;
-using Grasshopper2.Parameters.Standard.Query;
-using Grasshopper2.Graphing._Old.Graphing;
 using System.Runtime.Intrinsics.X86;
 using Grasshopper2.Types.Numeric;
-using Grasshopper2.Number;
-using Grasshopper2.Doc.Serialization.Writing;
-using Grasshopper2.Doc.Menus;
-using GrasshopperIO.Serialization.Writing;
-using Grasshopper2.Graphics;
 using static System.Math;
 using Grasshopper2.Types.Colour;
 using Rhino.Runtime;
@@ -52,14 +37,14 @@ namespace MathsComponents.NumberTheory
     [Author("ObleDor")]
     public sealed class FigurateNumbers : Component
     {
-        public FigurateNumbers() : base(new Nomen("Figurate Numbers", "Create the most common figurate numbers.", "Maths", "Special", 2, Rank.Exposure, "cca"))
+        public FigurateNumbers() : base(new Nomen("Figurate Numbers", "Create the most common figurate numbers.", "Maths", "Special", 2, Rank.Normal, "cca"))
         { }
         public FigurateNumbers(IReader reader) : base(reader)
         { }
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddInteger("Index", "N", "Figurate number index.", new(1, 1, 1000));
+            inputs.AddInteger("Index", "N", "Figurate number index.", new UiInteger(1, 1, 1000));
         }
         protected override void AddOutputs(OutputAdder outputs)
         {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using GrasshopperIO;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Parameters.Standard.Query;
-using Grasshopper2.Graphing._Old.Graphing;
 using Rhino;
 using System.Numerics;
 
@@ -18,7 +16,7 @@ namespace MathsComponents.NumberTheory
     [Author("ObleDor")]
     public sealed class OEISLookup : Component
     {
-        public OEISLookup() : base(new Nomen("OEIS Lookup", "Retrieve an integer sequence from the Online Encyclopedia of Integer Sequences.", "Maths", "Seq", 2, Rank.Exposure))
+        public OEISLookup() : base(new Nomen("OEIS Lookup", "Retrieve an integer sequence from the Online Encyclopedia of Integer Sequences.", "Maths", "Seq", 2, Rank.Normal))
         { }
         public OEISLookup(IReader reader) : base(reader)
         { }
@@ -99,7 +97,7 @@ namespace MathsComponents.NumberTheory
                 "Name", "Nm", "Name and short description of the sequence.");
 
             var output1 = outputs.AddNumeric(
-                "Sequence", "Sq", "First elements in the sequence.", Access.List);
+                "Sequence", "Sq", "First elements in the sequence.", Access.Twig);
             output1.ExoticFilter = Grasshopper2.Parameters.Standard.NumericFilter.BigInteger;
         }
         protected override void Process(IDataAccess access)

@@ -4,13 +4,11 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.IO.Toolboxes;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
-using Grasshopper2.Types.Relay;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Rhino.Geometry;
@@ -29,7 +27,7 @@ public sealed class Absolute : Component
         , "Maths"
         , "Operator"
         , 50
-        , Rank.SquareRoot
+        , Rank.Normal
       )
     ) { }
 
@@ -39,12 +37,12 @@ public sealed class Absolute : Component
   protected override void AddInputs(InputAdder inputs) 
   {
     // Defaults to -1 so a freshly placed component shows a non-trivial result of 1.
-    inputs.AddGeneric("Value", "Vl", "Value to operate on.", Access.List).Set(-1);
+    inputs.AddGeneric("Value", "Vl", "Value to operate on.", Access.Twig).Set(-1);
   }
 
   protected override void AddOutputs(OutputAdder outputs) 
   {
-    outputs.AddGeneric("Result", "Ab", "Absolute of value.", Access.List);
+    outputs.AddGeneric("Result", "Ab", "Absolute of value.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access) 

@@ -5,13 +5,11 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.IO.Toolboxes;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
-using Grasshopper2.Types.Relay;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Rhino.Geometry;
@@ -30,7 +28,7 @@ public sealed class Abzolute : Component
         , "Maths"
         , "Operator"
         , 50
-        , Rank.SquareRoot
+        , Rank.Normal
       )
     ) { }
 

@@ -4,9 +4,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Extensions;
-using Grasshopper2.GUI.Menuing;
 using Grasshopper2.Imaging;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -27,7 +25,7 @@ public sealed class Addition : Component
         , "Maths"
         , "Operator"
         , 1
-        , Rank.Add
+        , Rank.Normal
         , "op0"
       )
     ) { }
@@ -37,13 +35,13 @@ public sealed class Addition : Component
 
   protected override void AddInputs(InputAdder inputs) 
   {
-    inputs.AddGeneric("", "", "", Access.List, Requirement.Multiple);
-    inputs.AddGeneric("", "", "", Access.List, Requirement.Multiple);
+    inputs.AddGeneric("", "", "", Access.Twig, Requirement.MayBeMissing);
+    inputs.AddGeneric("", "", "", Access.Twig, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs) 
   {
-    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.List);
+    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.Twig);
   }
 
   protected override IIcon IconInternal => AbstractIcon.FromResource("Addition", typeof(Maths));
@@ -59,7 +57,7 @@ public sealed class Addition : Component
   public override bool CanRemoveParameter(Side side, int index) => side == Side.Input && Parameters.InputCount > 1;
 
   public override void DoCreateParameter(Side side, int index, ActionList undo)
-    => Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.List) { Requirement = Requirement.Multiple }, undo);
+    => Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Twig) { Requirement = Requirement.MayBeMissing }, undo);
 
   /// <summary>
   /// Forces every input to list access with multiple requirement, then renames them A, B, C… in
@@ -69,11 +67,11 @@ public sealed class Addition : Component
   {
     foreach (var param in Parameters.Inputs)
     {
-      if (param.Access != Access.List)
+      if (param.Access != Access.Twig)
       {
-        (param as AbstractParameter)?.OverrideAccess(Access.List);
+        (param as AbstractParameter)?.OverrideAccess(Access.Twig);
       }
-      param.Requirement = Requirement.Multiple;
+      param.Requirement = Requirement.MayBeMissing;
       // Fallback names are cleared first so the unique-name generation does not count the old
       // letters and skip ahead.
       param.FallbackName = null;
@@ -108,7 +106,7 @@ public sealed class Addition : Component
         for (int i = 1; i < inTrees.Count; i++)
         {
           // Sums pairwise from left to right; with inputs A, B, C the result is (A + B) + C.
-          total = Arithmetic.ApplyBulk(Arithmetic.Operation.Addition, total, inTrees[i], access.Solution.Token);
+          total = Arithmetic.ApplyBulk(Arithmetic.Operation.Add, total, inTrees[i], access.Solution.Token);
         }
         access.SetTree(0, total);
         return;

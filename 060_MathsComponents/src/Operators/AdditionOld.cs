@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
@@ -22,7 +21,7 @@ public sealed class AdditionOld : Component
           , "Maths"
           , "Operator"
           , 1
-          , Rank.Add
+          , Rank.Normal
           , "op0"
         )
       ) { }
@@ -32,13 +31,13 @@ public sealed class AdditionOld : Component
 
   protected override void AddInputs(InputAdder inputs) 
   {
-    inputs.AddGeneric("Value A", "A", "First value for addition.", Access.List, Requirement.Multiple);
-    inputs.AddGeneric("Value B", "B", "Second value for addition.", Access.List, Requirement.Multiple);
+    inputs.AddGeneric("Value A", "A", "First value for addition.", Access.Twig, Requirement.MayBeMissing);
+    inputs.AddGeneric("Value B", "B", "Second value for addition.", Access.Twig, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs) 
   {
-    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.List);
+    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.Twig);
   }
 
   protected override IIcon IconInternal => AbstractIcon.FromResource("Addition", typeof(Maths));
@@ -50,7 +49,7 @@ public sealed class AdditionOld : Component
     access.GetITree(1, out var b);
     // Exactly two inputs; unlike the newer component there is no pass-through for a single input
     // and no error check on the result.
-    var result = Arithmetic.ApplyBulk(Arithmetic.Operation.Addition, a, b, access.Solution.Token);
+    var result = Arithmetic.ApplyBulk(Arithmetic.Operation.Add, a, b, access.Solution.Token);
     access.SetTree(0, result);
   }
 }

@@ -1,7 +1,6 @@
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Imaging;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -22,7 +21,7 @@ public sealed class Ceiling : Component
         , "Maths"
         , "Operator"
         , 50
-        , Rank.SquareRoot
+        , Rank.Normal
       )
     ) { }
 
@@ -55,7 +54,7 @@ public sealed class Ceiling : Component
     {
       access.SetItem(0, z);
       // Remainder = {ceiling} - {value}
-      var o = Arithmetic.Apply(Arithmetic.Operation.Subtraction, z, x);
+      var o = Arithmetic.Apply(Arithmetic.Operation.Sub, z, x);
       access.SetItem(1, o);
     }
   }

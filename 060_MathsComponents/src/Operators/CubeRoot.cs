@@ -20,7 +20,7 @@ public sealed class CubeRoot : Component
           , "Maths"
           , "Operator"
           , 30
-          , Rank.SquareRoot
+          , Rank.Normal
           , "RootB"
         )
       ) { }

@@ -8,12 +8,10 @@ using Grasshopper2.Components.Standard;
 using Grasshopper2.Data;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Functions;
-using Grasshopper2.Types.IO;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
@@ -29,7 +27,7 @@ namespace MathsComponents.Operators
   public sealed class Differences : Component
   {
     public Differences()
-     : base(new Nomen("Differences", "Compute the differences between consecutive items in a list.", "Maths", "Operator", 10, Rank.SubPrimaryB))
+     : base(new Nomen("Differences", "Compute the differences between consecutive items in a list.", "Maths", "Operator", 10, Rank.Important))
     {
     }
 
@@ -40,13 +38,13 @@ namespace MathsComponents.Operators
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddGeneric("Values", "Vl", "Values to compare.", Access.List);
+      inputs.AddGeneric("Values", "Vl", "Values to compare.", Access.Twig);
       inputs.AddEnum<DifferenceNullsMethod>("Null Method", "Mt", "Method for handling null values.", DifferenceNullsMethod.SkipOver);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddGeneric("Differences", "Df", "Differences between items.", Access.List);
+      outputs.AddGeneric("Differences", "Df", "Differences between items.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

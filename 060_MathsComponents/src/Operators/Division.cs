@@ -14,7 +14,7 @@ namespace MathsComponents.Operators
   public sealed class Division : Component
   {
     public Division()
-     : base(new Nomen("Division", "Divide one value by another.", "Maths", "Operator", 1, Rank.MathsOperator, "op1"))
+     : base(new Nomen("Division", "Divide one value by another.", "Maths", "Operator", 1, Rank.Normal, "op1"))
     {
     }
 
@@ -27,8 +27,8 @@ namespace MathsComponents.Operators
     {
       // Both inputs are whole trees so that matching and broadcasting between them is left to
       // Arithmetic.ApplyBulk.
-      inputs.AddGeneric("Value A", "A", "Value to divide.", Access.Tree, Requirement.MustHaveData);
-      inputs.AddGeneric("Value B", "B", "Value to divide by.", Access.Tree, Requirement.MustHaveData);
+      inputs.AddGeneric("Value A", "A", "Value to divide.", Access.Tree, Requirement.MustExist);
+      inputs.AddGeneric("Value B", "B", "Value to divide by.", Access.Tree, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -15,7 +15,7 @@ namespace MathsComponents.Operators
   public sealed class Equality : Component
   {
     public Equality()
-     : base(new Nomen("Equality", "Test two values for exact equality.", "Maths", "Operator", 60, Rank.MathsComparison, "eq0"))
+     : base(new Nomen("Equality", "Test two values for exact equality.", "Maths", "Operator", 60, Rank.Normal, "eq0"))
     {
     }
 

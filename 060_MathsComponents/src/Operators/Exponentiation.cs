@@ -27,8 +27,8 @@ namespace MathsComponents.Operators
     {
       // Any base and exponent types are accepted; whether a pair is supported is decided per item
       // inside ApplyBulk.
-      inputs.AddGeneric("Base", "B", "Base value to raise.", Access.Tree, Requirement.MustHaveData);
-      inputs.AddGeneric("Exponent", "E", "Exponent to apply.", Access.Tree, Requirement.MustHaveData);
+      inputs.AddGeneric("Base", "B", "Base value to raise.", Access.Tree, Requirement.MustExist);
+      inputs.AddGeneric("Exponent", "E", "Exponent to apply.", Access.Tree, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

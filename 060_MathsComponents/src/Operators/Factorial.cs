@@ -31,7 +31,7 @@ namespace MathsComponents.Operators
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddNumeric("Factorial", "Fc", "Integer factorial N!/D!").ExoticFilter = NumericFilter.Integer;
+      outputs.AddNumeric("Factorial", "Fc", "Integer factorial N!/D!").ExoticFilter = NumericFilter.BigInteger;
     }
 
     protected override void Process(IDataAccess access)

@@ -14,7 +14,7 @@ namespace MathsComponents.Operators
   public sealed class Floor : Component
   {
     public Floor()
-     : base(new Nomen("Floor Value", "Round a value to the nearest smaller or equal integral value.", "Maths", "Operator", 50, Rank.MathsBasic))
+     : base(new Nomen("Floor Value", "Round a value to the nearest smaller or equal integral value.", "Maths", "Operator", 50, Rank.Normal))
     {
     }
 

@@ -4,12 +4,9 @@ using Grasshopper2.Data;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
-using Grasshopper2.Types.Exotic;
-using Grasshopper2.Types.Geometry;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
@@ -27,7 +24,7 @@ namespace MathsComponents.Operators
     [Author("ObleDor")]
     public sealed class GreaterThan : Component
     {
-        public GreaterThan() : base(new Nomen("Greater Than", "Compare the magnitude of two values.", "Maths", "Operator", 60, Rank.Entity, "comp1"))
+        public GreaterThan() : base(new Nomen("Greater Than", "Compare the magnitude of two values.", "Maths", "Operator", 60, Rank.Normal, "comp1"))
         { }
 
         public GreaterThan(IReader reader) : base(reader) { }
@@ -144,9 +141,9 @@ namespace MathsComponents.Operators
             {
                 switch (a.Kind)
                 {
-                    case AngleKind.Degrees: case AngleKind.Spiriads:
+                    case AngleKind.Degree: case AngleKind.Spread:
                         return (a.Degrees > b.Degrees, a.Degrees == b.Degrees);
-                    case AngleKind.Turns:
+                    case AngleKind.Turn:
                         return (a.Turns > b.Turns, a.Turns == b.Turns);
                 }
             }

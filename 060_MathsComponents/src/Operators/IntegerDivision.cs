@@ -19,7 +19,7 @@ namespace MathsComponents.Operators
     [Author("ObleDor")]
     public sealed class IntegerDivision : Component
     {
-        public IntegerDivision() : base(new Nomen("Integer Division", "Divide two integers using integer arithmetic.", "Maths", "Operator", 1, Rank.Entity, "op9"))
+        public IntegerDivision() : base(new Nomen("Integer Division", "Divide two integers using integer arithmetic.", "Maths", "Operator", 1, Rank.Normal, "op9"))
         { }
 
         public IntegerDivision(IReader reader) : base(reader) { }
@@ -30,7 +30,7 @@ namespace MathsComponents.Operators
             var b = inputs.AddNumeric("Denominator", "B", "Divisor integer.").Set(3);
             // Restricts both inputs to integer-like values, though Process still converts doubles,
             // angles and complex numbers itself.
-            a.ExoticFilter = b.ExoticFilter = NumericFilter.Integers;
+            a.ExoticFilter = b.ExoticFilter = NumericFilter.BigInteger;
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -83,14 +83,14 @@ namespace MathsComponents.Operators
             BigInteger bg = default;
             // Anything not already int, BigInteger or double is coerced to a number-like kind;
             // angles use degrees and complex values only their real part.
-            NumberLikeType type = NumberLikeData.CastOrConvert(value, ref dv, ref dd, ref ag, ref cp, ref bg);
+            NumberLikeType type = NumberLikeData.CastOrConvert(value, out dv, out dd, out ag, out cp, out bg);
             switch (type)
             {
                 case NumberLikeType.Angle: return ToBig(access, ag.Degrees);
                 case NumberLikeType.Complex: return ToBig(access, cp.Real);
-                case NumberLikeType.Double: return ToBig(access, dd);
-                case NumberLikeType.Int: return dv;
-                case NumberLikeType.Number: return bg;
+                case NumberLikeType.Decimal: return ToBig(access, dd);
+                case NumberLikeType.Integer: return dv;
+                case NumberLikeType.Decimal: return bg;
                 default: throw new Exception("Value cannot be converted into an integer.");
             }
         }

@@ -1,3 +1,4 @@
+using System.Threading;
 namespace MathsComponents.Operators;
 
 [Io.Id("00000000-f2ff-4834-bdf6-5afb1b3a2d7b")]
@@ -187,7 +188,7 @@ public sealed class Interpolate : Component
     if (type == typeof(double))
     {
       double d = InterpolateDoubles(indices.Convert(i => (double)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(d, common);
+      pear = Garden.Pear(d, common);
       return true;
     }
 
@@ -195,98 +196,98 @@ public sealed class Interpolate : Component
     {
       // Integers blend to a double and are not rounded.
       double d = InterpolateIntegers(indices.Convert(i => (int)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(d, common);
+      pear = Garden.Pear(d, common);
       return true;
     }
 
     if (type == typeof(DateTime))
     {
       var date = InterpolateDates(indices.Convert(i => (DateTime)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(date, common);
+      pear = Garden.Pear(date, common);
       return true;
     }
 
     if (type == typeof(TimeSpan))
     {
       var time = InterpolateTimes(indices.Convert(i => (TimeSpan)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(time, common);
+      pear = Garden.Pear(time, common);
       return true;
     }
 
     if (type == typeof(Interval))
     {
       var i = InterpolateIntervals(indices.Convert(i => (Interval)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(i, common);
+      pear = Garden.Pear(i, common);
       return true;
     }
 
     if (type == typeof(Plane))
     {
       var p = InterpolatePlanes(indices.Convert(i => (Plane)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(p, common);
+      pear = Garden.Pear(p, common);
       return true;
     }
 
     if (type == typeof(Line))
     {
       var l = InterpolateLines(indices.Convert(i => (Line)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(l, common);
+      pear = Garden.Pear(l, common);
       return true;
     }
 
     if (type == typeof(Triangle))
     {
       var t = InterpolateTriangles(indices.Convert(i => (Triangle)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(t, common);
+      pear = Garden.Pear(t, common);
       return true;
     }
 
     if (type == typeof(Rectangle3d))
     {
       var r = InterpolateRectangles(indices.Convert(i => (Rectangle3d)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(r, common);
+      pear = Garden.Pear(r, common);
       return true;
     }
 
     if (type == typeof(Polyline))
     {
       var p = InterpolatePolylines(indices.Convert(i => (Polyline)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(p, common);
+      pear = Garden.Pear(p, common);
       return true;
     }
 
     if (type == typeof(Circle))
     {
       var c = InterpolateCircles(indices.Convert(i => (Circle)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(c, common);
+      pear = Garden.Pear(c, common);
       return true;
     }
 
     if (type == typeof(Arc))
     {
       var a = InterpolateArcs(indices.Convert(i => (Arc)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(a, common);
+      pear = Garden.Pear(a, common);
       return true;
     }
 
     if (typeof(Curve).IsAssignableFrom(type))
     {
       var c = InterpolateCurves(indices.Convert(i => (Curve)twig.ItemAt(i)), weights, token);
-      pear = Data.Garden.Pear(c, common);
+      pear = Garden.Pear(c, common);
       return true;
     }
 
     if (type == typeof(Box))
     {
       var b = InterpolateBoxes(indices.Convert(i => (Box)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(b, common);
+      pear = Garden.Pear(b, common);
       return true;
     }
 
     if (type == typeof(Tube))
     {
       var t = InterpolateTubes(indices.Convert(i => (Tube)twig.ItemAt(i)), weights);
-      pear = Data.Garden.Pear(t, common);
+      pear = Garden.Pear(t, common);
       return true;
     }
 
@@ -299,7 +300,7 @@ public sealed class Interpolate : Component
     if (type == typeof(Mesh))
     {
       var m = InterpolateMesh(indices.Convert(i => (Mesh)twig.ItemAt(i)), weights, token);
-      pear = Data.Garden.Pear(m, common);
+      pear = Garden.Pear(m, common);
       return true;
     }
 
@@ -331,7 +332,7 @@ public sealed class Interpolate : Component
         return false;
     }
 
-    pear = Data.Garden.IPear(obj, common);
+    pear = Garden.IPear(obj, common);
     return true;
   }
 
@@ -339,7 +340,7 @@ public sealed class Interpolate : Component
   {
     try
     {
-      return Arithmetic.Apply(Arithmetic.Operation.Multiplication, item, factor);
+      return Arithmetic.Apply(Arithmetic.Operation.Mul, item, factor);
     }
     catch
     {
@@ -351,7 +352,7 @@ public sealed class Interpolate : Component
   {
     try
     {
-      var rs = Arithmetic.Apply(Arithmetic.Operation.Addition, itemA, itemB);
+      var rs = Arithmetic.Apply(Arithmetic.Operation.Add, itemA, itemB);
       failure = rs is null ? Message.Error("Arithmetic Failure", "Values of these types cannot be added and thus not interpolated.") : null;
       return rs;
     }
@@ -591,7 +592,7 @@ public sealed class Interpolate : Component
   {
     // BigInteger holds the weighted tick sum, so large dates with overshooting spline weights
     // cannot overflow. The result is then clamped to the DateTime range.
-    var ticks = BigInteger.Zero;
+    var ticks = System.Numerics.BigInteger.Zero;
 
     for (int i = 0; i < dates.Length; i++)
       ticks += Arithmetic.MulFloatInteger(weights[i], dates[i].Ticks);
@@ -608,7 +609,7 @@ public sealed class Interpolate : Component
   public static TimeSpan InterpolateTimes(TimeSpan[] times, double[] weights)
   {
     // Ticks are accumulated the same way as for dates and clamped to the TimeSpan range.
-    var ticks = BigInteger.Zero;
+    var ticks = System.Numerics.BigInteger.Zero;
 
     for (int i = 0; i < times.Length; i++)
       ticks += Arithmetic.MulFloatInteger(weights[i], times[i].Ticks);

@@ -10,7 +10,6 @@ using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
 using Grasshopper2.Parameters;
-using Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Assistant;
 using Grasshopper2.Types.Colour;
@@ -42,8 +41,8 @@ namespace MathsComponents.Operators {
 
 
     protected override void AddInputs(InputAdder inputs) {
-      inputs.AddGeneric("Value A", "A", "First value to compare.", Access.ITEM, Requirement.Mandatory);
-      inputs.AddGeneric("Value B", "B", "Second value to compare.", Access.ITEM, Requirement.Mandatory);
+      inputs.AddGeneric("Value A", "A", "First value to compare.", Access.Item, Requirement.MustExist);
+      inputs.AddGeneric("Value B", "B", "Second value to compare.", Access.Item, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs) {
@@ -172,12 +171,12 @@ namespace MathsComponents.Operators {
 
         switch (a.Kind) {
 
-          case Numeri.AngleKind.Turns: return (a.Turns < b.Turns, a.Turns == b.Turns);
+          case Numeri.AngleKind.Turn: return (a.Turns < b.Turns, a.Turns == b.Turns);
 
-          case Numeri.AngleKind.Degrees:
+          case Numeri.AngleKind.Degree:
           // RightAngle is grouped with degrees, so angles of that kind are compared by their
           // degree values.
-          case Numeri.AngleKind.RightAngle: return (a.Degrees < b.Degrees, a.Degrees == b.Degrees);
+          case Numeri.AngleKind.Turn: return (a.Degrees < b.Degrees, a.Degrees == b.Degrees);
         }
       }
 

@@ -7,18 +7,14 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Hierarchy;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Theme;
 
 using Grasshopper2.Documentation;
 
 using Rhino.Geometry;
-using Grasshopper2.Prose;
 
 namespace MathsComponents.Operators {
   [IoId("00000000-357a-4a3d-a149-f70ef8d66749"), Author("ObleDor")]
@@ -39,11 +35,11 @@ namespace MathsComponents.Operators {
 
     
     protected override void AddInputs(InputAdder inputs) {
-      inputs.AddGeneric("Values", "Vl", "Values to add together.", Access.LIST, Requirement.Mandatory);
+      inputs.AddGeneric("Values", "Vl", "Values to add together.", Access.Twig, Requirement.MustExist);
     }
       
     protected override void AddOutputs(OutputAdder outputs) {
-      outputs.AddGeneric("List Sums", "Sp", "A list of intermediate sums and the final, total sum.", Access.LIST);
+      outputs.AddGeneric("List Sums", "Sp", "A list of intermediate sums and the final, total sum.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access) {
@@ -80,7 +76,7 @@ namespace MathsComponents.Operators {
         var next = input.ItemAt ( i );
 
         try {   // Try to add together the items.
-          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.ADD, sum, next );
+          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.Add, sum, next );
           // A null result is treated like an exception, so it reports an error instead of leaving
           // a null running total.
           if (inew is null) throw new System.NullReferenceException ( );

@@ -6,13 +6,10 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Hierarchy;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Theme;
 
 using Grasshopper2.Documentation;
 
@@ -42,10 +39,10 @@ namespace MathsComponents.Operators {
 
 
     protected override void AddInputs(InputAdder inputs) {
-      inputs.AddGeneric("Values", "Vl", "Values to add.", Access.LIST, Requirement.Mandatory);
+      inputs.AddGeneric("Values", "Vl", "Values to add.", Access.Twig, Requirement.MustExist);
       // The Fixed variability keeps the access level at list or tree, which are the only two
       // levels Process can handle.
-      inputs[0].AccessVariability = AccessVariability.Fixed;
+      inputs[0].AccessVariability = AccessVariability.None;
     }
 
     protected override void AddOutputs(OutputAdder outputs) {
@@ -57,8 +54,8 @@ namespace MathsComponents.Operators {
 
       switch (access.AccessIn(0)) {
 
-        case Access.LIST: access.GetITwig(0, out Grasshopper2.Data.ITwig twig); SumTwig(access, twig); break;
-        case Access.TREE: access.GetITree(0, out Grasshopper2.Data.ITree tree); SumTree(access, tree); break;
+        case Access.Twig: access.GetITwig(0, out Grasshopper2.Data.ITwig twig); SumTwig(access, twig); break;
+        case Access.Tree: access.GetITree(0, out Grasshopper2.Data.ITree tree); SumTree(access, tree); break;
 
         default: access.AddError($"The '{access.NameIn(0)}' input has an invalid access level.", $"The input must either have twig or a tree access level."); break;
       }
@@ -131,7 +128,7 @@ namespace MathsComponents.Operators {
             }
 
         try {
-          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.ADD, sum, item );
+          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.Add, sum, item );
           // A failed addition keeps the previous sum, so the failing item is left out and the
           // summation continues.
           sum = inew ?? sum;
@@ -210,7 +207,7 @@ namespace MathsComponents.Operators {
         }
 
         try {
-          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.ADD, sum, item );
+          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.Add, sum, item );
           sum = inew ?? sum;
 
           if (inew is null) access.AddError("Failed arithmetic operation.", $"The '{sum.GetType ( ).Format ( )}+{item.GetType ( ).Format ( )}' operation yielded a null intermediate result and will be omitted from the final result.");

@@ -7,13 +7,10 @@ using GrasshopperIO;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Extensions;
-using Grasshopper2.Graphs;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types;
-using Grasshopper2.Types.Hierarchy;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.UI.Theme;
 
 using Grasshopper2.Documentation;
 
@@ -41,8 +38,8 @@ namespace MathsComponents.Operators {
 
 
     protected override void AddInputs(InputAdder inputs) {
-      inputs.AddGeneric("Values", "Vl", "Values to multiply.", Access.LIST, Requirement.Mandatory);
-      inputs[0].AccessVariability = AccessVariability.Fixed;
+      inputs.AddGeneric("Values", "Vl", "Values to multiply.", Access.Twig, Requirement.MustExist);
+      inputs[0].AccessVariability = AccessVariability.None;
     }
 
     protected override void AddOutputs(OutputAdder outputs) {
@@ -54,8 +51,8 @@ namespace MathsComponents.Operators {
 
       switch (access.AccessIn(0)) {
 
-        case Access.LIST: access.GetITwig(0, out Grasshopper2.Data.ITwig twig); MulTwig(access, twig); break;
-        case Access.TREE: access.GetITree(0, out Grasshopper2.Data.ITree tree); MulTree(access, tree); break;
+        case Access.Twig: access.GetITwig(0, out Grasshopper2.Data.ITwig twig); MulTwig(access, twig); break;
+        case Access.Tree: access.GetITree(0, out Grasshopper2.Data.ITree tree); MulTree(access, tree); break;
 
         default: access.AddError($"The '{access.NameIn(0)}' input has an invalid access level.", $"The input must either have twig or a tree access level."); break;
       }
@@ -134,7 +131,7 @@ namespace MathsComponents.Operators {
         }
 
         try {
-          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.MULTIPLY, product, item );
+          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.Mul, product, item );
           // A failed multiplication keeps the previous product, so the failing factor is skipped.
           product = inew ?? product;
 
@@ -217,7 +214,7 @@ namespace MathsComponents.Operators {
         }
 
         try {
-          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.MULTIPLY, product, item );
+          var inew = Grasshopper2.Arithmetic.Apply ( Grasshopper2.Arithmetic.Operation.Mul, product, item );
           product = inew ?? product;
 
           if (inew is null) access.AddError ( "Failed arithmetic operation.", $"The '{product.GetType().Format()}×{item.GetType().Format()}' operation yielded a null intermediate result and will be omitted from the final result.");

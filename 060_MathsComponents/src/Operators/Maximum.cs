@@ -9,7 +9,7 @@ namespace MathsComponents.Operators;
 [IoId("00000000-0530-4079-a40a-45150236966d"), Author("ObleDor")]
 public sealed class Maximum : Component
 {
-    public Maximum() : base(new Nomen(nameof(Maximum), "Find the maximum of two values.", "Maths", "Operator", 40, Rank.Operation))
+    public Maximum() : base(new Nomen(nameof(Maximum), "Find the maximum of two values.", "Maths", "Operator", 40, Rank.Normal))
     {
     }
 

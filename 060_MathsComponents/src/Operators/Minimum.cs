@@ -9,7 +9,7 @@ namespace MathsComponents.Operators;
 [IoId("00000000-8326-4921-af0d-9ef0d0d062b9"), Author("ObleDor")]
 public sealed class Minimum : Component
 {
-    public Minimum() : base(new Nomen(nameof(Minimum), "Find the minimum of two values.", "Maths", "Operator", 40, Rank.Operation))
+    public Minimum() : base(new Nomen(nameof(Minimum), "Find the minimum of two values.", "Maths", "Operator", 40, Rank.Normal))
     {
     }
 

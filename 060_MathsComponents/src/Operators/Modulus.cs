@@ -13,7 +13,7 @@ namespace MathsComponents.Operators;
 [IoId("00000000-5da1-4a1b-b604-d47d53adc413"), Author("ObleDor")]
 public sealed class Modulus : Component
 {
-    public Modulus() : base(new Nomen(nameof(Modulus), "Compute the remainder left over after dividing one value by another.", "Maths", "Operator", 1, Rank.Operator, "op2"))
+    public Modulus() : base(new Nomen(nameof(Modulus), "Compute the remainder left over after dividing one value by another.", "Maths", "Operator", 1, Rank.Normal, "op2"))
     {
     }
 
@@ -32,13 +32,13 @@ public sealed class Modulus : Component
         // Defaults to floor mode, so 7 mod -3 gives -2; truncate mode would give 1.
         inputs.AddBoolean("Truncate", "T", "Sign convention used when the value and the modulus have opposite signs.", ("Truncate", "The remainder takes the sign of the value, matching the remainder of an integer division."), ("Floor", "The remainder takes the sign of the modulus, so a positive modulus always yields a non-negative remainder.")).Set(false);
 
-        value.ExoticFilter = NumericFilter.Exotic;
-        modulus.ExoticFilter = NumericFilter.Exotic;
+        value.ExoticFilter = NumericFilter.All;
+        modulus.ExoticFilter = NumericFilter.All;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddNumeric("Remainder", "R", "Remainder of the division.").ExoticFilter = NumericFilter.Exotic;
+        outputs.AddNumeric("Remainder", "R", "Remainder of the division.").ExoticFilter = NumericFilter.All;
     }
 
     protected override IIcon IconInternal => AbstractIcon.FromResource(nameof(Modulus), typeof(Maths));
@@ -70,13 +70,13 @@ public sealed class Modulus : Component
             case NumberLikeType.Integer:
                 access.SetItem(0, Mod((int)A, (int)B, truncate));
                 break;
-            case NumberLikeType.BigInteger:
+            case NumberLikeType.IntegerX:
                 access.SetItem(0, Mod((BigInteger)A, (BigInteger)B, truncate).Simplify());
                 break;
             case NumberLikeType.Angle:
                 access.SetItem(0, Mod((Angle)A, (Angle)B, truncate));
                 break;
-            case NumberLikeType.Double:
+            case NumberLikeType.Decimal:
                 access.SetItem(0, Mod((double)A, (double)B, truncate));
                 break;
             case NumberLikeType.Complex:
@@ -152,10 +152,10 @@ public sealed class Modulus : Component
     /// </summary>
     private static Angle Mod(Angle a, Angle b, bool truncate) => a.Kind switch
     {
-        AngleKind.Degrees => Angle.FromDegrees(Mod(a.Degrees, b.Degrees, truncate)),
+        AngleKind.Degree => Angle.FromDegrees(Mod(a.Degrees, b.Degrees, truncate)),
         AngleKind.Seximal => Angle.FromSeximal(Mod(a.Degrees, b.Degrees, truncate)),
-        AngleKind.Radians => Angle.FromRadians(Mod(a.Radians, b.Radians, truncate)),
-        AngleKind.Turns => Angle.FromTurns(Mod(a.Turns, b.Turns, truncate)),
+        AngleKind.Radian => Angle.FromRadians(Mod(a.Radians, b.Radians, truncate)),
+        AngleKind.Turn => Angle.FromTurns(Mod(a.Turns, b.Turns, truncate)),
         _ => Angle.FromDegrees(Mod(a.Degrees, b.Degrees, truncate))
     };
 

@@ -14,7 +14,7 @@ namespace MathsComponents.Operators;
 [IoId("00000000-e4fe-4f60-b2b5-28a52b3047ca"), Author("ObleDor")]
 public sealed class Multiplication : Component
 {
-    public Multiplication() : base(new Nomen(nameof(Multiplication), "Multiply two or more values together.", "Maths", "Operator", 1, Rank.Organic, "op1"))
+    public Multiplication() : base(new Nomen(nameof(Multiplication), "Multiply two or more values together.", "Maths", "Operator", 1, Rank.Normal, "op1"))
     {
     }
 
@@ -25,13 +25,13 @@ public sealed class Multiplication : Component
     protected override void AddInputs(InputAdder inputs)
     {
         // Named sequentially ("value A", "value B", ...) during parameter maintenance.
-        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List, Requirement.Optional);
-        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.List, Requirement.Optional);
+        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig, Requirement.MayBeMissing);
+        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.List);
+        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.Twig);
     }
 
     protected override IIcon IconInternal => AbstractIcon.FromResource(nameof(Multiplication), typeof(Maths));
@@ -56,7 +56,7 @@ public sealed class Multiplication : Component
     {
         // New inputs are created with the same list access and optional status that
         // VariableParameterMaintenance enforces.
-        base.Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.List) { Requirement = Requirement.Optional }, undo);
+        base.Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Twig) { Requirement = Requirement.MayBeMissing }, undo);
     }
 
     // The component will call this function as a regenerator does it's own parameter checks.
@@ -69,15 +69,15 @@ public sealed class Multiplication : Component
         foreach (IParameter input in base.Parameters.Inputs)
         {
             // All inputs must use list access.
-            if (input.Access != Access.List)
+            if (input.Access != Access.Twig)
             {
                 if (input is AbstractParameter ab)
-                    ab.OverrideAccess(Access.List);
+                    ab.OverrideAccess(Access.Twig);
             }
 
             // Regardless of state we should regenerate all requirements on all inputs.
             // In this case we are making all inputs optional.
-            input.Requirement = Requirement.Optional;
+            input.Requirement = Requirement.MayBeMissing;
 
             input.FallbackName = null; // Clear the given fallback name.
         }
@@ -124,7 +124,7 @@ public sealed class Multiplication : Component
         // The product is folded left: ((A*B)*C)... Passing the solution token lets a cancelled
         // solution stop each bulk step.
         for (int i = 1; i < trees.Count; ++i)
-            result = Arithmetic.ApplyBulk(Arithmetic.Operation.Multiplication, result, trees[i], access.Solution.Token);
+            result = Arithmetic.ApplyBulk(Arithmetic.Operation.Mul, result, trees[i], access.Solution.Token);
 
         access.SetTree(0, result);
     }

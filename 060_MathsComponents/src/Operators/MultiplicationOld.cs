@@ -16,7 +16,7 @@ namespace MathsComponents.Operators;
 [IoId("00000000-2183-4076-b7ae-8b24c62d7bf4"), Author("ObleDor"), Obsolete]
 public sealed class MultiplicationOld : Component
 {
-    public MultiplicationOld() : base(new Nomen(nameof(Multiplication), "Multiply two values together.", "Maths", "Operator", 1, Rank.Organic, "op1"))
+    public MultiplicationOld() : base(new Nomen(nameof(Multiplication), "Multiply two values together.", "Maths", "Operator", 1, Rank.Normal, "op1"))
     {
     }
 
@@ -26,13 +26,13 @@ public sealed class MultiplicationOld : Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddGeneric("Value A", "A", "First value for multiplication.", Access.List, Requirement.Optional);
-        inputs.AddGeneric("Value B", "B", "Second value for multiplication.", Access.List, Requirement.Optional);
+        inputs.AddGeneric("Value A", "A", "First value for multiplication.", Access.Twig, Requirement.MayBeMissing);
+        inputs.AddGeneric("Value B", "B", "Second value for multiplication.", Access.Twig, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.List);
+        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.Twig);
     }
 
     protected override IIcon IconInternal => AbstractIcon.FromResource(nameof(Multiplication), typeof(Maths));
@@ -43,7 +43,7 @@ public sealed class MultiplicationOld : Component
         access.GetITree(1, out ITree tree1);
         // Both trees go straight to ApplyBulk, even when one input is empty, unlike the
         // variable-input version.
-        var result = Arithmetic.ApplyBulk(Arithmetic.Operation.Multiplication, tree0, tree1, access.Solution.Token);
+        var result = Arithmetic.ApplyBulk(Arithmetic.Operation.Mul, tree0, tree1, access.Solution.Token);
         access.SetTree(0, result);
     }
 }

@@ -18,7 +18,7 @@ namespace MathsComponents.Operators;
 [IoId("00000000-7c09-46f9-aa88-8c49817f7173"), Author("ObleDor")]
 public sealed class Negative : Component
 {
-    public Negative() : base(new Nomen(nameof(Negative), "Compute the negative of a value.", "Maths", "Operator", 1, Rank.Operator, "op9"))
+    public Negative() : base(new Nomen(nameof(Negative), "Compute the negative of a value.", "Maths", "Operator", 1, Rank.Normal, "op9"))
     {
     }
 

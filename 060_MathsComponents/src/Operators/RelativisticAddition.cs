@@ -11,7 +11,7 @@ namespace MathsComponents.Operators;
 [IoId("00000000-64fb-4679-aa49-0ad8f138ca4e"), Author("ObleDor")]
 public sealed class RelativisticAddition : Component
 {
-    public RelativisticAddition() : base(new Nomen("Relativistic Addition", "Add two or more values together using relativistic limits.", "Maths", "Operator", 1, Rank.Operator, "op9"))
+    public RelativisticAddition() : base(new Nomen("Relativistic Addition", "Add two or more values together using relativistic limits.", "Maths", "Operator", 1, Rank.Normal, "op9"))
     {
     }
 
@@ -25,8 +25,8 @@ public sealed class RelativisticAddition : Component
         inputs.AddNumber("Limit", "↑", "Upper limit of the system, i.e. the 'speed of light'.").Set(1.0);
 
         // 1 & 2 are the input arguments (v, u).
-        inputs.AddNumber(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Optional);
-        inputs.AddNumber(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Optional);
+        inputs.AddNumber(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MayBeMissing);
+        inputs.AddNumber(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -55,7 +55,7 @@ public sealed class RelativisticAddition : Component
     {
         // New value inputs are created with list access, while the initial ones use item access.
         // Process reads them with GetItem either way.
-        base.Parameters.AddInput(new NumberParameter(Nomen.Empty, Access.List) { Requirement = Requirement.Optional }, undo);
+        base.Parameters.AddInput(new NumberParameter(Nomen.Empty, Access.Twig) { Requirement = Requirement.MayBeMissing }, undo);
     }
 
     // The component will call this function as a regenerator does it's own parameter checks.
@@ -70,7 +70,7 @@ public sealed class RelativisticAddition : Component
 
             // Regardless of state we should regenerate all requirements on all value inputs.
             // In this case we are making all value inputs optional.
-            input.Requirement = Requirement.Optional;
+            input.Requirement = Requirement.MayBeMissing;
 
             // Update the names & info.
             var name = base.Parameters.CreateUniqueInputName("{0}", "ABCDEFGHIJKLMNOPQRSTUVWXYZ");

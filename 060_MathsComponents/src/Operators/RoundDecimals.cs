@@ -19,7 +19,7 @@ namespace MathsComponents.Operators
   {
     public RoundDecimals()
       : base(new Nomen("Round Decimals", "Round values to a certain number of decimals.",
-          "Maths", "Operator", 50, Rank.Minor))
+          "Maths", "Operator", 50, Rank.Obscure))
     {
     }
 

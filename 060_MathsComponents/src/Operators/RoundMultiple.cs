@@ -13,7 +13,7 @@ namespace MathsComponents.Operators
   {
     public RoundMultiple()
       : base(new Nomen("Round To Multiple", "Round a value to a multiple of a baseline value. Only integer multiples of the baseline are considered.",
-          "Maths", "Operator", 50, Rank.Minor))
+          "Maths", "Operator", 50, Rank.Obscure))
     {
     }
 

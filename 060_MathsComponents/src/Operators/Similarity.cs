@@ -16,7 +16,7 @@ namespace MathsComponents.Operators
   public sealed class Similarity : Component
   {
     public Similarity()
-     : base(new Nomen("Number Similarity", "Test two numbers for approximate equality.", "Maths", "Operator", 60, Rank.MathsComparison, "eq1"))
+     : base(new Nomen("Number Similarity", "Test two numbers for approximate equality.", "Maths", "Operator", 60, Rank.Normal, "eq1"))
     {
     }
 

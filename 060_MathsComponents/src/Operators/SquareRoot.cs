@@ -13,7 +13,7 @@ namespace MathsComponents.Operators
   {
     public SquareRoot() 
       : base(new Nomen("Square Root", "Compute the square root of an input.",
-          "Maths", "Operator", 30, Rank.Minor, "RootA"))
+          "Maths", "Operator", 30, Rank.Obscure, "RootA"))
     {
     }
 

@@ -4,7 +4,6 @@ using Grasshopper2.Components;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
-using Grasshopper2.Utilities;
 
 namespace MathsComponents.Operators
 {
@@ -14,7 +13,7 @@ namespace MathsComponents.Operators
   {
     public Subtraction()
       : base(new Nomen("Subtraction", "Subtract one value from another.", "Maths",
-      "Operator", 1, Rank.Major + 3, "op0"))
+      "Operator", 1, Rank.Important + 3, "op0"))
     {
     }
 
@@ -24,8 +23,8 @@ namespace MathsComponents.Operators
     {
       // Both inputs take whole trees and are required, so matching of branches and items is left
       // to ApplyBulk, not to per-item iteration.
-      inputs.AddGeneric("Value A", "A", "Value to subtract from.", Access.Tree, Requirement.Here);
-      inputs.AddGeneric("Value B", "B", "Value to subtract.", Access.Tree, Requirement.Here);
+      inputs.AddGeneric("Value A", "A", "Value to subtract from.", Access.Tree, Requirement.MustExist);
+      inputs.AddGeneric("Value B", "B", "Value to subtract.", Access.Tree, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -38,7 +37,7 @@ namespace MathsComponents.Operators
       _ = access.GetITree(0, out var A);
       _ = access.GetITree(1, out var B);
       // The solution token lets a long bulk subtraction stop when the solution is cancelled.
-      var C = Arithmetic.ApplyBulk(Arithmetic.Operation.Subtraction, A, B, access.Solution.Token);
+      var C = Arithmetic.ApplyBulk(Arithmetic.Operation.Sub, A, B, access.Solution.Token);
       access.SetTree(0, C);
     }
   }

@@ -31,7 +31,7 @@ public sealed class DirichletDistribution : Component
   /// </summary>
   public DirichletDistribution()
     : base(new Nomen("Dirichlet Distribution", "Generate a two-dimensional Dirichlet distribution of points within a triangle.", "Maths", "Random", 1,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -57,7 +57,7 @@ public sealed class DirichletDistribution : Component
   /// <inheritdoc />
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.List);
+    outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.Twig);
   }
 
   /// <inheritdoc />
@@ -70,15 +70,15 @@ public sealed class DirichletDistribution : Component
     _ = access.GetItem(4, out double alpha3);
     _ = access.GetItem(5, out RandomEngine re);
 
-    _ = access.RectifyNonNegative(ref n, "n");
+    access.RectifyNonNegative(ref n, "n");
     // Each alpha is forced into the zero to one range before sampling.
-    _ = access.RectifyDomain(ref alpha1, new ValueTuple<double, double>(0, 1), "alpha 1");
-    _ = access.RectifyDomain(ref alpha2, new ValueTuple<double, double>(0, 1), "alpha 2");
-    _ = access.RectifyDomain(ref alpha3, new ValueTuple<double, double>(0, 1), "alpha 3");
+    access.RectifyDomain(ref alpha1, new ValueTuple<double, double>(0, 1), "alpha 1");
+    access.RectifyDomain(ref alpha2, new ValueTuple<double, double>(0, 1), "alpha 2");
+    access.RectifyDomain(ref alpha3, new ValueTuple<double, double>(0, 1), "alpha 3");
     // All three alphas near zero leave no usable weight, so this reports an error but still goes
     // on to sample.
     if (alpha1 < 1e-7 && alpha2 < 1e-7 && alpha3 < 1e-7)
-      _ = access.AddError("Invalid Alphas", "At least a single alpha must be significantly different from zero.");
+      access.AddError("Invalid Alphas", "At least a single alpha must be significantly different from zero.");
 
     if (n <= 0)
     {

@@ -3,10 +3,8 @@ using System.Linq;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths.PseudoRandom;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI;
@@ -26,7 +24,7 @@ namespace MathsComponents.Random
     {
         public RandomAvoidance() : base(new Nomen("Random Avoidance",
                                                   "Generate a distribution of pseudo-random numbers with a guaranteed spacing between consecutive numbers.",
-                                                  "Maths", "Random", 0, rank: Rank.Mid))
+                                                  "Maths", "Random", 0, rank: Rank.Normal))
         { }
 
         public RandomAvoidance(IReader reader) : base(reader)
@@ -39,15 +37,15 @@ namespace MathsComponents.Random
             inputs.AddInterval("Interval", "Iv", "Interval for random numbers.").Set(new Interval(0.0d, 1.0d));
             // Each entry is a spacing radius applied against an earlier value in the sequence, so
             // the list length sets how far back avoidance looks.
-            inputs.AddNumber("Avoidance", "Av", "Series of avoidance radii for previous values.", new UiNumber(3, 0.5m, 0.0m, 1.0m), Access.List);
+            inputs.AddNumber("Avoidance", "Av", "Series of avoidance radii for previous values.", new UiNumber(3, 0.5m, 0.0m, 1.0m), Access.Twig);
             inputs.AddRandom();
         }
 
         /// <inheritdoc />
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddNumber("Random Numbers", "Sq", "Pseudo-random number sequence.", Access.List);
-            outputs.AddBoolean("Number Validity", "Vd", "Validity of numbers in sequence.", Access.List);
+            outputs.AddNumber("Random Numbers", "Sq", "Pseudo-random number sequence.", Access.Twig);
+            outputs.AddBoolean("Number Validity", "Vd", "Validity of numbers in sequence.", Access.Twig);
             outputs.AddInteger("Invalid Count", "Xn", "Number of invalid numbers in sequence.");
         }
 

@@ -2,9 +2,8 @@ using System;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI;
@@ -24,7 +23,7 @@ namespace MathsComponents.Random
     {
         public RandomCartesianPoints() : base(new Nomen("Random Cartesian Points",
                                                         "Generate a cloud of random points in three-dimensional Cartesian space.",
-                                                        "Maths", "Random", 2, rank: Rank.Mid + 11))
+                                                        "Maths", "Random", 2, rank: Rank.Normal + 11))
         { }
 
         public RandomCartesianPoints(IReader reader) : base(reader)
@@ -44,7 +43,7 @@ namespace MathsComponents.Random
         /// <inheritdoc />
         protected override void AddOutputs(OutputAdder outputs)
             => outputs
-              .AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.List)
+              .AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.Twig)
                 ;
 
         /// <inheritdoc />

@@ -2,10 +2,9 @@ using System;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Extensions;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI;
@@ -26,7 +25,7 @@ namespace MathsComponents.Random
     {
         public RandomChordsInCircle() : base(new Nomen("Random Chords In Circle",
                                                        "Generate a cloud of random chords inside a circle.",
-                                                       "Maths", "Random", 5, rank: Rank.Mid))
+                                                       "Maths", "Random", 5, rank: Rank.Normal))
         { }
 
         public RandomChordsInCircle(IReader reader) : base(reader)
@@ -42,7 +41,7 @@ namespace MathsComponents.Random
 
         /// <inheritdoc />
         protected override void AddOutputs(OutputAdder outputs)
-            => outputs.AddLine("Random Chords", "Rc", "Pseudo-random chord cloud.", Access.List);
+            => outputs.AddLine("Random Chords", "Rc", "Pseudo-random chord cloud.", Access.Twig);
 
         /// <inheritdoc />
         protected override void Process(IDataAccess access)

@@ -2,9 +2,8 @@ using System;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Garden;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI;
@@ -25,7 +24,7 @@ namespace MathsComponents.Random
     {
         public RandomChordsInRectangle() : base(new Nomen("Random Chords In Rectangle",
                                                           "Generate a cloud of random chords inside a rectangle.",
-                                                          "Maths", "Random", 5, rank: Rank.Mid))
+                                                          "Maths", "Random", 5, rank: Rank.Normal))
         { }
 
         public RandomChordsInRectangle(IReader reader) : base(reader)
@@ -41,7 +40,7 @@ namespace MathsComponents.Random
 
         /// <inheritdoc />
         protected override void AddOutputs(OutputAdder outputs)
-            => outputs.AddLine("Random Chords", "Rc", "Pseudo-random chord cloud.", Access.List);
+            => outputs.AddLine("Random Chords", "Rc", "Pseudo-random chord cloud.", Access.Twig);
 
         /// <inheritdoc />
         protected override void Process(IDataAccess access)

@@ -52,7 +52,7 @@ public sealed class RandomIntegers : Component
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddInteger("Random Integers", "Sq",
-        "Pseudo-random integer sequence.", Access.List);
+        "Pseudo-random integer sequence.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -49,7 +49,7 @@ public sealed class RandomNumbers : Component
     protected override void AddOutputs(OutputAdder outputs)
     {
       outputs.AddNumber("Random Numbers", "Sq",
-        "Pseudo-random number sequence.", Access.List);
+        "Pseudo-random number sequence.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

@@ -46,7 +46,7 @@ public sealed class RandomPointsInSphere : Component
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.List);
+      outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

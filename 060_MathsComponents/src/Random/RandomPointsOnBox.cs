@@ -47,7 +47,7 @@ public sealed class RandomPointsOnBox : Component
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.List);
+    outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.Twig);
   }
 
   protected override void Process(IDataAccess access)

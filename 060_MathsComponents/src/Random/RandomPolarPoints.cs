@@ -28,7 +28,7 @@ public sealed class RandomPolarPoints : Component
   /// </summary>
   public RandomPolarPoints()
     : base(new Nomen("Random Polar Points", "Generate a cloud of random points using two-dimensional polar coordinates.", "Maths", "Random", 2,
-      Rank.PopularGoat))
+      Rank.Normal))
   {
   }
 
@@ -50,7 +50,7 @@ public sealed class RandomPolarPoints : Component
   /// <inheritdoc />
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.List);
+    outputs.AddPoint("Random Points", "Pt", "Pseudo-random point cloud.", Access.Twig);
   }
 
   /// <inheritdoc />
@@ -65,7 +65,7 @@ public sealed class RandomPolarPoints : Component
     _ = access.GetItem(3, out RandomEngine re);
 
     // Negative counts are clamped to zero and then yield an empty list instead of an error.
-    _ = access.RectifyNonNegative(ref n, "n");
+    access.RectifyNonNegative(ref n, "n");
     if (n <= 0)
     {
       access.SetTwig(0, Garden.TwigEmpty<Point3d>());

@@ -27,7 +27,7 @@ public sealed class EvaluateExpression : Component
   /// <summary>
   /// Default constructor for an expression component.
   /// </summary>
-  public EvaluateExpression() : base(new Nomen("Evaluate Expression", "Evaluate an expression for given arguments.", "Maths", "Script", 0, Rank.Specific)) { }
+  public EvaluateExpression() : base(new Nomen("Evaluate Expression", "Evaluate an expression for given arguments.", "Maths", "Script", 0, Rank.Obscure)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.
@@ -43,13 +43,13 @@ public sealed class EvaluateExpression : Component
     inputs.AddGeneric("", "", "").Set(0.0);
     // Arguments may switch between item and list access; Process reads each one according to its
     // current access.
-    inputs[1].AccessVariability = AccessVariability.Variables;
-    inputs[2].AccessVariability = AccessVariability.Variables;
+    inputs[1].AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
+    inputs[2].AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
   }
 
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddGeneric("Result", "Rs", "Result of expression.", Access.Single);
+    outputs.AddGeneric("Result", "Rs", "Result of expression.", Access.Item);
   }
 
   /// <summary>
@@ -80,7 +80,7 @@ public sealed class EvaluateExpression : Component
   public override void DoCreateParameter(Side side, int index, Undo.ActionList undo)
   {
     // New arguments start with blank names and item access; maintenance names them afterwards.
-    var p = new GenericParameter(string.Empty, string.Empty, string.Empty, Access.Single);
+    var p = new GenericParameter(string.Empty, string.Empty, string.Empty, Access.Item);
     Parameters.AddInput(p, index, undo);
   }
   public override void VariableParameterMaintenance()
@@ -91,7 +91,7 @@ public sealed class EvaluateExpression : Component
       // The parameter's name comes from its position, so after inserting or removing an input the
       // names shift. The variable name the expression uses is UserName, not this.
       string ord = i.ToEnglishOrdinal();
-      p.AccessVariability = AccessVariability.Variables;
+      p.AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
       p.ModifyNameAndInfo($"{ord} Argument", $"{ord} argument for expression.");
       // Only empty user names get a default, picked as a unique name from the letters x, y, z, u,
       // v, w and onward, so names the user typed are kept.
@@ -110,7 +110,7 @@ public sealed class EvaluateExpression : Component
     for (int i = 1; i < access.CountIn; ++i)
     {
       string id = Parameters.Input(i).UserName;
-      if (Parameters.Input(i).Access == Access.Single)
+      if (Parameters.Input(i).Access == Access.Item)
       {
         // A missing item is still appended as null, so the expression always sees the variable
         // name.

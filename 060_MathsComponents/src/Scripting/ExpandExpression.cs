@@ -20,7 +20,7 @@ public sealed class ExpandExpression : Component
   /// <summary>
   /// Default constructor for an expression expand component.
   /// </summary>
-  public ExpandExpression() : base(new Nomen("Expand Expression", "Expand an expression into compilable code.", "Maths", "Script", 0, Rank.Markets)) { }
+  public ExpandExpression() : base(new Nomen("Expand Expression", "Expand an expression into compilable code.", "Maths", "Script", 0, Rank.Normal)) { }
   /// <summary>
   /// Constructor necessary for deserialization works the same as the above.
   /// Things added to the reader might increase performance.
@@ -36,7 +36,7 @@ public sealed class ExpandExpression : Component
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddText("Code", "Cd", "Compilable code which is logically equivalent to the expression.");
-    outputs.AddText("Undeclareds", "Ud", "Undeclared variables in expression. These must either resolve to an expression argument or a global value.", Access.List);
+    outputs.AddText("Undeclareds", "Ud", "Undeclared variables in expression. These must either resolve to an expression argument or a global value.", Access.Twig);
     outputs.AddText("Message", "Ms", "Error message in case of expansion failure.");
   }
 

@@ -8,7 +8,6 @@ using Eto.Drawing;
 
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Data.Converters;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
@@ -84,7 +83,7 @@ namespace MathsComponents.Scripting
     internal const int MaximumBoxWidth = 2000;
 
     public ExpressionComponent()
-      : base(new Nomen("Edit Expression", "Directly edit an expression which operates on the component inputs.", "Maths", "Script", 0, Rank.Fourth))
+      : base(new Nomen("Edit Expression", "Directly edit an expression which operates on the component inputs.", "Maths", "Script", 0, Rank.Normal))
     { }
     public ExpressionComponent(IReader reader) : base(reader)
     {
@@ -104,8 +103,8 @@ namespace MathsComponents.Scripting
     {
       // Both default inputs carry 0.0, so the default "x + y" evaluates to 0 before anything is
       // connected.
-      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Null).Set(0.0);
-      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.Null).Set(0.0);
+      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MayBeNull).Set(0.0);
+      inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MayBeNull).Set(0.0);
     }
     protected override void AddOutputs(OutputAdder outputs)
     {
@@ -228,7 +227,7 @@ namespace MathsComponents.Scripting
         string ordinal = (i + 1).ToEnglishOrdinal();
         variable.ModifyNameAndInfo($"{ordinal} Variable", $"{ordinal} expression variable.");
         // Each input is required, so iterations with missing data are not evaluated.
-        variable.Requirement = Requirement.Hard;
+        variable.Requirement = Requirement.MustExist;
         if (string.IsNullOrEmpty(variable.UserName)) variable.UserName = Parameters.CreateUniqueInputName("{0}", VariableSymbols);
       }
     }

@@ -17,7 +17,6 @@ using Grasshopper2.UI.Skinning;
 using Grasshopper2.UI.Tooltip;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
-using Grasshopper2.Undo.Effects;
 
 namespace MathsComponents.Scripting
 {

@@ -26,7 +26,7 @@ public sealed class MatchingSequence : Component {
 	/// <param name="inputs">Class used to add input parameters to the component.</param>
 	protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddGeneric("List", "Li", "List of values.", Access.List).Set(new object[] { "Apricot", "Banana", "Cherry", null, "Dewberry" });
+        inputs.AddGeneric("List", "Li", "List of values.", Access.Twig).Set(new object[] { "Apricot", "Banana", "Cherry", null, "Dewberry" });
     }
 
 	/// <summary>
@@ -35,7 +35,7 @@ public sealed class MatchingSequence : Component {
 	/// <param name="outputs">Class used to add output parameters to the component.</param>
 	protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddInteger("Sequence", "Sq", "Resulting integer sequence.", Access.List);
+        outputs.AddInteger("Sequence", "Sq", "Resulting integer sequence.", Access.Twig);
     }
 
 	/// <summary>

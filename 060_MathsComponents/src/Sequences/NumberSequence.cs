@@ -1,3 +1,4 @@
+using System.Numerics;
 namespace MathsComponents.Sequences;
 
 /// <summary>
@@ -27,14 +28,14 @@ public sealed class NumberSequence : Component {
 	/// <param name="inputs">Class used to add input parameters to the component.</param>
 	protected override void AddInputs(InputAdder inputs)
     {
-        var pText = inputs.AddText("Formula", "Sf", "Sequence formula using `S[…n…]` to specify elements in the sequence relative to $n$.", Params.Access.Item);
+        var pText = inputs.AddText("Formula", "Sf", "Sequence formula using `S[…n…]` to specify elements in the sequence relative to $n$.", Access.Item);
         pText.Set("n");
 
         // Initial values may be big integers, so sequences such as factorials can start from exact
         // values.
-        inputs.AddNumeric("Initial", "In", "Initial sequence setup.", Params.Access.List, Params.Requirement.Optional).ExoticFilter = NumericFilter.BigInteger;
+        inputs.AddNumeric("Initial", "In", "Initial sequence setup.", Access.List, Requirement.Optional).ExoticFilter = NumericFilter.BigInteger;
         // The count is limited to between 1 and 1000 terms in the interface.
-        inputs.AddInteger("Count", "N", "Length of final sequence.", new UiInteger(10, 1, 1000), Params.Access.Item);
+        inputs.AddInteger("Count", "N", "Length of final sequence.", new UiInteger(10, 1, 1000), Access.Item);
 
         pText.Presets.Add("Naturals", null, "n");
         pText.Presets.Add("Even Numbers", null, "n*2 - 2");
@@ -60,7 +61,7 @@ public sealed class NumberSequence : Component {
 	/// <param name="outputs">Class used to add output parameters to the component.</param>
 	protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddGeneric("Sequence", "Sq", "Resulting number sequence.", Access.List);
+        outputs.AddGeneric("Sequence", "Sq", "Resulting number sequence.", Access.Twig);
         outputs.AddBoolean("Self-referential", "Sr", "Self-referential sequence indicator, i.e. sequences containing `S[n…]` statements.", Access.Item);
     }
 

@@ -8,7 +8,6 @@ using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Grasshopper2.Extensions;
 using Types = Grasshopper2.Types;
 
@@ -35,15 +34,15 @@ namespace MathsComponents.Sequences
         {
             // Start and End accept real numbers, angles and complex numbers. Start must share a
             // type with End and the step for the switch below to produce any numbers.
-            inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.Mandatory).Set(0).ExoticFilter = NumericFilter.CoRealAngle;
-            inputs.AddNumeric("End", "B", "Last value in range.", Access.Item, Requirement.Mandatory).Set(5).ExoticFilter = NumericFilter.CoRealAngle;
+            inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.MustExist).Set(0).ExoticFilter = NumericFilter.Angle;
+            inputs.AddNumeric("End", "B", "Last value in range.", Access.Item, Requirement.MustExist).Set(5).ExoticFilter = NumericFilter.Angle;
             // The step is only a target. The actual spacing is adjusted so that the range hits
             // both limits exactly.
-            inputs.AddNumeric("Approximate Step", "~", "Approximate increment between successive range elements.", Access.Item, Requirement.Mandatory).Set(0.8);
+            inputs.AddNumeric("Approximate Step", "~", "Approximate increment between successive range elements.", Access.Item, Requirement.MustExist).Set(0.8);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.List);
+            outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.Twig);
             outputs.AddText("Notation", "Nt", "Range notation, when it can be formulated.");
         }
         protected override void Process(IDataAccess access)
@@ -59,7 +58,7 @@ namespace MathsComponents.Sequences
             {
                 switch (type)
                 {
-                    case NumberLikeType.Integer32:
+                    case NumberLikeType.Integer:
                         numbers = RangeNotation.CreateRangeWithApproximateStepSize((int)start, (int)end, (int)stepSize).Array;
                         notation = $"{(int)start}..{(int)end}..~{(int)stepSize}";
                         break;
@@ -70,7 +69,7 @@ namespace MathsComponents.Sequences
                         numbers = RangeNotation.CreateRangeWithApproximateStepSize((double)(System.Numerics.BigInteger)start, (double)(System.Numerics.BigInteger)end, (double)(System.Numerics.BigInteger)stepSize).Array;
                         notation = $"{(System.Numerics.BigInteger)start}..{(System.Numerics.BigInteger)end}..~{(System.Numerics.BigInteger)stepSize}";
                         break;
-                    case NumberLikeType.Real:
+                    case NumberLikeType.Decimal:
                         numbers = RangeNotation.CreateRangeWithApproximateStepSize((double)start, (double)end, (double)stepSize).Array;
                         notation = $"{(double)start}..{(double)end}..~{(double)stepSize}";
                         break;
@@ -81,12 +80,12 @@ namespace MathsComponents.Sequences
                         switch (Types.Numeric.Angle.MostCommonKind((Types.Numeric.Angle)start, (Types.Numeric.Angle)end))
                         {
                             case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.ExactDegree:
-                            case Types.Numeric.AngleKind.UnknownDegree:
+                            case Types.Numeric.AngleKind.Degree:
+                            case Types.Numeric.AngleKind.Degree:
                                 numbers = RangeFromLimits.AnglesFromDegrees(RangeNotation.CreateRangeWithApproximateStepSize(((Types.Numeric.Angle)start).Degrees, ((Types.Numeric.Angle)end).Degrees, ((Types.Numeric.Angle)stepSize).Degrees));
                                 break;
                             case Types.Numeric.AngleKind.Radian:
-                            case Types.Numeric.AngleKind.ExactRadian:
+                            case Types.Numeric.AngleKind.Radian:
                                 numbers = RangeFromLimits.AnglesFromRadians(RangeNotation.CreateRangeWithApproximateStepSize(((Types.Numeric.Angle)start).Radians, ((Types.Numeric.Angle)end).Radians, ((Types.Numeric.Angle)stepSize).Radians));
                                 break;
                             case Types.Numeric.AngleKind.Turn:

@@ -7,7 +7,6 @@ using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Grasshopper2.Extensions;
 
 namespace MathsComponents.Sequences

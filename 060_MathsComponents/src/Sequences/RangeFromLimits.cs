@@ -8,7 +8,6 @@ using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Grasshopper2.Extensions;
 using Types = Grasshopper2.Types;
 
@@ -22,7 +21,7 @@ namespace MathsComponents.Sequences
     [Author("MarkT")]
     public sealed class RangeFromLimits : Component
     {
-        public RangeFromLimits() : base(new Nomen("Range From Limits", "Create a range of equally spaced values between two limits.", "Maths", "Seq", 1, Rank.Vectors))
+        public RangeFromLimits() : base(new Nomen("Range From Limits", "Create a range of equally spaced values between two limits.", "Maths", "Seq", 1, Rank.Normal))
         {
 
         }
@@ -30,15 +29,15 @@ namespace MathsComponents.Sequences
 
         protected override void AddInputs(InputAdder inputs)
         {
-            inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.Mandatory).Set(0.0).ExoticFilter = NumericFilter.CoRealAngle;
-            inputs.AddNumeric("End", "B", "Last value in range.", Access.Item, Requirement.Mandatory).Set(1.0).ExoticFilter = NumericFilter.CoRealAngle;
+            inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.MustExist).Set(0.0).ExoticFilter = NumericFilter.Angle;
+            inputs.AddNumeric("End", "B", "Last value in range.", Access.Item, Requirement.MustExist).Set(1.0).ExoticFilter = NumericFilter.Angle;
             // This is a count of steps, not of values. With both ends included, 10 steps from 0 to
             // 1 give 11 values spaced 0.1 apart.
-            inputs.AddInteger("Steps", "#", "Number of steps in the range.", new UiInteger(10, 1, 1000), Access.Item, Requirement.Mandatory);
+            inputs.AddInteger("Steps", "#", "Number of steps in the range.", new UiInteger(10, 1, 1000), Access.Item, Requirement.MustExist);
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.List);
+            outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.Twig);
             outputs.AddText("Notation", "Nt", "Range notation, when it can be formulated.");
         }
         protected override void Process(IDataAccess access)
@@ -57,7 +56,7 @@ namespace MathsComponents.Sequences
             {
                 switch (type)
                 {
-                    case NumberLikeType.Integer32:
+                    case NumberLikeType.Integer:
                         numbers = RangeNotation.CreateRangeWithStepCount((int)start, (int)end, stepCount).Array;
                         notation = $"{(int)start}..{(int)end}..#{stepCount}";
                         break;
@@ -65,7 +64,7 @@ namespace MathsComponents.Sequences
                         numbers = RangeNotation.CreateRangeWithStepCount((System.Numerics.BigInteger)start, (System.Numerics.BigInteger)end, stepCount).Array;
                         notation = $"{(System.Numerics.BigInteger)start}..{(System.Numerics.BigInteger)end}..#{stepCount}";
                         break;
-                    case NumberLikeType.Real:
+                    case NumberLikeType.Decimal:
                         numbers = RangeNotation.CreateRangeWithStepCount((double)start, (double)end, stepCount).Array;
                         notation = $"{(double)start}..{(double)end}..#{stepCount}";
                         break;
@@ -75,12 +74,12 @@ namespace MathsComponents.Sequences
                         switch (Types.Numeric.Angle.MostCommonKind((Types.Numeric.Angle)start, (Types.Numeric.Angle)end))
                         {
                             case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.ExactDegree:
-                            case Types.Numeric.AngleKind.UnknownDegree:
+                            case Types.Numeric.AngleKind.Degree:
+                            case Types.Numeric.AngleKind.Degree:
                                 numbers = AnglesFromDegrees(RangeNotation.CreateRangeWithStepCount(((Types.Numeric.Angle)start).Degrees, ((Types.Numeric.Angle)end).Degrees, stepCount));
                                 break;
                             case Types.Numeric.AngleKind.Radian:
-                            case Types.Numeric.AngleKind.ExactRadian:
+                            case Types.Numeric.AngleKind.Radian:
                                 numbers = AnglesFromRadians(RangeNotation.CreateRangeWithStepCount(((Types.Numeric.Angle)start).Radians, ((Types.Numeric.Angle)end).Radians, stepCount));
                                 break;
                             case Types.Numeric.AngleKind.Turn:

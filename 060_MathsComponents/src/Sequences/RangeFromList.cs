@@ -8,7 +8,6 @@ using GrasshopperIO;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
-using Grasshopper2.UI.Icons;
 using Grasshopper2.Extensions;
 using Types = Grasshopper2.Types;
 
@@ -28,14 +27,14 @@ namespace MathsComponents.Sequences
         {
             // The list's contents are never read, only how long it is and where its nulls are. The
             // default mixes text and numbers to make that clear.
-            inputs.AddGeneric("List", "Li", "List to track.", Access.List).Set(new object[] { "A", "B", "C", 4, 40, 400 });
-            inputs.AddNumeric("Start", "R0", "First value in the range.", Access.Item, Requirement.Mandatory).Set(0).ExoticFilter = NumericFilter.CoRealAngle;
-            inputs.AddNumeric("Step Size", "Rn", "Step size between range elements.", Access.Item, Requirement.Mandatory).Set(1).ExoticFilter = NumericFilter.CoRealAngle;
+            inputs.AddGeneric("List", "Li", "List to track.", Access.Twig).Set(new object[] { "A", "B", "C", 4, 40, 400 });
+            inputs.AddNumeric("Start", "R0", "First value in the range.", Access.Item, Requirement.MustExist).Set(0).ExoticFilter = NumericFilter.Angle;
+            inputs.AddNumeric("Step Size", "Rn", "Step size between range elements.", Access.Item, Requirement.MustExist).Set(1).ExoticFilter = NumericFilter.Angle;
         }
         protected override void AddOutputs(OutputAdder outputs)
         {
-            outputs.AddNumeric("Range", "Rn", "Range of equally spaced values.", Access.List);
-            outputs.AddNumeric("Alternate", "Ra", "Range without increments over nulls.", Access.List);
+            outputs.AddNumeric("Range", "Rn", "Range of equally spaced values.", Access.Twig);
+            outputs.AddNumeric("Alternate", "Ra", "Range without increments over nulls.", Access.Twig);
         }
         protected override void Process(IDataAccess access)
         {
@@ -56,13 +55,13 @@ namespace MathsComponents.Sequences
                         switch (Types.Numeric.Angle.MostCommonKind((Types.Numeric.Angle)start, (Types.Numeric.Angle)stepSize))
                         {
                             case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.ExactDegree:
-                            case Types.Numeric.AngleKind.UnknownDegree:
+                            case Types.Numeric.AngleKind.Degree:
+                            case Types.Numeric.AngleKind.Degree:
                                 wrapped = Types.Numeric.Angle.FromDegrees(((Types.Numeric.Angle)start).Degrees);
                                 skipped = Types.Numeric.Angle.FromDegrees(((Types.Numeric.Angle)stepSize).Degrees);
                                 break;
                             case Types.Numeric.AngleKind.Radian:
-                            case Types.Numeric.AngleKind.ExactRadian:
+                            case Types.Numeric.AngleKind.Radian:
                                 wrapped = Types.Numeric.Angle.FromRadians(((Types.Numeric.Angle)start).Radians);
                                 skipped = Types.Numeric.Angle.FromRadians(((Types.Numeric.Angle)stepSize).Radians);
                                 break;
@@ -73,9 +72,9 @@ namespace MathsComponents.Sequences
                             default: throw new InvalidOperationException("Unknown angle type.");
                         }
                         break;
-                    case NumberLikeType.Integer32:
                     case NumberLikeType.Integer:
-                    case NumberLikeType.Real:
+                    case NumberLikeType.Integer:
+                    case NumberLikeType.Decimal:
                     case NumberLikeType.Complex:
                         wrapped = start;
                         skipped = stepSize;

@@ -20,13 +20,13 @@ namespace MathsComponents.Sequences {
     public RangeFromSteps(global::GrasshopperIO.IReader reader) : base(reader) { }
 
     protected sealed override void AddInputs(InputAdder inputs) {
-      inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.OptIn).Set(new int[] { 0 }).ExoticFilter = NumericFilter.RealNumbers;
-      inputs.AddNumeric("Step Size", "S", "Increment between successive range elements.", Access.Item, Requirement.OptIn).Set(new int[] { 1 }).ExoticFilter = NumericFilter.RealNumbers;
-      inputs.AddInteger("Steps", "#", "Number of steps in the range.", new UiInteger(10, 1, 1000), Access.Item, Requirement.OptIn);
+      inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.MayBeMissing).Set(new int[] { 0 }).ExoticFilter = NumericFilter.None;
+      inputs.AddNumeric("Step Size", "S", "Increment between successive range elements.", Access.Item, Requirement.MayBeMissing).Set(new int[] { 1 }).ExoticFilter = NumericFilter.None;
+      inputs.AddInteger("Steps", "#", "Number of steps in the range.", new UiInteger(10, 1, 1000), Access.Item, Requirement.MayBeMissing);
     }
 
     protected sealed override void AddOutputs(OutputAdder outputs) {
-      outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.List);
+      outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.Twig);
       outputs.AddText("Notation", "Nt", "Range notation, when it can be formulated.", Access.Item);
     }
 
@@ -44,18 +44,18 @@ namespace MathsComponents.Sequences {
       // Start and step are unified to one numeric kind first, so each case below can cast both
       // inputs to the same type. If unification fails, the result stays null and the notation
       // stays empty.
-      if (NumberLikeData.UnifyTypes(a, b, ref a, ref b, out NumberLikeType type)) {
+      if (NumberLikeData.UnifyTypes(a, b, out a, out b, out NumberLikeType type)) {
         switch (type) {
 
           case NumberLikeType.Integer:
             result = RangeNotation.CreateRangeWithStepCountAndStepSize((int)a, c, (int)b).Array;
             notation = $"{(int)a}..#{c}..{(int)b}";
             break;
-          case NumberLikeType.BigInteger:
+          case NumberLikeType.IntegerX:
             result = RangeNotation.CreateRangeWithStepCountAndStepSize((BigInteger)a, c, (BigInteger)b).Array;
             notation = $"{(BigInteger)a}..#{c}..{(BigInteger)b}";
             break;
-          case NumberLikeType.FloatingPoint:
+          case NumberLikeType.Decimal:
             result = RangeNotation.CreateRangeWithStepCountAndStepSize((double)a, c, (double)b).Array;
             notation = $"{(double)a}..#{c}..{(double)b}";
             break;
@@ -64,16 +64,16 @@ namespace MathsComponents.Sequences {
             // a degree step stays in whole degrees. Grads and arc minutes go through degrees, and
             // arc seconds go through radians.
             switch (Angle.MostCommonKind(new Angle[] { (Angle)a, (Angle)b })) {
-              case AngleKind.Degrees:
-              case AngleKind.Grads:
-              case AngleKind.ArcMinutes:
+              case AngleKind.Degree:
+              case AngleKind.Grade:
+              case AngleKind.Seximal:
                 result = RangeFromLimits.AnglesFromDegrees(RangeNotation.CreateRangeWithStepCountAndStepSize(((Angle)a).Degrees, c, ((Angle)b).Degrees));
                 break;
-              case AngleKind.Radians:
-              case AngleKind.ArcSeconds:
+              case AngleKind.Radian:
+              case AngleKind.Seximal:
                 result = RangeFromLimits.AnglesFromRadians(RangeNotation.CreateRangeWithStepCountAndStepSize(((Angle)a).Radians, c, ((Angle)b).Radians));
                 break;
-              case AngleKind.Turns:
+              case AngleKind.Turn:
                 result = RangeFromLimits.AnglesFromTurns(RangeNotation.CreateRangeWithStepCountAndStepSize(((Angle)a).Turns, c, ((Angle)b).Turns));
                 break;
               default:
@@ -81,7 +81,7 @@ namespace MathsComponents.Sequences {
             }
             notation = "Range notation is not defined for angle sequences.";
             break;
-          case NumberLikeType.ComplexNumerical:
+          case NumberLikeType.Complex:
             // Complex ranges are built as two separate real ranges, one for the real parts and one
             // for the imaginary parts, then paired element by element.
             result = RangeFromLimits.ComplexNumbers(

@@ -16,18 +16,18 @@ namespace MathsComponents.Sequences {
   [Author("ObleDor")]
   public sealed class RangeUpTo : Component {
 
-    public RangeUpTo() : base(new Nomen("Range Up To", "Create a range of equally spaced values not exceeding a limit.", "Maths", "Seq", 1, Rank.Main)) { }
+    public RangeUpTo() : base(new Nomen("Range Up To", "Create a range of equally spaced values not exceeding a limit.", "Maths", "Seq", 1, Rank.Important)) { }
 
     public RangeUpTo(global::GrasshopperIO.IReader reader) : base(reader) { }
 
     protected sealed override void AddInputs(InputAdder inputs) {
-      inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.OptIn).Set(new int[] { 0 }).ExoticFilter = NumericFilter.RealNumbers;
-      inputs.AddNumeric("Limit", "L", "Range limit, not to be exceeded.", Access.Item, Requirement.OptIn).Set(new int[] { 20 }).ExoticFilter = NumericFilter.RealNumbers;
-      inputs.AddNumeric("Step Size", "S", "Increment between successive range elements.", Access.Item, Requirement.OptIn).Set(new int[] { 3 }).ExoticFilter = NumericFilter.RealNumbers;
+      inputs.AddNumeric("Start", "A", "First value in range.", Access.Item, Requirement.MayBeMissing).Set(new int[] { 0 }).ExoticFilter = NumericFilter.None;
+      inputs.AddNumeric("Limit", "L", "Range limit, not to be exceeded.", Access.Item, Requirement.MayBeMissing).Set(new int[] { 20 }).ExoticFilter = NumericFilter.None;
+      inputs.AddNumeric("Step Size", "S", "Increment between successive range elements.", Access.Item, Requirement.MayBeMissing).Set(new int[] { 3 }).ExoticFilter = NumericFilter.None;
     }
 
     protected sealed override void AddOutputs(OutputAdder outputs) {
-      outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.List);
+      outputs.AddGeneric("Range", "Rn", "Range of equally spaced values.", Access.Twig);
       outputs.AddText("Notation", "Nt", "Range notation, when it can be formulated.", Access.Item);
     }
 
@@ -42,18 +42,18 @@ namespace MathsComponents.Sequences {
 
       // All three inputs are unified to one numeric kind, so start, limit and step can be cast to
       // the same type in every case.
-      if (NumberLikeData.UnifyTypes(a, b, c, ref a, ref b, ref c, out NumberLikeType type)) {
+      if (NumberLikeData.UnifyTypes(a, b, c, out a, out b, out c, out NumberLikeType type)) {
         switch (type) {
 
           case NumberLikeType.Integer:
             result = RangeNotation.CreateRangeWithStepSize((int)a, (int)b, (int)c).Array;
             notation = $"{(int)a}..{(int)b}..{(int)c}";
             break;
-          case NumberLikeType.BigInteger:
+          case NumberLikeType.IntegerX:
             result = RangeNotation.CreateRangeWithStepSize((BigInteger)a, (BigInteger)b, (BigInteger)c).Array;
             notation = $"{(BigInteger)a}..{(BigInteger)b}..{(BigInteger)c}";
             break;
-          case NumberLikeType.FloatingPoint:
+          case NumberLikeType.Decimal:
             result = RangeNotation.CreateRangeWithStepSize((double)a, (double)b, (double)c).Array;
             notation = $"{(double)a}..{(double)b}..{(double)c}";
             break;
@@ -61,16 +61,16 @@ namespace MathsComponents.Sequences {
             // The angle unit is chosen by the most common kind across start, limit and step. All
             // three are then converted into that unit family before stepping.
             switch (Angle.MostCommonKind(new Angle[] { (Angle)a, (Angle)b, (Angle)c })) {
-              case AngleKind.Degrees:
-              case AngleKind.Grads:
-              case AngleKind.ArcMinutes:
+              case AngleKind.Degree:
+              case AngleKind.Grade:
+              case AngleKind.Seximal:
                 result = RangeFromLimits.AnglesFromDegrees(RangeNotation.CreateRangeWithStepSize(((Angle)a).Degrees, ((Angle)b).Degrees, ((Angle)c).Degrees));
                 break;
-              case AngleKind.Radians:
-              case AngleKind.ArcSeconds:
+              case AngleKind.Radian:
+              case AngleKind.Seximal:
                 result = RangeFromLimits.AnglesFromRadians(RangeNotation.CreateRangeWithStepSize(((Angle)a).Radians, ((Angle)b).Radians, ((Angle)c).Radians));
                 break;
-              case AngleKind.Turns:
+              case AngleKind.Turn:
                 result = RangeFromLimits.AnglesFromTurns(RangeNotation.CreateRangeWithStepSize(((Angle)a).Turns, ((Angle)b).Turns, ((Angle)c).Turns));
                 break;
               default:
@@ -78,7 +78,7 @@ namespace MathsComponents.Sequences {
             }
             notation = "Range notation is not defined for angle sequences.";
             break;
-          case NumberLikeType.ComplexNumerical:
+          case NumberLikeType.Complex:
             // The real and imaginary parts are stepped independently against their own limits, so
             // the two part ranges may differ in length before pairing.
             result = RangeFromLimits.ComplexNumbers(

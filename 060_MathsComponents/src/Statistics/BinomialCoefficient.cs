@@ -29,7 +29,7 @@ public sealed class BinomialCoefficient : Component
   protected override void AddOutputs(OutputAdder outputs)
   {
     // 0
-    outputs.AddNumeric("Coefficient", "Rc", "Binomial coefficient.").ExoticFilter = Grasshopper2.Parameters.Standard.NumericFilter.Big;
+    outputs.AddNumeric("Coefficient", "Rc", "Binomial coefficient.").ExoticFilter = Grasshopper2.Parameters.Standard.NumericFilter.BigInteger;
 
     // 1
     outputs.AddNumber("Ln(coefficient)", "Lc", "Natural logarithm of the binomial coefficient.");

@@ -11,12 +11,12 @@ namespace MathsComponents.Statistics {
   [Author("ObleDor")]
   public sealed class IndexStatistics : Component {
 
-    public IndexStatistics() : base(new Grasshopper2.UI.Nomen("Index Statistics", "Get the indices of numbers within a list that have statistical significance.", "Maths", "Statistics", 2, Grasshopper2.UI.Rank.Main)) { }
+    public IndexStatistics() : base(new Grasshopper2.UI.Nomen("Index Statistics", "Get the indices of numbers within a list that have statistical significance.", "Maths", "Statistics", 2, Grasshopper2.UI.Rank.Important)) { }
 
     public IndexStatistics(global::GrasshopperIO.IReader reader) : base(reader) { }
 
     protected sealed override void AddInputs(Grasshopper2.Components.InputAdder inputs) {
-      inputs.AddNumber("Numbers", "Nm", "Collection of numbers.", Grasshopper2.Parameters.Access.List, Grasshopper2.Parameters.Requirement.OptIn).Set(new double[] { 10, 1, 1.1, 1.2, 1.3, 1.4, 1.5, 2 });
+      inputs.AddNumber("Numbers", "Nm", "Collection of numbers.", Grasshopper2.Parameters.Access.Twig, Grasshopper2.Parameters.Requirement.MayBeMissing).Set(new double[] { 10, 1, 1.1, 1.2, 1.3, 1.4, 1.5, 2 });
     }
 
     protected sealed override void AddOutputs(Grasshopper2.Components.OutputAdder outputs) {

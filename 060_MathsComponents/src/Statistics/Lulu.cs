@@ -15,14 +15,14 @@ namespace MathsComponents.Statistics {
   [Author("ObleDor")]
   public sealed class Lulu : Component {
 
-    public Lulu() : base(new Nomen("Lulu", "Smooth down the outliers in a sequence with a Lulu algorithm.", "Maths", "Statistics", 4, Rank.Main)) { }
+    public Lulu() : base(new Nomen("Lulu", "Smooth down the outliers in a sequence with a Lulu algorithm.", "Maths", "Statistics", 4, Rank.Important)) { }
 
     public Lulu(global::GrasshopperIO.IReader reader) : base(reader) { }
 
     protected sealed override void AddInputs(InputAdder inputs) {
-      _ = inputs.AddNumber("Numbers", "Nm", "Numbers to filter.", Access.List, Requirement.OptIn);
-      _ = inputs.AddInteger("Radius", "Rd", "Filter width.", new UiInteger(1, 1, 10), Access.Item, Requirement.OptIn);
-      _ = inputs.AddText("Pattern", "Pt", "Filter pattern.", Access.Item, Requirement.OptIn).Set(new string[] { "LULU" });
+      _ = inputs.AddNumber("Numbers", "Nm", "Numbers to filter.", Access.Twig, Requirement.MayBeMissing);
+      _ = inputs.AddInteger("Radius", "Rd", "Filter width.", new UiInteger(1, 1, 10), Access.Item, Requirement.MayBeMissing);
+      _ = inputs.AddText("Pattern", "Pt", "Filter pattern.", Access.Item, Requirement.MayBeMissing).Set(new string[] { "LULU" });
       if (inputs[2] is TextParameter pattern) {
         pattern.Presets.Add("Lower", "Lower or 'L'.", "L");
         pattern.Presets.Add("Upper", "Upper or 'U'.", "U");
@@ -34,7 +34,7 @@ namespace MathsComponents.Statistics {
     }
 
     protected sealed override void AddOutputs(OutputAdder outputs) {
-      outputs.AddNumber("Sequence", "Sq", "Filtered sequence.", Access.List);
+      outputs.AddNumber("Sequence", "Sq", "Filtered sequence.", Access.Twig);
     }
 
     protected sealed override void Process(IDataAccess access) {

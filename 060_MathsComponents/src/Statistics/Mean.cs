@@ -1,6 +1,7 @@
 namespace MathsComponents.Statistics;
 
-using Grasshopper2.Maths;
+using System.Numerics;
+using static Grasshopper2.Maths;
 using Sampling = Grasshopper2.Maths.Sampling;
 
 /// <summary>

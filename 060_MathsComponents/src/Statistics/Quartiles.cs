@@ -12,7 +12,7 @@ public sealed class Quartiles : Component
     /// </summary>
     public Quartiles()
         : base(new Nomen("Quartiles", "Compute the set of Quartiles for a collection of numbers.", "Maths",
-            "Statistics",2, Rank.UltraColossal))
+            "Statistics",2, Rank.Normal))
     { }
     /// <summary>
     /// Deserializes an instance from ghio.

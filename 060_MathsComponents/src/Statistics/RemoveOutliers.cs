@@ -30,10 +30,10 @@ public sealed class RemoveOutliers : Component
     inputs.AddInteger("Neighbourhood", "Nk", "Size of neighbourhood.", new UiInteger(2, 1, 100));
 
     // 2
-    inputs.AddInteger("Amount", "Rn", "Optional number of outliers to remove.", new UiInteger(3, 1, 100), Access.Item, Requirement.Optional);
+    inputs.AddInteger("Amount", "Rn", "Optional number of outliers to remove.", new UiInteger(3, 1, 100), Access.Item, Requirement.MayBeMissing);
 
     // 3
-    inputs.AddNumber("Threshold", "Th", "Optional threshold for outlier removal.", new UiNumber(3, decimal.Zero, decimal.Zero, decimal.One), Access.Item, Requirement.Optional);
+    inputs.AddNumber("Threshold", "Th", "Optional threshold for outlier removal.", new UiNumber(3, decimal.Zero, decimal.Zero, decimal.One), Access.Item, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs)

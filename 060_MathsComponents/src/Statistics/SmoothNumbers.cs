@@ -1,6 +1,6 @@
 namespace MathsComponents.Statistics;
 
-using Maths;
+using static Grasshopper2.Maths;
 
 /// <summary>
 /// Smoothes the values of sequential numbers.
@@ -14,7 +14,7 @@ public sealed class SmoothNumbers : Component
     /// </summary>
     public SmoothNumbers()
         : base(new Nomen("Blur Numbers", "Blur a sequence of numbers.", "Maths", "Statistics",
-            4, Rank.UltraColossal))
+            4, Rank.Normal))
     { }
     /// <summary>
     /// Deserializes an instance from ghio.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper2.Components;
 using Grasshopper2.Data;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using GrasshopperIO;
@@ -33,7 +33,7 @@ namespace MathsComponents.Statistics
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddNumber("Numbers", "Nm", "Collection of numbers.", Access.List);
+      inputs.AddNumber("Numbers", "Nm", "Collection of numbers.", Access.Twig);
       inputs.AddNumber("Confidence level", "C", "The confidence level, or desired likelihood of the confidence interval containing the true mean", new UiNumber(3, 0.95m, 0, 1), Access.Item);
     }
 

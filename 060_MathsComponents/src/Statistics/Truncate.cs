@@ -44,7 +44,7 @@ public sealed class Truncate : Component
     inputs.AddEnum("Method", "Mt", "Outlier detection method.", TruncationMethod.Tukey);
 
     // 2
-    inputs.AddNumber("Threshold", "Th", "Optional threshold parameter for detection algorithm. If unset, the canonical value for each method is used.", Access.Item, Requirement.Optional);
+    inputs.AddNumber("Threshold", "Th", "Optional threshold parameter for detection algorithm. If unset, the canonical value for each method is used.", Access.Item, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs)

@@ -1,3 +1,4 @@
+using System.Numerics;
 namespace MathsComponents.Statistics;
 
 /// <summary>
@@ -12,7 +13,7 @@ public sealed class WeightedMean : Component
     /// </summary>
     public WeightedMean()
         : base(new Nomen("Weighted Mean", "Compute the weighted average of a collection of values.", "Maths",
-            "Statistics", 2, Rank.UltraColossal))
+            "Statistics", 2, Rank.Normal))
     { }
     /// <summary>
     /// Deserializer.

@@ -23,7 +23,7 @@ public sealed class AngleFromDegrees : Component
   /// </summary>
   public AngleFromDegrees()
     : base(new Nomen("Angle Degrees", "Create an angle using degrees.", "Maths", "Trig", 0,
-      Rank.BarnyardDog))
+      Rank.Normal))
   {
   }
 
@@ -50,6 +50,6 @@ public sealed class AngleFromDegrees : Component
     if (!access.GetItem(0, out double v))
       return;
     // The result keeps degrees as its kind, so downstream display stays in degrees.
-    _ = access.SetItem(0, Angle.FromDegrees(v));
+    access.SetItem(0, Angle.FromDegrees(v));
   }
 }

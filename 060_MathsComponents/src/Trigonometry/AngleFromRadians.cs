@@ -23,7 +23,7 @@ public sealed class AngleFromRadians : Component
   /// </summary>
   public AngleFromRadians()
     : base(new Nomen("Angle Radians", "Create an angle using radians.", "Maths", "Trig", 0,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -51,6 +51,6 @@ public sealed class AngleFromRadians : Component
     if (!access.GetItem(0, out double v))
       return;
     // The result keeps radians as its kind.
-    _ = access.SetItem(0, Angle.FromRadians(v));
+    access.SetItem(0, Angle.FromRadians(v));
   }
 }

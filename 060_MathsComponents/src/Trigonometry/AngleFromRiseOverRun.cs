@@ -24,7 +24,7 @@ public sealed class AngleFromRiseOverRun : Component
   /// </summary>
   public AngleFromRiseOverRun()
     : base(new Nomen("Angle Rise/Run", "Create a grade angle using rise over run ratio.", "Maths", "Trig", 0,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -54,6 +54,6 @@ public sealed class AngleFromRiseOverRun : Component
       return;
 
     // Run is passed first and rise second; the default 25 over 100 is a quarter grade.
-    _ = access.SetItem(0, Angle.FromSlope(x, y));
+    access.SetItem(0, Angle.FromSlope(x, y));
   }
 }

@@ -23,7 +23,7 @@ public sealed class AngleFromSeximalDegrees : Component
   /// </summary>
   public AngleFromSeximalDegrees()
     : base(new Nomen("Angle Seximal", "Create an angle using seximal degrees.", "Maths", "Trig", 0,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -57,6 +57,6 @@ public sealed class AngleFromSeximalDegrees : Component
 
     // Minutes and seconds are passed as they stand, so the default 15, 30, 6 gives 15 degrees plus
     // 30 arc minutes plus 6 arc seconds.
-    _ = access.SetItem(0, Angle.FromSeximal(d, m, s));
+    access.SetItem(0, Angle.FromSeximal(d, m, s));
   }
 }

@@ -24,7 +24,7 @@ public sealed class AngleFromSlope : Component
   /// </summary>
   public AngleFromSlope()
     : base(new Nomen("Angle Slope", "Create an angle using a slope or grade percentage.", "Maths", "Trig", 0,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -51,6 +51,6 @@ public sealed class AngleFromSlope : Component
       return;
     // The single argument is treated as a slope or grade ratio; the default of 100 is passed as it
     // stands.
-    _ = access.SetItem(0, Angle.FromSlope(v));
+    access.SetItem(0, Angle.FromSlope(v));
   }
 }

@@ -24,7 +24,7 @@ public sealed class AngleFromSpread : Component
   /// </summary>
   public AngleFromSpread()
     : base(new Nomen("Angle Spread", "Create an angle using rational spread.", "Maths", "Trig", 0,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -50,6 +50,6 @@ public sealed class AngleFromSpread : Component
     if (!access.GetItem(0, out double v))
       return;
     // The default spread is 2.0, handed to the angle type as it stands.
-    _ = access.SetItem(0, Angle.FromSpread(v));
+    access.SetItem(0, Angle.FromSpread(v));
   }
 }

@@ -23,7 +23,7 @@ public sealed class AngleFromTurns : Component
   /// </summary>
   public AngleFromTurns()
     : base(new Nomen("Angle Turns", "Create an angle out of a number of full turns.", "Maths", "Trig", 0,
-      Rank.PopularGoat))
+      Rank.Normal))
   {
   }
 
@@ -51,6 +51,6 @@ public sealed class AngleFromTurns : Component
     if (!access.GetItem(0, out double v))
       return;
     // One turn is a full circle, so the default of 0.25 gives a quarter turn.
-    _ = access.SetItem(0, Angle.FromTurns(v));
+    access.SetItem(0, Angle.FromTurns(v));
   }
 }

@@ -25,7 +25,7 @@ public sealed class AngleInDegrees : Component
   /// </summary>
   public AngleInDegrees()
     : base(new Nomen("Angle In Degrees", "Convert the unit system of an angle into degrees.", "Maths", "Trig", 10,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -52,7 +52,7 @@ public sealed class AngleInDegrees : Component
     _ = access.GetItem(0, out Angle angle);
     // Angles already in degrees are passed through, so only other kinds are rebuilt from their
     // degree value.
-    _ = angle.Kind == AngleKind.Degrees
+    angle.Kind == AngleKind.Degree
       ? access.SetItem(0, angle)
       : access.SetItem(0, Angle.FromDegrees(angle.Degrees));
   }

@@ -27,7 +27,7 @@ public sealed class ArcTan2 : Component
   public ArcTan2()
     : base(new Nomen("Binary Arctangent", "Compute the angle implied by a ratio of two distances.", "Maths",
       "Trig", 20,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -60,13 +60,13 @@ public sealed class ArcTan2 : Component
     // returning an angle.
     if (x.Equals(0) && y.Equals(0))
     {
-      _ = access.AddError("Invalid input", "The $Δx$ and $Δy$ arguments may not both be zero.");
+      access.AddError("Invalid input", "The $Δx$ and $Δy$ arguments may not both be zero.");
       return;
     }
 
     // Arguments go in y then x order; the signs pick the quadrant, so (1, -1) gives three eighths
     // of a turn rather than minus one eighth.
     var rad = Math.Atan2(y, x);
-    _ = access.SetItem(0, Angle.FromRadians(rad));
+    access.SetItem(0, Angle.FromRadians(rad));
   }
 }

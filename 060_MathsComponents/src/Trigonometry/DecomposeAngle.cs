@@ -26,7 +26,7 @@ public sealed class DecomposeAngle : Component
   /// </summary>
   public DecomposeAngle()
     : base(new Nomen("Decompose Angle", "Decompose an angle into various metrics.", "Maths", "Trig", 10,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -59,12 +59,12 @@ public sealed class DecomposeAngle : Component
     _ = access.GetItem(0, out Angle a);
     // All five outputs are taken from one angle, so they always describe the same value in
     // different units.
-    _ = access.SetItem(0, a.Radians);
-    _ = access.SetItem(1, a.Degrees);
-    _ = access.SetItem(2, a.Turns);
+    access.SetItem(0, a.Radians);
+    access.SetItem(1, a.Degrees);
+    access.SetItem(2, a.Turns);
     // Spread and grade are derived measures, not linear units, so they do not scale with the
     // degree value.
-    _ = access.SetItem(3, a.Spread);
-    _ = access.SetItem(4, a.Grade);
+    access.SetItem(3, a.Spread);
+    access.SetItem(4, a.Grade);
   }
 }

@@ -8,7 +8,6 @@ using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
 using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
@@ -64,7 +63,7 @@ public abstract class EuclideanInverseTrigComponent : Component, ICustomTooltipP
   /// <inheritdoc />
   protected override void AddOutputs(OutputAdder outputs)
   {
-    outputs.AddNumeric("Angle", "φ", $"Result of {FunctionName}(x).").ExoticFilter = NumericFilter.Angles;
+    outputs.AddNumeric("Angle", "φ", $"Result of {FunctionName}(x).").ExoticFilter = NumericFilter.Angle;
   }
 
   /// <summary>
@@ -88,24 +87,24 @@ public abstract class EuclideanInverseTrigComponent : Component, ICustomTooltipP
     BigInteger big = default;
     // Cast fills only the slot that matches the incoming data's type and reports that type; the
     // other slots keep their defaults.
-    NumberLikeType t = NumberLikeData.Cast(a, ref i, ref x, ref angle, ref c, ref big);
+    NumberLikeType t = NumberLikeData.Cast(a, out i, out x, out angle, out c, out big);
     switch (t)
     {
-      case NumberLikeType.Double:
+      case NumberLikeType.Decimal:
       // Angles are handled on the real path through the x value that Cast sets, so they share the
       // same limiting and function.
       case NumberLikeType.Angle:
         // Limiting happens only on the real path; complex arguments reach the function unclipped,
         // as they may lie outside the real domain.
         x = Limit(x, access);
-        _ = access.SetItem(0, Function(x));
+        access.SetItem(0, Function(x));
         break;
       case NumberLikeType.Complex:
-        _ = access.SetItem(0, Function(c));
+        access.SetItem(0, Function(c));
         break;
       // Integer, big integer and all other types fall through to this error.
       default:
-        _ = access.AddError("Invalid data",
+        access.AddError("Invalid data",
           $"The {FunctionName} function doesn't handle data of type {Naming.Format(a.GetType())}.");
         break;
     }

@@ -1,7 +1,7 @@
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Graphing;
@@ -33,11 +33,11 @@ namespace MathsComponents.Trigonometry
     /// The Numeric filter lets integers, doubles, angles and complex numbers through to Process.
     /// </summary>
     protected override void AddInputs(InputAdder inputs)
-      => inputs.AddNumeric("Angle", "φ", "Angle argument for the " + FunctionName + " function.", Access.ITEM, Requirement.MUST_EXIST).
-      ExoticFilter = NumericFilter.Numeric;
+      => inputs.AddNumeric("Angle", "φ", "Angle argument for the " + FunctionName + " function.", Access.Item, Requirement.MustExist).
+      ExoticFilter = NumericFilter.None;
 
     protected override void AddOutputs(OutputAdder outputs)
-      => outputs.AddNumeric("Ratio", "r", "Result of " + FunctionName + "(x).", Access.ITEM).ExoticFilter = NumericFilter.Real;
+      => outputs.AddNumeric("Ratio", "r", "Result of " + FunctionName + "(x).", Access.Item).ExoticFilter = NumericFilter.None;
 
     /// <summary>
     /// Angles are converted to radians before evaluation. Plain numbers are taken as radians
@@ -48,10 +48,10 @@ namespace MathsComponents.Trigonometry
       if (!access.GetItem<object>(0, out var x)) return;
       switch (NumberLikeData.Cast(x, out _, out var d, out var a, out var z,out _))
       {
-        case NumberLikeType.INT:
-        case NumberLikeType.DBL: access.SetItem(0, Function(d)); break;
-        case NumberLikeType.ANGLE: access.SetItem(0, Function(a.Radians)); break;
-        case NumberLikeType.CMPLX: access.SetItem(0, Function(z)); break;
+        case NumberLikeType.Integer:
+        case NumberLikeType.Decimal: access.SetItem(0, Function(d)); break;
+        case NumberLikeType.Angle: access.SetItem(0, Function(a.Radians)); break;
+        case NumberLikeType.Complex: access.SetItem(0, Function(z)); break;
         // Any other castable type reports an error and leaves the output empty.
         default: access.AddError("Invalid data", $"The {FunctionName} function doesn't handle data of type '{x.GetType().Format()}'."); break;
       }

@@ -28,7 +28,7 @@ public sealed class MeanAngle : Component
   /// </summary>
   public MeanAngle()
     : base(new Nomen("Mean Angle", "Compute the average of a collection of angles.", "Maths", "Trig", 10,
-      Rank.Defender))
+      Rank.Normal))
   {
   }
 
@@ -38,7 +38,7 @@ public sealed class MeanAngle : Component
   /// <inheritdoc />
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddAngle("Angles", "An", "Angles to average.", Access.List);
+    inputs.AddAngle("Angles", "An", "Angles to average.", Access.Twig);
   }
 
   /// <inheritdoc />
@@ -56,7 +56,7 @@ public sealed class MeanAngle : Component
     Angle[] vals = angles.NonNullItems.ToArray();
     if (vals.Length == 0)
     {
-      _ = access.AddError($"The '{access.NameIn(0)}' input contains no valid angles.",
+      access.AddError($"The '{access.NameIn(0)}' input contains no valid angles.",
         "At least a single valid angle is required for an angle average.");
       return;
     }
@@ -64,7 +64,7 @@ public sealed class MeanAngle : Component
     // A single angle is its own intrinsic mean; the extrinsic output is left unset in this case.
     if (vals.Length == 1)
     {
-      _ = access.SetItem(0, vals[0]);
+      access.SetItem(0, vals[0]);
       return;
     }
 
@@ -72,7 +72,7 @@ public sealed class MeanAngle : Component
     // plane, so the two can differ for widely spread angles.
     Angle im = Angle.IntrinsicMean(vals);
     Angle em = Angle.ExtrinsicMean(vals);
-    _ = access.SetItem(0, im);
-    _ = access.SetItem(1, em);
+    access.SetItem(0, im);
+    access.SetItem(1, em);
   }
 }

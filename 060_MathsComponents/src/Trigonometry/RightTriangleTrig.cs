@@ -4,7 +4,7 @@ using GrasshopperIO;
 using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Doc;
 using Grasshopper2.UI;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.Types;
 
@@ -24,20 +24,20 @@ namespace MathsComponents.Trigonometry
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddAngle("Angle B", "B", "Optional angle of the triangle B corner.", Grasshopper2.Parameters.Access.ITEM, Grasshopper2.Parameters.Requirement.OPTIONAL);
-      inputs.AddAngle("Angle C", "C", "Optional angle of the triangle C corner.", Grasshopper2.Parameters.Access.ITEM, Grasshopper2.Parameters.Requirement.OPTIONAL);
-      inputs.AddNumber("Edge AB", "ab", "Optional length of the triangle AB edge.", Grasshopper2.Parameters.Access.ITEM, Grasshopper2.Parameters.Requirement.OPTIONAL);
-      inputs.AddNumber("Edge BC", "bc", "Optional length of the triangle BC edge.", Grasshopper2.Parameters.Access.ITEM, Grasshopper2.Parameters.Requirement.OPTIONAL);
-      inputs.AddNumber("Edge CA", "ca", "Optional length of the triangle CA edge.", Grasshopper2.Parameters.Access.ITEM, Grasshopper2.Parameters.Requirement.OPTIONAL);
+      inputs.AddAngle("Angle B", "B", "Optional angle of the triangle B corner.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
+      inputs.AddAngle("Angle C", "C", "Optional angle of the triangle C corner.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
+      inputs.AddNumber("Edge AB", "ab", "Optional length of the triangle AB edge.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
+      inputs.AddNumber("Edge BC", "bc", "Optional length of the triangle BC edge.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
+      inputs.AddNumber("Edge CA", "ca", "Optional length of the triangle CA edge.", Grasshopper2.Parameters.Access.Item, Grasshopper2.Parameters.Requirement.MayBeMissing);
 
     }
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddAngle("Angle B", "B", "Solved angle of the triangle B corner.", Grasshopper2.Parameters.Access.ITEM);
-      outputs.AddAngle("Angle C", "C", "Solved angle of the triangle C corner.", Grasshopper2.Parameters.Access.ITEM);
-      outputs.AddNumber("Edge AB", "ab", "Solved length of the triangle AB edge.", Grasshopper2.Parameters.Access.ITEM);
-      outputs.AddNumber("Edge BC", "bc", "Solved length of the triangle BC edge.", Grasshopper2.Parameters.Access.ITEM);
-      outputs.AddNumber("Edge CA", "ca", "Solved length of the triangle CA edge.", Grasshopper2.Parameters.Access.ITEM);
+      outputs.AddAngle("Angle B", "B", "Solved angle of the triangle B corner.", Grasshopper2.Parameters.Access.Item);
+      outputs.AddAngle("Angle C", "C", "Solved angle of the triangle C corner.", Grasshopper2.Parameters.Access.Item);
+      outputs.AddNumber("Edge AB", "ab", "Solved length of the triangle AB edge.", Grasshopper2.Parameters.Access.Item);
+      outputs.AddNumber("Edge BC", "bc", "Solved length of the triangle BC edge.", Grasshopper2.Parameters.Access.Item);
+      outputs.AddNumber("Edge CA", "ca", "Solved length of the triangle CA edge.", Grasshopper2.Parameters.Access.Item);
     }
     protected override void Process(Grasshopper2.Components.IDataAccess access)
     {
@@ -77,9 +77,9 @@ namespace MathsComponents.Trigonometry
       // Supplied angles are echoed unchanged, so their units are kept. Solved angles are expressed
       // in degrees.
       if (hB) access.SetItem(0, b);
-      else if (tt.HasB) access.SetItem(0, Angle.MatchUnit(Angle.FromRadians(tt.B), AngleKind.DEGREE));
+      else if (tt.HasB) access.SetItem(0, Angle.MatchUnit(Angle.FromRadians(tt.B), AngleKind.Degree));
       if (hC) access.SetItem(1, c);
-      else if (tt.HasC) access.SetItem(1, Angle.MatchUnit(Angle.FromRadians(tt.C), AngleKind.DEGREE));
+      else if (tt.HasC) access.SetItem(1, Angle.MatchUnit(Angle.FromRadians(tt.C), AngleKind.Degree));
       // Edges are always written from the solver whenever it has them, including those that were
       // supplied as inputs.
       if (tt.HasAB) access.SetItem(2, tt.AB);

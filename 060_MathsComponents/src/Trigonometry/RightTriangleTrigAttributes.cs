@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using Grasshopper2.Doc.Serialization;
 using GrasshopperIO;
 using Grasshopper2.Doc;
-using Grasshopper2.UI.Controller;
 using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.UI.Icon;

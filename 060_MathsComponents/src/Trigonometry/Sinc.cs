@@ -3,7 +3,7 @@ using System.Linq;
 using Grasshopper2.Components;
 using GrasshopperIO;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
@@ -30,15 +30,15 @@ namespace MathsComponents.Trigonometry
     /// separate case in Process.
     /// </summary>
     protected override void AddInputs(InputAdder inputs)
-    => inputs.AddNumeric("Argument", "x", "Angle argument for the sinc function.", Access.ITEM, Requirement.MUST_EXIST).
-      ExoticFilter = NumericFilter.Numeric;
+    => inputs.AddNumeric("Argument", "x", "Angle argument for the sinc function.", Access.Item, Requirement.MustExist).
+      ExoticFilter = NumericFilter.None;
 
     protected override void AddOutputs(OutputAdder outputs)
     {
       // Both outputs share the name "Result" and differ only by nickname.
-      var unnormalised = outputs.AddNumeric("Result", "y", "Result of the unnormalised $sinc(x)$ function.", Access.ITEM);
-      var normalised = outputs.AddNumeric("Result", "yʹ", "Result of the normalised $sinc(x)$ function.", Access.ITEM);
-      unnormalised.ExoticFilter = NumericFilter.Real; normalised.ExoticFilter = NumericFilter.Real;
+      var unnormalised = outputs.AddNumeric("Result", "y", "Result of the unnormalised $sinc(x)$ function.", Access.Item);
+      var normalised = outputs.AddNumeric("Result", "yʹ", "Result of the normalised $sinc(x)$ function.", Access.Item);
+      unnormalised.ExoticFilter = NumericFilter.None; normalised.ExoticFilter = NumericFilter.None;
     }
       
 
@@ -51,19 +51,19 @@ namespace MathsComponents.Trigonometry
       if (!access.GetItem<object>(0, out var x)) return;
       switch (NumberLikeData.Cast(x, out var n, out var d, out var a, out var z, out _))
       {
-        case NumberLikeType.INT:
+        case NumberLikeType.Integer:
           access.SetItem(0, Maths.Sinc(n, false));
           access.SetItem(1, Maths.Sinc(n, true));
           break;
-        case NumberLikeType.DBL:
+        case NumberLikeType.Decimal:
           access.SetItem(0, d.Sinc(false));
           access.SetItem(1, d.Sinc(true));
           break;
-        case NumberLikeType.ANGLE:
+        case NumberLikeType.Angle:
           access.SetItem(0, a.Radians.Sinc(false));
           access.SetItem(1, a.Radians.Sinc(true));
           break;
-        case NumberLikeType.CMPLX:
+        case NumberLikeType.Complex:
           access.SetItem(0, z.Sinc(false)); 
           access.SetItem(1, z.Sinc(true)); 
           break;

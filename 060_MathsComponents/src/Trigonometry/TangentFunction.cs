@@ -1,7 +1,7 @@
 using Grasshopper2.Components;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using GrasshopperIO;
 using System.Numerics;
 

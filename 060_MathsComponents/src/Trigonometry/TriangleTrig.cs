@@ -106,17 +106,17 @@ namespace MathsComponents.Trigonometry
             if (hasA)
                 access.SetItem(0, gotA);
             else if (tri.HasA)
-                access.SetItem(0, G2::Types.Numeric.Angle.MatchUnit(G2::Types.Numeric.Angle.FromRadians(tri.A), G2::Types.Numeric.AngleKind.Degrees));
+                access.SetItem(0, G2::Types.Numeric.Angle.MatchUnit(G2::Types.Numeric.Angle.FromRadians(tri.A), G2::Types.Numeric.AngleKind.Degree));
 
             if (hasB)
                 access.SetItem(1, gotB);
             else if (tri.HasB)
-                access.SetItem(1, G2::Types.Numeric.Angle.MatchUnit(G2::Types.Numeric.Angle.FromRadians(tri.B), G2::Types.Numeric.AngleKind.Degrees));
+                access.SetItem(1, G2::Types.Numeric.Angle.MatchUnit(G2::Types.Numeric.Angle.FromRadians(tri.B), G2::Types.Numeric.AngleKind.Degree));
 
             if (hasC)
                 access.SetItem(2, gotC);
             else if (tri.HasC)
-                access.SetItem(2, G2::Types.Numeric.Angle.MatchUnit(G2::Types.Numeric.Angle.FromRadians(tri.C), G2::Types.Numeric.AngleKind.Degrees));
+                access.SetItem(2, G2::Types.Numeric.Angle.MatchUnit(G2::Types.Numeric.Angle.FromRadians(tri.C), G2::Types.Numeric.AngleKind.Degree));
 
             // Edges are always read back from the solver, supplied or not. Properties the solver
             // could not find leave their output empty.

@@ -1,6 +1,5 @@
 using Eto.Drawing;
 using Grasshopper2.Components;
-using Grasshopper2.Doc.Serialization;
 using Grasshopper2.Eto.Drawing;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Primitives;

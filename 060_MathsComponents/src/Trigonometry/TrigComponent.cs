@@ -81,14 +81,14 @@ namespace MathsComponents.Trigonometry
             var angle = inputs.AddNumeric("Angle", "φ", "Angle argument for the selected trig function.", G2::Parameters.Access.Item, G2::Parameters.Requirement.MustExist);
             // The input filter accepts both kinds, while the output uses RealComplex, so results
             // may be real or complex.
-            angle.ExoticFilter = G2::Parameters.Standard.NumericFilter.Both;
+            angle.ExoticFilter = G2::Parameters.Standard.NumericFilter.All;
             // The input starts at an angle of 0 degrees.
             angle.Set(G2::Types.Numeric.Angle.FromDegrees(0));
         }
 
         /// <inheritdoc/>
         protected override void AddOutputs(G2::Components.OutputAdder outputs)
-            => outputs.AddNumeric("Ratio", "r", "Result of the selected trig function.", G2::Parameters.Access.Item).ExoticFilter = G2::Parameters.Standard.NumericFilter.RealComplex;
+            => outputs.AddNumeric("Ratio", "r", "Result of the selected trig function.", G2::Parameters.Access.Item).ExoticFilter = G2::Parameters.Standard.NumericFilter.Complex;
 
         /// <inheritdoc/>
         protected override IAttributes CreateAttributes()
@@ -331,11 +331,11 @@ namespace MathsComponents.Trigonometry
             BigInteger big = default;
             // Cast fills only the ref slot that matches the returned kind. Each case reads just
             // that slot.
-            var kind = G2.Parameters.Standard.NumberLikeData.Cast(input, ref integer, ref real, ref angle, ref cmpx, ref big);
+            var kind = G2.Parameters.Standard.NumberLikeData.Cast(input, out integer, out real, out angle, out cmpx, out big);
             switch (kind)
             {
-                case G2::Parameters.Standard.NumberLikeType.Int32:
-                case G2::Parameters.Standard.NumberLikeType.Double:
+                case G2::Parameters.Standard.NumberLikeType.Integer:
+                case G2::Parameters.Standard.NumberLikeType.Decimal:
                     access.SetItem(0, _functionReal(real));
                     break;
                 case G2::Parameters.Standard.NumberLikeType.Angle:

@@ -1,3 +1,5 @@
+using System.Numerics;
+using Grasshopper2.Eto.Drawing;
 namespace MathsComponents.Trigonometry;
 
 /// <summary>
@@ -12,7 +14,7 @@ public sealed class TrigInverseComponent : Component, ICustomTooltipPainter {
 	/// Initializes a new instance of the <see cref="TrigInverseComponent"/> class.
 	/// </summary>
     public TrigInverseComponent()
-      : base(new Nomen("Trig Inverse", "Apply one of the standard inverse trigonometric functions to a real or a complex number.", "Maths", "Trig", 20, Rank.ADVANCED)) {
+      : base(new Nomen("Trig Inverse", "Apply one of the standard inverse trigonometric functions to a real or a complex number.", "Maths", "Trig", 20, Rank.Obscure)) {
         // The default name is only filled in once the component lands in a document, so
         // construction alone leaves the function unset.
         DocumentChanged += DocumentChangedHandler;
@@ -65,7 +67,7 @@ public sealed class TrigInverseComponent : Component, ICustomTooltipPainter {
     /// <param name="inputs">Input manager used to add parameters.</param>
     protected override void AddInputs(InputAdder inputs)
     {
-        var pNumbers = inputs.AddNumeric("Number", "x", "Numeric argument for the selected inverse trig function.", Params.Access.Item);
+        var pNumbers = inputs.AddNumeric("Number", "x", "Numeric argument for the selected inverse trig function.", Access.Item);
         // Complex values are admitted on input so the complex overload of the chosen function can
         // be used.
         pNumbers.ExoticFilter = NumericFilter.Complex;
@@ -82,7 +84,7 @@ public sealed class TrigInverseComponent : Component, ICustomTooltipPainter {
     {
         // The output filter allows both angles and complex values, since real input yields an
         // angle and complex input yields a complex number.
-        outputs.AddNumeric("Angle", "φ", "Angular or complex value of the inverse trigonometric function.", Params.Access.Item).ExoticFilter = NumericFilter.Exotic;
+        outputs.AddNumeric("Angle", "φ", "Angular or complex value of the inverse trigonometric function.", Access.Item).ExoticFilter = NumericFilter.All;
     }
 
     /// <summary>
@@ -294,7 +296,7 @@ public sealed class TrigInverseComponent : Component, ICustomTooltipPainter {
         var result = NumberLikeData.Cast(item, out _, out double real, out _, out Complex cmpx, out _);
         switch (result)
         {
-            case NumberLikeType.Real:
+            case NumberLikeType.Decimal:
             case NumberLikeType.Angle:
                 access.SetItem(0, Angle.FromRadians(_functionReal(real)));
                 break;

@@ -1,7 +1,7 @@
 using System.Numerics;
 using Grasshopper2;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.UI.Icon;
 using GrasshopperIO;
 

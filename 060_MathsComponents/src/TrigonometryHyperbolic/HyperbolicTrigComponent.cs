@@ -3,10 +3,8 @@ using System.Numerics;
 using Eto.Drawing;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters.Standard;
-using Grasshopper2.Prose;
-using Grasshopper2.Types.Naming;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Graphing;
@@ -75,14 +73,14 @@ namespace MathsComponents.TrigonometryHyperbolic
 
             // Cast fills only the ref variable matching the returned kind; the others keep their
             // defaults.
-            switch (NumberLikeData.Cast(o, ref i, ref r, ref a, ref c, ref b))
+            switch (NumberLikeData.Cast(o, out i, out r, out a, out c, out b))
             {
-                case NumberLikeType.Int:
+                case NumberLikeType.Integer:
                     // Integers take the real overload through implicit conversion to double.
                     access.SetItem(0, Function(i));
                     break;
 
-                case NumberLikeType.Double:
+                case NumberLikeType.Decimal:
                     access.SetItem(0, Function(r));
                     break;
 

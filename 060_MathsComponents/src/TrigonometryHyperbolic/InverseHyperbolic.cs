@@ -37,7 +37,7 @@ public abstract class HyperbolicInverseTrigComponent : Component, ICustomTooltip
   /// <param name="name">User facing preset name for this component</param>
   /// <param name="info">User facing description under the name</param>
   protected HyperbolicInverseTrigComponent(string name, string info)
-    : base(new Nomen(name, info, "Maths", "Trig", 11, Rank.Quinary))
+    : base(new Nomen(name, info, "Maths", "Trig", 11, Rank.Obscure))
   { }
 
   /// <summary>
@@ -53,14 +53,14 @@ public abstract class HyperbolicInverseTrigComponent : Component, ICustomTooltip
     // The filter limits the accepted inputs to reals, but Process below still handles integer,
     // angle and complex values.
     inputs.AddNumeric("Argument", "x", $"Hyperbolic ratio input for the {this.FunctionName} function.",
-      Access.Item).ExoticFilter = NumericFilter.Real;
+      Access.Item).ExoticFilter = NumericFilter.None;
   }
 
   /// <inheritdoc />
   protected override void AddOutputs(OutputAdder outputs)
   {
     outputs.AddNumeric("Result", "α", $"Hyperbolic angle result of {this.FunctionName}(x).",
-      Access.Item).ExoticFilter = NumericFilter.Real;
+      Access.Item).ExoticFilter = NumericFilter.None;
   }
 
   /// <inheritdoc />
@@ -81,22 +81,22 @@ public abstract class HyperbolicInverseTrigComponent : Component, ICustomTooltip
     // Cast fills only the ref variable that matches the returned type. The other variables keep
     // their defaults and must not be read.
     NumberLikeType type = NumberLikeData.Cast(xO,
-      ref cInt, ref cDouble, ref cAngle,
-      ref cComplex, ref cBigInteger);
+      out cInt, out cDouble, out cAngle,
+      out cComplex, out cBigInteger);
     switch (type)
     {
-      case NumberLikeType.AsInteger:
+      case NumberLikeType.Integer:
         // The int converts implicitly to double, so this calls the real overload.
         access.SetItem(0, Function(cInt));
         break;
-      case NumberLikeType.AsDouble:
+      case NumberLikeType.Decimal:
         access.SetItem(0, Function(cDouble));
         break;
-      case NumberLikeType.AsAngle:
+      case NumberLikeType.Angle:
         // Angles are passed in radians, so a 180° angle is evaluated at π.
         access.SetItem(0, Function(cAngle.Radians));
         break;
-      case NumberLikeType.AsComplex:
+      case NumberLikeType.Complex:
         // Complex input uses the complex overload, and the result is set as a Complex.
         access.SetItem(0, Function(cComplex));
         break;

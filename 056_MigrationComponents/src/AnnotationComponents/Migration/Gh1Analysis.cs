@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Grasshopper2.Components;
 using Grasshopper2.Doc.Migration;
+using Grasshopper2.Doc;
 using Grasshopper2.Interop;
 
 namespace AnnotationComponents.Migration

@@ -25,7 +25,7 @@ namespace CurveComponents.Arcs
         return arcFrom3Points;
       }
 
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("arc", arcFrom3Points);
       wrapper.Extract("arc[0]", component.Output(0));
 

@@ -22,7 +22,7 @@ namespace CurveComponents.Arcs
       component.TransferInputs(circle, (0, 0), (1, 1));
       // Old input 2, the angle interval, becomes the arc's second input.
       component.TransferInputs(arc, (2, 1));
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("circle", circle);
       wrapper.Add("arc", arc);
       wrapper.Connect("circle[0]", "arc[0]", 0, true);

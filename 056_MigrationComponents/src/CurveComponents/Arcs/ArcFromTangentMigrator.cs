@@ -26,7 +26,7 @@ namespace CurveComponents.Arcs
         return arcFromTangent;
       }
 
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("arc", arcFromTangent);
       wrapper.Extract("arc[0]", component.Output(0));
 

@@ -29,7 +29,7 @@ namespace CurveComponents.Circles
         return circle3Points;
       }
 
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("cir", circle3Points);
       wrapper.Extract("cir[0]", component.Output(0));
 

@@ -38,7 +38,7 @@ namespace CurveComponents.Circles
         return circle;
       }
 
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("circle", circle);
       if (wantsDissection)
       {

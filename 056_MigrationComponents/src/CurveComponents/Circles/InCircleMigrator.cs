@@ -20,7 +20,7 @@ namespace CurveComponents.Circles
     /// </summary>
     IDocumentObject IMigrateComponent.Migrate(IGH_Component component)
     {
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       Triangle3Points triangle = new Triangle3Points();
       component.TransferInputs(triangle, (0, 0), (1, 1), (2, 2));
       wrapper.Add("tri", triangle);

@@ -43,7 +43,7 @@ public sealed class LineFromSpanMigrator : IMigrateComponent
     // line's second input.
     component.TransferInputs(magnitude, (1, 0), (2, 1));
 
-    var file = new MultiObjectWrapper(component.Name);
+    var file = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
     file.Add("line", line);
     file.Add("field", magnitude);
 

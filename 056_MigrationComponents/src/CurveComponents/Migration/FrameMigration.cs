@@ -62,7 +62,7 @@ internal sealed class Gh1FrameMigrator : IMigrateComponent
     curve.TransferModifiers(frames.Parameters.Input(0));
     component.TransferInputs(divide, (1, 1));
 
-    var file = new MultiObjectWrapper(component.Name);
+    var file = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
     file.Add("curve", input);
     file.Add("divide", divide);
     file.Add("frames", frames);

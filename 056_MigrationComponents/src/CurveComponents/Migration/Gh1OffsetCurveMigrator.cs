@@ -58,7 +58,7 @@ public sealed class Gh1OffsetCurveMigrator : IMigrateComponent
     // The old wired corner source becomes the picker's index input 1.
     component.TransferInputs(newPicker, [(3, 1)]);
 
-    var wrapper = new MultiObjectWrapper(component.Name, []);
+    var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, []);
     wrapper.Add("picker", newPicker);
     wrapper.Add("offset", newComponent);
 

@@ -48,7 +48,7 @@ namespace CurveComponents.Migration
 
       FilletEntireCurve fillet = new FilletEntireCurve();
       filletRadiusInput.Transfer(fillet.Parameters.Input(1));
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("polygon", polygon);
       wrapper.Add("fillet", fillet);
       // The fillet consumes the polygon curve, so the wrapper's output must come from the fillet.

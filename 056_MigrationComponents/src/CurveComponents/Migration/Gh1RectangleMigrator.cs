@@ -58,7 +58,7 @@ namespace CurveComponents.Migration
         return rectangle;
       }
 
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("rectangle", rectangle);
 
       // Both the shape output and the length measurement read from the last stage, so the length

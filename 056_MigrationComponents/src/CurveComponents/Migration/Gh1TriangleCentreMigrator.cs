@@ -35,7 +35,7 @@ namespace CurveComponents.Migration
       Triangle3Points triangle = new Triangle3Points();
       component.TransferInputs(triangle, (0, 0), (1, 1), (2, 2));
 
-      MultiObjectWrapper wrapper = new MultiObjectWrapper(component.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("triangle", triangle);
       int index = 0;
       for (int i = 0; i < properties.Length && i < component.OutputCount; i++)

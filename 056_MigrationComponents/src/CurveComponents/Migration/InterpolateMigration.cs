@@ -86,7 +86,7 @@ internal sealed class Gh1InterpolateMigrator : IMigrateComponent
     picker.Parameters.Input(0).SetPersistent(method, method + 3);
     component.TransferInputs(picker, (2, 1));
 
-    var file = new MultiObjectWrapper(component.Name);
+    var file = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
     file.Add("picker", picker);
     file.Add("curve", interpolate);
 

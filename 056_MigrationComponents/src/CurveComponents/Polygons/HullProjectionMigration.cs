@@ -41,7 +41,7 @@ public sealed class HullProjectionMigration : MigrationAideComponent
     Point2d[] planarPoints = default;
     // Input 1 is the optional plane and input 2 the points; when no plane is given, one fitted to
     // the points is written into plane.
-    access.GetPointsInPlane(1, 2, ref plane, ref points, ref planarPoints);
+    access.GetPointsInPlane(1, 2, out plane, out points, out planarPoints);
 
     // The hull is copied so the input polyline is not changed by the projection.
     var projected = new Polyline(hull);

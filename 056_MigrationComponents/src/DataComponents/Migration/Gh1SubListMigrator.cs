@@ -78,7 +78,7 @@ namespace DataComponents.Migration
       var dissect = new MathsComponents.Intervals.DissectInterval();
       domain.Transfer(dissect.Parameters.Input(0));
 
-      var wrapper = new MultiObjectWrapper(c.Name, Array.Empty<IDocumentObject>());
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(c.Name, Array.Empty<IDocumentObject>());
       wrapper.Add("dissect", dissect);
       wrapper.Add("sub", list);
       wrapper.Connect("dissect[0]", "sub[1]", 0, true);

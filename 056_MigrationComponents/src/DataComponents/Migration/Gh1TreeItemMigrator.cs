@@ -39,7 +39,7 @@ namespace DataComponents.Migration
       if (item.Parameters.Input(1) is Grasshopper2.Parameters.Standard.IntegerParameter index)
         index.Indexing = Gh1Persistent.Read(wrap, true) ? IndexModifier.Wrap : IndexModifier.Clamp;
 
-      var wrapper = new MultiObjectWrapper(c.Name, Array.Empty<IDocumentObject>());
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(c.Name, Array.Empty<IDocumentObject>());
       wrapper.Add("branch", twig);
       wrapper.Add("item", item);
       wrapper.Connect("branch[0]", "item[0]", 0, true);

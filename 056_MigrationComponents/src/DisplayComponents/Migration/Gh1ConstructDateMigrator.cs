@@ -22,7 +22,7 @@ namespace DisplayComponents.Migration
             // wrapper by the connections below.
             Time.CombineDateAndTime combineDateAndTime = new Time.CombineDateAndTime();
             component.TransferOutputs(combineDateAndTime, ValueTuple.Create(0, 0));
-            MultiObjectWrapper multiObjectWrapper = new MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
+            Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
             multiObjectWrapper.Add("date", (IDocumentObject)dateFromYmd);
             multiObjectWrapper.Add("time", (IDocumentObject)timeFromHms);
             multiObjectWrapper.Add("combine", (IDocumentObject)combineDateAndTime);

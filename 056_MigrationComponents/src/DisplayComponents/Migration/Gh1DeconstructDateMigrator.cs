@@ -28,7 +28,7 @@ namespace DisplayComponents.Migration
             // Old outputs 3, 4 and 5 go to time outputs 1, 2 and 3; time input 0 is fed from date
             // output 3 below.
             component.TransferOutputs(dissectTime, ValueTuple.Create(3, 1), ValueTuple.Create(4, 2), ValueTuple.Create(5, 3));
-            MultiObjectWrapper multiObjectWrapper = new MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
+            Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
             multiObjectWrapper.Add("date", (IDocumentObject)dissectDate);
             multiObjectWrapper.Add("time", (IDocumentObject)dissectTime);
             multiObjectWrapper.Connect("date[3]", "time[0]", 0);

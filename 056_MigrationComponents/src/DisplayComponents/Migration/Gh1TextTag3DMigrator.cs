@@ -38,7 +38,7 @@ namespace DisplayComponents.Migration
             // alignment inputs.
             JustificationSplitMigration justificationSplitMigration = new JustificationSplitMigration();
             component.TransferInputs(justificationSplitMigration, ValueTuple.Create(4, 0));
-            MultiObjectWrapper multiObjectWrapper = new MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
+            Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
             multiObjectWrapper.Add("split", (IDocumentObject)justificationSplitMigration);
             multiObjectWrapper.Add("text", (IDocumentObject)drawText3D);
             // Split output 0 feeds text input 3 and output 1 feeds text input 4; the trailing

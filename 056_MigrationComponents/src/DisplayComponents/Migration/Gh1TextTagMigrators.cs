@@ -36,7 +36,7 @@ namespace DisplayComponents.Migration
             // The colour node takes the location on input 0 and the old colour on input 1; its
             // output 0 becomes the dot's location.
             component.TransferInputs(assignDisplayColour, ValueTuple.Create(0, 0), ValueTuple.Create(2, 1));
-            MultiObjectWrapper multiObjectWrapper = new MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
+            Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
             multiObjectWrapper.Add("assign", (IDocumentObject)assignDisplayColour);
             multiObjectWrapper.Add("dot", (IDocumentObject)dotFromText);
             multiObjectWrapper.Connect("assign[0]", "dot[0]", 0);

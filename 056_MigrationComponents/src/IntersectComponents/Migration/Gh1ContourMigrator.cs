@@ -29,7 +29,7 @@ namespace IntersectComponents.Migration
       var sections = new ContourSectionsMigration();
       component.TransferOutputs(sections, (0, 0)); // brep sections
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add(nameof(contours), contours);
       wrapper.Add(nameof(sections), sections);
 

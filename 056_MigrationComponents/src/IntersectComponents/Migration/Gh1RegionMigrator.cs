@@ -24,7 +24,7 @@ public abstract class Gh1RegionMigrator : IMigrateComponent
     /// Adds the Boolean component under the name "result", whose output 0 feeds the curves
     /// component.
     /// </summary>
-    protected abstract void Build(_interop.IGH_Component component, MultiObjectWrapper wrapper);
+    protected abstract void Build(_interop.IGH_Component component, Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper);
 
     IDocumentObject IMigrateComponent.Migrate(_interop.IGH_Component component)
     {
@@ -48,7 +48,7 @@ public abstract class Gh1RegionMigrator : IMigrateComponent
         // Moves the old result wires onto the curves component before it joins the wrapper.
         component.TransferOutputs(curves, [(0, 0)]);
 
-        var wrapper = new MultiObjectWrapper(component.Name, []);
+        var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, []);
         // Build must add an object named "result". The connection below refers to it by that name.
         Build(component, wrapper);
 
@@ -66,7 +66,7 @@ public sealed class Gh1RegionUnionMigrator : Gh1RegionMigrator
 
     protected override int PlaneInput => 1;
 
-    protected override void Build(_interop.IGH_Component component, MultiObjectWrapper wrapper)
+    protected override void Build(_interop.IGH_Component component, Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper)
     {
         var union = new RegionUnionList();
         component.TransferInputs(union, [(0, 0)]);
@@ -82,7 +82,7 @@ public sealed class Gh1RegionDifferenceMigrator : Gh1RegionMigrator
 
     protected override int PlaneInput => 2;
 
-    protected override void Build(_interop.IGH_Component component, MultiObjectWrapper wrapper)
+    protected override void Build(_interop.IGH_Component component, Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper)
     {
         // Any number of subtrahend regions is collapsed into one union, which then feeds input 1
         // of the difference.
@@ -105,7 +105,7 @@ public sealed class Gh1RegionIntersectionMigrator : Gh1RegionMigrator
 
     protected override int PlaneInput => 2;
 
-    protected override void Build(_interop.IGH_Component component, MultiObjectWrapper wrapper)
+    protected override void Build(_interop.IGH_Component component, Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper)
     {
         // The second input is reduced to its shared region first, then intersected with the first
         // input.

@@ -31,12 +31,12 @@ namespace IntersectComponents.Regional
 
     protected override void AddInputs(InputAdder inputs)
     {
-      inputs.AddRegion("Regions", "Rg", "Regions whose boundaries to list.", Access.List, Requirement.NeedAtLeastOne);
+      inputs.AddRegion("Regions", "Rg", "Regions whose boundaries to list.", Access.Twig, Requirement.MustExist);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-      outputs.AddCurve("Curves", "Cr", "Boundary curves of all regions.", Access.List);
+      outputs.AddCurve("Curves", "Cr", "Boundary curves of all regions.", Access.Twig);
     }
 
     protected override void Process(IDataAccess access)

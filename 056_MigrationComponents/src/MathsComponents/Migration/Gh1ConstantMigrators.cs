@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Migration;
 using Grasshopper2.Interop;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters.Special;
 
 using MigrationComponents.Core;
@@ -44,7 +44,7 @@ namespace MathsComponents.Migration {
                 if (attributes is Grasshopper2.Doc.Attributes.IResizableAttributes resizable)
                     resizable.Size = new Eto.Drawing.SizeF(attributes.MinimumHostingWidth, resizable.Size.Height);
 
-            MultiObjectWrapper wrapper = new MultiObjectWrapper(((IGH_DocumentObject)component).Name, Array.Empty<IDocumentObject>());
+            Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(((IGH_DocumentObject)component).Name, Array.Empty<IDocumentObject>());
             wrapper.Add("picker", picker);
 
             IGH_Param factorInput = component.Input(0);

@@ -2,7 +2,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Migration;
 using Grasshopper2.Interop;
-using Grasshopper2.Maths;
+using static Grasshopper2.Maths;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
 using MathsComponents.Random;
@@ -57,7 +57,7 @@ internal sealed class Gh1RandomMigrator(string gh1Id) : IMigrateComponent
     // input 0.
     component.TransferInputs(random, (0, 1), (1, 0));
 
-    MultiObjectWrapper multi = new(component.Name);
+    Grasshopper2.Doc.Migration.MultiObjectWrapper multi = new(component.Name);
     multi.Add("numbers", random);
 
     int additionalObjects = 0;

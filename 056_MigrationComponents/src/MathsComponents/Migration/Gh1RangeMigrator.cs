@@ -68,7 +68,7 @@ namespace MathsComponents.Migration
       var dissect = new DissectInterval();
       domain.Transfer(dissect.Parameters.Input(0));
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("dissect", dissect);
       wrapper.Add("range", range);
       wrapper.Connect("dissect[0]", "range[0]");

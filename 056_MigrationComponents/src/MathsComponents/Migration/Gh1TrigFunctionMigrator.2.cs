@@ -108,7 +108,7 @@ namespace MathsComponents.Migration
       component.TransferInputs(trig, _edgeInputs);
       component.TransferOutputs(trig, _edgeOutputs);
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("trig", trig);
 
       var count = 0;

@@ -69,7 +69,7 @@ namespace MathsComponents.Migration
       if (!wiredInput && !wiredOutput)
         return trig;
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("trig", trig);
 
       if (wiredInput && wrapper.AddAngle("trig[0]", input) is null)
@@ -118,7 +118,7 @@ namespace MathsComponents.Migration
       decompose.CustomValues.Set("MigrationRelayInput", 0);
       decompose.CustomValues.Set("MigrationRelayOutput", _decomposeOutput);
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("angle", angle);
       wrapper.Add("decompose", decompose);
       wrapper.Connect("angle[0]", "decompose[0]");

@@ -34,7 +34,7 @@ namespace MathsComponents.Migration {
                 return first;
             }
 
-            MultiObjectWrapper wrapper = new MultiObjectWrapper(
+            Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(
                 ((IGH_DocumentObject)component).Name,
                 Array.Empty<IDocumentObject>());
             wrapper.Add("sub0", first);

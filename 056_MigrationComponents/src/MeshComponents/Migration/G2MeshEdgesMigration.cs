@@ -33,7 +33,7 @@ namespace MeshComponents.Migration
             // Edges.
             component.TransferOutputs(split, (0, 0), (1, 1), (2, 2));
 
-            var wrapper = new MultiObjectWrapper(component.Name);
+            var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
             wrapper.Add("edges", edges);
             wrapper.Add("split", split);
             // Mesh Edges output 1 is left unconnected; only outputs 0 and 2 feed the relay.
@@ -68,7 +68,7 @@ namespace MeshComponents.Migration
             component.TransferInputs(sphere, (3, 1), (2, 2));
             component.TransferOutputs(sphere, (0, 0));
 
-            var wrapper = new MultiObjectWrapper(component.Name);
+            var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
             wrapper.Add("sphere", base_);
             wrapper.Add("mesh", sphere);
             wrapper.Connect("sphere[0]", "mesh[0]", 0, true);

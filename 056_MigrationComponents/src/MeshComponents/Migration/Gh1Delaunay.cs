@@ -20,7 +20,7 @@ internal static class Gh1Delaunay {
   /// Builds the shared mesh part under the wrapper names "mesh", "points" and "space". Callers look
   /// the mesh up by the name "mesh" afterwards.
   /// </summary>
-  internal static void Build(IGH_Component component, MultiObjectWrapper wrapper) {
+  internal static void Build(IGH_Component component, Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper) {
     MeshFromPoints mesh = new();
     wrapper.Add("mesh", mesh);
     IGH_Param plane = component.Input(1);
@@ -68,7 +68,7 @@ public sealed class Gh1DelaunayMeshMigrator : IMigrateComponent {
     if (component.InputCount < 2 || component.OutputCount < 1) {
       throw new MigrationException("Grasshopper 1 Delaunay Mesh does not have points, a plane and a mesh.");
     }
-    MultiObjectWrapper wrapper = new(component.Name);
+    Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new(component.Name);
     Gh1Delaunay.Build(component, wrapper);
     component.TransferOutputs((Component)wrapper.Find("mesh"), (0, 0));
     return wrapper;
@@ -94,7 +94,7 @@ public sealed class Gh1DelaunayEdgesMigrator : IMigrateComponent {
     if (component.Output(0).TargetCount > 0) {
       throw new MigrationException("The Connectivity output of Grasshopper 1 Delaunay Edges is wired, which this migration does not reproduce.");
     }
-    MultiObjectWrapper wrapper = new(component.Name);
+    Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = new(component.Name);
     Gh1Delaunay.Build(component, wrapper);
     MeshEdges edges = new();
     // Old output 1 (edges) becomes output 0 of MeshEdges. Old output 0 has already been checked to

@@ -38,7 +38,7 @@ namespace MeshComponents.Migration
             // A rule may return either one component or a wrapper of several objects; only the
             // "main" component of a wrapper is used.
             var remesh = (migrated as Grasshopper2.Components.Component)
-                         ?? (migrated as MultiObjectWrapper)?.Find("main") as Grasshopper2.Components.Component;
+                         ?? (migrated as Grasshopper2.Doc.Migration.MultiObjectWrapper)?.Find("main") as Grasshopper2.Components.Component;
             if (remesh == null)
             {
                 throw new MigrationException("Grasshopper 1 Quad Remesh did not migrate onto a single component.");

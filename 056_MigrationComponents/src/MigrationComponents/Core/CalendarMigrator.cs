@@ -6,15 +6,6 @@ using Grasshopper2.Doc.Migration;
 namespace MigrationComponents.Core {
 
   #region type aliases
-    using MathsComponents.Core;
-    using CurveComponents.Core;
-    using DataComponents.Core;
-    using IntersectComponents.Core;
-    using MeshComponents.Core;
-    using MetaComponents.Core;
-    using SurfaceComponents.Core;
-    using TextComponents.Core;
-    using TransformComponents.Core;
   #endregion
 
   /// <summary>

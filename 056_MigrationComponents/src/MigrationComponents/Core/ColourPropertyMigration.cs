@@ -68,7 +68,7 @@ namespace MigrationComponents.Core {
       inputs.AddColour(
         "Colour", "Cl", "Colour to measure.",
         Grasshopper2.Parameters.Access.Item,
-        Grasshopper2.Parameters.Requirement.Mandatory);
+        Grasshopper2.Parameters.Requirement.MustExist);
 
     /// <summary>
     /// Adds component outputs.
@@ -106,7 +106,7 @@ namespace MigrationComponents.Core {
       access.GetItem(0, out Grasshopper2.Types.Colour.Colour colour);
       // Channels 0 to 2 of the RGBA form are red, green and blue. Alpha is read from the original
       // colour.
-      var rgba = colour.WithSpace(Grasshopper2.Types.Colour.Space.RGBA);
+      var rgba = colour.WithSpace(Grasshopper2.Types.Colour.Space.Rgb);
       access.SetItem(0, Measure(rgba[0], rgba[1], rgba[2], colour.Alpha, Property));
     }
 

@@ -8,15 +8,6 @@ using System.Drawing;
 namespace MigrationComponents.Core {
 
   #region type aliases
-    using MathsComponents.Core;
-    using CurveComponents.Core;
-    using DataComponents.Core;
-    using IntersectComponents.Core;
-    using MeshComponents.Core;
-    using MetaComponents.Core;
-    using SurfaceComponents.Core;
-    using TextComponents.Core;
-    using TransformComponents.Core;
   #endregion
 
   /// <summary>

@@ -12,7 +12,7 @@ namespace MigrationComponents.Core {
   /// Migrates a single Grasshopper 1 component to one or more Grasshopper 2
   /// components, one per output that is connected downstream. When only one
   /// such component is needed, it is used directly; otherwise the components
-  /// are combined in a MultiObjectWrapper so each downstream consumer gets
+  /// are combined in a Grasshopper2.Doc.Migration.MultiObjectWrapper so each downstream consumer gets
   /// only the output it actually uses.
   /// Inputs that are wired or hold persistent data are expected to have a
   /// Grasshopper 2 equivalent (possibly a migration relay).
@@ -87,7 +87,7 @@ namespace MigrationComponents.Core {
         return made[0].Comp;
       }
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       for (int i = 0; i < made.Count; i++)
         wrapper.Add($"part{i}", made[i].Comp);
       for (int gh1 = 0; gh1 < _inputCount; gh1++) {
@@ -113,7 +113,7 @@ namespace MigrationComponents.Core {
             // Modifiers are copied to each consuming input rather than placed on the relay.
             input.TransferModifiers(made[pairs[k].Part].Comp.Parameters.Input(pairs[k].Gh2));
             // The last argument is true only for k == 0; its effect depends on
-            // MultiObjectWrapper.Connect.
+            // Grasshopper2.Doc.Migration.MultiObjectWrapper.Connect.
             wrapper.Connect(id, $"part{pairs[k].Part}[{pairs[k].Gh2}]", 0, k == 0);
           }
         }

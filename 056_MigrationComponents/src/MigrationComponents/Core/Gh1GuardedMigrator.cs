@@ -157,7 +157,7 @@ namespace MigrationComponents.Core
                 _negated.Count == 0)
                 return replaced;
 
-            MultiObjectWrapper wrapper = replaced as MultiObjectWrapper;
+            Grasshopper2.Doc.Migration.MultiObjectWrapper wrapper = replaced as Grasshopper2.Doc.Migration.MultiObjectWrapper;
             // A wrapper produced by the rule is expected to hold the adjustable component under
             // the name "main".
             if (!(replaced is Component main))
@@ -264,7 +264,7 @@ namespace MigrationComponents.Core
                 {
                     // When the rule returned a bare component, it is wrapped here so the selector
                     // can sit beside it; the wrapper then replaces it in the result.
-                    wrapper = new MultiObjectWrapper(component.Name);
+                    wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
                     wrapper.Add("main", main);
                 }
 

@@ -74,7 +74,7 @@ public sealed class ImageSamplerMigrator : IMigrateParameter
     migration.Parameters.Output(0).CustomValues.Set("Grasshopper1SourceId",
       wrapper.InstanceId);
 
-    var merged = new MultiObjectWrapper(wrapper.Name);
+    var merged = new Grasshopper2.Doc.Migration.MultiObjectWrapper(wrapper.Name);
     merged.Add("Sampler", param);
     merged.Add("Property", migration);
     // Feeds the sampler into input 0 of the property step.

@@ -30,7 +30,7 @@ namespace MigrationComponents.Core
       evaluateLength.CustomValues.Set("Grasshopper1InstanceId", gh1Id);
       evaluateLength.Parameters.Input(0).CustomValues.Set("Grasshopper1InstanceId", gh1Id);
 
-      MultiObjectWrapper multi = new MultiObjectWrapper(wrapper.Name);
+      Grasshopper2.Doc.Migration.MultiObjectWrapper multi = new Grasshopper2.Doc.Migration.MultiObjectWrapper(wrapper.Name);
       multi.Add("Slider", numberSlider);
       multi.Add("Evaluate", evaluateLength);
       multi.Extract("Evaluate[0]", wrapper);

@@ -61,7 +61,7 @@ public sealed class Gh1BrepClosestPointMigrator : IMigrateComponent
         
         component.Output(1).Transfer(evaluate.Parameters.Output(1));
         
-        var multi = new MultiObjectWrapper(component.Name);
+        var multi = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
         multi.Add("surface", relay);
         multi.Add("closest", wrapper);
         multi.Add("evaluate", evaluate);

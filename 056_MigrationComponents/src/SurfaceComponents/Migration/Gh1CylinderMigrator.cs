@@ -41,7 +41,7 @@ namespace SurfaceComponents.Migration
                 .ViaOutput(0, () => new SurfaceParameter()))
                 .Migrate(component);
 
-            var wrapper = migrated as MultiObjectWrapper;
+            var wrapper = migrated as Grasshopper2.Doc.Migration.MultiObjectWrapper;
             // The rule can return either a bare component or a wrapper, since the output relay may
             // wrap it, so both shapes are accepted.
             Component tubeComponent = migrated as Component ?? wrapper?.Find("main") as Component;
@@ -73,7 +73,7 @@ namespace SurfaceComponents.Migration
 
             if (wrapper is null)
             {
-                wrapper = new MultiObjectWrapper(component.Name);
+                wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
                 wrapper.Add("main", tubeComponent);
             }
             wrapper.Add("radius", relay);

@@ -68,7 +68,7 @@ public sealed class Gh1MultipipeMigrator : IMigrateComponent
     var result = ((IMigrateComponent)rule).Migrate(component);
     // Migration may return a bare component or a wrapper. In the wrapper case the component is
     // found under the "main" key.
-    var target = result as Grasshopper2.Components.Component ?? (result as MultiObjectWrapper)?.Find("main") as Grasshopper2.Components.Component;
+    var target = result as Grasshopper2.Components.Component ?? (result as Grasshopper2.Doc.Migration.MultiObjectWrapper)?.Find("main") as Grasshopper2.Components.Component;
     if (target is null) {
       throw new MigrationException("Kangaroo MultiPipe did not migrate onto a single multipipe.");
     }

@@ -48,7 +48,7 @@ namespace SurfaceComponents.Migration
             // crease input while the document runs.
             component.TransferInputs(relay, (1, 0), (2, 1));
 
-            var wrapper = new MultiObjectWrapper(component.Name);
+            var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
             wrapper.Add("split", relay);
             wrapper.Add("tags", packer);
             // Relay output 0 feeds tags input 1 and output 1 feeds tags input 2, matching the

@@ -56,7 +56,7 @@ namespace SurfaceComponents.Migration
             // The tag goes to relay input 0 and the ids to relay input 1.
             component.TransferInputs(relay, (1, 0), (2, 1));
 
-            var wrapper = new MultiObjectWrapper(component.Name);
+            var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
             wrapper.Add("split", relay);
             wrapper.Add("tags", packer);
             // Relay output 0 feeds the smooth input 1 and output 1 feeds the corner input 2, as in

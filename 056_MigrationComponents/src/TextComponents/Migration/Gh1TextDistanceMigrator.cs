@@ -65,7 +65,7 @@ public sealed class Gh1TextDistanceMigrator : IMigrateComponent
         // texts into the distance node.
         component.TransferInputs(fold, (0, 0), (1, 1), (2, 2));
         
-        var wrap = new MultiObjectWrapper(component.Name);
+        var wrap = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
         wrap.Add("fold", fold);
         wrap.Add("distance", wrapper);
         wrap.Connect("fold[0]", "distance[0]", 0, true);

@@ -1,5 +1,5 @@
 using Grasshopper2.Components;
-using Grasshopper2.Components.Migration;
+using Grasshopper2.Doc.Migration;
 using Grasshopper2.Parameters;
 using GrasshopperIO;
 using Rhino.Geometry;

@@ -90,7 +90,7 @@ namespace TransformComponents.Migration
                 return array;
             }
 
-            var wrapper = new MultiObjectWrapper(component.Name);
+            var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
             wrapper.Add("main", array);
 
             for (int i = 0; i < wired.Count; i++)

@@ -36,7 +36,7 @@ namespace TransformComponents.Migration
       var migrator = (IMigrateComponent)migration;
 
       var migrated = migrator.Migrate(component);
-      var wrapper = migrated as MultiObjectWrapper;
+      var wrapper = migrated as Grasshopper2.Doc.Migration.MultiObjectWrapper;
       // The rule may return either a bare component or a wrapper whose rotation is stored under
       // "main"; both forms are accepted.
       var spin = (migrated as Component) ?? wrapper?.Find("main") as Component;
@@ -77,7 +77,7 @@ namespace TransformComponents.Migration
       {
         // A bare result from the rule is wrapped here so the helper objects can join it under
         // shared names.
-        wrapper = new MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
+        wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
         wrapper.Add("main", spin);
       }
       wrapper.Add("axis", line);

@@ -48,7 +48,7 @@ namespace TransformComponents.Migration
       planePin.TransferModifiers(vector.Parameters.Input(0));
       planePin.TransferModifiers(shear.Parameters.Input(1));
 
-      var container = new MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
+      var container = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
       container.Add("plane", planeInput);
       container.Add("vector", vector);
       container.Add("shear", shear);

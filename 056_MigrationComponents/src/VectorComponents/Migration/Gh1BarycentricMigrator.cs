@@ -34,7 +34,7 @@ namespace VectorComponents.Migration
       component.TransferInputs(barycentric, (3, 0), (4, 1), (5, 2));
       component.TransferOutputs(barycentric, (0, 0));
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("triangle", triangle);
       wrapper.Add("barycentric", barycentric);
       // The triangle's output feeds PointBarycentric input 3, because the coordinates already take

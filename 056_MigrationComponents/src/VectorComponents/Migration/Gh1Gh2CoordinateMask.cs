@@ -72,7 +72,7 @@ namespace VectorComponents.Migration
       aide.Parameters.Input(0).CustomValues.Set("DoNotMigratePersistent", true);
       maskInput.Transfer(aide.Parameters.Input(0));
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("aide", aide);
       wrapper.Add("main", main);
       wrapper.Connect("aide[0]", "main[1]");

@@ -36,7 +36,7 @@ namespace VectorComponents.Migration
     internal static void Hide(IDocumentObject obj)
     {
       // Helpers are hidden so that their previews do not show alongside the grid's own preview.
-      obj.Display = ObjectDisplay.None;
+      obj.Display = ObjectDisplay.Hidden;
       obj.CustomValues.Set("DoNotMigratePreview", true);
     }
   }
@@ -128,7 +128,7 @@ namespace VectorComponents.Migration
         return main;
       }
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       wrapper.Add("grid", main);
 
       for (int k = 0; k < wired.Count; k++)
@@ -213,7 +213,7 @@ namespace VectorComponents.Migration
         return main;
       }
 
-      var wrapper = new MultiObjectWrapper(component.Name);
+      var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
       if (wired)
       {
         var flip = new FlipPlane();

@@ -179,7 +179,7 @@ namespace VectorComponents.Migration
 
             // The old plane input stays on the flip and the old output moves to the swap, so both
             // travel across the pair chained in series.
-            var wrapper = new MultiObjectWrapper(component.Name);
+            var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);
             wrapper.Add("flip", flip);
             wrapper.Add("swap", swap);
             wrapper.Connect("flip[0]", "swap[0]", 0, true);
