@@ -1,3 +1,4 @@
+using System.Linq;
 using DataComponents.List;
 using DataComponents.Order;
 
@@ -17,6 +18,24 @@ namespace DataComponentsTests
     {
       var c = new ReverseList();
       Assert.Equal(new[] { "Lime", "Banana", "Apricot" }, Solve.Run(c).Out<string>(0));
+    }
+
+    [Fact]
+    public void PermutationsGivesEveryOrderingOnce()
+    {
+      var c = Solve.Run(new Permutations());
+      var orderings = c.Out<string>(0).Chunk(4).Select(o => string.Join(",", o)).ToArray();
+      Assert.Equal(new[] { 24 }, c.Out<int>(1));
+      Assert.Equal(24, orderings.Distinct().Count());
+    }
+
+    [Fact]
+    public void CombineIndexMapsAppliesFirstMapThenSecond()
+    {
+      var c = new CombineIndexMaps();
+      ((Grasshopper2.Parameters.Standard.IntegerParameter)c.Parameters.Input(0)).Set(1, 2, 0);
+      ((Grasshopper2.Parameters.Standard.IntegerParameter)c.Parameters.Input(1)).Set(0, 2, 1);
+      Assert.Equal(new[] { 1, 0, 2 }, Solve.Run(c).Out<int>(0));
     }
   }
 }

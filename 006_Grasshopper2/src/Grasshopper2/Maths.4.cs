@@ -57,6 +57,72 @@ namespace Grasshopper2
           map[Array[i]] = i;
         return new IndexMap(map);
       }
+
+      /// <summary>
+      /// One map that does what the maps do one after the other (null maps are skipped):
+      /// applying it equals applying the first map, then the second, and so on.
+      /// No maps give an empty map.
+      /// </summary>
+      public static IndexMap Combine(IndexMap[] maps)
+      {
+        int[] combined = null;
+        foreach (var map in maps)
+        {
+          if (map == null) continue;
+          if (combined == null) { combined = (int[])map.Array.Clone(); continue; }
+          if (map.Length != combined.Length)
+            throw new ArgumentException("Index maps of different lengths cannot be combined.", nameof(maps));
+
+          var next = new int[combined.Length];
+          for (int i = 0; i < next.Length; i++)
+            next[i] = combined[map.Array[i]];
+          combined = next;
+        }
+        return new IndexMap(combined ?? System.Array.Empty<int>());
+      }
+    }
+
+    /// <summary>
+    /// The distinct orderings of n items, at most n! of them. Without a random generator they come in
+    /// lexicographic order starting at the identity; with one they come in random order.
+    /// The token is checked between orderings.
+    /// </summary>
+    public static IEnumerable<IndexMap> Permutations(int n, System.Threading.CancellationToken token, Random random)
+    {
+      if (n < 0) throw new ArgumentOutOfRangeException(nameof(n));
+      if (random == null)
+      {
+        var map = IndexMap.Identity(n).Array;
+        while (true)
+        {
+          token.ThrowIfCancellationRequested();
+          yield return new IndexMap((int[])map.Clone());
+
+          // Next permutation: the last ascent, swapped with the last larger item, then the tail reversed.
+          int k = n - 2;
+          while (k >= 0 && map[k] >= map[k + 1]) k--;
+          if (k < 0) yield break;
+          int l = n - 1;
+          while (map[l] <= map[k]) l--;
+          (map[k], map[l]) = (map[l], map[k]);
+          System.Array.Reverse(map, k + 1, n - k - 1);
+        }
+      }
+
+      var total = Factorial(n, token);
+      var seen = new HashSet<string>();
+      while (seen.Count < total)
+      {
+        token.ThrowIfCancellationRequested();
+        var map = IndexMap.Identity(n).Array;
+        for (int i = n - 1; i > 0; i--)
+        {
+          int j = random.Next(i + 1);
+          (map[i], map[j]) = (map[j], map[i]);
+        }
+        if (seen.Add(string.Join(",", map)))
+          yield return new IndexMap(map);
+      }
     }
 
     /// <summary>
