@@ -63,5 +63,18 @@ namespace IntersectComponentsTests
       Assert.False(Assert.Single(outside.Out<bool>(0)));
       Assert.Empty(outside.Out<int>(1));
     }
+
+    [Fact]
+    public void RegionUnionOfOverlappingRectanglesGivesOneRegion()
+    {
+      var c = new IntersectComponents.Regional.RegionUnionList();
+      c.In(0,
+        Grasshopper2.Types.Shapes.Region.CreateFromCurves(new Rectangle3d(Plane.WorldXY, new Point3d(0, 0, 0), new Point3d(2, 2, 0)).ToNurbsCurve()),
+        Grasshopper2.Types.Shapes.Region.CreateFromCurves(new Rectangle3d(Plane.WorldXY, new Point3d(1, 1, 0), new Point3d(3, 3, 0)).ToNurbsCurve()));
+      Solve.Run(c);
+      var union = Assert.Single(c.Out<Grasshopper2.Types.Shapes.Region>(0));
+      Assert.Equal(1, union.OuterCount);
+      Assert.Equal(7.0, union.OuterArea, 6);
+    }
   }
 }

@@ -28,8 +28,8 @@ public sealed class CarveRegion : Component
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddRegion("Region", "Rg", "Region to carve.").Set(new Circle(Plane.WorldXY, 4));
-    inputs.AddPoint("Points", "Pt", "Carving points.", Access.Twig).Set([new(0, 0, 0), new(0, 1, 0)]);
+    inputs.AddRegion("Region", "Rg", "Region to carve.").Set(Region.CreateFromCurves(new ArcCurve(new Circle(Plane.WorldXY, 4))));
+    inputs.AddPoint("Points", "Pt", "Carving points.", Access.Twig).Set(new Point3d(0, 0, 0), new Point3d(0, 1, 0));
     inputs.AddVector("Direction", "Dr", "Direction of parallel slices.").Set(Vector3d.YAxis);
   }
 

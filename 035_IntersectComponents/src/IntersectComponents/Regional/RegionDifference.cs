@@ -36,8 +36,8 @@ namespace IntersectComponents.Regional
         protected override void AddInputs(InputAdder inputs)
         {
             // Both inputs are optional, so either one can reach the difference call as null.
-            inputs.AddRegion("Region A", "Ra", "Region to subtract from, i.e. the minuend.", required: Requirement.MayBeMissing);
-            inputs.AddRegion("Region B", "Rb", "Region to subtract, i.e. the subtrahend.", required: Requirement.MayBeMissing);
+            inputs.AddRegion("Region A", "Ra", "Region to subtract from, i.e. the minuend.", requirement: Requirement.MayBeMissing);
+            inputs.AddRegion("Region B", "Rb", "Region to subtract, i.e. the subtrahend.", requirement: Requirement.MayBeMissing);
         }
 
         /// <summary>

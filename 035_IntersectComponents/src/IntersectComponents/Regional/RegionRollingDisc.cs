@@ -55,8 +55,8 @@ namespace IntersectComponents.Regional
 
             inputs.AddRegion("Region", "Rg", "Region to operate on.").Set(region);
             // This sets the radius default to 2.
-            inputs.AddNumber("Radius", "Rd", "Radius of rolling disc.", new(2, 1, 0, 10));
-            inputs.AddPoint("Point","Pt","Optional start point for limiting the rolling disc region.", required:Requirement.MayBeMissing);
+            inputs.AddNumber("Radius", "Rd", "Radius of rolling disc.", new UiNumber(2, 1, 0, 10));
+            inputs.AddPoint("Point","Pt","Optional start point for limiting the rolling disc region.", requirement:Requirement.MayBeMissing);
         }
 
         /// <summary>

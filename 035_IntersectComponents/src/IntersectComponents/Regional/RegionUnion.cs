@@ -1,3 +1,5 @@
+using Grasshopper2.UI.InputPanel;
+using Grasshopper2.Undo;
 namespace IntersectComponents.Regional;
 
 [Author("ObleDor")]
@@ -68,7 +70,7 @@ public sealed class RegionUnion : Component
   {
     // Mixing is forced to shortest before each solution. The metadata category is also removed
     // from the panel, so users cannot select another mode.
-    Parameters.MetaMixingBehaviour = MixingBehaviour.Shortest;
+    Parameters.MetaMixingBehaviour = MixingBehaviour.None;
   }
 
   protected override void Process(IDataAccess access)

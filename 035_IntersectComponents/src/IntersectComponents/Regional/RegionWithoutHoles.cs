@@ -35,7 +35,7 @@ public sealed class RegionWithoutHoles : Component
       new(new Circle(new Point3d(-1, -4, 0), 2)),
       new(new Circle(new Point3d(-2, 3, 0), 1))
     ];
-    Region region = Region.CreateFromCurves(outers, holes, filled: true);
+    Region region = Region.CreateFromCurves(outers, holes, requireCoplanar: true);
 
     inputs.AddRegion("Region", "Rg", "Region with holes to remove.")
       .Set([region]);
