@@ -108,6 +108,20 @@ namespace VectorComponentsTests
     }
 
     [Fact]
+    public void HullOfSquareAndCentreIsFourNodeCycle()
+    {
+      var c = new GraphFromConvexHull2();
+      c.In(0, new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0.5, 0.5, 0), new Point3d(1, 1, 0), new Point3d(0, 1, 0));
+      c.In(1, false);
+      Solve.Run(c);
+      var graph = Assert.Single(c.Out<Graph>(0));
+      Assert.Equal(5, graph.Nodes.Count);
+      Assert.Equal(4, graph.Edges.Count);
+      Assert.DoesNotContain(Enumerable.Range(0, 4), i => graph.Edges[i].A == 2 || graph.Edges[i].B == 2);
+      Assert.Equal(4.0, graph.Length, 12);
+    }
+
+    [Fact]
     public void PoincareDiscMapsHyperboloidPoints()
     {
       var c = new PoincareDisc();
