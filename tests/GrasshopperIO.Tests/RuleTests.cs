@@ -72,6 +72,21 @@ namespace GrasshopperIOTests
       Assert.Equal("hi", archive.GetText("Notes.txt"));
     }
 
+    [Fact]
+    public void VersionsOfTwoAndThreePartsReadBackAsWritten()
+    {
+      var node = Node.Create("Document");
+      node.Version("two", new Version(1, 2));
+      node.Version("three", new Version(1, 2, 3));
+      node.AddItem(new Item("list", new Value(new[] { new Version(4, 5), new Version(6, 7, 8, 9) })));
+
+      var read = IO.ReadNodeFromByteArray(IO.WriteNodeToByteArray(node));
+
+      Assert.Equal(new Version(1, 2), read.Version("two"));
+      Assert.Equal(new Version(1, 2, 3), read.Version("three"));
+      Assert.Equal(node, read);
+    }
+
     [Theory]
     [InlineData(0, 0)]   // version zero
     [InlineData(3, 0)]   // newer than this reader

@@ -45,5 +45,33 @@ namespace Rhino.Toolbars.Tests
         File.Delete(path);
       }
     }
+
+    [Fact]
+    public void InlineButtonMacroIsKept()
+    {
+      var macro = new LegacyToolbarMacro { Id = Guid.NewGuid(), Script = "!_Circle" };
+      var toolbar = new LegacyToolbar { Id = Guid.NewGuid() };
+      toolbar.Add(new LegacyToolbarItem { Id = Guid.NewGuid(), LeftMacro = macro.Id });
+      var file = new LegacyRuiFile { Id = Guid.NewGuid(), Version = new Version(3, 0) };
+      file.MacroRegister.TryAdd(macro);
+      file.ToolbarRegister.TryAdd(toolbar);
+      Assert.True(new LegacyRuiFileSerializer().TrySerialize(file, out var document));
+      // the button names its macro inline instead of by <left_macro_id>
+      var idElement = document.GetElementsByTagName("left_macro_id")[0];
+      var inline = document.CreateElement("left_macro");
+      inline.SetAttribute("guid", macro.Id.ToString());
+      idElement.ParentNode.ReplaceChild(inline, idElement);
+      var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rui");
+      document.Save(path);
+      try
+      {
+        Assert.True(new LegacyRuiFileSerializer().TryDeserialize(path, out var read));
+        Assert.Equal("!_Circle", Assert.Single(Assert.Single(read.ToolbarRegister)).LeftMacro.Value?.Script);
+      }
+      finally
+      {
+        File.Delete(path);
+      }
+    }
   }
 }

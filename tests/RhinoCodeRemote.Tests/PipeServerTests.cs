@@ -75,6 +75,15 @@ public class PipeServerTests : IClassFixture<ServerFixture>
     Assert.Equal("print('remote')", TestCode.Ran[path]);
     File.Delete(path);
   }
+
+  [Fact]
+  public void JobRequestIsAnsweredWithAJobReply()
+  {
+    var response = Retry(() => m_client.Execute(new JobRequest { Endpoint = "noop", Payload = "{}" }));
+
+    Assert.NotNull(response);
+    Assert.Equal("job", response.GetTypeTag());
+  }
 }
 
 public sealed class TestPlatform : IPlatform

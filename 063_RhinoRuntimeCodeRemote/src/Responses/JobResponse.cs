@@ -7,7 +7,7 @@ namespace Rhino.Runtime.Code.Remote.Responses
   {
     public override string GetTypeTag()
     {
-      return "exec";
+      return "job";
     }
 
     [JsonPropertyName("jobId")]

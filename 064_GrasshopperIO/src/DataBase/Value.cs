@@ -896,7 +896,7 @@ namespace GrasshopperIO.DataBase
           int minor = reader.ReadInt32();
           int build = reader.ReadInt32();
           int revision = reader.ReadInt32();
-          return new Version(major, minor, build, revision);
+          return build < 0 ? new Version(major, minor) : revision < 0 ? new Version(major, minor, build) : new Version(major, minor, build, revision);
 
         case DataType.String:
           return reader.ReadString();
@@ -1006,7 +1006,7 @@ namespace GrasshopperIO.DataBase
             int minor = reader.ReadInt32();
             int build = reader.ReadInt32();
             int revision = reader.ReadInt32();
-            versions[i] = new Version(major, minor, build, revision);
+            versions[i] = build < 0 ? new Version(major, minor) : revision < 0 ? new Version(major, minor, build) : new Version(major, minor, build, revision);
           }
           return versions;
 

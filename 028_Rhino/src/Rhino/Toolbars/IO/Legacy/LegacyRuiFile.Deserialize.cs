@@ -619,6 +619,8 @@ namespace Rhino.Toolbars.IO.Legacy
                     { "modified", a => { macroItem.Modified = a.GetBool("modified"); } },
                     { "source_guid", a => { macroItem.SourceGuid = a.GetGuid("source_guid"); } },
                 });
+            if (left) toolbarItem.LeftMacro = new LegacyRefResource<LegacyToolbarMacro>(macroItem, macroItem.Id);
+            else toolbarItem.RightMacro = new LegacyRefResource<LegacyToolbarMacro>(macroItem, macroItem.Id);
         }
 
         /// <summary>
