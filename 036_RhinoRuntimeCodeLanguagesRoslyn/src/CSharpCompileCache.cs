@@ -60,14 +60,14 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
 
     public override void RunScript(IThisCode code, RunContext context)
     {
-      var result = m_entryMethod.Invoke(m_scope, new object[] { code, context });
+      var result = m_entryMethod.Invoke(m_scope, BindingFlags.DoNotWrapExceptions, null, new object[] { code, context }, null);
     }
 
     public override async Task RunScriptAsync(IThisCode code, RunContext context)
     {
       // Only valid when the entry method returns a Task; a void entry method yields null and the
       // await throws.
-      var task = (Task)m_entryMethod.Invoke(m_scope, new object[] { code, context });
+      var task = (Task)m_entryMethod.Invoke(m_scope, BindingFlags.DoNotWrapExceptions, null, new object[] { code, context }, null);
       await task;
     }
     #endregion

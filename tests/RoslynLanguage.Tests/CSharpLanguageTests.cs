@@ -68,4 +68,15 @@ public class CSharpLanguageTests
     Assert.Equal("CS0103", diagnostic.Id);
     Assert.Equal(3, diagnostic.Reference.Position.LineNumber);
   }
+
+  [Fact]
+  public void RunTimeErrorKeepsItsMessageAndScriptLine()
+  {
+    var code = new TestCSharp().CreateCode("using System;\nint a = 0;\nint b = 6 / a;\n");
+
+    var error = Assert.Throws<ExecuteException>(() => code.Run(new RunContext()));
+
+    Assert.Contains("divide by zero", error.Message);
+    Assert.Equal(3, error.Position.LineNumber);
+  }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the host's C# compiler: compiles the request's sources with Roslyn into an assembly image.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the host's C# compiler: compiles the request's sources with Roslyn into an assembly image (with an embedded PDB, so run-time errors carry script lines).
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Rhino.Runtime.Code.Diagnostics;
@@ -22,7 +22,7 @@ public static class CSharpCompiler
     var compilation = CSharpCompilation.Create(System.IO.Path.GetFileNameWithoutExtension(request.OutputName), trees, references, options);
 
     using var stream = new MemoryStream();
-    var result = compilation.Emit(stream);
+    var result = compilation.Emit(stream, options: new Microsoft.CodeAnalysis.Emit.EmitOptions(debugInformationFormat: Microsoft.CodeAnalysis.Emit.DebugInformationFormat.Embedded));
     data = result.Success ? stream.ToArray() : null;
     diagnosis = new Diagnosis(result.Diagnostics
       .Where(d => d.Severity != Microsoft.CodeAnalysis.DiagnosticSeverity.Hidden)
