@@ -37,6 +37,8 @@ namespace Eto.Headless
     {
       if (name == "get_VisualControls" && Values.TryGetValue("Widget", out var widget) && widget is Eto.Forms.Container container)
         return container.Controls; // a container's children are in the visual tree (their Load events follow)
+      if (name == "get_AvailableFontFamilies")
+        return new[] { FontFamilies.Sans, FontFamilies.Serif, FontFamilies.Monospace }; // the installed fonts: the generic families
       if (name.StartsWith("get_"))
         return Get(Key(name.Substring(4), args, args.Length), method.ReturnType);
       if (name.StartsWith("set_"))

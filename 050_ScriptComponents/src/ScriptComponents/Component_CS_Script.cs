@@ -493,7 +493,7 @@ namespace ScriptComponents
 
     protected override GH_ScriptLanguage Language
     {
-      get { return GH_ScriptLanguage.CS; }
+      get { return GH_ScriptLanguage.CSharp; }
     }
 
     protected override string SourceCodeDialogTitle

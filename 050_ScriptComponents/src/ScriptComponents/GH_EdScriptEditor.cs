@@ -410,7 +410,7 @@ namespace ScriptComponents
       item.Width = strip.DisplayRectangle.Width;
       item.Height = strip.DisplayRectangle.Height;
 
-      strip.Show(Cursor.Position);
+      strip.Show(System.Windows.Forms.Cursor.Position);
     }
     /// <summary>
     /// The path comes from the timeline selection and is given to the owning script editor to

@@ -1,4 +1,3 @@
-using ScriptComponents.Properties;
 using Eto.Forms;
 using System;
 using System.Drawing;
@@ -8,7 +7,6 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Script;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
-using Grasshopper.Kernel.Smart;
 
 namespace ScriptComponents
 {

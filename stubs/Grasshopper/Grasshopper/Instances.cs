@@ -13,5 +13,6 @@ namespace Grasshopper
     public static GH_DocumentEditor DocumentEditor => null;
     public static RhinoDoc ActiveRhinoDoc => RhinoDoc.ActiveDoc;
     public static GH_CursorServer CursorServer { get; } = new GH_CursorServer();
+    public static GH_SettingsServer Settings { get; } = new GH_SettingsServer();
   }
 }

@@ -18,5 +18,11 @@ namespace Grasshopper.GUI
       double f = Math.Max(0.0, Math.Min(1.0, (t - t0) / (t1 - t0)));
       return (int)Math.Round(v0 + f * (v1 - v0));
     }
+
+    /// <summary>A rounded highlight around a box; the stand-in draws nothing.</summary>
+    public static void RenderHighlightBox(System.Drawing.Graphics graphics, System.Drawing.Rectangle box, int radius) { }
+
+    /// <summary>An icon centred in a box; the stand-in draws nothing.</summary>
+    public static void RenderIcon(System.Drawing.Graphics graphics, System.Drawing.RectangleF box, System.Drawing.Image icon) { }
   }
 }

@@ -41,6 +41,8 @@ namespace Grasshopper.Kernel
 
     public event EventHandler<GH_DocEnabledEventArgs> EnabledChanged;
     public event EventHandler<GH_SolutionEventArgs> SolutionEnd;
+    public event EventHandler<GH_DocObjectEventArgs> ObjectsAdded;
+    public event EventHandler<GH_DocObjectEventArgs> ObjectsDeleted;
 
     public bool AddObject(IGH_DocumentObject docObject, bool update)
     {
@@ -52,9 +54,42 @@ namespace Grasshopper.Kernel
         obj.m_document = this;
         obj.AddedToDocument(this);
       }
+      ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { docObject }));
       if (update)
         NewSolution(false);
       return true;
+    }
+
+    public bool RemoveObject(IGH_DocumentObject docObject, bool update)
+    {
+      if (!m_objects.Remove(docObject))
+        return false;
+      if (docObject is GH_DocumentObject obj)
+      {
+        obj.RemovedFromDocument(this);
+        obj.m_document = null;
+      }
+      ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { docObject }));
+      if (update)
+        NewSolution(false);
+      return true;
+    }
+
+    /// <summary>
+    /// The object with this instance id; unless topLevelOnly, also the parameters of components.
+    /// </summary>
+    public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly)
+    {
+      foreach (var obj in m_objects)
+      {
+        if (obj.InstanceGuid == id)
+          return obj;
+        if (!topLevelOnly && obj is IGH_Component component)
+          foreach (var param in component.Params)
+            if (param.InstanceGuid == id)
+              return param;
+      }
+      return null;
     }
 
     /// <summary>

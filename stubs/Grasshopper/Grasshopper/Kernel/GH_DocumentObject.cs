@@ -36,6 +36,18 @@ namespace Grasshopper.Kernel
     public virtual GH_Exposure Exposure => GH_Exposure.primary;
     public virtual IEnumerable<string> Keywords => null;
     protected virtual Bitmap Icon => null;
+    public Bitmap Icon_24x24 => Icon;
+    public virtual bool Obsolete => false;
+
+    /// <summary>
+    /// The object's help page (HTML); by default its description.
+    /// </summary>
+    protected internal virtual string HtmlHelp_Source() => Description;
+
+    /// <summary>
+    /// Asks the viewports to redraw the object's preview; the stand-in has no viewports.
+    /// </summary>
+    public void ExpirePreview(bool redraw) { }
 
     public IGH_Attributes Attributes
     {
@@ -68,6 +80,16 @@ namespace Grasshopper.Kernel
     /// The editor builds the object's context menu from these; the stand-in has no menus of its own.
     /// </summary>
     public virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
+
+    /// <summary>
+    /// Hosts a control as an item of a menu.
+    /// </summary>
+    public static ToolStripControlHost Menu_AppendCustomItem(ToolStripDropDown menu, Control control)
+    {
+      var item = new ToolStripControlHost(control);
+      menu.Items.Add(item);
+      return item;
+    }
 
     /// <summary>
     /// Undo records and auto-saves belong to the editor's window; the stand-in keeps neither.

@@ -7,10 +7,12 @@ namespace Grasshopper.Kernel
   public class GH_DocumentServer : IEnumerable<GH_Document>
   {
     public delegate void DocumentRemovedEventHandler(GH_DocumentServer sender, GH_Document doc);
+    public delegate void DocumentAddedEventHandler(GH_DocumentServer sender, GH_Document doc);
 
     private readonly List<GH_Document> m_documents = new List<GH_Document>();
 
     public event DocumentRemovedEventHandler DocumentRemoved;
+    public event DocumentAddedEventHandler DocumentAdded;
 
     /// <summary>
     /// The document added last is the active one.
@@ -23,6 +25,7 @@ namespace Grasshopper.Kernel
         return;
       m_documents.Add(document);
       document.Context = GH_DocumentContext.Loaded;
+      DocumentAdded?.Invoke(this, document);
     }
 
     public IEnumerator<GH_Document> GetEnumerator() => m_documents.GetEnumerator();

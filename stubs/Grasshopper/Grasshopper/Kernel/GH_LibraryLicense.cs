@@ -4,5 +4,6 @@ namespace Grasshopper.Kernel
   public enum GH_LibraryLicense
   {
     opensource,
+    reserved,
   }
 }

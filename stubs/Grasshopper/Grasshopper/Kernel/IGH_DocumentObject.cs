@@ -11,6 +11,7 @@ namespace Grasshopper.Kernel
     Guid InstanceGuid { get; }
     Guid ComponentGuid { get; }
     IGH_Attributes Attributes { get; }
+    System.Drawing.Bitmap Icon_24x24 { get; }
     GH_Document OnPingDocument();
   }
 }
