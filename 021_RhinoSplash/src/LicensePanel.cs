@@ -268,7 +268,7 @@ namespace RhinoSplash
     private void btnEvaluateRhino_Click(object sender, EventArgs e)
     {
       // Continue goes to Recent when a recent file exists, and to template selection otherwise.
-      SplashController.SetActiveTab( SplashController.RecentFileExists ? Tabs.Recent : Tabs.SelectTemplate);
+      SplashController.SetActiveTab( SplashController.RecentFileExists ? Tabs.Recent : Tabs.New);
     }
 
     private void linkLicenseAgreement_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -5,7 +5,7 @@ namespace RhinoSplash
   /// <summary>
   /// Adds nothing. IconView and RssView create their links as this type.
   /// </summary>
-  public class RhLinkLabel : LinkLabel
+  public class RhLinkLabel : System.Windows.Forms.LinkLabel
   {
   }
 }

@@ -1522,7 +1522,7 @@ namespace RhinoSplash
       // 
       // m_TabPanel
       // 
-      this.m_TabPanel.ActiveTab = RhinoSplash.Tabs.None;
+      this.m_TabPanel.ActiveTab = RhinoSplash.Tabs.NoActiveTab;
       resources.ApplyResources(this.m_TabPanel, "m_TabPanel");
       this.m_TabPanel.BackColor = System.Drawing.Color.WhiteSmoke;
       this.m_TabPanel.Name = "m_TabPanel";

@@ -26,7 +26,7 @@ namespace RhinoSplash
     private IContainer components;
     public IconView TemplateList;
     private Label labelTemplates;
-    private OpenFileDialog openFileDialog1;
+    private System.Windows.Forms.OpenFileDialog openFileDialog1;
     private TableLayoutPanel tableLayoutPanel1;
     private Panel SelectTemplatePanel;
     private Label labelTitle;
@@ -230,7 +230,7 @@ namespace RhinoSplash
     {
       ComponentResourceManager resources = new ComponentResourceManager(typeof(TemplatePanel));
       this.labelTemplates = new Label();
-      this.openFileDialog1 = new OpenFileDialog();
+      this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
       this.tableLayoutPanel1 = new TableLayoutPanel();
       this.TemplateList = new IconView();
       this.SelectTemplatePanel = new Panel();

@@ -10,7 +10,5 @@ namespace Eto.Wpf
     public static Brush ToWpfBrush(this Eto.Drawing.Color value) => new SolidColorBrush(value.ToWpf());
 
     public static Eto.Drawing.Color ToEto(this Color value) => Eto.Drawing.Color.FromArgb(value.R, value.G, value.B, value.A);
-
-    public static Eto.Drawing.Image ToEto(this System.Drawing.Icon icon) => throw new System.PlatformNotSupportedException("Eto.Wpf stand-in: compile only.");
   }
 }

@@ -590,7 +590,7 @@ namespace RhinoWindows.Controls
 			var c = this.Color;
 			// When the control cannot give a Win32 owner, for example before it is in a window,
 			// the Rhino main window owns the dialog instead.
-			System.Windows.Forms.IWin32Window owner = this.ObjectAsIWin32Window();
+			System.Windows.Forms.IWin32Window owner = WindowsInterop.ObjectAsIWin32Window(this);
 			if (owner is null)
 			{
 				owner = RhinoWinApp.MainWindow;

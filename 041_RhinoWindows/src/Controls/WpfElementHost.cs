@@ -317,7 +317,7 @@ namespace RhinoWindows.Controls
     {
       // The result is null both when no data is returned and when the data is not a
       // RenderContentCollection.
-      get { return  ViewModel.GetData(DataSource.ProviderIds.ContentSelection, false, false) as RenderContentCollection; }
+      get { return  ViewModel.GetData(global::Rhino.UI.Controls.DataSource.ProviderIds.ContentSelection, false, false) as RenderContentCollection; }
     }
   }
 

@@ -1,15 +1,13 @@
 namespace RhinoWindows.Properties
 {
   /// <summary>
-  /// The assembly's resources (RhinoWindows.Properties.Resources.resources).
+  /// The assembly's images, embedded as RhinoWindows.Resources.&lt;name&gt;.png.
   /// </summary>
   internal static class Resources
   {
-    static System.Resources.ResourceManager resourceMan;
+    static System.Drawing.Bitmap Image(string name) =>
+      new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("RhinoWindows.Resources." + name + ".png"));
 
-    internal static System.Resources.ResourceManager ResourceManager =>
-      resourceMan ?? (resourceMan = new System.Resources.ResourceManager("RhinoWindows.Properties.Resources", typeof(Resources).Assembly));
-
-    internal static System.Drawing.Bitmap nvidia_quardo_logo => (System.Drawing.Bitmap)ResourceManager.GetObject("nvidia_quardo_logo");
+    internal static System.Drawing.Bitmap nvidia_quardo_logo => Image("nvidia_quardo_logo");
   }
 }

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 
 using Rhino;
 using Rhino.Runtime;
-using Rhino.Runtime.InProcess;
 
 using Rhino.UI;
 

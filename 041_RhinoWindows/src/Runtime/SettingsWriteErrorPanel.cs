@@ -3,6 +3,7 @@ using Eto.Forms;
 using Rhino.Commands;
 using static Rhino.PersistentSettings;
 using System;
+using System.IO;
 using System.Text;
 using System.Net;
 using Rhino.UI;

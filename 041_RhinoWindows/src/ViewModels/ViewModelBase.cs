@@ -195,7 +195,7 @@ namespace RhinoWindows.ViewModels
     /// </summary>
     public virtual void HelpButtonClicked()
     {
-      Dialogs.ShowMessage(Localization.LocalizeString("Help not specified for this item yet", 5), Localization.LocalizeString("Help Button", 6));
+      Dialogs.ShowMessage(Rhino.UI.Localization.LocalizeString("Help not specified for this item yet", 5), Rhino.UI.Localization.LocalizeString("Help Button", 6));
     }
 
     /// <summary>

@@ -253,7 +253,7 @@ public static class WpfExtensions
 
     // For example, parent "A::B::Dialog" and Uid "OkButton" give the key "A::B::Dialog::OkButton".
     var key = parent + (string.IsNullOrWhiteSpace(uid) ? string.Empty : "::" + uid);
-    return Localization.LocalizeDialogItem(assemblyFromObject, key, str);
+    return Rhino.UI.Localization.LocalizeDialogItem(assemblyFromObject, key, str);
   }
 
   public static string ParentKeyString(this object obj)

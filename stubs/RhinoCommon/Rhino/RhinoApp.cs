@@ -30,7 +30,9 @@ namespace Rhino
     public static bool RunScript(string script, string mruDisplayString, bool echo) => RunScript(script, echo);
     public static bool RunScript(uint documentSerialNumber, string script, bool echo) => RunScript(script, echo);
 
-    public static IntPtr MainWindowHandle() => IntPtr.Zero;
+    /// <summary>Hook for the host: the handle of its main window (none, zero, unless a host sets one).</summary>
+    public static IntPtr HostMainWindowHandle { get; set; }
+    public static IntPtr MainWindowHandle() => HostMainWindowHandle;
     public static void SetFocusToMainWindow() { }
     public static void SetFocusToMainWindow(RhinoDoc doc) { }
     public static void Wait() { }

@@ -45,7 +45,7 @@ namespace Rhino.Commands
       }
     }
 
-    public virtual string CommandContextHelpUrl => string.Empty;
+    protected virtual string CommandContextHelpUrl => string.Empty;
 
     protected abstract Result RunCommand(RhinoDoc doc, RunMode mode);
 

@@ -26,6 +26,20 @@ namespace Rhino.Display
       }
     }
 
+    readonly List<RhinoViewport> m_viewports = new List<RhinoViewport>();
+
+    /// <summary>Draws only in <paramref name="viewport"/> (and no other viewport it was bound to).</summary>
+    public void ExclusiveBind(RhinoViewport viewport)
+    {
+      m_viewports.Clear();
+      m_viewports.Add(viewport);
+    }
+
+    /// <summary>Draws in every viewport again.</summary>
+    public void UnbindAll() => m_viewports.Clear();
+
+    bool DrawsIn(DisplayPipeline display) => m_viewports.Count == 0 || m_viewports.Contains(display.Viewport);
+
     protected virtual void CalculateBoundingBox(CalculateBoundingBoxEventArgs e) { }
     protected virtual void PreDrawObjects(DrawEventArgs e) { }
     protected virtual void PostDrawObjects(DrawEventArgs e) { }
@@ -34,16 +48,17 @@ namespace Rhino.Display
 
     internal static void DrawAll(DisplayPipeline display)
     {
+      var conduits = g_enabled.FindAll(c => c.DrawsIn(display));
       var box = new CalculateBoundingBoxEventArgs(display);
-      foreach (var c in g_enabled.ToArray()) c.CalculateBoundingBox(box);
+      foreach (var c in conduits) c.CalculateBoundingBox(box);
       DisplayPipeline.OnCalculateBoundingBox(box);
       var e = new DrawEventArgs(display);
-      foreach (var c in g_enabled.ToArray()) c.PreDrawObjects(e);
+      foreach (var c in conduits) c.PreDrawObjects(e);
       DisplayPipeline.OnPreDrawObjects(e);
-      foreach (var c in g_enabled.ToArray()) c.PostDrawObjects(e);
+      foreach (var c in conduits) c.PostDrawObjects(e);
       DisplayPipeline.OnPostDrawObjects(e);
-      foreach (var c in g_enabled.ToArray()) c.DrawForeground(e);
-      foreach (var c in g_enabled.ToArray()) c.DrawOverlay(e);
+      foreach (var c in conduits) c.DrawForeground(e);
+      foreach (var c in conduits) c.DrawOverlay(e);
     }
   }
 }

@@ -120,6 +120,14 @@ namespace Rhino.Display
     public void DrawMeshWires(Mesh mesh, Color color) { }
     public void DrawMeshFalseColors(Mesh mesh) { }
     public void DrawZebraPreview(Mesh mesh, Color color) { }
+    public void DrawZebraPreview(Brep brep, Color color) { }
+    public void DrawPointCloud(PointCloud cloud, int size) { }
+    public void DrawHatch(Hatch hatch, Color hatchColor, Color boundaryColor) { }
+    public void DrawLight(Light light, Color wireframeColor) { }
+
+    /// <summary>A material of <paramref name="diffuse"/> for shaded drawing (front and back).</summary>
+    public DisplayMaterial SetupDisplayMaterial(Color diffuse) => new DisplayMaterial(diffuse);
+    public void DrawEmapPreview(Mesh mesh, Color color, Rhino.ApplicationSettings.EmapAnalysisSettingsState emapState) { }
     public void DrawBrepShaded(Brep brep, DisplayMaterial material) { }
     public void DrawBrepWires(Brep brep, Color color) { }
     public void DrawSubDShaded(SubD subd, DisplayMaterial material) { }

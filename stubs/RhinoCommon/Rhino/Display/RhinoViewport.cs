@@ -31,7 +31,7 @@ namespace Rhino.Display
     public Guid Id { get; } = Guid.NewGuid();
     public string Name { get; set; }
     public uint ChangeCounter { get; private set; }
-    public DisplayModeDescription DisplayMode { get; } = new DisplayModeDescription();
+    public DisplayModeDescription DisplayMode { get; set; } = new DisplayModeDescription();
     public Size Size => new Size(1000, 1000);
     public Rectangle Bounds => new Rectangle(System.Drawing.Point.Empty, Size);
 

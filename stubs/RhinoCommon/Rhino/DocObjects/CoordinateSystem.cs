@@ -5,6 +5,7 @@ namespace Rhino.DocObjects
   {
     World = 0,
     Camera = 1,
+    Clip = 2,
     Screen = 4
   }
 }

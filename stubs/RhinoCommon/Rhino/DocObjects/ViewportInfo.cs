@@ -366,6 +366,15 @@ namespace Rhino.DocObjects
 
     Transform CameraToScreen()
     {
+      // Clip [-1,1] to a screen port with y down.
+      var screen = Transform.Identity;
+      screen[0, 0] = 0.5 * ScreenSize; screen[0, 3] = 0.5 * ScreenSize;
+      screen[1, 1] = -0.5 * ScreenSize; screen[1, 3] = 0.5 * ScreenSize;
+      return screen * CameraToClip();
+    }
+
+    Transform CameraToClip()
+    {
       double l = m_left, r = m_right, b = m_bottom, t = m_top, n = m_near, f = m_far;
       var clip = Transform.ZeroTransformation;
       if (m_parallel)
@@ -382,11 +391,7 @@ namespace Rhino.DocObjects
         clip[2, 2] = -(f + n) / (f - n); clip[2, 3] = -2 * f * n / (f - n);
         clip[3, 2] = -1;
       }
-      // Clip [-1,1] to a screen port with y down.
-      var screen = Transform.Identity;
-      screen[0, 0] = 0.5 * ScreenSize; screen[0, 3] = 0.5 * ScreenSize;
-      screen[1, 1] = -0.5 * ScreenSize; screen[1, 3] = 0.5 * ScreenSize;
-      return screen * clip;
+      return clip;
     }
 
     Transform FromWorld(CoordinateSystem system)
@@ -394,6 +399,7 @@ namespace Rhino.DocObjects
       switch (system)
       {
         case CoordinateSystem.Camera: return WorldToCamera();
+        case CoordinateSystem.Clip: return CameraToClip() * WorldToCamera();
         case CoordinateSystem.Screen: return CameraToScreen() * WorldToCamera();
         default: return Transform.Identity;
       }

@@ -1,9 +1,9 @@
 // Stand-in for the host SDK: Rhino.Geometry.Mesh. Keeps vertices, faces, vertex and face normals,
 // vertex colours, texture coordinates and ngons; topology (welded vertices and edges), the primitive
 // constructors (plane, box, sphere, ico/quad sphere, torus, closed polyline), normals, closest point,
-// point containment, naked edges, disjoint pieces and transforms are real. Kernel algorithms (booleans,
-// remeshing, reduction, hole filling, healing, brep and surface meshing, SubD limit surfaces, convex
-// hulls, isosurfaces, thickness, self intersections, curvature, outlines, welding at an angle) are a plain stand-in returning null,
+// point containment, naked edges, disjoint pieces, 3D convex hulls and transforms are real. Kernel algorithms (booleans,
+// remeshing, reduction, hole filling, healing, brep and surface meshing, SubD limit surfaces,
+// isosurfaces, thickness, self intersections, curvature, outlines, welding at an angle) are a plain stand-in returning null,
 // false, zero or an empty array.
 using System;
 using System.Collections.Generic;
@@ -738,7 +738,7 @@ namespace Rhino.Geometry
     public static Mesh CreateFromSurface(Surface surface, MeshingParameters meshingParameters) => null;
     public static Mesh CreateFromExtrusion(Extrusion extrusion, MeshingParameters meshingParameters) => null;
     public static Mesh CreateFromSurfaceControlNet(NurbsSurface surface) => null;
-    public static Mesh CreateConvexHull3D(IEnumerable<Point3d> points, out int[][] hullFacets, double tolerance, double angleTolerance) { hullFacets = null; return null; }
+    public static Mesh CreateConvexHull3D(IEnumerable<Point3d> points, out int[][] hullFacets, double tolerance, double angleTolerance) => ConvexHull3D.Create(points, out hullFacets, tolerance, angleTolerance);
     public static Mesh CreateFromIsosurface(Func<Point3d, double> function, BoundingBox box, int resolution, int maximumSteps) => null;
     public static Mesh CreateFromIsosurface(Func<Point3d, double> function, Box box, int resolution, int maximumSteps) => null;
     public static Mesh CreateFromLines(Curve[] lines, int maxFaceValence, double tolerance) => null;

@@ -49,6 +49,7 @@ namespace Rhino.Runtime
     public bool TryGetPlane(string name, out Plane value) => TryGet(name, out value);
     public bool TryGetLine(string name, out Line value) => TryGet(name, out value);
     public bool TryGetGeometry(string name, out GeometryBase[] value) => TryGet(name, out value);
+    public bool TryGetWindowHandle(string name, out IntPtr value) => TryGet(name, out value);
 
     public void Dispose() => m_values.Clear();
   }

@@ -16,6 +16,9 @@ namespace Rhino.UI
     /// <summary>The dialogs of the platform layer (part 041 or 020) where one has published them; null otherwise.</summary>
     public static IDialogService Service { get; set; }
 
+    /// <summary>The window message boxes are shown over; none here.</summary>
+    public static object RhMessageBoxParent { get; set; }
+
     public static ShowMessageResult ShowMessage(string message, string title) =>
       ShowMessage(message, title, ShowMessageButton.OK, ShowMessageIcon.Information);
 

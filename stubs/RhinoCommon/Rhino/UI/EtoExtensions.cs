@@ -49,6 +49,13 @@ namespace Rhino.UI
     }
 
     public static System.Drawing.Color ToSystemDrawing(this Eto.Drawing.Color color) => System.Drawing.Color.FromArgb(color.ToArgb());
+
+    /// <summary>An Eto copy of the icon's image; null for null.</summary>
+    public static Eto.Drawing.Bitmap ToEto(this System.Drawing.Icon icon) => icon?.ToBitmap().ToEto();
+
+    public static Eto.Drawing.Font ToEto(this System.Drawing.Font font) =>
+      new Eto.Drawing.Font(font.FontFamily.Name, font.SizeInPoints,
+        (font.Bold ? Eto.Drawing.FontStyle.Bold : 0) | (font.Italic ? Eto.Drawing.FontStyle.Italic : 0));
     /// <summary>A point in the host's screen coordinates as an Eto screen point (the same here: one screen, no scaling).</summary>
     public static Eto.Drawing.PointF ToEtoScreen(this Rhino.Geometry.Point2d point, Eto.Forms.Screen screen) => new Eto.Drawing.PointF((float)point.X, (float)point.Y);
   }

@@ -8,5 +8,11 @@ namespace Rhino.UI
     public static Font NormalFont { get; } = SystemFonts.MessageBoxFont ?? SystemFonts.DefaultFont;
 
     public static Font BoldHeadingFont { get; } = new Font(NormalFont.FontFamily, NormalFont.Size * 1.2f, FontStyle.Bold);
+
+    public static Font HeadingFont { get; } = new Font(NormalFont.FontFamily, NormalFont.Size * 1.2f);
+
+    public static Font TitleFont { get; } = new Font(NormalFont.FontFamily, NormalFont.Size * 1.6f, FontStyle.Bold);
+
+    public static Font SmallFont { get; } = new Font(NormalFont.FontFamily, NormalFont.Size * 0.85f);
   }
 }

@@ -221,7 +221,9 @@ namespace Rhino.DocObjects.Tables
       return true;
     }
 
-    public Guid Transform(Guid objectId, Transform xform, bool deleteOriginal) => Transform(Find(objectId), xform, deleteOriginal);
+    /// <summary>The object is looked for among the model objects, then among the pieces of the block definitions.</summary>
+    public Guid Transform(Guid objectId, Transform xform, bool deleteOriginal) =>
+      Transform(Find(objectId) ?? m_doc.InstanceDefinitions.SelectMany(d => d.GetObjects()).FirstOrDefault(o => o.Id == objectId), xform, deleteOriginal);
     public Guid Transform(ObjRef objref, Transform xform, bool deleteOriginal) => Transform(objref?.Object(), xform, deleteOriginal);
 
     public Guid Transform(RhinoObject obj, Transform xform, bool deleteOriginal)

@@ -16,5 +16,6 @@ namespace Rhino.UI.Controls
     public bool WantReturn { get; set; }
     public string Suffix { get; set; } = string.Empty;
     public NumericUpDownWithUnitParsingUpdateMode ValueUpdateMode { get; set; }
+    public Eto.Drawing.Color NumericTextColor { get; set; }
   }
 }
