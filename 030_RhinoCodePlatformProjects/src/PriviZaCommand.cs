@@ -234,7 +234,7 @@ namespace RhinoCodePlatform.Projects
 
             // Default values are left out, and Read keeps the current defaults when a key is
             // missing.
-            if (Kind != PriviZaCommandKind.Unknown)
+            if (Kind != PriviZaCommandKind.Normal)
             {
                 writer.WriteEnum("kind", Kind);
             }

@@ -122,7 +122,7 @@ namespace RhinoCodePlatform.Projects
       // The macOS suffixes are tested first, so a string ending in both forms resolves to macOS.
       if (targetSpec.EndsWith(TARGET_OS_MACOS) || targetSpec.EndsWith(TARGET_OS_SLUG_MACOS))
       {
-        return TryCreateBuildTarget(new HostVersionSpec(targetSpec), TargetOS.macOS, out buildTarget);
+        return TryCreateBuildTarget(new HostVersionSpec(targetSpec), TargetOS.Mac, out buildTarget);
       }
       else if (targetSpec.EndsWith(TARGET_OS_WINDOWS) || targetSpec.EndsWith(TARGET_OS_SLUG_WINDOWS))
       {
@@ -195,8 +195,8 @@ namespace RhinoCodePlatform.Projects
     public static ProjectPackageBuild CreateBuildTarget(int major, TargetOS os)
     {
       // Any OS value other than macOS, including Any, is labelled and slugged as Windows.
-      string msgOS = TargetOS.macOS == os ? TARGET_OS_MACOS : TARGET_OS_WINDOWS;
-      string slugOS = TargetOS.macOS == os ? TARGET_OS_SLUG_MACOS : TARGET_OS_SLUG_WINDOWS;
+      string msgOS = TargetOS.Mac == os ? TARGET_OS_MACOS : TARGET_OS_WINDOWS;
+      string slugOS = TargetOS.Mac == os ? TARGET_OS_SLUG_MACOS : TARGET_OS_SLUG_WINDOWS;
 
       var message = $"{TARGET_APPNAME} ({major}.* - {msgOS})";
       var spec = new HostVersionSpec(major);
@@ -214,8 +214,8 @@ namespace RhinoCodePlatform.Projects
 
     public static ProjectPackageBuild CreateBuildTarget(int major, int minor, TargetOS os)
     {
-      string msgOS = TargetOS.macOS == os ? TARGET_OS_MACOS : TARGET_OS_WINDOWS;
-      string slugOS = TargetOS.macOS == os ? TARGET_OS_SLUG_MACOS : TARGET_OS_SLUG_WINDOWS;
+      string msgOS = TargetOS.Mac == os ? TARGET_OS_MACOS : TARGET_OS_WINDOWS;
+      string slugOS = TargetOS.Mac == os ? TARGET_OS_SLUG_MACOS : TARGET_OS_SLUG_WINDOWS;
 
       var message = $"{TARGET_APPNAME} ({major}.{minor} - {msgOS})";
       var spec = new HostVersionSpec(major, minor);

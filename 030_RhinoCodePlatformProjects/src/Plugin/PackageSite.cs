@@ -2,7 +2,6 @@
 
 using System.IO.Compression;
 using Rhino;
-using Rhino.Runtime.Code.Serialization.IGH;
 
 namespace RhinoCodePlatform.Projects.Plugin;
 

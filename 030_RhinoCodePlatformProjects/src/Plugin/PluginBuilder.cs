@@ -322,7 +322,7 @@ namespace RhinoCodePlatform.Projects.Plugin
 
         // A command with no own image falls back to its language icon, when one exists for this
         // host version.
-        if (!image.HasImage && PriviZaProject.TryGetLanguageIcon(_buildInfo.Target.Host.Version, command.LanguageSpec, out var icon))
+        if (!image.HasImage && PriviZaProject.TryGetLanguageIcon(_buildInfo.Target.Host.Version, command.LanguageSpec, out SvgSet icon))
         {
           image = icon;
         }

@@ -7,7 +7,6 @@ using Rhino.Runtime.Code.Extensions;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Projects;
 using RhinoCodePlatform.GH;
-using RhinoCodePlatform.GH.Execution;
 using RhinoCodePlatform.GH1;
 using RhinoCodePlatform.GH1.IO;
 using Bitmap = Rhino.Runtime.Code.Display.Bitmap;
@@ -66,7 +65,7 @@ namespace RhinoCodePlatform.Projects.Plugin
         {
           var supportedLanguages = m_buildInfo.Project.GetSupportedComponentSpecs();
           // Components with Unknown exposure are left out of the add-on altogether.
-          var archives = source.GetScripts(supportedLanguages).Where(s => s.Exposure != ScriptExposure.Unknown);
+          var archives = source.GetScripts(supportedLanguages).Where(s => s.Exposure != ScriptExposure.Excluded);
           foreach (var archive in archives)
           {
             RhinoCode.Logger.Debug("Adding grasshopper component \"" + archive.Name + "\"");
@@ -386,14 +385,14 @@ namespace RhinoCodePlatform.Projects.Plugin
         code = code.Replace("[[COMPONENT-ICON]]", PriviZaProject.EncryptData(projectIcon.Light.Bytes));
       }
       else if (PriviZaProject.TryGetLanguageIcon(
-        m_buildInfo.Target.Host.Version, script.LanguageSpec, out var languageIcon))
+        m_buildInfo.Target.Host.Version, script.LanguageSpec, out Bitmap languageIcon))
       {
         code = code.Replace("[[COMPONENT-ICON]]", PriviZaProject.EncryptData(languageIcon.Bytes));
       }
 
       // Hidden and Unknown components are marked obsolete as well as given a non-primary exposure.
-      string obsoleteBool = script.Exposure == ScriptExposure.Unknown ||
-        script.Exposure == ScriptExposure.Hide ? "true" : "false";
+      string obsoleteBool = script.Exposure == ScriptExposure.Excluded ||
+        script.Exposure == ScriptExposure.Legacy ? "true" : "false";
       code = code.Replace("[[COMPONENT-ID]]", classIdStr);
       code = code.Replace("/*[[COMPONENT-CLASS]]*/", classGuid);
       code = code.Replace("/*[[COMPONENT-EXPOSURE]]*/", ConvertToGHExposure(script.Exposure));
@@ -432,15 +431,15 @@ namespace RhinoCodePlatform.Projects.Plugin
     {
       switch (exposure)
       {
-        case ScriptExposure.Unknown:
+        case ScriptExposure.Excluded:
           return "obscure";
-        case ScriptExposure.Hide:
+        case ScriptExposure.Legacy:
           return "hidden";
-        case ScriptExposure.Secondary:
+        case ScriptExposure.Level2:
           return "secondary";
-        case ScriptExposure.Tertiary:
+        case ScriptExposure.Level3:
           return "tertiary";
-        case ScriptExposure.Quarternary:
+        case ScriptExposure.Level4:
           return "quarternary";
         default:
           return "primary";

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using RhinoCodePlatform.Projects.CommandSystem;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Projects;
 

@@ -7,6 +7,7 @@ using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Testing;
+using Rhino.Runtime.Code.Editor.Models;
 
 namespace RhinoCodePlatform.Projects.Surrogates
 {

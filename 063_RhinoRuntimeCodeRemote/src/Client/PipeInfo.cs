@@ -13,7 +13,7 @@ namespace Rhino.Runtime.Code.Remote.Client
 
     public static IEnumerable<PipeInfo> GetPipes()
     {
-      var filter = RhinoCode.TargetOS == TargetOS.Mac ? $"CoreFxPipe_{s_namePrefix}*" : $"{s_namePrefix}*";
+      var filter = RhinoCode.TargetOS != TargetOS.Windows ? $"CoreFxPipe_{s_namePrefix}*" : $"{s_namePrefix}*";
       var dir = GetPipesDirectory();
       var files = Directory.GetFiles(dir, filter);
       var pipes = new List<PipeInfo>();
@@ -55,7 +55,7 @@ namespace Rhino.Runtime.Code.Remote.Client
 
     private static string GetPipePath(string pipeName)
     {
-      var name = RhinoCode.TargetOS == TargetOS.Mac ? $"CoreFxPipe_{pipeName}" : pipeName;
+      var name = RhinoCode.TargetOS != TargetOS.Windows ? $"CoreFxPipe_{pipeName}" : pipeName;
       return Path.Combine(GetPipesDirectory(), name);
     }
 

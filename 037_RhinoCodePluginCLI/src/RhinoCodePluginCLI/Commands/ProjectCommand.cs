@@ -103,7 +103,7 @@ Examples:
       string projectPath = args[0];
 
       // Resolve project path to uri, and storage site
-      var uri = projectPath.ToUri();
+      var uri = projectPath.ToUri(UriKind.RelativeOrAbsolute);
       if (!uri.IsAbsoluteUri)
         uri = new Uri(Environment.CurrentDirectory.ToUri().ToCollectionUri(), uri);
 
@@ -149,7 +149,7 @@ Examples:
                 goto failedParse;
 
               ProjectPackageBuild proj = default;
-              if (!PriviZaProject.TryParseTargetSpec(args[j], ref proj))
+              if (!PriviZaProject.TryParseTargetSpec(args[j], out proj))
                 goto failedParse;
 
               buildTarget = proj;

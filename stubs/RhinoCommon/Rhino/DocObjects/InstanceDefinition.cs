@@ -27,6 +27,9 @@ namespace Rhino.DocObjects
     public string SourceArchive { get; internal set; } = string.Empty;
 
     public RhinoObject[] GetObjects() => m_objects.ToArray();
+
+    /// <summary>A picture of the block from the view: drawing is the display pipeline's work, which is not here (null).</summary>
+    public System.Drawing.Bitmap CreatePreviewBitmap(Rhino.Display.DefinedViewportProjection definedViewportProjection, System.Drawing.Size bitmapSize) => null;
     public int ObjectCount => m_objects.Count;
     public RhinoObject Object(int index) => index >= 0 && index < m_objects.Count ? m_objects[index] : null;
 

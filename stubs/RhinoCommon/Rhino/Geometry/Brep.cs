@@ -1,7 +1,8 @@
 // Stand-in for the host SDK: Rhino.Geometry.Brep, a boundary representation. A brep keeps its faces
 // (a surface each, untrimmed or trimmed by planar boundary curves) and builds edges, vertices, loops
 // and trims from them by matching coincident boundaries; joining, capping planar holes, planar breps,
-// boxes and corner-point faces are real. Kernel algorithms (booleans, splitting, lofts, sweeps, pipes,
+// boxes, corner-point faces and lofts through sections alike in structure are real. Kernel algorithms
+// (booleans, splitting, other lofts, sweeps, pipes,
 // patches, fillets, offsets, point containment, meshing, solids from pieces, copying trims, adding
 // surfaces) are a plain stand-in returning null, false, -1 or an empty array.
 using System;
@@ -408,7 +409,12 @@ namespace Rhino.Geometry
     public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) => null;
     public static Brep[] CreateBooleanDifference(IEnumerable<Brep> firstSet, IEnumerable<Brep> secondSet, double tolerance) => null;
     public static Brep[] CreateBooleanSplit(Brep firstBrep, Brep secondBrep, double tolerance) => null;
-    public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed) => null;
+    /// <summary>Open lofts through sections alike in structure (see Loft); other lofts need the kernel: null.</summary>
+    public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed)
+    {
+      var surface = start.IsValid || end.IsValid || closed ? null : Loft.Create(curves, loftType);
+      return surface == null ? null : new[] { CreateFromSurface(surface) };
+    }
     public static Brep[] CreateFromLoftRebuild(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed, int rebuildPointCount) => null;
     public static Brep[] CreateFromLoftRefit(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed, double refitTolerance) => null;
     public static Brep[] CreateDevelopableLoft(Curve crv0, Curve crv1, bool reverse0, bool reverse1, int density) => null;

@@ -1,7 +1,7 @@
 // Stand-in for the host SDK: Rhino.Geometry.NurbsSurface. Keeps degrees, a grid of control points with
 // weights and the knots of both directions; evaluation, iso-curves, trimming and the constructors from
-// points, corners and planes and interpolation through a grid of points are real. Rebuilding, making
-// surfaces compatible, network and rail-revolved surfaces are plain stand-ins returning null.
+// points, corners and planes and interpolation through a grid of points are real. Making surfaces
+// compatible, network and rail-revolved surfaces are plain stand-ins returning null.
 using System;
 using System.Collections.Generic;
 using System.Linq;

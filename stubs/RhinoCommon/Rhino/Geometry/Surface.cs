@@ -1,8 +1,8 @@
 // Stand-in for the host SDK: Rhino.Geometry.Surface, the base of every surface. Evaluation, normals,
 // frames, iso-curves, closest point (sampled), planarity and extrusions are plain math on the subclasses'
-// data; curvature uses second derivatives by central differences of the first. Kernel algorithms
-// (rebuilding, fitting, offsets, shortest paths, curves on surfaces) are a plain stand-in that returns
-// null or false.
+// data; curvature uses second derivatives by central differences of the first; rebuilding interpolates
+// an even grid of samples. Kernel algorithms (rebuilding in one direction, fitting, offsets, shortest
+// paths, curves on surfaces) are a plain stand-in that returns null or false.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -311,8 +311,25 @@ namespace Rhino.Geometry
       return NurbsSurface.FromCurves(nc, line, (p, q) => p + q.X * (apexPoint - p));
     }
 
+    /// <summary>
+    /// Interpolates a grid of the point counts sampled evenly over the domain: exact for a plane (and any
+    /// surface linear in its parameters), close for other shapes; the domain is kept.
+    /// </summary>
+    public NurbsSurface Rebuild(int uDegree, int vDegree, int uPointCount, int vPointCount)
+    {
+      if (uPointCount < 2 || vPointCount < 2) return null;
+      Interval u = Domain(0), v = Domain(1);
+      var grid = new List<Point3d>(uPointCount * vPointCount);
+      for (int i = 0; i < uPointCount; i++)
+        for (int j = 0; j < vPointCount; j++)
+          grid.Add(PointAt(u.ParameterAt((double)i / (uPointCount - 1)), v.ParameterAt((double)j / (vPointCount - 1))));
+      var rebuilt = NurbsSurface.CreateThroughPoints(grid, uPointCount, vPointCount, uDegree, vDegree, false, false);
+      rebuilt?.SetDomainInternal(0, u);
+      rebuilt?.SetDomainInternal(1, v);
+      return rebuilt;
+    }
+
     #region kernel stand-ins (null or false)
-    public NurbsSurface Rebuild(int uDegree, int vDegree, int uPointCount, int vPointCount) => null;
     public NurbsSurface RebuildOneDirection(int direction, int pointCount, LoftType loftType, double refitTolerance) => null;
     public Surface Fit(int uDegree, int vDegree, double fitTolerance) => null;
     public Surface Offset(double distance, double tolerance) => null;

@@ -50,6 +50,8 @@ namespace Rhino.Runtime
     public bool TryGetLine(string name, out Line value) => TryGet(name, out value);
     public bool TryGetGeometry(string name, out GeometryBase[] value) => TryGet(name, out value);
     public bool TryGetWindowHandle(string name, out IntPtr value) => TryGet(name, out value);
+    /// <summary>The serial number of the document of the window the host names.</summary>
+    public bool TryGetWindowRuntimeSerialNumber(out uint value) => TryGet("RhinoDocRuntimeSerialNumber", out value);
 
     public void Dispose() => m_values.Clear();
   }

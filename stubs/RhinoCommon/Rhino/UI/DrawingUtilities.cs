@@ -6,6 +6,13 @@ namespace Rhino.UI
 {
   public static class DrawingUtilities
   {
+    /// <summary>
+    /// The svg drawn into a bitmap of the size; null when there is no svg. Drawing svg is a renderer's
+    /// work: the stand-in gives a blank (transparent) bitmap of the size.
+    /// </summary>
+    public static Bitmap BitmapFromSvg(string svg, int width, int height, bool darkMode)
+      => string.IsNullOrWhiteSpace(svg) ? null : new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+
     /// <summary>The image embedded under the resource name in the assembly (the calling one when null); null when there is none.</summary>
     public static Image ImageFromResource(string resourceName, Assembly assembly)
     {

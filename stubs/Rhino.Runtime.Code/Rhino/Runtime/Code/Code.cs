@@ -89,6 +89,14 @@ public abstract partial class Code : ICode
     StorageSet?.Invoke(this, args);
   }
 
+  /// <summary>Reads the code's text from <paramref name="state"/> (the code is not bound to a storage).</summary>
+  public void Load(StorageState state)
+  {
+    Text.Set(StorageCharData.GetCharacters(state.Data));
+    if (StorageTitlePrevails)
+      Title = state.Uri.GetName();
+  }
+
   protected virtual void OnStorageSet(CodeStorageSetEventArgs args) { }
 
   /// <summary>The file path of the storage, else the title.</summary>

@@ -9,7 +9,7 @@ public static class RhinoCode
   static string s_directory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhinocode");
 
   /// <summary>Log of the scripting core; what is written can be read back from <see cref="Logger.Text"/>.</summary>
-  public static Logger Logger { get; } = new Logger();
+  public static Logger Logger { get; set; } = new Logger();
 
   /// <summary>Languages registered with the core.</summary>
   public static LanguageRegistry Languages { get; } = new LanguageRegistry();
@@ -98,6 +98,9 @@ public static class RhinoCode
       return s_directory;
     }
   }
+
+  /// <summary>The data directory the scripting core starts with (the stand-in's is never moved, so this is <see cref="Directory"/>).</summary>
+  public static string DefaultDirectory => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhinocode");
 
   /// <summary>Base uri of the core's own storage.</summary>
   public static Uri Base => new Uri(Directory + System.IO.Path.DirectorySeparatorChar);

@@ -19,6 +19,9 @@ public class SvgSet : ImageSet
 
   public override bool HasImage => Light != Svg.Empty || Dark != Svg.Empty;
 
+  /// <summary>A set with <paramref name="svg"/> for <paramref name="appearance"/> and this set's other image.</summary>
+  public SvgSet With(Appearance appearance, Svg svg) => appearance == Appearance.Dark ? new SvgSet(Light, svg) : new SvgSet(svg, Dark);
+
   public override void Read(IReader reader)
   {
     if (reader.TryReadString("light", out var light)) Light = new Svg(light);

@@ -4,5 +4,15 @@ namespace Rhino.Runtime.Code.Editing;
 
 public sealed class FormatOptions
 {
-  public bool IndentWithSpaces { get; set; } = true;
+  /// <summary>Indent with spaces (true) or tabs (false); not set (null) leaves the indentation as it is.</summary>
+  public bool? IndentWithSpaces { get; set; }
+
+  /// <summary>The options both hold: a value stays where both have it, else it is not set.</summary>
+  public static FormatOptions operator &(FormatOptions a, FormatOptions b)
+    => new FormatOptions { IndentWithSpaces = a?.IndentWithSpaces == b?.IndentWithSpaces ? a?.IndentWithSpaces : null };
+
+  public override bool Equals(object obj) => obj is FormatOptions other && IndentWithSpaces == other.IndentWithSpaces;
+  public override int GetHashCode() => IndentWithSpaces.GetHashCode();
+  public static bool operator ==(FormatOptions a, FormatOptions b) => a is null ? b is null : a.Equals(b);
+  public static bool operator !=(FormatOptions a, FormatOptions b) => !(a == b);
 }

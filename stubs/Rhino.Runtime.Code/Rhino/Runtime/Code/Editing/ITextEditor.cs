@@ -5,7 +5,8 @@ namespace Rhino.Runtime.Code.Editing;
 
 public interface ITextEditor : IEditContext, IDisposable
 {
-  event Action<TextEditorOpenCodeArgs> OpenCode;
+  event TextEditorHandler<TextEditorOpenCodeArgs> OpenCode;
+  event TextEditorHandler<TextEditorMenuArgs> ContextMenu;
   event Action ErrorClicked;
   event Action ErrorCleared;
 

@@ -2,16 +2,14 @@
 
 namespace Rhino.Runtime.Code.Environments;
 
-public sealed class EnvironsIdentity
+public sealed class EnvironsIdentity : EnvironsSpec
 {
-  public EnvironsIdentity(string name, string id)
+  public EnvironsIdentity(string name, string id) : base(id)
   {
     Name = name;
-    Id = id;
   }
 
   public string Name { get; }
-  public string Id { get; }
 
   /// <summary>The taxonomy of the environments' language.</summary>
   public LanguageTaxon Taxon => new LanguageTaxon(Id);

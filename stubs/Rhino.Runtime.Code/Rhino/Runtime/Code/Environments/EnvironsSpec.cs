@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Environments;
 
-public sealed class EnvironsSpec
+public class EnvironsSpec
 {
   public EnvironsSpec(string id) { Id = id; }
 

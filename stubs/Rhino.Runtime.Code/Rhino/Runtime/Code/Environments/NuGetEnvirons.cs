@@ -22,8 +22,23 @@ public sealed class NuGetEnvirons : IEnvirons
 
   public bool Contains(PackageSpec pkgSpec) => Shared.Contains(pkgSpec);
 
-  /// <summary>Installs a package; the stand-in has no package source, so this throws.</summary>
-  public IPackage AddPackage(PackageSpec pkgSpec) => Shared.AddPackages(new[] { pkgSpec }).FirstOrDefault();
+  /// <summary>The package, when it is in the packages folder; the stand-in has no package source, so any other throws.</summary>
+  public NuGetPackage AddPackage(PackageSpec pkgSpec) => Shared.AddPackages(new[] { pkgSpec }).FirstOrDefault();
+
+  /// <summary>The versions of the packages in the packages folder that fit <paramref name="pkgSpec"/>, latest first.</summary>
+  public static IEnumerable<string> GetPackageVersions(PackageSpec pkgSpec)
+    => User.Shared.QueryPackages().Where(pkgSpec.Matches)
+      .OrderByDescending(p => NuGet.Versioning.NuGetVersion.TryParse(p.Version, out var v) ? v : new NuGet.Versioning.NuGetVersion(0, 0, 0))
+      .Select(p => p.Version).ToArray();
+
+  /// <summary>The reference assemblies of .NET Framework <paramref name="major"/>.<paramref name="minor"/> in the packages folder, with their facades when <paramref name="facades"/>.</summary>
+  public static IEnumerable<string> GetNETFrameworkReferenceAssemblies(int major, int minor, bool facades)
+  {
+    var assemblies = GetNETReferenceAssemblies(new TargetFramework(TargetFrameworkKind.NETFramework, major, minor));
+    if (!facades || !assemblies.Any()) return assemblies;
+    var facadesDir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(assemblies.First()), "Facades");
+    return System.IO.Directory.Exists(facadesDir) ? assemblies.Concat(System.IO.Directory.GetFiles(facadesDir, "*.dll")) : assemblies;
+  }
 
   public static PackageSpec GetNETCoreAssembliesSpec(int major, int minor, int patch) => new PackageSpec("microsoft.netcore.app.ref", $"{major}.{minor}.{patch}");
   public static PackageSpec GetWindowsDesktopAssembliesSpec(int major, int minor, int patch) => new PackageSpec("microsoft.windowsdesktop.app.ref", $"{major}.{minor}.{patch}");

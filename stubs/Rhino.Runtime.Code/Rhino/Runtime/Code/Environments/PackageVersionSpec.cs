@@ -10,7 +10,15 @@ public sealed class PackageVersionSpec
 
   public string Value { get; }
 
-  public bool Matches(string version) => Value == "*" || string.Equals(Value, version, StringComparison.OrdinalIgnoreCase);
+  /// <summary>"*" fits any version, "8.*" any version 8.x, other text only itself.</summary>
+  public bool Matches(string version)
+    => Value == "*" || string.Equals(Value, version, StringComparison.OrdinalIgnoreCase)
+    || (Value.EndsWith(".*") && (version ?? string.Empty).StartsWith(Value.Substring(0, Value.Length - 1), StringComparison.OrdinalIgnoreCase));
+
+  public override bool Equals(object obj) => obj is PackageVersionSpec other && string.Equals(Value, other.Value, StringComparison.OrdinalIgnoreCase);
+  public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(Value);
+  public static bool operator ==(PackageVersionSpec a, PackageVersionSpec b) => a is null ? b is null : a.Equals(b);
+  public static bool operator !=(PackageVersionSpec a, PackageVersionSpec b) => !(a == b);
 
   public override string ToString() => Value;
 }

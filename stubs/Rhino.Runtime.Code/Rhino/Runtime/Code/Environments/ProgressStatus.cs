@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Environments;
 
-public sealed class ProgressStatus<T>
+public sealed class ProgressStatus<T> : Languages.ILanguageStatus
 {
   readonly object m_lock = new object();
   bool m_initializing;

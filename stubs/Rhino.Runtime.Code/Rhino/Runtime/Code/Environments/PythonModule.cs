@@ -9,5 +9,8 @@ public abstract class PythonModule : LanguageStoredLibrary
     PackageSpecifier = packageSpecifier;
   }
 
+  /// <summary>A module with no package specifier.</summary>
+  protected PythonModule(LanguageSpec spec, Uri uri) : base(spec, uri) { }
+
   public PackageSpecifierByText PackageSpecifier { get; }
 }

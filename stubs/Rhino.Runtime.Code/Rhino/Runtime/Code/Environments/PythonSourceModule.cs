@@ -14,5 +14,8 @@ public abstract class PythonSourceModule : LanguageSourceLibrary
     PackageSpecifier = packageSpecifier;
   }
 
+  /// <summary>A module of the codes of <paramref name="library"/>, with no package specifier.</summary>
+  protected PythonSourceModule(LanguageSpec spec, ILanguageLibrary library) : base(spec, library) { }
+
   public PackageSpecifierByText PackageSpecifier { get; }
 }

@@ -4,17 +4,19 @@ namespace Rhino.Runtime.Code.Execution;
 
 public sealed class ExecuteTraceLine
 {
-  ExecuteTraceLine(string text, CodeReference reference, bool isSystem)
+  ExecuteTraceLine(ExecuteTraceLineKind kind, string text, CodeReference reference, bool isSystem)
   {
+    Kind = kind;
     Text = text;
     Reference = reference;
     IsSystem = isSystem;
   }
 
-  public static ExecuteTraceLine FromException(string text, string errorType, string message) => new ExecuteTraceLine(text, null, false);
-  public static ExecuteTraceLine FromSourceLink(string text, string frame, CodeReference reference, bool isSystem) => new ExecuteTraceLine(text, reference, isSystem);
-  public static ExecuteTraceLine FromText(string text) => new ExecuteTraceLine(text, null, false);
+  public static ExecuteTraceLine FromException(string text, string errorType, string message) => new ExecuteTraceLine(ExecuteTraceLineKind.Exception, text, null, false);
+  public static ExecuteTraceLine FromSourceLink(string text, string frame, CodeReference reference, bool isSystem) => new ExecuteTraceLine(ExecuteTraceLineKind.Path, text, reference, isSystem);
+  public static ExecuteTraceLine FromText(string text) => new ExecuteTraceLine(ExecuteTraceLineKind.Text, text, null, false);
 
+  public ExecuteTraceLineKind Kind { get; }
   public string Text { get; }
   public CodeReference Reference { get; }
   public bool IsSystem { get; }

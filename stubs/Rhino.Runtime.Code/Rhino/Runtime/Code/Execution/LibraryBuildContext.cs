@@ -9,5 +9,13 @@ public class LibraryBuildContext : LibraryBuildOptions
     TargetFramework = context.TargetFramework;
   }
 
+  public LibraryBuildContext(TargetFramework framework, BuildKind buildKind) : base(buildKind)
+  {
+    TargetFramework = framework;
+  }
+
   public TargetFramework TargetFramework { get; }
+
+  /// <summary>Receives the progress of the build (restoring packages).</summary>
+  public ProgressReporter ProgressReporter { get; set; }
 }

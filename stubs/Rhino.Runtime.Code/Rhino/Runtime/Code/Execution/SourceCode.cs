@@ -11,7 +11,7 @@ public class SourceCode : ICode, ISerializable
   public SourceCode(string text) { Text = text; }
 
   /// <summary>A code of <paramref name="spec"/> titled <paramref name="title"/> with <paramref name="text"/>, at <paramref name="uri"/> (not read from there).</summary>
-  public SourceCode(LanguageSpec spec, string title, string text, Uri uri)
+  public SourceCode(LanguageSpec spec, string title, string text, Uri uri = null)
   {
     LanguageSpec = spec ?? LanguageSpec.Any;
     Title = title;

@@ -15,6 +15,7 @@ public interface ILanguage : IEquatable<ILanguage>
   ISupport Support { get; }
 
   Code CreateCode();
+  Code CreateCode(Guid id);
   Code CreateCode(string text);
   Code CreateCode(Guid id, string text);
   Code CreateCode(Guid id, IStorage storage);

@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Languages;
 
-public interface ILanguageLibrary : ILibrary
+public interface ILanguageLibrary : ILibrary, ISerializable
 {
   LanguageSpec LanguageSpec { get; }
   string Name { get; }

@@ -7,6 +7,7 @@ public interface IRuntime
 {
   CultureInfo CurrentCulture { get; set; }
   IEnumerable<CompileReference> GetReferences(TargetFramework framework);
+  IEnumerable<System.Reflection.Assembly> GetGeneratedAssemblies();
   void Reload();
   void Reset();
 }

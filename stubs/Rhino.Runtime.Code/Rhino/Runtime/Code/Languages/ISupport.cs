@@ -21,4 +21,7 @@ public interface ISupport
 
   /// <summary>The help library of the named module (null when it has none).</summary>
   Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary(string libraryName);
+
+  /// <summary>The characters that start a completion when typed.</summary>
+  IEnumerable<char> GetCompletionTriggers();
 }

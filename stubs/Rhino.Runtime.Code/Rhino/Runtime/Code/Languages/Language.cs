@@ -21,6 +21,13 @@ public abstract class Language<TCode> : ILanguage where TCode : Code
 
   Code ILanguage.CreateCode() => CreateCode();
 
+  public Code CreateCode(Guid id)
+  {
+    var code = CreateCode();
+    code.Id = id;
+    return code;
+  }
+
   public TCode CreateCode(string text)
   {
     var code = CreateCode();

@@ -47,4 +47,14 @@ public abstract class LanguageLibrary : ILanguageLibrary
   }
 
   protected virtual void OnLibraryChanged() { if (Events) Changed?.Invoke(this); }
+
+  /// <summary>A library is read back by its language from its location (see LanguageStoredLibraryProxy); it writes where it is.</summary>
+  public virtual void Read(IReader reader) { }
+
+  public virtual void Write(IWriter writer)
+  {
+    writer.WriteString("language", LanguageSpec.ToString());
+    writer.WriteUri("base", Base);
+    writer.WriteString("name", Name);
+  }
 }

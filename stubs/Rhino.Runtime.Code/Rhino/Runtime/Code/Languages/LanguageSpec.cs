@@ -123,6 +123,9 @@ public class LanguageSpec : IEquatable<LanguageSpec>, IComparable<LanguageSpec>,
   }
 
   public static bool operator ==(LanguageSpec a, LanguageSpec b) => a is null ? b is null : a.Equals(b);
+  /// <summary>Ranks by <see cref="CompareTo"/>: a named segment ranks above '*'.</summary>
+  public static bool operator >(LanguageSpec a, LanguageSpec b) => a is not null && a.CompareTo(b) > 0;
+  public static bool operator <(LanguageSpec a, LanguageSpec b) => b > a;
   public static bool operator !=(LanguageSpec a, LanguageSpec b) => !(a == b);
 
   public bool Equals(LanguageSpec other)

@@ -11,6 +11,7 @@ public sealed class NoRuntime : IRuntime
 
   public CultureInfo CurrentCulture { get; set; } = CultureInfo.InvariantCulture;
   public IEnumerable<CompileReference> GetReferences(TargetFramework framework) => Array.Empty<CompileReference>();
+  public IEnumerable<System.Reflection.Assembly> GetGeneratedAssemblies() => Array.Empty<System.Reflection.Assembly>();
   public void Reload() { }
   public void Reset() { }
 }

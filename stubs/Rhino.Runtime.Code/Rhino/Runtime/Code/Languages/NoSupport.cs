@@ -16,4 +16,5 @@ public sealed class NoSupport : ISupport
   public string Format(SupportRequest request, Code code) => (string)code.Text;
   public Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary() => null;
   public Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary(string libraryName) => null;
+  public IEnumerable<char> GetCompletionTriggers() => Array.Empty<char>();
 }

@@ -6,14 +6,14 @@ public sealed class SignatureInfo
 {
   public SignatureInfo(string label, string documentation, IEnumerable<SignatureParamInfo> parameters, int activeParameter)
   {
-    Label = label;
-    Documentation = documentation;
+    Text = label;
+    Description = documentation;
     Parameters = parameters?.ToArray() ?? Array.Empty<SignatureParamInfo>();
-    ActiveParameter = activeParameter;
+    ParameterIndex = activeParameter;
   }
 
-  public string Label { get; }
-  public string Documentation { get; }
+  public string Text { get; }
+  public string Description { get; }
   public SignatureParamInfo[] Parameters { get; }
-  public int ActiveParameter { get; }
+  public int ParameterIndex { get; }
 }

@@ -6,10 +6,10 @@ public sealed class SignatureParamInfo
 {
   public SignatureParamInfo(string label, string description)
   {
-    Label = label;
+    Name = label;
     Description = description;
   }
 
-  public string Label { get; }
+  public string Name { get; }
   public string Description { get; }
 }

@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Logging;
 
-public sealed class Logger : ILogger
+public class Logger : ILogger
 {
   readonly object m_lock = new object();
   readonly StringBuilder m_text = new StringBuilder();
@@ -20,8 +20,9 @@ public sealed class Logger : ILogger
   public void Info(string message) => Write(LogLevel.Info, message);
   public void Warn(string message) => Write(LogLevel.Warn, message);
   public void Error(string message) => Write(LogLevel.Error, message);
+  public void Critical(string message) => Write(LogLevel.Critical, message);
 
-  void Write(LogLevel level, string message)
+  protected virtual void Write(LogLevel level, string message)
   {
     var args = new LoggerWriteEventArgs(level, message);
     lock (m_lock) m_text.AppendLine(args.FormattedMessage);

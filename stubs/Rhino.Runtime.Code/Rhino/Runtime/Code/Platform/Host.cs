@@ -1,19 +1,42 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a host program the editor runs in (name and version).
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a host program the editor runs in (name and version); a
+// project records the host that saved or built it.
 
 namespace Rhino.Runtime.Code.Platform;
 
-public class Host
+public class Host : ISerializable
 {
   public static Host None { get; } = new Host(string.Empty, new Version(0, 0));
 
-  public Host(string name, Version version)
+  [DataConstructor]
+  Host() : this(string.Empty, new Version(0, 0)) { }
+
+  public Host(string name, Version version) : this(name, new HostVersion(version)) { }
+
+  public Host(string name, HostVersion version)
   {
     Name = name;
     Version = version;
   }
 
-  public string Name { get; }
-  public Version Version { get; }
+  /// <summary>The processor architecture the host runs on.</summary>
+  public static TargetArchitecture Architecture
+    => System.Runtime.InteropServices.RuntimeInformation.OSArchitecture == System.Runtime.InteropServices.Architecture.Arm64
+      ? TargetArchitecture.Arm64 : TargetArchitecture.X64;
+
+  public string Name { get; private set; }
+  public HostVersion Version { get; private set; }
+
+  public void Read(IReader reader)
+  {
+    if (reader.TryReadString("name", out var name)) Name = name;
+    if (reader.TryReadString("version", out var text) && System.Version.TryParse(text, out var version)) Version = new HostVersion(version);
+  }
+
+  public void Write(IWriter writer)
+  {
+    writer.WriteString("name", Name);
+    writer.WriteString("version", Version.ToString());
+  }
 
   public override string ToString() => $"{Name} {Version}";
 }

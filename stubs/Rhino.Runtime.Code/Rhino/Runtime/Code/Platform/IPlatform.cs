@@ -21,5 +21,8 @@ public interface IPlatform
 
   /// <summary>Help libraries the platform adds to the editor.</summary>
   IEnumerable<Rhino.Runtime.Code.Editing.EditorLibrary> GetEditorLibraries() => Array.Empty<Rhino.Runtime.Code.Editing.EditorLibrary>();
+
+  /// <summary>The assemblies the platform gives scripts to reference for <paramref name="framework"/> (none unless the platform has them).</summary>
+  IEnumerable<CompileReference> GetReferences(TargetFramework framework) => Array.Empty<CompileReference>();
 #endif
 }

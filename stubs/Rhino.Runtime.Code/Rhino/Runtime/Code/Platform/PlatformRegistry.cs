@@ -16,6 +16,9 @@ public sealed class PlatformRegistry : IEnumerable<IPlatform>
 
   public IEnumerable<CompileReference> GetReferences(TargetFramework framework) => Array.Empty<CompileReference>();
 
+  /// <summary>The number of registered platforms.</summary>
+  public int Count { get { lock (m_platforms) return m_platforms.Count; } }
+
   /// <summary>Registers a platform (once) and raises <see cref="Registered"/>.</summary>
   public void Register(IPlatform platform)
   {

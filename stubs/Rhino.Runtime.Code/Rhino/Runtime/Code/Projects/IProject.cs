@@ -40,6 +40,9 @@ public interface IProject : ILibrary<IProjectShelf, ProjectPath, ProjectCode>
   IEnumerable<LanguageSpec> QueryLanguageSpecs();
 
   bool TryLoad();
+
+  /// <summary>Attaches the project to <paramref name="storage"/> and reads it from there; false when the storage holds nothing.</summary>
+  bool TryLoad(IStorage storage);
   void Store();
 
   /// <summary>Attaches the project to <paramref name="storage"/> and stores it there.</summary>

@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Projects;
 
-public abstract class ProjectCode : ICode
+public abstract partial class ProjectCode : ICode
 {
   public Guid Id { get; protected set; } = Guid.NewGuid();
   public Uri Uri { get; protected set; }

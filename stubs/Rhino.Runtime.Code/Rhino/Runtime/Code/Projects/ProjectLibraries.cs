@@ -1,10 +1,19 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the libraries of a project; adding and removing them raises Changed (when events are on).
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the libraries of a project; adding and removing them raises Changed (when events are on). Read and written with the project by the project's own kind of libraries.
 
 namespace Rhino.Runtime.Code.Projects;
 
-public class ProjectLibraries : IEnumerable<ILanguageLibrary>
+public class ProjectLibraries : IEnumerable<ILanguageLibrary>, ISerializable
 {
-  readonly List<ILanguageLibrary> m_libraries = new List<ILanguageLibrary>();
+  protected HashSet<ILanguageLibrary> m_libraries = new HashSet<ILanguageLibrary>();
+
+  public ProjectLibraries() { }
+
+  protected ProjectLibraries(IEnumerable<ILanguageLibrary> libraries) { m_libraries = new HashSet<ILanguageLibrary>(libraries); }
+
+  public int Count => m_libraries.Count;
+
+  public virtual void Read(IReader reader) { }
+  public virtual void Write(IWriter writer) { }
 
   public bool Events { get; set; }
   public LibraryEventFilter EventsFilter { get; set; }

@@ -4,14 +4,14 @@ namespace Rhino.Runtime.Code.Projects;
 
 public abstract class ProjectPackageServer : ISerializable
 {
-  protected ProjectPackageServer(string title, string uri)
+  protected ProjectPackageServer(string id, string title)
   {
+    Id = id;
     Title = title;
-    Uri = uri;
   }
 
+  public string Id { get; }
   public string Title { get; }
-  public string Uri { get; }
 
   /// <summary>The server asks to sign in before publishing.</summary>
   public virtual bool NeedsAuth => false;

@@ -2,14 +2,38 @@
 
 namespace Rhino.Runtime.Code.Projects;
 
-public class ProjectResource
+public class ProjectResource : ISerializable
 {
-  public ProjectResource(Uri uri)
+  [DataConstructor]
+  ProjectResource() { }
+
+  public ProjectResource(Uri uri) : this(Guid.NewGuid(), uri) { }
+
+  public ProjectResource(Guid id, Uri uri)
   {
+    Id = id;
     Uri = uri;
     Title = uri.GetNameWithoutSeparator();
   }
 
-  public Uri Uri { get; }
-  public string Title { get; }
+  public Guid Id { get; private set; }
+  public Uri Uri { get; private set; }
+  public string Title { get; private set; }
+
+  /// <summary>The resource is an assembly the project's codes reference.</summary>
+  public bool IsLibrary => Title.EndsWith(".dll", StringComparison.OrdinalIgnoreCase);
+
+  public void Read(IReader reader)
+  {
+    Id = reader.ReadGuid("id");
+    reader.TryReadUri("uri", out var uri);
+    Uri = uri;
+    Title = uri.GetNameWithoutSeparator();
+  }
+
+  public void Write(IWriter writer)
+  {
+    writer.WriteGuid("id", Id);
+    writer.WriteUri("uri", Uri);
+  }
 }

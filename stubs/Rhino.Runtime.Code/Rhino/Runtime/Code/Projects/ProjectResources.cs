@@ -2,9 +2,51 @@
 
 namespace Rhino.Runtime.Code.Projects;
 
-public class ProjectResources : IEnumerable<ProjectResource>
+public class ProjectResources : IEnumerable<ProjectResource>, ISerializable
 {
   readonly List<ProjectResource> m_resources = new List<ProjectResource>();
+
+  /// <summary>Adds the file at <paramref name="path"/>.</summary>
+  public ProjectResource Add(string path) => Add(path.ToUri());
+
+  /// <summary>Adds <paramref name="resource"/> as it is (its id kept).</summary>
+  public void Add(ProjectResource resource) => m_resources.Add(resource);
+
+  /// <summary>The resources that are assemblies.</summary>
+  public IEnumerable<ProjectResource> GetResourceLibraries() => m_resources.Where(r => r.IsLibrary).ToArray();
+
+  /// <summary>A copy whose resources in <paramref name="location"/> have locations relative to it.</summary>
+  public ProjectResources ToRelativeResources(Uri location)
+  {
+    var resources = new ProjectResources();
+    foreach (var r in m_resources)
+      resources.Add(new ProjectResource(r.Id, r.Uri.IsAbsoluteUri && location.IsBaseOf(r.Uri) ? location.GetRelativeUri(r.Uri) : r.Uri));
+    return resources;
+  }
+
+  /// <summary>A copy whose relative locations are resolved against <paramref name="location"/>.</summary>
+  public ProjectResources ToAbsoluteResources(Uri location)
+  {
+    var resources = new ProjectResources();
+    foreach (var r in m_resources)
+      resources.Add(new ProjectResource(r.Id, r.Uri.IsAbsoluteUri ? r.Uri : new Uri(location, r.Uri)));
+    return resources;
+  }
+
+  public void Read(IReader reader)
+  {
+    if (reader.ToArray<ProjectResource>().TryReadArray(out var resources))
+    {
+      m_resources.Clear();
+      m_resources.AddRange(resources);
+    }
+  }
+
+  public void Write(IWriter writer)
+  {
+    using var array = writer.ToArray<ProjectResource>();
+    array.WriteArray(m_resources.ToArray());
+  }
 
   public event Action<ProjectResources, ProjectResourcesChangedEventArgs> Changed;
 

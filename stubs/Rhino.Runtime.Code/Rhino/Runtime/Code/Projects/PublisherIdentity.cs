@@ -28,6 +28,8 @@ public class PublisherIdentity : IEquatable<PublisherIdentity>, ISerializable
   public string Country { get; private set; } = string.Empty;
   public Uri Url { get; private set; }
 
+  public bool HasName => !string.IsNullOrWhiteSpace(Name);
+
   /// <summary>An author has at least an email address.</summary>
   public bool IsValid => !string.IsNullOrWhiteSpace(Email);
 

@@ -17,8 +17,14 @@ public sealed class LanguageRegistry
         m_languages.Add(language);
     }
     if (added)
+    {
       RegisteredEntry?.Invoke(new LanguageRegistryEntry(language));
+      Registered?.Invoke(language);
+    }
   }
+
+  /// <summary>Raised when a language is registered.</summary>
+  public event Action<ILanguage> Registered;
 
   /// <summary>Raised when a language is registered.</summary>
   public event Action<LanguageRegistryEntry> RegisteredEntry;
@@ -27,10 +33,10 @@ public sealed class LanguageRegistry
   public event Action<ILanguage> AwaitingLoaded;
 
   /// <summary>The registered languages.</summary>
-  public IEnumerable<ILanguage> Query() => Registered();
+  public IEnumerable<ILanguage> Query() => RegisteredLanguages();
 
   /// <summary>The registered languages, as registry entries.</summary>
-  public LanguageRegistryQuery QueryRegistered() => new LanguageRegistryQuery(Registered().Select(l => new LanguageRegistryEntry(l)));
+  public LanguageRegistryQuery QueryRegistered() => new LanguageRegistryQuery(RegisteredLanguages().Select(l => new LanguageRegistryEntry(l)));
 
   public LanguageRegistryQuery QueryRegisteredWithTextEditor()
     => new LanguageRegistryQuery(QueryRegistered().Where(e => e.Capabilities.EditorKind == EditorKind.Code));
@@ -42,7 +48,7 @@ public sealed class LanguageRegistry
     => new LanguageRegistryQuery(QueryRegistered().Where(e => e.Capabilities.CanExecute && e.Capabilities.EditorKind != EditorKind.None));
 
   /// <summary>The registered languages that fit <paramref name="spec"/>.</summary>
-  public LanguageQuery WherePasses(LanguageSpec spec) => new LanguageQuery(Registered().Where(l => spec.Matches(l.Id)));
+  public LanguageQuery WherePasses(LanguageSpec spec) => new LanguageQuery(RegisteredLanguages().Where(l => spec.Matches(l.Id)));
 
   /// <summary>The latest registered language that fits <paramref name="spec"/>; null when none does.</summary>
   public ILanguage QueryLatest(LanguageSpec spec) => WherePasses(spec).QueryLatest();
@@ -58,12 +64,12 @@ public sealed class LanguageRegistry
   public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs)
     => Task.FromResult(specs.SelectMany(s => WherePasses(s)).All(l => l.Status.IsComplete && !l.Status.IsErrored));
 
-  ILanguage[] Registered() { lock (m_lock) return m_languages.ToArray(); }
+  ILanguage[] RegisteredLanguages() { lock (m_lock) return m_languages.ToArray(); }
 
   /// <summary>Finds the latest registered language that fits <paramref name="spec"/>.</summary>
   public bool TryResolveLanguage(LanguageSpec spec, out ILanguage language)
   {
-    language = Registered()
+    language = RegisteredLanguages()
       .Where(l => spec.Matches(l.Id))
       .OrderByDescending(l => l.Id.Version)
       .FirstOrDefault();
@@ -73,13 +79,20 @@ public sealed class LanguageRegistry
   /// <summary>Asks the registered languages' specifiers for the spec of the script at <paramref name="uri"/>.</summary>
   internal bool TrySpecify(Uri uri, out LanguageSpec spec)
   {
-    foreach (var lang in Registered())
+    foreach (var lang in RegisteredLanguages())
       foreach (var specifier in lang.Specifiers)
         if (specifier.TrySpecify(uri, out spec))
           return true;
 
     spec = null;
     return false;
+  }
+
+  /// <summary>Asks the registered languages' specifiers for the spec of <paramref name="code"/> (by its uri).</summary>
+  public bool TryQuerySpec(ICode code, out LanguageSpec spec)
+  {
+    spec = null;
+    return code?.Uri is { IsAbsoluteUri: true } uri && TrySpecify(uri, out spec);
   }
 
   /// <summary>Finds the language whose specifiers claim the script stored at <paramref name="storage"/>.</summary>
@@ -90,5 +103,5 @@ public sealed class LanguageRegistry
   }
 
   public ILanguage OfIdentity(LanguageIdentity identity)
-    => Registered().FirstOrDefault(l => l.Id.Equals(identity));
+    => RegisteredLanguages().FirstOrDefault(l => l.Id.Equals(identity));
 }

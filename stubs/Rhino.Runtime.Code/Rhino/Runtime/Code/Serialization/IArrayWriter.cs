@@ -4,5 +4,5 @@ namespace Rhino.Runtime.Code.Serialization;
 
 public interface IArrayWriter<T> : IDisposable
 {
-  void WriteArray(T[] values);
+  void WriteArray(IEnumerable<T> values);
 }

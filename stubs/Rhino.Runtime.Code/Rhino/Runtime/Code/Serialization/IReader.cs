@@ -54,5 +54,5 @@ public interface IReader : IDisposable
   /// <summary>Reads the whole value as an array of objects.</summary>
   IArrayReader<T> ToArray<T>() where T : ISerializable;
   /// <summary>Reads the whole value as a primitive (string, number, boolean).</summary>
-  IValueReader<T> ToPrimitive<T>();
+  IPrimReader<T> ToPrimitive<T>();
 }

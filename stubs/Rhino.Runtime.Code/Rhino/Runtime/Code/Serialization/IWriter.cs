@@ -30,5 +30,5 @@ public interface IWriter : IDisposable
   /// <summary>Writes the whole value as an array of objects.</summary>
   IArrayWriter<T> ToArray<T>() where T : ISerializable;
   /// <summary>Writes the whole value as a primitive (string, number, boolean).</summary>
-  IValueWriter<T> ToPrimitive<T>();
+  IPrimWriter<T> ToPrimitive<T>();
 }

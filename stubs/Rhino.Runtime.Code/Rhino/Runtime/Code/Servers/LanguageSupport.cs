@@ -21,6 +21,9 @@ public abstract class LanguageSupport<TCode> : ISupport where TCode : Code
   public virtual EditorLibrary GetLibrary() => null;
   public virtual EditorLibrary GetLibrary(string libraryName) => null;
 
+  /// <summary>The characters that start a completion when typed (none unless overridden).</summary>
+  public virtual IEnumerable<char> GetCompletionTriggers() => Array.Empty<char>();
+
   public virtual IEnumerable<Diagnostic> Diagnose(SupportRequest request, TCode code, DiagnoseOptions options) => Array.Empty<Diagnostic>();
   public virtual IEnumerable<SignatureInfo> CompleteSignature(SupportRequest request, TCode code, int position, CompleteSignatureOptions options) => Array.Empty<SignatureInfo>();
 }

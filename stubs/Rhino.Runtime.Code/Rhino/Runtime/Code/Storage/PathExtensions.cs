@@ -7,7 +7,7 @@ public static class PathExtensions
   /// <summary>The full path with '/' separators.</summary>
   public static string ToNormPath(this string path) => string.IsNullOrEmpty(path) ? path : System.IO.Path.GetFullPath(path).Replace('\\', '/');
 
-  public static string ToNormPath(this Uri uri) => uri.IsFile ? uri.LocalPath.ToNormPath() : uri.ToString();
+  public static string ToNormPath(this Uri uri) => !uri.IsAbsoluteUri ? uri.OriginalString : uri.IsFile ? uri.LocalPath.ToNormPath() : uri.ToString();
 
   public static void EnsureDirectory(this string path) => System.IO.Directory.CreateDirectory(path);
 

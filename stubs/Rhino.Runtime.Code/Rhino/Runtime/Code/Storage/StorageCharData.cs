@@ -8,6 +8,15 @@ public class StorageCharData : StorageData
 
   public StorageCharData(byte[] bytes) : base(bytes) { }
 
+  /// <summary>The text (without a byte order mark).</summary>
+  public string Characters => GetCharacters(Bytes);
+
+  /// <summary>The data without a UTF-8 byte order mark.</summary>
+  public StorageCharData WithoutBOM() => new StorageCharData(Characters);
+
+  /// <summary>The Base64 form of the UTF-8 bytes of <paramref name="text"/>.</summary>
+  public static string ToBase64(string text) => text.ToBase64();
+
   /// <summary>The text of UTF-8 data, without a byte order mark.</summary>
   public static string GetCharacters(byte[] data)
   {

@@ -10,6 +10,11 @@ public class StorageData
 
   public byte[] Bytes { get; }
 
+  /// <summary>The data whose Base64 form is <paramref name="base64"/>.</summary>
+  public static StorageData FromBase64(string base64) => new StorageData(Convert.FromBase64String(base64 ?? string.Empty));
+
+  public string ToBase64() => Convert.ToBase64String(Bytes);
+
   /// <summary>True when <paramref name="data"/> is Base64 text (ASCII, whole 4-character groups).</summary>
   public static bool IsBase64Encoded(byte[] data)
   {

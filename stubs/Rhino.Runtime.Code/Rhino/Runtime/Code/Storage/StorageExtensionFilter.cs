@@ -13,8 +13,14 @@ public class StorageExtensionFilter : IStorageFilter
     Extensions = extensions.Select(e => e.TrimStart('*', '.')).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
   }
 
+  /// <summary>A filter that a prompt offers first when <paramref name="isDefault"/>.</summary>
+  public StorageExtensionFilter(string description, bool isDefault, params string[] extensions) : this(description, extensions) { IsDefault = isDefault; }
+
   public string Description { get; }
   public string[] Extensions { get; }
+  public bool IsDefault { get; }
+
+  public bool Matches(Uri uri) => Passes(uri);
 
   public bool Passes(Uri uri)
   {

@@ -7,6 +7,9 @@ public static class StorageExtensions
 {
   public static Uri EmptyUri { get; } = new Uri("memory:///");
 
+  /// <summary>The uri of an empty file (a code that has no file yet).</summary>
+  public static Uri EmptyFileUri { get; } = new Uri("memory:///empty");
+
   /// <summary>The text of stored bytes (UTF-8, with or without a byte order mark).</summary>
   public static string GetCharacters(this byte[] bytes)
   {
@@ -45,6 +48,13 @@ public static class StorageExtensions
 
   /// <summary>The Base64 form of the text's UTF-8 bytes.</summary>
   public static string ToBase64(this string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+
+  /// <summary>The Base64 form of the bytes.</summary>
+  public static string ToBase64(this byte[] data) => Convert.ToBase64String(data ?? Array.Empty<byte>());
+
+  /// <summary>A uri relative to the storage's folder resolved against it; an absolute uri as it is.</summary>
+  public static Uri TryGetAbsolute(this IStorage storage, Uri uri)
+    => uri is null || uri.IsAbsoluteUri ? uri : new Uri(storage.Uri.GetParentUri(), uri);
 
   public static string TrimStartingPathSeparator(this string path) => path.TrimStart('/', '\\');
 

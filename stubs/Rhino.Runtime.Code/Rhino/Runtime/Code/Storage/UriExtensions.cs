@@ -41,6 +41,14 @@ public static class UriExtensions
     return folder.MakeRelativeUri(path);
   }
 
+  /// <summary>The uri as a folder (ending in '/').</summary>
+  public static Uri ToCollectionUri(this Uri uri)
+    => uri.OriginalString.EndsWith("/") ? uri : new Uri(uri.OriginalString + "/", uri.IsAbsoluteUri ? UriKind.Absolute : UriKind.Relative);
+
+  /// <summary>The uri names a location (it is not null, empty or the empty storage uri).</summary>
+  public static bool IsValidUri(this Uri uri)
+    => uri is not null && uri.OriginalString.Length > 0 && uri != StorageExtensions.EmptyUri;
+
   /// <summary>The local path of a file uri; the uri text for other uris.</summary>
   public static string ToPath(this Uri uri)
   {

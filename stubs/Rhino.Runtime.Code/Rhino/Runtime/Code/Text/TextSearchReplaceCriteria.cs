@@ -24,6 +24,8 @@ public class TextSearchReplaceCriteria : TextSearchCriteria
 
   public string ReplaceTerm { get; protected set; } = string.Empty;
 
+  public bool HasReplaceTerm => !string.IsNullOrEmpty(ReplaceTerm);
+
   public virtual bool TryReplace(string text, TextSearchMatch match, out string xformed) => TryReplace(this, text, match, out xformed);
 
   /// <summary>

@@ -17,6 +17,12 @@ public sealed class CSharpCompileRequest
     AllowUnsafe = allowUnsafe;
   }
 
+  /// <summary>A request to compile an assembly with the latest language version, embedding <paramref name="resources"/>.</summary>
+  public CSharpCompileRequest(BuildOptions options, string outputName, IEnumerable<CompileSource> sources,
+    IEnumerable<CompileReference> references, IEnumerable<CompileResource> resources, bool optimize, bool allowUnsafe)
+    : this(new BuildContext(options.BuildKind), Microsoft.CodeAnalysis.CSharp.LanguageVersion.Latest, outputName, sources, references,
+        resources.GroupBy(r => r.Name).ToDictionary(g => g.Key, g => g.First().Bytes), optimize, allowUnsafe) { }
+
   public BuildContext Context { get; }
   public Enum LanguageVersion { get; }
   public string OutputName { get; }

@@ -22,13 +22,21 @@ public static class CSharpCompiler
     var compilation = CSharpCompilation.Create(System.IO.Path.GetFileNameWithoutExtension(request.OutputName), trees, references, options);
 
     using var stream = new MemoryStream();
-    var result = compilation.Emit(stream, options: new Microsoft.CodeAnalysis.Emit.EmitOptions(debugInformationFormat: Microsoft.CodeAnalysis.Emit.DebugInformationFormat.Embedded));
+    var resources = (request.Resources ?? new Dictionary<string, byte[]>())
+      .Select(r => new ResourceDescription(r.Key, () => new MemoryStream(r.Value), isPublic: true));
+    var result = compilation.Emit(stream, manifestResources: resources, options: new Microsoft.CodeAnalysis.Emit.EmitOptions(debugInformationFormat: Microsoft.CodeAnalysis.Emit.DebugInformationFormat.Embedded));
     data = result.Success ? stream.ToArray() : null;
     diagnosis = new Diagnosis(result.Diagnostics
       .Where(d => d.Severity != Microsoft.CodeAnalysis.DiagnosticSeverity.Hidden)
       .Select(ToDiagnostic));
     return result.Success;
   }
+
+  /// <summary>The compiled assembly; throws a <see cref="CompileException"/> with the errors when it does not compile.</summary>
+  public static byte[] Compile(CSharpCompileRequest request)
+    => TryCompile(request, out var data, out var diagnosis)
+      ? data
+      : throw new CompileException(new Diagnosis(diagnosis.Where(d => d.Severity == Diagnostics.DiagnosticSeverity.Error)));
 
   static Diagnostics.Diagnostic ToDiagnostic(Microsoft.CodeAnalysis.Diagnostic d)
   {

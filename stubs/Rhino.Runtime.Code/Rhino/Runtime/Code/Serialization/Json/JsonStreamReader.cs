@@ -16,7 +16,18 @@ public sealed class JsonStreamReader : IReader
   public void Dispose() => m_document?.Dispose();
 
   bool TryGet(string name, JsonValueKind kind, out JsonElement value)
-    => m_element.TryGetProperty(name, out value) && value.ValueKind == kind;
+  {
+    value = default;
+    return m_element.ValueKind == JsonValueKind.Object && m_element.TryGetProperty(name, out value) && value.ValueKind == kind;
+  }
+
+  // A named object value: an object, or what an object wrote as its whole value (an array or a primitive).
+  bool TryGetValue(string name, out JsonElement value)
+  {
+    value = default;
+    return m_element.ValueKind == JsonValueKind.Object && m_element.TryGetProperty(name, out value)
+      && value.ValueKind is not (JsonValueKind.Null or JsonValueKind.Undefined);
+  }
 
   public bool TryReadString(string name, out string value)
   {
@@ -63,14 +74,14 @@ public sealed class JsonStreamReader : IReader
   public bool TryRead<T>(string name, out T value) where T : ISerializable
   {
     value = default;
-    if (!TryGet(name, JsonValueKind.Object, out var e)) return false;
+    if (!TryGetValue(name, out var e)) return false;
     value = Create<T>(e);
     return true;
   }
 
   public bool TryRead<T>(string name, T value) where T : ISerializable
   {
-    if (value is null || !TryGet(name, JsonValueKind.Object, out var e)) return false;
+    if (value is null || !TryGetValue(name, out var e)) return false;
     value.Read(new JsonStreamReader(e));
     return true;
   }
@@ -138,7 +149,7 @@ public sealed class JsonStreamReader : IReader
   public IEnumerable<string> GetKeys()
     => m_element.ValueKind == JsonValueKind.Object ? m_element.EnumerateObject().Select(p => p.Name).ToArray() : Array.Empty<string>();
 
-  public Element GetElement(string name) => m_element.TryGetProperty(name, out var e) ? new Element(e) : null;
+  public Element GetElement(string name) => m_element.ValueKind == JsonValueKind.Object && m_element.TryGetProperty(name, out var e) ? new Element(e) : null;
 
   public Element ToElement() => new Element(m_element);
 
@@ -146,9 +157,9 @@ public sealed class JsonStreamReader : IReader
 
   public IArrayReader<T> ToArray<T>() where T : ISerializable => new ArrayReader<T>(m_element);
 
-  public IValueReader<T> ToPrimitive<T>() => new ValueReader<T>(m_element, e => e.ValueKind is not (JsonValueKind.Object or JsonValueKind.Array or JsonValueKind.Undefined), e => e.Deserialize<T>());
+  public IPrimReader<T> ToPrimitive<T>() => new ValueReader<T>(m_element, e => e.ValueKind is not (JsonValueKind.Object or JsonValueKind.Array or JsonValueKind.Undefined), e => e.Deserialize<T>());
 
-  sealed class ValueReader<T> : IValueReader<T>
+  sealed class ValueReader<T> : IPrimReader<T>
   {
     readonly JsonElement m_element;
     readonly Func<JsonElement, bool> m_fits;
@@ -196,10 +207,16 @@ public sealed class JsonStreamReader : IReader
     public void Dispose() { }
   }
 
-  /// <summary>Creates a <typeparamref name="T"/> (through its data constructor) that reads itself from <paramref name="element"/>.</summary>
+  /// <summary>Creates a <typeparamref name="T"/> (through its data constructor) that reads itself from <paramref name="element"/>;
+  /// a type whose [DataSerializer] is a <see cref="DataTypeSerializer"/> is told which of its derived types the element holds.</summary>
   internal static T Create<T>(JsonElement element) where T : ISerializable
   {
-    var value = (T)Activator.CreateInstance(typeof(T), nonPublic: true);
+    var type = typeof(T);
+    if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(type, true) is { } attribute
+      && Activator.CreateInstance(attribute.SerializerType) is DataTypeSerializer types
+      && types.TryReadType(new JsonStreamReader(element), out var derived))
+      type = derived;
+    var value = (T)Activator.CreateInstance(type, nonPublic: true);
     value.Read(new JsonStreamReader(element));
     return value;
   }

@@ -15,9 +15,16 @@ public sealed class JsonStreamWriter : IWriter
   // A writer of a named object (made with GetWriter) closes that object when disposed.
   readonly bool m_endObject;
 
+  // A writer of one object value (made by WriteObject) opens the object with the first named value, unless the
+  // object writes itself as a whole value (an array or a primitive) instead.
+  readonly bool m_lazyObject;
+  bool m_objectStarted, m_valueWritten;
+
   public JsonStreamWriter(Utf8JsonWriter writer) { m_writer = writer; }
 
   JsonStreamWriter(Utf8JsonWriter writer, bool endObject) { m_writer = writer; m_endObject = endObject; }
+
+  JsonStreamWriter(Utf8JsonWriter writer, bool endObject, bool lazyObject) : this(writer, endObject) { m_lazyObject = lazyObject; }
 
   public IWriter GetWriter(string name)
   {
@@ -41,6 +48,11 @@ public sealed class JsonStreamWriter : IWriter
         m_writer.WriteStartObject();
         m_rootStarted = true;
       }
+      if (m_lazyObject && !m_objectStarted)
+      {
+        m_writer.WriteStartObject();
+        m_objectStarted = true;
+      }
       return m_writer;
     }
   }
@@ -51,6 +63,7 @@ public sealed class JsonStreamWriter : IWriter
     get
     {
       m_rootStarted = m_ownsDocument ? true : m_rootStarted;
+      m_valueWritten = true;
       return m_writer;
     }
   }
@@ -95,7 +108,7 @@ public sealed class JsonStreamWriter : IWriter
 
   public IElementWriter ToElement() => new ElementWriter(this);
   public IValueWriter<T> ToSingle<T>() where T : ISerializable => new ValueWriter<T>(v => { Root.WriteStartObject(); v.Write(this); m_writer.WriteEndObject(); });
-  public IValueWriter<T> ToPrimitive<T>() => new ValueWriter<T>(v => JsonSerializer.Serialize(Root, v));
+  public IPrimWriter<T> ToPrimitive<T>() => new ValueWriter<T>(v => JsonSerializer.Serialize(Root, v));
   public IArrayWriter<T> ToArray<T>() where T : ISerializable => new ArrayWriter<T>(this);
 
   sealed class ElementWriter : IElementWriter
@@ -117,7 +130,7 @@ public sealed class JsonStreamWriter : IWriter
     public void Dispose() { }
   }
 
-  sealed class ValueWriter<T> : IValueWriter<T>
+  sealed class ValueWriter<T> : IPrimWriter<T>
   {
     readonly Action<T> m_write;
     public ValueWriter(Action<T> write) { m_write = write; }
@@ -130,7 +143,7 @@ public sealed class JsonStreamWriter : IWriter
     readonly JsonStreamWriter m_owner;
     public ArrayWriter(JsonStreamWriter owner) { m_owner = owner; }
 
-    public void WriteArray(T[] values)
+    public void WriteArray(IEnumerable<T> values)
     {
       m_owner.Root.WriteStartArray();
       foreach (var value in values)
@@ -155,11 +168,21 @@ public sealed class JsonStreamWriter : IWriter
     m_writer.WriteEndArray();
   }
 
-  /// <summary>Writes <paramref name="value"/> as a JSON object of the values it writes.</summary>
+  /// <summary>Writes <paramref name="value"/> as a JSON object of the values it writes (or as the whole value it
+  /// writes); a type whose [DataSerializer] is a <see cref="DataTypeSerializer"/> first writes which type it is.</summary>
   internal void WriteObject(ISerializable value)
   {
-    m_writer.WriteStartObject();
-    value.Write(this);
-    m_writer.WriteEndObject();
+    var writer = new JsonStreamWriter(m_writer, endObject: false, lazyObject: true);
+    if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(value.GetType(), true) is { } attribute
+      && Activator.CreateInstance(attribute.SerializerType) is DataTypeSerializer types)
+      types.TryWriteType(writer, value.GetType());
+    value.Write(writer);
+    if (writer.m_objectStarted)
+      m_writer.WriteEndObject();
+    else if (!writer.m_valueWritten)
+    {
+      m_writer.WriteStartObject();
+      m_writer.WriteEndObject();
+    }
   }
 }

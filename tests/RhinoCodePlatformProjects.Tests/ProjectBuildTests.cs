@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Runtime.Loader;
+using Rhino;
+using Rhino.Commands;
+using Result = Rhino.Commands.Result;
+using Rhino.PlugIns;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Platform;
+using Rhino.Runtime.Code.Projects;
+using Rhino.Runtime.Code.Storage;
+using RhinoCodePlatform.Projects;
+
+namespace RhinoCodePlatformProjects.Tests;
+
+public class ProjectBuildTests
+{
+  static string NewFolder() => Directory.CreateTempSubdirectory("rhproj_").FullName;
+
+  static string Capture(Action action)
+  {
+    var console = Console.Out;
+    var output = new StringWriter();
+    Console.SetOut(output);
+    try { action(); }
+    finally { Console.SetOut(console); }
+    return output.ToString();
+  }
+
+  [Fact]
+  public void ProjectIsSavedOpenedAndBuiltIntoAPlugInWhoseCommandRuns()
+  {
+    ScriptingPlatform.Start();
+    var dir = NewFolder();
+    var script = Path.Combine(dir, "HelloProject.cs");
+    File.WriteAllText(script, "// #! csharp\nusing System;\nConsole.WriteLine(\"Hello from a project command\");\n");
+    var project = new EditorProject();
+    project.Identity.Name = "HelloTools";
+    project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
+    var file = Path.Combine(dir, "HelloTools.rhproj");
+    project.Store(new Uri(file).GetStorage());
+
+    var opened = (PriviZaProject)RhinoCode.ProjectServers.CreateProject(new Uri(file).GetStorage());
+    var command = Assert.Single(opened.GetCommands());
+    Assert.Equal("HelloProject", command.Title);
+    opened.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), opened.Settings.PackageBuild, new ProgressReporter(false));
+
+    var rhp = Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "HelloTools.rhp");
+    Assert.True(File.Exists(rhp));
+    var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(rhp);
+    Assert.Equal(LoadReturnCode.Success, PlugIn.HostLoad(assembly, out var plugIn, out _));
+    Assert.Contains(plugIn.GetCommands(), c => c.EnglishName == "HelloProject");
+    Result result = Result.Nothing;
+    var output = Capture(() => result = Command.Find("HelloProject").Execute(RhinoDoc.CreateHeadless(null), RunMode.Interactive));
+    Assert.Equal(Result.Success, result);
+    Assert.Contains("Hello from a project command", output);
+  }
+
+  // The build packs the command's script as it is (scripts are compiled when they run), so a script that
+  // does not compile builds; running its command reports the compiler's error and fails.
+  [Fact]
+  public void ScriptThatDoesNotCompileIsReportedWhenItsCommandRuns()
+  {
+    ScriptingPlatform.Start();
+    var dir = NewFolder();
+    var script = Path.Combine(dir, "BrokenProject.cs");
+    File.WriteAllText(script, "// #! csharp\nusing System;\nConsole.WriteLine(\"unterminated);\n");
+    var project = new EditorProject();
+    project.Identity.Name = "BrokenTools";
+    project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
+    var file = Path.Combine(dir, "BrokenTools.rhproj");
+    project.Store(new Uri(file).GetStorage());
+
+    var opened = (PriviZaProject)RhinoCode.ProjectServers.CreateProject(new Uri(file).GetStorage());
+    opened.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), opened.Settings.PackageBuild, new ProgressReporter(false));
+
+    var rhp = Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "BrokenTools.rhp");
+    Assert.Equal(LoadReturnCode.Success, PlugIn.HostLoad(AssemblyLoadContext.Default.LoadFromAssemblyPath(rhp), out _, out _));
+    Result result = Result.Nothing;
+    var output = Capture(() => result = Command.Find("BrokenProject").Execute(RhinoDoc.CreateHeadless(null), RunMode.Interactive));
+    Assert.Equal(Result.Failure, result);
+    Assert.Contains("Error occurred running command \"BrokenProject\"", output);
+    Assert.Contains("Newline in constant", output);
+  }
+
+  // Build targets as `rhinocode project build --buildtarget` reads them: the suffix picks the operating
+  // system, a missing minor version targets the whole major version.
+  [Fact]
+  public void TargetSpecsGiveHostVersionOperatingSystemAndSlug()
+  {
+    Assert.True(PriviZaProject.TryParseTargetSpec("8.*", out var any));
+    Assert.Equal(("rh8", TargetOS.Any, 8, -1), (any.Slug, any.Host.OS, any.Host.Version.Major, any.Host.Version.Minor));
+    Assert.True(PriviZaProject.TryParseTargetSpec("8.8-macOS", out var mac));
+    Assert.Equal(("rh8_8-mac", TargetOS.Mac), (mac.Slug, mac.Host.OS));
+    Assert.False(PriviZaProject.TryParseTargetSpec("latest", out _));
+  }
+
+  // A project is written only as *.rhproj (the legacy *.rhc is only read); a project with no public command
+  // builds no plug-in.
+  [Fact]
+  public void ProjectIsNotWrittenAsLegacyFileNorBuiltWithoutCommands()
+  {
+    ScriptingPlatform.Start();
+    var dir = NewFolder();
+    var host = new Host("PriviZa", new HostVersion(RhinoApp.Version));
+    var legacy = Assert.Throws<ProjectReadOnlyStorageException>(() => new EditorProject().Store(new Uri(Path.Combine(dir, "Old.rhc")).GetStorage()));
+    Assert.Equal("Can not write legacy *.rhc format. Save as *.rhproj", legacy.Message);
+
+    var script = Path.Combine(dir, "Private.cs");
+    File.WriteAllText(script, "// #! csharp\n");
+    var empty = new EditorProject();
+    empty.Identity.Name = "EmptyTools";
+    empty.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)) { Exposure = ProjectCodeExposure.Private });
+    empty.Store(new Uri(Path.Combine(dir, "EmptyTools.rhproj")).GetStorage());
+    var output = Capture(() => empty.Package(host, empty.Settings.PackageBuild, new ProgressReporter(false)));
+    Assert.Contains("The are no commands in this project. Skipping Rhino plugin.", output);
+    Assert.False(File.Exists(Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "EmptyTools.rhp")));
+  }
+}
