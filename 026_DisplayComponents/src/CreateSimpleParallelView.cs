@@ -75,8 +75,8 @@ namespace DisplayComponents
 
             // Clamping keeps size and ratio positive, so the division below never divides by zero
             // or flips the frustum.
-            _ = access.RectifyDomain(ref size, (0.01, 1e12), "frame size");
-            _ = access.RectifyDomain(ref aspectRatio, (0.000001, 1e6), "aspect ratio");
+            access.RectifyDomain(ref size, (0.01, 1e12), "frame size");
+            access.RectifyDomain(ref aspectRatio, (0.000001, 1e6), "aspect ratio");
 
             Rhino.DocObjects.ViewportInfo view = new()
             {

@@ -69,8 +69,8 @@ namespace DisplayComponents
             _ = access.GetItem(3, out double aspectRatio);
 
             // The lens is kept at least 1 mm, so the frustum half-widths below stay finite.
-            _ = access.RectifyDomain(ref length, (1.0, 1e6), "lens length");
-            _ = access.RectifyDomain(ref aspectRatio, (0.000001, 1e6), "aspect ratio");
+            access.RectifyDomain(ref length, (1.0, 1e6), "lens length");
+            access.RectifyDomain(ref aspectRatio, (0.000001, 1e6), "aspect ratio");
 
             Rhino.DocObjects.ViewportInfo view = new()
             {

@@ -46,7 +46,7 @@ namespace DisplayComponents
             // can frame the box.
             if (!camBox.IsValid || camBox.Max.Z <= 0)
             {
-                _ = access.AddError("Invalid Box", "Box is invalid or behind camera.");
+                access.AddError("Invalid Box", "Box is invalid or behind camera.");
                 return;
             }
 

@@ -54,7 +54,7 @@ namespace DisplayComponents
             // A camera on the frame plane gives a zero view direction, which cannot be normalised.
             if (targetDist < 0.001)
             {
-                _ = access.AddError("Coincident Frame", "View point is too close to frame plane.");
+                access.AddError("Coincident Frame", "View point is too close to frame plane.");
                 return;
             }
 

@@ -74,7 +74,7 @@ namespace DisplayComponents
       {
         new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(0, 5)),
         new Box(Plane.WorldXY, new Interval(2, 4), new Interval(-1, 1), new Interval(0, 3)),
-        new Sphere(new(0, 3, 1), 1),
+        new Sphere(new Point3d(0, 3, 1), 1),
       };
 
       var vx = new ViewportInfo() { IsParallelProjection = true };
@@ -133,7 +133,7 @@ namespace DisplayComponents
               {
                 // The undo record is added before the property changes, so it captures the prior
                 // value.
-                AddUndoRecord(new VerbNoun("Clip", "Drawing"), new PropertyAction(this, nameof(ClipToView), Effects.Input, true));
+                AddUndoRecord(new VerbNoun("Clip", "Drawing"), new PropertyAction(this, nameof(ClipToView), Effects.ExpireSolution, true));
 
                 ClipToView = state;
                 Document?.Solution.DelayedExpire(this);
@@ -145,7 +145,7 @@ namespace DisplayComponents
             {
               if (state != FlattenDrawing)
               {
-                AddUndoRecord(new VerbNoun("Flatten", "Drawing"), new PropertyAction(this, nameof(FlattenDrawing), Effects.Input, true));
+                AddUndoRecord(new VerbNoun("Flatten", "Drawing"), new PropertyAction(this, nameof(FlattenDrawing), Effects.ExpireSolution, true));
 
                 FlattenDrawing = state;
                 Document?.Solution.DelayedExpire(this);
@@ -157,7 +157,7 @@ namespace DisplayComponents
             {
               if (state != TangentEdges)
               {
-                AddUndoRecord(new VerbNoun("Include", "Tangents"), new PropertyAction(this, nameof(TangentEdges), Effects.Input, true));
+                AddUndoRecord(new VerbNoun("Include", "Tangents"), new PropertyAction(this, nameof(TangentEdges), Effects.ExpireSolution, true));
 
                 TangentEdges = state;
                 // A single toggle drives both the tangent edge and tangent seam settings.
@@ -171,7 +171,7 @@ namespace DisplayComponents
             {
               if (state != StyleHidden)
               {
-                AddUndoRecord(new VerbNoun("Style", "Output"), new PropertyAction(this, nameof(StyleHidden), Effects.Input, true));
+                AddUndoRecord(new VerbNoun("Style", "Output"), new PropertyAction(this, nameof(StyleHidden), Effects.ExpireSolution, true));
 
                 StyleHidden = state;
                 Document?.Solution.DelayedExpire(this);
@@ -217,7 +217,7 @@ namespace DisplayComponents
       access.GetTwig(2, out Twig<Plane>? clips);
       access.GetItem(3, out Rectangle3d page);
 
-      access.GetTolerance(out var ztol);
+      access.GetTolerance(out double ztol);
 
       var prog = new Progress<double>();
 
@@ -238,7 +238,7 @@ namespace DisplayComponents
         // The order of these checks sets precedence: specific types first, then any curve
         // conversion, then brep conversion as a last resort.
         if (obj is Point3d p3)
-          hld.AddGeometry(new Point(p3), i);
+          hld.AddGeometry(new Rhino.Geometry.Point(p3), i);
         else if (obj is Mesh msh)
           hld.AddGeometry(msh, i);
         else if (obj is SubD sub)
@@ -338,7 +338,7 @@ namespace DisplayComponents
           switch (seg.SegmentVisibility)
           {
             case HiddenLineDrawingSegment.Visibility.Hidden:
-              curves.Add(Garden.IPear(ReduceCurve(crv), style.Merge(src.MetaAt(sidx))));
+              curves.Add(Garden.IPear(ReduceCurve(crv), style.Merge(src.MetaAt(sidx), Grasshopper2.Data.Meta.MergeBehaviour.Overwrite)));
               break;
           }
         }
@@ -396,7 +396,7 @@ namespace DisplayComponents
           {
             case HiddenLineDrawingPoint.Visibility.Hidden:
               // Only hidden points get the hidden style; the source metadata is merged onto it.
-              pts2.Add(Garden.Pear(location, astyle.Merge(src.MetaAt(sidx))));
+              pts2.Add(Garden.Pear(location, astyle.Merge(src.MetaAt(sidx), Grasshopper2.Data.Meta.MergeBehaviour.Overwrite)));
               break;
 
             case HiddenLineDrawingPoint.Visibility.Visible:

@@ -79,11 +79,11 @@ public sealed class Silhouette : Component, IPinCushion
 
     protected override void Process(IDataAccess access)
     {
-        access.GetItem("Shape", out object? rawShape);
-        access.GetItem("View", out ViewportInfo? view);
+        access.GetItem(0, out object? rawShape);
+        access.GetItem(1, out ViewportInfo? view);
         access.GetTolerance(out double absTol);
         Angle angleTol = default;
-        access.GetTolerance(ref angleTol);
+        access.GetTolerance(out angleTol);
 
         GeometryBase? geometry = null;
         // Meshes bypass the surface broker; anything else has to convert to a surface, brep or
@@ -100,7 +100,7 @@ public sealed class Silhouette : Component, IPinCushion
                 out Brep? brep,
                 out SubD? subd))
             {
-                case SurfaceLikeType.Surface:
+                case SurfaceLikeType.Surf:
                     geometry = surface;
                     break;
                 case SurfaceLikeType.Brep:

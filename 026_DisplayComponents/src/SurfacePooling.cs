@@ -100,8 +100,8 @@ public sealed class SurfacePooling : Component
 
     protected override void Process(IDataAccess access)
     {
-        access.GetItem("Mesh", out Mesh? mesh);
-        access.GetItem("Results", out PoolingSurfaceKind kind);
+        access.GetItem(0, out Mesh? mesh);
+        access.GetItem(1, out PoolingSurfaceKind kind);
 
         Mesh? fixedMesh = null;
         lock (this)
@@ -123,7 +123,7 @@ public sealed class SurfacePooling : Component
             {
                 foreach (Message msg in msgs!)
                 {
-                    access.AddMessage(in msg);
+                    access.AddMessage(msg);
                 }
             }
 

@@ -43,9 +43,9 @@ public sealed class TiltView : Component
 
     protected override void Process(IDataAccess access)
     {
-        access.GetItem("View", out ViewportInfo? vp);
-        access.GetItem("Up Direction", out Field? up);
-        access.GetItem("Tilt Angle", out Angle angle);
+        access.GetItem(0, out ViewportInfo? vp);
+        access.GetItem(1, out Field? up);
+        access.GetItem(2, out Angle angle);
 
         // The view is copied so the input view is left unchanged.
         vp = new ViewportInfo(vp);

@@ -58,8 +58,8 @@ public sealed class ViewFromFrame : Component
 
     protected override void Process(IDataAccess access)
     {
-        access.GetItem("Frame", out Rectangle3d frm);
-        access.GetItem("Lens Length", out double len);
+        access.GetItem(0, out Rectangle3d frm);
+        access.GetItem(1, out double len);
         access.RectifyDomain(ref len, (1.0, 1e6), "lens length");
         // Ensures positive width and height, so the frustum bounds below keep their
         // left-below-right order.

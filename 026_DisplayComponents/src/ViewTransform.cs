@@ -50,7 +50,7 @@ namespace DisplayComponents
             }
             // GetXform maps points from the source system into the target system; when source and
             // target are the same it yields identity.
-            access.SetItem(0, view.GetXform(fromSystem, toSystem));
+            access.SetItem(0, view.GetXform((CoordinateSystem)fromSystem, (CoordinateSystem)toSystem));
         }
     }
 }

@@ -12,6 +12,6 @@ public sealed class GateHint : Hint<LogicGateComponent>
   /// Create the logic gate hint.
   /// </summary>
   public GateHint()
-    : base("All binary logic operators¶are available from¶the component pop up.", Kind.Unknown)
+    : base("All binary logic operators¶are available from¶the component pop up.", Kind.Floating)
   { }
 }

@@ -124,7 +124,7 @@ public sealed class LogicGateComponent : Component
   {
     // Add default component appends for name and run/pause state
     this.AppendUserNameInput(panel);
-    this.AppendStateInput(panel);
+    this.AppendStateInput(panel, true, false);
 
     // Add the operator input, and then control for mixing values.
     this.AppendOperatorInput(panel);

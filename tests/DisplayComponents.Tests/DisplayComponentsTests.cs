@@ -1,12 +1,16 @@
 using System;
 using System.Linq;
 using DisplayComponents;
+using DisplayComponents.Analysis;
 using DisplayComponents.Colours;
+using DisplayComponents.Gradients;
 using DisplayComponents.Time;
 using Grasshopper2.Doc;
 using Grasshopper2.Framework;
 using Grasshopper2.Types.Colour;
 using GrasshopperIO;
+using Rhino.DocObjects;
+using Rhino.Geometry;
 
 namespace DisplayComponentsTests
 {
@@ -22,7 +26,7 @@ namespace DisplayComponentsTests
       Assert.True(PluginServer.LoadPlugin(assembly.Location, assembly, out var failure), failure?.Reason);
 
       var components = assembly.ExportedTypes.Where(t => !t.IsAbstract && typeof(IDocumentObject).IsAssignableFrom(t)).ToArray();
-      Assert.True(components.Length > 40);
+      Assert.True(components.Length > 90);
       Assert.All(components, t => Assert.True(ObjectProxies.IsKnownId(IO.GetIoId(t)), t.Name));
     }
 
@@ -37,13 +41,148 @@ namespace DisplayComponentsTests
     }
 
     [Fact]
-    public void ColourFromRgbChannels()
+    public void ColoursConvertBetweenSpacesAndMeasureDistances()
     {
-      var c = new ColourFromRgb();
-      c.In(0, 1.0);
-      c.In(1, 0.5);
-      c.In(2, 0.0);
-      Assert.Equal(Colour.FromRgb(1.0, 0.5, 0.0), Assert.Single(Solve.Run(c).Out<Colour>(0)));
+      // Hue 120°, full saturation and value is pure green: RGB channels 0, 1, 0.
+      var rgb = new ColourToRgb();
+      rgb.In(0, Colour.FromHsv(120, 1, 1));
+      Solve.Run(rgb);
+      Assert.Equal(0.0, Assert.Single(rgb.Out<double>(0)), 6);
+      Assert.Equal(1.0, Assert.Single(rgb.Out<double>(1)), 6);
+      Assert.Equal(0.0, Assert.Single(rgb.Out<double>(2)), 6);
+
+      // Black (L* 0) and white (L* 100) have no chroma, so CIEDE2000 is ΔL'/S_L with S_L = 1 at
+      // L' = 50: a distance of 100.
+      var distance = new ColourDistance();
+      distance.In(0, Colour.FromRgb(0, 0, 0));
+      distance.In(1, Colour.FromRgb(1, 1, 1));
+      distance.In(2, (int)Grasshopper2.Maths.ColourMetric.CieDeltaE2000);
+      Assert.Equal(100.0, Assert.Single(Solve.Run(distance).Out<double>(0)), 3);
+    }
+
+    [Fact]
+    public void GradientSpreadsColoursOverInterval()
+    {
+      // Red at 2 and blue at 6, interpolated linearly in standard RGB: purple (0.5, 0, 0.5) at 4.
+      var c = new GradientFromInterval();
+      c.In(0, new Interval(2, 6));
+      c.In(1, Colour.FromRgb(1, 0, 0), Colour.FromRgb(0, 0, 1));
+      c.In(2, (int)Progression.Linear);
+      var gradient = Assert.Single(Solve.Run(c).Out<Gradient>(0));
+
+      Assert.True(gradient.ColourAt(2, out var start));
+      Assert.True(gradient.ColourAt(4, out var middle));
+      Assert.True(gradient.ColourAt(6, out var end));
+      AssertRgb(1, 0, 0, start);
+      AssertRgb(0.5, 0, 0.5, middle);
+      AssertRgb(0, 0, 1, end);
+    }
+
+    [Fact]
+    public void ElevationPreviewColoursVerticesByHeight()
+    {
+      // A square with two corners at height 0 and two at 10, against the XY plane and a black to
+      // white gradient fitted to the heights: low corners black, high corners white.
+      var mesh = new Mesh();
+      mesh.Vertices.Add(0, 0, 0);
+      mesh.Vertices.Add(1, 0, 0);
+      mesh.Vertices.Add(1, 1, 10);
+      mesh.Vertices.Add(0, 1, 10);
+      mesh.Faces.AddFace(0, 1, 2, 3);
+      var blackToWhite = new GripGradient(Progression.Linear, Space3.Rgb,
+        new GradientGrip(0, Colour.FromRgb(0, 0, 0)), new GradientGrip(1, Colour.FromRgb(1, 1, 1))).WithAutomaticLimits();
+
+      var c = new ElevationShader();
+      ((Grasshopper2.Parameters.Parameter)c.Parameters.Input(0)).Set(mesh);
+      c.In(1, Plane.WorldXY);
+      c.In(2, blackToWhite);
+      var colours = Assert.Single(Solve.Run(c).Out<Mesh>(0)).VertexColors.ToArray();
+
+      Assert.Equal(new[] { 0, 0, 255, 255 }, colours.Select(colour => (int)colour.R));
+      Assert.Equal(new[] { 0, 0, 255, 255 }, colours.Select(colour => (int)colour.B));
+    }
+
+    [Fact]
+    public void DensityBarGraphCountsPointsPerCell()
+    {
+      // Two 1 x 1 cells: three points in the first, one in the second. Without a gradient the bars
+      // are plain boxes (top and four sides, four vertices each) as tall as their counts.
+      var c = new PointDensityHistogram();
+      c.In(0, new Point3d(0.2, 0.5, 0), new Point3d(0.5, 0.5, 0), new Point3d(0.7, 0.2, 0), new Point3d(1.5, 0.5, 0));
+      c.In(1, new Rectangle3d(Plane.WorldXY, 2, 1));
+      c.In(2, 2);
+      c.In(3, 1);
+      var mesh = Assert.Single(Solve.Run(c).Out<Mesh>(0));
+
+      Assert.Equal(10, mesh.Faces.Count);
+      Assert.Equal(40, mesh.Vertices.Count);
+      var points = mesh.Vertices.ToPoint3dArray();
+      Assert.Equal(3.0, points.Where(p => p.X < 1).Max(p => p.Z), 9);
+      Assert.Equal(1.0, points.Where(p => p.X > 1).Max(p => p.Z), 9);
+      Assert.Equal(0.0, points.Min(p => p.Z), 9);
+      Assert.Equal(2.0, points.Max(p => p.X), 9);
+    }
+
+    [Fact]
+    public void PoolingFillsDepressionToSpillLevel()
+    {
+      // A 2 x 2 square of four quads: the centre vertex sinks to -1, the corners rise to 1 and the
+      // edge midpoints stay at 0. Rain drains over the midpoints, so the pit fills to 0. The quads
+      // split along their midpoint diagonals, so the lake is the diamond |x| + |y| <= 1, flat at 0,
+      // with a shore of four sides of length √2.
+      var terrain = Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), 2, 2);
+      for (int i = 0; i < terrain.Vertices.Count; i++)
+      {
+        var p = terrain.Vertices.Point3dAt(i);
+        var z = Math.Abs(p.X) + Math.Abs(p.Y) - 1;
+        terrain.Vertices.SetVertex(i, new Point3d(p.X, p.Y, Math.Round(z)));
+      }
+
+      var c = new SurfacePooling();
+      c.In(0, terrain);
+      c.In(1, (int)SurfacePooling.PoolingSurfaceKind.LakeTops);
+      Solve.Run(c);
+
+      var top = Assert.Single(c.Out<Mesh>(0));
+      var box = top.GetBoundingBox(true);
+      Assert.Equal(new Point3d(-1, -1, 0), box.Min);
+      Assert.Equal(new Point3d(1, 1, 0), box.Max);
+      var shore = Assert.Single(c.Out<Polyline>(1));
+      Assert.True(shore.IsClosed);
+      Assert.Equal(4 * Math.Sqrt(2), shore.Length, 9);
+      Assert.Equal(2.0, AreaMassProperties.Compute(top).Area, 9);
+    }
+
+    [Fact]
+    public void ViewTransformMapsWorldToClipCoordinates()
+    {
+      // A parallel view from (0,0,10) looking down, 10 x 10 wide, near 1 and far 21. The world point
+      // (1,2,0) is (1,2,-10) in camera space; clip space scales x and y by 2/10 and maps depths -1
+      // to -21 onto -1 to 1: (0.2, 0.4, -0.1).
+      var view = new ViewportInfo { IsParallelProjection = true };
+      view.SetCameraLocation(new Point3d(0, 0, 10));
+      view.SetCameraDirection(-Vector3d.ZAxis);
+      view.SetCameraUp(Vector3d.YAxis);
+      view.SetFrustum(-5, 5, -5, 5, 1, 21);
+
+      var c = new ViewTransform();
+      c.In(0, view);
+      c.In(1, (int)ViewSystem.World);
+      c.In(2, (int)ViewSystem.Clip);
+      var xform = Assert.Single(Solve.Run(c).Out<Transform>(0));
+
+      var p = xform * new Point3d(1, 2, 0);
+      Assert.Equal(0.2, p.X, 9);
+      Assert.Equal(0.4, p.Y, 9);
+      Assert.Equal(-0.1, p.Z, 9);
+    }
+
+    static void AssertRgb(double r, double g, double b, Colour colour)
+    {
+      colour = colour.WithSpace(Space.Rgb);
+      Assert.Equal(r, colour[0], 3);
+      Assert.Equal(g, colour[1], 3);
+      Assert.Equal(b, colour[2], 3);
     }
   }
 }

@@ -47,7 +47,14 @@ namespace MathsComponentsTests
     public static void In<T>(this Component component, int index, params T[] values)
       => ((Parameter<T>)component.Parameters.Input(index)).Set(values);
 
+    /// <summary>Sets the values of an input that is not typed (numeric inputs).</summary>
+    public static void InAny(this Component component, int index, params object[] values)
+      => ((Parameter)component.Parameters.Input(index)).Set(values);
+
     public static T[] Out<T>(this Component component, int index)
-      => ((Tree<T>)component.Parameters.Output(index).State.Data.Tree()).AllItems.ToArray();
+      => component.Parameters.Output(index).State.Data.Tree().AllItems.Cast<T>().ToArray();
+
+    public static string[] Messages(this Component component)
+      => Enumerable.Range(0, component.State.Data.Messages.Count).Select(i => component.State.Data.Messages[i].Text).ToArray();
   }
 }

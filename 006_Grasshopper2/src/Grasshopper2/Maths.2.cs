@@ -8,52 +8,52 @@ namespace Grasshopper2
   public static partial class Maths
   {
     #region trigonometry
-    public static double Sin(double x) => Math.Sin(x);
-    public static double Cos(double x) => Math.Cos(x);
-    public static double Tan(double x) => Math.Tan(x);
-    public static double Sec(double x) => 1.0 / Math.Cos(x);
-    public static double Csc(double x) => 1.0 / Math.Sin(x);
-    public static double Cot(double x) => 1.0 / Math.Tan(x);
-    public static double Asin(double x) => Math.Asin(x);
-    public static double Acos(double x) => Math.Acos(x);
-    public static double Atan(double x) => Math.Atan(x);
-    public static double Asec(double x) => Math.Acos(1.0 / x);
-    public static double Acsc(double x) => Math.Asin(1.0 / x);
+    public static double Sin(this double x) => Math.Sin(x);
+    public static double Cos(this double x) => Math.Cos(x);
+    public static double Tan(this double x) => Math.Tan(x);
+    public static double Sec(this double x) => 1.0 / Math.Cos(x);
+    public static double Csc(this double x) => 1.0 / Math.Sin(x);
+    public static double Cot(this double x) => 1.0 / Math.Tan(x);
+    public static double Asin(this double x) => Math.Asin(x);
+    public static double Acos(this double x) => Math.Acos(x);
+    public static double Atan(this double x) => Math.Atan(x);
+    public static double Asec(this double x) => Math.Acos(1.0 / x);
+    public static double Acsc(this double x) => Math.Asin(1.0 / x);
     /// <summary>
     /// The inverse cotangent, from 0 to π.
     /// </summary>
-    public static double Acot(double x) => HalfPi - Math.Atan(x);
+    public static double Acot(this double x) => HalfPi - Math.Atan(x);
 
-    public static Complex Sin(Complex z) => Complex.Sin(z);
-    public static Complex Cos(Complex z) => Complex.Cos(z);
-    public static Complex Tan(Complex z) => Complex.Tan(z);
-    public static Complex Sec(Complex z) => Complex.One / Complex.Cos(z);
-    public static Complex Csc(Complex z) => Complex.One / Complex.Sin(z);
-    public static Complex Cot(Complex z) => Complex.One / Complex.Tan(z);
-    public static Complex Asin(Complex z) => Complex.Asin(z);
-    public static Complex Acos(Complex z) => Complex.Acos(z);
-    public static Complex Atan(Complex z) => Complex.Atan(z);
-    public static Complex Asec(Complex z) => Complex.Acos(Complex.One / z);
-    public static Complex Acsc(Complex z) => Complex.Asin(Complex.One / z);
-    public static Complex Acot(Complex z) => Complex.Atan(Complex.One / z);
+    public static Complex Sin(this Complex z) => Complex.Sin(z);
+    public static Complex Cos(this Complex z) => Complex.Cos(z);
+    public static Complex Tan(this Complex z) => Complex.Tan(z);
+    public static Complex Sec(this Complex z) => Complex.One / Complex.Cos(z);
+    public static Complex Csc(this Complex z) => Complex.One / Complex.Sin(z);
+    public static Complex Cot(this Complex z) => Complex.One / Complex.Tan(z);
+    public static Complex Asin(this Complex z) => Complex.Asin(z);
+    public static Complex Acos(this Complex z) => Complex.Acos(z);
+    public static Complex Atan(this Complex z) => Complex.Atan(z);
+    public static Complex Asec(this Complex z) => Complex.Acos(Complex.One / z);
+    public static Complex Acsc(this Complex z) => Complex.Asin(Complex.One / z);
+    public static Complex Acot(this Complex z) => Complex.Atan(Complex.One / z);
 
-    public static double Sinh(double x) => Math.Sinh(x);
-    public static double Cosh(double x) => Math.Cosh(x);
-    public static double Tanh(double x) => Math.Tanh(x);
-    public static double Sech(double x) => 1.0 / Math.Cosh(x);
-    public static double Csch(double x) => 1.0 / Math.Sinh(x);
-    public static double Coth(double x) => 1.0 / Math.Tanh(x);
-    public static double Asinh(double x) => Math.Asinh(x);
-    public static double Acosh(double x) => Math.Acosh(x);
-    public static double Atanh(double x) => Math.Atanh(x);
-    public static double Asech(double x) => Math.Acosh(1.0 / x);
-    public static double Acsch(double x) => Math.Asinh(1.0 / x);
-    public static double Acoth(double x) => Math.Atanh(1.0 / x);
+    public static double Sinh(this double x) => Math.Sinh(x);
+    public static double Cosh(this double x) => Math.Cosh(x);
+    public static double Tanh(this double x) => Math.Tanh(x);
+    public static double Sech(this double x) => 1.0 / Math.Cosh(x);
+    public static double Csch(this double x) => 1.0 / Math.Sinh(x);
+    public static double Coth(this double x) => 1.0 / Math.Tanh(x);
+    public static double Asinh(this double x) => Math.Asinh(x);
+    public static double Acosh(this double x) => Math.Acosh(x);
+    public static double Atanh(this double x) => Math.Atanh(x);
+    public static double Asech(this double x) => Math.Acosh(1.0 / x);
+    public static double Acsch(this double x) => Math.Asinh(1.0 / x);
+    public static double Acoth(this double x) => Math.Atanh(1.0 / x);
 
     /// <summary>
     /// sin(πx)/(πx) when normalised, otherwise sin(x)/x; 1 at zero.
     /// </summary>
-    public static double Sinc(double x, bool normalised = true)
+    public static double Sinc(this double x, bool normalised = true)
     {
       if (normalised) x *= Math.PI;
       if (x == 0.0) return 1.0;

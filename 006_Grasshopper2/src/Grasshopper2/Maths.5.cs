@@ -76,6 +76,27 @@ namespace Grasshopper2
       }
 
       /// <summary>
+      /// Points spread evenly over the upper half (z &gt; 0) of the unit sphere along the Fibonacci
+      /// lattice.
+      /// </summary>
+      public static void FibonacciHalfSphere(int count, out double[] x, out double[] y, out double[] z)
+      {
+        x = new double[count];
+        y = new double[count];
+        z = new double[count];
+        double golden = Math.PI * (3.0 - Math.Sqrt(5.0));
+        for (int i = 0; i < count; i++)
+        {
+          double h = 1.0 - (i + 0.5) / count;
+          double r = Math.Sqrt(1.0 - h * h);
+          double a = i * golden;
+          x[i] = r * Math.Cos(a);
+          y[i] = r * Math.Sin(a);
+          z[i] = h;
+        }
+      }
+
+      /// <summary>
       /// Low-discrepancy points in the unit cube: the Halton sequence in bases 2, 3 and 5, whose
       /// first coordinate is the van der Corput sequence.
       /// </summary>

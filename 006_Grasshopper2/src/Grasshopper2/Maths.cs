@@ -181,12 +181,14 @@ namespace Grasshopper2
     public static Rhino.Geometry.Vector3d Ceiling(Rhino.Geometry.Vector3d v) => new Rhino.Geometry.Vector3d(Math.Ceiling(v.X), Math.Ceiling(v.Y), Math.Ceiling(v.Z));
 
     /// <summary>
-    /// Puts two values in ascending order.
+    /// Puts two values in ascending order; true when they had to be swapped.
     /// </summary>
-    public static void Sort<T>(ref T a, ref T b) where T : IComparable<T>
+    public static bool Sort<T>(ref T a, ref T b) where T : IComparable<T>
     {
-      if (b.CompareTo(a) < 0)
-        Swap(ref a, ref b);
+      if (b.CompareTo(a) >= 0)
+        return false;
+      Swap(ref a, ref b);
+      return true;
     }
 
     /// <summary>

@@ -51,7 +51,7 @@ namespace DisplayComponents.Analysis
       }, 3);
       inputs.AddCurve("Curve", "Cr", "Curve to analyze.", Access.Item, Requirement.MustExist).Set(test);
       inputs.AddNumber("Scale", "Sc", "Scaling factor.", new UiNumber(2, 2M, 0.1M, 100), Access.Item, Requirement.MustExist);
-      inputs.AddInterval("Range", "Rn", "Optional range limit for graph. When specified, curvatures outside of the range will not be drawn.", Access.Item);
+      inputs.AddInterval("Range", "Rn", "Optional range limit for graph. When specified, curvatures outside of the range will not be drawn.", Access.Item, Requirement.MayBeMissing);
     }
 
     protected override void
@@ -60,8 +60,8 @@ namespace DisplayComponents.Analysis
         OutputAdder outputs
       )
     {
-      outputs.AddPolyline("Graph", "Gr", "Graph curve.");
-      outputs.AddLine("Spokes", "Sp", "Graph spokes.");
+      outputs.AddPolyline("Graph", "Gr", "Graph curve.", Access.Twig);
+      outputs.AddLine("Spokes", "Sp", "Graph spokes.", Access.Twig);
     }
 
     protected override void

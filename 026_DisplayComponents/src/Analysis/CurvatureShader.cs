@@ -166,7 +166,7 @@ namespace DisplayComponents.Analysis
             }
             else
             {
-              k[i] = temp.Average();
+              k[i] = FloatingPointExtensionMethods.Average(temp);
             }
           }
         }
@@ -380,7 +380,8 @@ namespace DisplayComponents.Analysis
         double a0 = gradient.Mapping.WorldLower;
         double a1 = gradient.Mapping.WorldUpper;
 
-        Maths.Statistics(x, out double min, out double max, out double avg, out double dev);
+        Maths.Statistics(x, out double avg, out double dev);
+        double min = x.Min();
         // The deviation is floored so the gradient range never collapses to a single value on
         // uniform curvature.
         dev = Math.Max(Math.Abs(dev), 0.000001);

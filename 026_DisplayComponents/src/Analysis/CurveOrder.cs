@@ -87,7 +87,7 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
       {
         // A single iteration would divide by zero in the formula below, so it takes the colour at
         // the low end of the gradient's apparent domain instead.
-        colour = gradient.ColourAt(gradient.ApparentDomain.Min);
+        colour = gradient.ColourAt(gradient.ApparentDomain.lower);
       }
       else
       {
@@ -125,7 +125,7 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
             if (assist is not null)
             {
               Point3d p0 = default, p1 = default;
-              assist.GetEndPoints(curves.ItemAt(i), ref p0, ref p1);
+              assist.GetEndPoints(curves.ItemAt(i), out p0, out p1);
               points.Add(p0);
               if (textStyle == GraphicalCurveStyle.IndexAtStart)
               {
@@ -188,7 +188,7 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
               if (curve_assistants[i] is not null)
               {
                 Point3d p0 = default, p1 = default;
-                curve_assistants[i]!.GetEndPoints(curves.ItemAt(i), ref p0, ref p1);
+                curve_assistants[i]!.GetEndPoints(curves.ItemAt(i), out p0, out p1);
                 points.Add(new[] { p0 });
               }
             }
@@ -202,7 +202,7 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
               if (curve_assistants[i] is not null)
               {
                 Point3d p0 = default, p1 = default;
-                curve_assistants[i]!.GetEndPoints(curves.ItemAt(i), ref p0, ref p1);
+                curve_assistants[i]!.GetEndPoints(curves.ItemAt(i), out p0, out p1);
                 points.Add(new[] { p0, p1 });
               }
             }
@@ -404,12 +404,12 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
   public override void DisplayWires(DisplayPipeline pipeline, Guises guises, ref BoundingBox extents)
   {
     base.DisplayWires(pipeline, guises, ref extents);
-    var g = guises.Standard.FindAppropriateGuise(CurveKind.Border);
+    var g = guises.Standard.FindAppropriateGuise(CurveKind.NakedEdge);
     var stroke = g.Colour;
     var width = g.Stroke;
     if (this.Selected)
     {
-      g = guises.Selected.FindAppropriateGuise(CurveKind.Border);
+      g = guises.Selected.FindAppropriateGuise(CurveKind.NakedEdge);
       if (g.HasColour)
         stroke = g.Colour;
 

@@ -57,7 +57,7 @@ namespace DisplayComponents.Analysis
 
       // Shapes is a list input defaulting to the world XY plane, so with nothing connected
       // distances are measured to that plane.
-      var field = new DistanceField(function, potential: true, shapeTwig.ToPearArray());
+      var field = new DistanceField(function, nearestOnly: false, shapeTwig.ToPearArray(ToArrayMethod.Always));
       var mesh = DraftAngleShader.ShapeToMesh(shape, 0);
 
       // The range starts inverted so the first vertex sets both ends; an empty mesh leaves them

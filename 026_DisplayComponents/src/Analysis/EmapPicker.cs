@@ -46,7 +46,7 @@ namespace DisplayComponents.Analysis
       return -1;
     }
 
-    protected override string NameOf(int index) => Path.GetFileNameWithoutExtension(_files[index]);
+    protected override string NameOf(int index) => System.IO.Path.GetFileNameWithoutExtension(_files[index]);
 
     // A map that fails to load becomes a blank circle and is not retried.
     private Image ImageAt(int index)

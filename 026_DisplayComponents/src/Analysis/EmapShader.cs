@@ -159,7 +159,7 @@ namespace DisplayComponents.Analysis
 
           // The undo record is added before the property changes so it holds the old value.
           AddUndoRecord(new VerbNoun("Set", "Environment"),
-                        new PropertyAction(this, nameof(EnvironmentMap), Effects.Update, notify: true));
+                        new PropertyAction(this, nameof(EnvironmentMap), Effects.ExpireDisplay, autoExtend: true));
           EnvironmentMap = file;
           Document?.Display.UpdateDisplay();
         };

@@ -21,7 +21,7 @@ namespace DisplayComponents.Analysis
     {
       try
       {
-        var folder = Grasshopper2.Folders.ResourceFolder(Grasshopper2.ResourceFolder.Maps);
+        var folder = Grasshopper2.Folders.ResourceFolder(Grasshopper2.ResourceFolder.Emaps);
 
         return new[]
         {
@@ -38,7 +38,7 @@ namespace DisplayComponents.Analysis
 
     private static string Ensure(string folder, string name, Func<double, double, double, Color> shader)
     {
-      var path = Path.Combine(folder, name);
+      var path = System.IO.Path.Combine(folder, name);
       // An existing file is kept and never regenerated, so changing a shader has no effect until
       // that file is removed.
       if (File.Exists(path)) return path;

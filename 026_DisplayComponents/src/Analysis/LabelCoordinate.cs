@@ -124,7 +124,7 @@ namespace DisplayComponents.Analysis
         {
             base.DisplayWires(pipeline, guises, ref extents);
 
-            GuiseCurve guise = guises.Standard.FindAppropriateGuise(CurveKind.Edge);
+            GuiseCurve guise = guises.Standard.FindAppropriateGuise(CurveKind.NakedEdge);
 
             WinColor fallbackWireColour = guise.Colour.ToGdi();
             WinColor? overrideWireColour = null;
@@ -133,7 +133,7 @@ namespace DisplayComponents.Analysis
             // per-point colours; otherwise the point colour wins over the edge colour.
             if (Selected)
             {
-                guise = guises.Selected.FindAppropriateGuise(CurveKind.Hint);
+                guise = guises.Selected.FindAppropriateGuise(CurveKind.Curve);
                 if (guise.HasColour)
                     overrideWireColour = guise.Colour.ToGdi();
             }

@@ -99,7 +99,7 @@ namespace DisplayComponents.Analysis
       if (us.IsNullOrEmpty())
         return;
 
-      var fmt = NumberFormat.Honest.Modify(maxDecimals: 6);
+      var fmt = NumberFormat.Honest.Modify(maximumDecimals: 6);
       var min = double.PositiveInfinity;
       var max = double.NegativeInfinity;
 

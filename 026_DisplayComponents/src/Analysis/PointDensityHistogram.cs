@@ -50,7 +50,7 @@ namespace DisplayComponents.Analysis
         double radius = 10.0 - 10.0 * Math.Pow(rand.NextDouble(), 3);
         cloud[i] = new Point3d(radius * Math.Cos(angle), radius * Math.Sin(angle), 0.0);
       }
-      inputs.AddPoint("Points", "Pt", "Points to sample.").Set(cloud);
+      inputs.AddPoint("Points", "Pt", "Points to sample.", Access.Twig).Set(cloud);
       inputs.AddRectangle("Graph Boundary", "Bn", "Outer boundary of the entire bar graph.").Set(new Rectangle3d(Plane.WorldXY, 10, 10));
       inputs.AddInteger("X Count", "Nx",
         "Number of bars along the graph x-axis, or the approximate total number of bars if Ny is not set.",
@@ -119,7 +119,7 @@ namespace DisplayComponents.Analysis
             // The undo record is added before the property changes so it captures the previous
             // style.
             this.AddUndoRecord(new VerbNoun("Style", "Flat"), new PropertyAction(this,
-              nameof(this.HistogramStyle), Effects.Document));
+              nameof(this.HistogramStyle), Effects.ExpireSolution));
             this.HistogramStyle = 2;
             // Re-solve so the mesh is rebuilt with the new style; a component outside a document
             // skips this.
@@ -131,7 +131,7 @@ namespace DisplayComponents.Analysis
           if (state)
           {
             this.AddUndoRecord(new VerbNoun("Style", "Diffuse"), new PropertyAction(this,
-              nameof(this.HistogramStyle), Effects.Document));
+              nameof(this.HistogramStyle), Effects.ExpireSolution));
             this.HistogramStyle = 3;
             this.Document?.Solution.DelayedExpire(this);
           }
@@ -141,7 +141,7 @@ namespace DisplayComponents.Analysis
           if (state)
           {
             this.AddUndoRecord(new VerbNoun("Style", "Shaded"), new PropertyAction(this,
-              nameof(this.HistogramStyle), Effects.Document));
+              nameof(this.HistogramStyle), Effects.ExpireSolution));
             this.HistogramStyle = 4;
             this.Document?.Solution.DelayedExpire(this);
           }

@@ -137,7 +137,7 @@ namespace DisplayComponents.Analysis
         double radius = rand.NextDouble(3, 4);
         cloud[i] = new Point3d(radius * Math.Cos(angle), radius * Math.Sin(angle), 0.0);
       }
-      inputs.AddPoint("Points", "Pt", "Point list to display.").Set(cloud);
+      inputs.AddPoint("Points", "Pt", "Point list to display.", Access.Twig).Set(cloud);
       inputs.AddEnum("Point Style", "Ps", "Styling of point display.", GraphicalPointStyle.Index);
       inputs.AddEnum("Line Style", "Ls", "Styling of line display.", GraphicalLineStyle.MidArrow);
     }
@@ -292,13 +292,13 @@ namespace DisplayComponents.Analysis
     {
       base.DisplayWires(pipeline, guises, ref extents);
 
-      GuiseCurve guise = guises.Standard.FindAppropriateGuise(CurveKind.On);
+      GuiseCurve guise = guises.Standard.FindAppropriateGuise(CurveKind.Curve);
       Color colour = guise.Colour;
       float stroke = guise.Stroke;
 
       if (this.Selected)
       {
-        guise = guises.Selected.FindAppropriateGuise(CurveKind.On);
+        guise = guises.Selected.FindAppropriateGuise(CurveKind.Curve);
         if (guise.HasColour) colour = guise.Colour;
         if (guise.HasStroke) stroke = guise.Stroke;
       }

@@ -137,11 +137,11 @@ public sealed class SurfaceTopology : Component
   /// Yields one (location, index) pair per vertex; brep vertices use VertexIndex and SubD vertices
   /// use Id, so numbering depends on the shape type.
   /// </summary>
-  static IEnumerable<(Point3d, long)> CollectVertices(object shape)
+  static IEnumerable<(Point3d point, long index)> CollectVertices(object shape)
   {
     switch (SurfaceBroker.CastOrConvert(shape, out var surface, out var brep, out var subd))
     {
-    case SurfaceLikeType.Surface:
+    case SurfaceLikeType.Surf:
       // A plain surface goes through its brep form so it shares the brep numbering; a failed
       // conversion yields nothing.
       brep = surface.ToBrep();
@@ -169,11 +169,11 @@ public sealed class SurfaceTopology : Component
   /// Each edge is marked at the middle of its length rather than at a parameter midpoint, which can
   /// lie off-centre on non-uniform curves.
   /// </summary>
-  static IEnumerable<(Point3d, long)> CollectEdges(object shape)
+  static IEnumerable<(Point3d point, long index)> CollectEdges(object shape)
   {
     switch (SurfaceBroker.CastOrConvert(shape, out var surface, out var brep, out var subd))
     {
-    case SurfaceLikeType.Surface:
+    case SurfaceLikeType.Surf:
       brep = surface.ToBrep();
       if (brep is null)
         break;
@@ -201,14 +201,14 @@ public sealed class SurfaceTopology : Component
   /// The surface case yields a single face with index 0, placed at the centre of its parameter
   /// domain.
   /// </summary>
-  static IEnumerable<(Point3d, long)> CollectFaces(object shape)
+  static IEnumerable<(Point3d point, long index)> CollectFaces(object shape)
   {
     // Scratch value passed by reference to PointOnIsoInterior, reused across faces.
     var uvTmp = new Point2d();
 
     switch (SurfaceBroker.CastOrConvert(shape, out var surface, out var brep, out var subd))
     {
-    case SurfaceLikeType.Surface:
+    case SurfaceLikeType.Surf:
       var domain0 = surface.Domain(0);
       var domain1 = surface.Domain(1);
       yield return (surface.PointAt(domain0.Mid, domain1.Mid), 0);
@@ -219,7 +219,7 @@ public sealed class SurfaceTopology : Component
       {
         // A point on an interior isocurve stays on trimmed faces, where the domain centre could
         // fall in a trimmed-away region.
-        var iso = face.PointOnIsoInterior(ref uvTmp);
+        var iso = face.PointOnIsoInterior(out uvTmp);
         yield return (iso, face.FaceIndex);
       }
       break;

@@ -50,12 +50,12 @@ namespace DisplayComponents.Analysis
         vo[i] = 2 * (1+z[i]) * new Vector3d(x[i],y[i],z[i]);
       }
 
-      inputs.RegularAdder.AddVector("Vectors","Vc","Vectors to style.",access:Access.Twig,optionality:Requirement.MustExist).Set(vo);
-      inputs.RegularAdder.AddPoint("Anchors","Pt","Optional vector anchor points. If not specified, the incoming vectors must already have anchors.",access:Access.Twig,optionality:Requirement.MustExist).Set(po);
-      inputs.AddHiddenEnum<ArrowStyle>("Style","St","Optional vector shape style.","Shape",OpenColor.Cyan4,optionality:Requirement.MustExist);
-      inputs.AddHiddenNumber("Weights","Wg","Optional line weights for each vector.","Shape",OpenColor.Teal4,access:Access.Twig,optionality:Requirement.MustExist);
-      inputs.AddGradient("Gradient","Gr","Optional gradient to apply to vector lengths.","Colour",OpenColor.Yellow6,optionality:Requirement.MustExist).Set(StandardGradients.Matter.WithAutomaticLimits());
-      inputs.AddHiddenFunction("Function","Fn","Optional function to apply to vector lengths prior to gradient colouring.","Colour",OpenColor.Yellow7,optionality:Requirement.MustExist).Set(new IdentityFunction());
+      inputs.RegularAdder.AddVector("Vectors","Vc","Vectors to style.",access:Access.Twig,requirement:Requirement.MustExist).Set(vo);
+      inputs.RegularAdder.AddPoint("Anchors","Pt","Optional vector anchor points. If not specified, the incoming vectors must already have anchors.",access:Access.Twig,requirement:Requirement.MayBeMissing).Set(po);
+      inputs.AddHiddenEnum<ArrowStyle>("Style","St","Optional vector shape style.","Shape",OpenColor.Cyan4,requirement:Requirement.MayBeMissing);
+      inputs.AddHiddenNumber("Weights","Wg","Optional line weights for each vector.","Shape",OpenColor.Teal4,access:Access.Twig,requirement:Requirement.MayBeMissing);
+      inputs.AddGradient("Gradient","Gr","Optional gradient to apply to vector lengths.","Colour",OpenColor.Yellow6,requirement:Requirement.MayBeMissing).Set(StandardGradients.Matter.WithAutomaticLimits());
+      inputs.AddHiddenFunction("Function","Fn","Optional function to apply to vector lengths prior to gradient colouring.","Colour",OpenColor.Yellow7,requirement:Requirement.MayBeMissing).Set(new IdentityFunction());
     }
 
     protected override void AddOutputs(ModularOutputAdder outputs)

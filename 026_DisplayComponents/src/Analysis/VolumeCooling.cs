@@ -170,7 +170,7 @@ namespace DisplayComponents.Analysis
                 else
                 {
                     // Normalise gradient in domain.
-                    t.Quartiles(out _, out _, out _, out var upper, out _);
+                    Maths.Quartiles(t, out _, out _, out _, out var upper, out _);
                     // Scaling puts the upper quartile at 0.9 of the gradient, leaving headroom for
                     // the higher values.
                     double k = 0.9 / upper;

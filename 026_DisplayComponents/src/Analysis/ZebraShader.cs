@@ -13,6 +13,7 @@ using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using Grasshopper2.UI.InputPanel;
 using Rhino;
+using Rhino.ApplicationSettings;
 using Rhino.Display;
 using Rhino.Geometry;
 
@@ -46,23 +47,21 @@ namespace DisplayComponents.Analysis
     // whether this preset matches Rhino's current zebra settings, ie the tile to highlight
     public bool IsCurrent()
     {
-      var settings = ApplicationSettings.ZebraAnalysisSettings;
       // Colours are compared by ARGB because the preset stores an Eto colour while Rhino stores a
       // GDI one. Presets never match while isocurves are shown, since Apply always turns them off.
-      return settings.VerticalStripes == Vertical
-          && settings.StripeThickness == Thickness
-          && settings.StripeColor.ToArgb() == Colour.ToGdi().ToArgb()
-          && !settings.ShowIsoCurves;
+      return ZebraAnalysisSettings.VerticalStripes == Vertical
+          && ZebraAnalysisSettings.StripeThickness == Thickness
+          && ZebraAnalysisSettings.StripeColor.ToArgb() == Colour.ToGdi().ToArgb()
+          && !ZebraAnalysisSettings.ShowIsoCurves;
     }
 
     // set the preset and disable isocurves
     public void Apply()
     {
-      var settings = ApplicationSettings.ZebraAnalysisSettings;
-      settings.VerticalStripes = Vertical;
-      settings.StripeThickness = Thickness;
-      settings.StripeColor = Colour.ToGdi();
-      settings.ShowIsoCurves = false;
+      ZebraAnalysisSettings.VerticalStripes = Vertical;
+      ZebraAnalysisSettings.StripeThickness = Thickness;
+      ZebraAnalysisSettings.StripeColor = Colour.ToGdi();
+      ZebraAnalysisSettings.ShowIsoCurves = false;
     }
   }
 

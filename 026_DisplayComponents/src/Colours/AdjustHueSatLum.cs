@@ -120,7 +120,7 @@ namespace DisplayComponents.Colours
       access.SetItem(0, c_adjusted);
       // The distance is always measured with DeltaE2000 against the unadjusted input, so it
       // includes any gamut loss from the round trip.
-      access.SetItem(1, Grasshopper2.Maths.Distance(ColourMetric.DeltaE2000, c, c_adjusted));
+      access.SetItem(1, Grasshopper2.Maths.Distance(ColourMetric.CieDeltaE2000, c.ToEto(), c_adjusted.ToEto()));
     }
   }
 }

@@ -38,7 +38,7 @@ namespace DisplayComponents.Colours
       p.Set(Eto.Drawing.Colors.Black);
       var p1 = inputs.AddColour("Second Colour", "Cb", "Second colour for computing the distance.");
       p1.Set(Eto.Drawing.Colors.White);
-      inputs.AddEnum("Metric", "M", "Distance metric to be used.", ColourMetric.DeltaE2000);
+      inputs.AddEnum("Metric", "M", "Distance metric to be used.", ColourMetric.CieDeltaE2000);
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ namespace DisplayComponents.Colours
 
       // The metric decides the scale of the result, so distances from different metrics are not
       // comparable with each other.
-      var distance = Grasshopper2.Maths.Distance(metric, a, b);
+      var distance = Grasshopper2.Maths.Distance(metric, a.ToEto(), b.ToEto());
 
       access.SetItem(0, distance);
     }

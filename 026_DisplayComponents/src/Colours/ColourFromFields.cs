@@ -81,7 +81,7 @@ namespace DisplayComponents.Colours
         case Space3.Rgb:
           access.SetItem(0, Colour.FromRgb(x, y, z));
           break;
-        case Space3.LinearRgb:
+        case Space3.RgbLinear:
           access.SetItem(0, Colour.FromRgbLinear(x, y, z));
           break;
         case Space3.Hsv:
@@ -107,7 +107,7 @@ namespace DisplayComponents.Colours
           break;
         default:
           // Any Space3 value added later without a case here reports an error and sets no output.
-          access.AddError($"Unknown colour space: {space}");
+          access.AddError("Unknown Colour Space", $"Unknown colour space: {space}");
           break;
       }
     }

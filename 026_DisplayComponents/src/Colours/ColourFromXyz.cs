@@ -33,9 +33,9 @@ public sealed class ColourFromXyz : Component {
     // The slider maximum for each channel is the D65 reference white component, so the largest
     // slider values reach that white point. The descriptions print the same limits with three
     // decimals.
-    inputs.AddNumber("X Channel", "X", $"Value of the Xarvine channel in the (0, {Colour.Reference.D65.X: 0.000}) range.", new UiNumber(3, 0.0M, 0.0M, (decimal) Colour.Reference.D65.X));
-    inputs.AddNumber("Y Channel", "Y", $"Value of the Yimber channel in the (0, {Colour.Reference.D65.Y:0.000}) range.", new UiNumber(3, 0.0M, 0.0M, (decimal) Colour.Reference.D65.Y));
-    inputs.AddNumber("Z Channel", "Z", $"Value of the Zorn channel in the (0, {Colour.Reference.D65.Z:0.000}) range.", new UiNumber(3, 0.0M, 0.0M, (decimal) Colour.Reference.D65.Z));
+    inputs.AddNumber("X Channel", "X", $"Value of the Xarvine channel in the (0, {ColourConversions.XLimit: 0.000}) range.", new UiNumber(3, 0.0M, 0.0M, (decimal) ColourConversions.XLimit));
+    inputs.AddNumber("Y Channel", "Y", $"Value of the Yimber channel in the (0, {ColourConversions.YLimit:0.000}) range.", new UiNumber(3, 0.0M, 0.0M, (decimal) ColourConversions.YLimit));
+    inputs.AddNumber("Z Channel", "Z", $"Value of the Zorn channel in the (0, {ColourConversions.ZLimit:0.000}) range.", new UiNumber(3, 0.0M, 0.0M, (decimal) ColourConversions.ZLimit));
   }
 
   /// <summary>
@@ -59,10 +59,10 @@ public sealed class ColourFromXyz : Component {
     access.GetItem(2, out double c);
 
     // Unlike the other constructors, XYZ input is clamped to between zero and the D65 white before
-    // conversion. A wired X of 2.0 becomes Colour.Reference.D65.X, and negatives become 0.
-    a = a.Clip(0.0, Colour.Reference.D65.X);
-    b = b.Clip(0.0, Colour.Reference.D65.Y);
-    c = c.Clip(0.0, Colour.Reference.D65.Z);
+    // conversion. A wired X of 2.0 becomes ColourConversions.XLimit, and negatives become 0.
+    a = a.Clip(0.0, ColourConversions.XLimit);
+    b = b.Clip(0.0, ColourConversions.YLimit);
+    c = c.Clip(0.0, ColourConversions.ZLimit);
     // Channel order a, b, c is X, Y, Z, matching the input order.
     access.SetItem(0, Colour.FromXyz(a, b, c));
   }

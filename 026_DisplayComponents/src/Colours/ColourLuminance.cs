@@ -34,7 +34,7 @@ public sealed class ColourLuminance : Component {
     inputs.AddColour("Colour", "C", "Colour to measure.").Set(Colors.Black);
     // The integer input is bound to the LuminanceMetric enum, so its value is read back below as
     // that enum type.
-    inputs.AddInteger("Metric", "M", "Luminance metric.").SetEnum(LuminanceMetric.CieY);
+    inputs.AddInteger("Metric", "M", "Luminance metric.").SetEnum(LuminanceMetric.HdtvGammaAdjusted);
   }
 
   /// <summary>

@@ -110,7 +110,7 @@ namespace DisplayComponents.Gradients
             {
                 switch (space)
                 {
-                    case Space3.RgbColour:
+                    case Space3.Rgb:
                         f0 = "R";
                         f1 = "G";
                         f2 = "B";
@@ -126,7 +126,7 @@ namespace DisplayComponents.Gradients
                         d1 = "Function encoding the linear green channel.";
                         d2 = "Function encoding the linear blue channel.";
                         break;
-                    case Space3.CmyColour:
+                    case Space3.Cmy:
                         f0 = "C";
                         f1 = "M";
                         f2 = "Y";
@@ -150,7 +150,7 @@ namespace DisplayComponents.Gradients
                         d1 = "Function encoding the saturation.";
                         d2 = "Function encoding the value.";
                         break;
-                    case Space3.Hsap:
+                    case Space3.Hsp:
                         f0 = "H*";
                         f1 = "S";
                         f2 = "P";
@@ -158,7 +158,7 @@ namespace DisplayComponents.Gradients
                         d1 = "Function encoding the saturation.";
                         d2 = "Function encoding the perceived luminance.";
                         break;
-                    case Space3.CieXyz:
+                    case Space3.Xyz:
                         f0 = "X";
                         f1 = "Y";
                         f2 = "Z";
@@ -166,7 +166,7 @@ namespace DisplayComponents.Gradients
                         d1 = $"Function encoding the yimber channel.";
                         d2 = $"Function encoding the zorn channel.";
                         break;
-                    case Space3.CieLab:
+                    case Space3.Lab:
                         f0 = "L*";
                         f1 = "a*";
                         f2 = "b*";
@@ -174,7 +174,7 @@ namespace DisplayComponents.Gradients
                         d1 = $"Function encoding the red-green opposition factor.";
                         d2 = $"Function encoding the blue-yellow opposition factor.";
                         break;
-                    case Space3.CieYxy:
+                    case Space3.Yxy:
                         f0 = "Y";
                         f1 = "x";
                         f2 = "y";
@@ -227,7 +227,7 @@ namespace DisplayComponents.Gradients
             {
                 // NaN and infinite estimates are skipped. Only finite bounds take part in the
                 // union of domains.
-                f.DomainEstimate(ref min, ref max, ref from, ref to);
+                f.DomainEstimate(out min, out max, out from, out to);
                 if (!double.IsNaN(min) && !double.IsInfinity(min))
                 {
                     t0 = Math.Min(t0, min);

@@ -39,7 +39,7 @@ namespace DisplayComponents.Gradients
         {
             inputs.AddNumber("Locations", "Lc", "List of grip parameters.", Access.Twig, Requirement.MustExist).Set(0.0, 0.5, 1.0);
             inputs.AddColour("Colours", "Cl", "List of grip colours.", Access.Twig, Requirement.MustExist).Set(OpenColor.Yellow4, OpenColor.Yellow8, OpenColor.Orange8);
-            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.CColumb, Access.Item, Requirement.MustExist);
+            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.Gaussian, Access.Item, Requirement.MustExist);
             inputs.AddEnum("Colour Space", "Sp", "Gradient colour space.", Space3.RgbLinear, Access.Item, Requirement.MustExist);
         }
 

@@ -42,7 +42,7 @@ namespace DisplayComponents.Gradients
             inputs.AddColour("Colours", "Cl", "Sequence of grip colours.", Access.Twig, Requirement.MustExist).Set(
                 OpenColor.Lime4, OpenColor.Teal5, OpenColor.Cyan6, OpenColor.Blue7
             );
-            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.CColumb, Access.Item, Requirement.MustExist);
+            inputs.AddEnum("Interpolation", "In", "Gradient interpolation scheme.", Progression.Gaussian, Access.Item, Requirement.MustExist);
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -94,18 +94,18 @@ namespace DisplayComponents.Gradients
                 }
             }
 
-            // The gradient adopts the first colour's space. Hsp is replaced by CieLab and Unknown
-            // by RgbColour before the gradient is built.
+            // The gradient adopts the first colour's space. Hsp is replaced by Lab and Icon
+            // by Rgb before the gradient is built.
             var space = colours[0].Space;
             if(space == Space.Hsp)
             {
-                space = Space.CieLab;
+                space = Space.Lab;
             }
-            else if(space == Space.Unknown)
+            else if(space == Space.Icon)
             {
-                space = Space.RgbColour;
+                space = Space.Rgb;
             }
-            var gradient = new GripGradient(progression, space, gripList.ToArray());
+            var gradient = new GripGradient(progression, (Space3)space, gripList.ToArray());
 
             access.SetItem(0, gradient);
         }

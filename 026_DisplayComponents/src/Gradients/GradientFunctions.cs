@@ -75,19 +75,19 @@ namespace DisplayComponents.Gradients
         var colour3 = OpenColor.Blue8;
         switch (gg.Space)
         {
-          case Space3.Cmyk:
+          case Space3.Cmy:
             colour1 = OpenColor.Cyan8;
             colour2 = OpenColor.Pink8;
             colour3 = OpenColor.Yellow9;
             break;
           case Space3.Hsl:
           case Space3.Hsv:
-          case Space3.Log:
+          case Space3.Hsp:
             colour1 = OpenColor.Indigo6;
             colour2 = OpenColor.Orange8;
             colour3 = OpenColor.Gray8;
             break;
-          case Space3.Lch:
+          case Space3.Oklab:
           case Space3.Lab:
             colour1 = OpenColor.Gray9;
             colour2 = OpenColor.Red7;

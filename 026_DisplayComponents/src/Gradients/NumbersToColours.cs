@@ -30,7 +30,7 @@ namespace DisplayComponents.Gradients
 
       // The numbers input may switch between twig and tree access, and Process handles both
       // shapes.
-      inputs[0].AccessVariability = AccessVariability.Twig;
+      inputs[0].AccessVariability = AccessVariability.TwigsAndTrees;
     }
     protected override void AddOutputs(OutputAdder outputs)
     {

@@ -52,8 +52,8 @@ namespace DisplayComponents.Graphing
                         Color colour = Colors.Transparent;
                         Color tint = default;
                         Color c = default;
-                        if (meta.TryGet(StandardNames.Display.GraphTint, ref tint)) colour = tint;
-                        else if (meta.TryGet(StandardNames.Display.Colour, StandardNames.Display.Color, ref c))
+                        if (meta.TryGet(StandardNames.Display.GraphTint, out tint)) colour = tint;
+                        else if (meta.TryGet(StandardNames.Display.Colour, StandardNames.Display.Color, out c))
                             colour = c;
                         // When a gradient is given it overrides any colour taken from metadata.
                         if (gradient != null)

@@ -82,8 +82,6 @@ public sealed class Airy: Component, ICustomTooltipPainter
         switch (type)
         {
             case NumberLikeType.Decimal:
-            // Fractions are read from the real field, so they are evaluated as doubles.
-            case NumberLikeType.Decimal:
                 access.SetItem(0, Maths.Airy(kind, real));
                 break;
             case NumberLikeType.Complex:

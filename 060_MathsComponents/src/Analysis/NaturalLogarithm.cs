@@ -47,7 +47,7 @@ namespace MathsComponents.Analysis
 
       // Failures come back as an Exception value rather than being thrown, so the result is tested
       // before it is output.
-      dynamic result = Arithmetic.Apply(Arithmetic.Unary.Nln, value);
+      dynamic result = Arithmetic.Apply(Arithmetic.Unary.Log, value);
 
       if (result is Exception e)
       {

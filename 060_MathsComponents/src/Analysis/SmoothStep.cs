@@ -18,7 +18,7 @@ namespace MathsComponents.Analysis;
 
 [IoId("00000000-9907-42EB-A092-4B42B14BFB9E")]
 [Author("ObleDor")]
-public sealed class SmoothStep : Component, ICustomTooltipPainter
+public sealed class SmoothStep : Grasshopper2.Components.Component, ICustomTooltipPainter
 {
   public SmoothStep()
     : base(
@@ -39,7 +39,7 @@ public sealed class SmoothStep : Component, ICustomTooltipPainter
     inputs.AddNumber( "Argument"
       , "x"
       , "Function argument."
-      , new UiNumber(domainMax: 1));
+      , new UiNumber(2, 0m, lower: 0m, upper: 1));
 
     inputs
      .AddInteger("Order"

@@ -38,7 +38,7 @@ public sealed class ComplexMap : Component
   /// <param name="inputs">Input parameter collection.</param>
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddText("Complex Function", "Fz", "Complex function of $z$.", Access.Item).Set<string>("ln(z)");
+    inputs.AddText("Complex Function", "Fz", "Complex function of $z$.", Access.Item).Set("ln(z)");
     inputs.AddInterval("Real Interval", "Ri", "Real number interval to map.", Access.Item).Set(new Interval(-2, 2));
     inputs.AddInterval("Imaginary Interval", "Ii", "Imaginary number interval to map.", Access.Item).Set(new Interval(-2, 2));
   }
@@ -159,7 +159,7 @@ public sealed class ComplexMap : Component
 
     // Nodes and edges share the teal palette, with nodes darker and larger so the sample points
     // stand out from the wires.
-    var graph = new Graph(new Nodes(nodes.ToArray(), mdn), new Edges(edges.ToArray(), mde));
+    var graph = new Graph(new Nodes(nodes.ToArray(), new[] { mdn }), new Edges(edges.ToArray(), new[] { mde }));
 
     // Produce output ...
     access.SetItem(0, graph);

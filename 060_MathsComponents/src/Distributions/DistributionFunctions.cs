@@ -44,7 +44,7 @@ public sealed class DistributionFunctions : Component
     Point2d[] ptsPdf = new Point2d[xPdf.Length];
     for (int i = 0; i < xPdf.Length; i++)
       ptsPdf[i] = new Point2d(xPdf[i], yPdf[i]);
-    var pdfFunction = new InterpolationFunction(InterpolationAlgorithm.MonotoneCubic, ptsPdf);
+    var pdfFunction = new InterpolationFunction(InterpolationAlgorithm.CubicMonotone, ptsPdf);
 
     access.SetItem(0, pdfFunction);
   }

@@ -2,6 +2,7 @@ using System;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
 using Grasshopper2.Doc.Attributes;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2.Types.Random;
 using Grasshopper2.UI;
 using Math = System.Math;
@@ -64,5 +65,5 @@ public sealed class UniformDistribution : Component, ICustomTooltipPainter
   /// <summary>
   /// The tooltip shows the standard uniform PDF and CDF shapes, not the limits currently entered.
   /// </summary>
-  Action<Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter => Graphing.FxBundle.CreateStandardPdfCdf(DistributionType.Uniform).Draw;
+  Action<Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter => Grasshopper2.UI.Graphing.FxBundle.CreateStandardPdfCdf(DistributionType.Uniform).Draw;
 }

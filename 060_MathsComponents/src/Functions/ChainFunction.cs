@@ -22,7 +22,7 @@ namespace MathsComponents.Functions
 
         protected override void AddInputs(InputAdder inputs)
         {
-            ((Parameter<Function>)inputs.AddFunction("Outer Function", "f", "Outer function in chain.")).Set(new ParabolaFunction());
+            ((Parameter<Function>)inputs.AddFunction("Outer Function", "f", "Outer function in chain.")).Set(new Grasshopper2.Types.Functions.Standard.ParabolaFunction());
             ((Parameter<Function>)inputs.AddFunction("Inner Function", "g", "Inner function in chain.")).Set(new Grasshopper2.Types.Functions.Standard.CosineFunction());
         }
 

@@ -26,7 +26,7 @@ namespace MathsComponents.Functions
 
         protected override void AddInputs(InputAdder inputs)
         {
-            ((Parameter<Function>)inputs.AddFunction("Function", "F", "Function to evaluate.")).Set(new ParabolaFunction());
+            ((Parameter<Function>)inputs.AddFunction("Function", "F", "Function to evaluate.")).Set(new Grasshopper2.Types.Functions.Standard.ParabolaFunction());
             ((Parameter<double>)inputs.AddNumber("Parameter", "x", "Evaluation parameter.")).Set(0.0);
         }
 

@@ -22,7 +22,7 @@ namespace MathsComponents.Functions
 
         protected override void AddInputs(InputAdder inputs)
         {
-            ((Parameter<Function>)inputs.AddFunction("Function", "F", "Function to evaluate.")).Set(new ParabolaFunction());
+            ((Parameter<Function>)inputs.AddFunction("Function", "F", "Function to evaluate.")).Set(new Grasshopper2.Types.Functions.Standard.ParabolaFunction());
             ((Parameter<double>)inputs.AddNumber("Parameter", "a", "Lower limit of integral.")).Set(0.0);
             ((Parameter<double>)inputs.AddNumber("Parameter", "b", "Upper limit of integral.")).Set(1.0);
         }

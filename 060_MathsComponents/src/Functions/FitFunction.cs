@@ -28,7 +28,7 @@ namespace MathsComponents.Functions
         protected override void AddInputs(ModularInputAdder inputs)
         {
             (inputs.RegularAdder.AddUvPoint("Samples", "Sm", "Two-dimensional samples to fit.", Access.Twig, Requirement.MustExist) as Parameter<Point2d>).Set(new[] { new Point2d(0, 1), new Point2d(1, 0), new Point2d(2, 2), new Point2d(3, 1), new Point2d(4, 4) });
-            inputs.RegularAdder.AddEnum("Type", "Tp", "Type of function to fit.", FitKind.Polynomial);
+            inputs.RegularAdder.AddEnum("Type", "Tp", "Type of function to fit.", FitKind.Quadratic);
             inputs.RegularAdder.AddEnum("Metric", "Mt", "Error metric to minimise during fitting.", FitMetric.LeastSquares);
             // The trimming mode and threshold are hidden inputs, so the threshold is usually
             // absent and gets replaced by an automatic value.
@@ -98,7 +98,7 @@ namespace MathsComponents.Functions
             access.GetItem(1, out FitKind kind);
             access.GetItem(2, out FitMetric metric);
             access.GetItem(3, out FitTrimming trimming);
-            var points = twig.ToItemArray();
+            var points = twig.ToItemArray(ToArrayMethod.Always);
 
             // A user-supplied threshold always takes precedence; without trimming, a missing
             // threshold is simply left at its default.
@@ -151,7 +151,7 @@ namespace MathsComponents.Functions
 
             // Trimming stops once the function type can lose no more samples, so these checks
             // report targets that were not met.
-            if (trimming == FitTrimming.ErrorTarget && error > threshold)
+            if (trimming == FitTrimming.Target && error > threshold)
             {
                 access.AddWarning("Unobtainable Error Target", "After discarding as many samples as the function type allows, the fitting error still exceeds the threshold.");
             }

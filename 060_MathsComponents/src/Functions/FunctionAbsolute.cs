@@ -26,7 +26,7 @@ namespace MathsComponents.Functions
 
         protected override void AddInputs(InputAdder inputs)
         {
-            ((Parameter<Function>)inputs.AddFunction("Input Function", "In", "Input function whose values will be made absolute.")).Set(new LinearFunction());
+            ((Parameter<Function>)inputs.AddFunction("Input Function", "In", "Input function whose values will be made absolute.")).Set(new Grasshopper2.Types.Functions.Standard.LinearFunction());
             ((Parameter<Function>)inputs.AddFunction("Limit Function", "Lm", "Limit function which controls the base-line value.")).Set((Function)0);
         }
 
@@ -63,7 +63,7 @@ namespace MathsComponents.Functions
 
         protected override void AddInputs(InputAdder inputs)
         {
-            ((Parameter<Function>)inputs.AddFunction("Input Function", "In", "Function to limit.")).Set(new LinearFunction());
+            ((Parameter<Function>)inputs.AddFunction("Input Function", "In", "Function to limit.")).Set(new Grasshopper2.Types.Functions.Standard.LinearFunction());
         }
 
         protected override void AddOutputs(OutputAdder outputs)
@@ -97,7 +97,7 @@ namespace MathsComponents.Functions
 
         protected override void AddInputs(InputAdder inputs)
         {
-            ((Parameter<Function>)inputs.AddFunction("Input Function", "In", "Function to limit.")).Set(new LinearFunction());
+            ((Parameter<Function>)inputs.AddFunction("Input Function", "In", "Function to limit.")).Set(new Grasshopper2.Types.Functions.Standard.LinearFunction());
         }
 
         protected override void AddOutputs(OutputAdder outputs)

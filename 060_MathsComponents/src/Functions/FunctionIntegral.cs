@@ -25,7 +25,7 @@ public sealed class FunctionIntegral : Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddFunction("Function", "f", "Function to evaluate.").Set(new CosineFunction());
+        inputs.AddFunction("Function", "f", "Function to evaluate.").Set(new Grasshopper2.Types.Functions.Standard.CosineFunction());
     }
 
     protected override void AddOutputs(OutputAdder outputs)

@@ -41,8 +41,8 @@ public sealed class LimitFunction : Component
     {
         inputs.AddFunction("Base Function", "Fn", "Function to clip.").Set(new Grasshopper2.Types.Functions.Standard.CosineFunction());
         // The lower limit defaults to the constant function 0. The upper limit has no default.
-        inputs.AddFunction("Lower Limit", "Ll", "Optional lower limit.", Grasshopper2.Parameters.Requirement.MayBeMissing).Set((Function)0);
-        inputs.AddFunction("Upper Limit", "Ul", "Optional upper limit.", Grasshopper2.Parameters.Requirement.MayBeMissing);
+        inputs.AddFunction("Lower Limit", "Ll", "Optional lower limit.", requirement: Grasshopper2.Parameters.Requirement.MayBeMissing).Set((Function)0);
+        inputs.AddFunction("Upper Limit", "Ul", "Optional upper limit.", requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
         inputs.AddBoolean("Clip", "Cl", "Clip function when it exceeds the limits.", ("Clip", "The function doesn't exist when it exceeds the limits."), ("Limit", "The function adopts the values of the limits when it exceeds them.")).Set(false);
     }
 

@@ -22,7 +22,7 @@ public sealed class LogarithmFunction : Component
     {
         inputs.AddNumber("Base", "B", "Logarithm base. Must be a positive number which is not extremely close to zero.", new UiNumber(2, 2.71828182845904m, 2, 10));
         inputs.AddNumber("Limit", "L", "Lower limit of logarithm domain. Logarithms typically have a lower limit at zero, but this can adjusted by moving the entire function left or right.").Set(0.0);
-        inputs.AddNumber("Zero", "Z", "Optional x-intercept of the function. When omitted, the limit+1 is used.", Grasshopper2.Parameters.Requirement.MayBeMissing);
+        inputs.AddNumber("Zero", "Z", "Optional x-intercept of the function. When omitted, the limit+1 is used.", requirement: Grasshopper2.Parameters.Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)

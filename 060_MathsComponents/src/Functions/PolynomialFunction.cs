@@ -44,6 +44,6 @@ public sealed class PolynomialFunction : Component
     access.GetTwig(0, out Twig<double> coeffs);
     // The item array is passed as is, so an empty list reaches the polynomial constructor with no
     // coefficients.
-    access.SetItem(0, new Grasshopper2.Types.Functions.Standard.PolynomialFunction(coeffs.ToItemArray()));
+    access.SetItem(0, new Grasshopper2.Types.Functions.Standard.PolynomialFunction(coeffs.ToItemArray(ToArrayMethod.Always)));
   }
 }

@@ -58,13 +58,13 @@ public sealed class SmoothStepFunction : Component
     access.GetItem(3, out double y1);
 
     // Each output gets its own point array, so the three functions share no array instance.
-    access.SetItem(0, new Grasshopper2.Types.Functions.Standard.BlendFunction(Grasshopper2.Types.Functions.Standard.BlendFunction.Kind.Smooth,
+    access.SetItem(0, new Grasshopper2.Types.Functions.Standard.BlendFunction(Grasshopper2.Types.Functions.Standard.BlendFunction.Kind.SmoothStep,
       new Point2d[] { new(x0, y0), new(x1, y1) }));
     // Smoother is the degree 5 curve, matching output S5.
-    access.SetItem(1, new Grasshopper2.Types.Functions.Standard.BlendFunction(Grasshopper2.Types.Functions.Standard.BlendFunction.Kind.Smoother,
+    access.SetItem(1, new Grasshopper2.Types.Functions.Standard.BlendFunction(Grasshopper2.Types.Functions.Standard.BlendFunction.Kind.SmootherStep,
       new Point2d[] { new(x0, y0), new(x1, y1) }));
     // Smoothest is the degree 7 curve, matching output S7.
-    access.SetItem(2, new Grasshopper2.Types.Functions.Standard.BlendFunction(Grasshopper2.Types.Functions.Standard.BlendFunction.Kind.Smoothest,
+    access.SetItem(2, new Grasshopper2.Types.Functions.Standard.BlendFunction(Grasshopper2.Types.Functions.Standard.BlendFunction.Kind.SmoothestStep,
       new Point2d[] { new(x0, y0), new(x1, y1) }));
   }
 }

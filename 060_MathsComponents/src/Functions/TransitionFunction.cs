@@ -31,8 +31,8 @@ public sealed class TransitionFunction : Component
   {
     // The defaults blend a linear function into a cosine so the component gives output with
     // nothing connected.
-    inputs.AddFunction("First Function", "Fa", "Function to transition from.").Set(new LinearFunction());
-    inputs.AddFunction("Second Function", "Fb", "Function to transition to.").Set(new CosineFunction());
+    inputs.AddFunction("First Function", "Fa", "Function to transition from.").Set(new Grasshopper2.Types.Functions.Standard.LinearFunction());
+    inputs.AddFunction("Second Function", "Fb", "Function to transition to.").Set(new Grasshopper2.Types.Functions.Standard.CosineFunction());
     // The blend parameter is itself a function; the constant 0.5 is set as its default value.
     inputs.AddFunction("Transition Function", "Ft", "Transition parameter which controls the blending.").Set(0.5);
   }

@@ -57,9 +57,9 @@ public sealed class SortIntervals : Component
         access.GetTwig<Interval>(0, out Twig<Interval> tree);
         access.GetItem(1, out IntervalSortingRule rule);
 
-        // Unset means no sorting: the list passes through unchanged and the index map comes from
+        // None means no sorting: the list passes through unchanged and the index map comes from
         // 0.ArrayTo over the leaf count.
-        if (rule == IntervalSortingRule.Unset)
+        if (rule == IntervalSortingRule.None)
         {
             access.SetTwig(0, tree);
             access.SetTwig(1, 0.ArrayTo(tree.LeafCount));

@@ -54,8 +54,8 @@ public sealed class StackIntervals: Component
         access.GetTwig(0, out Twig<Interval> twig);
         bool hasStart = access.GetItem(1, out double start);
 
-        bool[] nulls = twig.ToNullArray();
-        var metas = twig.ToMetaArray();
+        bool[] nulls = twig.ToNullArray(ToArrayMethod.Always);
+        var metas = twig.ToMetaArray(ToArrayMethod.Always);
 
         // Without an explicit start, the stack begins at the T0 of the first non-null interval;
         // with no items at all the start stays at its default.

@@ -25,6 +25,7 @@ using System.Runtime.Intrinsics.X86;
 using Grasshopper2.Types.Numeric;
 using static System.Math;
 using Grasshopper2.Types.Colour;
+using Grasshopper2.Eto.Drawing;
 using Rhino.Runtime;
 
 namespace MathsComponents.NumberTheory
@@ -120,7 +121,7 @@ namespace MathsComponents.NumberTheory
             AbstractIcon.FromResource("Tetrahedal", typeof(FigurateAttributes)),
             AbstractIcon.FromResource("Pyramidal", typeof(FigurateAttributes))
         };
-        protected override void DrawOutputs(Context context, Skin skin)
+        protected override void DrawOutputs(Context context, Grasshopper2.UI.Skinning.Skin skin)
         {
             var fades = skin.Fades;
             // The third fade level is zeroed so that the placeholder "__" name text is hidden and

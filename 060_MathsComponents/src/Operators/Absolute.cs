@@ -37,12 +37,12 @@ public sealed class Absolute : Component
   protected override void AddInputs(InputAdder inputs) 
   {
     // Defaults to -1 so a freshly placed component shows a non-trivial result of 1.
-    inputs.AddGeneric("Value", "Vl", "Value to operate on.", Access.Twig).Set(-1);
+    inputs.AddGeneric("Value", "Vl", "Value to operate on.", Access.Tree).Set(-1);
   }
 
   protected override void AddOutputs(OutputAdder outputs) 
   {
-    outputs.AddGeneric("Result", "Ab", "Absolute of value.", Access.Twig);
+    outputs.AddGeneric("Result", "Ab", "Absolute of value.", Access.Tree);
   }
 
   protected override void Process(IDataAccess access) 
@@ -51,7 +51,7 @@ public sealed class Absolute : Component
 
     // Applies the absolute operation across the whole tree; a failure comes back as an Exception
     // value rather than being thrown.
-    ITree output = Arithmetic.ApplyBulk(Arithmetic.Unary.Absolute, input, access.Solution.Token);
+    ITree output = Arithmetic.ApplyBulk(Arithmetic.Unary.Abs, input, access.Solution.Token);
     // Without this check an Exception would be passed downstream as if it were data.
     if (output is Exception e)
     {

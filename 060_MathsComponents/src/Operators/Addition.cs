@@ -35,13 +35,13 @@ public sealed class Addition : Component
 
   protected override void AddInputs(InputAdder inputs) 
   {
-    inputs.AddGeneric("", "", "", Access.Twig, Requirement.MayBeMissing);
-    inputs.AddGeneric("", "", "", Access.Twig, Requirement.MayBeMissing);
+    inputs.AddGeneric("", "", "", Access.Tree, Requirement.MayBeMissing);
+    inputs.AddGeneric("", "", "", Access.Tree, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs) 
   {
-    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.Twig);
+    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.Tree);
   }
 
   protected override IIcon IconInternal => AbstractIcon.FromResource("Addition", typeof(Maths));
@@ -57,7 +57,7 @@ public sealed class Addition : Component
   public override bool CanRemoveParameter(Side side, int index) => side == Side.Input && Parameters.InputCount > 1;
 
   public override void DoCreateParameter(Side side, int index, ActionList undo)
-    => Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Twig) { Requirement = Requirement.MayBeMissing }, undo);
+    => Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Tree) { Requirement = Requirement.MayBeMissing }, undo);
 
   /// <summary>
   /// Forces every input to list access with multiple requirement, then renames them A, B, C… in
@@ -67,9 +67,9 @@ public sealed class Addition : Component
   {
     foreach (var param in Parameters.Inputs)
     {
-      if (param.Access != Access.Twig)
+      if (param.Access != Access.Tree)
       {
-        (param as AbstractParameter)?.OverrideAccess(Access.Twig);
+        (param as AbstractParameter)?.OverrideAccess(Access.Tree);
       }
       param.Requirement = Requirement.MayBeMissing;
       // Fallback names are cleared first so the unique-name generation does not count the old

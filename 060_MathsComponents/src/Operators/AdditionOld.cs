@@ -31,13 +31,13 @@ public sealed class AdditionOld : Component
 
   protected override void AddInputs(InputAdder inputs) 
   {
-    inputs.AddGeneric("Value A", "A", "First value for addition.", Access.Twig, Requirement.MayBeMissing);
-    inputs.AddGeneric("Value B", "B", "Second value for addition.", Access.Twig, Requirement.MayBeMissing);
+    inputs.AddGeneric("Value A", "A", "First value for addition.", Access.Tree, Requirement.MayBeMissing);
+    inputs.AddGeneric("Value B", "B", "Second value for addition.", Access.Tree, Requirement.MayBeMissing);
   }
 
   protected override void AddOutputs(OutputAdder outputs) 
   {
-    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.Twig);
+    outputs.AddGeneric("Sum", "Sm", "Summation result.", Access.Tree);
   }
 
   protected override IIcon IconInternal => AbstractIcon.FromResource("Addition", typeof(Maths));

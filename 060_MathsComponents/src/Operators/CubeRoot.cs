@@ -43,7 +43,7 @@ public sealed class CubeRoot : Component
     if (!access.GetItem(0, out object x)) return;
 
     // The result may be a number, some other type, or an Exception carrying the failure.
-    dynamic cbrt = Arithmetic.Apply(Arithmetic.Unary.CubeRoot, x);
+    dynamic cbrt = Arithmetic.Apply(Arithmetic.Unary.Cbrt, x);
 
     if (cbrt is Exception e)
     {

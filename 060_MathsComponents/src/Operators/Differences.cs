@@ -78,7 +78,7 @@ namespace MathsComponents.Operators
           if (unifier.AddValue(values.ItemAt(i)))
             continue;
 
-          var dataTypeName = Naming.Format(values.TypeAt(i), GrammarNumber.Plural);
+          var dataTypeName = Naming.Format(values.TypeAt(i), Prose.GrammarNumber.Plural);
           access.AddError("Unsupported Type", $"Differences are not defined for value pairs including {dataTypeName}.");
           return;
         }

@@ -90,7 +90,7 @@ namespace MathsComponents.Operators
                 case NumberLikeType.Complex: return ToBig(access, cp.Real);
                 case NumberLikeType.Decimal: return ToBig(access, dd);
                 case NumberLikeType.Integer: return dv;
-                case NumberLikeType.Decimal: return bg;
+                case NumberLikeType.IntegerX: return bg;
                 default: throw new Exception("Value cannot be converted into an integer.");
             }
         }

@@ -1,22 +1,23 @@
 using System.Threading;
+using Grasshopper2.Data.Meta;
 namespace MathsComponents.Operators;
 
-[Io.Id("00000000-f2ff-4834-bdf6-5afb1b3a2d7b")]
+[IoId("00000000-f2ff-4834-bdf6-5afb1b3a2d7b")]
 [Author("JDoe")]
 public sealed class Interpolate : Component
 {
-  public Interpolate() : base(new("Interpolate", "Interpolate values in a list.", "Maths", "Operator", 10)) { }
+  public Interpolate() : base(new Nomen("Interpolate", "Interpolate values in a list.", "Maths", "Operator", 10)) { }
   
   public Interpolate(IReader reader) : base(reader) { }
 
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddGeneric("Values", "V", "Values to interpolate.", Parameters.Access.List);
-    inputs.AddNumber("Parameter", "t", "Normalised interpolation parameter.", new(3, 0m, 0m, 1m), Parameters.Access.Item);
-    inputs.AddEnum("Interpolation Method", "Mt", "Method to use for interpolating.", InterpolationScheme.Linear, Parameters.Access.Item);
+    inputs.AddGeneric("Values", "V", "Values to interpolate.", Access.Twig);
+    inputs.AddNumber("Parameter", "t", "Normalised interpolation parameter.", new(3, 0m, 0m, 1m), Access.Item);
+    inputs.AddEnum("Interpolation Method", "Mt", "Method to use for interpolating.", InterpolationScheme.Linear, Access.Item);
   }
 
-  protected override void AddOutputs(OutputAdder outputs) => outputs.AddGeneric("Value", "Vl", "Interpolated value.", Parameters.Access.Item);
+  protected override void AddOutputs(OutputAdder outputs) => outputs.AddGeneric("Value", "Vl", "Interpolated value.", Access.Item);
 
   protected override void Process(IDataAccess access)
   {
@@ -424,7 +425,7 @@ public sealed class Interpolate : Component
         token.ThrowIfCancellationRequested();
 
         var c = colours[i];
-        var z = Color.FromArgb(B(c.X), B(c.Y), B(c.Z));
+        var z = System.Drawing.Color.FromArgb(B(c.X), B(c.Y), B(c.Z));
         m.VertexColors.SetColor(i, z);
       }
     }
@@ -505,7 +506,7 @@ public sealed class Interpolate : Component
         if (w.NumbersBetween(1) < 16)
           w = 1;
 
-        ns.Points.SetControlPoint(i, j, new(pt, w));
+        ns.Points.SetControlPoint(i, j, new ControlPoint(pt, w));
       }
     }
 

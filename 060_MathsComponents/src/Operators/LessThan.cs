@@ -173,10 +173,7 @@ namespace MathsComponents.Operators {
 
           case Numeri.AngleKind.Turn: return (a.Turns < b.Turns, a.Turns == b.Turns);
 
-          case Numeri.AngleKind.Degree:
-          // RightAngle is grouped with degrees, so angles of that kind are compared by their
-          // degree values.
-          case Numeri.AngleKind.Turn: return (a.Degrees < b.Degrees, a.Degrees == b.Degrees);
+          case Numeri.AngleKind.Degree: return (a.Degrees < b.Degrees, a.Degrees == b.Degrees);
         }
       }
 

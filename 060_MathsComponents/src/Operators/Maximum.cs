@@ -38,7 +38,7 @@ public sealed class Maximum : Component
 
         // Failure comes back as a returned Exception value rather than a thrown one, so it is
         // checked before being emitted.
-        var m = Arithmetic.Apply(Arithmetic.Binary.Maximum, a, b);
+        var m = Arithmetic.Apply(Arithmetic.Binary.Max, a, b);
         if (m is Exception e)
         {
             access.AddError("Maximum failure", e.Message);

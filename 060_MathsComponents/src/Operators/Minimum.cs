@@ -38,7 +38,7 @@ public sealed class Minimum : Component
 
         // Arithmetic.Apply reports failure by returning an Exception instead of throwing, so the
         // result must be type-checked before it is used as data.
-        var m = Arithmetic.Apply(Arithmetic.Binary.Minimum, a, b);
+        var m = Arithmetic.Apply(Arithmetic.Binary.Min, a, b);
         if (m is Exception e)
         {
             access.AddError("Minimum failure", e.Message);

@@ -25,13 +25,13 @@ public sealed class Multiplication : Component
     protected override void AddInputs(InputAdder inputs)
     {
         // Named sequentially ("value A", "value B", ...) during parameter maintenance.
-        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig, Requirement.MayBeMissing);
-        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Twig, Requirement.MayBeMissing);
+        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Tree, Requirement.MayBeMissing);
+        inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Tree, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.Twig);
+        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.Tree);
     }
 
     protected override IIcon IconInternal => AbstractIcon.FromResource(nameof(Multiplication), typeof(Maths));
@@ -52,11 +52,11 @@ public sealed class Multiplication : Component
     };
 
     // When creating a new input at the given index, generate the new GenericParameter object for said input:
-    public override void DoCreateParameter(Side side, int index, Undo.ActionList undo)
+    public override void DoCreateParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
     {
         // New inputs are created with the same list access and optional status that
         // VariableParameterMaintenance enforces.
-        base.Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Twig) { Requirement = Requirement.MayBeMissing }, undo);
+        base.Parameters.AddInput(new GenericParameter(Nomen.Empty, Access.Tree) { Requirement = Requirement.MayBeMissing }, undo);
     }
 
     // The component will call this function as a regenerator does it's own parameter checks.
@@ -69,10 +69,10 @@ public sealed class Multiplication : Component
         foreach (IParameter input in base.Parameters.Inputs)
         {
             // All inputs must use list access.
-            if (input.Access != Access.Twig)
+            if (input.Access != Access.Tree)
             {
                 if (input is AbstractParameter ab)
-                    ab.OverrideAccess(Access.Twig);
+                    ab.OverrideAccess(Access.Tree);
             }
 
             // Regardless of state we should regenerate all requirements on all inputs.

@@ -26,13 +26,13 @@ public sealed class MultiplicationOld : Component
 
     protected override void AddInputs(InputAdder inputs)
     {
-        inputs.AddGeneric("Value A", "A", "First value for multiplication.", Access.Twig, Requirement.MayBeMissing);
-        inputs.AddGeneric("Value B", "B", "Second value for multiplication.", Access.Twig, Requirement.MayBeMissing);
+        inputs.AddGeneric("Value A", "A", "First value for multiplication.", Access.Tree, Requirement.MayBeMissing);
+        inputs.AddGeneric("Value B", "B", "Second value for multiplication.", Access.Tree, Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
     {
-        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.Twig);
+        outputs.AddGeneric("Product", "Pr", "Multiplication result.", Access.Tree);
     }
 
     protected override IIcon IconInternal => AbstractIcon.FromResource(nameof(Multiplication), typeof(Maths));

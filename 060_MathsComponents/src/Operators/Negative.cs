@@ -52,7 +52,7 @@ public sealed class Negative : Component
             Point2d p => new Point2d(-p.X, -p.Y),
             Point3d p => -p,
             Vector3d v => -v,
-            Colour c when c.WithSpace(Space.Linear) is var lin => Colour.FromRgbLinear(1 - lin[0], 1 - lin[1], 1 - lin[2], lin.Alpha),
+            Colour c when c.WithSpace(Space.RgbLinear) is var lin => Colour.FromRgbLinear(1 - lin[0], 1 - lin[1], 1 - lin[2], lin.Alpha),
             Function f => f switch
             {
                 SubtractionFunction { F: ConstantFunction { Constant: 0 }, G: var fz } => fz,

@@ -51,7 +51,7 @@ public sealed class RelativisticAddition : Component
     };
 
     // When creating a new input at the given index, generate the new NumberParameter object for said input:
-    public override void DoCreateParameter(Side side, int index, Undo.ActionList undo)
+    public override void DoCreateParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
     {
         // New value inputs are created with list access, while the initial ones use item access.
         // Process reads them with GetItem either way.

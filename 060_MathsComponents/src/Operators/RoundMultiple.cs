@@ -34,7 +34,7 @@ namespace MathsComponents.Operators
       access.GetItem(1, out object b);
       // As with decimal rounding, null means the type pair is unsupported and an exception object
       // means the operation failed.
-      object? r = Arithmetic.Apply(Arithmetic.Binary.RoundToMultiple, x, b);
+      object? r = Arithmetic.Apply(Arithmetic.Binary.Multiple, x, b);
       if (r == null)
       {
         string x_name = Naming.Format(x.GetType());

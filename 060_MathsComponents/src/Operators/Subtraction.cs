@@ -13,7 +13,7 @@ namespace MathsComponents.Operators
   {
     public Subtraction()
       : base(new Nomen("Subtraction", "Subtract one value from another.", "Maths",
-      "Operator", 1, Rank.Important + 3, "op0"))
+      "Operator", 1, Rank.Normal, "op0"))
     {
     }
 

@@ -68,7 +68,7 @@ public sealed class DirichletDistribution : Component
     _ = access.GetItem(2, out double alpha1);
     _ = access.GetItem(3, out double alpha2);
     _ = access.GetItem(4, out double alpha3);
-    _ = access.GetItem(5, out RandomEngine re);
+    _ = access.GetItem(5, out Grasshopper2.Types.Random.RandomEngine re);
 
     access.RectifyNonNegative(ref n, "n");
     // Each alpha is forced into the zero to one range before sampling.

@@ -55,7 +55,7 @@ namespace MathsComponents.Random
             access.GetItem(0, out int n);
             access.GetItem(1, out Interval randommum);
             access.GetTwig(2, out Twig<double> avoidance);
-            access.GetItem(3, out RandomEngine engine);
+            access.GetItem(3, out Grasshopper2.Types.Random.RandomEngine engine);
 
             // Negative counts are clamped to zero before the empty check.
             access.RectifyNonNegative(ref n, "n");

@@ -23,7 +23,7 @@ namespace MathsComponents.Random
     {
         public RandomCartesianPoints() : base(new Nomen("Random Cartesian Points",
                                                         "Generate a cloud of random points in three-dimensional Cartesian space.",
-                                                        "Maths", "Random", 2, rank: Rank.Normal + 11))
+                                                        "Maths", "Random", 2, rank: Rank.Normal))
         { }
 
         public RandomCartesianPoints(IReader reader) : base(reader)
@@ -54,7 +54,7 @@ namespace MathsComponents.Random
             access.GetItem(2, out ContinuousDistribution cu);
             access.GetItem(3, out ContinuousDistribution cv);
             access.GetItem(4, out ContinuousDistribution cw);
-            access.GetItem(5, out RandomEngine rand);
+            access.GetItem(5, out Grasshopper2.Types.Random.RandomEngine rand);
 
             access.RectifyNonNegative(ref n, "n");
 
@@ -75,9 +75,9 @@ namespace MathsComponents.Random
 
             // The X stream keeps the raw seed, so X coordinates match a single-stream run with the
             // same seed.
-            double[] u = cu.CreateSamplingConsistent(new RandomEngine(rand.Algorithm, su), n);
-            double[] v = cv.CreateSamplingConsistent(new RandomEngine(rand.Algorithm, sv), n);
-            double[] w = cw.CreateSamplingConsistent(new RandomEngine(rand.Algorithm, sw), n);
+            double[] u = cu.CreateSamplingConsistent(new Grasshopper2.Types.Random.RandomEngine(rand.Algorithm, su), n);
+            double[] v = cv.CreateSamplingConsistent(new Grasshopper2.Types.Random.RandomEngine(rand.Algorithm, sv), n);
+            double[] w = cw.CreateSamplingConsistent(new Grasshopper2.Types.Random.RandomEngine(rand.Algorithm, sw), n);
 
             Point3d[] pts = new Point3d[n];
             // Samples are plane coordinates, so X, Y and Z follow the plane's axes, with Z along

@@ -48,7 +48,7 @@ namespace MathsComponents.Random
         {
             access.GetItem(0, out int n);
             access.GetItem(1, out Circle circle);
-            access.GetItem(2, out RandomEngine random);
+            access.GetItem(2, out Grasshopper2.Types.Random.RandomEngine random);
 
             access.RectifyNonNegative(ref n, "n");
 

@@ -47,7 +47,7 @@ namespace MathsComponents.Random
         {
             access.GetItem(0, out int n);
             access.GetItem(1, out Rectangle3d rect);
-            access.GetItem(2, out RandomEngine random);
+            access.GetItem(2, out Grasshopper2.Types.Random.RandomEngine random);
 
             access.RectifyNonNegative(ref n, "n");
 

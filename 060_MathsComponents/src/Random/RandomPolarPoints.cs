@@ -62,7 +62,7 @@ public sealed class RandomPolarPoints : Component
     // The radial engine and the angle engine must not share a stream, so the angular one is seeded
     // with the bitwise complement of the user seed; changing this shifts every existing point
     // cloud.
-    _ = access.GetItem(3, out RandomEngine re);
+    _ = access.GetItem(3, out Grasshopper2.Types.Random.RandomEngine re);
 
     // Negative counts are clamped to zero and then yield an empty list instead of an error.
     access.RectifyNonNegative(ref n, "n");
@@ -72,7 +72,7 @@ public sealed class RandomPolarPoints : Component
       return;
     }
 
-    System.Random rnd = new RandomEngine(re.Algorithm, ~re.Seed).CreateInstance();
+    System.Random rnd = new Grasshopper2.Types.Random.RandomEngine(re.Algorithm, ~re.Seed).CreateInstance();
     // Radii come from the distribution sampled with the user engine, one per point, so rSamples
     // always holds exactly n values.
     double[] rSamples = rd.CreateSamplingConsistent(re, n);

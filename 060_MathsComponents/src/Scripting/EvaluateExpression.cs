@@ -77,7 +77,7 @@ public sealed class EvaluateExpression : Component
     else
       return true;
   }
-  public override void DoCreateParameter(Side side, int index, Undo.ActionList undo)
+  public override void DoCreateParameter(Side side, int index, Grasshopper2.Undo.ActionList undo)
   {
     // New arguments start with blank names and item access; maintenance names them afterwards.
     var p = new GenericParameter(string.Empty, string.Empty, string.Empty, Access.Item);

@@ -20,6 +20,7 @@ using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Canvas;
 using Grasshopper2.UI.Flex;
+using Grasshopper2.Undo;
 
 using GrasshopperIO;
 

@@ -63,7 +63,7 @@ namespace MathsComponents.Scripting
         // rather than per key.
         if (_undoArmed)
         {
-          Owner.AddUndoRecord(new VerbNoun("Edit", "Expression"), new PropertyAction(Owner, nameof(ExpressionComponent.Code), Effects.Solution, true));
+          Owner.AddUndoRecord(new VerbNoun("Edit", "Expression"), new PropertyAction(Owner, nameof(ExpressionComponent.Code), Effects.ExpireSolution, true));
           _undoArmed = false;
         }
 
@@ -146,7 +146,7 @@ namespace MathsComponents.Scripting
       var well = WellBox;
 
       context.Graphics.FillRectangle(shade.Apex.Lighten(0.25f), well);
-      context.Graphics.DrawInsideShadow(well, ShadowEdge.VerticalAndHorizontal, ShadowSize.Small);
+      context.Graphics.DrawInsideShadow(well, ShadowEdge.Interior, ShadowSize.Narrow);
       context.Graphics.DrawRectangle(shade.Edge, well);
 
       // The field is resynchronised with Code on every draw, so undo or file loads appear without
@@ -235,7 +235,7 @@ namespace MathsComponents.Scripting
 
     private Response BeginResize(ResponseMouseArgs e)
     {
-      if (!IsInsideResizeGrip(e.ContentLocation)) return Response.None;
+      if (!IsInsideResizeGrip(e.ContentLocation)) return Response.Ignored;
 
       _field.Defocus();
       _captured = false;
@@ -244,9 +244,9 @@ namespace MathsComponents.Scripting
       // measured from the press.
       _sizing = new SizingState(Owner.BoxWidth, e.ContentLocation.X, CentralBox.Left);
       // Width and pivot are captured together, since a resize moves both.
-      _sizingUndo = new ActionList(new PropertyAction(Owner, nameof(ExpressionComponent.BoxWidth), Effects.Visual, true),
+      _sizingUndo = new ActionList(new PropertyAction(Owner, nameof(ExpressionComponent.BoxWidth), Effects.ExpireLayout, true),
                                    new PivotAction(Owner));
-      return Response.Change;
+      return Response.Capture;
     }
 
     private Response ContinueResize(ResponseMouseArgs e)
@@ -262,7 +262,7 @@ namespace MathsComponents.Scripting
 
       InvalidateLayout();
       Owner.OnLayoutChanged();
-      return Response.Repaint;
+      return Response.Capture;
     }
 
     private Response CompleteResize()
@@ -276,17 +276,17 @@ namespace MathsComponents.Scripting
       if (done is not null && before != Owner.BoxWidth)
         Owner.Document?.Undo.Do(new VerbNoun("Resize", "Expression"), done);
 
-      return Response.Ok;
+      return Response.Release;
     }
 
     private Response OnMouseDown(ResponseMouseArgs e)
     {
       // Other buttons are left to the default component handling.
-      if (e.Buttons != MouseButtons.Primary) return Response.None;
+      if (e.Buttons != MouseButtons.Primary) return Response.Ignored;
 
       var resize = BeginResize(e);
       // The grip is tested before the field because it lies partly over the field.
-      if (resize != Response.None) return resize;
+      if (resize != Response.Ignored) return resize;
 
       if (FieldBox.Contains(e.ContentLocation))
       {
@@ -294,7 +294,7 @@ namespace MathsComponents.Scripting
         _undoArmed = true;
 
         var response = _field.MouseDown(e);
-        _captured = response == Response.Change;
+        _captured = response == Response.Capture;
         InvalidateDisplay();
         return response;
       }
@@ -305,19 +305,19 @@ namespace MathsComponents.Scripting
         _field.Defocus();
         _captured = false;
         InvalidateDisplay();
-        return Response.Ok;
+        return Response.Release;
       }
 
-      return Response.None;
+      return Response.Ignored;
     }
 
     private Response OnMouseDoubleClick(ResponseMouseArgs e)
     {
-      if (e.Buttons != MouseButtons.Primary) return Response.None;
-      if (!FieldBox.Contains(e.ContentLocation)) return Response.None;
+      if (e.Buttons != MouseButtons.Primary) return Response.Ignored;
+      if (!FieldBox.Contains(e.ContentLocation)) return Response.Ignored;
 
       var response = _field.MouseDoubleClick(e);
-      _captured = response == Response.Change;
+      _captured = response == Response.Capture;
       InvalidateDisplay();
       return response;
     }
@@ -325,7 +325,7 @@ namespace MathsComponents.Scripting
     private Response OnMouseDrag(ResponseMouseArgs e)
     {
       if (_sizing is not null) return ContinueResize(e);
-      if (!_captured) return Response.None;
+      if (!_captured) return Response.Ignored;
 
       var response = _field.MouseDrag(e);
       InvalidateDisplay();
@@ -335,7 +335,7 @@ namespace MathsComponents.Scripting
     private Response OnMouseUp(ResponseMouseArgs e)
     {
       if (_sizing is not null) return CompleteResize();
-      if (!_captured) return Response.None;
+      if (!_captured) return Response.Ignored;
 
       _captured = false;
 
@@ -346,18 +346,18 @@ namespace MathsComponents.Scripting
 
     private Response OnKeyDown(KeyEventArgs e)
     {
-      if (!_field.HasFocus) return Response.None;
+      if (!_field.HasFocus) return Response.Ignored;
 
       var response = _field.KeyDown(e);
       InvalidateDisplay();
       // Keys that end editing, such as Enter or Escape, are reported as handled so they are not
       // passed on.
-      return _field.HasFocus ? response : Response.Ok;
+      return _field.HasFocus ? response : Response.Release;
     }
 
     private Response OnTextInput(TextInputEventArgs e)
     {
-      if (!_field.HasFocus) return Response.None;
+      if (!_field.HasFocus) return Response.Ignored;
 
       var response = _field.TextInput(e);
       InvalidateDisplay();

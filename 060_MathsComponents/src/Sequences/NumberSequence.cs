@@ -33,7 +33,7 @@ public sealed class NumberSequence : Component {
 
         // Initial values may be big integers, so sequences such as factorials can start from exact
         // values.
-        inputs.AddNumeric("Initial", "In", "Initial sequence setup.", Access.List, Requirement.Optional).ExoticFilter = NumericFilter.BigInteger;
+        inputs.AddNumeric("Initial", "In", "Initial sequence setup.", Access.Twig, Requirement.MayBeMissing).ExoticFilter = NumericFilter.BigInteger;
         // The count is limited to between 1 and 1000 terms in the interface.
         inputs.AddInteger("Count", "N", "Length of final sequence.", new UiInteger(10, 1, 1000), Access.Item);
 
@@ -89,7 +89,7 @@ public sealed class NumberSequence : Component {
         }
 
         // Parse formula
-        var seq = Expressions.Sequence.TryCreate(formula, out string error);
+        var seq = Grasshopper2.Expressions.Sequence.TryCreate(formula, out string error);
         // A formula that fails to parse stops processing and reports the parser's message.
         if (seq is null)
         {

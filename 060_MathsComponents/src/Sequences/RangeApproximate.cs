@@ -65,7 +65,7 @@ namespace MathsComponents.Sequences
                     // Arbitrary-size integers are computed as doubles here, so very large values
                     // lose precision in the range. The notation string still shows the exact
                     // integers.
-                    case NumberLikeType.Integer:
+                    case NumberLikeType.IntegerX:
                         numbers = RangeNotation.CreateRangeWithApproximateStepSize((double)(System.Numerics.BigInteger)start, (double)(System.Numerics.BigInteger)end, (double)(System.Numerics.BigInteger)stepSize).Array;
                         notation = $"{(System.Numerics.BigInteger)start}..{(System.Numerics.BigInteger)end}..~{(System.Numerics.BigInteger)stepSize}";
                         break;
@@ -80,11 +80,9 @@ namespace MathsComponents.Sequences
                         switch (Types.Numeric.Angle.MostCommonKind((Types.Numeric.Angle)start, (Types.Numeric.Angle)end))
                         {
                             case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.Degree:
+                            case Types.Numeric.AngleKind.Seximal:
                                 numbers = RangeFromLimits.AnglesFromDegrees(RangeNotation.CreateRangeWithApproximateStepSize(((Types.Numeric.Angle)start).Degrees, ((Types.Numeric.Angle)end).Degrees, ((Types.Numeric.Angle)stepSize).Degrees));
                                 break;
-                            case Types.Numeric.AngleKind.Radian:
                             case Types.Numeric.AngleKind.Radian:
                                 numbers = RangeFromLimits.AnglesFromRadians(RangeNotation.CreateRangeWithApproximateStepSize(((Types.Numeric.Angle)start).Radians, ((Types.Numeric.Angle)end).Radians, ((Types.Numeric.Angle)stepSize).Radians));
                                 break;

@@ -60,7 +60,7 @@ namespace MathsComponents.Sequences
                         numbers = RangeNotation.CreateRangeWithStepCount((int)start, (int)end, stepCount).Array;
                         notation = $"{(int)start}..{(int)end}..#{stepCount}";
                         break;
-                    case NumberLikeType.Integer:
+                    case NumberLikeType.IntegerX:
                         numbers = RangeNotation.CreateRangeWithStepCount((System.Numerics.BigInteger)start, (System.Numerics.BigInteger)end, stepCount).Array;
                         notation = $"{(System.Numerics.BigInteger)start}..{(System.Numerics.BigInteger)end}..#{stepCount}";
                         break;
@@ -74,11 +74,9 @@ namespace MathsComponents.Sequences
                         switch (Types.Numeric.Angle.MostCommonKind((Types.Numeric.Angle)start, (Types.Numeric.Angle)end))
                         {
                             case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.Degree:
+                            case Types.Numeric.AngleKind.Seximal:
                                 numbers = AnglesFromDegrees(RangeNotation.CreateRangeWithStepCount(((Types.Numeric.Angle)start).Degrees, ((Types.Numeric.Angle)end).Degrees, stepCount));
                                 break;
-                            case Types.Numeric.AngleKind.Radian:
                             case Types.Numeric.AngleKind.Radian:
                                 numbers = AnglesFromRadians(RangeNotation.CreateRangeWithStepCount(((Types.Numeric.Angle)start).Radians, ((Types.Numeric.Angle)end).Radians, stepCount));
                                 break;

@@ -55,12 +55,10 @@ namespace MathsComponents.Sequences
                         switch (Types.Numeric.Angle.MostCommonKind((Types.Numeric.Angle)start, (Types.Numeric.Angle)stepSize))
                         {
                             case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.Degree:
-                            case Types.Numeric.AngleKind.Degree:
+                            case Types.Numeric.AngleKind.Seximal:
                                 wrapped = Types.Numeric.Angle.FromDegrees(((Types.Numeric.Angle)start).Degrees);
                                 skipped = Types.Numeric.Angle.FromDegrees(((Types.Numeric.Angle)stepSize).Degrees);
                                 break;
-                            case Types.Numeric.AngleKind.Radian:
                             case Types.Numeric.AngleKind.Radian:
                                 wrapped = Types.Numeric.Angle.FromRadians(((Types.Numeric.Angle)start).Radians);
                                 skipped = Types.Numeric.Angle.FromRadians(((Types.Numeric.Angle)stepSize).Radians);
@@ -73,7 +71,7 @@ namespace MathsComponents.Sequences
                         }
                         break;
                     case NumberLikeType.Integer:
-                    case NumberLikeType.Integer:
+                    case NumberLikeType.IntegerX:
                     case NumberLikeType.Decimal:
                     case NumberLikeType.Complex:
                         wrapped = start;

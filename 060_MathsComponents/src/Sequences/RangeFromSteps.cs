@@ -61,8 +61,7 @@ namespace MathsComponents.Sequences {
             break;
           case NumberLikeType.Angle:
             // Angles are stepped in the unit most common among the inputs, so a degree start with
-            // a degree step stays in whole degrees. Grads and arc minutes go through degrees, and
-            // arc seconds go through radians.
+            // a degree step stays in whole degrees. Grads and seximal angles go through degrees.
             switch (Angle.MostCommonKind(new Angle[] { (Angle)a, (Angle)b })) {
               case AngleKind.Degree:
               case AngleKind.Grade:
@@ -70,7 +69,6 @@ namespace MathsComponents.Sequences {
                 result = RangeFromLimits.AnglesFromDegrees(RangeNotation.CreateRangeWithStepCountAndStepSize(((Angle)a).Degrees, c, ((Angle)b).Degrees));
                 break;
               case AngleKind.Radian:
-              case AngleKind.Seximal:
                 result = RangeFromLimits.AnglesFromRadians(RangeNotation.CreateRangeWithStepCountAndStepSize(((Angle)a).Radians, c, ((Angle)b).Radians));
                 break;
               case AngleKind.Turn:

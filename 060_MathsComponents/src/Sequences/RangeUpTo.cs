@@ -67,7 +67,6 @@ namespace MathsComponents.Sequences {
                 result = RangeFromLimits.AnglesFromDegrees(RangeNotation.CreateRangeWithStepSize(((Angle)a).Degrees, ((Angle)b).Degrees, ((Angle)c).Degrees));
                 break;
               case AngleKind.Radian:
-              case AngleKind.Seximal:
                 result = RangeFromLimits.AnglesFromRadians(RangeNotation.CreateRangeWithStepSize(((Angle)a).Radians, ((Angle)b).Radians, ((Angle)c).Radians));
                 break;
               case AngleKind.Turn:

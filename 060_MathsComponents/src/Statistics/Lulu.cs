@@ -86,7 +86,7 @@ namespace MathsComponents.Statistics {
       }
 
       // The original metadata and null flags are reattached to the filtered values.
-      access.SetTwig(0, array, twig.ToMetaArray(), twig.ToNullArray());
+      access.SetTwig(0, array, twig.ToMetaArray(ToArrayMethod.Always), twig.ToNullArray(ToArrayMethod.Always));
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 namespace MathsComponents.Statistics;
 
-using System.Numerics;
+using BigInteger = System.Numerics.BigInteger;
+using Complex = System.Numerics.Complex;
+using Grasshopper2.Types;
 using static Grasshopper2.Maths;
 using Sampling = Grasshopper2.Maths.Sampling;
 
@@ -29,7 +31,7 @@ public sealed class Mean : Component
         inputs.AddGeneric("Values", "Vl", "Collection of values.", Access.Twig);
         inputs.AddInteger("Algorithm", "Al", "Mean algorithm.").SetEnum(default(MeanKind));
         inputs.AddNumber("Confidence level", "Cl", "The confidence level, or desired likelihood of the confidence " +
-            "region containing the true mean.", new UiNumber(digits: 3, start: 95 / 100M, min: 0, max: 1));
+            "region containing the true mean.", new UiNumber(3, 95 / 100M, lower: 0, upper: 1));
     }
     /// <inheritdoc/>
     protected override void AddOutputs(OutputAdder outputs)
@@ -69,7 +71,7 @@ public sealed class Mean : Component
         }
         if(unifier.UnitType == typeof(int))
         {
-            var values = unifier.ToArray<int>();
+            var values = unifier.ToArray<int>(true);
             access.SetItem(0, Maths.Mean(kind, values));
             // Integers go to doubles for the interval, so the mean keeps its integer-type overload
             // but the region is always a real interval.
@@ -77,19 +79,19 @@ public sealed class Mean : Component
         }
         else if(unifier.UnitType == typeof(BigInteger))
         {
-            var values = unifier.ToArray<BigInteger>();
+            var values = unifier.ToArray<BigInteger>(true);
             access.SetItem(0, Maths.Mean(kind, values));
             SetInterval(access, kind, confidence, values.Select(value => (double)value));
         }
         else if(unifier.UnitType == typeof(double))
         {
-            var values = unifier.ToArray<double>();
+            var values = unifier.ToArray<double>(true);
             access.SetItem(0, Maths.Mean(kind, values));
             SetInterval(access, kind, confidence, values);
         }
         else if(unifier.UnitType == typeof(Complex))
         {
-            var values = unifier.ToArray<Complex>();
+            var values = unifier.ToArray<Complex>(true);
             access.SetItem(0, Maths.Mean(kind, values));
             // The rectangle is built from independent intervals on the real and imaginary parts,
             // not from a joint two-dimensional region.
@@ -97,7 +99,7 @@ public sealed class Mean : Component
         }
         else if(unifier.UnitType == typeof(Point3d))
         {
-            var values = unifier.ToArray<Point3d>();
+            var values = unifier.ToArray<Point3d>(true);
             access.SetItem(0, Maths.Mean(kind, values));
             // Each coordinate gets its own interval, so the box is the product of three
             // one-dimensional regions.
@@ -105,7 +107,7 @@ public sealed class Mean : Component
         }
         else if(unifier.UnitType == typeof(Vector3d))
         {
-            var values = unifier.ToArray<Vector3d>();
+            var values = unifier.ToArray<Vector3d>(true);
             access.SetItem(0, Maths.Mean(kind, values));
             SetBox(access, kind, confidence, values.Select(value => value.X), values.Select(value => value.Y), values.Select(value => value.Z));
         }

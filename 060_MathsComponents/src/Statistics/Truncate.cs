@@ -31,14 +31,14 @@ public sealed class Truncate : Component
     // always produce a few extreme values to remove. The sample changes every time a new component
     // is created.
     ContinuousDistribution distribution = ContinuousDistribution.CreateCauchy(20, 5);
-    double[] cauchy = distribution.CreateSampling(new Random(), 50);
+    double[] cauchy = distribution.CreateSampling(new System.Random(), 50);
     cauchy = cauchy.Convert(x => Math.Round(x, 1));
     Array.Sort(cauchy);
 
     // 0
     inputs.AddGeneric("Values", "Vl", "Collection of values to truncate", Access.Twig);
 
-    inputs[0].PersistentDataWeak = Garden.TreeFromArrays(cauchy);
+    inputs[0].PersistentDataWeak = Garden.TreeFromList(cauchy);
 
     // 1
     inputs.AddEnum("Method", "Mt", "Outlier detection method.", TruncationMethod.Tukey);
@@ -114,7 +114,7 @@ public sealed class Truncate : Component
       for (int i = 0; i < valuesTwig.LeafCount; i++)
       {
         if (valuesTwig.NullAt(i)) continue;
-        if (!valuesTwig.ItemAt(i).Convert(out double dbl))
+        if (!ConversionServer.Convert(valuesTwig.ItemAt(i), out double dbl))
         {
           access.AddWarning("Invalid Value", "Only values which can be converted to numbers can be used in outlier detection.");
           bad[i] = true;
@@ -165,7 +165,7 @@ public sealed class Truncate : Component
       bad[removal[i]] = true;
     }
 
-    valuesTwig = valuesTwig.RemovePattern(bad, RemovalMethod.IfTrue);
+    valuesTwig = valuesTwig.RemovePattern(bad, RemovalMethod.RemoveWhenTrue);
     access.SetTwig(0, valuesTwig);
     access.SetTwig(1, removal);
   }

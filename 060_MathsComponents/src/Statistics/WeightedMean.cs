@@ -1,4 +1,5 @@
 using System.Numerics;
+using Grasshopper2.Types;
 namespace MathsComponents.Statistics;
 
 /// <summary>
@@ -43,7 +44,7 @@ public sealed class WeightedMean : Component
         if(weights is null || weights.LeafCount == 0)
         {
             weights = Garden.TwigFromOneValue(1.0);
-            weights = weights.Expand(values.LeafCount, ExpandMethod.Times);
+            weights = weights.Expand(values.LeafCount, ExpandMethod.Wrap);
         }
         else if(weights.LeafCount != values.LeafCount)
         {

@@ -52,8 +52,8 @@ public sealed class AngleInDegrees : Component
     _ = access.GetItem(0, out Angle angle);
     // Angles already in degrees are passed through, so only other kinds are rebuilt from their
     // degree value.
-    angle.Kind == AngleKind.Degree
-      ? access.SetItem(0, angle)
-      : access.SetItem(0, Angle.FromDegrees(angle.Degrees));
+    access.SetItem(0, angle.Kind == AngleKind.Degree
+      ? angle
+      : Angle.FromDegrees(angle.Degrees));
   }
 }

@@ -34,7 +34,7 @@ namespace MathsComponents.Trigonometry
     /// </summary>
     protected override void AddInputs(InputAdder inputs)
       => inputs.AddNumeric("Angle", "φ", "Angle argument for the " + FunctionName + " function.", Access.Item, Requirement.MustExist).
-      ExoticFilter = NumericFilter.None;
+      ExoticFilter = NumericFilter.Angle | NumericFilter.Complex;
 
     protected override void AddOutputs(OutputAdder outputs)
       => outputs.AddNumeric("Ratio", "r", "Result of " + FunctionName + "(x).", Access.Item).ExoticFilter = NumericFilter.None;

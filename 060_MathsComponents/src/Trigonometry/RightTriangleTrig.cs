@@ -18,7 +18,7 @@ namespace MathsComponents.Trigonometry
   public sealed class RightTriangleTrig : Component
   {
     public RightTriangleTrig() : base(new Nomen("Right Triangle Trig", "Solve the missing properties of a right triangle, based on the known properties.",
-        "Maths", "Trig", 30, ComponentRanks.ADVANCED)) { }
+        "Maths", "Trig", 30, Rank.Obscure)) { }
     public RightTriangleTrig(IReader reader) : base(reader) { }
     protected override IAttributes CreateAttributes() => new  RightTriangleTrigAttributes(this);
 
@@ -52,7 +52,7 @@ namespace MathsComponents.Trigonometry
       // inputs.
       FlatTriangleTrigonometry tt = new FlatTriangleTrigonometry()
       {
-        A = Grasshopper2.Maths.PiOver2,
+        A = Grasshopper2.Maths.HalfPi,
         B = hB ? b.Radians : double.NaN,
         C = hC ? c.Radians : double.NaN,
         AB = hAB ? ab : double.NaN,

@@ -22,7 +22,7 @@ namespace MathsComponents.Trigonometry
   [IoId("00000000-9D46-45AB-ADD4-FE0CE2CDA367"), Author("ObleDor")]
   public sealed class Sinc : Component, ICustomTooltipPainter
   {
-    public Sinc() : base(new Nomen("Sinc", "Compute the sinus-cardinalis of an angle.", "Maths", "Trig", 20, ComponentRanks.ADVANCED)) { }
+    public Sinc() : base(new Nomen("Sinc", "Compute the sinus-cardinalis of an angle.", "Maths", "Trig", 20, Rank.Obscure)) { }
     public Sinc(IReader reader) : base(reader) { }
 
     /// <summary>
@@ -31,7 +31,7 @@ namespace MathsComponents.Trigonometry
     /// </summary>
     protected override void AddInputs(InputAdder inputs)
     => inputs.AddNumeric("Argument", "x", "Angle argument for the sinc function.", Access.Item, Requirement.MustExist).
-      ExoticFilter = NumericFilter.None;
+      ExoticFilter = NumericFilter.Angle | NumericFilter.Complex;
 
     protected override void AddOutputs(OutputAdder outputs)
     {
@@ -73,11 +73,10 @@ namespace MathsComponents.Trigonometry
     }
 
     /// <summary>
-    /// The null-conditional means no tooltip painter is supplied if no standard function is created
-    /// for this name.
+    /// The tooltip draws the standard sinc function.
     /// </summary>
     Action<Context, Rectangle> ICustomTooltipPainter.TooltipPainter
-      => FxBundle.CreateStandardFunction(Grasshopper2.Maths.Sinc.Nomen)?.Draw;
+      => FxBundle.CreateStandardFunction(Nomen.Name).Draw;
 
   }
 

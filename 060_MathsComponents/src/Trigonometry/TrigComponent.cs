@@ -349,7 +349,7 @@ namespace MathsComponents.Trigonometry
                 // Any kind without a case above lands here and reports an error, leaving the
                 // output empty.
                 default: // Invalid data
-                    access.AddError("Invalid data", $"The {FunctionFullName.ToLowerInvariant()} function doesn't handle data of type '{G2::Types.Naming.Format(input.GetType())}'.");
+                    access.AddError("Invalid data", $"The {FunctionFullName.ToLowerInvariant()} function doesn't handle data of type '{G2.Types.Naming.Format(input.GetType())}'.");
                     break;
             }
         }

@@ -1,5 +1,15 @@
 using System.Numerics;
+using Grasshopper2.Types;
+using Eto.Drawing;
+using Grasshopper2.Doc.Attributes;
 using Grasshopper2.Eto.Drawing;
+using Grasshopper2.UI.Canvas;
+using Grasshopper2.UI.Graphing;
+using Grasshopper2.UI.Icon;
+using Grasshopper2.UI.InputPanel;
+using Grasshopper2.UI.Primitives;
+using Grasshopper2.UI.Skinning;
+using Grasshopper2.UI.Toolbar;
 namespace MathsComponents.Trigonometry;
 
 /// <summary>
@@ -108,7 +118,7 @@ public sealed class TrigInverseComponent : Component, ICustomTooltipPainter {
     public override void AppendToInputPanel(InputPanel panel)
     {
         AppendUserNameInput(panel);
-        AppendStateInput(panel, allowGraphChanges: true, allowStarts: false);
+        AppendStateInput(panel, enabledState: true, displayState: false);
         AppendFunctionInput(panel);
         AppendMetaMixingInput(panel);
     }
@@ -377,7 +387,7 @@ public sealed class TrigHint : Hint<TrigComponent> {
     /// defining a lightweight hint message for common trigonometric functions.
     /// </summary>
     public TrigHint()
-      : base("All common trig functions¶are available from¶the component pop up.", Kind.Light)
+      : base("All common trig functions¶are available from¶the component pop up.", Kind.Floating)
     { }
 }
 
@@ -392,6 +402,6 @@ public sealed class TrigInverseHint : Hint<TrigInverseComponent>
     /// </summary>
     public TrigInverseHint()
       : base("All common inverse trig¶functions are available¶from the component pop up.",
-             Kind.Light)
+             Kind.Floating)
     { }
 }

@@ -5,6 +5,7 @@ using Grasshopper2.Components;
 using Grasshopper2.Doc.Attributes;
 using static Grasshopper2.Maths;
 using Grasshopper2.Parameters.Standard;
+using Grasshopper2.Types;
 using Grasshopper2.Types.Numeric;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Graphing;
@@ -97,7 +98,7 @@ namespace MathsComponents.TrigonometryHyperbolic
                 // BigInteger and any other kind land here, so very large integers are reported as
                 // errors rather than evaluated.
                 default:
-                    access.AddError("Invalid data", $"The {FunctionName} function doesn't handle data of type {o.GetType().Format(GrammarNumber.Singular, GrammarArticle.None, GrammarCasing.Lower)}.");
+                    access.AddError("Invalid data", $"The {FunctionName} function doesn't handle data of type {o.GetType().Format(Prose.GrammarNumber.Singular, Prose.GrammarArticle.None, Prose.GrammarCasing.Lower)}.");
                     break;
             }
         }

@@ -17,12 +17,12 @@ namespace Rhino
 
     public PersistentSettings() { }
 
-    public static PersistentSettings RhinoAppSettings => g_app_settings ?? (g_app_settings = new PersistentSettings());
+    public static PersistentSettings RhinoAppSettings => g_app_settings ?? (g_app_settings = new PersistentSettings { Parent = new PlugInSettings(RhinoApp.CurrentRhinoId) });
 
     public static PersistentSettings FromPlugInId(Guid pluginId)
     {
       if (!g_plugin_settings.TryGetValue(pluginId, out var settings))
-        g_plugin_settings[pluginId] = settings = new PersistentSettings();
+        g_plugin_settings[pluginId] = settings = new PersistentSettings { Parent = new PlugInSettings(pluginId) };
       return settings;
     }
 
@@ -30,10 +30,23 @@ namespace Rhino
 
     public ICollection<string> ChildKeys => m_children.Keys;
 
+    /// <summary>The settings this one is a child of (null at the top) and its key there.</summary>
+    public PersistentSettings Owner { get; private set; }
+    public string Key { get; private set; }
+    /// <summary>The settings of the plug-in (or of the application) this tree belongs to.</summary>
+    public PlugInSettings Parent { get; private set; }
+    /// <summary>Whether these are a command's defaults; the stand-in keeps none.</summary>
+    public bool IsCommandsSettings { get; }
+    /// <summary>Whether a settings store should read this tree's child keys again.</summary>
+    public bool SyncChildKeys { get; set; }
+    public Dictionary<string, PersistentSettings> Children => m_children;
+    /// <summary>The values, each as a setting value (a copy, with its text form).</summary>
+    public Dictionary<string, SettingValue> Settings => m_values.ToDictionary(kv => kv.Key, kv => new SettingValue(this, kv.Key, kv.Value), StringComparer.OrdinalIgnoreCase);
+
     public PersistentSettings AddChild(string key)
     {
       if (!m_children.TryGetValue(key, out var child))
-        m_children[key] = child = new PersistentSettings();
+        m_children[key] = child = new PersistentSettings { Owner = this, Key = key, Parent = Parent };
       return child;
     }
 

@@ -164,6 +164,17 @@ public sealed class ModularInputAdder
     return parameter;
   }
 
+  /// <summary>
+  /// AddHiddenEnum without an initial value: the input offers the members of T and holds no data.
+  /// </summary>
+  public IntegerParameter AddHiddenEnum<T>(string name, string code, string info, string category, global::Eto.Drawing.Color colour, Access access = Access.Item, Requirement requirement = Requirement.MustExist) where T : Enum
+  {
+    IntegerParameter parameter = RegularAdder.AddInteger(name, code, info, access, requirement);
+    parameter.Presets.AddEnum<T>();
+    AssignModularity(parameter, true, category, colour);
+    return parameter;
+  }
+
   public PathParameter AddPath(string name, string code, string info, string category, global::Eto.Drawing.Color colour, Access access = Access.Item, Requirement requirement = Requirement.MustExist)
   {
     PathParameter parameter = RegularAdder.AddPath(name, code, info, access, requirement);

@@ -23,6 +23,7 @@ namespace Rhino.Runtime
     public void Set(string name, IEnumerable<Guid> values) => m_values[name] = values.ToArray();
     public void Set(string name, IEnumerable<uint> values) => m_values[name] = values.ToArray();
     public void Set(string name, IEnumerable<Point3d> values) => m_values[name] = values.ToArray();
+    public void SetWindowHandle(string name, IntPtr value) => m_values[name] = value;
 
     bool TryGet<T>(string name, out T value)
     {

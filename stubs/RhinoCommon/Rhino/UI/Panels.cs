@@ -11,6 +11,9 @@ namespace Rhino.UI
 {
   public static class Panels
   {
+    /// <summary>The Eto style name of controls shown in panels.</summary>
+    public const string EtoPanelStyleName = "rhino-panel-style";
+
     public enum FloatPanelMode
     {
       Show = 1

@@ -33,6 +33,11 @@ namespace Grasshopper2.Parameters.Special
       Create("Tab", "A single tab character.", "Textual", "Characters", "⇥", "\t"),
       Create("New Line", "A single line feed character.", "Textual", "Characters", "↵", "\n"),
       Create("Null", "No value at all.", "Textual", "Data", "∅", null),
+      // Sample words; the data components' default values carry their info as comments.
+      Create("Apricot", "Small orange stone fruit of the plum family.", "Textual", "Fruit", "A", "Apricot"),
+      Create("Banana", "Long curved fruit with a soft yellow peel.", "Textual", "Fruit", "B", "Banana"),
+      Create("Kumquat", "Small citrus native to South-East Asia.", "Textual", "Fruit", "K", "Kumquat"),
+      Create("Lemon", "Sour yellow citrus fruit.", "Textual", "Fruit", "L", "Lemon"),
     ];
 
     private static Constant Create(string name, string info, string chapter, string section, string symbol, object value)

@@ -284,9 +284,10 @@ namespace Grasshopper2.Types.Colour
       y = r * 0.2126f + g * 0.7152f + b * 0.0722f;
       z = r * 0.0193f + g * 0.1192f + b * 0.9505f;
 
-      x *= XLimit;
+      // The matrix already maps white onto the D65 white with Y = 1, so all three scale by 100.
+      x *= YLimit;
       y *= YLimit;
-      z *= ZLimit;
+      z *= YLimit;
     }
     /// <summary>
     /// Convert from RGB standard to CIE XYZ.
@@ -298,20 +299,19 @@ namespace Grasshopper2.Types.Colour
       y = r * 0.2126 + g * 0.7152 + b * 0.0722;
       z = r * 0.0193 + g * 0.1192 + b * 0.9505;
 
-      // These are the D65 white values stored as float and widened to double. This keeps the
-      // double path scaled the same as the float path.
-      x *= 95.0469970703125;
+      // The matrix already maps white onto the D65 white with Y = 1, so all three scale by 100.
+      x *= 100;
       y *= 100;
-      z *= 108.88300323486328;
+      z *= 100;
     }
     /// <summary>
     /// Convert from CIE XYZ to RGB.
     /// </summary>
     public static void Xyz_Rgb(float x, float y, float z, out float r, out float g, out float b)
     {
-      x /= XLimit; //    X from 0 to  95.047
+      x /= YLimit; //    X from 0 to  95.047
       y /= YLimit; //    Y from 0 to 100.000
-      z /= ZLimit; //    Z from 0 to 108.883
+      z /= YLimit; //    Z from 0 to 108.883
 
       r = x * 3.2404542f + y * -1.5371385f + z * -0.4985314f;
       g = x * -0.9692660f + y * 1.8760108f + z * 0.0415560f;
@@ -324,9 +324,9 @@ namespace Grasshopper2.Types.Colour
     public static void Xyz_Rgb(double x, double y, double z, out double r, out double g, out double b)
     {
       // Must divide by the same values Rgb_Xyz multiplied by, or round trips drift.
-      x /= 95.0469970703125;  //    X from 0 to  95.047
+      x /= 100;  //    X from 0 to  95.047
       y /= 100;  //    Y from 0 to 100.000
-      z /= 108.88300323486328;//    Z from 0 to 108.883
+      z /= 100;  //    Z from 0 to 108.883
 
       // Linear RGB is clipped to 0..1 before gamma, so XYZ outside the sRGB gamut is pulled to the
       // nearest edge per channel.

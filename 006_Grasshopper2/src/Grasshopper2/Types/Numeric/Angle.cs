@@ -10,7 +10,7 @@ namespace Grasshopper2.Types.Numeric;
 /// through radians. Seximal angles hold their value in degrees.
 /// </summary>
 [IoId("00000000-8a41-4b2f-9c6d-1e5b7f3a0d29")]
-public readonly struct Angle : IStorable, IEquatable<Angle>, IComparable<Angle>
+public readonly partial struct Angle : IStorable, IEquatable<Angle>, IComparable<Angle>
 {
   public Angle(double value, AngleKind kind)
   {

@@ -37,7 +37,7 @@ public sealed class BoxOffset : Component
 	protected override void Process(IDataAccess access)
 	{
 		access.GetItem<Box>(0, out var box);
-		access.GetTwig<BoxOffsetFace>(1, out var faces);
+		access.GetTwig<int>(1, out var faces);
 		if (!access.GetItem<double>(2, out var size))
 		{
 			// NaN marks a missing size, and Offset then reuses the box length along the chosen
@@ -56,7 +56,7 @@ public sealed class BoxOffset : Component
 			}
 			// The box is overwritten each pass, so every face offsets the previous result, not the
 			// input box. For faces Z1, Z1 on Z 0..1 this gives Z 1..2, then 2..3.
-			box = Offset(box, faces.ItemAt(i), size);
+			box = Offset(box, (BoxOffsetFace)faces.ItemAt(i), size);
 			pears[i] = Garden.Pear(box, null);
 		}
 		access.SetTwig(0, Garden.TwigFromPears(pears));

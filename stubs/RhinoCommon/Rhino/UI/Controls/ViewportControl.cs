@@ -9,5 +9,11 @@ namespace Rhino.UI.Controls
 
     /// <summary>Redraws the viewport.</summary>
     public void Refresh() => Invalidate();
+
+    /// <summary>The platform handler that embeds a native view (registered by a platform; the stand-in's
+    /// control is drawn by no handler of its own).</summary>
+    public interface IViewportControlHandler : Eto.Forms.Control.IHandler
+    {
+    }
   }
 }

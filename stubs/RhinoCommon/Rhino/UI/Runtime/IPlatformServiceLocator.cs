@@ -1,5 +1,5 @@
-// Stand-in for the host SDK: Rhino.UI.Runtime.IPlatformServiceLocator, where the host asks a platform layer for its services.
-namespace Rhino.UI.Runtime
+// Stand-in for the host SDK: Rhino.Runtime.IPlatformServiceLocator, where the host asks a platform layer for its services.
+namespace Rhino.Runtime
 {
   public interface IPlatformServiceLocator
   {
