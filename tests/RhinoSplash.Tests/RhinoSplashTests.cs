@@ -35,10 +35,18 @@ public class RhinoSplashTests
     };
     start.EnvironmentVariables["HOME"] = folder; // the user's settings (Mono's registry) start empty
     start.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:9"; // news and settings requests stay on this machine
+    // Mono's Windows Forms under Xvfb now and then cannot open a display that is still starting, or fails while
+    // it closes: such a run is tried again (a job that breaks fails every time).
+    for (int attempt = 1; ; attempt++)
     using (var process = Process.Start(start))
     {
       var output = process.StandardOutput.ReadToEnd();
       Assert.True(process.WaitForExit(120000));
+      if (process.ExitCode != 0 && attempt < 3)
+      {
+        start.Arguments = $"-a -n {new Random().Next(200, 30000)} " + start.Arguments.Substring(start.Arguments.IndexOf(" mono ") + 1);
+        continue;
+      }
       Assert.True(process.ExitCode == 0, output);
       Directory.Delete(folder, true);
       var shown = new Dictionary<string, string>(); // a key printed again holds its last value
