@@ -170,7 +170,7 @@ namespace RhinoMac
                     // Docked bars are created on the native side through a named callback; success
                     // is read back from the same argument set and stays false if it was not set.
                     var content = optionsObj.Content;
-                    var pageHandle = StackedDialogPage.Service.GetNativePageWindow(content, false, false, out _);
+                    var pageHandle = Runtime.StackedDialogPageService.Service.GetNativePageWindow(content, false, false, out _);
                     var args = new Rhino.Runtime.NamedParametersEventArgs();
                     args.Set("dockBarId", id);
                     args.Set("runtimeSerialNumber", optionsObj.RuntimeSerialNumber);

@@ -79,7 +79,7 @@ namespace RhinoMac.Controls
             Deactivate();
         }
 
-        public override DialogResult ShowDialog(Window parent)
+        public override DialogResult ShowDialog(Eto.Forms.Window parent)
         {
             DetatchList();
 

@@ -31,7 +31,7 @@ namespace RhinoMac.Controls
 			return result;
 		}
 
-		public override DialogResult ShowDialog(Window parent)
+		public override DialogResult ShowDialog(Eto.Forms.Window parent)
 		{
 			var success = false;
 			var assembly = GetType().Assembly;

@@ -43,7 +43,7 @@ namespace RhinoMac.Runtime
       container.Styles.Add<StepperHandler>(null, h=> ApplySmallControlSize(h.Control));
       container.Styles.Add<NumericStepperHandler>(null, h=> ApplySmallControlSize(h.Stepper));
       container.Styles.Add<ThemedTextStepperHandler>(null, h => ApplySmallControlSize(h.Stepper.ControlObject));
-      if (EtoStyles.Features.HasFlag(EtoStyles.EtoStyleFeatures.RhinoPanels))
+      if (Rhino.UI.Runtime.EtoStyles.Features.HasFlag(Rhino.UI.Runtime.EtoStyles.EtoStyleFeatures.RhinoPanels))
       {
         if (RhinoLayout.TryGetDisablePanelColorStyling(container, out var disableColorStyling) && disableColorStyling == RhinoLayout.DisablePanelColorStylingProperty.All)
         {

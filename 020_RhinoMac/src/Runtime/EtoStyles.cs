@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
+using Eto;
 using Eto.Drawing;
 using Eto.Forms;
 using Eto.Forms.ThemedControls;
@@ -32,13 +33,13 @@ namespace RhinoMac.Runtime
   {
     static DefaultStyleProvider _panelStyles;
 
-    public static void Apply(Platform platform)
+    public static void Apply(Eto.Platform platform)
     {
       platform.Add<Dialog.IHandler>(() => new RhinoDialogHandler());
       platform.Add<EtoCollapsibleSectionHolder.SectionContainer.IHandler>(() => new CollapsibleSectionContainerHandler());
       platform.Add<Expander.IHandler>(() => new EtoExpanderHandler());
-      platform.Add<ViewportControl.IViewportControlHandler>(() => new ViewportControlHandler());
-      platform.Add<ViewControl.IViewControlHandler>(() => new ViewControlHandler());
+      platform.Add<Rhino.UI.Controls.ViewportControl.IViewportControlHandler>(() => new ViewportControlHandler());
+      platform.Add<Rhino.UI.Controls.ViewControl.IViewControlHandler>(() => new ViewControlHandler());
       platform.Add<Rhino.UI.Forms.ColorListDialog.IHandler>(() => new ColorListDialogHandler());
       platform.Add<ModalColorDialog.IHandler>(() => new ModalColorDialogHandler());
       platform.Add<Ed.Eto.Ed.IHandler>(() => new EdHandler());
@@ -105,7 +106,7 @@ namespace RhinoMac.Runtime
 
       Style.Add<TabPanelDockBarFloatingForm>(null, h => StyleTabPanelDockBarFloatingForm(h));
 
-      Style.Add<Window>("MacMenuWindow", c => StyleMenuWindow(c));
+      Style.Add<Eto.Forms.Window>("MacMenuWindow", c => StyleMenuWindow(c));
 
       Style.Add<TextArea>("mac-addtabstops", c => AddMoreTabsToTextArea(c));
 
@@ -294,7 +295,7 @@ namespace RhinoMac.Runtime
       handler.UseNSBoxBackgroundColor = false;
     }
 
-    static void StyleMenuWindow(Window window)
+    static void StyleMenuWindow(Eto.Forms.Window window)
     {
       if (window.ControlObject is NSWindow control)
       {
@@ -324,7 +325,7 @@ namespace RhinoMac.Runtime
       }
     }
 
-    static void StyleTabPanelDockBarFloatingForm(Window window)
+    static void StyleTabPanelDockBarFloatingForm(Eto.Forms.Window window)
     {
       if (window.Handler is FloatingFormHandler h)
       {

@@ -25,6 +25,38 @@ namespace RhinoMac.Runtime
 
     static RaygunClient g_raygun_client = null;
 
+    /// <summary>
+    /// Called once by the start-up shim (dotnetstart) before the host's user interface runs: hooks the
+    /// crash reports (unhandled exceptions, exceptions crossing between Objective-C and managed code),
+    /// the exception reporter and the collection after a document closes; initializes the host SDK;
+    /// sets Eto up on macOS (the main-thread dispatchers, RhinoMac's handlers and styles, the host's
+    /// styles) and attaches it to the running application; hands the text-field hook to the native
+    /// core. Later calls do nothing.
+    /// </summary>
+    public static void Start(string args)
+    {
+      if (g_runtime_initialized)
+        return;
+      g_runtime_initialized = true;
+
+      AppDomain.CurrentDomain.UnhandledException += UnhandledDomainException;
+      ObjCRuntime.Runtime.MarshalObjectiveCException += Runtime_MarshalObjectiveCException;
+      ObjCRuntime.Runtime.MarshalManagedException += Runtime_MarshalManagedException;
+      HostUtils.OnExceptionReport += ExceptionReporter;
+      RhinoDoc.CloseDocument += OnCloseDocument;
+
+      HostUtils.InitializeRhinoCommon();
+
+      var platform = Eto.Platform.Instance ?? new Eto.Mac.Platform();
+      AsyncDebug.Register(platform);
+      EtoStyles.Apply(platform);
+      Rhino.UI.Runtime.EtoStyles.Apply(platform);
+      if (Eto.Forms.Application.Instance == null)
+        new Eto.Forms.Application(platform).Attach();
+
+      PanelsServices.SetHooks();
+    }
+
     [DllImport("RhinoCore", EntryPoint = "MacWriteCrashReport")]
     internal extern static void MacWriteCrashReport(string text);
 

@@ -1,5 +1,4 @@
 using AppKit;
-using CoreFoundation;
 using Eto.Mac.Forms;
 using ObjCRuntime;
 using Rhino;
@@ -30,6 +29,19 @@ namespace RhinoMac.Runtime
             {
                 base.ShowModal();
             }
+        }
+
+        /// <summary>
+        /// Runs the dialog in the document's semi-modal loop: as a sheet of its owner when it is shown
+        /// attached, else as a modal window. Closing the dialog stops the loop.
+        /// </summary>
+        void ShowSemiModal()
+        {
+            Widget.Closed += RhinoHandleClosed;
+            if (Widget.DisplayMode.HasFlag(DialogDisplayMode.Attached) && Control.OwnerWindow != null)
+                RhinoRunSheet();
+            else
+                RhinoRun();
         }
 
         /// <summary>
@@ -79,7 +91,7 @@ namespace RhinoMac.Runtime
 
         class RhinoModalEventArgs : ModalEventArgs
         {
-            public RhinoModalEventArgs(uint doc_serial_number, Window window, NSWindow nativeWindow, bool isModal = false, bool isSheet = false)
+            public RhinoModalEventArgs(uint doc_serial_number, Eto.Forms.Window window, NSWindow nativeWindow, bool isModal = false, bool isSheet = false)
                 : base(window, nativeWindow, isModal, isSheet)
             {
                 DocumentSerialNumber = doc_serial_number;

@@ -4,7 +4,6 @@ using System.Reflection;
 using RhinoMac.Localization;
 using Rhino.Runtime;
 using Rhino.UI;
-using Rhino.Runtime.InProcess;
 
 namespace RhinoMac.Runtime
 {

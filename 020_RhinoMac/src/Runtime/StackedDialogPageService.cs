@@ -6,7 +6,6 @@ using Eto.Forms;
 using ObjCRuntime;
 using Rhino;
 using Rhino.UI;
-using RhinoMac.Forms;
 
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'StackedDialogs' is unsupported on: 'macOS' 11.0 and later
 namespace RhinoMac.Runtime

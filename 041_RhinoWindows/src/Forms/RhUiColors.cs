@@ -39,6 +39,8 @@ namespace RhinoWindows.Forms
 
     public static Color ButtonPressedEdge => AppearanceSettings.GetPaintColor(PaintColor.PressedBorder);
 
+    public static bool IsDarkMode() => Rhino.Runtime.HostUtils.RunningInDarkMode;
+
     #endregion
   }
 }

@@ -39,6 +39,8 @@ namespace Rhino
     public bool IsCommandsSettings { get; }
     /// <summary>Whether a settings store should read this tree's child keys again.</summary>
     public bool SyncChildKeys { get; set; }
+    /// <summary>Whether a settings store should read this tree's keys again.</summary>
+    public bool SyncKeys { get; set; }
     public Dictionary<string, PersistentSettings> Children => m_children;
     /// <summary>The values, each as a setting value (a copy, with its text form).</summary>
     public Dictionary<string, SettingValue> Settings => m_values.ToDictionary(kv => kv.Key, kv => new SettingValue(this, kv.Key, kv.Value), StringComparer.OrdinalIgnoreCase);

@@ -23,6 +23,8 @@ namespace Rhino.Collections
     }
 
     public bool TryGetValue(string key, out object value) => m_items.TryGetValue(key, out value);
+    /// <summary>The value under a key; a missing key throws KeyNotFoundException.</summary>
+    public object this[string key] => m_items[key];
     public bool Remove(string key) => m_items.Remove(key);
 
     public void Set(string key, string value) => m_items[key] = value;

@@ -1,6 +1,7 @@
 // Stand-in for the host SDK: Rhino.Display.RhinoView, a view of a document. There is no window:
 // Redraw runs the enabled display conduits on a pipeline that draws nothing.
 using System;
+using System.Linq;
 using Rhino.Geometry;
 
 namespace Rhino.Display
@@ -11,7 +12,17 @@ namespace Rhino.Display
     {
       Document = doc;
       MainViewport = new RhinoViewport(this, name, cameraLocation, cameraDirection, parallel);
+      RuntimeSerialNumber = ++g_last_serial_number;
     }
+
+    static uint g_last_serial_number;
+
+    /// <summary>The view's number for this process (unique, from 1).</summary>
+    public uint RuntimeSerialNumber { get; }
+
+    /// <summary>The view of an open document with that number, or null.</summary>
+    public static RhinoView FromRuntimeSerialNumber(uint serialNumber) =>
+      RhinoDoc.OpenDocuments(true).SelectMany(doc => doc.Views).FirstOrDefault(view => view.RuntimeSerialNumber == serialNumber);
 
     public RhinoDoc Document { get; }
     public RhinoViewport MainViewport { get; }

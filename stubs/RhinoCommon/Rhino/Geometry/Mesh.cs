@@ -768,7 +768,40 @@ namespace Rhino.Geometry
     public bool FillHoles() => false;
     public bool HealNakedEdges(double distance) => false;
     public bool MatchEdges(double distance, bool rachet) => false;
-    public int UnifyNormals() => 0;
+    /// <summary>Flips faces so that the two faces of every edge run along it in opposite directions (in each piece the
+    /// first face keeps its orientation); returns how many faces were flipped.</summary>
+    public int UnifyNormals()
+    {
+      var t = Topo;
+      var reached = new bool[_f.Count];
+      int flipped = 0;
+      for (int start = 0; start < _f.Count; start++)
+      {
+        if (reached[start]) continue;
+        reached[start] = true;
+        var queue = new Queue<int>();
+        queue.Enqueue(start);
+        while (queue.Count > 0)
+        {
+          int fi = queue.Dequeue();
+          foreach (int e in t.FaceEdges[fi])
+          {
+            if (t.EdgeFaces[e].Count != 2) continue;
+            int other = t.EdgeFaces[e][0] == fi ? t.EdgeFaces[e][1] : t.EdgeFaces[e][0];
+            if (reached[other]) continue;
+            reached[other] = true;
+            queue.Enqueue(other);
+            if (EdgeDirection(fi, e) != EdgeDirection(other, e)) continue;
+            var f = _f[other];
+            _f[other] = f.IsQuad ? new MeshFace(f.A, f.D, f.C, f.B) : new MeshFace(f.A, f.C, f.B);
+            if (_fn.Count == _f.Count) _fn[other] = new Vector3f(-_fn[other].X, -_fn[other].Y, -_fn[other].Z);
+            flipped++;
+          }
+        }
+      }
+      if (flipped > 0) Changed();
+      return flipped;
+    }
     public bool UnweldEdge(IEnumerable<int> edgeIndices, bool modifyNormals) => false;
     public int CollapseFacesByArea(double lessThanArea, double greaterThanArea) => 0;
     public int CollapseFacesByEdgeLength(bool bGreaterThan, double edgeLength) => 0;

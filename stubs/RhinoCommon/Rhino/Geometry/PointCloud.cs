@@ -1,4 +1,4 @@
-// Stand-in for the host SDK: Rhino.Geometry.PointCloud, a list of points with optional colours.
+// Stand-in for the host SDK: Rhino.Geometry.PointCloud, a list of points with optional colours and normals.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -9,6 +9,7 @@ namespace Rhino.Geometry
   {
     readonly List<Point3d> _points = new List<Point3d>();
     readonly List<Color> _colors = new List<Color>();
+    readonly List<Vector3d> _normals = new List<Vector3d>();
 
     public PointCloud() { }
     public PointCloud(IEnumerable<Point3d> points) { _points.AddRange(points); }
@@ -16,6 +17,7 @@ namespace Rhino.Geometry
     public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.PointSet;
     public int Count => _points.Count;
     public bool ContainsColors => _colors.Count == _points.Count && _colors.Count > 0;
+    public bool ContainsNormals => _normals.Count == _points.Count && _normals.Count > 0;
 
     public void Add(Point3d point) => _points.Add(point);
     public void Add(Point3d point, Color color)
@@ -23,6 +25,12 @@ namespace Rhino.Geometry
       while (_colors.Count < _points.Count) _colors.Add(Color.Black);
       _points.Add(point);
       _colors.Add(color);
+    }
+    public void Add(Point3d point, Vector3d normal)
+    {
+      while (_normals.Count < _points.Count) _normals.Add(Vector3d.Zero);
+      _points.Add(point);
+      _normals.Add(normal);
     }
     public void AddRange(IEnumerable<Point3d> points) => _points.AddRange(points);
     public void Merge(PointCloud other)
@@ -55,6 +63,7 @@ namespace Rhino.Geometry
 
     public Point3d[] GetPoints() => _points.ToArray();
     public Color[] GetColors() => ContainsColors ? _colors.ToArray() : new Color[0];
+    public Vector3d[] GetNormals() => ContainsNormals ? _normals.ToArray() : new Vector3d[0];
 
     public int ClosestPoint(Point3d testPoint)
     {
@@ -71,6 +80,7 @@ namespace Rhino.Geometry
     public override bool Transform(Transform xform)
     {
       for (int i = 0; i < _points.Count; i++) { var p = _points[i]; p.Transform(xform); _points[i] = p; }
+      for (int i = 0; i < _normals.Count; i++) { var n = _normals[i]; n.Transform(xform); n.Unitize(); _normals[i] = n; }
       return true;
     }
 
@@ -80,6 +90,7 @@ namespace Rhino.Geometry
     {
       var dup = new PointCloud(_points);
       dup._colors.AddRange(_colors);
+      dup._normals.AddRange(_normals);
       CopyUserStrings(dup);
       return dup;
     }

@@ -8,5 +8,7 @@ namespace Rhino.Resources
   {
     public static Font NormalFont => SystemFonts.Default();
     public static Font BoldHeadingFont => SystemFonts.Bold(SystemFonts.Default().Size + 2);
+    public static Font SmallFont => SystemFonts.Default(SystemFonts.Default().Size - 2);
+    public static Font SmallBoldFont => SystemFonts.Bold(SystemFonts.Default().Size - 2);
   }
 }

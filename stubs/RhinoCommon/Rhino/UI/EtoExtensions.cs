@@ -14,6 +14,7 @@ namespace Rhino.UI
 
     /// <summary>Applies theme colours to a control of the owner; the stand-in's theme never changes, so this runs once.</summary>
     public static void ApplyTheme<T>(this Control owner, T control, System.Action<T> apply) where T : Control => apply(control);
+    public static void ApplyTheme(this Control control, System.Action apply) => apply();
 
     public static void SavePosition(this Window window) =>
       g_positions[window.GetType().FullName] = new Eto.Drawing.Rectangle(window.Location, window.Size);

@@ -14,6 +14,15 @@ namespace Rhino.UI
     public virtual System.Drawing.Image PageImage => null;
     public virtual bool ShowDefaultsButton => false;
 
+    /// <summary>The kinds of Options pages, which a platform sizes differently.</summary>
+    public enum PageType
+    {
+      General,
+      General2,
+    }
+
+    public virtual PageType OptionsPageType => PageType.General;
+
     public virtual bool OnActivate(bool active) => true;
     public virtual bool OnApply() => true;
     public virtual void OnCancel() { }

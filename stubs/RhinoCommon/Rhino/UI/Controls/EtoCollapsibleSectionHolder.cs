@@ -6,9 +6,13 @@ namespace Rhino.UI.Controls
 {
   public class EtoCollapsibleSectionHolder : Panel, ICollapsibleSectionHolder
   {
-    /// <summary>The container each section is shown in.</summary>
+    /// <summary>The container each section is shown in; a platform draws it with its own handler.</summary>
+    [Eto.Handler(typeof(IHandler))]
     public class SectionContainer : Panel
     {
+      public new interface IHandler : Panel.IHandler
+      {
+      }
     }
 
     System.Drawing.Color ICollapsibleSectionHolder.BackgroundColor

@@ -5,5 +5,17 @@ namespace Rhino.UI.Runtime
   public static class EtoStyles
   {
     public static void Apply(Eto.Platform platform) { }
+
+    /// <summary>Which of the host's optional styles a platform applies; the stand-in turns none on.</summary>
+    [System.Flags]
+    public enum EtoStyleFeatures
+    {
+      None = 0,
+      RhinoPanels = 1,
+      SmallerButtonText = 2,
+      RightAligned = 4,
+    }
+
+    public static EtoStyleFeatures Features { get; set; }
   }
 }

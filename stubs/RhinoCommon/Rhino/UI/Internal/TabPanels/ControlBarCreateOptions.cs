@@ -20,5 +20,6 @@ namespace Rhino.UI.Internal.TabPanels
     public ControlBarDockLocation ControlLocation { get; set; }
     public uint ControlStyle { get; set; }
     public RuiDockBarInfo PlacementInfo { get; set; }
+    public uint RuntimeSerialNumber { get; set; }
   }
 }
