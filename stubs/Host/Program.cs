@@ -2,9 +2,11 @@
 // Eto platform, loads the plug-in assemblies (their PlugIn classes) through the host SDK stand-in, and
 // runs the commands given as arguments, then those typed at its prompt. A command line is read as the
 // host reads a macro: a command name, then the answers to its prompts ("_Enter" or "" is Enter,
-// "_Escape" cancels); what is left when the command ends is the next command. An unknown command, or
-// one that fails or is cancelled, ends the line. Each command's result is printed. The host's own commands
-// here are Import and Export (a file through the plug-in that offers its extension) and Exit.
+// "_Escape" cancels, "!" cancels the running command, "_NoEcho" is taken); what is left when the command
+// ends is the next command. An unknown command, or one that fails or is cancelled, ends the line. Each
+// command's result is printed, then the id and type of each object it added. The host's own commands
+// here are Import and Export (a file through the plug-in that offers its extension), Options (the
+// plug-ins' options pages) and Exit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,10 +14,10 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Metadata;
 using System.Reflection.PortableExecutable;
-using System.Runtime.Loader;
 using System.Text;
 using Rhino;
 using Rhino.Commands;
+using Rhino.DocObjects;
 using Rhino.FileIO;
 using Rhino.Input;
 using Rhino.PlugIns;
@@ -28,6 +30,8 @@ namespace Host
     static readonly List<PlugIn> g_plugins = new List<PlugIn>();
     static Queue<string> g_answers = new Queue<string>();
     static bool g_exit;
+    static bool g_cancel; // set by "!" while a command runs: that command's next prompt answers cancel
+    static List<RhinoObject> g_added; // the objects added while the outermost command runs
 
     /// <summary>Host [--plugins folder-or-file[:more]]... [command line]...</summary>
     public static int Main(string[] args)
@@ -46,7 +50,7 @@ namespace Host
         plugins.Add(AppContext.BaseDirectory);
 
       RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
-      AssemblyLoadContext.Default.Resolving += ResolveNextToPlugIns;
+      AppDomain.CurrentDomain.AssemblyResolve += ResolveNextToPlugIns;
       foreach (var (file, inFolder) in PlugInFiles(plugins))
         LoadPlugIn(file, inFolder);
       HostInput.Reader = NextAnswer;
@@ -117,7 +121,7 @@ namespace Host
     {
       try
       {
-        var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(file);
+        var assembly = Assembly.LoadFrom(file);
         // In a folder, assemblies that use the host SDK but hold no plug-in (libraries, this program) are passed by.
         if (inFolder && !HoldsPlugIn(assembly))
           return;
@@ -141,13 +145,15 @@ namespace Host
       Type[] types;
       try { types = assembly.GetTypes(); }
       catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+      catch (TypeLoadException) { return false; } // Mono: an assembly built on a framework it lacks (WPF) holds no plug-in of ours
       return types.Any(t => t.IsClass && !t.IsAbstract && typeof(PlugIn).IsAssignableFrom(t));
     }
 
-    static Assembly ResolveNextToPlugIns(AssemblyLoadContext context, AssemblyName name)
+    static Assembly ResolveNextToPlugIns(object sender, ResolveEventArgs args)
     {
+      var name = new AssemblyName(args.Name);
       var file = g_plugin_folders.Select(f => Path.Combine(f, name.Name + ".dll")).FirstOrDefault(File.Exists);
-      return file == null ? null : context.LoadFromAssemblyPath(file);
+      return file == null ? null : Assembly.LoadFrom(file);
     }
 
     /// <summary>Runs a command line (also what RhinoApp.RunScript hands over); false when a command is unknown, failed or was cancelled.</summary>
@@ -155,11 +161,22 @@ namespace Host
     {
       var outer = g_answers;
       g_answers = new Queue<string>(Tokens(script));
+      bool cancel = false;
       try
       {
         while (g_answers.Count > 0 && !g_exit)
         {
-          if (!RunCommand(g_answers.Dequeue()))
+          // Macro words: "!" (alone or before a name) cancels the running command; "_NoEcho" turns off
+          // the echo of the script's words, which this host does not echo anyway.
+          var word = g_answers.Dequeue();
+          if (word.StartsWith("!"))
+          {
+            cancel |= Command.InCommand();
+            word = word.Substring(1);
+          }
+          if (word.Length == 0 || string.Equals(word.TrimStart('_'), "NoEcho", StringComparison.OrdinalIgnoreCase))
+            continue;
+          if (!RunCommand(word))
             return false;
         }
         return true;
@@ -167,13 +184,19 @@ namespace Host
       finally
       {
         g_answers = outer;
+        // The running command's line is dropped, and its next prompt answers cancel.
+        if (cancel)
+        {
+          outer.Clear();
+          g_cancel = true;
+        }
       }
     }
 
     static bool RunCommand(string name)
     {
       var english = name.TrimStart('_', '-', '!');
-      var mode = name.TrimStart('_').StartsWith("-") ? RunMode.Scripted : RunMode.Interactive;
+      var mode = name.TrimStart('_', '!').StartsWith("-") ? RunMode.Scripted : RunMode.Interactive;
       Func<RhinoDoc, RunMode, Result> run;
       if (string.Equals(english, "Exit", StringComparison.OrdinalIgnoreCase))
         return g_exit = true;
@@ -182,6 +205,11 @@ namespace Host
         bool import = string.Equals(english, "Import", StringComparison.OrdinalIgnoreCase);
         english = import ? "Import" : "Export";
         run = (doc, m) => ReadOrWrite(import, doc, m);
+      }
+      else if (string.Equals(english, "Options", StringComparison.OrdinalIgnoreCase))
+      {
+        english = "Options";
+        run = (doc, m) => ShowOptions();
       }
       else
       {
@@ -194,19 +222,67 @@ namespace Host
         english = command.EnglishName;
         run = command.Execute;
       }
-      Result rc;
+      // The outermost command prints, after its result, the id and type of each object added while it
+      // ran (commands it runs through scripts included) that is still in the document.
+      bool outermost = g_added == null;
+      if (outermost)
+      {
+        g_added = new List<RhinoObject>();
+        RhinoDoc.AddRhinoObject += OnAddRhinoObject;
+      }
       try
       {
-        rc = run(RhinoDoc.ActiveDoc, mode);
+        var rc = run(RhinoDoc.ActiveDoc, mode);
+        RhinoApp.WriteLine($"{english}: {rc}");
+        g_exit |= rc == Result.ExitRhino;
+        return rc == Result.Success || rc == Result.Nothing;
       }
       catch (Exception e)
       {
         RhinoApp.WriteLine($"{english} failed: {e.GetBaseException().Message}");
         return false;
       }
-      RhinoApp.WriteLine($"{english}: {rc}");
-      g_exit |= rc == Result.ExitRhino;
-      return rc == Result.Success || rc == Result.Nothing;
+      finally
+      {
+        if (outermost)
+        {
+          RhinoDoc.AddRhinoObject -= OnAddRhinoObject;
+          foreach (var obj in g_added.Select(o => o.Document?.Objects.Find(o.Id)).Where(o => o != null).Distinct())
+            RhinoApp.WriteLine($"Added {obj.ObjectType} {obj.Id}");
+          g_added = null;
+          g_cancel = false;
+        }
+      }
+    }
+
+    static void OnAddRhinoObject(object sender, RhinoObjectEventArgs e) => g_added.Add(e.TheObject);
+
+    /// <summary>
+    /// The host's Options command: the Options window (no screen here) shows in turn each page that the
+    /// loaded plug-ins add, printing its title, and is closed as cancelled.
+    /// </summary>
+    static Result ShowOptions()
+    {
+      var window = new Eto.Forms.Form { Title = "Options" };
+      window.Show();
+      var rc = Result.Success;
+      foreach (var page in g_plugins.SelectMany(p => p.HostOptionsPages()))
+      {
+        RhinoApp.WriteLine("Options page: " + page.LocalPageTitle);
+        try
+        {
+          window.Content = page.PageControl as Eto.Forms.Control;
+          page.OnActivate(true);
+          page.OnCancel();
+        }
+        catch (Exception e)
+        {
+          RhinoApp.WriteLine($"The page {page.LocalPageTitle} could not be shown: {e.GetBaseException().Message}");
+          rc = Result.Failure;
+        }
+      }
+      window.Close();
+      return rc;
     }
 
     /// <summary>The host's Import and Export commands: the plug-in that offers the file's extension reads or writes it.</summary>
@@ -254,6 +330,11 @@ namespace Host
     /// <summary>The answer to a prompt: the next word of the command line, else a line typed at the prompt.</summary>
     static string NextAnswer(string prompt)
     {
+      if (g_cancel)
+      {
+        g_cancel = false;
+        return null;
+      }
       if (g_answers.Count == 0)
       {
         var line = ReadLine(string.IsNullOrEmpty(prompt) ? "Answer" : prompt);

@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Grasshopper2;
+using Grasshopper2.Doc;
+using Grasshopper2.Framework;
 using Rhino;
 using Rhino.Geometry;
 
@@ -37,7 +43,92 @@ public class HostTests
         Assert.Contains("BlockEdit already running.", text);
         Assert.Contains("Unknown command: NoSuchCommand", text);
         Assert.Contains("BlockEdit: Success" + Environment.NewLine + "Command: Import", text);
-        Assert.EndsWith("Export: Success" + Environment.NewLine + "Command: " + Environment.NewLine, text);
+        // Input ends at the next prompt; then the host shuts the plug-ins down (part 038's update query at
+        // shutdown reads the Windows registry, which is not here, and the host reports that).
+        Assert.Contains("Export: Success" + Environment.NewLine + "Command: " + Environment.NewLine, text);
         Assert.Contains("\nf ", File.ReadAllText(copy));
+    }
+
+    [Fact]
+    public void BlockEditOpenAddAndSaveKeepsTheBlocksPiecesAndTheNewOne()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "pair.svg"), "<svg xmlns=\"http://www.w3.org/2000/svg\" xmlns:xlink=\"http://www.w3.org/1999/xlink\"><defs><g id=\"pair\">" +
+            "<rect x=\"0\" y=\"0\" width=\"10\" height=\"10\"/><circle cx=\"20\" cy=\"5\" r=\"5\"/></g></defs><use xlink:href=\"#pair\" x=\"30\"/></svg>");
+        File.WriteAllText(Path.Combine(folder, "square.obj"), "v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nf 1 2 3 4\n");
+        using var host = new HostSession(folder);
+
+        // The host prints the type and id of each object a command adds: the block instance is edited by its id.
+        var block = Regex.Match(host.Type("Import pair.svg"), @"^Added InstanceReference (\S+)$", RegexOptions.Multiline).Groups[1].Value;
+        Assert.Equal(new[] { "Curve", "Curve" }, Added(host.Type("-BlockEdit Open " + block)));
+        Assert.Equal(new[] { "Mesh" }, Added(host.Type("Import square.obj")));
+        // Saving applies the edit through the macro "_NoEcho _BlockEditApplyInPlaceEditItemChanges".
+        Assert.Contains("BlockEditApplyInPlaceEditItemChanges: Success", host.Type("-BlockEdit SaveAndClose"));
+
+        Assert.Equal(new[] { "Curve", "Curve", "Mesh" }, Added(host.Type("-BlockEdit Open " + block)).OrderBy(type => type));
+    }
+
+    static string[] Added(string output) => Regex.Matches(output, @"^Added (\w+) ", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+
+    [Fact]
+    public void GH2LoadsEveryDeployedComponentPlugInAndOpensADocumentOfSeveralPartsWhole()
+    {
+        StartNodeEditor();
+        var deployed = Directory.GetFiles(Folders.CoreComponentsFolder, "*.rhp");
+        var plugins = PluginServer.State.LoadedPlugins.Where(p => deployed.Contains(p.Location)).ToArray();
+        Assert.Equal(deployed.Length, plugins.Length);
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var file = Path.Combine(folder, "several.ghz");
+        var document = Document.NewInactiveDocument();
+        foreach (var plugin in plugins)
+            document.Objects.Add(ObjectProxies.Proxies.First(p => p.Plugin == plugin && !p.Obsolete).Emit());
+        Assert.True(new DocumentIO(document, false, false).Save(file));
+        // Off the host's display again: this process runs the host's commands in another test.
+        document.Display.Enabled = false;
+
+        using var host = new HostSession(folder);
+        Assert.Contains("GH2: Success", host.Type("-GH2 Open " + file));
+        var log = host.Type("-GH2Log Output Current");
+
+        Assert.DoesNotContain("placeholder", log);
+        Assert.All(document.Objects.Forwards, o => Assert.Contains($"Object '{o.Nomen.Name}' successfully added to document.", log));
+    }
+
+    [Fact]
+    public void EveryProxyOfEveryLoadedPlugInEmitsItsObject()
+    {
+        StartNodeEditor();
+        var failures = new List<string>();
+        foreach (var proxy in ObjectProxies.Proxies)
+        {
+            try
+            {
+                if (proxy.Emit() == null)
+                    failures.Add($"{proxy.Plugin.Name} {proxy.Nomen.Name}: null");
+            }
+            catch (Exception e)
+            {
+                failures.Add($"{proxy.Plugin.Name} {proxy.Nomen.Name}: {e.GetBaseException().Message}");
+            }
+        }
+        Assert.Empty(failures);
+    }
+
+    static readonly object gate = new object();
+    static bool started;
+
+    /// <summary>Loads the node editor's plug-ins as the host's GH2 plug-in and command do: the core, then the standard plug-ins deployed beside it.</summary>
+    static void StartNodeEditor()
+    {
+        lock (gate)
+        {
+            if (started)
+                return;
+            started = true;
+            Eto.Headless.Platform.Start();
+            GrasshopperCorePlugin.RegisterAllIoIdTypes();
+            PluginServer.ScopeStandardPlugins();
+            PluginServer.LoadAllScopedPlugins();
+        }
     }
 }

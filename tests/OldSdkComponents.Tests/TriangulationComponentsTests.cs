@@ -31,6 +31,44 @@ namespace OldSdkComponents.Tests
     }
 
     [Fact]
+    public void ConvexHull3DOfACubeAndItsCentreIsTheCubesTwelveTriangles()
+    {
+      var cube = Enumerable.Range(0, 8).Select(i => new Point3d(i & 1, (i >> 1) & 1, (i >> 2) & 1)).Append(new Point3d(0.5, 0.5, 0.5)).ToArray();
+
+      var component = Solve.Run(new Component_ConvexHull3D(), (0, cube));
+
+      var hull = ((GH_Mesh)component.Output(0).Single()).Value;
+      Assert.Equal(8, hull.Vertices.Count);
+      Assert.Equal(12, hull.Faces.Count);
+      Assert.True(hull.IsClosed);
+      Assert.Equal(Enumerable.Range(0, 8), component.Output(1).Cast<GH_Integer>().Select(x => x.Value).OrderBy(x => x));
+    }
+
+    [Fact]
+    public void AComponentsExceptionIsAnErrorOnItAndTheSolutionGoesOn()
+    {
+      // Three points make no hull, and the component then reads the missing facets: it throws.
+      var hull = new Component_ConvexHull3D();
+      var delaunay = new Component_Delaunay();
+      var doc = new GH_Document();
+      Grasshopper.Instances.DocumentServer.AddDocument(doc);
+      foreach (var (component, points) in new (GH_Component, Point3d[])[] { (hull, Square.Take(3).ToArray()), (delaunay, Square) })
+      {
+        var source = new Grasshopper.Kernel.Parameters.Param_GenericObject();
+        source.AddVolatileDataList(new Grasshopper.Kernel.Data.GH_Path(0), points);
+        component.Params.Input[0].AddSource(source);
+        doc.AddObject(component, false);
+      }
+
+      doc.NewSolution(false);
+
+      var errors = hull.RuntimeMessages(GH_RuntimeMessageLevel.Error);
+      Assert.Contains("Insufficient points for convex diagram. You need at least four.", errors);
+      Assert.Equal(2, errors.Count);
+      Assert.Equal(4, ((GH_Mesh)delaunay.Output(0).Single()).Value.Faces.Count);
+    }
+
+    [Fact]
     public void DelaunayOfTwoPointsReportsTooFewPoints()
     {
       var component = Solve.Run(new Component_Delaunay(), (0, Square.Take(2).ToArray()));

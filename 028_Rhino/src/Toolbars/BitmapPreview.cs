@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Rhino.UI;
+using RhinoWindows.Forms;
 
 namespace Toolbars
 {

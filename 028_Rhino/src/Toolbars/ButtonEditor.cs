@@ -94,7 +94,7 @@ namespace Toolbars
         pictureBox2.Image = image;
       }
 
-      m_initialize_form_or_user_control_component.AttachToForm(this, ToolbarsPlugIn.ThePlugIn);
+      m_initialize_form_or_user_control_component.AttachToForm(this, Rhino.Toolbars.ToolBarsPlugin.ThePlugIn);
     }
 
     public Guid BitmapId => m_left_macro?.BitmapId ?? Guid.Empty;

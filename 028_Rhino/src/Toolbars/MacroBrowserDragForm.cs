@@ -36,7 +36,7 @@ namespace Toolbars
       // on resize.
       SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, value: true);
       InitializeComponent();
-      m_InitializeFormOrUserControlComponent.AttachToForm(this, ToolbarsPlugIn.ThePlugIn);
+      m_InitializeFormOrUserControlComponent.AttachToForm(this, Rhino.Toolbars.ToolBarsPlugin.ThePlugIn);
     }
 
     #endregion

@@ -589,7 +589,7 @@ namespace Toolbars
 
                 FileDialog fd;
                 if (bOpen)
-                    fd = new OpenFileDialog();
+                    fd = new System.Windows.Forms.OpenFileDialog();
                 else
                     fd = new SaveFileDialog();
 

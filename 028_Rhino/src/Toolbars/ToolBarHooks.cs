@@ -11,7 +11,7 @@ using Rhino.UI;
 using Rhino.UI.Controls;
 using Rhino.UI.Controls.Internal;
 using RhinoWindows.Controls;
-using RhinoWindows.Forms.WindowsInterop;
+using static RhinoWindows.Forms.WindowsInterop;
 
 namespace Toolbars
 {

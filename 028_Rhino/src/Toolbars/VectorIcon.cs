@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using RhinoWindows.Forms;
 
 namespace Toolbars
 {
@@ -32,7 +33,7 @@ namespace Toolbars
           // Set to empty before loading so that a missing resource is looked up only once.
           _svg = "";
           string manifestResourceName = "Rhino.UI.Resources.svg."+_resourceName;
-          System.Reflection.Assembly asm = typeof(Rhino.UI.Runtime.HostUtils).Assembly;
+          System.Reflection.Assembly asm = typeof(Rhino.Runtime.HostUtils).Assembly;
           System.IO.Stream stream = asm.GetManifestResourceStream(manifestResourceName);
           if( stream!=null )
           {

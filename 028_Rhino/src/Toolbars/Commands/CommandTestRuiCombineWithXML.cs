@@ -39,7 +39,7 @@ namespace Toolbars.Commands
           m_sSourceFile = resulted_filename;
           m_sDestinationFile = resulted_filename2;
           var sDirName = System.IO.Path.GetDirectoryName(resulted_filename);
-          var sRootName = sDirName + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileNameWithoutExtension(resulted_filename);
+          var sRootName = System.IO.Path.Combine(sDirName, System.IO.Path.GetFileNameWithoutExtension(resulted_filename));
           var list = new List<KeyValuePair<string, int>>();
           // Only these fixed numeric suffixes are searched; files with other numbers are ignored.
           var array = new[] { 1028, 2052, 1029, 1036, 1031, 1040, 1041, 1042, 1045, 1034, 1049, 2070 };

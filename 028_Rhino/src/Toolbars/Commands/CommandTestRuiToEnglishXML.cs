@@ -38,7 +38,7 @@ namespace Toolbars.Commands
           rc = Result.Success;
           m_sSourceFile = resulted_filename;
           m_sDestinationFile = resulted_filename2;
-          CreateTralsationFiles.Create(resulted_filename, System.IO.Path.GetDirectoryName(resulted_filename2) + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileNameWithoutExtension(resulted_filename2) +".xml");
+          CreateTralsationFiles.Create(resulted_filename, System.IO.Path.ChangeExtension(resulted_filename2, ".xml"));
         }
       }
       return rc;

@@ -52,7 +52,7 @@ namespace Toolbars.MenuEditor
     {
       InitializeComponent();
 
-      m_InitializeFormOrUserControlComponent.AttachToForm(this, ToolbarsPlugIn.ThePlugIn);
+      m_InitializeFormOrUserControlComponent.AttachToForm(this, Rhino.Toolbars.ToolBarsPlugin.ThePlugIn);
 
       if (components == null)
         components = new System.ComponentModel.Container();

@@ -2,7 +2,7 @@
 // inputs and outputs; a solution collects the inputs' data, calls BeforeSolveInstance, SolveInstance
 // once per step that the inputs' access kinds give (one item, one list or the whole tree per input,
 // shorter inputs repeating their last item or branch), then AfterSolveInstance, keeping the outputs
-// and the runtime messages.
+// and the runtime messages; an exception of the component becomes an error message on it.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -89,6 +89,11 @@ namespace Grasshopper.Kernel
         if (missing.Count == 0)
           SolveAllIterations();
         AfterSolveInstance();
+      }
+      catch (Exception e)
+      {
+        // The editor turns the component's exception into an error message on it; the solution goes on.
+        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.GetBaseException().Message);
       }
       finally
       {

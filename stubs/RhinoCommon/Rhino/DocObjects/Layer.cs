@@ -23,5 +23,8 @@ namespace Rhino.DocObjects
     public bool IsDeleted { get; internal set; }
     public ComponentStatus ComponentStatus => new ComponentStatus(!IsVisible, IsLocked);
     public int RenderMaterialIndex { get; set; } = -1;
+
+    Collections.ArchivableDictionary m_userDictionary;
+    public Collections.ArchivableDictionary UserDictionary => m_userDictionary ??= new Collections.ArchivableDictionary();
   }
 }

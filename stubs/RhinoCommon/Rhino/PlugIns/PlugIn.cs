@@ -207,11 +207,15 @@ namespace Rhino.PlugIns
       return pages;
     }
 
-    /// <summary>Hook for the host example: calls OnShutdown of every loaded plug-in, as the host does on exit.</summary>
+    /// <summary>Hook for the host example: calls OnShutdown of every loaded plug-in, as the host does on exit;
+    /// an exception one of them throws is reported and the others still shut down.</summary>
     public static void HostShutdown()
     {
       foreach (var p in g_loaded)
-        p.OnShutdown();
+      {
+        try { p.OnShutdown(); }
+        catch (Exception e) { RhinoApp.WriteLine($"{p.GetType().Name}.OnShutdown failed: {e.Message}"); }
+      }
       g_loaded.Clear();
     }
   }

@@ -74,6 +74,15 @@ namespace Rhino.DocObjects.Tables
 
     public Layer FindIndex(int index) => index >= 0 && index < m_layers.Count && !m_layers[index].IsDeleted ? m_layers[index] : null;
 
+    /// <summary>Deletes a layer of the table; the current layer is not deleted.</summary>
+    public bool Delete(Guid layerId, bool quiet)
+    {
+      var layer = m_layers.FirstOrDefault(l => l.Id == layerId && !l.IsDeleted);
+      if (layer == null || layer.Index == CurrentLayerIndex) return false;
+      layer.IsDeleted = true;
+      return true;
+    }
+
     public Layer FindName(string layerName) => FindName(layerName, -1);
 
     public Layer FindName(string layerName, int startIndex) =>
