@@ -76,5 +76,41 @@ namespace IntersectComponentsTests
       Assert.Equal(1, union.OuterCount);
       Assert.Equal(7.0, union.OuterArea, 6);
     }
+
+    static Grasshopper2.Types.Shapes.Region Square(double size)
+      => Grasshopper2.Types.Shapes.Region.CreateFromCurves(new Rectangle3d(Plane.WorldXY, new Point3d(0, 0, 0), new Point3d(size, size, 0)).ToNurbsCurve());
+
+    static Brep Block(double x0, double y0, double z0, double x1, double y1, double z1)
+      => Brep.CreateFromBox(new BoundingBox(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)));
+
+    [Fact]
+    public void RegionSurfaceDifferenceCutsTheSectionOfTheSolid()
+    {
+      var c = new IntersectComponents.Regional.RegionSurfaceDifference();
+      c.In(0, Square(10));
+      ((Grasshopper2.Parameters.Parameter)c.Parameters.Input(1)).Set(Block(2, 2, -1, 4, 5, 1), Block(8, 8, -3, 12, 12, 3), Block(2, 2, 1, 4, 4, 3));
+      Solve.Run(c);
+      var rest = c.Out<Grasshopper2.Types.Shapes.Region>(0);
+      Assert.Equal(3, rest.Length);
+      // A hole where the first block crosses the square.
+      Assert.Equal((1, 1, 100.0, 6.0), (rest[0].OuterCount, rest[0].InnerCount, Math.Round(rest[0].OuterArea, 6), Math.Round(rest[0].InnerArea, 6)));
+      // A bite where the second one overlaps its corner.
+      Assert.Equal((1, 0, 96.0), (rest[1].OuterCount, rest[1].InnerCount, Math.Round(rest[1].OuterArea, 6)));
+      // A solid that does not reach the region plane takes nothing away.
+      Assert.Equal((1, 0, 100.0), (rest[2].OuterCount, rest[2].InnerCount, Math.Round(rest[2].OuterArea, 6)));
+    }
+
+    [Fact]
+    public void RegionSurfaceIntersectionKeepsWhatLiesInTheSolid()
+    {
+      var c = new IntersectComponents.Regional.RegionSurfaceIntersection();
+      c.In(0, Square(10));
+      ((Grasshopper2.Parameters.Parameter)c.Parameters.Input(1)).Set(Block(4, 4, -1, 11, 11, 1), Block(2, 2, 1, 4, 4, 3));
+      Solve.Run(c);
+      var common = c.Out<Grasshopper2.Types.Shapes.Region>(0);
+      Assert.Equal(2, common.Length);
+      Assert.Equal((1, 36.0), (common[0].OuterCount, Math.Round(common[0].OuterArea, 6)));
+      Assert.Equal(0, common[1].OuterCount);
+    }
   }
 }

@@ -46,5 +46,8 @@ namespace VectorComponentsTests
 
     public static T[] Out<T>(this Component component, int index)
       => ((Tree<T>)component.Parameters.Output(index).State.Data.Tree()).AllItems.ToArray();
+
+    public static string[] Messages(this Component component)
+      => Enumerable.Range(0, component.State.Data.Messages.Count).Select(i => component.State.Data.Messages[i].Text).ToArray();
   }
 }

@@ -342,16 +342,17 @@ namespace Grasshopper2
     #region means
     /// <summary>
     /// Kinds of average. Entropy treats the values as probabilities and gives their Shannon
-    /// entropy in nats.
+    /// entropy in nats. Geometric is the n-th root of the product (NaN for negative values).
     /// </summary>
     public enum MeanKind
     {
       Arithmetic,
       Harmonic,
-      Entropy
+      Entropy,
+      Geometric
     }
 
-    public static double Mean(MeanKind kind, double[] values)
+    public static double Mean(MeanKind kind, params double[] values)
     {
       if (values == null || values.Length == 0) return double.NaN;
       double sum = 0.0;
@@ -364,6 +365,9 @@ namespace Grasshopper2
           foreach (double p in values)
             if (p > 0.0) sum -= p * Math.Log(p);
           return sum;
+        case MeanKind.Geometric:
+          foreach (double v in values) sum += Math.Log(v);
+          return Math.Exp(sum / values.Length);
         default:
           foreach (double v in values) sum += v;
           return sum / values.Length;

@@ -15,7 +15,7 @@ namespace Grasshopper2
     /// Water on meshes seen as terrain (z up): rain that cannot drain over a naked edge pools in the
     /// depressions, which fill up to the height at which they spill over.
     /// </summary>
-    public static class Flow
+    public static partial class Flow
     {
       /// <summary>
       /// A welded, triangulated copy of the mesh without degenerate faces, or null if nothing is left.
@@ -65,8 +65,8 @@ namespace Grasshopper2
       /// <param name="depthLines">Per lake, the line from its deepest point up to its water level.</param>
       /// <param name="lakeBottoms">Per lake, the part of the mesh under its water.</param>
       /// <param name="lakeSurfaces">Per lake, its flat water surface.</param>
-      /// <param name="suspicious">Set when the result may not be what was meant.</param>
-      /// <param name="faulty">Set when there is no result, saying why.</param>
+      /// <param name="suspicious">Set when the result may not be what was meant; empty otherwise.</param>
+      /// <param name="faulty">Set when there is no result, saying why; empty otherwise.</param>
       /// <returns>True on success.</returns>
       public static bool DeSinkQueue(Mesh mesh, Color dryColour, Color wetColour,
         out Mesh dry, out Mesh desinked, out Point3d[] waterLevels, out Line[] depthLines,
@@ -79,8 +79,8 @@ namespace Grasshopper2
         depthLines = Array.Empty<Line>();
         lakeBottoms = Array.Empty<Mesh>();
         lakeSurfaces = Array.Empty<Mesh>();
-        suspicious = null;
-        faulty = null;
+        suspicious = string.Empty;
+        faulty = string.Empty;
 
         if (mesh is null || mesh.Vertices.Count == 0 || mesh.Faces.Count == 0)
         {

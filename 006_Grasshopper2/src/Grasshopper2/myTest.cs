@@ -14,14 +14,14 @@ namespace Grasshopper2 {
             m.Vertices.Add(1,1,1);
             m.Vertices.Add(-1,1,1);
             m.Faces.AddFace(0,1,2);
-            var f = RiR.MeshPerFaceFlow(RiR.Validate(m));
+            var f = Flow.MeshPerFaceFlow(Flow.Validate(m));
 
 
             // A plane of width sqrt(2) rotated 45 degrees about Y gives a one-unit horizontal
             // span.
             var m2=Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0,Math.Sqrt(2)),new Interval(0,1),2,2);
             m2.Transform(Transform.Rotation(Math.PI/4,Plane.WorldXY.YAxis,Plane.WorldXY.Origin));
-            var f2 = RiR.MeshPerFaceFlow(RiR.Validate(m2));
+            var f2 = Flow.MeshPerFaceFlow(Flow.Validate(m2));
             
         }
         

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using Grasshopper2.Data.Meta;
 using Grasshopper2.Display;
+using Grasshopper2.Extensions;
 using Grasshopper2.Types.Colour;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;

@@ -1,3 +1,4 @@
+using Grasshopper2.Extensions;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 namespace VectorComponents.Fields;
@@ -22,7 +23,7 @@ public sealed class FieldLineDisplay : Component {
   }
   protected override void AddOutputs(OutputAdder outputs) {
     outputs.AddCurve("Field Lines", "Fl", "Field line curves.", Access.Twig);
-    outputs.AddEnum<FieldUtilities.FieldLineStoppingReason>("Reason", "Rs", "Stopping reasons for each field trajectory line.");
+    outputs.AddEnum<FieldUtilities.FieldLineStoppingReason>("Reason", "Rs", "Stopping reasons for each field trajectory line.", Access.Twig);
   }
   protected override void Process(IDataAccess access) {
     access.GetItem(0, out Field field);

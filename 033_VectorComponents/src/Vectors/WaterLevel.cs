@@ -64,7 +64,7 @@ namespace VectorComponents.Vectors
                 return;
             }
             // Every output array may come back null, so each one is checked before it is written.
-            mesh.DeSinkQueue(out Mesh? terrain, out Mesh? terrainWithLakes, out Point3d[]? waterLevels, out Line[]? depthLines, out Mesh[]? lakeBottoms, out Mesh[]? lakeSurfaces, out var warning, out var error, access.Solution.Token);
+            Flow.DeSinkQueue(mesh, Grasshopper2.Eto.Drawing.OpenColor.Yellow7, Grasshopper2.Eto.Drawing.OpenColor.Cyan5, out Mesh? terrain, out Mesh? terrainWithLakes, out Point3d[]? waterLevels, out Line[]? depthLines, out Mesh[]? lakeBottoms, out Mesh[]? lakeSurfaces, out var warning, out var error, access.Solution.Token);
             if (depthLines != null && depthLines.Any())
             {
                 access.SetTwig(3, depthLines.Where(mm => mm.IsValid).ToArray());

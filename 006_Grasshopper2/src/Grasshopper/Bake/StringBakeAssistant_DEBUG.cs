@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 
-using Eto.Drawing;
+using Grasshopper2.Eto.Drawing;
 
 using Rhino;
 
-using Grasshopper.Data;
-using Grasshopper.Data.Meta;
-using Grasshopper.Extensions;
+using Grasshopper2.Data;
+using Grasshopper2.Data.Meta;
+using Grasshopper2.Extensions;
 
-namespace Grasshopper.Bake
+namespace Grasshopper2.Bake
 {
     /// <summary>
     /// Bakes other Strings as <see cref="Rhino.DocObjects.Layer"/>
@@ -48,7 +48,7 @@ namespace Grasshopper.Bake
                 System.Drawing.Color colour = OpenColor.Pink8.ToGdi(); //A nice default colour
 
                 //Adjust colour if there is a colour in the Meta Tags
-                if (!pear.Meta.IsNullOrEmpty() && pear.Meta.TryGet(StandardNames.Display.Colour, StandardNames.Display.Color, out Grasshopper.Types.Colour.Colour meta_colour))
+                if (!pear.Meta.IsNullOrEmpty() && pear.Meta.TryGet(StandardNames.Display.Colour, StandardNames.Display.Color, out Grasshopper2.Types.Colour.Colour meta_colour))
                 {
                     colour = meta_colour.ToEto().ToGdi();
                 }
@@ -83,7 +83,7 @@ namespace Grasshopper.Bake
                         layer.Name = name;
                         // Without colour metadata the layer keeps its current colour rather than
                         // reverting to the default.
-                        if (!pear.Meta.IsNullOrEmpty() && pear.Meta.TryGet(StandardNames.Display.Colour, StandardNames.Display.Color, out Grasshopper.Types.Colour.Colour meta_colour))
+                        if (!pear.Meta.IsNullOrEmpty() && pear.Meta.TryGet(StandardNames.Display.Colour, StandardNames.Display.Color, out Grasshopper2.Types.Colour.Colour meta_colour))
                         {
                             layer.Color = meta_colour.ToEto().ToGdi();
                         }

@@ -79,8 +79,8 @@ namespace Grasshopper2.Types.Fields.Standard
     /// <summary>Initialises a new single-layer noise field.</summary>
     /// <param name="minimum">The minimum value in realised noise field.</param>
     /// <param name="maximum">The maximum value in realised noise field.</param>
-    /// <param name="wavelength">The noise wavelength.</param>
-    public SimplexScalarField(double minimum, double maximum, double wavelength)
+    /// <param name="wavelength">The noise wavelength (one unless given, as for the default field).</param>
+    public SimplexScalarField(double minimum, double maximum, double wavelength = 1.0)
     : this(Plane.WorldXY, 1, minimum, maximum, 0.5, wavelength, 0.5)
     {
     }
