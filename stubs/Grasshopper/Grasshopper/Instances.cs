@@ -10,9 +10,13 @@ namespace Grasshopper
   {
     public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
     public static GH_Document ActiveDocument => DocumentServer.ActiveDocument;
+#if WINFORMS
     public static GH_DocumentEditor DocumentEditor => null;
+#endif
     public static RhinoDoc ActiveRhinoDoc => RhinoDoc.ActiveDoc;
+#if WINFORMS
     public static GH_CursorServer CursorServer { get; } = new GH_CursorServer();
+#endif
     public static GH_SettingsServer Settings { get; } = new GH_SettingsServer();
   }
 }

@@ -15,9 +15,9 @@ namespace CurveComponents.Migration;
 public sealed class Gh1OffsetCurveMigrator : IMigrateComponent
 {
   /// <summary>
-  /// Order matches the old integer corner codes: index 0 becomes Sharp, 4 becomes Boolean.
+  /// Order matches the old integer corner codes: index 0 becomes Sharp, 4 becomes Chamfer.
   /// </summary>
-  static readonly OffsetStyle[] _styles = [OffsetStyle.Sharp, OffsetStyle.Round, OffsetStyle.Pipe, OffsetStyle.Smooth, OffsetStyle.Boolean];
+  static readonly OffsetStyle[] _styles = [OffsetStyle.Sharp, OffsetStyle.Round, OffsetStyle.Round, OffsetStyle.Smooth, OffsetStyle.Chamfer];
 
   Guid IMigrateBase.Grasshopper1Id => new("1a38d325-98de-455c-93f1-bca431bc1243");
 
@@ -41,7 +41,7 @@ public sealed class Gh1OffsetCurveMigrator : IMigrateComponent
     {
       // A missing stored value falls back to 1, which maps to Round.
       var index = Gh1Persistent.Read<int>(inputParameter, 1);
-      // Out-of-range codes are clamped; -3 gives Sharp and 9 gives Boolean.
+      // Out-of-range codes are clamped; -3 gives Sharp and 9 gives Chamfer.
       index = Math.Max(0, Math.Min(_styles.Length - 1, index));
       Grasshopper2.Interop.IGH_Param.SetPersistent(newComponent.Parameters.Input(2), (int)_styles[index]);
       return newComponent;

@@ -73,7 +73,7 @@ internal sealed class Gh1InterpolateMigrator : IMigrateComponent
       if (periodicValue)
         method += 3;
       // Without a knot style input the method is 0, or 3 when periodic.
-      interpolate.Parameters.Input(2).SetPersistent(method);
+      Grasshopper2.Interop.IGH_Param.SetPersistent(interpolate.Parameters.Input(2), method);
 
       component.TransferOutputs(interpolate, (0, 0));
       return interpolate;
@@ -83,7 +83,7 @@ internal sealed class Gh1InterpolateMigrator : IMigrateComponent
     var picker = new DataComponents.Filter.ItemFromIndex();
     // The picker holds the open and periodic methods, for example 1 and 4, and the wired Periodic
     // value selects between them.
-    picker.Parameters.Input(0).SetPersistent(method, method + 3);
+    Grasshopper2.Interop.IGH_Param.SetPersistent(picker.Parameters.Input(0), method, method + 3);
     component.TransferInputs(picker, (2, 1));
 
     var file = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name);

@@ -26,14 +26,14 @@ namespace DataComponents.Migration
       var entwine = new DataComponents.Tree.Entwine();
 
       while (entwine.Parameters.InputCount < cables)
-        entwine.DoCreateParameter(Side.Input, entwine.Parameters.InputCount);
+        entwine.DoCreateParameter(Side.Input, entwine.Parameters.InputCount, null);
       while (entwine.Parameters.InputCount > cables)
         entwine.Parameters.RemoveInput(entwine.Parameters.Input(entwine.Parameters.InputCount - 1));
 
       // When every input is flattened there is nothing left to match.
       entwine.MatchBehaviour = flatten
-        ? DataComponents.Tree.Entwine.Matching.DoNotMatch
-        : DataComponents.Tree.Entwine.Matching.MatchThenFlatten;
+        ? DataComponents.Tree.Entwine.Matching.Flatten
+        : DataComponents.Tree.Entwine.Matching.GraftLeft;
       entwine.VariableParameterMaintenance();
 
       var mapping = new (int, int)[cables];

@@ -38,10 +38,10 @@ public sealed class Gh1ListItemMigrator : IMigrateComponent
     // is topped up below.
     for (int i = 0; i < baseIndex; i++)
     {
-      target.DoCreateParameter(Side.Right, 0);
+      target.DoCreateParameter(Side.Output, 0, null);
     }
     while (target.Parameters.OutputCount < outputCount)
-      target.DoCreateParameter(Side.Right, target.Parameters.OutputCount);
+      target.DoCreateParameter(Side.Output, target.Parameters.OutputCount, null);
     target.VariableParameterMaintenance();
     var outputs = new (int Source, int Target)[outputCount];
     for (int i = 0; i < outputCount; i++)

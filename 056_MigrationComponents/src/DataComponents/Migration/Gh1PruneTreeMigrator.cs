@@ -64,8 +64,8 @@ public sealed class Gh1PruneTreeMigrator : IMigrateComponent
     // A limit that is unreadable, zero or negative leaves the G2 input with no persistent value,
     // which matches G1's no limit.
     if (Gh1Persistent.TryRead(input, out int limit) && limit > 0)
-      target.SetPersistent(limit + shift);
+      Grasshopper2.Interop.IGH_Param.SetPersistent(target, limit + shift);
     else
-      target.SetPersistent();
+      Grasshopper2.Interop.IGH_Param.SetPersistent(target);
   }
 }

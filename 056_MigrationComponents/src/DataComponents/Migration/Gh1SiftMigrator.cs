@@ -24,7 +24,7 @@ public sealed class Gh1SiftMigrator : IMigrateComponent
     // Grow or shrink the Sift outputs to match the source count exactly, so the identity output
     // mapping below never points past either side.
     while (target.Parameters.OutputCount < outputCount)
-      target.DoCreateParameter(Side.Right, target.Parameters.OutputCount);
+      target.DoCreateParameter(Side.Output, target.Parameters.OutputCount, null);
     while (target.Parameters.OutputCount > outputCount)
       target.Parameters.RemoveOutput(target.Parameters.Output(target.Parameters.OutputCount - 1));
     // Runs after the count changes so the variable outputs are settled before wires are moved.

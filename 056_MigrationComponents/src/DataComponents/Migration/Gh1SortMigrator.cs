@@ -55,8 +55,8 @@ namespace DataComponents.Migration
       }
 
       var srt = _factory();
-      while (srt.Parameters.InputCount > 1) srt.DoRemoveParameter(Side.Input, srt.Parameters.InputCount - 1);
-      while (srt.Parameters.InputCount < used.Count + 1) srt.DoCreateParameter(Side.Input, srt.Parameters.InputCount);
+      while (srt.Parameters.InputCount > 1) srt.DoRemoveParameter(Side.Input, srt.Parameters.InputCount - 1, null);
+      while (srt.Parameters.InputCount < used.Count + 1) srt.DoCreateParameter(Side.Input, srt.Parameters.InputCount, null);
       srt.VariableParameterMaintenance();
 
       var mapping = new System.Collections.Generic.List<(int, int)> { (0, 0) };

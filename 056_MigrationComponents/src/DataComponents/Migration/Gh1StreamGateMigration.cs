@@ -42,7 +42,7 @@ internal sealed class Gh1StreamGateMigrator : IMigrateComponent
     else if (Gh1Persistent.TryRead(gate, out int literal))
     {
       // Any nonzero G1 gate index counts as true, so 2 and -1 both become true.
-      dispatch.Parameters.Input(1).SetPersistent(literal != 0);
+      Grasshopper2.Interop.IGH_Param.SetPersistent(dispatch.Parameters.Input(1), literal != 0);
     }
 
     return dispatch;

@@ -39,7 +39,7 @@ namespace DataComponents.Migration
 
       // An unwired wrap flag with no stored value counts as true, so the default is Wrap rather
       // than Clamp.
-      var indexing = Gh1Persistent.Read(wrap, true) ? IndexModifier.Wrap : IndexModifier.Clamp;
+      var indexing = Gh1Persistent.Read(wrap, true) ? IndexModifier.Wrap : IndexModifier.Clip;
       foreach (var p in new[] { start, end })
       {
         if (p is Grasshopper2.Parameters.Standard.IntegerParameter i)

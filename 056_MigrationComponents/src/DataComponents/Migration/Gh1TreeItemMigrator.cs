@@ -37,7 +37,7 @@ namespace DataComponents.Migration
       c.TransferOutputs(item, (0, 0));
 
       if (item.Parameters.Input(1) is Grasshopper2.Parameters.Standard.IntegerParameter index)
-        index.Indexing = Gh1Persistent.Read(wrap, true) ? IndexModifier.Wrap : IndexModifier.Clamp;
+        index.Indexing = Gh1Persistent.Read(wrap, true) ? IndexModifier.Wrap : IndexModifier.Clip;
 
       var wrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(c.Name, Array.Empty<IDocumentObject>());
       wrapper.Add("branch", twig);

@@ -26,7 +26,7 @@ namespace DataComponents.Migration
       // GH2 Weave has one more input than GH1, since the mode sits at input 1 ahead of the lists;
       // two cables need three inputs.
       while (weave.Parameters.InputCount < cables + 1)
-        weave.DoCreateParameter(Side.Input, weave.Parameters.InputCount);
+        weave.DoCreateParameter(Side.Input, weave.Parameters.InputCount, null);
       // Never shrinks below three inputs, so GH1 with one list still leaves two GH2 list inputs.
       while (weave.Parameters.InputCount > cables + 1 && weave.Parameters.InputCount > 3)
         weave.Parameters.RemoveInput(weave.Parameters.Input(weave.Parameters.InputCount - 1));

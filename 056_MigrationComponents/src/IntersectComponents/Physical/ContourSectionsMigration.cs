@@ -63,8 +63,8 @@ public sealed class ContourSectionsMigration : MigrationAideComponent
                 continue;
             }
 
-            var pears = contours.Twigs[path].ToPearArray(ToArrayMethod.NarrowTraverse);
-            var layer = layers.Twigs[path].ToItemArray(ToArrayMethod.NarrowTraverse);
+            var pears = contours.Twigs[path].ToPearArray(ToArrayMethod.Always);
+            var layer = layers.Twigs[path].ToItemArray(ToArrayMethod.Always);
             // Empty twigs, and twigs whose curve count differs from their layer count, are skipped
             // because pairing curves with layers would be ambiguous.
             if (pears.Length == 0 || pears.Length != layer.Length)

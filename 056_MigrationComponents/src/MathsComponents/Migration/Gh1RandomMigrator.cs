@@ -72,7 +72,7 @@ internal sealed class Gh1RandomMigrator(string gh1Id) : IMigrateComponent
       int seed = Gh1Persistent.Read(seedParam, 0);
       // The seed read above, defaulting to 0 when nothing is stored, becomes the engine's
       // persistent value on input 2.
-      IGH_Param.SetPersistent(random.Parameters.Input(2), new Grasshopper2.Types.Random.RandomEngine(Engine.Popular, seed));
+      IGH_Param.SetPersistent(random.Parameters.Input(2), new Grasshopper2.Types.Random.RandomEngine(Engine.Xoshiro256, seed));
     }
     else
     {

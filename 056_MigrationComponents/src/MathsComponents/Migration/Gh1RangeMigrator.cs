@@ -57,7 +57,7 @@ namespace MathsComponents.Migration
       if (SourcesAreNumbers(domain))
       {
         // Keeps the transfer from also copying the domain's persistent data onto a number input.
-        domain1.CustomValues.Set<bool>("DoNotMigratePersistent", true);
+        domain1.CustomValues.Set("DoNotMigratePersistent", true);
         domain.Transfer(domain1);
         IGH_Param.SetPersistent(domain0, 0.0);
         return range;

@@ -131,12 +131,12 @@ namespace MathsComponents.Migration
         }
 
         // explicit default
-        if (p1.TryRead<double>(out var value))
+        if (Gh1Persistent.TryRead<double>(p1, out var value))
         {
           // The legacy parameter may hold degrees or radians. For example, a stored value of 90
           // with degrees on becomes a right angle; with degrees off, 90 is read as radians.
-          bool degrees = p1.UsesDegrees();
-          trig.Parameters.Input(gh2).SetPersistent(degrees ? Angle.FromDegrees(value) : Angle.FromRadians(value));
+          bool degrees = Gh1Persistent.UsesDegrees(p1);
+          IGH_Param.SetPersistent(trig.Parameters.Input(gh2), degrees ? Angle.FromDegrees(value) : Angle.FromRadians(value));
         }
       }
 

@@ -47,7 +47,7 @@ namespace MigrationComponents.Core {
       // The up tree comes from the normal expression and the down tree from the pressed
       // expression.
       var obj3 = new Grasshopper2.Parameters.Special.ButtonObject {
-        Action = Grasshopper2.Parameters.Special.ButtonAction.SetBoolean,
+        Action = Grasshopper2.Parameters.Special.ButtonAction.Double,
         UpTree = TreeFor(text1, gh1Normal),
         DownTree = TreeFor(text2, gh1Pressed)
       };

@@ -51,8 +51,8 @@ namespace MigrationComponents.Core
             var text = new TextInputObject
             {
                 Escaping = wrapper.UnderlyingObject.Properties.SpecialCodes == true
-                    ? TextInputEscaping.Multiline
-                    : TextInputEscaping.Normal,
+                    ? TextInputEscaping.SlashTabs | TextInputEscaping.SlashBreaks | TextInputEscaping.CodePoints
+                    : TextInputEscaping.None,
                 OneEntryPerLine = !wrapper.UnderlyingObject.Properties.Multiline,
                 Contents = wrapper.UnderlyingObject.UserText
             };

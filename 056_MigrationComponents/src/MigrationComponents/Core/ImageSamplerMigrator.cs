@@ -26,7 +26,7 @@ public sealed class ImageSamplerMigrator : IMigrateParameter
 
     var param = new ImageSampler2
     {
-      Display = ObjectDisplay.None
+      Display = ObjectDisplay.Hidden
     };
     param.CustomValues.Set("DoNotMigratePreview", true);
 
@@ -39,14 +39,14 @@ public sealed class ImageSamplerMigrator : IMigrateParameter
     param.DomainX = domainX;
     param.DomainY = domainY;
 
-    // A single wrap mode drives both axes. 0 clamps, 1 to 3 wrap, and any other value gives None.
+    // A single wrap mode drives both axes. 0 clamps, 1 to 3 wrap, and any other value clips.
     ImageSampler2.BoundaryBehaviour boundary = BoundaryFor((int) ((dynamic)
       ((dynamic) sampler).SamplerWrapMode));
     param.BoundaryX = boundary;
     param.BoundaryY = boundary;
 
-    // Linear filtering is set for every migrated sampler, whatever the source filter was.
-    param.FilterType = ImageSampler2.ImageFilter.Linear;
+    // No image filter is set for any migrated sampler, whatever the source filter was.
+    param.FilterType = ImageSampler2.ImageFilter.None;
 
     int filter = (int) ((dynamic) ((dynamic) sampler).SamplerFilter);
     // Only filters 0, 1 and 13 have a direct output. Any other filter falls through to a Colour
@@ -57,7 +57,7 @@ public sealed class ImageSamplerMigrator : IMigrateParameter
       return param;
     }
 
-    param.Output = ImageSampler2.SampleOutput.Colour;
+    param.Output = ImageSampler2.SampleOutput.LinearRGB;
     // The sampler is sized to the old bounds only when it gains a follow-up step.
     if (param.Attributes is IResizableAttributes resizable)
       resizable.Size = wrapper.Bounds.Size;
@@ -90,8 +90,8 @@ public sealed class ImageSamplerMigrator : IMigrateParameter
     wrapMode switch
     {
       0 => ImageSampler2.BoundaryBehaviour.Clamp,
-      1 or 2 or 3 => ImageSampler2.BoundaryBehaviour.Mod,
-      _ => ImageSampler2.BoundaryBehaviour.None
+      1 or 2 or 3 => ImageSampler2.BoundaryBehaviour.Wrap,
+      _ => ImageSampler2.BoundaryBehaviour.Clip
     };
 
   internal static bool TryOutputFor(int filter,
@@ -101,13 +101,13 @@ public sealed class ImageSamplerMigrator : IMigrateParameter
     {
       case 0:
       case 1:
-        output = ImageSampler2.SampleOutput.Colour;
+        output = ImageSampler2.SampleOutput.LinearRGB;
         return true;
       case 13:
-        output = ImageSampler2.SampleOutput.Alpha;
+        output = ImageSampler2.SampleOutput.Opacity;
         return true;
     }
-    output = ImageSampler2.SampleOutput.Colour;
+    output = ImageSampler2.SampleOutput.LinearRGB;
     return false;
   }
 

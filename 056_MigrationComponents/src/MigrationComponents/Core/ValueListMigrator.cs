@@ -86,8 +86,8 @@ namespace MigrationComponents.Core
     /// Maps a Grasshopper 1 list mode onto a value-list mode.
     /// </summary>
     internal static ValueListMode ModeFor(int gh1Mode) => gh1Mode == 0
-      ? ValueListMode.Dropdown
-      : ValueListMode.Multiple;
+      ? ValueListMode.ShowOne
+      : ValueListMode.PickAll;
 
     #endregion
   }

@@ -184,7 +184,7 @@ namespace VectorComponents.Migration
 
       // The new radial grid expects planes with swapped axes, so persistent planes are
       // flipped here and wired planes pass through a flip component.
-      var main = new RadialGrid { Structure = GridStructure.Open };
+      var main = new RadialGrid { Structure = GridStructure.Rows };
       // The radial inputs are reversed: Grasshopper 1 inputs 1, 2 and 3 go to new inputs 3, 2 and
       // 1. Input 0 (the plane) is handled separately.
       component.TransferInputs(main, (1, 3), (2, 2), (3, 1));

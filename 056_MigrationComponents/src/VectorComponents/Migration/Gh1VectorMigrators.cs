@@ -151,22 +151,22 @@ namespace VectorComponents.Migration
             // value still swaps.
             bool swapOdd = Gh1Persistent.Read(component.Input(3), true);
 
-            var method = PlaneFlipMethod.NoFlip;
-            // Flipping both even and odd axes maps onto RotateOdd.
-            if (flipEven && flipOdd) { method = PlaneFlipMethod.RotateOdd; }
-            else if (flipEven) { method = PlaneFlipMethod.FlipEven; }
-            else if (flipOdd) { method = PlaneFlipMethod.FlipOdd; }
+            var method = PlaneFlipMethod.None;
+            // Flipping both even and odd axes maps onto FlipXAndY.
+            if (flipEven && flipOdd) { method = PlaneFlipMethod.FlipXAndY; }
+            else if (flipEven) { method = PlaneFlipMethod.FlipX; }
+            else if (flipOdd) { method = PlaneFlipMethod.FlipY; }
 
             var flip = new FlipPlane();
             component.TransferInputs(flip, (0, 0));
 
             // With no flip, a requested swap fits in the first component on its own; otherwise the
             // first component carries the flip.
-            IGH_Param.SetPersistent(flip.Parameters.Input(1), swapOdd && method == PlaneFlipMethod.NoFlip
-              ? (int) PlaneFlipMethod.SwapAxes : (int) method);
+            IGH_Param.SetPersistent(flip.Parameters.Input(1), swapOdd && method == PlaneFlipMethod.None
+              ? (int) PlaneFlipMethod.SwapXAndY : (int) method);
 
             // A second component is needed only when a flip and a swap were both asked for.
-            if (!swapOdd || method == PlaneFlipMethod.NoFlip)
+            if (!swapOdd || method == PlaneFlipMethod.None)
             {
                 component.TransferOutputs(flip, (0, 0));
                 return flip;
@@ -174,7 +174,7 @@ namespace VectorComponents.Migration
 
             // A flip and a swap take a second FlipPlane in series.
             var swap = new FlipPlane();
-            IGH_Param.SetPersistent(swap.Parameters.Input(1), (int) PlaneFlipMethod.SwapAxes);
+            IGH_Param.SetPersistent(swap.Parameters.Input(1), (int) PlaneFlipMethod.SwapXAndY);
             component.TransferOutputs(swap, (0, 0));
 
             // The old plane input stays on the flip and the old output moves to the swap, so both

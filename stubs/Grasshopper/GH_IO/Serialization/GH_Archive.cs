@@ -34,6 +34,16 @@ namespace GH_IO.Serialization
       }
     }
 
+    /// <summary>Writes the object into a new chunk of that name under the root.</summary>
+    public bool AppendObject(GH_ISerializable obj, string name) => obj.Write(GetRootNode.CreateChunk(name));
+
+    /// <summary>Reads the object from the root's chunk of that name; false when there is none.</summary>
+    public bool ExtractObject(GH_ISerializable obj, string name)
+    {
+      var chunk = GetRootNode.FindChunk(name);
+      return chunk is object && obj.Read(chunk);
+    }
+
     public byte[] Serialize_Binary()
     {
       using (var stream = new MemoryStream())

@@ -7,7 +7,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
 using Rhino;
@@ -118,6 +120,7 @@ namespace Grasshopper.Kernel
     }
 
     #region menus
+#if WINFORMS
     public override void AppendAdditionalMenuItems(ToolStripDropDown menu) => AppendAdditionalComponentMenuItems(menu);
 
     protected virtual void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { }
@@ -130,6 +133,7 @@ namespace Grasshopper.Kernel
       menu.Items.Add(item);
       return item;
     }
+#endif
     #endregion
   }
 }

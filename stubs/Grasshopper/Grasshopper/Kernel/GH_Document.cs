@@ -11,7 +11,7 @@ using Rhino;
 
 namespace Grasshopper.Kernel
 {
-  public class GH_Document
+  public partial class GH_Document
   {
     public delegate void GH_ScheduleDelegate(GH_Document doc);
 

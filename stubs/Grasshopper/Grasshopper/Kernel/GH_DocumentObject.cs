@@ -3,7 +3,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 using GH_IO;
 using GH_IO.Serialization;
 
@@ -76,6 +78,7 @@ namespace Grasshopper.Kernel
     public virtual void MovedBetweenDocuments(GH_Document oldDocument, GH_Document newDocument) { }
     public virtual void DocumentContextChanged(GH_Document document, GH_DocumentContext context) { }
 
+#if WINFORMS
     /// <summary>
     /// The editor builds the object's context menu from these; the stand-in has no menus of its own.
     /// </summary>
@@ -90,6 +93,7 @@ namespace Grasshopper.Kernel
       menu.Items.Add(item);
       return item;
     }
+#endif
 
     /// <summary>
     /// Undo records and auto-saves belong to the editor's window; the stand-in keeps neither.

@@ -1,6 +1,8 @@
 // Stand-in for the older node editor's SDK: the fonts the editor draws with, and text measuring.
 using System.Drawing;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 namespace Grasshopper.Kernel
 {
@@ -15,6 +17,8 @@ namespace Grasshopper.Kernel
 
     public static Font NewFont(FontFamily family, float emSize) => new Font(family, emSize);
 
+#if WINFORMS
     public static int StringWidth(string text, Font font) => TextRenderer.MeasureText(text ?? string.Empty, font).Width;
+#endif
   }
 }

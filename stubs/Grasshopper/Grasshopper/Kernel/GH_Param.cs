@@ -1,18 +1,20 @@
 // Stand-in for the older node editor's SDK: a parameter holding data items of one type. It collects
 // its data from the parameters wired into it (converting each item to its own type) or, without
-// wires, from whatever it keeps itself.
+// wires, from whatever it keeps itself; it writes its wires (its sources' ids) into an archive.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using GH_IO.Serialization;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
 namespace Grasshopper.Kernel
 {
-  public abstract class GH_Param<T> : GH_ActiveObject, IGH_Param where T : class, IGH_Goo
+  public abstract class GH_Param<T> : GH_ActiveObject, IGH_Param, IGH_ArchivedSources where T : class, IGH_Goo
   {
     protected GH_Structure<T> m_data = new GH_Structure<T>();
     private readonly List<IGH_Param> m_sources = new List<IGH_Param>();
+    private readonly List<IGH_Param> m_recipients = new List<IGH_Param>();
 
     protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
       : base(name, nickname, description, category, subCategory)
@@ -28,7 +30,36 @@ namespace Grasshopper.Kernel
 
     public IList<IGH_Param> Sources => m_sources;
     public int SourceCount => m_sources.Count;
-    public void AddSource(IGH_Param source) => m_sources.Add(source);
+    public IList<IGH_Param> Recipients => m_recipients;
+    public void AddSource(IGH_Param source)
+    {
+      m_sources.Add(source);
+      source.Recipients.Add(this);
+    }
+
+    /// <summary>The instance ids of the sources read from an archive; the document wires them once all its objects are read.</summary>
+    List<Guid> IGH_ArchivedSources.SourceIds => m_sourceIds;
+    private readonly List<Guid> m_sourceIds = new List<Guid>();
+
+    public override bool Write(GH_IWriter writer)
+    {
+      base.Write(writer);
+      writer.SetInt32("SourceCount", m_sources.Count);
+      for (int i = 0; i < m_sources.Count; i++)
+        writer.SetGuid("Source_" + i, m_sources[i].InstanceGuid);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      base.Read(reader);
+      m_sourceIds.Clear();
+      int count = 0;
+      if (reader.TryGetInt32("SourceCount", ref count))
+        for (int i = 0; i < count; i++)
+          m_sourceIds.Add(reader.GetGuid("Source_" + i));
+      return true;
+    }
 
     public GH_Structure<T> VolatileData => m_data;
     IGH_Structure IGH_Param.VolatileData => m_data;

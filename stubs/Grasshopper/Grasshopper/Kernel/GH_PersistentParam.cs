@@ -2,6 +2,7 @@
 // or typed by the user), which it uses when nothing is wired into it.
 using System.Collections.Generic;
 using System.Linq;
+using GH_IO.Serialization;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
@@ -22,6 +23,46 @@ namespace Grasshopper.Kernel
     {
       m_persistent.Clear();
       m_persistent.AppendRange(values.Select(Cast), new GH_Path(0));
+    }
+
+    /// <summary>
+    /// Writes the kept data as chunks of branches (with their paths) of items that write themselves.
+    /// </summary>
+    public override bool Write(GH_IWriter writer)
+    {
+      base.Write(writer);
+      var data = writer.CreateChunk("PersistentData");
+      for (int b = 0; b < m_persistent.PathCount; b++)
+      {
+        var path = m_persistent.Paths[b];
+        var branch = data.CreateChunk("Branch", b);
+        branch.SetString("Path", path.ToString());
+        var items = m_persistent.get_Branch(path);
+        for (int i = 0; i < items.Count; i++)
+          if (items[i] is object)
+            items[i].Write(branch.CreateChunk("Item", i));
+      }
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      base.Read(reader);
+      m_persistent.Clear();
+      var data = reader.FindChunk("PersistentData");
+      if (data is null)
+        return true;
+      foreach (var branch in data.Chunks)
+      {
+        var items = m_persistent.EnsurePath(GH_Path.Parse(branch.GetString("Path")));
+        foreach (var chunk in branch.Chunks)
+        {
+          var item = InstantiateT();
+          if (item is object && item.Read(chunk))
+            items.Add(item);
+        }
+      }
+      return true;
     }
 
     protected override void CollectVolatileData_Custom()

@@ -14,6 +14,7 @@ namespace Grasshopper.Kernel
     bool MutableNickName { get; set; }
     GH_ParamData DataType { get; }
     IList<IGH_Param> Sources { get; }
+    IList<IGH_Param> Recipients { get; }
     int SourceCount { get; }
     void AddSource(IGH_Param source);
     IGH_Structure VolatileData { get; }

@@ -4,7 +4,9 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 namespace Grasshopper.GUI.Base
 {
@@ -25,7 +27,9 @@ namespace Grasshopper.GUI.Base
     public string FormatMask { get; set; }
     public Font Font { get; set; }
     public Rectangle Bounds { get; set; }
+#if WINFORMS
     public Padding Padding { get; set; }
+#endif
     public bool DrawControlBorder { get; set; } = true;
     public bool DrawControlShadows { get; set; } = true;
     public bool DrawControlBackground { get; set; } = true;
@@ -58,7 +62,11 @@ namespace Grasshopper.GUI.Base
     /// <summary>
     /// The part of the bounds inside the padding.
     /// </summary>
+#if WINFORMS
     public Rectangle Rail => new Rectangle(Bounds.Left + Padding.Left, Bounds.Top + Padding.Top, Math.Max(0, Bounds.Width - Padding.Horizontal), Math.Max(0, Bounds.Height - Padding.Vertical));
+#else
+    public Rectangle Rail => Bounds; // no Windows Forms padding here
+#endif
 
     /// <summary>
     /// A square the height of the rail, centred on the value's place along the rail.
@@ -102,6 +110,7 @@ namespace Grasshopper.GUI.Base
       return v;
     }
 
+#if WINFORMS
     public bool MouseDown(MouseEventArgs e, PointF point)
     {
       m_dragging = e.Button == MouseButtons.Left && Grip.Contains(point);
@@ -124,12 +133,15 @@ namespace Grasshopper.GUI.Base
       m_dragging = false;
       return was;
     }
+#endif
 
     public void Render(Graphics graphics) { }
 
+#if WINFORMS
     /// <summary>
     /// The editor opens a text box over the slider here; the stand-in has no window for it.
     /// </summary>
     public void ShowTextInputBox(Control owner, bool limitToBoundary, Matrix transform, string content) { }
+#endif
   }
 }

@@ -1,11 +1,14 @@
 // Stand-in for the older node editor's SDK: a mouse event on the canvas, in canvas coordinates.
 using System.Drawing;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 namespace Grasshopper.GUI.Canvas
 {
   public class GH_CanvasMouseEvent
   {
+#if WINFORMS
     public GH_CanvasMouseEvent(GH_Viewport viewport, MouseEventArgs e)
     {
       WinFormsEventArgs = e;
@@ -13,7 +16,10 @@ namespace Grasshopper.GUI.Canvas
     }
 
     public MouseEventArgs WinFormsEventArgs { get; }
+#endif
     public PointF CanvasLocation { get; }
+#if WINFORMS
     public MouseButtons Button => WinFormsEventArgs.Button;
+#endif
   }
 }

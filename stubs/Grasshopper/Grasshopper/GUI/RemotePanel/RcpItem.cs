@@ -1,7 +1,9 @@
 // Stand-in for the older node editor's SDK: the base of remote control panel items: bounds inside the
 // panel and the panel's colours. Nothing is drawn.
 using System.Drawing;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 using Grasshopper.GUI.Canvas;
 
 namespace Grasshopper.GUI.RemotePanel
@@ -24,9 +26,11 @@ namespace Grasshopper.GUI.RemotePanel
 
     public virtual int DesiredHeight => 20;
     public virtual void Render(Graphics G) { }
+#if WINFORMS
     public virtual GH_ObjectResponse MouseDown(MouseEventArgs e) => GH_ObjectResponse.Ignore;
     public virtual GH_ObjectResponse MouseMove(MouseEventArgs e) => GH_ObjectResponse.Ignore;
     public virtual GH_ObjectResponse MouseUp(MouseEventArgs e) => GH_ObjectResponse.Ignore;
+#endif
     public virtual void OnDelete() { }
   }
 }

@@ -98,7 +98,10 @@ namespace Grasshopper.GUI.Script
       var assemblies = new List<Assembly>
       {
         typeof(object).Assembly, typeof(Uri).Assembly, typeof(Enumerable).Assembly, typeof(System.Data.DataTable).Assembly,
-        typeof(System.Drawing.Color).Assembly, typeof(System.Windows.Forms.Form).Assembly,
+        typeof(System.Drawing.Color).Assembly,
+#if WINFORMS
+        typeof(System.Windows.Forms.Form).Assembly,
+#endif
         typeof(System.Xml.XmlDocument).Assembly, typeof(System.Xml.Linq.XDocument).Assembly,
         typeof(RhinoDoc).Assembly, typeof(GH_Component).Assembly,
       };

@@ -13,6 +13,10 @@ namespace Grasshopper.Kernel.Data
       m_path = path == null || path.Length == 0 ? new[] { 0 } : (int[])path.Clone();
     }
 
+    /// <summary>Reads a path written as by ToString, e.g. {0;2}.</summary>
+    internal static GH_Path Parse(string text)
+      => new GH_Path(text.Trim().TrimStart('{').TrimEnd('}').Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray());
+
     public GH_Path AppendElement(int element) => new GH_Path(m_path.Concat(new[] { element }).ToArray());
 
     public int CompareTo(GH_Path other)

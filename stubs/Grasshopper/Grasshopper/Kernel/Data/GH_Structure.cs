@@ -14,6 +14,7 @@ namespace Grasshopper.Kernel.Data
     public int DataCount => m_data.Values.Sum(b => b.Count);
     public bool IsEmpty => DataCount == 0;
     public IList<GH_Path> Paths => m_data.Keys;
+    public IList<List<T>> Branches => m_data.Values;
     public IList<IList> StructureProxy => m_data.Values.Cast<IList>().ToList();
 
     public List<T> get_Branch(GH_Path path) => m_data.TryGetValue(path, out var branch) ? branch : null;

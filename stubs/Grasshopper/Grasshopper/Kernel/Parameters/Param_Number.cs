@@ -9,7 +9,8 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Number() : base("Number", "Num", "Contains a collection of floating point numbers", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("582bcf1d-ad57-4cf0-875a-9ea017124f4a");
+    // The id part 006 migrates the older editor's number parameter by (NumberParameterMigrator).
+    public override Guid ComponentGuid => new Guid("3e8ca6be-fda8-4aaf-b5c0-3c54c8bb7312");
 
     public bool AngleParameter { get; set; }
 

@@ -1,4 +1,5 @@
 // Stand-in for the older node editor's SDK: a data item holding a boolean.
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel.Types
 {
@@ -12,6 +13,18 @@ namespace Grasshopper.Kernel.Types
     public override string TypeDescription => "a boolean";
     public override IGH_Goo Duplicate() => new GH_Boolean(m_value);
     public override string ToString() => m_value ? "True" : "False";
+
+    public override bool Write(GH_IWriter writer)
+    {
+      writer.SetBoolean("Boolean", m_value);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      m_value = reader.GetBoolean("Boolean");
+      return true;
+    }
 
     public override bool CastFrom(object source)
     {

@@ -1,5 +1,6 @@
 // Stand-in for the older node editor's SDK: a data item holding a colour.
 using System.Drawing;
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel.Types
 {
@@ -13,6 +14,18 @@ namespace Grasshopper.Kernel.Types
     public override string TypeDescription => "a colour";
     public override IGH_Goo Duplicate() => new GH_Colour(m_value);
     public override string ToString() => m_value.ToString();
+
+    public override bool Write(GH_IWriter writer)
+    {
+      writer.SetDrawingColor("Colour", m_value);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      m_value = reader.GetDrawingColor("Colour");
+      return true;
+    }
 
     public override bool CastFrom(object source)
     {

@@ -1,5 +1,6 @@
 // Stand-in for the older node editor's SDK: a data item holding an integer.
 using System.Globalization;
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel.Types
 {
@@ -13,6 +14,18 @@ namespace Grasshopper.Kernel.Types
     public override string TypeDescription => "an integer";
     public override IGH_Goo Duplicate() => new GH_Integer(m_value);
     public override string ToString() => m_value.ToString(CultureInfo.InvariantCulture);
+
+    public override bool Write(GH_IWriter writer)
+    {
+      writer.SetInt32("Integer", m_value);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      m_value = reader.GetInt32("Integer");
+      return true;
+    }
 
     public override bool CastFrom(object source)
     {

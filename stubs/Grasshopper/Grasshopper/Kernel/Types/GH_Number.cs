@@ -1,5 +1,6 @@
 // Stand-in for the older node editor's SDK: a data item holding a number.
 using System.Globalization;
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel.Types
 {
@@ -13,6 +14,18 @@ namespace Grasshopper.Kernel.Types
     public override string TypeDescription => "a number";
     public override IGH_Goo Duplicate() => new GH_Number(m_value);
     public override string ToString() => m_value.ToString(CultureInfo.InvariantCulture);
+
+    public override bool Write(GH_IWriter writer)
+    {
+      writer.SetDouble("Number", m_value);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      m_value = reader.GetDouble("Number");
+      return true;
+    }
 
     public override bool CastFrom(object source)
     {
