@@ -1,6 +1,7 @@
 // Stand-in for SharpBits.Base.BitsManager, the client of the Windows Background Intelligent Transfer
-// Service. There is no such service here: listing, creating and finding jobs throw
-// PlatformNotSupportedException, which the callers catch and log, so no download or upload starts.
+// Service (BITS), which this machine does not have. A small working replacement: the jobs of this
+// process are kept in memory, from CreateJob until they are completed or cancelled, and each job
+// transfers its files over HTTP on the thread pool (see BitsJob).
 using System;
 using System.Collections.Generic;
 
@@ -10,12 +11,34 @@ namespace SharpBits.Base
   {
     public static BitsManager Manager { get; } = new BitsManager();
 
-    public List<BitsJob> EnumJobs() => throw NoService();
+    readonly List<BitsJob> m_jobs = new List<BitsJob>();
 
-    public BitsJob CreateJob(string displayName, JobType jobType) => throw NoService();
+    public List<BitsJob> EnumJobs()
+    {
+      lock (m_jobs)
+        return new List<BitsJob>(m_jobs);
+    }
 
-    public BitsJob GetById(Guid jobId) => throw NoService();
+    /// <summary>A new job is suspended and has no files; Resume starts its transfer.</summary>
+    public BitsJob CreateJob(string displayName, JobType jobType)
+    {
+      var job = new BitsJob(this, displayName, jobType);
+      lock (m_jobs)
+        m_jobs.Add(job);
+      return job;
+    }
 
-    static Exception NoService() => new PlatformNotSupportedException("The Background Intelligent Transfer Service is not available on this machine.");
+    /// <summary>Null for an unknown job, or one that was completed or cancelled.</summary>
+    public BitsJob GetById(Guid jobId)
+    {
+      lock (m_jobs)
+        return m_jobs.Find(j => j.JobId == jobId);
+    }
+
+    internal void Remove(BitsJob job)
+    {
+      lock (m_jobs)
+        m_jobs.Remove(job);
+    }
   }
 }

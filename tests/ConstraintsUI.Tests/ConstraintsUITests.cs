@@ -18,30 +18,36 @@ public class ConstraintsUITests
     // The host loads the plug-in once, with a document open.
     static ConstraintsUITests()
     {
+        Eto.Headless.Platform.Start();
         s_doc = RhinoDoc.CreateHeadless(null);
         RhinoDoc.ActiveDoc = s_doc;
         s_loadError = Record.Exception(() => PlugIn.HostLoad(typeof(ConstraintsUIPlugIn).Assembly, out _, out _));
     }
 
     [Fact]
-    public void PlugInLoadStopsAtTheMissingNativeConstraintsSdk()
+    public void PlugInLoadsAndItsCommandOpensThePanel()
     {
-        // OnLoad hooks the native constraint events; without the library the load fails and no command is left.
-        var e = Assert.IsType<DllNotFoundException>(s_loadError);
-        Assert.Contains("ConstraintsSDK", e.Message);
-        Assert.Null(Command.Find("Constraints"));
+        // The native constraints SDK is the stand-in stubs/ConstraintsSDK, built next to the tests.
+        Assert.Null(s_loadError);
+        Assert.Equal(Result.Success, Command.Find("Constraints").Execute(s_doc, RunMode.Interactive));
+        Assert.True(Rhino.UI.Panels.IsPanelVisible(typeof(ConstraintsUI.ConstraintsManager.ConstraintsPanel)));
     }
 
     [Fact]
-    public void LengthConstraintTakesItsFailurePathWithoutTheNativeSdk()
+    public void LengthConstraintRunsUpToTheSolverWhichFindsNoSolution()
     {
         var lineId = s_doc.Objects.AddLine(new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0)));
         var count = s_doc.Objects.Count;
-        HostInput.Enqueue(lineId.ToString());
-        HostInput.Enqueue("25");
-        // The line and the length are taken; making the constraint needs the native SDK, and the
-        // command turns the exception into Failure.
-        Assert.Equal(Result.Failure, new LengthConstraintCmd().Execute(s_doc, RunMode.Scripted));
+        // The line, the length, then the two corners of a new sketch's rectangle.
+        foreach (var answer in new[] { lineId.ToString(), "25", "-5,-5,0", "20,20,0" })
+            HostInput.Enqueue(answer);
+        var console = Console.Out;
+        var output = new System.IO.StringWriter();
+        Console.SetOut(output);
+        try { Assert.Equal(Result.Success, Command.Find("LengthConstraint").Execute(s_doc, RunMode.Scripted)); }
+        finally { Console.SetOut(console); }
+        // The stand-in's solver solves nothing, so the command reports a conflict and commits no sketch.
+        Assert.Contains("constraint created a conflict and cannot be added to the sketch", output.ToString());
         Assert.Equal(count, s_doc.Objects.Count);
     }
 

@@ -28,7 +28,7 @@ public class ArchiveIOTests
     {
       Title = "offset.py",
       Text = "a = x + 1\nprint('é')",
-      LanguageSpec = new LanguageSpec("mcneel.pythonnet.python", "3.9.10"),
+      LanguageSpec = new LanguageSpec("teltera.pythonnet.python", "3.9.10"),
       Uri = new Uri("file:///scripts/offset.py"),
       MarshInputs = false,
       MarshOutputs = true,

@@ -10,6 +10,12 @@ using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodePlatform.Projects;
+using RhinoCodePlatform.GH1;
+using RhinoCodePlatform.GH1.IO;
+using GH_IO.Serialization;
+using Grasshopper.Kernel;
+using Rhino.Runtime.Code.Languages;
+using System.Linq;
 
 namespace RhinoCodePlatformProjects.Tests;
 
@@ -81,6 +87,70 @@ public class ProjectBuildTests
     Assert.Equal(Result.Failure, result);
     Assert.Contains("Error occurred running command \"BrokenProject\"", output);
     Assert.Contains("Newline in constant", output);
+  }
+
+  // A definition holding a C# script component builds into a component plug-in (.gha): its component is found
+  // (as the node editor finds the components of a plug-in) and solves its script through the project server.
+  [Fact]
+  public void DefinitionScriptBuildsIntoAComponentPlugInWhoseComponentSolvesIt()
+  {
+    ScriptingPlatform.Start();
+    var dir = NewFolder();
+    var archive = new GH_Archive();
+    var component = archive.GetRootNode.CreateChunk(GH_ArchiveIO.DEFINITION).CreateChunk(GH_ArchiveIO.DEFINITION_OBJECTS).CreateChunk("Object", 0);
+    component.SetGuid(GH_ArchiveIO.GUID, GH_ArchiveIO.GH1ScriptComponentCSharp);
+    var container = component.CreateChunk(GH_ArchiveIO.CONTAINER);
+    container.SetGuid("InstanceGuid", Guid.NewGuid());
+    container.SetString("Name", "Greet");
+    container.SetString("NickName", "G");
+    container.SetString("Description", "Greets");
+    container.SetScript("Script", new ScriptTemplate { Title = "greet.cs", Text = "using System;\nConsole.WriteLine(\"Solved by \" + 6 * 7);\n", LanguageSpec = LanguageSpec.CSharp });
+    var definition = Path.Combine(dir, "Greet.ghx");
+    File.WriteAllText(definition, archive.Serialize_Xml());
+    var project = new EditorProject();
+    project.Identity.Name = "GreetTools";
+    project.Add(new PriviZaComponentSource(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(definition))));
+    var file = Path.Combine(dir, "GreetTools.rhproj");
+    project.Store(new Uri(file).GetStorage());
+
+    var opened = (PriviZaProject)RhinoCode.ProjectServers.CreateProject(new Uri(file).GetStorage());
+    opened.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), opened.Settings.PackageBuild, new ProgressReporter(false));
+
+    var gha = AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "GreetTools.Components.gha"));
+    var library = (GH_AssemblyInfo)Activator.CreateInstance(gha.GetExportedTypes().Single(t => t.IsSubclassOf(typeof(GH_AssemblyInfo))));
+    Assert.Equal((opened.Id, "GreetTools.Components"), (library.Id, library.Name));
+    var greet = (GH_Component)Activator.CreateInstance(gha.GetExportedTypes().Single(t => t.IsSubclassOf(typeof(GH_Component)) && !t.IsAbstract));
+    Assert.Equal(("Greet", "G", "GreetTools"), (greet.Name, greet.NickName, greet.Category));
+    var document = new GH_Document();
+    document.AddObject(greet, false);
+    var output = Capture(() => document.NewSolution(false));
+    Assert.Empty(greet.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+    Assert.Contains("Solved by 42", output);
+  }
+
+  // A project built for a Rhino 7 host (compiled against the host SDK's Rhino 7 packages) takes the Rhino 7
+  // templates: its Python 2 command holds its script and runs it with the host's Python.
+  [Fact]
+  public void Rhino7TargetBuildsAPlugInWhosePythonCommandRunsItsScript()
+  {
+    ScriptingPlatform.Start();
+    var dir = NewFolder();
+    var script = Path.Combine(dir, "Hello7.py");
+    File.WriteAllText(script, "print('Hello from a Rhino %d command' % (3 + 4))\n");
+    var project = new EditorProject();
+    project.Identity.Name = "HelloTools7";
+    project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
+    project.Store(new Uri(Path.Combine(dir, "HelloTools7.rhproj")).GetStorage());
+    Assert.True(PriviZaProject.TryParseTargetSpec("7.*", out var target));
+    project.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), target, new ProgressReporter(false));
+
+    var rhp = AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.Combine(dir, "build", "rh7", "HelloTools7.rhp"));
+    Assert.Equal(LoadReturnCode.Success, PlugIn.HostLoad(rhp, out var plugIn, out _));
+    Assert.Contains(plugIn.GetCommands(), c => c.EnglishName == "Hello7");
+    Result result = Result.Nothing;
+    var output = Capture(() => result = Command.Find("Hello7").Execute(RhinoDoc.CreateHeadless(null), RunMode.Interactive));
+    Assert.Equal(Result.Success, result);
+    Assert.Contains("Hello from a Rhino 7 command", output);
   }
 
   // Build targets as `rhinocode project build --buildtarget` reads them: the suffix picks the operating

@@ -6,7 +6,7 @@ using UpdatesAndStatistics.Updates;
 public class UpdatesAndStatisticsTests
 {
     [Fact]
-    public void LoadsAtStartupAddsItsOptionsPageAndOffersNothingOffline()
+    public void LoadsAtStartupAddsItsOptionsPageAndOffersNothingAtShutdown()
     {
         Eto.Headless.Platform.Start();
         Assert.Equal(LoadReturnCode.Success, PlugIn.HostLoad(typeof(UpdatesAndStatisticsPlugin).Assembly, out var plugIn, out _));
@@ -16,7 +16,8 @@ public class UpdatesAndStatisticsTests
         Assert.Equal("Updates and Statistics", page.EnglishPageTitle);
         Assert.IsType<TelteRaUpdateOptionsPageControl>(page.PageControl);
 
-        // The host allows no internet access, so at shutdown no update is looked for and none is offered.
+        // At shutdown the update query reads the Windows registry, which is not on this machine: the host
+        // reports the failure and no update is offered.
         PlugIn.HostShutdown();
         Assert.Empty(NotificationCenter.Notifications);
     }

@@ -17,10 +17,11 @@ namespace ConstraintsUI.ConstraintsManager
   {
     const int buttonImageSize = 16;
     uint docSerialNumber;
-    TreeGridView constraintsView;
-    Panel constraintUiHolder;
-    RhinoButtonRow buttonRow;
-    ImageButton createSketchButton, sketchAddObjectsButton, addConstraintButton, deleteButton, upButton, downButton, enableDisableIcons;
+    TreeGridView constraintsView = new TreeGridView();
+    Panel constraintUiHolder = new Panel();
+    RhinoButtonRow buttonRow = new RhinoButtonRow();
+    ImageButton createSketchButton = new ImageButton(), sketchAddObjectsButton = new ImageButton(), addConstraintButton = new ImageButton(),
+      deleteButton = new ImageButton(), upButton = new ImageButton(), downButton = new ImageButton(), enableDisableIcons = new ImageButton();
     bool eventWatchersAttached = false;
 
     /// <summary>

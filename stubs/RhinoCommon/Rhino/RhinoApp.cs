@@ -69,7 +69,8 @@ namespace Rhino
     public static void SetCommandPromptMessage(string prompt) => CommandPrompt = prompt ?? string.Empty;
 
     public static object GetPlugInObject(string plugin) => null;
-    public static bool IsInternetAccessAllowed => false;
+    /// <summary>A host allows internet access unless its administrator forbids it; none does here.</summary>
+    public static bool IsInternetAccessAllowed => true;
 
     // Licence and sign-in queries: never licensed, never signed in, nothing left.
     public static bool IsLicenseValidated => false;

@@ -12,11 +12,14 @@ namespace Security.WinTrust
         [DllImport("wintrust.dll", ExactSpelling = true, SetLastError = false, CharSet = CharSet.Unicode)]
         private static extern uint WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, [In] WinTrustData pWVTData);
 
-        /// <summary>True only when the signature is present and trusted (WinVerifyTrust returns 0).</summary>
+        /// <summary>True only when the signature is present and trusted (WinVerifyTrust returns 0). Where
+        /// there is no wintrust.dll (not Windows) no signature can be trusted: false.</summary>
         public static bool VerifyEmbeddedSignature(string fileName)
         {
             var fileInfo = new WinTrustFileInfo(fileName);
-            var result = WinVerifyTrust(INVALID_HANDLE_VALUE, WINTRUST_ACTION_GENERIC_VERIFY_V2, new WinTrustData(fileInfo));
+            uint result;
+            try { result = WinVerifyTrust(INVALID_HANDLE_VALUE, WINTRUST_ACTION_GENERIC_VERIFY_V2, new WinTrustData(fileInfo)); }
+            catch (DllNotFoundException) { return false; }
             GC.KeepAlive(fileInfo);
             return result == 0;
         }

@@ -208,12 +208,16 @@ public sealed class JsonStreamReader : IReader
   }
 
   /// <summary>Creates a <typeparamref name="T"/> (through its data constructor) that reads itself from <paramref name="element"/>;
-  /// a type whose [DataSerializer] is a <see cref="DataTypeSerializer"/> is told which of its derived types the element holds.</summary>
+  /// a type whose [DataSerializer] is a <see cref="DataTypeSerializer"/> is told which of its derived types the element holds;
+  /// one whose [DataSerializer] is a <see cref="DataSerializer{T}"/> is read by it.</summary>
   internal static T Create<T>(JsonElement element) where T : ISerializable
   {
     var type = typeof(T);
-    if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(type, true) is { } attribute
-      && Activator.CreateInstance(attribute.SerializerType) is DataTypeSerializer types
+    var serializer = System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(type, true) is { } attribute
+      ? Activator.CreateInstance(attribute.SerializerType) : null;
+    if (serializer is DataSerializer<T> data)
+      return data.TryRead(new JsonStreamReader(element), out var read) ? read : throw new InvalidOperationException($"{serializer} can not read {type}");
+    if (serializer is DataTypeSerializer types
       && types.TryReadType(new JsonStreamReader(element), out var derived))
       type = derived;
     var value = (T)Activator.CreateInstance(type, nonPublic: true);

@@ -6,7 +6,12 @@ namespace Rhino.Runtime.Code.Serialization.Json;
 
 sealed class SerializableJsonConverter : JsonConverterFactory
 {
-  public override bool CanConvert(Type typeToConvert) => typeof(ISerializable).IsAssignableFrom(typeToConvert) && !typeToConvert.IsAbstract;
+  // An abstract type (an interface) is read and written by the DataSerializer<T> its [DataSerializer] names.
+  public override bool CanConvert(Type typeToConvert) => typeof(ISerializable).IsAssignableFrom(typeToConvert)
+    && (!typeToConvert.IsAbstract || typeof(DataSerializer<>).MakeGenericType(typeToConvert).IsAssignableFrom(GetSerializerType(typeToConvert)));
+
+  static Type GetSerializerType(Type type)
+    => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(type, true)?.SerializerType;
 
   public override JsonConverter CreateConverter(Type typeToConvert, JsonSerializerOptions options)
     => (JsonConverter)Activator.CreateInstance(typeof(Converter<>).MakeGenericType(typeToConvert));
