@@ -13,6 +13,7 @@ using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Logging;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Editor.Commands;
+using RhinoCodeEditor.Commands;
 using Rhino.Runtime.Code.Editor.Aspects;
 namespace RhinoCodeEditor
 {

@@ -37,6 +37,8 @@ namespace Eto.Headless
     {
       if (name == "get_VisualControls" && Values.TryGetValue("Widget", out var widget) && widget is Eto.Forms.Container container)
         return container.Controls; // a container's children are in the visual tree (their Load events follow)
+      if (name == "get_Screen" && method.ReturnType == typeof(Eto.Forms.Screen))
+        return Eto.Forms.Screen.PrimaryScreen; // a window is on the one screen
       if (name == "get_AvailableFontFamilies")
         return new[] { FontFamilies.Sans, FontFamilies.Serif, FontFamilies.Monospace }; // the installed fonts: the generic families
       if (name.StartsWith("get_"))

@@ -52,6 +52,7 @@ namespace Eto.Headless
           {
             new Thread(() =>
             {
+              SynchronizationContext.SetSynchronizationContext(new UISynchronizationContext());
               new Application(platform);
               made.Set();
               foreach (var action in UIQueue.GetConsumingEnumerable())

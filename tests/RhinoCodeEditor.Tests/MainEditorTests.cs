@@ -1,57 +1,184 @@
 using System;
 using System.IO;
-using System.Threading;
+using System.Linq;
 using System.Threading.Tasks;
 using Eto.Forms;
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Editor.Models;
+using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Storage;
+using RhinoCodeEditor.Components;
+using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
 
+// The jobs of the script editor window (part 055's MainEditor on part 039's editor core), as a user does them:
+// a new C# script is made from the "New" prompt, its text is typed into the editor control, and the window's run,
+// save and open commands are used; the window's console and problems views show what happened.
 public class MainEditorTests
 {
-  // Runs on the headless platform's UI thread, as the editor's view models and controls expect.
-  static T OnUI<T>(Func<T> func) => Eto.Headless.Platform.Start().Invoke(func);
+  public MainEditorTests() => TestCSharp.Registered.ToString();
 
-  static string NewScriptFile(string text)
+  // File > New, then the C# language picked in the prompt of new scripts (its search box typed into, then Enter): the
+  // new script is the window's current one, shown in the editor control.
+  static async Task<(ICodeEditItem item, Ed.Eto.Ed control)> NewCSharpScript(EditorWindow window)
   {
-    var path = Path.Combine(Path.GetTempPath(), $"editor-{Guid.NewGuid():N}.uitest");
-    File.WriteAllText(path, text);
-    return path;
+    var creating = window.Execute(window.Model.Commands.CodeNewCommand);
+    var prompt = await window.Prompt<SiteGroupsCommandSelector>();
+    var field = OnUI(() => prompt.Children.OfType<TextBox>().First());
+    Type(field, "csharp", Keys.Enter);
+    await creating;
+
+    var item = await Until(() => window.Model.Codes.Current as ICodeEditItem, i => i?.Editor is not null, "the new script");
+    Assert.Equal("csharp", item.Code.Language.Id.Name, ignoreCase: true);
+    var control = await Until(() => item.Editor.GetWidget<Ed.Eto.Ed>(), c => c is not null, "the editor control");
+    return (item, control);
   }
 
-  // The script editor window: the main editor form opens with a script, and the save command writes the
-  // edited text to the script's file.
-  [Fact]
-  public async Task MainEditor_OpensWithAScript_AndSaveWritesTheEditedText()
+  // Types the text into the editor control (replacing what it holds); the editor passes it on to the script.
+  static async Task TypeInto(ICodeEditItem item, Ed.Eto.Ed control, string text)
   {
-    UiTestLanguage.Registered.ToString();
-    var path = NewScriptFile("a = 1");
+    await OnUI(() => control.SetTextAsync(text));
+    await Until(() => (string)item.Code.Text, t => t == text, "the script's text to follow the editor control");
+  }
+
+  // Shows a tray of the window's console area, as a click on its tab does (its tab runs the tray's toggle command).
+  static async Task<T> ShowTray<T>(EditorWindow window, Func<Rhino.Runtime.Code.Editor.Commands.ICommand> tabCommand) where T : Control
+  {
+    if (OnUI(() => window.Form.Children.OfType<T>().FirstOrDefault()) is { } shown)
+      return shown;
+    await window.Execute(OnUI(tabCommand));
+    return await Until(() => window.Form.Children.OfType<T>().FirstOrDefault(), t => t is not null, $"the {typeof(T).Name} tray to show");
+  }
+
+  // The text of the console view (the terminal tray of the window).
+  static async Task<string> ConsoleText(EditorWindow window)
+  {
+    var terminal = await ShowTray<EditorTerminal>(window, () => window.Model.Commands.ToggleTerminalTrayCommand);
+    return OnUI(() => terminal.Children.OfType<TextArea>().First().Text ?? string.Empty);
+  }
+
+  // The problems the problems view lists (the problems tray of the window).
+  static async Task<IProblemItem[]> ProblemsShown(EditorWindow window)
+  {
+    var problems = await ShowTray<EditorProblems>(window, () => window.Model.Commands.ToggleProblemsTrayCommand);
+    return OnUI(() => problems.Children.OfType<TreeGridView>().First().DataStore is { } store
+      ? Enumerable.Range(0, store.Count).Select(i => store[i]).OfType<IProblemItem>().ToArray()
+      : Array.Empty<IProblemItem>());
+  }
+
+  // Waits until the async check passes.
+  static async Task<T> UntilAsync<T>(Func<Task<T>> get, Func<T, bool> passes, string what, int seconds = 20)
+  {
+    var end = DateTime.UtcNow.AddSeconds(seconds);
+    while (true)
+    {
+      var value = await get();
+      if (passes(value))
+        return value;
+      if (DateTime.UtcNow > end)
+        throw new TimeoutException($"Timed out waiting for {what} (last: {value}); scripting log:\n{Log()}");
+      await Task.Delay(50);
+    }
+  }
+
+  [Fact]
+  public async Task NewCSharpScript_TypedAndRun_PrintsItsOutputInTheConsole()
+  {
+    var window = Open();
     try
     {
-      var (model, form) = OnUI(() =>
-      {
-        var id = Guid.NewGuid();
-        var model = new TestEditorVM(new LaunchConfigs(id, id));
-        model.Commands.BuildCommands();
-        model.MenuBar.BuildMenus();
-        var form = new MainEditor(null, null, null, true) { DataContext = model };
-        model.Window = form;
-        form.BeginEdit();
-        return (model, form);
-      });
+      Assert.True(OnUI(() => window.Form.Loaded && window.Form.Visible));
+      var (item, control) = await NewCSharpScript(window);
 
-      var code = RhinoCode.CreateCode(new Uri(path));
-      Assert.True(await model.Codes.TryAdd(code));
-      Assert.True(OnUI(() => form.Loaded && form.Visible));
-      Assert.Same(code, model.Codes.Current.Code);
+      await TypeInto(item, control, "using System;\nint a = 6;\nConsole.WriteLine($\"answer {a * 7}\");\n");
+      await Until(() => window.Model.Commands.CodeRunCommand.CanExecute, c => c, "the run command to be enabled");
+      await window.Execute(window.Model.Commands.CodeRunCommand);
 
-      code.Text.Set("a = 2");
-      await model.Commands.CodeSaveCommand.Execute(CancellationToken.None);
-      Assert.Equal("a = 2", File.ReadAllText(path));
+      await Until(() => window.Model.Codes.IsRunning, r => !r, "the run to end");
+      var console = await UntilAsync(() => ConsoleText(window), t => t.Contains("answer 42"), "the script's output in the console view");
+      Assert.Equal("answer 42", console.Trim());
+      Assert.True(OnUI(() => item.LastResult?.Success ?? false));
+      Assert.Empty(await ProblemsShown(window));
     }
     finally
     {
+      window.Close();
+    }
+  }
+
+  [Fact]
+  public async Task ScriptWithACompileError_ShowsTheErrorAndDoesNotRun()
+  {
+    var window = Open();
+    try
+    {
+      var (item, control) = await NewCSharpScript(window);
+
+      await TypeInto(item, control, "using System;\nConsole.WriteLine(\"ran\");\nint b = c;\n");
+
+      // The problems view lists the error the language finds in the typed text, at its line.
+      var problem = (await UntilAsync(() => ProblemsShown(window), ps => ps.Any(p => p.Diagnostic.Id == "CS0103"),
+        "the compile error in the problems view")).First(p => p.Diagnostic.Id == "CS0103");
+      Assert.Equal(3, problem.Diagnostic.Reference.Position.LineNumber);
+      Assert.True(OnUI(() => window.Model.Problems.HasErrors));
+
+      // Running it does not run it: the console shows the compile error, and nothing the script would print.
+      await Until(() => window.Model.Commands.CodeRunCommand.CanExecute, c => c, "the run command to be enabled");
+      await window.Execute(window.Model.Commands.CodeRunCommand);
+      await Until(() => window.Model.Codes.IsRunning, r => !r, "the run to end");
+      var console = await UntilAsync(() => ConsoleText(window), t => t.Contains("The name 'c' does not exist"), "the compile error in the console view");
+      Assert.DoesNotContain(console.Replace("\r", "").Split('\n'), line => line.Trim() == "ran");
+      Assert.True(OnUI(() => item.LastResult?.Failure ?? false));
+    }
+    finally
+    {
+      window.Close();
+    }
+  }
+
+  [Fact]
+  public async Task ScriptSavedFromTheEditor_IsOnDisk_AndOpensAgainWithTheSameText()
+  {
+    var path = Path.Combine(Path.GetTempPath(), $"editor-{Guid.NewGuid():N}.cs");
+    var text = "using System;\nConsole.WriteLine(\"saved\");\n";
+    Eto.Headless.Platform.DialogAnswer = _ => path;
+    try
+    {
+      var window = Open();
+      try
+      {
+        var (item, control) = await NewCSharpScript(window);
+        await TypeInto(item, control, text);
+
+        await window.Execute(window.Model.Commands.CodeSaveCommand);
+
+        Assert.True(File.Exists(path));
+        Assert.Equal(text, File.ReadAllText(path));
+        Assert.Equal(StorageStatus.UpToDate, OnUI(() => item.Code.StoredStatus));
+      }
+      finally
+      {
+        window.Close();
+      }
+
+      var again = Open();
+      try
+      {
+        await again.Execute(again.Model.Commands.CodeOpenCommand);
+        var opened = await Until(() => again.Model.Codes.Current as ICodeEditItem, i => i?.Editor is not null, "the opened script");
+        Assert.Equal(path, opened.Code.Uri.LocalPath);
+        Assert.Equal(text, (string)opened.Code.Text);
+        var control = await Until(() => opened.Editor.GetWidget<Ed.Eto.Ed>(), c => c is not null, "the editor control");
+        Assert.Equal(text, await OnUI(() => control.GetTextAsync()));
+      }
+      finally
+      {
+        again.Close();
+      }
+    }
+    finally
+    {
+      Eto.Headless.Platform.DialogAnswer = null;
       File.Delete(path);
     }
   }

@@ -10,8 +10,10 @@ using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Tests;
 
-// The main editor's model as the platform's standalone editor builds it, from the editor's own view models
-// (the project commands, which the platform supplies, are left out).
+// The main editor's model as the platform's standalone editor builds it (part 003's StandaloneEditorVM), from the
+// editor's own view models: 003's LanguagesVM, OptionsVM, ProjectsVM, TestsVM and CommandsVM are the built
+// MainLanguagesVM, MainOptionsVM, MainProjectsVM, MainTestsVM and MainCommandsVM here (the project commands, which
+// the platform supplies, are left out).
 sealed class TestEditorVM : MainEditorVM<IMainCommands, MainLanguagesVM, IEditorActions, IMainOptions, IMainRecents, IMainPublisher,
   IMainCodes, IMainMenuBar, IEditorPrompts, IMainProjects, IMainExplorer, IEditorSearch, IMainTemplates, IMainExamples, IMainTests,
   IEditorHelp, IEditorTerminal, IEditorProblems, IEditorBreakpoints, IEditorVariables, IEditorWatch, IEditorCallStack,
@@ -25,6 +27,9 @@ sealed class TestEditorVM : MainEditorVM<IMainCommands, MainLanguagesVM, IEditor
     new EditorHelpVM(), new EditorTerminalVM(), new EditorProblemsVM(), new EditorBreakpointsVM(), new EditorVariablesVM(),
     new EditorWatchVM(), new EditorCallStackVM(), new EditorHelpCardVM())
   {
+    CurrentBrowser = BrowserTray.Help;
+    CurrentConsole = ConsoleTray.Terminal;
+    ThemeRegistry = RhinoCodeEditor.UI.ThemeRegistry.Service;
   }
 
   protected override IMainCommands CreateCommands() => new TestCommandsVM(this);

@@ -266,6 +266,11 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         }
       }
 
+      /// <summary>
+      /// The code's storage holds its text (it was just stored or loaded).
+      /// </summary>
+      public bool IsStored => StoredStatus == StorageStatus.UpToDate;
+
       public StorageSyncPolicy SyncPolicy
       {
         get => m_syncPolicy;

@@ -28,10 +28,6 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
     bool TryGet(out IEnviron environ);
   }
 
-  public interface IEnvironsAspect : ISelectListAspect<IEnvironsItem> {
-    LanguageSpec LanguageSpec { get; set;}
-  }
-
   public abstract class EnvironsAspect :
     SelectListAspect<EnvironsAspect.EnvironsItem, IEnvironsItem>,
     IEnvironsAspect {

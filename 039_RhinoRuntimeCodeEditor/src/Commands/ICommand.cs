@@ -43,4 +43,9 @@ public interface ICommand : IBinder
 public interface ICommand<TArgs> : ICommand
 {
    Task Execute(TArgs args, CancellationToken token);
+
+   /// <summary>
+   /// Executes with <paramref name="args"/> and no cancellation.
+   /// </summary>
+   Task Execute(TArgs args) => Execute(args, CancellationToken.None);
 }

@@ -11,6 +11,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
   public abstract class LibraryCopySelectedPathCommand<TEditor, TAspect> : LibraryCommand<TEditor, TAspect> where TEditor: IEditor where TAspect: Aspects.ILibraryAspect
   {
     protected abstract void CopyToClipboard(string text);
+    protected abstract Aspects.ILibraryFiltersAspect GetFilters(TAspect aspect);
 
     /// <summary>
     /// The library the aspect shows; relative library paths are resolved against it.

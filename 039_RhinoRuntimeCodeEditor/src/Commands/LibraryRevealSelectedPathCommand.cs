@@ -13,6 +13,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
   public abstract class LibraryRevealSelectedPathCommand<TEditor, TParent, TAspect> : LibraryCommand<TEditor, TParent, TAspect> where TEditor : IEditor where TAspect : Aspects.ILibraryAspect
   {
     protected abstract string GetMissingStorageSiteErrorMessage();
+    protected abstract Aspects.ILibraryFiltersAspect GetFilters(TAspect aspect);
 
     public override void Bind(TEditor editor)
     {

@@ -14,7 +14,7 @@ namespace RhinoCodeEditor.Aspects
   /// View-model for the create-test-file dialog; the name tip and the error text both require the
   /// 'test_' prefix.
   /// </summary>
-  public class TestCreateVM : TestCreateAspect, IEditorTestCreate
+  public class TestCreateVM : TestCreateAspect, IEditorScriptCreate
   {
     public IEditorTipCard TipCard
     {

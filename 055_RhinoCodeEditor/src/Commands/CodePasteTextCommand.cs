@@ -27,7 +27,7 @@ namespace RhinoCodeEditor.Commands
         /// <summary>
         /// Clipboard text is read through the shared helper rather than by the base class.
         /// </summary>
-        protected override string GetClipboardText() => Extensions.GetClipboardText();
+        protected override string GetClipboardText() => UI.Extensions.GetClipboardText();
 
         protected override string GetErrorMessage() => Rhino.UI.Localization.LocalizeString("Error Pasting Text", 644);
     }

@@ -187,7 +187,7 @@ namespace RhinoCodeEditor.Commands
     protected override void OpenUrl(Uri uri)
     {
       UriBuilder uriBuilder = new UriBuilder(uri) { Query = string.Empty };
-      Extensions.OpenUrl(uriBuilder.Uri.AbsoluteUri);
+      UI.Extensions.OpenUrl(uriBuilder.Uri.AbsoluteUri);
     }
 
     protected override string GetErrorMessage() => Localization.LocalizeString("Error Opening Help in Browser", 1520);

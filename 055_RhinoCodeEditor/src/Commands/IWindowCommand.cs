@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Eto.Forms;
 
-namespace Rhino.Runtime.Code.Editor.Commands;
+namespace RhinoCodeEditor.Commands;
 
 /// <summary>
 /// A command that runs with the window it was invoked from as its parent.

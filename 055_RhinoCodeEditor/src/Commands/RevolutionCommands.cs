@@ -1,4 +1,3 @@
-using Ed = RhinoCodeEditor.UI;
 using RhinoCodeEditor.Aspects;
 using Eto.Forms;
 using Rhino.UI;
@@ -566,7 +565,7 @@ namespace RhinoCodeEditor.Commands
         /// follows the current editor theme.
         /// </summary>
         protected override Rhino.Runtime.Code.Storage.StorageSiteTheme GetStorageSiteTheme()
-            => Ed.ThemeRegistry.Service.GetStorageSiteTheme();
+            => UI.ThemeRegistry.Service.GetStorageSiteTheme();
 
         /// <summary>
         /// The prompt is shown in the folder/site picker used to choose a module search path.

@@ -21,7 +21,7 @@ public class StatusBarInspectLogsCommand : AspectCommand<MessageStack, Window>, 
   #region Constructor
 
   public StatusBarInspectLogsCommand(MessageStack model)
-  : base(model)
+  : base(model, null)
   {
     Title = Localization.LocalizeString("Open Logs", 580);
     Description = Localization.LocalizeString("Open Script Editor logs window", 581);

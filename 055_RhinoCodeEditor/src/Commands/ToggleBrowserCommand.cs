@@ -24,7 +24,7 @@ namespace RhinoCodeEditor.Commands
         /// The command starts in the shown state until the first model change sets Mode from the
         /// editor.
         /// </summary>
-        public ToggleBrowserCommand() : base(state: true)
+        public ToggleBrowserCommand() : base(true)
         {
             Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.B;
 

@@ -22,7 +22,7 @@ namespace RhinoCodeEditor.Commands
         /// The command starts in the shown state until the first model change sets Mode and
         /// CanExecute.
         /// </summary>
-        public ToggleConsoleCommand() : base(state: true)
+        public ToggleConsoleCommand() : base(true)
         {
             Title = Localization.LocalizeString("Toggle Console", 134);
             Description = Localization.LocalizeString("Toggle console tray", 126);

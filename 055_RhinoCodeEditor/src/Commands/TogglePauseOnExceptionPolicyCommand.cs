@@ -17,11 +17,11 @@ namespace RhinoCodeEditor.Commands
       // Reads m_policy, which the base constructor has already set from the argument.
       switch (m_policy)
       {
-        case DebugPauseOnExceptionPolicy.All:
+        case DebugPauseOnExceptionPolicy.Any:
           Title = Rhino.UI.Localization.LocalizeString("Pause on Any Exception (Handled or not)", 483);
           Description = Rhino.UI.Localization.LocalizeString("Debugger will pause on Any exception, handled or not.", 484);
           break;
-        case DebugPauseOnExceptionPolicy.Unhandled:
+        case DebugPauseOnExceptionPolicy.Uncaught:
           Title = Rhino.UI.Localization.LocalizeString("Pause on Unhandled Exceptions (Default)", 485);
           Description = Rhino.UI.Localization.LocalizeString("Debugger will only pause on Unhandled exceptions. Handled exceptions are ignored (default).", 486);
           break;

@@ -2,13 +2,9 @@ using Eto.Drawing;
 using Eto.Forms;
 
 using Rhino.Runtime.Code;
-using RCG = Rhino.Runtime.Code.Global;
 
 using RCEA = Rhino.Runtime.Code.Editor.Aspects;
 using RCEC = Rhino.Runtime.Code.Editor.Commands;
-using RCES = Rhino.Runtime.Code.Editor.Services;
-using RCED = Rhino.Runtime.Code.Editor.Documents;
-using ALF = Rhino.Runtime.Code.Editor.Reactives.AspectLifeCycleFailedReason;
 using RhinoCodeEditor.Aspects;
 
 namespace RhinoCodeEditor.Commands

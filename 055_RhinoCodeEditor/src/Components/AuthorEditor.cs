@@ -18,58 +18,58 @@ namespace RhinoCodeEditor.Components
       // These label_name and textbox_name controls carry the email field and its label text, not
       // the name.
       var label_name = CreateLabel(true);
-      label_name.Bind(t => t.Text, (TModel m) => m.AuthorEmailLabelText);
+      label_name.BindDataContext(t => t.Text, (TModel m) => m.AuthorEmailLabelText);
       var textbox_name = new SafeTextBox { Style = "dialogs.safeTextBox" };
       // Editing follows HasCurrent, so every field is read-only while no author entry is selected.
-      textbox_name.Bind(t => t.Enabled, (TModel m) => m.HasCurrent);
-      textbox_name.Bind<string, string>(t => t.Text, (TModel m) => m.Current.Email);
+      textbox_name.BindDataContext(t => t.Enabled, (TModel m) => m.HasCurrent);
+      textbox_name.BindDataContext(t => t.Text, (TModel m) => m.Current.Email);
       // Theme comes from this panel rather than from the model, so the boxes follow the editor's
       // theme even without a model.
-      textbox_name.Bind<Theme>(t => t.Theme, this, m => m.Theme);
+      textbox_name.Bind(t => t.Theme, this, m => m.Theme);
 
       // These label_comment and textbox_comment controls carry the author name; this is the second
       // bold row.
       var label_comment = CreateLabel(true);
-      label_comment.Bind(t => t.Text, (TModel m) => m.AuthorNameLabelText);
+      label_comment.BindDataContext(t => t.Text, (TModel m) => m.AuthorNameLabelText);
       var textbox_comment = new SafeTextBox { Style = "dialogs.safeTextBox" };
-      textbox_comment.Bind(t => t.Enabled, (TModel m) => m.HasCurrent);
-      textbox_comment.Bind<string, string>(t => t.Text, (TModel m) => m.Current.Name);
-      textbox_comment.Bind<Theme>(t => t.Theme, this, m => m.Theme);
+      textbox_comment.BindDataContext(t => t.Enabled, (TModel m) => m.HasCurrent);
+      textbox_comment.BindDataContext(t => t.Text, (TModel m) => m.Current.Name);
+      textbox_comment.Bind(t => t.Theme, this, m => m.Theme);
 
       var label_company = CreateLabel(false);
-      label_company.Bind(t => t.Text, (TModel m) => m.AuthorCompanyLabelText);
+      label_company.BindDataContext(t => t.Text, (TModel m) => m.AuthorCompanyLabelText);
       var textbox_company = new SafeTextBox { Style = "dialogs.safeTextBox" };
-      textbox_company.Bind(t => t.Enabled, (TModel m) => m.HasCurrent);
-      textbox_company.Bind<string, string>(t => t.Text, (TModel m) => m.Current.Company);
-      textbox_company.Bind<Theme>(t => t.Theme, this, m => m.Theme);
+      textbox_company.BindDataContext(t => t.Enabled, (TModel m) => m.HasCurrent);
+      textbox_company.BindDataContext(t => t.Text, (TModel m) => m.Current.Company);
+      textbox_company.Bind(t => t.Theme, this, m => m.Theme);
 
       var label_phone = CreateLabel(false);
-      label_phone.Bind(t => t.Text, (TModel m) => m.AuthorPhoneLabelText);
+      label_phone.BindDataContext(t => t.Text, (TModel m) => m.AuthorPhoneLabelText);
       var textbox_phone = new SafeTextBox { Style = "dialogs.safeTextBox" };
-      textbox_phone.Bind(t => t.Enabled, (TModel m) => m.HasCurrent);
-      textbox_phone.Bind<string, string>(t => t.Text, (TModel m) => m.Current.Phone);
-      textbox_phone.Bind<Theme>(t => t.Theme, this, m => m.Theme);
+      textbox_phone.BindDataContext(t => t.Enabled, (TModel m) => m.HasCurrent);
+      textbox_phone.BindDataContext(t => t.Text, (TModel m) => m.Current.Phone);
+      textbox_phone.Bind(t => t.Theme, this, m => m.Theme);
 
       var label_address = CreateLabel(false);
-      label_address.Bind(t => t.Text, (TModel m) => m.AuthorAddressLabelText);
+      label_address.BindDataContext(t => t.Text, (TModel m) => m.AuthorAddressLabelText);
       var textbox_address = new SafeTextBox { Style = "dialogs.safeTextBox" };
-      textbox_address.Bind(t => t.Enabled, (TModel m) => m.HasCurrent);
-      textbox_address.Bind<string, string>(t => t.Text, (TModel m) => m.Current.Address);
-      textbox_address.Bind<Theme>(t => t.Theme, this, m => m.Theme);
+      textbox_address.BindDataContext(t => t.Enabled, (TModel m) => m.HasCurrent);
+      textbox_address.BindDataContext(t => t.Text, (TModel m) => m.Current.Address);
+      textbox_address.Bind(t => t.Theme, this, m => m.Theme);
 
       var label_country = CreateLabel(false);
-      label_country.Bind(t => t.Text, (TModel m) => m.AuthorCountryLabelText);
+      label_country.BindDataContext(t => t.Text, (TModel m) => m.AuthorCountryLabelText);
       var textbox_country = new SafeTextBox { Style = "dialogs.safeTextBox" };
-      textbox_country.Bind(t => t.Enabled, (TModel m) => m.HasCurrent);
-      textbox_country.Bind<string, string>(t => t.Text, (TModel m) => m.Current.Country);
-      textbox_country.Bind<Theme>(t => t.Theme, this, m => m.Theme);
+      textbox_country.BindDataContext(t => t.Enabled, (TModel m) => m.HasCurrent);
+      textbox_country.BindDataContext(t => t.Text, (TModel m) => m.Current.Country);
+      textbox_country.Bind(t => t.Theme, this, m => m.Theme);
 
       var label_url = CreateLabel(false);
-      label_url.Bind(t => t.Text, (TModel m) => m.AuthorUrlLabelText);
+      label_url.BindDataContext(t => t.Text, (TModel m) => m.AuthorUrlLabelText);
       var textbox_url = new SafeTextBox { Style = "dialogs.safeTextBox" };
-      textbox_url.Bind(t => t.Enabled, (TModel m) => m.HasCurrent);
-      textbox_url.Bind<string, string>(t => t.Text, (TModel m) => m.Current.Url);
-      textbox_url.Bind<Theme>(t => t.Theme, this, m => m.Theme);
+      textbox_url.BindDataContext(t => t.Enabled, (TModel m) => m.HasCurrent);
+      textbox_url.BindDataContext(t => t.Text, (TModel m) => m.Current.Url);
+      textbox_url.Bind(t => t.Theme, this, m => m.Theme);
 
       // Only vertical spacing between rows; horizontal gaps come from each inner layout's style.
       var layout = new TableLayout { Spacing = new Size(0, Ruler.Spacing) };

@@ -67,7 +67,7 @@ namespace RhinoCodeEditor.Components
       // Setting Owner here runs OnOwnerChanged, which fills m_cachedOwner.
       Owner = owner;
       StyleProvider = Styles;
-      Extensions.ApplySharedStyling(this);
+      UI.Extensions.ApplySharedStyling(this);
     }
 
     /// <summary>

@@ -130,8 +130,8 @@ namespace RhinoCodeEditor.Components
         {
             // With no command, or one that cannot execute, Disabled is added. Otherwise style is
             // OR-ed with itself and stays unchanged.
-            var style = (m_isHover ? IconStyle.Active : IconStyle.Default);
-            style |= (Command?.CanExecute ?? false) ? style : IconStyle.Disabled;
+            var style = (m_isHover ? IconStyle.Hover : IconStyle.Default);
+            style |= (Command?.CanExecute ?? false) ? style : IconStyle.Off;
             return style;
         }
 

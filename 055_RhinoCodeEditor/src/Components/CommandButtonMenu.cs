@@ -59,7 +59,7 @@ namespace RhinoCodeEditor.Components
       (
         Binding.Delegate<CommandButtonMenu<TCommand>, string>
         (
-          onChange: (c, id) => SetImage()
+          null, setValue: (c, id) => SetImage()
         ),
         this,
         Binding.Property<CommandButtonMenu<TCommand>, string>
@@ -72,7 +72,7 @@ namespace RhinoCodeEditor.Components
       (
         Binding.Delegate<CommandButtonMenu<TCommand>, string>
         (
-          onChange: (c, title) => c.OnCommandTitleChanged(title)
+          null, setValue: (c, title) => c.OnCommandTitleChanged(title)
         ),
         this,
         Binding.Property<CommandButtonMenu<TCommand>, string>
@@ -85,7 +85,7 @@ namespace RhinoCodeEditor.Components
       (
         Binding.Delegate<CommandButtonMenu<TCommand>, string>
         (
-          onChange: (c, desc) => c.OnCommandDescriptionChanged(desc)
+          null, setValue: (c, desc) => c.OnCommandDescriptionChanged(desc)
         ),
         this,
         Binding.Property<CommandButtonMenu<TCommand>, string>
@@ -98,7 +98,7 @@ namespace RhinoCodeEditor.Components
       (
         Binding.Delegate<CommandButtonMenu<TCommand>, bool>
         (
-          onChange: (c, ce) => c.OnCommandCanExecuteChanged(ce)
+          null, setValue: (c, ce) => c.OnCommandCanExecuteChanged(ce)
         ),
         this,
         Binding.Property<CommandButtonMenu<TCommand>, bool>
@@ -229,7 +229,7 @@ namespace RhinoCodeEditor.Components
       (
         Binding.Delegate<CommandToggleButtonMenu, bool>
         (
-          onChange: (c, m) => c.OnCommandModeChanged(m)
+          null, setValue: (c, m) => c.OnCommandModeChanged(m)
         ),
         this,
         Binding.Property<CommandToggleButtonMenu, bool>

@@ -35,7 +35,7 @@ namespace RhinoCodeEditor.Components
     /// <summary>
     /// Thin busy bar between the search field and the list.
     /// </summary>
-    protected readonly SimpleProgress m_progress = new(ProgressMessageKind.Alive, 2, 128, 6, 4) { Height = 2 };
+    protected readonly SimpleProgress m_progress = new(ProgressMessageKind.Searching, 2, 128, 6, 4) { Height = 2 };
     protected readonly PromptLabel m_desc = new() { Height = Ruler.ItemHeight, VerticalAlignment = VerticalAlignment.Center };
 
     /// <summary>
@@ -118,6 +118,38 @@ namespace RhinoCodeEditor.Components
       m_desc.ThemeBinding.Bind(this, c => c.Theme);
     }
 
+    /// <summary>
+    /// A row: hover fill, the command's icon (toggled when its mode is on), its title and, at the
+    /// right edge, the name of its short keys.
+    /// </summary>
+    protected override void Paint(ICommand command, CellPaintEventArgs args, bool hover)
+    {
+      if (Theme is null || command is null)
+        return;
+
+      var x = 0; var g = args.Graphics; var rect = (Rectangle)args.ClipRectangle;
+
+      if (hover && !args.IsSelected)
+      {
+        using var path = UI.Extensions.CreateRoundedRectanglePath(rect, 3);
+        g.FillPath(Theme.PromptHoverColor, path);
+      }
+
+      if (Theme.TryGetIcon(command, out Icon icon, GetIconStyle(command)))
+      {
+        var y = Convert.ToInt32((rect.Height - icon.Height) / 2f);
+        g.DrawImage(icon, x, y);
+        x += icon.Width + Ruler.Spacing;
+      }
+
+      var font = Theme.FontPrimary;
+      var yy = UI.Extensions.GetVisuallyAlignedY(font, rect.Height);
+      g.DrawText(font, Theme.TextActiveColor, x, yy, command.Title);
+
+      if (m_keysVM is { } vm && command.Keys is Commands.ShortKeys keys)
+        DrawKeys(vm, Theme, g, font, rect.Width, yy, keys.Keys);
+    }
+
     #region utility
 
     protected static void DrawKeys(Aspects.KeysVM vm, UI.Theme theme, Graphics g, Font font, int width, float y, Keys keys)
@@ -168,7 +200,7 @@ namespace RhinoCodeEditor.Components
         HandleGroupsEvents(e, model);
         HandleCommandsEvents(e, model);
       };
-      m_progress.IsBusyBinding.BindDataContext((ISitePromptGroupsAspect m) => m.IsQuerying);
+      m_progress.IsBusyBinding.BindDataContext((ISelectorAsyncAspect<ICommand> m) => m.IsQuerying);
       m_progress.ThemeBinding.Bind(this, c => c.Theme);
       m_groups.CurrentIndexBinding.BindDataContext((ISitePromptGroupsAspect m) => m.Groups.CurrentIndex, DualBindingMode.TwoWay);
       // The tab strip is shown only when more than one group is enabled.
@@ -249,7 +281,7 @@ namespace RhinoCodeEditor.Components
     /// Tab strip for command groups. Disabled groups take no space, and enabled groups split the
     /// width equally.
     /// </summary>
-    protected class GroupsSelector : BaseItemsDrawable<Aspects.SiteGroup>
+    protected class GroupsSelector : BaseItemsDrawable<SiteGroup>
     {
       protected const int BORDER = 1;
       protected PointF? m_hover;

@@ -124,7 +124,7 @@ namespace RhinoCodeEditor.Components
                             // Only Busy progress pumps the message loop. Each RunIteration lets
                             // pending paints run so the animation can advance before control
                             // returns. The loop count of 5 is fixed.
-                            if (progress.ProgressKind == ProgressMessageKind.Busy)
+                            if (progress.ProgressKind == ProgressMessageKind.Refreshing)
                             {
                                 // Progress animations are displayed by iterating possibly multiple times if needed
                                 for (int i = 5; i > 0; i--)
@@ -894,7 +894,7 @@ namespace RhinoCodeEditor.Components
             // passed through to FitText unchanged. Fit runs on every SetCanvas and every size
             // change, so m_adjustedText follows resizes and is only the raw message until the
             // first Fit.
-            m_adjustedText = Extensions.FitText(m_text, m_font, size.Width - Ruler.Spacing * 2, 3);
+            m_adjustedText = UI.Extensions.FitText(m_text, m_font, size.Width - Ruler.Spacing * 2, 3);
         }
         /// <inheritdoc/>
         protected override void OnThemeChanged()

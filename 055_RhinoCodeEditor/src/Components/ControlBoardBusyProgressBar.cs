@@ -1,12 +1,13 @@
 using Eto.Drawing;
 using Eto.Forms;
+using RhinoCodeEditor.UI;
 namespace RhinoCodeEditor.Components;
 
 public class ControlBoardBusyProgressBar : ControlBoardBusyProgress
 {
     protected Color m_background;
     public ControlBoardBusyProgressBar(Color color, string message, int height, int width = 128, int spacing = 6, int speed = 4)
-        :base(color, message, ControlBoardProgressLocation.Top, height, width, spacing, speed)
+        :base(color, message, ControlBoardLocation.Top, height, width, spacing, speed)
     {
         m_height = height;
         // Keeps the unadjusted colour: it is painted as the background and is the source for the

@@ -1,5 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
+using RhinoCodeEditor.UI;
 namespace RhinoCodeEditor.Components;
 
 /// <summary>
@@ -13,7 +14,7 @@ public class ControlBoardRangeProgressBar : ControlBoardRangeProgress
     protected bool m_textOnMessageL;
     protected bool m_textOnMessageR;
     public ControlBoardRangeProgressBar(Color color, float position, string message, int height)
-        : base(color, position, message, ControlBoardProgressLocation.Top, height)
+        : base(color, position, message, ControlBoardLocation.Top, height)
     {
         m_background = color;
     }

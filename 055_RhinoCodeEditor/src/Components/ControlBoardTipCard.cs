@@ -35,6 +35,28 @@ namespace RhinoCodeEditor.Components
 			m_msgFmt = FormatMessage(model?.Message ?? string.Empty);
 			base.OnCardChanged();
 		}
+		/// <summary>
+		/// The card keeps its width; its height holds the padding, the header, the spacing and the message.
+		/// </summary>
+		protected override Size ComputeSize()
+		{
+			int height = m_padding.Vertical + ((Size)m_headerFmt.Measure()).Height + m_spacing.Height + ((Size)m_msgFmt.Measure()).Height;
+			return new Size(base.ClientSize.Width, height);
+		}
+		/// <summary>
+		/// The field fill first, then the header and the message at their layout points, then the border.
+		/// </summary>
+		protected override void DrawCard(Graphics graphics, TipCardLayout layout)
+		{
+			using SolidBrush brush = new SolidBrush(Theme.TipCardTextColor);
+			graphics.FillRectangle(Theme.TipCardFieldColor, layout.Bounds);
+			m_headerFmt.ForegroundBrush = brush;
+			graphics.DrawText(m_headerFmt, layout.HeaderPoint);
+			m_msgFmt.ForegroundBrush = brush;
+			graphics.DrawText(m_msgFmt, layout.TextPoint);
+			using Pen pen = new Pen(Theme.TipCardBorderColor, m_border);
+			graphics.DrawRectangle(pen, new Rectangle(layout.Bounds.TopLeft, layout.Bounds.BottomRight - 2));
+		}
 		protected override TipCardLayout LayoutCard(Rectangle bounds)
 		{
 			Size size = (Size)m_headerFmt.Measure();

@@ -139,7 +139,7 @@ namespace RhinoCodeEditor.Components
 			if (Theme != null)
 			{
 				IconStyle iconStyle = m_isHover ? IconStyle.Hover : IconStyle.Default;
-				if (Theme.TryGetIcon(MessageKind.Tip, out var icon, iconStyle))
+				if (Theme.TryGetIcon(MessageKind.Information, out var icon, iconStyle))
 				{
 					// Centres the icon vertically, rounding the offset to whole pixels.
 					int num = Convert.ToInt32(((float)base.Size.Height - icon.Height) / 2f);

@@ -128,7 +128,7 @@ namespace RhinoCodeEditor.Components
       protected bool TryGetIcon(IBreakpointItem item, out Icon icon)
       {
         // Shows the disabled icon when there is no breakpoint or it is inactive.
-        var active_icon = item.Breakpoint?.IsActive ?? false ? UI.Icons.PauseBreakpoint : UI.Icons.DisabledPauseBreakpoint;
+        var active_icon = item.Breakpoint?.IsActive ?? false ? UI.Icons.BreakpointActive : UI.Icons.BreakpointOff;
         return Theme.TryGetIcon(active_icon, out icon);
       }
     }

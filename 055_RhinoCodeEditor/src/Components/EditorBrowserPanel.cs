@@ -9,6 +9,7 @@ using Eto.Forms;
 
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Storage;
 
 using RhinoCodeEditor.Aspects;

@@ -20,7 +20,7 @@ public abstract class EditorBrowserTreePanel<TModel> : EditorBrowserPanel<TModel
 
     protected readonly ControlTree m_treeControl = new()
     {
-        RowHeight = Theme.ItemHeight
+        RowHeight = Ruler.ItemHeight
     };
     
     protected EditorBrowserTreePanel()
@@ -42,7 +42,7 @@ public abstract class EditorBrowserTreePanel<TModel> : EditorBrowserPanel<TModel
     {
         base.OnThemeChanged();
         // Runs after the base handler so the tray field color from the new theme wins.
-        m_treeControl.BackgroundColor = Theme.TrayFieldColor;
+        m_treeControl.BackgroundColor = Theme.TrayBrowserFieldColor;
     }
     
     /// <inheritdoc />

@@ -15,7 +15,7 @@ namespace RhinoCodeEditor.Components
   public abstract class EditorBrowsers<TModel> : TrayContainer, ISplitterTray where TModel : class, IEditor
   {
     protected readonly Padding m_padding;
-    protected readonly Panel m_container;
+    protected readonly Panel m_container = new();
     protected readonly EditorHelp m_help;
 
     protected IEditorTipCard m_tipCardVM;

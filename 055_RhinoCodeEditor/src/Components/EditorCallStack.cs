@@ -328,9 +328,9 @@ namespace RhinoCodeEditor.Components
                 // awaiting icon.
                 var ic = @case switch
                 {
-                    CallStackTaskState.Running => Icons.TaskPausedOnBreakPoint,
+                    CallStackTaskState.PausedOnBreakPoint => Icons.TaskPausedOnBreakPoint,
                     CallStackTaskState.Paused => Icons.TaskPaused,
-                    CallStackTaskState.Errored => Icons.TaskCompletedErrored,
+                    CallStackTaskState.CompletedErrored => Icons.TaskCompletedErrored,
                     CallStackTaskState.Completed => Icons.TaskCompleted,
                     CallStackTaskState.Stopped => Icons.TaskStopped,
                     CallStackTaskState.Disconnected => Icons.TaskDisconnected,
@@ -353,9 +353,9 @@ namespace RhinoCodeEditor.Components
                     {
                         ic = task.State switch
                         {
-                            CallStackTaskState.Running => Icons.FramePausedOnBreakPoint,
+                            CallStackTaskState.PausedOnBreakPoint => Icons.FramePausedOnBreakPoint,
                             CallStackTaskState.Paused => Icons.FramePaused,
-                            CallStackTaskState.Errored => Icons.FrameCompletedErrored,
+                            CallStackTaskState.CompletedErrored => Icons.FrameCompletedErrored,
                             CallStackTaskState.Completed => Icons.FrameCompleted,
                             CallStackTaskState.Stopped => Icons.FrameStopped,
                             CallStackTaskState.Disconnected => Icons.FrameDisconnected,

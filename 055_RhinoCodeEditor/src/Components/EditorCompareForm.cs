@@ -1,4 +1,5 @@
 using Eto.Drawing;
+using Eto.Forms;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
 using System;
@@ -33,7 +34,7 @@ public class EditorCompareForm<TModel> : BaseForm where TModel : class, IEditorS
         // setters rather than bindable properties.
         this
             .BindDataContext(
-                Eto.Forms.Binding.Delegate((EditorCompareForm<TModel> p, Rhino.Runtime.Code.Languages.LanguageSpec v) =>
+                Eto.Forms.Binding.Delegate(null, setValue: (EditorCompareForm<TModel> p, Rhino.Runtime.Code.Languages.LanguageSpec v) =>
                 {
                     // A null LanguageSpec passes an empty family name to the diff view rather than
                     // null.
@@ -44,7 +45,7 @@ public class EditorCompareForm<TModel> : BaseForm where TModel : class, IEditorS
 
         this
             .BindDataContext(
-                Eto.Forms.Binding.Delegate((EditorCompareForm<TModel> p, string v) =>
+                Eto.Forms.Binding.Delegate(null, setValue: (EditorCompareForm<TModel> p, string v) =>
                 {
                     // The original and modified texts are pushed separately, each when its own
                     // model property changes.
@@ -55,7 +56,7 @@ public class EditorCompareForm<TModel> : BaseForm where TModel : class, IEditorS
 
         this
             .BindDataContext(
-                Eto.Forms.Binding.Delegate((EditorCompareForm<TModel> p, string v) =>
+                Eto.Forms.Binding.Delegate(null, setValue: (EditorCompareForm<TModel> p, string v) =>
                 {
                     diff.SetNewTextAsync(v);
                 }),
@@ -63,8 +64,8 @@ public class EditorCompareForm<TModel> : BaseForm where TModel : class, IEditorS
                 );
 
         this
-            .BindDataContext(
-                Eto.Forms.Binding.Delegate((EditorCompareForm<TModel> p, RhinoCodeEditor.UI.Theme t) =>
+            .Bind(
+                Eto.Forms.Binding.Delegate(null, setValue: (EditorCompareForm<TModel> p, RhinoCodeEditor.UI.Theme t) =>
                 {
                     // The flag is true only for a Light appearance, so a null theme is treated
                     // like a dark one.

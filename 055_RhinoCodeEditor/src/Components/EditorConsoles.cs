@@ -15,6 +15,7 @@ namespace RhinoCodeEditor.Components
   using RhinoCodeEditor.UI;
   using IEditor = RhinoCodeEditor.Aspects.IEditor;
   using IMiniEditor = RhinoCodeEditor.Aspects.IMiniEditor;
+  using Binding = Eto.Forms.Binding;
 
   /// <summary>
   /// Collection of <see cref="ConsoleTray"/> panels into a single consoles panel,
@@ -24,7 +25,7 @@ namespace RhinoCodeEditor.Components
     where TModel : class, IEditor
   {
     #region fields
-    protected readonly Panel m_container;
+    protected readonly Panel m_container = new();
     protected readonly Padding m_padding;
     protected readonly EditorTerminal m_term;
     protected readonly EditorProblems m_problems;

@@ -68,7 +68,7 @@ namespace RhinoCodeEditor.Components
         public EditorContexts() : base()
         {
             // basis
-            m_progress = new(Rhino.Runtime.Code.Editor.Models.ProgressMessageKind.Spinners, logo: UI.Base.WatermarkMode.None, spinner: UI.Base.WatermarkMode.Text, label: UI.Base.WatermarkMode.Text);
+            m_progress = new(Rhino.Runtime.Code.Editor.Models.ProgressMessageKind.Previewing, 2);
             // The spinner shows busy only while the model is sourcing a preview.
             m_progress.IsBusyBinding.BindDataContext<IEditor>(m => m.Codes.IsSourcingPreview, DualBindingMode.OneWay);
             m_progress.ThemeBinding.Bind(this, c => c.Theme, DualBindingMode.OneWay);
@@ -150,13 +150,13 @@ namespace RhinoCodeEditor.Components
                 CacheVM(vm);
                 // Hooks items that already exist; later additions arrive through
                 // OnCodesCollectionChanged.
-                BeginEdit(vm.Codes);
+                BeginEdit(vm.Codes.GetItems().OfType<ICodeEditItem>());
             }
             else if (m_cachedvm is IEditor uvm)
             {
                 // Unhooks the previous model's items before dropping it, so their editors no
                 // longer open this panel's context menu.
-                EndEdit(uvm.Codes);
+                EndEdit(uvm.Codes.GetItems().OfType<ICodeEditItem>());
                 DropVM();
             }
             // Base runs last, after the cached model and its item hooks already match the new data
@@ -204,8 +204,8 @@ namespace RhinoCodeEditor.Components
                 case NotifyCollectionChangedAction.Reset:
                     // Ends and then begins the whole current collection, reaching only the items
                     // still in it.
-                    EndEdit(vm.Codes);
-                    BeginEdit(vm.Codes);
+                    EndEdit(vm.Codes.GetItems().OfType<ICodeEditItem>());
+                    BeginEdit(vm.Codes.GetItems().OfType<ICodeEditItem>());
                     break;
 
                 // Reordering changes no hook or content, so nothing is done.
@@ -332,12 +332,12 @@ namespace RhinoCodeEditor.Components
                 // Unknown preview sources are treated as the current code.
                 switch (vm.Preview.PreviewSource)
                 {
-                    case PreviewSource.Current:
+                    case PreviewSource.Script:
                     default:
                         OnPreviewChanged(vm.Preview.Code);
                         break;
 
-                    case PreviewSource.HelpEntry:
+                    case PreviewSource.Help:
                         OnPreviewChanged(vm.Preview.HelpEntry);
                         break;
                 }

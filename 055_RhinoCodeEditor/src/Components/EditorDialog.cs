@@ -155,7 +155,7 @@ namespace RhinoCodeEditor.Components
                 ct.Padding = new Padding(4, 2, 4, 1);
             });
 
-            m_tipCard = new TipCard();
+            m_tipCard = new TipCard(this);
             // Child controls bind to this dialog's properties, so each setter that raises a change
             // pushes the new value to them.
             m_tipCard.ThemeBinding.Bind(this, (c) => c.Theme);

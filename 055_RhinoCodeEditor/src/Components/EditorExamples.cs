@@ -70,9 +70,9 @@ namespace RhinoCodeEditor.Components
 
       // Rebuilds the container whenever HasLibrary changes, so the search box and tree appear only
       // while a library exists.
-      Binding.Delegate(this,
+      this.BindDataContext(Binding.Delegate(null,
         (EditorExamples<TModel> p, bool v) => p.SwapContents(v))
-      .BindDataContext(
+      ,
         Binding.Property(
           (IEditorExamples m) => m.HasLibrary));
       TitleBinding.BindDataContext(

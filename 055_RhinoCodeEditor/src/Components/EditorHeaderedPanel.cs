@@ -19,7 +19,7 @@ public abstract class EditorHeaderedPanel<TModel> : HeaderedPanel
     protected IEditorTipCard m_tipCardVM;
     protected bool m_showTips = true;
 
-    public BindableBinding<EditorHeaderedPanel<TModel>, IEditorTipCard> CardBinding => new( this, Binding.Property( ( s ) => s.Card ) );
+    public BindableBinding<EditorHeaderedPanel<TModel>, IEditorTipCard> CardBinding => new( this, Binding.Property( ( EditorHeaderedPanel<TModel> s ) => s.Card ) );
     public IEditorTipCard Card
     {
         get { return m_tipCardVM; }
@@ -33,7 +33,7 @@ public abstract class EditorHeaderedPanel<TModel> : HeaderedPanel
         }
     }
 
-    public BindableBinding<EditorHeaderedPanel<TModel>, bool> ShowTipDotsBinding => new( this, Binding.Property( ( s ) => s.ShowTipDots ) );
+    public BindableBinding<EditorHeaderedPanel<TModel>, bool> ShowTipDotsBinding => new( this, Binding.Property( ( EditorHeaderedPanel<TModel> s ) => s.ShowTipDots ) );
     public bool ShowTipDots
     {
         get { return m_showTips; }

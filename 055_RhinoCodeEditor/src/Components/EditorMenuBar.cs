@@ -20,7 +20,7 @@ namespace RhinoCodeEditor.Components
 		{
 			if(TargetOS.Mac == RhinoCode.TargetOS)
 			{
-				IncludeSystemItems = MenuBarSystemItems.Move;
+				IncludeSystemItems = MenuBarSystemItems.Common;
 
 				// Since Eto doesn't even create the other menu items we basically
 				// just add the rest
@@ -69,7 +69,7 @@ namespace RhinoCodeEditor.Components
 		{
 			// Only a change of the key-binding aspect's HasChanges flag rebuilds the menus; other
 			// key property changes leave the current menus in place.
-			if (e.PropertyName == nameof(IKeyAspect.HasChanges))
+			if (e.PropertyName == nameof(IKeyBindingsAspect.HasChanges))
 			{
 				this.RemoveMenus();
 				// Relies on m_cachedvm being set, which holds while this handler is subscribed:
@@ -99,7 +99,7 @@ namespace RhinoCodeEditor.Components
 		{
 			bool mac = RhinoCode.TargetOS == TargetOS.Mac;
 			// What an unfortunate place
-			foreach (var group in menubar.OfType<IGroupMenu>())
+			foreach (var group in menubar.GetItems().OfType<IGroupMenu>())
 			{
 				// On Mac the help group's items go into the system Help menu instead of a separate
 				// submenu.

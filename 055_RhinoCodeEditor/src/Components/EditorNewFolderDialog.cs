@@ -26,7 +26,7 @@ namespace RhinoCodeEditor.Components
       dot.ShowDotBinding.Bind(this, c => c.ShowTipDots);
       dot.ThemeBinding.Bind(this, c => c.Theme);
 
-      var pathLabel = new Label { Style = UI.Style.LeftDialogLabel };
+      var pathLabel = new Label { Style = "dialogs.leftLabel" };
       pathLabel.TextBinding.BindDataContext((IEditorMakePath m) => m.NameLabelText);
 
       var textbox = new SafeTextBox();
@@ -59,12 +59,12 @@ namespace RhinoCodeEditor.Components
         {
           new TableLayout
           {
-            Style = UI.Style.TableContent,
+            Style = "dialogs.tableContent",
             Rows =
             {
               new StackLayout
               {
-                Style = UI.Style.HorizStackLayout,
+                Style = "dialogs.horizStackLayout",
                 Items = { pathLabel, dot, null },
               },
 

@@ -224,7 +224,7 @@ public class EditorPackages : EditorDialog
             return;
 
         // A recognised selector shortcut picks the environment at the returned index.
-        if ( Extensions.TryHandleSelectorShortcut( e, out var index ) )
+        if ( UI.Extensions.TryHandleSelectorShortcut( e, out var index ) )
             model.PackageSpecAspect.Environs.CurrentIndex = index;
     }
 

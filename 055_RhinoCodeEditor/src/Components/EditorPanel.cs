@@ -13,7 +13,7 @@ public class EditorPanel : BasePanel
     protected IEditorTipCard m_tipCardVM;
     protected bool m_showTips = true;
 
-    public BindableBinding<EditorPanel, IEditorTipCard> CardBinding => new( this, Binding.Property( ( s ) => s.Card ) );
+    public BindableBinding<EditorPanel, IEditorTipCard> CardBinding => new( this, Binding.Property( ( EditorPanel s ) => s.Card ) );
     public IEditorTipCard Card
     {
         get { return m_tipCardVM; }
@@ -28,7 +28,7 @@ public class EditorPanel : BasePanel
         }
     }
 
-    public BindableBinding<EditorPanel, bool> ShowTipDotsBinding => new( this, Binding.Property( ( s ) => s.ShowTipDots ) );
+    public BindableBinding<EditorPanel, bool> ShowTipDotsBinding => new( this, Binding.Property( ( EditorPanel s ) => s.ShowTipDots ) );
     public bool ShowTipDots
     {
         get { return m_showTips; }

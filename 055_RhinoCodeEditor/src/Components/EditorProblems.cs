@@ -23,7 +23,7 @@ namespace RhinoCodeEditor.Components
     {
       // A fresh id per panel so Pop removes only this panel's busy message, not one pushed by
       // another component.
-      m_busyMsg = new ProgressMessage(Guid.NewGuid());
+      m_busyMsg = new ProgressMessage(Guid.NewGuid(), ProgressMessageKind.Diagnosing);
 
       m_header.LeftTray.InsertSeparatorToTray(0, true)
         .ThemeBinding.Bind<EditorProblems>(this, t => t.Theme);

@@ -36,7 +36,7 @@ public abstract class EditorProjectCodeEdit : EditorDialog
         
         var renameButton = new SimpleButton
         {
-            Height = Theme.ButtonHeight
+            Height = Ruler.ButtonHeight
         };
         renameButton.TextBinding.BindDataContext<IMainProjectCodeEdit>(m => m.ButtonText);
         // The button is enabled only while the model reports CanEdit; with no data context the

@@ -32,7 +32,7 @@ public abstract class EditorProjectCreateEdit : EditorDialog
         
         var createButton = new SimpleButton
         {
-            Height = Theme.ButtonHeight
+            Height = Ruler.ButtonHeight
         };
         createButton.TextBinding.BindDataContext<IMainProjectCodeCreate>(m => m.ButtonText);
         // Create stays disabled until the model reports CanCreate.

@@ -26,7 +26,7 @@ namespace RhinoCodeEditor.Components
       m_name.VisibleBinding.Inverse().BindDataContext<IScriptEditAspect>(m => m.IsExtensionOnly, DualBindingMode.OneWay);
       m_name.ThemeBinding.Bind<NameField>(this, c => c.Theme);
       // AutoSelectMode None keeps focus from selecting the whole name automatically.
-      m_name.InnerTextBox.AutoSelectMode = AutoSelectMode.None;
+      m_name.InnerTextBox.AutoSelectMode = AutoSelectMode.Never;
       // Keys typed in the name box are passed to the enclosing dialog, if any, so it can cancel on
       // them.
       m_name.InnerTextBox.KeyDown += (s, e) => FindParent<EditorDialog>()?.MaybeCancelDialog(e);

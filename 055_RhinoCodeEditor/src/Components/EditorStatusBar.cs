@@ -168,7 +168,7 @@ public abstract class EditorStatusBar<TModel> : StatusBoard
     // with a non-empty debug frame, the run kind is Loaded, and the console is hidden.
     if (model.Codes.TryGetCurrent(out ICodeEditItem codeItem) &&
       codeItem.DebugFrame != ExecFrame.Empty &&
-      model.Codes.RunKind == BuildKind.Loaded &&
+      model.Codes.RunKind == BuildKind.Debug &&
       !model.ShowConsole)
     {
       m_scriptIdLabel.Text = codeItem.DebugFrame.ContextId.Name;

@@ -172,7 +172,7 @@ namespace RhinoCodeEditor.Components
       /// Read-only items never show the modified marker; any stored status ordered before Committed
       /// counts as modified.
       /// </summary>
-      public override bool IsModified => !m_item.ReadOnly && m_item.StoredStatus < StorageStatus.Committed;
+      public override bool IsModified => !m_item.ReadOnly && m_item.StoredStatus < StorageStatus.UpToDate;
       public override bool IsExpired => m_item.Code.Storage?.IsExpired ?? false;
       public override bool IsDeleted => m_item.StoredStatus == StorageStatus.Deleted;
       public override bool IsProjectCode => m_item.IsProjectCode;
@@ -752,7 +752,7 @@ namespace RhinoCodeEditor.Components
 
       if (vm.Codes.HasCodes)
       {
-        foreach (var code in vm.Codes)
+        foreach (var code in vm.Codes.GetItems())
         {
           m_tabs.Add(new CodeTab(this, code));
         }
@@ -1086,7 +1086,7 @@ namespace RhinoCodeEditor.Components
       }
 
       // icon
-      if (tab.TryGetIcon(Theme, isSelected ? IconStyle.Default : IconStyle.Disabled, out var icon))
+      if (tab.TryGetIcon(Theme, isSelected ? IconStyle.Default : IconStyle.Off, out var icon))
       {
         var iconBounds = tabLayout.IconBounds;
         di.G.DrawImage(icon, iconBounds.X, iconBounds.Y, iconBounds.Width, iconBounds.Height);

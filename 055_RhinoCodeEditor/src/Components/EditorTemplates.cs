@@ -6,7 +6,6 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.UI;
-using Editor = RhinoCodeEditor.Document.Editor;
 
 namespace RhinoCodeEditor.Components
 {

@@ -46,27 +46,27 @@ namespace RhinoCodeEditor.Components
 			m_header.LeftTray.InsertSeparatorToTray(0, true).ThemeBinding.Bind(this, t => t.Theme);
 
 			var captureBtn = new PushButton(true);
-			captureBtn.CommandBinding.BindDataContext(m => m.ResetZoomCommand);
+			captureBtn.CommandBinding.BindDataContext<IEditorTerminal>(m => m.ResetZoomCommand);
 			captureBtn.ThemeBinding.Bind(this, t => t.Theme);
 			m_header.LeftTray.InsertToTray(0, captureBtn);
 
 			var resetBtn = new ToggleButton(true);
-			resetBtn.CommandBinding.BindDataContext(m => m.ToggleCaptureLineByLineCommand);
+			resetBtn.CommandBinding.BindDataContext<IEditorTerminal>(m => m.ToggleCaptureLineByLineCommand);
 			resetBtn.ThemeBinding.Bind(this, t => t.Theme);
 			m_header.LeftTray.InsertToTray(0, resetBtn);
 
 			var autoClear = new ToggleButton(true);
-			autoClear.CommandBinding.BindDataContext(m => m.ToggleAutoClearCommand);
+			autoClear.CommandBinding.BindDataContext<IEditorTerminal>(m => m.ToggleAutoClearCommand);
 			autoClear.ThemeBinding.Bind(this, t => t.Theme);
 			m_header.LeftTray.InsertToTray(0, autoClear);
 
 			var clearBtn = new PushButton(true);
-			clearBtn.CommandBinding.BindDataContext(m => m.ClearCommand);
+			clearBtn.CommandBinding.BindDataContext<IEditorTerminal>(m => m.ClearCommand);
 			clearBtn.ThemeBinding.Bind(this, t => t.Theme);
 			m_header.LeftTray.InsertToTray(0, clearBtn);
 
 			var copyBtn = new PushButton(true);
-			copyBtn.CommandBinding.BindDataContext(m => m.CopyContentsCommand);
+			copyBtn.CommandBinding.BindDataContext<IEditorTerminal>(m => m.CopyContentsCommand);
 			copyBtn.ThemeBinding.Bind(this, t => t.Theme);
 			m_header.LeftTray.InsertToTray(0, copyBtn);
 
@@ -81,12 +81,12 @@ namespace RhinoCodeEditor.Components
 				var m = GetModel();
 				var k = m?.Errors.GetItemAt(i);
 				if (k == null) return;
-				m.OpenSourceCommand.Execute(k);
+				m.OpenSourceCommand.Execute(k, System.Threading.CancellationToken.None);
 			};
 
 			// Text
-			m_text.TextBinding.BindDataContext(m => m.Text);
-			m_text.SelectedTextBinding.BindDataContext(m => m.SelectedText, DualBindingMode.TwoWay);
+			m_text.TextBinding.BindDataContext<IEditorTerminal>(m => m.Text);
+			m_text.SelectedTextBinding.BindDataContext<IEditorTerminal>(m => m.SelectedText, DualBindingMode.TwoWay);
 			m_text.ThemeBinding.Bind(this, c => c.Theme);
 			m_text.MouseWheel += (s, e) =>
 			{
@@ -121,16 +121,16 @@ namespace RhinoCodeEditor.Components
 				DualBindingMode.OneWay
 			);
 
-			TitleBinding.BindDataContext(m => m.Title);
+			TitleBinding.BindDataContext<IEditorTerminal>(m => m.Title);
 
 			FontBinding
 				.Convert<Rhino.Runtime.Code.Display.Font>(null,
 					f => f.ToEtoFont())
-				.BindDataContext(m => m.Font);
+				.BindDataContext<IEditorTerminal>(m => m.Font);
 
-			ShowContextIdBinding.BindDataContext(m => m.Codes.RunContext.TrackContextId);
-			HasNewContextBinding.BindDataContext(m => m.Codes.RunContext.HasNewContext);
-			ContextIdBinding.BindDataContext(m => m.Codes.RunContext.ContextId);
+			ShowContextIdBinding.BindDataContext<IEditorTerminal>(m => m.Codes.RunContext.TrackContextId);
+			HasNewContextBinding.BindDataContext<IEditorTerminal>(m => m.Codes.RunContext.HasNewContext);
+			ContextIdBinding.BindDataContext<IEditorTerminal>(m => m.Codes.RunContext.ContextId);
 
 			m_container.Content = m_panel;
 			// Starts on the plain text view until the errors binding reports items.
@@ -177,7 +177,7 @@ namespace RhinoCodeEditor.Components
 
 		protected void HandleMouseWheel(MouseEventArgs e)
 		{
-			if (Keyboard.Modifiers.HasFlag(Extensions.Modifier))
+			if (Keyboard.Modifiers.HasFlag(UI.Extensions.Modifier))
 			{
 				if (e.Delta.Height != 0f)
 				{
@@ -189,7 +189,7 @@ namespace RhinoCodeEditor.Components
 
 		protected void HandleKeyUp(KeyEventArgs e)
 		{
-			if (e.Modifiers.HasFlag(Extensions.Modifier))
+			if (e.Modifiers.HasFlag(UI.Extensions.Modifier))
 			{
 				// Modifier with Add zooms in and with D1 zooms out.
 				var add = e.Key == Keys.Add;

@@ -46,58 +46,58 @@ namespace RhinoCodeEditor.Components
       #region View Options
 
       PushButton prevButton = new(true);
-      prevButton.CommandBinding.BindDataContext(m => m.NextFrameCommand);
+      prevButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.NextFrameCommand);
       prevButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, prevButton);
 
       PushButton nextButton = new(true);
-      nextButton.CommandBinding.BindDataContext(m => m.PrevFrameCommand);
+      nextButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.PrevFrameCommand);
       nextButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, nextButton);
 
       m_header.LeftTray.InsertSeparatorToTray(0, true).ThemeBinding.Bind(this, c => c.Theme);
 
       ToggleButton sequenceButton = new(true);
-      sequenceButton.CommandBinding.BindDataContext(m => m.ToggleShowSequenceItemsCommand);
+      sequenceButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.ToggleShowSequenceItemsCommand);
       sequenceButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, sequenceButton, false);
 
       ToggleButton typesButton = new(true);
-      typesButton.CommandBinding.BindDataContext(m => m.ToggleShowValueTypesCommand);
+      typesButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.ToggleShowValueTypesCommand);
       typesButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, typesButton, false);
 
       ToggleButton fullTypesButton = new(true);
-      fullTypesButton.CommandBinding.BindDataContext(m => m.ToggleShowFullTypesCommand);
+      fullTypesButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.ToggleShowFullTypesCommand);
       fullTypesButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, fullTypesButton, false);
 
       ToggleButton methodsButton = new(true);
-      methodsButton.CommandBinding.BindDataContext(m => m.ToggleShowTypesCommand);
+      methodsButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.ToggleShowTypesCommand);
       methodsButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, methodsButton, false);
 
       m_header.LeftTray.InsertSeparatorToTray(0, true).ThemeBinding.Bind(this, c => c.Theme);
 
       PushButton clearButton = new(true);
-      clearButton.CommandBinding.BindDataContext(m => m.ClearPinnedCommand);
+      clearButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.ClearPinnedCommand);
       clearButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, clearButton);
 
       ToggleButton showPinnedButton = new(true);
-      showPinnedButton.CommandBinding.BindDataContext(m => m.ToggleIncludePinnedCommand);
+      showPinnedButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.ToggleIncludePinnedCommand);
       showPinnedButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, showPinnedButton, false);
 
       ToggleButton privateScopeButton = new(true);
-      privateScopeButton.CommandBinding.BindDataContext(m => m.ToggleIncludePrivateScopeCommand);
+      privateScopeButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.ToggleIncludePrivateScopeCommand);
       privateScopeButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, privateScopeButton, false);
 
       #endregion
 
       PushButton collapseButton = new(true);
-      collapseButton.CommandBinding.BindDataContext(m => m.CollapseCommand);
+      collapseButton.CommandBinding.BindDataContext<IEditorVariables>(m => m.CollapseCommand);
       collapseButton.ThemeBinding.Bind(this, c => c.Theme);
       m_header.LeftTray.InsertToTray(0, collapseButton);
 
@@ -111,10 +111,10 @@ namespace RhinoCodeEditor.Components
       }, true);
       m_header.LeftTrayScaleWidth = true;
 
-      m_searchBox.TextBinding.BindDataContext(m => m.SearchTerm, DualBindingMode.TwoWay);
-      m_searchBox.PlaceholderTextBinding.BindDataContext(m => m.SearchPlaceholder);
-      m_searchBox.EnabledBinding.BindDataContext(m => m.CanSearch);
-      m_searchBox.ShowBorderBinding.BindDataContext(m => m.HasSearchTerm);
+      m_searchBox.TextBinding.BindDataContext<IEditorVariables>(m => m.SearchTerm, DualBindingMode.TwoWay);
+      m_searchBox.PlaceholderTextBinding.BindDataContext<IEditorVariables>(m => m.SearchPlaceholder);
+      m_searchBox.EnabledBinding.BindDataContext<IEditorVariables>(m => m.CanSearch);
+      m_searchBox.ShowBorderBinding.BindDataContext<IEditorVariables>(m => m.HasSearchTerm);
       m_searchBox.ThemeBinding.Bind(this, t => t.Theme);
 
       m_dataCell = new(m_tree);
@@ -128,11 +128,11 @@ namespace RhinoCodeEditor.Components
 
       IndirectBinding<string> cellTipBinding = Binding.Delegate<EditorVariables, string>(null, delegate (EditorVariables p, string c) { p.m_dataCell.PinTooltip = c; });
       this.BindDataContext(cellTipBinding, Binding.Property((IEditorVariables m) => m.PinVariableTooltip));
-      TitleBinding.BindDataContext(m => m.Title);
+      TitleBinding.BindDataContext<IEditorVariables>(m => m.Title);
 
-      ShowContextIdBinding.BindDataContext(m => m.RunContext.TrackContextId);
-      HasNewContextBinding.BindDataContext(m => m.RunContext.HasNewContext);
-      ContextIdBinding.BindDataContext(m => m.RunContext.ContextId);
+      ShowContextIdBinding.BindDataContext<IEditorVariables>(m => m.RunContext.TrackContextId);
+      HasNewContextBinding.BindDataContext<IEditorVariables>(m => m.RunContext.HasNewContext);
+      ContextIdBinding.BindDataContext<IEditorVariables>(m => m.RunContext.ContextId);
     }
 
     protected override void OnSelectedChanged(EventArgs e)
@@ -497,7 +497,7 @@ namespace RhinoCodeEditor.Components
       public IExecExprItem? Expr
       {
         get => m_expr;
-        set => this.SetPropBacking(ref m_expr, value, nameof(Expr));
+        set { m_expr = value; OnPropertyChanged(nameof(Expr)); }
       }
 
       #endregion
@@ -514,7 +514,7 @@ namespace RhinoCodeEditor.Components
 
         IndirectBinding<bool> visibleBinding = Binding.Delegate<ExprCard, bool>(c => c.Visible, delegate (ExprCard c, bool p) { OnVisibleChanged(p); return; });
         this.BindDataContext(visibleBinding, Binding.Property((IEditorExprCard m) => m.Visible), DualBindingMode.TwoWay);
-        ExprBinding.BindDataContext(m => m.ExprItem);
+        ExprBinding.BindDataContext<IEditorExprCard>(m => m.ExprItem);
 
         Size = new(200, 200);
       }
@@ -565,7 +565,7 @@ namespace RhinoCodeEditor.Components
       public IEditorExprCard? ExprCard
       {
         get => m_exprCardVM;
-        set => this.SetPropBacking(ref m_exprCardVM, value, nameof(ExprCard));
+        set { m_exprCardVM = value; OnPropertyChanged(nameof(ExprCard)); }
       }
 
       public BindableBinding<ItemDrawable, string?> PinTooltipBinding => new(this, Binding.Property<string?>(nameof(PinTooltip)));
@@ -711,12 +711,12 @@ namespace RhinoCodeEditor.Components
 
       protected bool TryGetIcon(IExecExprItem ei, out Icon? icon)
       {
-        IconStyle style = m_pinHover ? IconStyle.Pin : IconStyle.Default;
+        IconStyle style = m_pinHover ? IconStyle.Toggled : IconStyle.Default;
 
         // Pinning
         if (m_itemHover is true && !ei.HasMessage)
         {
-          Icons t = ei.IsPinned ? Icons.TrayPinHover : Icons.TrayPinable;
+          Icons t = ei.IsPinned ? Icons.ExprUnpin : Icons.ExprPin;
           return Theme.TryGetIcon(t, out icon, style);
         }
 
@@ -728,15 +728,15 @@ namespace RhinoCodeEditor.Components
         // ValueKind
         Icons c = ei.Value.Kind switch
         {
-          ExecValueKind.Collection => ei.IsPinned ? Icons.CollectionPinned : Icons.Collection,
-          ExecValueKind.Group => ei.IsPinned ? Icons.GroupPinned : Icons.Group,
-          _ => ei.IsPinned ? (ei.IsModified ? Icons.ExpressionPinnedModified : Icons.ExpressionPinned) : (ei.IsModified ? Icons.ExpressionModified : Icons.Expression)
+          ExecValueKind.Errored => ei.IsPinned ? Icons.ExprErroredPinned : Icons.ExprErrored,
+          ExecValueKind.Missing => ei.IsPinned ? Icons.ExprMissingPinned : Icons.ExprMissing,
+          _ => ei.IsPinned ? (ei.IsModified ? Icons.ExprPinnedModified : Icons.ExprPinned) : (ei.IsModified ? Icons.ExprModified : Icons.ExprPin)
         };
         return Theme.TryGetIcon(c, out icon, style);
       }
       protected bool TryGetIcon(IScopeItem item, out Icon? icon)
       {
-        Icons i = item.ScopeKind is ScopeItemKind.PrivateScope ? Icons.ScopeRoot : Icons.PublicScope;
+        Icons i = item.ScopeKind is ScopeItemKind.ModulePrivate ? Icons.ScopePrivate : Icons.ScopeGlobal;
         return Theme.TryGetIcon(i, out icon);
       }
       protected bool TryGetIcon(ISlotItem item, out Icon? icon)
@@ -762,7 +762,7 @@ namespace RhinoCodeEditor.Components
       public IEditorExprCard? ExprCard
       {
         get => m_exprCard;
-        set => this.SetPropBacking(ref m_exprCard, value, nameof(ExprCard));
+        set { m_exprCard = value; OnPropertyChanged(nameof(ExprCard)); }
       }
 
       public string? PinTooltip

@@ -130,7 +130,7 @@ namespace RhinoCodeEditor.Components
 		{
 			base.OnMouseMove(e);
 
-			m_mouse = e.Location;
+			m_mouse = (Point)e.Location;
 			// Uses m_line from the previous paint, so the tooltip trails the highlight by one
 			// move.
 			ToolTip = m_line != null ? GetModel()?.TraceBackTip : null;

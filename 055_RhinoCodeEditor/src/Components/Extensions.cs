@@ -6,6 +6,16 @@ namespace RhinoCodeEditor.Components
   {
     const string ELLIPSIS = "...";
 
+    /// <summary>
+    /// Configures <paramref name="control"/> with <paramref name="configure"/> and returns it, so a control can be set up
+    /// where it is created.
+    /// </summary>
+    public static T Apply<T>(this T control, System.Action<T> configure)
+    {
+      configure(control);
+      return control;
+    }
+
     public static string FitText(this string text, Font font, int width, string ellipsis = ELLIPSIS)
     {
       if (string.IsNullOrWhiteSpace(text))

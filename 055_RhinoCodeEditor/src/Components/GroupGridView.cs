@@ -106,7 +106,7 @@ namespace RhinoCodeEditor.Components
       /// </summary>
       protected bool TryGetIcon(IOptionsGroupAspect group, out Icon icon)
       {
-        IconStyle style = group.HasChanges ? IconStyle.Modified : IconStyle.Normal;
+        IconStyle style = group.HasChanges ? IconStyle.Toggled : IconStyle.Default;
 
         if
         (

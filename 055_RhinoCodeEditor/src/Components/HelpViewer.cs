@@ -1,3 +1,4 @@
+using Eto.Forms;
 using RhinoCodeEditor.UI;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Display;

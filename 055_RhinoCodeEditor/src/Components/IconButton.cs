@@ -57,7 +57,7 @@ namespace RhinoCodeEditor.Components
                 // Toggled adds On to Off. When hovering, Hover is OR'd in; otherwise the style is
                 // OR'd with itself and stays the same. Disabled buttons always draw Off, without
                 // hover.
-                style = m_toggled ? (IconStyle.Off | IconStyle.On) : IconStyle.Off;
+                style = m_toggled ? (IconStyle.Off | IconStyle.Toggled) : IconStyle.Off;
                 style |= m_hover ? IconStyle.Hover : style;
             }
             else

@@ -251,11 +251,11 @@ public class KeysBox : KeysCatcher
     {
       if (mode.HasValue)
       {
-        await m_command.Switch(mode.Value);
+        await m_command.Switch(mode.Value, System.Threading.CancellationToken.None);
       }
       else
       {
-        await m_command.Toggle();
+        await m_command.Toggle(System.Threading.CancellationToken.None);
       }
     }
     catch (Exception e)
@@ -272,10 +272,10 @@ public class KeysBox : KeysCatcher
   {
     // Hover, disabled and toggled flags combine; a null command counts as disabled and not
     // toggled.
-    var style = m_cmdHitbox.Contains(m_mouse) ? IconStyle.Hovered : IconStyle.None;
+    var style = m_cmdHitbox.Contains(m_mouse) ? IconStyle.Hover : IconStyle.Default;
     if (!(m_command?.CanExecute ?? false))
     {
-      style |= IconStyle.Disabled;
+      style |= IconStyle.Off;
     }
     if (m_command?.Mode ?? false)
     {

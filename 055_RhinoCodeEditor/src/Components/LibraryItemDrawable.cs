@@ -26,13 +26,13 @@ namespace RhinoCodeEditor.Components
       // A title change redraws the row; the new value itself is not used.
       this.BindDataContext(
         Binding.Delegate<LibraryItemDrawable<TItem>, string>(
-          update: (d, _) => d.Invalidate()),
+          null, setValue: (d, _) => d.Invalidate()),
         Binding.Property((TItem m) => m.Title));
 
       // A HasMessage change redraws the row, as the icon may switch to the error folder.
       this.BindDataContext(
         (Binding.Delegate<LibraryItemDrawable<TItem>, bool>(
-          update: (d, hasMessage) => d.Invalidate())),
+          null, setValue: (d, hasMessage) => d.Invalidate())),
         Binding.Property((TItem m) => m.HasMessage));
     }
 

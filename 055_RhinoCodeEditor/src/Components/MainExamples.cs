@@ -101,16 +101,16 @@ namespace RhinoCodeEditor.Components
 
       // Rename and remove commands come from the model, so the cell is updated each time the data
       // context supplies new ones.
-      Binding.Delegate(this,
+      this.BindDataContext(Binding.Delegate(null,
           (MainExamples p, IOneCommand<Window, ILibraryItem> c) => p.m_dataCell.RenameOneCommand = c)
-        .BindDataContext
-        (Binding.Property(
+        ,
+        Binding.Property(
           (IMainExamples m) => m.RenameOneCommand));
 
-      Binding.Delegate(this,
+      this.BindDataContext(Binding.Delegate(null,
           (MainExamples p, IOneCommand<Window, ILibraryItem> c) => p.m_dataCell.RemoveOneCommand = c)
-        .BindDataContext
-        (Binding.Property(
+        ,
+        Binding.Property(
           (IMainExamples m) => m.RemoveOneCommand));
     }
 

@@ -29,7 +29,7 @@ namespace RhinoCodeEditor.Components
 
     public MainExplorer()
     {
-      m_searchTextTray = new SearchBoxTray(thickness: 100)
+      m_searchTextTray = new SearchBoxTray(100)
       {
         BorderBottom = 1,
         PaddingBottom = 1,
@@ -166,15 +166,15 @@ namespace RhinoCodeEditor.Components
           // Only the right button gets this far; the clicked row is selected first so the menu
           // acts on the row under the pointer.
           var point = this.m_tree.PointFromScreen(this.m_tree.PointToScreen(e.Location));
-          if (this.m_tree.GetCellAt(point) is GridCell gridCell && gridCell.Item is ITreeGridItem item)
+          if (this.m_tree.GetCellAt(point) is TreeGridCell gridCell && gridCell.Item is ITreeGridItem item)
           {
             this.m_tree.SelectedItem = item;
             if (item is IExplorerItem explorerItem && explorer.TryGetMenu(explorerItem, out IGroupMenu menu))
             {
               var contextMenu = new EditorMenu();
               contextMenu.DataStoreBinding.Bind(
-                source: menu,
-                expression: g => g.Menus);
+                menu,
+                g => g.Menus);
               contextMenu.ThemeBinding.Bind(
                 this,
                 m => m.Theme);

@@ -34,7 +34,7 @@ public class MainLanguageOptionsDialog : EditorDialog
 
     var apply  = new SimpleButton()
     {
-      Style       = DialogStyles.Button,
+      Style       = "dialogs.button",
       MinimumSize = new (100, -1),
     };
     apply.TextBinding.BindDataContext((IEditorOptions m) => m.OkButtonText);
@@ -48,7 +48,7 @@ public class MainLanguageOptionsDialog : EditorDialog
 
     var cancel = new SimpleButton()
     {
-      Style       = DialogStyles.Button,
+      Style       = "dialogs.button",
       MinimumSize = new (80, -1)
     };
     cancel.TextBinding.BindDataContext((IEditorOptions m) => m.CancelButtonText);
@@ -57,7 +57,7 @@ public class MainLanguageOptionsDialog : EditorDialog
 
     var reset = new SimpleButton()
     {
-      Style       = DialogStyles.Button,
+      Style       = "dialogs.button",
       MinimumSize = new (100, -1),
     };
     reset.TextBinding.BindDataContext((IEditorOptions m) => m.ResetButtonText);
@@ -90,7 +90,7 @@ public class MainLanguageOptionsDialog : EditorDialog
           {
             new TableLayout // External layout
             {
-              Style = DialogStyles.Content,
+              Style = "dialogs.tableContent",
               Rows =
               {
                 new TableRow()
@@ -108,7 +108,7 @@ public class MainLanguageOptionsDialog : EditorDialog
                 new StackLayout
                 {
                   Padding = new(0, Ruler.Spacing, 0, 0),
-                  Style = DialogStyles.HorizRightStackLayout,
+                  Style = "dialogs.horizRightStackLayout",
                   Items =
                   {
                     reset, null, apply, cancel

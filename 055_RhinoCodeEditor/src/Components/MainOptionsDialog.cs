@@ -36,7 +36,7 @@ public class MainOptionsDialog : OptionsDialog<IMainOptions>
 
     m_apply     = new SimpleButton()
     {
-      Style     = DialogStyles.Button,
+      Style     = "dialogs.button",
       MinimumSize = new (100, -1),
     };
     // The button caption comes from the model, so it is empty until a DataContext is set.
@@ -75,7 +75,7 @@ public class MainOptionsDialog : OptionsDialog<IMainOptions>
           {
             new TableLayout
             {
-              Style = DialogStyles.Content,
+              Style = "dialogs.tableContent",
               Rows  =
               {
                 new TableRow // Groups to pages.
@@ -88,7 +88,7 @@ public class MainOptionsDialog : OptionsDialog<IMainOptions>
                       ScaleWidth = true,
                       Control = new TableLayout
                       {
-                        Style = DialogStyles.Layout,
+                        Style = "dialogs.tableLayout",
                         Rows =
                         {
                           new TableRow
@@ -100,7 +100,7 @@ public class MainOptionsDialog : OptionsDialog<IMainOptions>
                           new StackLayout
                           {
                             Padding = new (Ruler.Spacing, Ruler.Spacing, 0, 0),
-                            Style   = DialogStyles.HorizRightStackLayout,
+                            Style   = "dialogs.horizRightStackLayout",
                             Items   =
                             {
                               m_apply            ,  m_reset          ,
@@ -136,7 +136,7 @@ public class MainOptionsDialog : OptionsDialog<IMainOptions>
   {
     var tableLayout = new TableLayout()
     {
-      Style = DialogStyles.Layout,
+      Style = "dialogs.tableLayout",
       Rows =
       {
         CreateSharedOptionsBox(),
@@ -168,7 +168,7 @@ public class MainOptionsDialog : OptionsDialog<IMainOptions>
     {
       Content = new TableLayout()
       {
-        Style = DialogStyles.Layout,
+        Style = "dialogs.tableLayout",
         Rows  =
         {
           tableLayout,
@@ -190,7 +190,7 @@ public class MainOptionsDialog : OptionsDialog<IMainOptions>
     // The keys page has no scroller here, unlike the other two pages.
     return new TableLayout()
     {
-      Style = DialogStyles.Layout,
+      Style = "dialogs.tableLayout",
       Rows  =
       {
         panel,

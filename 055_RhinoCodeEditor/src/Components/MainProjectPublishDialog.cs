@@ -26,18 +26,18 @@ namespace RhinoCodeEditor.Components
       // unsaved choice changes.
       ProjectFieldLabel identity = new ProjectFieldLabel(true, VerticalAlignment.Center)
       {
-        TextBinding = Binding.Property((IMainPublisher m) => m.DestinationLabelText),
-        IsModifiedBinding = Binding.Property((IMainPublisher m) => m.Servers.IsModified),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      identity.TextBinding.BindDataContext((IMainPublisher m) => m.DestinationLabelText);
+      identity.IsModifiedBinding.BindDataContext((IMainPublisher m) => m.Servers.IsModified);
+      identity.ThemeBinding.Bind(this, (c) => c.Theme);
 
       TipDot serversTip = new TipDot()
       {
-        CardBinding = Binding.Property(this, (c) => c.Card),
-        TipBinding = Binding.Property((IMainPublisher m) => m.Servers.Tip),
-        ShowDotBinding = Binding.Property(this, (c) => c.ShowTipDots),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      serversTip.CardBinding.Bind(this, (c) => c.Card);
+      serversTip.TipBinding.BindDataContext((IMainPublisher m) => m.Servers.Tip);
+      serversTip.ShowDotBinding.Bind(this, (c) => c.ShowTipDots);
+      serversTip.ThemeBinding.Bind(this, (c) => c.Theme);
 
       // The model's server list is projected into an object enumerable for the dropdown. The
       // back-conversion always yields null, so selection is written through SelectedIndexBinding
@@ -46,14 +46,13 @@ namespace RhinoCodeEditor.Components
       {
         Width = 200,
         Height = Ruler.ButtonHeight,
-        DataStoreBinding = Binding.Property((IMainPublisher m) => m.Servers)
-                                  .Convert((e) => null as IBuildServersAspect, (e) => e?.CastEnumerableOfObject()),
-        SelectedIndexBinding = Binding.Property((IMainPublisher m) => m.Servers.CurrentIndex).Convert(),
         ItemTextBinding = Binding.Delegate<ProjectPackageServer, string>(t => t.Title),
         ItemKeyBinding = Binding.Delegate<ProjectPackageServer, string>(e => e.Id),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.Servers.HasChoice),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      servers.DataStoreBinding.Convert((e) => null as IBuildServersAspect, (e) => e?.CastEnumerableOfObject()).BindDataContext((IMainPublisher m) => m.Servers);
+      servers.SelectedIndexBinding.BindDataContext((IMainPublisher m) => m.Servers.CurrentIndex);
+      servers.EnabledBinding.BindDataContext((IMainPublisher m) => m.Servers.HasChoice);
+      servers.ThemeBinding.Bind(this, (c) => c.Theme);
       // The dropdown's enabled state has two sources: HasChoice from the binding above, and the
       // inverse of IsBusy bound here, so choices lock while work is running. Whichever binding
       // last pushed a value decides the state.
@@ -61,59 +60,58 @@ namespace RhinoCodeEditor.Components
 
       ProjectFieldLabel target = new ProjectFieldLabel(true, VerticalAlignment.Center)
       {
-        TextBinding = Binding.Property((IMainPublisher m) => m.TargetLabelText),
-        IsModifiedBinding = Binding.Property((IMainPublisher m) => m.Targets.IsModified),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      target.TextBinding.BindDataContext((IMainPublisher m) => m.TargetLabelText);
+      target.IsModifiedBinding.BindDataContext((IMainPublisher m) => m.Targets.IsModified);
+      target.ThemeBinding.Bind(this, (c) => c.Theme);
 
       TipDot targetsTip = new TipDot()
       {
-        CardBinding = Binding.Property(this, (c) => c.Card),
-        TipBinding = Binding.Property((IMainPublisher m) => m.Targets.Tip),
-        ShowDotBinding = Binding.Property(this, (c) => c.ShowTipDots),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      targetsTip.CardBinding.Bind(this, (c) => c.Card);
+      targetsTip.TipBinding.BindDataContext((IMainPublisher m) => m.Targets.Tip);
+      targetsTip.ShowDotBinding.Bind(this, (c) => c.ShowTipDots);
+      targetsTip.ThemeBinding.Bind(this, (c) => c.Theme);
 
       // Same pattern as servers; items are keyed by Slug instead of Id.
       ChoiceListDropDown targets = new ChoiceListDropDown()
       {
         Width = 200,
         Height = Ruler.ButtonHeight,
-        DataStoreBinding = Binding.Property((IMainPublisher m) => m.Targets)
-                                  .Convert((e) => null as IBuildTargetsAspect, (e) => e?.CastEnumerableOfObject()),
-        SelectedIndexBinding = Binding.Property((IMainPublisher m) => m.Targets.CurrentIndex).Convert(),
         ItemTextBinding = Binding.Delegate<ProjectPackageBuild, string>(m => m.Title),
         ItemKeyBinding = Binding.Delegate<ProjectPackageBuild, string>(m => m.Slug),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.Targets.HasChoice),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      targets.DataStoreBinding.Convert((e) => null as IBuildTargetsAspect, (e) => e?.CastEnumerableOfObject()).BindDataContext((IMainPublisher m) => m.Targets);
+      targets.SelectedIndexBinding.BindDataContext((IMainPublisher m) => m.Targets.CurrentIndex);
+      targets.EnabledBinding.BindDataContext((IMainPublisher m) => m.Targets.HasChoice);
+      targets.ThemeBinding.Bind(this, (c) => c.Theme);
       // Same two-source enabled state as the servers dropdown: HasChoice, plus the inverse of
       // IsBusy.
       targets.EnabledBinding.Inverse().BindDataContext((IMainPublisher m) => m.IsBusy);
 
       ProjectFieldLabel buildPath = new ProjectFieldLabel(true, VerticalAlignment.Center)
       {
-        TextBinding = Binding.Property((IMainPublisher m) => m.BuildPathLabelText),
-        IsModifiedBinding = Binding.Property((IMainPublisher m) => m.BuildPath.IsModified),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      buildPath.TextBinding.BindDataContext((IMainPublisher m) => m.BuildPathLabelText);
+      buildPath.IsModifiedBinding.BindDataContext((IMainPublisher m) => m.BuildPath.IsModified);
+      buildPath.ThemeBinding.Bind(this, (c) => c.Theme);
 
       TipDot buildPathTip = new TipDot()
       {
-        CardBinding = Binding.Property(this, (c) => c.Card),
-        TipBinding = Binding.Property((IMainPublisher m) => m.BuildPath.Tip),
-        ShowDotBinding = Binding.Property(this, (c) => c.ShowTipDots),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      buildPathTip.CardBinding.Bind(this, (c) => c.Card);
+      buildPathTip.TipBinding.BindDataContext((IMainPublisher m) => m.BuildPath.Tip);
+      buildPathTip.ShowDotBinding.Bind(this, (c) => c.ShowTipDots);
+      buildPathTip.ThemeBinding.Bind(this, (c) => c.Theme);
 
       SafeTextBox buildPathTextBox = new SafeTextBox()
       {
         Style = "dialogs.safeTextBox",
-        TextBinding = Binding.Property((IMainPublisher m) => m.BuildPath.Value).Convert(),
-        PlaceholderTextBinding = Binding.Property((IMainPublisher m) => m.BuildPathPlaceholder),
-        StatusBinding = Binding.Property((IMainPublisher m) => m.BuildPath.Status),
-        ThemeBinding = Binding.Property(this, (t) => t.Theme),
       };
+      buildPathTextBox.TextBinding.BindDataContext((IMainPublisher m) => m.BuildPath.Value);
+      buildPathTextBox.PlaceholderTextBinding.BindDataContext((IMainPublisher m) => m.BuildPathPlaceholder);
+      buildPathTextBox.StatusBinding.BindDataContext((IMainPublisher m) => m.BuildPath.Status);
+      buildPathTextBox.ThemeBinding.Bind(this, (t) => t.Theme);
 
       // Escape is marked handled before Cancel() runs, so the text box does not also process the
       // key once the dialog is closing.
@@ -124,9 +122,9 @@ namespace RhinoCodeEditor.Components
 
       IconButton buildPathBrowseButton = new IconButton(Icons.Browse)
       {
-        TooltipBinding = Binding.Property((IMainPublisher m) => m.PathBrowseButtonTip),
-        ThemeBinding = Binding.Property(this, t => t.Theme),
       };
+      buildPathBrowseButton.TooltipBinding.BindDataContext((IMainPublisher m) => m.PathBrowseButtonTip);
+      buildPathBrowseButton.ThemeBinding.Bind(this, t => t.Theme);
       // The browse button has no enabled binding of its own here. Its enabled state comes only
       // from the inverse of IsBusy.
       buildPathBrowseButton.EnabledBinding.Inverse().BindDataContext((IMainPublisher m) => m.IsBusy);
@@ -139,10 +137,10 @@ namespace RhinoCodeEditor.Components
 
       IconButton buildPathOpenButton = new IconButton(Icons.Reveal)
       {
-        TooltipBinding = Binding.Property((IMainPublisher m) => m.PathOpenButtonTip),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.BuildPath.HasReachablePath),
-        ThemeBinding = Binding.Property(this, t => t.Theme),
       };
+      buildPathOpenButton.TooltipBinding.BindDataContext((IMainPublisher m) => m.PathOpenButtonTip);
+      buildPathOpenButton.EnabledBinding.BindDataContext((IMainPublisher m) => m.BuildPath.HasReachablePath);
+      buildPathOpenButton.ThemeBinding.Bind(this, t => t.Theme);
       buildPathOpenButton.Click += (s, e) =>
       {
         // The folder opens only when the model exists, is a publisher, and can resolve an absolute
@@ -153,37 +151,37 @@ namespace RhinoCodeEditor.Components
 
       ProjectFieldLabel testsPath = new ProjectFieldLabel(false, VerticalAlignment.Center)
       {
-        TextBinding = Binding.Property((IMainPublisher m) => m.TestsPathLabelText),
-        IsModifiedBinding = Binding.Property((IMainPublisher m) => m.TestsPath.IsModified),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      testsPath.TextBinding.BindDataContext((IMainPublisher m) => m.TestsPathLabelText);
+      testsPath.IsModifiedBinding.BindDataContext((IMainPublisher m) => m.TestsPath.IsModified);
+      testsPath.ThemeBinding.Bind(this, (c) => c.Theme);
 
       TipDot testsPathTip = new TipDot()
       {
-        CardBinding = Binding.Property(this, (c) => c.Card),
-        TipBinding = Binding.Property((IMainPublisher m) => m.TestsPath.Tip),
-        ShowDotBinding = Binding.Property(this, (c) => c.ShowTipDots),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      testsPathTip.CardBinding.Bind(this, (c) => c.Card);
+      testsPathTip.TipBinding.BindDataContext((IMainPublisher m) => m.TestsPath.Tip);
+      testsPathTip.ShowDotBinding.Bind(this, (c) => c.ShowTipDots);
+      testsPathTip.ThemeBinding.Bind(this, (c) => c.Theme);
 
       SafeTextBox testsPathTextBox = new SafeTextBox()
       {
         Style = "dialogs.safeTextBox",
-        TextBinding = Binding.Property((IMainPublisher m) => m.TestsPath.Value).Convert(),
-        StatusBinding = Binding.Property((IMainPublisher m) => m.TestsPath.Status),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.HasTestsAspect),
-        ThemeBinding = Binding.Property(this, (t) => t.Theme),
       };
+      testsPathTextBox.TextBinding.BindDataContext((IMainPublisher m) => m.TestsPath.Value);
+      testsPathTextBox.StatusBinding.BindDataContext((IMainPublisher m) => m.TestsPath.Status);
+      testsPathTextBox.EnabledBinding.BindDataContext((IMainPublisher m) => m.HasTestsAspect);
+      testsPathTextBox.ThemeBinding.Bind(this, (t) => t.Theme);
 
       // Same Escape handling as the build path box.
       testsPathTextBox.InnerTextBox.KeyDown += (s, e) => { if (Keys.Escape == e.Key) { e.Handled = true; Cancel(); } };
 
       IconButton testsPathBrowseButton = new IconButton(Icons.Browse)
       {
-        TooltipBinding = Binding.Property((IMainPublisher m) => m.PathBrowseButtonTip),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.HasTestsAspect),
-        ThemeBinding = Binding.Property(this, t => t.Theme),
       };
+      testsPathBrowseButton.TooltipBinding.BindDataContext((IMainPublisher m) => m.PathBrowseButtonTip);
+      testsPathBrowseButton.EnabledBinding.BindDataContext((IMainPublisher m) => m.HasTestsAspect);
+      testsPathBrowseButton.ThemeBinding.Bind(this, t => t.Theme);
       testsPathBrowseButton.Click += (s, e) =>
       {
         (GetModel() as IPublisherAspect)?.TestsPath.SelectPath(Owner as Form);
@@ -191,10 +189,10 @@ namespace RhinoCodeEditor.Components
 
       IconButton testsPathOpenButton = new IconButton(Icons.Reveal)
       {
-        TooltipBinding = Binding.Property((IMainPublisher m) => m.PathOpenButtonTip),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.TestsPath.HasReachablePath),
-        ThemeBinding = Binding.Property(this, t => t.Theme),
       };
+      testsPathOpenButton.TooltipBinding.BindDataContext((IMainPublisher m) => m.PathOpenButtonTip);
+      testsPathOpenButton.EnabledBinding.BindDataContext((IMainPublisher m) => m.TestsPath.HasReachablePath);
+      testsPathOpenButton.ThemeBinding.Bind(this, t => t.Theme);
       testsPathOpenButton.Click += (s, e) =>
       {
         // Same guarded open as the build path, applied to the tests folder.
@@ -205,9 +203,9 @@ namespace RhinoCodeEditor.Components
       SimpleButton saveButton = new SimpleButton()
       {
         Style = "dialogs.button",
-        TextBinding = Binding.Property((IMainPublisher m) => m.SaveButtonText),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.CanSave),
       };
+      saveButton.TextBinding.BindDataContext((IMainPublisher m) => m.SaveButtonText);
+      saveButton.EnabledBinding.BindDataContext((IMainPublisher m) => m.CanSave);
 
       // Save only applies and persists when the model is a publisher; otherwise the click is
       // ignored.
@@ -215,22 +213,22 @@ namespace RhinoCodeEditor.Components
 
       TipDot buttonsTip = new TipDot()
       {
-        CardBinding = Binding.Property(this, (c) => c.Card),
-        TipBinding = Binding.Property((IMainPublisher m) => m.ButtonsTip),
-        ShowDotBinding = Binding.Property(this, (c) => c.ShowTipDots),
-        ThemeBinding = Binding.Property(this, (c) => c.Theme),
       };
+      buttonsTip.CardBinding.Bind(this, (c) => c.Card);
+      buttonsTip.TipBinding.BindDataContext((IMainPublisher m) => m.ButtonsTip);
+      buttonsTip.ShowDotBinding.Bind(this, (c) => c.ShowTipDots);
+      buttonsTip.ThemeBinding.Bind(this, (c) => c.Theme);
 
       // A narrow companion button beside the package button, shown only when the model supports
       // package actions.
       SimpleButton packageActionButton = new SimpleButton()
       {
-        TextBinding = Binding.Property((IMainPublisher m) => m.PackageActionButtonText),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.CanPackage),
-        VisibleBinding = Binding.Property((IMainPublisher m) => m.SupportsPackageActions),
         Width = 36,
         Height = Ruler.ButtonHeight,
       };
+      packageActionButton.TextBinding.BindDataContext((IMainPublisher m) => m.PackageActionButtonText);
+      packageActionButton.EnabledBinding.BindDataContext((IMainPublisher m) => m.CanPackage);
+      packageActionButton.VisibleBinding.BindDataContext((IMainPublisher m) => m.SupportsPackageActions);
       // Opens a popup of extra package actions; does nothing when there is no model or the model
       // offers no actions menu. Shares the CanPackage gate with the main package button.
       packageActionButton.Click += async (s, e) =>
@@ -243,9 +241,9 @@ namespace RhinoCodeEditor.Components
       SimpleButton packageButton = new SimpleButton()
       {
         Style = "dialogs.button",
-        TextBinding = Binding.Property((IMainPublisher m) => m.PackageButtonText),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.CanPackage),
       };
+      packageButton.TextBinding.BindDataContext((IMainPublisher m) => m.PackageButtonText);
+      packageButton.EnabledBinding.BindDataContext((IMainPublisher m) => m.CanPackage);
       // This is a direct cast, not "as", so a model that is not an IPublisherAspect throws here. A
       // null model yields a null task, and awaiting null throws a NullReferenceException.
       packageButton.Click += async (s, e) => 
@@ -256,9 +254,9 @@ namespace RhinoCodeEditor.Components
       SimpleButton publishButton = new SimpleButton()
       {
         Style = "dialogs.button",
-        TextBinding = Binding.Property((IMainPublisher m) => m.PublishButtonText),
-        EnabledBinding = Binding.Property((IMainPublisher m) => m.CanPublish),
       };
+      publishButton.TextBinding.BindDataContext((IMainPublisher m) => m.PublishButtonText);
+      publishButton.EnabledBinding.BindDataContext((IMainPublisher m) => m.CanPublish);
       // When the model is missing or not a publisher, the awaited task is null and the await
       // throws. The button's CanPublish binding keeps it disabled while the model cannot publish.
       publishButton.Click += async (s, e) => { await (GetModel() as IPublisherAspect)?.DoPublish(); };
@@ -381,7 +379,7 @@ namespace RhinoCodeEditor.Components
       };
       #endregion
 
-      TitleBinding = Binding.Property((IMainPublisher m) => m.Title);
+      TitleBinding.BindDataContext((IMainPublisher m) => m.Title);
       Content = publisherArea;
       // Enter triggers packaging, not publishing.
       DefaultButton = packageButton;

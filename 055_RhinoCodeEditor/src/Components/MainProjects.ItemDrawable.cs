@@ -416,7 +416,7 @@ namespace RhinoCodeEditor.Components
             return true;
           }
         }
-        else if (item.Kind is ProjectItemKind.LibrariesFolder)
+        else if (item.Kind is ProjectItemKind.Libraries)
         {
           if (Theme.TryGetIcon(Icons.FolderProjectLibraries, out var img, IconStyle.Default))
           {
@@ -424,7 +424,7 @@ namespace RhinoCodeEditor.Components
             return true;
           }
         }
-        else if (item.Kind is ProjectItemKind.ResourcesFolder)
+        else if (item.Kind is ProjectItemKind.Resources)
         {
           if (Theme.TryGetIcon(Icons.FolderProjectResources, out var img, IconStyle.Default))
           {

@@ -162,7 +162,7 @@ namespace RhinoCodeEditor.Components
       // whenever the stored status is anything other than Modified.
       storeMarkerDot
         .IsModifiedBinding
-        .Convert<StorageStatus>(null, s => StorageStatus.Modified != s)
+        .Convert<StorageStatus>(null, s => StorageStatus.Stored != s)
         .BindDataContext<IMainProjects>(m => m.StoredStatus, DualBindingMode.OneWay);
       storeMarkerDot
         .ThemeBinding

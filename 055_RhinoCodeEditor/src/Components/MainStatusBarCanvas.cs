@@ -132,7 +132,7 @@ namespace RhinoCodeEditor.Components
           m_host = platform;
           // The architecture is read from the static Host.Architecture, not from the assigned
           // instance. Any value other than ARM64 is shown as x64.
-          var arch = Host.Architecture == TargetArchitecture.ARM64 ? "arm64" : "x64";
+          var arch = Host.Architecture == TargetArchitecture.Arm64 ? "arm64" : "x64";
           m_hostInfo = $"{m_host.Version.Major}.{m_host.Version.Minor}.{m_host.Version.Patch} ({arch})";
 
           OnPropertyChanged();

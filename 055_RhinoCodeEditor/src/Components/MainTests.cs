@@ -846,7 +846,7 @@ namespace RhinoCodeEditor.Components
 
           if (m_runButtonHover && Item.CanRun)
           {
-            await Item?.Run();
+            await Item?.Run(null);
           }
         }
         catch (Exception x)
@@ -876,7 +876,7 @@ namespace RhinoCodeEditor.Components
         
         Size full = GetBounds();
 
-        Icons icon = Item?.IsGroup ?? false ? Icons.PlayLineSelected : Icons.PlayCircle;
+        Icons icon = Item?.IsGroup ?? false ? Icons.TestRunGroup : Icons.TestRunCase;
         IconStyle style  = IconStyle.Default;      
         // The hover flag is added to the default style only while the run button is hovered.
         style |= m_runButtonHover ? IconStyle.Hover : style;
@@ -893,13 +893,68 @@ namespace RhinoCodeEditor.Components
         }
       }
 
+      /// <summary>
+      /// The row with the run button at its right edge while it is hovered (its rectangle is the button's hit area).
+      /// </summary>
+      protected void DrawTestItem(PaintEventArgs e, Size maxSize, Image icon, Image runIcon)
+      {
+        m_runButtonHitbox = RectangleF.Empty;
+        if (m_itemHover)
+        {
+          int runX = maxSize.Width - runIcon.Width - Ruler.Padding;
+          int runY = (maxSize.Height - runIcon.Height) / 2;
+          m_runButtonHitbox = new RectangleF(runX, runY, runIcon.Width, runIcon.Height);
+          e.Graphics.DrawImage(runIcon, m_runButtonHitbox);
+          maxSize = new Size(runX - Ruler.Padding, maxSize.Height);
+        }
+        DrawItem(e, maxSize, icon);
+      }
+
+      /// <summary>
+      /// The result icon (bouncing while its animation runs; its rectangle opens the test card), the title and the
+      /// duration of the last run, each drawn only while it fits.
+      /// </summary>
+      protected void DrawItem(PaintEventArgs e, Size maxSize, Image icon)
+      {
+        var g = e.Graphics;
+        int x = Ruler.Spacing;
+        if (x >= maxSize.Width)
+          return;
+
+        if (icon is not null)
+        {
+          float offset = m_imageAnim?.NextStep() ?? 0;
+          int y = (maxSize.Height - icon.Height) / 2;
+          g.DrawImage(icon, x, y - offset);
+          m_iconHitbox = new RectangleF(x - 2, 0, icon.Width + 4, maxSize.Height);
+          x += icon.Width + Ruler.Spacing;
+        }
+        if (x >= maxSize.Width)
+          return;
+
+        var font = Theme.FontPrimary;
+        var title = Item?.Title ?? string.Empty;
+        var color = IsSelected ? Theme.TextAccentActiveColor : Theme.TextActiveColor;
+        var titleSize = (Size)g.MeasureString(font, title);
+        g.DrawText(font, color, x, (maxSize.Height - titleSize.Height) / 2, title.FitText(font, maxSize.Width - x));
+        x += titleSize.Width + Ruler.Spacing;
+
+        var duration = Item?.LastResult?.Duration ?? TimeSpan.Zero;
+        if (duration.TotalMilliseconds <= 0)
+          return;
+        var text = $"{duration.TotalMilliseconds:0} ms";
+        var size = (Size)g.MeasureString(font, text);
+        if (x + size.Width <= maxSize.Width)
+          g.DrawText(font, m_durationTextColor, x, (maxSize.Height - size.Height) / 2, text);
+      }
+
       protected Image GetResultIcon()
       {
         // The clear icon is the fallback and is kept when there is no result; success shows a
         // check and failure an exclamation mark.
         if (Theme.TryGetIcon(Icons.TestCaseClear, out Icon clear, m_itemHover ? IconStyle.Hover : IconStyle.Default) && Item.LastResult.HasResult)
         {
-          Icons icon = Item.LastResult.Success ? Icons.CheckCircle : Icons.ExclamationCircle;
+          Icons icon = Item.LastResult.Success ? Icons.TestCasePassed : Icons.TestCaseFailed;
           Theme.TryGetIcon(icon, out clear, m_itemHover ? IconStyle.Hover : IconStyle.Default);
         }
         return clear;

@@ -11,6 +11,7 @@ using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Commands;
 using RhinoCodeEditor.UI;
+using static RhinoCodeEditor.Extensions.RhinoCodeExtensions;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -357,8 +358,8 @@ namespace RhinoCodeEditor.Components
       m_text = Theme.TextColor;
       m_errText = Theme.MessageTextColor;
       m_busyProgressBase = dark ? m_bdark : m_blight;
-      m_busyProgress = Theme.GetMessageColor(ProgressMessageKind.Busy);
-      m_success = Theme.GetMessageColor(MessageKind.Success);
+      m_busyProgress = Theme.GetMessageColor(ProgressMessageKind.LoadingLanguage);
+      m_success = Theme.GetMessageColor(MessageKind.Ok);
       m_error = Theme.GetMessageColor(MessageKind.Error);
       // A darker variant of the error colour, adjusted for light or dark appearance.
       m_errorDark = m_error.AdjustByTheme(Theme.Appearance, .65f);
@@ -407,7 +408,7 @@ namespace RhinoCodeEditor.Components
       base.OnMouseMove(e);
 
       // Stores the pointer position for hover drawing, and repaints on every move.
-      m_mouse = e.Location;
+      m_mouse = (Point)e.Location;
       Invalidate();
     }
 
@@ -419,7 +420,7 @@ namespace RhinoCodeEditor.Components
       // dismisses the panel.
       foreach (Progress progress in m_progresses)
       {
-        if (progress.Status.IsErrored && progress.Bounds.Contains(e.Location))
+        if (progress.Status.IsErrored && progress.Bounds.Contains((Point)e.Location))
         {
           CommandHelpers.ExecuteCommand(InspectCommand, FindParent<Window>(), CancellationToken.None);
           return;

@@ -13,6 +13,7 @@ using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Text;
+using Rhino.Runtime.Code.Editor.Models;
 using RhinoCodeEditor.UI;
 using Diagnostic = Rhino.Runtime.Code.Diagnostics.Diagnostic;
 

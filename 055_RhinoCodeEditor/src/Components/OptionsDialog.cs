@@ -5,6 +5,7 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using RhinoCodeEditor.Aspects;
 using System.ComponentModel;
 using Font = Eto.Drawing.Font;
+using static RhinoCodeEditor.Extensions.RhinoCodeExtensions;
 
 namespace RhinoCodeEditor.Components
 {
@@ -102,7 +103,7 @@ namespace RhinoCodeEditor.Components
                 model.SkipChanges();
 
                 // keep cached font if general changed it.
-                model.GeneralOptionsAspect.FontAspect.ValueOrDefault = m_cachedFont;
+                model.GeneralOptionsAspect.FontAspect.ValueOrDefault = m_cachedFont?.ToDisplayFont();
                 // Unsubscribes from the current model, which may differ from the cached one if
                 // DataContext changed after CacheVM.
                 model.GeneralOptionsAspect.FontAspect.PropertyChanged -=
@@ -145,7 +146,7 @@ namespace RhinoCodeEditor.Components
               OnGeneralFontValueChanged;
 
             // Font special select (null) cached for OnSkip to rollback to
-            m_cachedFont = m_cachedvm.GeneralOptionsAspect.FontAspect.ValueOrDefault;
+            m_cachedFont = m_cachedvm.GeneralOptionsAspect.FontAspect.ValueOrDefault?.ToEtoFont();
         }
         /// <summary>
         /// Cached VM is droped in-case of Cancel by user

@@ -43,7 +43,7 @@ namespace RhinoCodeEditor.Components
                         if (item.TryGet(out ILanguage lang))
                             return Theme.TryGetIcon(lang.Id, out icon);
                         break;
-                    case EnvironsItemKind.Environs:
+                    case EnvironsItemKind.Environ:
                         if (item.TryGet(out IEnviron _))
                             return Theme.TryGetIcon(Icons.Environ, out icon);
                         break;
@@ -70,7 +70,7 @@ namespace RhinoCodeEditor.Components
         {
             // One progress message with its own id, so the same entry can be pushed and popped as
             // busy state changes.
-            m_busyMsg = new ProgressMessage(System.Guid.NewGuid(), ProgressMessageKind.Linear);
+            m_busyMsg = new ProgressMessage(System.Guid.NewGuid(), ProgressMessageKind.QueryingEnvirons);
             m_searchTextTray = new SearchBoxTray(100)
             {
                 BorderBottom = 1,

@@ -274,7 +274,7 @@ namespace RhinoCodeEditor.Components
       explorer.ShowBusyBinding.BindDataContext<IMainEditor>(m => m.IsBrowsingExplorerInBackground, DualBindingMode.OneWay);
       // Explorer, templates and examples always show their background browsing as Info. Only the
       // tests tab changes its busy kind.
-      explorer.BusyKind = ProgressMessageKind.Info;
+      explorer.BusyKind = ProgressMessageKind.Refreshing;
 
       #endregion
 
@@ -297,7 +297,7 @@ namespace RhinoCodeEditor.Components
       templates.TabStyleBinding.BindDataContext<IMainEditor>(m => m.Options.GeneralOptionsAspect.TabStyleBrowser, DualBindingMode.OneWay);
 
       templates.ShowBusyBinding.BindDataContext<IMainEditor>(m => m.IsBrowsingTemplatesInBackground, DualBindingMode.OneWay);
-      templates.BusyKind = ProgressMessageKind.Info;
+      templates.BusyKind = ProgressMessageKind.Refreshing;
 
       #endregion
 
@@ -310,7 +310,7 @@ namespace RhinoCodeEditor.Components
       examples.TabStyleBinding.BindDataContext<IMainEditor>(m => m.Options.GeneralOptionsAspect.TabStyleBrowser, DualBindingMode.OneWay);
 
       examples.ShowBusyBinding.BindDataContext<IMainEditor>(m => m.IsBrowsingExamplesInBackground, DualBindingMode.OneWay);
-      examples.BusyKind = ProgressMessageKind.Info;
+      examples.BusyKind = ProgressMessageKind.Refreshing;
 
       #endregion
 

@@ -1,3 +1,4 @@
+using Eto.Forms;
 namespace RhinoCodeEditor.Components
 {
   /// <summary>

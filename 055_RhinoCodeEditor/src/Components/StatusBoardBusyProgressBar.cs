@@ -16,11 +16,11 @@ namespace RhinoCodeEditor.Components
       : base(
           color,
           message,
-          controlLoc: ControlBoardLocation.Top,
-          padding: 2,
-          controlHeight: 128,
-          minControlHeight: 6,
-          highlightWidth: 4
+          location: ControlBoardLocation.Top,
+          height: 2,
+          width: 128,
+          spacing: 6,
+          speed: 4
           )
     {
       m_background = color;

@@ -2,6 +2,7 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor.UI;
+using RhinoCodeEditor.Extensions;
 
 namespace RhinoCodeEditor.Components;
 
@@ -72,14 +73,14 @@ public class StatusBoardLanguageStatusResponder : MessageStackLanguageStatusResp
     {
         // Same scaling as above, e.g. 1.0 becomes "100%".
         var totalRead = Convert.ToInt32(language.Status.Progress.Value * 100f);
-        var langName = language.Id.GetNameWithMaybeMajor();
+        var langName = language.Id.GetNameWithMajor();
         return $"{language.Status.Progress.Message} - ({langName}) {totalRead,3}%";
     }
 
     /// <inheritdoc />
     protected override string GetErroredMessage(ILanguage language)
     {
-        var langName = language.Id.GetNameWithMaybeMajor();
+        var langName = language.Id.GetNameWithMajor();
 
         return string.Format(m_errorMessageFormat, langName);
     }

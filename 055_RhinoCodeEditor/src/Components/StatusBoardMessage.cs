@@ -71,7 +71,7 @@ namespace RhinoCodeEditor.Components
     {
       var inHitbox = m_hover && m_inspectHitbox.Contains(m_hoverPoint);
 
-      var style = inHitbox ? IconStyle.Selected : IconStyle.Normal;
+      var style = inHitbox ? IconStyle.Hover : IconStyle.Default;
       if (m_canInspect && m_inspectCmd != null && Theme.TryGetIcon(m_inspectCmd, out var icon, style, IconSize.Compact))
       {
         var bounds = (Rectangle)bnds;

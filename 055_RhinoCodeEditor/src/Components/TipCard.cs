@@ -22,7 +22,7 @@ public abstract class TipCard<TModel, TLayout> : MessageCard<TModel, TLayout>
     protected FormattedText m_headerFmt = new FormattedText();
     protected FormattedText m_textFmt = new FormattedText();
     protected FormattedText m_moreFmt = new FormattedText();
-    protected MessageKind m_kind = MessageKind.Info;
+    protected MessageKind m_kind = MessageKind.Information;
     protected Font m_headerFont = SystemFonts.Default();
     protected Font m_textFont = SystemFonts.Default();
     protected Font m_moreFont = SystemFonts.Default();
@@ -100,7 +100,7 @@ public abstract class TipCard<TModel, TLayout> : MessageCard<TModel, TLayout>
             return;
         }
 
-        m_kind = tip?.TipKind ?? MessageKind.Info;
+        m_kind = tip?.TipKind ?? MessageKind.Information;
         m_headerFmt = FormatText(tip?.TipHeader ?? string.Empty, m_headerFont, FormattedTextWrapMode.None);
         m_textFmt = FormatText(tip?.TipText ?? string.Empty, m_textFont, FormattedTextWrapMode.Word);
         // When the tip has no extra text, m_moreFmt keeps the disposed instance from the start of
@@ -109,6 +109,21 @@ public abstract class TipCard<TModel, TLayout> : MessageCard<TModel, TLayout>
             m_moreFmt = FormatText(tip?.TipMoreText ?? string.Empty, m_textFont, FormattedTextWrapMode.Word);
 
         base.OnCardChanged();
+    }
+
+    /// <summary>
+    /// The card keeps its width; its height holds the padding, the header, the text, the extra text
+    /// when there is one and the link row when there is a link, as DrawContents places them.
+    /// </summary>
+    protected override Size ComputeSize()
+    {
+        ITipAspect tip = GetModel()?.Tip;
+        int height = m_padding.Vertical + ((Size)m_headerFmt.Measure()).Height + m_spacing.Height + ((Size)m_textFmt.Measure()).Height;
+        if (tip?.HasMore ?? false)
+            height += m_spacing.Height + ((Size)m_moreFmt.Measure()).Height;
+        if (tip?.HasLink ?? false)
+            height += m_spacing.Height + ((Size)m_textFont.MeasureString(tip.TipLinkText)).Height + m_spacing.Height;
+        return new Size(ClientSize.Width, height);
     }
 
     /// <summary>

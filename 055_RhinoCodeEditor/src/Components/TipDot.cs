@@ -151,7 +151,7 @@ public class TipDot : MessageDot<IEditorTipCard>
         if (Theme is null)
             return;
 
-        IconStyle style = m_isHover ? IconStyle.MouseOver : IconStyle.Default;
+        IconStyle style = m_isHover ? IconStyle.Hover : IconStyle.Default;
         // An active message takes precedence: its toggled icon is drawn even when ShowDot is
         // false.
         if (m_tip is IMessageTipAspect messageTip && messageTip.IsShowingMessage
@@ -165,7 +165,7 @@ public class TipDot : MessageDot<IEditorTipCard>
         if (ShowDot)
         {
             // Without a tip the dot falls back to the Vague kind icon.
-            var kind = m_tip?.TipKind ?? MessageKind.Vague;
+            var kind = m_tip?.TipKind ?? MessageKind.Information;
             if (Theme.TryGetIcon(kind, out icon, style))
             {
                 int iy = Convert.ToInt32((Size.Height - icon.Height) / 2f);
@@ -231,7 +231,7 @@ public class TipDot : MessageDot<IEditorTipCard>
         var uri = Tip?.TipLinkUri;
         if (uri is null)
             return;
-        Extensions.OpenUrl(uri.ToString());
+        UI.Extensions.OpenUrl(uri.ToString());
     }
 
     protected override void OnMouseLeave(MouseEventArgs e)

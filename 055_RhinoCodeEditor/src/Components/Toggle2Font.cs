@@ -28,25 +28,25 @@ namespace RhinoCodeEditor.Components
       // This hack ensures the label text expands the width of the column.
       Rows.Add(new TableRow(new TableCell { Control = new StackLayout { Style = "dialogs.horizStackLayout", Items = { label, dot } }, ScaleWidth = true }, m_picker));
       dot.CardBinding.Bind(this, c => c.Card);
-      dot.TipBinding.BindDataContext(m => m.Tip);
+      dot.TipBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.Tip);
       // Visibility needs both the model's Enabled and ShowTipDots; each binding re-checks the
       // other value, so either change updates the dot.
       dot.VisibleBinding.Convert(v => v && ShowTipDots).BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.Enabled);
       dot.VisibleBinding.Convert(v => v && GetModel()?.Enabled == true).Bind(this, c => c.ShowTipDots);
       dot.ThemeBinding.Bind(this, c => c.Theme);
 
-      label.TextBinding.BindDataContext(m => m.Title);
+      label.TextBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.Title);
       // The picker always holds a font: a null model value shows the system default font, and the
       // model is read through ValueOrDefault.
-      m_picker.Bind(
+      m_picker.BindDataContext(Binding.Delegate<FontPicker, Rhino.Runtime.Code.Display.Font?>(
           p => p.Value.ToDisplayFont(),
           (p, f) => p.Value = f?.ToEtoFont() ?? SystemFonts.Default(),
           (fp, h) => fp.ValueChanged += h,
-          (fp, h) => fp.ValueChanged -= h,
-          m => m.ValueOrDefault);
+          (fp, h) => fp.ValueChanged -= h
+          ), Binding.Property((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.ValueOrDefault));
 
       // The whole field follows the setting's enabled state.
-      EnabledBinding.BindDataContext(c => c.Enabled);
+      EnabledBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> c) => c.Enabled);
     }
 
     /// <summary>

@@ -30,18 +30,18 @@ namespace RhinoCodeEditor.Components
       Rows.Add(new TableRow(new TableCell { Control = new StackLayout { Style = "dialogs.horizStackLayout", Items = { label, dot } }, ScaleWidth = true }, m_text));
 
       dot.CardBinding.Bind(this, c => c.Card);
-      dot.TipBinding.BindDataContext(m => m.Tip);
+      dot.TipBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Tip);
       // The dot shows only when the model is enabled and tip dots are on; this binding reacts to
       // the model's Enabled, and the next one re-checks the same rule when ShowTipDots changes.
       dot.VisibleBinding.Convert(v => v && ShowTipDots).BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Enabled);
       dot.VisibleBinding.Convert(v => v && GetModel()?.Enabled == true).Bind(this, c => c.ShowTipDots);
       dot.ThemeBinding.Bind(this, c => c.Theme);
 
-      label.TextBinding.BindDataContext(m => m.Title);
+      label.TextBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Title);
 
       // Text that does not parse as an int, including empty text, is written back to the model as
       // null, so clearing the box unsets the value.
-      m_text.Bind<int?>(
+      m_text.BindDataContext(Binding.Delegate<SafeTextBox, int?>(
           tb => int.TryParse(tb.Text ?? string.Empty, out int val) ? val : (int?)null,
           (tb, f) =>
           {
@@ -58,8 +58,8 @@ namespace RhinoCodeEditor.Components
             tb.Text = f.ToString();
           },
            (stb, h) => stb.InnerTextBox.TextChanged += h,
-          (stb, h) => stb.InnerTextBox.TextChanged -= h,
-          m => m.Value);
+          (stb, h) => stb.InnerTextBox.TextChanged -= h
+          ), Binding.Property((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Value));
 
       m_text.ThemeBinding.Bind(this, t => t.Theme);
       m_text.InnerTextBox.KeyDown += (s, e) =>
@@ -74,7 +74,7 @@ namespace RhinoCodeEditor.Components
       };
 
       // The whole field follows the setting's enabled state.
-      EnabledBinding.BindDataContext(c => c.Enabled);
+      EnabledBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> c) => c.Enabled);
     }
 
     /// <summary>

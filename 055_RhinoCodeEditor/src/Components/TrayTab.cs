@@ -344,16 +344,16 @@ namespace RhinoCodeEditor.Components
             // Draw background
             if (m_busy)
             {
-                DrawProgress(g, bounds);
+                DrawProgress(g, (Eto.Drawing.Rectangle)bounds);
             }
 
             switch (m_orientation)
             {
                 case Eto.Forms.Orientation.Vertical:
-                    DrawV(g, bounds);
+                    DrawV(g, (Eto.Drawing.Rectangle)bounds);
                     break;
                 default:
-                    DrawH(g, bounds);
+                    DrawH(g, (Eto.Drawing.Rectangle)bounds);
                     break;
             }
         }
@@ -435,7 +435,7 @@ namespace RhinoCodeEditor.Components
             {
                 // A null highlight color fills with transparent, which leaves only the progress or
                 // hover layer visible.
-                g.FillRectangle(m_highlightColor ?? Drawing.Colors.Transparent, bounds);
+                g.FillRectangle(m_highlightColor ?? Eto.Drawing.Colors.Transparent, bounds);
             }
 
             // Mouse hover
@@ -507,7 +507,7 @@ namespace RhinoCodeEditor.Components
 
             if ((m_command?.Mode ?? false) && !m_busy)
             {
-                g.FillRectangle(m_highlightColor ?? Drawing.Colors.Transparent, bounds);
+                g.FillRectangle(m_highlightColor ?? Eto.Drawing.Colors.Transparent, bounds);
             }
 
             // Mouse hover

@@ -9,7 +9,7 @@ using static RhinoCodeEditor.UI.Extensions;
 using static Rhino.UI.Localization;
 namespace RhinoCodeEditor.Controls;
 
-public partial class SVGSelector : BasePanel
+public partial class SVGSelector : Components.BasePanel
 {
     /// <summary>
     /// Shows and edits the light-mode icon; its twin below handles the dark-mode one.

@@ -1,5 +1,6 @@
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Editor.Models;
 
 using RhinoCodeEditor.Editor.Commands;
 

@@ -566,7 +566,7 @@ namespace RhinoCodeEditor.UI {
       menu.Items.Add(reset);
     }
 
-    public static MenuItem CreateToggleMenu(Theme theme, string title, string description, bool enabled, bool toggled, Action onClick) {
+    public static MenuItem CreateToggleMenu(this Theme theme, string title, string description, bool enabled, bool toggled, Action onClick) {
       var button = new ButtonMenuItem {
         Text = title,
         ToolTip = description,

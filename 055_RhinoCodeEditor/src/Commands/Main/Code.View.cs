@@ -42,7 +42,7 @@ public class CodeLanguageOptionsCommand< TEditor > : EditorCommand< TEditor, Win
     public override Task Execute( Window parent, CancellationToken _ )
     {
         // With no current script the command does nothing and completes at once.
-        if (m_editor.Codes.TryGetCurrent( out var code ))
+        if (m_editor.Codes.TryGetCurrent( out Rhino.Runtime.Code.Code code ))
         {
             // The dialog opens for the current script's language and works on the editor-wide
             // options.

@@ -95,7 +95,7 @@ public class CodeRenderCommand<TEditor> : EditorCommand<TEditor> where TEditor :
   protected virtual void OnModelChanged()
   {
     // The command is enabled only when a script is active and its language is markdown.
-    CanExecute = m_editor.Codes.TryGetCurrent(out var code)
+    CanExecute = m_editor.Codes.TryGetCurrent(out Code code)
       && LanguageSpec.Markdown.Matches(code.Language.Id);
   }
 

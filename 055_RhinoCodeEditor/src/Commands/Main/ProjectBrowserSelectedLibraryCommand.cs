@@ -44,8 +44,8 @@ namespace RhinoCodeEditor.Commands.Main
                 // TryGetFirstSelected fills item by ref; nothing happens unless an item is
                 // selected and it holds a library.
                 IProjectItem item = default;
-                if (m_editor.Projects.TryGetFirstSelected(ref item)
-                    && item.TryGet(out var library))
+                if (m_editor.Projects.TryGetFirstSelected(out item)
+                    && item.TryGet(out Rhino.Runtime.Code.Languages.ILanguageLibrary library))
                 {
                     // The Explorer tray is switched on first so the opened path shows in a visible
                     // panel.

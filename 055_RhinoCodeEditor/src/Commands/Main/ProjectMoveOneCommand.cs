@@ -47,7 +47,7 @@ namespace RhinoCodeEditor.Commands.Main
     /// <summary>
     /// The value 1 passed here is the move-down direction.
     /// </summary>
-    public ProjectMoveDownOneCommand(TEditor editor, IProjectItem item) : base(editor, item, 1) {
+    public ProjectMoveDownOneCommand(TEditor editor, IProjectItem item) : base(editor, item, Operation.Demote) {
       Title = Localization.LocalizeString("Move ↓", 1489);
       Description = Localization.LocalizeString("Move selected command down the order. This affects order of commands on toolbar.", 1490);
     }

@@ -9,7 +9,6 @@ using RhinoCodeEditor.Components;
 using RhinoUi = Rhino.UI;
 using RunCodeUi = Rhino.Runtime.Code.Editor.UI;
 using RunCore = Rhino.Runtime.Code.Editor;
-using RunInputOutput = Rhino.Runtime.Code.IO;
 using System.Threading.Tasks;
 
 namespace RhinoCodeEditor.Commands.Main;

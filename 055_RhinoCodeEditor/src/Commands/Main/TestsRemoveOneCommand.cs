@@ -28,6 +28,17 @@ public class TestsRemoveOneCommand<TEditor> : SiteRemoveOneCommand<TEditor, Wind
   #region Constructors
 
   /// <summary>
+  /// The editor's shared instance, which removes the selected test item.
+  /// </summary>
+  public TestsRemoveOneCommand() : base()
+  {
+    m_areYouSureAboutThis = Rhino.UI.Localization.LocalizeString("Are you sure you want to delete \"{0}\"?", 1329);
+    m_areYouSureAbout = Rhino.UI.Localization.LocalizeString("Are you sure you want to delete?", 1330);
+    Title = Rhino.UI.Localization.LocalizeString("Delete", 1331);
+    Description = Rhino.UI.Localization.LocalizeString("Delete this item", 1332);
+  }
+
+  /// <summary>
   /// Each instance removes the single test item supplied at construction.
   /// </summary>
   public TestsRemoveOneCommand(TEditor editor, ITestItem item)

@@ -20,6 +20,15 @@ public class TestsRenameOneCommand<TEditor> : SiteRenameOneCommand<TEditor, Wind
   #region Constructor
 
   /// <summary>
+  /// The editor's shared instance, which renames the selected test item.
+  /// </summary>
+  public TestsRenameOneCommand() : base()
+  {
+    Title = Rhino.UI.Localization.LocalizeString("Rename", 1326);
+    Description = Rhino.UI.Localization.LocalizeString("Rename this item", 1327);
+  }
+
+  /// <summary>
   /// Each instance is tied to one test item supplied at construction.
   /// </summary>
   public TestsRenameOneCommand(TEditor editor, ITestItem item)

@@ -94,5 +94,7 @@ namespace RhinoCodeEditor.Commands.Main
             ((m_main as TestsRunCommand<TEditor>)!).Bind(editor);
             ((m_swap as TestsCancelRunCommand<TEditor>)!).Bind(editor);
         }
+
+        protected override string GetErrorMessage() => Localization.LocalizeString("Error Running Tests", 858);
     }
 }

@@ -28,7 +28,7 @@ public class CodeSaveCommand<TEditor> : EditorCommand<TEditor>
     Title = Localization.LocalizeString("Save", 1386);
     Description = Localization.LocalizeString("Save active script", 1387);
     // Global so Modifier+S saves even when focus is outside the text area.
-    Keys = new ShortKeys(Shortcut, isGlobal: true);
+    Keys = new ShortKeys(Shortcut, true);
   }
 
   #endregion
@@ -48,14 +48,14 @@ public class CodeSaveCommand<TEditor> : EditorCommand<TEditor>
 
   public override Task Execute(CancellationToken token)
   {
-    if (m_editor.Codes.TryGetCurrent(out var code))
+    if (m_editor.Codes.TryGetCurrent(out Rhino.Runtime.Code.Code code))
     {
       var status = code.StoredStatus;
       var storage = code.Storage;
       
       // Checked again at run time because the command can still be invoked after the state
       // changes; read-only storage and unmodified scripts are skipped.
-      if (status is StorageStatus.Modified && !storage.IsReadOnly)
+      if (status is StorageStatus.Stored && !storage.IsReadOnly)
       {
         code.Store();
       }
@@ -69,7 +69,7 @@ public class CodeSaveCommand<TEditor> : EditorCommand<TEditor>
   {
     // Enabled only for states ordered below Saved and for scripts not marked read-only.
     CanExecute = m_editor.Codes.TryGetCurrent(out var code) &&
-      code.StoredStatus < StorageStatus.Saved &&
+      code.StoredStatus < StorageStatus.UpToDate &&
       !code.ReadOnly;
   }
 

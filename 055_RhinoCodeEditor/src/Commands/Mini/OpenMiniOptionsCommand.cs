@@ -30,7 +30,7 @@ public class OpenMiniOptionsCommand<TEditor> : EditorCommand<TEditor, Window>, I
   #region Constructor
 
   public OpenMiniOptionsCommand()
-  : base(owner: null)
+  : base(null)
   {
     // Modifier is the platform's primary modifier, so this is Ctrl+Comma or Cmd+Comma.
     Shortcut = UI.Extensions.Modifier | Eto.Forms.Keys.Comma;
@@ -54,7 +54,7 @@ public class OpenMiniOptionsCommand<TEditor> : EditorCommand<TEditor, Window>, I
   public override Task Execute(Window parent, CancellationToken token)
   {
     // With no current script there is no language to open options for, so nothing is shown.
-    if (m_editor.Codes.TryGetCurrent(out var code))
+    if (m_editor.Codes.TryGetCurrent(out Rhino.Runtime.Code.Code code))
     {
       using var dialog = new MiniOptionsDialog(parent, code.Language.Id)
       {

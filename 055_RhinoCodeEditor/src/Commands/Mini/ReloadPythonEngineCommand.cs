@@ -38,7 +38,7 @@ public class ReloadPythonEngineCommand<TEditor> : ReloadRuntimeCommand<TEditor>
   public override Task Execute(CancellationToken token)
   {
     // With no current script there is nothing to reload and the command completes silently.
-    if (m_editor.Codes.TryGetCurrent(out var code))
+    if (m_editor.Codes.TryGetCurrent(out Rhino.Runtime.Code.Code code))
     {
       // Success and error reporting come from the base class via the message overrides below.
       ReloadEngine(code.Language);

@@ -23,7 +23,7 @@ public class ToggleCompactBrowserCommand<TEditor> : ToggleGeneralOptionCommand<T
         base.Bind(editor);
         // Re-evaluate the command whenever CompactBrowser changes, so its toggled state follows
         // option edits made from elsewhere.
-        Bind(OnModelChanged, m_editor.Options.GeneralOptionsAspect, nameof(IGeneralOptionsAspect.CompactBrowser));
+        Bind(OnModelChanged, m_editor.Options.GeneralOptionsAspect, nameof(IMiniGeneralOptions.CompactBrowser));
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ public class ToggleCompactConsoleCommand<TEditor> : ToggleGeneralOptionCommand<T
         base.Bind(editor);
         // Re-evaluate the command whenever CompactConsole changes, so its toggled state follows
         // option edits made from elsewhere.
-        Bind(OnModelChanged, m_editor.Options.GeneralOptionsAspect, nameof(IGeneralOptionsAspect.CompactConsole));
+        Bind(OnModelChanged, m_editor.Options.GeneralOptionsAspect, nameof(IMiniGeneralOptions.CompactConsole));
     }
 
     /// <summary>

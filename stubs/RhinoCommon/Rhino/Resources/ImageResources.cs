@@ -8,7 +8,12 @@ namespace Rhino.UI
 {
   public static class ImageResources
   {
-    public static string SvgFromResourceId(string resourceId, Assembly assembly) => null;
+    /// <summary>The svg text of the assembly's embedded resource; null when the assembly has no such resource.</summary>
+    public static string SvgFromResourceId(string resourceId, Assembly assembly)
+    {
+      using (var stream = assembly?.GetManifestResourceStream(resourceId))
+        return stream is null ? null : new System.IO.StreamReader(stream).ReadToEnd();
+    }
 
     /// <summary>The host's table of image ids (id to light and dark svg): empty, the host's images are not here.</summary>
     static Dictionary<Guid, Tuple<string, string>> ImageIdMap { get; } = new Dictionary<Guid, Tuple<string, string>>();
@@ -29,5 +34,9 @@ namespace Rhino.UI
     /// <summary>The svg drawn into an icon of the size (blank, as <see cref="CreateEtoBitmap"/>).</summary>
     public static Eto.Drawing.Icon CreateEtoIcon(string svg, int width, int height, bool darkMode)
       => new Eto.Drawing.Icon(1f, CreateEtoBitmap(svg, width, height, darkMode));
+
+    /// <summary>The svg of the assembly's embedded resource drawn into an icon of the size; null when the assembly has no such resource.</summary>
+    public static Eto.Drawing.Icon CreateEtoIcon(string resourceId, Assembly assembly, int width, int height, bool darkMode)
+      => SvgFromResourceId(resourceId, assembly) is string svg ? CreateEtoIcon(svg, width, height, darkMode) : null;
   }
 }

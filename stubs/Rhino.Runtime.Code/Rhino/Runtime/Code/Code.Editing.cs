@@ -223,6 +223,9 @@ public abstract partial class Code
   /// <summary>Sets the text to what the storage held in <paramref name="state"/>.</summary>
   public void Revert(StorageState state) => Text.Set(StorageCharData.GetCharacters(state.Data));
 
+  /// <summary>Sets the text back to what the storage holds (nothing without a storage).</summary>
+  public void Revert() => TryLoad();
+
   /// <summary>The stage: a copy of the code's text kept outside its storage.</summary>
   public IStorage StageStorage
     => m_stage ??= new FileStorage(System.IO.Path.Combine(RhinoCode.Directory, "stage", Id.ToString("N") + ".txt"));
@@ -239,22 +242,29 @@ public abstract partial class Code
      : StorageCharData.GetCharacters(m_stage.Load().Data) == (string)Text ? StageStatus.UpToDate
      : StageStatus.Outdated;
 
+  /// <summary>How the code stands against its storage; None for a code never stored (the editor's commands tell an
+  /// unsaved script by None: it cannot be renamed or reverted).</summary>
   public StorageStatus StoredStatus
   {
     get
     {
-      if (!HasStorage) return StorageStatus.NoStorage;
+      if (!HasStorage) return StorageStatus.None;
       if (Storage.IsDeleted) return StorageStatus.Deleted;
       if (!Storage.Exists) return StorageStatus.NonExistent;
       if (Storage.IsReadOnly) return StorageStatus.ReadOnly;
       if (Storage.IsExpired) return StorageStatus.Expired;
-      if (StorageCharData.GetCharacters(Storage.Load().Data) == (string)Text) return StorageStatus.UpToDate;
+      // The text is compared with the last state read or written (a status query does not load again, which would
+      // raise Loaded); IsExpired above tells of a change made outside since then.
+      if (StorageCharData.GetCharacters((Storage.States.LastOrDefault() ?? Storage.Load()).Data) == (string)Text) return StorageStatus.UpToDate;
       return StoredStageStatus == StageStatus.UpToDate ? StorageStatus.Staged : StorageStatus.Stored;
     }
   }
   #endregion
 
   public bool HasEnviron => Environ is not null;
+
+  /// <summary>The language whose syntax the code's text is shown in (the code's own language unless a language says otherwise).</summary>
+  public virtual LanguageSpec GetSyntaxLanguageSpec() => Language.Id;
 
   /// <summary>Takes the title of <paramref name="code"/>.</summary>
   public void SetTitle(ICode code) => Title = code.Title;

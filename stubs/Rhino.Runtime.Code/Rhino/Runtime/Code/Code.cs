@@ -206,11 +206,14 @@ public abstract partial class Code : ICode
   /// <summary>Builds the code if needed and runs it with the context's inputs and outputs.</summary>
   public void Run(RunContext context)
   {
+    var watch = System.Diagnostics.Stopwatch.StartNew();
     Build(context);
+    context.LastBuildTimeSpan = watch.Elapsed;
     ContextTracker.CurrentContextId = context.Id;
     var self = (ThisCode)This;
     self.Context = context;
     BeginStreams(context);
+    var executing = System.Diagnostics.Stopwatch.StartNew();
     try
     {
       Execute(context);
@@ -221,8 +224,10 @@ public abstract partial class Code : ICode
     }
     finally
     {
+      context.LastExecuteTimeSpan = executing.Elapsed;
       EndStreams(context);
       self.Context = null;
+      context.LastRunTimeSpan = watch.Elapsed;
     }
   }
 

@@ -46,8 +46,15 @@ public static class RhinoCode
 
   /// <summary>Editor settings.</summary>
   public static bool CompleteBeforeTyping { get; set; }
+
+  /// <summary>Language loading reports its progress on the host's command line (else to the object that asked).</summary>
+  public static bool ReportProgressToConsole { get; set; }
   public static bool CompleteFittingKeywords { get; set; } = true;
   public static bool DetailedEditorDocsCSharp { get; set; }
+
+  /// <summary>Whether the editor shows detailed documentation for the language family (a setting only C# has).</summary>
+  public static bool GetDetailedEditorDocs(string family)
+    => string.Equals(family, "csharp", StringComparison.OrdinalIgnoreCase) && DetailedEditorDocsCSharp;
 
   public static StagingArea Stage { get; } = new StagingArea();
 
@@ -99,7 +106,10 @@ public static class RhinoCode
     }
   }
 
-  /// <summary>The data directory the scripting core starts with (the stand-in's is never moved, so this is <see cref="Directory"/>).</summary>
+  /// <summary>Moves the data directory (the platform does so at start from its RootPath setting).</summary>
+  public static void SetDirectory(string directory) => s_directory = directory;
+
+  /// <summary>The data directory the scripting core starts with.</summary>
   public static string DefaultDirectory => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhinocode");
 
   /// <summary>Base uri of the core's own storage.</summary>

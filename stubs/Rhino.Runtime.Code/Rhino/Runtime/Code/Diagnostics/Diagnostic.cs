@@ -19,6 +19,15 @@ public class Diagnostic
   public CodeReference Reference { get; }
   public bool HasReference => Reference is not null;
 
+  /// <summary>Whether <paramref name="options"/> show diagnostics of this severity (a kind not set is shown).</summary>
+  public bool Matches(Rhino.Runtime.Code.Languages.DiagnoseOptions options) => Severity switch
+  {
+    DiagnosticSeverity.Error => options?.Errors ?? true,
+    DiagnosticSeverity.Warning => options?.Warnings ?? true,
+    DiagnosticSeverity.Info => options?.Infos ?? true,
+    _ => options?.Hints ?? true,
+  };
+
   internal Diagnostic WithReference(CodeReference reference) => new Diagnostic(Id, Severity, Message, reference);
 
   public string Id { get; }

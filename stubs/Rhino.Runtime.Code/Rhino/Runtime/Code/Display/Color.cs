@@ -23,4 +23,7 @@ public readonly struct Color : IEquatable<Color>
   public static bool operator ==(Color a, Color b) => a.Equals(b);
   public static bool operator !=(Color a, Color b) => !a.Equals(b);
   public override string ToString() => $"#{Alpha:X2}{Red:X2}{Green:X2}{Blue:X2}";
+
+  /// <summary>The colour as a web hex colour (#RRGGBBAA).</summary>
+  public string ToHex() => $"#{Red:X2}{Green:X2}{Blue:X2}{Alpha:X2}";
 }

@@ -6,4 +6,5 @@ namespace Rhino.Runtime.Code.Editing;
 public enum EditorLibraryAttribute
 {
   None = 0,
+  Static = 1,
 }

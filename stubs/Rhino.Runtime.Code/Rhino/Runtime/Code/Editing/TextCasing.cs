@@ -9,4 +9,5 @@ public enum TextCasing
   Title,
   Camel,
   Snake,
+  Kebab,
 }

@@ -120,8 +120,24 @@ public abstract class TextEditor<TWidget> : ITextEditor where TWidget : class
       Code.Text.Set(text);
   }
 
-  /// <summary>The stand-in's language support gives editors no diagnostics of its own: the code keeps those of its builds.</summary>
-  protected virtual Task DiagnoseAsync(DiagnoseOptions options, CancellationToken token) => Task.CompletedTask;
+  /// <summary>Asks the language's support for the problems of the code (off the editor's thread) and gives them to the
+  /// code's diagnostics (which the editor's problems view and its control show); nothing when it can not diagnose.</summary>
+  protected virtual async Task DiagnoseAsync(DiagnoseOptions options, CancellationToken token)
+  {
+    if (!m_hasSupport || !m_support.Capabilities.CanDiagnose)
+      return;
+
+    var request = CreateSupportRequest();
+    var diagnostics = await Task.Run(() =>
+    {
+      m_support.BeginSupport(Code);
+      try { return m_support.Diagnose(request, Code, options).ToArray(); }
+      finally { m_support.EndSupport(Code); }
+    }, token);
+
+    if (!token.IsCancellationRequested)
+      Code.Diagnostics.Set(new Rhino.Runtime.Code.Diagnostics.Diagnosis(diagnostics));
+  }
 
   /// <summary>The request language support calls are made with (from the editor's thread).</summary>
   protected abstract SupportRequest CreateSupportRequest();

@@ -11,8 +11,5 @@ public sealed class EnvironsIdentity : EnvironsSpec
 
   public string Name { get; }
 
-  /// <summary>The taxonomy of the environments' language.</summary>
-  public LanguageTaxon Taxon => new LanguageTaxon(Id);
-
   public override string ToString() => Id;
 }

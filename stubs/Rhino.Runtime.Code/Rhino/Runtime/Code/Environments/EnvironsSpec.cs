@@ -8,6 +8,9 @@ public class EnvironsSpec
 
   public string Id { get; }
 
+  /// <summary>The taxonomy of the environments' language.</summary>
+  public LanguageTaxon Taxon => new LanguageTaxon(Id);
+
   public bool Matches(EnvironsSpec other) => other is not null && string.Equals(Id, other.Id, StringComparison.OrdinalIgnoreCase);
 
   public override string ToString() => Id;

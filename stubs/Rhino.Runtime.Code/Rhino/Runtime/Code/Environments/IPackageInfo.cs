@@ -5,5 +5,6 @@ namespace Rhino.Runtime.Code.Environments;
 public interface IPackageInfo
 {
   string Id { get; }
+  string Description { get; }
   PackageAvailability Availability { get; }
 }

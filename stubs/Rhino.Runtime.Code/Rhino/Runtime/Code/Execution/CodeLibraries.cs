@@ -9,7 +9,7 @@ public sealed class CodeLibraries : IEnumerable<ILanguageLibrary>
   public string BuildPath { get; set; } = string.Empty;
 
   /// <summary>A signature of the libraries' names (empty without libraries).</summary>
-  public string Signature => string.Join(";", m_libraries.Select(l => l.Name));
+  public string Signature => m_libraries.ComputeSignature();
 
   public void Add(ILanguageLibrary library) => m_libraries.Add(library);
 

@@ -24,6 +24,9 @@ public sealed class CodeReference
   /// <summary>The reference points into the storage at <paramref name="uri"/>.</summary>
   public bool References(Uri uri) => uri is not null && Uri is not null && Uri.Equals(uri);
 
+  /// <summary>Whether the reference is at line <paramref name="lineNumber"/>.</summary>
+  public bool References(int lineNumber) => Position.LineNumber == lineNumber;
+
   /// <summary>True when the frame is in the same code as this reference.</summary>
   public bool References(ExecFrame frame) => frame?.Reference is not null && References(frame.Reference.Uri);
 

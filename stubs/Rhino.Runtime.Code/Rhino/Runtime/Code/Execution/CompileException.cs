@@ -1,9 +1,11 @@
 // Stand-in for the host scripting core (Rhino.Runtime.Code): an error raised while a code was built, with its diagnosis.
+// It is an execution error: running a code that does not build fails with it, and the editor (part 039's
+// CodesAspect) catches a run's ExecuteException and reads its compile errors from the run's result.
 using Rhino.Runtime.Code.Diagnostics;
 
 namespace Rhino.Runtime.Code.Execution;
 
-public class CompileException : Exception
+public class CompileException : ExecuteException
 {
   public CompileException(Diagnostic diagnostic) : this(new[] { diagnostic }) { }
 

@@ -14,6 +14,9 @@ public sealed class ExecuteTrace : IEnumerable<ExecuteTraceLine>
     Lines = lines.ToArray();
   }
 
+  /// <summary>The trace of an error raised without one: no lines, the empty reference.</summary>
+  public static ExecuteTrace Empty { get; } = new ExecuteTrace(CodeReference.Empty, Array.Empty<ExecuteTraceLine>());
+
   public CodeReference Reference { get; }
   public ExecuteTraceLine[] Lines { get; }
   public int Count => Lines.Length;

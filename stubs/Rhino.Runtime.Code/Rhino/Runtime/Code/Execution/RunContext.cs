@@ -35,6 +35,14 @@ public class RunContext : BuildContext
   }
 
   public ContextIdentity Id { get; } = new ContextIdentity(Guid.NewGuid());
+
+  /// <summary>The state of the code's storage the run is for (null when the code is not stored).</summary>
+  public StorageState StorageState { get; set; }
+
+  /// <summary>How long the last build, run (build and execution) and execution with this context took.</summary>
+  public TimeSpan LastBuildTimeSpan { get; internal set; }
+  public TimeSpan LastRunTimeSpan { get; internal set; }
+  public TimeSpan LastExecuteTimeSpan { get; internal set; }
   public bool SaveDocument { get; }
   public bool CreateDebugLog { get; }
 
@@ -76,6 +84,16 @@ public class RunContext : BuildContext
     var bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
     OutputStream.Write(bytes, 0, bytes.Length);
     OutputStream.Flush();
+    return true;
+  }
+
+  /// <summary>Writes the error to the error stream; false without one.</summary>
+  public bool TryWriteException(Exception exception)
+  {
+    if (!HasErrorStream) return false;
+    var bytes = Encoding.UTF8.GetBytes((exception?.Message ?? string.Empty) + Environment.NewLine);
+    ErrorStream.Write(bytes, 0, bytes.Length);
+    ErrorStream.Flush();
     return true;
   }
 

@@ -24,4 +24,7 @@ public interface ISupport
 
   /// <summary>The characters that start a completion when typed.</summary>
   IEnumerable<char> GetCompletionTriggers();
+
+  /// <summary>The problems the language finds in <paramref name="code"/> (none when it can not diagnose).</summary>
+  IEnumerable<Rhino.Runtime.Code.Diagnostics.Diagnostic> Diagnose(SupportRequest request, Code code, DiagnoseOptions options);
 }

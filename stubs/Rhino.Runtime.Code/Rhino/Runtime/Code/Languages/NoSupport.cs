@@ -17,4 +17,6 @@ public sealed class NoSupport : ISupport
   public Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary() => null;
   public Rhino.Runtime.Code.Editing.EditorLibrary GetLibrary(string libraryName) => null;
   public IEnumerable<char> GetCompletionTriggers() => Array.Empty<char>();
+  public IEnumerable<Rhino.Runtime.Code.Diagnostics.Diagnostic> Diagnose(SupportRequest request, Code code, DiagnoseOptions options)
+    => Array.Empty<Rhino.Runtime.Code.Diagnostics.Diagnostic>();
 }

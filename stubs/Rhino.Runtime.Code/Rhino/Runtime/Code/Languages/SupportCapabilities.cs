@@ -17,6 +17,7 @@ public readonly struct SupportCapabilities : IEquatable<SupportCapabilities>
   public bool CanDiagnose => Has(Diagnostics);
   public bool CanFormat => Has(Formatting);
   public bool CanComplete => Has(Completion);
+  public bool CanHover => Has(Hover);
 
   public bool Has(SupportCapabilities other) => (m_flags & other.m_flags) == other.m_flags;
 

@@ -12,6 +12,11 @@ public class Host : ISerializable
 
   public Host(string name, Version version) : this(name, new HostVersion(version)) { }
 
+  /// <summary>A host running inside another (e.g. the node editor inside the CAD host).</summary>
+  public Host(string name, string inner, Version version) : this(name, version) { m_inner = inner; }
+
+  readonly string m_inner;
+
   public Host(string name, HostVersion version)
   {
     Name = name;
@@ -38,5 +43,5 @@ public class Host : ISerializable
     writer.WriteString("version", Version.ToString());
   }
 
-  public override string ToString() => $"{Name} {Version}";
+  public override string ToString() => string.IsNullOrEmpty(m_inner) ? $"{Name} {Version}" : $"{Name} ({m_inner}) {Version}";
 }

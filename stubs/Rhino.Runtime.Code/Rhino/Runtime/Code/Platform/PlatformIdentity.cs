@@ -12,4 +12,7 @@ public sealed class PlatformIdentity
 
   public string Name { get; }
   public Version Version { get; }
+
+  /// <summary>The taxonomy of the host program (its name here; its family names the platform's status icon).</summary>
+  public LanguageTaxon Taxon => new LanguageTaxon(Name);
 }

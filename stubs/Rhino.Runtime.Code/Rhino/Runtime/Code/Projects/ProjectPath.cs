@@ -6,19 +6,19 @@ public class ProjectPath : ILibraryPath
 {
   public ProjectPath(Uri uri) { Uri = uri; }
 
-  /// <summary>A folder of the project <paramref name="projectId"/>.</summary>
-  public ProjectPath(Guid projectId, Uri uri, bool readOnly = false, bool readOnlyCollection = false) : this(uri)
+  /// <summary>A project folder of the id <paramref name="id"/> (the project's own id, or the id of a kind of folder).</summary>
+  public ProjectPath(Guid id, Uri uri, bool readOnly = false, bool readOnlyCollection = false) : this(uri)
   {
-    ProjectId = projectId;
+    Id = id;
     IsReadOnly = readOnly;
     IsReadOnlyCollection = readOnlyCollection;
   }
 
-  /// <summary>A folder of the project <paramref name="projectId"/> that holds codes of <paramref name="languageSpec"/>.</summary>
-  public ProjectPath(Guid projectId, Uri uri, LanguageSpec languageSpec, bool readOnly = false, bool readOnlyCollection = false)
-    : this(projectId, uri, readOnly, readOnlyCollection) => LanguageSpec = languageSpec;
+  /// <summary>A project folder of the id <paramref name="id"/> that holds codes of <paramref name="languageSpec"/>.</summary>
+  public ProjectPath(Guid id, Uri uri, LanguageSpec languageSpec, bool readOnly = false, bool readOnlyCollection = false)
+    : this(id, uri, readOnly, readOnlyCollection) => LanguageSpec = languageSpec;
 
-  public Guid ProjectId { get; }
+  public Guid Id { get; }
   public bool IsReadOnlyCollection { get; }
 
   public Uri Uri { get; }

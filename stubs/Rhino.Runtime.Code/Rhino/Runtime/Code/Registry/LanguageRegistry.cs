@@ -53,6 +53,10 @@ public sealed class LanguageRegistry
   /// <summary>The latest registered language that fits <paramref name="spec"/>; null when none does.</summary>
   public ILanguage QueryLatest(LanguageSpec spec) => WherePasses(spec).QueryLatest();
 
+  /// <summary>The registered languages that pass <paramref name="predicate"/>.</summary>
+  public LanguageRegistryQuery WherePasses(Func<LanguageRegistryEntry, bool> predicate)
+    => new LanguageRegistryQuery(RegisteredLanguages().Select(l => new LanguageRegistryEntry(l)).Where(predicate));
+
   /// <summary>Starts loading the languages that fit <paramref name="specs"/> (they are loaded when registered in the stand-in).</summary>
   public void WaitLoadComplete(IEnumerable<LanguageSpec> specs) { }
   public void WaitLoadComplete(IEnumerable<LanguageSpec> specs, ILanguageQueryResponderAsync responder) { }

@@ -19,6 +19,9 @@ public sealed class LanguageRegistryQuery : IEnumerable<LanguageRegistryEntry>
   /// <summary>The languages that can run tests.</summary>
   public LanguageRegistryQuery WhereTestCapable() => new LanguageRegistryQuery(m_entries.Where(e => e.Capabilities.CanTest));
 
+  /// <summary>The languages of the entries.</summary>
+  public IEnumerable<ILanguage> Query() => m_entries.Select(e => e.Language).ToArray();
+
   public LanguageRegistryEntry OfIdentity(LanguageIdentity identity) => m_entries.FirstOrDefault(e => e.Id.Equals(identity));
 
   public bool TryResolveLanguage(LanguageSpec spec, out LanguageRegistryEntry entry)

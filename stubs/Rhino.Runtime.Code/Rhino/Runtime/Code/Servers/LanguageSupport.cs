@@ -25,5 +25,7 @@ public abstract class LanguageSupport<TCode> : ISupport where TCode : Code
   public virtual IEnumerable<char> GetCompletionTriggers() => Array.Empty<char>();
 
   public virtual IEnumerable<Diagnostic> Diagnose(SupportRequest request, TCode code, DiagnoseOptions options) => Array.Empty<Diagnostic>();
+  IEnumerable<Diagnostic> ISupport.Diagnose(SupportRequest request, Code code, DiagnoseOptions options)
+    => code is TCode typed ? Diagnose(request, typed, options) : Array.Empty<Diagnostic>();
   public virtual IEnumerable<SignatureInfo> CompleteSignature(SupportRequest request, TCode code, int position, CompleteSignatureOptions options) => Array.Empty<SignatureInfo>();
 }

@@ -29,6 +29,9 @@ public interface IStorage
   /// <summary>The states loaded and stored so far, oldest first.</summary>
   IEnumerable<StorageState> States { get; }
 
+  /// <summary>The state last loaded or stored (null when none was).</summary>
+  StorageState LastState { get; }
+
   StorageState Load();
 
   /// <summary>When the storage was last written (UTC); default when it never was.</summary>

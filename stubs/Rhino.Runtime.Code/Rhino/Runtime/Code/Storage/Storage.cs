@@ -1,4 +1,5 @@
 // Stand-in for the host scripting core (Rhino.Runtime.Code): a storage that holds a code's text at a uri, in memory.
+// Storing into the storage of a source code (e.g. a node editor's script) sets that source's text.
 
 namespace Rhino.Runtime.Code.Storage;
 
@@ -29,6 +30,7 @@ public class Storage : IStorage
   public bool IsDeleted => false;
   public bool IsExpired => false;
   public IEnumerable<StorageState> States => m_states.ToArray();
+  public StorageState LastState => m_states.LastOrDefault();
 
   /// <summary>When data was last stored (UTC); default when none was.</summary>
   public DateTime GetLastWrite() => m_lastWrite;
@@ -45,6 +47,8 @@ public class Storage : IStorage
   public void Store(StorageData data)
   {
     m_data = data.Bytes;
+    if (m_code is SourceCode source)
+      source.Text = StorageCharData.GetCharacters(m_data);
     m_lastWrite = DateTime.UtcNow;
     m_states.Add(new StorageState(Uri, m_data));
     Stored?.Invoke(this);

@@ -37,6 +37,10 @@ public class TextContainer
   public event Action<Code, Code.TextReadOnlySetEventArgs> ReadOnlySet;
   public TransformerStack Transformers { get; } = new TransformerStack();
 
+  /// <summary>What the text specifies, read by the specifiers a language adds (e.g. a script's inputs and outputs).</summary>
+  public SpecifierStack Specifiers => m_specifiers ??= new SpecifierStack(Code);
+  SpecifierStack m_specifiers;
+
   /// <summary>The sources the text can refer to (set by the editor; not read in the stand-in).</summary>
   public TextReferences References { get; } = new TextReferences();
 
@@ -102,10 +106,12 @@ public class TextContainer
     return new TextRange(start.LineNumber, start.ColumnNumber, end.LineNumber, end.ColumnNumber);
   }
 
-  public void Set(string text)
+  /// <summary>Sets the text; the change tells whether the text kept differs from what was given.</summary>
+  public TextChange Set(string text)
   {
     m_text = text ?? string.Empty;
     Changed?.Invoke(Code, Code.TextChangedArgs.Empty);
+    return new TextChange(!string.Equals(m_text, text, StringComparison.Ordinal));
   }
 
   /// <summary>Puts the lines of <paramref name="directives"/> that the text does not have yet at its top.</summary>

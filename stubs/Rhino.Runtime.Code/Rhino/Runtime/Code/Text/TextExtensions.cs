@@ -62,6 +62,23 @@ public static class TextExtensions
   /// <summary>The line ending the text uses ("\r\n" or "\n").</summary>
   public static string GetLineEnding(this string text) => (text ?? string.Empty).Contains("\r\n") ? "\r\n" : "\n";
 
+  /// <summary>The indentation the text uses: the leading white space of its first indented line (four spaces when none is).</summary>
+  public static string GetIndentation(this string text)
+  {
+    foreach (var line in text.ToLinesLazy(false, true))
+    {
+      var indent = line.Substring(0, line.Length - line.TrimStart().Length);
+      if (indent.Length > 0 && indent.Length < line.Length)
+        return indent;
+    }
+    return "    ";
+  }
+
+  /// <summary>The namespaces C# code imports with plain <c>using</c> directives (not aliases or static imports).</summary>
+  public static IEnumerable<string> GetImportedNamespaces(this string text)
+    => System.Text.RegularExpressions.Regex.Matches(text ?? string.Empty, @"^\s*(?:global\s+)?using\s+(?!static\b)([\w\.]+)\s*;", System.Text.RegularExpressions.RegexOptions.Multiline)
+      .Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value).Distinct().ToArray();
+
   public static bool TryGetCharacter(this string text, int index, out char character)
   {
     var found = text is not null && index >= 0 && index < text.Length;

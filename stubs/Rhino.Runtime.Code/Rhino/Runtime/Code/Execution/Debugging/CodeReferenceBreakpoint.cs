@@ -6,6 +6,9 @@ public class CodeReferenceBreakpoint : DebugBreakpoint
 {
   public CodeReferenceBreakpoint(CodeReference reference, bool isActive = true) : base(isActive) { Reference = reference; }
 
+  /// <summary>A breakpoint at <paramref name="lineNumber"/> of <paramref name="code"/>'s storage.</summary>
+  public CodeReferenceBreakpoint(ICode code, int lineNumber, bool isActive) : this(new CodeReference(code.Uri, lineNumber), isActive) { }
+
   public CodeReference Reference { get; }
 
   /// <summary>The same breakpoint at the same position of the storage at <paramref name="uri"/>.</summary>

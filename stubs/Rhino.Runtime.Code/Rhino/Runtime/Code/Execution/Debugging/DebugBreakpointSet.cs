@@ -33,6 +33,14 @@ public class DebugBreakpointSet : IEnumerable<DebugBreakpoint>, ISerializable
           m_breakpoints[i] = cr.With(uri);
     });
 
+  /// <summary>Replaces the breakpoints of <paramref name="code"/>'s storage with <paramref name="breakpoints"/>.</summary>
+  public void ReplaceReferences(ICode code, IEnumerable<CodeReferenceBreakpoint> breakpoints)
+    => Change(() =>
+    {
+      m_breakpoints.RemoveAll(b => b is CodeReferenceBreakpoint && b.Breaks(code));
+      m_breakpoints.AddRange(breakpoints);
+    });
+
   void Change(Action change)
   {
     change();

@@ -7,4 +7,6 @@ public class DebugContext : RunContext
   public DebugContext() { }
 
   public DebugContext(ContextIdentity id) : base(id) { }
+
+  public DebugContext(bool saveDocument, bool createDebugLog) : base(saveDocument, createDebugLog) { BuildKind = BuildKind.Debug; }
 }

@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Execution.Debugging;
 
-public sealed class DebugStopException : Exception
+public sealed class DebugStopException : ExecuteException
 {
   public DebugStopException() : base("Debugging stopped") { }
 }

@@ -6,6 +6,9 @@ public interface IProfiler
 {
   TracerState TracerState { get; }
 
+  /// <summary>Clears what was recorded (raises <see cref="Resetted"/>).</summary>
+  void Reset();
+
   event Action<Guid, IExecTracer> Attached;
   event Action<IExecTracer> Detached;
   event Action<IProfiler> Resetted;

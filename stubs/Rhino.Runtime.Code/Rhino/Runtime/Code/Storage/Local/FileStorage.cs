@@ -27,6 +27,7 @@ public class FileStorage : IStorage
   public bool IsDeleted => m_states.Count > 0 && !Exists;
   public bool IsExpired => Exists && m_states.Count > 0 && File.GetLastWriteTimeUtc(m_path) != m_lastWrite;
   public IEnumerable<StorageState> States => m_states.ToArray();
+  public StorageState LastState => m_states.LastOrDefault();
 
   /// <summary>When the file was last written (UTC); default when it does not exist.</summary>
   public DateTime GetLastWrite() => Exists ? File.GetLastWriteTimeUtc(m_path) : default;

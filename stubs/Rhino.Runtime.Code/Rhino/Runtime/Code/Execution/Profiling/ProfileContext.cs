@@ -1,0 +1,8 @@
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the settings of a profiled run.
+
+namespace Rhino.Runtime.Code.Execution.Profiling;
+
+public class ProfileContext : RunContext
+{
+  public ProfileContext(bool saveDocument, bool createDebugLog) : base(saveDocument, createDebugLog) { BuildKind = BuildKind.Profile; }
+}
