@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Grasshopper2;
+using Grasshopper2.Components;
 using Grasshopper2.Doc;
 using Grasshopper2.Framework;
 using Rhino;
@@ -92,6 +93,27 @@ public class HostTests
 
         Assert.DoesNotContain("placeholder", log);
         Assert.All(document.Objects.Forwards, o => Assert.Contains($"Object '{o.Nomen.Name}' successfully added to document.", log));
+    }
+
+    [Fact]
+    public void ACommandThatRedrawsSucceedsWhileANodeEditorDocumentIsOpen()
+    {
+        StartNodeEditor();
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "one.svg"), "<svg xmlns=\"http://www.w3.org/2000/svg\" xmlns:xlink=\"http://www.w3.org/1999/xlink\"><defs><g id=\"one\">" +
+            "<rect x=\"0\" y=\"0\" width=\"10\" height=\"10\"/></g></defs><use xlink:href=\"#one\" x=\"30\"/></svg>");
+        // Part 027's Mesh From Box previews a mesh, which every view redraw hands to part 006's display (the host's native core).
+        var document = Document.NewInactiveDocument();
+        document.Objects.Add(ObjectProxies.TryEmit<Component>(new Guid("00000000-bf89-4757-920e-250e22d126c2")));
+        document.Objects.Add(ObjectProxies.Proxies.First(p => p.Plugin.Name == "CurveComponents" && !p.Obsolete).Emit());
+        Assert.True(new DocumentIO(document, false, false).Save(Path.Combine(folder, "two.ghz")));
+        document.Display.Enabled = false;
+
+        using var host = new HostSession(folder);
+        Assert.Contains("GH2: Success", host.Type("-GH2 Open two.ghz"));
+        var block = Regex.Match(host.Type("Import one.svg"), @"^Added InstanceReference (\S+)$", RegexOptions.Multiline).Groups[1].Value;
+
+        Assert.Contains("BlockEdit: Success", host.Type("-BlockEdit Open " + block));
     }
 
     [Fact]
