@@ -21,12 +21,12 @@ namespace RhinoCodePlatform.GH.Context
     /// Raises the base execute-begin notice for this build kind and item; pair each call with
     /// EndLock using the same arguments.
     /// </summary>
-    public void BeginLock(BuildKind buildKind, CodeItem item) 
+    public void BeginLock(BuildKind buildKind, RhinoCodeEditor.Aspects.CodeItem item) 
     {
       OnExecuteBegin(buildKind, item);
     }
 
-    public void EndLock(BuildKind buildKind, CodeItem item) 
+    public void EndLock(BuildKind buildKind, RhinoCodeEditor.Aspects.CodeItem item) 
     {
       OnExecuteEnd(buildKind, item);
     }
@@ -35,7 +35,7 @@ namespace RhinoCodePlatform.GH.Context
     /// Only a change to the stored state marks the hosting script object modified; a change that
     /// leaves the item unstored does not touch it.
     /// </summary>
-    protected override void OnItemStoredStatusChanged(CodeItem item) 
+    protected override void OnItemStoredStatusChanged(RhinoCodeEditor.Aspects.CodeItem item) 
     {
       base.OnItemStoredStatusChanged(item);
       if (item.IsStored) 

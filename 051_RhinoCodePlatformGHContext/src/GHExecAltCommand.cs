@@ -53,7 +53,7 @@ public class GHExecAltCommand : EditorCommand<ScriptEditorVM>
         // can we run or just preview? 
         if (!m_editor.Codes.IsRunning
             && !m_editor.Preview.IsViewing
-            && m_editor.Codes.TryGetCurrent(out var current))
+            && m_editor.Codes.TryGetCurrent(out Code current))
         {
             CanExecute = current.CanRun || current.CanDebug;
         }

@@ -153,26 +153,26 @@ namespace RhinoCodePlatform.GH.Context
 
       // Each toggle's Default is copied from the field at construction; later changes to the field
       // do not move the toggle's default.
-      CloseEditorOnSaveAspect = new EditorToggle3VM(m_closeOnSaveText,
-        m_closeOnSaveTip, MessageKind.Question)
+      CloseEditorOnSaveAspect = new RhinoCodeEditor.Aspects.EditorToggle3VM(m_closeOnSaveText,
+        m_closeOnSaveTip, MessageKind.Information)
       {
         Default = m_closeEditorOnSave
       };
 
-      ReComputeOnSaveAspect = new EditorToggle3VM(m_recomputeOnSaveText,
-        m_recomputeOnSaveTip, MessageKind.Question)
+      ReComputeOnSaveAspect = new RhinoCodeEditor.Aspects.EditorToggle3VM(m_recomputeOnSaveText,
+        m_recomputeOnSaveTip, MessageKind.Information)
       {
         Default = m_recomputeOnSave
       };
 
-      SaveScriptAndDefinitionAspect = new EditorToggle3VM(m_saveScriptAndDefText,
-        m_saveScriptAndDefTip, MessageKind.Question)
+      SaveScriptAndDefinitionAspect = new RhinoCodeEditor.Aspects.EditorToggle3VM(m_saveScriptAndDefText,
+        m_saveScriptAndDefTip, MessageKind.Information)
       {
         Default = m_saveScriptAndDef
       };
 
-      OpenConsoleOnEditAspect = new EditorToggle3VM(m_openConsoleText,
-        m_openConsoleTip, MessageKind.Question)
+      OpenConsoleOnEditAspect = new RhinoCodeEditor.Aspects.EditorToggle3VM(m_openConsoleText,
+        m_openConsoleTip, MessageKind.Information)
       {
         Default = m_openConsoleOnEdit,
       };

@@ -17,7 +17,7 @@ using RhinoCodeEditor.UI;
 
 namespace RhinoCodePlatform.GH.Context
 {
-  [CommandIdentity("gh1Editor.importFrom", CommandExposure.Main)]
+  [CommandIdentity("gh1Editor.importFrom", CommandExposure.Public)]
   public class GHImportFromCommand : EditorCommand<ScriptEditorVM>, IWindowCommand
   {
     public GHImportFromCommand()
@@ -58,7 +58,7 @@ namespace RhinoCodePlatform.GH.Context
             var data = selected.Load().Data;
             var imported = StorageCharData.GetCharacters(data);
             CodeActionStack stack = default;
-            if (m_editor.Actions.TryGetStack(code.Id, ref stack))
+            if (m_editor.Actions.TryGetStack(code.Id, out stack))
             {
               // Capture the text before any change; it becomes the undo state.
               var undoText = (string)code.Text;
@@ -87,7 +87,7 @@ namespace RhinoCodePlatform.GH.Context
     {
       try
       {
-        if(m_editor.Codes.TryFind(id, out var code))
+        if(m_editor.Codes.TryFind(id, out Code code))
         {
           return SetImportedText(code, text);
         }

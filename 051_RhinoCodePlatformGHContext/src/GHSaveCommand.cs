@@ -36,7 +36,7 @@ namespace RhinoCodePlatform.GH.Context
           // Save Code Changes
           if (m_editor.Codes.TryGet(0, out Code code))
           {
-            if(code.StoredStatus == StorageStatus.Dirty && !code.Storage.IsReadOnly)
+            if(code.StoredStatus == StorageStatus.Stored && !code.Storage.IsReadOnly)
             {
               // Undo state is recorded before storing so the undo step holds the pre-save script.
               m_editor.ScriptObject.RecordScriptState("Save Script");
@@ -77,13 +77,13 @@ namespace RhinoCodePlatform.GH.Context
       protected override void OnModelChanged()
       {
         var closeEditorOnSave = m_editor.Options.GeneralOptionsAspect.CloseEditorOnSave;
-        if (m_editor.Codes.TryGetCurrent(out var codeItem))
+        if (m_editor.Codes.TryGetCurrent(out RhinoCodeEditor.Aspects.CodeItem codeItem))
         {
           // The command is enabled for the main code (index 0) only while it is unsaved and
           // writable, or whenever close-on-save is set, so the command can still hide the editor
           // with nothing to store.
-          var codeFlagged = codeItem.StoredStatus < StorageStatus.Saved && !codeItem.ReadOnly;
-          codeFlagged &= m_editor.Codes.TryGet(0, out var mainCode) && codeItem.Code == mainCode;
+          var codeFlagged = codeItem.StoredStatus < StorageStatus.UpToDate && !codeItem.ReadOnly;
+          codeFlagged &= m_editor.Codes.TryGet(0, out Code mainCode) && codeItem.Code == mainCode;
           CanExecute = codeFlagged || closeEditorOnSave;
         }
         else

@@ -1,7 +1,6 @@
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Display;
 using Rhino.Runtime.Code.Editor.Models;
 using System;
 using System.Threading;

@@ -180,7 +180,7 @@ namespace RhinoCodePlatform.GH.Context
     {
       // Execution is blocked while code is running, while a preview is being viewed, or when there
       // is no current code; only after those checks does the build kind matter.
-      if (m_editor.Codes.IsRunning || m_editor.Preview.IsViewing || !m_editor.Codes.TryGetCurrent(out var code))
+      if (m_editor.Codes.IsRunning || m_editor.Preview.IsViewing || !m_editor.Codes.TryGetCurrent(out Code code))
       {
         CanExecute = false;
       }

@@ -150,7 +150,7 @@ namespace RhinoCodePlatform.GH.Context
     /// a source editor or without execution are excluded.
     /// </summary>
     public LanguageRegistryQuery SupportedLanguages =>
-      RhinoCode.Languages.WherePasses(l => l.Capabilities.CanExecute && l.Capabilities.EditorKind == EditorKind.SourceCode);
+      RhinoCode.Languages.WherePasses(l => l.Capabilities.CanExecute && l.Capabilities.EditorKind == EditorKind.Code);
 
     #endregion
   }

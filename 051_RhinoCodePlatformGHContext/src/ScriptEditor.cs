@@ -258,7 +258,7 @@ public abstract class ScriptEditor<TOwner> : IScriptEditor where TOwner : IScrip
         if (HasVisibleEditor is true)
             Application.Instance?.Invoke(() =>
             {
-                if (m_model.Codes.TryFind(code, out var item))
+                if (m_model.Codes.TryFind(code, out RhinoCodeEditor.Aspects.CodeItem item))
                     item.ResetResult(RunResult.Errored(contextId, BuildKind.None, compileEx));
             });
     }
@@ -273,7 +273,7 @@ public abstract class ScriptEditor<TOwner> : IScriptEditor where TOwner : IScrip
         if (HasVisibleEditor is true)
             Application.Instance?.Invoke(() =>
             {
-                if (m_model.Codes.TryFind(code, out var item))
+                if (m_model.Codes.TryFind(code, out RhinoCodeEditor.Aspects.CodeItem item))
                     item.ResetResult(RunResult.Errored(contextId, BuildKind.None, exception));
             });
     }

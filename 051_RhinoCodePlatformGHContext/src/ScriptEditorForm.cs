@@ -13,6 +13,10 @@ namespace RhinoCodePlatform.GH.Context
     /// </summary>
     public abstract class ScriptEditorForm : MiniEditor
     {
+        protected ScriptEditorForm(Window owner, Eto.Drawing.Size? startSize = null, Eto.Drawing.Point? startLocation = null)
+            : base(owner, startSize, default, startLocation) { }
+
+
         /// <inheritdoc/>
         /// <remarks>
         /// If there are unsaved changes, will give the user the option to cancel or continue closing.

@@ -64,7 +64,7 @@ namespace RhinoCodePlatform.GH.Context
       {
         // Only the first code item is prompted for, and only when its stored status ranks below
         // ReadOnly and the item itself is not read-only. Anything else closes without asking.
-        if (m_codes.TryGet(0, out var item) && item.StoredStatus < StorageStatus.ReadOnly && !item.ReadOnly)
+        if (m_codes.TryGet(0, out RhinoCodeEditor.Aspects.CodeItem item) && item.StoredStatus < StorageStatus.ReadOnly && !item.ReadOnly)
         {
           var code = item.Code;
           // Whether the stored copy is out of date is captured before the await. Store or Revert
@@ -123,7 +123,7 @@ namespace RhinoCodePlatform.GH.Context
     /// </summary>
     public async Task ExecuteCode(BuildKind kind)
     {
-      if (Codes.TryGetCurrent(out var item))
+      if (Codes.TryGetCurrent(out RhinoCodeEditor.Aspects.CodeItem item))
       {
         // The save step is skipped when there is no current item, no storage, read-only storage or
         // no pending edit. The run below still happens in every case.

@@ -18,7 +18,7 @@ public interface IScriptCommand
     /// <summary>
     /// Gets the command associated with this script.
     /// </summary>
-    Command Command { get; }
+    Rhino.Commands.Command Command { get; }
 
     /// <summary>
     /// Gets the currently active Rhino document. Only valid
@@ -42,7 +42,7 @@ public interface IScriptCommand
     /// Called by the script command to update the arguments that
     /// are passed through to the script.
     /// </summary>
-    void SetArguments(Command command, RhinoDoc doc, RunMode mode);
+    void SetArguments(Rhino.Commands.Command command, RhinoDoc doc, RunMode mode);
 }
 
 /// <summary>

@@ -42,16 +42,16 @@ namespace RhinoCodePlatform.GH.Context.Transformers
             bool hasSolve = solveFinder.IsMatch(text);
             bool hasDisplay = displayFinder.IsMatch(text);
 
-            // The transition compares with the previous info: gaining an instance gives Start,
-            // losing one gives Stop, and otherwise it is None.
+            // The transition compares with the previous info: gaining an instance gives ToSDKMode,
+            // losing one gives ToScriptMode, and otherwise it is None.
             var transition = previous.HasInstance
-              ? (hasInstance ? ScriptModeTransition.None : ScriptModeTransition.Stop)
-              : (hasInstance ? ScriptModeTransition.Start : ScriptModeTransition.None);
+              ? (hasInstance ? ScriptModeTransition.None : ScriptModeTransition.ToScriptMode)
+              : (hasInstance ? ScriptModeTransition.ToSDKMode : ScriptModeTransition.None);
 
             var instanceInfo = new ScriptInstanceInfo(code,
               hasInstance: hasInstance,
-              hasSolveMethod: hasSolve,
-              hasDisplayMethod: hasDisplay,
+              hasSolveOverrides: hasSolve,
+              hasPreviewOverrides: hasDisplay,
               transition: transition);
 
             return instanceInfo;

@@ -46,13 +46,13 @@ namespace RhinoCodePlatform.GH.Context.Transformers
             bool hasDisplay = displayFinder.IsMatch(text);
 
             var transition = previous.HasInstance
-              ? (hasInstance ? ScriptModeTransition.None : ScriptModeTransition.Stop)
-              : (hasInstance ? ScriptModeTransition.Start : ScriptModeTransition.None);
+              ? (hasInstance ? ScriptModeTransition.None : ScriptModeTransition.ToScriptMode)
+              : (hasInstance ? ScriptModeTransition.ToSDKMode : ScriptModeTransition.None);
 
             var instanceInfo = new ScriptInstanceInfo(code,
               hasInstance: hasInstance,
-              hasSolveMethod: hasSolve,
-              hasDisplayMethod: hasDisplay,
+              hasSolveOverrides: hasSolve,
+              hasPreviewOverrides: hasDisplay,
               transition: transition);
 
             return instanceInfo;
