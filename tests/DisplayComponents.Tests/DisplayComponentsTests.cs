@@ -4,10 +4,13 @@ using DisplayComponents;
 using DisplayComponents.Analysis;
 using DisplayComponents.Colours;
 using DisplayComponents.Gradients;
+using DisplayComponents.Scene;
 using DisplayComponents.Time;
 using Grasshopper2.Doc;
 using Grasshopper2.Framework;
 using Grasshopper2.Types.Colour;
+using Grasshopper2.Types.Fields;
+using Grasshopper2.Types.Fields.Standard;
 using GrasshopperIO;
 using Rhino.DocObjects;
 using Rhino.Geometry;
@@ -175,6 +178,76 @@ namespace DisplayComponentsTests
       Assert.Equal(0.2, p.X, 9);
       Assert.Equal(0.4, p.Y, 9);
       Assert.Equal(-0.1, p.Z, 9);
+    }
+
+    [Fact]
+    public void SceneComponentsBuildTheirModelsFromTheEmbeddedMeshes()
+    {
+      // The plain meshes of 026_DisplayComponents/Resources are in metres; no model is open, so nothing is scaled.
+      // Oak 30: a trunk 0.5 x 0.5 up to 3 and a canopy 7 x 7 from 3 to 12. At 30 years the growth curve gives the
+      // asset's own height, so it is not scaled; the circles go round the trunk's foot and the canopy's corners.
+      var plant = new Plant();
+      plant.In(0, new Plane(new Point3d(10, 20, 0), Vector3d.XAxis, Vector3d.YAxis));
+      plant.In<Field>(2, new ConstantScalarField(30));
+      var tree = Assert.Single(Solve.Run(plant).Out<Mesh>(0));
+      Assert.Equal(16, tree.Vertices.Count);
+      AssertBox(tree.GetBoundingBox(true), 6.5, 16.5, 0, 13.5, 23.5, 12);
+      Assert.Equal(0.25 * Math.Sqrt(2), Assert.Single(plant.Out<Circle>(1)).Radius, 6);
+      var canopy = Assert.Single(plant.Out<Circle>(2));
+      Assert.Equal(3.5 * Math.Sqrt(2), canopy.Radius, 6);
+      Assert.Equal(new Point3d(10, 20, 0), canopy.Center);
+
+      // A car (coupe): body 4.4 x 1.8 from 0.2 to 1, windows up to 1.45, four wheels of radius 0.3 (a rim and a
+      // tyre each: 10 boxes of 8 vertices; lights and trim are empty). On a plane at (5,5) turned to face Y, its
+      // length runs along Y; its space is the footprint grown by 0.4.
+      var vehicle = new Vehicle();
+      vehicle.In(0, new Plane(new Point3d(5, 5, 0), Vector3d.YAxis, -Vector3d.XAxis));
+      vehicle.In(1, "Coupe");
+      var car = Assert.Single(Solve.Run(vehicle).Out<Mesh>(0));
+      Assert.Equal(80, car.Vertices.Count);
+      AssertBox(car.GetBoundingBox(true), 4.1, 2.8, 0, 5.9, 7.2, 1.45);
+      AssertBox(Assert.Single(vehicle.Out<PolyCurve>(1)).GetBoundingBox(true), 3.7, 2.4, 0, 6.3, 7.6, 0);
+
+      // Two 3 m roads take one seed each, 2 m along: (2,0) facing X and (0,22) facing Y.
+      var traffic = new Traffic();
+      ((Grasshopper2.Parameters.Parameter)traffic.Parameters.Input(0)).Set(new Line(0, 0, 0, 3, 0, 0), new Line(0, 20, 0, 0, 23, 0));
+      traffic.In(1, "Sedan1");
+      var cars = Solve.Run(traffic).Out<Mesh>(0).Select(m => m.GetBoundingBox(true)).OrderBy(b => b.Min.Y).ToArray();
+      Assert.Equal(2, cars.Length);
+      AssertBox(cars[0], -0.2, -0.9, 0, 4.2, 0.9, 1.45);
+      AssertBox(cars[1], -0.9, 19.8, 0, 0.9, 24.2, 1.45);
+
+      // The walker in summer: head, hair, shirt, vest, trousers and shoes (6 boxes; the jacket and coat are for
+      // other seasons, the tie and suitcase empty), 1.78 tall. Its space adds 0.2 to the circle round its torso.
+      var figurine = new Figurine();
+      figurine.In(0, new Plane(new Point3d(-3, 0, 0), Vector3d.XAxis, Vector3d.YAxis));
+      figurine.In(1, "Walker");
+      var walker = Assert.Single(Solve.Run(figurine).Out<Mesh>(0));
+      Assert.Equal(48, walker.Vertices.Count);
+      AssertBox(walker.GetBoundingBox(true), -3.12, -0.22, 0, -2.84, 0.22, 1.78);
+      Assert.Equal(Math.Sqrt(0.12 * 0.12 + 0.22 * 0.22) + 0.2, Assert.Single(figurine.Out<Circle>(1)).Radius, 6);
+
+      // A 1.4 x 2 boundary: its seeds (a 0.5 grid on the boundary's plane) lie within 1 x 2, all nearer each other
+      // than 2.45 (the walker's radius and the default spacing of 2), so one walker, facing X, stands on one of them.
+      var crowd = new Crowd();
+      ((Grasshopper2.Parameters.Parameter)crowd.Parameters.Input(0)).Set(new Rectangle3d(Plane.WorldXY, new Point3d(0.3, 0, 0), new Point3d(1.7, 2, 0)).ToPolyline());
+      crowd.In(1, "Walker");
+      crowd.In<Field>(3, new ConstantScalarField(0));
+      var person = Assert.Single(Solve.Run(crowd).Out<Mesh>(0)).GetBoundingBox(true);
+      double x = person.Min.X + 0.12, y = person.Min.Y + 0.22;
+      AssertBox(person, x - 0.12, y - 0.22, 0, x + 0.16, y + 0.22, 1.78);
+      Assert.InRange(x, 0.3, 1.7);
+      Assert.InRange(y, 0.0, 2.0);
+    }
+
+    static void AssertBox(BoundingBox box, double x0, double y0, double z0, double x1, double y1, double z1)
+    {
+      Assert.Equal(x0, box.Min.X, 6);
+      Assert.Equal(y0, box.Min.Y, 6);
+      Assert.Equal(z0, box.Min.Z, 6);
+      Assert.Equal(x1, box.Max.X, 6);
+      Assert.Equal(y1, box.Max.Y, 6);
+      Assert.Equal(z1, box.Max.Z, 6);
     }
 
     static void AssertRgb(double r, double g, double b, Colour colour)
