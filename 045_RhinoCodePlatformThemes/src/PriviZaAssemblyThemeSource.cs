@@ -78,10 +78,10 @@ namespace RhinoCodePlatform.Themes
 
       // The flag is set before the search, so on success the caller knows to derive the hover look
       // from the plain icon.
-      hoverify = iconStyle.HasFlag(IconStyle.AllowHoverify);
+      hoverify = iconStyle.HasFlag(IconStyle.Hover);
       if (hoverify)
       {
-        iconStyle &= ~IconStyle.AllowHoverify;
+        iconStyle &= ~IconStyle.Hover;
         key = PriviZaTheme.GetKey(iconId, iconStyle, iconSize, isDark);
         trueKey = superBase + formBase + key;
 
@@ -104,10 +104,10 @@ namespace RhinoCodePlatform.Themes
 
       // Hover was already cleared above if it was allowed, so this search drops both flags at
       // once.
-      disablify = iconStyle.HasFlag(IconStyle.AllowDisabledify);
+      disablify = iconStyle.HasFlag(IconStyle.Off);
       if (disablify)
       {
-        iconStyle &= ~IconStyle.AllowDisabledify;
+        iconStyle &= ~IconStyle.Off;
         key = PriviZaTheme.GetKey(iconId, iconStyle, iconSize, isDark);
         trueKey = superBase + formBase + key;
 

@@ -100,10 +100,10 @@ namespace RhinoCodePlatform.Themes
 
       // Set before the search so that on success the caller derives the hover look from the plain
       // file.
-      hoverify = iconStyle.HasFlag(IconStyle.AllowHoverify);
+      hoverify = iconStyle.HasFlag(IconStyle.Hover);
       if (hoverify)
       {
-        iconStyle &= ~IconStyle.AllowHoverify;
+        iconStyle &= ~IconStyle.Hover;
         key = PriviZaTheme.GetKey(iconId, iconStyle, iconSize, isDark);
         trueKey = System.IO.Path.Combine(folder, key);
 
@@ -124,10 +124,10 @@ namespace RhinoCodePlatform.Themes
         }
       }
 
-      disablify = iconStyle.HasFlag(IconStyle.AllowDisabledify);
+      disablify = iconStyle.HasFlag(IconStyle.Off);
       if (disablify)
       {
-        iconStyle &= ~IconStyle.AllowDisabledify;
+        iconStyle &= ~IconStyle.Off;
         key = PriviZaTheme.GetKey(iconId, iconStyle, iconSize, isDark);
         trueKey = System.IO.Path.Combine(folder, key);
         if (File.Exists(trueKey))

@@ -25,10 +25,13 @@ using Rhino.UI;
 using RhinoCodePlatform.Projects;
 using Rhino.ApplicationSettings;
 using Eto.Forms;
+using Color = Eto.Drawing.Color;
+using Font = Eto.Drawing.Font;
+using Icon = Eto.Drawing.Icon;
 
 namespace RhinoCodePlatform.Themes
 {
-    public class PriviZaTheme : Theme
+    public class PriviZaTheme : RhinoCodeEditor.UI.Theme
     {
         #region static members and helper classes
 
@@ -57,7 +60,7 @@ namespace RhinoCodePlatform.Themes
         /// This is the same family choice as FontEditor, but made through a call so the static font
         /// initializers can share it.
         /// </summary>
-        protected static string GetMonoFontFamily() => RhinoCode.TargetOS == TargetOS.MacOS ? "Menlo" : "Consolas";
+        protected static string GetMonoFontFamily() => RhinoCode.TargetOS == TargetOS.Mac ? "Menlo" : "Consolas";
 
         [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field,
                     AllowMultiple = false, Inherited = false)]
@@ -248,46 +251,46 @@ namespace RhinoCodePlatform.Themes
 
         /// <inheritdoc />
         public override Font FontPrimary { get; } =
-            SystemFonts.Default(RhinoCode.TargetOS == TargetOS.MacOS ? 13 : 9);
+            SystemFonts.Default(RhinoCode.TargetOS == TargetOS.Mac ? 13 : 9);
 
         /// <inheritdoc />
         public override Font FontMedium { get; } =
-            SystemFonts.Default(RhinoCode.TargetOS == TargetOS.MacOS ? 12 : 8);
+            SystemFonts.Default(RhinoCode.TargetOS == TargetOS.Mac ? 12 : 8);
 
         /// <inheritdoc />
         public override Font FontSmall { get; } =
-            SystemFonts.Default(RhinoCode.TargetOS == TargetOS.MacOS ? 11 : 8);
+            SystemFonts.Default(RhinoCode.TargetOS == TargetOS.Mac ? 11 : 8);
 
         /// <inheritdoc />
         public override Font FontPrimaryMono { get; } =
             new Font(GetMonoFontFamily(),
-                     RhinoCode.TargetOS == TargetOS.MacOS ? 12 : 8);
+                     RhinoCode.TargetOS == TargetOS.Mac ? 12 : 8);
 
         /// <inheritdoc />
         public override Font FontMediumMono { get; } =
             new Font(GetMonoFontFamily(),
-                     RhinoCode.TargetOS == TargetOS.MacOS ? 11 : 8);
+                     RhinoCode.TargetOS == TargetOS.Mac ? 11 : 8);
 
         /// <inheritdoc />
         public override Font FontSmallMono { get; } =
             new Font(GetMonoFontFamily(),
-                     RhinoCode.TargetOS == TargetOS.MacOS ? 10 : 8);
+                     RhinoCode.TargetOS == TargetOS.Mac ? 10 : 8);
 
         /// <inheritdoc />
         public override Font FontTerminal { get; } =
             new Font(GetMonoFontFamily(),
-                     RhinoCode.TargetOS == TargetOS.MacOS ? 11 : 8);
+                     RhinoCode.TargetOS == TargetOS.Mac ? 11 : 8);
 
         /// <inheritdoc />
         public override Font FontEditor { get; } =
-            new Font(RhinoCode.TargetOS == TargetOS.MacOS ? "Menlo" : "Consolas",
+            new Font(RhinoCode.TargetOS == TargetOS.Mac ? "Menlo" : "Consolas",
                      12.0f);
 
         /// <summary>
         /// Colors are computed before any handler is attached, so the properties are valid as soon
         /// as the constructor returns.
         /// </summary>
-        public PriviZaTheme(ThemeSource source, string title) : base(source.Path, title)
+        public PriviZaTheme(ThemeSource source, string name) : base(source.Path, name)
         {
             m_source = source;
             m_source.Changed += OnSourceChanged;
@@ -328,7 +331,7 @@ namespace RhinoCodePlatform.Themes
 
         /// <inheritdoc />
         public override Appearance Appearance => HostUtils.RunningInDarkMode ?
-            Appearance.UserInterfaceDark : Appearance.UserInterfaceLight;
+            Appearance.Dark : Appearance.Light;
 
         /// <inheritdoc />
         public override Color PaperColor => m_inkColor;
@@ -570,7 +573,7 @@ namespace RhinoCodePlatform.Themes
                 case BuildKind.Library:
                     return IsDark ? m_purpleD : m_purpleL;
                 case BuildKind.Disabled:
-                    return GetMessageColor(MessageKind.Success);
+                    return GetMessageColor(MessageKind.Ok);
             }
             return Colors.Transparent;
         }
@@ -582,16 +585,10 @@ namespace RhinoCodePlatform.Themes
             // which matches the warning color.
             switch (kind)
             {
-                case ProgressMessageKind.ExitApp:
-                    return BorderColor;
-                case ProgressMessageKind.BeginBuild:
-                    return GetMessageColor(MessageKind.Success);
-                case ProgressMessageKind.BeginRunning:
-                    return GetMessageColor(MessageKind.Missing);
-                case ProgressMessageKind.BeginPaused:
-                    return GetMessageColor(MessageKind.Error);
-                case ProgressMessageKind.Unplugged:
-                    return IsDark ? m_pinkD : m_pinkL;
+                case ProgressMessageKind.Building:
+                    return GetMessageColor(MessageKind.Ok);
+                case ProgressMessageKind.RunningTests:
+                    return GetMessageColor(MessageKind.Information);
             }
             return IsDark ? m_orangeD : m_orangeL;
         }
@@ -599,18 +596,18 @@ namespace RhinoCodePlatform.Themes
         /// <inheritdoc />
         public override Color GetMessageColor(MessageKind kind)
         {
-            // Unknown and Debug deliberately share the error red. Unlisted kinds are transparent.
+            // Critical and platform errors deliberately share the error red. Unlisted kinds are transparent.
             switch (kind)
             {
-                case MessageKind.Unknown:
-                case MessageKind.Debug:
+                case MessageKind.CriticalError:
+                case MessageKind.PlatformError:
                 case MessageKind.Error:
                     return IsDark ? m_redD : m_redL;
                 case MessageKind.Warning:
                     return IsDark ? m_orangeD : m_orangeL;
-                case MessageKind.Missing:
+                case MessageKind.Information:
                     return IsDark ? m_blueD : m_blueL;
-                case MessageKind.Success:
+                case MessageKind.Ok:
                     return IsDark ? m_greenD : m_greenL;
             }
             return Colors.Transparent;
@@ -622,15 +619,15 @@ namespace RhinoCodePlatform.Themes
             return TryGetIcon("editor.splash",
                                 Ruler.Splash,
                                 out image,
-                                IconStyle.Normal,
-                                IconSize.Full);
+                                IconStyle.Default,
+                                IconSize.Default);
         }
 
         /// <inheritdoc />
         public override bool TryGetStatIcon(
                 PlatformIdentity platform,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             if (platform is null)
             {
@@ -651,7 +648,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetStatIcon(
                 LanguageIdentity language,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             if (language is null)
             {
@@ -676,10 +673,10 @@ namespace RhinoCodePlatform.Themes
 
         /// <inheritdoc />
         public override bool TryGetIcon(
-            ICommand command,
+            Rhino.Runtime.Code.Editor.Commands.ICommand command,
             out Icon icon,
-            IconStyle style = IconStyle.Normal,
-            IconSize size = IconSize.Full)
+            IconStyle style = IconStyle.Default,
+            IconSize size = IconSize.Default)
         {
             // Language and uri commands get their icon from the item they carry, not from the
             // command id. In menus they are drawn at Compact size.
@@ -727,7 +724,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                 ICode code,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             if (code is null)
             {
@@ -746,7 +743,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                 ProjectPath path,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             if (path is null)
             {
@@ -778,7 +775,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                 ProjectCode code,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             if (code is null)
             {
@@ -808,7 +805,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
             IPackageInfo package,
             out Icon icon,
-            IconStyle style = IconStyle.Normal)
+            IconStyle style = IconStyle.Default)
         {
             if (package is null)
             {
@@ -840,7 +837,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
             EnvironsSpec spec,
             out Icon icon,
-            IconStyle style = IconStyle.Normal)
+            IconStyle style = IconStyle.Default)
         {
             if (spec is null)
             {
@@ -872,7 +869,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                     LanguageSpec spec,
                     out Icon icon,
-                    IconStyle style = IconStyle.Normal)
+                    IconStyle style = IconStyle.Default)
         {
             if (spec is null)
             {
@@ -890,7 +887,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                     Uri uri,
                     out Icon icon,
-                    IconStyle style = IconStyle.Normal)
+                    IconStyle style = IconStyle.Default)
         {
             if (uri is null)
             {
@@ -908,7 +905,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                 Icons knownIcon,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             return TryGetIcon(GetIconId(knownIcon),
                                 Ruler.IconCompact,
@@ -921,7 +918,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                 DiagnosticSeverity severity,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             // The severity name is lower-cased into the id, for example
             // "editor.diagnostics.warning".
@@ -938,7 +935,7 @@ namespace RhinoCodePlatform.Themes
             EditorLibraryKind kind,
             EditorLibraryAttribute attribs,
             out Icon icon,
-            IconStyle style = IconStyle.Normal)
+            IconStyle style = IconStyle.Default)
         {
             string name;
             string sType = kind.ToString().ToLowerInvariant();
@@ -959,7 +956,7 @@ namespace RhinoCodePlatform.Themes
         public override bool TryGetIcon(
                 MessageKind kind,
                 out Icon icon,
-                IconStyle style = IconStyle.Normal)
+                IconStyle style = IconStyle.Default)
         {
             return TryGetIcon(GetIconId(kind),
                                 Ruler.IconCompact,
@@ -1063,7 +1060,7 @@ namespace RhinoCodePlatform.Themes
                 case "editor.closeSearchBar":
                 case "editor.closeCurrentCode":
                 case "editor.closeCode":
-                    iconId = GetIconId(Icons.TabsClose);
+                    iconId = GetIconId(Icons.TabClose);
                     break;
 
                 // In menus, every browser tray toggle shares one generic icon. Elsewhere, this
@@ -1179,7 +1176,7 @@ namespace RhinoCodePlatform.Themes
 
                 case "editor.projectAddResource":
                     useSize = (IconSize.Menu == iconSize) ? IconSize.Compact : useSize;
-                    iconId = GetIconId(Icons.FolderData);
+                    iconId = GetIconId(Icons.FolderProjectResources);
                     break;
 
                 // The id is kept, and only the menu size changes to Compact.
@@ -1470,7 +1467,7 @@ namespace RhinoCodePlatform.Themes
 
         /// <summary>
         /// Unlisted Icons values return an empty id. Several values deliberately share one id, such
-        /// as the three stop variants.
+        /// as the errored and missing expressions.
         /// </summary>
         protected static string GetIconId(Icons knownIcon)
         {
@@ -1499,67 +1496,62 @@ namespace RhinoCodePlatform.Themes
                 case Icons.Remove: iconId = "editor.icons.remove"; break;
                 case Icons.Reveal: iconId = "editor.icons.reveal"; break;
                 case Icons.Toggle: iconId = "editor.icons.toggle"; break;
-                case Icons.BreakpointsActive: iconId = "editor.icons.breakpoints.active"; break;
-                case Icons.BreakpointsContext: iconId = "editor.icons.breakpoints.context"; break;
-                case Icons.BreakpointsInactive: iconId = "editor.icons.breakpoints.off"; break;
-                case Icons.BreakpointsToggle: iconId = "editor.icons.breakpoints.toggle"; break;
+                case Icons.BreakpointActive: iconId = "editor.icons.breakpoints.active"; break;
+                case Icons.BreakpointContext: iconId = "editor.icons.breakpoints.context"; break;
+                case Icons.BreakpointOff: iconId = "editor.icons.breakpoints.off"; break;
+                case Icons.BreakpointToggle: iconId = "editor.icons.breakpoints.toggle"; break;
                 case Icons.Environ: iconId = "editor.icons.environ"; break;
-                case Icons.Error: iconId = GetIconId(MessageKind.Error); break;
-                case Icons.ExpressionsPinnedError: iconId = "editor.icons.expressions.pinned.error"; break;
-                case Icons.ExpressionsErrored:
-                case Icons.ExpressionsExpired: iconId = "editor.icons.expressions.missing"; break;
-                case Icons.ExpressionsModified: iconId = "editor.icons.expressions.modified"; break;
-                case Icons.ExpressionsPin: iconId = "editor.icons.expressions.pin"; break;
-                case Icons.ExpressionsPinned: iconId = "editor.icons.expressions.pinned"; break;
-                case Icons.ExpressionsPinnedModified: iconId = "editor.icons.expressions.pinned.modified"; break;
-                case Icons.ExpressionsUnpin: iconId = "editor.icons.expressions.unpin"; break;
-                case Icons.Folder_core: iconId = "editor.icons.folder"; break;
-                case Icons.FolderError: iconId = "editor.icons.folder.error"; break;
-                case Icons.FolderGit: iconId = "editor.icons.folder.git"; break;
-                case Icons.FolderLibsAny: iconId = "editor.icons.folder.libs.any"; break;
+                case Icons.ExprErroredPinned: iconId = "editor.icons.expressions.pinned.error"; break;
+                case Icons.ExprErrored:
+                case Icons.ExprMissing: iconId = "editor.icons.expressions.missing"; break;
+                case Icons.ExprModified: iconId = "editor.icons.expressions.modified"; break;
+                case Icons.ExprPin: iconId = "editor.icons.expressions.pin"; break;
+                case Icons.ExprPinned: iconId = "editor.icons.expressions.pinned"; break;
+                case Icons.ExprPinnedModified: iconId = "editor.icons.expressions.pinned.modified"; break;
+                case Icons.ExprUnpin: iconId = "editor.icons.expressions.unpin"; break;
+                case Icons.FolderErrored: iconId = "editor.icons.folder.error"; break;
+                case Icons.FolderGitRepo: iconId = "editor.icons.folder.git"; break;
+                case Icons.FolderLanguageLibrary: iconId = "editor.icons.folder.libs.any"; break;
                 case Icons.FolderNew: iconId = "editor.icons.folder.new"; break;
-                case Icons.FolderPackages: iconId = "editor.icons.folder.libs"; break;
-                case Icons.FolderData: iconId = "editor.icons.folder.data"; break;
-                case Icons.FrameStop:
-                case Icons.FrameStopped:
-                case Icons.Stop: iconId = "editor.icons.frameStop"; break;
-                case Icons.FrameError: iconId = "editor.icons.frameError"; break;
-                case Icons.FrameUnplugged: iconId = "editor.icons.frameUnplugged"; break;
-                case Icons.FramePaused:
-                case Icons.FramePause: iconId = "editor.icons.framePause"; break;
+                case Icons.FolderProjectLibraries: iconId = "editor.icons.folder.libs"; break;
+                case Icons.FolderProjectResources: iconId = "editor.icons.folder.data"; break;
+                case Icons.FrameStopped: iconId = "editor.icons.frameStop"; break;
+                case Icons.FrameCompletedErrored: iconId = "editor.icons.frameError"; break;
+                case Icons.FrameDisconnected: iconId = "editor.icons.frameUnplugged"; break;
+                case Icons.FramePaused: iconId = "editor.icons.framePause"; break;
                 case Icons.FrameStack: iconId = "editor.icons.frameStack"; break;
-                case Icons.OptionsGear: iconId = "editor.icons.options"; break;
+                case Icons.OptionsGeneral: iconId = "editor.icons.options"; break;
                 case Icons.OptionsKeys: iconId = "editor.icons.options.keys"; break;
-                case Icons.PlatformIcon: iconId = "editor.icons.platform"; break;
+                case Icons.Platform: iconId = "editor.icons.platform"; break;
                 case Icons.Project: iconId = "editor.icons.project"; break;
                 case Icons.ProjectServer: iconId = "editor.icons.projectServer"; break;
-                case Icons.ScopeWorkspace: iconId = "editor.icons.expressions.globalScope"; break;
+                case Icons.ScopeGlobal: iconId = "editor.icons.expressions.globalScope"; break;
                 case Icons.ScopePrivate: iconId = "editor.icons.expressions.privateScope"; break;
                 case Icons.ScopeStatic: iconId = "editor.icons.expressions.staticScope"; break;
                 case Icons.StorageSite: iconId = "editor.icons.storageSite"; break;
-                case Icons.TabsClose: iconId = "editor.icons.tabs.close"; break;
-                case Icons.TabsErrored: iconId = "editor.icons.tabs.errored"; break;
-                case Icons.TabsExpired: iconId = "editor.icons.tabs.expired"; break;
-                case Icons.TabsMenu: iconId = "editor.icons.tabs.menu"; break;
-                case Icons.TabsSelector: iconId = "editor.icons.tabs.selector"; break;
+                case Icons.TabClose: iconId = "editor.icons.tabs.close"; break;
+                case Icons.TabErrored: iconId = "editor.icons.tabs.errored"; break;
+                case Icons.TabExpired: iconId = "editor.icons.tabs.expired"; break;
+                case Icons.TabMenu: iconId = "editor.icons.tabs.menu"; break;
+                case Icons.TabSelector: iconId = "editor.icons.tabs.selector"; break;
                 case Icons.TaskAwaiting: iconId = "editor.icons.taskAwaiting"; break;
-                case Icons.TaskDone: iconId = "editor.icons.taskDone"; break;
-                case Icons.TaskError: iconId = "editor.icons.taskError"; break;
-                case Icons.TaskUnplugged: iconId = "editor.icons.taskUnplugged"; break;
-                case Icons.TaskLockToggled: iconId = "editor.icons.taskLock.active"; break;
-                case Icons.TaskLockToggling: iconId = "editor.icons.taskLock.off"; break;
-                case Icons.TaskPause: iconId = "editor.icons.taskPause"; break;
-                case Icons.TaskPauseBreakpoint: iconId = "editor.icons.taskPauseBreakpoint"; break;
-                case Icons.TaskStop: iconId = "editor.icons.taskStop"; break;
-                case Icons.Test: iconId = "editor.icons.test"; break;
-                case Icons.TestClear: iconId = "editor.icons.testClear"; break;
-                case Icons.TestFailed: iconId = "editor.icons.testFailed"; break;
-                case Icons.TestPassed: iconId = "editor.icons.testPassed"; break;
-                case Icons.TestRunAll: iconId = "editor.icons.folder"; break;
+                case Icons.TaskCompleted: iconId = "editor.icons.taskDone"; break;
+                case Icons.TaskCompletedErrored: iconId = "editor.icons.taskError"; break;
+                case Icons.TaskDisconnected: iconId = "editor.icons.taskUnplugged"; break;
+                case Icons.TaskLockActive: iconId = "editor.icons.taskLock.active"; break;
+                case Icons.TaskLockOff: iconId = "editor.icons.taskLock.off"; break;
+                case Icons.TaskPaused: iconId = "editor.icons.taskPause"; break;
+                case Icons.TaskPausedOnBreakPoint: iconId = "editor.icons.taskPauseBreakpoint"; break;
+                case Icons.TaskStopped: iconId = "editor.icons.taskStop"; break;
+                case Icons.TestCase: iconId = "editor.icons.test"; break;
+                case Icons.TestCaseClear: iconId = "editor.icons.testClear"; break;
+                case Icons.TestCaseFailed: iconId = "editor.icons.testFailed"; break;
+                case Icons.TestCasePassed: iconId = "editor.icons.testPassed"; break;
+                case Icons.TestFolder: iconId = "editor.icons.folder"; break;
                 case Icons.TestRunGroup: iconId = "editor.icons.testRunGroup"; break;
                 case Icons.TestRunCase: iconId = "editor.icons.testRunCase"; break;
                 case Icons.TipToggle: iconId = "editor.icons.tipToggle"; break;
-                case Icons.ToggleWatch: iconId = "editor.icons.toggleWatch"; break;
+                case Icons.WatchToggle: iconId = "editor.icons.toggleWatch"; break;
             }
             return iconId;
         }
@@ -1614,7 +1606,7 @@ namespace RhinoCodePlatform.Themes
             {
                 sb.Append("_hover");
             }
-            else if (iconStyle.HasFlag(IconStyle.Disabled))
+            else if (iconStyle.HasFlag(IconStyle.Off))
             {
                 sb.Append("_disabled");
             }
@@ -1655,7 +1647,7 @@ namespace RhinoCodePlatform.Themes
         /// </summary>
         protected void ResetThemeColors()
         {
-            bool isDark = Appearance == Appearance.UserInterfaceDark;
+            bool isDark = Appearance == Appearance.Dark;
 
             m_inkColor = isDark ? Colors.White : Colors.Black;
             m_paperColor = isDark ? Colors.Black : Colors.White;
