@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
+#if !WINDOWS
 using System.Windows.Input;
+#endif
 using Eto;
 using Eto.Drawing;
 using Eto.Forms;

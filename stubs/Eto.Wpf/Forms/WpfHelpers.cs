@@ -6,7 +6,7 @@ namespace Eto.Forms
 {
   public static class WpfHelpers
   {
-    public static FrameworkElement ToNative(this Control control) => throw new PlatformNotSupportedException("Eto.Wpf stand-in: compile only.");
+    public static FrameworkElement ToNative(this Control control, bool attach = false) => throw new PlatformNotSupportedException("Eto.Wpf stand-in: compile only.");
 
     public static Window ToEtoWindow(IntPtr windowHandle) => throw new PlatformNotSupportedException("Eto.Wpf stand-in: compile only.");
   }
