@@ -14,6 +14,8 @@ namespace RhinoCodePlatform.PriviZa
 {
     sealed class PriviZaDebugControls : DebugControls
     {
+        DebugAction? _proceedWith;
+
         /// <summary>
         /// Stores the chosen action and runs the Proceed command so a waiting prompt picks it up
         /// through its Proceed option.

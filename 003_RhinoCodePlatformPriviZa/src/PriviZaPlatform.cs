@@ -23,7 +23,6 @@ using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
-using RhinoCodePlatform.Documents;
 using RhinoCodePlatform.PriviZa.Languages;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
 using RhinoCodePlatform.PriviZa.Models;
@@ -47,14 +46,14 @@ namespace RhinoCodePlatform.PriviZa
     /// </summary>
     public static bool UseNETFrameworkReferences()
     {
-      return RhinoCode.TargetOS == TargetOS.Windows && RhinoCode.TargetRuntime == TargetRuntime.NETFramework;
+      return RhinoCode.TargetOS == TargetOS.Windows && RhinoCode.TargetRuntime == TargetRuntime.FullFramework;
     }
 
     public static bool UseNETFrameworkReferences(TargetFramework framework)
     {
       // Framework references are used only on Windows .NET Framework, and only when the target
       // framework is not a modern .NET one.
-      return UseNETFrameworkReferences() && framework.Kind is not TargetFrameworkKind.net;
+      return UseNETFrameworkReferences() && framework.Kind is not TargetFrameworkKind.NETCore;
     }
 
     public static CultureInfo GetDefaultCulture()
@@ -66,7 +65,7 @@ namespace RhinoCodePlatform.PriviZa
     {
       // An identifier that is not a valid LCID falls back to the invariant culture and is logged
       // rather than thrown.
-      int langIdentifier = ApplicationSettings.AppearanceSettings.LanguageIdentifier;
+      int langIdentifier = Rhino.ApplicationSettings.AppearanceSettings.LanguageIdentifier;
       try
       {
         return CultureInfo.GetCultureInfo(langIdentifier);
@@ -228,6 +227,7 @@ namespace RhinoCodePlatform.PriviZa
         if (!reference.Uri.IsFile)
           return; // Ignore non-file URIs
 
+#if OTHER_VERSION // project providers (ProjectServer.GetProjectProvider) are of another version and exist nowhere in the repository
         // Check if the file belongs to a project first
         var provider = ProjectServer.GetProjectProvider(reference.Uri);
         if (provider is not null)
@@ -236,8 +236,10 @@ namespace RhinoCodePlatform.PriviZa
           if (await provider.ShowError(reference, exception))
             return;
         }
+#endif
 
-        await TryShowErrorInEditor(reference, exception);
+        if (exception is ExecuteException executeException)
+          await TryShowErrorInEditor(reference, executeException);
       });
 
       return true;
@@ -276,7 +278,7 @@ namespace RhinoCodePlatform.PriviZa
     {
       // Proceed is only sent while a command is running, which assumes that command is the pause
       // prompt.
-      if (_pausing && RhinoApp.InCommand > 0)
+      if (_pausing && RhinoApp.InCommand() > 0)
         RhinoApp.RunScript("Proceed", echo: false);
 
       _pausing = false;
@@ -500,7 +502,7 @@ namespace RhinoCodePlatform.PriviZa
       // Framework-specific subfolders for the other runtime are skipped. On .NET Framework,
       // folders named net48 or netfx are matched, and otherwise net8.0 style or netcore folders
       // are matched.
-      string fWork = RhinoCode.TargetRuntime == TargetRuntime.NETFramework ? @"(net48|netfx)" : @"(net\d\.0|netcore)";
+      string fWork = RhinoCode.TargetRuntime == TargetRuntime.FullFramework ? @"(net48|netfx)" : @"(net\d\.0|netcore)";
       // The separator is part of the pattern, so only a path segment that starts with the
       // framework name matches, not a file name that merely contains it.
       var fwSkipper = new Regex(string.Concat(@"\", Path.DirectorySeparatorChar, fWork));
@@ -526,43 +528,6 @@ namespace RhinoCodePlatform.PriviZa
           }
         }
       }
-    }
-
-    static async Task<bool> TryShowErrorInEditor(CodeReference reference, Exception exception)
-    {
-      // Try to focus an editor for this problem
-      string path = reference.Uri.LocalPath;
-      var documentsServer = DocumentsServer.Instance;
-
-      // The loop reopens the document and the error each time the user picks Retry, and it ends
-      // only on Cancel or when something other than the code editor takes the document.
-      while (true)
-      {
-        var editorId = await documentsServer.ShowAsync(new DocumentInfo(path));
-        if ("code-editor" != editorId)
-          return false;
-
-        editorId = await documentsServer.ShowAsync(reference, exception);
-        if ("code-editor" != editorId)
-          return false;
-
-        var dialog = new TaskDialog()
-        {
-          Title = "Error",
-          Text = $"Error while running {reference.Language.Name}:\n\n{exception.Message}",
-          MainIcon = TaskDialogIcon.Error,
-          Buttons = { new TaskDialogButton("Retry", true) },
-          ShowCancel = true,
-          AllowCancel = true,
-          DefaultButton = 0,
-        };
-
-        var result = dialog.Show();
-        if (TaskDialogResult.Cancel == result)
-          break;
-      }
-
-      return true;
     }
 
     /// <summary>

@@ -107,7 +107,7 @@ public static partial class PriviZaScriptEditor
       await OpenAsync();
       // OpenAsync may fail and leave s_model null, so this line assumes the editor opened.
       s_model.CurrentBrowser = BrowserTray.Tests;
-      await s_model.Tests.Open(testsDirectory);
+      await s_model.Tests.Open(new Uri(Path.GetFullPath(testsDirectory)));
       // Null passes no filter to Run.
       if (runTests)
          await s_model.Tests.Run(null);

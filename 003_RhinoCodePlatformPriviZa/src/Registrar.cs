@@ -21,6 +21,10 @@ using RhinoCodeEditor.UI;
 using RhinoCodePlatform.PriviZa.Projects;
 using RhinoCodePlatform.PriviZa.Environs;
 using RhinoCodePlatform.PriviZa.Languages;
+using RhinoCodePlatform.PriviZa.Languages.CSharp;
+using RhinoCodePlatform.PriviZa.Languages.GH1;
+using RhinoCodePlatform.PriviZa.Languages.Python2;
+using RhinoCodePlatform.PriviZa.Languages.Python3;
 using RhinoCodePlatform.Themes;
 
 using Python3 = RhinoCodePlatform.PriviZa.Languages.Python3.TelteRaPython;
@@ -122,7 +126,7 @@ namespace RhinoCodePlatform.PriviZa
             {
                 ZenMode = editorOptions.ZenMode
             };
-            ThemeRegistry.Service.RegisterTheme(theme, useAsSystemTheme: true);
+            ThemeRegistry.Service.RegisterTheme(theme, activate: true);
         }
 
         static ThemeSource GetThemeSource()

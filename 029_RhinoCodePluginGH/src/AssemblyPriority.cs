@@ -11,7 +11,7 @@ public sealed class AssemblyPriority : GH_AssemblyPriority
 {
     public override GH_LoadingInstruction PriorityLoad()
     {
-        Registrar.StartPlatform(allowUI: true);
+        Registrar.StartPlatform(startServer: true);
 
         return GH_LoadingInstruction.Proceed;
     }

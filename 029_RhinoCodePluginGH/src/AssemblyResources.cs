@@ -26,7 +26,7 @@ public static class AssemblyResources
     /// </summary>
     public static System.Drawing.Bitmap GetBitmap(Assembly assembly, string key)
     {
-        string cacheKey = GetCacheKey(key, IconSize.Normal);
+        string cacheKey = GetCacheKey(key, IconSize.Default);
 
         if (s_imageCache.TryGetValue(cacheKey, out System.Drawing.Image bitmap))
             return (System.Drawing.Bitmap)bitmap;
@@ -85,7 +85,7 @@ public static class AssemblyResources
     /// </summary>
     private static System.Drawing.Image GetImage(Assembly assembly, string key)
     {
-        string cacheKey = GetCacheKey(key, IconSize.Normal);
+        string cacheKey = GetCacheKey(key, IconSize.Default);
 
         if (s_imageCache.TryGetValue(cacheKey, out System.Drawing.Image image))
             return image;

@@ -189,6 +189,8 @@ public class ScriptTemplate : ScriptGH, IScriptArchive
   public ScriptTemplate(Uri storageUri) : base(storageUri) { }
   public ScriptTemplate(IStorage storage) : base(storage) { }
   public ScriptTemplate(Code code) : base(code) { }
+  public ScriptTemplate(ICode code) : base(code) { }
+  public ScriptTemplate(ScriptTemplate script) : base(script) { }
 
   /// <summary>
   /// Wraps a script component's object chunk of an archive: its script, when it has one, comes

@@ -20,7 +20,7 @@ using Diagnosis = Rhino.Runtime.Code.Diagnostics.Diagnosis;
 namespace RhinoCodePlatform.GH;
 
 /// <inheritdoc cref="IScript"/>
-public abstract class Script : SourceCode, IScript
+public abstract class Script : SourceCode, IScript, IScriptType
 {
   /// <summary>
   /// Set by CreateCode and by the Script(Code) constructor, and cleared only by Dispose; once set,

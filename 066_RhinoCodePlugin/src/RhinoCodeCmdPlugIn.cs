@@ -41,6 +41,8 @@ namespace RhinoCodePlugin
       // The scripting platform is started here, at load time, so later commands and the Controller
       // can find it running.
       Registrar.StartPlatform(true);
+      // The script garage panel is registered with the host here; nothing else registers it.
+      Components.ScriptGaragePanel.Register();
 
       return LoadReturnCode.Success;
     }

@@ -49,7 +49,7 @@ public class ScriptTests
     }
 
     static ScriptParam ToParam(ScriptParamSpec spec)
-      => new ScriptParam(spec.Name, spec.Type, spec.PrettyName, spec.Description, spec.Access ?? ScriptParamAccess.Item);
+      => new ScriptParam(spec.Name, spec.ValueType, spec.PrettyName, spec.Description, spec.Access ?? ScriptParamAccess.Item);
   }
 
   sealed class DoublerLanguage : Language<DoublerCode>

@@ -23,7 +23,6 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
   using RhinoCodeEditor.Aspects;
   using RhinoCodeEditor.Commands;
-  using RhinoCodeEditor.Common;
 
   using RhinoCodePlatform.GH;
 
@@ -31,8 +30,8 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// Menu command that lets the user pick a component source file from a storage site and add it to
   /// the current project under a fixed project path.
   /// </summary>
-  [CommandIdentity("editor.projectAddGhSource", CommandExposure.Menus)]
-  public class AddComponentSourceCommand : EditorCommand<IMainEditor, Window>, IWindowCommand
+  [CommandIdentity("editor.projectAddGhSource", CommandExposure.Public)]
+  public class AddComponentSourceCommand : EditorCommand<RhinoCodeEditor.Aspects.IMainEditor, Window>, IWindowCommand
   {
     protected readonly IProjectsAspect m_aspect;
     protected readonly ProjectPath m_path;
@@ -40,7 +39,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
     public AddComponentSourceCommand(
       string id, string title, string description,
-      IMainEditor editor, IProjectsAspect aspect, ProjectPath path, LanguageIdentity langId)
+      RhinoCodeEditor.Aspects.IMainEditor editor, IProjectsAspect aspect, ProjectPath path, LanguageIdentity langId)
     {
       m_editor = editor;
       m_aspect = aspect;
@@ -105,7 +104,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
     protected override string GetErrorMessage() =>
       Localization.LocalizeString("Error Editing Project Script", 3);
 
-    protected virtual StorageSiteTheme GetStorageSiteTheme() => RhinoCodeEditor.UI.ThemeRegistry.StorageSiteTheme;
+    protected virtual StorageSiteTheme GetStorageSiteTheme() => RhinoCodeEditor.UI.ThemeRegistry.Service.GetStorageSiteTheme();
 
     protected virtual string GetOpenPrompt()
     {

@@ -29,13 +29,13 @@ using Loc = Rhino.UI.Localization;
 namespace RhinoCodePlatform.PriviZa.Editor;
 
 [CommandIdentity("editor.projectAddGhSource")]
-public class AddPriviZaComponentSourceCommand : EditorCommand<IMainEditor, Window>, IWindowCommand
+public class AddPriviZaComponentSourceCommand : EditorCommand<RhinoCodeEditor.Aspects.IMainEditor, Window>, IWindowCommand
 {
     protected readonly IProjectsAspect m_aspect;
     protected readonly ProjectPath m_path;
     protected readonly LanguageIdentity m_language;
     
-    public AddPriviZaComponentSourceCommand(string id, string title, string description, IMainEditor editor,
+    public AddPriviZaComponentSourceCommand(string id, string title, string description, RhinoCodeEditor.Aspects.IMainEditor editor,
         IProjectsAspect aspect, ProjectPath path, LanguageIdentity langId)
     {
         m_editor = editor;
@@ -93,7 +93,7 @@ public class AddPriviZaComponentSourceCommand : EditorCommand<IMainEditor, Windo
 
     protected virtual StorageSiteTheme GetStorageSiteTheme()
     {
-        return ThemeRegistry.StorageSiteTheme;
+        return ThemeRegistry.Service.GetStorageSiteTheme();
     }
 
     protected virtual string GetOpenPrompt()

@@ -30,7 +30,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// Adds the code in the active editor to the active project; it has no menu exposure, so it only
   /// runs when invoked by id.
   /// </summary>
-  [CommandIdentity("editor.projectAddCode", CommandExposure.None)]
+  [CommandIdentity("editor.projectAddCode", CommandExposure.Hidden)]
   public class ProjectAddCurrentCodeCommand<TEditor> :
     ProjectAddCurrentCodeCommand<IMainEditor, Window, CommandCreateVM, ProjectCommandDialog>,
     IWindowCommand
@@ -119,7 +119,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// <summary>
   /// Edits a single project item; the dialog type depends on the view model built for the item.
   /// </summary>
-  [CommandIdentity("editor.projectModifyOne", CommandExposure.Menus)]
+  [CommandIdentity("editor.projectModifyOne", CommandExposure.Public)]
   public class ProjectModifyOneCommand :
     ProjectModifyOneCommand<IMainEditor, Window, ProjectCodeVM, EditorProjectCode>,
     IWindowCommand

@@ -58,7 +58,9 @@ public class CommandsVM : MainCommandsVM
 
   public override ICommand? GetProjectRevealOneCommand(IProjectItem item) => new R3DRevealOneCommand(m_editor, item);
 
+#if OTHER_VERSION
   public override ICommand? GetProjectRelinkOneCommand(IProjectItem item) => new R3DRelinkOneCommand(m_editor, item);
+#endif
 
   public override IOneCommand<IProjectItem> ProjectRemoveOneCommand => GetInstance<R3DRemoveOneCommand>()!;
 
@@ -73,18 +75,21 @@ public class CommandsVM : MainCommandsVM
   {
     if (PriviZaProjectServer.Instance.Id == m_editor.Projects.Current.Server.Id)
     {
-      foreach (var c in GetPriviZaProjectsAddCommands(vm, path))
+      foreach (var c in GetProjectsAddGhSourceCommands(vm, path))
         yield return c;
     }
+#if OTHER_VERSION
     else
     {
       foreach (var c in base.GetProjectsAddCommands(vm, path))
         yield return c;
     }
+#endif
   }
 
   public IEnumerable<ICommand> GetProjectsAddGhSourceCommands(IMainProjects vm, ProjectPath path)
   {
+#if OTHER_VERSION
     if (PriviZaProjectServer.Instance.Id == m_editor.Projects.Current.Server.Id)
     {
       // Strips the Grasshopper1 part from each registered language id before matching, but yields
@@ -106,6 +111,9 @@ public class CommandsVM : MainCommandsVM
       if (vm.IsMutable)
         yield return new ProjectAddCommand<GhLangEntry>(m_editor, vm, path, L("ghscript.label"));
     }
+#else
+    yield break;
+#endif
   }
 
   /// <summary>

@@ -41,6 +41,37 @@ namespace RhinoCodePlatform.PriviZa.Editor
     protected bool m_descValid;
 
 
+    public ComponentEditVM(IProject project, PriviZaComponentEditable code, string langLabel) : base(project, code, langLabel)
+    {
+      m_imageText = "Icon"; m_imageTip = "Icon of the component";
+      m_nameText = "Name"; m_nameTip = "Name of the component";
+      m_nicknameText = NickNameLabelText = "Nickname"; m_nicknameTip = "Nickname shown on the component";
+      m_descText = DescriptionLabelText = "Description"; m_descTip = "Description of the component";
+      m_exposureText = ExposureLabelText = "Exposure"; m_exposureTip = "Where the component shows in its subcategory";
+      m_excludeText = ExcludedText = "Exclude"; m_excludeTip = "Keep the component out of the built plug-in";
+      m_nameInvalid = "Component name is not valid";
+      m_nicknameRequired = "Component nickname is required";
+      m_descRequired = "Component description is required";
+      m_descInvalid = "Component description may not contain double quotes";
+
+      ImageSetTip = new MessageTipVM(MessageKind.Information, m_imageText, m_imageTip);
+      ExposureTip = new MessageTipVM(MessageKind.Information, m_exposureText, m_exposureTip);
+      NameTip = new MessageTipVM(MessageKind.Warning, m_nameText, m_nameTip).AddMessageStack();
+      UriTip = MessageTipVM.Empty;
+      NickNameTip = new MessageTipVM(MessageKind.Warning, m_nicknameText, m_nicknameTip).AddMessageStack();
+      DescriptionTip = new MessageTipVM(MessageKind.Warning, m_descText, m_descTip).AddMessageStack();
+      ExcludedTip = new TipVM(MessageKind.Information, m_excludeText, m_excludeTip);
+
+      m_subcats = new ComponentSubCategoryVM(new[] { code.SubCategory }, code.SubCategory);
+      m_exposures = new ChoiceListAspect<ComponentExposureChoice>(0,
+        new[] { ScriptExposure.Level1, ScriptExposure.Level2, ScriptExposure.Level3, ScriptExposure.Level4 }.Select(e => new ComponentExposureChoice(e)));
+      m_exposures.Current = GetExposure(code);
+      m_nickname = code.Nickname ?? string.Empty;
+      m_description = code.Description ?? string.Empty;
+      OnNickNameChanged();
+      OnDescriptionChanged();
+    }
+
     public override IMessageTipAspect ImageSetTip { get; protected set; }
     public override IMessageTipAspect ExposureTip { get; protected set; }
 
@@ -107,12 +138,12 @@ namespace RhinoCodePlatform.PriviZa.Editor
       get
       {
         // Any exposure at or beyond Excluded counts as excluded, relying on the enum ordering.
-        return ProjectCodeExposure.Excluded <= m_exposure;
+        return ProjectCodeExposure.Private <= m_exposure;
       }
       set
       {
         // Clearing the flag resets exposure to Default, not to the choice held before exclusion.
-        ProjectCodeExposure exposure = value ? ProjectCodeExposure.Excluded : ProjectCodeExposure.Default;
+        ProjectCodeExposure exposure = value ? ProjectCodeExposure.Private : ProjectCodeExposure.Default;
         if (m_exposure != exposure)
         {
           Exposure = exposure;

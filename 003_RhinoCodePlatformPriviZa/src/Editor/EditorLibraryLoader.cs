@@ -7,7 +7,7 @@ using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Environments;
 
-namespace RhinoCodePlatform.PriviZa.Editor;
+namespace RhinoCodePlatform.PriviZa;
 
 internal static partial class EditorLibraryLoader
 {

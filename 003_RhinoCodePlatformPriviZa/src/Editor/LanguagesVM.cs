@@ -3,6 +3,7 @@ using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Languages;
 using RhinoCodeEditor.Aspects;
 using RhinoCodePlatform.GH;
+using RhinoCodeEditor.Extensions;
 
 namespace RhinoCodePlatform.PriviZa.Editor;
 

@@ -18,7 +18,7 @@ namespace RhinoCodePlatform.PriviZa.Editor;
 /// <summary>
 /// Allows loaded generated source assemblies to be loaded in Grasshopper.
 /// </summary>
-[CommandIdentity("editor.loadInGrasshopper", CommandExposure.Selected)]
+[CommandIdentity("editor.loadInGrasshopper", CommandExposure.Public)]
 public partial class LoadInGrasshopperCommand : EditorCommand<IMainEditor>
 {
   /// <inheritdoc />

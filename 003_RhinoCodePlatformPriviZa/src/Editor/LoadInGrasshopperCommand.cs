@@ -19,6 +19,8 @@ namespace RhinoCodePlatform.PriviZa.Editor
   [CommandIdentity("editor.loadInGrasshopper", CommandExposure.Public)]
   public partial class LoadInGrasshopperCommand : EditorCommand<IMainEditor>
   {
+    readonly Assembly m_assembly;
+
     /// <summary>
     /// These titles are localized once, when the type is first used, and are shared by every
     /// instance.
@@ -54,7 +56,9 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
     public override async Task Execute(CancellationToken token)
     {
+#if OTHER_VERSION // execution state of commands (BeginExecution/EndExecution) is of another version and exists nowhere
       await BeginExecution(id);
+#endif
       try
       {
         // Yields before loading so the execution state set just above is in place before the
@@ -65,7 +69,9 @@ namespace RhinoCodePlatform.PriviZa.Editor
       finally
       {
         // Ends execution even when loading throws, so the command is never left marked as running.
+#if OTHER_VERSION
         await EndExecution(id);
+#endif
       }
     }
 
@@ -105,10 +111,10 @@ namespace RhinoCodePlatform.PriviZa.Editor
     LoadInGrasshopperCommand? CreateForAssembly(Assembly assembly)
     {
       Guid sourceId = default;
-      if (SourceIdentityAttribute.TryGetSourceId(assembly, out sourceId) && 
+      if (SourceIdentityAttribute.TryGetSourceId(assembly, ref sourceId) && 
         m_editor.Codes.TryFind(sourceId, out var c))
       {
-        return new LoadInGrasshopperCommand(m_editor, c, assembly);
+        return new LoadInGrasshopperCommand(m_editor, c.Code, assembly);
       }
       return null;
     }

@@ -19,6 +19,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
 {
   public class CommandTypeChoice
   {
+    public CommandTypeChoice(PriviZaCommandKind type, string title) { Type = type; Title = title; Key = type.ToString(); }
     public PriviZaCommandKind Type { get; }
     public string Title { get; }
     public string Key { get; }
@@ -104,10 +105,10 @@ namespace RhinoCodePlatform.PriviZa.Editor
     public bool Excluded
     {
       // Any exposure at or above Excluded counts as excluded, not just Excluded itself.
-      get => m_exposure >= ProjectCodeExposure.Excluded;
+      get => m_exposure >= ProjectCodeExposure.Private;
       set
       {
-        var expVal = value ? ProjectCodeExposure.Excluded : ProjectCodeExposure.Included;
+        var expVal = value ? ProjectCodeExposure.Private : ProjectCodeExposure.Default;
         if (m_exposure != expVal)
         {
           Exposure = expVal;
@@ -219,15 +220,15 @@ namespace RhinoCodePlatform.PriviZa.Editor
     {
       // Tips must exist before any On...Changed call, since those push messages onto these stacks.
       NameTip = new MessageTipVM(MessageKind.Warning, m_nameText, m_nameTip).AddMessageStack();
-      UriTip = new MessageTipVM(MessageKind.Info, m_pathText, m_pathTip).AddMessageStack();
+      UriTip = new MessageTipVM(MessageKind.Information, m_pathText, m_pathTip).AddMessageStack();
 
       DescriptionTip = new MessageTipVM(MessageKind.Warning, m_descText, m_descTip).AddMessageStack();
-      HelpUrlTip = new MessageTipVM(MessageKind.Info, m_helpText, m_helpTip).AddMessageStack();
-      ExcludedTip = new TipVM(MessageKind.Info, m_excludeText, m_excludeTip);
+      HelpUrlTip = new MessageTipVM(MessageKind.Information, m_helpText, m_helpTip).AddMessageStack();
+      ExcludedTip = new TipVM(MessageKind.Information, m_excludeText, m_excludeTip);
 
-      ImageSetTip = new MessageTipVM(MessageKind.Info, m_imageText, m_imageTip);
-      DoNotRepeatTip = new TipVM(MessageKind.Info, m_dnrText, m_dnrTip);
-      TypesTip = new TipVM(MessageKind.Info, m_typesText, m_typesTip);
+      ImageSetTip = new MessageTipVM(MessageKind.Information, m_imageText, m_imageTip);
+      DoNotRepeatTip = new TipVM(MessageKind.Information, m_dnrText, m_dnrTip);
+      TypesTip = new TipVM(MessageKind.Information, m_typesText, m_typesTip);
       ExposureTip = MessageTipVM.Empty;
     }
 
@@ -380,7 +381,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
           cmd.Relink(storage.Uri);
 
           if (m_editor.Codes.TryFind(m_code.Id, out var code))
-            code.Load(storage);
+            code.Code.Load(storage);
         }
         else cmd.OnEdited();
       }

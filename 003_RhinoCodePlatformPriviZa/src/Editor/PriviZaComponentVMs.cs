@@ -1,3 +1,4 @@
+using RhinoCodeEditor.Aspects;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using RhinoCodePlatform.GH;
@@ -8,6 +9,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
 {
   public class ComponentExposureChoice
   {
+    public ComponentExposureChoice(ScriptExposure exposure) { Exposure = exposure; Title = exposure.ToString(); Key = exposure.ToString(); }
     public ScriptExposure Exposure { get; }
     public string Title { get; }
     public string Key { get; }
@@ -15,12 +17,23 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
   public class ComponentSubCategoryVM : ListAspect<string>
   {
+    protected readonly Guid m_msgId = Guid.NewGuid();
     protected string m_subcatText;
     protected string m_subcatTip;
     protected string m_subcatRequired;
 
     protected string m_text;
     protected bool m_canApplyText;
+
+    public ComponentSubCategoryVM(IEnumerable<string> subcats, string text) : base(subcats)
+    {
+      m_subcatText = LabelText = "Subcategory";
+      m_subcatTip = "Subcategory of the component's tab";
+      m_subcatRequired = "Component subcategory is required";
+      Tip = new MessageTipVM(MessageKind.Information, m_subcatText, m_subcatTip).AddMessageStack();
+      Text = text;
+      OnSubCategoryChanged();
+    }
 
     public virtual bool CanApply => m_canApplyText;
 

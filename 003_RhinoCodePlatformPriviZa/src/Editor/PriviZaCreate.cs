@@ -70,9 +70,9 @@ public class PriviZaCommandCreateDialog : EditorProjectCreateEdit
     }
 }
 
-public class PriviZaCommandCreateCommand : ProjectAddCodeCommand<IMainEditor, Window, PriviZaCommandCreateVM, PriviZaCommandCreateDialog>
+public class PriviZaCommandCreateCommand : ProjectAddCodeCommand<RhinoCodeEditor.Aspects.IMainEditor, Window, PriviZaCommandCreateVM, PriviZaCommandCreateDialog>
 {
-    public PriviZaCommandCreateCommand(string id, string title, string description, IMainEditor editor,
+    public PriviZaCommandCreateCommand(string id, string title, string description, RhinoCodeEditor.Aspects.IMainEditor editor,
         IProjectsAspect aspect, ProjectPath path, LanguageIdentity langId)
         : base(editor, aspect, path, langId)
     {

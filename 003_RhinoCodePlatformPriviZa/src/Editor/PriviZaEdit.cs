@@ -84,7 +84,7 @@ public class PriviZaCommandEditDialog : EditorProjectCodeEdit
 }
 
 [CommandIdentity("editor.projectModifyOne")]
-public class PriviZaCommandModifyOneCommand : ProjectModifyOneCommand<IMainEditor, Window, ProjectCodeEditVM, PriviZaCommandEditDialog>
+public class PriviZaCommandModifyOneCommand : ProjectModifyOneCommand<RhinoCodeEditor.Aspects.IMainEditor, Window, ProjectCodeEditVM, PriviZaCommandEditDialog>
 {
     /// <summary>
     /// The parameterless form sets only the texts, with no editor or item.
@@ -99,7 +99,7 @@ public class PriviZaCommandModifyOneCommand : ProjectModifyOneCommand<IMainEdito
     /// Used when editing one existing project item; the title stays short and the description names
     /// the action.
     /// </summary>
-    public PriviZaCommandModifyOneCommand(IMainEditor editor, IProjectItem item) : base(editor, item)
+    public PriviZaCommandModifyOneCommand(RhinoCodeEditor.Aspects.IMainEditor editor, IProjectItem item) : base(editor, item)
     {
         Title = Loc.LocalizeString("Edit", 41);
         Description = Loc.LocalizeString("Edit project item", 42);
@@ -108,7 +108,7 @@ public class PriviZaCommandModifyOneCommand : ProjectModifyOneCommand<IMainEdito
     /// <summary>
     /// Wording in the view model depends on whether the code is a component or a command.
     /// </summary>
-    protected override ProjectCodeEditVM GetCodeEditAspect(IMainEditor editor, ProjectCode code)
+    protected override ProjectCodeEditVM GetCodeEditAspect(RhinoCodeEditor.Aspects.IMainEditor editor, ProjectCode code)
     {
         return new PriviZaCommandEditVM(code);
     }

@@ -50,16 +50,16 @@ public class ProjectCommandDialog : EditorProjectCode
 
         var typeDescriptionLabel = new ProjectFieldLabel(true, VerticalAlignment.Stretch);
         typeDescriptionLabel.TextBinding.BindDataContext<CommandVMBase>(m => m.DescriptionLabelText);
-        typeDescriptionLabel.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        typeDescriptionLabel.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
         // Widened by one spacing unit so this label's column matches the others, since it sits
         // inside a stack layout rather than directly in a cell.
         typeDescriptionLabel.Width += Ruler.Spacing;
 
         var typeDescriptionTip = new TipDot();
-        typeDescriptionTip.CardBinding.Bind<ProjectCommandDialog>(c => c.Card, DualBindingMode.OneWay);
+        typeDescriptionTip.CardBinding.Bind<ProjectCommandDialog>(this, c => c.Card, DualBindingMode.OneWay);
         typeDescriptionTip.TipBinding.BindDataContext<CommandVMBase>(m => m.DescriptionTip);
-        typeDescriptionTip.ShowDotBinding.Bind<ProjectCommandDialog>(c => c.ShowTipDots, DualBindingMode.OneWay);
-        typeDescriptionTip.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        typeDescriptionTip.ShowDotBinding.Bind<ProjectCommandDialog>(this, c => c.ShowTipDots, DualBindingMode.OneWay);
+        typeDescriptionTip.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var typeDescription = new SafeTextArea { Style = "dialogs.safeTextArea" };
         typeDescription.Height = 55;
@@ -67,7 +67,7 @@ public class ProjectCommandDialog : EditorProjectCode
         // would otherwise keep the key for itself.
         typeDescription.InnerTextBox.KeyDown += (s, e) => MaybeCancelDialog(e);
         typeDescription.TextBinding.BindDataContext<CommandVMBase>(m => m.Description, DualBindingMode.TwoWay);
-        typeDescription.Bind<ProjectCommandDialog>(t => t.Theme, DualBindingMode.OneWay);
+        typeDescription.ThemeBinding.Bind<ProjectCommandDialog>(this, t => t.Theme, DualBindingMode.OneWay);
         // The only row with ScaleHeight, so extra vertical space goes to the description area; its
         // label and tip are wrapped in stretching stack layouts so they fill that taller row.
         layout.Rows.Add(
@@ -97,13 +97,13 @@ public class ProjectCommandDialog : EditorProjectCode
 
         var typeHelpLabel = new ProjectFieldLabel(false, VerticalAlignment.Top);
         typeHelpLabel.TextBinding.BindDataContext<CommandVMBase>(m => m.HelpLabelText);
-        typeHelpLabel.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        typeHelpLabel.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var typeHelpTip = new TipDot();
-        typeHelpTip.CardBinding.Bind<ProjectCommandDialog>(c => c.Card, DualBindingMode.OneWay);
+        typeHelpTip.CardBinding.Bind<ProjectCommandDialog>(this, c => c.Card, DualBindingMode.OneWay);
         typeHelpTip.TipBinding.BindDataContext<CommandVMBase>(m => m.HelpUrlTip);
-        typeHelpTip.ShowDotBinding.Bind<ProjectCommandDialog>(c => c.ShowTipDots, DualBindingMode.OneWay);
-        typeHelpTip.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        typeHelpTip.ShowDotBinding.Bind<ProjectCommandDialog>(this, c => c.ShowTipDots, DualBindingMode.OneWay);
+        typeHelpTip.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var typeHelp = new SafeTextBox { Style = "dialogs.safeTextBox" };
         typeHelp.InnerTextBox.KeyDown += (s, e) => MaybeCancelDialog(e);
@@ -111,7 +111,7 @@ public class ProjectCommandDialog : EditorProjectCode
             m => m.HelpUrlString,
             DualBindingMode.TwoWay
         );
-        typeHelp.Bind<ProjectCommandDialog>(t => t.Theme, DualBindingMode.OneWay);
+        typeHelp.ThemeBinding.Bind<ProjectCommandDialog>(this, t => t.Theme, DualBindingMode.OneWay);
         layout.Rows.Add(
             new TableRow
             {
@@ -126,13 +126,13 @@ public class ProjectCommandDialog : EditorProjectCode
 
         var typeLabel = new ProjectFieldLabel(true, VerticalAlignment.Top);
         typeLabel.TextBinding.BindDataContext<CommandVMBase>(m => m.TypesLabelText);
-        typeLabel.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        typeLabel.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var typeTip = new TipDot();
-        typeTip.CardBinding.Bind<ProjectCommandDialog>(c => c.Card, DualBindingMode.OneWay);
+        typeTip.CardBinding.Bind<ProjectCommandDialog>(this, c => c.Card, DualBindingMode.OneWay);
         typeTip.TipBinding.BindDataContext<CommandVMBase>(m => m.TypesTip);
-        typeTip.ShowDotBinding.Bind<ProjectCommandDialog>(c => c.ShowTipDots, DualBindingMode.OneWay);
-        typeTip.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        typeTip.ShowDotBinding.Bind<ProjectCommandDialog>(this, c => c.ShowTipDots, DualBindingMode.OneWay);
+        typeTip.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var typeDropDown = new ChoiceListDropDown
         {
@@ -156,7 +156,7 @@ public class ProjectCommandDialog : EditorProjectCode
         // told apart by the drop-down.
         typeDropDown.ItemTextBinding = Binding.Delegate<CommandTypeChoice, string?>(k => k.Title);
         typeDropDown.ItemKeyBinding = Binding.Delegate<CommandTypeChoice, string?>(k => k.Key);
-        typeDropDown.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        typeDropDown.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         layout.Rows.Add(
             new TableRow
@@ -171,17 +171,17 @@ public class ProjectCommandDialog : EditorProjectCode
         );
 
         var doNotRepeatTip = new TipDot();
-        doNotRepeatTip.CardBinding.Bind<ProjectCommandDialog>(c => c.Card, DualBindingMode.OneWay);
+        doNotRepeatTip.CardBinding.Bind<ProjectCommandDialog>(this, c => c.Card, DualBindingMode.OneWay);
         doNotRepeatTip.TipBinding.BindDataContext<CommandVMBase>(m => m.DoNotRepeatTip);
-        doNotRepeatTip.ShowDotBinding.Bind<ProjectCommandDialog>(c => c.ShowTipDots, DualBindingMode.OneWay);
-        doNotRepeatTip.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        doNotRepeatTip.ShowDotBinding.Bind<ProjectCommandDialog>(this, c => c.ShowTipDots, DualBindingMode.OneWay);
+        doNotRepeatTip.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var doNotRepeat = new PureCheckBox();
         // Cast to bool? because the check box's binding is nullable; the model side holds a plain
         // bool.
         doNotRepeat.CheckedBinding.BindDataContext<CommandVMBase>(m => (bool?)m.DoNotRepeat, DualBindingMode.TwoWay);
         doNotRepeat.TextBinding.BindDataContext<CommandVMBase>(m => m.DoNotRepeatText);
-        doNotRepeat.Bind<ProjectCommandDialog>(t => t.Theme, DualBindingMode.OneWay);
+        doNotRepeat.ThemeBinding.Bind<ProjectCommandDialog>(this, t => t.Theme, DualBindingMode.OneWay);
 
         // An empty unscaled first cell keeps the tip dot and check box in the tip and control
         // columns when there is no label.
@@ -205,15 +205,15 @@ public class ProjectCommandDialog : EditorProjectCode
     protected void AddExtras(TableLayout layout)
     {
         var excludedTip = new TipDot();
-        excludedTip.CardBinding.Bind<ProjectCommandDialog>(c => c.Card, DualBindingMode.OneWay);
+        excludedTip.CardBinding.Bind<ProjectCommandDialog>(this, c => c.Card, DualBindingMode.OneWay);
         excludedTip.TipBinding.BindDataContext<CommandVMBase>(m => m.ExcludedTip);
-        excludedTip.ShowDotBinding.Bind<ProjectCommandDialog>(c => c.ShowTipDots, DualBindingMode.OneWay);
-        excludedTip.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        excludedTip.ShowDotBinding.Bind<ProjectCommandDialog>(this, c => c.ShowTipDots, DualBindingMode.OneWay);
+        excludedTip.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var excluded = new PureCheckBox();
         excluded.CheckedBinding.BindDataContext<CommandVMBase>(m => (bool?)m.Excluded, DualBindingMode.TwoWay);
         excluded.TextBinding.BindDataContext<CommandVMBase>(m => m.ExcludedText);
-        excluded.Bind<ProjectCommandDialog>(t => t.Theme, DualBindingMode.OneWay);
+        excluded.ThemeBinding.Bind<ProjectCommandDialog>(this, t => t.Theme, DualBindingMode.OneWay);
 
         layout.Rows.Add(
             new TableRow
@@ -229,33 +229,33 @@ public class ProjectCommandDialog : EditorProjectCode
 
         var pathLabel = new ProjectFieldLabel(false, VerticalAlignment.Top);
         pathLabel.TextBinding.BindDataContext<CommandVMBase>(m => m.PathLabelText);
-        pathLabel.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        pathLabel.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var pathTip = new TipDot();
-        pathTip.CardBinding.Bind<ProjectCommandDialog>(c => c.Card, DualBindingMode.OneWay);
+        pathTip.CardBinding.Bind<ProjectCommandDialog>(this, c => c.Card, DualBindingMode.OneWay);
         pathTip.TipBinding.BindDataContext<CommandVMBase>(m => m.UriTip);
-        pathTip.ShowDotBinding.Bind<ProjectCommandDialog>(c => c.ShowTipDots, DualBindingMode.OneWay);
-        pathTip.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        pathTip.ShowDotBinding.Bind<ProjectCommandDialog>(this, c => c.ShowTipDots, DualBindingMode.OneWay);
+        pathTip.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var pathText = new UriBox { Style = "dialogs.safeUriBox" };
         // Bound one-way from the model; the path is changed through the relink button, not by
         // typing.
         pathText.UriBinding.BindDataContext<CommandVMBase>(m => m.Uri);
-        pathText.Bind<ProjectCommandDialog>(t => t.Theme, DualBindingMode.OneWay);
+        pathText.ThemeBinding.Bind<ProjectCommandDialog>(this, t => t.Theme, DualBindingMode.OneWay);
 
         var pathButton = new PushButton(true);
         pathButton.CommandBinding.BindDataContext<CommandVMBase>(m => m.RelinkCommand);
-        pathButton.Bind<ProjectCommandDialog>(c => c.Theme, DualBindingMode.OneWay);
+        pathButton.ThemeBinding.Bind<ProjectCommandDialog>(this, c => c.Theme, DualBindingMode.OneWay);
 
         var pathFolderButton = new IconButton(Icons.Folder);
         pathFolderButton.TooltipBinding.BindDataContext<CommandVMBase>(m => m.PathRevealButtonTip);
-        pathFolderButton.Bind<ProjectCommandDialog>(t => t.Theme, DualBindingMode.OneWay);
+        pathFolderButton.ThemeBinding.Bind<ProjectCommandDialog>(this, t => t.Theme, DualBindingMode.OneWay);
         // Nothing happens when the model is not a CommandVMBase or has no absolute path to
         // resolve, so a relative or missing link leaves the folder unopened.
         pathFolderButton.Click += (s, e) =>
         {
             if (GetModel() is CommandVMBase m && m.TryGetAbsolutePathUri(out var absolutePath))
-                Extensions.OpenFileBrowser(absolutePath);
+                RhinoCodeEditor.UI.Extensions.OpenFileBrowser(absolutePath);
         };
 
         // Separates the path block from the option rows above it.

@@ -157,7 +157,7 @@ public class ProjectsVM : MainProjectsVM
     {
       // Only path items get an answer here; code items return false and are left to the caller's
       // default.
-      if (item.TryGet(out var path))
+      if (item.TryGet(out ProjectPath path))
       {
         expanded =
           PriviZaProject.RhinoCommandsPathId == path.Id ||
@@ -230,7 +230,7 @@ public class ProjectsVM : MainProjectsVM
         var storage = RhinoCode.StorageSites;
         if (storage.TryExists(path.Uri))
         {
-          if (!path.Project.GetCodes(path).Any())
+          if (!model.Current.GetCodes(path).Any())
           {
             IsExpandable = false;
             Message = new Message(m_msgId, s_ghEmptyErrorMsg, MessageKind.Warning);
@@ -251,7 +251,7 @@ public class ProjectsVM : MainProjectsVM
 
     public R3DItem(ProjectsVM model, PriviZaProjectCode code) : base(model, code)
     {
-      if (ExposureKind.Unsupported == code.Exposure)
+      if (ExposureKind.Legacy == code.Exposure)
         Message = new Message(m_msgId, s_unsupportedErrorMsg, MessageKind.Error);
     }
 
@@ -259,7 +259,7 @@ public class ProjectsVM : MainProjectsVM
     {
       // An unsupported exposure takes precedence over the menu-API error. Otherwise the message is
       // cleared explicitly.
-      if (ExposureKind.Unsupported == comp.Exposure)
+      if (ExposureKind.Legacy == comp.Exposure)
         Message = new Message(m_msgId, s_unsupportedErrorMsg, MessageKind.Error);
       else if (comp.HasAdditionalMenuAPI && !comp.IsAdditionalMenuAPISupported)
         Message = new Message(m_msgId, s_menuAPIErrorMsg, MessageKind.Error);

@@ -20,13 +20,13 @@ namespace RhinoCodePlatform.PriviZa.Editor;
 /// Adds a new or existing command script to a project. The identity string is the same one used by
 /// R3DAddCurrentCodeCommand.
 /// </summary>
-[CommandIdentity("editor.projectAddCode", CommandExposure.Primary)]
-public class R3DAddCodeCommand : ProjectAddCodeCommand<IMainEditor, Window, CommandCreateVM, ProjectCommandDialog>,
+[CommandIdentity("editor.projectAddCode", CommandExposure.Public)]
+public class R3DAddCodeCommand : ProjectAddCodeCommand<RhinoCodeEditor.Aspects.IMainEditor, Window, CommandCreateVM, ProjectCommandDialog>,
     ILanguageItemCommand
 {
   public LanguageSpec? Language => m_language;
 
-  public R3DAddCodeCommand(string title, string description, IMainEditor editor,
+  public R3DAddCodeCommand(string title, string description, RhinoCodeEditor.Aspects.IMainEditor editor,
     IProjectsAspect aspect, ProjectPath path, LanguageIdentity langId)
     : base(editor, aspect, path, langId)
   {
@@ -63,7 +63,7 @@ public class R3DAddCodeCommand : ProjectAddCodeCommand<IMainEditor, Window, Comm
 
   protected override ProjectCommandDialog BeginDialog(Window parent, CommandCreateVM vm)
   {
-    var dialog = new ProjectCommandDialog(parent, vm, sourceAdd: true);
+    var dialog = new ProjectCommandDialog(parent, vm, compact: true);
     // The binding is one-way, so the dialog follows theme changes made while it is open.
     dialog.ThemeBinding.Bind(ThemeRegistry.Service, s => s.CurrentTheme, DualBindingMode.OneWay);
     return dialog;
@@ -102,10 +102,10 @@ public class R3DAddCodeCommand : ProjectAddCodeCommand<IMainEditor, Window, Comm
 /// <summary>
 /// Adds the script open in the editor to the active project.
 /// </summary>
-[CommandIdentity("editor.projectAddCode", CommandExposure.Primary)]
+[CommandIdentity("editor.projectAddCode", CommandExposure.Public)]
 public class R3DAddCurrentCodeCommand<TEditor> :
-    ProjectAddCurrentCodeCommand<IMainEditor, Window, CommandCreateVM, ProjectCommandDialog>
-    where TEditor : IMainEditor
+    ProjectAddCurrentCodeCommand<RhinoCodeEditor.Aspects.IMainEditor, Window, CommandCreateVM, ProjectCommandDialog>
+    where TEditor : RhinoCodeEditor.Aspects.IMainEditor
 {
   public R3DAddCurrentCodeCommand()
   {
@@ -126,7 +126,7 @@ public class R3DAddCurrentCodeCommand<TEditor> :
   {
     // Built the same way as in R3DAddCodeCommand; both must change together to keep the dialogs
     // consistent.
-    var dialog = new ProjectCommandDialog(parent, vm, sourceAdd: true);
+    var dialog = new ProjectCommandDialog(parent, vm, compact: true);
     dialog.ThemeBinding.Bind(ThemeRegistry.Service, s => s.CurrentTheme, DualBindingMode.OneWay);
     return dialog;
   }

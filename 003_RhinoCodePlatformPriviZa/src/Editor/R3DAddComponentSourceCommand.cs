@@ -21,8 +21,8 @@ using RhinoCodeEditor.UI;
 
 namespace RhinoCodePlatform.PriviZa.Editor
 {
-  [CommandIdentity("editor.projectAddGhSource", CommandExposure.TabHeader)]
-  public partial class R3DAddComponentSourceCommand : EditorCommand<IMainEditor, Window>, IWindowCommand, ILanguageItemCommand
+  [CommandIdentity("editor.projectAddGhSource", CommandExposure.Public)]
+  public partial class R3DAddComponentSourceCommand : EditorCommand<RhinoCodeEditor.Aspects.IMainEditor, Window>, IWindowCommand, ILanguageItemCommand
   {
     public LanguageSpec Language => m_language;
 
@@ -30,7 +30,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
     /// Command that adds an existing script file to the current project at the given project path;
     /// the language is fixed when the command is created.
     /// </summary>
-    public R3DAddComponentSourceCommand(string title, string description, IMainEditor editor, IProjectsAspect aspect, ProjectPath path, LanguageIdentity langId)
+    public R3DAddComponentSourceCommand(string title, string description, RhinoCodeEditor.Aspects.IMainEditor editor, IProjectsAspect aspect, ProjectPath path, LanguageIdentity langId)
     {
       m_editor = editor;
       m_aspect = aspect;

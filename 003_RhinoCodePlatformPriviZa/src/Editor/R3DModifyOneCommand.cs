@@ -15,33 +15,33 @@ using RhinoCodePlatform.PriviZa.Projects;
 
 namespace RhinoCodePlatform.PriviZa.Editor
 {
-  [CommandIdentity("editor.projectModifyOne", CommandExposure.TabHeader)]
+  [CommandIdentity("editor.projectModifyOne", CommandExposure.Public)]
   public class R3DModifyOneCommand : ProjectModifyOneCommand<
-    IMainEditor, Window,
+    RhinoCodeEditor.Aspects.IMainEditor, Window,
     ProjectCodeVM, EditorProjectCode>
   {
     public R3DModifyOneCommand()
     {
-      Title = Localization.LocalizeString("Edit", 39);
-      Description = Localization.LocalizeString("Edit project item", 118);
+      Title = Rhino.UI.Localization.LocalizeString("Edit", 39);
+      Description = Rhino.UI.Localization.LocalizeString("Edit project item", 118);
     }
 
     /// <summary>
     /// Unlike the parameterless constructor, this one binds an editor and an item; the two use
     /// different localization ids for the same text.
     /// </summary>
-    public R3DModifyOneCommand(IMainEditor editor, IProjectItem item) : base(editor, item)
+    public R3DModifyOneCommand(RhinoCodeEditor.Aspects.IMainEditor editor, IProjectItem item) : base(editor, item)
     {
-      Title = Localization.LocalizeString("Edit", 41);
-      Description = Localization.LocalizeString("Edit project item", 42);
+      Title = Rhino.UI.Localization.LocalizeString("Edit", 41);
+      Description = Rhino.UI.Localization.LocalizeString("Edit project item", 42);
     }
 
     protected override IEditorCommand CreateRelinkCommand(ProjectCodeVM aspect, ProjectCode code)
     {
-      return new ProjectRelinkCommand<IMainEditor>(aspect, code);
+      return new ProjectRelinkCommand<RhinoCodeEditor.Aspects.IMainEditor>(aspect, code);
     }
 
-    protected override ProjectCodeVM GetCodeEditAspect(IMainEditor editor, IProject project, ProjectCode code)
+    protected override ProjectCodeVM GetCodeEditAspect(RhinoCodeEditor.Aspects.IMainEditor editor, IProject project, ProjectCode code)
     {
       // The tip-dots option is read once, when the view model is built, so later option changes do
       // not reach an open dialog.
@@ -85,7 +85,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
     protected override string GetErrorMessage()
     {
-      return Localization.LocalizeString("Error Editing Project Script", 43);
+      return Rhino.UI.Localization.LocalizeString("Error Editing Project Script", 43);
     }
   }
 }

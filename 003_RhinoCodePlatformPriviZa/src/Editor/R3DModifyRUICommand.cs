@@ -21,12 +21,15 @@ using RhinoCodePlatform.Projects;
 
 namespace RhinoCodePlatform.PriviZa.Editor
 {
-  [CommandIdentity("editor.projectModifyRUI", CommandExposure.TabHeader)]
-  public partial class R3DModifyRUICommand : EditorCommand<IMainEditor, Window>, IWindowCommand
+  [CommandIdentity("editor.projectModifyRUI", CommandExposure.Public)]
+  public partial class R3DModifyRUICommand : EditorCommand<RhinoCodeEditor.Aspects.IMainEditor, Window>, IWindowCommand
   {
+    bool m_hasRUI;
+    protected readonly IProjectsAspect m_aspect;
+
     private static readonly IStorageFilter s_ruiFilter = new StorageExtensionFilter("Rhino UI File (*.rui)", "rui");
 
-    public R3DModifyRUICommand(IMainEditor editor, IProjectsAspect aspect)
+    public R3DModifyRUICommand(RhinoCodeEditor.Aspects.IMainEditor editor, IProjectsAspect aspect)
     {
       m_editor = editor;
       m_aspect = aspect;
@@ -37,8 +40,8 @@ namespace RhinoCodePlatform.PriviZa.Editor
       // The id, title and text switch with the mode, so one class appears as two different
       // commands.
       Id = m_hasRUI ? "editor.projectUnlinkRUI" : "editor.projectLinkRUI";
-      Title = m_hasRUI ? Localization.LocalizeString("Unlink RUI File", 126) : Localization.LocalizeString("Link Custom RUI File", 127);
-      Description = m_hasRUI ? Localization.LocalizeString("Unlink custom RUI file from package. An RUI file will be automatically generated during build.", 128) : Localization.LocalizeString("Link a custom RUI file to be included in package. Build will not generate an RUI file if a custom one is linked.", 129);
+      Title = m_hasRUI ? Rhino.UI.Localization.LocalizeString("Unlink RUI File", 126) : Rhino.UI.Localization.LocalizeString("Link Custom RUI File", 127);
+      Description = m_hasRUI ? Rhino.UI.Localization.LocalizeString("Unlink custom RUI file from package. An RUI file will be automatically generated during build.", 128) : Rhino.UI.Localization.LocalizeString("Link a custom RUI file to be included in package. Build will not generate an RUI file if a custom one is linked.", 129);
       CanExecute = true;
     }
 
@@ -61,7 +64,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
             {
               using var siteContext = storageSite.Open(parent, GetStorageSiteTheme());
 
-              if (siteContext.Load(s_ruiFilter, Localization.LocalizeString("Select RUI File", 130)) is {} ruiStorage)
+              if (siteContext.Load(s_ruiFilter, Rhino.UI.Localization.LocalizeString("Select RUI File", 130)) is {} ruiStorage)
               {
                 // try to make the RUI path a realative path
 
@@ -97,9 +100,9 @@ namespace RhinoCodePlatform.PriviZa.Editor
     {
       // The message follows the mode chosen when the command was created.
       if (!m_hasRUI)
-        return Localization.LocalizeString("Error Linking RUI File", 132);
+        return Rhino.UI.Localization.LocalizeString("Error Linking RUI File", 132);
 
-      return Localization.LocalizeString("Error Unlinking RUI File", 131);
+      return Rhino.UI.Localization.LocalizeString("Error Unlinking RUI File", 131);
     }
 
     protected virtual StorageSiteTheme GetStorageSiteTheme()

@@ -18,17 +18,17 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// <summary>
   /// Open a file from Project, deciding best method to open.
   /// </summary>
-  [CommandIdentity("editor.projectOpenOne", CommandExposure.Contextual)]
-  public partial class R3DOpenOneCommand : ProjectOpenOneCodeCommand<IMainEditor>
+  [CommandIdentity("editor.projectOpenOne", CommandExposure.Public)]
+  public partial class R3DOpenOneCommand : ProjectOpenOneCodeCommand<RhinoCodeEditor.Aspects.IMainEditor>
   {
-    public R3DOpenOneCommand(IMainEditor editor, IProjectItem item)
+    public R3DOpenOneCommand(RhinoCodeEditor.Aspects.IMainEditor editor, IProjectItem item)
       : base(editor, AddOptions.Default(), item)
     {
       Title = UI.Localization.LocalizeString("Open", 1195);
       Description = UI.Localization.LocalizeString("Open script to edit", 1196);
     }
     
-		public R3DOpenOneCommand(IMainEditor editor, IProjectItem item, int index)
+		public R3DOpenOneCommand(RhinoCodeEditor.Aspects.IMainEditor editor, IProjectItem item, int index)
 			: base(editor, AddOptions.Default(), item, index)
 		{
 			Title = UI.Localization.LocalizeString("Open", 1195);

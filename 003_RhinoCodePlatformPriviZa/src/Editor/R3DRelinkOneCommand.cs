@@ -29,14 +29,14 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// <summary>
   /// Relink a file item from a project to a new file location for it.
   /// </summary>
-  [CommandIdentity("editor.projectRelinkOne", CommandExposure.Contextual)]
-  public class R3DRelinkOneCommand : ProjectRelinkOneCommand<IMainEditor>
+  [CommandIdentity("editor.projectRelinkOne", CommandExposure.Public)]
+  public class R3DRelinkOneCommand : ProjectRelinkOneCommand<RhinoCodeEditor.Aspects.IMainEditor>
   {
     protected string m_notR3d = UI.Localization.LocalizeString("Project is not a Rhino project.", 119);
 
 		public R3DRelinkOneCommand() : base() {}
 
-		public R3DRelinkOneCommand(IMainEditor editor, IProjectItem item) : base(editor, item) {}
+		public R3DRelinkOneCommand(RhinoCodeEditor.Aspects.IMainEditor editor, IProjectItem item) : base(editor, item) {}
 
 		/// <summary>
 		/// Component source paths are always relinkable, even when not linked. Editable components

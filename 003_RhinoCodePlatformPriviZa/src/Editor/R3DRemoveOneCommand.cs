@@ -22,8 +22,8 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// <summary>
   /// Remove one file item from a project.
   /// </summary>
-  [CommandIdentity("editor.projectRemoveOne", CommandExposure.Contextual)]
-  public class R3DRemoveOneCommand : ProjectRemoveOneCommand<IMainEditor>
+  [CommandIdentity("editor.projectRemoveOne", CommandExposure.Public)]
+  public class R3DRemoveOneCommand : RhinoCodeEditor.Commands.Main.ProjectRemoveOneCommand<IMainEditor>
   {
     protected string m_notR3d = UI.Localization.LocalizeString("Project is not a Rhino project.", 121);
 
@@ -66,6 +66,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
     /// </summary>
     protected virtual Task Execute(ProjectPath path, CancellationToken token)
     {
+#if OTHER_VERSION
       if (m_editor.Projects.Current is not PriviZaProject project)
         return Task.CompletedTask;
 
@@ -103,6 +104,9 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
       m_editor.EnableEditor();
       return Task.CompletedTask;
+#else
+      return Task.CompletedTask;
+#endif
     }
 
     protected virtual string GetRemovePromptQuestion(ProjectPath path)

@@ -21,11 +21,11 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// <summary>
   /// Reveal a file item from a project in its containing folder in file explorer.
   /// </summary>
-  [CommandIdentity("editor.projectRevealOne", CommandExposure.Contextual)]
-  public class R3DRevealOneCommand : ProjectRevealOneCommand<IMainEditor>
+  [CommandIdentity("editor.projectRevealOne", CommandExposure.Public)]
+  public class R3DRevealOneCommand : ProjectRevealOneCommand<RhinoCodeEditor.Aspects.IMainEditor>
   {
     public R3DRevealOneCommand() {}
-    public R3DRevealOneCommand(IMainEditor editor, IProjectItem item) : base(editor, item) { }
+    public R3DRevealOneCommand(RhinoCodeEditor.Aspects.IMainEditor editor, IProjectItem item) : base(editor, item) { }
 
     /// <summary>
     /// Linked Grasshopper component sources can be revealed. Editable components have no file of

@@ -9,7 +9,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
 	/// <summary>
 	/// Toggle capturing exceptions raised in script event handlers.
 	/// </summary>
-	[CommandIdentity("editor.toggleCaptureEventHandlerExceptions", CommandExposure.Application)]
+	[CommandIdentity("editor.toggleCaptureEventHandlerExceptions", CommandExposure.Public)]
 	public class R3DToggleInspectErrorCommand<TEditor> : EditorToggleCommand<TEditor> where TEditor : RhinoCodeEditor.Aspects.IMainEditor
 	{
 		public R3DToggleInspectErrorCommand() : base(false)
@@ -40,6 +40,17 @@ namespace RhinoCodePlatform.PriviZa.Editor
 				Mode = false;
 				CanExecute = false;
 			}
+		}
+
+		/// <summary>
+		/// The platform keeps the setting; the mode follows it.
+		/// </summary>
+		public override Task Switch(bool mode, CancellationToken token)
+		{
+			if (PriviZaPlatform.Instance is PriviZaPlatform platform)
+				platform.CatchScriptErrors = mode;
+			OnModelChanged();
+			return Task.CompletedTask;
 		}
 
 		protected override string GetErrorMessage()

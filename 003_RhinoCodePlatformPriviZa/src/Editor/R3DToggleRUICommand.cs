@@ -19,7 +19,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
   /// <summary>
   /// Contextual project command that flips automatic RUI layout generation for the current project.
   /// </summary>
-  [CommandIdentity("editor.projectToggleRUI", CommandExposure.Contextual)]
+  [CommandIdentity("editor.projectToggleRUI", CommandExposure.Public)]
   public class R3DToggleRUICommand : EditorToggleCommand<IMainEditor>
   {
 

@@ -6,7 +6,6 @@ using Rhino.Runtime.Code.Languages;
 
 using RhinoCodeEditor;
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.Controls.Splash;
 
 using System;
 

@@ -12,14 +12,13 @@ using RhinoCodeEditor.Aspects;
 
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.PriviZa.Languages;
-using RhinoCodePlatform.PriviZa.Templates;
 
 namespace RhinoCodePlatform.PriviZa.Editor;
 
 /// <summary>
 /// Test view model that adds Grasshopper languages and built-in test templates.
 /// </summary>
-public class TestsVM : MainTestsVM
+public partial class TestsVM : MainTestsVM
 {
   private static readonly string s_emptyTest = Rhino.UI.Localization.LocalizeString("Empty Test", 24);
   private static readonly string s_exmplTest = Rhino.UI.Localization.LocalizeString("Example Test", 25);
@@ -40,7 +39,7 @@ public class TestsVM : MainTestsVM
     {
       // The resource name depends on the Python major version. For example, major 3 gives
       // "Tests.test_python3".
-      var source = ResourceSupport.GetEmbeddedSourceFromType($"Tests.test_python{identity.Version.Major}", typeof(PythonTemplates));
+      var source = ResourceSupport.GetEmbeddedSource($"Tests.test_python{identity.Version.Major}");
       yield return SourceTemplate.Empty(s_emptyTest);
       yield return new SourceTemplate(identity, s_exmplTest, source);
     }
@@ -48,7 +47,7 @@ public class TestsVM : MainTestsVM
     {
       // Resources are looked up through the PythonTemplates type, including for C# and
       // Grasshopper, so they must all be embedded in that type's assembly.
-      var source = ResourceSupport.GetEmbeddedSourceFromType("Tests.test_csharp", typeof(PythonTemplates));
+      var source = ResourceSupport.GetEmbeddedSource("Tests.test_csharp");
       yield return SourceTemplate.Empty(s_emptyTest);
       yield return new SourceTemplate(identity, s_exmplTest, source);
     }
@@ -87,14 +86,14 @@ public class Gh1Template : ScriptTemplate
     switch (ext)
     {
       case ".ghx":
-        var gtxt = ResourceSupport.GetEmbeddedSourceFromType($"Tests.{m_ghxRes}", typeof(PythonTemplates));
+        var gtxt = ResourceSupport.GetEmbeddedSource($"Tests.{m_ghxRes}");
         // The text resource is stored as UTF-16 (Encoding.Unicode) bytes, while the .gh resource
         // is passed on as raw binary.
         code = new Gh1Test(uri, m_name, Encoding.Unicode.GetBytes(gtxt));
         return true;
 
       case ".gh":
-        var gbin = ResourceSupport.GetEmbeddedBinarySourceFromType($"Tests.{m_ghRes}", typeof(PythonTemplates));
+        var gbin = ResourceSupport.GetEmbeddedBinarySource($"Tests.{m_ghRes}");
         code = new Gh1Test(uri, m_name, gbin);
         return true;
     }

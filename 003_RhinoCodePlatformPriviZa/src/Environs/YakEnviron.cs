@@ -143,7 +143,7 @@ namespace RhinoCodePlatform.PriviZa.Environs
     #endregion
 
     #region Helpers
-    public IEnumerable<Package> ListPackages()
+    public IEnumerable<Yak.Package> ListPackages()
     {
       var shared = YakAPI.GetClient();
       var dedicated = GetClient();
@@ -202,7 +202,7 @@ namespace RhinoCodePlatform.PriviZa.Environs
       }
 
       // Set the filter if needed ...
-      Func<Distribution, bool> filter = default;
+      System.Text.RegularExpressions.Regex filter = default;
       if (pkgSpec is YakPackageSpec yakSpec && yakSpec.HasFilter)
       {
         filter = yakSpec.Filter;
@@ -232,7 +232,7 @@ namespace RhinoCodePlatform.PriviZa.Environs
         // Only the latest version is considered; if it is incompatible the package is skipped even
         // when older versions would fit.
         var pkgVersions = new InfoParser(p).Versions;
-        if (pkgVersions.TryGetLatest(out Package yakPkgInfo) &&
+        if (pkgVersions.TryGetLatest(out Yak.Package yakPkgInfo) &&
           (yakPkgInfo.IsCompatible() || (yakPkgInfo.Distributions.Any(d => d.IsCompatible()))))
         {
           compatible = true;

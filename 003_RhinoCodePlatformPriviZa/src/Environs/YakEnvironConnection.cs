@@ -116,7 +116,7 @@ namespace RhinoCodePlatform.PriviZa.Environs
         }).OfType<YakPackageInfo>().ToArray();
       });
     }
-    protected static Task<YakPackageInfo> GetPackage(YakClient client, Package pkg, PackageAvailability availability)
+    protected static Task<YakPackageInfo> GetPackage(YakClient client, Yak.Package pkg, PackageAvailability availability)
     {
       return client.ListVersions(pkg.Name).ContinueWith(taskVersions =>
       {

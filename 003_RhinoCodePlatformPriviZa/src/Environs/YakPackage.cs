@@ -38,6 +38,7 @@ public Regex Filter { get; protected set; } = null!;
 /// </param>
 public YakPackage(string packageFolder, Yak.Package package) : this(packageFolder, package.Name, package.Version)
 {
+    m_yakPackage = package;
 }
 /// <summary>
 /// Initializes a new instance of the <see cref="YakPackage"/> class.
@@ -54,7 +55,18 @@ public YakPackage(string packageFolder, Yak.Package package) : this(packageFolde
 public YakPackage(string packageFolder, Yak.Package package, Regex filter) : this (packageFolder, package.Name, package.Version)
 {
     Filter = filter;
+    m_yakPackage = package;
 }
+/// <summary>
+/// The yak package this one was made from, if any; its distributions name the hosts it is built for.
+/// </summary>
+readonly Yak.Package m_yakPackage;
+/// <summary>
+/// Whether the package has a distribution for host version <paramref name="hostMajor"/> ("rh8-...") and
+/// this platform; a package not made from a yak package is taken as compatible.
+/// </summary>
+public bool IsCompatible(int hostMajor)
+    => m_yakPackage is null || m_yakPackage.Distributions.Any(d => d.Tag.StartsWith($"rh{hostMajor}", StringComparison.OrdinalIgnoreCase) && d.IsCompatible());
 /// <summary>
 /// Initializes a new instance of the <see cref="YakPackage"/> class.
 /// </summary>
@@ -191,10 +203,12 @@ protected string GetFrameworkFolder(Rhino.Runtime.Code.TargetFramework framework
                 install = Rhino.Runtime.Code.TargetFramework.NETCore(maxVersion).GetMoniker();
             }
             else
-                install = Rhino.Runtime.Code.TargetFramework.GetMoniker(Rhino.Runtime.Code.TargetFramework.Kinds.Unspecified);
+                // No framework folder: the libraries are in the package folder itself (the scripting core
+                // names no moniker for an unspecified framework).
+                install = string.Empty;
             break;
 
-        case Rhino.Runtime.Code.TargetFramework.Kinds.NETFramework:
+        case Rhino.Runtime.Code.TargetFrameworkKind.NETFramework:
             // .NET Framework requests always map to the latest .NET Framework folder, never an
             // older one.
             install = Rhino.Runtime.Code.TargetFramework.LatestNETFramework.GetMoniker();

@@ -55,6 +55,15 @@ public YakPackageSpec(IPackageInfo pkgInfo) : base(pkgInfo.Id, pkgInfo.Version, 
 public YakPackageSpec(PackageSpec spec) : base(spec)
 {
 }
+/// <summary>
+/// Initializes a new instance of the <see cref="YakPackageSpec"/> class from yak specification text
+/// ("Id [compare version] [, filter]").
+/// </summary>
+public YakPackageSpec(string specText) : base(ParseSpec(specText, out var filter, out var filterText))
+{
+    Filter = filter;
+    m_filterText = filterText;
+}
 /// <inheritdoc/>
 public override string ToPackageSpecString()
 {

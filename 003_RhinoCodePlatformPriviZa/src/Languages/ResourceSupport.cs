@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Drawing.Imaging;
 using System.Reflection;
 
@@ -8,6 +9,8 @@ namespace RhinoCodePlatform.PriviZa.Languages
 {
   public static partial class ResourceSupport
   {
+    static readonly Assembly s_assembly;
+
     static ResourceSupport()
     {
       s_assembly = typeof(RuntimeSupport).Assembly;

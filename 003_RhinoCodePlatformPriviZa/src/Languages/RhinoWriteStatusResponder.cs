@@ -3,7 +3,6 @@ using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Runtime.Code.Languages;
 using Rhino.UI;
-using RhinoCodePlatform.GH.Projects.Languages;
 using LanguageLifecycle = Rhino.Runtime.Code.Languages.Lifecycle;
 
 namespace RhinoCodePlatform.PriviZa.Languages

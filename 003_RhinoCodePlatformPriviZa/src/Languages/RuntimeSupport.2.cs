@@ -1,13 +1,9 @@
 using Rhino.Commands;
 using Rhino.PlugIns;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Environment;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.IO;
 using Rhino.Runtime.Code.Languages.IronPython2;
 using Rhino.Runtime.Code.Languages.PythonNet;
-using Rhino.Runtime.Code.Models.Languages;
-using Rhino.Runtime.Code.Process;
 using Rhino.Runtime.Code;
 using Rino = Rhino;
 
@@ -42,7 +38,7 @@ public static partial class RuntimeSupport
 
       // Each scripts folder is yielded before its derived paths, so the folder itself is searched
       // ahead of them.
-      foreach (var path in SearchPaths.Default.GetSearchPaths(spec, scriptsDir)
+      foreach (var path in SearchPaths.Default.GetSearchPaths(new Rhino.Runtime.Code.Languages.LanguageSpec(spec), scriptsDir)
                                       .Select(sp => sp.Path))
       {
         RhinoCode.Logger.Info($"Added {spec} search path: {path}");
@@ -58,7 +54,7 @@ public static partial class RuntimeSupport
       RhinoCode.Logger.Info($"Added {spec} search path: {scriptsDir}");
       yield return scriptsDir;
 
-      foreach (var path in SearchPaths.Default.GetSearchPaths(spec, scriptsDir)
+      foreach (var path in SearchPaths.Default.GetSearchPaths(new Rhino.Runtime.Code.Languages.LanguageSpec(spec), scriptsDir)
                                       .Select(sp => sp.Path))
       {
         RhinoCode.Logger.Info($"Added {spec} search path: {path}");
@@ -71,7 +67,9 @@ public static partial class RuntimeSupport
   {
     // The netfx flag is ignored here; these references always come from the loaded assemblies.
     yield return CompileReference.FromAssembly(typeof(System.Threading.Tasks.Parallel));
+#if WINFORMS
     yield return CompileReference.FromAssembly(typeof(System.Windows.Forms.CheckBox));
+#endif
     yield return CompileReference.FromAssembly(typeof(System.Drawing.Color));
     yield return CompileReference.FromAssembly(typeof(System.Drawing.Bitmap));
   }

@@ -7,7 +7,7 @@ using Rhino.Runtime.Code.Editor.Models;
 
 namespace RhinoCodePlatform.PriviZa.Languages
 {
-  public static class RuntimeSupport
+  public static partial class RuntimeSupport
   {
     /// <summary>
     /// Sets scriptcontext for a Grasshopper run; ghdoc must already be defined in the script scope.
@@ -109,7 +109,9 @@ scriptcontext.doc = None
     public static System.Collections.Generic.IEnumerable<CompileReference> GetPythonReferences()
     {
       yield return CompileReference.FromAssembly(typeof(System.Threading.Tasks.Parallel));
+#if WINFORMS
       yield return CompileReference.FromAssembly(typeof(System.Windows.Forms.CheckBox));
+#endif
       yield return CompileReference.FromAssembly(typeof(System.Drawing.Color));
       yield return CompileReference.FromAssembly(typeof(System.Drawing.Bitmap));
     }

@@ -19,8 +19,8 @@ public sealed class PriviZaCommandEditable : PriviZaCommand
    {
       // Any exposure at or above NoExport counts as excluded; clearing it always resets to
       // Default, discarding any other exposure level.
-      get => Exposure >= ProjectCodeExposure.NoExport;
-      set => Exposure = value ? ProjectCodeExposure.NoExport : ProjectCodeExposure.Default; 
+      get => Exposure >= ProjectCodeExposure.Private;
+      set => Exposure = value ? ProjectCodeExposure.Private : ProjectCodeExposure.Default; 
    }
    public PriviZaCommandEditable(PriviZaCommandKind kind, LanguageSpec spec, Uri? uri, string name)
       : base(kind, spec, uri, name)

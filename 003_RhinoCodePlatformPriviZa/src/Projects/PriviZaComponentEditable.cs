@@ -1,3 +1,12 @@
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Display;
+using Rhino.Runtime.Code.Platform;
+using Rhino.Runtime.Code.Projects;
+using RhinoCodePlatform.GH;
+using RhinoCodePlatform.GH.Display;
+using RhinoCodePlatform.GH1;
+using RhinoCodePlatform.Projects;
+
 namespace RhinoCodePlatform.PriviZa.Projects;
 
 /// <summary>
@@ -171,8 +180,8 @@ public class PriviZaComponentEditable : PriviZaProjectCode
     /// </summary>
     protected static ProjectCodeExposure GetExposureFrom(ScriptExposure exposure) => exposure switch
                                                                                      {
-                                                                                         ScriptExposure.primary => ProjectCodeExposure.Primary,
-                                                                                         ScriptExposure.obscure => ProjectCodeExposure.Obscure,
-                                                                                         _                      => ProjectCodeExposure.Secondary
+                                                                                         ScriptExposure.Level1 => ProjectCodeExposure.Public,
+                                                                                         ScriptExposure.Excluded => ProjectCodeExposure.Hide,
+                                                                                         _                      => ProjectCodeExposure.Default
                                                                                      };
 }

@@ -1,4 +1,11 @@
-using StorageChangedEventHandler = Rhino.Runtime.Code.Storage.StorageChangedEventHandler;
+using Rhino.Runtime.Code.Projects;
+using RhinoCodePlatform.Projects;
+using RhinoCodePlatform.GH.Display;
+using RhinoCodePlatform.GH1;
+using RhinoCodePlatform.GH1.Exceptions;
+using Rhino.Runtime.Code.Display;
+using Rhino.Runtime.Code.Languages;
+using Rhino.Runtime.Code.Storage;
 
 namespace RhinoCodePlatform.PriviZa.Projects;
 
@@ -54,7 +61,7 @@ public sealed class PriviZaComponentSourceEditable : PriviZaComponentSource
         try { scripts = GetScripts(LanguageSpec.Any).ToArray(); }
         catch (Exception ex) when (ex is InvalidScriptParameterVersion or InvalidScriptComponentVersion)
         {
-            throw new ProjectBuildException(string.Format(Localization.LocalizeString("\"{0}\" is saved on Rhino 8.9 or earlier. Re-save in this Rhino to update", 11), Title));
+            throw new ProjectBuildException(string.Format(Rhino.UI.Localization.LocalizeString("\"{0}\" is saved on Rhino 8.9 or earlier. Re-save in this Rhino to update", 11), Title));
         }
         
         foreach (var script in scripts) 

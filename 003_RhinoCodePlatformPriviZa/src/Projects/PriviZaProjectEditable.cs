@@ -62,6 +62,15 @@ namespace RhinoCodePlatform.PriviZa.Projects
         m_tileSize = tileSize;
         m_tileCount = rows * columns;
       }
+
+      /// <summary>
+      /// Draws <paramref name="image"/> into the tile at <paramref name="index"/>, tiles counted row by row.
+      /// </summary>
+      protected void AddImage(Eto.Drawing.Image image, int index)
+      {
+        using var graphics = new Eto.Drawing.Graphics(this);
+        graphics.DrawImage(image, (index % m_columns) * m_tileSize.Width, (index / m_columns) * m_tileSize.Height, m_tileSize.Width, m_tileSize.Height);
+      }
     }
 
     private sealed class Rhino7IconSection : BitmapGrid, ILegacyBitmapSection
@@ -103,6 +112,9 @@ namespace RhinoCodePlatform.PriviZa.Projects
       {
         new LegacyBitmapSection(this).Write(writer);
       }
+
+      // The section is only written into a Rhino 7 plug-in's toolbar; nothing reads one back.
+      void ISerializable.Read(IReader reader) => throw new NotSupportedException("A Rhino 7 icon section is only written");
     }
 
     private sealed class Rhino7IconGroup : LegacyBitmapGroup<Rhino7IconSection>
@@ -598,6 +610,7 @@ namespace RhinoCodePlatform.PriviZa.Projects
       ProjectPackageServer server,
       IProgress<ProgressReport> progress)
     {
+#if OTHER_VERSION
       // create yak package and share
       progress.Report(new ProgressReport("Create yak package.", 100 / 5));
       NodeReport report;
@@ -630,6 +643,10 @@ namespace RhinoCodePlatform.PriviZa.Projects
         var lines = report.StdOut;
         return string.Join("\n", lines);
       }
+#else
+      await Task.CompletedTask;
+      throw new ProjectPublishException("Publishing a package is not in this build: its package builder (BuildPackage, NodeReport) is of another version.");
+#endif
     }
 
     /// <summary>

@@ -29,16 +29,19 @@ using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Testing;
 using Rhino.UI.Internal.TabPanels;
-using Rhino.UI.Internal.TabPanels.IO;
 using RhinoCodeProxy;
+using Rhino.Runtime.Code.Editor.Models;
 using Point = Rhino.Geometry.Point;
 using Bitmap = Rhino.Runtime.Code.Display.Bitmap;
 using LoadPlugInResult = Rhino.PlugIns.LoadPlugInResult;
+using Result = Rhino.Commands.Result;
 
 namespace RhinoCodePlatform.PriviZa.Projects;
 
 public sealed class PriviZaProjectServer : BasePriviZaProjectServer
 {
+  Dictionary<Guid, Code> _cachedCodes;
+
   public const string RHINO_COMMAND_ARGNAME = "__rhino_command__";
   public const string RHINO_COMMAND_RESULT_ARGNAME = "__rhino_command_result__";
   public const string RHINO_DOCUMENT_ARGNAME = "__rhino_doc__";
@@ -149,6 +152,29 @@ public sealed class PriviZaProjectServer : BasePriviZaProjectServer
     return false;
   }
 
+  /// <summary>
+  /// The project data of a plug-in assembly that is already loaded in this process, read from its
+  /// manifest resource without reading the file again.
+  /// </summary>
+  private static bool TryExtractProjectData(string dotnetModule, out string projectData)
+  {
+    projectData = null;
+    var assembly = AppDomain.CurrentDomain.GetAssemblies()
+      .FirstOrDefault(a => !a.IsDynamic && string.Equals(a.Location, dotnetModule, StringComparison.OrdinalIgnoreCase));
+    using var stream = assembly?.GetManifestResourceStream("Plugin.Data.resources");
+    if (stream is null) return false;
+    using var reader = new ResourceReader(stream);
+    foreach (System.Collections.DictionaryEntry entry in reader)
+    {
+      if ((string)entry.Key == "PROJECT-DATA" && entry.Value is string pdat)
+      {
+        projectData = pdat;
+        return true;
+      }
+    }
+    return false;
+  }
+
   private static bool TryExtractProjectDataFromResource(string dotnetModule, out string projectData)
   {
     projectData = null;
@@ -225,7 +251,7 @@ public sealed class PriviZaProjectServer : BasePriviZaProjectServer
     var context = new RunContext(name, true, true)
     {
       RestorePackages = true,
-      ResetStreamsPolicy = ResetStreamPolicy.None,
+      ResetStreamsPolicy = ResetStreamPolicy.Never,
       ProgressReporter = new RhinoProgressBarRestoreReporter(),
       RecordDocumentUndo = false
     };
@@ -253,7 +279,7 @@ public sealed class PriviZaProjectServer : BasePriviZaProjectServer
       cmdScript.Mode);
     // Other project servers are asked to add their arguments only when more than this one is
     // registered. This server is skipped so its own parameters are not set twice.
-    if (RhinoCode.ProjectServers.Count <= 1) return;
+    if (RhinoCode.ProjectServers.Count() <= 1) return;
     foreach (var projectServer in RhinoCode.ProjectServers.Query())
     {
       if (projectServer is PriviZaProjectServer)
@@ -322,7 +348,7 @@ public sealed class PriviZaProjectServer : BasePriviZaProjectServer
     bool ghaLoaded = !ghaSuccess;
     Assembly assembly = null;
     if (ghaSuccess && TryShadow(id, ghaPath, out var ghaShadow) &&
-        _proxyPlugin.TryLoad(ghaShadow, ref assembly))
+        _proxyPlugin.TryLoad(ghaShadow, out assembly))
     {
       Grasshopper1.TryLoadGHA(assembly, GH_GuidConflictSolution.ReplaceOld);
       ghaLoaded = true;
@@ -724,7 +750,7 @@ public sealed class PriviZaProjectServer : BasePriviZaProjectServer
   {
     if (svg is null)
       return null;
-    return svg.ToEtoBitmap(new Size(size, size)).ToSD();
+    return svg.ToEtoBitmap(new Size(size, size), Appearance.Light).ToSD();
   }
 
   private static bool TryGetGH1Icon(InvokeContext context, int size)
@@ -796,7 +822,7 @@ public sealed class PriviZaProjectServer : BasePriviZaProjectServer
     // themselves are kept.
     foreach (var code in _cachedCodes.Values.OfType<Grasshopper1Code>())
     {
-      code.TryExpireCache();
+      code.ExpireCache();
     }
   }
 

@@ -19,7 +19,7 @@ public class PriviZaYakLocalServer : PriviZaYakServer<LocalPackageRepository>
     {
       var uri = source.ToUri();
       // Only file-scheme sources are accepted; anything else returns false without logging.
-      if (uri is { Scheme: Uri.UriSchemeFile })
+      if (uri is not null && uri.Scheme == Uri.UriSchemeFile)
       {
         // The raw source string is passed on, not the parsed uri.
         var repo = (LocalPackageRepository)PackageRepositoryFactory.Create(source, s_header);

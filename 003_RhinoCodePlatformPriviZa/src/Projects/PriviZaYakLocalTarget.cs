@@ -18,7 +18,7 @@ public class PriviZaYakLocalTarget : PriviZaYakTarget<LocalPackageRepository>
     {
       var uri = source.ToUri(null);
       // Only file-scheme sources are accepted; anything else returns false without logging.
-      if (uri is not null && uri.Scheme == Uri.UriSchemeFile)
+      if (uri is not null && uri.Scheme == System.Uri.UriSchemeFile)
       {
         // The factory gets the original string, while the target keeps the parsed URI.
         var repo = (LocalPackageRepository)PackageRepositoryFactory.Create(source, s_header);

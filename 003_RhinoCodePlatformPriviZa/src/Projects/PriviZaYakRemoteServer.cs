@@ -4,12 +4,16 @@ using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.RhinoAccounts;
 using Yak;
-using Yak.Common.Tokens;
 
 namespace RhinoCodePlatform.PriviZa.Projects;
 
 public partial class PriviZaYakRemoteServer : PriviZaYakServer<ApiPackageRepository>
 {
+  private const string APP_ID = "YOUR_APP_ID";
+  private const string APP_TOKEN = "YOUR_APP_SECRET";
+
+  protected IOAuth2Token m_token;
+
   static readonly ProductHeaderValue s_header = new ProductHeaderValue("priviza_project_publish");
 
   public static bool TryCreate(Uri source, string id, string title, out PriviZaYakRemoteServer target)

@@ -10,6 +10,9 @@ namespace RhinoCodePlatform.PriviZa.Projects;
 public abstract partial class PriviZaYakServer<T> : ProjectPackageServer, IPriviZaYakServer
   where T : IPackageRepository
 {
+  protected readonly Uri m_source;
+  protected readonly T m_repo;
+
   /// <summary>
   /// The repository may be null, as for an empty server.
   /// </summary>

@@ -1,5 +1,4 @@
 using Eto.Forms;
-using Rhino.Runtime.Code.Exceptions;
 using Rhino.Runtime.Code.Registry;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Storage.Local;
@@ -125,7 +124,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
       };
 
       ApplyLastUsedLoadUri(dlg);
-      dlg.SetFilter(filter);
+      EtoFileStorageSiteFilter.SetFilter(dlg, filter);
 
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
       {
@@ -147,7 +146,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
       ApplyLastUsedLoadUri(dlg);
       // The last used filter is passed along so the dialog can preselect it when it is among the
       // offered filters.
-      dlg.SetFilters(filters, GetLastUsedFilter());
+      EtoFileStorageSiteFilter.SetFilters(dlg, filters, GetLastUsedFilter());
 
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
       {
@@ -201,7 +200,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
       };
 
       ApplyLastUsedLoadUri(dlg);
-      dlg.SetFilter(filter);
+      EtoFileStorageSiteFilter.SetFilter(dlg, filter);
 
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
       {
@@ -225,7 +224,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
       };
 
       ApplyLastUsedLoadUri(dlg);
-      dlg.SetFilters(filters, GetLastUsedFilter());
+      EtoFileStorageSiteFilter.SetFilters(dlg, filters, GetLastUsedFilter());
 
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
       {
@@ -252,7 +251,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
          Title = prompt,
       };
 
-      dlg.SetTitle(title);
+      EtoFileStorageSiteFilter.SetTitle(dlg, title);
       ApplyLastUsedStoreUri(dlg);
 
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
@@ -274,7 +273,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
          Title = prompt,
       };
 
-      dlg.SetTitle(title);
+      EtoFileStorageSiteFilter.SetTitle(dlg, title);
       ApplyLastUsedStoreUri(dlg);
 
       // A single read-only filter cannot be saved with, so this throws, unlike the multi-filter
@@ -284,7 +283,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
          throw new Exception("Storage filter is ReadOnly");
       }
 
-      dlg.SetFilter(filter);
+      EtoFileStorageSiteFilter.SetFilter(dlg, filter);
 
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
       {
@@ -303,10 +302,10 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
          Title = prompt
       };
 
-      dlg.SetTitle(title);
+      EtoFileStorageSiteFilter.SetTitle(dlg, title);
       ApplyLastUsedStoreUri(dlg);
       // Read-only filters are excluded so the user can only pick a format that can be written.
-      dlg.SetFilters(filters.Where(sf => !sf.IsReadOnly), GetLastUsedFilter());
+      EtoFileStorageSiteFilter.SetFilters(dlg, filters.Where(sf => !sf.IsReadOnly), GetLastUsedFilter());
 
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
       {
@@ -333,7 +332,7 @@ public sealed class EtoFileStorageSiteContext : StorageSiteContext<Control>
          {
             // A null conversion result falls through to returning null, the same as a cancelled
             // dialog.
-            var result = StorageExtensions.ToUri(dir, null);
+            var result = StorageExtensions.ToUri(dir);
 
             if (result is not null)
             {

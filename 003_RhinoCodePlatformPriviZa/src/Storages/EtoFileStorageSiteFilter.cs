@@ -12,6 +12,8 @@ namespace RhinoCodePlatform.PriviZa.Storages;
 /// </summary>
 public sealed partial class EtoFileStorageSiteFilter : FileFilter
 {
+  /// <summary>The storage filter the dialog filter shows.</summary>
+  public IStorageExtensionFilter StorageFilter { get; }
 
   public static void SetTitle(FileDialog dialog, string title)
   {

@@ -21,7 +21,7 @@ using static RhinoCodePluginGH.Components.BaseScriptComponent<
 
 namespace RhinoCodePluginGH.Components;
 
-public abstract class BaseLanguageComponent : BaseScriptComponent<ScriptParam, ScriptLibraryParam>
+public abstract class BaseLanguageComponent : BaseScriptComponent<Parameters.ScriptParam, ScriptLibraryParam>
 {
   /// <summary>
   /// Builds a component preset with a script; the language is fixed to the script's spec.
@@ -65,7 +65,7 @@ public abstract class BaseLanguageComponent : BaseScriptComponent<ScriptParam, S
   {
     readonly LanguageSpec _langSpec = LanguageSpec.Any;
 
-    public LanguageScriptContext(LanguageSpec languageSpec, BaseScriptComponent<ScriptParam, ScriptLibraryParam> owner) : base(owner)
+    public LanguageScriptContext(LanguageSpec languageSpec, BaseScriptComponent<Parameters.ScriptParam, ScriptLibraryParam> owner) : base(owner)
     {
       _langSpec = languageSpec;
     }
@@ -122,7 +122,7 @@ public abstract class BaseLanguageComponent : BaseScriptComponent<ScriptParam, S
         // User objects keep their own icon rather than the language icon.
         if (lang != null && !owner.m_isUserObject)
         {
-          var langIcon = AssemblyResources.GetEditorLanguageBitmap(lang.Id, IconSize.Small); 
+          var langIcon = AssemblyResources.GetEditorLanguageBitmap(lang.Id, IconSize.Compact); 
           if (langIcon != null)
             owner.SetIcon(new Bitmap(langIcon));
         }

@@ -72,6 +72,7 @@ namespace RhinoCodePluginGH.Components
       Context?.ReCompute();
     }
 
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     private void Menu_TooltipKeyDown(GH_MenuTextBox sender, System.Windows.Forms.KeyEventArgs e)
     {
       if (System.Windows.Forms.Keys.Return != e.KeyCode) return;
@@ -83,6 +84,7 @@ namespace RhinoCodePluginGH.Components
       if (Context.HasScript)
         ((ScriptTemplate) Context.Script).Description = tooltip;
     }
+#endif
 
     void Menu_MarshalInputs(object sender, EventArgs e)
     {
@@ -278,7 +280,7 @@ namespace RhinoCodePluginGH.Components
           var instanceError = false;
           // BeforeRunScript only runs when the code defines a script instance. It runs once here,
           // before iteration zero.
-          solveContext.CachePolicy = CachePolicy.Include;
+          solveContext.CachePolicy = CachePolicy.WhenIdentical;
           if (Context.TryGetCode(out var code)
             && GetInstanceInfo(code, solveContext) is { HasInstance:true })
           {
@@ -286,7 +288,7 @@ namespace RhinoCodePluginGH.Components
             {
               // Renaming the context only happens for builds above Assure. It labels this call
               // "Before Run" with index -1, so it sorts ahead of iteration zero.
-              if (solveContext.BuildKind > BuildKind.Assure)
+              if (solveContext.BuildKind > BuildKind.Run)
                 solveContext.Rename(new Grasshopper1ContextIdentity(
                   "Before Run",
                   -1));
@@ -375,7 +377,7 @@ namespace RhinoCodePluginGH.Components
 
       // The iteration count is estimated only on iteration zero and reused afterwards. Every
       // iteration relabels the shared solve context with its index out of that estimate.
-      if (_state.SolveContext.BuildKind > BuildKind.Assure)
+      if (_state.SolveContext.BuildKind > BuildKind.Run)
       {
         if (da.Iteration == 0)
         {
@@ -436,7 +438,7 @@ namespace RhinoCodePluginGH.Components
           {
             // int.MaxValue as the index labels the "After Run" step so it sorts after every real
             // iteration.
-            if (_state.SolveContext.BuildKind > BuildKind.Assure)
+            if (_state.SolveContext.BuildKind > BuildKind.Run)
               _state.SolveContext.Rename(new Grasshopper1ContextIdentity(
                 "After Run",
                 int.MaxValue));
@@ -477,7 +479,7 @@ namespace RhinoCodePluginGH.Components
         Context.TryGetCode(out code);
     }
 
-    private static ScriptInstanceInfo GetInstanceInfo(Code code, RunContext context)
+    private static Grasshopper1Script.ScriptInstanceInfo GetInstanceInfo(Code code, RunContext context)
     {
       // When the context has a storage state, the text is read through the serializer from that
       // state rather than from the code's own text.
@@ -485,7 +487,7 @@ namespace RhinoCodePluginGH.Components
         ? (string)(TextContainer)code.Text
         : code.Serializer.Read(context.StorageState, code).Text;
 
-      return Grasshopper1Script.GetInstanceInfo(code, text, ScriptInstanceInfo.Empty);
+      return Grasshopper1Script.GetInstanceInfo(code, text, Grasshopper1Script.ScriptInstanceInfo.Empty);
     }
 
     private void ExecCode(
@@ -632,7 +634,7 @@ namespace RhinoCodePluginGH.Components
       {
         var names = inputs.Select(p => p.Name);
 
-        foreach (var scriptInput in code.Inputs.OfType<ScriptParam>())
+        foreach (var scriptInput in code.Inputs.OfType<RhinoCodePlatform.GH.ScriptParam>())
         {
           if (scriptInput.IsHidden) continue;
           if (names.Contains(scriptInput.Name))
@@ -658,7 +660,7 @@ namespace RhinoCodePluginGH.Components
       {
         var names = outputs.Select(p => p.Name);
 
-        foreach (var scriptOutput in code.Outputs.OfType<ScriptParam>())
+        foreach (var scriptOutput in code.Outputs.OfType<RhinoCodePlatform.GH.ScriptParam>())
         {
           if (scriptOutput.IsHidden) continue;
           if (!names.Contains(scriptOutput.Name))

@@ -275,7 +275,7 @@ namespace RhinoCodePluginGH.Components
       RecordScriptUndoEvent(name);
     }
 
-    Task IScriptObject.ReBuild() => ((IScriptObject)this).ReBuild(BuildKind.Default);
+    Task IScriptObject.ReBuild() => ((IScriptObject)this).ReBuild(BuildKind.Run);
 
     /// <summary>
     /// Records the build kind in the shared script context before building so the build uses it.
@@ -288,7 +288,7 @@ namespace RhinoCodePluginGH.Components
       return Task.CompletedTask;
     }
 
-    Task IScriptObject.ReCompute() => ((IScriptObject)this).ReCompute(BuildKind.Default);
+    Task IScriptObject.ReCompute() => ((IScriptObject)this).ReCompute(BuildKind.Run);
 
     /// <summary>
     /// Sets the kind, then expires with a recompute; runs synchronously and returns an already

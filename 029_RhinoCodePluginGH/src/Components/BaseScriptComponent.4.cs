@@ -27,7 +27,9 @@ using Drawing2D = System.Drawing.Drawing2D;
 
 using EtoDrawing = Eto.Drawing;
 
+#if WINFORMS
 using Forms = System.Windows.Forms;
+#endif
 
 #nullable disable
 
@@ -65,14 +67,14 @@ where TLibraryParam : BaseScriptLibraryParam, new()
       base.Bind (editor);
 
       // Watching IsRunning keeps CanExecute current when a run starts or stops.
-      Bind (OnModelChanged, editor.Codes, nameof (Aspects.ICodesList.IsRunning));
+      Bind (OnModelChanged, editor.Codes, nameof (Aspects.ICodesAspect.IsRunning));
     }
 
     public override Task Execute (CancellationToken token)
     {
       // Only the first code in the editor is transformed; with no code or no transformer nothing
       // runs and a completed task is returned.
-      if (m_editor.Codes.TryGet (0, out var code) &&
+      if (m_editor.Codes.TryGet (0, out Code code) &&
           TryGetTransformer (code, out var transformer))
       {
         if (m_editor.Actions.TryGetStack (code.Id, out var stack))
@@ -114,7 +116,7 @@ where TLibraryParam : BaseScriptLibraryParam, new()
       base.OnCodeTextChanged (code, args);
 
       // Only text changes to the first code, the one Execute works on, refresh CanExecute.
-      if (m_editor.Codes.TryGet (0, out var _code) &&
+      if (m_editor.Codes.TryGet (0, out Code _code) &&
           _code.Id == code.Id)
       {
         OnModelChanged ();
@@ -148,10 +150,12 @@ where TLibraryParam : BaseScriptLibraryParam, new()
       base.Render (canvas, graphics, channel);
       // No cone when the script comes from an input parameter, since that editor does not belong
       // to this component's own script.
+#if WINFORMS
       if (m_owner.Context.HasScript && !m_owner.UsingScriptInputParam && m_owner.Context.HasVisibleEditor)
       {
         DrawEditorCone (canvas, graphics, channel);
       }
+#endif
     }
 
     public override GH_ObjectResponse RespondToMouseDoubleClick (GH_Canvas sender, GH_CanvasMouseEvent e)
@@ -160,6 +164,7 @@ where TLibraryParam : BaseScriptLibraryParam, new()
       return GH_ObjectResponse.Handled;
     }
 
+#if WINFORMS // the editor's cone is measured with Windows Forms window metrics: only in the build on the older SDK's Windows Forms build
     protected virtual void DrawEditorCone (GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
     {
       var screen = m_owner.Context.ScriptEditor.GetScreen ();
@@ -285,6 +290,7 @@ where TLibraryParam : BaseScriptLibraryParam, new()
       -Forms.SystemInformation.Border3DSize.Width,
       -Forms.SystemInformation.Border3DSize.Height);
     #endregion
+#endif
   }
   #endregion
 
@@ -310,6 +316,8 @@ where TLibraryParam : BaseScriptLibraryParam, new()
     // The address is built from InstanceGuid as it is at construction time.
     m_baseUri = CreateBaseUri (InstanceGuid);
   }
+
+  public override Guid ComponentGuid { get; }
 
   public string Tooltip {get; set;} = string.Empty;
 

@@ -10,43 +10,30 @@ using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Parameters.Hints;
-using Grasshopper.Kernel.Undo.Actions;
 
 using Rhino;
 using Rhino.UI;
 
-using Rhino.Runtime.InProcess;
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Aspects;
-using Rhino.Runtime.Code.Compilers;
-using Rhino.Runtime.Code.Inspectors;
 using Rhino.Runtime.Code.Diagnostics;
+using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
-using Rhino.Runtime.Code.System.Metadata;
 using Rhino.Runtime.Code.Text;
 
 using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
-using Rhino.Runtime.Code.Editor.Camera;
 using Rhino.Runtime.Code.Editor.Commands;
-using Rhino.Runtime.Code.Editor.Highlighting;
 using Rhino.Runtime.Code.Editor.Models;
-using Rhino.Runtime.Code.Editor.Terminal;
-using Rhino.Runtime.Code.Editor.Variables;
 
 using RhinoCodeEditor.Aspects;
-using RhinoCodeEditor.UI.Dialogs;
-using RhinoCodeEditor.UI.Editor;
 
 using RhinoCodePlatform.PriviZa.Languages.GH1;
 
 using RhinoCodePlatform.GH;
-using RhinoCodePlatform.GH.Marshaling;
 using RhinoCodePlatform.GH.Context;
 
 using RhinoCodePluginGH.Parameters;
-using RhinoCodePluginGH.Forms.Editor;
 
 namespace RhinoCodePluginGH.Components;
 
@@ -91,7 +78,7 @@ public abstract partial class BaseScriptComponent<TScriptParam, TLibraryParam>
       {
         // A missing code or undo stack makes undo do nothing: no text is restored and no error
         // message is pushed.
-        if (m_editor.Codes.TryFind(id, out var code) &&
+        if (m_editor.Codes.TryFind(id, out Code code) &&
             m_editor.Actions.TryGetStack(code.Id, out var stack))
         {
           m_editor.Options.GetEditorOptions(code.Language.Id);
@@ -122,7 +109,7 @@ public abstract partial class BaseScriptComponent<TScriptParam, TLibraryParam>
     {
       try
       {
-        if (m_editor.Codes.TryFind(id, out var code) &&
+        if (m_editor.Codes.TryFind(id, out Code code) &&
             m_editor.Actions.TryGetStack(code.Id, out var stack) &&
             TryGetTransformer(code, out var transformer))
         {
@@ -151,7 +138,7 @@ public abstract partial class BaseScriptComponent<TScriptParam, TLibraryParam>
       var options = m_editor.Options.GetEditorOptions(code.Language.Id);
       
       return Grasshopper1Script.TryGetScriptInstanceTransformer(
-        language:      code.Language.Id,
+        languageSpec:  code.Language.Id,
         addSolve:      m_addSolve,
         addPreview:    m_addPreview,
         marshInputs:   m_owner.MarshInputs,

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Eto.Drawing;
 
@@ -69,8 +70,8 @@ namespace RhinoCodePluginGH.Components
                 // them.
                 context.Inputs.Set("ghdoc", ProxyDocument, false, false);
                 context.Inputs.Set("ghenv", new ProxyScriptEnv(ProxyDocument), false, false);
-                context.Inputs.ConvertPolicy = m_owner.MarshInputs ? ConvertPolicy.MarshAsGH : ConvertPolicy.Auto;
-                context.Outputs.ConvertPolicy = m_owner.MarshOutputs ? ConvertPolicy.MarshAsGH : ConvertPolicy.Auto;
+                context.Inputs.ConvertPolicy = m_owner.MarshInputs ? ConvertPolicy.All : ConvertPolicy.Default;
+                context.Outputs.ConvertPolicy = m_owner.MarshOutputs ? ConvertPolicy.All : ConvertPolicy.Default;
 
                 // Output streams are only captured when something shows them: the standard output
                 // parameter or a visible editor.
@@ -102,6 +103,8 @@ namespace RhinoCodePluginGH.Components
 
             protected override void InitLanguages(LanguageQueryResponder responder, LanguageSpec languageSpec) => Registrar.StartScriptingLanguages(responder, languageSpec, true);
             protected override void InitLanguages(LanguageSpec languageSpec) => Registrar.StartScriptingLanguages(languageSpec, true);
+            protected override Task InitLanguagesAsync(LanguageQueryResponder responder, LanguageSpec languageSpec) => Registrar.StartScriptingLanguagesAsync(responder, languageSpec, true);
+            protected override Task InitLanguagesAsync(LanguageSpec languageSpec) => Registrar.StartScriptingLanguagesAsync(languageSpec, true);
 
             protected override void OnCodeCreated(Code code)
             {
@@ -123,7 +126,7 @@ namespace RhinoCodePluginGH.Components
                     // check if script has changed instance states
                     if (info.ModeTransition != ScriptModeTransition.None)
                     {
-                        Script.ResetInstanceTransition();
+                        info.ResetTransition();
 
                         // fix up the code to look like it was created
                         UpdateCode(code, updateSignature: false);
@@ -183,7 +186,7 @@ namespace RhinoCodePluginGH.Components
                 // Marks the debug session as stopped and resets the next solve to a normal run, so
                 // GetBuildKind no longer picks debug.
                 IsDebugStopped = true;
-                SolutionKind = BuildKind.Default;
+                SolutionKind = BuildKind.Run;
             }
 
             protected override BuildKind GetBuildKind(Code code)
@@ -203,14 +206,14 @@ namespace RhinoCodePluginGH.Components
 
                     // Any failed condition falls back to a normal run rather than failing the
                     // solve.
-                    kind = local ? BuildKind.Debug : BuildKind.Default;
+                    kind = local ? BuildKind.Debug : BuildKind.Run;
                 }
 
                 if (BuildKind.Profile == kind)
                 {
                     // A profile run is only kept when the code has a profiler; otherwise it
                     // becomes a normal run.
-                    kind = code.HasProfiler ? BuildKind.Profile : BuildKind.Default;
+                    kind = code.HasProfiler ? BuildKind.Profile : BuildKind.Run;
                 }
 
                 return kind;
@@ -299,7 +302,7 @@ namespace RhinoCodePluginGH.Components
 
             private ScriptParamSet GetContextInputs()
             {
-                var result = new ScriptParamSet(ConvertDirection.BakeOrRestore);
+                var result = new ScriptParamSet(ConvertDirection.Incoming);
 
                 // An instance-style script declares its own parameters, so auto-declare is off for
                 // every component input.
@@ -321,7 +324,7 @@ namespace RhinoCodePluginGH.Components
                     var libraries = RhinoCode.ProjectServers.GetArguments(Script.LanguageSpec);
                     foreach (var library in libraries)
                     {
-                        var libraryParam = new ScriptParam(library, library.Name)
+                        var libraryParam = new RhinoCodePlatform.GH.ScriptParam(library, library.Name, string.Empty, ScriptParamAccess.Item)
                         {
                             AutoDeclare = true,
                         };
@@ -334,7 +337,7 @@ namespace RhinoCodePluginGH.Components
 
             private ScriptParamSet GetContextOutputs()
             {
-                var result = new ScriptParamSet(ConvertDirection.BakeOrCreate);
+                var result = new ScriptParamSet(ConvertDirection.Outgoing);
 
                 var scriptIsInstance = HasScript && Script.GetInstanceInfo().HasInstance;
                 foreach (var param in m_owner.Params.Output.OfType<IScriptParameter>())

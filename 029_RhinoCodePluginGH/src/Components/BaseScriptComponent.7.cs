@@ -21,12 +21,9 @@ using Rhino.Runtime.Code.Text;
 
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.GH.Context;
-using RhinoCodePlatform.GH.Diagnostics;
-using RhinoCodePlatform.GH.IO;
 using RhinoCodePlatform.GH1.IO;
 
 using RhinoCodePluginGH.Parameters;
-using RhinoCodePluginGH.Resources;
 
 namespace RhinoCodePluginGH.Components
 {

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
@@ -17,7 +19,6 @@ using RhinoCodePlatform.GH.Context;
 using RhinoCodePluginGH.Parameters;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
 using GH_IO.Serialization;
-using RhinoCodePluginGH.Properties;
 using DocObjects = Rhino.DocObjects;
 
 namespace RhinoCodePluginGH.Components
@@ -181,12 +182,12 @@ namespace RhinoCodePluginGH.Components
     /// </summary>
     private void UpdateFromVersion(GH_IReader reader, ArchiveVersion version)
     {
-      if (version < ArchiveVersion.Initial)
+      if (version < ArchiveVersion.ReleaseEight)
         return;
 
       // Parameters are rebuilt before marshalling is adjusted, and both happen after Context.Read
       // so the script and its language are known.
-      if (version < ArchiveVersion.ScriptParams)
+      if (version < ArchiveVersion.ReleaseEightPointSix)
       {
         UpgradeLegacyScriptParams(reader);
         UpgradeLegacyScriptParamMarshalling(reader);
@@ -194,7 +195,7 @@ namespace RhinoCodePluginGH.Components
 
       // Runs for archives older than NativeGuids, including unversioned ones; C# scripts then keep
       // output Guids as they are instead of looking them up.
-      if (version < ArchiveVersion.NativeGuids)
+      if (version < ArchiveVersion.ReleaseEightPointSeven)
         UpgradeLegacyCSharpGuidMarshalling(reader);
     }
 
@@ -351,6 +352,7 @@ namespace RhinoCodePluginGH.Components
       Context.Script?.ConvertToScriptInstance(addSolve, addPreview);
     }
 
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)
     {
       base.AppendAdditionalComponentMenuItems(menu);
@@ -606,6 +608,7 @@ namespace RhinoCodePluginGH.Components
 
       Menu_AppendSeparator(menu);
     }
+#endif
 
     private void Menu_OpenScriptEditorClicked(object sender, EventArgs e)
     {

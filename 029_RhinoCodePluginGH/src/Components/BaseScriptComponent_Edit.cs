@@ -31,7 +31,6 @@ using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Components;
 
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.UI;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Editor.Commands;
@@ -59,12 +58,12 @@ namespace RhinoCodePluginGH.Components
       )
       : base
       (
-        scriptObj: owner,
+        so: owner,
         configs: configs,
-        langVM: new GHLanguagesVM(configs),
-        optionsVM: new GHOptionsVM(),
-        menuVM: new GH1EditorMenuVM(),
-        templatesVM: new GHTemplatesVM()
+        languages: new GHLanguagesVM(configs),
+        options: new GHOptionsVM(),
+        menus: new GH1EditorMenuVM(),
+        templates: new GHTemplatesVM()
       )
       {
         // These commands are registered on the view model so the File menu and the dashboard fetch
@@ -74,7 +73,7 @@ namespace RhinoCodePluginGH.Components
         Commands.Register(new AddPreviewCommand(owner));
 
         CurrentBrowser = BrowserTray.Templates;
-        CurrentConsole = ConsoleTray.Console;
+        CurrentConsole = ConsoleTray.Terminal;
         ThemeRegistry = themes;
       }
     }
@@ -378,7 +377,7 @@ namespace RhinoCodePluginGH.Components
         var awaiting = RhinoCode.Languages.QueryRegistered().QueryAwaiting();
         if(awaiting.Any())
         {
-          base.InitLanguages(messenger, languageSpec);
+          InitLanguages(messenger, languageSpec);
 
           // If it is still not loaded, and HAS a spec the language does not exist
           if (RhinoCode.Languages.QueryLatest(languageSpec) == null)
@@ -449,7 +448,9 @@ namespace RhinoCodePluginGH.Components
         if (base.BeginEdit(window, culture, defaultCulture))
         {
           // Listen to location changes in Document
+#if WINFORMS // the editor's window is a Windows Forms form: only in the build on the older SDK's Windows Forms build
           Instances.DocumentEditor.LocationChanged += Document_LocationChanged;
+#endif
 
           return true;
         }
@@ -462,7 +463,9 @@ namespace RhinoCodePluginGH.Components
         // If there is a script and a an editor, stop listening to document location changes
         if (ScriptEditor.HasEditor)
         {
+#if WINFORMS
           Instances.DocumentEditor.LocationChanged -= Document_LocationChanged;
+#endif
           
           if(Script is not null)
             Script.ExpireCache();

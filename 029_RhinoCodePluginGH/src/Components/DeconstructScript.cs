@@ -10,7 +10,6 @@ using RhinoCodePlatform.GH;
 
 using RhinoCodePluginGH.Parameters;
 using RhinoCodePluginGH.Types;
-using RhinoCodePluginGH.Resources;
 
 using RhinoCodePlatform.PriviZa.Languages.GH1;
 
@@ -42,7 +41,7 @@ namespace RhinoCodePluginGH.Components
 
     protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
     {
-      pManager.AddParameter(new ScriptParam());
+      pManager.AddParameter(new Parameters.ScriptParam());
     }
     /// <summary>
     /// Output indices used in SolveInstance follow the order registered here: 0 to 6 text, 7 and 8

@@ -10,7 +10,6 @@ using Rhino.Runtime.Code.Execution;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
 
 using RhinoCodePluginGH.Parameters;
-using RhinoCodePluginGH.Resources;
 using RhinoCodePluginGH.Types;
 
 namespace RhinoCodePluginGH.Components

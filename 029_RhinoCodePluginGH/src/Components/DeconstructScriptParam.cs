@@ -5,7 +5,6 @@ using Grasshopper.Kernel;
 
 using RhinoCodePluginGH.Parameters;
 using RhinoCodePluginGH.Types;
-using RhinoCodePluginGH.Resources;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
 
 namespace RhinoCodePluginGH.Components

@@ -9,7 +9,6 @@ using Grasshopper.Kernel;
 
 using Eto.Forms;
 
-using RhinoCodePluginGH.Resources;
 
 namespace RhinoCodePluginGH.Components
 {

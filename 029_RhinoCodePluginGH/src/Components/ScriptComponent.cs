@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
@@ -8,12 +10,10 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
 
 using RhinoCodePlatform.GH;
-using RhinoCodePlatform.GH.LMDB;
 using RhinoCodePlatform.PriviZa;
 using RhinoCodePlatform.PriviZa.Editor;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
 using RhinoCodePlatform.GH1.IO;
-using RhinoCodePlatform.GH1.Utilities;
 
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution;
@@ -28,7 +28,7 @@ namespace RhinoCodePluginGH.Components
   /// <summary>
   /// Unified scripting component
   /// </summary>
-  public sealed class ScriptComponent : BaseScriptComponent<ScriptParam, ScriptLibraryParam>
+  public sealed class ScriptComponent : BaseScriptComponent<Parameters.ScriptParam, ScriptLibraryParam>
   {
     #region Static instance creation
     public static IGH_Component Create(string title, string source,  Bitmap icon = default, bool emptyParams = false)
@@ -55,7 +55,7 @@ namespace RhinoCodePluginGH.Components
         component.VariableParameterMaintenance();
       }
       // Rebuild last, once icon, languages, script and parameters are all in their final state.
-      component.ReBuild();
+      ((RhinoCodePlatform.GH.Context.IScriptObject)component).ReBuild();
       return component;
     }
     #endregion
@@ -170,6 +170,7 @@ namespace RhinoCodePluginGH.Components
           }
         }
 
+#if WINFORMS // mouse buttons and menus are Windows Forms types: only in the build on the older SDK's Windows Forms build
         // Choose button pressed
         if (_chooseButtonState.Pressed)
         {
@@ -179,11 +180,13 @@ namespace RhinoCodePluginGH.Components
           ShowLanguageSelectMenu(sender, e);
           return GH_ObjectResponse.Release;
         }
+#endif
 
         // Update click State
         return base.RespondToMouseUp(sender, e);
       }
 
+#if WINFORMS // mouse buttons and menus are Windows Forms types: only in the build on the older SDK's Windows Forms build
       public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
       {
         var owner = (ScriptComponent)m_owner;
@@ -220,6 +223,7 @@ namespace RhinoCodePluginGH.Components
         sender.Refresh();
         return GH_ObjectResponse.Handled;
       }
+#endif
 
       protected override void Render(
         GH_Canvas canvas,
@@ -248,6 +252,16 @@ namespace RhinoCodePluginGH.Components
         }
       }
 
+      void DrawEditButton(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel) => DrawButton(graphics, _editButtonState);
+
+      void DrawChooseButton(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel) => DrawButton(graphics, _chooseButtonState);
+
+      void DrawButton(Graphics graphics, ButtonState state)
+      {
+        using var capsule = GH_Capsule.CreateCapsule(state.Bounds, state.Pressed ? GH_Palette.Black : GH_Palette.Normal);
+        capsule.Render(graphics, Selected, m_owner.Locked, false);
+      }
+
       bool TryGetLanguage(out Rhino.Runtime.Code.Languages.ILanguage language)
       {
         language = default;
@@ -260,6 +274,7 @@ namespace RhinoCodePluginGH.Components
         return null != language;
       }
 
+#if WINFORMS // mouse buttons and menus are Windows Forms types: only in the build on the older SDK's Windows Forms build
       void ShowLanguageSelectMenu(GH_Canvas sender, GH_CanvasMouseEvent e)
       {
         var menu = new ToolStripDropDownMenu();
@@ -293,6 +308,7 @@ namespace RhinoCodePluginGH.Components
 
         PrepareAndOpenScript(language);
       }
+#endif
 
       void PrepareAndOpenScript(Rhino.Runtime.Code.Languages.ILanguage language)
       {

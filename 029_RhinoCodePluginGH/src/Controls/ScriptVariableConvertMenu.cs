@@ -20,6 +20,7 @@ using RhinoCodePlatform.PriviZa.Languages.GH1.Converters;
 
 namespace RhinoCodePluginGH.Controls;
 
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
 /// <summary>
 /// Menu entry for one converter; the search filter disables it and hides its icon.
 /// </summary>
@@ -46,12 +47,17 @@ internal sealed class ConverterMenuItem : System.Windows.Forms.ToolStripMenuItem
   }
 }
 
+#endif
 /// <summary>
 /// Type Hints submenu: a search box, then converters grouped by category, with some categories
 /// placed flat in this menu.
 /// </summary>
-internal sealed class ConverterSelectorMenuItem : System.Windows.Forms.ToolStripMenuItem
+internal sealed class ConverterSelectorMenuItem
+#if WINFORMS
+  : System.Windows.Forms.ToolStripMenuItem
+#endif
 {
+#if WINFORMS
   const string TYPE_HINTS_MENU_NAME = "Type Hints";
 
   /// <summary>
@@ -65,6 +71,7 @@ internal sealed class ConverterSelectorMenuItem : System.Windows.Forms.ToolStrip
     };
   }
 
+#endif
   /// <summary>
   /// Tries the light image as a bitmap, a non-empty code bitmap, then a non-empty SVG rendered at
   /// 16x16; false leaves image null.
@@ -77,10 +84,11 @@ internal sealed class ConverterSelectorMenuItem : System.Windows.Forms.ToolStrip
     else if (converter.Image?.Light is Rhino.Runtime.Code.Display.Bitmap rcBitmap && rcBitmap != Rhino.Runtime.Code.Display.Bitmap.Empty)
       image = rcBitmap.ToSDBitmap();
     else if (converter.Image?.Light is Svg svg && svg != Svg.Empty)
-      image = svg.ToEtoBitmap(new Eto.Drawing.Size(16, 16), Appearance.Default).ToSD();
+      image = svg.ToEtoBitmap(new Eto.Drawing.Size(16, 16), Appearance.Light).ToSD();
 
     return image is not null;
   }
+#if WINFORMS
 
   public event EventHandler ConverterSelected;
 
@@ -199,7 +207,9 @@ internal sealed class ConverterSelectorMenuItem : System.Windows.Forms.ToolStrip
         converterItem.Filter(searchTerm);
     }
   }
+#endif
 }
+#if WINFORMS
 
 internal sealed class MenuLabel : System.Windows.Forms.ToolStripLabel
 {
@@ -236,3 +246,4 @@ internal sealed class MenuLanguageStorageItem : System.Windows.Forms.ToolStripMe
     Checked = @checked;
   }
 }
+#endif

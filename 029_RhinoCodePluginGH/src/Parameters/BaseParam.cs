@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 using Eto.Forms;
 
@@ -197,7 +199,7 @@ namespace RhinoCodePluginGH.Parameters
     #endregion
 
     #region menu
-
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
     {
       base.AppendAdditionalMenuItems(menu);
@@ -208,6 +210,7 @@ namespace RhinoCodePluginGH.Parameters
       sync.ToolTipText = "When checked, this parameter triggers an update when the file(s) on the disk change.";
       Menu_MoveItem(sync, "Simplify");
     }
+#endif
     
     public override GH_StateTagList StateTags
     {
@@ -252,6 +255,7 @@ namespace RhinoCodePluginGH.Parameters
     /// </summary>
     /// <param name="menu"></param>
     /// <returns></returns>
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     protected int HideDefaultSetMenuItems(ToolStripDropDown menu)
     {
       // Returns the index of the last hidden item so new items can be inserted in its place, or -1
@@ -270,6 +274,7 @@ namespace RhinoCodePluginGH.Parameters
       }
       return index;
     }
+#endif
 
     #endregion
 
@@ -302,6 +307,7 @@ namespace RhinoCodePluginGH.Parameters
       ExpireSolution(true);
     }
     
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     // ReSharper disable once UnusedParameter.Local
     protected void OnSetLanguageClicked(object sender, System.EventArgs e)
     {
@@ -312,6 +318,7 @@ namespace RhinoCodePluginGH.Parameters
         ExpireSolution(true);
       }
     }
+#endif
     
     #endregion
 

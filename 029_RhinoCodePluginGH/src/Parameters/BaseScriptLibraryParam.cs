@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Drawing;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 using Eto.Forms;
 
@@ -45,7 +47,7 @@ namespace RhinoCodePluginGH.Parameters
     #endregion
 
     #region menu
-
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
     {
       base.AppendAdditionalMenuItems(menu);
@@ -143,6 +145,7 @@ namespace RhinoCodePluginGH.Parameters
         }
       }
     }
+#endif
 
     #endregion
 

@@ -1,14 +1,15 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 using Eto.Forms;
 
 using Grasshopper.Kernel;
 
 using Rhino.Runtime.Code;
-using Rhino.Runtime.Code.Images;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
@@ -47,7 +48,7 @@ namespace RhinoCodePluginGH.Parameters
     #endregion
 
     #region menu
-
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
     {
       base.AppendAdditionalMenuItems(menu);
@@ -123,6 +124,7 @@ namespace RhinoCodePluginGH.Parameters
 
       menu.Items.Insert(startIndex, cm);
     }
+#endif
 
     #endregion
 
@@ -145,6 +147,7 @@ namespace RhinoCodePluginGH.Parameters
 
     #endregion
 
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     private void OnSetScriptClicked(object sender, System.EventArgs e)
     {
       if (sender is MenuLanguageStorageItem menuStorage)
@@ -180,6 +183,7 @@ namespace RhinoCodePluginGH.Parameters
         }
       }
     }
+#endif
 
     #region Watch
 

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Text;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.GH.Context;
@@ -228,7 +230,7 @@ namespace RhinoCodePluginGH.Parameters
         #endregion
 
         #region menu override
-
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
         /// <summary>
         /// Places the variable name box, the human-readable name, the tooltip and a separator above
         /// the base menu items. Outputs also get Preview before the separator.
@@ -351,6 +353,7 @@ namespace RhinoCodePluginGH.Parameters
             // becomes its source.
             GH_DocumentObject.Menu_AppendItem(menu, "Extract parameter", Menu_ExtractClicked, SourceCount == 0);
         }
+#endif
 
         protected override string HtmlHelp_Source()
         {
@@ -367,7 +370,7 @@ namespace RhinoCodePluginGH.Parameters
         #endregion
 
         #region events
-
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
         /// <summary>
         /// Return confirms the live-edited name and forces a new solution. Escape restores the name
         /// saved in Tag. Either key then closes the menu and refreshes the layout.
@@ -456,6 +459,7 @@ namespace RhinoCodePluginGH.Parameters
             }
             catch { }
         }
+#endif
 
         /// <summary>
         /// The undo record captures the current state before it is flipped.
@@ -527,6 +531,7 @@ namespace RhinoCodePluginGH.Parameters
             }
         }
 
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
         void Menu_AppendHintItems(ToolStripDropDown menu)
         {
             var converters = Grasshopper1.GetConverters(GetScriptLanguageSpec());
@@ -557,6 +562,7 @@ namespace RhinoCodePluginGH.Parameters
                 SetConverter(menu.Converter);
             }
         }
+#endif
 
         /// <summary>
         /// Creates a standalone parameter from the current converter and PersistentData. It is
@@ -609,8 +615,8 @@ namespace RhinoCodePluginGH.Parameters
         /// </summary>
         ScriptParamAccess IScriptParameter.Access
         {
-            get => this.Access;
-            set => this.Access = value;
+            get => (ScriptParamAccess)this.Access;
+            set => this.Access = (GH_ParamAccess)value;
         }
 
         /// <summary>
@@ -685,10 +691,10 @@ namespace RhinoCodePluginGH.Parameters
         /// <summary>
         /// Creates a new Script parameter (output has the collector toggled off).
         /// </summary>
-        ScriptParam IScriptParameter.CreateScriptParam()
+        RhinoCodePlatform.GH.ScriptParam IScriptParameter.CreateScriptParam()
         {
-            ScriptParamAccess access = Access;
-            ScriptParamKind kind = _converter is FilePathConverter ? ScriptParamKind.FilePath : ScriptParamKind.Default;
+            ScriptParamAccess access = (ScriptParamAccess)Access;
+            ScriptParamKind kind = _converter is FilePathConverter ? ScriptParamKind.PathString : ScriptParamKind.Default;
             bool isOutput = GH_ParamKind.output == Kind;
             var data = isOutput ? null : PersistentData;
             bool collection = !isOutput;

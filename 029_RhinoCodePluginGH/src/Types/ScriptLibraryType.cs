@@ -6,7 +6,6 @@ using Grasshopper.Kernel.Types;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodePlatform.GH1.IO;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
-using RhinoCodePlatform.PriviZa.Languages.GH1.Serialization;
 
 namespace RhinoCodePluginGH.Types;
 

@@ -10,7 +10,6 @@ using Rhino.Runtime.Code.Execution;
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.GH1.IO;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
-using RhinoCodePlatform.PriviZa.Languages.GH1.Serialization;
 
 using System;
 using Rhino.Runtime.Code.Languages;

@@ -17,7 +17,6 @@ using Rhino.Runtime.Code.Storage;
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.GH1.IO;
 using RhinoCodePlatform.PriviZa.Languages.GH1;
-using RhinoCodePlatform.PriviZa.Languages.GH1.Serialization;
 
 namespace RhinoCodePluginGH.Types;
 

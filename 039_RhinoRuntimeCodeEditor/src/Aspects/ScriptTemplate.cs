@@ -49,6 +49,9 @@ public abstract class ScriptTemplate : Binder, IScriptTemplate
 
     public abstract bool TryGetScript(Uri? uri, out ICode? code);
 
+    /// <summary>Whether the file at <paramref name="uri"/> is of this template's language.</summary>
+    public bool Matches(Uri? uri) => uri is not null && RhinoCode.Languages.TrySpecify(uri, out var spec) && m_spec.Matches(spec);
+
     #endregion //IScriptTemplate
 }
 

@@ -17,13 +17,13 @@ public class ScriptGarageVM : GarageAspect, IScriptGarage
 
   #region members
 
-  ICodesAspect? IGarage.Scripts
+  ICodesAspect? IScriptGarage.Scripts
   {
     // Explicit implementations forward to the base aspect so both interfaces share one storage.
     get => base.Scripts;
     set => base.Scripts = value;
   }
-  ICodesAspect? IGarage.EditorScripts
+  ICodesAspect? IScriptGarage.EditorScripts
   {
     get => base.EditorScripts;
     set => base.EditorScripts = value;

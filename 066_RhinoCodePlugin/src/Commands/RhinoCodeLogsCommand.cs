@@ -10,8 +10,8 @@ namespace RhinoCodePlugin.Commands
   public class RhinoCodeLogsCommand : Command
   {
     /// <summary>
-    /// Hidden command with no RunCommand override. It keeps its own singleton like the other
-    /// commands.
+    /// Hidden command that writes the scripting platform's log to the command line. It keeps its own
+    /// singleton like the other commands.
     /// </summary>
     public RhinoCodeLogsCommand()
     {
@@ -24,5 +24,11 @@ namespace RhinoCodePlugin.Commands
     }
 
     public override string EnglishName => "RhinoCodeLogs";
+
+    protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+    {
+      RhinoApp.WriteLine(Rhino.Runtime.Code.RhinoCode.Logger.Text);
+      return Result.Success;
+    }
   }
 }

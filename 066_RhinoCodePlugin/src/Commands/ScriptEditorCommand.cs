@@ -15,6 +15,7 @@ using RhinoCodePlatform.PriviZa;
 using RhinoCodePlatform.PriviZa.Projects;
 
 using LANG = Rhino.Runtime.Code.Languages;
+using Result = Rhino.Commands.Result;
 
 namespace RhinoCodePlugin.Commands
 {
@@ -31,9 +32,19 @@ namespace RhinoCodePlugin.Commands
       // Editor state is stored when the platform unloads, so open editor content survives
       // shutdown.
       PriviZaPlatform.Instance.Unloaded += _ => PriviZaScriptEditor.TryStore();
+
+      // The editor's opening and closing are passed on to the listeners of this command (the script garage).
+      PriviZaScriptEditor.ScriptEditorOpening += model => ScriptEditorOpened?.Invoke(model);
+      PriviZaScriptEditor.ScriptEditorClosing += _ => ScriptEditorClosed?.Invoke();
     }
 
     public static ScriptEditorCommand Instance { get; private set; }
+
+    /// <summary>Raised when the script editor opens, with its view model.</summary>
+    public static event ScriptEditorOpened ScriptEditorOpened;
+
+    /// <summary>Raised when the script editor closes.</summary>
+    public static event ScriptEditorClosed ScriptEditorClosed;
 
     public override string EnglishName => LOC.COMMANDNAME("ScriptEditor");
 
@@ -154,7 +165,7 @@ namespace RhinoCodePlugin.Commands
       {
         if (TryGetScript(s_scriptPathOpenPrompt, out var script, false))
         {
-          await PriviZaScriptEditor.OpenScriptAsync(script);
+          await PriviZaScriptEditor.OpenCodeAsync(script);
         }
       }
       catch (Exception ex)
@@ -169,7 +180,7 @@ namespace RhinoCodePlugin.Commands
       {
         if (TryGetTests(s_testPathRunPrompt, out var tests))
         {
-          await PriviZaScriptEditor.OpenTestsAsync(tests, true);
+          await PriviZaScriptEditor.OpenTestsAsync(tests.LocalPath, true);
         }
       }
       catch (Exception ex)

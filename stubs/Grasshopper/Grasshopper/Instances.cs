@@ -18,5 +18,15 @@ namespace Grasshopper
     public static GH_CursorServer CursorServer { get; } = new GH_CursorServer();
 #endif
     public static GH_SettingsServer Settings { get; } = new GH_SettingsServer();
+    public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
+    /// <summary>The canvas documents are shown on (no editor window shows it here).</summary>
+    public static GUI.Canvas.GH_Canvas ActiveCanvas => activeCanvas ??= new GUI.Canvas.GH_Canvas();
+    static GUI.Canvas.GH_Canvas activeCanvas;
+    public static bool IsComponentServer => ComponentServer is not null;
+    /// <summary>The editor's Eto window (none here).</summary>
+    public static Eto.Forms.Window EtoDocumentEditor => null;
+    /// <summary>Redraws the canvas, or every canvas and viewport (nothing is drawn).</summary>
+    public static void RedrawCanvas() => ActiveCanvas.Refresh();
+    public static void RedrawAll() => ActiveCanvas.Refresh();
   }
 }

@@ -17,6 +17,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.CSharp;
 /// </summary>
 internal sealed class TelteRaCSharp : global::Rhino.Runtime.Code.Languages.Roslyn.CSharp<TelteRaCSharpCode>
 {
+  public override LanguageCapabilities Capabilities { get; }
   public override IEnumerable<ILanguageSpecifier> Specifiers { get; }
 
   public TelteRaCSharp(LanguageIdentity identity, LanguageCapabilities capabilities,
@@ -46,7 +47,7 @@ internal sealed class TelteRaCSharp : global::Rhino.Runtime.Code.Languages.Rosly
         NuGetEnvirons.GetNETCoreAssembliesSpec(f.Major, f.Minor, f.Patch).Id,
         typeof(TelteRaCSharp).Assembly,
         $"Languages.Resources.microsoft.netcore.app.ref.{f.Major}.{f.Minor}.{f.Patch}.nupkg",
-        TargetArchitecture.AnyCpu);
+        TargetArchitecture.Any);
   }
 
   protected override RuntimePackage GetWindowsDesktopFallbackPackage(TargetFramework f)
@@ -55,7 +56,7 @@ internal sealed class TelteRaCSharp : global::Rhino.Runtime.Code.Languages.Rosly
         NuGetEnvirons.GetWindowsDesktopAssembliesSpec(f.Major, f.Minor, f.Patch).Id,
         typeof(TelteRaCSharp).Assembly,
         $"Languages.Resources.microsoft.windowsdesktop.app.ref.{f.Major}.{f.Minor}.{f.Patch}.nupkg",
-        TargetArchitecture.AnyCpu);
+        TargetArchitecture.Any);
   }
 
   /// <summary>
@@ -66,6 +67,6 @@ internal sealed class TelteRaCSharp : global::Rhino.Runtime.Code.Languages.Rosly
     return new RuntimePackage(NuGetEnvirons.GetNETFrameworkAssembliesSpec(4, 8).Id,
       typeof(TelteRaCSharp).Assembly,
       "Languages.Resources.microsoft.netframework.referenceassemblies.net48.1.0.3.nupkg",
-      TargetArchitecture.AnyCpu);
+      TargetArchitecture.Any);
   }
 }

@@ -3,23 +3,19 @@ using GH_IO;
 using GH_IO.Serialization;
 using Grasshopper;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Components;
 using Grasshopper.Kernel.Special;
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.GH.Context;
 using RhinoCodePlatform.GH1;
 using RhinoCodePlatform.GH1.IO;
-using RhinoCodePlatform.PriviZa.Languages.GH1.ComponentExtensions;
 using RhinoCodePlatform.PriviZa.Languages.GH1.Converters;
 using RhinoCodePlatform.PriviZa.Languages.GH1.Params;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
-using Rhino.Runtime.Code.Workbench;
 using Rhino.Runtime.Code.Registry;
 using Rhino.Runtime.Code.Storage;
-using Language = Rhino.Runtime.Code.Languages.Language;
 
 namespace RhinoCodePlatform.PriviZa.Languages.GH1;
 

@@ -178,7 +178,9 @@ public sealed class Grasshopper1Code : Code
                 throw new LanguageException(Localization.LocalizeString("Script does not have valid uri", 1));
             }
         }
+#if WINFORMS // the editor window is a Windows Forms form: only in builds on the older SDK's Windows Forms build
         Instances.DocumentEditor?.Focus();
+#endif
     }
 
     #endregion
@@ -329,8 +331,8 @@ public sealed class Grasshopper1Code : Code
 
     private static void RunAsScript(RunContext context, GH_Document ghDoc)
     {
-        var inputParams = ghDoc.GetInputs(isIO: true, withBranches: true).ToArray();
-        var outputParams = ghDoc.GetOutputs(isIO: true, withBranches: true).ToArray();
+        var inputParams = Grasshopper1.GetInputs(ghDoc).ToArray();
+        var outputParams = Grasshopper1.GetOutputs(ghDoc).ToArray();
         
         // Assign inputs, and ensure outputs are expired.
         foreach (var param in inputParams)
@@ -454,7 +456,7 @@ public sealed class Grasshopper1Code : Code
         var messages = activeObj.RuntimeMessages(GH_RuntimeMessageLevel.Error);
         if (warningsAreErrors)
         {
-            messages = messages.Concat(activeObj.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            messages = messages.Concat(activeObj.RuntimeMessages(GH_RuntimeMessageLevel.Warning)).ToList();
         }
 
         foreach (var message in messages)

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Forms;
 
 namespace RhinoCodePlatform.PriviZa.Languages.GH1
 {
@@ -53,8 +52,8 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
     public static IGH_Param CreateParameter(this IParamValueConverter converter, int majorVersion = -1)
     {
       var kind = converter is Converters.FilePathConverter
-        ? GH.ScriptParamKind.File
-        : GH.ScriptParamKind.Value;
+        ? GH.ScriptParamKind.PathString
+        : GH.ScriptParamKind.Default;
 
       if (TryCreateParameter(converter.TargetType.Type, out var param, kind, majorVersion))
         return param;
@@ -70,7 +69,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
     #endregion public
     #region private
     private static bool TryCreateParameter(Type type, out IGH_Param param,
-      GH.ScriptParamKind kind = GH.ScriptParamKind.Value, int majorVersion = -1)
+      GH.ScriptParamKind kind = GH.ScriptParamKind.Default, int majorVersion = -1)
     {
       param = null;
       // A value of -1 means use the running Rhino major version.
@@ -123,7 +122,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
         }
         if (gooType.IsAssignableFrom(typeof(GH_String)))
         {
-          param = GH.ScriptParamKind.File != kind
+          param = GH.ScriptParamKind.PathString != kind
             ? new Param_String { MutableNickName = false }
             : new Param_FilePath { MutableNickName = false };
           return true;
@@ -181,7 +180,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
       }
       if (type.IsAssignableFrom(typeof(string)))
       {
-        if (kind == GH.ScriptParamKind.File)
+        if (kind == GH.ScriptParamKind.PathString)
           param = new Param_FilePath { MutableNickName = false };
         else
           param = new Param_String { MutableNickName = false };

@@ -25,6 +25,7 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Execution.Profiling;
 using Rhino.Runtime.Code.Execution.Debugging;
 using Rhino.Runtime.Code.Text;
+using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Diagnostics;
 using Rhino.Runtime.Code.Languages.PythonNet;
@@ -68,30 +69,30 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
     {
       switch (exposure)
       {
-        case GH_Exposure.primary: return ScriptExposure.Primary;
-        case GH_Exposure.secondary: return ScriptExposure.Secondary;
-        case GH_Exposure.tertiary: return ScriptExposure.Tertiary;
+        case GH_Exposure.primary: return ScriptExposure.Level1;
+        case GH_Exposure.secondary: return ScriptExposure.Level2;
+        case GH_Exposure.tertiary: return ScriptExposure.Level3;
         case GH_Exposure.quarternary:
         case GH_Exposure.quinary:
         case GH_Exposure.senary:
         case GH_Exposure.septenary:
-        case GH_Exposure.octonary: return ScriptExposure.Quarternary;
-        case GH_Exposure.hidden: return ScriptExposure.Hidden;
-        case GH_Exposure.obscure: return ScriptExposure.Obscure;
+        case GH_Exposure.octonary: return ScriptExposure.Level4;
+        case GH_Exposure.hidden: return ScriptExposure.Legacy;
+        case GH_Exposure.obscure: return ScriptExposure.Excluded;
       }
-      return ScriptExposure.Primary;
+      return ScriptExposure.Level1;
     }
 
     public static GH_Exposure ConvertToGHExposure(ScriptExposure exposure)
     {
       switch (exposure)
       {
-        case ScriptExposure.Primary: return GH_Exposure.primary;
-        case ScriptExposure.Secondary: return GH_Exposure.secondary;
-        case ScriptExposure.Tertiary: return GH_Exposure.tertiary;
-        case ScriptExposure.Quarternary: return GH_Exposure.quarternary;
-        case ScriptExposure.Hidden: return GH_Exposure.hidden;
-        case ScriptExposure.Obscure: return GH_Exposure.obscure;
+        case ScriptExposure.Level1: return GH_Exposure.primary;
+        case ScriptExposure.Level2: return GH_Exposure.secondary;
+        case ScriptExposure.Level3: return GH_Exposure.tertiary;
+        case ScriptExposure.Level4: return GH_Exposure.quarternary;
+        case ScriptExposure.Legacy: return GH_Exposure.hidden;
+        case ScriptExposure.Excluded: return GH_Exposure.obscure;
       }
       return GH_Exposure.primary;
     }
@@ -220,8 +221,8 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
     public static LanguageSpec CSharpSpec { get; } = new LanguageSpec("*.*.csharp");
     public static LanguageSpec VisualBasicSpec { get; } = new LanguageSpec("*.*.visualbasic");
 
-    public static ScriptParam DocumentParam { get; } = new ScriptParam(DOCUMENT_PARAM_NAME, typeof(ProxyDocument), DOCUMENT_PARAM_NAME, string.Empty, ScriptParamAccess.Item, ScriptParamKind.Implicit, expands: true, isPreviewCapable: true) { AutoDeclare = true };
-    public static ScriptParam EnvironParam { get; } = new ScriptParam(ENVIRON_PARAM_NAME, typeof(ProxyScriptEnv), ENVIRON_PARAM_NAME, string.Empty, ScriptParamAccess.Item, ScriptParamKind.Implicit, expands: true, isPreviewCapable: true) { AutoDeclare = true };
+    public static ScriptParam DocumentParam { get; } = new ScriptParam(DOCUMENT_PARAM_NAME, typeof(ProxyDocument), DOCUMENT_PARAM_NAME, string.Empty, ScriptParamAccess.Item, ScriptParamKind.Default, expands: true, isPreviewCapable: true) { AutoDeclare = true };
+    public static ScriptParam EnvironParam { get; } = new ScriptParam(ENVIRON_PARAM_NAME, typeof(ProxyScriptEnv), ENVIRON_PARAM_NAME, string.Empty, ScriptParamAccess.Item, ScriptParamKind.Default, expands: true, isPreviewCapable: true) { AutoDeclare = true };
 
     string ICode.Description => base.Description;
 
@@ -827,9 +828,9 @@ End Class
         var transition = previous.HasInstance
           ? (hasInstance
             ? ScriptModeTransition.None
-            : ScriptModeTransition.Deactivated)
+            : ScriptModeTransition.ToScriptMode)
           : (hasInstance
-            ? ScriptModeTransition.Activated
+            ? ScriptModeTransition.ToSDKMode
             : ScriptModeTransition.None
           );
 
@@ -1505,9 +1506,9 @@ End Class
         var transition = previous.HasInstance
           ? (hasInstance
             ? ScriptModeTransition.None
-            : ScriptModeTransition.Deactivated)
+            : ScriptModeTransition.ToScriptMode)
           : (hasInstance
-            ? ScriptModeTransition.Activated
+            ? ScriptModeTransition.ToSDKMode
             : ScriptModeTransition.None
           );
 
@@ -1996,7 +1997,7 @@ End Class
               object data = null;
               if (dataAccess.GetData(i, ref data))
               {
-                s_gooConverter.Cast(ConvertDirection.From, data, out var val);
+                s_gooConverter.Cast(ConvertDirection.Incoming, data, out var val);
                 context.Inputs.Set(param.Name, val, useType: true, overwrites: true);
               }
             } break;
@@ -2009,8 +2010,8 @@ End Class
                 var code = this.GetCode();
                 // If conversion is set to all, use list converter
                 if (ConvertPolicy.All == context.Inputs.ConvertPolicy && code.CanMarshLists)
-                  code.CreateListMarshaller(s_gooConverter).Cast(ConvertDirection.From, list, out val);
-                else new ListConverter(param.ValueType).Cast(ConvertDirection.From, list, out val);
+                  code.CreateListMarshaller(s_gooConverter).Cast(ConvertDirection.Incoming, list, out val);
+                else new ListConverter(param.ValueType).Cast(ConvertDirection.Incoming, list, out val);
 
                 context.Inputs.Set(param.Name, val, useType: true, overwrites: true);
               }
@@ -2026,7 +2027,7 @@ End Class
                 var invoked = generic.Invoke(dataAccess, latch);
                 if ((bool)invoked)
                 {
-                  new TreeConverter(param.ValueType).Cast(ConvertDirection.From, latch[1], out var val);
+                  new TreeConverter(param.ValueType).Cast(ConvertDirection.Incoming, latch[1], out var val);
                   context.Inputs.Set(param.Name, val, useType: true, overwrites: true);
                 }
               }
@@ -2236,6 +2237,7 @@ End Class
     #endregion
 
     #region IScriptComponent Implementation
+#if WINFORMS // context menus are Windows Forms menus: only in builds on the older SDK's Windows Forms build
     public void AppendAdditionalMenuItems(GH_Component component, System.Windows.Forms.ToolStripDropDown menu)
     {
       // Avoid accessing the instance if we are in an error state...
@@ -2244,10 +2246,11 @@ End Class
       if (TryGetInstance(out dynamic instance))
         instance.AppendAdditionalMenuItems(menu);
     }
+#endif
 
     public void BeginRunGroup()
     {
-      _runGroup = m_cachedCode?.RunWith(new Grasshopper1RunGroup(m_cachedCode, _proxy), "<script-scope>");
+      _runGroup = m_cachedCode?.RunWith(new Grasshopper1RunGroup(m_cachedCode, _proxy), new ContextIdentity("<script-scope>"));
     }
     public void BeginRunGroup(RunContext context)
     {
@@ -2311,7 +2314,9 @@ End Class
               component.AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, item.Message);
               break;
             case Rhino.Runtime.Code.Diagnostics.DiagnosticSeverity.Error:
+#if OTHER_VERSION
             case Rhino.Runtime.Code.Diagnostics.DiagnosticSeverity.Critical:
+#endif
               component.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, item.Message);
               break;
           }
@@ -2552,7 +2557,7 @@ End Class
         // Frame tracing is added only to the debug source group, and only for the pythonnet
         // runtime.
         if (PythonnetSpec.Matches(code.Language.Id))
-          code.Text.Transformers.Push(SourceGroup.Debug, new GH_PYScriptTraceTransformer());
+          code.Text.Transformers.Push(SourceGroup.ScriptTrace, new GH_PYScriptTraceTransformer());
       }
       else if (LanguageSpec.CSharp.Matches(languageSpec))
       {

@@ -939,7 +939,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
             object itemValue = null;
             if (dataAccess.GetData(index, ref itemValue))
             {
-              s_gooConverter.Cast(ConvertDirection.Out, itemValue, out object itemConverted);
+              s_gooConverter.Cast(ConvertDirection.Outgoing, itemValue, out object itemConverted);
               context.Inputs.Set(param.Name, itemConverted, marshaling: true, locking: true);
             }
             break;
@@ -953,11 +953,11 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
               if (ConvertPolicy.Geometry == context.Inputs.ConvertPolicy && code.CanMarshLists)
               {
                 IParamValueConverter converter = code.CreateListMarshaller(s_gooConverter);
-                converter.Cast(ConvertDirection.Out, listValue, out listConverted);
+                converter.Cast(ConvertDirection.Outgoing, listValue, out listConverted);
               }
               else
               {
-                new ListConverter(param.ValueType).Cast(ConvertDirection.Out, listValue, out listConverted);
+                new ListConverter(param.ValueType).Cast(ConvertDirection.Outgoing, listValue, out listConverted);
               }
               context.Inputs.Set(param.Name, listConverted, marshaling: true, locking: true);
             }
@@ -969,7 +969,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
             // args[1] receives the out tree.
             if (TryGetGenericGetDataTree(input.Type, out var getDataTree) && (bool) getDataTree.Invoke(dataAccess, args))
             {
-              new TreeConverter(param.ValueType).Cast(ConvertDirection.Out, args[1], out object treeConverted);
+              new TreeConverter(param.ValueType).Cast(ConvertDirection.Outgoing, args[1], out object treeConverted);
               context.Inputs.Set(param.Name, treeConverted, marshaling: true, locking: true);
             }
             break;

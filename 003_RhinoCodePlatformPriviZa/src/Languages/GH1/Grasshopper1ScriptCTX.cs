@@ -26,6 +26,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1;
 /// <inheritdoc cref="IGrasshopper1Script"/>
 public sealed class Grasshopper1ScriptCTX : Script, IGrasshopper1Script, IGH_ContextualComponent
 {
+  GH_Document _doc;
+  GH_PreviewMode _docPreviewMode;
+
   #region static methods
 
   /// <summary>

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+#if WINFORMS // context menus are Windows Forms menus: only in builds on the older SDK's Windows Forms build
 using System.Windows.Forms;
+#endif
 
+using Grasshopper.GUI.Script;
 using Grasshopper.Kernel;
 
 using Rhino;
@@ -114,7 +117,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
     /// Used for editors to get a context menu strip where to add additional menu items.
     /// </summary>
     /// <note>Rhino.Runtime.Code may not ever implement context menus for running code or its libraries.</note>
+#if WINFORMS
     public virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
+#endif
     /// <summary>
     /// Used for report to the component at runtime that there is a problem in the script code.
     /// </summary>

@@ -43,9 +43,11 @@ internal sealed class MarkdownEditContext : CodeEditContext<Panel, MarkdownCode>
     _editor.MouseDown += OnMouseDown;
     _renderer = new MarkdownPreview();
     // When the theme gives no appearance, the default value of Appearance styles the preview.
+#if OTHER_VERSION // the editor's preview styles itself from its Theme (OnThemeChanged)
     _renderer.UpdateStyleSheet(theme.Appearance.GetValueOrDefault());
+#endif
     // Renders up front so the preview is ready even when the context opens in edit mode.
-    _renderer.Render(Code.Text);
+    _renderer.MarkdownText = Code.Text;
     _renderer.ContextMenu += OnRendererContextMenu;
     _renderer.OpenCode += OnRendererOpenCode;
     _editor.TextChanged += OnTextChanged;
@@ -204,12 +206,12 @@ internal sealed class MarkdownEditContext : CodeEditContext<Panel, MarkdownCode>
 
     // Re-renders first because the preview is not updated while typing; without this it would show
     // stale text.
-    _renderer.Render(Code.Text);
+    _renderer.MarkdownText = Code.Text;
     _panel.Content = _renderer;
     IsEditing = false;
   }
 
-  protected override Task SetFont(Font font)
+  protected override Task SetFont(Rhino.Runtime.Code.Display.Font font)
   {
     _editor.Font = font.ToEtoFont();
     return Task.CompletedTask;
@@ -227,9 +229,11 @@ internal sealed class MarkdownEditContext : CodeEditContext<Panel, MarkdownCode>
     // control must be touched from the UI.
     return Application.Instance.InvokeAsync(() =>
     {
+#if OTHER_VERSION // the editor's preview styles itself from its Theme (OnThemeChanged)
       _renderer.UpdateStyleSheet(appearance);
+#endif
       // Re-renders so the new style sheet takes effect on the content already shown.
-      _renderer.Render(Code.Text);
+      _renderer.MarkdownText = Code.Text;
     });
   }
 
@@ -288,14 +292,14 @@ internal sealed class MarkdownEditContext : CodeEditContext<Panel, MarkdownCode>
     }
   }
 
-  private void OnRendererOpenCode(EditorContextOpenCodeArgs e)
+  private void OnRendererOpenCode(TextEditorOpenCodeArgs e)
   {
-    OnOpenCode(e);
+    OnOpenCode(new EditorContextOpenCodeArgs(e.Template));
   }
 
-  private void OnRendererContextMenu(EditorContextMenuEventArgs e)
+  private void OnRendererContextMenu(TextEditorMenuArgs e)
   {
-    OnContextMenu(e);
+    OnContextMenu(new EditorContextMenuEventArgs(e.Range, e.X, e.Y));
   }
 
   #endregion

@@ -8,6 +8,7 @@ using RhinoCodePlatform.GH.Context;
 using Rhino.Geometry;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Languages.IronPython2;
 using Rhino.Runtime.Code.Registry;
@@ -19,6 +20,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.Python2
   /// </summary>
   internal sealed partial class TelteRaPython2 : IronPython<TelteRaPython2Code>
   {
+    TelteRaPython2Code _prepCode;
+
+    public override LanguageCapabilities Capabilities { get; }
     public override IEnumerable<ILanguageSpecifier> Specifiers { get; }
 
     public TelteRaPython2(

@@ -8,6 +8,7 @@ using RhinoCodePlatform.GH.Context;
 using Rhino.Geometry;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Languages.PythonNet;
 using Rhino.Runtime.Code.Registry;
@@ -19,6 +20,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.Python3
   /// </summary>
   internal sealed partial class TelteRaPython : CPython<TelteRaPythonCode>
   {
+    TelteRaPythonCode _rcPrepCode;
+
+    public override LanguageCapabilities Capabilities { get; }
     public override IEnumerable<ILanguageSpecifier> Specifiers { get; }
 
     public TelteRaPython(

@@ -9,7 +9,6 @@ using Rhino.Runtime.Code.Storage;
 using Rhino.UI;
 using System;
 using System.Linq;
-using Rhino.Runtime.Code.Codes;
 using RhinoCodePlatform.Projects.UI;
 using EtoCommand = Eto.Forms.Command;
 #pragma warning disable EH3007

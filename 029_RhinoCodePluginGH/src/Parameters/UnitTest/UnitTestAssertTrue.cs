@@ -5,7 +5,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
-using Grasshopper.Kernel.Undo.Actions;
 using Grasshopper.GUI.Canvas;
 
 namespace RhinoCodePluginGH.Parameters.UnitTest
@@ -150,11 +149,13 @@ namespace RhinoCodePluginGH.Parameters.UnitTest
       m_attributes = new AssertTrueAttributes(this);
     }
 
+#if WINFORMS // context menus are Windows Forms menus: only in the build on the older SDK's Windows Forms build
     public override void AppendAdditionalMenuItems( System.Windows.Forms.ToolStripDropDown menu )
     {
       Menu_AppendWireDisplay(menu);
       Menu_AppendDisconnectWires(menu);
     }
+#endif
 
     public override void PostProcessData()
     {

@@ -76,7 +76,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 {
 	#region Constants
 
-	protected static readonly ExpansionOptions s_expandOpts = ExpansionOptions.Preserve | ExpansionOptions.ExpandDictionaries;
+	protected static readonly ExpansionOptions s_expandOpts = ExpansionOptions.ExpandTwigs | ExpansionOptions.StandardTypes;
 
 	protected static readonly ExpansionLogic[] s_expanders = new[]
 	{
@@ -126,7 +126,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
 	protected BaseScriptComponent(Nomen nomen) : base(nomen)
 	{
-		Threading = ThreadingState.One;
+		Threading = ThreadingState.SingleThreaded;
 		m_baseUri = CreateBaseUri(InstanceId);
 		SetDefaultMixingRecipe();
 
@@ -302,26 +302,26 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 					Context?.ExpireCache();
 					await Context?.ReCompute();
 				})
-					.Enabled = (State.Phase != Phase.Solving);
+					.Enabled = (State.Phase != Phase.Computing);
 
 			var threadingBar = panel.AddBar(true);
-			var Many = new Nomen("Many", "Multi-threaded execution. Consecutive iterations of the script run on different threads.", "Threading", "Execution", 0, Rank.Primary);
-			var One = new Nomen("One", "Single-threaded execution. Consecutive iterations of the script run on a single thread, in order.", "Threading", "Execution", 0, Rank.Primary);
-			var UI = new Nomen("UI", "Single-threaded execution. Consecutive iterations of the script run on the Application UI thread, in order.", "Threading", "Execution", 0, Rank.Primary);
-			var tMulti = threadingBar.AddRadioToggle(null, Many, Threading == ThreadingState.Multi, (state) => { if (state) SetThreading(ThreadingState.Multi); });
-			var tOne = threadingBar.AddRadioToggle(null, One, Threading == ThreadingState.One, (state) => { if (state) SetThreading(ThreadingState.One); });
-			var tUI = threadingBar.AddRadioToggle(null, UI, Threading == ThreadingState.UI, (state) => { if (state) SetThreading(ThreadingState.UI); });
+			var Many = new Nomen("Many", "Multi-threaded execution. Consecutive iterations of the script run on different threads.", "Threading", "Execution", 0, Rank.Vital);
+			var One = new Nomen("One", "Single-threaded execution. Consecutive iterations of the script run on a single thread, in order.", "Threading", "Execution", 0, Rank.Vital);
+			var UI = new Nomen("UI", "Single-threaded execution. Consecutive iterations of the script run on the Application UI thread, in order.", "Threading", "Execution", 0, Rank.Vital);
+			var tMulti = threadingBar.AddRadioToggle(null, Many, Threading == ThreadingState.MultiThreaded, (state) => { if (state) SetThreading(ThreadingState.MultiThreaded); });
+			var tOne = threadingBar.AddRadioToggle(null, One, Threading == ThreadingState.SingleThreaded, (state) => { if (state) SetThreading(ThreadingState.SingleThreaded); });
+			var tUI = threadingBar.AddRadioToggle(null, UI, Threading == ThreadingState.UiSingleThreaded, (state) => { if (state) SetThreading(ThreadingState.UiSingleThreaded); });
 			tMulti.OnColour = OpenColor.Pink6;
 			tOne.OnColour = OpenColor.Pink5;
 			tUI.OnColour = OpenColor.Pink4;
 
 			var debugThreadingBar = panel.AddBar(true);
-			Many = new("Many", "Multi-threaded debugging. Consecutive iterations of the script run on different threads.", "Debug Threading", "Execution", 0, Rank.Primary);
-			One = new("One", "Single-threaded debugging. Consecutive iterations of the script run on a single thread, in order.", "Debug Threading", "Execution", 0, Rank.Primary);
-			UI = new("UI", "Single-threaded debugging. Consecutive iterations of the script run on the Application UI thread, in order.", "Debug Threading", "Execution", 0, Rank.Primary);
-			tMulti = debugThreadingBar.AddRadioToggle(null, Many, DebugThreading == ThreadingState.Multi, (state) => { if (state) SetDebugThreading(ThreadingState.Multi); });
-			tOne = debugThreadingBar.AddRadioToggle(null, One, DebugThreading == ThreadingState.One, (state) => { if (state) SetDebugThreading(ThreadingState.One); });
-			var tUIDebug = debugThreadingBar.AddRadioToggle(null, UI, DebugThreading == ThreadingState.UI, (state) => { if (state) SetDebugThreading(ThreadingState.UI); });
+			Many = new("Many", "Multi-threaded debugging. Consecutive iterations of the script run on different threads.", "Debug Threading", "Execution", 0, Rank.Vital);
+			One = new("One", "Single-threaded debugging. Consecutive iterations of the script run on a single thread, in order.", "Debug Threading", "Execution", 0, Rank.Vital);
+			UI = new("UI", "Single-threaded debugging. Consecutive iterations of the script run on the Application UI thread, in order.", "Debug Threading", "Execution", 0, Rank.Vital);
+			tMulti = debugThreadingBar.AddRadioToggle(null, Many, DebugThreading == ThreadingState.MultiThreaded, (state) => { if (state) SetDebugThreading(ThreadingState.MultiThreaded); });
+			tOne = debugThreadingBar.AddRadioToggle(null, One, DebugThreading == ThreadingState.SingleThreaded, (state) => { if (state) SetDebugThreading(ThreadingState.SingleThreaded); });
+			var tUIDebug = debugThreadingBar.AddRadioToggle(null, UI, DebugThreading == ThreadingState.UiSingleThreaded, (state) => { if (state) SetDebugThreading(ThreadingState.UiSingleThreaded); });
 			tMulti.OnColour = OpenColor.Orange6;
 			tOne.OnColour = OpenColor.Orange5;
 			tUIDebug.OnColour = OpenColor.Orange4;
@@ -452,7 +452,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
         public override Task Execute(CancellationToken token)
         {
             // Only the first code in the editor is transformed.
-            if (!m_editor.Codes.TryGet(0, out var code))
+            if (!m_editor.Codes.TryGet(0, out Code code))
                 return Task.CompletedTask;
 
             if (!TryGetTransformer(code, out var transformer))
@@ -473,7 +473,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
         protected override void OnCodeTextChanged(Code code, Code.TextChangedArgs args)
         {
             base.OnCodeTextChanged(code, args);
-            if (!m_editor.Codes.TryGet(0, out var sel))
+            if (!m_editor.Codes.TryGet(0, out Code sel))
                 return;
 
             if (sel.Id == code.Id)
@@ -489,7 +489,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
         {
             try
             {
-                if (m_editor.Codes.TryFind(id, out var code)
+                if (m_editor.Codes.TryFind(id, out Code code)
                         && m_editor.Actions.TryGetStack(code.Id, out var stack))
                 {
                     var options = m_editor.Options.GetEditorOptions(code.Language.Id);
@@ -508,7 +508,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
         {
             try
             {
-                if (m_editor.Codes.TryFind(id, out var code)
+                if (m_editor.Codes.TryFind(id, out Code code)
                         && m_editor.Actions.TryGetStack(code.Id, out var stack)
                             && TryGetTransformer(code, out var transformer))
                 {
@@ -672,7 +672,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
             m_commands.Register(new AddPreviewCommand(owner));
 
             CurrentBrowser = RhinoCodeEditor.Aspects.BrowserTray.Templates;
-            CurrentConsole = RhinoCodeEditor.Aspects.ConsoleTray.Messages;
+            CurrentConsole = RhinoCodeEditor.Aspects.ConsoleTray.Terminal;
             ThemeRegistry = themes;
         }
     }
@@ -1017,14 +1017,14 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
             context.RestorePackages = m_owner.Activity != ObjectActivity.Disabled && SolutionServer.EnableSolutions;
 			// Python scope is kept between iterations except for multi-threaded runs, where
 			// iterations run on different threads.
-			context.Options["python.keepScope"] = m_owner.Threading != ThreadingState.Multi;
+			context.Options["python.keepScope"] = m_owner.Threading != ThreadingState.MultiThreaded;
 
             context.Inputs.Set("ghdoc", ProxyDocument, false, false);
             context.Inputs.Set("ghenv", new ProxyScriptEnv(ProxyDocument), false, false);
 
             // Permissive conversion is used when marshalling is on, and safe conversion otherwise.
-            context.Inputs.ConvertPolicy = m_owner.MarshalInputs ? ConvertPolicy.Permissive : ConvertPolicy.Safe;
-            context.Outputs.ConvertPolicy = m_owner.MarshalOutputs ? ConvertPolicy.Permissive : ConvertPolicy.Safe;
+            context.Inputs.ConvertPolicy = m_owner.MarshalInputs ? ConvertPolicy.All : ConvertPolicy.Default;
+            context.Outputs.ConvertPolicy = m_owner.MarshalOutputs ? ConvertPolicy.All : ConvertPolicy.Default;
 
 			// Streams are captured only when console output is shown somewhere.
 			if (m_owner.UseConsoleOut || HasVisibleEditor)
@@ -1034,7 +1034,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
 			var doc = m_owner.Document;
 			// With an unsaved document docDir is empty and the path resolver is left unchanged.
-			var docDir = Path.GetDirectoryName(doc?.File?.HasPath == true ? doc.File.Path : string.Empty);
+			var docDir = System.IO.Path.GetDirectoryName(doc?.File?.HasPath == true ? doc.File.Path : string.Empty);
 			if (!string.IsNullOrEmpty(docDir))
 				context.PathResolver = new SearchPathResolver(docDir).Else(context.PathResolver);
 
@@ -1262,7 +1262,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
         private ScriptParamSet GetContextInputs()
         {
-            var set = new ScriptParamSet(ConvertDirection.ScriptInput);
+            var set = new ScriptParamSet(ConvertDirection.Incoming);
             foreach (var p in m_owner.Parameters!.Inputs.OfType<IScriptParameter>())
             {
                 var param = p.CreateScriptParam();
@@ -1277,7 +1277,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
         private ScriptParamSet GetContextOutputs()
         {
-            var set = new ScriptParamSet(ConvertDirection.ScriptOutput);
+            var set = new ScriptParamSet(ConvertDirection.Outgoing);
             foreach (var p in m_owner.Parameters!.Outputs.OfType<IScriptParameter>())
             {
                 var param = p.CreateScriptParam();
@@ -1375,7 +1375,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
         private string _text = string.Empty;
 
-        public ScriptUndoAction(BaseScriptComponent owner) : base(owner.InstanceId, Effects.Replace)
+        public ScriptUndoAction(BaseScriptComponent owner) : base(owner.InstanceId, Effects.ExpireSolution)
         {
             _text = owner.Context.GetText();
         }
@@ -1421,7 +1421,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
             {
                 // Double-click opens the editor only when the component is idle, but the click is
                 // always marked handled.
-                if (m_owner.Activity == ObjectActivity.Idle)
+                if (m_owner.Activity == ObjectActivity.Enabled)
                 {
                     m_owner.Context.OpenScript();
                 }
@@ -1435,7 +1435,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
             if (context.Control is not Grasshopper2.UI.Canvas.Canvas canvas)
                 return;
 
-            ScreenBounds = canvas.Map(Bounds, CoordinateSystem.Screen, CoordinateSystem.World);
+            ScreenBounds = canvas.Map(Bounds, CoordinateSystem.Screen, CoordinateSystem.Content);
             if (m_owner.Context.HasScript && !m_owner.UseScriptCodeIn && m_owner.Context.HasVisibleEditor)
                 DrawEditorCone(context, skin, capsule, shade);
         }
@@ -1625,7 +1625,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 		Expire();
         // Expire alone does not run the script; the solution start re-runs it with the requested
         // build kind.
-        await Document!.Solution.Start(SolutionMode.Default);
+        await Document!.Solution.Start(SolutionMode.Regular);
 	}
 
     void IScriptObject.Expire()
@@ -1661,10 +1661,10 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
 			switch (diag.Severity)
 			{
-				case DiagnosticSeverity.Warn:
+				case DiagnosticSeverity.Warning:
 					State?.Data?.AddMessage(Message.Warning(message, string.Empty));
 					break;
-				case DiagnosticSeverity.Hint:
+				case DiagnosticSeverity.Hidden:
 				case DiagnosticSeverity.Info:
 					State?.Data?.AddMessage(Message.Remark(message, string.Empty));
 					break;
@@ -1751,7 +1751,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 		return diagnostic.Severity switch
 		{
 			DiagnosticSeverity.Error => Message.Error(message, message),
-			DiagnosticSeverity.Warn => Message.Warning(message, message, []),
+			DiagnosticSeverity.Warning => Message.Warning(message, message, []),
 			_ => Message.Remark(message, message, []),
 		};
 	}
@@ -1807,7 +1807,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 			else
 				Parameters!.RemoveInput(index);
 
-			Document?.Solution.Start(SolutionMode.Default);
+			Document?.Solution.Start(SolutionMode.Regular);
 		}
 	}
 
@@ -1827,7 +1827,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 			else
 				Parameters!.RemoveOutput(index);
 
-			Document?.Solution.Start(SolutionMode.Default);
+			Document?.Solution.Start(SolutionMode.Regular);
 		}
 	}
 
@@ -1847,7 +1847,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 			else
 				Parameters!.RemoveOutput(index);
 
-			Document?.Solution.Start(SolutionMode.Default);
+			Document?.Solution.Start(SolutionMode.Regular);
 		}
 	}
 
@@ -1905,7 +1905,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 	private static ConsoleOutParameter CreateConsoleOutParameter()
 	{
 		var param = new ConsoleOutParameter() { FallbackName = StdErr };
-		param.OverrideAccess(Grasshopper2.Parameters.Access.List);
+		param.OverrideAccess(Grasshopper2.Parameters.Access.Twig);
 		return param;
 	}
 
@@ -1964,8 +1964,8 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 			var param = Parameters.Input(p);
 			var index = p - start;
             param.ModifyNameAndInfo($"Input {index + 1}", $"{(index + 1).ToEnglishOrdinal()} script input argument.");
-			param.Requirement = Requirement.Missing;
-			param.AccessVariability = AccessVariability.All;
+			param.Requirement = Requirement.MayBeMissing;
+			param.AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
 		}
 
 		// Outputs are numbered after the last special parameter: the console if present, otherwise
@@ -1979,8 +1979,8 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
             var param = Parameters.Output(p);
             var index = p - start;
             param.ModifyNameAndInfo($"Output {index + 1}", $"{(index + 1).ToEnglishOrdinal()} script output argument.");
-            param.Requirement = Requirement.Missing;
-            param.AccessVariability = AccessVariability.All;
+            param.Requirement = Requirement.MayBeMissing;
+            param.AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
         }
 
 		// The context may still be null while the base constructor builds parameters, hence the
@@ -1990,8 +1990,8 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
 	protected override void AddInputs(InputAdder inputs)
 	{
-		inputs.Add(CreateScriptVariableParameter(Side.Input), Requirement.Missing);
-		inputs.Add(CreateScriptVariableParameter(Side.Input), Requirement.Missing);
+		inputs.Add(CreateScriptVariableParameter(Side.Input), Requirement.MayBeMissing);
+		inputs.Add(CreateScriptVariableParameter(Side.Input), Requirement.MayBeMissing);
     }
 
     protected override void AddOutputs(OutputAdder outputs)
@@ -2240,7 +2240,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 	private ThreadingState _execThreading;
 
 	// prevent multithreaded execution in debug mode
-    public ThreadingState DebugThreading { get; set; } = ThreadingState.One;
+    public ThreadingState DebugThreading { get; set; } = ThreadingState.SingleThreaded;
 
 
 	private void SetThreading(ThreadingState threadingState)
@@ -2252,7 +2252,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
         // The cache is expired and a solution started so the new threading takes effect at once.
         Expire();
-        Document?.Solution.Start(SolutionMode.Default);
+        Document?.Solution.Start(SolutionMode.Regular);
 	}
 
 	private void SetDebugThreading(ThreadingState threadingState)
@@ -2278,7 +2278,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 		// every iteration in this mode.
 		if (UseScriptCodeIn)
 		{
-			_state = ScriptSolveState.WithScriptInput();
+			_state = ScriptSolveState.WithScriptInput(false, false);
 			return;
 		}
 
@@ -2315,7 +2315,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 					}
         		}
 
-				_state = ScriptSolveState.WithScript(grp, execCtx, hasError);
+				_state = ScriptSolveState.WithScript(grp, execCtx, hasError, false);
 			}
 			else
             {
@@ -2324,7 +2324,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 		}
 		else
 		{
-            _state = ScriptSolveState.WithError(true, false, new Diagnosis(new Diagnostic("G2SI02", DiagnosticSeverity.Warn, "No script to execute. Choose a language from component menu.")));
+            _state = ScriptSolveState.WithError(true, false, new Diagnosis(new Diagnostic("G2SI02", DiagnosticSeverity.Warning, "No script to execute. Choose a language from component menu.")));
 		}
 	}
 
@@ -2408,7 +2408,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 		}
 		Context.PrepareContext(code, runCtx);
 		// Per-iteration contexts never use the compile cache.
-		runCtx.CachePolicy = CachePolicy.Disable;
+		runCtx.CachePolicy = CachePolicy.None;
 
 		// SDK-mode scripts run through their instance; plain scripts run as code with inputs set
 		// by name.
@@ -2589,7 +2589,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 
 	private void PostSolveError(System.Exception exception, IDataAccess access, RunContext context, string codeOut)
 	{
-		_state.SetError();
+		_state.SetError(true);
 		// Error output is always split into lines whatever the Break option says, so each line
 		// shows separately.
 		SetStandardOutput(access, codeOut, false);
@@ -2625,17 +2625,17 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 				case Grasshopper2.Parameters.Access.Item:
 					// Pear-picking variable parameters receive the full pear, so metadata travels
 					// with the value; otherwise only the bare item is passed.
-					if ((param as ScriptVariableParameter)?.PicksPears == true && access.GetIPear(i, ref pear))
+					if ((param as ScriptVariableParameter)?.PicksPears == true && access.GetIPear(i, out pear))
 						context.Inputs.Set(name, pear, true, true);
-					else if (access.GetItem<object>(i, ref item))
+					else if (access.GetItem<object>(i, out item))
 						context.Inputs.Set(name, item, true, true);
 					break;
-				case Grasshopper2.Parameters.Access.List:
-					if (access.GetITwig(i, ref twig))
+				case Grasshopper2.Parameters.Access.Twig:
+					if (access.GetITwig(i, out twig))
 						context.Inputs.Set(name, twig, true, true);
 					break;
 				case Grasshopper2.Parameters.Access.Tree:
-					if (access.GetITree(i, ref tree))
+					if (access.GetITree(i, out tree))
 						context.Inputs.Set(name, tree, true, true);
 					break;
 			}
@@ -2659,7 +2659,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 						access.SetItem(i, item);
 					}
 					break;
-				case Grasshopper2.Parameters.Access.List:
+				case Grasshopper2.Parameters.Access.Twig:
 					if (context.Outputs.TryGet(name, out var listOut) && listOut is not null)
 					{
 						// A twig returned by the script is passed through as it is; other values
@@ -2729,7 +2729,7 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 				case Grasshopper2.Parameters.Access.Item:
 					access.SetItem(i, new MissingData(reason, errorMesg));
 					break;
-				case Grasshopper2.Parameters.Access.List:
+				case Grasshopper2.Parameters.Access.Twig:
 					access.SetTwig(i, Garden.ITwigFromOneValue(new MissingData(reason, errorMesg)));
 					break;
 				case Grasshopper2.Parameters.Access.Tree:

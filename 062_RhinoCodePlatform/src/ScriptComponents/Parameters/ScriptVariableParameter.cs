@@ -19,7 +19,6 @@ using Grasshopper2.Types.Assistant;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.InputPanel;
-using Grasshopper2.UI.Themes;
 using Grasshopper2.UI.Toolbar;
 using Grasshopper2.Undo;
 using Grasshopper2.Undo.Actions;
@@ -58,6 +57,8 @@ using PlaneParameter = Grasshopper2.Parameters.Standard.PlaneParameter;
 using PolylineParameter = Grasshopper2.Parameters.Standard.PolylineParameter;
 using RectangleParameter = Grasshopper2.Parameters.Standard.RectangleParameter;
 using SurfaceParameter = Grasshopper2.Parameters.Standard.SurfaceParameter;
+using Access = Grasshopper2.Parameters.Access;
+using Result = Rhino.Commands.Result;
 using TextParameter = Grasshopper2.Parameters.Standard.TextParameter;
 using TextDotParameter = Grasshopper2.Parameters.Standard.TextDotParameter;
 using TransformParameter = Grasshopper2.Parameters.Standard.TransformParameter;
@@ -199,7 +200,7 @@ namespace ScriptComponents.Parameters
     [UiName("Variable Access")]
     public sealed class ScriptAccessUndoAction : ObjectAction<ScriptVariableParameter>
     {
-      public ScriptAccessUndoAction(ScriptVariableParameter owner) : base(owner.InstanceId, Effects.Solution)
+      public ScriptAccessUndoAction(ScriptVariableParameter owner) : base(owner.InstanceId, Effects.ExpireSolution)
       {
         Access = owner.Access;
       }
@@ -237,7 +238,7 @@ namespace ScriptComponents.Parameters
     [UiName("Variable Converter")]
     public sealed class ScriptConverterUndoAction : ObjectAction<ScriptVariableParameter>
     {
-      public ScriptConverterUndoAction(ScriptVariableParameter owner) : base(owner.InstanceId, Effects.Solution)
+      public ScriptConverterUndoAction(ScriptVariableParameter owner) : base(owner.InstanceId, Effects.ExpireSolution)
       {
         Converter = owner.m_converter;
       }
@@ -277,10 +278,10 @@ namespace ScriptComponents.Parameters
     
     ScriptParamAccess IScriptParameter.Access
     {
-      get => Access;
+      get => (ScriptParamAccess)Access;
       set
       {
-        Grasshopper2.Parameters.Access access = value;
+        Grasshopper2.Parameters.Access access = (Grasshopper2.Parameters.Access)value;
         if (access == Access)
         {
           return;
@@ -337,7 +338,7 @@ namespace ScriptComponents.Parameters
     ScriptParam IScriptParameter.CreateScriptParam()
     {
       ScriptParamAccess access = (ScriptParamAccess)Access;
-      ScriptParamKind kind = m_converter is FilePathConverter ? ScriptParamKind.Path : ScriptParamKind.Data;
+      ScriptParamKind kind = m_converter is FilePathConverter ? ScriptParamKind.PathString : ScriptParamKind.Default;
       bool isAnnex = Grasshopper2.Parameters.Kind.Output != Kind;
       string name = VariableName;
       ParamType type = GetParamType();
@@ -349,8 +350,8 @@ namespace ScriptComponents.Parameters
       bool expandsItems = ExpandsItems;
 
       return new RhinoCodePlatform.PriviZa.Languages.GH2.Params.ScriptParam(name, type,
-        prettyName, description, accessType, kindType, isOptional, isAnnex, Display == ObjectDisplay.On,
-        Requirement != Grasshopper2.Parameters.Requirement.None, expandsItems);
+        prettyName, description, accessType, kindType, isOptional, isAnnex, Display == ObjectDisplay.Visible,
+        Requirement != Grasshopper2.Parameters.Requirement.MayBeMissing, expandsItems);
     }
 
     #endregion
@@ -373,7 +374,7 @@ namespace ScriptComponents.Parameters
 
     void RecordPropertyUndoEvent(VerbNoun name, string propertyName)
     {
-      AddUndoRecord(name, new PropertyAction(this, propertyName, Effects.Solution, true));
+      AddUndoRecord(name, new PropertyAction(this, propertyName, Effects.ExpireSolution, true));
     }
 
     #endregion
@@ -417,7 +418,7 @@ namespace ScriptComponents.Parameters
 
       // Absent keys give false for PicksPears and true for ExpandsItems, the same defaults Store
       // omits, so only non-default values are written.
-      PicksPears = reader.TryRead<bool>("PicksPears");
+      PicksPears = reader.TryRead<bool>("PicksPears", false);
       ExpandsItems = reader.TryRead<bool>("ExpandsItems", true);
     }
 
@@ -425,11 +426,11 @@ namespace ScriptComponents.Parameters
     /// Scrabble lets the user switch among item, twig and tree access.
     /// </summary>
     public ScriptVariableParameter() : base(new Nomen("var", "var", "Maths", "Script", 1, Rank.Hidden), Grasshopper2.Parameters.Access.Tree) =>
-      AccessVariability = AccessVariability.Scrabble;
+      AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
     public ScriptVariableParameter(Nomen nomen, Grasshopper2.Parameters.Access access = default) : base(nomen, access) =>
-      AccessVariability = AccessVariability.Scrabble;
+      AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
     public ScriptVariableParameter(string name, string userName, string info, Grasshopper2.Parameters.Access access = default) : base(name, userName, info, access) =>
-      AccessVariability = AccessVariability.Scrabble;
+      AccessVariability = AccessVariability.ItemsAndTwigsAndTrees;
 
     public override void Store(IWriter writer)
     {
@@ -720,7 +721,7 @@ namespace ScriptComponents.Parameters
         PushButton editButton = dataModifierBar.AddPushButton(
           DataIcon("EditPersistent"),
           edit,
-          () => EditPersistentValues(),
+          () => EditPersistentValues(false, true),
           new BarShortcut(Keys.D2, "Edit the locally defined values."));
 
         _dataBars = new[] { dataSourceBar, dataModifierBar };
@@ -784,7 +785,7 @@ namespace ScriptComponents.Parameters
       // Types with no picker fall back to the value editor instead of doing nothing.
       if (!CanPick())
       {
-        EditPersistentValues();
+        EditPersistentValues(false, true);
         return;
       }
 
@@ -803,7 +804,7 @@ namespace ScriptComponents.Parameters
     {
       if (!CanPick())
       {
-        EditPersistentValues();
+        EditPersistentValues(false, true);
         return;
       }
 
@@ -841,12 +842,12 @@ namespace ScriptComponents.Parameters
       {
         if (parameter is TextParameter txtParam && IsFilePath())
         {
-          txtParam.Flavour = TextFlavour.FilePath;
+          txtParam.Flavour = TextFlavour.OpenFile;
         }
 
         parameter.PersistentDataWeak = PersistentDataWeak;
         // The new parameter is placed 120 units left of this parameter's inlet.
-        doc.Objects.Add(parameter, Attributes.Inlet.Move(-120.0f, 0.0f));
+        doc.Objects.Add(parameter, ((IParameterAttributes)Attributes).Inlet.Move(-120.0f, 0.0f));
         actions.Add(new CreateObjectAction(parameter));
 
         Connections.Connect(parameter, this, actions);
@@ -886,8 +887,8 @@ namespace ScriptComponents.Parameters
         // Unknown or mutex phases have no settled data to copy.
         switch (State.Phase)
         {
-          case Phase.Unknown:
-          case Phase.Mutex:
+          case Phase.Irrelevant:
+          case Phase.Computing:
             return;
         }
 
@@ -913,7 +914,7 @@ namespace ScriptComponents.Parameters
 
       // Rhino object ids and origins are removed so the internalised values no longer refer back
       // to document objects.
-      tree = tree.RemoveMeta(StandardNames.Rhino.Id, StandardNames.Rhino.IdOrigin);
+      tree = Garden.RemoveMeta(tree, StandardNames.Rhino.Id, StandardNames.Rhino.IdOrigin);
 
       // RemoveMeta may hand back the same tree; then nothing has changed and no undo record is
       // made.
@@ -934,7 +935,7 @@ namespace ScriptComponents.Parameters
       using (panel.BeginCategory("Name"))
       {
         Bar bar = panel.AddBar();
-        TextSelectable userNameField = bar.AddTextField(null,
+        TextField userNameField = bar.AddTextField(null,
           new Nomen("Variable Name", "Modify the name of the variable backing this parameter.", null, null),
           UserName,
           "Custom Name");
@@ -975,10 +976,10 @@ namespace ScriptComponents.Parameters
             null,
             new Nomen("Required", "Specify whether this variable is required. " +
                                   "If true and the parameter contains no values, the component won't run.", "Converters", "Meta"),
-            Requirement == Grasshopper2.Parameters.Requirement.None,
+            Requirement == Grasshopper2.Parameters.Requirement.MayBeMissing,
             state =>
             {
-              Requirement = state ? Grasshopper2.Parameters.Requirement.None : Grasshopper2.Parameters.Requirement.Required;
+              Requirement = state ? Grasshopper2.Parameters.Requirement.MayBeMissing : Grasshopper2.Parameters.Requirement.MustExist;
               Document?.Solution.DelayedExpire(this);
             },
             null);
@@ -1002,7 +1003,7 @@ namespace ScriptComponents.Parameters
             nomen,
             PicksPears,
             state => SetPicksPears(state, true));
-          converterButton.Style = IconTextStyle.IconText;
+          converterButton.Style = IconTextStyle.Both;
           converterButton.OnColour = OpenColor.Lime3;
         }
 
@@ -1591,7 +1592,7 @@ namespace ScriptComponents.Parameters
         // loop with what has been collected.
         while (true)
         {
-          if (StandardPickers.GetPlane(ref plane) != Result.Success)
+          if (StandardPickers.GetPlane(out plane) != Result.Success)
           {
             break;
           }
@@ -1626,7 +1627,7 @@ namespace ScriptComponents.Parameters
       {
         while (true)
         {
-          if (StandardPickers.GetBox(ref box) != Result.Success)
+          if (StandardPickers.GetBox(out box) != Result.Success)
           {
             break;
           }
@@ -1678,7 +1679,7 @@ namespace ScriptComponents.Parameters
       if (typeof(Line) == goalType)
       {
         Line line = default;
-        if (Result.Success != StandardPickers.GetLine(ref line))
+        if (Result.Success != StandardPickers.GetLine(out line))
         {
           return null;
         }
@@ -1689,7 +1690,7 @@ namespace ScriptComponents.Parameters
       if (typeof(Circle) == goalType)
       {
         Circle circle = default;
-        if (Result.Success != StandardPickers.GetCircle(ref circle))
+        if (Result.Success != StandardPickers.GetCircle(out circle))
         {
           return null;
         }
@@ -1700,7 +1701,7 @@ namespace ScriptComponents.Parameters
       if (typeof(Arc) == goalType)
       {
         Arc arc = default;
-        if (Result.Success != StandardPickers.GetArc(ref arc))
+        if (Result.Success != StandardPickers.GetArc(out arc))
         {
           return null;
         }
@@ -1721,7 +1722,7 @@ namespace ScriptComponents.Parameters
       if (typeof(Rectangle3d) == goalType)
       {
         Rectangle3d rect = default;
-        if (Result.Success != StandardPickers.GetRectangle(ref rect))
+        if (Result.Success != StandardPickers.GetRectangle(out rect))
         {
           return null;
         }
@@ -1732,7 +1733,7 @@ namespace ScriptComponents.Parameters
       if (typeof(Plane) == goalType)
       {
         Plane pln = default;
-        if (Result.Success != StandardPickers.GetPlane(ref pln))
+        if (Result.Success != StandardPickers.GetPlane(out pln))
         {
           return null;
         }
@@ -1743,7 +1744,7 @@ namespace ScriptComponents.Parameters
       if (typeof(Box) == goalType)
       {
         Box box = default;
-        if (Result.Success != StandardPickers.GetBox(ref box))
+        if (Result.Success != StandardPickers.GetBox(out box))
         {
           return null;
         }
@@ -1755,7 +1756,7 @@ namespace ScriptComponents.Parameters
       {
         StandardPickers.TransformType type = GetPickTransformType();
         Transform xform = default;
-        if (Result.Success != StandardPickers.GetTransform(ref type, ref xform))
+        if (Result.Success != StandardPickers.GetTransform(ref type, out xform))
         {
           return null;
         }
@@ -1856,7 +1857,7 @@ namespace ScriptComponents.Parameters
       {
         StandardPickers.TransformType type = GetPickTransformType();
         Transform[] xforms = null;
-        if (Result.Success != StandardPickers.GetTransforms(ref type, ref xforms))
+        if (Result.Success != StandardPickers.GetTransforms(ref type, out xforms))
         {
           return null;
         }

@@ -36,6 +36,7 @@ namespace GH_IO.Serialization
     public void SetGuid(string item_name, Guid item_value) => Set(item_name, item_value);
     public void SetInterval1D(string item_name, GH_Interval1D item_value) => Set(item_name, item_value);
     public void SetDrawingColor(string item_name, Color item_value) => Set(item_name, item_value);
+    public void SetDrawingRectangle(string item_name, Rectangle item_value) => Set(item_name, item_value);
 
     public GH_IWriter CreateChunk(string name) => CreateChunk(name, -1);
 
@@ -59,6 +60,7 @@ namespace GH_IO.Serialization
     public Guid GetGuid(string name) => Item<Guid>(name);
     public GH_Interval1D GetInterval1D(string name) => Item<GH_Interval1D>(name);
     public Color GetDrawingColor(string name) => Item<Color>(name);
+    public Rectangle GetDrawingRectangle(string name) => Item<Rectangle>(name);
     public Bitmap GetDrawingBitmap(string name) => Item<Bitmap>(name);
 
     public bool TryGetBoolean(string name, ref bool value) => TryGet(name, ref value);
@@ -156,6 +158,7 @@ namespace GH_IO.Serialization
       {
         case GH_Interval1D i: return i.a.ToString("R", CultureInfo.InvariantCulture) + ";" + i.b.ToString("R", CultureInfo.InvariantCulture);
         case Color c: return c.ToArgb().ToString(CultureInfo.InvariantCulture);
+        case Rectangle r: return string.Join(";", r.X, r.Y, r.Width, r.Height);
         case double d: return d.ToString("R", CultureInfo.InvariantCulture);
         default: return Convert.ToString(value, CultureInfo.InvariantCulture);
       }
@@ -174,6 +177,9 @@ namespace GH_IO.Serialization
           var parts = text.Split(';');
           return new GH_Interval1D(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
         case nameof(Color): return Color.FromArgb(int.Parse(text, CultureInfo.InvariantCulture));
+        case nameof(Rectangle):
+          var r = Array.ConvertAll(text.Split(';'), v => int.Parse(v, CultureInfo.InvariantCulture));
+          return new Rectangle(r[0], r[1], r[2], r[3]);
         default: return text;
       }
     }

@@ -17,6 +17,7 @@ namespace GH_IO.Serialization
     Guid GetGuid(string name);
     GH_Interval1D GetInterval1D(string name);
     Color GetDrawingColor(string name);
+    Rectangle GetDrawingRectangle(string name);
     Bitmap GetDrawingBitmap(string name);
     bool TryGetInt32(string name, ref int value);
     bool TryGetBoolean(string name, ref bool value);

@@ -14,6 +14,7 @@ namespace GH_IO.Serialization
     void SetGuid(string item_name, Guid item_value);
     void SetInterval1D(string item_name, GH_Interval1D item_value);
     void SetDrawingColor(string item_name, Color item_value);
+    void SetDrawingRectangle(string item_name, Rectangle item_value);
     GH_IWriter CreateChunk(string name);
     GH_IWriter CreateChunk(string name, int index);
   }

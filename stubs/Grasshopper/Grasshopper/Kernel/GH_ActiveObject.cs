@@ -57,7 +57,7 @@ namespace Grasshopper.Kernel
     /// <summary>
     /// Drops the data of the last solution and, when asked, has the document solve again.
     /// </summary>
-    public virtual void ExpireSolution(bool recompute)
+    public override void ExpireSolution(bool recompute)
     {
       ClearData();
       if (recompute)

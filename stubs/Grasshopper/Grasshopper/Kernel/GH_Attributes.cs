@@ -25,9 +25,16 @@ namespace Grasshopper.Kernel
 
     public void ExpireLayout() => Layout();
 
+    public IGH_DocumentObject DocObject => Owner;
+
+    public IGH_Attributes GetTopLevel => (Owner as GH_DocumentObject)?.m_owner is IGH_Component component && component.Attributes is IGH_Attributes top && top != this ? top.GetTopLevel : this;
+
     protected virtual void Layout() => Bounds = new RectangleF(Pivot.X - 25f, Pivot.Y - 10f, 50f, 20f);
 
     protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel) { }
+
+    /// <summary>Draws the wires from the sources into the object (nothing is drawn).</summary>
+    protected void RenderIncomingWires(GH_Painter painter, IEnumerable<IGH_Param> sources, GH_ParamWireDisplay style) { }
 
     public virtual void AppendToAttributeTree(List<IGH_Attributes> attributes) => attributes.Add(this);
 

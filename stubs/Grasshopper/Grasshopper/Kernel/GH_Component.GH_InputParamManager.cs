@@ -20,6 +20,15 @@ namespace Grasshopper.Kernel
 
       public IGH_Param Param(int index) => m_owner.Params.Input[index];
 
+      public int ParamCount => m_owner.Params.Input.Count;
+
+      /// <summary>Adds a parameter as it is (names and access already set).</summary>
+      public int AddParameter(IGH_Param parameter)
+      {
+        m_owner.Params.RegisterInputParam(parameter);
+        return m_owner.Params.Input.Count - 1;
+      }
+
       public void HideParameter(int index)
       {
         m_owner.Params.Input[index].Hidden = true;

@@ -18,6 +18,11 @@ namespace Grasshopper.Kernel
 
       public IGH_Param Param(int index) => m_owner.Params.Output[index];
 
+      public int ParamCount => m_owner.Params.Output.Count;
+
+      /// <summary>Adds a parameter as it is (names and access already set).</summary>
+      public void RegisterParam(IGH_Param parameter) => m_owner.Params.RegisterOutputParam(parameter);
+
       public void HideParameter(int index)
       {
         m_owner.Params.Output[index].Hidden = true;

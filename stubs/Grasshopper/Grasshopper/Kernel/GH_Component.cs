@@ -28,7 +28,12 @@ namespace Grasshopper.Kernel
       RegisterOutputParams(new GH_OutputParamManager(this));
     }
 
+    protected GH_Component() : this(string.Empty, string.Empty, string.Empty, string.Empty, string.Empty) { }
+
     public GH_ComponentParamServer Params { get; }
+
+    /// <summary>The index of the input whose data sets the outputs' tree layout, or -1 for none.</summary>
+    public int PrincipalParameterIndex { get; set; } = -1;
 
     /// <summary>
     /// How many times SolveInstance has been called in the current solution (1 during the first call).

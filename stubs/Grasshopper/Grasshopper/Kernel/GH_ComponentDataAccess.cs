@@ -152,6 +152,29 @@ namespace Grasshopper.Kernel
       return m_component.Params.Output[paramIndex].AddVolatileDataList(OutputPath(paramIndex), data ?? Enumerable.Empty<object>());
     }
 
+    public bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo
+    {
+      tree = new GH_Structure<T>();
+      var data = m_component.Params.Input[index].VolatileData;
+      foreach (var path in data.Paths)
+        tree.AppendRange(data.get_Branch(path).Cast<object>().OfType<T>(), path);
+      return true;
+    }
+
+    public bool SetDataTree(int paramIndex, IGH_Structure tree)
+    {
+      m_set[paramIndex] = true;
+      return m_component.Params.Output[paramIndex].AddVolatileDataTree(tree);
+    }
+
+    public bool SetDataTree(int paramIndex, IGH_DataTree tree)
+    {
+      m_set[paramIndex] = true;
+      foreach (var path in tree.Paths)
+        m_component.Params.Output[paramIndex].AddVolatileDataList(path, tree.Branch(path));
+      return true;
+    }
+
     public void DisableGapLogic(int paramIndex) => m_noGaps[paramIndex] = true;
 
     /// <summary>

@@ -27,11 +27,22 @@ namespace Grasshopper.Kernel
     public event ParameterNickNameChangedEventHandler ParameterNickNameChanged;
 
     public bool RegisterInputParam(IGH_Param new_param) => Register(Input, new_param, Input.Count);
+    public bool RegisterInputParam(IGH_Param new_param, int index) => Register(Input, new_param, index);
     public bool RegisterOutputParam(IGH_Param new_param) => RegisterOutputParam(new_param, Output.Count);
     public bool RegisterOutputParam(IGH_Param new_param, int index) => Register(Output, new_param, index);
 
     public bool UnregisterInputParameter(IGH_Param param) => Unregister(Input, param);
     public bool UnregisterOutputParameter(IGH_Param param) => Unregister(Output, param);
+
+    /// <summary>Removes every input and output.</summary>
+    public void Clear()
+    {
+      foreach (var param in Input.Concat(Output).ToList())
+        if (param is GH_DocumentObject obj)
+          obj.m_owner = null;
+      Input.Clear();
+      Output.Clear();
+    }
 
     public int IndexOfInputParam(string name) => Input.FindIndex(p => p.Name == name);
 
@@ -95,6 +106,14 @@ namespace Grasshopper.Kernel
     /// After parameters were added or removed, the component's canvas layout is redone.
     /// </summary>
     public void OnParametersChanged() => m_owner.Attributes.ExpireLayout();
+
+    /// <summary>Makes every parameter of the server know its component again.</summary>
+    public void RepairParamAssociations()
+    {
+      foreach (var param in Input.Concat(Output))
+        if (param is GH_DocumentObject obj)
+          obj.m_owner = m_owner;
+    }
 
     public IEnumerator<IGH_Param> GetEnumerator() => Input.Concat(Output).GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -38,6 +38,14 @@ namespace Grasshopper.Kernel
       }
     }
 
+    /// <summary>Text is taken as is; other values give their text only for secondary conversions.</summary>
+    public static bool ToString(object data, out string destination, GH_Conversion conversion_level)
+    {
+      var value = Unwrap(data);
+      destination = value as string ?? (value is not null && Secondary(conversion_level) ? Convert.ToString(value, CultureInfo.InvariantCulture) : null);
+      return destination is not null;
+    }
+
     public static bool ToInt32(object data, out int destination, GH_Conversion conversion_level)
     {
       destination = 0;

@@ -20,8 +20,34 @@ namespace Grasshopper.Kernel
     private bool m_solving;
 
     public Guid DocumentID { get; } = Guid.NewGuid();
+    /// <summary>The file the document was read from or saved to (empty when none).</summary>
+    public string FilePath { get; set; } = string.Empty;
+    public bool IsModified { get; set; }
+    /// <summary>Whether the document has a file to be saved to.</summary>
+    public bool IsFilePathDefined => !string.IsNullOrEmpty(FilePath);
+    /// <summary>Marks the document as changed since it was saved.</summary>
+    public void Modified() => IsModified = true;
+    /// <summary>Removes the auto-saved copies of the document (the stand-in writes none).</summary>
+    public void DestroyAutoSaveFiles() { }
+    /// <summary>Whether documents solve at all (the editor's global switch).</summary>
+    public static bool EnableSolutions { get; set; } = true;
+    public GH_PreviewMode PreviewMode { get; set; } = GH_PreviewMode.Shaded;
+    public GH_DocumentProperties Properties { get; } = new GH_DocumentProperties();
+    public GH_DocumentEventServer EventServer { get; } = new GH_DocumentEventServer();
+    /// <summary>What owns the document (a cluster's parent); null for a top-level document.</summary>
+    public IGH_DocumentOwner Owner { get; set; }
     public IList<IGH_DocumentObject> Objects => m_objects.AsReadOnly();
-    public GH_DocumentContext Context { get; internal set; } = GH_DocumentContext.None;
+    public GH_DocumentContext Context { get; set; } = GH_DocumentContext.None;
+
+    /// <summary>Whether the document runs inside another (a script's definition); such documents show no user interface.</summary>
+    public bool Nested { get; set; }
+
+    /// <summary>Deselects every object of the document.</summary>
+    public void DeselectAll()
+    {
+      foreach (var obj in m_objects)
+        if (obj.Attributes is { } attributes) attributes.Selected = false;
+    }
     public RhinoDoc RhinoDocument => RhinoDoc.ActiveDoc;
     public Color PreviewColour { get; set; } = Color.FromArgb(150, 200, 0, 0);
     public Color PreviewColourSelected { get; set; } = Color.FromArgb(150, 0, 200, 0);
@@ -40,7 +66,9 @@ namespace Grasshopper.Kernel
     }
 
     public event EventHandler<GH_DocEnabledEventArgs> EnabledChanged;
+    public event EventHandler<GH_SolutionEventArgs> SolutionStart;
     public event EventHandler<GH_SolutionEventArgs> SolutionEnd;
+    public Undo.GH_UndoUtil UndoUtil { get; } = new Undo.GH_UndoUtil();
     public event EventHandler<GH_DocObjectEventArgs> ObjectsAdded;
     public event EventHandler<GH_DocObjectEventArgs> ObjectsDeleted;
 
@@ -96,11 +124,22 @@ namespace Grasshopper.Kernel
     /// Solves every active object once, in document order, unless the document is disabled or
     /// already solving.
     /// </summary>
+    /// <summary>Solves the document; <paramref name="mode"/> says how the solution reports itself.</summary>
+    public void NewSolution(bool expireAllObjects, GH_SolutionMode mode) => NewSolution(expireAllObjects);
+
+    /// <summary>Removes every object; the document is not used again.</summary>
+    public void Dispose()
+    {
+      foreach (var obj in m_objects.ToArray())
+        RemoveObject(obj, false);
+    }
+
     public void NewSolution(bool expireAllObjects)
     {
       if (m_solving || !m_enabled)
         return;
       m_solving = true;
+      SolutionStart?.Invoke(this, new GH_SolutionEventArgs());
       try
       {
         foreach (var obj in m_objects.ToArray())

@@ -5,5 +5,7 @@ namespace Grasshopper.Kernel
   {
     None,
     Loaded,
+    Lock,
+    Unlock,
   }
 }

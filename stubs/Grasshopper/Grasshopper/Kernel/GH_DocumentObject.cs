@@ -28,9 +28,11 @@ namespace Grasshopper.Kernel
       SubCategory = subCategory;
     }
 
-    public string Name { get; set; }
+    public virtual string Name { get; set; }
     public virtual string NickName { get; set; }
     public string Description { get; set; }
+    /// <summary>The description of this object in particular; by default its description.</summary>
+    public virtual string InstanceDescription => Description;
     public string Category { get; set; }
     public string SubCategory { get; set; }
     public Guid InstanceGuid { get; private set; } = Guid.NewGuid();
@@ -59,9 +61,29 @@ namespace Grasshopper.Kernel
           CreateAttributes();
         return m_attributes;
       }
+      set => m_attributes = value;
     }
 
     public abstract void CreateAttributes();
+
+    /// <summary>Gives the object a new identity (for a copy of another object).</summary>
+    public void NewInstanceGuid() => InstanceGuid = Guid.NewGuid();
+    public void NewInstanceGuid(Guid id) => InstanceGuid = id;
+
+    /// <summary>Forgets the icon drawn from Icon so that the next request draws it again (the stand-in keeps no cache).</summary>
+    public void DestroyIconCache() { }
+
+    /// <summary>Tells the listeners what changed on the object.</summary>
+    public void OnObjectChanged(GH_ObjectEventType type) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(type));
+    public void OnObjectChanged(GH_ObjectEventType type, object tag) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(type) { Tag = tag });
+    public void OnObjectChanged(string customType, object tag) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(GH_ObjectEventType.Custom) { CustomType = customType, Tag = tag });
+
+    /// <summary>Has the document solve again when asked; active objects also drop their data first.</summary>
+    public virtual void ExpireSolution(bool recompute)
+    {
+      if (recompute)
+        OnPingDocument()?.NewSolution(false);
+    }
 
     /// <summary>
     /// The document this object was added to; for parameters of a component, the component's document.
@@ -72,6 +94,14 @@ namespace Grasshopper.Kernel
     /// Raised by the editor when a user changes the object on the canvas.
     /// </summary>
     public event ObjectChangedEventHandler ObjectChanged;
+
+    public delegate void DisplayExpiredEventHandler(IGH_DocumentObject sender, bool redraw);
+
+    /// <summary>Raised when the object's look on the canvas changed and must be drawn again.</summary>
+    public event DisplayExpiredEventHandler DisplayExpired;
+
+    /// <summary>Tells the canvas that the object must be drawn again (the stand-in has no canvas; listeners are told).</summary>
+    public void OnDisplayExpired(bool redraw) => DisplayExpired?.Invoke(this, redraw);
 
     public virtual void AddedToDocument(GH_Document document) { }
     public virtual void RemovedFromDocument(GH_Document document) { }

@@ -28,6 +28,16 @@ namespace Grasshopper.Kernel
       return type is null ? null : (IGH_DocumentObject)Activator.CreateInstance(type);
     }
 
+    /// <summary>The object types of the loaded assemblies that build on the SDK, by component id.</summary>
+    public static KeyValuePair<Guid, Type>[] All()
+    {
+      lock (s_types)
+      {
+        Scan();
+        return s_types.ToArray();
+      }
+    }
+
     private static void Scan()
     {
       var sdk = typeof(IGH_DocumentObject).Assembly;

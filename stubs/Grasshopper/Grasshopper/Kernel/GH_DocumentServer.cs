@@ -28,6 +28,15 @@ namespace Grasshopper.Kernel
       DocumentAdded?.Invoke(this, document);
     }
 
+    public bool Contains(GH_Document document) => m_documents.Contains(document);
+
+    public void RemoveDocument(GH_Document document)
+    {
+      if (document is null || !m_documents.Remove(document))
+        return;
+      DocumentRemoved?.Invoke(this, document);
+    }
+
     public IEnumerator<GH_Document> GetEnumerator() => m_documents.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }

@@ -9,7 +9,10 @@ namespace Grasshopper.Kernel
     secondary = 4,
     tertiary = 8,
     quarternary = 16,
+    quinary = 32,
+    senary = 64,
     septenary = 128,
+    octonary = 256,
     obscure = 65536,
   }
 }

@@ -12,6 +12,7 @@ namespace Grasshopper.Kernel
 
     private const string FamilyStandard = "Arial";
     public static Font StandardAdjusted => s_standard ??= new Font(FamilyStandard, 8f);
+    public static Font Standard => StandardAdjusted;
     public static Font StandardBold => s_standardBold ??= new Font(FamilyStandard, 8f, FontStyle.Bold);
     public static Font Console => s_console ??= new Font(FontFamily.GenericMonospace, 8f);
 

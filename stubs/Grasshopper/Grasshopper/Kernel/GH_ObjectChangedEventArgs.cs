@@ -11,5 +11,8 @@ namespace Grasshopper.Kernel
     }
 
     public GH_ObjectEventType Type { get; }
+    /// <summary>The name of a custom change, and what the change carries.</summary>
+    public string CustomType { get; set; }
+    public object Tag { get; set; }
   }
 }

@@ -8,5 +8,8 @@ namespace Grasshopper.Kernel
     NickNameAccepted,
     Sources,
     Hidden,
+    Icon,
+    Access,
+    Custom,
   }
 }

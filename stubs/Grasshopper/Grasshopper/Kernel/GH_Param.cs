@@ -25,10 +25,37 @@ namespace Grasshopper.Kernel
     public GH_ParamAccess Access { get; set; }
     public bool Optional { get; set; }
     public bool MutableNickName { get; set; } = true;
+    public Type Type => typeof(T);
+    public virtual GH_ParamKind Kind => m_owner is IGH_Component component
+      ? (component.Params.Input.Contains(this) ? GH_ParamKind.input : GH_ParamKind.output)
+      : GH_ParamKind.floating;
+    public virtual bool Obsolete => false;
 
     public virtual GH_ParamData DataType => m_sources.Count > 0 ? GH_ParamData.remote : GH_ParamData.@void;
 
     public IList<IGH_Param> Sources => m_sources;
+
+    /// <summary>How the wires into this parameter are drawn.</summary>
+    public GH_ParamWireDisplay WireDisplay { get; set; } = GH_ParamWireDisplay.@default;
+
+    /// <summary>Forgets the sources read from an archive that were not wired yet (a copy is not wired to the original's sources).</summary>
+    public void ClearProxySources() => m_sourceIds.Clear();
+
+    /// <summary>Whether this input sets the layout of its component's outputs.</summary>
+    public GH_PrincipalState IsPrincipal => m_owner is GH_Component component && component.Params.Input.Contains(this)
+      ? (component.PrincipalParameterIndex == component.Params.Input.IndexOf(this) ? GH_PrincipalState.IsPrincipal : GH_PrincipalState.IsNotPrincipal)
+      : GH_PrincipalState.CannotBePrincipal;
+
+    /// <summary>Makes this input the principal one of its component, or none; redraws and undo records belong to the editor.</summary>
+    public void SetPrincipal(bool isPrincipal, bool redraw, bool recordUndo)
+    {
+      if (!(m_owner is GH_Component component) || !component.Params.Input.Contains(this))
+        return;
+      if (isPrincipal)
+        component.PrincipalParameterIndex = component.Params.Input.IndexOf(this);
+      else if (IsPrincipal == GH_PrincipalState.IsPrincipal)
+        component.PrincipalParameterIndex = -1;
+    }
     public int SourceCount => m_sources.Count;
     public IList<IGH_Param> Recipients => m_recipients;
     public void AddSource(IGH_Param source)
@@ -65,7 +92,7 @@ namespace Grasshopper.Kernel
     IGH_Structure IGH_Param.VolatileData => m_data;
     public int VolatileDataCount => m_data.DataCount;
 
-    public override void CreateAttributes() => m_attributes = new GH_Attributes<IGH_Param>(this);
+    public override void CreateAttributes() => m_attributes = new Attributes.GH_FloatingParamAttributes(this);
 
     public override void ClearData()
     {
@@ -77,13 +104,22 @@ namespace Grasshopper.Kernel
     {
       ClearData();
       if (m_sources.Count == 0)
-      {
         CollectVolatileData_Custom();
-        return;
-      }
-      foreach (var source in m_sources)
-        AddVolatileDataTree(source.VolatileData);
+      else
+        foreach (var source in m_sources)
+          AddVolatileDataTree(source.VolatileData);
+      PostProcessData();
+      OnVolatileDataCollected();
     }
+
+    /// <summary>Called once the data is collected, to change it before it is used.</summary>
+    public virtual void PostProcessData() { }
+
+    /// <summary>Called last after the data is collected.</summary>
+    protected virtual void OnVolatileDataCollected() { }
+
+    /// <summary>The state tags the parameter shows beside its grip.</summary>
+    public virtual GH_StateTagList StateTags => new GH_StateTagList();
 
     /// <summary>
     /// Where a parameter without wires gets its data; plain parameters have none of their own.

@@ -12,6 +12,10 @@ namespace Grasshopper.Kernel
     PointF InputGrip { get; }
     PointF OutputGrip { get; }
     void ExpireLayout();
+    /// <summary>The object these attributes belong to.</summary>
+    IGH_DocumentObject DocObject { get; }
+    /// <summary>The attributes of the object on the canvas: a component's for its parameters, else these.</summary>
+    IGH_Attributes GetTopLevel { get; }
     void AppendToAttributeTree(List<IGH_Attributes> attributes);
   }
 }

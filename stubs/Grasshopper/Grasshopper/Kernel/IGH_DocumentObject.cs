@@ -3,7 +3,7 @@ using System;
 
 namespace Grasshopper.Kernel
 {
-  public interface IGH_DocumentObject
+  public interface IGH_DocumentObject : GH_IO.GH_ISerializable
   {
     string Name { get; set; }
     string NickName { get; set; }
@@ -13,5 +13,8 @@ namespace Grasshopper.Kernel
     IGH_Attributes Attributes { get; }
     System.Drawing.Bitmap Icon_24x24 { get; }
     GH_Document OnPingDocument();
+    void CreateAttributes();
+    void NewInstanceGuid();
+    void ExpireSolution(bool recompute);
   }
 }

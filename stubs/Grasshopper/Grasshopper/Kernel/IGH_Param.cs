@@ -10,6 +10,11 @@ namespace Grasshopper.Kernel
   public interface IGH_Param : IGH_ActiveObject
   {
     GH_ParamAccess Access { get; set; }
+    /// <summary>The type of the data items the parameter holds.</summary>
+    Type Type { get; }
+    /// <summary>Whether the parameter is an input or output of a component, or stands alone.</summary>
+    GH_ParamKind Kind { get; }
+    bool Obsolete { get; }
     bool Optional { get; set; }
     bool MutableNickName { get; set; }
     GH_ParamData DataType { get; }

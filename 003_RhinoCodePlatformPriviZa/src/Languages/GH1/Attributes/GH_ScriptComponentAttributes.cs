@@ -1,4 +1,3 @@
-using RhinoCodePlatform.GH.Attributes;
 
 namespace RhinoCodePlatform.PriviZa.Languages.GH1.Attributes;
 

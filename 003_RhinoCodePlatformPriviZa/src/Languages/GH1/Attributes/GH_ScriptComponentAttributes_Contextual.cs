@@ -44,6 +44,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Attributes
     sealed class GH_ScriptComponentCaptureAttributes : GH_ComponentAttributes, IScriptAttribute
     {
       readonly GH_ScriptComponentAttributes_Contextual _parent;
+      readonly Guid _instanceId;
       public GH_ScriptComponentCaptureAttributes(IGH_Component component, GH_ScriptComponentAttributes_Contextual parent) : base(component)
       {
         _instanceId = component.InstanceGuid;

@@ -17,6 +17,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Constraints;
 /// </summary>
 public sealed partial class GH_GooConstraint : ParamConstraint
 {
+  Guid _targetParamTypeId;
+  Type _targetGooType;
+
   #region constructors
 
   [DataConstructor]

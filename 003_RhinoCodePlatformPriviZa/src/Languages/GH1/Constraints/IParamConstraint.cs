@@ -1,8 +1,6 @@
 using Grasshopper.Kernel.Parameters;
 
 using RhinoCodePlatform.GH.Constraints;
-using RhinoCodePlatform.GH.Convert;
-using RhinoCodePlatform.GH.Inputs;
 
 using Rhino.Runtime.Code.Serialization;
 

@@ -50,7 +50,7 @@ public sealed class CastConverter : ParamValueCastConverter, GH_ISerializable, I
   {
     // Null passes straight through only in the Right direction. A null going Left still reaches
     // the base cast.
-    if (data is null && ConvertDirection.Right == direction)
+    if (data is null && ConvertDirection.Outgoing == direction)
     {
       target = data;
       return true;
@@ -75,7 +75,7 @@ public sealed class CastConverter : ParamValueCastConverter, GH_ISerializable, I
   /// Type-hint casts always run Left, so a null input is not passed through early.
   /// </summary>
   public bool Cast(object data, out object target)
-    => Cast(ConvertDirection.Left, data, out target);
+    => Cast(ConvertDirection.Incoming, data, out target);
   #endregion
   #region GH_ISerializable methods
   public bool Write(GH_IWriter writer)

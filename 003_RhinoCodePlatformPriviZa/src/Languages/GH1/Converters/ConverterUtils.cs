@@ -23,13 +23,13 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
     {
       // Falls back to the parameter's own 24x24 icon when the named resource is not found; the
       // same image is used for both image slots.
-      var light = new ImageInstance<Bitmap>( ResourceSupport.GetIcon( icon ) ?? param.Icon_24x24 );
+      var light = new ImageInstance<System.Drawing.Bitmap>( ResourceSupport.GetIcon( icon ) ?? param.Icon_24x24 );
       return new( light, light );
     }
 
     public static ImageSet GetParamImage(IGH_Param param)
     {
-      var light = new ImageInstance<Bitmap>( param.Icon_24x24 );
+      var light = new ImageInstance<System.Drawing.Bitmap>( param.Icon_24x24 );
       return new( light, light );
     }
 

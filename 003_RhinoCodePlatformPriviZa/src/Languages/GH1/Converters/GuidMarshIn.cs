@@ -22,6 +22,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
   internal sealed partial class GuidMarshIn : ParamValueConverter
   {
     readonly ProxyDocument _proxy;
+    readonly ProxyObjectTable _proxyObjs;
     readonly IParamValueConverter _converter;
     readonly bool _hasConverter;
     public static ParamConverterIdentity Identity { get; } = new ParamConverterIdentity(new Guid("7595b344-0721-43b3-9525-411a098e0ae9"), "Guid Input Marshaller", "teltera.converter.gh1");

@@ -16,6 +16,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
   internal sealed partial class GuidMarshOut : ParamValueConverter
   {
     readonly ProxyDocument _proxy;
+    readonly ProxyObjectTable _proxyObjs;
 
     readonly IParamValueConverter _converter;
     readonly bool _hasConverter;

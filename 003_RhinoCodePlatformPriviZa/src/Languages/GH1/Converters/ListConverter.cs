@@ -102,7 +102,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
             object? item = inItem;
             // Each item is unwrapped from its Grasshopper wrapper before any type check, so the
             // element-type test sees the underlying value.
-            item = GooConverter.CastFor( _itemConverter, ConvertDirection.In, item );
+            item = GooConverter.CastFor( _itemConverter, ConvertDirection.Incoming, item );
 
             if( item is null )
             {

@@ -98,7 +98,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
     public Guid HintID => Id.Id;
 
     /// <inheritdoc />
-    public bool Cast(object data, out object target) => Cast( ConvertDirection.In, data, out target );
+    public bool Cast(object data, out object target) => Cast( ConvertDirection.Incoming, data, out target );
 
     #endregion
   }

@@ -61,7 +61,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
       else if( type == typeof( Ellipse ) )
       {
         // NOTE: this upconversion to NurbsCurve is skipped for outputs.
-        target = ConvertDirection.Out == direction ? target : ((Ellipse) target).ToNurbsCurve();
+        target = ConvertDirection.Outgoing == direction ? target : ((Ellipse) target).ToNurbsCurve();
       }
       else if( type == typeof( Box ) )
       {
@@ -76,7 +76,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
       else if( type == typeof( Rectangle3d ) )
       {
         // NOTE: this upconversion to NurbsCurve is skipped for outputs.
-        target = ConvertDirection.Out == direction ? target : ((Rectangle3d) target).ToNurbsCurve();
+        target = ConvertDirection.Outgoing == direction ? target : ((Rectangle3d) target).ToNurbsCurve();
       }
       else if( type == typeof( Polyline ) )
       {
@@ -93,7 +93,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
     public Guid HintID => Id.Id;
 
     /// <inheritdoc />
-    public bool Cast(object data, out object target) => Cast( ConvertDirection.In, data, out target );
+    public bool Cast(object data, out object target) => Cast( ConvertDirection.Incoming, data, out target );
 
     #endregion
   }

@@ -1,12 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Grasshopper;
-using Grasshopper.Documentation;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
-using Rhino.Runtime.Code.DataTypes;
 using Rhino.Runtime.Code.Execution;
 
 namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters;

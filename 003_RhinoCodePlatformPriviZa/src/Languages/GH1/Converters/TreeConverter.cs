@@ -16,6 +16,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
     public const string TYPENAME = "DataTree";
 
     readonly IParamValueConverter _itemConverter;
+    readonly Type _itemsEnumType;
+    readonly Type _itemsType;
+    readonly System.Reflection.MethodInfo _treeAddRange;
     readonly bool _hasConverter;
 
     public static ParamConverterIdentity Identity { get; } =
@@ -109,7 +112,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
               }
               else
               {
-                var item = GooConverter.CastFor( _itemConverter, ConvertDirection.In, inItem );
+                var item = GooConverter.CastFor( _itemConverter, ConvertDirection.Incoming, inItem );
 
                 if( item is null )
                 {

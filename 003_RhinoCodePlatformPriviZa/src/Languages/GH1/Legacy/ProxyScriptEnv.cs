@@ -19,6 +19,8 @@ public sealed partial class ProxyScriptEnv
   /// <summary>
   /// Chains to the proxy-only constructor, then keeps the data access object.
   /// </summary>
+  public ProxyScriptEnv(ProxyDocument proxyDoc) => LegacyDocument = proxyDoc;
+
   public ProxyScriptEnv(ProxyDocument proxyDoc, IGH_DataAccess da) : this(proxyDoc)
     => DataAccessManager = da;
 }

@@ -96,7 +96,7 @@ public class GH_ScriptParam : ScriptParam
     string description,
     ScriptParamAccess access,
     GH_Structure<IGH_Goo> persistentData,
-    ScriptParamKind kind = ScriptParamKind.None,
+    ScriptParamKind kind = ScriptParamKind.Default,
     bool isHidden = false,
     bool isStrict = true,
     bool isPreviewCapable = true,
@@ -135,7 +135,7 @@ public class GH_ScriptParam : ScriptParam
     base.Write(writer);
 
     // An empty structure writes no embeddedData key, which Read treats the same as having no data.
-    if (PersistentData is GH_Structure<IGH_Goo> persistentData && persistentData.Any())
+    if (PersistentData is GH_Structure<IGH_Goo> persistentData && !persistentData.IsEmpty)
     {
       var arch = new GH_IO.Serialization.GH_Archive();
       arch.AppendObject(persistentData, "PersistentData");

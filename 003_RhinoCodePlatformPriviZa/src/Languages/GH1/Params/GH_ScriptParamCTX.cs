@@ -5,7 +5,6 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Rhinoceros.Model.Params;
 
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution;
@@ -38,12 +37,12 @@ public sealed class GH_ScriptParamCTX : ScriptParamCTX<IParamConstraint>
     name = string.IsNullOrWhiteSpace(name) ? param.NickName : name;
 
     var prettyName = name;
-    var kind = ScriptParamKind.None;
+    var kind = ScriptParamKind.Default;
     if (param is IGH_ContextualParameter ctxParameter)
     {
       prettyName = string.IsNullOrWhiteSpace(ctxParameter.Prompt) ? prettyName : ctxParameter.Prompt;
       // Only the string-path contextual parameter is marked as a file path.
-      kind = RhinoCodePlatform.GH1.IO.GH_ArchiveIO.GH1GetParamStringPath == param.ComponentGuid ? ScriptParamKind.FilePath : kind;
+      kind = RhinoCodePlatform.GH1.IO.GH_ArchiveIO.GH1GetParamStringPath == param.ComponentGuid ? ScriptParamKind.PathString : kind;
     }
 
     if (string.IsNullOrWhiteSpace(name))
@@ -59,14 +58,14 @@ public sealed class GH_ScriptParamCTX : ScriptParamCTX<IParamConstraint>
   : base(
     name,
     param.InstanceGuid,
-    param.Type,
+    new ParamType(param.Type),
     constraint,
     prettyName,
     param.Description ?? string.Empty,
-    param.Access,
-    kind,
-    param.SourceCount > 0)
+    kind)
   {
+    // 065's ScriptParamCTX takes no access (it starts as item access) and no source count.
+    Access = (ScriptParamAccess)param.Access;
     _targetParam = param;
   }
   public IGH_Param CreateParameter(GH_ParameterSide side)
@@ -105,7 +104,7 @@ public sealed class GH_ScriptParamCTX : ScriptParamCTX<IParamConstraint>
       instance.Description += Environment.NewLine + Constraint.ToString();
     }
 
-    instance.Access = Access;
+    instance.Access = (GH_ParamAccess)Access;
     // An unset IsOptional counts as required.
     instance.Optional = IsOptional ?? false;
 

@@ -17,5 +17,22 @@ namespace Grasshopper.GUI.Canvas
     public static int ZoomFadeLow => 255;
 
     public GH_Viewport Viewport { get; } = new GH_Viewport();
+
+    /// <summary>Draws wires and other canvas items (nothing is drawn).</summary>
+    public GH_Painter Painter { get; } = new GH_Painter();
+
+    /// <summary>The document the canvas shows.</summary>
+    public Kernel.GH_Document Document { get; set; }
+
+#if !WINFORMS
+    /// <summary>The canvas area (none without a window).</summary>
+    public System.Drawing.Rectangle Bounds { get; set; }
+
+    /// <summary>Redraws the canvas (nothing is drawn).</summary>
+    public void Refresh() { }
+
+    /// <summary>Control to screen coordinates (the canvas is not on a screen: the same).</summary>
+    public System.Drawing.Rectangle RectangleToScreen(System.Drawing.Rectangle rectangle) => rectangle;
+#endif
   }
 }

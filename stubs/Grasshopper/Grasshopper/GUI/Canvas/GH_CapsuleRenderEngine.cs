@@ -3,8 +3,13 @@ using System.Drawing;
 
 namespace Grasshopper.GUI.Canvas
 {
-  public static class GH_CapsuleRenderEngine
+  public class GH_CapsuleRenderEngine
   {
+    /// <summary>The capsule's grips, background and outlines, drawn by the editor (the stand-in draws nothing).</summary>
+    public void RenderGrips_Alternative(Graphics graphics) { }
+    public void RenderBackground_Alternative(Graphics graphics, Color colour, bool drawCap) { }
+    public void RenderOutlines(Graphics graphics, float zoom, GH_PaletteStyle style) { }
+
     public static GH_PaletteStyle GetImpliedStyle(GH_Palette palette, bool selected, bool locked, bool hidden)
     {
       Color fill;

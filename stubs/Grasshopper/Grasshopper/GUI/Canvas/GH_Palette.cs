@@ -7,5 +7,6 @@ namespace Grasshopper.GUI.Canvas
     Hidden,
     Warning,
     Error,
+    Black,
   }
 }

@@ -15,6 +15,9 @@ namespace Grasshopper.GUI.Canvas
     public float Zoom { get; set; } = 1f;
     private static readonly SizeF ControlSize = new SizeF(1920f, 1080f);
 
+    /// <summary>Canvas to control coordinates.</summary>
+    public RectangleF ProjectRectangle(RectangleF rectangle) => new RectangleF(rectangle.X * Zoom, rectangle.Y * Zoom, rectangle.Width * Zoom, rectangle.Height * Zoom);
+
     public Matrix XFormMatrix(GH_DisplayMatrix type)
     {
       var matrix = new Matrix();

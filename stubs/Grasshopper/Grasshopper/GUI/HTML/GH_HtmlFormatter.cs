@@ -10,6 +10,15 @@ namespace Grasshopper.GUI.HTML
   {
     readonly List<(string text, GH_HtmlFormatterPalette background, GH_HtmlFormatterPalette foreground)> m_remarks = new List<(string, GH_HtmlFormatterPalette, GH_HtmlFormatterPalette)>();
 
+    public GH_HtmlFormatter() { }
+
+    /// <summary>A page about the object: its name and description to begin with.</summary>
+    public GH_HtmlFormatter(Grasshopper.Kernel.IGH_DocumentObject owner)
+    {
+      Title = owner?.Name;
+      Description = owner?.Description;
+    }
+
     public string Title { get; set; }
     public string Description { get; set; }
     public string ContactURI { get; set; }

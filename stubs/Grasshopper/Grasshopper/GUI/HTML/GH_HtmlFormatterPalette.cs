@@ -5,5 +5,7 @@ namespace Grasshopper.GUI.HTML
   {
     Main,
     Relative,
+    Default,
+    Grey,
   }
 }

@@ -12,6 +12,9 @@ namespace Grasshopper.Kernel.Data
     IList<GH_Path> Paths { get; }
     IList<IList> StructureProxy { get; }
     IList get_Branch(GH_Path path);
+    IList get_Branch(int index);
+    GH_Path get_Path(int index);
+    void Clear();
     IEnumerable<IGH_Goo> AllData(bool skipNulls);
   }
 }

@@ -5,9 +5,9 @@ using Grasshopper.Kernel.Types;
 
 namespace Grasshopper.Kernel.Parameters
 {
-  public class Param_GenericObject : GH_Param<IGH_Goo>
+  public class Param_GenericObject : GH_PersistentParam<IGH_Goo>
   {
-    public Param_GenericObject() : base("Generic Data", "Data", "Contains a collection of generic data", "Params", "Primitive", GH_ParamAccess.item) { }
+    public Param_GenericObject() : base("Generic Data", "Data", "Contains a collection of generic data", "Params", "Primitive") { }
 
     public override Guid ComponentGuid => new Guid("ade42428-b0df-44f8-b4c5-96ec2d8f07e4");
 

@@ -44,6 +44,9 @@ namespace Grasshopper.Kernel.Types
 
     public virtual object ScriptVariable() => m_value;
 
+    /// <summary>An editable view of the item (none by default).</summary>
+    public virtual IGH_GooProxy EmitProxy() => null;
+
     public virtual bool Write(GH_IWriter writer) => true;
     public virtual bool Read(GH_IReader reader) => true;
   }

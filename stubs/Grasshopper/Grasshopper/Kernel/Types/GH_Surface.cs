@@ -7,6 +7,7 @@ namespace Grasshopper.Kernel.Types
   {
     public GH_Surface() { }
     public GH_Surface(Brep internal_data) : base(internal_data) { }
+    public GH_Surface(Surface surface) : this(surface?.ToBrep()) { }
 
     public override string TypeName => "Surface";
     public override string TypeDescription => "a single-face surface";

@@ -54,6 +54,9 @@ public abstract partial class Code
   #region Capabilities
   public virtual bool CanRun => Language.Capabilities.CanExecute;
 
+  /// <summary>True when the code is compiled before it runs.</summary>
+  public virtual bool CanBuild => true;
+
   /// <summary>No debugger engine runs in the stand-in.</summary>
   public virtual bool CanDebug => false;
 

@@ -9,7 +9,7 @@ namespace Rhino.Runtime.Code;
 public abstract partial class Code
 {
   /// <summary>Begins <paramref name="group"/> on this code for runs of <paramref name="contextId"/>; disposing it ends it.</summary>
-  public RunGroup RunWith(RunGroup group, ContextIdentity contextId)
+  public TGroup RunWith<TGroup>(TGroup group, ContextIdentity contextId) where TGroup : RunGroup
   {
     ContextTracker.CurrentContextId = contextId;
     group.Begin(this);
@@ -17,7 +17,7 @@ public abstract partial class Code
   }
 
   /// <summary>Begins <paramref name="group"/> on this code for runs with <paramref name="context"/>.</summary>
-  public RunGroup RunWith(RunGroup group, RunContext context) => RunWith(group, context.Id);
+  public TGroup RunWith<TGroup>(TGroup group, RunContext context) where TGroup : RunGroup => RunWith(group, context.Id);
 
   public DebugGroup DebugWith(DebugGroup group, ContextIdentity contextId) => (DebugGroup)RunWith(group, contextId);
 

@@ -19,6 +19,9 @@ public abstract partial class Code : ICode
   /// <summary>True between <see cref="BeginRunGroup"/> and <see cref="EndRunGroup"/>.</summary>
   protected bool m_inRunGroup;
 
+  /// <summary>Reads the code from its storage when it is not plain text (null: the storage holds the text).</summary>
+  protected ICodeStorageSerializer m_storageSerializer;
+
   protected Code(ILanguage language)
   {
     Language = language;
@@ -48,10 +51,20 @@ public abstract partial class Code : ICode
 
   public ParamSet<Param> Inputs { get; }
   public ParamSet<Param> Outputs { get; }
+
+  /// <summary>Takes the inputs and outputs of <paramref name="source"/> (such as a script that declares them).</summary>
+  public void SetParams(ICode source)
+  {
+    Inputs.Set(source.Inputs);
+    Outputs.Set(source.Outputs);
+  }
   IEnumerable<Param> ICode.Inputs => Inputs;
   IEnumerable<Param> ICode.Outputs => Outputs;
 
   public CompileReferences References => m_references ??= new CompileReferences(this);
+
+  /// <summary>What this code may do with its storage; code built from a packaged plug-in may neither stage nor store.</summary>
+  public CodePermissions Permissions { get; } = new CodePermissions();
   public CodeLibraries Libraries { get; } = new CodeLibraries();
 
   /// <summary>The package environment the code runs with (none unless set).</summary>
@@ -81,7 +94,10 @@ public abstract partial class Code : ICode
   {
     var previous = Storage;
     Storage = storage;
-    Text.Set(StorageCharData.GetCharacters(storage.Load().Data));
+    if (m_storageSerializer is not null)
+      m_storageSerializer.Read(this, storage.Load());
+    else
+      Text.Set(StorageCharData.GetCharacters(storage.Load().Data));
     if (StorageTitlePrevails)
       Title = System.IO.Path.GetFileName(storage.Uri.IsAbsoluteUri ? storage.Uri.LocalPath : storage.Uri.OriginalString);
     var args = new CodeStorageSetEventArgs(storage, previous);
@@ -122,6 +138,10 @@ public abstract partial class Code : ICode
   protected virtual void OnReferenceAdded(CompileReference item) { }
   protected virtual void OnReferenceRemoved(CompileReference item) { }
   protected virtual void OnReferencesReset() { }
+
+  /// <summary>The text of the code was set.</summary>
+  protected virtual void OnTextChanged(TextChange args) { }
+  internal void RaiseTextChanged(TextChange args) => OnTextChanged(args);
 
   internal void RaiseReferenceAdded(CompileReference item) => OnReferenceAdded(item);
   internal void RaiseReferenceRemoved(CompileReference item) => OnReferenceRemoved(item);
@@ -203,6 +223,15 @@ public abstract partial class Code : ICode
       Compile(context);
   }
 
+  int? m_lastExitCode;
+
+  /// <summary>The exit code the last run ended with (a script that called exit), if it did.</summary>
+  public bool TryGetLastExitCode(out int exitCode)
+  {
+    exitCode = m_lastExitCode ?? 0;
+    return m_lastExitCode.HasValue;
+  }
+
   /// <summary>Builds the code if needed and runs it with the context's inputs and outputs.</summary>
   public void Run(RunContext context)
   {
@@ -214,13 +243,16 @@ public abstract partial class Code : ICode
     self.Context = context;
     BeginStreams(context);
     var executing = System.Diagnostics.Stopwatch.StartNew();
+    m_lastExitCode = null;
     try
     {
       Execute(context);
     }
     catch (Exception ex)
     {
-      throw ParseException(context, ex);
+      var parsed = ParseException(context, ex);
+      if (parsed is ExitException exit) m_lastExitCode = exit.ExitCode;
+      throw parsed;
     }
     finally
     {

@@ -9,7 +9,7 @@ public abstract class Library<T> : ILibrary, IEnumerable<T> where T : ICode
 
   protected Library(Uri @base) { Base = @base; }
 
-  public Uri Base { get; }
+  public Uri Base { get; protected set; }
 
   public IEnumerable<T> GetCodes() { lock (m_lock) return m_codes.ToArray(); }
 

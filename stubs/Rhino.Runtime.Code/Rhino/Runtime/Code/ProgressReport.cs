@@ -4,6 +4,9 @@ namespace Rhino.Runtime.Code;
 
 public sealed class ProgressReport
 {
+  /// <summary>A report of <paramref name="message"/> at <paramref name="percent"/> percent.</summary>
+  public ProgressReport(string message, int percent) : this(percent / 100f, message) { }
+
   public ProgressReport(float value, string message)
   {
     Value = value;

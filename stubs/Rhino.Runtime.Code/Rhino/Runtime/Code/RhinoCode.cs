@@ -31,11 +31,26 @@ public static class RhinoCode
   public static TargetRuntime TargetRuntime { get; } =
     System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription.StartsWith(".NET Framework") ? TargetRuntime.FullFramework : TargetRuntime.CoreClr;
 
-  /// <summary>The .NET Core framework of the running process.</summary>
-  public static TargetFramework PreferredNETCoreFramework { get; } =
+  /// <summary>The .NET Core framework scripts compile for: the one set when its reference assemblies are in the user's
+  /// packages folder, else the running process's (part 003 sets the real host's .NET 8.0.14, whose reference packages
+  /// no package source here serves; the stand-in host runs on the SDK's .NET).</summary>
+  public static TargetFramework PreferredNETCoreFramework
+  {
+    get => s_preferredNETCore is { } set && Environments.NuGetEnvirons.HasNETReferenceAssemblies(set) ? set : s_runningNETCore;
+    set => s_preferredNETCore = value;
+  }
+  static TargetFramework s_preferredNETCore;
+  static readonly TargetFramework s_runningNETCore =
     new TargetFramework(TargetFrameworkKind.NETCore, Environment.Version.Major, Environment.Version.Minor, Environment.Version.Build);
 
   /// <summary>The framework builds target by default: the one the process runs on.</summary>
+  /// <summary>Removes package environment files not used for <paramref name="age"/> (the stand-in keeps none, so
+  /// there is nothing to remove).</summary>
+  public static Task RunPurgeAsync(TimeSpan age) => Task.CompletedTask;
+
+  /// <summary>The parameter value converters registered with the core.</summary>
+  public static Execution.ParamConverterRegistry ParamConverters { get; } = new Execution.ParamConverterRegistry();
+
   public static TargetFramework GetPreferredTargetFramework()
     => TargetRuntime == TargetRuntime.FullFramework ? TargetFramework.LatestNETFramework : PreferredNETCoreFramework;
 
@@ -122,6 +137,24 @@ public static class RhinoCode
   public static Code RunScript(Uri uri, RunContext context)
   {
     var code = CreateCode(uri);
+    code.Run(context);
+    return code;
+  }
+
+  /// <summary>Runs <paramref name="code"/> in <paramref name="context"/>.</summary>
+  public static Code RunScript(Code code, RunContext context)
+  {
+    code.Run(context);
+    return code;
+  }
+
+  /// <summary>Creates code of the latest language that <paramref name="source"/>'s spec matches, with its text, and runs it in <paramref name="context"/>.</summary>
+  public static Code RunScript(Execution.SourceCode source, RunContext context)
+  {
+    if (!Languages.TryResolveLanguage(source.LanguageSpec, out var language))
+      throw new LanguageMissingException(source.LanguageSpec);
+    var code = language.CreateCode();
+    code.Text.Set(source.Text);
     code.Run(context);
     return code;
   }

@@ -6,6 +6,9 @@ public sealed class TargetFramework : IEquatable<TargetFramework>
 {
   public static TargetFramework LatestNETFramework { get; } = new TargetFramework(TargetFrameworkKind.NETFramework, 4, 8);
 
+  /// <summary>.NET (Core) of a version.</summary>
+  public static TargetFramework NETCore(int major, int minor = 0, int patch = 0) => new TargetFramework(TargetFrameworkKind.NETCore, major, minor, patch);
+
   public TargetFramework(TargetFrameworkKind kind, int major, int minor, int patch = 0)
   {
     Kind = kind;

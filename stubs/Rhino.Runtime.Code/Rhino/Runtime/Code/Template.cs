@@ -6,16 +6,19 @@ public abstract class Template : ICode, ISerializable
 {
   protected Template() { }
 
-  public Guid Id { get; protected set; } = Guid.NewGuid();
-  public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
-  public string Title { get; protected set; } = string.Empty;
-  public string Description { get; protected set; } = string.Empty;
-  public string Text { get; protected set; }
-  public Uri Uri { get; protected set; }
-  public IEnumerable<Param> Inputs { get; protected set; } = Array.Empty<Param>();
-  public IEnumerable<Param> Outputs { get; protected set; } = Array.Empty<Param>();
+  public virtual Guid Id { get; set; } = Guid.NewGuid();
+  public virtual LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
+  public virtual string Title { get; set; } = string.Empty;
+  public virtual string Description { get; set; } = string.Empty;
+  public virtual string Text { get; set; }
+  public virtual Uri Uri { get; set; }
+  public virtual IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
+  public virtual IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
 
   public bool HasText() => Text is not null;
+
+  /// <summary>The signature (hash) of the text.</summary>
+  public string Signature => Storage.StorageCharData.ComputeSignature(Text);
 
   public abstract Code CreateCode();
 

@@ -42,6 +42,7 @@ namespace Rhino.Input.Custom
     public int AddOption(string englishOption) => Add(new CommandLineOption(m_options.Count + 1, englishOption));
     public int AddOption(string englishOption, string englishOptionValue) =>
       Add(new CommandLineOption(m_options.Count + 1, englishOption) { StringOptionValue = englishOptionValue });
+    public int AddOption(string englishOption, string englishOptionValue, bool hiddenOption) => AddOption(englishOption, englishOptionValue);
     public int AddOption(LocalizeStringPair optionName) => AddOption(optionName.English);
     public int AddOption(LocalizeStringPair optionName, LocalizeStringPair optionValue) => AddOption(optionName.English);
 

@@ -25,6 +25,7 @@ using Rhino.Runtime.Code.Registry;
 using Rhino.Runtime.Code.Serialization;
 using Rhino.Runtime.Code.Storage;
 using Rhino.Runtime.Code.Text;
+using Rhino.Runtime.Code.Editing;
 
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.GH.Context;
@@ -612,7 +613,7 @@ public class Script_Instance : GH_ScriptInstance
         // The generated RunScript has no parameters yet; the run method transformer then fills in
         // the signature from the script parameters, and the untouched text is returned if it makes
         // no change.
-        if (s_csRunMethodTransformer.Transform(code, final, ref xformed))
+        if (s_csRunMethodTransformer.Transform(code, final, out xformed))
         {
           return xformed;
         }
@@ -643,6 +644,28 @@ public class Script_Instance : GH_ScriptInstance
         _addPreview = addPreview;
         _marshInputs = marshInputs;
         _fmtOpts = formatOptions;
+      }
+
+      public override bool Transform(BuildContext context, ICode code, string text, out string xformedText)
+      {
+        // As the C# transformer: a plain script is wrapped into Script_Instance, then the solve
+        // and preview overrides asked for are appended to the class when it has none yet.
+        string tabs = _fmtOpts?.IndentWithSpaces == false ? "\t" : "    ";
+        bool xformed = !s_pyInstanceFinder.IsMatch(text);
+        string xtext = xformed ? ToScriptInstance(code, text, tabs, _marshInputs) : text;
+        StringBuilder builder = new StringBuilder(xtext.TrimEnd() + Environment.NewLine);
+        if (_addSolve && !s_pySolveOverrideFinder.IsMatch(xtext))
+        {
+          builder.Append($"\r\n{tabs}def BeforeRun(self):\r\n{tabs}{tabs}pass\r\n\r\n{tabs}def AfterRun(self):\r\n{tabs}{tabs}pass\r\n");
+          xformed = true;
+        }
+        if (_addPreview && !s_pyDisplayOverrideFinder.IsMatch(xtext))
+        {
+          builder.Append($"\r\n{tabs}def Draw(self, bag, token):\r\n{tabs}{tabs}pass\r\n");
+          xformed = true;
+        }
+        xformedText = xformed ? builder.ToString() : null;
+        return xformed;
       }
 
       /// <summary>
@@ -933,7 +956,7 @@ public class Script_Instance : GH_ScriptInstance
       }
       else if (LanguageSpec.CSharp.Matches(code.LanguageSpec))
       {
-        return s_csRunMethodTransformer.Transform(code, text, ref xformed);
+        return s_csRunMethodTransformer.Transform(code, text, out xformed);
       }
 
       return false;
@@ -1250,7 +1273,7 @@ public class Script_Instance : GH_ScriptInstance
         // compile or run happens for them.
         if (TryFindLegacyPrintStatements(code, out var reference))
         {
-          var diag = new Diagnostic("G2IPYC01", DiagnosticSeverity.Error,
+          var diag = new Rhino.Runtime.Code.Diagnostics.Diagnostic("G2IPYC01", Rhino.Runtime.Code.Diagnostics.DiagnosticSeverity.Error,
             "IronPython scripts in Grasshopper 2 must use 'print()' " +
             "function instead of 'print' statement", reference);
 
@@ -1304,12 +1327,12 @@ public class Script_Instance : GH_ScriptInstance
             if (rc && context.Outputs.TryGet("__gh_scriptinstance__", out object instance))
             {
               SetInstanceCache(new ScriptInstanceCache(code, instance,
-                context.Options.TargetFramework, context.Options.BuildKind));
+                context.TargetFramework, context.BuildKind));
             }
             else
             {
               SetInstanceCache(new ScriptInstanceCache(code, null,
-                context.Options.TargetFramework, context.Options.BuildKind));
+                context.TargetFramework, context.BuildKind));
               return false;
             }
           }
@@ -1318,7 +1341,7 @@ public class Script_Instance : GH_ScriptInstance
             // Plain scripts without an instance class still record a cache entry with a null
             // instance, which lets the next build tell it apart from a stale one.
             SetInstanceCache(new ScriptInstanceCache(code, null,
-              context.Options.TargetFramework, context.Options.BuildKind));
+              context.TargetFramework, context.BuildKind));
           }
 
           return true;
@@ -1375,7 +1398,7 @@ public class Script_Instance : GH_ScriptInstance
     private static Code PrepareCode(Code code)
     {
       code.References.Add(CompileReference.FromAssembly(typeof(Component)));
-      code.References.Add(CompileReference.FromAssembly(typeof(IReader)));
+      code.References.Add(CompileReference.FromAssembly(typeof(GrasshopperIO.IReader)));
 
       code.References.Add(CompileReference.FromAssembly(typeof(IScript)));
       code.References.Add(CompileReference.FromAssembly(typeof(IScriptObject)));
@@ -1387,7 +1410,7 @@ public class Script_Instance : GH_ScriptInstance
       if (PriviZaPlatform.UseNETFrameworkReferences())
       {
         AddNETFXReference(code, typeof(Component));
-        AddNETFXReference(code, typeof(IReader));
+        AddNETFXReference(code, typeof(GrasshopperIO.IReader));
 
         AddNETFXReference(code, typeof(IScript));
         AddNETFXReference(code, typeof(IScriptObject));
@@ -1467,7 +1490,7 @@ public class Script_Instance : GH_ScriptInstance
   /// </summary>
   public partial class Grasshopper2Script
   {
-    public bool WriteCode(IWriter writer)
+    public bool WriteCode(GrasshopperIO.IWriter writer)
     {
       writer.SetLanguageSpec(nameof(LanguageSpec), LanguageSpec);
 
@@ -1489,7 +1512,7 @@ public class Script_Instance : GH_ScriptInstance
       return true;
     }
 
-    public bool ReadCode(IReader reader)
+    public bool ReadCode(GrasshopperIO.IReader reader)
     {
       LanguageSpec specifier = null;
       if (reader.TryGetLanguageSpec(nameof(LanguageSpec), ref specifier))

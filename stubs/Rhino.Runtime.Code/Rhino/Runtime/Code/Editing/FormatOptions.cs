@@ -4,6 +4,9 @@ namespace Rhino.Runtime.Code.Editing;
 
 public sealed class FormatOptions
 {
+  /// <summary>No option set: the code is formatted as it is.</summary>
+  public static FormatOptions Empty => new FormatOptions();
+
   /// <summary>Indent with spaces (true) or tabs (false); not set (null) leaves the indentation as it is.</summary>
   public bool? IndentWithSpaces { get; set; }
 

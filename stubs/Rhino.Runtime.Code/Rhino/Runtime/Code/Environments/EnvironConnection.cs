@@ -4,13 +4,15 @@ namespace Rhino.Runtime.Code.Environments;
 
 public abstract class EnvironConnection<TEnviron> : IEnvironConnection
 {
+  protected readonly TEnviron m_environ;
+
   protected EnvironConnection(TEnviron environ, ConnectionContext context)
   {
-    Environ = environ;
+    m_environ = environ;
     Context = context;
   }
 
-  public TEnviron Environ { get; }
+  public TEnviron Environ => m_environ;
   public ConnectionContext Context { get; }
 
   public virtual bool RequiresWeb => false;

@@ -4,6 +4,6 @@ namespace Rhino.Runtime.Code.Environments;
 
 public class EnvironQueryOptions
 {
-  /// <summary>The most packages a query answers.</summary>
-  public int Limit { get; set; } = 100;
+  /// <summary>The most packages a query answers (each environ has its own default when none is set).</summary>
+  public int? Limit { get; set; }
 }

@@ -11,4 +11,8 @@ public interface IEnvirons
   IEnumerable<IEnviron> QueryEnvirons();
   IEnumerable<PackageSpecDirective> GetDirectives(string directiveText);
   IEnumerable<PackageSpecDirective> GetDirectives(IEnumerable<IPackageInfo> pkgInfos);
+#if NET
+  /// <summary>Sets the folders the language searches for modules (environs without search paths of their own keep none).</summary>
+  void SetSearchPaths(IEnumerable<string> paths) { }
+#endif
 }

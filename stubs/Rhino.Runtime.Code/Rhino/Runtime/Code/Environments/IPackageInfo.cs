@@ -6,5 +6,9 @@ public interface IPackageInfo
 {
   string Id { get; }
   string Description { get; }
+#if NET
+  /// <summary>The version of the package (none for a library file).</summary>
+  PackageVersion Version => null;
+#endif
   PackageAvailability Availability { get; }
 }

@@ -25,11 +25,14 @@ public sealed class NuGetEnvirons : IEnvirons
   /// <summary>The package, when it is in the packages folder; the stand-in has no package source, so any other throws.</summary>
   public NuGetPackage AddPackage(PackageSpec pkgSpec) => Shared.AddPackages(new[] { pkgSpec }).FirstOrDefault();
 
+  /// <summary>The package, when it is in the packages folder, else null.</summary>
+  public NuGetPackage QueryPackage(PackageSpec pkgSpec) => Shared.QueryPackage(pkgSpec);
+
   /// <summary>The versions of the packages in the packages folder that fit <paramref name="pkgSpec"/>, latest first.</summary>
-  public static IEnumerable<string> GetPackageVersions(PackageSpec pkgSpec)
+  public static IEnumerable<NuGet.Versioning.NuGetVersion> GetPackageVersions(PackageSpec pkgSpec)
     => User.Shared.QueryPackages().Where(pkgSpec.Matches)
-      .OrderByDescending(p => NuGet.Versioning.NuGetVersion.TryParse(p.Version, out var v) ? v : new NuGet.Versioning.NuGetVersion(0, 0, 0))
-      .Select(p => p.Version).ToArray();
+      .Select(p => NuGet.Versioning.NuGetVersion.TryParse(p.Version, out var v) ? v : new NuGet.Versioning.NuGetVersion(0, 0, 0))
+      .OrderByDescending(v => v).ToArray();
 
   /// <summary>The reference assemblies of .NET Framework <paramref name="major"/>.<paramref name="minor"/> in the packages folder, with their facades when <paramref name="facades"/>.</summary>
   public static IEnumerable<string> GetNETFrameworkReferenceAssemblies(int major, int minor, bool facades)

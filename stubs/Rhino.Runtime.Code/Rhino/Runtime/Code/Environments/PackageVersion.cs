@@ -5,8 +5,11 @@ namespace Rhino.Runtime.Code.Environments;
 public sealed class PackageVersion
 {
   public PackageVersion(string version) { Value = version?.Trim() ?? string.Empty; }
+  public PackageVersion(Version version) : this(version?.ToString()) { }
 
   public string Value { get; }
+
+  public static implicit operator PackageVersion(string version) => new PackageVersion(version);
 
   public override string ToString() => Value;
 }

@@ -20,5 +20,8 @@ public sealed class PackageVersionSpec
   public static bool operator ==(PackageVersionSpec a, PackageVersionSpec b) => a is null ? b is null : a.Equals(b);
   public static bool operator !=(PackageVersionSpec a, PackageVersionSpec b) => !(a == b);
 
+  /// <summary>The version as a package manager writes it.</summary>
+  public string ToVersionString() => Value;
+
   public override string ToString() => Value;
 }

@@ -23,7 +23,7 @@ public sealed class ProgressStatus<T> : Languages.ILanguageStatus
   public async Task<bool> WaitReadyAsync()
   {
     while (!IsComplete)
-      await Task.Delay(10);
+      await Task.Delay(10).ConfigureAwait(false);
     return IsReady;
   }
 
@@ -43,6 +43,14 @@ public sealed class ProgressStatus<T> : Languages.ILanguageStatus
   {
     lock (m_lock) { m_initializing = true; Message = message; Progress = new ProgressReport(progress, message); }
   }
+
+  public void BeginInit()
+  {
+    lock (m_lock) { m_initializing = true; Error = null; }
+  }
+
+  public void EndInit(string message, Diagnostics.Diagnostic diagnostic)
+    => EndInit(message, new Exception(diagnostic?.Message ?? message));
 
   public void EndInit()
   {

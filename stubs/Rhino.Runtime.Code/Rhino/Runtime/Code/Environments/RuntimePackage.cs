@@ -12,6 +12,13 @@ public sealed class RuntimePackage
     Version = version;
   }
 
+  public RuntimePackage(string id, System.Reflection.Assembly assembly, string resourceName) : this(id, assembly, resourceName, 0) { }
+
+  /// <summary>A package for one processor architecture (<see cref="TargetArchitecture.Any"/> for all).</summary>
+  public RuntimePackage(string id, System.Reflection.Assembly assembly, string resourceName, TargetArchitecture architecture) : this(id, assembly, resourceName, 0) { Architecture = architecture; }
+
+  public TargetArchitecture Architecture { get; }
+
   public string Id { get; }
   public System.Reflection.Assembly Assembly { get; }
   public string ResourceName { get; }

@@ -9,6 +9,8 @@ public class BuildContext : BuildOptions
   public BuildContext(BuildKind buildKind) : base(buildKind) { }
 
   public CachePolicy CachePolicy { get; set; } = CachePolicy.All;
+  /// <summary>The data of the code's storage that the build reads, when the caller hands it in.</summary>
+  public Rhino.Runtime.Code.Storage.StorageState StorageState { get; set; }
   public TargetFramework TargetFramework { get; set; } = RhinoCode.GetPreferredTargetFramework();
 
   /// <summary>Sets the preferred target framework when the context has none.</summary>

@@ -16,6 +16,14 @@ public sealed class CompileReferences : IEnumerable<CompileReference>
     m_owner.RaiseReferenceAdded(reference);
   }
 
+  /// <summary>Adds a reference that only builds for <paramref name="framework"/> use.</summary>
+  public void Add(CompileReference reference, TargetFramework framework)
+  {
+    m_frameworkReferences.Add((reference, framework));
+    m_owner.RaiseReferenceAdded(reference);
+  }
+  readonly List<(CompileReference Reference, TargetFramework Framework)> m_frameworkReferences = new List<(CompileReference, TargetFramework)>();
+
   public bool Remove(CompileReference reference)
   {
     if (!m_references.Remove(reference)) return false;
@@ -29,12 +37,14 @@ public sealed class CompileReferences : IEnumerable<CompileReference>
   public void Set(IEnumerable<CompileReference> references)
   {
     m_references.Clear();
+    m_frameworkReferences.Clear();
     m_references.AddRange(references);
     m_owner.RaiseReferencesReset();
   }
 
   /// <summary>The references a build for <paramref name="framework"/> uses.</summary>
-  public IEnumerable<CompileReference> GetReferences(TargetFramework framework) => m_references.ToArray();
+  public IEnumerable<CompileReference> GetReferences(TargetFramework framework)
+    => m_references.Concat(m_frameworkReferences.Where(r => Equals(r.Framework, framework)).Select(r => r.Reference)).ToArray();
 
   /// <summary>The references given by path (as opposed to loaded assemblies).</summary>
   public IEnumerable<CompileReference> GetPathReferences() => m_references.Where(r => r.PathExists).ToArray();

@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Execution;
 
-public sealed class ContextIdentity : IComparable<ContextIdentity>
+public class ContextIdentity : IComparable<ContextIdentity>
 {
   public static ContextIdentity Empty { get; } = new ContextIdentity(Guid.Empty);
 
@@ -16,8 +16,9 @@ public sealed class ContextIdentity : IComparable<ContextIdentity>
   public Guid Id { get; }
   public string Name => string.IsNullOrEmpty(m_name) ? Id.ToString() : m_name;
 
-  public int CompareTo(ContextIdentity other) => other is null ? 1 : Id.CompareTo(other.Id);
-  public override bool Equals(object obj) => obj is ContextIdentity other && other.Id == Id;
+  public virtual int CompareTo(ContextIdentity other) => other is null ? 1 : Id.CompareTo(other.Id);
+  public override bool Equals(object obj) => obj is ContextIdentity other && Equals(other);
+  public virtual bool Equals(ContextIdentity other) => other is not null && other.Id == Id;
   public override int GetHashCode() => Id.GetHashCode();
   public static bool operator ==(ContextIdentity a, ContextIdentity b) => a is null ? b is null : a.Equals(b);
   public static bool operator !=(ContextIdentity a, ContextIdentity b) => !(a == b);

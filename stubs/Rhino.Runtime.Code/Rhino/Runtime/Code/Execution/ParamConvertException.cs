@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Execution;
 
-public class ParamConvertException : Exception
+public class ParamConvertException : ParamConverterException
 {
   public ParamConvertException(Type sourceType, IParamValueConverter converter)
     : base($"Can not convert {sourceType} with {converter.Id}") { }

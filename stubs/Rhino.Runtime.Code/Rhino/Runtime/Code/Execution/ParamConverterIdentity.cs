@@ -15,5 +15,8 @@ public sealed class ParamConverterIdentity
   public string Name { get; }
   public string Source { get; }
 
+  /// <summary>The taxonomy of the source (vendor.family.language), e.g. to tell which host's converters these are.</summary>
+  public LanguageTaxon Taxon => new LanguageTaxon(Source);
+
   public override string ToString() => Name;
 }

@@ -30,6 +30,9 @@ public class ParamSet<T> : IEnumerable<T> where T : Param
     Changed?.Invoke(Owner);
   }
 
+  /// <summary>Adds <paramref name="parameter"/> when its name is not in the set yet.</summary>
+  public void Add(T parameter) => Add(new[] { parameter });
+
   /// <summary>Adds the parameters whose names are not in the set yet.</summary>
   public void Add(IEnumerable<T> parameters)
   {
@@ -44,6 +47,12 @@ public class ParamSet<T> : IEnumerable<T> where T : Param
     m_params.Clear();
     m_params.AddRange(parameters);
     Changed?.Invoke(Owner);
+  }
+
+  public bool TryGet(string name, out T parameter)
+  {
+    parameter = m_params.FirstOrDefault(p => p.Name == name);
+    return parameter is not null;
   }
 
   public IEnumerator<T> GetEnumerator() => m_params.GetEnumerator();

@@ -7,9 +7,9 @@ public class ParamSpec
   public ParamSpec(string name, ParamType type)
   {
     Name = name;
-    Type = type ?? ParamType.Any;
+    ValueType = type ?? ParamType.Any;
   }
 
   public string Name { get; }
-  public ParamType Type { get; }
+  public ParamType ValueType { get; }
 }

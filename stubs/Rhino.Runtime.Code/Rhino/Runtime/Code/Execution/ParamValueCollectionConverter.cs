@@ -4,16 +4,18 @@ namespace Rhino.Runtime.Code.Execution;
 
 public abstract class ParamValueCollectionConverter : IParamValueMarshaller
 {
-  protected ParamValueCollectionConverter(ParamConverterIdentity id, ParamType targetType, ParamType sourceType)
+  protected ParamValueCollectionConverter(ParamConverterIdentity id, ParamType targetType, ParamType elementType)
   {
     Id = id;
     TargetType = targetType;
-    SourceType = sourceType;
+    ElementType = elementType;
   }
 
   public ParamConverterIdentity Id { get; }
   public ParamType TargetType { get; }
-  public ParamType SourceType { get; }
+  public ParamType ElementType { get; }
+  string m_typeName;
+  public string TypeName { get => m_typeName ?? TargetType?.Type?.Name ?? string.Empty; protected set => m_typeName = value; }
   public string Category { get; protected set; } = string.Empty;
   public string Description { get; protected set; } = string.Empty;
 

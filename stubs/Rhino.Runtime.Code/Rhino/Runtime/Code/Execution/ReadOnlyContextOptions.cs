@@ -15,6 +15,13 @@ public class ReadOnlyContextOptions
 
   public IEnumerable<string> Keys => m_options.Keys;
 
+  public bool TryGet<T>(string key, out T value)
+  {
+    var found = m_options.TryGetValue(key, out var v) && v is T;
+    value = found ? (T)v : default;
+    return found;
+  }
+
   public T Get<T>(string key, T defaultValue)
     => m_options.TryGetValue(key, out var value) && value is T t ? t : defaultValue;
 }

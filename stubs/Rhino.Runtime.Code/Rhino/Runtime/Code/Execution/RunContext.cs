@@ -15,6 +15,11 @@ public class RunContext : BuildContext
   /// <summary>A context with the given identity.</summary>
   public RunContext(ContextIdentity id) : this(false, false) { Id = id ?? Id; }
 
+  public RunContext(ContextIdentity id, bool saveDocument, bool createDebugLog) : this(saveDocument, createDebugLog) { Id = id ?? Id; }
+
+  /// <summary>A context named <paramref name="name"/> (a new identity; the default one when null).</summary>
+  public RunContext(string name, bool saveDocument, bool createDebugLog) : this(name is null ? null : new ContextIdentity(name), saveDocument, createDebugLog) { }
+
   /// <summary>A copy of the settings of <paramref name="other"/> (same identity, streams and test case; new input and output values).</summary>
   public RunContext(RunContext other) : this(other.SaveDocument, other.CreateDebugLog)
   {
@@ -34,7 +39,10 @@ public class RunContext : BuildContext
     TestCase = other.TestCase;
   }
 
-  public ContextIdentity Id { get; } = new ContextIdentity(Guid.NewGuid());
+  public ContextIdentity Id { get; private set; } = new ContextIdentity(Guid.NewGuid());
+
+  /// <summary>Gives the context another identity (the name its runs are reported under).</summary>
+  public void Rename(ContextIdentity id) => Id = id ?? Id;
 
   /// <summary>The state of the code's storage the run is for (null when the code is not stored).</summary>
   public StorageState StorageState { get; set; }
@@ -46,8 +54,11 @@ public class RunContext : BuildContext
   public bool SaveDocument { get; }
   public bool CreateDebugLog { get; }
 
-  public RunParams Inputs { get; } = new RunParams();
-  public RunParams Outputs { get; } = new RunParams();
+  /// <summary>Finds the files a run names by relative path (none: paths are taken as they are).</summary>
+  public IPathResolver PathResolver { get; set; }
+
+  public RunParams Inputs { get; } = new RunParams(ConvertDirection.Incoming);
+  public RunParams Outputs { get; } = new RunParams(ConvertDirection.Outgoing);
 
   public Stream OutputStream { get; set; }
   public Stream ErrorStream { get; set; }

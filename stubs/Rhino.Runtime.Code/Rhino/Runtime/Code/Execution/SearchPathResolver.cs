@@ -17,4 +17,14 @@ public sealed class SearchPathResolver : IPathResolver
     resolvedPath = System.IO.Path.GetFullPath(full);
     return true;
   }
+
+  /// <summary>This resolver, then <paramref name="other"/> for the paths this one does not find.</summary>
+  public IPathResolver Else(IPathResolver other) => other is null ? this : new Chain(this, other);
+
+  sealed class Chain : IPathResolver
+  {
+    readonly IPathResolver m_first, m_second;
+    public Chain(IPathResolver first, IPathResolver second) { m_first = first; m_second = second; }
+    public bool TryGet(string path, out string resolvedPath) => m_first.TryGet(path, out resolvedPath) || m_second.TryGet(path, out resolvedPath);
+  }
 }

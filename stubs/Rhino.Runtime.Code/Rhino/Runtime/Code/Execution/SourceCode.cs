@@ -4,11 +4,14 @@ using Rhino.Runtime.Code.Storage;
 
 namespace Rhino.Runtime.Code.Execution;
 
-public class SourceCode : ICode, ISerializable
+public class SourceCode : Template, ICode, ISerializable
 {
   public SourceCode() { }
 
   public SourceCode(string text) { Text = text; }
+
+  /// <summary>An untitled code of <paramref name="spec"/> with <paramref name="text"/>.</summary>
+  public SourceCode(LanguageSpec spec, string text) : this(spec, null, text) { }
 
   /// <summary>A code of <paramref name="spec"/> titled <paramref name="title"/> with <paramref name="text"/>, at <paramref name="uri"/> (not read from there).</summary>
   public SourceCode(LanguageSpec spec, string title, string text, Uri uri = null)
@@ -44,14 +47,14 @@ public class SourceCode : ICode, ISerializable
     Outputs = code.Outputs.ToArray();
   }
 
-  public Guid Id { get; set; }
-  public Uri Uri { get; set; }
-  public virtual string Title { get; set; }
-  public string Description { get; set; } = string.Empty;
-  public virtual string Text { get; set; } = string.Empty;
-  public LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
-  public IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
-  public IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
+  public override Guid Id { get; set; }
+  public override Uri Uri { get; set; }
+  public override string Title { get; set; }
+  public override string Description { get; set; } = string.Empty;
+  public override string Text { get; set; } = string.Empty;
+  public override LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
+  public override IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
+  public override IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
 
   /// <summary>Same id, else same storage, else same text and title.</summary>
   public virtual bool Equals(ICode other)
@@ -66,7 +69,7 @@ public class SourceCode : ICode, ISerializable
   public int CompareTo(ICode other) => string.Compare(Title, other?.Title, StringComparison.Ordinal);
 
   /// <summary>Creates code with the language that fits this source's spec, and gives it this source's text, title and parameters.</summary>
-  public virtual Code CreateCode()
+  public override Code CreateCode()
   {
     if (!RhinoCode.Languages.TryResolveLanguage(LanguageSpec, out var language))
       throw new LanguageMissingException(LanguageSpec);
@@ -86,14 +89,14 @@ public class SourceCode : ICode, ISerializable
       LanguageSpec = spec;
   }
 
-  public virtual void Read(IReader reader)
+  public override void Read(IReader reader)
   {
     if (reader.TryReadString("title", out var title)) Title = title;
     if (reader.TryReadString("text", out var text)) Text = text;
     if (reader.TryRead<LanguageSpec>("language", out var spec)) LanguageSpec = spec;
   }
 
-  public virtual void Write(IWriter writer)
+  public override void Write(IWriter writer)
   {
     if (!string.IsNullOrEmpty(Title)) writer.WriteString("title", Title);
     writer.WriteString("text", Text);

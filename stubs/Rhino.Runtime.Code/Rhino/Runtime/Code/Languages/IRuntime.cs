@@ -10,4 +10,19 @@ public interface IRuntime
   IEnumerable<System.Reflection.Assembly> GetGeneratedAssemblies();
   void Reload();
   void Reset();
+
+#if NET
+  /// <summary>Lays a runtime package out in the runtime's folder; returns where (runtimes without packages of their own
+  /// lay it out in the scripting folder).</summary>
+  /// <summary>Adds an assembly the runtime's code can use (runtimes without references of their own keep none).</summary>
+  void AddReference(CompileReference reference) { }
+
+  string AddPackage(Environments.RuntimePackage package)
+  {
+    var directory = System.IO.Path.Combine(RhinoCode.Directory, "packages", package.Id);
+    var result = package.ExtractZipTo(directory, overwrite: true);
+    if (result.Failure) throw new InvalidOperationException(result.Message);
+    return directory;
+  }
+#endif
 }

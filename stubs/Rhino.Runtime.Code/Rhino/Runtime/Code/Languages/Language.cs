@@ -16,8 +16,9 @@ public abstract class Language<TCode> : ILanguage where TCode : Code
   public virtual ISupport Support => NoSupport.None;
 
   public abstract TCode CreateCode();
-  public abstract LanguageStoredLibrary CreateLibrary(Uri uri);
-  public abstract LanguageSourceLibrary CreateLibrary(string name);
+  /// <summary>A library of this language stored at <paramref name="uri"/> (a language without libraries has none).</summary>
+  public virtual LanguageStoredLibrary CreateLibrary(Uri uri) => throw new NotSupportedException($"{Id.Name} has no libraries");
+  public virtual LanguageSourceLibrary CreateLibrary(string name) => throw new NotSupportedException($"{Id.Name} has no libraries");
 
   Code ILanguage.CreateCode() => CreateCode();
 

@@ -7,6 +7,12 @@ public sealed class LanguageCapabilities
   public static LanguageCapabilities Execution { get; } = new LanguageCapabilities(true, EditorKind.None);
   public static LanguageCapabilities ExecutableText { get; } = new LanguageCapabilities(true, EditorKind.Code);
 
+  /// <summary>Code that runs and can be traced (debugged, profiled) in a code editor.</summary>
+  public static LanguageCapabilities ExecutableTracableText { get; } = new LanguageCapabilities(true, EditorKind.Code) { CanTrace = true, CanTest = true };
+
+  /// <summary>Text that is edited and not run (plain text, data files, markdown).</summary>
+  public static LanguageCapabilities NonExecutableText { get; } = new LanguageCapabilities(false, EditorKind.Code);
+
   LanguageCapabilities(bool canExecute, EditorKind editorKind)
   {
     CanExecute = canExecute;
@@ -16,20 +22,32 @@ public sealed class LanguageCapabilities
   public bool CanExecute { get; }
   public EditorKind EditorKind { get; }
 
-  /// <summary>The language can trace runs (debug or profile).</summary>
-  public bool CanTrace { get; }
+  public bool CanTrace { get; private set; }
 
-  /// <summary>The language runs test codes with test cases.</summary>
-  public bool CanTest { get; }
+  public bool CanTest { get; private set; }
 
-  /// <summary>The language has package environments.</summary>
-  public bool HasEnviron { get; }
+  public bool HasEnviron { get; private set; }
 
-  /// <summary>The titles of the language's codes may hold dots (not only an extension).</summary>
-  public bool? HasDotTitles { get; }
+  public bool? HasDotTitles { get; private set; }
 
-  /// <summary>What the language's editor support offers.</summary>
-  public SupportCapabilities Support { get; } = SupportCapabilities.None;
+  public SupportCapabilities Support { get; private set; } = SupportCapabilities.None;
 
-  public LanguageCapabilities WithEditor(EditorKind editorKind) => new LanguageCapabilities(CanExecute, editorKind);
+  LanguageCapabilities With(Action<LanguageCapabilities> set)
+  {
+    var copy = new LanguageCapabilities(CanExecute, EditorKind) { CanTrace = CanTrace, CanTest = CanTest, HasEnviron = HasEnviron, HasDotTitles = HasDotTitles, Support = Support };
+    set(copy);
+    return copy;
+  }
+
+  public LanguageCapabilities WithEditor(EditorKind editorKind)
+    => new LanguageCapabilities(CanExecute, editorKind) { CanTrace = CanTrace, CanTest = CanTest, HasEnviron = HasEnviron, HasDotTitles = HasDotTitles, Support = Support };
+
+  /// <summary>The same, with the editor support <paramref name="support"/>.</summary>
+  public LanguageCapabilities WithSupport(SupportCapabilities support) => With(c => c.Support = support);
+
+  /// <summary>The same, for a language with a package environment.</summary>
+  public LanguageCapabilities WithEnviron() => With(c => c.HasEnviron = true);
+
+  /// <summary>The same, for files named with a leading dot and no extension (".gitignore").</summary>
+  public LanguageCapabilities WithDotTitles() => With(c => c.HasDotTitles = true);
 }

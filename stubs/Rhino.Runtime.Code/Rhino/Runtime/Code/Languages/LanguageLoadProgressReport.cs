@@ -15,6 +15,9 @@ public class LanguageLoadProgressReport
   /// <summary>The language being loaded.</summary>
   public LanguageSpec LanguageSpec { get; }
 
+  /// <summary>What the load is doing.</summary>
+  public LanguageLoadPhase Phase { get; set; }
+
   /// <summary>How far the load is (0 to 1).</summary>
   public float Value { get; }
 

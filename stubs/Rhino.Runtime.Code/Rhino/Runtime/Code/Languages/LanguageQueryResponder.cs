@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Languages;
 
-public abstract class LanguageQueryResponder : ILanguageQueryResponderAsync
+public abstract class LanguageQueryResponder : ILanguageQueryResponderAsync, ILanguageQueryResponder
 {
   public virtual void LoadProgressBegin() { }
   public virtual void LoadProgressChanged(LanguageLoadProgressReport report) { }

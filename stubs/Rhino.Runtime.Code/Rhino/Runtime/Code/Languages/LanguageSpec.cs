@@ -12,6 +12,12 @@ public class LanguageSpec : IEquatable<LanguageSpec>, IComparable<LanguageSpec>,
   public static LanguageSpec Python3 { get; } = new LanguageSpec("*.*.python", "3.*");
   public static LanguageSpec Markdown { get; } = new LanguageSpec("*.*.markdown");
   public static LanguageSpec PlainText { get; } = new LanguageSpec("*.*.text");
+  public static LanguageSpec JSON { get; } = new LanguageSpec("*.*.json");
+  public static LanguageSpec Yaml { get; } = new LanguageSpec("*.*.yaml");
+  public static LanguageSpec Xml { get; } = new LanguageSpec("*.*.xml");
+  public static LanguageSpec Ini { get; } = new LanguageSpec("*.*.ini");
+  public static LanguageSpec GitDotFile { get; } = new LanguageSpec("*.*.gitdotfile");
+  public static LanguageSpec IronPython2 { get; } = new LanguageSpec("*.ironpython.python", "2.*");
 
   public LanguageSpec(string taxon) : this(taxon, "*") { }
 

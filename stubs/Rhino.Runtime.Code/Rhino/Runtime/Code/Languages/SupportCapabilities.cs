@@ -13,6 +13,7 @@ public readonly struct SupportCapabilities : IEquatable<SupportCapabilities>
   public static SupportCapabilities Completion { get; } = new SupportCapabilities(2);
   public static SupportCapabilities Hover { get; } = new SupportCapabilities(4);
   public static SupportCapabilities Formatting { get; } = new SupportCapabilities(8);
+  public static SupportCapabilities All { get; } = new SupportCapabilities(1 | 2 | 4 | 8);
 
   public bool CanDiagnose => Has(Diagnostics);
   public bool CanFormat => Has(Formatting);

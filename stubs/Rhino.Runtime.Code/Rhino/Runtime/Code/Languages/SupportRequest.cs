@@ -8,6 +8,11 @@ public sealed class SupportRequest
 
   public SupportRequest(CancellationToken token) { Token = token; }
 
+  /// <summary>A request whose answers come back on <paramref name="context"/>.</summary>
+  public SupportRequest(SynchronizationContext context) : this(CancellationToken.None) { Context = context; }
+
+  public static SupportRequest Empty { get; } = new SupportRequest();
+
   public CancellationToken Token { get; }
 
   /// <summary>The synchronization context of the caller, where results are handed back (none off a UI thread).</summary>

@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Platform;
 
-public abstract class DocumentViewport
+public abstract class DocumentViewport : IDocumentViewport
 {
   public abstract string Title { get; }
 }

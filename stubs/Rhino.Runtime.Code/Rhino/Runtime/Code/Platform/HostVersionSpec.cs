@@ -27,6 +27,16 @@ public sealed class HostVersionSpec : ISerializable
   public int Minor { get; private set; }
   public bool HasMinor => Minor >= 0;
 
+  /// <summary>Orders by major, then minor (a spec without a minor counts as minor 0).</summary>
+  static int Compare(HostVersionSpec a, HostVersionSpec b)
+    => a.Major != b.Major ? a.Major.CompareTo(b.Major) : Math.Max(a.Minor, 0).CompareTo(Math.Max(b.Minor, 0));
+  public static bool operator >=(HostVersionSpec a, HostVersionSpec b) => Compare(a, b) >= 0;
+  public static bool operator <=(HostVersionSpec a, HostVersionSpec b) => Compare(a, b) <= 0;
+  public static bool operator ==(HostVersionSpec a, HostVersionSpec b) => a is null ? b is null : b is not null && a.Major == b.Major && a.Minor == b.Minor;
+  public static bool operator !=(HostVersionSpec a, HostVersionSpec b) => !(a == b);
+  public override bool Equals(object obj) => obj is HostVersionSpec other && this == other;
+  public override int GetHashCode() => (Major, Minor).GetHashCode();
+
   void Parse(string spec)
   {
     var match = s_pattern.Match(spec ?? string.Empty);

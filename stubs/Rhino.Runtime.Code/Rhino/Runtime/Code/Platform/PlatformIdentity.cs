@@ -10,6 +10,20 @@ public sealed class PlatformIdentity
     Version = version;
   }
 
+  /// <summary>A host's identity with its title, description, short name and id.</summary>
+  public PlatformIdentity(string title, string name, string description, string shortName, string id, Version version) : this(name, version)
+  {
+    Title = title;
+    Description = description;
+    ShortName = shortName;
+    Id = id;
+  }
+
+  public string Title { get; }
+  public string Description { get; }
+  public string ShortName { get; }
+  public string Id { get; }
+
   public string Name { get; }
   public Version Version { get; }
 

@@ -68,7 +68,23 @@ public abstract class Project<TCode, TPath, TIdentity, TSettings, TLibraries, TR
   public virtual IEnumerable<ProjectPackageServer> PackageServers => Array.Empty<ProjectPackageServer>();
   public virtual IEnumerable<ProjectPublishTarget> PublishTargets => Array.Empty<ProjectPublishTarget>();
 
-  public bool Events { get; set; }
+  bool m_events;
+
+  /// <summary>True while the project raises its events (and watches what it needs to).</summary>
+  public bool Events
+  {
+    get => m_events;
+    set
+    {
+      if (m_events == value) return;
+      m_events = value;
+      if (value) OnEventsEnabled();
+      else OnEventsDisabled();
+    }
+  }
+
+  protected virtual void OnEventsEnabled() { }
+  protected virtual void OnEventsDisabled() { }
   public LibraryEventFilter EventsFilter { get; set; }
   public event Action<ILibrary> Changed;
   public event Action<IProject, ProjectLibrariesSetEventArgs> LibrariesSet;
@@ -88,21 +104,57 @@ public abstract class Project<TCode, TPath, TIdentity, TSettings, TLibraries, TR
 
   public ProjectCode Find(Guid id) => m_codes.FirstOrDefault(c => c.Id == id);
 
-  public ProjectCode Add(ICode code)
+  public ProjectCode Add(ICode code) => Add(code as TCode ?? CreateCode(code));
+
+  public ProjectCode Add(ProjectPath path, ICode code) => path is TPath p ? Add(p, code as TCode ?? CreateCode(code)) : Add(code);
+
+  /// <summary>Adds a code of the project (a project may keep it under a folder of its own).</summary>
+  public virtual TCode Add(TCode code)
   {
-    var projectCode = code as TCode ?? CreateCode(code);
-    m_codes.Add(projectCode);
+    m_codes.Add(code);
     OnChanged();
-    return projectCode;
+    return code;
   }
 
-  public ProjectCode Add(ProjectPath path, ICode code) => Add(code);
+  public virtual TCode Add(TPath path, TCode code) => Add(code);
 
-  public void Remove(Guid id)
+  /// <summary>The uri and the path of the project's root (the folder of its file).</summary>
+  protected Uri m_rootUri => Base;
+  protected TPath m_rootPath => Root;
+
+  /// <summary>The code of <paramref name="id"/>, else null.</summary>
+  protected TCode FindCode(Guid id) { lock (m_codes) return m_codes.FirstOrDefault(c => c.Id == id); }
+
+  /// <summary>Adds <paramref name="code"/> under the lock of the codes, then tells of the new code and the change.</summary>
+  protected void LockAndAdd(TCode code)
   {
-    if (m_codes.RemoveAll(c => c.Id == id) > 0)
-      OnChanged();
+    lock (m_codes) m_codes.Add(code);
+    OnCodeAdded(code);
+    OnChanged();
   }
+
+  /// <summary>Removes the code of <paramref name="id"/> under the lock of the codes.</summary>
+  protected void LockAndRemove(Guid id)
+  {
+    bool removed;
+    lock (m_codes) removed = m_codes.RemoveAll(c => c.Id == id) > 0;
+    if (removed) OnChanged();
+  }
+
+  /// <summary>Called when a code joins the project (derived projects watch it).</summary>
+  protected virtual void OnCodeAdded(TCode code) { }
+
+  /// <summary>Removes the code of <paramref name="id"/>; the code removed (null when there was none).</summary>
+  public virtual TCode Remove(Guid id)
+  {
+    var code = m_codes.FirstOrDefault(c => c.Id == id);
+    if (code is not null && m_codes.Remove(code))
+      OnChanged();
+    return code;
+  }
+
+  void IProject.Remove(Guid id) => Remove(id);
+  void IProject.Relink(Guid id, Uri uri) => Relink(id, uri);
 
   /// <summary>Builds the code into the project's packages.</summary>
   public void Promote(Guid id) => SetExposure(id, ProjectCodeExposure.Public);
@@ -119,13 +171,16 @@ public abstract class Project<TCode, TPath, TIdentity, TSettings, TLibraries, TR
     }
   }
 
-  public void Relink(Guid id, Uri uri)
+  /// <summary>Points the code of <paramref name="id"/> at another storage; the code (null when there is none).</summary>
+  public virtual TCode Relink(Guid id, Uri uri)
   {
-    if (Find(id) is { } code)
+    var code = m_codes.FirstOrDefault(c => c.Id == id);
+    if (code is not null)
     {
       code.Relink(uri);
       OnChanged();
     }
+    return code;
   }
 
   public IEnumerable<LanguageSpec> QueryLanguageSpecs() => m_codes.Select(c => c.LanguageSpec).Distinct().ToArray();
@@ -136,14 +191,25 @@ public abstract class Project<TCode, TPath, TIdentity, TSettings, TLibraries, TR
   #region Folders: the codes are kept in the project's root folder
   TPath Root => CreatePath(Base);
 
-  IEnumerable<ProjectPath> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetPaths() => Array.Empty<ProjectPath>();
-  IEnumerable<ProjectPath> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetPaths(ProjectPath path) => Array.Empty<ProjectPath>();
-  IEnumerable<ProjectCode> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetCodes() => GetCodes();
-  IEnumerable<ProjectCode> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetCodes(ProjectPath path) => GetCodes();
-  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse() => new Shelf(Root, GetCodes());
-  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse(ProjectPath path) => new Shelf(path, GetCodes());
-  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse(ILibraryFilter filter) => new Shelf(Root, GetCodes());
-  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse(ProjectPath path, ILibraryFilter filter) => new Shelf(path, GetCodes());
+  /// <summary>The folders of the project (none: the codes are in its root folder unless the project says otherwise).</summary>
+  protected virtual IEnumerable<TPath> SafeGetPaths() => Array.Empty<TPath>();
+  protected virtual IEnumerable<TPath> SafeGetPaths(TPath path) => Array.Empty<TPath>();
+  protected virtual IEnumerable<TCode> SafeGetCodes() => GetCodes();
+  protected virtual IEnumerable<TCode> SafeGetCodes(TPath path) => GetCodes();
+  /// <summary>The folders and codes under <paramref name="path"/>, at any depth.</summary>
+  protected virtual IEnumerable<TPath> SafeTraversePaths(TPath path) => SafeGetPaths(path);
+  protected virtual IEnumerable<TCode> SafeTraverseCodes(TPath path) => SafeGetCodes(path);
+
+  IEnumerable<ProjectPath> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetPaths() => SafeGetPaths();
+  IEnumerable<ProjectPath> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetPaths(ProjectPath path) => path is TPath p ? SafeGetPaths(p) : Array.Empty<TPath>();
+  IEnumerable<ProjectCode> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetCodes() => SafeGetCodes();
+  IEnumerable<ProjectCode> ILibrary<IProjectShelf, ProjectPath, ProjectCode>.GetCodes(ProjectPath path) => path is TPath p ? SafeGetCodes(p) : SafeGetCodes();
+  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse() => new Shelf(Root, SafeTraversePaths(Root), SafeTraverseCodes(Root));
+  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse(ProjectPath path) => Traverse(path);
+  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse(ILibraryFilter filter) => Traverse(Root);
+  IProjectShelf ILibrary<IProjectShelf, ProjectPath, ProjectCode>.Traverse(ProjectPath path, ILibraryFilter filter) => Traverse(path);
+
+  Shelf Traverse(ProjectPath path) => path is TPath p ? new Shelf(p, SafeTraversePaths(p), SafeTraverseCodes(p)) : new Shelf(path, Array.Empty<TPath>(), SafeGetCodes());
   ProjectCode ILibrary<IProjectShelf, ProjectPath, ProjectCode>.FindCode(ICode code) => m_codes.FirstOrDefault(c => c.Id == code.Id);
   ProjectCode ILibrary<IProjectShelf, ProjectPath, ProjectCode>.FindCode(Guid id) => Find(id);
 
@@ -161,6 +227,7 @@ public abstract class Project<TCode, TPath, TIdentity, TSettings, TLibraries, TR
   sealed class Shelf : LibraryShelf<ProjectPath, ProjectCode>, IProjectShelf
   {
     public Shelf(ProjectPath path, IEnumerable<ProjectCode> codes) : base(path, Array.Empty<ProjectPath>(), codes) { }
+    public Shelf(ProjectPath path, IEnumerable<ProjectPath> paths, IEnumerable<ProjectCode> codes) : base(path, paths, codes) { }
   }
   #endregion
 

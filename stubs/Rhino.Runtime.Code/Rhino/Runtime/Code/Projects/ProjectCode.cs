@@ -10,6 +10,10 @@ public abstract partial class ProjectCode : ICode
   public string Description { get; protected set; } = string.Empty;
   public string Text { get; protected set; } = string.Empty;
   public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
+
+  /// <summary>Reads the language of the code's source (a code that knows it already answers true).</summary>
+  public virtual bool TryReadLanguageSpec() => LanguageSpec is not null;
+  public virtual Task<bool> TryReadLanguageSpecAsync() => Task.FromResult(TryReadLanguageSpec());
   public IEnumerable<Param> Inputs => Array.Empty<Param>();
   public IEnumerable<Param> Outputs => Array.Empty<Param>();
 

@@ -5,4 +5,5 @@ namespace Rhino.Runtime.Code.Projects;
 public class ProjectException : Exception
 {
   public ProjectException(string message) : base(message) { }
+  public ProjectException(string message, Exception innerException) : base(message, innerException) { }
 }

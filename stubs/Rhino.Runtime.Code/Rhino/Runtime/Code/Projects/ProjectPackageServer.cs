@@ -14,14 +14,17 @@ public abstract class ProjectPackageServer : ISerializable
   public string Title { get; }
 
   /// <summary>The server asks to sign in before publishing.</summary>
-  public virtual bool NeedsAuth => false;
+  public bool NeedsAuth { get; protected set; }
 
   /// <summary>Signs in to the server; false when it cannot.</summary>
   public abstract Task<bool> TryAuthInto();
 
   /// <summary>Signs out of the server.</summary>
-  public virtual Task TryAuthOut() => Task.CompletedTask;
+  public virtual Task<bool> TryAuthOut() => Task.FromResult(true);
 
-  public abstract void Read(IReader reader);
-  public abstract void Write(IWriter writer);
+  /// <summary>Publishes a built package file to the server (a server that takes none says so).</summary>
+  public virtual Task Push(string packageFile, IProgress<float> progress) => throw new NotSupportedException($"{Title} takes no packages");
+
+  public virtual void Read(IReader reader) { }
+  public virtual void Write(IWriter writer) { }
 }

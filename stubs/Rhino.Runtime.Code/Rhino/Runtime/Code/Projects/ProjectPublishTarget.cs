@@ -14,11 +14,12 @@ public abstract class ProjectPublishTarget : ISerializable
   public string Uri { get; }
 
   /// <summary>The server asks to sign in before publishing.</summary>
-  public virtual bool NeedsAuth => false;
+  public bool NeedsAuth { get; protected set; }
 
   /// <summary>Signs in to the target; false when it cannot.</summary>
   public abstract Task<bool> TryAuthInto();
+  public virtual Task<bool> TryAuthOut() => Task.FromResult(true);
 
-  public abstract void Read(IReader reader);
-  public abstract void Write(IWriter writer);
+  public virtual void Read(IReader reader) { }
+  public virtual void Write(IWriter writer) { }
 }

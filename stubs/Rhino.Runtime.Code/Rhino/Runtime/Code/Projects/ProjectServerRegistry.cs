@@ -30,6 +30,9 @@ public sealed class ProjectServerRegistry : IEnumerable<IProjectServer>
   /// <summary>The inputs the servers give the codes of a language.</summary>
   public IEnumerable<Param> GetArguments(LanguageIdentity language) => Registered().SelectMany(s => s.GetArguments(language)).ToArray();
 
+  /// <summary>The arguments for the latest registered language of the spec (none when no language matches).</summary>
+  public IEnumerable<Param> GetArguments(LanguageSpec spec) => RhinoCode.Languages.QueryLatest(spec) is ILanguage language ? GetArguments(language.Id) : Array.Empty<Param>();
+
   public bool TryPrepareContext(LanguageSpec spec, RunContext context)
     => Registered().Aggregate(false, (done, s) => s.TryPrepareContext(spec, context) | done);
 

@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Registry;
 
-public sealed class LanguageRegistry
+public sealed class LanguageRegistry : IEnumerable<ILanguage>
 {
   readonly object m_lock = new object();
   readonly List<ILanguage> m_languages = new List<ILanguage>();
@@ -23,6 +23,41 @@ public sealed class LanguageRegistry
     }
   }
 
+  /// <summary>Registers the language a factory makes for <paramref name="identity"/> (made at once here; an error making
+  /// it is logged and the language is not registered).</summary>
+  public void Register(LanguageIdentity identity, LanguageCapabilities capabilities, IEnumerable<ILanguageSpecifier> specifiers, Func<LanguageIdentity, ILanguage> factory)
+  {
+    ILanguage language;
+    try { language = factory(identity); }
+    catch (Exception ex)
+    {
+      RhinoCode.Logger.Error($"Error creating language {identity} | {ex}");
+      return;
+    }
+    if (language is not null)
+      Register(language);
+  }
+
+  readonly List<ILanguageResolver> m_resolvers = new List<ILanguageResolver>();
+
+  /// <summary>Adds a resolver that <see cref="TryResolveLanguage(LanguageSpec, out ILanguage)"/> asks for the specs to compare
+  /// with the languages' identities.</summary>
+  public void RegisterResolver(ILanguageResolver resolver) { lock (m_lock) m_resolvers.Add(resolver); }
+
+  /// <summary>Waits until the languages that fit <paramref name="spec"/> are done loading; true when all are ready.</summary>
+  public bool WaitStatusComplete(LanguageSpec spec, ILanguageQueryResponder responder)
+    => WaitStatusCompleteAsync(Answer(new[] { spec })).GetAwaiter().GetResult();
+
+  /// <summary>The responder a caller hands in answers yes to the question a language asks before it initialises
+  /// (initialise its runtime?), so that the language starts while the caller waits.</summary>
+  IEnumerable<LanguageSpec> Answer(IEnumerable<LanguageSpec> specs)
+  {
+    foreach (var language in specs.SelectMany(s => WherePasses(s)).ToArray())
+      if (language.Status.Query is QueryYesNo query)
+        query.Answered(new QueryChoiceYesNo(true));
+    return specs;
+  }
+
   /// <summary>Raised when a language is registered.</summary>
   public event Action<ILanguage> Registered;
 
@@ -34,6 +69,12 @@ public sealed class LanguageRegistry
 
   /// <summary>The registered languages.</summary>
   public IEnumerable<ILanguage> Query() => RegisteredLanguages();
+
+  /// <summary>The registered languages that can run code.</summary>
+  public IEnumerable<ILanguage> WhereExecuteCapable() => RegisteredLanguages().Where(l => l.Capabilities?.CanExecute == true);
+
+  public IEnumerator<ILanguage> GetEnumerator() => ((IEnumerable<ILanguage>)RegisteredLanguages()).GetEnumerator();
+  System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
   /// <summary>The registered languages, as registry entries.</summary>
   public LanguageRegistryQuery QueryRegistered() => new LanguageRegistryQuery(RegisteredLanguages().Select(l => new LanguageRegistryEntry(l)));
@@ -63,25 +104,33 @@ public sealed class LanguageRegistry
 
   /// <summary>Completes when the languages that fit are done loading; true when all are ready.</summary>
   public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec) => WaitStatusCompleteAsync(new[] { spec });
-  public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(new[] { spec });
-  public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(specs);
-  public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs)
-    => Task.FromResult(specs.SelectMany(s => WherePasses(s)).All(l => l.Status.IsComplete && !l.Status.IsErrored));
+  public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(Answer(new[] { spec }));
+  public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(Answer(specs));
+  public async Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs)
+  {
+    var languages = specs.SelectMany(s => WherePasses(s)).ToArray();
+    foreach (var language in languages)
+      await language.Status.WaitReadyAsync().ConfigureAwait(false); // not back on a UI thread that waits for this
+    return languages.All(l => l.Status.IsComplete && !l.Status.IsErrored);
+  }
 
   ILanguage[] RegisteredLanguages() { lock (m_lock) return m_languages.ToArray(); }
 
   /// <summary>Finds the latest registered language that fits <paramref name="spec"/>.</summary>
   public bool TryResolveLanguage(LanguageSpec spec, out ILanguage language)
   {
-    language = RegisteredLanguages()
-      .Where(l => spec.Matches(l.Id))
+    ILanguageResolver[] resolvers;
+    lock (m_lock) resolvers = m_resolvers.ToArray();
+    var specs = new[] { spec }.Concat(resolvers.SelectMany(r => r.GetSpecs(spec)));
+    language = specs.Select(s => RegisteredLanguages()
+      .Where(l => s.Matches(l.Id))
       .OrderByDescending(l => l.Id.Version)
-      .FirstOrDefault();
+      .FirstOrDefault()).FirstOrDefault(l => l is not null);
     return language is not null;
   }
 
   /// <summary>Asks the registered languages' specifiers for the spec of the script at <paramref name="uri"/>.</summary>
-  internal bool TrySpecify(Uri uri, out LanguageSpec spec)
+  public bool TrySpecify(Uri uri, out LanguageSpec spec)
   {
     foreach (var lang in RegisteredLanguages())
       foreach (var specifier in lang.Specifiers)

@@ -14,6 +14,8 @@ public sealed class LanguageRegistryQuery : IEnumerable<LanguageRegistryEntry>
   public LanguageRegistryEntry QueryLatest(LanguageSpec spec) => WherePasses(spec).OrderByDescending(e => e.Id.Version).FirstOrDefault();
 
   /// <summary>The entries that fit <paramref name="spec"/> and are still loading (none in the stand-in: registered languages are loaded).</summary>
+  public IEnumerable<LanguageRegistryEntry> QueryAwaiting() => m_entries.Where(e => !e.Language.Status.IsComplete).ToArray();
+
   public IEnumerable<LanguageRegistryEntry> QueryAwaiting(LanguageSpec spec) => WherePasses(spec).Where(e => !e.Language.Status.IsComplete).ToArray();
 
   /// <summary>The languages that can run tests.</summary>

@@ -31,6 +31,9 @@ public sealed class ExecSpecifierResult
 
   public bool GetAsyncOrDefault(bool defaultValue) => m_async ?? defaultValue;
 
+  /// <summary>The package environ the text asks for (the stand-in reads none from the text).</summary>
+  public string GetEnvironIdOrDefault(string defaultValue) => defaultValue;
+
   /// <summary>Whether the text asks for an async run (false when it does not say).</summary>
   public bool GetAsyncOrDefault() => GetAsyncOrDefault(false);
 }

@@ -6,4 +6,8 @@ public interface IStorageFilter
 {
   string Description { get; }
   bool Passes(Uri uri);
+#if NET
+  /// <summary>True for a filter of storages that are opened only (a save prompt leaves it out).</summary>
+  bool IsReadOnly => false;
+#endif
 }

@@ -11,6 +11,22 @@ public static class PathExtensions
 
   public static void EnsureDirectory(this string path) => System.IO.Directory.CreateDirectory(path);
 
+  /// <summary>The path with environment variables and a leading "~" (the user's folder) expanded.</summary>
+  public static string ExpandPath(this string path)
+  {
+    if (string.IsNullOrEmpty(path)) return path;
+    path = Environment.ExpandEnvironmentVariables(path);
+    return path == "~" || path.StartsWith("~/") || path.StartsWith("~\\")
+      ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + path.Substring(1)
+      : path;
+  }
+
+  /// <summary>The local path of a file uri, expanded (<see cref="ExpandPath(string)"/>); other uris as written.</summary>
+  public static string ExpandPath(this Uri uri) => uri.IsAbsoluteUri && uri.IsFile ? uri.LocalPath.ExpandPath() : Uri.UnescapeDataString(uri.OriginalString).ExpandPath();
+
+  /// <summary>The path without the separators it ends with.</summary>
+  public static string TrimEndingPathSeparator(this string path) => path?.TrimEnd('/', '\\');
+
   /// <summary>Makes the file (empty) and its folder when they do not exist.</summary>
   public static void EnsureFile(this string path)
   {

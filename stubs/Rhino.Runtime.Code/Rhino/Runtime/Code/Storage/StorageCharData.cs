@@ -17,6 +17,9 @@ public class StorageCharData : StorageData
   /// <summary>The Base64 form of the UTF-8 bytes of <paramref name="text"/>.</summary>
   public static string ToBase64(string text) => text.ToBase64();
 
+  /// <summary>The text's UTF-8 bytes.</summary>
+  public static byte[] GetBytes(string text) => Encoding.UTF8.GetBytes(text ?? string.Empty);
+
   /// <summary>The text of UTF-8 data, without a byte order mark.</summary>
   public static string GetCharacters(byte[] data)
   {
@@ -27,6 +30,9 @@ public class StorageCharData : StorageData
 
   /// <summary>The text of Base64-encoded UTF-8 data.</summary>
   public static string StringFromBase64Chars(string base64) => GetCharacters(Convert.FromBase64String(base64));
+
+  /// <summary>The characters of Base64-encoded UTF-8 data.</summary>
+  public static StorageCharData FromBase64Chars(string base64) => new StorageCharData(Convert.FromBase64String(base64 ?? string.Empty));
 
   /// <summary>A hash of <paramref name="text"/> (SHA-256, hex).</summary>
   public static string ComputeSignature(string text)

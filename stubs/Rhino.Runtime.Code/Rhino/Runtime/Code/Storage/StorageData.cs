@@ -14,6 +14,8 @@ public class StorageData
   public static StorageData FromBase64(string base64) => new StorageData(Convert.FromBase64String(base64 ?? string.Empty));
 
   public string ToBase64() => Convert.ToBase64String(Bytes);
+  public static string ToBase64(byte[] bytes) => Convert.ToBase64String(bytes ?? Array.Empty<byte>());
+  public static byte[] BytesFromBase64(string base64) => Convert.FromBase64String(base64 ?? string.Empty);
 
   /// <summary>True when <paramref name="data"/> is Base64 text (ASCII, whole 4-character groups).</summary>
   public static bool IsBase64Encoded(byte[] data)

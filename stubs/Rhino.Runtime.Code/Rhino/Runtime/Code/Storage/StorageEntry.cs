@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Storage;
 
-public class StorageEntry : ICode, ISerializable
+public class StorageEntry : Template, ICode, ISerializable
 {
   /// <summary>For readers: the uri is read later.</summary>
   protected StorageEntry() : this(StorageExtensions.EmptyUri) { }
@@ -33,21 +33,21 @@ public class StorageEntry : ICode, ISerializable
 
   string m_text;
 
-  public Guid Id { get; protected set; } = Guid.NewGuid();
-  public Uri Uri { get; protected set; }
-  public string Title { get; protected set; }
-  public string Description { get; protected set; } = string.Empty;
+  public override Guid Id { get; set; } = Guid.NewGuid();
+  public override Uri Uri { get; set; }
+  public override string Title { get; set; }
+  public override string Description { get; set; } = string.Empty;
 
   /// <summary>The text set or read; otherwise what the file at <see cref="Uri"/> holds.</summary>
-  public string Text
+  public override string Text
   {
     get => m_text ?? (IsFile && File.Exists(Uri.LocalPath) ? File.ReadAllText(Uri.LocalPath) : string.Empty);
-    protected set => m_text = value;
+    set => m_text = value;
   }
 
-  public LanguageSpec LanguageSpec { get; protected set; } = LanguageSpec.Any;
-  public IEnumerable<Param> Inputs { get; protected set; } = Array.Empty<Param>();
-  public IEnumerable<Param> Outputs { get; protected set; } = Array.Empty<Param>();
+  public override LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
+  public override IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
+  public override IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
 
   bool IsFile => Uri is not null && Uri.IsAbsoluteUri && Uri.IsFile;
 
@@ -114,10 +114,10 @@ public class StorageEntry : ICode, ISerializable
   }
 
   /// <summary>A code of the language that claims the storage, loaded from the storage.</summary>
-  public virtual Code CreateCode() => RhinoCode.CreateCode(Uri);
+  public override Code CreateCode() => RhinoCode.CreateCode(Uri);
 
-  public virtual void Read(IReader reader) { }
-  public virtual void Write(IWriter writer) { }
+  public override void Read(IReader reader) { }
+  public override void Write(IWriter writer) { }
 
   public virtual bool Equals(ICode other) => other is not null && Uri.Equals(other.Uri);
   public override bool Equals(object obj) => obj is ICode code && Equals(code);

@@ -3,7 +3,7 @@ using Rhino.Runtime.Code.Projects;
 
 namespace Rhino.Runtime.Code.Storage;
 
-public class StorageExtensionFilter : IStorageFilter
+public class StorageExtensionFilter : IStorageExtensionFilter
 {
   public const string AnyExtension = "*";
 
@@ -51,6 +51,10 @@ public class StorageExtensionFilter : IStorageFilter
     => Merge(OfLanguages(RhinoCode.Languages.QueryRegistered().WherePasses(spec)), description);
 
   /// <summary>One filter of all extensions of <paramref name="filters"/>; the description lists them when none is given.</summary>
+  /// <summary>One filter of every extension of <paramref name="languages"/>.</summary>
+  public static StorageExtensionFilter AnyOfLanguages(IEnumerable<LanguageRegistryEntry> languages, string description)
+    => Merge(OfLanguages(languages), description);
+
   public static StorageExtensionFilter Merge(IEnumerable<StorageExtensionFilter> filters, string description)
   {
     var extensions = filters.SelectMany(f => f.Extensions).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();

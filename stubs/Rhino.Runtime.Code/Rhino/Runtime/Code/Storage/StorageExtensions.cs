@@ -19,6 +19,13 @@ public static class StorageExtensions
   }
 
   /// <summary>The storage of a file uri.</summary>
+  /// <summary>The storage at <paramref name="uri"/>; false when no site holds it.</summary>
+  public static bool TryGetStorage(this Uri uri, out IStorage storage)
+  {
+    storage = uri is not null && uri.IsAbsoluteUri && uri.IsFile ? new FileStorage(uri.LocalPath) : null;
+    return storage is not null;
+  }
+
   public static IStorage GetStorage(this Uri uri)
   {
     if (uri is not null && uri.IsAbsoluteUri && uri.IsFile)
@@ -33,6 +40,10 @@ public static class StorageExtensions
     if (System.IO.Path.IsPathRooted(path)) return new Uri(System.IO.Path.GetFullPath(path));
     return Uri.TryCreate(path, UriKind.Absolute, out var uri) ? uri : null;
   }
+
+  /// <summary>A uri from a path or uri string, a relative one resolved against <paramref name="baseUri"/> (absolute
+  /// only when there is no base); null when the string is neither.</summary>
+  public static Uri ToUri(this string path, Uri baseUri) => path.ToUri(baseUri is null ? UriKind.Absolute : UriKind.RelativeOrAbsolute, baseUri);
 
   /// <summary>A uri of <paramref name="kind"/> from a path or uri string; relative uris resolve against <paramref name="baseUri"/> when given; null when the string is neither.</summary>
   public static Uri ToUri(this string path, UriKind kind, Uri baseUri = null)

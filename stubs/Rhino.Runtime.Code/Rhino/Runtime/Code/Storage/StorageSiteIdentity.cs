@@ -8,11 +8,14 @@ public sealed class StorageSiteIdentity : IEquatable<StorageSiteIdentity>, ISeri
   StorageSiteIdentity() { }
 
   public StorageSiteIdentity(string id) { Id = id ?? string.Empty; }
+  public StorageSiteIdentity(string name, string id) : this(id) { m_name = name; }
 
   public string Id { get; private set; } = string.Empty;
 
-  /// <summary>The name shown for the site (its id).</summary>
-  public string Name => Id;
+  readonly string m_name;
+
+  /// <summary>The name shown for the site (its id unless it was given one).</summary>
+  public string Name => string.IsNullOrEmpty(m_name) ? Id : m_name;
 
   public bool Equals(StorageSiteIdentity other) => other is not null && Id == other.Id;
   public override bool Equals(object obj) => Equals(obj as StorageSiteIdentity);

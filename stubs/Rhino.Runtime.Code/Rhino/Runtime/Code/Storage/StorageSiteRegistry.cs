@@ -10,6 +10,18 @@ public sealed class StorageSiteRegistry : IEnumerable<IStorageSite>
 
   public void Register(IStorageSite site) { lock (m_lock) if (!m_sites.Contains(site)) m_sites.Add(site); }
 
+  /// <summary>Registers a site unless one of the same identity is registered; true when it was.</summary>
+  public bool TryRegister(IStorageSite site)
+  {
+    lock (m_lock)
+    {
+      if (m_sites.Any(s => s.Id.Equals(site.Id)))
+        return false;
+      m_sites.Add(site);
+      return true;
+    }
+  }
+
   IStorageSite[] Registered() { lock (m_lock) return m_sites.ToArray(); }
 
   /// <summary>The sites that hold <paramref name="uri"/>.</summary>
@@ -17,8 +29,10 @@ public sealed class StorageSiteRegistry : IEnumerable<IStorageSite>
 
   public IStorageSite OfIdentity(StorageSiteIdentity id) => Registered().FirstOrDefault(s => s.Id.Equals(id));
 
-  /// <summary>The site of the platform's local storages.</summary>
-  public IStorageSite LocalSite<TParent>() => LocalStorageSite.Instance;
+  /// <summary>The site of the platform's local storages: a registered file site that shows its prompts over a
+  /// <typeparamref name="TParent"/> (the platform's), else the local file system.</summary>
+  public IStorageSite LocalSite<TParent>()
+    => Registered().OfType<FileStorageSite>().FirstOrDefault(s => !s.IsReadOnly && s.CanOpen<TParent>()) ?? (IStorageSite)LocalStorageSite.Instance;
 
   /// <summary>The sites that can show their prompts over a <typeparamref name="TParent"/>.</summary>
   public StorageSiteQuery WhereCanOpen<TParent>() => new StorageSiteQuery(Registered());

@@ -4,6 +4,8 @@ namespace Rhino.Runtime.Code.Text;
 
 public enum SourceGroup
 {
+  /// <summary>Applied to every build (the transformers a host adds to a code).</summary>
+  Default,
   /// <summary>Applied to every build.</summary>
   Core,
   /// <summary>Applied to every build, after the core transformers.</summary>

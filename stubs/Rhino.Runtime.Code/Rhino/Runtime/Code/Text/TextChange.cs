@@ -8,4 +8,7 @@ public readonly struct TextChange
   public TextChange(bool transformed) { Transformed = transformed; }
 
   public bool Transformed { get; }
+
+  /// <summary>True when the text was set (the container keeps every text it is given).</summary>
+  public bool Success => true;
 }

@@ -37,6 +37,18 @@ public class TextContainer
   public event Action<Code, Code.TextReadOnlySetEventArgs> ReadOnlySet;
   public TransformerStack Transformers { get; } = new TransformerStack();
 
+  /// <summary>Whether the core transforms the text on its own (the stand-in never does; the transformers run for a build).</summary>
+  public TextTransformPolicy TransformPolicy { get; set; }
+
+  /// <summary>Sets the text to what <paramref name="transformer"/> makes of it; false when it changes nothing.</summary>
+  public bool Transform(ITextTransformer transformer)
+  {
+    if (!transformer.Transform(new BuildContext(), Code, m_text, out var transformed))
+      return false;
+    Set(transformed);
+    return true;
+  }
+
   /// <summary>What the text specifies, read by the specifiers a language adds (e.g. a script's inputs and outputs).</summary>
   public SpecifierStack Specifiers => m_specifiers ??= new SpecifierStack(Code);
   SpecifierStack m_specifiers;
@@ -110,8 +122,10 @@ public class TextContainer
   public TextChange Set(string text)
   {
     m_text = text ?? string.Empty;
+    var change = new TextChange(!string.Equals(m_text, text, StringComparison.Ordinal));
+    Code?.RaiseTextChanged(change);
     Changed?.Invoke(Code, Code.TextChangedArgs.Empty);
-    return new TextChange(!string.Equals(m_text, text, StringComparison.Ordinal));
+    return change;
   }
 
   /// <summary>Puts the lines of <paramref name="directives"/> that the text does not have yet at its top.</summary>

@@ -6,9 +6,26 @@ public static class TextExtensions
 {
   static readonly string[] s_newLines = { "\r\n", "\n", "\r" };
 
-  /// <summary>The lines of the text, trimmed when <paramref name="trim"/>.</summary>
-  public static string[] ToLines(this string text, bool trim = false)
-    => text.ToLinesLazy(trim, trim).ToArray();
+  /// <summary>The lines of the text as they are (without their line endings); the empty lines too when
+  /// <paramref name="keepNewLine"/>, else only the lines with text.</summary>
+  public static string[] ToLines(this string text, bool keepNewLine = false)
+    => text.ToLinesLazy(false, false).Where(line => keepNewLine || line.Length > 0).ToArray();
+
+  /// <summary>The positions of the non-overlapping occurrences of <paramref name="value"/> in the text, first to last
+  /// (case-insensitive when <paramref name="ignoreCase"/>).</summary>
+  public static IEnumerable<int> IndicesOf(this string text, string value, bool ignoreCase)
+  {
+    if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(value)) yield break;
+    var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+    for (int i = text.IndexOf(value, comparison); i >= 0; i = text.IndexOf(value, i + value.Length, comparison))
+      yield return i;
+  }
+
+  /// <summary>Whether the text holds <paramref name="value"/>, ignoring case.</summary>
+  public static bool ContainsIgnoreCase(this string text, string value) => text is not null && value is not null && text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+
+  /// <summary>The text without the line endings at its end.</summary>
+  public static string TrimEndNewLine(this string text) => text?.TrimEnd('\r', '\n');
 
   /// <summary>The first line of the text (all of it when it has one line).</summary>
   public static string FirstLine(this string text) => text.ToLinesLazy(false, false).FirstOrDefault() ?? string.Empty;
@@ -53,7 +70,7 @@ public static class TextExtensions
   {
     line = null;
     if (text is null || position.LineNumber < 1) return false;
-    var lines = text.ToLines(false);
+    var lines = text.ToLines(true);
     if (position.LineNumber > lines.Length) return false;
     line = lines[position.LineNumber - 1];
     return true;

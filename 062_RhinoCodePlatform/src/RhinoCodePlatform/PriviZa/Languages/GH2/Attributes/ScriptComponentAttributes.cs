@@ -19,11 +19,11 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Attributes;
 /// <summary>
 /// Script component attributes that raise Progress whenever the shown progress changes
 /// </summary>
-public sealed class ScriptComponentAttributes : ScriptComponentAttributes<Grasshopper2.Components.Component>
+public sealed class ScriptComponentAttributes : ScriptComponentAttributes<global::Grasshopper2.Components.Component>
 {
   public event ScriptComponentAttributesHandler Progress;
 
-  public ScriptComponentAttributes(Grasshopper2.Components.Component owner) : base(owner)
+  public ScriptComponentAttributes(global::Grasshopper2.Components.Component owner) : base(owner)
   {
   }
 
@@ -140,7 +140,7 @@ public abstract class ScriptComponentAttributes<TComponent> : ComponentAttribute
     // The message goes above the bar on the canvas view and below it under the component.
     if (!string.IsNullOrEmpty(m_progressMessage))
     {
-      var font = global::Grasshopper2.Eto.Drawing.StandardFonts.Mono(FontSize.Tiny, FontStyle.None);
+      var font = global::Grasshopper2.Eto.Drawing.StandardFonts.Mono(FontSize.Small, FontStyle.None);
       var textSize = graphics.MeasureString(font, m_progressMessage);
 
       var textX = flexControl || !s_centerProgress ? barX + 1 : barX + (flexBounds.Width - textSize.Width) / 2;

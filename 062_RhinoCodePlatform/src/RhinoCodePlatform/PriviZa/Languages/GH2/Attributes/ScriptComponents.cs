@@ -66,7 +66,7 @@ namespace ScriptComponents.Components
             return Create<CSharpComponent>(title, source);
         }
 
-        public CSharpComponent() : base(LanguageSpec.CSharp, new Nomen("C# Script", "C# scripting component", "Maths", "Script", 1, Rank.Top, null))
+        public CSharpComponent() : base(LanguageSpec.CSharp, new Nomen("C# Script", "C# scripting component", "Maths", "Script", 1, Rank.Vital, null))
         {
         }
 
@@ -324,7 +324,7 @@ namespace ScriptComponents.Components
             return Create<IronPython2Component>(title, source);
         }
 
-        public IronPython2Component() : base(LanguageSpec.Python2, new Nomen("IronPython 2 Script", "IronPython 2 scripting component", "Maths", "Script", 1, Rank.Middle, null))
+        public IronPython2Component() : base(LanguageSpec.Python2, new Nomen("IronPython 2 Script", "IronPython 2 scripting component", "Maths", "Script", 1, Rank.Normal, null))
         {
         }
 
@@ -354,7 +354,7 @@ namespace ScriptComponents.Components
             return Create<Python3Component>(title, source);
         }
 
-        public Python3Component() : base(LanguageSpec.Python3, new Nomen("Python 3 Script", "Python 3 scripting component", "Maths", "Script", 1, Rank.Top, null))
+        public Python3Component() : base(LanguageSpec.Python3, new Nomen("Python 3 Script", "Python 3 scripting component", "Maths", "Script", 1, Rank.Vital, null))
         {
         }
 
@@ -381,7 +381,7 @@ namespace ScriptComponents.Components
             return scriptComponent;
         }
 
-        public ScriptComponent() : base(new Nomen("Run Script", "Edit and run scripts in any supported language.", "Maths", "Script", 1, Rank.Bottom, null))
+        public ScriptComponent() : base(new Nomen("Run Script", "Edit and run scripts in any supported language.", "Maths", "Script", 1, Rank.Obscure, null))
         {
             Context = new ScriptContext(this);
         }
@@ -401,7 +401,7 @@ namespace ScriptComponents.Components
     [Author("Sam Doe")]
     public sealed class AssertParameter : Parameter
     {
-        public AssertParameter() : base(new Nomen("Assert True", "Assert if all items in input tree are True", "Maths", "Script", 1, Rank.Bottom, null), Access.Tree)
+        public AssertParameter() : base(new Nomen("Assert True", "Assert if all items in input tree are True", "Maths", "Script", 1, Rank.Obscure, null), Access.Tree)
         {
             base.UserName = AssertParameter.DefaultUserName;
         }

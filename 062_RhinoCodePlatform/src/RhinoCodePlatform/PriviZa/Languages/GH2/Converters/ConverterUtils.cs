@@ -6,7 +6,6 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
 
   using Rhino.Geometry;
 
-  using Grasshopper2.Doc.Internal;
 
   internal static class ConverterUtils
   {
@@ -27,7 +26,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
       return GetExpandKind(data, expandCollections);
     }
 
-    public static ExpandKind GetExpandKind(object data, bool expandCollections)
+    public static ExpandKind GetExpandKind(this object data, bool expandCollections)
     {
       if (data is null)
         return ExpandKind.Item;

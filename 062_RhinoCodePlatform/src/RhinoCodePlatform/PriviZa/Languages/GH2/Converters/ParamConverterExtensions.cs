@@ -1,6 +1,7 @@
 using System;
 
 using Grasshopper2.Parameters;
+using Access = Grasshopper2.Parameters.Access;
 
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Execution;
@@ -25,14 +26,14 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
       // converter's own target type; lists and trees pick the twig or tree converter instead.
       switch (access)
       {
-        case Access.List:
+        case Access.Twig:
           return picksPears ? converter.CreateTwigConverter().TargetType : converter.CreateTwigListConverter(TwigConverterTarget.Item).TargetType;
         case Access.Tree:
           return picksPears ? converter.CreateTreeConverter().TargetType : converter.CreateTreeListOfListConverter(TwigConverterTarget.Item).TargetType;
         default:
           // Any maps to the non-generic IPear because an open target cannot close Pear<>; any
           // other target T becomes Pear<T>.
-          return picksPears ? (ParamType.Any == converter.TargetType) ? s_anyPear : new ParamType(typeof(Grasshopper2.Data.Pear<>).MakeGenericType(converter.TargetType.Type)) : converter.TargetType;
+          return picksPears ? (ParamType.Any == converter.TargetType) ? s_anyPear : new ParamType(typeof(global::Grasshopper2.Data.Pear<>).MakeGenericType(converter.TargetType.Type)) : converter.TargetType;
       }
     }
     /// <summary>
@@ -47,7 +48,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
       // Lists and trees ignore picksPears and always map to the non-generic IList and ITree.
       switch (access)
       {
-        case Access.List:
+        case Access.Twig:
           return s_anyList;
         case Access.Tree:
           return s_anyTree;
@@ -77,9 +78,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
     /// <returns>The TwigListConverter for the specified converter</returns>
     public static IParamValueConverter CreateTwigListConverter(this IParamValueConverter converter, TwigConverterTarget converterTarget)
     {
-      // For a List target the element type of a collection converter is used; a converter that is
+      // For a Collection target the element type of a collection converter is used; a converter that is
       // not a collection converter falls back to its own target type.
-      var type = (converterTarget == TwigConverterTarget.List ? converter as IParamValueCollectionConverter : null)?.ElementType.Type ?? converter.TargetType.Type;
+      var type = (converterTarget == TwigConverterTarget.Collection ? converter as IParamValueCollectionConverter : null)?.ElementType.Type ?? converter.TargetType.Type;
       return (IParamValueConverter)Activator.CreateInstance(s_twigListConverterType.MakeGenericType(type), converter, converterTarget);
     }
 
@@ -123,9 +124,9 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
     /// <returns>The TreeListOfListConverter for the specified converter</returns>
     public static IParamValueConverter CreateTreeListOfListConverter(this IParamValueConverter converter, TwigConverterTarget converterTarget)
     {
-      // Type choice follows the same rule as CreateTwigListConverter: element type only for a List
+      // Type choice follows the same rule as CreateTwigListConverter: element type only for a Collection
       // target on a collection converter.
-      var type = (converterTarget == TwigConverterTarget.List ? converter as IParamValueCollectionConverter : null)?.ElementType.Type ?? converter.TargetType.Type;
+      var type = (converterTarget == TwigConverterTarget.Collection ? converter as IParamValueCollectionConverter : null)?.ElementType.Type ?? converter.TargetType.Type;
       return (IParamValueConverter)Activator.CreateInstance(s_treeListOfListConverterType.MakeGenericType(type), converter, converterTarget);
     }
 
@@ -164,10 +165,10 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
     /// <summary>
     /// The ITwig entry is never read in the methods shown.
     /// </summary>
-    private static readonly ParamType s_anyPear = new(typeof(Grasshopper2.Data.IPear));
+    private static readonly ParamType s_anyPear = new(typeof(global::Grasshopper2.Data.IPear));
     private static readonly ParamType s_anyList = new(typeof(System.Collections.IList));
-    private static readonly ParamType s_anyTwig = new(typeof(Grasshopper2.Data.ITwig));
-    private static readonly ParamType s_anyTree = new(typeof(Grasshopper2.Data.ITree));
+    private static readonly ParamType s_anyTwig = new(typeof(global::Grasshopper2.Data.ITwig));
+    private static readonly ParamType s_anyTree = new(typeof(global::Grasshopper2.Data.ITree));
     private static readonly Type s_itemPearConverterType = typeof(ItemPearConverter<>);
     private static readonly Type s_twigConverterType = typeof(TwigConverter<>);
     private static readonly Type s_twigListConverterType = typeof(TwigListConverter<>);

@@ -96,7 +96,7 @@ public sealed class PythonDynamicConverter : ParamValueConverter
     {
       // Ellipse and Rectangle3d are kept as they are when converting to internal; only the outward
       // direction turns them into NURBS curves.
-      target = ConvertDirection.ToInternal == direction ? target : ((Ellipse)target).ToNurbsCurve();
+      target = ConvertDirection.Incoming == direction ? target : ((Ellipse)target).ToNurbsCurve();
     }
     else if (type == typeof(Box))
     {
@@ -109,7 +109,7 @@ public sealed class PythonDynamicConverter : ParamValueConverter
     }
     else if (type == typeof(Rectangle3d))
     {
-      target = ConvertDirection.ToInternal == direction ? target : ((Rectangle3d)target).ToNurbsCurve();
+      target = ConvertDirection.Incoming == direction ? target : ((Rectangle3d)target).ToNurbsCurve();
     }
     else if (type == typeof(Polyline))
     {
@@ -163,7 +163,7 @@ public sealed class FilePathConverter : ParamConverter<string>
       return true;
     }
 
-    if (data is Grasshopper2.Data.IPear pear)
+    if (data is global::Grasshopper2.Data.IPear pear)
     {
       data = pear.Item;
     }

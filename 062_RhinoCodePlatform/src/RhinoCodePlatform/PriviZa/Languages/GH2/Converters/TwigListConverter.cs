@@ -45,7 +45,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
 
         // In Branch mode the whole list is handed to the inner converter, and its result and
         // success replace this one.
-        if (_hasConverter && TwigConverterTarget.Branch == _converterTarget)
+        if (_hasConverter && TwigConverterTarget.Collection == _converterTarget)
           return _converter.Cast(direction, result, out target);
 
         target = result;

@@ -9,4 +9,6 @@ public class DebugContext : RunContext
   public DebugContext(ContextIdentity id) : base(id) { }
 
   public DebugContext(bool saveDocument, bool createDebugLog) : base(saveDocument, createDebugLog) { BuildKind = BuildKind.Debug; }
+
+  public DebugContext(ContextIdentity id, bool saveDocument, bool createDebugLog) : base(id, saveDocument, createDebugLog) { BuildKind = BuildKind.Debug; }
 }

@@ -3,7 +3,7 @@ using Rhino.Runtime.Code.Execution.Profiling;
 
 namespace Rhino.Runtime.Code.Execution.Debugging;
 
-public sealed class DebugControls : IDebugControls
+public class DebugControls : IDebugControls
 {
   const DebugPauseOnExceptionPolicy DefaultPolicy = DebugPauseOnExceptionPolicy.Uncaught;
 
@@ -41,12 +41,19 @@ public sealed class DebugControls : IDebugControls
     Detached?.Invoke(tracer);
   }
 
-  /// <summary>The run stopped at a frame.</summary>
-  public void Pause()
+  /// <summary>The run stopped at a frame: the action to go on with (a platform asks its user; continue here).</summary>
+  protected virtual DebugAction Pause()
   {
     State = DebugControlsState.Active;
     Paused?.Invoke(this);
+    return DebugAction.Continue;
   }
+
+  /// <summary>True when the thread that pauses is the one the platform asks its user on.</summary>
+  protected virtual bool IsPausingThread() => false;
+
+  /// <summary>Hands the paused run the action to go on with.</summary>
+  public virtual void Proceed(DebugAction action) { }
 
   public void Continue() => Move(DebugControlsState.Running, Continued);
   public void ContinueWith(IEnumerable<ContextIdentity> contexts) => Continue();

@@ -1,0 +1,13 @@
+// Stand-in for the older node editor's SDK: a parameter holding guid data.
+using System;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel.Parameters
+{
+  public class Param_Guid : GH_PersistentParam<GH_Guid>
+  {
+    public Param_Guid() : base("Guid", "Guid", "Contains a collection of globally unique identifiers", "Params", "Geometry") { }
+
+    public override Guid ComponentGuid => new Guid("af444e4d-c966-5cbe-8765-16c84e960b0a");
+  }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using Grasshopper2.Doc;
+using Grasshopper2.Parameters;
+using Grasshopper2.Parameters.Standard;
+using RhinoCodePlatform.GH;
+using ScriptComponents.Components;
+
+namespace RhinoCodePlatformTests;
+
+/// <summary>One test a job of part 062: the C# script component in a node-editor document.</summary>
+public class JobTests : IDisposable
+{
+  readonly string _dir = Directory.CreateTempSubdirectory("gh2-script-").FullName;
+  public void Dispose() => Directory.Delete(_dir, true);
+
+  const string AddScript = "A = (double)X + (double)Y;";
+
+  /// <summary>A C# script component whose two inputs are wired from number parameters holding 2.5 and 4.</summary>
+  internal static Document ScriptDocument(string script, out BaseScriptComponent component)
+  {
+    var doc = Solve.NewDocument();
+    var x = new NumberParameter();
+    x.Set(2.5);
+    var y = new NumberParameter();
+    y.Set(4.0);
+    component = (BaseScriptComponent)CSharpComponent.Create("Add", script);
+    doc.Objects.Add(x);
+    doc.Objects.Add(y);
+    doc.Objects.Add(component);
+    Connections.Connect(x, component.Parameters.Input(0));
+    Connections.Connect(y, component.Parameters.Input(1));
+    return doc;
+  }
+
+  /// <summary>The output of the script's variable A (the console output comes first).</summary>
+  static object[] A(BaseScriptComponent component) => component.Out(1);
+
+  [Fact]
+  public void CSharpScriptAddsItsTwoWiredInputs()
+  {
+    var doc = ScriptDocument(AddScript, out var component);
+    Solve.Run(doc);
+    Assert.Empty(component.Errors());
+    Assert.Equal(6.5, Assert.Single(A(component)));
+  }
+
+  [Fact]
+  public void ScriptComponentSavedToGhzAndOpenedAgainKeepsItsScript()
+  {
+    var doc = ScriptDocument(AddScript, out var component);
+    var file = Path.Combine(_dir, "script.ghz");
+    Assert.True(new DocumentIO(doc, false, false).Save(file));
+
+    var io = new DocumentIO(null, false, false);
+    Assert.True(io.Open(file));
+    var read = io.Document;
+    read.Display.Enabled = false;
+    var component2 = Assert.IsType<CSharpComponent>(read.Objects.Find(component.InstanceId));
+    Assert.Equal(AddScript, ((IScriptComponent)component2).Text);
+    Solve.Run(read);
+    Assert.Equal(6.5, Assert.Single(A(component2)));
+  }
+
+  [Fact]
+  public void ScriptWithAnErrorGivesAnErrorMessageAndNoValue()
+  {
+    var doc = ScriptDocument("A = (double)X + ;", out var component);
+    Solve.Run(doc);
+    // The compiler's error is on the component; the output has no value (the slot of its one iteration stays empty).
+    Assert.Contains(component.Errors(), e => e.Contains("Invalid expression term ';'"));
+    Assert.All(A(component), Assert.Null);
+  }
+}
