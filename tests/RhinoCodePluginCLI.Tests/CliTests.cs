@@ -33,7 +33,8 @@ public class CliTests : IClassFixture<ScriptServerHost>
     var script = Path.Combine(folder, "hello_host.cs");
     File.WriteAllText(script, "// #! csharp\nusing System;\nConsole.WriteLine(\"Hello from \" + (6 * 7));\n");
 
-    var (exitCode, output) = ScriptServerHost.RunCli(folder, "script", script);
+    // named, so that no other running host (another test project's) takes it
+    var (exitCode, output) = ScriptServerHost.RunCli(folder, "--rhino", $"rhinocode_remotepipe_{Environment.ProcessId}", "script", script);
 
     Assert.Equal(0, exitCode);
     Assert.Contains("Script exec submittted with id -> ", output);

@@ -36,7 +36,7 @@ public static class RhinoCode
   /// no package source here serves; the stand-in host runs on the SDK's .NET).</summary>
   public static TargetFramework PreferredNETCoreFramework
   {
-    get => s_preferredNETCore is { } set && Environments.NuGetEnvirons.HasNETReferenceAssemblies(set) ? set : s_runningNETCore;
+    get => s_preferredNETCore is { } preferred && Environments.NuGetEnvirons.HasNETReferenceAssemblies(preferred) ? preferred : s_runningNETCore;
     set => s_preferredNETCore = value;
   }
   static TargetFramework s_preferredNETCore;
