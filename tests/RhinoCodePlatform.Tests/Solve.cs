@@ -43,7 +43,6 @@ static class Solve
       var assembly = typeof(ScriptComponentsPluginInfo).Assembly;
       Assert.True(PluginServer.ScopePlugin(assembly.Location));
       Assert.True(PluginServer.LoadPlugin(assembly.Location, assembly, out var failure), failure?.Reason);
-      TestCSharp.Registered.ToString();
     }
   }
 
