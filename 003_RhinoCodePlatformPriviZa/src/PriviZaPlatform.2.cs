@@ -81,6 +81,45 @@ public partial class PriviZaPlatform : Platform
   #endregion
 
   #region Methods
+#if OTHER_VERSION // another version, and nothing calls it
+  /// <summary>
+  /// Gets the search path for assemblies for this platform.
+  /// </summary>
+  /// <returns>The collection of system-sorted directories that may contain the platform.</returns>
+  public static IEnumerable<string> GetCandidatePlatformPaths()
+  { 
+    var roots = RhinoCode.GetSearchDirectories(RhinoCode.RhinoPlatformFlavor);
+    return roots;
+  }
+
+  /// <summary>
+  /// Gets the search path for plug-ins for this platform.
+  /// </summary>
+  /// <returns>The collection of system-sorted directories that may contain the platform.</returns>
+  public static IEnumerable<string> GetCandidatePluginPaths()
+  {
+    var filter = RhinoCode.LanguagePathFilter(RhinoCode.Language);
+    var rooted = RhinoCode.GetPluginDirectories().Select(d => Path.Combine(d, filter));
+    var roots = RhinoCode.GetSearchDirectories(rooted, !FlagUtils.HasFlag(RhinoCode.RhinoFlavor, RhinoFlavor.Administrator));
+    return roots;
+  }
+
+  /// <inheritdoc cref="Platform.GetPackages"/>
+  public override IEnumerable<PlatformPackage> GetPackages()
+  {
+    var collected = new HashSet<string>();
+
+    var platformPaths = GetCandidatePlatformPaths().ToArray();
+    foreach (var package in GetPackages(platformPaths, collected, recursive: false))
+      yield return package;
+
+    // Plug-in directories that are also platform directories are dropped here, so the same folder
+    // is not scanned twice, once flat and once recursively.
+    var pluginPaths = GetCandidatePluginPaths().Except(platformPaths).ToArray();
+    foreach (var package in GetPackages(pluginPaths, collected, recursive: true))
+      yield return package;
+  }
+#endif
 
   protected static IEnumerable<PlatformPackage> GetPackages(IEnumerable<string> paths, ICollection<string> collected, bool recursive)
   {

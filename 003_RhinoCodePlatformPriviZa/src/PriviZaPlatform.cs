@@ -528,6 +528,45 @@ namespace RhinoCodePlatform.PriviZa
           }
         }
       }
+#if OTHER_VERSION // another version, and nothing calls it
+    }
+
+    static async Task<bool> TryShowErrorInEditor(CodeReference reference, Exception exception)
+    {
+      // Try to focus an editor for this problem
+      string path = reference.Uri.LocalPath;
+      var documentsServer = DocumentsServer.Instance;
+
+      // The loop reopens the document and the error each time the user picks Retry, and it ends
+      // only on Cancel or when something other than the code editor takes the document.
+      while (true)
+      {
+        var editorId = await documentsServer.ShowAsync(new DocumentInfo(path));
+        if ("code-editor" != editorId)
+          return false;
+
+        editorId = await documentsServer.ShowAsync(reference, exception);
+        if ("code-editor" != editorId)
+          return false;
+
+        var dialog = new TaskDialog()
+        {
+          Title = "Error",
+          Text = $"Error while running {reference.Language.Name}:\n\n{exception.Message}",
+          MainIcon = TaskDialogIcon.Error,
+          Buttons = { new TaskDialogButton("Retry", true) },
+          ShowCancel = true,
+          AllowCancel = true,
+          DefaultButton = 0,
+        };
+
+        var result = dialog.Show();
+        if (TaskDialogResult.Cancel == result)
+          break;
+      }
+
+      return true;
+#endif
     }
 
     /// <summary>
