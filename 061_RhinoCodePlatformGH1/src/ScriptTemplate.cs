@@ -194,17 +194,34 @@ public class ScriptTemplate : ScriptGH, IScriptArchive
 
   /// <summary>
   /// Wraps a script component's object chunk of an archive: its script, when it has one, comes
-  /// from the "Script" chunk of the object's "Container" chunk, and its id and names from the
-  /// container (the component's name replaces the script's title).
+  /// from the "Script" chunk of the object's "Container" chunk, its parameters from the script
+  /// parameters among the container's "param_input" and "param_output" chunks, and its id and
+  /// names from the container (the component's name replaces the script's title).
   /// </summary>
   public ScriptTemplate(GH_Chunk chunk)
   {
     var container = chunk.FindChunk(GH_ArchiveIO.CONTAINER);
     _hasScript = container.FindChunk("Script") is GH_IReader script && Read(script);
+    SetInputsArray(ReadScriptParams(container, "param_input"));
+    SetOutputsArray(ReadScriptParams(container, "param_output"));
     this.Id = container.GetGuid("InstanceGuid");
     this.Name = container.GetString("Name");
     this.NickName = container.GetString("NickName");
     this.Description = container.GetString("Description");
+  }
+
+  /// <summary>
+  /// The script parameters of the chunks of that name, in index order; the component's other
+  /// parameters (its script, library and standard output parameters) carry no script parameter
+  /// version and are skipped.
+  /// </summary>
+  static GH.ScriptParam[] ReadScriptParams(GH_IReader container, string name)
+  {
+    var parameters = new List<GH.ScriptParam>();
+    for (int i = 0; container.FindChunk(name, i) is GH_Chunk param; i++)
+      if (param.ItemExists("ScriptParameterVersion"))
+        parameters.Add(new ScriptParamTemplate(param));
+    return parameters.ToArray();
   }
 
   public System.Uri Base => this.Uri;

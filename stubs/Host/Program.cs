@@ -37,6 +37,9 @@ namespace Host
     public static int Main(string[] args)
     {
       Eto.Headless.Platform.Start();
+      // Commands run as on the host's UI thread: what they await comes back to the UI thread.
+      var callerContext = System.Threading.SynchronizationContext.Current;
+      System.Threading.SynchronizationContext.SetSynchronizationContext(Eto.Forms.Application.Instance.Invoke(() => System.Threading.SynchronizationContext.Current));
       var plugins = new List<string>();
       var lines = new List<string>();
       for (int i = 0; i < args.Length; i++)
@@ -78,6 +81,7 @@ namespace Host
 
       RhinoApp.RaiseClosing();
       PlugIn.HostShutdown();
+      System.Threading.SynchronizationContext.SetSynchronizationContext(callerContext); // a caller in this process (a test) gets its own back
       return 0;
     }
 

@@ -292,7 +292,7 @@ namespace RhinoCodePluginGH.Components
           // An entry is enabled only when its language reports ready and the default language is
           // not the wildcard. The ticked entry is the component's own language, or the default
           // language when it has none.
-          menu.Items.Add(new MenuLanguageItem(lang, $"Edit {longName}", AssemblyResources.GetEditorLanguageBitmap(lang.Id, RhinoCodeEditor.UI.IconSize.Small), Menu_ScriptLanguageChangedClicked, enabled: lang.Status.IsReady && defaultLanguage?.Id != LanguageSpec.Any, selected: (language?.Id ?? defaultLanguage?.Id).Matches(lang.Id))
+          menu.Items.Add(new MenuLanguageItem(lang, $"Edit {longName}", AssemblyResources.GetEditorLanguageBitmap(lang.Id, RhinoCodeEditor.UI.IconSize.Compact), Menu_ScriptLanguageChangedClicked, enabled: lang.Status.IsReady && defaultLanguage?.Id != LanguageSpec.Any, @checked: (language?.Id ?? defaultLanguage?.Id).Matches(lang.Id))
           {
             ToolTipText = $"Create and edit new {longName} script"
           });

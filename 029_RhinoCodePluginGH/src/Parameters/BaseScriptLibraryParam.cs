@@ -77,10 +77,10 @@ namespace RhinoCodePluginGH.Parameters
         var item = new MenuLanguageItem(
           language,
           LanguagesVM.GetLanguageNameWithMaybeMajor((LanguageSpec)language.Id),
-          AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Small),
+          AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Compact),
           OnSetLanguageClicked,
           enabled: true,
-          setLang: SourceLanguageSpec != LanguageSpec.Any && SourceLanguageSpec.Matches(language.Id)
+          @checked: SourceLanguageSpec != LanguageSpec.Any && SourceLanguageSpec.Matches(language.Id)
         );
         menu.Items.Add(item);
       }
@@ -92,7 +92,7 @@ namespace RhinoCodePluginGH.Parameters
       var cm = new ToolStripMenuItem("Set one " + Name)
       {
         Enabled = SourceCount == 0,
-        Image = AssemblyResources.GetEditorLanguageBitmap(LanguageSpec.Any, IconSize.Small),
+        Image = AssemblyResources.GetEditorLanguageBitmap(LanguageSpec.Any, IconSize.Compact),
       };
 
       foreach (var storage in RhinoCode.StorageSites.WhereCanOpen<Eto.Forms.Form>())
@@ -105,7 +105,7 @@ namespace RhinoCodePluginGH.Parameters
             language,
             storage,
             "Set \"" + LanguagesVM.GetLanguageNameWithMaybeMajor((LanguageSpec)language.Id) + "\" from \"" + storage.Id.Name + "\"",
-            AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Small),
+            AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Compact),
             OnSetLibraryClicked,
             true,
             false);

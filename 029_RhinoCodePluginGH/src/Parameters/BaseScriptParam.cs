@@ -86,10 +86,10 @@ namespace RhinoCodePluginGH.Parameters
         var item = new MenuLanguageItem(
           language,
           LanguagesVM.GetLanguageNameWithMaybeMajor((LanguageSpec)language.Id),
-          AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Small),
+          AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Compact),
           OnSetLanguageClicked,
           enabled: true,
-          setLang: SourceLanguageSpec != LanguageSpec.Any && SourceLanguageSpec.Matches(language.Id)
+          @checked: SourceLanguageSpec != LanguageSpec.Any && SourceLanguageSpec.Matches(language.Id)
         );
         menu.Items.Add(item);
       }
@@ -101,7 +101,7 @@ namespace RhinoCodePluginGH.Parameters
       var cm = new ToolStripMenuItem("Set one " + Name)
       { 
         Enabled = SourceCount == 0,
-        Image = AssemblyResources.GetEditorLanguageBitmap(LanguageSpec.Any, IconSize.Small),
+        Image = AssemblyResources.GetEditorLanguageBitmap(LanguageSpec.Any, IconSize.Compact),
       };
 
       foreach (var storage in RhinoCode.StorageSites.WhereCanOpen<Eto.Forms.Form>())
@@ -114,7 +114,7 @@ namespace RhinoCodePluginGH.Parameters
             language,
             storage,
             "Set \"" + LanguagesVM.GetLanguageNameWithMaybeMajor((LanguageSpec)language.Id) + "\" from \"" + storage.Id.Name + "\"",
-            AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Small),
+            AssemblyResources.GetEditorLanguageBitmap(language.Id, IconSize.Compact),
             OnSetScriptClicked,
             true,
             false);
@@ -179,7 +179,7 @@ namespace RhinoCodePluginGH.Parameters
         }
         catch (StorageSiteException ex)
         {
-          AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Error reading script from {ex.TargetUri}");
+          AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Error reading script from {ex.Uri}");
         }
       }
     }

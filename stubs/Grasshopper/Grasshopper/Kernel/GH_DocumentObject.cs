@@ -40,7 +40,11 @@ namespace Grasshopper.Kernel
     public virtual GH_Exposure Exposure => GH_Exposure.primary;
     public virtual IEnumerable<string> Keywords => null;
     protected virtual Bitmap Icon => null;
-    public Bitmap Icon_24x24 => Icon;
+    public Bitmap Icon_24x24 => m_iconOverride ?? Icon;
+    Bitmap m_iconOverride;
+
+    /// <summary>An icon shown instead of the type's own (null for the type's own).</summary>
+    public void SetIconOverride(Bitmap icon) => m_iconOverride = icon;
     public virtual bool Obsolete => false;
 
     /// <summary>
@@ -122,6 +126,61 @@ namespace Grasshopper.Kernel
       var item = new ToolStripControlHost(control);
       menu.Items.Add(item);
       return item;
+    }
+
+    /// <summary>The editor's context menu of the object: the items of its type (AppendAdditionalMenuItems); true when it has any.</summary>
+    public virtual bool AppendMenuItems(ToolStripDropDown menu)
+    {
+      AppendAdditionalMenuItems(menu);
+      return menu.Items.Count > 0;
+    }
+
+    public static ToolStripMenuItem Menu_AppendItem(ToolStripDropDown menu, string text) => Menu_AppendItem(menu, text, null, null, true, false);
+    public static ToolStripMenuItem Menu_AppendItem(ToolStripDropDown menu, string text, EventHandler click) => Menu_AppendItem(menu, text, click, null, true, false);
+    public static ToolStripMenuItem Menu_AppendItem(ToolStripDropDown menu, string text, EventHandler click, bool enabled) => Menu_AppendItem(menu, text, click, null, enabled, false);
+    public static ToolStripMenuItem Menu_AppendItem(ToolStripDropDown menu, string text, EventHandler click, bool enabled, bool @checked) => Menu_AppendItem(menu, text, click, null, enabled, @checked);
+
+    public static ToolStripMenuItem Menu_AppendItem(ToolStripDropDown menu, string text, EventHandler click, Image icon, bool enabled, bool @checked)
+    {
+      var item = new ToolStripMenuItem(text, icon) { Enabled = enabled, Checked = @checked };
+      if (click is object)
+        item.Click += click;
+      menu.Items.Add(item);
+      return item;
+    }
+
+    public static ToolStripSeparator Menu_AppendSeparator(ToolStripDropDown menu)
+    {
+      var separator = new ToolStripSeparator();
+      menu.Items.Add(separator);
+      return separator;
+    }
+
+    /// <summary>A text box item whose key presses go to the handler.</summary>
+    public static GUI.GH_MenuTextBox Menu_AppendTextItem(ToolStripDropDown menu, string text, GUI.GH_MenuTextBox.KeyDownEventHandler keydown, GUI.GH_MenuTextBox.TextChangedEventHandler textchanged, bool enabled, int width, bool lockOnFocus)
+    {
+      var box = new GUI.GH_MenuTextBox(menu, text, lockOnFocus) { Enabled = enabled, Width = width };
+      if (keydown is object)
+        box.KeyDown += keydown;
+      if (textchanged is object)
+        box.TextChanged += textchanged;
+      return box;
+    }
+
+    /// <summary>Moves the item to just after the first item with one of the given texts; false when there is none.</summary>
+    public static bool Menu_MoveItem(ToolStripItem item, params string[] insertAfter)
+    {
+      var items = item?.Owner?.Items;
+      if (items is null)
+        return false;
+      foreach (ToolStripItem other in items)
+        if (other != item && Array.IndexOf(insertAfter, other.Text) >= 0)
+        {
+          items.Remove(item);
+          items.Insert(items.IndexOf(other) + 1, item);
+          return true;
+        }
+      return false;
     }
 #endif
 

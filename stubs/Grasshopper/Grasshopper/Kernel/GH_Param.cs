@@ -35,6 +35,25 @@ namespace Grasshopper.Kernel
 
     public IList<IGH_Param> Sources => m_sources;
 
+#if WINFORMS
+    /// <summary>The parameter's own menu items: extracting a parameter, wire display, disconnecting wires.</summary>
+    protected virtual void Menu_AppendExtractParameter(System.Windows.Forms.ToolStripDropDown menu) =>
+      Menu_AppendItem(menu, "Extract parameter", null, SourceCount == 0);
+
+    protected void Menu_AppendWireDisplay(System.Windows.Forms.ToolStripDropDown menu)
+    {
+      var wires = Menu_AppendItem(menu, "Wire Display");
+      foreach (GH_ParamWireDisplay display in Enum.GetValues(typeof(GH_ParamWireDisplay)))
+      {
+        var style = display;
+        Menu_AppendItem(wires.DropDown, style.ToString(), (s, e) => WireDisplay = style, true, WireDisplay == style);
+      }
+    }
+
+    protected void Menu_AppendDisconnectWires(System.Windows.Forms.ToolStripDropDown menu) =>
+      Menu_AppendItem(menu, "Disconnect", (s, e) => { foreach (var source in m_sources) source.Recipients.Remove(this); m_sources.Clear(); }, SourceCount > 0);
+#endif
+
     /// <summary>How the wires into this parameter are drawn.</summary>
     public GH_ParamWireDisplay WireDisplay { get; set; } = GH_ParamWireDisplay.@default;
 

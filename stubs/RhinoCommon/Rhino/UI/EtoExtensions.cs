@@ -60,6 +60,7 @@ namespace Rhino.UI
     /// <summary>A point in the host's screen coordinates as an Eto screen point (the same here: one screen, no scaling).</summary>
     public static Eto.Drawing.PointF ToEtoScreen(this Rhino.Geometry.Point2d point, Eto.Forms.Screen screen) => new Eto.Drawing.PointF((float)point.X, (float)point.Y);
     /// <summary>A rectangle in the host's screen coordinates as an Eto screen rectangle (the same here).</summary>
+    public static System.Drawing.Rectangle ToSystemDrawingScreen(this Eto.Drawing.Rectangle rectangle, Eto.Forms.Screen screen) => new System.Drawing.Rectangle(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
     public static Eto.Drawing.Rectangle ToEtoScreen(this System.Drawing.Rectangle rectangle) => new Eto.Drawing.Rectangle(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
   }
 }

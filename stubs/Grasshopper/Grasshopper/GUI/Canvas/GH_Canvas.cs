@@ -18,6 +18,9 @@ namespace Grasshopper.GUI.Canvas
 
     public GH_Viewport Viewport { get; } = new GH_Viewport();
 
+    /// <summary>What the canvas draws for (the screen here).</summary>
+    public GH_CanvasMode DrawingMode { get; set; } = GH_CanvasMode.Control;
+
     /// <summary>Draws wires and other canvas items (nothing is drawn).</summary>
     public GH_Painter Painter { get; } = new GH_Painter();
 

@@ -20,6 +20,7 @@ namespace Grasshopper.GUI.Canvas
     public PointF CanvasLocation { get; }
 #if WINFORMS
     public MouseButtons Button => WinFormsEventArgs.Button;
+    public Point ControlLocation => WinFormsEventArgs.Location;
 #endif
   }
 }

@@ -18,6 +18,9 @@ namespace Grasshopper.GUI.Canvas
     /// <summary>Canvas to control coordinates.</summary>
     public RectangleF ProjectRectangle(RectangleF rectangle) => new RectangleF(rectangle.X * Zoom, rectangle.Y * Zoom, rectangle.Width * Zoom, rectangle.Height * Zoom);
 
+    /// <summary>Control to canvas coordinates.</summary>
+    public RectangleF UnprojectRectangle(RectangleF rectangle) => new RectangleF(rectangle.X / Zoom, rectangle.Y / Zoom, rectangle.Width / Zoom, rectangle.Height / Zoom);
+
     public Matrix XFormMatrix(GH_DisplayMatrix type)
     {
       var matrix = new Matrix();

@@ -232,11 +232,13 @@ public abstract partial class Code : ICode
     return m_lastExitCode.HasValue;
   }
 
-  /// <summary>Builds the code if needed and runs it with the context's inputs and outputs.</summary>
+  /// <summary>Builds the code if needed and runs it with the context's inputs and outputs, converted by the converters the
+  /// context gives them (the inputs before the run, the outputs after it).</summary>
   public void Run(RunContext context)
   {
     var watch = System.Diagnostics.Stopwatch.StartNew();
     Build(context);
+    context.Inputs.ConvertAndMarsh(this);
     context.LastBuildTimeSpan = watch.Elapsed;
     ContextTracker.CurrentContextId = context.Id;
     var self = (ThisCode)This;
@@ -247,6 +249,7 @@ public abstract partial class Code : ICode
     try
     {
       Execute(context);
+      context.Outputs.ConvertAndMarsh(this);
     }
     catch (Exception ex)
     {

@@ -22,12 +22,14 @@ public class SourceCode : Template, ICode, ISerializable
     Uri = uri;
   }
 
+  /// <summary>The script stored at <paramref name="uri"/> (a file that is not there throws), of the language whose specifiers claim it.</summary>
   public SourceCode(Uri uri)
   {
     Uri = uri;
     Title = System.IO.Path.GetFileName(uri.IsAbsoluteUri ? uri.LocalPath : uri.OriginalString);
-    if (uri.IsAbsoluteUri && uri.IsFile && File.Exists(uri.LocalPath))
+    if (uri.IsAbsoluteUri && uri.IsFile)
       Text = File.ReadAllText(uri.LocalPath);
+    SetLanguageSpec();
   }
 
   public SourceCode(IStorage storage)

@@ -1,4 +1,4 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the platforms registered with the core (none here: they add no references).
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the platforms registered with the core, and the compile references they add.
 
 using Rhino.Runtime.Code.Storage;
 
@@ -14,7 +14,12 @@ public sealed class PlatformRegistry : IEnumerable<IPlatform>
   /// <summary>Storage filters the platforms add to open dialogs (none in the stand-in).</summary>
   public IEnumerable<IStorageFilter> StorageFilters => Array.Empty<IStorageFilter>();
 
+  /// <summary>The references every registered platform gives for the framework.</summary>
+#if NETCOREAPP
+  public IEnumerable<CompileReference> GetReferences(TargetFramework framework) => this.SelectMany(p => p.GetReferences(framework)).ToArray();
+#else
   public IEnumerable<CompileReference> GetReferences(TargetFramework framework) => Array.Empty<CompileReference>();
+#endif
 
   /// <summary>The number of registered platforms.</summary>
   public int Count { get { lock (m_platforms) return m_platforms.Count; } }

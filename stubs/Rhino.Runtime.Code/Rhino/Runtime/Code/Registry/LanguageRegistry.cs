@@ -129,13 +129,13 @@ public sealed class LanguageRegistry : IEnumerable<ILanguage>
     return language is not null;
   }
 
-  /// <summary>Asks the registered languages' specifiers for the spec of the script at <paramref name="uri"/>.</summary>
+  /// <summary>Asks the registered languages' specifiers for the spec of the script at <paramref name="uri"/>: what its
+  /// text declares (a hash-bang) first, then its extension.</summary>
   public bool TrySpecify(Uri uri, out LanguageSpec spec)
   {
-    foreach (var lang in RegisteredLanguages())
-      foreach (var specifier in lang.Specifiers)
-        if (specifier.TrySpecify(uri, out spec))
-          return true;
+    foreach (var specifier in RegisteredLanguages().SelectMany(l => l.Specifiers).OrderBy(s => s is TextLanguageSpecifier ? 0 : 1))
+      if (specifier.TrySpecify(uri, out spec))
+        return true;
 
     spec = null;
     return false;

@@ -25,6 +25,7 @@ public abstract class CPython<TCode> : Language<TCode> where TCode : CPythonCode
     m_runtime = new CPythonRuntime(RuntimeId);
     m_status.EndInit("Error Initializing Python 3",
       new RuntimeInitError("PY3001", Id, new System.IO.DirectoryNotFoundException($"Python 3 runtime {RuntimeId} is missing")));
+    RhinoCode.Logger.Error($"Error Initializing {name} | Python 3 runtime {RuntimeId} is missing");
   }
 
   /// <summary>Stops the runtime (none runs).</summary>

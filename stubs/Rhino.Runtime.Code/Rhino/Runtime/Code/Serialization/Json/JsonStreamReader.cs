@@ -125,7 +125,8 @@ public sealed class JsonStreamReader : IReader
   public bool TryReadUri(string name, out Uri value)
   {
     value = null;
-    return TryReadString(name, out var text) && Uri.TryCreate(text, UriKind.RelativeOrAbsolute, out value);
+    // Absolute first: on Unix a rooted path ("/tmp/a.cs", as a file uri's OriginalString is written) is otherwise relative.
+    return TryReadString(name, out var text) && (Uri.TryCreate(text, UriKind.Absolute, out value) || Uri.TryCreate(text, UriKind.RelativeOrAbsolute, out value));
   }
 
   public bool TryReadUriArray(string name, out Uri[] values)
@@ -134,7 +135,7 @@ public sealed class JsonStreamReader : IReader
     if (!TryGet(name, JsonValueKind.Array, out var e)) return false;
     values = e.EnumerateArray()
       .Where(i => i.ValueKind == JsonValueKind.String)
-      .Select(i => Uri.TryCreate(i.GetString(), UriKind.RelativeOrAbsolute, out var uri) ? uri : null)
+      .Select(i => Uri.TryCreate(i.GetString(), UriKind.Absolute, out var uri) || Uri.TryCreate(i.GetString(), UriKind.RelativeOrAbsolute, out uri) ? uri : null)
       .Where(u => u is not null)
       .ToArray();
     return true;
