@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Threading;
+
+/// <summary>
+/// The scripting platform's host plug-in (part 066, with part 003's platform and part 055's editor window) in the host
+/// example, through the commands a user types: ScriptEditor, ScriptGarage and RhinoCodeLogs.
+/// </summary>
+public class ScriptEditorTests
+{
+    [Fact]
+    public void OnLoadThePlatformStartsAndPython3ReportsItsRuntimeMissing()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var script = Path.Combine(folder, "three.py");
+        File.WriteAllText(script, "print('three')\n");
+        using var host = new HostSession(folder);
+
+        var log = host.Type("RhinoCodeLogs");
+        Assert.Contains("PriviZa Initialized", log);
+        Assert.Matches(@"Error Initializing Python \| Python 3 runtime \S+ is missing", log);
+        // A .py script without a hash-bang is Python 3's.
+        Assert.Contains("ScriptEditor failed: Python runtime is missing", host.Type("-ScriptEditor Run " + script));
+    }
+
+    [Fact]
+    public void ScriptEditorOpensAScriptInItsWindowAndRunsCSharpAndIronPythonScripts()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var csharp = Path.Combine(folder, "hello.cs");
+        var python = Path.Combine(folder, "hello.py");
+        File.WriteAllText(csharp, "using System;\nConsole.WriteLine($\"hello from C# {6 * 7}\");\n");
+        // The hash-bang makes a .py script IronPython's (part 059's engine reads Python 3 syntax).
+        File.WriteAllText(python, "#! python 2\nprint('hello from IronPython %d' % (6 * 7))\n");
+        using var host = new HostSession(folder);
+
+        Assert.Contains("ScriptEditor: Success", host.Type("ScriptEditor"));
+        Assert.Contains("ScriptEditor: Success", host.Type("-ScriptEditor Open " + csharp));
+        // The editor window opens the script in its code control once the window is up (on the UI thread).
+        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return host.Type("RhinoCodeLogs").Contains("Monaco initialized for hello.cs"); }, TimeSpan.FromMinutes(1)));
+
+        Assert.Contains("hello from C# 42" + Environment.NewLine + "ScriptEditor: Success", host.Type("-ScriptEditor Run " + csharp));
+        Assert.Contains("hello from IronPython 42" + Environment.NewLine + "ScriptEditor: Success", host.Type("-ScriptEditor Run " + python));
+    }
+
+    [Fact]
+    public void ScriptGarageShowsItsPanelAndRhinoCodeLogsShowsTheLog()
+    {
+        using var host = new HostSession(Directory.CreateTempSubdirectory().FullName);
+
+        Assert.Contains("ScriptGarage: Success", host.Type("ScriptGarage"));
+        Assert.Contains("ScriptGarage panel is visible. New value: Hide", host.Type("-ScriptGarage\nHide"));
+        Assert.Contains("ScriptGarage panel is hidden. New value: _Escape", host.Type("-ScriptGarage\n_Escape"));
+        Assert.Matches(@"Info RhinoCode server starting on \S+\s[\s\S]*RhinoCodeLogs: Success", host.Type("RhinoCodeLogs"));
+    }
+
+    [Fact]
+    public void AScriptPathThatDoesNotExistIsReportedAndTheHostGoesOn()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var script = Path.Combine(folder, "later.cs");
+        using var host = new HostSession(folder);
+
+        var text = host.Type("-ScriptEditor Run " + script);
+        Assert.Contains($"File {script} not found, unable to open", text);
+        Assert.Contains("ScriptEditor: Cancel", text);
+
+        File.WriteAllText(script, "System.Console.WriteLine(\"there now\");\n");
+        Assert.Contains("there now", host.Type("-ScriptEditor Run " + script));
+    }
+}
