@@ -4,6 +4,19 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace Acp;
+#if OTHER_VERSION // another version, and nothing calls it
+
+/// <summary>Different types of updates that can be sent during session processing.</summary>
+[JsonConverter(typeof(SessionUpdateJsonConverter))]
+public abstract record SessionUpdate
+{
+    /// <summary>
+    /// Written under "sessionUpdate", the same key Read switches on to choose the subtype.
+    /// </summary>
+    [JsonPropertyName("sessionUpdate")]
+    public abstract string SessionUpdateTag { get; }
+}
+#endif
 
 /// <summary>Session update types for agent to client notifications.</summary>
 public sealed record PlanSessionUpdate : SessionUpdate

@@ -44,16 +44,16 @@ namespace RhinoCodePlatform.GH
         public bool HasAccess { get; }
 
         /// <summary>
+        /// Creates a script parameter specification of any type, with nothing else set.
+        /// </summary>
+        public ScriptParamSpec(string name) : this(name, ParamType.Any) { }
+
+        /// <summary>
         /// Creates new script parameter specification.
         /// </summary>
         /// <param name="name">The name designation of the parameter. This becomes the variable name and has functional
         /// importance. The name can be alphanumeric and underscores. Underscores are treated like spaces when labeled.</param>
         /// <param name="type">The external .NET type this parameter should serialize and deserialize from native.</param>
-        /// <summary>
-        /// Creates a script parameter specification of any type, with nothing else set.
-        /// </summary>
-        public ScriptParamSpec(string name) : this(name, ParamType.Any) { }
-
         public ScriptParamSpec(string name, ParamType type,
             string prettyName = null, string description = null, ScriptParamAccess? access = null)
             : base(name, type)

@@ -53,8 +53,5 @@ namespace MathsComponentsTests
 
     public static T[] Out<T>(this Component component, int index)
       => component.Parameters.Output(index).State.Data.Tree().AllItems.Cast<T>().ToArray();
-
-    public static string[] Messages(this Component component)
-      => Enumerable.Range(0, component.State.Data.Messages.Count).Select(i => component.State.Data.Messages[i].Text).ToArray();
   }
 }

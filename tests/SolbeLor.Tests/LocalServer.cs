@@ -26,7 +26,6 @@ namespace SolbeLor.Tests
 
     public string Url { get; }
     public ConcurrentDictionary<string, byte[]> Files { get; } = new ConcurrentDictionary<string, byte[]>();
-    public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
     public void Add(string path, string text) => Files[path] = Encoding.UTF8.GetBytes(text);
 
@@ -38,7 +37,6 @@ namespace SolbeLor.Tests
         try { context = await _listener.GetContextAsync(); }
         catch { return; }
         var path = context.Request.Url.AbsolutePath;
-        Requests.Enqueue(path);
         if (Files.TryGetValue(path, out var bytes))
         {
           context.Response.ContentLength64 = bytes.Length;

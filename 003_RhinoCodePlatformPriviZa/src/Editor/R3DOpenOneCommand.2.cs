@@ -21,11 +21,10 @@ namespace RhinoCodePlatform.PriviZa.Editor;
 /// Command to open a Grasshopper source files.
 /// This can be a single file.
 /// </summary>
-[CommandIdentity("editor.projectOpenOne", CommandExposure.TriggerOrProject)]
-public class R3DOpenOneCommand : ProjectOpenOneCodeCommand<IMainEditor>
+public partial class R3DOpenOneCommand : ProjectOpenOneCodeCommand<IMainEditor>
 {
   /// <inheritdoc />
-  protected override async Task ExecuteAsync(StorageProjectCodePath? path, CancellationToken token)
+  protected virtual async Task Execute(Rhino.Runtime.Code.Projects.ProjectPath? path, CancellationToken token)
   {
     // Any failure while adding the entry is logged in full and surfaced to the user as an error
     // message instead of propagating out of the command.

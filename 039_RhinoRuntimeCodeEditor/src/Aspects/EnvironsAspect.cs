@@ -28,6 +28,12 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
     bool TryGet(out IEnviron environ);
   }
 
+#if OTHER_VERSION // another version of IEnvironsAspect; src/Aspects/IEnvironsAspect.cs (the fuller one, which EnvironsAspect implements) is built
+  public interface IEnvironsAspect : ISelectListAspect<IEnvironsItem> {
+    LanguageSpec LanguageSpec { get; set;}
+  }
+#endif
+
   public abstract class EnvironsAspect :
     SelectListAspect<EnvironsAspect.EnvironsItem, IEnvironsItem>,
     IEnvironsAspect {

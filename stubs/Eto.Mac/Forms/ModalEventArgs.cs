@@ -9,16 +9,10 @@ namespace Eto.Mac.Forms
   {
     public ModalEventArgs(Window window, NSWindow nativeWindow, bool isModal = false, bool isSheet = false)
     {
-      EtoWindow = window;
       NativeWindow = nativeWindow;
-      IsModal = isModal;
-      IsSheet = isSheet;
     }
 
-    public Window EtoWindow { get; }
     public NSWindow NativeWindow { get; }
-    public bool IsModal { get; }
-    public bool IsSheet { get; }
     public bool CanRestart { get; set; }
 
     public void RunModal() => throw MacOnly.Error;

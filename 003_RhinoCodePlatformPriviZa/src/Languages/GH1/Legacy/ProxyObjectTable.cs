@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
@@ -9,7 +8,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Legacy;
 /// <summary>
 /// The objects of a proxy document: the geometry a script added, known by the ids it was given.
 /// </summary>
-public sealed class ProxyObjectTable : IEnumerable<ProxyRhinoObject>
+public sealed class ProxyObjectTable
 {
   readonly Dictionary<Guid, ProxyRhinoObject> _objects = new Dictionary<Guid, ProxyRhinoObject>();
 
@@ -29,8 +28,4 @@ public sealed class ProxyObjectTable : IEnumerable<ProxyRhinoObject>
   public ProxyRhinoObject Find(Guid id) => _objects.TryGetValue(id, out var obj) ? obj : null;
 
   public void Clear() => _objects.Clear();
-
-  public IEnumerator<ProxyRhinoObject> GetEnumerator() => _objects.Values.GetEnumerator();
-
-  IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

@@ -6,7 +6,7 @@ namespace Rhino.Runtime.Code;
 
 public static class RhinoCode
 {
-  static string s_directory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhinocode");
+  static string s_directory = DefaultDirectory;
 
   /// <summary>Log of the scripting core; what is written can be read back from <see cref="Logger.Text"/>.</summary>
   public static Logger Logger { get; set; } = new Logger();
@@ -43,7 +43,6 @@ public static class RhinoCode
   static readonly TargetFramework s_runningNETCore =
     new TargetFramework(TargetFrameworkKind.NETCore, Environment.Version.Major, Environment.Version.Minor, Environment.Version.Build);
 
-  /// <summary>The framework builds target by default: the one the process runs on.</summary>
   /// <summary>Removes package environment files not used for <paramref name="age"/> (the stand-in keeps none, so
   /// there is nothing to remove).</summary>
   public static Task RunPurgeAsync(TimeSpan age) => Task.CompletedTask;
@@ -51,6 +50,7 @@ public static class RhinoCode
   /// <summary>The parameter value converters registered with the core.</summary>
   public static Execution.ParamConverterRegistry ParamConverters { get; } = new Execution.ParamConverterRegistry();
 
+  /// <summary>The framework builds target by default: the one the process runs on.</summary>
   public static TargetFramework GetPreferredTargetFramework()
     => TargetRuntime == TargetRuntime.FullFramework ? TargetFramework.LatestNETFramework : PreferredNETCoreFramework;
 
@@ -149,15 +149,7 @@ public static class RhinoCode
   }
 
   /// <summary>Creates code of the latest language that <paramref name="source"/>'s spec matches, with its text, and runs it in <paramref name="context"/>.</summary>
-  public static Code RunScript(Execution.SourceCode source, RunContext context)
-  {
-    if (!Languages.TryResolveLanguage(source.LanguageSpec, out var language))
-      throw new LanguageMissingException(source.LanguageSpec);
-    var code = language.CreateCode();
-    code.Text.Set(source.Text);
-    code.Run(context);
-    return code;
-  }
+  public static Code RunScript(Execution.SourceCode source, RunContext context) => RunScript(source.CreateCode(), context);
 
   /// <summary>Creates code for the script stored at <paramref name="uri"/>.</summary>
   public static Code CreateCode(Uri uri)

@@ -50,13 +50,8 @@ public class SourceCode : Template, ICode, ISerializable
   }
 
   public override Guid Id { get; set; }
-  public override Uri Uri { get; set; }
   public override string Title { get; set; }
-  public override string Description { get; set; } = string.Empty;
   public override string Text { get; set; } = string.Empty;
-  public override LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
-  public override IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
-  public override IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
 
   /// <summary>Same id, else same storage, else same text and title.</summary>
   public virtual bool Equals(ICode other)

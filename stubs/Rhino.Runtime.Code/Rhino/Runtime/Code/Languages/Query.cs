@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Languages;
 
-public abstract class Query<T>
+public abstract class Query<T> : IProgressQuery
 {
   protected Query(string message, Action<T> answered)
   {
@@ -12,4 +12,6 @@ public abstract class Query<T>
 
   public string Message { get; }
   public Action<T> Answered { get; }
+
+  public abstract IProgressQueryChoice GetPreferredChoice();
 }

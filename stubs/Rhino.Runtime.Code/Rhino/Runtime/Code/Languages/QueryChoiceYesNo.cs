@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Languages;
 
-public sealed class QueryChoiceYesNo
+public sealed class QueryChoiceYesNo : IProgressQueryChoice
 {
   public QueryChoiceYesNo(bool isYes) { IsYes = isYes; }
 

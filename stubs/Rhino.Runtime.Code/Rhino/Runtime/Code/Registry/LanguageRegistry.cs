@@ -46,15 +46,18 @@ public sealed class LanguageRegistry : IEnumerable<ILanguage>
 
   /// <summary>Waits until the languages that fit <paramref name="spec"/> are done loading; true when all are ready.</summary>
   public bool WaitStatusComplete(LanguageSpec spec, ILanguageQueryResponder responder)
-    => WaitStatusCompleteAsync(Answer(new[] { spec })).GetAwaiter().GetResult();
+    => WaitStatusCompleteAsync(Answer(new[] { spec }, responder)).GetAwaiter().GetResult();
 
-  /// <summary>The responder a caller hands in answers yes to the question a language asks before it initialises
-  /// (initialise its runtime?), so that the language starts while the caller waits.</summary>
-  IEnumerable<LanguageSpec> Answer(IEnumerable<LanguageSpec> specs)
+  /// <summary>The question a language asks before it initialises (initialise its runtime?) is answered while the caller
+  /// waits: by the responder the caller hands in where it answers progress questions, else with the query's preferred choice.</summary>
+  IEnumerable<LanguageSpec> Answer(IEnumerable<LanguageSpec> specs, object responder)
   {
     foreach (var language in specs.SelectMany(s => WherePasses(s)).ToArray())
       if (language.Status.Query is QueryYesNo query)
-        query.Answered(new QueryChoiceYesNo(true));
+      {
+        var choice = responder is IProgressQueryResponderAsync asking ? asking.QueryChoiceAsync(query).GetAwaiter().GetResult() : query.GetPreferredChoice();
+        query.Answered(choice as QueryChoiceYesNo ?? new QueryChoiceYesNo(false));
+      }
     return specs;
   }
 
@@ -104,8 +107,8 @@ public sealed class LanguageRegistry : IEnumerable<ILanguage>
 
   /// <summary>Completes when the languages that fit are done loading; true when all are ready.</summary>
   public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec) => WaitStatusCompleteAsync(new[] { spec });
-  public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(Answer(new[] { spec }));
-  public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(Answer(specs));
+  public Task<bool> WaitStatusCompleteAsync(LanguageSpec spec, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(Answer(new[] { spec }, responder));
+  public Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs, ILanguageQueryResponderAsync responder) => WaitStatusCompleteAsync(Answer(specs, responder));
   public async Task<bool> WaitStatusCompleteAsync(IEnumerable<LanguageSpec> specs)
   {
     var languages = specs.SelectMany(s => WherePasses(s)).ToArray();

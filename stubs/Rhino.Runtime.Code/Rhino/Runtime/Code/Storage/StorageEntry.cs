@@ -33,21 +33,12 @@ public class StorageEntry : Template, ICode, ISerializable
 
   string m_text;
 
-  public override Guid Id { get; set; } = Guid.NewGuid();
-  public override Uri Uri { get; set; }
-  public override string Title { get; set; }
-  public override string Description { get; set; } = string.Empty;
-
   /// <summary>The text set or read; otherwise what the file at <see cref="Uri"/> holds.</summary>
   public override string Text
   {
     get => m_text ?? (IsFile && File.Exists(Uri.LocalPath) ? File.ReadAllText(Uri.LocalPath) : string.Empty);
     set => m_text = value;
   }
-
-  public override LanguageSpec LanguageSpec { get; set; } = LanguageSpec.Any;
-  public override IEnumerable<Param> Inputs { get; set; } = Array.Empty<Param>();
-  public override IEnumerable<Param> Outputs { get; set; } = Array.Empty<Param>();
 
   bool IsFile => Uri is not null && Uri.IsAbsoluteUri && Uri.IsFile;
 
