@@ -24,13 +24,9 @@ namespace Grasshopper2
     }
 
     /// <summary>
-    /// The median of the values; NaN when there are none.
+    /// The median of the values (the extension method's: zero when there are none).
     /// </summary>
-    public static double Median(IEnumerable<double> values)
-    {
-      var sorted = values.OrderBy(v => v).ToArray();
-      return QuantileOfSorted(sorted, 0.5);
-    }
+    public static double Median(IEnumerable<double> values) => Extensions.FloatingPointExtensionMethods.Median(values);
 
     /// <summary>
     /// The sample standard deviation (n − 1 in the denominator); zero for a single value.
