@@ -10,6 +10,8 @@ using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Projects;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodePlatform.Projects;
+using RhinoCodePlatform.PriviZa.Projects;
+using RhinoCodePlatform.PriviZa.Projects;
 using RhinoCodePlatform.GH1;
 using RhinoCodePlatform.GH1.IO;
 using GH_IO.Serialization;
@@ -40,7 +42,7 @@ public class ProjectBuildTests
     var dir = NewFolder();
     var script = Path.Combine(dir, "HelloProject.cs");
     File.WriteAllText(script, "// #! csharp\nusing System;\nConsole.WriteLine(\"Hello from a project command\");\n");
-    var project = new EditorProject();
+    var project = new PriviZaProjectEditable();
     project.Identity.Name = "HelloTools";
     project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
     var file = Path.Combine(dir, "HelloTools.rhproj");
@@ -71,13 +73,14 @@ public class ProjectBuildTests
     var dir = NewFolder();
     var script = Path.Combine(dir, "BrokenProject.cs");
     File.WriteAllText(script, "// #! csharp\nusing System;\nConsole.WriteLine(\"unterminated);\n");
-    var project = new EditorProject();
+    var project = new PriviZaProjectEditable();
     project.Identity.Name = "BrokenTools";
     project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
     var file = Path.Combine(dir, "BrokenTools.rhproj");
     project.Store(new Uri(file).GetStorage());
 
     var opened = (PriviZaProject)RhinoCode.ProjectServers.CreateProject(new Uri(file).GetStorage());
+    var command = Assert.Single(opened.GetCommands());
     opened.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), opened.Settings.PackageBuild, new ProgressReporter(false));
 
     var rhp = Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "BrokenTools.rhp");
@@ -85,7 +88,7 @@ public class ProjectBuildTests
     Result result = Result.Nothing;
     var output = Capture(() => result = Command.Find("BrokenProject").Execute(RhinoDoc.CreateHeadless(null), RunMode.Interactive));
     Assert.Equal(Result.Failure, result);
-    Assert.Contains("Error occurred running command \"BrokenProject\"", output);
+    Assert.Contains($"Error occurred running command \"{command.Id}\"", output);
     Assert.Contains("Newline in constant", output);
   }
 
@@ -107,9 +110,11 @@ public class ProjectBuildTests
     container.SetScript("Script", new ScriptTemplate { Title = "greet.cs", Text = "using System;\nConsole.WriteLine(\"Solved by \" + 6 * 7);\n", LanguageSpec = LanguageSpec.CSharp });
     var definition = Path.Combine(dir, "Greet.ghx");
     File.WriteAllText(definition, archive.Serialize_Xml());
-    var project = new EditorProject();
+    var project = new PriviZaProjectEditable();
     project.Identity.Name = "GreetTools";
-    project.Add(new PriviZaComponentSource(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(definition))));
+    // added to the project's components folder, as the editor adds a definition
+    var components = ((IProject)project).Traverse().GetPaths().Single(p => p.Id == PriviZaProject.GrasshopperPathId);
+    project.Add(components, new PriviZaComponentSource(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(definition))));
     var file = Path.Combine(dir, "GreetTools.rhproj");
     project.Store(new Uri(file).GetStorage());
 
@@ -129,15 +134,16 @@ public class ProjectBuildTests
   }
 
   // A project built for a Rhino 7 host (compiled against the host SDK's Rhino 7 packages) takes the Rhino 7
-  // templates: its Python 2 command holds its script and runs it with the host's Python.
+  // templates: its Python 2 command (a .py script is Python 3's unless its first line names Python 2) holds its
+  // script and runs it with the host's Python.
   [Fact]
   public void Rhino7TargetBuildsAPlugInWhosePythonCommandRunsItsScript()
   {
     ScriptingPlatform.Start();
     var dir = NewFolder();
     var script = Path.Combine(dir, "Hello7.py");
-    File.WriteAllText(script, "print('Hello from a Rhino %d command' % (3 + 4))\n");
-    var project = new EditorProject();
+    File.WriteAllText(script, "#! python 2\nprint('Hello from a Rhino %d command' % (3 + 4))\n");
+    var project = new PriviZaProjectEditable();
     project.Identity.Name = "HelloTools7";
     project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
     project.Store(new Uri(Path.Combine(dir, "HelloTools7.rhproj")).GetStorage());
@@ -173,12 +179,12 @@ public class ProjectBuildTests
     ScriptingPlatform.Start();
     var dir = NewFolder();
     var host = new Host("PriviZa", new HostVersion(RhinoApp.Version));
-    var legacy = Assert.Throws<ProjectReadOnlyStorageException>(() => new EditorProject().Store(new Uri(Path.Combine(dir, "Old.rhc")).GetStorage()));
+    var legacy = Assert.Throws<ProjectReadOnlyStorageException>(() => new PriviZaProjectEditable().Store(new Uri(Path.Combine(dir, "Old.rhc")).GetStorage()));
     Assert.Equal("Can not write legacy *.rhc format. Save as *.rhproj", legacy.Message);
 
     var script = Path.Combine(dir, "Private.cs");
     File.WriteAllText(script, "// #! csharp\n");
-    var empty = new EditorProject();
+    var empty = new PriviZaProjectEditable();
     empty.Identity.Name = "EmptyTools";
     empty.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)) { Exposure = ProjectCodeExposure.Private });
     empty.Store(new Uri(Path.Combine(dir, "EmptyTools.rhproj")).GetStorage());

@@ -3,9 +3,9 @@ using System.IO;
 using System.Runtime.Loader;
 using Rhino;
 using Rhino.PlugIns;
-using Rhino.Runtime.Code.Platform;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodePlatform.Projects;
+using RhinoCodePlatform.PriviZa.Projects;
 
 namespace RhinoCodePluginCLI.Tests;
 
@@ -52,7 +52,7 @@ public class CliTests : IClassFixture<ScriptServerHost>
   {
     var folder = NewFolder();
     File.WriteAllText(Path.Combine(folder, "SayHello.cs"), "// #! csharp\nusing System;\nConsole.WriteLine(\"Hello\");\n");
-    var project = new EditorProject();
+    var project = new PriviZaProjectEditable();
     project.Identity.Name = "CliTools";
     project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(Path.Combine(folder, "SayHello.cs"))));
     project.Store(new Uri(Path.Combine(folder, "CliTools.rhproj")).GetStorage());
@@ -90,16 +90,5 @@ public class CliTests : IClassFixture<ScriptServerHost>
 
     Assert.Equal(0, exitCode);
     Assert.Contains("Usage:  rhinocode [<OPTIONS>] <COMMAND> <ARGUMENTS>", output);
-  }
-}
-
-// The code editor's project (part 003, not built yet): saved with the host it is edited in, targeting that
-// host's major version.
-sealed class EditorProject : PriviZaProject
-{
-  public EditorProject()
-  {
-    Host = new Host("PriviZa", new HostVersion(RhinoApp.Version));
-    Settings = new PriviZaProjectSettings(CreateBuildTarget(RhinoApp.Version.Major), null);
   }
 }

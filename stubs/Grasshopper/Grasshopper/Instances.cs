@@ -26,7 +26,7 @@ namespace Grasshopper
     /// <summary>The editor's Eto window (none here).</summary>
     public static Eto.Forms.Window EtoDocumentEditor => null;
     /// <summary>Redraws the canvas, or every canvas and viewport (nothing is drawn).</summary>
-    public static void RedrawCanvas() => ActiveCanvas.Refresh();
-    public static void RedrawAll() => ActiveCanvas.Refresh();
+    public static void RedrawCanvas() => activeCanvas?.Refresh();
+    public static void RedrawAll() => activeCanvas?.Refresh();
   }
 }

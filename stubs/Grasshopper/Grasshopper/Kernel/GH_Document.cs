@@ -120,10 +120,6 @@ namespace Grasshopper.Kernel
       return null;
     }
 
-    /// <summary>
-    /// Solves every active object once, in document order, unless the document is disabled or
-    /// already solving.
-    /// </summary>
     /// <summary>Solves the document; <paramref name="mode"/> says how the solution reports itself.</summary>
     public void NewSolution(bool expireAllObjects, GH_SolutionMode mode) => NewSolution(expireAllObjects);
 
@@ -134,6 +130,10 @@ namespace Grasshopper.Kernel
         RemoveObject(obj, false);
     }
 
+    /// <summary>
+    /// Solves every active object once, in document order, unless the document is disabled or
+    /// already solving.
+    /// </summary>
     public void NewSolution(bool expireAllObjects)
     {
       if (m_solving || !m_enabled)

@@ -185,9 +185,9 @@ namespace Grasshopper.Kernel
 #endif
 
     /// <summary>
-    /// Undo records and auto-saves belong to the editor's window; the stand-in keeps neither.
+    /// Undo records go to the document's undo helper; auto-saves belong to the editor's window (none here).
     /// </summary>
-    public void RecordUndoEvent(string name) { }
+    public void RecordUndoEvent(string name) => OnPingDocument()?.UndoUtil.RecordEvent(new Undo.GH_UndoRecord(name));
     public void TriggerAutoSave() { }
 
     public virtual bool Write(GH_IWriter writer)

@@ -1,7 +1,6 @@
 // Stand-in for the older node editor's SDK: the editor's scripting interface for the host's commands. There is no
 // editor window here: showing or loading the editor does nothing; a document runs by solving it.
 using System.IO;
-using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Commands;
@@ -18,10 +17,8 @@ namespace Grasshopper.Plugin
     public bool OpenDocument(string path)
     {
       if (!File.Exists(path)) return false;
-      var archive = new GH_Archive();
-      if (!archive.ReadFromFile(path)) return false;
-      var document = new GH_Document();
-      if (!archive.ExtractObject(document, "Definition")) return false;
+      var document = new GH_InteropObject().CreateDocumentFromFile(path);
+      if (document is null) return false;
       Instances.DocumentServer.AddDocument(document);
       return true;
     }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Angular Dimension";
     public override string TypeDescription => "an angular dimension";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_AngularDimension(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case AngularDimension value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Centermark";
     public override string TypeDescription => "a center mark";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_Centermark(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case Centermark value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

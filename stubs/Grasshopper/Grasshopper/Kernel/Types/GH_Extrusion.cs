@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Extrusion";
     public override string TypeDescription => "an extrusion";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_Extrusion(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case Extrusion value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

@@ -22,6 +22,15 @@ namespace Grasshopper.Kernel.Types
       return this;
     }
 
+    /// <summary>Takes a value of the held geometry type.</summary>
+    public override bool CastFrom(object source)
+    {
+      if (!(GH_Convert.Unwrap(source) is T value))
+        return false;
+      m_value = value;
+      return true;
+    }
+
     protected T DuplicateValue() => (T)m_value?.Duplicate();
   }
 }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Hatch";
     public override string TypeDescription => "a hatch";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_Hatch(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case Hatch value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Leader";
     public override string TypeDescription => "a leader";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_Leader(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case Leader value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Linear Dimension";
     public override string TypeDescription => "a linear dimension";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_LinearDimension(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case LinearDimension value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

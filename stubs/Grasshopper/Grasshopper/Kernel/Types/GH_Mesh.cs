@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Mesh";
     public override string TypeDescription => "a polygon mesh";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_Mesh(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case Mesh value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

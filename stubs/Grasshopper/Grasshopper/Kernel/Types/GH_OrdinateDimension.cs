@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Ordinate Dimension";
     public override string TypeDescription => "an ordinate dimension";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_OrdinateDimension(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case OrdinateDimension value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

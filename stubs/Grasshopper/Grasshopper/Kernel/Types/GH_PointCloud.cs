@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Point Cloud";
     public override string TypeDescription => "a point cloud";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_PointCloud(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case PointCloud value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Radial Dimension";
     public override string TypeDescription => "a radial dimension";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_RadialDimension(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case RadialDimension value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

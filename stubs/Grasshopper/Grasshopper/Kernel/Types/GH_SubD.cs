@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "SubD";
     public override string TypeDescription => "a subdivision surface";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_SubD(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case SubD value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Text Dot";
     public override string TypeDescription => "a text dot";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_TextDot(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case TextDot value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

@@ -11,14 +11,5 @@ namespace Grasshopper.Kernel.Types
     public override string TypeName => "Text";
     public override string TypeDescription => "a text entity";
     public override IGH_GeometricGoo DuplicateGeometry() => new GH_TextEntity(DuplicateValue());
-
-    public override bool CastFrom(object source)
-    {
-      switch (GH_Convert.Unwrap(source))
-      {
-        case TextEntity value: m_value = value; return true;
-        default: return false;
-      }
-    }
   }
 }

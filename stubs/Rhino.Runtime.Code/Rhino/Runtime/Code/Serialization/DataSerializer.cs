@@ -2,7 +2,7 @@
 
 namespace Rhino.Runtime.Code.Serialization;
 
-public abstract class DataSerializer<T>
+public abstract class DataSerializer<T> : IDataSerializer<T>
 {
   public abstract bool TryWrite(IWriter writer, T data);
   public abstract bool TryRead(IReader reader, out T data);

@@ -210,13 +210,13 @@ public sealed class JsonStreamReader : IReader
 
   /// <summary>Creates a <typeparamref name="T"/> (through its data constructor) that reads itself from <paramref name="element"/>;
   /// a type whose [DataSerializer] is a <see cref="DataTypeSerializer"/> is told which of its derived types the element holds;
-  /// one whose [DataSerializer] is a <see cref="DataSerializer{T}"/> is read by it.</summary>
+  /// one whose [DataSerializer] is an <see cref="IDataSerializer{T}"/> is read by it.</summary>
   internal static T Create<T>(JsonElement element) where T : ISerializable
   {
     var type = typeof(T);
     var serializer = System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(type, true) is { } attribute
       ? Activator.CreateInstance(attribute.SerializerType) : null;
-    if (serializer is DataSerializer<T> data)
+    if (serializer is IDataSerializer<T> data)
       return data.TryRead(new JsonStreamReader(element), out var read) ? read : throw new InvalidOperationException($"{serializer} can not read {type}");
     if (serializer is DataTypeSerializer types
       && types.TryReadType(new JsonStreamReader(element), out var derived))

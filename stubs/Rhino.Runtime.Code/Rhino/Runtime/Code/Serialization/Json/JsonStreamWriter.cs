@@ -170,12 +170,12 @@ public sealed class JsonStreamWriter : IWriter
 
   /// <summary>Writes <paramref name="value"/> as a JSON object of the values it writes (or as the whole value it
   /// writes); a type whose [DataSerializer] is a <see cref="DataTypeSerializer"/> first writes which type it is; one
-  /// whose [DataSerializer] is a <see cref="DataSerializer{T}"/> is written by it.</summary>
+  /// whose [DataSerializer] is an <see cref="IDataSerializer{T}"/> is written by it.</summary>
   internal void WriteObject<T>(T value) where T : ISerializable
   {
     var writer = new JsonStreamWriter(m_writer, endObject: false, lazyObject: true);
     if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(typeof(T), true) is { } serializer
-      && Activator.CreateInstance(serializer.SerializerType) is DataSerializer<T> data)
+      && Activator.CreateInstance(serializer.SerializerType) is IDataSerializer<T> data)
       data.TryWrite(writer, value);
     else
     {

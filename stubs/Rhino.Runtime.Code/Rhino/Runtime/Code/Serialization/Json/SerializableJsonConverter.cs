@@ -6,9 +6,9 @@ namespace Rhino.Runtime.Code.Serialization.Json;
 
 sealed class SerializableJsonConverter : JsonConverterFactory
 {
-  // An abstract type (an interface) is read and written by the DataSerializer<T> its [DataSerializer] names.
+  // An abstract type (an interface) is read and written by the serializer of it (IDataSerializer<T>) its [DataSerializer] names.
   public override bool CanConvert(Type typeToConvert) => typeof(ISerializable).IsAssignableFrom(typeToConvert)
-    && (!typeToConvert.IsAbstract || typeof(DataSerializer<>).MakeGenericType(typeToConvert).IsAssignableFrom(GetSerializerType(typeToConvert)));
+    && (!typeToConvert.IsAbstract || typeof(IDataSerializer<>).MakeGenericType(typeToConvert).IsAssignableFrom(GetSerializerType(typeToConvert)));
 
   static Type GetSerializerType(Type type)
     => System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DataSerializerAttribute>(type, true)?.SerializerType;
