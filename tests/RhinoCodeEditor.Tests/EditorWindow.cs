@@ -3,35 +3,47 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Eto.Forms;
+using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Models;
 using RhinoCodeEditor.Commands;
+using RhinoCodeEditor.UI;
+using RhinoCodePlatform.PriviZa;
+using RhinoCodePlatform.PriviZa.Editor;
 using ICommand = Rhino.Runtime.Code.Editor.Commands.ICommand;
 
 namespace RhinoCodeEditor.Tests;
 
-// The script editor window as the platform's script editor opens it (part 003's PriviZaScriptEditor.TryOpenFormAsync):
-// the model's commands and menus are built, then the main editor form is made with the model as its data context and
-// shown. Everything of the window runs on the headless platform's UI thread, as it would on a desktop's.
+// The script editor window as the platform's script editor opens it (part 003's PriviZaScriptEditor): the platform
+// started for script editing (Registrar.StartScriptEditing: 003's storage sites, its EtoFileStorageSite the local one,
+// its languages, its C# language for "*.cs", and part 045's PriviZaTheme registered with ThemeRegistry.Service), the
+// standalone editor's model (003's StandaloneEditorVM) on ThemeRegistry.Service with the local storage site in its
+// launch configs, then, as TryOpenFormAsync does, the model's commands and menus are built and the main editor form is
+// made with the model as its data context and shown. Everything of the window runs on the headless platform's UI
+// thread, as it would on a desktop's.
 sealed class EditorWindow
 {
-  public TestEditorVM Model { get; }
+  public StandaloneEditorVM Model { get; }
   public MainEditor Form { get; }
 
-  EditorWindow(TestEditorVM model, MainEditor form)
+  EditorWindow(StandaloneEditorVM model, MainEditor form)
   {
     Model = model;
     Form = form;
   }
 
-  // The storage site the window's launch configs name (one for the process).
-  public static readonly EtoFileStorageSite Files = new EtoFileStorageSite();
+  // The platform started once for the process (without its script server), on the UI thread (from Open).
+  static readonly Lazy<bool> s_started = new Lazy<bool>(() =>
+  {
+    Registrar.StartScriptEditing(false);
+    return true;
+  });
 
   public static EditorWindow Open() => OnUI(() =>
   {
-    TestTheme.Registered.ToString();
+    s_started.Value.ToString();
     var id = Guid.NewGuid();
-    var configs = new LaunchConfigs(id, id) { StorageSite = Files };
-    var model = new TestEditorVM(configs);
+    var configs = new LaunchConfigs(id, id) { StorageSite = RhinoCode.StorageSites.LocalSite<Form>() };
+    var model = new StandaloneEditorVM(ThemeRegistry.Service, configs);
     model.Commands.BuildCommands();
     model.MenuBar.BuildMenus();
     var form = new MainEditor(null, null, null, true) { DataContext = model };

@@ -16,20 +16,23 @@ namespace RhinoCodeEditor.Tests;
 // save and open commands are used; the window's console and problems views show what happened.
 public class MainEditorTests
 {
-  public MainEditorTests() => TestCSharp.Registered.ToString();
-
-  // File > New, then the C# language picked in the prompt of new scripts (its search box typed into, then Enter): the
-  // new script is the window's current one, shown in the editor control.
+  // File > New, then the C# language picked in the prompt of new scripts (its search box typed into until "New C#"
+  // is the prompt's current item, then Enter): the new script is the window's current one,
+  // shown in the editor control.
   static async Task<(ICodeEditItem item, Ed.Eto.Ed control)> NewCSharpScript(EditorWindow window)
   {
     var creating = window.Execute(window.Model.Commands.CodeNewCommand);
     var prompt = await window.Prompt<SiteGroupsCommandSelector>();
     var field = OnUI(() => prompt.Children.OfType<TextBox>().First());
-    Type(field, "csharp", Keys.Enter);
+    var choices = await Until(() => prompt.DataContext as ISelectorAspect<Rhino.Runtime.Code.Editor.Commands.ICommand>,
+      m => m?.Current is not null, "the prompt's choices");
+    Type(field, "C#", Keys.None);
+    await Until(() => OnUI(() => choices.Current?.Title), t => t == "New C#", "the search to pick New C#");
+    Type(field, "C#", Keys.Enter);
     await creating;
 
     var item = await Until(() => window.Model.Codes.Current as ICodeEditItem, i => i?.Editor is not null, "the new script");
-    Assert.Equal("csharp", item.Code.Language.Id.Name, ignoreCase: true);
+    Assert.Equal("C#", item.Code.Language.Id.Name);
     var control = await Until(() => item.Editor.GetWidget<Ed.Eto.Ed>(), c => c is not null, "the editor control");
     return (item, control);
   }

@@ -349,9 +349,8 @@ namespace RhinoCodeEditor.Components
       m_textCtrl.ShowBorder = false;
       m_textCtrl.AutoSelectMode = AutoSelectMode.Never;
 
-      // One-way: the inner box shows Text, but what the user types is not written back through
-      // this binding.
-      m_textCtrl.TextBinding.Bind(this, p => p.Text, mode: DualBindingMode.OneWay);
+      // The inner box shows Text, and what the user types is written back to it.
+      m_textCtrl.TextBinding.Bind(this, p => p.Text, mode: DualBindingMode.TwoWay);
       // Both PlaceholderText and Enabled drive the inner placeholder through GetPlaceholder, so
       // enabling or disabling the box can show or hide it.
       m_textCtrl.PlaceholderTextBinding.Convert<string>(null, e => GetPlaceholder()).Bind(this, p => p.PlaceholderText);
