@@ -11,6 +11,15 @@ namespace XformComponents.Widget
             return Math.Min(Math.Max(interval.Min, value), interval.Max);
         }
 
+        /// <summary>
+        /// Where the world point is drawn in the viewport, to the nearest pixel.
+        /// </summary>
+        public static System.Drawing.Point ToScreenPoint(this Point3d point, Rhino.Display.RhinoViewport viewport)
+        {
+            var client = viewport.WorldToClient(point);
+            return new System.Drawing.Point((int)Math.Round(client.X), (int)Math.Round(client.Y));
+        }
+
         public static bool AlmostEqual(double a, double b, double tol) => Math.Abs(a - b) <= tol;
 
         public static bool IsMultipleOfStep(double value, double step, double tolerance)

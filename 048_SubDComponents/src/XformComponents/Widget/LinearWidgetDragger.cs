@@ -49,7 +49,7 @@ namespace XformComponents.Widget
       uiObject.Dragging = false;
 
       if (res != Rhino.Input.GetResult.Point) return CommandResult();
-      else return Result.Success;
+      else return Rhino.Commands.Result.Success;
     }
 
     protected override void OnMouseMove(GetPointMouseEventArgs e)

@@ -39,7 +39,7 @@ namespace XformComponents.Widget
       uiObject.Dragging = false;
 
       if (res != Rhino.Input.GetResult.Point) return CommandResult();
-      else return Result.Success;
+      else return Rhino.Commands.Result.Success;
     }
 
     void DoDelta(Curve curve, double currentT)

@@ -12,7 +12,7 @@ using Rhino.Input.Custom;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.GUI;
 using System.Windows.Forms;
-using Grasshopper.Instances;
+using static Grasshopper.Instances;
 using Grasshopper.GUI.Base;
 using Rhino;
 using Grasshopper.Kernel.Types;

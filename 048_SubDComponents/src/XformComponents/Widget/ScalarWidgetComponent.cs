@@ -61,6 +61,10 @@ namespace XformComponents.Widget
     /// 0.25.
     /// </summary>
     Dictionary<int, double> m_UiAdjustFactors = new Dictionary<int, double>();
+    /// <summary>
+    /// Set by the single-value constructor: one value at index 0, shown by SliderUiAttributes.
+    /// </summary>
+    readonly bool m_singleValue;
 
     protected ScalarWidgetComponent
       (
@@ -71,10 +75,52 @@ namespace XformComponents.Widget
         string subcategory
       ) : base(name, nickname, description, category, subcategory) { }
 
+    /// <summary>
+    /// A widget of one value (index 0) with its range, edited through a single slider strip
+    /// (SliderUiAttributes) and a viewport object (ComponentUserInterfaceObject).
+    /// </summary>
+    protected ScalarWidgetComponent
+      (
+        double parameter,
+        Rhino.Geometry.Interval parameterInterval,
+        string name,
+        string nickname,
+        string description,
+        string category,
+        string subcategory
+      ) : base(name, nickname, description, category, subcategory)
+    {
+      m_singleValue = true;
+      m_interval[0] = parameterInterval;
+      m_parameter[0] = parameter;
+    }
+
     public override void CreateAttributes()
     {
-      m_attributes = new SliderUIAttributes(this);
+      if (m_singleValue)
+        m_attributes = new SliderUiAttributes(this);
+      else
+        m_attributes = new SliderUIAttributes(this);
     }
+
+    public double Parameter
+    {
+      get { return GetParameter(0); }
+      set { SetParameter(0, value); }
+    }
+
+    public Rhino.Geometry.Interval ParameterInterval
+    {
+      get { return GetInterval(0); }
+      set { SetInterval(0, value); }
+    }
+
+    public int SliderDigits { get; set; } = 2;
+
+    /// <summary>
+    /// The viewport object of a single-value widget, registered and unregistered with its grips.
+    /// </summary>
+    protected virtual Rhino.UI.UserInterfaceControl ComponentUserInterfaceObject() => null;
 
     public virtual Rhino.Geometry.BoundingBox GetBoundingBox(Rhino.Display.RhinoViewport vp, Double dpiscale) => Rhino.Geometry.BoundingBox.Empty;
 
@@ -880,6 +926,9 @@ namespace XformComponents.Widget
         if (doc != null)
         {
           DisplayConduitBoundingBox.Add(this);
+          var uiObject = ComponentUserInterfaceObject();
+          if (uiObject != null)
+            doc.RhinoDocument?.ViewUserInterface.Add(uiObject, InstanceGuid);
           // Grips are looked up by indexes 0..count-1, so grips stored under other keys are
           // skipped.
           for (var i = 0; i < Grips.Count(); i++)
@@ -898,6 +947,7 @@ namespace XformComponents.Widget
           if (grip != null)
             grip.Unregister();
         }
+        ComponentUserInterfaceObject()?.Unregister();
         DisplayConduitBoundingBox.Remove(this);
       }
     }

@@ -7,5 +7,6 @@ namespace Grasshopper.GUI
   public class GH_CursorServer
   {
     public void AttachCursor(Control control, string name) => control.Cursor = Cursors.Hand;
+    public void ResetCursor(Control control) => control.Cursor = Cursors.Default;
   }
 }

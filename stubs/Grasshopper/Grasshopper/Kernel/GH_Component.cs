@@ -55,6 +55,10 @@ namespace Grasshopper.Kernel
 
     public override void CreateAttributes() => m_attributes = new GH_ComponentAttributes(this);
 
+    /// <summary>The preview drawn in the host's viewports (there are none here).</summary>
+    public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
+    public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
+
     public static double DocumentTolerance() => RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.01;
     public static double DocumentAngleTolerance() => RhinoDoc.ActiveDoc?.ModelAngleToleranceRadians ?? Math.PI / 180.0;
 

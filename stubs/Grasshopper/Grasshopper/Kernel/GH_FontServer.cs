@@ -10,7 +10,7 @@ namespace Grasshopper.Kernel
   {
     private static Font s_standard, s_standardBold, s_console;
 
-    private const string FamilyStandard = "Arial";
+    public const string FamilyStandard = "Arial";
     public static Font StandardAdjusted => s_standard ??= new Font(FamilyStandard, 8f);
     public static Font Standard => StandardAdjusted;
     public static Font StandardBold => s_standardBold ??= new Font(FamilyStandard, 8f, FontStyle.Bold);

@@ -22,5 +22,21 @@ namespace Rhino.UI
     public Rhino.Geometry.Line FrustumLine =>
       View.ActiveViewport.GetFrustumLine(Location.X, Location.Y, out var line) ? line : Rhino.Geometry.Line.Unset;
 
+    /// <summary>The point is drawn within the pick radius of the mouse.</summary>
+    public bool IsMouseOver(Rhino.Geometry.Point3d point) =>
+      View.ActiveViewport.WorldToClient(point).DistanceTo(new Rhino.Geometry.Point2d(Location.X, Location.Y)) <= PickRadius;
+
+    /// <summary>The curve is drawn within the pick radius of the mouse; t is the parameter of its point nearest the line of sight.</summary>
+    public bool IsMouseOver(Rhino.Geometry.Curve curve, out double t)
+    {
+      t = double.NaN;
+      var sight = FrustumLine;
+      if (curve == null || !sight.IsValid || !curve.ClosestPoints(new Rhino.Geometry.LineCurve(sight), out var onCurve, out _))
+        return false;
+      return curve.ClosestPoint(onCurve, out t) && IsMouseOver(curve.PointAt(t));
+    }
+
+    /// <summary>How near the mouse, in pixels, a point or curve is under it.</summary>
+    const double PickRadius = 5.0;
   }
 }

@@ -32,6 +32,10 @@ namespace Grasshopper.GUI.Base
       numDigits.Value = slider.Slider.DecimalPlaces;
     }
 
+    /// <summary>Shows the dialog until it is closed; Result tells whether OK closed it.</summary>
+    public void ShowModal() => Result = ShowDialog() == DialogResult.OK;
+    public bool Result { get; private set; }
+
     protected override void OnFormClosed(FormClosedEventArgs e)
     {
       if (DialogResult == DialogResult.OK && m_slider is object)

@@ -18,6 +18,7 @@ namespace Grasshopper.GUI.Canvas
     public MouseEventArgs WinFormsEventArgs { get; }
 #endif
     public PointF CanvasLocation { get; }
+    public float CanvasX => CanvasLocation.X;
 #if WINFORMS
     public MouseButtons Button => WinFormsEventArgs.Button;
     public Point ControlLocation => WinFormsEventArgs.Location;

@@ -15,6 +15,7 @@ namespace Rhino.Input.Custom
     Plane? m_plane;
     Line? m_line;
     Circle? m_circle;
+    Curve m_curve;
 
     public GetPoint() { }
 
@@ -50,6 +51,7 @@ namespace Rhino.Input.Custom
       m_plane = plane;
       m_line = null;
       m_circle = null;
+      m_curve = null;
       return true;
     }
 
@@ -59,6 +61,7 @@ namespace Rhino.Input.Custom
       m_line = line;
       m_plane = null;
       m_circle = null;
+      m_curve = null;
       return true;
     }
 
@@ -68,7 +71,18 @@ namespace Rhino.Input.Custom
       m_circle = circle;
       m_plane = null;
       m_line = null;
+      m_curve = null;
       return true;
+    }
+
+    /// <summary>Points given later are moved to the closest point of the curve.</summary>
+    public bool Constrain(Curve curve, bool allowPickingPointOffObject)
+    {
+      m_curve = curve;
+      m_plane = null;
+      m_line = null;
+      m_circle = null;
+      return curve != null;
     }
 
     public void ClearConstraints()
@@ -76,6 +90,7 @@ namespace Rhino.Input.Custom
       m_plane = null;
       m_line = null;
       m_circle = null;
+      m_curve = null;
     }
 
     public RhinoView View() => RhinoDoc.ActiveDoc?.Views.ActiveView;
@@ -86,10 +101,12 @@ namespace Rhino.Input.Custom
     bool m_snap_to_curves;
     public void EnableSnapToCurves(bool enable) => m_snap_to_curves = enable;
 
-    /// <summary>With snapping to curves on: the visible curve object within the document's tolerance of the point got, and its parameter there; else null.</summary>
+    /// <summary>The constraint curve and the point's parameter on it; else, with snapping to curves on, the visible curve object within the document's tolerance of the point got, and its parameter there; else null.</summary>
     public Curve PointOnCurve(out double t)
     {
       t = double.NaN;
+      if (m_curve != null && m_point.IsValid && m_curve.ClosestPoint(m_point, out t))
+        return m_curve;
       var doc = RhinoDoc.ActiveDoc;
       if (!m_snap_to_curves || doc == null || !m_point.IsValid)
         return null;
@@ -120,6 +137,8 @@ namespace Rhino.Input.Custom
         point = m_line.Value.ClosestPoint(point, false);
       else if (m_circle.HasValue)
         point = m_circle.Value.ClosestPoint(point);
+      else if (m_curve != null && m_curve.ClosestPoint(point, out var t))
+        point = m_curve.PointAt(t);
       m_point = point;
       var viewport = View()?.ActiveViewport;
       OnMouseMove(new GetPointMouseEventArgs(this, viewport, point));
