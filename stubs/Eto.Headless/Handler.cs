@@ -1,5 +1,6 @@
 // Stand-in for the widget handlers of an Eto.Forms platform package: one proxy serves every handler
-// interface. It keeps property values (Enabled and Visible start true), raises the widget callbacks a
+// interface. It keeps property values (Enabled and Visible start true; a list's selected index past its
+// items is -1), raises the widget callbacks a
 // platform raises (On<Property>Changed on a change; Run: Initialized; Show: LoadComplete, Shown;
 // Close: Closing, Closed), runs Invoke/AsyncInvoke on the UI thread (at once when called there), never lays out
 // and draws nothing. A file or folder dialog takes its path from Platform.DialogAnswer.
@@ -7,6 +8,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
@@ -48,6 +50,9 @@ namespace Eto.Headless
         var value = args[args.Length - 1];
         if (value == null && method.GetParameters()[args.Length - 1].ParameterType == typeof(string))
           value = ""; // a native text control holds "" when given null
+        if (name == "set_SelectedIndex" && this is Eto.Forms.ListControl.IHandler && value is int index
+            && (Values.TryGetValue("DataStore", out var store) && store is IEnumerable items ? items.Cast<object>().Count() : 0) <= index)
+          value = -1; // a native list selects nothing for an index past its items
         Set(Key(name.Substring(4), args, args.Length - 1), value);
         return null;
       }
