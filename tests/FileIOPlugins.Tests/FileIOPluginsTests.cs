@@ -69,11 +69,31 @@ public class FileIOPluginsTests
     }
 
     [Fact]
-    public void IgesExportWithoutNativeWriterFails()
+    public void IgesDetailedDialogListsTheExportTypes()
+    {
+        Eto.Forms.Dialog<export_IGES.IgesDialogResult> dialog = null;
+        Eto.Style.Add<Eto.Forms.Dialog<export_IGES.IgesDialogResult>>(null, d => dialog = d);
+        var text = RunHost(null, "TestExportIGESPlugInDetailedDialog");
+        // No screen here: the dialog closes at once with its default result.
+        Assert.Contains("TestExportIGESPlugInDetailedDialog: Cancel", text);
+        Assert.Equal("IGES Export Detailed Options", dialog.Title);
+        // The types the plug-in names in its options table, read back from the options objects.
+        var types = dialog.Children.OfType<Eto.Forms.DropDown>().First();
+        var names = types.Items.Select(i => i.Text).ToList();
+        Assert.Equal(62, names.Count);
+        Assert.Equal(new[] { "Default", "IGES 143", "IGES 144" }, names.Take(3));
+        Assert.Equal(names.Count, names.Distinct().Count());
+        Assert.Equal("Default", types.SelectedValue.ToString());
+        Assert.Equal(export_IGES.IgesOptions.Eol.Lf, export_IGES.ExportIgesPlugIn.Instance.OptionsTable[1].EolType);
+    }
+
+    [Fact]
+    public void IgesExportFailsWithoutHostDocument()
     {
         var igs = Path.Combine(Directory.CreateTempSubdirectory().FullName, "model.igs");
         var text = RunHost(null, $"Export \"{igs}\"");
-        Assert.Contains("Export failed: Unable to load shared library 'IgesCoreLib'", text);
+        // The options reach the writer, which cannot read the host's native document here.
+        Assert.Contains("Export: Failure", text);
         Assert.False(File.Exists(igs));
     }
 }
