@@ -180,6 +180,15 @@ namespace MathsComponentsTests
     }
 
     [Fact]
+    public void NthPrimeCountsFromTwoAsTheFirstPrime()
+    {
+      var prime = new MathsComponents.NumberTheory.NthPrime();
+      prime.In(0, 1, 10);
+      Solve.Run(prime);
+      Assert.Equal(new[] { 2, 29 }, prime.Out<int>(0));
+    }
+
+    [Fact]
     public void StatisticsDescribeAndTruncateCollections()
     {
       // Mean 20/5 = 4; sorted 1 2 3 4 10 has median 3; squared deviations 9+4+1+0+36 = 50 give a

@@ -42,16 +42,17 @@ namespace Grasshopper2
     }
 
     /// <summary>
-    /// The prime at a zero-based index: 0 gives 2, 1 gives 3, 2 gives 5.
+    /// The prime at a one-based index: 1 gives 2, 2 gives 3, 3 gives 5; 0 gives 1, which is not a prime.
     /// </summary>
     public static int NthPrime(int index)
     {
       if (index < 0) throw new ArgumentOutOfRangeException(nameof(index), "Prime indices cannot be negative.");
-      if (index < PrimeCount) return Primes[index];
+      if (index == 0) return 1;
+      if (index <= PrimeCount) return Primes[index - 1];
 
       // Beyond the table, primes are found by trial division.
       int candidate = Primes[PrimeCount - 1];
-      for (int i = PrimeCount - 1; i < index;)
+      for (int i = PrimeCount; i < index;)
       {
         candidate += 2;
         if (IsPrime(candidate)) i++;
