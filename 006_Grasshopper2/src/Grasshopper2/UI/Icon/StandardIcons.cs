@@ -558,11 +558,11 @@ namespace Grasshopper2.UI.Icon {
 
       // Words come from splitting on spaces only. One word gives its first two letters, padded
       // with '?' when shorter; two or more words give their first initials. A name that is empty
-      // or all spaces leaves no words, so tmp[1] throws.
+      // or all spaces leaves no words and gives "??".
       var tmp = name.Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
       string letts;
-      if (tmp.Length == 1) {
-        letts = (tmp[0] + "??").Substring(0, 2);
+      if (tmp.Length <= 1) {
+        letts = ((tmp.Length == 1 ? tmp[0] : string.Empty) + "??").Substring(0, 2);
       } else {
         letts = $"{tmp[0][0]}{tmp[1][0]}";
       }
