@@ -177,4 +177,16 @@ public class CommandTests : IDisposable
     Assert.Equal(1, baked.IsSelected(false));
     Assert.Equal(0, plain.IsSelected(false));
   }
+
+  [Fact]
+  public void WipeBakeDataLeavesTheObjectUnbaked()
+  {
+    var objects = RhinoDoc.ActiveDoc.Objects;
+    objects.UnselectAll();
+    var baked = objects.Find(objects.AddPoint(new Point3d(3, 0, 0)));
+    new BakeKey("Bake", Guid.NewGuid(), 0, 0, 0).AssignToObject(baked);
+
+    Assert.Contains("One valid bake datum was removed.", Run("GH2WipeBakeData", RunMode.Interactive, baked.Id.ToString()));
+    Assert.Equal(BakeDataState.None, BakeKey.HarvestFromObject(baked, out _));
+  }
 }

@@ -29,15 +29,16 @@ namespace GrasshopperPlugin
         {
             // These seven keys make up the whole bake record; leaving any one of them behind could
             // still leave partial data that reads as Invalid.
-            void Wipe(GeometryBase geo)
+            void Wipe(RhinoObject obj)
             {
-                geo.UserDictionary.Remove("G2ObjGuid");
-                geo.UserDictionary.Remove("G2ObjHash");
-                geo.UserDictionary.Remove("G2ProcName");
-                geo.UserDictionary.Remove("G2ProcGuid");
-                geo.UserDictionary.Remove("G2Twig");
-                geo.UserDictionary.Remove("G2Item");
-                geo.UserDictionary.Remove("G2Part");
+                var dictionary = obj.Attributes.UserDictionary;
+                dictionary.Remove("G2ObjGuid");
+                dictionary.Remove("G2ObjHash");
+                dictionary.Remove("G2ProcName");
+                dictionary.Remove("G2ProcGuid");
+                dictionary.Remove("G2Twig");
+                dictionary.Remove("G2Item");
+                dictionary.Remove("G2Part");
             }
 
             GetObject ideal = new GetObject();
@@ -67,11 +68,11 @@ namespace GrasshopperPlugin
                     case BakeDataState.Divorced:
                     case BakeDataState.Expired:
                     case BakeDataState.Invalid:
-                        Wipe(no.Geometry());
+                        Wipe(no.Object());
                         rest++;
                         break;
                     case BakeDataState.Valid:
-                        Wipe(no.Geometry());
+                        Wipe(no.Object());
                         fine++;
                         break;
                 }
