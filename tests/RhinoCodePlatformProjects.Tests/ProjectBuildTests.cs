@@ -92,8 +92,9 @@ public class ProjectBuildTests
     Assert.Contains("Newline in constant", output);
   }
 
-  // A definition holding a C# script component builds into a component plug-in (.gha): its component is found
-  // (as the node editor finds the components of a plug-in) and solves its script through the project server.
+  // A definition holding a C# script component builds into a component plug-in (.gha), loaded beside the project's
+  // plug-in (.rhp) as the editor's "Build and Load" loads them: its component is found (as the node editor finds the
+  // components of a plug-in) and solves its script through the project server.
   [Fact]
   public void DefinitionScriptBuildsIntoAComponentPlugInWhoseComponentSolvesIt()
   {
@@ -115,12 +116,16 @@ public class ProjectBuildTests
     // added to the project's components folder, as the editor adds a definition
     var components = ((IProject)project).Traverse().GetPaths().Single(p => p.Id == PriviZaProject.GrasshopperPathId);
     project.Add(components, new PriviZaComponentSource(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(definition))));
+    var script = Path.Combine(dir, "GreetCommand.cs");
+    File.WriteAllText(script, "// #! csharp\nSystem.Console.WriteLine(\"Hello\");\n");
+    project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
     var file = Path.Combine(dir, "GreetTools.rhproj");
     project.Store(new Uri(file).GetStorage());
 
     var opened = (PriviZaProject)RhinoCode.ProjectServers.CreateProject(new Uri(file).GetStorage());
     opened.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), opened.Settings.PackageBuild, new ProgressReporter(false));
 
+    AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "GreetTools.rhp"));
     var gha = AssemblyLoadContext.Default.LoadFromAssemblyPath(Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "GreetTools.Components.gha"));
     var library = (GH_AssemblyInfo)Activator.CreateInstance(gha.GetExportedTypes().Single(t => t.IsSubclassOf(typeof(GH_AssemblyInfo))));
     Assert.Equal((opened.Id, "GreetTools.Components"), (library.Id, library.Name));

@@ -19,7 +19,7 @@ public static class CSharpCompiler
     var options = new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary,
       optimizationLevel: request.Optimize ? OptimizationLevel.Release : OptimizationLevel.Debug,
       allowUnsafe: request.AllowUnsafe);
-    var compilation = CSharpCompilation.Create(System.IO.Path.GetFileNameWithoutExtension(request.OutputName), trees, references, options);
+    var compilation = CSharpCompilation.Create(request.OutputName, trees, references, options);
 
     using var stream = new MemoryStream();
     var resources = (request.Resources ?? new Dictionary<string, byte[]>())
