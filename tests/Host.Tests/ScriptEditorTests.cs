@@ -54,6 +54,36 @@ public class ScriptEditorTests
         Assert.Matches(@"Info RhinoCode server starting on \S+\s[\s\S]*RhinoCodeLogs: Success", host.Type("RhinoCodeLogs"));
     }
 
+    // The garage panel's body lists the scripts open in the editor; a C# script run at the prompt reads what it shows.
+    [Fact]
+    public void ScriptGarageShowsTheScriptsOpenInTheEditor()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "first.cs"), "System.Console.WriteLine(1);\n");
+        File.WriteAllText(Path.Combine(folder, "second.py"), "#! python 2\nprint(2)\n");
+        var look = Path.Combine(folder, "look.cs");
+        File.WriteAllText(look, """
+            using System;
+            using System.Linq;
+            var type = Type.GetType("RhinoCodePlugin.Components.ScriptGaragePanel, RhinoCodePlugin");
+            var get = typeof(Rhino.UI.Panels).GetMethods().First(m => m.Name == "GetPanel" && m.GetParameters()[0].ParameterType == typeof(uint));
+            var body = (Eto.Forms.PixelLayout)((Eto.Forms.Panel)get.MakeGenericMethod(type).Invoke(null, new object[] { 0u })).Content;
+            var canvas = body.Children.Single(c => c.GetType().Name == "ScriptGarageCanvas");
+            var codes = canvas.GetType().GetProperty("Codes").GetValue(canvas);
+            foreach (var item in (System.Collections.IEnumerable)codes.GetType().GetMethod("GetItems", Type.EmptyTypes).Invoke(codes, null))
+              Console.WriteLine("garage: " + ((Rhino.Runtime.Code.ICode)item.GetType().GetProperty("Code").GetValue(item)).Title);
+            """);
+        using var host = new HostSession(folder);
+
+        host.Type("-ScriptEditor Open " + Path.Combine(folder, "first.cs"));
+        host.Type("-ScriptEditor Open " + Path.Combine(folder, "second.py"));
+        Assert.Contains("ScriptGarage: Success", host.Type("ScriptGarage"));
+        // The editor window opens the scripts on the UI thread.
+        var shown = "";
+        Assert.True(SpinWait.SpinUntil(() => { shown = host.Type("-ScriptEditor Run " + look); return shown.Contains("garage: second.py"); }, TimeSpan.FromMinutes(1)), shown);
+        Assert.Contains("garage: first.cs", shown);
+    }
+
     [Fact]
     public void AScriptPathThatDoesNotExistIsReportedAndTheHostGoesOn()
     {

@@ -40,10 +40,10 @@ public class ScriptGarageBody : BasePixelLayout
   protected ControlBoard m_filters = new ControlBoard()
   {
     DisplayPointerCursor = false,
-    LeftTraysSpacing = RhinoCodeEditor.UI.Theme.LayoutSpacing,
-    LeftTraysPadding = RhinoCodeEditor.UI.Theme.LayoutPadding,
-    RightTraysSpacing = RhinoCodeEditor.UI.Theme.LayoutSpacing,
-    RightTraysPadding = RhinoCodeEditor.UI.Theme.LayoutPadding,
+    LeftTraysSpacing = RhinoCodeEditor.Themes.Theme.LayoutSpacing,
+    LeftTraysPadding = RhinoCodeEditor.Themes.Theme.LayoutPadding,
+    RightTraysSpacing = RhinoCodeEditor.Themes.Theme.LayoutSpacing,
+    RightTraysPadding = RhinoCodeEditor.Themes.Theme.LayoutPadding,
     ProgressBarLocation = ControlBoardLocation.Top,
     ProgressBarHeight = 2,
     MessageBarLocation = ControlBoardLocation.Top,
@@ -62,7 +62,7 @@ public class ScriptGarageBody : BasePixelLayout
     m_canvas.ThemeBinding.Bind(this, c => c.Theme, DualBindingMode.OneWay);
 
     m_filters.ThemeBinding.Bind(this, c => c.Theme, DualBindingMode.OneWay);
-    m_filters.Height = RhinoCodeEditor.UI.Theme.HeaderHeight;
+    m_filters.Height = RhinoCodeEditor.Themes.Theme.HeaderHeight;
     Add(m_filters, 0, 0);
     // These are the initial positions only; OnSizeChanged recomputes every size once the real size
     // is known.
@@ -80,7 +80,7 @@ public class ScriptGarageBody : BasePixelLayout
     // Now re-position everything according to the new orientation.
     if (IsVertical)
     {
-      m_filters.Height = RhinoCodeEditor.UI.Theme.HeaderHeight;
+      m_filters.Height = RhinoCodeEditor.Themes.Theme.HeaderHeight;
       m_filters.Width = Size.Width;
       m_filters.BorderBottom = 1;
       m_filters.BorderRight = 0;
@@ -91,13 +91,13 @@ public class ScriptGarageBody : BasePixelLayout
     }
     else
     {
-      m_filters.Height = RhinoCodeEditor.UI.Theme.HeaderHeight;
+      m_filters.Height = RhinoCodeEditor.Themes.Theme.HeaderHeight;
       // In horizontal mode the filters take a fixed strip on the left, and the canvas is a single
       // header-high row beside them.
       m_filters.Width = MIN_FILTERS_WIDTH;
       m_filters.BorderBottom = 0;
       m_filters.BorderRight = 1;
-      m_canvas.Height = RhinoCodeEditor.UI.Theme.HeaderHeight;
+      m_canvas.Height = RhinoCodeEditor.Themes.Theme.HeaderHeight;
       m_canvas.Width = Size.Width - m_filters.Width;
       Move(m_filters, 0, 0);
       Move(m_canvas, m_filters.Width, 0);

@@ -74,7 +74,7 @@ public class ScriptGarageCanvas : BaseDrawable
 
     // Button size is only known once a theme is set; until then it stays empty and the hit test
     // maps every point to index zero.
-    m_buttonSize = Theme.GetIconSize(RhinoCodeEditor.UI.IconSize.m);
+    m_buttonSize = RhinoCodeEditor.UI.Ruler.GetSizeOf(RhinoCodeEditor.UI.IconSize.Default);
   }
 
   /// <inheritdoc/>
@@ -85,10 +85,10 @@ public class ScriptGarageCanvas : BaseDrawable
     if (Theme is null) { return; }
 
     var graphics = e.Graphics;
-    int width = Size.Width - RhinoCodeEditor.UI.Theme.LayoutPadding;
+    int width = Size.Width - RhinoCodeEditor.Themes.Theme.LayoutPadding;
     int bsize = m_buttonSize.Width;
-    int x = RhinoCodeEditor.UI.Theme.LayoutPadding;
-    int y = RhinoCodeEditor.UI.Theme.LayoutPadding;
+    int x = RhinoCodeEditor.Themes.Theme.LayoutPadding;
+    int y = RhinoCodeEditor.Themes.Theme.LayoutPadding;
     using var borderBrush = new SolidBrush(Theme.BorderColor);
     using var borderPen = new Pen(borderBrush, 1f);
     // A null collection paints as an empty grid rather than failing.
@@ -97,13 +97,13 @@ public class ScriptGarageCanvas : BaseDrawable
     foreach (var script in scripts)
     {
       // Go to next row when the item doesn't fit anymore.
-      int bounds_width = bsize + RhinoCodeEditor.UI.Theme.LayoutSpacing;
+      int bounds_width = bsize + RhinoCodeEditor.Themes.Theme.LayoutSpacing;
       // Wrap when the next cell would reach the right padding edge; the first item of a row is
       // placed even if it alone is too wide.
       if (x + bounds_width >= width)
       {
-        x = RhinoCodeEditor.UI.Theme.LayoutPadding;
-        y += bsize + RhinoCodeEditor.UI.Theme.LayoutSpacing;
+        x = RhinoCodeEditor.Themes.Theme.LayoutPadding;
+        y += bsize + RhinoCodeEditor.Themes.Theme.LayoutSpacing;
       }
 
       // Determine the code item's bounds.
@@ -123,7 +123,7 @@ public class ScriptGarageCanvas : BaseDrawable
       }
 
       // Display the icon based on the language.
-      if (Theme.TryGetIcon(script.Code.Language.Id, out Icon? icon, RhinoCodeEditor.UI.IconStyle.Solid, RhinoCodeEditor.UI.IconSize.s))
+      if (Theme.TryGetIcon(script.Code.Language.Id, out Icon? icon, RhinoCodeEditor.UI.IconStyle.Default))
       {
         // Center the icon within the bounds.
         int offset = Convert.ToInt32((bsize - icon.Height) / 2f);
@@ -212,7 +212,7 @@ public class ScriptGarageCanvas : BaseDrawable
     // Calculate the index of the item under the given point.
     script = null;
     if (m_codes is null) { return false; }
-    int bounds = m_buttonSize.Width + RhinoCodeEditor.UI.Theme.LayoutSpacing;
+    int bounds = m_buttonSize.Width + RhinoCodeEditor.Themes.Theme.LayoutSpacing;
     // Column count comes from the full width, while painting wraps against width minus padding and
     // offsets cells by the padding. With 24 pixel buttons, spacing 4 and width 100, this gives 3
     // columns of 28 pixels. Hits near the edges can therefore land on a neighbouring cell index.

@@ -50,10 +50,8 @@ public class ScriptGaragePanel : BasePanel, IPanel
   {
     Padding = 0;
 
-#if OTHER_VERSION // ScriptGarageBody is written against another version of the editor's theme (left out)
     var body = new ScriptGarageBody();
     body.ThemeBinding.Bind(this, c => c.Theme, DualBindingMode.OneWay);
-#endif
 
     // The panel starts script editing in its constructor so that running a script from the garage
     // works even before an editor has been opened.
@@ -61,9 +59,7 @@ public class ScriptGaragePanel : BasePanel, IPanel
 
     ThemeBinding.Bind(RhinoCodeEditor.UI.ThemeRegistry.Service, s => s.CurrentTheme, DualBindingMode.OneWay);
 
-#if OTHER_VERSION
     Content = body;
-#endif
     // The data context is set last, after the body exists, so its bindings resolve against the
     // shared view model.
     DataContext = s_garage;
