@@ -23,6 +23,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
   using RhinoCodeEditor.Aspects;
   using RhinoCodeEditor.Commands;
+  using RhinoCodeEditor.Extensions;
 
   using RhinoCodePlatform.GH;
 

@@ -8,6 +8,7 @@ using Eto.Forms;
 
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Commands;
+using RhinoCodeEditor.Extensions;
 using RhinoCodeEditor.UI;
 
 using RhinoCodePlatform.GH;

@@ -4,6 +4,7 @@ using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Projects;
 
 using RhinoCodeEditor.Aspects;
+using RhinoCodeEditor.Extensions;
 
 using RhinoCodePlatform.PriviZa.Projects;
 
@@ -58,7 +59,7 @@ public class CommandsVM : MainCommandsVM
 
   public override ICommand? GetProjectRevealOneCommand(IProjectItem item) => new R3DRevealOneCommand(m_editor, item);
 
-#if OTHER_VERSION
+#if OTHER_VERSION // R3DRelinkOneCommand (.cs, .2) is written against other versions of the component source, project and editor
   public override ICommand? GetProjectRelinkOneCommand(IProjectItem item) => new R3DRelinkOneCommand(m_editor, item);
 #endif
 
@@ -89,31 +90,28 @@ public class CommandsVM : MainCommandsVM
 
   public IEnumerable<ICommand> GetProjectsAddGhSourceCommands(IMainProjects vm, ProjectPath path)
   {
-#if OTHER_VERSION
     if (PriviZaProjectServer.Instance.Id == m_editor.Projects.Current.Server.Id)
     {
-      // Strips the Grasshopper1 part from each registered language id before matching, but yields
-      // the full id, so each add command keeps its exact language. Results are sorted by language
-      // name, newest major version first.
+      // One add command per registered node-editor language, sorted by language name, newest
+      // major version first.
       var tspecs =
         from e in RhinoCode.Languages.QueryRegistered()
         let tspec = e.Id
-        let spec = tspec.Without(RhinoCodePlatform.GH.ScriptSpecs.Grasshopper1)
-        where RhinoCodePlatform.GH.ScriptSpecs.Grasshopper.Matches(spec)
-        orderby spec.Language.Name ascending, spec.Version.Major descending
+        where RhinoCodePlatform.GH.ScriptSpecs.Grasshopper.Matches(tspec)
+        orderby tspec.Name ascending, tspec.Version.Major descending
         select tspec;
 
       foreach (var tspec in tspecs)
-        yield return new ProjectAddCommand<string, GhLangEntry>(m_editor, vm, path, L("ghscript.label", tspec), tspec);
+        yield return new AddPriviZaComponentSourceCommand("editor.projectAddGhSource",
+          string.Format(Rhino.UI.Localization.LocalizeString("Link {0} File", 22), tspec.GetNameWithMajor()),
+          string.Format(Rhino.UI.Localization.LocalizeString("Link {0} file containing script components to be published", 23), tspec.GetNameWithMajor()),
+          m_editor, vm, path, tspec);
 
-      // The generic add entry, which takes no fixed language, is offered only when the projects
-      // model can be changed.
+#if OTHER_VERSION // an add command that takes no fixed language, of another version (ProjectAddCommand<GhLangEntry>, IsMutable exist nowhere)
       if (vm.IsMutable)
         yield return new ProjectAddCommand<GhLangEntry>(m_editor, vm, path, L("ghscript.label"));
-    }
-#else
-    yield break;
 #endif
+    }
   }
 
   /// <summary>

@@ -214,13 +214,13 @@ public abstract class Project<TCode, TPath, TIdentity, TSettings, TLibraries, TR
   ProjectCode ILibrary<IProjectShelf, ProjectPath, ProjectCode>.FindCode(Guid id) => Find(id);
 
   IEnumerable<ICode> ILibrary.GetCodes() => GetCodes();
-  IEnumerable<ILibraryPath> ILibrary.GetPaths() => Array.Empty<ILibraryPath>();
-  IEnumerable<ILibraryPath> ILibrary.GetPaths(ILibraryPath path) => Array.Empty<ILibraryPath>();
-  IEnumerable<ICode> ILibrary.GetCodes(ILibraryPath path) => GetCodes();
-  ILibraryShelf ILibrary.Traverse() => new Shelf(Root, GetCodes());
-  ILibraryShelf ILibrary.Traverse(ILibraryPath path) => new Shelf(Root, GetCodes());
-  ILibraryShelf ILibrary.Traverse(ILibraryFilter filter) => new Shelf(Root, GetCodes());
-  ILibraryShelf ILibrary.Traverse(ILibraryPath path, ILibraryFilter filter) => new Shelf(Root, GetCodes());
+  IEnumerable<ILibraryPath> ILibrary.GetPaths() => SafeGetPaths();
+  IEnumerable<ILibraryPath> ILibrary.GetPaths(ILibraryPath path) => path is TPath p ? SafeGetPaths(p) : Array.Empty<TPath>();
+  IEnumerable<ICode> ILibrary.GetCodes(ILibraryPath path) => path is TPath p ? SafeGetCodes(p) : SafeGetCodes();
+  ILibraryShelf ILibrary.Traverse() => Traverse(Root);
+  ILibraryShelf ILibrary.Traverse(ILibraryPath path) => path is ProjectPath p ? Traverse(p) : Traverse(Root);
+  ILibraryShelf ILibrary.Traverse(ILibraryFilter filter) => Traverse(Root);
+  ILibraryShelf ILibrary.Traverse(ILibraryPath path, ILibraryFilter filter) => path is ProjectPath p ? Traverse(p) : Traverse(Root);
   ICode ILibrary.FindCode(ICode code) => m_codes.FirstOrDefault(c => c.Id == code.Id);
   ICode ILibrary.FindCode(Guid id) => Find(id);
 

@@ -13,6 +13,8 @@ public class StorageEntry : Template, ICode, ISerializable
     Title = uri.GetNameWithoutSeparator();
   }
 
+  public StorageEntry(IStorage storage) : this(storage.Uri) { }
+
   public StorageEntry(LanguageSpec spec, Uri uri) : this(uri)
   {
     LanguageSpec = spec ?? LanguageSpec.Any;
