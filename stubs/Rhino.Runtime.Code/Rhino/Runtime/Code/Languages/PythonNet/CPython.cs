@@ -1,6 +1,8 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the Python 3 language (CPython through pythonnet). No Python 3
-// runtime is served for this machine, so the language registers and its initialisation ends with an error saying
-// that the runtime is missing; its codes do not run.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the Python 3 language (CPython through pythonnet, see
+// CPythonEngine). It keeps the identity its language names (3.13) whichever CPython 3 the machine serves. Constructing it
+// starts the engine, then the language's InitRuntime prepares the runtime, and its status ends ready; where the machine has no
+// shared Python 3 library, initialisation ends with an error saying that the runtime is missing.
+using Rhino.Runtime.Code.Environments;
 using Rhino.Runtime.Code.Extensions.PythonLanguage;
 
 namespace Rhino.Runtime.Code.Languages.PythonNet;
@@ -8,14 +10,16 @@ namespace Rhino.Runtime.Code.Languages.PythonNet;
 public abstract class CPython<TCode> : Language<TCode> where TCode : CPythonCode
 {
   protected readonly CPythonRuntime m_runtime;
+  readonly CPythonEnvirons m_environs = new CPythonEnvirons();
 
   public override LanguageIdentity Id { get; }
   public override IRuntime Runtime => m_runtime;
+  public override IEnvirons Environs => m_environs;
   public string RuntimeId { get; }
 
   protected abstract string CreateRuntimeId(int major, int minor, int patch);
 
-  /// <summary>Called once the runtime started, to prepare it (never here: there is no runtime).</summary>
+  /// <summary>Called once the engine started, to prepare the runtime.</summary>
   protected virtual void InitRuntime(PythonLanguageConfigs configs) { }
 
   protected CPython(string name, string taxonomy)
@@ -23,11 +27,25 @@ public abstract class CPython<TCode> : Language<TCode> where TCode : CPythonCode
     Id = new LanguageIdentity(name, taxonomy, new Version(3, 13, 13));
     RuntimeId = CreateRuntimeId(3, 13, 13);
     m_runtime = new CPythonRuntime(RuntimeId);
-    m_status.EndInit("Error Initializing Python 3",
-      new RuntimeInitError("PY3001", Id, new System.IO.DirectoryNotFoundException($"Python 3 runtime {RuntimeId} is missing")));
-    RhinoCode.Logger.Error($"Error Initializing {name} | Python 3 runtime {RuntimeId} is missing");
+    Start();
   }
 
-  /// <summary>Stops the runtime (none runs).</summary>
-  public void Shutdown() { }
+  void Start()
+  {
+    try
+    {
+      m_runtime.Start();
+      InitRuntime(new PythonLanguageConfigs());
+      m_status.EndInit();
+      RhinoCode.Logger.Info($"{Id.Name} {Id.Version} runs on CPython {m_runtime.Engine.Version} ({m_runtime.Engine.Library})");
+    }
+    catch (Exception e)
+    {
+      m_status.EndInit("Error Initializing Python 3", new RuntimeInitError("PY3001", Id, e));
+      RhinoCode.Logger.Error($"Error Initializing {Id.Name} | {e.Message}");
+    }
+  }
+
+  /// <summary>Stops the engine.</summary>
+  public void Shutdown() => CPythonEngine.Shutdown();
 }
