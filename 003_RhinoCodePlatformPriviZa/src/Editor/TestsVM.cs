@@ -87,9 +87,7 @@ public class Gh1Template : ScriptTemplate
     {
       case ".ghx":
         var gtxt = ResourceSupport.GetEmbeddedSource($"Tests.{m_ghxRes}");
-        // The text resource is stored as UTF-16 (Encoding.Unicode) bytes, while the .gh resource
-        // is passed on as raw binary.
-        code = new Gh1Test(uri, m_name, Encoding.Unicode.GetBytes(gtxt));
+        code = new Gh1Test(uri, m_name, gtxt);
         return true;
 
       case ".gh":
