@@ -9,18 +9,19 @@ using System.Threading;
 public class ScriptEditorTests
 {
     [Fact]
-    public void OnLoadThePlatformStartsAndPython3ReportsItsRuntimeMissing()
+    public void Python3ScriptsRunOnTheMachinesCPythonAndASyntaxErrorGivesItsLine()
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         var script = Path.Combine(folder, "three.py");
-        File.WriteAllText(script, "print('three')\n");
+        var broken = Path.Combine(folder, "broken.py");
+        File.WriteAllText(script, "import math\nprint('three', int(math.sqrt(9)))\n");
+        File.WriteAllText(broken, "x = 6 * 7\ny = = x\n");
         using var host = new HostSession(folder);
 
-        var log = host.Type("RhinoCodeLogs");
-        Assert.Contains("PriviZa Initialized", log);
-        Assert.Matches(@"Error Initializing Python \| Python 3 runtime \S+ is missing", log);
         // A .py script without a hash-bang is Python 3's.
-        Assert.Contains("ScriptEditor failed: Python runtime is missing", host.Type("-ScriptEditor Run " + script));
+        Assert.Contains("three 3" + Environment.NewLine + "ScriptEditor: Success", host.Type("-ScriptEditor Run " + script));
+        Assert.Contains("ScriptEditor failed: invalid syntax (broken.py, line 2)", host.Type("-ScriptEditor Run " + broken));
+        Assert.Matches(@"Python 3\.13\.13 runs on CPython 3\.\d+", host.Type("RhinoCodeLogs"));
     }
 
     [Fact]

@@ -48,6 +48,25 @@ public class ScriptServerTests
         Assert.Contains("StartScriptServer: Success", host.Type("StartScriptServer"));
     }
 
+    [Fact]
+    public void APython3ScriptRunsAndItsErrorIsReportedWithItsLine()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var script = Path.Combine(folder, "hello.py");
+        var failing = Path.Combine(folder, "failing.py");
+        File.WriteAllText(script, "print('Hello from Python', 6 * 7)\n");
+        File.WriteAllText(failing, "x = 6 * 7\ny = x + undefined\n");
+        using var host = new HostSession(folder);
+
+        var server = ServerOfHostIn(folder);
+        server.Execute(new ScriptExecRequest { Location = script });
+        Assert.Contains("Hello from Python 42", host.Type(""));
+        server.Execute(new ScriptExecRequest { Location = failing });
+        var output = host.Type("");
+        Assert.Contains("ExecuteException: name 'undefined' is not defined", output);
+        Assert.Contains($"File \"{failing}\", line 2", output);
+    }
+
     // The code editor's "Build and Load": the project is built into a plug-in, which the project server
     // (PriviZaProjectServer.TryPreview) loads through the proxy plug-in; its command then runs from the prompt.
     [Fact]

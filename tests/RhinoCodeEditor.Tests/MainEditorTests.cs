@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Eto.Forms;
 using Rhino.Runtime.Code;
 using Rhino.Runtime.Code.Editor.Aspects;
+using Rhino.Runtime.Code.Languages;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodeEditor.Components;
 using static RhinoCodeEditor.Tests.EditorWindow;
@@ -184,5 +185,26 @@ public class MainEditorTests
       Eto.Headless.Platform.DialogAnswer = null;
       File.Delete(path);
     }
+  }
+
+  // The test tray's "Example Test" templates (part 003's TestsVM, from the platform's resources): the C# and Python 3
+  // examples run and pass; the older node editor's (.ghx) is a definition its language opens.
+  [Fact]
+  public void TestTrayExampleTemplates_GiveTestsThatRun()
+  {
+    Open().Close();
+    var tests = OnUI(() => new RhinoCodePlatform.PriviZa.Editor.TestsVM());
+    ICode Example(LanguageSpec spec, string file)
+    {
+      var template = tests.GetAddTemplates(RhinoCode.Languages.QueryLatest(spec).Id).Last();
+      Assert.True(template.TryGetScript(new Uri(Path.Combine(Path.GetTempPath(), file)), out var code));
+      return code;
+    }
+
+    foreach (var (spec, file) in new[] { (LanguageSpec.CSharp, "test_example.cs"), (LanguageSpec.Python3, "test_example.py") })
+      ((Rhino.Runtime.Code.Execution.SourceCode)Example(spec, file)).CreateCode().Run(new Rhino.Runtime.Code.Execution.RunContext());
+    Assert.StartsWith("#! python 2", ((Rhino.Runtime.Code.Execution.SourceCode)Example(LanguageSpec.Python2, "test_example2.py")).Text);
+    var definition = (RhinoCodePlatform.PriviZa.Languages.GH1.Grasshopper1Code)((Template)Example(RhinoCodePlatform.GH.ScriptSpecs.Grasshopper1, "test_example.ghx")).CreateCode();
+    Assert.True(RhinoCodePlatform.PriviZa.Languages.GH1.Grasshopper1.TryExtractDocument(definition.Archive, out _));
   }
 }

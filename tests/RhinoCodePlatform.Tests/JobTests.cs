@@ -19,13 +19,16 @@ public class JobTests : IDisposable
 
   /// <summary>A C# script component whose two inputs are wired from number parameters holding 2.5 and 4.</summary>
   internal static Document ScriptDocument(string script, out BaseScriptComponent component)
+    => ScriptDocument((BaseScriptComponent)CSharpComponent.Create("Add", script), out component);
+
+  static Document ScriptDocument(BaseScriptComponent script, out BaseScriptComponent component)
   {
     var doc = Solve.NewDocument();
     var x = new NumberParameter();
     x.Set(2.5);
     var y = new NumberParameter();
     y.Set(4.0);
-    component = (BaseScriptComponent)CSharpComponent.Create("Add", script);
+    component = script;
     doc.Objects.Add(x);
     doc.Objects.Add(y);
     doc.Objects.Add(component);
@@ -71,5 +74,15 @@ public class JobTests : IDisposable
     // The compiler's error is on the component; the output has no value (the slot of its one iteration stays empty).
     Assert.Contains(component.Errors(), e => e.Contains("Invalid expression term ';'"));
     Assert.All(A(component), Assert.Null);
+  }
+
+  [Fact]
+  public void Python3ScriptAddsItsTwoWiredInputsOnTheMachinesCPython()
+  {
+    var doc = ScriptDocument((BaseScriptComponent)Python3Component.Create("Add", "A = X + Y\nprint('sum', A)\n"), out var component);
+    Solve.Run(doc);
+    Assert.Empty(component.Errors());
+    Assert.Equal(6.5, Assert.Single(A(component)));
+    Assert.Equal("sum 6.5", Assert.Single(component.Out(0)));
   }
 }

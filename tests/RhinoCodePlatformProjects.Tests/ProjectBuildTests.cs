@@ -35,31 +35,34 @@ public class ProjectBuildTests
     return output.ToString();
   }
 
-  [Fact]
-  public void ProjectIsSavedOpenedAndBuiltIntoAPlugInWhoseCommandRuns()
+  [Theory]
+  [InlineData("HelloProject.cs", "// #! csharp\nusing System;\nConsole.WriteLine(\"Hello from a project command\");\n")]
+  [InlineData("HelloPython3.py", "#! python 3\nprint('Hello from a project command')\n")]
+  public void ProjectIsSavedOpenedAndBuiltIntoAPlugInWhoseCommandRuns(string name, string source)
   {
     ScriptingPlatform.Start();
     var dir = NewFolder();
-    var script = Path.Combine(dir, "HelloProject.cs");
-    File.WriteAllText(script, "// #! csharp\nusing System;\nConsole.WriteLine(\"Hello from a project command\");\n");
+    var script = Path.Combine(dir, name);
+    var title = Path.GetFileNameWithoutExtension(name);
+    File.WriteAllText(script, source);
     var project = new PriviZaProjectEditable();
-    project.Identity.Name = "HelloTools";
+    project.Identity.Name = title + "Tools";
     project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
     var file = Path.Combine(dir, "HelloTools.rhproj");
     project.Store(new Uri(file).GetStorage());
 
     var opened = (PriviZaProject)RhinoCode.ProjectServers.CreateProject(new Uri(file).GetStorage());
     var command = Assert.Single(opened.GetCommands());
-    Assert.Equal("HelloProject", command.Title);
+    Assert.Equal(title, command.Title);
     opened.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), opened.Settings.PackageBuild, new ProgressReporter(false));
 
-    var rhp = Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "HelloTools.rhp");
+    var rhp = Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", title + "Tools.rhp");
     Assert.True(File.Exists(rhp));
     var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(rhp);
     Assert.Equal(LoadReturnCode.Success, PlugIn.HostLoad(assembly, out var plugIn, out _));
-    Assert.Contains(plugIn.GetCommands(), c => c.EnglishName == "HelloProject");
+    Assert.Contains(plugIn.GetCommands(), c => c.EnglishName == title);
     Result result = Result.Nothing;
-    var output = Capture(() => result = Command.Find("HelloProject").Execute(RhinoDoc.CreateHeadless(null), RunMode.Interactive));
+    var output = Capture(() => result = Command.Find(title).Execute(RhinoDoc.CreateHeadless(null), RunMode.Interactive));
     Assert.Equal(Result.Success, result);
     Assert.Contains("Hello from a project command", output);
   }
