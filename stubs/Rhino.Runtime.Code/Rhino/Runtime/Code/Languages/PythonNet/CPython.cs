@@ -42,7 +42,7 @@ public abstract class CPython<TCode> : Language<TCode> where TCode : CPythonCode
     catch (Exception e)
     {
       m_status.EndInit("Error Initializing Python 3", new RuntimeInitError("PY3001", Id, e));
-      RhinoCode.Logger.Error($"Error Initializing {Id.Name} | {e.Message}");
+      RhinoCode.Logger.Error($"Error Initializing {Id.Name} | {e.GetBaseException().Message}");
     }
   }
 
