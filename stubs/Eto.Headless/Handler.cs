@@ -2,7 +2,8 @@
 // interface. It keeps property values (Enabled and Visible start true), raises the widget callbacks a
 // platform raises (On<Property>Changed on a change; Run: Initialized; Show: LoadComplete, Shown;
 // Close: Closing, Closed), runs Invoke/AsyncInvoke on the UI thread (at once when called there), never lays out
-// and draws nothing. A file or folder dialog takes its path from Platform.DialogAnswer.
+// and draws nothing. A file or folder dialog takes its path from Platform.DialogAnswer, a message box the button
+// named, and a modal dialog the keys named (one key an answer, "" Enter), pressed on its focused control.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,6 +27,7 @@ namespace Eto.Headless
     };
 
     internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+    static Eto.Forms.Control focused; // the control that took the focus last
 
     protected override object Invoke(MethodInfo method, object[] args)
     {
@@ -103,8 +105,15 @@ namespace Eto.Headless
             Raise("OnLoadComplete", EventArgs.Empty);
           }
           Raise("OnShown", EventArgs.Empty);
+          if (name != "Show" && Platform.DialogAnswer != null && Values.TryGetValue("Widget", out var modal) && modal is Eto.Forms.Dialog shown)
+            Answer(shown);
+          break;
+        case "Focus":
+          focused = Values.TryGetValue("Widget", out var taker) ? taker as Eto.Forms.Control : null;
           break;
         case "ShowDialog":
+          if (method.DeclaringType == typeof(Eto.Forms.MessageBox.IHandler) && Platform.DialogAnswer != null)
+            return AnswerBox();
           if (Values.TryGetValue("Widget", out var dialog) && (dialog is Eto.Forms.FileDialog || dialog is Eto.Forms.SelectFolderDialog))
           {
             var title = Values.TryGetValue("Title", out var t) ? t as string : null;
@@ -127,6 +136,49 @@ namespace Eto.Headless
           break;
       }
       return Default(method.ReturnType, false);
+    }
+
+    /// <summary>
+    /// Until the dialog closes, asks for an answer with its title and presses the key it names (Shift+Tab: with
+    /// Shift) on the focused control, then on its parents up to the dialog while none handles it; an answer
+    /// that names no key closes the dialog.
+    /// </summary>
+    static void Answer(Eto.Forms.Dialog dialog)
+    {
+      while (dialog.Visible)
+      {
+        var answer = Platform.DialogAnswer(string.IsNullOrEmpty(dialog.Title) ? "Dialog" : dialog.Title);
+        if (answer == null || (answer.Length > 0 && !char.IsLetter(answer[0])) || !Enum.TryParse(answer.Length == 0 ? "Enter" : answer.Replace('+', ','), true, out Eto.Forms.Keys keys))
+        {
+          dialog.Close();
+          return;
+        }
+        var e = new Eto.Forms.KeyEventArgs(keys, Eto.Forms.KeyEventType.KeyDown);
+        var control = focused;
+        while (control != null && control != dialog)
+          control = control.Parent;
+        for (control = control == null ? dialog : focused; control != null && !e.Handled; control = control.Parent)
+          ((Eto.Forms.Control.ICallback)((ICallbackSource)control).Callback).OnKeyDown(control, e);
+      }
+    }
+
+    /// <summary>
+    /// The message box's button that the answer (asked with its caption) names; "" is its default button, and
+    /// an answer that names none its last (Cancel, No, or OK alone).
+    /// </summary>
+    Eto.Forms.DialogResult AnswerBox()
+    {
+      var kind = (Eto.Forms.MessageBoxButtons)Get("Buttons", typeof(Eto.Forms.MessageBoxButtons));
+      var buttons = kind == Eto.Forms.MessageBoxButtons.OK ? new[] { Eto.Forms.DialogResult.Ok }
+        : kind == Eto.Forms.MessageBoxButtons.OKCancel ? new[] { Eto.Forms.DialogResult.Ok, Eto.Forms.DialogResult.Cancel }
+        : kind == Eto.Forms.MessageBoxButtons.YesNo ? new[] { Eto.Forms.DialogResult.Yes, Eto.Forms.DialogResult.No }
+        : new[] { Eto.Forms.DialogResult.Yes, Eto.Forms.DialogResult.No, Eto.Forms.DialogResult.Cancel };
+      var caption = (string)Get("Caption", typeof(string));
+      var answer = Platform.DialogAnswer(string.IsNullOrEmpty(caption) ? "Message" : caption);
+      var preset = (Eto.Forms.MessageBoxDefaultButton)Get("DefaultButton", typeof(Eto.Forms.MessageBoxDefaultButton));
+      if (answer == string.Empty)
+        return preset == Eto.Forms.MessageBoxDefaultButton.Default ? buttons[0] : (Eto.Forms.DialogResult)Enum.Parse(typeof(Eto.Forms.DialogResult), preset.ToString(), true);
+      return Enum.TryParse(answer, true, out Eto.Forms.DialogResult chosen) && Array.IndexOf(buttons, chosen) >= 0 ? chosen : buttons[buttons.Length - 1];
     }
 
     static string Key(string name, object[] args, int count)
