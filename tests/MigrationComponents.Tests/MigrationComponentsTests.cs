@@ -11,6 +11,7 @@ using Grasshopper2.Doc;
 using Grasshopper2.Framework;
 using Grasshopper2.Parameters;
 using Grasshopper2.Types.Conversion;
+using Rhino.Geometry;
 using Rhino.PlugIns;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -102,6 +103,45 @@ namespace MigrationComponentsTests
     }
   }
 
+  public sealed class OldConstructPoint : GH_Component
+  {
+    public OldConstructPoint() : base("Construct Point", "Pt", "A point from coordinates.", "Vector", "Point") { }
+    public override Guid ComponentGuid => new Guid("3581f42a-9592-4549-bd6b-1c0fc39d067b");
+    protected override void RegisterInputParams(GH_InputParamManager p)
+    {
+      foreach (var axis in new[] { "X", "Y", "Z" })
+        p.AddNumberParameter(axis, axis, axis + " coordinate.", GH_ParamAccess.item, 0);
+    }
+    protected override void RegisterOutputParams(GH_OutputParamManager p) => p.AddPointParameter("Point", "Pt", "The point.", GH_ParamAccess.item);
+    protected override void SolveInstance(IGH_DataAccess access)
+    {
+      double x = 0, y = 0, z = 0;
+      access.GetData(0, ref x);
+      access.GetData(1, ref y);
+      access.GetData(2, ref z);
+      access.SetData(0, new Point3d(x, y, z));
+    }
+  }
+
+  public sealed class OldLine : GH_Component
+  {
+    public OldLine() : base("Line", "Ln", "A line between two points.", "Curve", "Primitive") { }
+    public override Guid ComponentGuid => new Guid("4c4e56eb-2f04-43f9-95a3-cc46a14f495a");
+    protected override void RegisterInputParams(GH_InputParamManager p)
+    {
+      p.AddPointParameter("Start Point", "A", "Line start.", GH_ParamAccess.item);
+      p.AddPointParameter("End Point", "B", "Line end.", GH_ParamAccess.item);
+    }
+    protected override void RegisterOutputParams(GH_OutputParamManager p) => p.AddLineParameter("Line", "L", "The line.", GH_ParamAccess.item);
+    protected override void SolveInstance(IGH_DataAccess access)
+    {
+      Point3d a = Point3d.Origin, b = Point3d.Origin;
+      access.GetData(0, ref a);
+      access.GetData(1, ref b);
+      access.SetData(0, new Line(a, b));
+    }
+  }
+
   public class MigrationTests
   {
     static readonly object gate = new object();
@@ -111,7 +151,8 @@ namespace MigrationComponentsTests
     /// <summary>
     /// The host loads the older editor (its SDK stand-in holds its host plug-in); part 006 starts as the host
     /// plug-in (054) starts it, loading its standard plug-ins (part 056 among them) from the Components folder.
-    /// The user answers the migration dialog with the recommended option, Migrate All (Space).
+    /// The user answers the warning with OK and the migration dialog with the recommended option, Migrate All
+    /// (Space), as the host example answers them from its command line.
     /// </summary>
     static void Start()
     {
@@ -126,12 +167,8 @@ namespace MigrationComponentsTests
         Grasshopper2.Folders.EnsureDefaultResources();
         PluginServer.ScopeStandardPlugins();
         PluginServer.LoadAllScopedPlugins();
-        Eto.Style.Add<Dialog<Grasshopper2.Doc.Migration.MigrationLevel?>>(null, dialog => dialog.Shown += (s, e) =>
-        {
-          heading = dialog.Children.OfType<Label>().First().Text;
-          var choices = dialog.Children.OfType<Drawable>().Single();
-          ((Control.ICallback)((Eto.ICallbackSource)choices).Callback).OnKeyDown(choices, new KeyEventArgs(Keys.Space, KeyEventType.KeyDown));
-        });
+        Eto.Style.Add<Dialog<Grasshopper2.Doc.Migration.MigrationLevel?>>(null, dialog => dialog.Shown += (s, e) => heading = dialog.Children.OfType<Label>().First().Text);
+        Eto.Headless.Platform.DialogAnswer = title => title == "File Migration Warning" ? "Ok" : title == "Grasshopper 1 Migration" ? "Space" : null;
       }
     }
 
@@ -231,6 +268,38 @@ namespace MigrationComponentsTests
       Assert.Equal(new object[] { 6.5 }, Items(sum.Parameters.Output(0)));
       foreach (var (old, gh2) in new (GH_Component, Component)[] { (addition, sum), (item, pick), (colour, rgb), (half, interop) })
         Assert.Equal(Items(old.Params.Output[0]), Items(gh2.Parameters.Output(0)));
+    }
+
+    [Fact]
+    public void PointParameterComesOverWithItsPointAndTheMigratedLineStartsThere()
+    {
+      var doc = new GH_Document();
+      var a = Number(doc, 0.5);
+      var b = Number(doc, 0.5);
+      var y = Number(doc, 4);
+      var start = new Param_Point();
+      start.SetPersistentData(new Point3d(1, 2, 0));
+      doc.AddObject(start, false);
+      var addition = new OldAddition();
+      var point = new OldConstructPoint();
+      var line = new OldLine();
+      addition.Params.Input[0].AddSource(a);
+      addition.Params.Input[1].AddSource(b);
+      point.Params.Input[0].AddSource(addition.Params.Output[0]);
+      point.Params.Input[1].AddSource(y);
+      line.Params.Input[0].AddSource(start);
+      line.Params.Input[1].AddSource(point.Params.Output[0]);
+      foreach (var component in new GH_Component[] { addition, point, line })
+        doc.AddObject(component, false);
+
+      var migrated = Open(doc);
+
+      var segment = Migrated(migrated, "Line2Points");
+      Assert.Equal("PointFromXyz", Migrated(migrated, "PointFromXyz").GetType().Name);
+      var source = migrated.Objects.FindParameter(Assert.Single(segment.Parameters.Input(0).Inputs.ToArray()));
+      Assert.Equal("Point3Parameter", source.GetType().Name);
+      Assert.Equal(SolutionPhase.Completed, migrated.Solution.StartWait().Phase);
+      Assert.Equal(new object[] { new Line(new Point3d(1, 2, 0), new Point3d(1, 4, 0)) }, Items(segment.Parameters.Output(0)));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
@@ -54,6 +55,36 @@ namespace ScriptComponents.Tests
       Assert.EndsWith("(line 2)", error);
       Assert.Equal(new[] { error }, Out(component));
       Assert.All(component.Params.Output[1].VolatileData.AllData(false), Assert.Null);
+    }
+
+    [Fact]
+    public void ScriptKeepsItsInputsTypeHintsThroughAnArchive()
+    {
+      var document = new GH_Document();
+      var component = new Component_CSNET_Script();
+      component.ScriptSource.ScriptCode = "A = x + y;";
+      foreach (var (index, value) in new[] { (0, 3.0), (1, 4.5) })
+      {
+        var source = new Param_Number();
+        source.SetPersistentData(value);
+        document.AddObject(source, false);
+        ((Param_ScriptVariable)component.Params.Input[index]).TypeHint = new GH_DoubleHint_CS();
+        component.Params.Input[index].AddSource(source);
+      }
+      document.AddObject(component, false);
+      var archive = new GH_Archive();
+      archive.AppendObject(document, "Definition");
+      var saved = new GH_Archive();
+      Assert.True(saved.Deserialize_Xml(archive.Serialize_Xml()));
+      var read = new GH_Document();
+      Assert.True(saved.ExtractObject(read, "Definition"));
+      Grasshopper.Instances.DocumentServer.AddDocument(read);
+
+      read.NewSolution(false);
+
+      var solved = read.Objects.OfType<Component_CSNET_Script>().Single();
+      Assert.Empty(solved.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+      Assert.Equal(7.5, ((GH_Number)solved.Params.Output[1].VolatileData.AllData(false).Single()).Value);
     }
   }
 }

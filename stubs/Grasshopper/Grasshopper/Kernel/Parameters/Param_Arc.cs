@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Arc() : base("Arc", "Arc", "Contains a collection of arcs", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("875e568b-34ca-5aef-81c3-cf51d16a0c9e");
+    public override Guid ComponentGuid => new Guid("04d3eace-deaa-475e-9e69-8f804d687998");
   }
 }

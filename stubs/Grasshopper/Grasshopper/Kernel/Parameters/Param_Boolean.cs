@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Boolean() : base("Boolean", "Boolean", "Contains a collection of booleans", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("ee259b43-9bb9-4889-82e0-88b2514235e7");
+    public override Guid ComponentGuid => new Guid("cb95db89-6165-43b6-9c41-5702bc5bf137");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Box() : base("Box", "Box", "Contains a collection of boxes", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("be1895cc-92ea-420e-a133-c2b1c4398e7d");
+    public override Guid ComponentGuid => new Guid("c9482db6-bea9-448d-98ff-fed6d69a8efc");
   }
 }

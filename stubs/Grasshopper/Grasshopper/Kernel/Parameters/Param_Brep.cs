@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Brep() : base("Brep", "Brep", "Contains a collection of breps", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("a243c2ad-86b5-4db0-9b65-bc9e203be89c");
+    public override Guid ComponentGuid => new Guid("919e146f-30ae-4aae-be34-4d72f555e7da");
   }
 }

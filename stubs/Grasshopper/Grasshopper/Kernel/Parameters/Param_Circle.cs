@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Circle() : base("Circle", "Circle", "Contains a collection of circles", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("3704f0f1-661d-5c2e-ad3d-4511d711e307");
+    public override Guid ComponentGuid => new Guid("d1028c72-ff86-4057-9eb0-36c687a4d98c");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Colour() : base("Colour", "Colour", "Contains a collection of colours", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("ec2ede09-d7bd-4107-ad7d-63cefd00af31");
+    public override Guid ComponentGuid => new Guid("203a91c3-287a-43b6-a9c5-ebb96240a650");
   }
 }

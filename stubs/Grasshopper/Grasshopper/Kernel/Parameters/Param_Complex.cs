@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Complex() : base("Complex", "Complex", "Contains a collection of complex numbers", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("2705ef18-7953-5234-ae79-8212fc7ffc2e");
+    public override Guid ComponentGuid => new Guid("476c0cf8-bc3c-4f1c-a61a-6e91e1f8b91e");
   }
 }

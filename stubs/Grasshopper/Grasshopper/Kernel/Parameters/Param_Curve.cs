@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Curve() : base("Curve", "Curve", "Contains a collection of curves", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("9fd6d379-a7e1-4b36-9c8d-4cc9e8fff0c3");
+    public override Guid ComponentGuid => new Guid("d5967b9f-e8ee-436b-a8ad-29fdcecf32d5");
   }
 }

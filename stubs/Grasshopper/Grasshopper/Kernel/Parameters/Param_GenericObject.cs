@@ -9,7 +9,7 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_GenericObject() : base("Generic Data", "Data", "Contains a collection of generic data", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("ade42428-b0df-44f8-b4c5-96ec2d8f07e4");
+    public override Guid ComponentGuid => new Guid("8ec86459-bf01-4409-baee-174d0d2b13d0");
 
     protected override IGH_Goo PreferredCast(object data) => GH_Convert.ToGoo(data);
   }

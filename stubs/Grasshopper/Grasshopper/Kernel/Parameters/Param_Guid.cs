@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Guid() : base("Guid", "Guid", "Contains a collection of globally unique identifiers", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("af444e4d-c966-5cbe-8765-16c84e960b0a");
+    public override Guid ComponentGuid => new Guid("faf6e3bb-4c84-4cbf-bd88-6d6a0db5667a");
   }
 }

@@ -14,6 +14,6 @@ namespace Grasshopper.Kernel.Parameters
 
     public void AddNamedValue(string name, int value) => m_namedValues.Add(new KeyValuePair<string, int>(name, value));
 
-    public override Guid ComponentGuid => new Guid("1ef47984-8088-4c0f-89b5-bd5dc08dc985");
+    public override Guid ComponentGuid => new Guid("2e3ab970-8545-46bb-836c-1c11e5610bce");
   }
 }

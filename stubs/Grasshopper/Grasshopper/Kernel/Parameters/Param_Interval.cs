@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Interval() : base("Interval", "Interval", "Contains a collection of domains", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("559fecd1-4370-443a-bac0-1dad5da2708b");
+    public override Guid ComponentGuid => new Guid("15b7afe5-d0d0-43e1-b894-34fcfe3be384");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Line() : base("Line", "Line", "Contains a collection of lines", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("fe2327b5-ba65-4c86-9463-27d88eed487d");
+    public override Guid ComponentGuid => new Guid("8529dbdf-9b6f-42e9-8e1f-c7a2bde56a70");
   }
 }

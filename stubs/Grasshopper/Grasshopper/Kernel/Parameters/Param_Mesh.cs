@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Mesh() : base("Mesh", "Mesh", "Contains a collection of meshes", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("4bd11b26-f81a-44d0-a0a8-0aa7e1c01755");
+    public override Guid ComponentGuid => new Guid("1e936df3-0eea-4246-8549-514cb8862b7a");
   }
 }

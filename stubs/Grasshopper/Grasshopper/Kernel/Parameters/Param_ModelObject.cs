@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_ModelObject() : base("Model Object", "Model Object", "Contains a collection of model objects", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("b0063b26-6743-56d4-98f8-22fb13258327");
+    public override Guid ComponentGuid => new Guid("1c30cbca-3907-4e28-9003-b06352f5459c");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Plane() : base("Plane", "Plane", "Contains a collection of planes", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("b98dc1b3-5c76-4269-abad-a640a72da6e2");
+    public override Guid ComponentGuid => new Guid("4f8984c4-7c7a-4d69-b0a2-183cbb330d20");
   }
 }

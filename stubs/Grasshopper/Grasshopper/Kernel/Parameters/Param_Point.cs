@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Point() : base("Point", "Point", "Contains a collection of points", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("588acffe-819c-4b69-8b4a-b938f0c32af6");
+    public override Guid ComponentGuid => new Guid("fbac3e32-f100-4292-8692-77240a42fd1a");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Rectangle() : base("Rectangle", "Rectangle", "Contains a collection of rectangles", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("0bf794bb-9c28-5438-af4b-62418d9847c6");
+    public override Guid ComponentGuid => new Guid("abf9c670-5462-4cd8-acb3-f1ab0256dbf3");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_String() : base("String", "String", "Contains a collection of text", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("c2647bd0-91e5-4fdb-8dd1-9e65bd8a6817");
+    public override Guid ComponentGuid => new Guid("3ede854e-c753-40eb-84cb-b48008f14fd4");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_SubD() : base("SubD", "SubD", "Contains a collection of SubDs", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("ffcce060-a2d5-45c3-8162-61eb8d8571a1");
+    public override Guid ComponentGuid => new Guid("89cd1a12-0007-4581-99ba-66578665e610");
   }
 }

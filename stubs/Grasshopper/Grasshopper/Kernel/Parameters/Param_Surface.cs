@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Surface() : base("Surface", "Surface", "Contains a collection of surfaces", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("2061c1d5-7141-54e2-bef2-f27007636920");
+    public override Guid ComponentGuid => new Guid("deaf8653-5528-4286-807c-3de8b8dad781");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_TextDot() : base("Text Dot", "Text Dot", "Contains a collection of text dots", "Params", "Geometry") { }
 
-    public override Guid ComponentGuid => new Guid("a6c4bac0-cb6a-5787-b24d-2c8f37648022");
+    public override Guid ComponentGuid => new Guid("2773c606-0a71-46d2-9921-e63e22e09e3b");
   }
 }

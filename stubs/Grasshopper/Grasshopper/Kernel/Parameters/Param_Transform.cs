@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Transform() : base("Transform", "Transform", "Contains a collection of transformations", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("705a987a-4398-4915-92b0-cfb181aabba2");
+    public override Guid ComponentGuid => new Guid("28f40e48-e739-4211-91bd-f4aefa5965f8");
   }
 }

@@ -8,6 +8,6 @@ namespace Grasshopper.Kernel.Parameters
   {
     public Param_Vector() : base("Vector", "Vector", "Contains a collection of vectors", "Params", "Primitive") { }
 
-    public override Guid ComponentGuid => new Guid("9c4f2522-6b5a-4cc5-8842-612cf892d2bf");
+    public override Guid ComponentGuid => new Guid("16ef3e75-e315-4899-b531-d3166b42dac9");
   }
 }

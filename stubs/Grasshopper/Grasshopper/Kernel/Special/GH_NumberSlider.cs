@@ -11,7 +11,7 @@ namespace Grasshopper.Kernel.Special
   {
     public GH_NumberSlider() : base("Number Slider", "Slider", "Numeric slider for single values", "Params", "Input", GH_ParamAccess.item) { }
 
-    public override Guid ComponentGuid => new Guid("ca6ae4ed-6b80-4326-a71f-0d6d25b1bde3");
+    public override Guid ComponentGuid => new Guid("57da07bd-ecab-415d-9d86-af36d7073abc");
 
     public GH_SliderBase Slider { get; } = new GH_SliderBase();
 

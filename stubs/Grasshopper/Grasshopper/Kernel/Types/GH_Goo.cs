@@ -1,4 +1,5 @@
 // Stand-in for the older node editor's SDK: the base of data items wrapping one value.
+using System.Linq;
 using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel.Types
@@ -49,5 +50,15 @@ namespace Grasshopper.Kernel.Types
 
     public virtual bool Write(GH_IWriter writer) => true;
     public virtual bool Read(GH_IReader reader) => true;
+
+    /// <summary>Writes the values as the items name_0, name_1, ...; GetDoubles reads them back.</summary>
+    protected static void SetDoubles(GH_IWriter writer, string name, params double[] values)
+    {
+      for (int i = 0; i < values.Length; i++)
+        writer.SetDouble(name + "_" + i, values[i]);
+    }
+
+    protected static double[] GetDoubles(GH_IReader reader, string name, int count)
+      => Enumerable.Range(0, count).Select(i => reader.GetDouble(name + "_" + i)).ToArray();
   }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the older node editor's SDK: a globally unique identifier (e.g. of a host object) as data.
 using System;
+using GH_IO.Serialization;
 
 namespace Grasshopper.Kernel.Types
 {
@@ -13,6 +14,18 @@ namespace Grasshopper.Kernel.Types
     public override string TypeDescription => "a globally unique identifier";
     public override IGH_Goo Duplicate() => new GH_Guid(m_value);
     public override string ToString() => m_value.ToString();
+
+    public override bool Write(GH_IWriter writer)
+    {
+      writer.SetGuid("Guid", m_value);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      m_value = reader.GetGuid("Guid");
+      return true;
+    }
 
     public override bool CastFrom(object source)
     {

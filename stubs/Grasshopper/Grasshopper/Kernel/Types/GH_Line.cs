@@ -1,4 +1,5 @@
 // Stand-in for the older node editor's SDK: a data item holding a line segment.
+using GH_IO.Serialization;
 using Rhino.Geometry;
 
 namespace Grasshopper.Kernel.Types
@@ -19,6 +20,19 @@ namespace Grasshopper.Kernel.Types
     {
       m_value.Transform(xform);
       return this;
+    }
+
+    public override bool Write(GH_IWriter writer)
+    {
+      SetDoubles(writer, "Line", m_value.FromX, m_value.FromY, m_value.FromZ, m_value.ToX, m_value.ToY, m_value.ToZ);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      var c = GetDoubles(reader, "Line", 6);
+      m_value = new Line(c[0], c[1], c[2], c[3], c[4], c[5]);
+      return true;
     }
 
     public override bool CastFrom(object source)

@@ -1,4 +1,5 @@
 // Stand-in for the older node editor's SDK: a data item holding a point.
+using GH_IO.Serialization;
 using Rhino.Geometry;
 
 namespace Grasshopper.Kernel.Types
@@ -19,6 +20,19 @@ namespace Grasshopper.Kernel.Types
     {
       m_value.Transform(xform);
       return this;
+    }
+
+    public override bool Write(GH_IWriter writer)
+    {
+      SetDoubles(writer, "Coordinates", m_value.X, m_value.Y, m_value.Z);
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      var c = GetDoubles(reader, "Coordinates", 3);
+      m_value = new Point3d(c[0], c[1], c[2]);
+      return true;
     }
 
     public override bool CastFrom(object source)

@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel.Types.Transforms;
+using GH_IO.Serialization;
 using Rhino.Geometry;
 
 namespace Grasshopper.Kernel.Types
@@ -69,6 +70,24 @@ namespace Grasshopper.Kernel.Types
         return true;
       }
       return false;
+    }
+
+    /// <summary>Writes the combined matrix; it reads back as one fragment.</summary>
+    public override bool Write(GH_IWriter writer)
+    {
+      var xform = Value;
+      SetDoubles(writer, "Matrix", Enumerable.Range(0, 16).Select(i => xform[i / 4, i % 4]).ToArray());
+      return true;
+    }
+
+    public override bool Read(GH_IReader reader)
+    {
+      var c = GetDoubles(reader, "Matrix", 16);
+      var xform = new Transform();
+      for (int i = 0; i < 16; i++)
+        xform[i / 4, i % 4] = c[i];
+      Value = xform;
+      return true;
     }
 
     public override bool CastFrom(object source)
