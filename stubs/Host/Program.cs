@@ -57,7 +57,10 @@ namespace Host
       foreach (var (file, inFolder) in PlugInFiles(plugins))
         LoadPlugIn(file, inFolder);
       HostInput.Reader = NextAnswer;
-      Eto.Headless.Platform.DialogAnswer = NextAnswer; // a file or folder dialog reads its path as a prompt does
+      // A dialog or message box that a command shows (on this thread) reads its answer as a prompt does; one that
+      // shows on another thread (the UI thread's own, while the prompt may be waiting) is closed unanswered.
+      var commandThread = System.Threading.Thread.CurrentThread;
+      Eto.Headless.Platform.DialogAnswer = prompt => System.Threading.Thread.CurrentThread == commandThread ? NextAnswer(prompt) : null;
       RhinoApp.ScriptRunner = (script, echo) => RunScript(script);
       RhinoApp.RaiseInitialized();
 
