@@ -2,8 +2,9 @@
 // interface. It keeps property values (Enabled and Visible start true), raises the widget callbacks a
 // platform raises (On<Property>Changed on a change; Run: Initialized; Show: LoadComplete, Shown;
 // Close: Closing, Closed), runs Invoke/AsyncInvoke on the UI thread (at once when called there), never lays out
-// and draws nothing. A file or folder dialog takes its path from Platform.DialogAnswer, a message box the button
-// named, and a modal dialog the keys named (one key an answer, "" Enter), pressed on its focused control.
+// and draws nothing (a RichTextArea's buffer edits its text). A file or folder dialog takes its path from
+// Platform.DialogAnswer, a message box the button named, and a modal dialog the keys named (one key an answer,
+// "" Enter), pressed on its focused control.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,6 +42,8 @@ namespace Eto.Headless
         return container.Controls; // a container's children are in the visual tree (their Load events follow)
       if (name == "get_Screen" && method.ReturnType == typeof(Eto.Forms.Screen))
         return Eto.Forms.Screen.PrimaryScreen; // a window is on the one screen
+      if (name == "get_Buffer" && Values.TryGetValue("Widget", out var area) && area is Eto.Forms.RichTextArea rich)
+        return TextBuffer.For(rich); // the buffer edits the area's text
       if (name == "get_AvailableFontFamilies")
         return new[] { FontFamilies.Sans, FontFamilies.Serif, FontFamilies.Monospace }; // the installed fonts: the generic families
       if (name.StartsWith("get_"))

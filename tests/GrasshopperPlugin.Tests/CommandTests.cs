@@ -146,6 +146,21 @@ public class CommandTests : IDisposable
   }
 
   [Fact]
+  public void IconCoderCompilesItsCodeAndShowsTheCompilersMessages()
+  {
+    Run("GH2IconCoder", RunMode.Interactive);
+
+    // The code compiles on a thread of its own; the compiler's messages come back on the UI thread. The
+    // template is written for another version of the icon classes, so they are errors.
+    var coder = (IconCodeEditorControl)LastWindow(w => w.Content is IconCodeEditorControl).Content;
+    var feedback = coder.Children.OfType<RichTextArea>().Single();
+    for (int wait = 0; wait < 600 && feedback.Text.Length == 0; wait++)
+      System.Threading.Thread.Sleep(100);
+    Assert.Contains("class MyIcon : AbstractIcon", coder.Code);
+    Assert.StartsWith("Error on line 17:'MyIcon.Type': cannot override inherited member", feedback.Text);
+  }
+
+  [Fact]
   public void AssetColourIsExportedWithTheMesh()
   {
     var mesh = Mesh.CreateFromBox(new BoundingBox(0, 0, 0, 1, 1, 1), 1, 1, 1);

@@ -38,7 +38,14 @@ namespace Rhino
     public static void Wait() { }
 
     public static bool InvokeRequired => false;
-    public static void InvokeOnUiThread(Delegate method, params object[] args) => method?.DynamicInvoke(args);
+    /// <summary>Hands the call to the UI thread (the Eto application's, at once where there is none).</summary>
+    public static void InvokeOnUiThread(Delegate method, params object[] args)
+    {
+      if (Eto.Forms.Application.Instance is Eto.Forms.Application application)
+        application.AsyncInvoke(() => method?.DynamicInvoke(args));
+      else
+        method?.DynamicInvoke(args);
+    }
 
     public static bool IsRunningHeadless => true;
     public static bool RunningInHeadlessMode => true;
