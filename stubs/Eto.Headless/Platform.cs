@@ -25,8 +25,9 @@ namespace Eto.Headless
     public override bool IsDesktop => true;
 
     /// <summary>
-    /// Answers file and folder dialogs, as there is no screen to pick on: given the dialog's title, the
-    /// path chosen (null or empty cancels). The host example answers from its command line.
+    /// Answers file and folder dialogs, message boxes and modal dialogs, as there is no screen to pick on:
+    /// given the dialog's title, the path chosen (null or empty cancels), the button or the key named. The
+    /// host example answers from its command line.
     /// </summary>
     public static Func<string, string> DialogAnswer { get; set; }
 
