@@ -146,18 +146,19 @@ public class CommandTests : IDisposable
   }
 
   [Fact]
-  public void IconCoderCompilesItsCodeAndShowsTheCompilersMessages()
+  public void IconCoderCompilesItsTemplateIntoAnIcon()
   {
     Run("GH2IconCoder", RunMode.Interactive);
 
-    // The code compiles on a thread of its own; the compiler's messages come back on the UI thread. The
-    // template is written for another version of the icon classes, so they are errors.
+    // The code compiles on a thread of its own; the icon and the compiler's messages come back on the UI thread.
     var coder = (IconCodeEditorControl)LastWindow(w => w.Content is IconCodeEditorControl).Content;
+    var preview = coder.Children.OfType<Grasshopper2.UI.Icon.Vector.IconVectorPreviewControl>().Single();
     var feedback = coder.Children.OfType<RichTextArea>().Single();
-    for (int wait = 0; wait < 600 && feedback.Text.Length == 0; wait++)
+    for (int wait = 0; wait < 600 && preview.Icon is null && !feedback.Text.Contains("Error"); wait++)
       System.Threading.Thread.Sleep(100);
-    Assert.Contains("class MyIcon : AbstractIcon", coder.Code);
-    Assert.StartsWith("Error on line 17:'MyIcon.Type': cannot override inherited member", feedback.Text);
+    Assert.DoesNotContain("Error", feedback.Text);
+    Assert.Equal("MyIcon", preview.Icon?.GetType().Name);
+    Assert.Equal(IconType.Code, preview.Icon.Type);
   }
 
   [Fact]

@@ -30,6 +30,7 @@ namespace GrasshopperPlugin.IconTools
                 b.AddLine("using System;");
                 b.AddLine("using Eto.Drawing;");
                 b.AddLine("using Grasshopper2.Types;");
+                b.AddLine("using Grasshopper2.Eto.Drawing;");
                 b.AddLine("using Grasshopper2.UI.Icon;");
                 b.AddLine("using Grasshopper2.Extensions;");
                 b.AddLine();
@@ -51,8 +52,8 @@ namespace GrasshopperPlugin.IconTools
                         b.AddLine("public bool HasWarnings { get; set; }");
                         b.AddLine();
 
-                        b.AddLine("public override IconType Type => IconType.Algorithmic;");
-                        b.AddLine("public override void Render(IconContext context)");
+                        b.AddLine("public MyIcon() : base(IconType.Code) { }");
+                        b.AddLine("protected override void DrawInternal(IconContext context)");
                         using (b.Scope())
                         {
                             b.AddLine("// The context can tell you details about the situation into which this");
@@ -68,7 +69,7 @@ namespace GrasshopperPlugin.IconTools
                             b.AddLine("Color error = context.ResolveSpecialColour(SpecialColour.Error);");
                             b.AddLine("Color warning = context.ResolveSpecialColour(SpecialColour.Warning);");
                             b.AddLine("Color background = context.ResolveSpecialColour(SpecialColour.Background);");
-                            b.AddLine("Color foreground = context.ResolveSpecialColour(SpecialColour.ForegroundStrong);");
+                            b.AddLine("Color foreground = context.ResolveSpecialColour(SpecialColour.ForegroundStark);");
                             b.AddLine();
 
                             b.AddLine("// Algorithmic icons typically draw themselves directly into frame-space,");
