@@ -418,6 +418,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
             // The environ location is always the first search path added. Subclasses extending
             // this should keep the cache scan after their path setup.
             m_paths.Add(Location);
+            m_state = PackageSiteState.Ready;
             UpdatePackageCache();
         }
 

@@ -13,17 +13,24 @@ sealed class TestPython2 : IronPython<TestPython2Code>
 {
   public const string RuntimeIdentifier = "py27-tests";
 
-  // The runtime's standard library (its stdlib.zip resource) is not in the repository: the runtime
-  // is taken as deployed by an earlier session, which left its config file.
+  // The first language of a test run deploys its runtime (the standard library, stdlib.zip) anew.
   static TestPython2()
   {
     var directory = Path.Combine(RhinoCode.Directory, RuntimeIdentifier);
-    Directory.CreateDirectory(directory);
-    IronPythonRuntimeConfigs.TryStoreConfigs(
-      new IronPythonRuntimeConfigs(Path.Combine(directory, "config.json"), IronPythonRuntime.RuntimePatchNumber));
+    if (Directory.Exists(directory))
+      Directory.Delete(directory, true);
   }
 
-  public TestPython2() : base("IronPython", "teltera.ironpython.python") { }
+  TestPython2() : base("IronPython", "teltera.ironpython.python") { }
+
+  /// <summary>A language whose runtime is not deployed yet asks first: answered yes, as the registry does.</summary>
+  public static TestPython2 Start()
+  {
+    var language = new TestPython2();
+    if (language.Status.Query is QueryYesNo query)
+      query.Answered(new QueryChoiceYesNo(true));
+    return language;
+  }
 
   public override IEnumerable<ILanguageSpecifier> Specifiers { get; } = Array.Empty<ILanguageSpecifier>();
   public override TestPython2Code CreateCode() => new TestPython2Code(this);
@@ -40,7 +47,7 @@ public class IronPythonLanguageTests
   [Fact]
   public void ScriptRunsThroughTheLanguage()
   {
-    var language = new TestPython2();
+    var language = TestPython2.Start();
     Assert.True(language.Status.IsReady, language.Status.Message);
 
     var code = language.CreateCode("b = [x * a for x in range(4)]\nprint(sum(b))\n");
@@ -62,7 +69,7 @@ public class IronPythonLanguageTests
   [Fact]
   public void SyntaxErrorPointsAtTheScriptLine()
   {
-    var code = new TestPython2().CreateCode("a = 1\nb = a +\n");
+    var code = TestPython2.Start().CreateCode("a = 1\nb = a +\n");
 
     var error = Assert.Throws<CompileException>(() => code.Run(new RunContext { ExclusiveStreams = true }));
 
