@@ -44,6 +44,29 @@ public class ScriptEditorTests
         Assert.Contains("hello from IronPython 42" + Environment.NewLine + "ScriptEditor: Success", host.Type("-ScriptEditor Run " + python));
     }
 
+    // The window's test tray on a folder while a script that is not in it is open: the folder opens in the tray, its
+    // tests run and each result is logged ([PASS], or [FAIL] with the error).
+    [Fact]
+    public void TestTrayRunsTheTestsOfAFolderWhileAnotherScriptIsOpen()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var tests = Directory.CreateDirectory(Path.Combine(folder, "tests")).FullName;
+        var script = Path.Combine(folder, "hello.cs");
+        File.WriteAllText(script, "System.Console.WriteLine(\"hello\");\n");
+        File.WriteAllText(Path.Combine(tests, "test_adds.cs"), "if (6 * 7 != 42) throw new System.Exception(\"wrong product\");\n");
+        File.WriteAllText(Path.Combine(tests, "test_fails.cs"), "throw new System.Exception(\"this test fails\");\n");
+        using var host = new HostSession(folder);
+
+        Assert.Contains("ScriptEditor: Success", host.Type("-ScriptEditor Open " + script));
+        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return host.Type("RhinoCodeLogs").Contains("Monaco initialized for hello.cs"); }, TimeSpan.FromMinutes(1)));
+        Assert.Contains("ScriptEditor: Success", host.Type("-ScriptEditor Test " + tests));
+        var log = string.Empty;
+        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return (log = host.Type("RhinoCodeLogs")).Contains("[FAIL] test_fails"); }, TimeSpan.FromMinutes(1)), log);
+        Assert.Contains("[PASS] test_adds", log);
+        Assert.Contains("this test fails", log);
+        Assert.DoesNotContain("Error opening site library", log);
+    }
+
     [Fact]
     public void ScriptGarageShowsItsPanelAndRhinoCodeLogsShowsTheLog()
     {

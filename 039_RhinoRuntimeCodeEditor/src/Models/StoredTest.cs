@@ -320,10 +320,10 @@ namespace Rhino.Runtime.Code.Editor.Models
     public override StoredTestShelf Traverse(StoredTestGroup path, ILibraryFilter filter) => this.CreateShelf(this.m_library.Traverse(path, filter));
 
     /// <inheritdoc/>
-    public override StoredTest FindCode(ICode code) => this.GetTestFixtures(this.m_library.FindCode(code)).FirstOrDefault();
+    public override StoredTest FindCode(ICode code) => this.m_library.FindCode(code) is { } found ? this.GetTestFixtures(found).FirstOrDefault() : null;
 
     /// <inheritdoc/>
-    public override StoredTest FindCode(Guid id) => this.GetTestFixtures(this.m_library.FindCode(id)).FirstOrDefault();
+    public override StoredTest FindCode(Guid id) => this.m_library.FindCode(id) is { } found ? this.GetTestFixtures(found).FirstOrDefault() : null;
     
     /// <summary>
     /// Yields the specified paths with types of <see cref="StoredTestGroup"/>.

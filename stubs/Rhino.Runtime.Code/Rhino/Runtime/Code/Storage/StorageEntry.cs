@@ -1,4 +1,5 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): a code known by its storage uri; its text is read from there when a code is created.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): a code known by its storage uri, of the language that reads the
+// storage there; its text is read from there when a code is created.
 
 namespace Rhino.Runtime.Code.Storage;
 
@@ -11,6 +12,7 @@ public class StorageEntry : Template, ICode, ISerializable
   {
     Uri = uri;
     Title = uri.GetNameWithoutSeparator();
+    SetLanguageSpec();
   }
 
   public StorageEntry(IStorage storage) : this(storage.Uri) { }
