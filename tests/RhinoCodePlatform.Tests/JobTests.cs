@@ -67,6 +67,22 @@ public class JobTests : IDisposable
   }
 
   [Fact]
+  public void IronPython2ScriptInAnOpenedDocumentAddsItsTwoWiredInputs()
+  {
+    var doc = ScriptDocument((BaseScriptComponent)IronPython2Component.Create("Add", "A = X + Y"), out var component);
+    var file = Path.Combine(_dir, "script2.ghz");
+    Assert.True(new DocumentIO(doc, false, false).Save(file));
+
+    var io = new DocumentIO(null, false, false);
+    Assert.True(io.Open(file));
+    io.Document.Display.Enabled = false;
+    var read = Assert.IsType<IronPython2Component>(io.Document.Objects.Find(component.InstanceId));
+    Solve.Run(io.Document);
+    Assert.Empty(read.Errors());
+    Assert.Equal(6.5, Assert.Single(A(read)));
+  }
+
+  [Fact]
   public void ScriptWithAnErrorGivesAnErrorMessageAndNoValue()
   {
     var doc = ScriptDocument("A = (double)X + ;", out var component);

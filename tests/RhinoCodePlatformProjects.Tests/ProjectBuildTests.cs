@@ -67,6 +67,28 @@ public class ProjectBuildTests
     Assert.Contains("Hello from a project command", output);
   }
 
+  // A command whose script names Python 2 runs on the platform's IronPython language, which reports ready once
+  // its runtime is deployed.
+  [Fact]
+  public void Python2CommandOfABuiltPlugInRuns()
+  {
+    ScriptingPlatform.Start();
+    var dir = NewFolder();
+    var script = Path.Combine(dir, "Hello2.py");
+    var said = Path.Combine(dir, "said.txt");
+    File.WriteAllText(script, $"#! python 2\nwith open(r'{said}', 'w') as f:\n  f.write('Hello from a Python 2 command %d' % (6 * 7))\n");
+    var project = new PriviZaProjectEditable();
+    project.Identity.Name = "HelloTools2";
+    project.Add(new PriviZaCommand(PriviZaCommandKind.Normal, new Uri(script)));
+    project.Store(new Uri(Path.Combine(dir, "HelloTools2.rhproj")).GetStorage());
+    project.Package(new Host("PriviZa", new HostVersion(RhinoApp.Version)), project.Settings.PackageBuild, new ProgressReporter(false));
+
+    var rhp = Path.Combine(dir, "build", $"rh{RhinoApp.Version.Major}", "HelloTools2.rhp");
+    Assert.Equal(LoadReturnCode.Success, PlugIn.HostLoad(AssemblyLoadContext.Default.LoadFromAssemblyPath(rhp), out _, out _));
+    Assert.Equal(Result.Success, Command.Find("Hello2").Execute(RhinoDoc.CreateHeadless(null), RunMode.Interactive));
+    Assert.Equal("Hello from a Python 2 command 42", File.ReadAllText(said));
+  }
+
   // The build packs the command's script as it is (scripts are compiled when they run), so a script that
   // does not compile builds; running its command reports the compiler's error and fails.
   [Fact]
