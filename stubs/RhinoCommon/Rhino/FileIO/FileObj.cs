@@ -1,9 +1,11 @@
 // Stand-in for the host SDK: Rhino.FileIO.FileObj, the host's Wavefront OBJ writer and reader. This one writes the
 // document's mesh objects (vertices, texture coordinates, normals, faces) with the options' axis
 // mapping, precision, line ends, naming and triangulation. Other geometry would need the host's
-// meshing and is skipped. Read makes meshes of an OBJ file's faces.
+// meshing and is skipped. Read makes meshes of an OBJ file's faces and point clouds of its points, with the
+// vertex colours some writers put after a vertex (v x y z r g b, 0 to 1).
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -95,13 +97,15 @@ namespace Rhino.FileIO
 
     /// <summary>
     /// Reads the vertices, texture coordinates, normals and faces of an OBJ file into meshes: one per
-    /// group or object when the options make them names, layers or groups. Materials (.mtl) are not read.
+    /// group or object when the options make them names, layers or groups, and a point cloud of each point
+    /// element (p). Materials (.mtl) are not read.
     /// </summary>
     public static bool Read(string filename, RhinoDoc doc, FileObjReadOptions options)
     {
       if (doc == null || options == null || !File.Exists(filename))
         return false;
       var v = new List<Point3d>();
+      var vc = new List<Color?>();
       var vt = new List<Point2f>();
       var vn = new List<Vector3d>();
       var groups = new Dictionary<string, int>();
@@ -110,6 +114,7 @@ namespace Rhino.FileIO
       var attributes = doc.CreateDefaultAttributes();
       int added = 0;
       double D(string s) => double.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
+      int C(string s) => (int)Math.Round(Math.Max(0, Math.Min(1, D(s))) * 255);
       Point3d P(double x, double y, double z) => options.MapYtoZ ? new Point3d(x, -z, y) : new Point3d(x, y, z);
       void Flush()
       {
@@ -144,7 +149,10 @@ namespace Rhino.FileIO
           continue;
         switch (w[0])
         {
-          case "v": v.Add(P(D(w[1]), D(w[2]), D(w[3]))); break;
+          case "v":
+            v.Add(P(D(w[1]), D(w[2]), D(w[3])));
+            vc.Add(w.Length >= 7 ? Color.FromArgb(C(w[4]), C(w[5]), C(w[6])) : (Color?)null);
+            break;
           case "vt": vt.Add(new Point2f((float)D(w[1]), w.Length > 2 ? (float)D(w[2]) : 0f)); break;
           case "vn": var n = P(D(w[1]), D(w[2]), D(w[3])); vn.Add(new Vector3d(n.X, n.Y, n.Z)); break;
           case "g":
@@ -162,7 +170,10 @@ namespace Rhino.FileIO
               if (!corners.TryGetValue(corner, out int index))
               {
                 var parts = corner.Split('/');
-                index = corners[corner] = mesh.Vertices.Add(v[Index(parts[0], v.Count)]);
+                int vi = Index(parts[0], v.Count);
+                index = corners[corner] = mesh.Vertices.Add(v[vi]);
+                if (vc[vi] is Color color)
+                  mesh.VertexColors.Add(color);
                 if (parts.Length > 1 && parts[1].Length > 0 && !options.IgnoreTextures)
                   mesh.TextureCoordinates.Add(vt[Index(parts[1], vt.Count)]);
                 if (parts.Length > 2 && parts[2].Length > 0)
@@ -176,6 +187,19 @@ namespace Rhino.FileIO
             else
               for (int i = 2; i < face.Count; i++)
                 mesh.Faces.AddFace(face[0], face[i - 1], face[i]);
+            break;
+          case "p":
+            var cloud = new PointCloud();
+            foreach (var corner in w.Skip(1))
+            {
+              int vi = Index(corner.Split('/')[0], v.Count);
+              if (vc[vi] is Color color)
+                cloud.Add(v[vi], color);
+              else
+                cloud.Add(v[vi]);
+            }
+            if (cloud.Count > 0 && doc.Objects.Add(cloud, attributes) != Guid.Empty)
+              added++;
             break;
         }
       }
