@@ -18,6 +18,7 @@ namespace Rhino.Input.Custom
     bool m_accept_nothing, m_accept_number, m_accept_undo, m_accept_string;
     GetResult m_result = GetResult.NoResult;
     CommandLineOption m_option;
+    string m_out_of_range; // why the last option value was refused, when it was a number past a limit
     internal Point3d m_point = Point3d.Unset;
     internal double m_number = double.NaN;
     internal string m_string;
@@ -118,6 +119,7 @@ namespace Rhino.Input.Custom
               return m_result = GetResult.Nothing;
             continue;
           }
+          m_out_of_range = null;
           if (m_accept_undo && string.Equals(text, "Undo", StringComparison.OrdinalIgnoreCase))
             return m_result = GetResult.Undo;
           if (TryOption(text))
@@ -132,7 +134,7 @@ namespace Rhino.Input.Custom
             m_string = text;
             return m_result = GetResult.String;
           }
-          RhinoApp.WriteLine("Unknown answer: " + text);
+          RhinoApp.WriteLine(m_out_of_range ?? "Unknown answer: " + text);
         }
       }
       finally
@@ -144,6 +146,15 @@ namespace Rhino.Input.Custom
 
     internal static bool TryParseNumber(string text, out double value) =>
       double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+
+    bool OutOfRange(string name, double value, double lower, double upper)
+    {
+      if (value < lower)
+        m_out_of_range = string.Format(CultureInfo.InvariantCulture, "{0} must be at least {1}.", name, lower);
+      else if (value > upper)
+        m_out_of_range = string.Format(CultureInfo.InvariantCulture, "{0} must be at most {1}.", name, upper);
+      return m_out_of_range != null;
+    }
 
     bool TryOption(string text)
     {
@@ -167,14 +178,14 @@ namespace Rhino.Input.Custom
       else if (option.Integer != null)
       {
         value = value ?? HostInput.Next(option.EnglishName);
-        if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) || i < option.Integer.LowerLimit || i > option.Integer.UpperLimit)
+        if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) || OutOfRange(option.EnglishName, i, option.Integer.LowerLimit, option.Integer.UpperLimit))
           return false;
         option.Integer.CurrentValue = i;
       }
       else if (option.Double != null)
       {
         value = value ?? HostInput.Next(option.EnglishName);
-        if (!TryParseNumber(value, out double d) || d < option.Double.LowerLimit || d > option.Double.UpperLimit)
+        if (!TryParseNumber(value, out double d) || OutOfRange(option.EnglishName, d, option.Double.LowerLimit, option.Double.UpperLimit))
           return false;
         option.Double.CurrentValue = d;
       }
