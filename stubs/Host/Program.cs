@@ -149,11 +149,14 @@ namespace Host
 
     static bool HoldsPlugIn(Assembly assembly)
     {
-      Type[] types;
-      try { types = assembly.GetTypes(); }
-      catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+      try
+      {
+        Type[] types;
+        try { types = assembly.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+        return types.Any(t => t.IsClass && !t.IsAbstract && typeof(PlugIn).IsAssignableFrom(t));
+      }
       catch (TypeLoadException) { return false; } // Mono: an assembly built on a framework it lacks (WPF) holds no plug-in of ours
-      return types.Any(t => t.IsClass && !t.IsAbstract && typeof(PlugIn).IsAssignableFrom(t));
     }
 
     static Assembly ResolveNextToPlugIns(object sender, ResolveEventArgs args)
@@ -242,7 +245,7 @@ namespace Host
         var rc = run(RhinoDoc.ActiveDoc, mode);
         RhinoApp.WriteLine($"{english}: {rc}");
         g_exit |= rc == Result.ExitRhino;
-        return rc == Result.Success || rc == Result.Nothing;
+        return rc == Result.Success || rc == Result.Nothing || rc == Result.Cancel && g_answers.Count > 0 && g_answers.Peek().StartsWith("!");
       }
       catch (Exception e)
       {
@@ -352,6 +355,9 @@ namespace Host
         if (g_answers.Count == 0)
           return string.Empty;
       }
+      // "!" (alone or before a name) cancels the running command; it stays on the line, which goes on after the command as between commands.
+      if (g_answers.Peek().StartsWith("!"))
+        return null;
       var answer = g_answers.Dequeue();
       if (string.Equals(answer, "_Escape", StringComparison.OrdinalIgnoreCase))
         return null;

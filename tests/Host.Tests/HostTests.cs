@@ -24,7 +24,7 @@ public class HostTests
         {
             var index = e.Document.InstanceDefinitions.Add("Box", "", Point3d.Origin, new GeometryBase[] { new Point(new Point3d(1, 2, 3)) }, null);
             var block = e.Document.Objects.AddInstanceObject(index, Transform.Identity);
-            Console.SetIn(new StringReader($"-BlockEdit Open {block}\n-BlockEdit\nOpen\nNoSuchCommand\n-BlockEdit DiscardAndCancel\nImport \"{square}\" Export \"{copy}\"\n"));
+            Console.SetIn(new StringReader($"-BlockEdit Open {block}\n-BlockEdit\nOpen\n-Import !NoSuchCommand\n-BlockEdit DiscardAndCancel\nImport \"{square}\" Export \"{copy}\"\n"));
         };
         RhinoDoc.NewDocument += newDocument;
         var console = Console.Out;
@@ -42,7 +42,8 @@ public class HostTests
         var text = output.ToString();
         Assert.Contains("Loaded plug-in BlockEdit (commands: ", text);
         Assert.Contains("BlockEdit already running.", text);
-        Assert.Contains("Unknown command: NoSuchCommand", text);
+        // "!" at a prompt cancels the running command; the name after it runs next.
+        Assert.Contains("Import: Cancel" + Environment.NewLine + "Unknown command: NoSuchCommand", text);
         Assert.Contains("BlockEdit: Success" + Environment.NewLine + "Command: Import", text);
         // Input ends at the next prompt; then the host shuts the plug-ins down (part 038's update query at
         // shutdown reads the Windows registry, which is not here, and the host reports that).
