@@ -120,8 +120,7 @@ namespace Toolbars.Commands
           if (!Directory.Exists(htm_folder))
             Directory.CreateDirectory(htm_folder);
 
-          // Only ".htm" files are deleted, while pages are written as ".html".
-          string[] chk_htm_files = Directory.GetFiles(htm_folder, "*.htm");
+          string[] chk_htm_files = Directory.GetFiles(htm_folder, "*.html");
           if (chk_htm_files.Length > 0)
           {
             foreach (var s in chk_htm_files)
@@ -149,6 +148,7 @@ namespace Toolbars.Commands
               // dictionary_of_commands, are skipped.
               if (null == rui_macro_left || dictionary_of_commands.ContainsKey(rui_macro_left.ID))
                 continue;
+              dictionary_of_commands.Add(rui_macro_left.ID, tbi);
 
               var o_lr = new Dictionary<string, List<ToolBarItem>>();
               var o_rl = new Dictionary<string, List<ToolBarItem>>();
