@@ -20,8 +20,9 @@ using Toolbars;
 /// </summary>
 public class ToolbarsTests
 {
-  // The test's toolbar file "shapes": the toolbar "Shapes" with two buttons, the group "Shapes", the menu
-  // "Draw", and two macros with pictures (red and blue squares, in the three sizes).
+  // The test's toolbar file "shapes": the toolbar "Shapes" with two buttons, the toolbar "More" with a third
+  // (Line's and Show's again), the group "Shapes", the menu "Draw", and two macros with pictures (red and blue
+  // squares, in the three sizes).
   static readonly Guid LineMacro = new Guid("11111111-0000-0000-0000-000000000001");
   static readonly Guid ShowMacro = new Guid("11111111-0000-0000-0000-000000000002");
   static readonly Guid LineBitmap = new Guid("22222222-0000-0000-0000-000000000001");
@@ -51,7 +52,9 @@ public class ToolbarsTests
       $"<tool_bar_id>33333333-0000-0000-0000-000000000001</tool_bar_id></tool_bar_group_item></tool_bar_group></tool_bar_groups>" +
       $"<tool_bars><tool_bar guid=\"33333333-0000-0000-0000-000000000001\" item_display_style=\"bitmap\">{Text("text", "Shapes")}" +
       $"<tool_bar_item guid=\"{Guid.NewGuid()}\"><left_macro_id>{LineMacro}</left_macro_id><right_macro_id>{ShowMacro}</right_macro_id></tool_bar_item>" +
-      $"<tool_bar_item guid=\"{Guid.NewGuid()}\"><left_macro_id>{ShowMacro}</left_macro_id></tool_bar_item></tool_bar></tool_bars>" +
+      $"<tool_bar_item guid=\"{Guid.NewGuid()}\"><left_macro_id>{ShowMacro}</left_macro_id></tool_bar_item></tool_bar>" +
+      $"<tool_bar guid=\"33333333-0000-0000-0000-000000000002\">{Text("text", "More")}<tool_bar_item guid=\"{Guid.NewGuid()}\">" +
+      $"<left_macro_id>{LineMacro}</left_macro_id><right_macro_id>{ShowMacro}</right_macro_id></tool_bar_item></tool_bar></tool_bars>" +
       $"<macros><macro_item guid=\"{LineMacro}\" bitmap_id=\"{LineBitmap}\">{Text("text", "Line")}{Text("tooltip", "Draw a line")}{Text("help_text", "Lines")}" +
       $"{Text("button_text", "Line")}{Text("menu_text", "Line")}<script>!_Line</script></macro_item>" +
       $"<macro_item guid=\"{ShowMacro}\" bitmap_id=\"{ShowBitmap}\">{Text("text", "Show")}{Text("tooltip", "Show the toolbar")}<script>!_ShowToolbarObsolete Shapes</script></macro_item></macros>" +
@@ -143,11 +146,13 @@ public class ToolbarsTests
   }
 
   [Fact]
-  public void DocumentToolBarButtonsWritesAPageAndIconPerButton()
+  public void DocumentToolBarButtonsWritesAPageAndIconPerMacro()
   {
-    var (output, folder) = Run("plain", "DocumentToolBarButtons shapes docs");
+    // Run twice into the same folder: the second run's pages replace the first's.
+    var (output, folder) = Run("plain", "DocumentToolBarButtons shapes docs", "DocumentToolBarButtons shapes docs");
     Assert.Contains("DocumentToolBarButtons: Success", output);
     Assert.True(File.Exists(Png(folder, "docs", "image", "Command_Icons", "Line.png")));
+    Assert.Equal(new[] { "Line.html", "Show.html" }, Directory.GetFiles(Png(folder, "docs", "HTML")).Select(Path.GetFileName).OrderBy(f => f));
     var page = new XmlDocument();
     page.Load(Png(folder, "docs", "HTML", "Line.html"));
     Assert.Equal("Line", page.SelectSingleNode("/html/body/p").InnerText);
