@@ -45,5 +45,6 @@ public class UpdatesAndStatisticsTests
         var output = process.StandardOutput.ReadToEnd();
         Assert.True(process.WaitForExit(120000));
         Assert.Contains("Options page: Updates and Statistics\nOptions: Success", output);
+        Assert.DoesNotContain("did not load", output); // an assembly of the folder that holds no plug-in (RhinoWindows: WPF) is passed over
     }
 }
