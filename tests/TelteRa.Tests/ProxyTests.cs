@@ -33,5 +33,12 @@ namespace TelteRa.Tests
       Assert.Equal("pong", body);
       serve.Wait();
     }
+
+    // No proxy is set on this machine, so a request goes direct.
+    [Fact]
+    public void RequestIsNotProxiedWhenNoProxyIsSet()
+    {
+      Assert.False(Proxy.RequestIsProxied("http://example.com/a"));
+    }
   }
 }

@@ -292,8 +292,8 @@ namespace TelteRa.Network
     }
 
     /// <summary>
-    /// True when the default proxy sends this URI elsewhere; GetProxy returns the URI itself when
-    /// it goes direct.
+    /// True when the default proxy sends this URI elsewhere; it goes direct when the proxy bypasses
+    /// it or GetProxy returns null (.NET) or the URI itself (.NET Framework).
     /// </summary>
     public static bool RequestIsProxied(string Uri)
     {
@@ -304,7 +304,7 @@ namespace TelteRa.Network
       }
 
       var uri = new Uri(Uri);
-      if (proxy.GetProxy(uri) == uri)
+      if (proxy.IsBypassed(uri) || (proxy.GetProxy(uri) ?? uri) == uri)
       {
         return false;
       }
