@@ -162,6 +162,19 @@ public class CommandTests : IDisposable
   }
 
   [Fact]
+  public void IconCoderReportsAnErrorOnTheLineWhereItIs()
+  {
+    Run("GH2IconCoder", RunMode.Interactive);
+    var coder = (IconCodeEditorControl)LastWindow(w => w.Content is IconCodeEditorControl).Content;
+    var feedback = coder.Children.OfType<RichTextArea>().Single();
+
+    coder.Code = "using System;\nclass A { int F() { return \"x\"; } }\n";
+    for (int wait = 0; wait < 600 && !feedback.Text.Contains("Error"); wait++)
+      System.Threading.Thread.Sleep(100);
+    Assert.Contains("Error on line 2:", feedback.Text);
+  }
+
+  [Fact]
   public void AssetColourIsExportedWithTheMesh()
   {
     var mesh = Mesh.CreateFromBox(new BoundingBox(0, 0, 0, 1, 1, 1), 1, 1, 1);

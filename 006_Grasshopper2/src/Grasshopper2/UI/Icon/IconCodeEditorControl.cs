@@ -208,13 +208,13 @@ namespace Grasshopper2.UI.Icon
       _feedback.Clear();
       foreach (var error in compiler.GetCachedErrors)
       {
-        string errorStart = $"Error on line {error.Line}:";
+        string errorStart = $"Error on line {error.Line + 1}:";
         _feedback.AddMessage((errorStart, global::Eto.Drawing.Colors.Crimson, FontStyle.Italic), (error.Description, global::Eto.Drawing.Colors.Black, FontStyle.None));
       }
 
       foreach (var warning in compiler.GetCachedWarnings)
       {
-        string warningStart = $"Warning on line {warning.Line}:";
+        string warningStart = $"Warning on line {warning.Line + 1}:";
         _feedback.AddMessage((warningStart, global::Eto.Drawing.Colors.OrangeRed, FontStyle.Italic), (warning.Description, global::Eto.Drawing.Colors.DimGray, FontStyle.None));
       }
     }
