@@ -5,7 +5,7 @@
 // Close: Closing, Closed), runs Invoke/AsyncInvoke on the UI thread (at once when called there), never lays out
 // and draws nothing (a RichTextArea's buffer edits its text). A file or folder dialog takes its path from
 // Platform.DialogAnswer, a message box the button named, and a modal dialog the keys named (one key an answer,
-// "" Enter), pressed on its focused control.
+// "" Enter), pressed on its focused control (Enter or Escape that no control handles: its default or abort button).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -148,8 +148,8 @@ namespace Eto.Headless
 
     /// <summary>
     /// Until the dialog closes, asks for an answer with its title and presses the key it names (Shift+Tab: with
-    /// Shift) on the focused control, then on its parents up to the dialog while none handles it; an answer
-    /// that names no key closes the dialog.
+    /// Shift) on the focused control, then on its parents up to the dialog while none handles it (Enter then
+    /// presses the dialog's default button, Escape its abort button); an answer that names no key closes the dialog.
     /// </summary>
     static void Answer(Eto.Forms.Dialog dialog)
     {
@@ -167,6 +167,8 @@ namespace Eto.Headless
           control = control.Parent;
         for (control = control == null ? dialog : focused; control != null && !e.Handled; control = control.Parent)
           ((Eto.Forms.Control.ICallback)((ICallbackSource)control).Callback).OnKeyDown(control, e);
+        if (!e.Handled)
+          (keys == Eto.Forms.Keys.Enter ? dialog.DefaultButton : keys == Eto.Forms.Keys.Escape ? dialog.AbortButton : null)?.PerformClick();
       }
     }
 

@@ -88,6 +88,23 @@ public class FileIOPluginsTests
     }
 
     [Fact]
+    public void IgesSimpleDialogConfirmedWithEnterKeepsItsChoice()
+    {
+        var shown = new System.Collections.Generic.List<Eto.Forms.Dialog<export_IGES.IgesDialogResult>>();
+        Eto.Forms.DropDown Strings(Eto.Forms.Dialog d) => d.Children.OfType<Eto.Forms.DropDown>().Single(l => l.Items.LastOrDefault()?.Text == "BIG5");
+        Eto.Style.Add<Eto.Forms.Dialog<export_IGES.IgesDialogResult>>(null, d =>
+        {
+            shown.Add(d);
+            if (shown.Count == 1)
+                d.Shown += (sender, e) => Strings(d).SelectedIndex = 1; // the user picks BIG5
+        });
+        var text = RunHost(null, "TestExportIGESPlugInSimpleDialog _Enter", "TestExportIGESPlugInSimpleDialog _Escape");
+        Assert.Contains("TestExportIGESPlugInSimpleDialog: Success", text);
+        // The dialog shown again starts on the string type confirmed.
+        Assert.Equal(1, Strings(shown[1]).SelectedIndex);
+    }
+
+    [Fact]
     public void IgesExportFailsWithoutHostDocument()
     {
         var igs = Path.Combine(Directory.CreateTempSubdirectory().FullName, "model.igs");
