@@ -171,8 +171,9 @@ public class CommandTests : IDisposable
 
     RhinoDoc.ActiveDoc.Objects.UnselectAll();
     Run("GH2AssetColour", RunMode.Interactive, id.ToString(), "Suit", "Lighter2");
-    // The mesh picked for its colour stays selected, so the export takes it without asking.
-    Run("GH2AssetExport", RunMode.Interactive);
+    // The mesh picked by its id is unselected when the command ends, so the export asks for it again.
+    Assert.Equal(0, RhinoDoc.ActiveDoc.Objects.Find(id).IsSelected(false));
+    Run("GH2AssetExport", RunMode.Interactive, id.ToString());
 
     using var reader = new BinaryReader(File.OpenRead(file));
     var part = Assert.Single(new Asset(reader).Partials);

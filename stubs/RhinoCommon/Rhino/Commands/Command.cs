@@ -86,6 +86,12 @@ namespace Rhino.Commands
       finally
       {
         g_stack.Remove(this);
+        // Objects picked at its prompts are unselected when the command ends; those selected before it stay selected.
+        if (g_stack.Count == 0)
+        {
+          Input.Custom.GetObject.g_picked.ForEach(o => o.Select(false));
+          Input.Custom.GetObject.g_picked.Clear();
+        }
         EndCommand?.Invoke(this, new CommandEventArgs(this, doc, rc));
       }
       return rc;

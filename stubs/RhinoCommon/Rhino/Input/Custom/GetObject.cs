@@ -1,6 +1,6 @@
 // Stand-in for the host SDK: Rhino.Input.Custom.GetObject, asks for document objects. Selected objects
 // that pass the filters are taken first (pre-selection); otherwise the answer names objects by id,
-// separated by spaces or commas. Picked objects are selected, as the host does.
+// separated by spaces or commas. Picked objects are selected, as the host does, until the command ends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +14,9 @@ namespace Rhino.Input.Custom
     bool m_preselect = true;
     GetObjectGeometryFilter m_custom_filter;
     int m_minimum = 1, m_maximum = 1;
+
+    /// <summary>Objects picked by id while a command runs; Command.Execute unselects them when it ends.</summary>
+    internal static readonly List<RhinoObject> g_picked = new List<RhinoObject>();
 
     public GetObject() { }
 
@@ -83,6 +86,7 @@ namespace Rhino.Input.Custom
       foreach (var obj in picked)
       {
         obj.Select(true);
+        g_picked.Add(obj);
         m_objects.Add(new ObjRef(obj));
       }
       return GetResult.Object;
