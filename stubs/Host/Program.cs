@@ -1,5 +1,6 @@
 // Stand-in for the CAD host program (a plain stand-in, no part of the repository): it sets the headless
-// Eto platform, loads the plug-in assemblies (their PlugIn classes) through the host SDK stand-in, and
+// Eto platform, creates the skin named (the host's splash and start screen) and calls it as start-up
+// goes on, loads the plug-in assemblies (their PlugIn classes) through the host SDK stand-in, and
 // runs the commands given as arguments, then those typed at its prompt. A command line is read as the
 // host reads a macro: a command name, then the answers to its prompts ("_Enter" or "" is Enter,
 // "_Escape" cancels, "!" cancels the running command, "_NoEcho" is taken); what is left when the command
@@ -21,6 +22,7 @@ using Rhino.DocObjects;
 using Rhino.FileIO;
 using Rhino.Input;
 using Rhino.PlugIns;
+using Rhino.Runtime;
 
 namespace Host
 {
@@ -32,8 +34,11 @@ namespace Host
     static bool g_exit;
     static bool g_cancel; // set by "!" while a command runs: that command's next prompt answers cancel
     static List<RhinoObject> g_added; // the objects added while the outermost command runs
+#if NETFRAMEWORK
+    static System.Windows.Forms.Form g_main_window; // with a skin, the host's main window (never shown: the user works at the console)
+#endif
 
-    /// <summary>Host [--plugins folder-or-file[:more]]... [command line]...</summary>
+    /// <summary>Host [--skin file] [--plugins folder-or-file[:more]]... [command line]...</summary>
     public static int Main(string[] args)
     {
       Eto.Headless.Platform.Start();
@@ -42,20 +47,48 @@ namespace Host
       System.Threading.SynchronizationContext.SetSynchronizationContext(Eto.Forms.Application.Instance.Invoke(() => System.Threading.SynchronizationContext.Current));
       var plugins = new List<string>();
       var lines = new List<string>();
+      string skinFile = null;
       for (int i = 0; i < args.Length; i++)
       {
         if (args[i] == "--plugins" && i + 1 < args.Length)
           plugins.AddRange(args[++i].Split(new[] { Path.PathSeparator, ',' }, StringSplitOptions.RemoveEmptyEntries));
+        else if (args[i] == "--skin" && i + 1 < args.Length)
+          skinFile = Path.GetFullPath(args[++i]);
         else
           lines.Add(args[i]);
       }
       if (plugins.Count == 0)
         plugins.Add(AppContext.BaseDirectory);
 
-      RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
+      // The recently opened files that the host's settings keep between runs: a list in its data folder, most recent first.
+      var recentFiles = Path.Combine(RhinoApp.GetDataDirectory(true, false), "RecentFiles.txt");
+      if (File.Exists(recentFiles))
+      {
+        foreach (var file in File.ReadAllLines(recentFiles).Select(l => l.Trim()).Where(l => l.Length > 0).Reverse())
+          Rhino.ApplicationSettings.FileSettings.HostAddRecentFile(file);
+      }
+
       AppDomain.CurrentDomain.AssemblyResolve += ResolveNextToPlugIns;
-      foreach (var (file, inFolder) in PlugInFiles(plugins))
-        LoadPlugIn(file, inFolder);
+      // The skin is created before the host starts; its splash shows first, then it is told of each step of the start.
+      var skin = skinFile == null ? null : LoadSkin(skinFile);
+      if (skin != null)
+      {
+        skin.HostShowSplash();
+#if NETFRAMEWORK
+        // A Windows Forms splash keeps itself above the main window and waits for it before it runs what was chosen on it and hides.
+        g_main_window = new System.Windows.Forms.Form { Text = "Host" };
+        RhinoApp.HostMainWindowHandle = g_main_window.Handle;
+#endif
+        skin.HostMainFrameWindowCreated();
+        skin.HostLicenseCheckCompleted(); // the licence stand-in answers not licensed
+        skin.HostBuiltInCommandsRegistered();
+      }
+      RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
+      var starting = PlugInFiles(plugins).Select(f => LoadPlugInAssembly(f.File, f.InFolder)).Where(a => a != null).ToList();
+      skin?.HostBeginLoadAtStartPlugIns(starting.Count);
+      foreach (var assembly in starting)
+        LoadPlugIn(assembly, skin);
+      skin?.HostEndLoadAtStartPlugIns();
       HostInput.Reader = NextAnswer;
       // A dialog or message box that a command shows (on this thread) reads its answer as a prompt does; one that
       // shows on another thread (the UI thread's own, while the prompt may be waiting) is closed unanswered.
@@ -63,6 +96,7 @@ namespace Host
       Eto.Headless.Platform.DialogAnswer = prompt => System.Threading.Thread.CurrentThread == commandThread ? NextAnswer(prompt) : null;
       RhinoApp.ScriptRunner = (script, echo) => RunScript(script);
       RhinoApp.RaiseInitialized();
+      skin?.HostHideSplash(); // the host has started: its prompt comes
 
       foreach (var line in lines)
       {
@@ -124,14 +158,45 @@ namespace Host
       }
     }
 
-    static void LoadPlugIn(string file, bool inFolder)
+    /// <summary>The skin of an assembly file (its one Skin class, created); null when there is none.</summary>
+    static Skin LoadSkin(string file)
+    {
+      try
+      {
+        g_plugin_folders.Add(Path.GetDirectoryName(file)); // what it uses is found next to it, as for a plug-in
+        var skin = Skin.HostLoad(Assembly.LoadFrom(file));
+        RhinoApp.WriteLine(skin == null ? $"Skin {Path.GetFileName(file)} did not load: The assembly holds no skin class." : $"Loaded skin {skin.GetType().Name}");
+        return skin;
+      }
+      catch (Exception e)
+      {
+        RhinoApp.WriteLine($"Skin {Path.GetFileName(file)} did not load: {e.GetBaseException().Message}");
+        return null;
+      }
+    }
+
+    /// <summary>The assembly of a plug-in file; null when it does not load, or when in a folder it holds no plug-in.</summary>
+    static Assembly LoadPlugInAssembly(string file, bool inFolder)
     {
       try
       {
         var assembly = Assembly.LoadFrom(file);
         // In a folder, assemblies that use the host SDK but hold no plug-in (libraries, this program) are passed by.
-        if (inFolder && !HoldsPlugIn(assembly))
-          return;
+        return !inFolder || HoldsPlugIn(assembly) ? assembly : null;
+      }
+      catch (Exception e)
+      {
+        RhinoApp.WriteLine($"Plug-in {Path.GetFileName(file)} did not load: {e.GetBaseException().Message}");
+        return null;
+      }
+    }
+
+    static void LoadPlugIn(Assembly assembly, Skin skin)
+    {
+      var file = assembly.Location;
+      skin?.HostBeginLoadPlugIn(assembly.GetName().Name);
+      try
+      {
         if (PlugIn.HostLoad(assembly, out var plugIn, out var message) == LoadReturnCode.Success)
         {
           g_plugins.Add(plugIn);
@@ -145,6 +210,7 @@ namespace Host
       {
         RhinoApp.WriteLine($"Plug-in {Path.GetFileName(file)} did not load: {e.GetBaseException().Message}");
       }
+      skin?.HostEndLoadPlugIn();
     }
 
     static bool HoldsPlugIn(Assembly assembly)
