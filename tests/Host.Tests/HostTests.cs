@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Grasshopper2;
 using Grasshopper2.Components;
 using Grasshopper2.Doc;
@@ -48,6 +51,43 @@ public class HostTests
         // shutdown reads the Windows registry, which is not here, and the host reports that).
         Assert.Contains("Export: Success" + Environment.NewLine + "Command: " + Environment.NewLine, text);
         Assert.Contains("\nf ", File.ReadAllText(copy));
+    }
+
+    [Fact]
+    public void StartWithASkinShowsItsStartScreenWhilePlugInsLoadAndClosesItAtThePrompt()
+    {
+        // Part 007's start screen; the news it asks the vendor's sites for goes to a port of this machine that refuses.
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9", true);
+        var shown = new ManualResetEventSlim();
+        bool closed = false;
+        object model = null;
+        Eto.Style.Add<Eto.Forms.Dialog>(null, d =>
+        {
+            if (d.GetType().FullName != "RhinoGreet.RhinoGreet")
+                return;
+            d.Shown += (sender, e) => { model = d.DataContext; shown.Set(); };
+            d.Closed += (sender, e) => closed = true;
+        });
+        // It opens on a thread of its own: the host's start waits at its document until it shows, as a longer start would.
+        EventHandler<DocumentEventArgs> newDocument = (sender, e) => shown.Wait(TimeSpan.FromSeconds(20));
+        RhinoDoc.NewDocument += newDocument;
+        Console.SetIn(new StringReader(""));
+        var console = Console.Out;
+        Console.SetOut(new StringWriter());
+        try
+        {
+            Host.Program.Main(new[] { "--skin", Path.Combine(AppContext.BaseDirectory, "RhinoGreet.dll"), "--plugins", Path.Combine(AppContext.BaseDirectory, "ImportOBJ.dll") });
+        }
+        finally
+        {
+            Console.SetOut(console);
+            RhinoDoc.NewDocument -= newDocument;
+        }
+
+        Assert.True(shown.IsSet);
+        // The plug-ins' loads moved its progress up to the count the host expected; the host's prompt closed it.
+        Assert.Equal(100, model.GetType().GetProperty("LoadProgress").GetValue(model));
+        Assert.True(closed);
     }
 
     [Fact]
