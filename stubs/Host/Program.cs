@@ -6,8 +6,8 @@
 // "_Escape" cancels, "!" cancels the running command, "_NoEcho" is taken); what is left when the command
 // ends is the next command. An unknown command, or one that fails or is cancelled, ends the line. Each
 // command's result is printed, then the id and type of each object it added. The host's own commands
-// here are Import and Export (a file through the plug-in that offers its extension), Options (the
-// plug-ins' options pages) and Exit.
+// here are Import and Export (a file through the plug-in that offers its extension), New (a new document
+// from a template, as a skin's template runs it), Options (the plug-ins' options pages) and Exit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -282,6 +282,11 @@ namespace Host
         english = import ? "Import" : "Export";
         run = (doc, m) => ReadOrWrite(import, doc, m);
       }
+      else if (string.Equals(english, "New", StringComparison.OrdinalIgnoreCase))
+      {
+        english = "New";
+        run = (doc, m) => NewDocument();
+      }
       else if (string.Equals(english, "Options", StringComparison.OrdinalIgnoreCase))
       {
         english = "Options";
@@ -332,6 +337,19 @@ namespace Host
     }
 
     static void OnAddRhinoObject(object sender, RhinoObjectEventArgs e) => g_added.Add(e.TheObject);
+
+    /// <summary>
+    /// The host's New command: a new document from the template file named, made active (the template's contents are
+    /// not read: that needs the host's file reader).
+    /// </summary>
+    static Result NewDocument()
+    {
+      var template = NextAnswer("Template file name");
+      if (template == null)
+        return Result.Cancel;
+      RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(template);
+      return Result.Success;
+    }
 
     /// <summary>
     /// The host's Options command: the Options window (no screen here) shows in turn each page that the
