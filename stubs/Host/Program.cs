@@ -347,7 +347,7 @@ namespace Host
       var template = NextAnswer("Template file name");
       if (template == null)
         return Result.Cancel;
-      RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(template);
+      RhinoDoc.CreateNew();
       return Result.Success;
     }
 
