@@ -30,7 +30,7 @@ namespace Host
   {
     static readonly List<string> g_plugin_folders = new List<string>();
     static readonly List<PlugIn> g_plugins = new List<PlugIn>();
-    static Queue<string> g_answers = new Queue<string>();
+    static Queue<(string Text, bool Quoted)> g_answers = new Queue<(string Text, bool Quoted)>();
     static bool g_exit;
     static bool g_cancel; // set by "!" while a command runs: that command's next prompt answers cancel
     static List<RhinoObject> g_added; // the objects added while the outermost command runs
@@ -236,7 +236,7 @@ namespace Host
     static bool RunScript(string script)
     {
       var outer = g_answers;
-      g_answers = new Queue<string>(Tokens(script));
+      g_answers = new Queue<(string Text, bool Quoted)>(Tokens(script));
       bool cancel = false;
       try
       {
@@ -244,8 +244,8 @@ namespace Host
         {
           // Macro words: "!" (alone or before a name) cancels the running command; "_NoEcho" turns off
           // the echo of the script's words, which this host does not echo anyway.
-          var word = g_answers.Dequeue();
-          if (word.StartsWith("!"))
+          var (word, quoted) = g_answers.Dequeue();
+          if (!quoted && word.StartsWith("!"))
           {
             cancel |= Command.InCommand();
             word = word.Substring(1);
@@ -316,7 +316,7 @@ namespace Host
         var rc = run(RhinoDoc.ActiveDoc, mode);
         RhinoApp.WriteLine($"{english}: {rc}");
         g_exit |= rc == Result.ExitRhino;
-        return rc == Result.Success || rc == Result.Nothing || rc == Result.Cancel && g_answers.Count > 0 && g_answers.Peek().StartsWith("!");
+        return rc == Result.Success || rc == Result.Nothing || rc == Result.Cancel && g_answers.Count > 0 && Cancels(g_answers.Peek());
       }
       catch (Exception e)
       {
@@ -440,13 +440,16 @@ namespace Host
           return string.Empty;
       }
       // "!" (alone or before a name) cancels the running command; it stays on the line, which goes on after the command as between commands.
-      if (g_answers.Peek().StartsWith("!"))
+      if (Cancels(g_answers.Peek()))
         return null;
-      var answer = g_answers.Dequeue();
+      var answer = g_answers.Dequeue().Text;
       if (string.Equals(answer, "_Escape", StringComparison.OrdinalIgnoreCase))
         return null;
       return string.Equals(answer, "_Enter", StringComparison.OrdinalIgnoreCase) ? string.Empty : answer;
     }
+
+    /// <summary>"!" or "!Name" (not quoted: a quoted word is text) cancels the running command.</summary>
+    static bool Cancels((string Text, bool Quoted) word) => !word.Quoted && word.Text.StartsWith("!");
 
     /// <summary>Prompts and reads a line of standard input; a line that was not typed at the console is echoed.</summary>
     static string ReadLine(string prompt)
@@ -458,11 +461,11 @@ namespace Host
       return line;
     }
 
-    /// <summary>The words of a line: split at white space, "double quotes" keep spaces ("" is an empty word).</summary>
-    static IEnumerable<string> Tokens(string line)
+    /// <summary>The words of a line: split at white space, "double quotes" keep spaces ("" is an empty word); a word is quoted when its first character is.</summary>
+    static IEnumerable<(string Text, bool Quoted)> Tokens(string line)
     {
       var word = new StringBuilder();
-      bool quoted = false, any = false;
+      bool quoted = false, any = false, firstQuoted = false;
       foreach (char c in line ?? string.Empty)
       {
         if (c == '"')
@@ -473,18 +476,19 @@ namespace Host
         else if (char.IsWhiteSpace(c) && !quoted)
         {
           if (any)
-            yield return word.ToString();
+            yield return (word.ToString(), firstQuoted);
           word.Clear();
           any = false;
         }
         else
         {
+          firstQuoted = word.Length == 0 ? quoted : firstQuoted;
           word.Append(c);
           any = true;
         }
       }
       if (any)
-        yield return word.ToString();
+        yield return (word.ToString(), firstQuoted);
     }
   }
 }

@@ -27,7 +27,7 @@ public class HostTests
         {
             var index = e.Document.InstanceDefinitions.Add("Box", "", Point3d.Origin, new GeometryBase[] { new Point(new Point3d(1, 2, 3)) }, null);
             var block = e.Document.Objects.AddInstanceObject(index, Transform.Identity);
-            Console.SetIn(new StringReader($"-BlockEdit Open {block}\n-BlockEdit\nOpen\n-Import !NoSuchCommand\n-BlockEdit DiscardAndCancel\nImport \"{square}\" Export \"{copy}\"\n"));
+            Console.SetIn(new StringReader($"-BlockEdit Open {block}\n-BlockEdit\nOpen\n-Import !NoSuchCommand\n-BlockEdit DiscardAndCancel\nImport \"{square}\" Export \"{copy}\" Export \"!copy.obj\"\n"));
         };
         RhinoDoc.NewDocument += newDocument;
         var console = Console.Out;
@@ -50,8 +50,10 @@ public class HostTests
         Assert.Contains("BlockEdit: Success" + Environment.NewLine + "Command: Import", text);
         // Input ends at the next prompt; then the host shuts the plug-ins down (part 038's update query at
         // shutdown reads the Windows registry, which is not here, and the host reports that).
-        Assert.Contains("Export: Success" + Environment.NewLine + "Command: " + Environment.NewLine, text);
-        Assert.Contains("\nf ", File.ReadAllText(copy));
+        // A quoted word that begins with "!" is text: the file's name.
+        Assert.Contains("Export: Success" + Environment.NewLine + "Export: Success" + Environment.NewLine + "Command: " + Environment.NewLine, text);
+        Assert.Contains("\nf ", File.ReadAllText("!copy.obj"));
+        File.Delete("!copy.obj");
     }
 
     [Fact]

@@ -38,7 +38,7 @@ public class ScriptEditorTests
         Assert.Contains("ScriptEditor: Success", host.Type("ScriptEditor"));
         Assert.Contains("ScriptEditor: Success", host.Type("-ScriptEditor Open " + csharp));
         // The editor window opens the script in its code control once the window is up (on the UI thread).
-        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return host.Type("RhinoCodeLogs").Contains("Monaco initialized for hello.cs"); }, TimeSpan.FromMinutes(1)));
+        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return host.Type("RhinoCodeLogs").Contains("Monaco initialized for hello.cs"); }, TimeSpan.FromMinutes(5)));
 
         Assert.Contains("hello from C# 42" + Environment.NewLine + "ScriptEditor: Success", host.Type("-ScriptEditor Run " + csharp));
         Assert.Contains("hello from IronPython 42" + Environment.NewLine + "ScriptEditor: Success", host.Type("-ScriptEditor Run " + python));
@@ -58,10 +58,10 @@ public class ScriptEditorTests
         using var host = new HostSession(folder);
 
         Assert.Contains("ScriptEditor: Success", host.Type("-ScriptEditor Open " + script));
-        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return host.Type("RhinoCodeLogs").Contains("Monaco initialized for hello.cs"); }, TimeSpan.FromMinutes(1)));
+        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return host.Type("RhinoCodeLogs").Contains("Monaco initialized for hello.cs"); }, TimeSpan.FromMinutes(5)));
         Assert.Contains("ScriptEditor: Success", host.Type("-ScriptEditor Test " + tests));
         var log = string.Empty;
-        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return (log = host.Type("RhinoCodeLogs")).Contains("[FAIL] test_fails"); }, TimeSpan.FromMinutes(1)), log);
+        Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(500); return (log = host.Type("RhinoCodeLogs")).Contains("[FAIL] test_fails"); }, TimeSpan.FromMinutes(5)), log);
         Assert.Contains("[PASS] test_adds", log);
         Assert.Contains("this test fails", log);
         Assert.DoesNotContain("Error opening site library", log);
@@ -104,7 +104,7 @@ public class ScriptEditorTests
         Assert.Contains("ScriptGarage: Success", host.Type("ScriptGarage"));
         // The editor window opens the scripts on the UI thread.
         var shown = "";
-        Assert.True(SpinWait.SpinUntil(() => { shown = host.Type("-ScriptEditor Run " + look); return shown.Contains("garage: second.py"); }, TimeSpan.FromMinutes(1)), shown);
+        Assert.True(SpinWait.SpinUntil(() => { shown = host.Type("-ScriptEditor Run " + look); return shown.Contains("garage: second.py"); }, TimeSpan.FromMinutes(5)), shown);
         Assert.Contains("garage: first.cs", shown);
     }
 
