@@ -63,6 +63,7 @@ public class RhinoSplashTests
     Assert.Equal("True", shown["visible"]);
     Assert.Equal("Large Objects - Meters, Small Objects - Millimeters", shown["templates"]);
     Assert.Equal("bracket.3dm", shown["recent"]);
+    Assert.Equal("ImportOBJ drawn", shown["status"]);
   }
 
   [Fact]
@@ -145,6 +146,21 @@ public class RhinoSplashTests
       var notice = Application.OpenForms.OfType<UsageStatsEnabledDialog>().FirstOrDefault();
       notice?.Invoke(new MethodInvoker(() => ((Button)notice.AcceptButton).PerformClick()));
       Console.WriteLine("visible: " + OnView(() => g_view.Visible));
+      if (job == "show")
+      {
+        // The status line names the plug-in that loads; its pixels show whether the text is drawn.
+        skin.HostBeginLoadPlugIn("ImportOBJ");
+        var status = Field<Label>(g_view, "m_splashProgressMsg");
+        Console.WriteLine("status: " + OnView(() =>
+        {
+          using (var picture = new System.Drawing.Bitmap(status.Width, status.Height))
+          {
+            status.DrawToBitmap(picture, new System.Drawing.Rectangle(0, 0, status.Width, status.Height));
+            var drawn = Enumerable.Range(0, status.Width * status.Height).Any(i => picture.GetPixel(i % status.Width, i / status.Width) != picture.GetPixel(0, 0));
+            return status.Text + (drawn ? " drawn" : " not drawn");
+          }
+        }));
+      }
 
       var licensePanel = Field<LicensePanel>(g_view, "m_LicensePanel");
       var tabPanel = Field<TabPanel>(g_view, "m_TabPanel");

@@ -5,7 +5,8 @@ namespace Rhino.UI
 {
   public static class Fonts
   {
-    public static Font NormalFont { get; } = SystemFonts.MessageBoxFont ?? SystemFonts.DefaultFont;
+    // The message box font at the size Windows gives it (9 pt); Mono's SystemFonts give 11 pt.
+    public static Font NormalFont { get; } = new Font((SystemFonts.MessageBoxFont ?? SystemFonts.DefaultFont).FontFamily, 9f);
 
     public static Font BoldHeadingFont { get; } = new Font(NormalFont.FontFamily, NormalFont.Size * 1.2f, FontStyle.Bold);
 
