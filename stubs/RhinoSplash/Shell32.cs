@@ -1,7 +1,7 @@
 // Stand-in for the Windows shell's file-information call (shell32 SHGetFileInfo) that part 021
 // (RhinoSplash) calls through its class RhinoSplash.Shell32, which is not in the repository; compiled
 // into RhinoSplash.csproj. There is no Windows shell here: every file type gets the system's generic
-// application icon, a shared icon that the caller's DestroyIcon leaves alone.
+// application icon (its small one 16 by 16 pixels), a shared icon that the caller's DestroyIcon leaves alone.
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -29,12 +29,15 @@ namespace RhinoSplash
       public string szTypeName;
     }
 
+    /// <summary>The small icon (SHGFI_SMALLICON) is the system's small icon size, 16 by 16 pixels.</summary>
+    static readonly Icon SmallIcon = Icon.FromHandle(new Bitmap(SystemIcons.Application.ToBitmap(), System.Windows.Forms.SystemInformation.SmallIconSize).GetHicon());
+
     /// <summary>Fills the icon of the file (the generic application icon here); 1 when an icon was asked for.</summary>
     public static IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags)
     {
       if ((uFlags & SHGFI_ICON) == 0)
         return IntPtr.Zero;
-      psfi.hIcon = SystemIcons.Application.Handle;
+      psfi.hIcon = (uFlags & SHGFI_SMALLICON) != 0 ? SmallIcon.Handle : SystemIcons.Application.Handle;
       psfi.szDisplayName = System.IO.Path.GetFileName(pszPath);
       return new IntPtr(1);
     }

@@ -105,13 +105,18 @@ public class RhinoSplashTests
 
   static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 
-  /// <summary>A click as Windows Forms raises it for the control (a label or a link).</summary>
+  /// <summary>A click as Windows Forms raises it for the control: a link is pressed and released at the middle of its
+  /// text (left-aligned, centred in the height), as the pointer clicks it.</summary>
   static void Click(Control control)
   {
     g_view.Invoke(new MethodInvoker(() =>
     {
       if (control is LinkLabel link)
-        typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+      {
+        var at = new MouseEventArgs(MouseButtons.Left, 1, link.Padding.Left + TextRenderer.MeasureText(link.Text, link.Font).Width / 2, link.Padding.Top + (link.ClientSize.Height - link.Padding.Vertical) / 2, 0);
+        foreach (var name in new[] { "OnMouseDown", "OnMouseUp" })
+          typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, new object[] { at });
+      }
       else
         typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
     }));
