@@ -63,6 +63,7 @@ public class RhinoSplashTests
     Assert.Equal("True", shown["visible"]);
     Assert.Equal("Large Objects - Meters, Small Objects - Millimeters", shown["templates"]);
     Assert.Equal("bracket.3dm", shown["recent"]);
+    Assert.Equal("ImportOBJ drawn", shown["status"]);
   }
 
   [Fact]
@@ -104,13 +105,18 @@ public class RhinoSplashTests
 
   static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 
-  /// <summary>A click as Windows Forms raises it for the control (a label or a link).</summary>
+  /// <summary>A click as Windows Forms raises it for the control: a link is pressed and released at the middle of its
+  /// text (left-aligned, centred in the height), as the pointer clicks it.</summary>
   static void Click(Control control)
   {
     g_view.Invoke(new MethodInvoker(() =>
     {
       if (control is LinkLabel link)
-        typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+      {
+        var at = new MouseEventArgs(MouseButtons.Left, 1, link.Padding.Left + TextRenderer.MeasureText(link.Text, link.Font).Width / 2, link.Padding.Top + (link.ClientSize.Height - link.Padding.Vertical) / 2, 0);
+        foreach (var name in new[] { "OnMouseDown", "OnMouseUp" })
+          typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, new object[] { at });
+      }
       else
         typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
     }));
@@ -145,6 +151,21 @@ public class RhinoSplashTests
       var notice = Application.OpenForms.OfType<UsageStatsEnabledDialog>().FirstOrDefault();
       notice?.Invoke(new MethodInvoker(() => ((Button)notice.AcceptButton).PerformClick()));
       Console.WriteLine("visible: " + OnView(() => g_view.Visible));
+      if (job == "show")
+      {
+        // The status line names the plug-in that loads; its pixels show whether the text is drawn.
+        skin.HostBeginLoadPlugIn("ImportOBJ");
+        var status = Field<Label>(g_view, "m_splashProgressMsg");
+        Console.WriteLine("status: " + OnView(() =>
+        {
+          using (var picture = new System.Drawing.Bitmap(status.Width, status.Height))
+          {
+            status.DrawToBitmap(picture, new System.Drawing.Rectangle(0, 0, status.Width, status.Height));
+            var drawn = Enumerable.Range(0, status.Width * status.Height).Any(i => picture.GetPixel(i % status.Width, i / status.Width) != picture.GetPixel(0, 0));
+            return status.Text + (drawn ? " drawn" : " not drawn");
+          }
+        }));
+      }
 
       var licensePanel = Field<LicensePanel>(g_view, "m_LicensePanel");
       var tabPanel = Field<TabPanel>(g_view, "m_TabPanel");
