@@ -132,6 +132,7 @@ public class RhinoGreetSkin : Skin
       return;
     }
     var settings = Settings;
+    var shown = new ManualResetEventSlim();
     // When the welcome window opens before the application is ready, it runs on its own STA thread
     // with a separate Eto application, so it can pump events while the main thread is still
     // loading.
@@ -151,10 +152,10 @@ public class RhinoGreetSkin : Skin
           {
             s_model.BeginAsync(app, settings);
             // ShowGreet blocks in ShowModal until the window closes; the finally block then always
-            // ends the startup event loop, even if showing failed.
-            ShowGreet(GreetPage.Utility, default, false, startup: true);
+            // ends the startup event loop, even if showing failed (or a window was showing already).
+            ShowGreet(GreetPage.Utility, default, false, startup: true, shown: shown.Set);
           }
-          finally { s_model.EndStartupEventLoop(app, settings); }
+          finally { shown.Set(); s_model.EndStartupEventLoop(app, settings); }
         }
       }
       catch (Exception ex) { HostUtils.ExceptionReport("RhinoGreetSkin.ShowGreetSafe", ex); }
@@ -163,6 +164,8 @@ public class RhinoGreetSkin : Skin
     // As a background thread, it cannot keep the process alive once the application exits.
     thread.IsBackground = true;
     thread.Start();
+    // Returns once the window is shown, so the host's next steps (the license check, HideSplash) find it.
+    SpinWait.SpinUntil(() => shown.IsSet || !thread.IsAlive);
   }
 
   void ShowGreetOnPage(GreetPage page, UtilityMode? mode, bool about = false)
@@ -179,7 +182,7 @@ public class RhinoGreetSkin : Skin
     s_model.CloseGreeting();
   }
 
-  static void ShowGreet(GreetPage page, UtilityMode? mode, bool setOwner, bool startup, bool about = false)
+  static void ShowGreet(GreetPage page, UtilityMode? mode, bool setOwner, bool startup, bool about = false, Action shown = null)
   {
     s_model.IsStartupGreet = startup;
     s_model.Page = page;
@@ -196,7 +199,7 @@ public class RhinoGreetSkin : Skin
       DataContext = s_model,
       Owner = setOwner ? RhinoEtoApp.MainWindowForOwner : null
     };
-    greet.Shown += (s, e) => s_model.PumpEventLoop();
+    greet.Shown += (s, e) => { s_model.PumpEventLoop(); shown?.Invoke(); };
     greet.Closed += async (s, e) => greet.Dispose();
     s_model.BeginGreeting();
     greet.ShowModal();

@@ -59,19 +59,16 @@ public class HostTests
     {
         // Part 007's start screen; the news it asks the vendor's sites for goes to a port of this machine that refuses.
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9", true);
-        var shown = new ManualResetEventSlim();
-        bool closed = false;
+        int shown = 0, closed = 0;
         object model = null;
         Eto.Style.Add<Eto.Forms.Dialog>(null, d =>
         {
             if (d.GetType().FullName != "RhinoGreet.RhinoGreet")
                 return;
-            d.Shown += (sender, e) => { model = d.DataContext; shown.Set(); };
-            d.Closed += (sender, e) => closed = true;
+            d.Shown += (sender, e) => { model = d.DataContext; Interlocked.Increment(ref shown); };
+            d.Closed += (sender, e) => Interlocked.Increment(ref closed);
         });
-        // It opens on a thread of its own: the host's start waits at its document until it shows, as a longer start would.
-        EventHandler<DocumentEventArgs> newDocument = (sender, e) => shown.Wait(TimeSpan.FromSeconds(20));
-        RhinoDoc.NewDocument += newDocument;
+        // A quick start (one plug-in): the splash, licence check and prompt come one after the other.
         Console.SetIn(new StringReader(""));
         var console = Console.Out;
         Console.SetOut(new StringWriter());
@@ -82,13 +79,13 @@ public class HostTests
         finally
         {
             Console.SetOut(console);
-            RhinoDoc.NewDocument -= newDocument;
         }
 
-        Assert.True(shown.IsSet);
+        // One start screen, shown while the plug-ins load.
+        Assert.Equal(1, shown);
         // The plug-ins' loads moved its progress up to the count the host expected; the host's prompt closed it.
         Assert.Equal(100, model.GetType().GetProperty("LoadProgress").GetValue(model));
-        Assert.True(closed);
+        Assert.Equal(1, closed);
     }
 
     [Fact]
