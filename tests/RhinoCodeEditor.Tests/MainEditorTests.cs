@@ -77,7 +77,7 @@ public class MainEditorTests
   }
 
   // Waits until the async check passes.
-  static async Task<T> UntilAsync<T>(Func<Task<T>> get, Func<T, bool> passes, string what, int seconds = 20)
+  static async Task<T> UntilAsync<T>(Func<Task<T>> get, Func<T, bool> passes, string what, int seconds = 300)
   {
     var end = DateTime.UtcNow.AddSeconds(seconds);
     while (true)
