@@ -153,7 +153,7 @@ namespace Eto.Headless
     /// </summary>
     static void Answer(Eto.Forms.Dialog dialog)
     {
-      while (dialog.Visible)
+      while (!dialog.IsDisposed && dialog.Visible) // a dialog may be disposed as it closes
       {
         var answer = Platform.DialogAnswer(string.IsNullOrEmpty(dialog.Title) ? "Dialog" : dialog.Title);
         if (answer == null || (answer.Length > 0 && !char.IsLetter(answer[0])) || !Enum.TryParse(answer.Length == 0 ? "Enter" : answer.Replace('+', ','), true, out Eto.Forms.Keys keys))
