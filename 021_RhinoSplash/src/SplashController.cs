@@ -51,7 +51,8 @@ namespace RhinoSplash
     {
       if (g_view != null)
       {
-        ViewInvoke(new MethodInvoker(() => { g_view.Show(); g_view.Activate(); }));
+        // The view hidden after the start (its body disabled by a choice made on it) shows again as asked.
+        ViewInvoke(new MethodInvoker(() => { g_view.EnableMainBodyPanel(); g_view.Show(); g_view.Activate(); }));
         return;
       }
       var created = new ManualResetEventSlim();

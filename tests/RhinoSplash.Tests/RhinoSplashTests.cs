@@ -81,6 +81,7 @@ public class RhinoSplashTests
     Assert.EndsWith(Path.Combine("Templates", "Small Objects - Millimeters.3dm"), shown["default"]);
     Assert.Equal("-_New \"" + shown["default"] + "\"", shown["script"]);
     Assert.Equal("False", shown["visible"]);
+    Assert.Equal("True New True", shown["chooser"]);
   }
 
   [Fact]
@@ -198,6 +199,9 @@ public class RhinoSplashTests
         Console.WriteLine("default: " + FileSettings.TemplateFile);
         Console.WriteLine("script: " + string.Join(" | ", scripts));
         Console.WriteLine("visible: " + OnView(() => g_view.Visible));
+        // Asked again (the host's New with no template named), it shows its template chooser, which takes clicks again.
+        skin.HostShowChooseTemplate();
+        Console.WriteLine("chooser: " + OnView(() => $"{g_view.Visible} {tabPanel.ActiveTab} {Field<Panel>(g_view, "MainBodyPanel").Enabled}"));
       }
       if (job == "close")
       {
