@@ -7,7 +7,9 @@
 // ends is the next command. An unknown command, or one that fails or is cancelled, ends the line. Each
 // command's result is printed, then the id and type of each object it added. The host's own commands
 // here are Import and Export (a file through the plug-in that offers its extension), New (a new document
-// from a template, as a skin's template runs it), Options (the plug-ins' options pages) and Exit.
+// from a template, as a skin's template runs it; with none named, the skin's template chooser), Open (a
+// document of a file), Options (the plug-ins' options pages), with a skin About (its help) and Recent
+// (its recent-file chooser), and Exit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +36,7 @@ namespace Host
     static bool g_exit;
     static bool g_cancel; // set by "!" while a command runs: that command's next prompt answers cancel
     static List<RhinoObject> g_added; // the objects added while the outermost command runs
+    static Skin g_skin; // the skin named with --skin, null without one
 #if NETFRAMEWORK
     static System.Windows.Forms.Form g_main_window; // with a skin, the host's main window (never shown: the user works at the console)
 #endif
@@ -70,7 +73,7 @@ namespace Host
 
       AppDomain.CurrentDomain.AssemblyResolve += ResolveNextToPlugIns;
       // The skin is created before the host starts; its splash shows first, then it is told of each step of the start.
-      var skin = skinFile == null ? null : LoadSkin(skinFile);
+      var skin = g_skin = skinFile == null ? null : LoadSkin(skinFile);
       if (skin != null)
       {
         skin.HostShowSplash();
@@ -287,6 +290,24 @@ namespace Host
         english = "New";
         run = (doc, m) => NewDocument();
       }
+      else if (string.Equals(english, "Open", StringComparison.OrdinalIgnoreCase))
+      {
+        english = "Open";
+        run = (doc, m) => OpenDocument();
+      }
+      else if (g_skin != null && (string.Equals(english, "About", StringComparison.OrdinalIgnoreCase) || string.Equals(english, "Recent", StringComparison.OrdinalIgnoreCase)))
+      {
+        bool about = string.Equals(english, "About", StringComparison.OrdinalIgnoreCase);
+        english = about ? "About" : "Recent";
+        run = (doc, m) =>
+        {
+          if (about)
+            g_skin.HostShowHelp();
+          else
+            g_skin.HostShowChooseRecent();
+          return Result.Success;
+        };
+      }
       else if (string.Equals(english, "Options", StringComparison.OrdinalIgnoreCase))
       {
         english = "Options";
@@ -340,15 +361,41 @@ namespace Host
 
     /// <summary>
     /// The host's New command: a new document from the template file named, made active (the template's contents are
-    /// not read: that needs the host's file reader).
+    /// not read: that needs the host's file reader); with none named, the skin's template chooser, or else a new document.
     /// </summary>
     static Result NewDocument()
     {
       var template = NextAnswer("Template file name");
       if (template == null)
         return Result.Cancel;
-      RhinoDoc.CreateNew();
+      if (template.Length > 0 && !Found(template))
+        return Result.Failure;
+      if (template.Length == 0 && g_skin != null)
+        g_skin.HostShowChooseTemplate();
+      else
+        RhinoDoc.CreateNew();
       return Result.Success;
+    }
+
+    /// <summary>The host's Open command: a document of the file named, made active, through the host SDK stand-in's Open (the file's contents are not read).</summary>
+    static Result OpenDocument()
+    {
+      var file = NextAnswer("File to open");
+      if (string.IsNullOrEmpty(file))
+        return Result.Cancel;
+      if (!Found(file))
+        return Result.Failure;
+      RhinoDoc.Open(Path.GetFullPath(file), out _);
+      return Result.Success;
+    }
+
+    /// <summary>Whether the file exists; when not, prints that it was not found.</summary>
+    static bool Found(string file)
+    {
+      if (File.Exists(file))
+        return true;
+      RhinoApp.WriteLine($"File not found: {file}");
+      return false;
     }
 
     /// <summary>

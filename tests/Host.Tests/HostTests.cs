@@ -91,6 +91,54 @@ public class HostTests
     }
 
     [Fact]
+    public void OpenMakesTheFilesDocumentActiveAndAMissingFileFails()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "model.3dm");
+        File.WriteAllText(file, "");
+        var text = RunHost($"Open \"{file}\"\nOpen missing.3dm\nNew missing.3dm\n");
+
+        Assert.Equal(file, RhinoDoc.ActiveDoc.Path);
+        Assert.Contains("File not found: missing.3dm" + Environment.NewLine + "Open: Failure", text);
+        Assert.Contains("File not found: missing.3dm" + Environment.NewLine + "New: Failure", text);
+    }
+
+    [Fact]
+    public void AboutNewAndRecentShowTheSkinsHelpAndChoosers()
+    {
+        RecordingSkin.Shown.Clear();
+        RunHost("About\nNew\n\nRecent\n", "--skin", typeof(RecordingSkin).Assembly.Location);
+
+        Assert.Equal(new[] { "Help", "ChooseTemplate", "ChooseRecent" }, RecordingSkin.Shown);
+    }
+
+    /// <summary>A skin (the one of this assembly) that notes which of its pages the host shows.</summary>
+    public class RecordingSkin : Rhino.Runtime.Skin
+    {
+        public static readonly List<string> Shown = new List<string>();
+        protected override void ShowHelp() => Shown.Add("Help");
+        protected override void ShowChooseTemplate() => Shown.Add("ChooseTemplate");
+        protected override void ShowChooseRecent() => Shown.Add("ChooseRecent");
+    }
+
+    /// <summary>The host example with one plug-in, the lines typed at its prompt; what it printed.</summary>
+    static string RunHost(string input, params string[] args)
+    {
+        Console.SetIn(new StringReader(input));
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            Host.Program.Main(args.Concat(new[] { "--plugins", Path.Combine(AppContext.BaseDirectory, "ImportOBJ.dll") }).ToArray());
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString();
+    }
+
+    [Fact]
     public void BlockEditOpenAddAndSaveKeepsTheBlocksPiecesAndTheNewOne()
     {
         var folder = Directory.CreateTempSubdirectory().FullName;

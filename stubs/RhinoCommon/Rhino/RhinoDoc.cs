@@ -1,6 +1,6 @@
 // Stand-in for the host SDK: Rhino.RhinoDoc, a document held in memory: its tables, tolerances, units,
 // undo records and the document events the host raises. The host example creates documents with
-// CreateHeadless and makes one the ActiveDoc.
+// CreateHeadless and makes one the ActiveDoc; its New and Open make theirs with CreateNew and Open.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,10 +42,10 @@ namespace Rhino
       return doc;
     }
 
-    /// <summary>A new document with a window, as the host's New makes one: it is made active.</summary>
-    internal static RhinoDoc CreateNew()
+    /// <summary>A new document with a window, as the host's New (or Open, of a file) makes one: it is made active.</summary>
+    internal static RhinoDoc CreateNew(string filePath = "")
     {
-      var doc = new RhinoDoc();
+      var doc = new RhinoDoc { Path = filePath };
       g_documents.Add(doc);
       NewDocument?.Invoke(null, new DocumentEventArgs(doc));
       ActiveDoc = doc;
@@ -72,11 +72,17 @@ namespace Rhino
     public static RhinoDoc[] OpenDocuments() => g_documents.ToArray();
     public static RhinoDoc[] OpenDocuments(bool includeHeadless) => g_documents.Where(d => includeHeadless || !d.IsHeadless).ToArray();
 
-    /// <summary>Reading .3dm files needs the host's file reader; none is opened here.</summary>
+    /// <summary>
+    /// A document of the file, made active (one already open is made active); null when the file does not exist.
+    /// Its contents are not read: reading .3dm files needs the host's file reader.
+    /// </summary>
     public static RhinoDoc Open(string filePath, out bool wasAlreadyOpen)
     {
       var doc = FromFilePath(filePath);
       wasAlreadyOpen = doc != null;
+      if (doc == null && File.Exists(filePath))
+        doc = CreateNew(System.IO.Path.GetFullPath(filePath));
+      doc?.BringToFront();
       return doc;
     }
 

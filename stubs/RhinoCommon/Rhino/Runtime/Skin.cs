@@ -1,8 +1,9 @@
 // Stand-in for the host SDK: Rhino.Runtime.Skin, the base of a skin (the host's own splash and start
 // screen). The host creates the one Skin subclass of a skin assembly before it starts, then calls its
 // members as start-up goes on: ShowSplash, the main window, the licence check, the built-in commands,
-// the plug-ins loaded at start, and HideSplash once its main window shows. HostLoad and the Host* hooks
-// let the host example do so. The host example shows no boot splash of its own.
+// the plug-ins loaded at start, and HideSplash once its main window shows; later ShowHelp, ShowChooseTemplate and
+// ShowChooseRecent when the user asks for help, a template or a recent file. HostLoad and the Host* hooks let the
+// host example do so. The host example shows no boot splash of its own.
 using System;
 using System.IO;
 using System.Linq;
@@ -60,5 +61,10 @@ namespace Rhino.Runtime
     public void HostEndLoadPlugIn() => OnEndLoadPlugIn();
     public void HostEndLoadAtStartPlugIns() => OnEndLoadAtStartPlugIns();
     public void HostHideSplash() => HideSplash();
+
+    // Hooks for the host example: the user asks for help (About), a template (New) or a recent file (Recent).
+    public void HostShowHelp() => ShowHelp();
+    public void HostShowChooseTemplate() => ShowChooseTemplate();
+    public void HostShowChooseRecent() => ShowChooseRecent();
   }
 }
