@@ -385,7 +385,7 @@ namespace Host
         return Result.Cancel;
       if (!Found(file))
         return Result.Failure;
-      RhinoDoc.Open(Path.GetFullPath(file), out _);
+      RhinoDoc.Open(file, out _);
       return Result.Success;
     }
 

@@ -71,17 +71,7 @@ public class HostTests
             d.Closed += (sender, e) => Interlocked.Increment(ref closed);
         });
         // A quick start (one plug-in): the splash, licence check and prompt come one after the other.
-        Console.SetIn(new StringReader(""));
-        var console = Console.Out;
-        Console.SetOut(new StringWriter());
-        try
-        {
-            Host.Program.Main(new[] { "--skin", Path.Combine(AppContext.BaseDirectory, "RhinoGreet.dll"), "--plugins", Path.Combine(AppContext.BaseDirectory, "ImportOBJ.dll") });
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        RunHost("", "--skin", Path.Combine(AppContext.BaseDirectory, "RhinoGreet.dll"));
 
         // One start screen, shown while the plug-ins load.
         Assert.Equal(1, shown);
