@@ -72,8 +72,12 @@ namespace RhinoCodePlatform.PriviZa.Editor
 
       m_editor.DisableEditor();
 
-      // The prompt's response is discarded, so removal goes ahead regardless of the answer.
-      GetRemovePromptResponse(path, out int _);
+      // Removal only goes ahead when the prompt is confirmed.
+      if (!GetRemovePromptResponse(path, out int _))
+      {
+        m_editor.EnableEditor();
+        return Task.CompletedTask;
+      }
 
       try
       {
