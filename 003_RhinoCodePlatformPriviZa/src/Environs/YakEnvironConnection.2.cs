@@ -17,19 +17,19 @@ public partial class YakEnvironConnection : EnvironConnection<YakEnviron>
   private static async Task<YakPackageInfo?> GetPackage(ClientBase client, Package pkg, PackageAvailability availability = PackageAvailability.All)
   {
     Yak.Version? version = null;
-    try
+    // Every source is queried and no loop exits early, so a later compatible match replaces an
+    // earlier one.
+    foreach (var source in client.Sources)
     {
-      // Every source is queried and no loop exits early, so a later compatible match replaces an
-      // earlier one.
-      foreach (var source in client.Sources)
+      try
       {
         var ver = await source.GetVersion(pkg.Name, pkg.Version).ConfigureAwait(false);
         if (ver.Distributions.Any(d=> d.IsCompatible(false)))
           version = ver;
       }
-    }
-    catch
-    {
+      catch
+      {
+      }
     }
     if (version is null)
       return null;
@@ -134,7 +134,7 @@ public partial class YakEnvironConnection : EnvironConnection<YakEnviron>
     {
       var hasVersion = spec.HasVersion;
       foreach (var pkg in from pkg in m_installed
-                          where spec.Id.Contains(pkg.Id, StringComparison.OrdinalIgnoreCase)
+                          where pkg.Id.Contains(spec.Id, StringComparison.OrdinalIgnoreCase)
                                 && (!hasVersion || spec.Matches(pkg.Version))
                           orderby pkg.Id, pkg.Version
                           select pkg)
