@@ -15,7 +15,7 @@ public class YakPackageSpec : PackageSpec
 /// Splits "Id [compare version] [, filter]"; a bare comma counts as a comparison so "Pkg, 1.2.3,
 /// Pkg.*" gives id, "," as compare, version, then the filter after the second comma.
 /// </summary>
-static readonly Regex s_yakParser = new("(?<id>[^,<>=]+)\\s*(?<compare>,|==|<=|>=|<|>)?\\s*(?<version>[^,]+)?\\s*(?<sep>,)?(?:\\s*(?<lib>.+?))?");
+static readonly Regex s_yakParser = new("(?<id>[^,<>=]+)\\s*(?<compare>,|==|<=|>=|<|>)?\\s*(?<version>[^,]+)?\\s*(?<sep>,)?(?:\\s*(?<lib>.+))?");
 
 protected string m_filterText;
 /// <summary>
@@ -129,7 +129,7 @@ public override bool Equals(PackageSpec other)
             if (other is YakPackageSpec yakOther &&
                 yakOther.HasFilter)
             {
-                return this.Filter.Equals(yakOther.Filter);
+                return this.Filter.ToString() == yakOther.Filter.ToString();
             }
         }
         return true;
