@@ -203,8 +203,8 @@ public sealed class GH_GeometricGooConstraint : ParamConstraint
         type = ObjectType.Point;
 
       // HasFlag(None) is always true, so goo whose value is neither geometry nor a point passes
-      // any filter.
-      if (PassesObjectFilter(type))
+      // any filter. With the Extrusion bit cleared, an extrusion passes when Surface or Brep is accepted.
+      if (PassesObjectFilter(type) || (type == ObjectType.Extrusion && (PassesObjectFilter(ObjectType.Surface) || PassesObjectFilter(ObjectType.Brep))))
       {
         goo = gooValue;
         return true;
@@ -251,10 +251,10 @@ public sealed class GH_GeometricGooConstraint : ParamConstraint
         }
 
       // Kept before the Surface case, since an Extrusion is also a Surface and would otherwise be
-      // wrapped as GH_Surface; with the Extrusion bit cleared this case always fails.
+      // wrapped as GH_Surface; with the Extrusion bit cleared it passes when Surface or Brep is accepted.
       case Extrusion extrusion:
         {
-          if (PassesObjectFilter(ObjectType.Extrusion))
+          if (PassesObjectFilter(ObjectType.Surface) || PassesObjectFilter(ObjectType.Brep))
           {
             goo = new GH_Extrusion(extrusion);
             return true;
