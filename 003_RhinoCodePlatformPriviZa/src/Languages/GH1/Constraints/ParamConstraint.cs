@@ -51,7 +51,7 @@ public abstract class ParamConstraint : IParamConstraint
       return TryCreateData(dataTree, out data);
 
     // convert IEnumerable to IGH_Structure
-    if (value is System.Collections.IEnumerable enumerable)
+    if (value is System.Collections.IEnumerable enumerable && value is not string)
       return TryCreateData(enumerable, out data);
 
     // value is not structure or collection
