@@ -253,7 +253,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Converters
       output = null;
       // Resolution goes through the proxy document only, never the active document passed in.
       var po = _proxyObjs.Find(id);
-      output = po.GhGeometry;
+      output = po?.GhGeometry;
 
       // False for a guid with no geometry, leaving the caller's value untouched.
       return output != null;
