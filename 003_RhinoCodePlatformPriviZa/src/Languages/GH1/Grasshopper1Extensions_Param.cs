@@ -479,7 +479,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
           var goos = data.get_DataList(p);
           foreach (var goo in goos)
           {
-            if (param.Type.IsAssignableFrom(goo.GetType()))
+            if (null != goo && param.Type.IsAssignableFrom(goo.GetType()))
               appendMethodInfo.Invoke(instPersistentData, new object[] { goo, p });
           }
         }
