@@ -1466,7 +1466,11 @@ End Class
                 // is dropped and only the bracketed item type is kept, so "List[float]" becomes
                 // "list[float]". This relies on the Replace calls above having already put a '['
                 // into the name.
-                if (marshInputs) typeName = $"list{typeName.Substring(typeName.IndexOf('['))}";
+                if (marshInputs)
+                {
+                  var bracket = typeName.IndexOf('[');
+                  typeName = bracket >= 0 ? $"list{typeName.Substring(bracket)}" : $"list[{typeName}]";
+                }
               }
               sb.Append(": ");
               sb.Append(typeName);
@@ -2517,7 +2521,7 @@ End Class
       var i = 0;
       foreach (var output in component.Params.Output)
       {
-        var key = output.Name;
+        var key = Outputs.ElementAt(i).Name;
         context.Outputs.Set(key);
 
         if (MarshGuids)
@@ -2531,7 +2535,7 @@ End Class
           if (Outputs.ElementAt(i).Expands ?? true) marshOut = expands ?? (expands = new GuidMarshOut(proxy, true));
           else marshOut = collapses ?? (collapses = new GuidMarshOut(proxy, false));
 
-          context.Outputs.SetConverter(output.Name, marshOut);
+          context.Outputs.SetConverter(key, marshOut);
         }
         i++;
       }
