@@ -803,8 +803,8 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
         if (value == null)
           return;
 
-        // Goo and Complex values are written here first. The expand switch below then writes the
-        // value again, and the later call overwrites the first.
+        // Goo and Complex values are written here first. For goo the expand switch below then
+        // writes the value again, and the later call overwrites the first.
         switch (value)
         {
           case IGH_Goo _:
@@ -814,7 +814,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
           case System.Numerics.Complex _:
             var complex = (System.Numerics.Complex) value;
             dataAccess.SetData(index, new Grasshopper.Kernel.Types.Complex(complex.Real, complex.Imaginary));
-            break;
+            return;
         }
 
         switch (ConverterUtils.GetExpandKind(value, expandCollections))
@@ -905,7 +905,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
       int index = 0;
       foreach (IGH_Param output in component.Params.Output)
       {
-        context.Outputs.Set(output.Name);
+        context.Outputs.Set(Outputs.ElementAt(index).Name);
         if (MarshGuids)
         {
           IParamValueConverter converter;
@@ -914,7 +914,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
           else
             converter = itemMarshOut ??= new GuidMarshOut(proxy, false);
 
-          context.Outputs.SetConverter(output.Name, converter);
+          context.Outputs.SetConverter(Outputs.ElementAt(index).Name, converter);
         }
         index++;
       }
@@ -1559,7 +1559,8 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
             hasComments = true;
             // A block that opens and closes on the same line does not start a multi-line block.
             // For example, '"""x"""' leaves blockStarted false.
-            blockStarted = !l.TrimEnd().EndsWith(blockEnd);
+            var trimmed = l.TrimEnd();
+            blockStarted = !(trimmed.Length >= blockStart.Length + blockEnd.Length && trimmed.EndsWith(blockEnd));
             builder.AppendLine(l);
           }
           else if (blockStarted && l.TrimEnd().EndsWith(blockEnd))
