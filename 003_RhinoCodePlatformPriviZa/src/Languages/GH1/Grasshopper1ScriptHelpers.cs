@@ -82,10 +82,16 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
 
       if (data.Count > 1)
       {
-        ThreadPool.GetMaxThreads(out int currentMaxWorker, out int currentMaxCompletionPort);
         // The pool's maximum worker count is changed process-wide for the whole run and restored
         // afterwards. An exception from item 0 leaves this path before any change is made.
-        ThreadPool.SetMaxThreads(Environment.ProcessorCount + 1, currentMaxCompletionPort);
+        lock (s_maxThreadsLock)
+        {
+          if (s_activeRuns++ == 0)
+          {
+            ThreadPool.GetMaxThreads(out s_savedMaxWorker, out s_savedMaxCompletionPort);
+            ThreadPool.SetMaxThreads(Environment.ProcessorCount + 1, s_savedMaxCompletionPort);
+          }
+        }
 
         var status = new Status();
         var degreeOfParallelism = Environment.ProcessorCount;
@@ -129,7 +135,11 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
           while (Interlocked.CompareExchange(ref status.Done, 0, 0) != degreeOfParallelism)
             Monitor.Wait(status);
         }
-        ThreadPool.SetMaxThreads(currentMaxWorker, currentMaxCompletionPort);
+        lock (s_maxThreadsLock)
+        {
+          if (--s_activeRuns == 0)
+            ThreadPool.SetMaxThreads(s_savedMaxWorker, s_savedMaxCompletionPort);
+        }
 
         if (errors.Count > 0)
         {
@@ -164,5 +174,10 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
     {
       public volatile int Done = 0;
     }
+
+    private static readonly object s_maxThreadsLock = new object();
+    private static int s_activeRuns;
+    private static int s_savedMaxWorker;
+    private static int s_savedMaxCompletionPort;
   }
 }
