@@ -104,11 +104,12 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
       method.Invoke(this, argsArray);
 
       var outputOffset = 0;
-      // This loop includes hidden outputs, while the argument list skipped them. A hidden output
-      // therefore shifts the indexes, and with enough of them the index runs past the end of
-      // argsArray.
+      // Hidden outputs are skipped here, matching the argument list built above.
       foreach (var output in code.Outputs.OfType<GH.ScriptParam>())
       {
+        if (output.IsHidden)
+          continue;
+
         context.Outputs.Set(output, argsArray[argIndexOffset + outputOffset], sanitize: true, clone: true);
         outputOffset++;
       }
