@@ -105,7 +105,9 @@ public static partial class PriviZaScriptEditor
    public static async Task OpenTestsAsync(string testsDirectory, bool runTests)
    {
       await OpenAsync();
-      // OpenAsync may fail and leave s_model null, so this line assumes the editor opened.
+      // OpenAsync may fail and leave s_model null, in which case there is nothing to show.
+      if (s_model is null)
+         return;
       s_model.CurrentBrowser = BrowserTray.Tests;
       await s_model.Tests.Open(new Uri(Path.GetFullPath(testsDirectory)));
       // Null passes no filter to Run.
@@ -119,6 +121,8 @@ public static partial class PriviZaScriptEditor
    public static async Task OpenCodeAsync(ICode script)
    {
       await OpenAsync();
+      if (s_model is null)
+         return;
       await s_model.Codes.TryAdd(script);
    }
 
