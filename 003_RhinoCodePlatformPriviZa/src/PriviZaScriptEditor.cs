@@ -153,7 +153,7 @@ public static partial class PriviZaScriptEditor
     // Adds a code from the caret (or an empty one) unless stored codes exist and are not flagged
     // to reset.
     if (s_state?.ModelCodes is not IEnumerable<CodeInspectionCreateArgs> codes ||
-      s_state?.ScriptsWillReset is not true)
+      s_state?.ScriptsWillReset is true)
     {
       var args = CodeInspectionCreateArgs.CreateFromCaret();
       if (args is not null)
