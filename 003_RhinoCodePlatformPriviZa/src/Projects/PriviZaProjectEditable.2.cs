@@ -140,7 +140,7 @@ public sealed partial class PriviZaProjectEditable : PriviZaProject
   {
     if (GetComponentSourceAtPath(path) is { } template)
     {
-      foreach (var comp in template.GetEditableComponents())
+      foreach (var comp in template.GetEditableComponents().DistinctBy(c => c.SubCategory))
       {
         yield return new PriviZaProjectPath(GrasshopperComponentCategoryId,
           new Uri($"{s_compsPath.Uri}{template.Uri.GetName()}/{comp.SubCategory}/?source={template.Uri}", UriKind.Relative),
