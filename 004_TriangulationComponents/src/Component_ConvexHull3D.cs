@@ -94,7 +94,8 @@ namespace TriangulationComponents
                 DA.SetData(0, results.Hull);
                 // Each point belongs to several faces, so the per-face arrays are flattened and
                 // duplicates removed. Each index is kept at its first appearance.
-                DA.SetDataList(1, results.Indices.SelectMany(x => x.Select(y => y)).Distinct());
+                if (results.Indices != null)
+                    DA.SetDataList(1, results.Indices.SelectMany(x => x.Select(y => y)).Distinct());
             }
         }
 

@@ -47,7 +47,7 @@ namespace OldSdkComponents.Tests
     [Fact]
     public void AComponentsExceptionIsAnErrorOnItAndTheSolutionGoesOn()
     {
-      // Three points make no hull, and the component then reads the missing facets: it throws.
+      // Three points make no hull: the component reports only that, and the solution goes on.
       var hull = new Component_ConvexHull3D();
       var delaunay = new Component_Delaunay();
       var doc = new GH_Document();
@@ -64,7 +64,7 @@ namespace OldSdkComponents.Tests
 
       var errors = hull.RuntimeMessages(GH_RuntimeMessageLevel.Error);
       Assert.Contains("Insufficient points for convex diagram. You need at least four.", errors);
-      Assert.Equal(2, errors.Count);
+      Assert.Equal(1, errors.Count);
       Assert.Equal(4, ((GH_Mesh)delaunay.Output(0).Single()).Value.Faces.Count);
     }
 
