@@ -525,6 +525,7 @@ namespace TelteRa.Network
                       // A new socket is built because a closed WebSocketSharp socket cannot
                       // reconnect.
                       _websocket = new WebSocketSharp.WebSocket(url, protocols);
+                      _websocket.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
                       _websocket.SetProxy(proxyUri.ToString(), credentials.UserName, credentials.Password);
                       retryCount--;
                       retryLoop();
@@ -544,6 +545,7 @@ namespace TelteRa.Network
                         if (credentials != null)
                         {
                           _websocket = new WebSocketSharp.WebSocket(url, protocols);
+                          _websocket.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
                           _websocket.SetProxy(proxyUri.ToString(), credentials.UserName, credentials.Password);
                           retryCount--;
                           retryLoop();
