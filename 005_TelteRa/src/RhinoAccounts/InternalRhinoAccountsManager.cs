@@ -1243,7 +1243,7 @@ namespace TelteRa.RhinoAccounts
             new KeyValuePair<string, string>("token", oauth2Token.RawToken),
           });
 
-          var request = new HttpRequestMessage(HttpMethod.Post, RhinoAccountsTokenEndpoint);
+          var request = new HttpRequestMessage(HttpMethod.Post, RhinoAccountsRevokeEndpoint);
           request.Headers.AcceptLanguage.Add(_AcceptLanguageHeader());
           request.Content = content;
 
@@ -1281,7 +1281,7 @@ namespace TelteRa.RhinoAccounts
               new KeyValuePair<string, string>("token", entry.OAuth2Token.RawToken),
             });
 
-            var request = new HttpRequestMessage(HttpMethod.Post, RhinoAccountsTokenEndpoint);
+            var request = new HttpRequestMessage(HttpMethod.Post, RhinoAccountsRevokeEndpoint);
             request.Headers.AcceptLanguage.Add(_AcceptLanguageHeader());
             request.Content = content;
 
