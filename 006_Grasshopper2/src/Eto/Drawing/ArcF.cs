@@ -287,6 +287,21 @@ namespace Eto.Drawing
     /// </summary>
     public static implicit operator Arc(ArcF arc)
     {
+      if (arc.IsCircular)
+      {
+        var circle = new Circle(arc.Centre.To3d(), arc.Radius);
+        double a0 = RhinoMath.ToRadians(arc.Start);
+        if (arc.Sweep < 0)
+        {
+          var plane = circle.Plane;
+          plane.Flip();
+          circle.Plane = plane;
+          a0 = 0.5 * Math.PI - a0;
+        }
+
+        return new Arc(circle, new Interval(a0, a0 + 2.0 * Math.PI));
+      }
+
       var p0 = arc.PointAt(arc.Start);
       var p1 = arc.PointAt(arc.Start + 0.5f * arc.Sweep);
       var p2 = arc.PointAt(arc.Start + 1.0f * arc.Sweep);
@@ -645,9 +660,9 @@ namespace Eto.Drawing
       // acos(0.95) is about 0.318 rad, so a 90 degree sweep gives floor(1.571 / 0.318) = 4
       // segments.
       var unit = Math.Acos((this.Radius - deviation) / this.Radius);
-      // Floor can give 0 segments for short sweeps, so the array then has one point and only the
-      // end point is output.
-      var segments = (int)Math.Floor(RhinoMath.ToRadians((double)Math.Abs(this.Sweep)) / unit);
+      // Floor can give 0 segments for short sweeps, so at least one segment is kept and both the
+      // start and end points are output.
+      var segments = Math.Max(1, (int)Math.Floor(RhinoMath.ToRadians((double)Math.Abs(this.Sweep)) / unit));
       var points = new PointF[segments + 1];
 
       for (int i = 0; i <= segments; i++)
