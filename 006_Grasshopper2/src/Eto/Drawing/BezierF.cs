@@ -554,6 +554,8 @@ namespace Eto.Drawing
             if (Math.Abs(length) < 0.0001) return 0.0f;
             if (length < 0.0f) return float.NaN;
 
+            if (IsEmpty) return float.NaN;
+
             var map = _lutMap.Value;
             var max = map.Last();
 
