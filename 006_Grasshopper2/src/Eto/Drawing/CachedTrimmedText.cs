@@ -135,6 +135,7 @@ public class CachedTrimmedText
       TrimmedText = OriginalText;
       TrimmedSize = OriginalSize;
 
+      if (font != CachedFont) { OriginalSize = new SizeF(float.NaN, float.NaN); }
       CachedFont = font;
       CachedWidth = frame.Width;
 
