@@ -53,10 +53,9 @@ namespace Eto.Drawing
       LowerLeft = Maths.Max(lowerLeft, 0.0f);
       UpperRight = Maths.Max(upperRight, 0.0f);
       LowerRight = Maths.Max(lowerRight, 0.0f);
-      // Smallest and Largest use the unclamped inputs, so with a negative input Smallest can be
-      // below every stored corner.
-      Smallest = Maths.Min(upperLeft, lowerLeft, upperRight, lowerRight);
-      Largest = Maths.Max(upperLeft, lowerLeft, upperRight, lowerRight);
+      // Smallest and Largest use the clamped corners, so they always match a stored corner.
+      Smallest = Maths.Min(UpperLeft, LowerLeft, UpperRight, LowerRight);
+      Largest = Maths.Max(UpperLeft, LowerLeft, UpperRight, LowerRight);
       _nonIdentical = !(UpperLeft.Equals(LowerLeft) && UpperLeft.Equals(UpperRight) && UpperLeft.Equals(LowerRight));
       // Radii that differ cannot all be zero, so non-identical means non-zero.
       if (_nonIdentical)
