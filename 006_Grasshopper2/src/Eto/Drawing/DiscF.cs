@@ -23,11 +23,10 @@ namespace Eto.Drawing
                 throw new ArgumentException("Apex radius must be strictly positive.");
             }
             Apex = apex;
-            // Clipping from 0 to the thickness itself lifts negatives to zero and keeps positives
-            // as they are.
-            Thickness = thickness.Clip(0.0f, thickness);
-            // The raw thickness extends only the bottom of the bounds, by that amount.
-            Bounds = apex.Bounds.AdjustSides(0, 0, 0, thickness);
+            // Negatives are lifted to zero and positives kept as they are.
+            Thickness = Math.Max(thickness, 0.0f);
+            // The clipped thickness extends only the bottom of the bounds, by that amount.
+            Bounds = apex.Bounds.AdjustSides(0, 0, 0, Math.Max(thickness, 0.0f));
         }
         /// <value>
         /// The area of the apex.
