@@ -296,10 +296,10 @@ namespace Eto.Drawing {
             var n = (int)Grasshopper2.Extensions.FloatingPointExtensionMethods.Clip(sweep / 2F, 5F, 180F);
 
             var points = new PointF[n];
-            // i/n never reaches 1, so the last point sits one step short of angle + sweep and the
+            // i/(n-1) reaches 1 on the last point, so it sits on angle + sweep, and the
             // figure stays open.
             for (int i = 0; i < n; i++) {
-                var local = i / (float)n;
+                var local = i / (float)(n - 1);
                 var a = angle + (local * sweep);
                 points[i] = equation.Evaluate((float)(System.Math.PI / 180) * a);
             }
