@@ -42,8 +42,8 @@ namespace Eto.Drawing {
         }
 
         /// <summary>
-        /// Angle is in degrees. A negative length makes Length its absolute value, while End lands
-        /// on the opposite side of start from the tangent direction.
+        /// Angle is in degrees. A negative length makes Length its absolute value, while End and
+        /// the tangent point opposite to the direction given by the angle.
         /// </summary>
         public LineF(PointF start, float length, float angle) {
             Start = start;
@@ -51,8 +51,8 @@ namespace Eto.Drawing {
             angle = (float)((System.Math.PI / 180d) * angle);
             var cos = (float)System.Math.Cos(angle);
             var sin = (float)System.Math.Sin(angle);
-            TangentX = cos;
-            TangentY = sin;
+            TangentX = length < 0 ? -cos : cos;
+            TangentY = length < 0 ? -sin : sin;
             End = new PointF(start.X + (length * cos), start.Y + (length * sin));
         }
 
