@@ -582,7 +582,8 @@ namespace Eto.Drawing
 
         [UiName("Pink X")]
         [UiInfo("A non-standard addition to the open-color palette to provide a shade of pink darker than 'Pink 9'.")]
-        public static Color PinkX => Color.FromArgb(208, 93, 0);
+        // Pink 9 darkened in the same proportion as Red X is to Red 9.
+        public static Color PinkX => Color.FromArgb(Pink9.Rb * RedX.Rb / Red9.Rb, Pink9.Gb * RedX.Rb / Red9.Rb, Pink9.Bb * RedX.Rb / Red9.Rb);
 
         [UiName("Grape 0")]
         [UiInfo("The lightest grape in the open-color standard.")]
