@@ -35,8 +35,8 @@ public struct SlabF
         // 10.
         var MAX_CORNER = 0.5f * Math.Min(Bounds.Width, Bounds.Height);
         Corners = corners.Clip(0, MAX_CORNER);
-        var HL = Bounds.Height - corners.UpperLeft - corners.LowerLeft;
-        var HR = Bounds.Height - corners.UpperRight - corners.LowerRight;
+        var HL = Bounds.Height - Corners.UpperLeft - Corners.LowerLeft;
+        var HR = Bounds.Height - Corners.UpperRight - Corners.LowerRight;
         // Thickness is capped by the straight vertical run left on each side after the corner
         // radii.
         var MaxThickness = Math.Min(HL, HR);
