@@ -128,7 +128,7 @@ public readonly struct StackF
         get
         {
             if (_split == null) return 1;
-            return _split.Length + 1;
+            return _split.Length - 1;
         }
     }
 
@@ -139,7 +139,7 @@ public readonly struct StackF
     {
         if (index == 0) return Bounds.Left;
         if (index == Count) return Bounds.Right;
-        return _split[Math.Min(index + 1, Count - 1)];
+        return _split[index];
     }
 
     /// <summary>
@@ -239,9 +239,9 @@ public readonly struct StackF
         }
 
         var Splits = _split.Duplicate();
-        // Splits from the index onward shift, which widens that member and pushes every later
+        // Splits after the index shift, which widens that member and pushes every later
         // member right.
-        for (var i = index; i < Splits.Length; i++)
+        for (var i = index + 1; i < Splits.Length; i++)
             Splits[i] += width;
 
         return new StackF
@@ -264,13 +264,13 @@ public readonly struct StackF
             return new StackF
                 (
                     BP,
-                    new[] { Bounds.Width }
+                    new[] { Bounds.Left, Bounds.Right, Bounds.Right + width }
                 );
         }
         return new StackF
         (
             BP,
-            _split.Insert(_split.Length, width)
+            _split.Insert(_split.Length, _split[_split.Length - 1] + width)
         );
     }
 
@@ -299,7 +299,7 @@ public readonly struct StackF
         var dx = width - this[index].Width;
         if (dx.Equals(0)) return this;
         var Splits = _split.Duplicate();
-        for (var i = index; i < Splits.Length; i++)
+        for (var i = index + 1; i < Splits.Length; i++)
             Splits[i] += dx;
 
         return new StackF
