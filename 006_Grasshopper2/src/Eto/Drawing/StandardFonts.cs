@@ -113,10 +113,8 @@ public static class StandardFonts
                 if (i == 0)
                     return installed; // first family is always the most preferred one
                 alternates[i] = installed;
-                // After RemoveAt, later indices in families shift down by one and no longer line
-                // up with alternates, so the alternate picked can differ from the intended
-                // ranking.
-                families = families.RemoveAt(i); // mark that this family has been found
+                // Indices in families stay aligned with alternates, so the ranking is kept.
+                break; // this installed family has been matched
             }
         }
 
