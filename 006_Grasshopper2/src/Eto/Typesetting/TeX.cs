@@ -182,7 +182,7 @@ namespace Eto.Typesetting
             const long maxPenalty = 999999;
             // Badness grows with the cube of the ratio: 0.5 gives 12.5, truncated to 12; 2 gives
             // 800; about 21.5 reaches the cap.
-            double b = 100 * ratio * ratio * ratio;
+            double b = 100 * System.Math.Abs(ratio * ratio * ratio);
 
             if (b >= maxPenalty)
                 return maxPenalty;
