@@ -322,6 +322,7 @@ namespace Eto.Typesetting
 
                 if (!string.IsNullOrEmpty(boxText))
                 {
+                    BeginParagraph(spacing);
                     _list.Add(new TeXBox(boxText, font, colour));
                 }
 
@@ -460,6 +461,8 @@ namespace Eto.Typesetting
                 else
                 {
                     // Otherwise append whatever bite we had
+                    if (bite.Length > 0)
+                        BeginParagraph(spacing);
                     AppendText(bite, machine);
                 }
             }
@@ -477,6 +480,9 @@ namespace Eto.Typesetting
         /// <returns>Returns true if the character was whitspace, in which case it was consumed.</returns>
         bool HandleWhitespace(char c, TeXSpacing spacing, TeXStateMachine machine = null)
         {
+            if (c == '\t' || c == '\n' || c == ' ')
+                BeginParagraph(spacing);
+
             if (c == '\t')
             {
                 _list.Add(spacing.TabGlue);
@@ -486,7 +492,7 @@ namespace Eto.Typesetting
             if (c == '\n')
             {
                 // A newline ends the paragraph directly, so two newlines in a row give two glue
-                // and penalty pairs, with no leading box between them.
+                // and penalty pairs, the second after its own leading box.
                 EndParagraph(spacing);
                 return true;
             }
