@@ -543,10 +543,7 @@ namespace Eto.Typesetting
         {
             var cache = ToTeXCache(anchor, layout);
 
-            context.Graphics.DrawRectangle(Colors.Crimson, cache.Bounds);
             cache.RenderTextBoxes(context);
-            if(customPainter != null)
-                cache.RenderEmptyBoxes(context, customPainter);
 
             for(var i = 0; i < cache.Count; i++)
             {
