@@ -137,9 +137,9 @@ namespace Grasshopper
 
                     switch (b)
                     {
-                        // Both operands are int here, so this is integer division: 7 / 2 gives 3,
-                        // unlike Div(int, int) below, which gives 3.5.
-                        case Tree<int> bi: return Garden.PairWiseOp(ai, bi, (x, y) => x / y);
+                        // Both operands are int here, so x is converted to double first: 7 / 2
+                        // gives 3.5, matching Div(int, int) below.
+                        case Tree<int> bi: return Garden.PairWiseOp(ai, bi, (x, y) => (double)x / y);
                         case Tree<double> bd: return Garden.PairWiseOp(ai, bd, (x, y) => x / y);
                     }
                     break;
