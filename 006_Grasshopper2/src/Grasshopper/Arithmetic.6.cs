@@ -130,7 +130,7 @@ namespace Grasshopper
 		{
 			// 1/3 is not exact as a double, so exact cubes can land slightly off. The cube root of
 			// 64 comes out as 3.9999999999999996 rather than 4.
-			return Math.Pow(x, 1d / 3d);
+			return x < 0d ? -Math.Pow(-x, 1d / 3d) : Math.Pow(x, 1d / 3d);
 		}
 
 		/// <summary>
@@ -398,7 +398,7 @@ namespace Grasshopper
 		/// </summary>
 		/// <param name="x">The exponent.</param>
 		/// <returns>The Euler number to the power of the specified field.</returns>
-		[Function(Unary.Cbrt)]
+		[Function(Unary.Exp)]
 		public static Field Exp(Field x)
 		{
 			return new UnaryArithmeticField(x, Unary.Exp);
