@@ -140,10 +140,13 @@ namespace Grasshopper.Bake
         string[] BakeTreeInternal(ITree tree, BakeUpdateMode mode, out IBakeAssistant[] usedAssistants)
         {
             usedAssistants = null;
-            // usedAssistants stays null on this early return, and BakeTree then passes ids to the
-            // loop over assistants.
+            // On this early return usedAssistants holds one document assistant, so BakeTree in
+            // Update mode still cleans output left from a previous run.
             if (tree == null || tree.PathCount == 0 || tree.ItemCount == 0)
+            {
+                usedAssistants = new IBakeAssistant[] { new RhinoDocBakeAssistant(Document) };
                 return new string[0];
+            }
 
             var ids = new List<string>();
             var bakeAssistants = new Dictionary<Type, IBakeAssistant>();
