@@ -52,9 +52,9 @@ namespace Grasshopper.Collections
       if (b == null)
         throw new ArgumentNullException(nameof(b));
 
-      // Copying the dictionary also copies a's comparer, so the result matches keys the way a
+      // The copy is given a's comparer, so the result matches keys the way a
       // does, even if b was built with a different comparer.
-      Dictionary<T, int> dictionary = new Dictionary<T, int>(a._set);
+      Dictionary<T, int> dictionary = new Dictionary<T, int>(a._set, a._set.Comparer);
       foreach (var keyValuePair in b._set)
       {
         // Keys already in a get b's valence added, for example {x:2} + {x:3, y:1} gives {x:5,
