@@ -76,10 +76,14 @@ namespace Grasshopper.Components.Standard
     }
 
     /// <summary>
-    /// Not backed by CustomValues, so unlike the four source paths and AutoUpdate it is not kept in
-    /// CustomValues; values outside 0 to 3 make CurrentSource empty.
+    /// Backed by CustomValues, like the four source paths and AutoUpdate; values outside 0 to 3
+    /// make CurrentSource empty.
     /// </summary>
-    public int SourceIndex { get; set; }
+    public int SourceIndex
+    {
+      get => CustomValues.Get(nameof(SourceIndex), 0);
+      set => CustomValues.Set(nameof(SourceIndex), value);
+    }
 
     public string SourceA
     {
@@ -211,8 +215,8 @@ namespace Grasshopper.Components.Standard
           stut: state =>
           {
             AutoUpdate = state;
-            // Update the watcher before responding: turning AutoUpdate off leaves any existing
-            // watcher in place, while turning it on creates one for the current path.
+            // Update the watcher before responding: turning AutoUpdate off disposes any existing
+            // watcher, while turning it on creates one for the current path.
             UpdateWatcher();
             if (state) RespondToFileChange();
           }
@@ -270,13 +274,13 @@ namespace Grasshopper.Components.Standard
 
     /// <summary>
     /// Replaces the watcher only when the path differs from the watched one. An empty path or
-    /// AutoUpdate being off leaves no new watcher, and a watcher on the same path is kept even when
-    /// AutoUpdate is off.
+    /// AutoUpdate being off leaves no new watcher, and AutoUpdate being off also disposes any
+    /// existing watcher.
     /// </summary>
     private void UpdateWatcher()
     {
       var path = CurrentSource;
-      if (_lastWatcher is not null && !string.Equals(path, _lastWatcherPath))
+      if (_lastWatcher is not null && (!AutoUpdate || !string.Equals(path, _lastWatcherPath)))
       {
         _lastWatcher.Dispose();
         _lastWatcher = null;
