@@ -732,7 +732,7 @@ namespace Grasshopper.Data.Meta
             case MetaType.Transform:
               pair.Value.Get(out Transform tr);
               // The stored transform is composed with the incoming transform rather than replaced.
-              tr *= transform;
+              tr = transform * tr;
               value = tr;
               break;
             // A transformable name holding a value that is not a point, vector, plane or transform
