@@ -106,6 +106,7 @@ namespace Grasshopper.Data.Meta {
       // A null or empty instance writes nothing into the dictionary.
       if (data.IsNullOrEmpty()) return 0;
 
+      var count = 0;
       // ReSharper disable once AssignNullToNotNullAttribute
       foreach (var name in data.Names()) {
         var value = data[name];
@@ -194,10 +195,15 @@ namespace Grasshopper.Data.Meta {
             // This cast selects the byte-sequence overload of Set.
             userDictionary.Set(key, (IEnumerable<byte>)(byte[])value.InternalData);
             break;
+
+          default:
+            continue;
         }
+
+        count++;
       }
 
-      return 0;
+      return count;
     }
 
     public static MetaData Extract(this ArchivableDictionary userDictionary) {
