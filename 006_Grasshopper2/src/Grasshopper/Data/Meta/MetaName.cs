@@ -248,8 +248,8 @@ namespace Grasshopper.Data.Meta {
 
     public int CompareTo(MetaName other) {
       if(ReferenceEquals(other, null)) return 1;
-      // Equal hashes are taken as equal names here, before any element is compared.
-      if(_hash == other._hash) return 0;
+      // The same instance is taken as equal here, before any element is compared.
+      if(ReferenceEquals(this, other)) return 0;
 
       var elementCount = _elements.Length;
       var otherCount = other._elements.Length;
