@@ -389,10 +389,10 @@ namespace Grasshopper.Data.Meta
         {
           switch (b._value)
           {
-            // The operands are reversed here: this returns the sign of b compared with a, the
-            // opposite of the branch below for b being the double.
-            case int i: return ((double)i).CompareTo(da);
-            case BigInteger bi when BigInteger.Abs(bi) <= long.MaxValue: return bi.CompareTo((long)da);
+            // Returns the sign of a compared with b, matching the branch below for b being the
+            // double.
+            case int i: return da.CompareTo((double)i);
+            case BigInteger bi when BigInteger.Abs(bi) <= long.MaxValue: return ((BigInteger)(long)da).CompareTo(bi);
           }
         }
 
