@@ -1133,11 +1133,11 @@ namespace Grasshopper.Data
       // Duplicate path
       int[] path = _path.Duplicate();
 
-      // From the last index to the first, attempt to increment.
+      // Increment the last index only; a zero last index falls through to the assignment below.
       for (int i = path.Length - 1; i >= 0; --i)
       {
         if (path[i] == 0)
-          continue;
+          break;
 
         path[i] += amount;
         return new Path(path);
