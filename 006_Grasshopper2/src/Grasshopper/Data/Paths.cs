@@ -943,9 +943,9 @@ namespace Grasshopper.Data
                 var index = 0;
                 for (int j = 0; j < original.Length; j++)
                 {
-                    // Only positions marked Different are kept. Unknown positions past the
-                    // shortest path are dropped as well.
-                    if (overlaps[j] == PathOverlap.Different)
+                    // Positions marked Identical are removed. Unknown positions past the
+                    // shortest path are kept along with Different ones.
+                    if (overlaps[j] != PathOverlap.Identical)
                         newArray[index++] = original[j];
                 }
                 // A path losing every element would be empty, which the shared-position adjustment
