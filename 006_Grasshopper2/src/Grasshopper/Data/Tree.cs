@@ -31,6 +31,7 @@ namespace Grasshopper.Data
     /// Lazily computed; a null Type field marks the cache as not yet filled.
     /// </summary>
     private (Type Type, TypeFlavour Flavour, ITypeAssistant Assistant) _typeCache;
+    private volatile bool _typeCacheFilled;
     private MetaData _commonMeta;
     #endregion
     #region construction
@@ -63,10 +64,10 @@ namespace Grasshopper.Data
     {
       get
       {
-        var tc = _typeCache;
+        (Type Type, TypeFlavour Flavour, ITypeAssistant Assistant) tc;
         // Fast path without locking; the value is checked again inside the lock because another
         // thread may have filled it in the meantime.
-        if (tc.Type != null) return tc;
+        if (_typeCacheFilled) return _typeCache;
 
         // Locks on Paths, an object this tree holds, so that concurrent callers compute the cache
         // only once.
@@ -108,9 +109,10 @@ namespace Grasshopper.Data
           }
 
           tc = (type, TypeUtility.DetermineFlavour(type), TypeAssistantServer.FindByType(type));
-          // Written last, after all three parts are computed, so the unlocked read above never
-          // sees a half-built tuple with a non-null Type.
+          // The flag is set last, after the whole tuple is stored, so the unlocked read above never
+          // sees a half-built tuple.
           _typeCache = tc;
+          _typeCacheFilled = true;
         }
         return tc;
       }
