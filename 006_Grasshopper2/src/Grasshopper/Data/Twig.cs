@@ -703,8 +703,9 @@ namespace Grasshopper.Data
         return new TwigSingleValue(this[0]);
       }
 
-      // Copies are taken, and missing arrays stay missing so the result keeps the same lean shape.
-      T[] items = ToItemArray(ToArrayMethod.IfExists);
+      // Copies are taken; the item array is always built, while missing meta and null arrays stay
+      // missing so the result keeps the same lean shape.
+      T[] items = ToItemArray(ToArrayMethod.Always);
       MetaData[] meta = ToMetaArray(ToArrayMethod.IfExists);
       Boolean[] nulls = ToNullArray(ToArrayMethod.IfExists);
 
