@@ -384,7 +384,7 @@ namespace Grasshopper.Diagnostics
       // An explicit context overrides the one carried by a LoggedException.
       if (string.IsNullOrWhiteSpace(context))
       {
-        if (exception is LoggedException le)
+        if (exception is LoggedException le && !string.IsNullOrWhiteSpace(le.Context))
           context = le.Context;
         else
           context = "No exception context.";
@@ -491,10 +491,6 @@ namespace Grasshopper.Diagnostics
       if (string.IsNullOrWhiteSpace(_path))
         return new Entry[0];
 
-      // Flushing before taking the lock can race with a queued write; entries still waiting on the
-      // task chain are not included.
-      _stream?.Flush();
-
       if (!File.Exists(_path))
         return new Entry[0];
 
@@ -502,6 +498,11 @@ namespace Grasshopper.Diagnostics
       {
         if (_stream == null)
           return new Entry[0];
+
+        // Entries already queued on the task chain are written before reading; no new ones can be
+        // queued while the lock is held.
+        _task.ContinueWith(_ => { }).Wait();
+        _stream.Flush();
 
         // The write position is restored after reading so later entries are appended, not written
         // over the old ones.
