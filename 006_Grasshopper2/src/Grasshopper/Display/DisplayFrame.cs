@@ -79,7 +79,7 @@ namespace Grasshopper.Display
       // The second frame keeps at least a 5 unit gap after the first; when both do not fit it
       // moves right and narrows. With an inner frame from 0 to 100 and widths 60 and 50, the
       // second frame starts at 65 and is 35 wide.
-      float left0 = Math.Max(right0 + 5.0f, Inner.Right - size1.Width);
+      float left0 = Math.Min(Math.Max(right0 + 5.0f, Inner.Right - size1.Width), Inner.Right);
       float right1 = Inner.Right;
 
       // Each frame is centred vertically on the inner frame on its own, so frames of different
