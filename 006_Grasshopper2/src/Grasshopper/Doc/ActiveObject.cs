@@ -239,6 +239,8 @@ namespace Grasshopper.Doc
         return SolutionData.Empty(solution.Id);
       }
 
+      var reentrant = Monitor.IsEntered(_solutionLock);
+
       lock (_solutionLock)
       {
         var state = State;
@@ -269,6 +271,10 @@ namespace Grasshopper.Doc
             // second run. Polls every 1 ms until the state changes or the token is cancelled.
             if (state.ProcessId == solution.Id)
             {
+              // The same thread cannot wait for a computation that is further up its own stack.
+              if (reentrant)
+                return SolutionData.Empty(solution.Id);
+
               while (true)
               {
                 token = solution.Token;
@@ -277,7 +283,7 @@ namespace Grasshopper.Doc
                 var newState = State;
 
                 if (newState.CurrentId == solution.Id)
-                  return state.Data;
+                  return newState.Data;
 
                 // faulted?
                 if (newState.ProcessId != state.ProcessId)
