@@ -154,7 +154,7 @@ namespace Grasshopper.Doc.Attributes
 
     private void DrawInputSeparators(Context context, Shade shade, ModularList input)
     {
-      if (Owner.Parameters.InputCount <= 1) return;
+      if (Owner.Parameters.InputCount <= 1 || input.VisibleCount == 0) return;
       // Seeds with the first category so the first parameter never gets a separator; notches
       // appear only where the category changes.
       ModularList.ResolveCategory(input.VisibleParameters.First(), out string last);
@@ -188,7 +188,7 @@ namespace Grasshopper.Doc.Attributes
 
     private void DrawOutputSeparators(Context context, Shade shade, ModularList output)
     { 
-      if (Owner.Parameters.OutputCount <= 1) return;
+      if (Owner.Parameters.OutputCount <= 1 || output.VisibleCount == 0) return;
       ModularList.ResolveCategory(output.VisibleParameters.First(), out string last);
 
       foreach (IParameter parameter in output.VisibleParameters)
