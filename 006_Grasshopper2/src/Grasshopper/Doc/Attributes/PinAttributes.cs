@@ -141,13 +141,19 @@ public sealed class PinAttributes : Attributes<IParameter>, IParameterAttributes
         {
           var undo1 = new ActionList();
           pinTransferredToNewParent = Grasshopper.Parameters.Pins.Unpin(Pin, undo1);
-          Pin.Document?.Undo.Do(new VerbNoun("Detach", $"{Pin.PinAttributes.Owner.Nomen.Name} Pin"));
+          if (pinTransferredToNewParent)
+          {
+            Pin.Document?.Undo.Do(new VerbNoun("Detach", $"{Pin.PinAttributes.Owner.Nomen.Name} Pin"), undo1);
+          }
         }
         else
         {
           var undo2 = new ActionList();
           pinTransferredToNewParent = Grasshopper.Parameters.Pins.Pin(Pin, item.parameter, item.index, undo2);
-          Pin.Document?.Undo.Do(new VerbNoun("Attach", $"{Pin.PinAttributes.Owner.Nomen.Name} Pin"));
+          if (pinTransferredToNewParent)
+          {
+            Pin.Document?.Undo.Do(new VerbNoun("Attach", $"{Pin.PinAttributes.Owner.Nomen.Name} Pin"), undo2);
+          }
         }
 
         Pivot = pivot;
