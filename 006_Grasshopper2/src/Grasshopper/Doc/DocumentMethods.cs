@@ -222,7 +222,7 @@ namespace Grasshopper.Doc
       foreach (var child in obj.ChildrenObjects)
       {
         // Children are visited after the parent's own pins and wires have been handled.
-        IsolateObject(child, pins, inputs, outputs, actions);
+        IsolateObject(child, pins, inputs, outputs, omit, actions);
       }
     }
 
@@ -719,6 +719,7 @@ namespace Grasshopper.Doc
           }
         }
 
+        if (objects != null)
         foreach (var obj in objects)
         {
           _document.Objects.Add(obj, Editor.Instance.Canvas.VisibleFrame.Center);
