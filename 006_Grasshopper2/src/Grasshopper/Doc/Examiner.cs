@@ -301,12 +301,13 @@ namespace Grasshopper.Doc
       }
 
       /// <summary>
-      /// The shared storage item is returned as the parent for shared nodes and items but is never
-      /// added to _top, so it only appears if something else attaches it.
+      /// The shared storage item is added to _top and returned as the parent for shared nodes and
+      /// items.
       /// </summary>
       public bool SharedStorageMethod(SharedStorage storage, object incoming, out object outgoing)
       {
         var sharedRoot = new TreeGridItem("Shared Storage", string.Empty, $"items:{storage.ItemCount} nodes:{storage.NodeCount}") { Tag = storage, Expanded = false };
+        _top.Add(sharedRoot);
         outgoing = sharedRoot;
         return true;
       }
@@ -349,7 +350,10 @@ namespace Grasshopper.Doc
           {
             // The bitmap stays alive for the whole modal dialog because the paint handler draws
             // it; disposing happens only after ShowModal returns.
-            using (var img = new Bitmap(raw))
+            Bitmap img;
+            try { img = new Bitmap(raw); }
+            catch { return; }
+            using (img)
             {
               var window = new Dialog()
               {
