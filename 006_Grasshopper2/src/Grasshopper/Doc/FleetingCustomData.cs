@@ -26,9 +26,9 @@ namespace Grasshopper.Doc
         {
           if (_dictionary is null)
           {
-            // Shares the other instance's dictionary rather than copying it, so later Sets on
-            // either are seen by both.
-            _dictionary = other._dictionary;
+            // Copies the other instance's dictionary rather than sharing it, so later Sets on
+            // either stay separate.
+            _dictionary = new Dictionary<string, object>(other._dictionary, other._dictionary.Comparer);
             return _dictionary.Count;
           }
 
