@@ -415,9 +415,10 @@ namespace Grasshopper.Doc
                 
                 // A cached failure is returned without searching again, unless external handlers
                 // might supply a value.
+                if (hasFailedBefore)
+                    locals.Add(caller.InstanceId);
                 if (!hasEventListeners && hasFailedBefore)
                 {
-                    locals.Add(caller.InstanceId);
                     return null;
                 }
 
