@@ -59,6 +59,11 @@ namespace Grasshopper.Doc
     private readonly object _lock = new object();
 
     /// <summary>
+    /// Shared lock that serializes transfers between any two instances.
+    /// </summary>
+    private static readonly object _transferLock = new object();
+
+    /// <summary>
     /// An array of all stored keys. Array is always same length as value and type sequences.
     /// </summary>
     private string[] _keys = new string[0];
@@ -529,10 +534,11 @@ namespace Grasshopper.Doc
     /// </summary>
     public void Transfer(KeyedValues other, string keyPattern)
     {
+      lock (_transferLock)
       lock (_lock)
       {
-        // Locks are taken in the order this, then other. Two calls running the opposite way on the
-        // same pair can deadlock each other.
+        // Locks are taken in the order this, then other. The shared transfer lock keeps two calls
+        // running the opposite way on the same pair from deadlocking each other.
         lock (other._lock)
         {
           for (int i = 0; i < _keys.Length; i++)
