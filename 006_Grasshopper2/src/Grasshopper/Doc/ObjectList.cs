@@ -1127,7 +1127,8 @@ namespace Grasshopper.Doc {
 
 				for (Int32 o = 0; o < objects.Count; o++)
 				{
-					RemoveObjectHandlers(objects[o]);
+					foreach (IDocumentObject child in objects[o].EntireFamily)
+						RemoveObjectHandlers(child);
 					if (objects[o].Document == _document)
 						objects[o].Document = null;
 				}
@@ -1802,7 +1803,7 @@ namespace Grasshopper.Doc {
 			if (obj is IParameter parameter) {
 				switch (parameter.Kind) {
 					case Kind.Floating:
-					case Kind.Output:
+					case Kind.Input:
 						// This is a parameter with a source.
 						foreach (Guid guid in parameter.Inputs.Forwards) {
 							IParameter source = FindParameter(guid);
@@ -1814,7 +1815,7 @@ namespace Grasshopper.Doc {
 							SearchUpstream(source, hash, list);
 						}
 						break;
-					case Kind.Input:
+					case Kind.Output:
 					case Kind.Child:
 						// This is a parameter child (aka branch viewer)
 						IDocumentObject owner = parameter.ParentObject;
@@ -1914,10 +1915,10 @@ namespace Grasshopper.Doc {
 				if (!(obj is IParameter param)) { continue; }
 				if (token.IsCancellationRequested) { return false; }
 				// Only parameters without inputs are tested, and only those with preview on, a
-				// non-default Activity, and persistent data.
+				// default Activity, and persistent data.
 				if (param.Inputs.Count > 0) { continue; }
 				if (param.Preview == PreviewMode.Off) { continue; }
-				if (param.Activity == Activity.Default) { continue; }
+				if (param.Activity != Activity.Default) { continue; }
 				if (param.PersistentDataWeak == null) { continue; }
 				if (param.PersistentDataWeak.ItemCount == 0) { continue; }
 
