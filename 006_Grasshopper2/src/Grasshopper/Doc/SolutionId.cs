@@ -79,10 +79,10 @@ namespace Grasshopper.Doc
     internal static SolutionId Next => new SolutionId(Interlocked.Add(ref _staticCounter, 1));
 
     /// <summary>
-    /// Two invalid ids are never equal under ==, while Equals, != and CompareTo only compare
-    /// counters; None == None is false but None.Equals(None) is true.
+    /// ==, Equals, != and CompareTo all compare counters; None == None is true, as is
+    /// None.Equals(None).
     /// </summary>
-    public static bool operator ==(SolutionId a, SolutionId b) => a.IsValid && b.IsValid && a._counter == b._counter;
+    public static bool operator ==(SolutionId a, SolutionId b) => a._counter == b._counter;
     public static bool operator !=(SolutionId a, SolutionId b) => a._counter != b._counter;
     public static bool operator <(SolutionId a, SolutionId b) => a._counter < b._counter;
     public static bool operator <=(SolutionId a, SolutionId b) => a._counter <= b._counter;
