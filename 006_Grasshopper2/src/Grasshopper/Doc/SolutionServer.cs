@@ -509,8 +509,10 @@ namespace Grasshopper.Doc
       if (solution.Source.IsCancellationRequested)
       {
         Logger.Add(Level.Info, $"Solution '{solution.Id}' cancelled before it could get started.");
+        solution.Cancelled();
         OnSolutionCancelled(solution);
         OnSolutionStopped(solution);
+        _history.Add(new SolutionRecord(solution));
         return;
       }
 
@@ -550,9 +552,13 @@ namespace Grasshopper.Doc
         }
         finally
         {
-          // This decides the final reported outcome, so a solution marked faulted above is still
-          // reported as either cancelled or completed.
-          if (solution.Token.IsCancellationRequested)
+          // This decides the final reported outcome; a solution marked faulted above keeps that
+          // state, otherwise it is reported as either cancelled or completed.
+          if (solution.State == SolutionState.Faulted)
+          {
+            Logger.Add(Level.Info, $"Solution '{solution.Id}' faulted.");
+          }
+          else if (solution.Token.IsCancellationRequested)
           {
             Logger.Add(Level.Info, $"Solution '{solution.Id}' cancelled.");
             solution.Cancelled();
