@@ -83,7 +83,7 @@ namespace Grasshopper.Documentation
 
         /// <summary>
         /// Sort order: terms first, then specs, then topics, with empty identifiers placed before
-        /// the others by whichever side is asked.
+        /// the others.
         /// </summary>
         public int CompareTo(ContentIdentifier other)
         {
@@ -92,7 +92,7 @@ namespace Grasshopper.Documentation
                 if (other.IsTermIdentifier)
                     return Term.CompareTo(other.Term);
 
-                return -1;
+                return other.IsSpecIdentifier || other.IsTopicIdentifier ? -1 : 1;
             }
 
             if (IsSpecIdentifier)
@@ -100,7 +100,7 @@ namespace Grasshopper.Documentation
                 if (other.IsTermIdentifier) return 1;
                 if (other.IsSpecIdentifier) return Spec.CompareTo(other.Spec);
 
-                return -1;
+                return other.IsTopicIdentifier ? -1 : 1;
             }
 
             if (IsTopicIdentifier)
@@ -114,8 +114,8 @@ namespace Grasshopper.Documentation
             }
 
 
-            // An empty identifier always reports itself as smaller.
-            return -1;
+            // An empty identifier reports itself as smaller than any non-empty one.
+            return other.IsTermIdentifier || other.IsSpecIdentifier || other.IsTopicIdentifier ? -1 : 0;
         }
     }
 }
