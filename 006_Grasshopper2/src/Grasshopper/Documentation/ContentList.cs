@@ -241,10 +241,10 @@ namespace Grasshopper.Documentation
             var width = Bounds.Height;
             if (width <= 0.0f)
                 return 0.0f;
-            // When the content fits in the view, any negative offset is kept as is rather than
-            // clamped.
-            if (width < height)
-                offset = Math.Max(offset, width - height);
+            // When the content fits in the view, the offset is clamped to zero.
+            if (width >= height)
+                return 0.0f;
+            offset = Math.Max(offset, width - height);
             return offset;
         }
 
