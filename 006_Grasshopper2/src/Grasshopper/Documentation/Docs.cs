@@ -381,7 +381,7 @@ namespace Grasshopper.Documentation
       {
         nameLength = Math.Max(nameLength, preset.Name.Length);
         // Measures the widest value string so every value can be padded to that width.
-        valueLength = Math.Max(valueLength, preset.Value.ToString().Length);
+        valueLength = Math.Max(valueLength, (preset.Value?.ToString() ?? "null").Length);
       }
 
       var sb = new StringBuilder();
@@ -391,7 +391,7 @@ namespace Grasshopper.Documentation
         // Pads on the left with U+2007 FIGURE SPACE so the values line up on the right. For
         // example, the values 1, 25 and 300 are padded to a width of 3 as "␣␣1", "␣25" and "300",
         // with ␣ being the figure space.
-        sb.Append("`" + preset.Value.ToString().PadLeft(valueLength, '\u2007') + "`");
+        sb.Append("`" + (preset.Value?.ToString() ?? "null").PadLeft(valueLength, '\u2007') + "`");
         sb.Append(" → ");
         sb.AppendLine(preset.Name);
       }
