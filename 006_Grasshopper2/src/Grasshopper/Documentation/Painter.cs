@@ -1505,7 +1505,7 @@ namespace Grasshopper.Documentation
                         // Starts at 1 because the logistic of 0 is 0.5, which gives a zero radius.
                         for (int i = 1; i < range.Length; i++)
                         {
-                            float radius = ((float)Maths.Logistic(range[i]) - 0.5f) * (float)Maths.Logistic(10) * 60;
+                            float radius = ((float)Maths.Logistic(range[i]) - 0.5f) * (float)Maths.Logistic(10) * 600;
                             graphics.DrawCircle(pen, new CircleF(pivot, radius));
                         }
 
