@@ -256,7 +256,7 @@ namespace Grasshopper.Documentation
               break;
             // Promote makes the clicked item the only selection.
             case SelectionMode.Promote:
-              if (item.Selected) return false;
+              if (item.Selected && QualifiedSelectedIds().Count() == 1) return false;
               foreach (var i in AllItems)
               {
                 if (ReferenceEquals(i, item)) i.Selected = true;
