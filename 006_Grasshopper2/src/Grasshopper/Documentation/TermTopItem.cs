@@ -64,7 +64,8 @@ namespace Grasshopper.Documentation
         var removed = _nodes[i].Remove(id);
         if (removed is not null)
         {
-          if (_nodes[i].AllItems.Count() == 0) _nodes.RemoveAt(i);
+          var group = _nodes[i];
+          if (!group.AllItems.Any(x => !ReferenceEquals(x, group))) _nodes.RemoveAt(i);
           return removed;
         }
       }
