@@ -68,7 +68,7 @@ namespace Grasshopper.DocumentationEditor
             // The size handler is detached while the window is closing, even if the close is later
             // cancelled. After a cancelled close, further resizes are no longer saved.
             Closing += (_, __) => SizeChanged -= FormSizeChangedHandler;
-            Closed += (_, __) => { _initialState?.Dispose(); };
+            Closed += (_, __) => { _intermediateState?.Dispose(); _initialState?.Dispose(); };
             KeyDown += SaveShortcutsHandler;
             // The shortcut is also wired to each text field directly, because a focused text
             // control may consume the key before the form sees it. Only direct children of the
@@ -464,9 +464,9 @@ namespace Grasshopper.DocumentationEditor
                 if (string.IsNullOrWhiteSpace(suggested)) return false;
                 suggested = ToCompliantFileString(suggested.Trim());
             }
-            // The folder is joined to the name by plain concatenation. This relies on the folder
-            // string already ending in a separator.
-            var path = folder + suggested + ".spec";
+            // The folder is joined to the name with Path.Combine, so a trailing separator on the
+            // folder string is optional.
+            var path = Path.Combine(folder, suggested + ".spec");
             // old file needs to be deleted if the path differs
             if (!string.Equals(path, FilePath, StringComparison.InvariantCulture))
             {
