@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using GrasshopperIO;
 using System.Numerics;
 using System.Reflection;
@@ -260,7 +261,7 @@ namespace Grasshopper.Expressions
       string test = userCode.Trim();
 
       if (int.TryParse(test, out int i)) return Constant(userCode, i);
-      if (double.TryParse(test, out double d)) return Constant(userCode, d);
+      if (double.TryParse(test, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) return Constant(userCode, d);
 
       if (string.Equals(test, "i", StringComparison.Ordinal)) return Constant(userCode, Complex.ImaginaryOne);
       if (string.Equals(test, "pi", StringComparison.OrdinalIgnoreCase)) return Constant(userCode, Math.PI);
