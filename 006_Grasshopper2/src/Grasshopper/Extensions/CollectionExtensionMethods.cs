@@ -92,9 +92,8 @@ namespace Grasshopper.Extensions
         /// <exception cref="ArgumentNullException">collection is null.</exception>
         public static bool CommonValue<T>(this IEnumerable<T> collection, out T commonValue)
         {
-            // Casting to object compares references, so value types are boxed separately and two
-            // equal structs never match; strings match only when they are the same instance.
-            return CommonValue(collection, (a1, a2) => (Object)a1 == (Object)a2, out commonValue);
+            // Elements are compared with the default equality comparer for T.
+            return CommonValue(collection, (a1, a2) => EqualityComparer<T>.Default.Equals(a1, a2), out commonValue);
         }
 
         /// <summary>
