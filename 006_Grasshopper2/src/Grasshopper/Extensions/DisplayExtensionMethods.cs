@@ -194,9 +194,9 @@ namespace Grasshopper.Extensions
       size *= (float)Math.Sqrt(2.0);
 
       var path = new GraphicsPath();
-      // The angle is scaled by π/4 before taking cos and sin.
-      float dy = size / 2 * (float)Math.Cos(Math.PI / 4 * angle);
-      float dx = size / 2 * (float)Math.Sin(Math.PI / 4 * angle);
+      // The angle is offset by π/4 before taking cos and sin.
+      float dy = size / 2 * (float)Math.Cos(Math.PI / 4 + angle);
+      float dx = size / 2 * (float)Math.Sin(Math.PI / 4 + angle);
       path.AddLines(new PointF[]
         {
     p.Move(dy, dx),
@@ -269,7 +269,7 @@ namespace Grasshopper.Extensions
       var pts = new PointF[4];
 
       pts[0] = p.Move(0.5f * dy, 0.5f * dx);
-      pts[1] = p.Move(dx, dy);
+      pts[1] = p.Move(-dx, dy);
       pts[2] = p.Move(-0.5f * dy, -0.5f * dx);
       pts[3] = pts[0];
       path.AddLines(pts);
