@@ -23,7 +23,8 @@ namespace Grasshopper.Extensions
       return new DisplayMaterial
       {
         Shine = material.BackShine, Diffuse = material.BackDiffuse, Emission = material.BackEmission, Specular = material.BackSpecular, Transparency = material.BackTransparency,
-        BackShine = material.Shine, BackDiffuse = material.Diffuse, BackEmission = material.Emission, BackSpecular = material.Specular, BackTransparency = material.Transparency
+        BackShine = material.Shine, BackDiffuse = material.Diffuse, BackEmission = material.Emission, BackSpecular = material.Specular, BackTransparency = material.Transparency,
+        IsTwoSided = true
       };
     }
 
