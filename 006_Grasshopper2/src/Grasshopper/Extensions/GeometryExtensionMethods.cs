@@ -125,7 +125,7 @@ namespace Grasshopper.Extensions
         // An overlap contributes both its start and end parameters as cut points.
         events.Add(întâlnire.ParameterA);
         if (întâlnire.IsOverlap)
-          events.Add(întâlnire.ParameterB);
+          events.Add(întâlnire.OverlapA.T1);
       }
       events.Sort();
 
@@ -173,8 +173,8 @@ namespace Grasshopper.Extensions
       }
 
       // A closed curve's tail was already merged into the head piece above, so it is only added on
-      // its own for open curves.
-      if (events.Last() < curve.Domain.Max - 1e-12 && !curve.IsClosed)
+      // its own for open curves, or for closed curves whose first event sits at the domain start.
+      if (events.Last() < curve.Domain.Max - 1e-12 && (!curve.IsClosed || events[0] <= curve.Domain.Min + 1e-12))
       {
         PushToAOrB(curve.Trim(events.Last(), curve.Domain.Max));
       }
