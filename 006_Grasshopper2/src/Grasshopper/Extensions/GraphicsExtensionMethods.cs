@@ -1575,9 +1575,9 @@ namespace Grasshopper.Extensions
             {
                 // draw lines
                 while (lineY < boundary.Top)
-                    lineY += boundary.Height;
+                    lineY += lineSpacing;
                 while (lineY > boundary.Bottom)
-                    lineY -= boundary.Height;
+                    lineY -= lineSpacing;
 
                 for (int l = 1; l < int.MaxValue; l++)
                 {
@@ -1896,6 +1896,8 @@ namespace Grasshopper.Extensions
                 }
 
                 vertices.Add(frame.ToBoundary(new Rhino.Geometry.Point2d(x, y)));
+                if (i == X.Length - 2)
+                    vertices.Add(frame.ToBoundary(new Rhino.Geometry.Point2d(x1t, y1t)));
             }
 
             DrawPartialFunction();
