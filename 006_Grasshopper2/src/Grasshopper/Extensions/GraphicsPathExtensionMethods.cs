@@ -449,13 +449,15 @@ namespace Grasshopper.Extensions
             }
             else if (height_from_bot > upL - 0.01)
             {
-                path.AddArcLowerLeft(rec, radii.LowerLeft, true);
+                if (!radii.LowerLeft.Equals(0))
+                    path.AddArcLowerLeft(rec, radii.LowerLeft, true);
                 path.AddLine(new PointF(rec.Left, lowL), new PointF(rec.Left, height_from_bot));
             }
             else
             {
-                path.AddArcLowerLeft(rec, radii.LowerLeft, true);
-                path.AddLine(new PointF(rec.Left, lowL), new PointF(rec.Left, height_from_bot));
+                if (!radii.LowerLeft.Equals(0))
+                    path.AddArcLowerLeft(rec, radii.LowerLeft, true);
+                path.AddLine(new PointF(rec.Left, lowL), new PointF(rec.Left, upL));
 
                 var comp_top_left = CircleComplement(radii.UpperLeft, upL - height_from_bot);
                 var arc_left_top = ArcF.CreateTangent(
