@@ -566,7 +566,7 @@ namespace Grasshopper.Extensions
                 s += ToEnglishNumeral(integer % 10, _tens[integer / 10 - 2], 0, separator);
             else if (integer < 1000)
                 s += ToEnglishNumeral(integer % 100, _ones[integer / 100] + separator + "Hundred", 0, separator);
-            else s += ToEnglishNumeral(integer % 1000, ToEnglishNumeral(integer / 1000, "", thousands + 1, separator), 0, separator);
+            else return ToEnglishNumeral(integer % 1000, ToEnglishNumeral(integer / 1000, leftDigits, thousands + 1, separator), thousands, separator);
 
             // A group whose own value is zero returns early at the top, so empty groups add no
             // "Thousand" or "Million".
