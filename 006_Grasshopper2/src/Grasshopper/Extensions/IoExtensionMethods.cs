@@ -933,12 +933,24 @@ namespace Grasshopper.Extensions
         using (MemoryStream stream = new MemoryStream(bytes))
         {
           BinaryFormatter formatter = new BinaryFormatter(null, context);
+          formatter.Binder = new CommonObjectBinder();
           return formatter.Deserialize(stream) as CommonObject;
         }
       }
       catch
       {
         return null;
+      }
+    }
+
+    private sealed class CommonObjectBinder : SerializationBinder
+    {
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        Type type = typeof(CommonObject).Assembly.GetType(typeName, false);
+        if (type == null || !typeof(CommonObject).IsAssignableFrom(type))
+          throw new SerializationException("Type not permitted in stored geometry: " + typeName);
+        return type;
       }
     }
 
