@@ -23,10 +23,9 @@ namespace Grasshopper.Extensions
       boundary = face.Boundary(mesh);
 
       double area = 0;
-      // Triangle ABC is added for both triangles and quads, because a quad also counts as a
-      // triangle only when IsTriangle is true; the second triangle ACD covers the rest of a quad
-      // by splitting it on diagonal AC.
-      if (face.IsTriangle)
+      // Triangle ABC is added for both triangles and quads; the second triangle ACD covers the
+      // rest of a quad by splitting it on diagonal AC.
+      if (face.IsTriangle || face.IsQuad)
       {
         var triangle = new Triangle3d(boundary[0], boundary[1], boundary[2]);
         area += triangle.Area;
