@@ -173,7 +173,7 @@ namespace Grasshopper.Extensions
       if (parameter.IsInteger32())
       {
         if (side == CurveEvaluationSide.Below) { index = Math.Max((int)parameter - 1, 0); }
-        else { index = Math.Min((int)parameter, points.Count - 1); }
+        else { index = Math.Min((int)parameter, points.Count - 2); }
       }
       else
       {
@@ -507,9 +507,12 @@ namespace Grasshopper.Extensions
         {
           // Each new point is the first crossing of the sphere around the previous point, so
           // successive points are distance apart in straight line, not along the curve.
-          if (IntersectLine(new Line(points[i], points[i + 1]), sphere, out double t, out Point3d closest))
+          var t0 = i == memory ? tlist.Last() - i : 0.0;
+          if (t0 >= 1.0) { continue; }
+          var start = i == memory ? plist.Last() : points[i];
+          if (IntersectLine(new Line(start, points[i + 1]), sphere, out double t, out Point3d closest))
           {
-            tlist.Add(i + t);
+            tlist.Add(i + t0 + t * (1.0 - t0));
             plist.Add(closest);
             memory = i;
             break;
