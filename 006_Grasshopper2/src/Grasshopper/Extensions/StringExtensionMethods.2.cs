@@ -37,6 +37,19 @@ namespace Grasshopper.Extensions
             if (!Matches(str, startPart, searchStart, stringComparison))
                 return false;
 
+            var index = startPart.Length;
+            for (int i = 1; i < parts.Length - 1; i++)
+            {
+                if (string.IsNullOrEmpty(parts[i]))
+                    continue;
+
+                var found = str?.IndexOf(parts[i], index, stringComparison) ?? -1;
+                if (found < 0)
+                    return false;
+
+                index = found + parts[i].Length;
+            }
+
             TextSearchType searchEnd;
 
             if (string.IsNullOrEmpty(endPart))
@@ -46,7 +59,7 @@ namespace Grasshopper.Extensions
             else
                 searchEnd = TextSearchType.EndsWith;
 
-            if (!Matches(str, endPart, searchEnd, stringComparison, startIndex: startPart.Length))
+            if (!Matches(str, endPart, searchEnd, stringComparison, startIndex: index))
                 return false;
 
             return true;
