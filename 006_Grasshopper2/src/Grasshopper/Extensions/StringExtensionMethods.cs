@@ -248,8 +248,8 @@ namespace Grasshopper.Extensions
           return text.Substring(n - length);
 
         case TrimmingMethod.TrimMiddle:
-          int idx_a = (n / 2) - (length / 2);
-          int idx_b = n - idx_a;
+          int idx_a = length / 2;
+          int idx_b = n - (length - idx_a);
           return text.Substring(0, idx_a) + text.Substring(idx_b);
 
         case TrimmingMethod.TrimEnd:
@@ -261,8 +261,8 @@ namespace Grasshopper.Extensions
           return Ellipsis + text.Substring(n - (length - 1));
 
         case TrimmingMethod.EllipsisMiddle:
-          int idx_j = (n / 2) - (length / 2) - 1;
-          int idx_k = n - (idx_j + 1);
+          int idx_j = (length - 1) / 2;
+          int idx_k = n - (length - 1 - idx_j);
           return text.Substring(0, idx_j) + Ellipsis + text.Substring(idx_k);
 
         case TrimmingMethod.EllipsisEnd:
@@ -369,7 +369,7 @@ namespace Grasshopper.Extensions
 
       // When no matching brace is found, the result is not a valid index. A negative value gives
       // the number of braces left open.
-      return -nested;
+      return nested > 0 ? -nested : -1;
     }
 
     public static string RemoveSurroundingBraces(this string text, char open = '(', char close = ')', string replacement = null)
@@ -720,7 +720,7 @@ namespace Grasshopper.Extensions
       if (sequences.Length == 0)
         return text;
 
-      // A sequence can only occur if all of its characters are present in the text. Checking this
+      // With ordinal comparison, a sequence can only occur if all of its characters are present in the text. Checking this
       // first is a cheap way to drop sequences that cannot match.
       HashSet<char> allChars = new HashSet<char>(text);
 
@@ -730,7 +730,7 @@ namespace Grasshopper.Extensions
 
       foreach (string s in sequences)
       {
-        if (!string.IsNullOrEmpty(s) && allChars.IsSupersetOf(s))
+        if (!string.IsNullOrEmpty(s) && (comparison != StringComparison.Ordinal || allChars.IsSupersetOf(s)))
           validSequences[validSequenceCount++] = s;
       }
 
@@ -1083,7 +1083,7 @@ namespace Grasshopper.Extensions
       }
 
       index0 = Math.Max(index0, 0);
-      index1 = Math.Min(index1, text.Length);
+      index1 = Math.Min(index1, text.Length - 1);
 
       if (index0 > index1)
         return string.Empty;
@@ -1152,7 +1152,7 @@ namespace Grasshopper.Extensions
         if (char.IsWhiteSpace(c))
         {
           // With allowedRunLength 0 every whitespace character is removed.
-          bool strip = allowedRunLength > 0;
+          bool strip = allowedRunLength == 1;
 
           // A whitespace character is kept when a different character follows within the next
           // allowedRunLength - 1 positions. For example, with 2, "a   b" becomes "a b". With 1,
