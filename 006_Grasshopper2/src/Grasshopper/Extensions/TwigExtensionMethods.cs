@@ -45,9 +45,9 @@ public static class TwigExtensionMethods
 
     for (int i = 0; i < twig.LeafCount; ++i)
     {
-      // Example: four leaves with newStartIndex 3 read indices 3, 0, 1, 2. A negative start index
-      // would give negative context here.
-      int context = (newStartIndex + i) % twig.LeafCount;
+      // Example: four leaves with newStartIndex 3 read indices 3, 0, 1, 2. Wrapping keeps context
+      // in range for negative start indices too.
+      int context = Maths.Wrap(newStartIndex + i, 0, twig.LeafCount);
       if (twig.NullAt(context))
       {
         // Null leaves are copied as default items with no metadata, preserving their positions.
@@ -89,7 +89,7 @@ public static class TwigExtensionMethods
   public static IEnumerable<T> ItemsForwards<T>(this Twig<T> twig, int firstIndex)
   {
     // A twig with no non-null items yields nothing rather than iterating over empty slots.
-    if (twig.ItemCount - twig.NullCount == 0)
+    if (twig.ItemCount == 0)
       yield break;
 
     int n = twig.LeafCount;
@@ -123,7 +123,7 @@ public static class TwigExtensionMethods
   public static IEnumerable<T> ItemsBackwards<T>(this Twig<T> twig, int firstIndex)
   {
     // Same empty check as ItemsForwards.
-    if (twig.ItemCount - twig.NullCount == 0)
+    if (twig.ItemCount == 0)
       yield break;
 
     int n = twig.LeafCount;
