@@ -270,11 +270,13 @@ public static class ValidityExtensionMethods
     // The radius message stays empty when the radius is fine, and its length decides how the plane
     // message is joined.
     string result = string.Empty;
-    // Only NaN, unset and infinite radii are reported; a negative radius produces no message here.
+    // NaN, unset, infinite, zero and negative radii are reported.
     if (double.IsNaN(r) || r.Equals(RhinoMath.UnsetValue))
       result = identifier + " radius is not a valid number";
     else if (double.IsInfinity(r))
       result = identifier + " radius is infinite";
+    else if (r <= 0.0)
+      result = identifier + " radius is zero or negative";
     // Is plane invalid?
     if (value.Plane.IsValid)
       return result + ".";
