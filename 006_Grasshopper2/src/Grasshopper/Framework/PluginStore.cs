@@ -61,7 +61,7 @@ namespace Grasshopper.Framework
                 return;
             var item = new PluginStoreScopedItem(e.Location);
             if (_pluginItems.Count > 0 && _pluginItems.Last() is PluginStoreArithmeticItem)
-                _pluginItems.Insert(_pluginItems.Count - 2, item);
+                _pluginItems.Insert(_pluginItems.Count - (Filter.HasFlag(PluginStoreFilter.LoadedPlugins) ? 2 : 1), item);
             else
                 _pluginItems.Add(item);
             PluginStateChanged?.Invoke(this, new PluginStoreEventArgs(this, e.Location, null, item));
