@@ -214,15 +214,15 @@ namespace Grasshopper
     /// <summary>Set an application setting value.</summary>
     public void Set(string name, TimeSpan value) => S(new GrasshopperIO.DataBase.Item(name, value));
     /// <summary>Set an application setting value.</summary>
-    public void Set(string name, Eto.Drawing.Color value) { _node.RemoveItem(name); _node.EtoColor(name, value); }
+    public void Set(string name, Eto.Drawing.Color value) { _node.RemoveItem(name); _node.EtoColor(name, value); _saveMethod.Kick(); }
     /// <summary>Set an application setting value.</summary>
-    public void Set(string name, Eto.Drawing.SizeF value) { _node.RemoveItem(name); _node.EtoSizeF(name, value); }
+    public void Set(string name, Eto.Drawing.SizeF value) { _node.RemoveItem(name); _node.EtoSizeF(name, value); _saveMethod.Kick(); }
     /// <summary>Set an application setting value.</summary>
-    public void Set(string name, Eto.Drawing.PointF value) { _node.RemoveItem(name); _node.EtoPointF(name, value); }
+    public void Set(string name, Eto.Drawing.PointF value) { _node.RemoveItem(name); _node.EtoPointF(name, value); _saveMethod.Kick(); }
     /// <summary>Set an application setting value.</summary>
-    public void Set(string name, Eto.Drawing.RectangleF value) { _node.RemoveItem(name); _node.EtoRectangleF(name, value); }
+    public void Set(string name, Eto.Drawing.RectangleF value) { _node.RemoveItem(name); _node.EtoRectangleF(name, value); _saveMethod.Kick(); }
     /// <summary>Set an application setting value.</summary>
-    public void Set(string name, GrasshopperIO.IStorable value) { _node.RemoveNode(name); _node.Storable(name, value); }
+    public void Set(string name, GrasshopperIO.IStorable value) { _node.RemoveNode(name); _node.Storable(name, value); _saveMethod.Kick(); }
 
     #endregion
     #region [Unset]
