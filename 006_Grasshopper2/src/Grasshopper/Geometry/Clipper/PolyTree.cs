@@ -59,7 +59,7 @@ namespace Grasshopper.Geometry.Clipper
         /// <summary>
         /// Gets whether this polygon is a hole (child polygon) or actual polygon (boundary).
         /// </summary>
-        public bool IsHole { get { return Parent != null; } }
+        public bool IsHole { get { bool result = true; for (var node = Parent; node != null; node = node.Parent) result = !result; return result; } }
 
         /// <summary>
         /// Gets a boolean which indicates whether the current node is open or, well, closed.
