@@ -17,6 +17,7 @@ namespace Grasshopper.Geometry.Voronoi
       // Throws for fewer than three distinct, non-collinear points.
       if (Plane.FitPlaneToPoints(vertices, out _plane) != PlaneFitResult.Success)
         throw new ArgumentException("vertices must be co-planar, but not co-linear.");
+      _plane.Origin = origin;
       _vertices = vertices.ToArray();
       Centroid = ComputeCentre(_vertices);
       // Radius is measured from the given origin, not the centroid.
