@@ -218,6 +218,7 @@ namespace Grasshopper.Imaging
         {
             // The check and the state change happen under one lock so only one background render
             // starts per texture.
+            TextureState previousState;
             lock (texture)
             {
                 if (texture.State == TextureState.PrettyComputing ||
@@ -226,29 +227,39 @@ namespace Grasshopper.Imaging
                     return;
                 }
 
+                previousState = texture.State;
                 texture.State = TextureState.PrettyComputing;
             }
 
-            // The same token is passed to StartNew, so a cancelled request may never run at all.
+            // The task always runs, so a cancelled request can restore the previous state.
             Task.Factory.StartNew(
                 CreateTextureThreaded,
-                new object[] { key, token, texture },
-                token);
+                new object[] { key, token, texture, previousState },
+                CancellationToken.None);
         }
 
         private void CreateTextureThreaded(object argumentArray)
         {
-            // assumes 3 elements: key, token and texture
+            // assumes 4 elements: key, token, texture and previous state
             var typedArguments = (object[])argumentArray;
             var key = (TKey)typedArguments[0];
             var token = (CancellationToken)typedArguments[1];
             var texture = (MultiResolutionTexture)typedArguments[2];
+            var previousState = (TextureState)typedArguments[3];
 
             var bitmap = InvokeCreateTexture(texture.PrettySize, texture.Padding, key, token);
 
             // A cancelled render is dropped and the quick texture stays in place.
             if (token.IsCancellationRequested)
+            {
+                lock (texture)
+                {
+                    if (texture.State == TextureState.PrettyComputing)
+                        texture.State = previousState;
+                }
+
                 return;
+            }
 
             texture.SetPrettyTexture(bitmap);
         }
