@@ -306,7 +306,7 @@ namespace Grasshopper.Imaging
                 // A zero fraction means the edge sits on a whole index, and the cell keeps its
                 // full weight.
                 if (!factor.Equals(0.0))
-                    weightFactor *= factor;
+                    weightFactor *= 1.0 - factor;
             }
 
             if (index == index1)
@@ -314,7 +314,7 @@ namespace Grasshopper.Imaging
                 double factor = (int)index1 - region1;
 
                 if (!factor.Equals(0.0))
-                    weightFactor *= factor;
+                    weightFactor *= 1.0 - factor;
             }
 
             return weightFactor;
