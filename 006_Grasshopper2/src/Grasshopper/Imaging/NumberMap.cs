@@ -478,11 +478,11 @@ namespace Grasshopper.Imaging
     /// NaN serves as the "unknown" marker for _min and _max. A map whose non-NaN cells cannot be
     /// found (all NaN) therefore recomputes on every access.
     /// </summary>
-    private bool IsMinimumKnown => IsConstant || !double.IsNaN(_min);
+    private bool IsMinimumKnown => !double.IsNaN(_min);
 
-    private bool IsMaximumKnown => IsConstant || !double.IsNaN(_max);
+    private bool IsMaximumKnown => !double.IsNaN(_max);
 
-    private bool IsNaNCountKnown => IsConstant || _nanCount >= 0;
+    private bool IsNaNCountKnown => _nanCount >= 0;
 
     /// <summary>
     /// Width of the map.
@@ -1799,7 +1799,7 @@ namespace Grasshopper.Imaging
     {
       if (IsConstant) return this;
 
-      var sampler = new MapSampler(this, vertical, SamplerTiling.Clip);
+      var sampler = new MapSampler(this, SamplerTiling.Clip, vertical);
 
       var process = new ParallelBlurVertical(this, radius, sampler, profile);
       return process.Perform();
