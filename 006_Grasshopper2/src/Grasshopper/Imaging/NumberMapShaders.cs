@@ -69,7 +69,7 @@ namespace Grasshopper.Imaging
       /// <summary>
       /// Returns an offset relative to x, matching the negated-offset convention of the move maps.
       /// </summary>
-      public double Apply(int x, int y, double u, double v) => (_origin + (_origin + x) * _factor) - x;
+      public double Apply(int x, int y, double u, double v) => (_origin + (x - _origin) * _factor) - x;
     }
 
     private sealed class ScaleShaderY
@@ -83,7 +83,7 @@ namespace Grasshopper.Imaging
         _factor = 1 / factor;
       }
 
-      public double Apply(int x, int y, double u, double v) => (_origin + (_origin + y) * _factor) - y;
+      public double Apply(int x, int y, double u, double v) => (_origin + (y - _origin) * _factor) - y;
     }
 
     #endregion
