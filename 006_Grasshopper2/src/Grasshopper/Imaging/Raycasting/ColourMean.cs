@@ -66,9 +66,10 @@ namespace Grasshopper.Imaging.Raycasting
 
         if (Count == 1)
         {
-          // With one sample the sums equal that sample's premultiplied channels, so RGB is left
-          // premultiplied, not divided by alpha. The value is then mapped back through Gamma.
-          var colour = new Color((float)_sumR, (float)_sumG, (float)_sumB, (float)_sumA);
+          // With one sample the sums equal that sample's premultiplied channels, so RGB is divided
+          // by alpha to undo the premultiplication. The value is then mapped back through Gamma.
+          double s = _sumA > 0.0 ? 1.0 / _sumA : 0.0;
+          var colour = new Color((float)(_sumR * s), (float)(_sumG * s), (float)(_sumB * s), (float)_sumA);
 
           switch (Mapping)
           {
@@ -82,8 +83,8 @@ namespace Grasshopper.Imaging.Raycasting
 
         // Dividing by the total alpha undoes the premultiplication, so the mean colour is weighted
         // by opacity. Two samples, red at alpha 1 and blue at alpha 0, average to pure red. When
-        // every sample is fully transparent, _sumA is zero and inv is infinite.
-        double inv = 1.0 / (_sumA);
+        // every sample is fully transparent, _sumA is zero and inv is set to zero.
+        double inv = _sumA > 0.0 ? 1.0 / (_sumA) : 0.0;
         double r = (_sumR * inv).Clip(0.0, 1.0);
         double g = (_sumG * inv).Clip(0.0, 1.0);
         double b = (_sumB * inv).Clip(0.0, 1.0);
