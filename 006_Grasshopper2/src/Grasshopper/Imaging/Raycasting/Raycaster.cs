@@ -136,6 +136,7 @@ namespace Grasshopper.Imaging.Raycasting
     private readonly ShapeShaderPair[] _objects;
     private readonly RaycasterBuckets _buckets;
     private volatile bool _running;
+    private Thread _owner;
     private volatile RaycasterSettings _settings;
 
     private readonly Pixel[][] _map;
@@ -235,13 +236,16 @@ namespace Grasshopper.Imaging.Raycasting
           throw new InvalidOperationException(
             "ComputeImage() may not be called when a raycasting process is already in progress.");
 
+        _running = true;
+        _owner = Thread.CurrentThread;
+
 
 
         for (var i = 0; i < _map.Length; i++)
         for (var j = 0; j < _map[0].Length; j++)
           _map[i][j] = new Pixel(i, j);
 
-        if (token.IsCancellationRequested) return;
+        if (token.IsCancellationRequested) { EndCompute(); return; }
         CurrentSamplingLevel = 0;
       }
 
@@ -258,7 +262,7 @@ namespace Grasshopper.Imaging.Raycasting
         // pass overwrites it.
         for (var i = subsamples.Length - 1; i >= 0; i--)
         {
-          if (token.IsCancellationRequested) return;
+          if (token.IsCancellationRequested) { EndCompute(); return; }
 
           var resolution = subsamples[i];
 
@@ -272,11 +276,22 @@ namespace Grasshopper.Imaging.Raycasting
           {
             settings.PassCompleted?.Invoke(this, settings, token);
 
-            if (token.IsCancellationRequested) return;
+            if (token.IsCancellationRequested) { EndCompute(); return; }
           }
         }
       }
       ContinueImage(settings, token);
+      EndCompute();
+    }
+
+    private void EndCompute()
+    {
+      lock (_map)
+      {
+        if (_owner != Thread.CurrentThread) return;
+        _owner = null;
+        _running = false;
+      }
     }
 
 
@@ -287,11 +302,12 @@ namespace Grasshopper.Imaging.Raycasting
 
       lock (_map)
       {
-        if (_running)
+        if (_running && _owner != Thread.CurrentThread)
           throw new InvalidOperationException(
             "Only a single ContinueImage() call may be placed at the same time.");
 
         _running = true;
+        _owner = null;
         _settings = settings;
       }
 
