@@ -30,7 +30,7 @@ namespace Grasshopper.Imaging.Raycasting.Shaders
             _field = field ?? throw new ArgumentNullException(nameof(field));
             // The thresholds are stored in ascending order. When they are given reversed, the
             // colours are swapped too, so each colour stays tied to its threshold.
-            if (threshold0 < threshold1) {
+            if (threshold0 <= threshold1) {
                 _value0 = threshold0;
                 _value1 = threshold1;
                 _colour0 = colour0;
@@ -113,7 +113,7 @@ namespace Grasshopper.Imaging.Raycasting.Shaders
 
             // As in BiColourMap, the thresholds are ordered ascending and the shaders are swapped
             // along with them.
-            if (threshold0 < threshold1) {
+            if (threshold0 <= threshold1) {
                 _value0 = threshold0;
                 _value1 = threshold1;
                 _colour0 = colour0;
