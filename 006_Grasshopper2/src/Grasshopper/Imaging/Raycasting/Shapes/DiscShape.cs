@@ -97,15 +97,17 @@ namespace Grasshopper.Imaging.Raycasting.Shapes
             bool topRight = (box.X1 - _x) * (box.X1 - _x) + (box.Y0 - _y) * (box.Y0 - _y) < _r2;
             // Any disagreement between corners means the boundary crosses the box, and the test
             // returns as soon as one is found.
-            if (topLeft != topRight) return Overlap.Partial;
+            if (topLeft != topRight) return Raycasting.Overlap.Partial;
             bool bottomRight = (box.X1 - _x) * (box.X1 - _x) + (box.Y1 - _y) * (box.Y1 - _y) < _r2;
-            if (topLeft != bottomRight) return Overlap.Partial;
+            if (topLeft != bottomRight) return Raycasting.Overlap.Partial;
             bool bottomLeft = (box.X0 - _x) * (box.X0 - _x) + (box.Y1 - _y) * (box.Y1 - _y) < _r2;
-            if (topLeft != bottomLeft) return Overlap.Partial;
-            // When all four corners agree the result is only a corner test. A box that contains
-            // the whole disc, or a box whose edge cuts the disc while all its corners lie outside,
-            // still reports None.
-            return (topLeft) ? Raycasting.Overlap.Total : Raycasting.Overlap.None;
+            if (topLeft != bottomLeft) return Raycasting.Overlap.Partial;
+            // When all four corners lie inside, the box lies inside the disc. When all lie outside,
+            // the box still meets the disc if its point nearest to the centre lies inside.
+            if (topLeft) return Raycasting.Overlap.Total;
+            double nx = Math.Max(Math.Min(box.X0, box.X1), Math.Min(_x, Math.Max(box.X0, box.X1)));
+            double ny = Math.Max(Math.Min(box.Y0, box.Y1), Math.Min(_y, Math.Max(box.Y0, box.Y1)));
+            return ((nx - _x) * (nx - _x) + (ny - _y) * (ny - _y) < _r2) ? Raycasting.Overlap.Partial : Raycasting.Overlap.None;
         }
         /// <summary>
         /// Get the bounding box of a disc shape <see cref="Bounds"/>
