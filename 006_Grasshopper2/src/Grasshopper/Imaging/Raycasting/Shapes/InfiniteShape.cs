@@ -1,5 +1,6 @@
 namespace Grasshopper.Imaging.Raycasting.Shapes
 {
+    using OverlapKind = Overlap;
     /// <summary>
     /// Provides a Shape-derived class that does not constrain its universal existence at all (i.e. "infinity").
     /// </summary>
@@ -33,7 +34,7 @@ namespace Grasshopper.Imaging.Raycasting.Shapes
         /// <returns></returns>
         public override Overlap Overlap(Box box)
         {
-            return Overlap.Total;
+            return OverlapKind.Total;
         }
         #endregion Methods
     }
