@@ -57,7 +57,7 @@ namespace Grasshopper.Imaging.Raycasting.Shapes
                 foreach (var arc in _arcs)
                 {
                     // Arc and bezier bounds come from their own Bounds, while lines use only their
-                    // endpoints. Width is not added, so the box covers the centreline only.
+                    // endpoints. Half the width is added at the end, so the box covers the stroke.
                     var bounds = (Box)arc.Bounds;
                     x0 = Math.Min(x0, bounds.X0);
                     x1 = Math.Max(x1, bounds.X1);
@@ -82,7 +82,8 @@ namespace Grasshopper.Imaging.Raycasting.Shapes
                     y1 = Math.Max(y1, bounds.Y1);
                 }
 
-            Bounds = new Box(x0, x1, y0, y1);
+            var half = Math.Max(0.0, 0.5 * width);
+            Bounds = new Box(x0 - half, x1 + half, y0 - half, y1 + half);
         }
         /// <summary>
         /// Creates a new, empty PathShape of the specified width.
