@@ -166,8 +166,8 @@ namespace Grasshopper.Imaging.Raycasting.Shapes
             if (box.Y0 > Maths.Max(_ay, _by, _cy, _dy))
                 return Overlap.None;
 
-            // As with the disc, only corners are tested. A box that contains the whole quad, or
-            // whose edge crosses the quad while all corners lie outside, reports None.
+            // Corners are tested first. When all corners lie outside, the quad edges are checked
+            // for one that separates the box from the quad.
             var topLeft = IsCoincident(box.X0, box.Y0);
             var topRight = IsCoincident(box.X1, box.Y0);
             if (topLeft != topRight) return Overlap.Partial;
@@ -175,7 +175,22 @@ namespace Grasshopper.Imaging.Raycasting.Shapes
             if (topLeft != bottomRight) return Overlap.Partial;
             var bottomLeft = IsCoincident(box.X0, box.Y1);
             if (topLeft != bottomLeft) return Overlap.Partial;
+            if (!topLeft && !IsSeparated(box)) return Overlap.Partial;
             return (topLeft) ? Raycasting.Overlap.Total : Raycasting.Overlap.None;
+        }
+        private bool IsSeparated(Box box)
+        {
+            var area = (_ax * _by - _bx * _ay) + (_bx * _cy - _cx * _by) + (_cx * _dy - _dx * _cy) + (_dx * _ay - _ax * _dy);
+            return IsOutside(box, area, _ax, _ay, _bx, _by) || IsOutside(box, area, _bx, _by, _cx, _cy)
+                || IsOutside(box, area, _cx, _cy, _dx, _dy) || IsOutside(box, area, _dx, _dy, _ax, _ay);
+        }
+        private static bool IsOutside(Box box, double area, double px, double py, double qx, double qy)
+        {
+            double ex = qx - px, ey = qy - py;
+            return area * (ex * (box.Y0 - py) - ey * (box.X0 - px)) < 0
+                && area * (ex * (box.Y0 - py) - ey * (box.X1 - px)) < 0
+                && area * (ex * (box.Y1 - py) - ey * (box.X0 - px)) < 0
+                && area * (ex * (box.Y1 - py) - ey * (box.X1 - px)) < 0;
         }
         /// <summary>
         /// Gets the bounding box of this quad shape, which includes all four shape points.
