@@ -140,9 +140,30 @@ namespace Grasshopper.Imaging.Raycasting.Shapes
             if (p0 != p3) {
                 return Raycasting.Overlap.Partial;
             }
-            // All corners agreeing can still miss a triangle vertex poking into the box. This test
-            // only looks at corners, so a box with all corners outside reports None.
-            return p0 ? Raycasting.Overlap.Total : Raycasting.Overlap.None;
+            // All corners agreeing can still miss a triangle vertex poking into the box, so a box
+            // with all corners outside reports None only when a triangle edge separates it.
+            if (p0) {
+                return Raycasting.Overlap.Total;
+            }
+            if (IsSeparated(box, _ax, _ay, _bx, _by, _cx, _cy) ||
+                IsSeparated(box, _bx, _by, _cx, _cy, _ax, _ay) ||
+                IsSeparated(box, _cx, _cy, _ax, _ay, _bx, _by)) {
+                return Raycasting.Overlap.None;
+            }
+            return Raycasting.Overlap.Partial;
+        }
+
+        private static bool IsSeparated(Box box, double px, double py, double qx, double qy, double rx, double ry)
+        {
+            double ex = qx - px;
+            double ey = qy - py;
+            int side = Transform2D.CrossSign(box.X0 - px, box.Y0 - py, ex, ey);
+            if (side == 0 || side == Transform2D.CrossSign(rx - px, ry - py, ex, ey)) {
+                return false;
+            }
+            return Transform2D.CrossSign(box.X1 - px, box.Y0 - py, ex, ey) == side
+                && Transform2D.CrossSign(box.X1 - px, box.Y1 - py, ex, ey) == side
+                && Transform2D.CrossSign(box.X0 - px, box.Y1 - py, ex, ey) == side;
         }
 
         /// <inheritdoc />
