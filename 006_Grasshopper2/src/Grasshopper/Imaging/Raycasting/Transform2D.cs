@@ -189,10 +189,10 @@ namespace Grasshopper.Imaging.Raycasting
             var sy = transform._sy;
             var dx = transform._dx;
             var dy = transform._dy;
-            // DenseMatrix takes its values in column-major order, so column 0 is (sx, ra, 0). The
-            // translation therefore sits in the bottom row, and the inverse's translation is read
+            // DenseMatrix takes its values in column-major order, so column 0 is (sx, rb, 0). The
+            // translation therefore sits in the right column, and the inverse's translation is read
             // from inv[0,2] and inv[1,2] on that layout.
-            var mat = new DenseMatrix(3, 3, new[] { sx, ra, 0, rb, sy, 0, dx, dy, 1 });
+            var mat = new DenseMatrix(3, 3, new[] { sx, rb, 0, ra, sy, 0, dx, dy, 1 });
             var inv = mat.Inverse();
 
             // For a singular matrix the result is the identity (default), not an exception or NaN
@@ -203,8 +203,8 @@ namespace Grasshopper.Imaging.Raycasting
             {
                 sx = inv[0, 0];
                 sy = inv[1, 1];
-                ra = inv[1, 0];
-                rb = inv[0, 1];
+                ra = inv[0, 1];
+                rb = inv[1, 0];
                 dx = inv[0, 2];
                 dy = inv[1, 2];
                 return new Transform2D(dx, dy, sx, sy, ra, rb);
