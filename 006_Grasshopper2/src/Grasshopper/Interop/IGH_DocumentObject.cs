@@ -23,8 +23,8 @@ namespace Grasshopper.Interop
     public IGH_DocumentObject(object underlyingObject)
     {
       UnderlyingObject = underlyingObject;
-      IsComponent = true;
-      IsParameter = true;
+      IsComponent = this is IGH_Component;
+      IsParameter = this is IGH_Param;
     }
 
     public object UnderlyingObject { get; }
