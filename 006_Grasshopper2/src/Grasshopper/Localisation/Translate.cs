@@ -47,8 +47,8 @@ namespace Grasshopper.Localisation
                     var txt = line.Substring(33).DecodeWhitespace();
                     if (Guid.TryParse(guid, out var id))
                     {
-                        // A duplicate hash in a file throws here, since Add rejects repeated keys.
-                        dict.Add(id, txt);
+                        // A duplicate hash in a file keeps the last entry read for that key.
+                        dict[id] = txt;
                     }
                 }
 
