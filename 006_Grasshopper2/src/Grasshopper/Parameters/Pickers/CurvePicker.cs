@@ -258,8 +258,8 @@ namespace Grasshopper.Parameters.Pickers
                     return (_items.Count > 0);
                 }
 
-                // Any other result, such as a cancel, restarts the loop instead of returning.
-                if (res != GetResult.Option) continue;
+                // Any other result, such as a cancel, ends the call.
+                if (res != GetResult.Option) return false;
 
                 // ReSharper disable once PossibleNullReferenceException
                 string option = go.Option().EnglishName.Substring(0, 3).ToLowerInvariant();
