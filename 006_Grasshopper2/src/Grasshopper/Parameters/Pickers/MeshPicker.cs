@@ -89,8 +89,8 @@ namespace Grasshopper.Parameters.Pickers
         /// <returns>True if at least 1 mesh was collected.</returns>
         public bool Get()
         {
-            // Cancel or any unhandled result repeats the prompt; only Enter or a pick ends the
-            // call in multiple mode.
+            // Cancel aborts the pick; any other unhandled result repeats the prompt; only Enter,
+            // Cancel or a pick ends the call in multiple mode.
             do
             {
                 GetObject go = new GetObject();
@@ -104,6 +104,7 @@ namespace Grasshopper.Parameters.Pickers
 
                 // Show me the options!!!
                 GetResult res = AllowMultiple ? go.GetMultiple(1, 0) : go.Get();
+                if (res == GetResult.Cancel) return false;
                 if (res == GetResult.Nothing) return (_items.Count > 0);
                 if (res == GetResult.Object)
                 {
