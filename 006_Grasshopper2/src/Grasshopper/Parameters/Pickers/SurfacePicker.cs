@@ -136,6 +136,10 @@ namespace Grasshopper.Parameters.Pickers
         }
 
 
+        // Cancel aborts the picker.
+        if (rc == GetResult.Cancel)
+          return false;
+
         // Any other result loops and prompts again; in single mode a previous pick ends the loop.
         if (!AllowMultiple && _items.Count > 0)
           return true;
