@@ -687,7 +687,7 @@ namespace Grasshopper.Parameters
         if (pins == null)
           return false;
 
-        if (!pins.IsPinned(pin.PinTypeId, out var index))
+        if (!pins.IsPinned(pin, out var index))
           return false;
 
         // The undo action is recorded before the entry is removed, while the index still describes
