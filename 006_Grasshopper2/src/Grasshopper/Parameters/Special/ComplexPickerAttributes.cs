@@ -166,6 +166,8 @@ namespace Grasshopper.Parameters.Special
                 // matched to values by index.
                 _grips = _grips.RemoveAll(g => g.Selected);
                 Owner.Values = _grips.Convert(g => new Complex(g.R, g.I));
+                Owner.Document?.Solution.DelayedExpire(Owner);
+                Invalidate();
 
                 return Response.Handled;
             }
