@@ -251,9 +251,8 @@ namespace Grasshopper.Parameters.Special
         return null;
       }
 
-      // Only the first tree is checked. In column mode a later tree with branches is not shown
-      // when the first input has none.
-      if (trees[0].PathCount == 0)
+      // Nothing is shown only when none of the trees has any branches.
+      if (MaxPathCount(trees) == 0)
       {
         return null;
       }
