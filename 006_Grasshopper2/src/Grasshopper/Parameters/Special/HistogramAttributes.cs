@@ -505,7 +505,7 @@ namespace Grasshopper.Parameters.Special
                 var histo = bundle.States[i].Histogram;
 
                 var min = X(histo.Minimum);
-                var q1 = X(histo.Q2);
+                var q1 = X(histo.Q1);
                 var q3 = X(histo.Q3);
                 var max = X(histo.Maximum);
 
