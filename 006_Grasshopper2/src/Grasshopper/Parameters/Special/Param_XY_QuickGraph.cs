@@ -559,7 +559,12 @@ namespace Grasshopper.Parameters.Special
 
             foreach (var twig in target.AllTwigs)
             {
-                sequences.Add(new QuickGraphSequence(twig.ToItemArray(ToArrayMethod.Always), twig.ToNullArray(ToArrayMethod.IfExists)));
+                var values = twig.ToItemArray(ToArrayMethod.Always);
+                if (values.IsNullOrEmpty())
+                {
+                    continue;
+                }
+                sequences.Add(new QuickGraphSequence(values, twig.ToNullArray(ToArrayMethod.IfExists)));
             }
             solution.Token.ThrowIfCancellationRequested();
 
@@ -607,7 +612,7 @@ namespace Grasshopper.Parameters.Special
                     // inputs stay separate.
                     paths.Add(i + source);
                     // A branch that fails to convert still keeps its path as an empty twig.
-                    // QuickGraphSequence later throws on an empty twig.
+                    // Empty twigs are skipped when the sequences are built.
                     twigs.Add(target ?? Twig<double>.Empty);
                 }
             }
