@@ -245,10 +245,13 @@ namespace Grasshopper.Parameters.Special
 
         /// <summary>
         /// Double clicks step the preset as well, so a fast second click on an arrow still counts
-        /// in both modes.
+        /// in single mode.
         /// </summary>
         protected override Response HostMouseDoubleClick(MouseEventArgs e)
         {
+            if(Owner.MultiSelect)
+                return Response.Ignored;
+
             if(PrevBox.Contains(e.Location, 0f))
             {
                 Owner.SelectPrev();
