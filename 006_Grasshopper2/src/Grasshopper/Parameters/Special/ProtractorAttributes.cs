@@ -75,6 +75,8 @@ namespace Grasshopper.Parameters.Special
         new[] {0.01, 0.002, 0.0005, 0.0001} :
         Owner.Angle.Kind == AngleKind.Seximal ?
           new[] {5.0, 0.25, 0.5/60, 1.0/3600} :
+        Owner.Angle.Kind == AngleKind.Radian ?
+          new[] {5.0 * System.Math.PI / 180, 0.25 * System.Math.PI / 180, 5.0/200 * System.Math.PI / 180, 5.0/1000 * System.Math.PI / 180} :
           new[] {5.0, 0.25, 5.0/200, 5.0/1000};
       switch (_downIndex)
       {
