@@ -175,7 +175,7 @@ namespace Grasshopper.Parameters.Special
       {
         // Each source is resolved first so that its _displayNames is current before it is read.
         src.ResolveDisplayName();
-        names.AddRange(src._displayNames);
+        names.AddRange(src._displayNames ?? Array.Empty<string>());
       }
 
       if (names.Count == 0)
@@ -298,8 +298,8 @@ namespace Grasshopper.Parameters.Special
         {
           Frozen = state;
 
-          // Freezing caches the current data, and the solution is then started.
-          if (state)
+          // Freezing caches the current data; thawing starts a solution so live data flows again.
+          if (!state)
             Document?.Solution.Start();
 
           OnDisplayChanged();
