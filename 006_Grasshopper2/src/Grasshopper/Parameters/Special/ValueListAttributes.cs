@@ -72,7 +72,9 @@ namespace Grasshopper.Parameters.Special
           // Only the left 30 pixels of a row toggle the item, which covers the 20 pixel check
           // column plus some slack. A click on the name area of a hit row returns Ignored, so the
           // base class still gets it.
-          for (var i = 0; i < _multiBoxes.Length; i++)
+          if (_multiBoxes == null)
+            break;
+          for (var i = 0; i < _multiBoxes.Length && i < Owner.ItemCount; i++)
             if (_multiBoxes[i].Contains(e.Location))
             {
               if (e.Location.X < _multiBoxes[i].Left + 30.0f)
