@@ -52,8 +52,8 @@ namespace Grasshopper.Parameters.Special
       // same length. Store writes neither array when the list is empty.
       var ins = reader.StorableArray<NamedPear>("ListItems");
       var ssl = reader.BooleanArray("ListSelection");
-      _items = new ListItem[ins.Length];
-      for (var i = 0; i < ins.Length; i++)
+      _items = new ListItem[ins == null ? 0 : ins.Length];
+      for (var i = 0; i < _items.Length; i++)
         _items[i] = new ListItem(ins[i], ssl[i]);
 
       // RepairSelection brings the loaded flags back in line with the stored mode. For example, it
