@@ -98,12 +98,13 @@ namespace Grasshopper.Parameters.Special
 
     public void AssignTextAndValue(string text)
     {
-      // Empty text skips parsing entirely, and unlike the normal path it neither changes Access
-      // nor calls Expire.
+      // Empty text skips parsing entirely, resetting Access to a single item and expiring.
       if (string.IsNullOrEmpty(text))
       {
         Text = string.Empty;
         Value = null;
+        Access = Access.Item;
+        Expire();
         return;
       }
 
@@ -728,7 +729,7 @@ namespace Grasshopper.Parameters.Special
 
       if (text.Contains(","))
       {
-        var parts = text.Substring(1, text.Length - 2).Split(',');
+        var parts = text.Split(',');
         if (parts.Length == 2 &&
             InterpretNumber(parts[0].Trim(), out var num0) &&
             InterpretNumber(parts[1].Trim(), out var num1))
