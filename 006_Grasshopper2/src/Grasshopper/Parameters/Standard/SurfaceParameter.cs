@@ -111,7 +111,7 @@ namespace Grasshopper.Parameters.Standard
     protected override SolutionData ProcessResult(Solution solution, SolutionData intermediateResult)
     {
       var iTree = intermediateResult.Tree();
-      // Trees already typed as known shape kinds skip checking and normalising; only mixed or
+      // Trees already typed as known shape kinds skip checking; only mixed or
       // foreign trees are converted.
       if (iTree.PathCount > 0 &&
           !(iTree is Tree<Brep>) &&
@@ -135,6 +135,12 @@ namespace Grasshopper.Parameters.Standard
         intermediateResult.SetTree(iTree);
         foreach (var e in checker.Errors)
           intermediateResult.AddMessage(Message.Error(e));
+      }
+      else if (NormaliseDomains && iTree.PathCount > 0 &&
+               (iTree is Tree<Surface> || iTree is Tree<Brep>))
+      {
+        var normaliser = new Normaliser();
+        intermediateResult.SetTree(iTree.ModifyItems<object>(normaliser.Process, null, solution.Token));
       }
 
       return base.ProcessResult(solution, intermediateResult);
