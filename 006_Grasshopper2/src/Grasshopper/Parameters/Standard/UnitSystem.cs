@@ -166,8 +166,8 @@ namespace Grasshopper.Parameters.Standard
     }
 
     /// <summary>
-    /// Orders by physical size: a factor below 1 when converting this to other means this is the
-    /// larger unit, so it sorts after.
+    /// Orders by physical size, largest first: a factor below 1 when converting this to other
+    /// means this is the smaller unit, so it sorts after.
     /// </summary>
     public int CompareTo(UnitSystem? other)
     {
@@ -216,9 +216,8 @@ namespace Grasshopper.Parameters.Standard
       var indexOfSpace = text.IndexOf(' ');
       if (indexOfSpace < 0)
       {
-        // A lone number becomes a unitless factor; zero, infinite or NaN here throws from the
-        // constructor rather than returning null.
-        if (Double.TryParse(text, out double factor))
+        // A lone number becomes a unitless factor; zero, infinite or NaN here gives null.
+        if (Double.TryParse(text, out double factor) && IsValidFactor(factor))
           return new UnitSystem(Rhino.UnitSystem.None, factor);
 
         var unit = TryParseSystem(text);
@@ -233,7 +232,7 @@ namespace Grasshopper.Parameters.Standard
         var num = text.Substring(0, indexOfSpace);
         var unit = text.Substring(indexOfSpace + 1);
 
-        if (Double.TryParse(num, out double factor))
+        if (Double.TryParse(num, out double factor) && IsValidFactor(factor))
         {
           var parsedUnit = TryParseSystem(unit);
           if (parsedUnit != Rhino.UnitSystem.None)
@@ -244,6 +243,10 @@ namespace Grasshopper.Parameters.Standard
       }
 
       return null;
+    }
+    private static bool IsValidFactor(double factor)
+    {
+      return !factor.Equals(0.0) && !Double.IsInfinity(factor) && !Double.IsNaN(factor);
     }
     /// <summary>
     /// Attempts to parse a unit name or abbreviation into a unit system.
