@@ -344,7 +344,7 @@ namespace Grasshopper.Preview
         {
 
           // Assigning the same instance again skips file access and the redraw.
-          if (ReferenceEquals(_userDefault, value))
+          if (_userDefaultLoaded && ReferenceEquals(_userDefault, value))
           {
             return;
           }
