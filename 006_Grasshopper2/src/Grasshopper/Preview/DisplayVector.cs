@@ -32,7 +32,7 @@ namespace Grasshopper.Preview
             {
                 // Style: Integer
                 if (meta.Get(Display.ArrowStyle, out int style))
-                  Style = style.Clip(0, 2);
+                  Style = style.Clip(0, 3);
 
                 // Colour: Colour or Color
                 if (meta.Get(Display.Colour, Display.Color, out Eto.Drawing.Color colour))
