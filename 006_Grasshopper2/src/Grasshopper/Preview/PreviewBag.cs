@@ -849,7 +849,7 @@ namespace Grasshopper.Preview
             var meshes = Mesh.CreateFromBrep(brep, MeshingParameters.FastRenderMesh);
             // Meshes are stored only when there is exactly one per face. On a mismatch this
             // returns from the whole method, so no face meshes are added by this call.
-            if (meshes.Length != brep.Faces.Count)
+            if (meshes is null || meshes.Length != brep.Faces.Count)
               return;
 
             for (int i = 0; i < meshes.Length; i++)
