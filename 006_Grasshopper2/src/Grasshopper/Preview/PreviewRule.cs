@@ -162,7 +162,7 @@ namespace Grasshopper.Preview
                     }
 
                     // We are at the end of the notation; stop now.
-                    if (j >= notation.Length - 1)
+                    if (j >= notation.Length)
                         break;
 
                     // The remainder must be a colour specifier.
