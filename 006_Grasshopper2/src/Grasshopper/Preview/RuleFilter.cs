@@ -212,7 +212,7 @@ namespace Grasshopper.Preview
                 }
             }
             /// <summary>Gets the name of the meta-data item that the filter is targeted to, if any.</summary>
-            public override string IsolateMetaName => B.IsolateMetaName ?? A.IsolateMetaName;
+            public override string IsolateMetaName => null;
         }
 
         #endregion
@@ -470,7 +470,7 @@ namespace Grasshopper.Preview
             }
 
             // An even count cannot alternate statement and operator, so it is rejected here.
-            if (filters.Length == 2)
+            if (filters.Length % 2 == 0)
             {
                 error = "A filter notation unit must contain an odd number of statements.";
                 return null;
