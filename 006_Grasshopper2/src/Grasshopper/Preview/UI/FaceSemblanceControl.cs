@@ -215,8 +215,8 @@ namespace Grasshopper.Preview.UI
       this._internalStyle = semblance.Style;
       Defaults.SetColour(this._diffuse, this._internalDiffuse);
       Defaults.SetNumber(this._glow, this._internalEmission);
-      // This must run before IgnoreEvents is set to true below. UpdateStyleStates sets
-      // IgnoreEvents back to false when it finishes, which would end that guarded block early.
+      // This runs before IgnoreEvents is set to true below. UpdateStyleStates restores
+      // IgnoreEvents to its previous value when it finishes.
       this.UpdateStyleStates(this._internalStyle);
 
       this.IgnoreEvents = true;
@@ -414,15 +414,16 @@ namespace Grasshopper.Preview.UI
     private void UpdateStyleStates(FaceHatching style)
     {
       // Suppresses SelectStyle while options are set programmatically, so _internalStyle is not
-      // overwritten and no change is reported. IgnoreEvents is always false afterwards, even if it
-      // was true before.
+      // overwritten and no change is reported. IgnoreEvents is restored to its previous value
+      // afterwards.
+      var ignore = this.IgnoreEvents;
       this.IgnoreEvents = true;
       this._styleDefault.SetState(style == FaceHatching.Flat);
       this._styleNarrowWeak.SetState(style == FaceHatching.ThinWeak);
       this._styleNarrowBold.SetState(style == FaceHatching.ThinBold);
       this._styleWideWeak.SetState(style == FaceHatching.WideWeak);
       this._styleWideBold.SetState(style == FaceHatching.WideBold);
-      this.IgnoreEvents = false;
+      this.IgnoreEvents = ignore;
     }
 
     /// <summary>
