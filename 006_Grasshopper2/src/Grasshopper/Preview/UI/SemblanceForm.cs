@@ -359,14 +359,17 @@ namespace Grasshopper.Preview.UI
 
       var curvedTrimmed = Stack(_curvedTrimmedStandard, SemblanceLabel.CreateCurvedTrimmed(_curvedTrimmedStandard, _curvedTrimmedSelected), _curvedTrimmedSelected);
 
-      _planarNaturalStandard.Bar.Style = _nakedEdgesStandard.Bar.Style.WithoutCategories();
-      _planarNaturalSelected.Bar.Style = _nakedEdgesSelected.Bar.Style.WithoutCategories();
+      _planarNaturalStandard.Bar.Style = _planarNaturalStandard.Bar.Style.WithoutCategories();
+      _planarNaturalSelected.Bar.Style = _planarNaturalSelected.Bar.Style.WithoutCategories();
 
-      _curvedNaturalStandard.Bar.Style = _innerEdgesStandard.Bar.Style.WithoutCategories();
-      _curvedNaturalSelected.Bar.Style = _innerEdgesSelected.Bar.Style.WithoutCategories();
+      _curvedNaturalStandard.Bar.Style = _curvedNaturalStandard.Bar.Style.WithoutCategories();
+      _curvedNaturalSelected.Bar.Style = _curvedNaturalSelected.Bar.Style.WithoutCategories();
 
-      _planarTrimmedStandard.Bar.Style = _nakedTrimsStandard.Bar.Style.WithoutCategories();
-      _planarTrimmedSelected.Bar.Style = _nakedTrimsSelected.Bar.Style.WithoutCategories();
+      _planarTrimmedStandard.Bar.Style = _planarTrimmedStandard.Bar.Style.WithoutCategories();
+      _planarTrimmedSelected.Bar.Style = _planarTrimmedSelected.Bar.Style.WithoutCategories();
+
+      _curvedTrimmedStandard.Bar.Style = _curvedTrimmedStandard.Bar.Style.WithoutCategories();
+      _curvedTrimmedSelected.Bar.Style = _curvedTrimmedSelected.Bar.Style.WithoutCategories();
 
       return new CollapsingFrame("Faces", false, planarNatural, curvedNatural, planarTrimmed, curvedTrimmed)
       {
