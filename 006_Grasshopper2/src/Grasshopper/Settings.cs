@@ -274,7 +274,7 @@ namespace Grasshopper
         // Any MultiThreading value other than 1 or 3 uses the default branch, including the
         // fallback value 2.
         case 1: // reduced multithreading
-          // A positive ReducedThreads value overrides the automatic count in every mode.
+          // A positive ReducedThreads value overrides the automatic count in reduced and standard modes.
           _resolvedThreadCount = ReducedThreads.Value;
           if (_resolvedThreadCount <= 0)
           {
@@ -283,7 +283,7 @@ namespace Grasshopper
           }
           return;
         case 3: // full multithreading
-          _resolvedThreadCount = ReducedThreads.Value;
+          _resolvedThreadCount = IntenseThreads.Value;
           if (_resolvedThreadCount <= 0)
           {
             // using all threads
@@ -750,7 +750,7 @@ namespace Grasshopper
     /// </summary>
     public static readonly Setting<int> IntenseThreads = new Setting<int>
     (
-      "ReducedThreads",
+      "IntenseThreads",
       _ui,
       0
     );
