@@ -327,6 +327,9 @@ namespace Grasshopper.SpecialObjects
             if (doc == null)
                 return GroupValidity.Untestable;
 
+            if (id == InstanceId)
+                return GroupValidity.NestedGroup;
+
             var grp = doc.Objects.FindGroup(id);
             if (grp != null && grp.IsContentRecursive(InstanceId))
                 return GroupValidity.NestedGroup;
