@@ -224,6 +224,7 @@ namespace Grasshopper.Testing
       }
 
       _palette = new NamedPalette();
+      _overview.Palette = _palette;
       _modified = false;
       _filepath = null;
 
@@ -251,11 +252,9 @@ namespace Grasshopper.Testing
         return;
       }
 
-      // The file is read before PushPalette runs, and PushPalette sees the same instance. The
-      // overview therefore keeps its old Palette reference here, and only the list is refreshed.
-      _palette = NamedPalette.ReadFromFile(dialog.FileName);
-
-      PushPalette(_palette);
+      // The file is read and handed straight to PushPalette, which refreshes both the overview and
+      // the list.
+      PushPalette(NamedPalette.ReadFromFile(dialog.FileName));
 
       _modified = false;
       _filepath = dialog.FileName;
@@ -278,6 +277,7 @@ namespace Grasshopper.Testing
       _modified = true;
       _filepath = null;
       _palette = NamedPalette.Merge(PaletteMergeBehaviour.Prompt, palettes) ?? new NamedPalette();
+      _overview.Palette = _palette;
 
       UpdateList();
       UpdateTitleBarText();
@@ -666,6 +666,7 @@ namespace Grasshopper.Testing
         return;
 
       _palette = NamedPalette.X11Palette;
+      _overview.Palette = _palette;
       _filepath = null;
       _modified = false;
 
