@@ -69,7 +69,7 @@ namespace Grasshopper.Types.Assistant {
     public static ParseFailure operator +(ParseFailure failure, int offset) => new ParseFailure(
       failure.Message,
       failure.FirstChar + offset,
-      failure.LastChar + offset
+      failure.LastChar == int.MaxValue ? int.MaxValue : failure.LastChar + offset
     );
 
     /// <summary>
