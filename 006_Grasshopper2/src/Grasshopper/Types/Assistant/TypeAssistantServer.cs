@@ -197,9 +197,9 @@ namespace Grasshopper.Types.Assistant
       if (_curveAssistants.TryGet(type, out assistant)) { return; }
       for (Type baseClass = type.BaseType; baseClass != null; baseClass = baseClass.BaseType)
       {
-        // Stores the base-class match under the derived type so later lookups hit directly.
-        // Interface matches below are not stored this way.
-        if (_curveAssistants.TryGet(baseClass, out assistant)) { _curveAssistants.Add(type, assistant); return; }
+        // Stores a reimplementation of the base-class match under the derived type so later lookups
+        // hit directly. Interface matches below are not stored this way.
+        if (_curveAssistants.TryGet(baseClass, out assistant)) { var wrapped = ReimplementCurveAssistant(assistant, baseClass, type); if (wrapped is object) { _curveAssistants.Add(type, wrapped); } return; }
       }
 
       foreach (Type intf in type.GetInterfaces())
