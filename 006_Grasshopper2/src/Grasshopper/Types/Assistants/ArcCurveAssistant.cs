@@ -48,9 +48,9 @@ namespace Grasshopper.Types.Assistants
 
       var polyline = new Polyline(angles.Length + 1);
       for (int i = 0; i < angles.Length; i++) polyline.Add(instance.PointAt(angles[i]));
-      // When the stepped parameters stop short of t1, the first point is appended to close the
+      // When the stepped parameters stop short of t1, the arc end point is appended to finish the
       // polyline. The capacity of angles.Length + 1 leaves room for that extra point.
-      if (!angles.Last().Equals(t1)) polyline.Add(polyline[0]);
+      if (!angles.Last().Equals(t1)) polyline.Add(instance.PointAt(t1));
 
       return polyline;
     }
@@ -111,11 +111,13 @@ namespace Grasshopper.Types.Assistants
       if (distance <= 0.0)
         throw new ArgumentException("Distance must be strictly positive.");
       // This is the angle subtended by a chord of the given distance: 2·asin(d/2r). For example,
-      // with d = r the angle is π/3. Asin returns NaN when the distance exceeds the diameter.
+      // with d = r the angle is π/3. Asin returns NaN when the distance exceeds the diameter, and
+      // only the start parameter is given then.
       double angle = 2.0 * System.Math.Asin(0.5 * distance / instance.Radius);
 
       double t0 = instance.AngleDomain.T0;
       double t1 = instance.AngleDomain.T1;
+      if (double.IsNaN(angle)) return new[] { t0 };
       return t0.ArrayTo(t1, angle);
     }
     #endregion
@@ -523,7 +525,7 @@ namespace Grasshopper.Types.Assistants
       // N is perpendicular to both the tangent and the radial direction. The plane uses D as its
       // x-axis, so the plane normal follows the tangent.
       Vector3d N = Vector3d.CrossProduct(T, D);
-      return new Plane(P, N, D);
+      return new Plane(P, D, N);
     }
 
     /// <inheritdoc />
@@ -548,7 +550,7 @@ namespace Grasshopper.Types.Assistants
       }
       // The arc length is converted to an angle on this radius. The result counts as valid only if
       // it falls inside the arc's angle domain.
-      parameter = CircleCurveAssistant.AnglePerLength(instance.Radius, length);
+      parameter = instance.AngleDomain.T0 + CircleCurveAssistant.AnglePerLength(instance.Radius, length);
       return instance.AngleDomain.IncludesParameter(parameter);
     }
 
