@@ -125,7 +125,7 @@ public sealed class BoxSurfaceAssistant : SurfaceAssistant<Box>
     {
         switch (face)
         {
-            case 0: return (box.PointAt(0, 0, 0), box.PointAt(1, 0, 0), box.PointAt(1, 1, 0), box.PointAt(0, 1, 0));
+            case 0: return (box.PointAt(0, 1, 0), box.PointAt(1, 1, 0), box.PointAt(1, 0, 0), box.PointAt(0, 0, 0));
             case 1: return (box.PointAt(0, 0, 0), box.PointAt(1, 0, 0), box.PointAt(1, 0, 1), box.PointAt(0, 0, 1));
             case 2: return (box.PointAt(1, 0, 0), box.PointAt(1, 1, 0), box.PointAt(1, 1, 1), box.PointAt(1, 0, 1));
             case 3: return (box.PointAt(1, 1, 0), box.PointAt(0, 1, 0), box.PointAt(0, 1, 1), box.PointAt(1, 1, 1));
