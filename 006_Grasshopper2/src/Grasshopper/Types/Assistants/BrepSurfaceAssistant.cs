@@ -81,8 +81,33 @@ namespace Grasshopper.Types.Assistants
 
         public override SurfaceLocus FindClosestParameter(Brep instance, Point3d point)
         {
-            return instance.ClosestPoint(point, out Point3d closestPoint, out ComponentIndex ci, out double u, out double v, double.MaxValue, out Vector3d normal) ?
-              SurfaceLocus.FromParameter(new Point2d(u, v), ci.Index) : SurfaceLocus.None;
+            if (!instance.ClosestPoint(point, out Point3d closestPoint, out ComponentIndex ci, out double u, out double v, double.MaxValue, out Vector3d normal))
+                return SurfaceLocus.None;
+            int f = FaceAt(instance, closestPoint, ci, ref u, ref v);
+            return f >= 0 ? SurfaceLocus.FromParameter(new Point2d(u, v), f) : SurfaceLocus.None;
+        }
+
+        /// <summary>
+        /// Maps a component hit by Brep.ClosestPoint to a face index and face-space uv.
+        /// </summary>
+        private static int FaceAt(Brep brep, Point3d point, ComponentIndex ci, ref double u, ref double v)
+        {
+            if (ci.ComponentIndexType == ComponentIndexType.BrepFace)
+                return ci.Index;
+            int[] edges;
+            if (ci.ComponentIndexType == ComponentIndexType.BrepEdge)
+                edges = new[] { ci.Index };
+            else if (ci.ComponentIndexType == ComponentIndexType.BrepVertex)
+                edges = brep.Vertices[ci.Index].EdgeIndices();
+            else
+                return -1;
+            foreach (int e in edges)
+            {
+                int[] faces = brep.Edges[e].AdjacentFaces();
+                if (faces.Length > 0 && brep.Faces[faces[0]].ClosestPoint(point, out u, out v))
+                    return faces[0];
+            }
+            return -1;
         }
 
         /// <summary>
@@ -124,10 +149,10 @@ namespace Grasshopper.Types.Assistants
                 case SurfaceLocusKind.Point:
                     // An unlimited search distance means any point resolves to the nearest face,
                     // however far away.
-                    if (!surface.ClosestPoint((Point3d)locus.Value, out _, out ComponentIndex ci, out u, out v, double.MaxValue, out _))
+                    if (!surface.ClosestPoint((Point3d)locus.Value, out Point3d closest, out ComponentIndex ci, out u, out v, double.MaxValue, out _))
                         return false;
-                    f = ci.Index;
-                    return true;
+                    f = FaceAt(surface, closest, ci, ref u, ref v);
+                    return f >= 0;
                 default:
                     u = 0;
                     v = 0;
