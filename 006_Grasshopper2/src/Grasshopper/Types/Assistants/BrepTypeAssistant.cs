@@ -31,10 +31,11 @@ namespace Grasshopper.Types.Assistants
       if ( ReferenceEquals ( a, b ) ) return  0;
       if ( a is null )                return -1;
       if ( b is null )                return 1;
-      // When neither area can be computed, both calls return -1, so Sort(a, b) and Sort(b, a)
-      // agree.
-      if ( !Area ( a, out var areaA ) ) return -1;
-      if ( !Area ( b, out var areaB ) ) return -1;
+      // When neither area can be computed, the two shapes compare as equal, so Sort(a, b) and
+      // Sort(b, a) agree.
+      var hasA = Area ( a, out var areaA );
+      var hasB = Area ( b, out var areaB );
+      if ( !hasA || !hasB ) return hasA.CompareTo ( hasB );
       return areaA.CompareTo ( areaB );
     }
 
@@ -57,9 +58,9 @@ namespace Grasshopper.Types.Assistants
     public override Text Text( Brep instance )
     {
       // AreaMassProperties.Compute returns null for shapes it cannot measure, which the Area
-      // method below checks for. This line reads Area without that check.
+      // method below checks for. This line falls back to zero in that case.
       var mpa = AreaMassProperties.Compute( instance );
-      var area = mpa.Area;
+      var area = mpa?.Area ?? 0.0;
 
       var mbb = instance.GetBoundingBox( accurate: true );
       var min = mbb.Min;
