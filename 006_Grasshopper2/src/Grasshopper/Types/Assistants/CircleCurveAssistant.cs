@@ -125,6 +125,8 @@ namespace Grasshopper.Types.Assistants
       // The chord length d spans an angle of 2·asin(d/2r). For example, d = r gives π/3. A
       // distance greater than 2r makes Asin return NaN.
       var angle = 2.0 * Math.Asin ( 0.5 * distance / instance.Radius );
+      if ( double.IsNaN ( angle ) )
+        return new double [ 1 ];
       return 0.0.ArrayTo ( Math.PI * 2.0, angle );
     }
 
@@ -315,10 +317,10 @@ namespace Grasshopper.Types.Assistants
 
     public override void FindPositionExtremes ( Circle instance, Plane plane, out double minimum, out double maximum )
     {
-      var normal = instance.Normal;
-      normal.Transform ( Rhino.Geometry.Transform.PlanarProjection ( plane ) );
+      var normal = plane.ZAxis;
+      normal.Transform ( Rhino.Geometry.Transform.PlanarProjection ( instance.Plane ) );
 
-      // A circle lying in a plane perpendicular to the target plane projects its normal to zero,
+      // A circle lying in a plane parallel to the target plane projects the plane's Z axis to zero,
       // which leaves no defined extremes.
       if ( normal.IsZero )
       {
@@ -327,7 +329,7 @@ namespace Grasshopper.Types.Assistants
         return;
       }
 
-      instance.ClosestParameter ( instance.Center + normal, out minimum );
+      instance.ClosestParameter ( instance.Center - normal, out minimum );
       maximum =  minimum + Math.PI;
 
       minimum = Maths.Wrap ( minimum, 0.0, Math.PI * 2.0 );
