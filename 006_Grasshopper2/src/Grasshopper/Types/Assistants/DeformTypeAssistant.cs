@@ -83,6 +83,9 @@ namespace Grasshopper.Types.Assistants
 
         public override string DescribeSecondary(Pear<Deform> pear)
         {
+            if (pear.IsEmpty)
+                return string.Empty;
+
             return pear.Item.ToStringDetails();
         }
 
