@@ -146,17 +146,16 @@ namespace Grasshopper.Types.Assistants
 
     public override bool Area(int instance, out double area)
     {
-      // Keeps the sign of the input, e.g. -3 gives -9, while the product is computed in int and
-      // can overflow for large magnitudes.
-      area = Math.Sign(instance) * (instance * instance);
+      // Keeps the sign of the input, e.g. -3 gives -9; the product is computed in double so
+      // large magnitudes do not overflow.
+      area = Math.Sign(instance) * ((double)instance * instance);
       return true;
     }
 
     public override bool Volume(int instance, out double volume)
     {
-      // Computed in int, so values beyond about 1290 in magnitude overflow before widening to
-      // double; the odd power keeps the sign.
-      volume = instance * instance * instance;
+      // Computed in double, so large magnitudes do not overflow; the odd power keeps the sign.
+      volume = (double)instance * instance * instance;
       return true;
     }
     #endregion
