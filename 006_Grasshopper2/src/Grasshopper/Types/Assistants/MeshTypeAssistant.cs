@@ -43,13 +43,14 @@ public sealed class MeshTypeAssistant : TypeAssistant<Mesh>
 		{
 			return 1;
 		}
-		// Compares by area. If either mesh is invalid it returns -1 whichever order the meshes
-		// come in, so the order is not consistent for invalid meshes.
-		if (Area(a, out var area) && Area(b, out var area2))
+		// Compares by area. Invalid meshes sort before valid ones and count as equal to each other.
+		bool hasArea = Area(a, out var area);
+		bool hasArea2 = Area(b, out var area2);
+		if (hasArea && hasArea2)
 		{
 			return area.CompareTo(area2);
 		}
-		return -1;
+		return hasArea.CompareTo(hasArea2);
 	}
 
 	public override bool Same(Mesh a, Mesh b)
@@ -72,7 +73,7 @@ public sealed class MeshTypeAssistant : TypeAssistant<Mesh>
 	{
 		AreaMassProperties areaMassProperties = AreaMassProperties.Compute(instance);
 		BoundingBox boundingBox = instance.GetBoundingBox(accurate: true);
-		return Prose.Text.Create(new object[8] { "mesh area:", areaMassProperties.Area, " min:", boundingBox.Min, " max:", boundingBox.Max, " n: ", instance.Faces.Count });
+		return Prose.Text.Create(new object[8] { "mesh area:", areaMassProperties?.Area ?? double.NaN, " min:", boundingBox.Min, " max:", boundingBox.Max, " n: ", instance.Faces.Count });
 	}
 
 	public override Mesh Copy(Mesh instance)
