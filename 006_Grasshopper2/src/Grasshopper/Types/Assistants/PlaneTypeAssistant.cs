@@ -301,7 +301,7 @@ namespace Grasshopper.Types.Assistants
                 return false;
             }
 
-            var origin = SingularValue<Boolean>.Create(existing.Origin);
+            var origin = SingularValue<Point3d>.Create(existing.Origin);
 
             foreach (var component in fragments)
             {
