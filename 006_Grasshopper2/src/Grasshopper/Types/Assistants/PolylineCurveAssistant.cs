@@ -182,7 +182,7 @@ namespace Grasshopper.Types.Assistants
         // The tangent is taken at the parameter SegmentCount, the very end of the domain.
         var tangent = instance.TangentAt(last);
 
-        instance[last - 1] = instance[last - 1] + tangent * end.Length;
+        instance[last] = instance[last] + tangent * end.Length;
         return Extend(instance, start, CurveExtension.Zero);
       }
 
@@ -197,7 +197,7 @@ namespace Grasshopper.Types.Assistants
 
       if (end.Length < 0.0)
       {
-        LengthToParameter(instance, instance.Length - end.Length, out var t1);
+        LengthToParameter(instance, instance.Length + end.Length, out var t1);
         return instance.Trim(new Interval(0.0, t1));
       }
 
@@ -429,7 +429,7 @@ namespace Grasshopper.Types.Assistants
       // straight segments having no curvature.
       var vectors = new Vector3d[count + 1];
       vectors[0] = new Vector3d(instance.PointAt(parameter));
-      vectors[1] = instance.SegmentAt((int)parameter).Direction;
+      vectors[1] = instance.SegmentAt(Math.Min((int)parameter, instance.SegmentCount - 1)).Direction;
       return vectors;
     }
 
