@@ -193,8 +193,7 @@ namespace Grasshopper.Types.Assistants
 		public override bool Area(Region instance, out double area)
 		{
 			area = instance.OuterArea - instance.InnerArea;
-			// The area is assigned but the method reports false.
-			return false;
+			return true;
 		}
 
 		public override bool Volume(Region instance, out double volume)
