@@ -239,8 +239,11 @@ namespace Grasshopper.Types.Assistants
                 if (instance.IsClosed)
                 {
                     var amp = AreaMassProperties.Compute(instance);
-                    area = amp.Area;
-                    return true;
+                    if (amp != null)
+                    {
+                        area = amp.Area;
+                        return true;
+                    }
                 }
             }
 
