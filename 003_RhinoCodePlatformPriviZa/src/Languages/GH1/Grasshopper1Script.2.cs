@@ -1688,7 +1688,8 @@ End Class
             {
               wroteComments = true;
               // A docstring that opens and closes on the same line does not start a block.
-              inComment = !line.TrimEnd().EndsWith(blockEnd);
+              var trimmed = line.TrimEnd();
+              inComment = !(trimmed.Length >= blockStart.Length + blockEnd.Length && trimmed.EndsWith(blockEnd));
               builder.AppendLine(line);
               continue;
             }
