@@ -737,7 +737,8 @@ public class Script_Instance : GH_ScriptInstance
               match = true;
               // A block opening that also ends on the same line, like """doc""", does not enter
               // block mode.
-              inBlock = !line.TrimEnd().EndsWith(blockEnd);
+              string trimmed = line.TrimEnd();
+              inBlock = !(trimmed.Length >= blockStart.Length + blockEnd.Length && trimmed.EndsWith(blockEnd));
               builder.AppendLine(line);
             }
             else if (inBlock && line.TrimEnd().EndsWith(blockEnd))
