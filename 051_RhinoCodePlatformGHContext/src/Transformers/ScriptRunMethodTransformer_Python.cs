@@ -90,9 +90,9 @@ public sealed class ScriptRunMethodTransformer_Python : TextTransformer
                         vt = vt.Replace("<", "[").Replace(">", "]");
                     }
                     // With marshalled inputs a list parameter is written as a Python list, e.g.
-                    // IList[float] becomes list[float]; this assumes the converted name contains a
-                    // bracket.
-                    if (ScriptParamAccess.List == p.Access && _marshInputs) vt = "list" + vt.Substring(vt.IndexOf('['));
+                    // IList[float] becomes list[float]; a name without a bracket is the item type,
+                    // e.g. Int32 becomes list[Int32].
+                    if (ScriptParamAccess.List == p.Access && _marshInputs) vt = vt.Contains('[') ? "list" + vt.Substring(vt.IndexOf('[')) : "list[" + vt + "]";
 
                     sb.Append(": " + vt);
                 }
