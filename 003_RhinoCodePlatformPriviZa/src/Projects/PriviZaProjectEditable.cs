@@ -475,7 +475,7 @@ namespace RhinoCodePlatform.PriviZa.Projects
       var code = GetComponentSourceAtPath(path);
       if (code is not null)
       {
-        foreach (var component in code.GetEditableComponents())
+        foreach (var component in code.GetEditableComponents().DistinctBy(c => c.SubCategory))
         {
           //this looks a bit funky, but we need the correct component category path
           //for which the component is added.
