@@ -4,7 +4,13 @@ using System.Linq;
 using Grasshopper2.Doc;
 using Grasshopper2.Parameters;
 using Grasshopper2.Parameters.Standard;
+using Rhino.Runtime.Code;
+using Rhino.Runtime.Code.Environments;
+using Rhino.Runtime.Code.Execution;
+using Rhino.Runtime.Code.Languages;
 using RhinoCodePlatform.GH;
+using RhinoCodePlatform.PriviZa.Environs;
+using RhinoCodePlatform.PriviZa.Languages.GH2;
 using ScriptComponents.Components;
 
 namespace RhinoCodePlatformTests;
@@ -100,5 +106,35 @@ public class JobTests : IDisposable
     Assert.Empty(component.Errors());
     Assert.Equal(6.5, Assert.Single(A(component)));
     Assert.Equal("sum 6.5", Assert.Single(component.Out(0)));
+  }
+
+  [Fact]
+  public void Python3ScriptWhoseDocstringOpensOnItsOwnLineKeepsItAboveTheScriptInstance()
+  {
+    var script = new Grasshopper2Script("\"\"\"\nAdds X and Y.\n\"\"\"\nA = X + Y\n") { LanguageSpec = LanguageSpec.Python3 };
+    script.ConvertToScriptInstance(false, false);
+    var text = script.Text.Replace("\r\n", "\n");
+    Assert.StartsWith("\"\"\"\nAdds X and Y.\n\"\"\"\n", text);
+    Assert.True(text.IndexOf("A = X + Y") > text.IndexOf("def RunScript("), text);
+  }
+
+  [Fact]
+  public void Python3RunScriptSignatureOfAMarshalledListInputOfIntegersIsAPythonList()
+  {
+    var code = new SourceCode(LanguageSpec.Python3, "def RunScript(self, x):\n    pass\n")
+    {
+      Inputs = new Param[] { new ScriptParam("x", typeof(int), "x", "", ScriptParamAccess.List) },
+    };
+    Assert.True(Grasshopper2Script.UpdateRunScriptSignature(code, code.Text, out var xformed, true));
+    Assert.Contains("def RunScript(self, x: list[Int32])", xformed);
+  }
+
+  [Fact]
+  public void YakPackageSpecsOfTheSameTextKeepTheWholeFileFilterAndAreEqual()
+  {
+    var spec = new YakPackageSpec("Pkg, 1.2.3, Pkg.*");
+    Assert.True(spec.TryGetFilterText(out var filter));
+    Assert.Equal("Pkg.*", filter);
+    Assert.True(spec.Equals((PackageSpec)new YakPackageSpec("Pkg, 1.2.3, Pkg.*")));
   }
 }
