@@ -137,4 +137,17 @@ public class JobTests : IDisposable
     Assert.Equal("Pkg.*", filter);
     Assert.True(spec.Equals((PackageSpec)new YakPackageSpec("Pkg, 1.2.3, Pkg.*")));
   }
+
+  [Fact]
+  public void Grasshopper1Python3ScriptWithADocstringAndAMarshalledIntegerListConvertsToAScriptInstance()
+  {
+    var code = new SourceCode(LanguageSpec.Python3, "\"\"\"\nAdds X.\n\"\"\"\nA = sum(x)\n")
+    {
+      Inputs = new Param[] { new ScriptParam("x", typeof(int), "x", "", ScriptParamAccess.List) },
+    };
+    Assert.True(RhinoCodePlatform.PriviZa.Languages.GH1.Grasshopper1Script.TryGetScriptInstanceTransformer(LanguageSpec.Python3, false, false, true, Rhino.Runtime.Code.Editing.FormatOptions.Empty, out var transformer));
+    Assert.True(transformer.Transform(new BuildContext(), code, code.Text, out var text));
+    Assert.StartsWith("\"\"\"\nAdds X.\n\"\"\"\n", text.Replace("\r\n", "\n"));
+    Assert.Contains("def RunScript(self, x: list[Int32])", text);
+  }
 }
