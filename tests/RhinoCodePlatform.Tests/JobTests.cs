@@ -10,6 +10,7 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages;
 using RhinoCodePlatform.GH;
 using RhinoCodePlatform.PriviZa.Environs;
+using RhinoCodePlatform.PriviZa.Languages.GH1.Constraints;
 using RhinoCodePlatform.PriviZa.Languages.GH2;
 using ScriptComponents.Components;
 
@@ -149,5 +150,17 @@ public class JobTests : IDisposable
     Assert.True(transformer.Transform(new BuildContext(), code, code.Text, out var text));
     Assert.StartsWith("\"\"\"\nAdds X.\n\"\"\"\n", text.Replace("\r\n", "\n"));
     Assert.Contains("def RunScript(self, x: list[Int32])", text);
+  }
+
+  [Fact]
+  public void OlderEditorConstraintsTakeAStringAsOneTextAndAnExtrusionAsABrep()
+  {
+    // the values come as the script parameters pass them, as objects
+    Assert.True(new GH_GooConstraint(new Grasshopper.Kernel.Parameters.Param_String()).TryCreateData((object)"abc", out var text));
+    Assert.Equal("abc", Assert.IsType<Grasshopper.Kernel.Types.GH_String>(Assert.Single(text.AllData(true))).Value);
+
+    var extrusion = Rhino.Geometry.Extrusion.Create(new Rhino.Geometry.ArcCurve(), 2.0, true);
+    Assert.True(new GH_GeometricGooConstraint(Rhino.DocObjects.ObjectType.Brep, 0).TryCreateData((object)extrusion, out var breps));
+    Assert.Single(breps.AllData(true));
   }
 }
