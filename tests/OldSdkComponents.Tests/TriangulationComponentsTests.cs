@@ -31,6 +31,27 @@ namespace OldSdkComponents.Tests
     }
 
     [Fact]
+    public void DelaunayOfAnUprightSquareUsesTheFittedPlane()
+    {
+      var upright = Square.Select(p => new Point3d(p.X, 0, p.Y)).ToArray();
+
+      var component = Solve.Run(new Component_Delaunay(), (0, upright));
+
+      Assert.Equal(4, ((GH_Mesh)component.Output(0).Single()).Value.Faces.Count);
+    }
+
+    [Fact]
+    public void ConvexHullOfAnUprightSquareUsesTheFittedPlane()
+    {
+      var upright = Square.Select(p => new Point3d(p.X, 0, p.Y)).ToArray();
+
+      var component = Solve.Run(new Component_ConvexHull(), (0, upright));
+
+      var indices = component.Output(2).Cast<GH_Integer>().Select(x => x.Value).OrderBy(x => x);
+      Assert.Equal(new[] { 0, 1, 2, 3 }, indices);
+    }
+
+    [Fact]
     public void ConvexHull3DOfACubeAndItsCentreIsTheCubesTwelveTriangles()
     {
       var cube = Enumerable.Range(0, 8).Select(i => new Point3d(i & 1, (i >> 1) & 1, (i >> 2) & 1)).Append(new Point3d(0.5, 0.5, 0.5)).ToArray();
