@@ -273,6 +273,15 @@ namespace Grasshopper2.Eto.Drawing
     /// </summary>
     public static implicit operator Arc(ArcF arc)
     {
+      // A full turn has coinciding start and end points, so it is built from its circle; a
+      // clockwise one lies in a plane facing down.
+      if (arc.IsCircular)
+      {
+        var plane = new Plane(arc.Centre.To3d(), Vector3d.XAxis, arc.Sweep < 0 ? -Vector3d.YAxis : Vector3d.YAxis);
+        var start = RhinoMath.ToRadians(arc.Sweep < 0 ? -arc.Start : arc.Start);
+        return new Arc(new Circle(plane, arc.Radius), new Interval(start, start + 2.0 * Math.PI));
+      }
+
       // The 3D arc is rebuilt through start, mid and end points, so the mid point keeps the sweep
       // direction and a clockwise arc stays clockwise in the XY plane.
       var pointS = arc.PointAt(arc.Start);
