@@ -490,6 +490,7 @@ public readonly struct BezierF
         // Length] yields NaN rather than a clamped value.
         if (Math.Abs(length) < 1e-4) return 0.0f;
         if (length < 0.0f) return float.NaN;
+        if (IsEmpty) return float.NaN;
             
         var lut = _lutMap.Value;
 
