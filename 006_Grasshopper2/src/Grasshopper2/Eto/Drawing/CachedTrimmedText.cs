@@ -124,6 +124,8 @@ namespace Grasshopper2.Eto.Drawing
             {
                 TrimmedText = OriginalText;
                 TrimmedSize = OriginalSize;
+                if (!ReferenceEquals(font, CachedFont))
+                    OriginalSize = new SizeF(float.NaN, float.NaN);
                 CachedFont = font;
                 CachedWidth = frame.Width;
                 EnsureOriginalMetrics();
