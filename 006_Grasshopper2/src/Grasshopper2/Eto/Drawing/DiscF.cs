@@ -17,13 +17,12 @@ namespace Grasshopper2.Eto.Drawing
     /// <exception cref="ArgumentException">Apex radius must be positive.</exception>
     public DiscF(CircleF apex, float thickness)
     {
-      // Thickness is not checked here; a negative value clips to zero below, but Bounds is still
-      // adjusted by the raw value.
+      // A negative thickness clips to zero below, for Bounds too.
       if (apex.Radius <= 0) throw new ArgumentException("Apex radius must be strictly positive.");
       Apex = apex;
-      Thickness = thickness.Clip(0f, thickness);
+      Thickness = Math.Max(thickness, 0f);
       // Bounds grow downward only, since the bottom circle is the apex shifted by +Thickness in Y.
-      Bounds = apex.Bounds.AdjustSides(0f, 0f, 0f, thickness);
+      Bounds = apex.Bounds.AdjustSides(0f, 0f, 0f, Math.Max(thickness, 0f));
     }
     /// <summary>
     /// Gets the apex circle.
