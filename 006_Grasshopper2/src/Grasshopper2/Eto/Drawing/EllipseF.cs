@@ -230,8 +230,8 @@ namespace Grasshopper2.Eto.Drawing
 
       for (int i = 0; i < count; i++)
       {
-        // i / count never reaches 1, so the last point stops one step short of angle + sweep.
-        float interval = (float)i / count;
+        // i / (count - 1) reaches 1 on the last point, so it sits on angle + sweep.
+        float interval = (float)i / (count - 1);
         float angleInDegrees = angle + interval * sweep;
         points[i] = param.Evaluate(0.017453292f * angleInDegrees);
       }
