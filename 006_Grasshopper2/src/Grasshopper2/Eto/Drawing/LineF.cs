@@ -82,7 +82,8 @@ namespace Grasshopper2.Eto.Drawing
         {
             Start = start;
             // Length is stored as an absolute value, but End is built from the signed length. A
-            // negative length therefore points End opposite the tangent, with a positive Length.
+            // negative length therefore points End and the tangent opposite the angle, with a
+            // positive Length.
             Length = Math.Abs(length);
             // The angle is converted from degrees to radians, so 90 gives a tangent of (0, 1) and
             // End lies straight along +Y.
@@ -91,8 +92,8 @@ namespace Grasshopper2.Eto.Drawing
             float cos = (float) Math.Cos(angle);
             float sin = (float) Math.Sin(angle);
 
-            TangentX = cos;
-            TangentY = sin;
+            TangentX = length < 0 ? -cos : cos;
+            TangentY = length < 0 ? -sin : sin;
 
             End = new PointF(start.X + (length * cos), start.Y + (length * sin));
         }
