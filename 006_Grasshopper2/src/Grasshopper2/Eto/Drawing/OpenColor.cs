@@ -1080,7 +1080,7 @@ namespace Grasshopper2.Eto.Drawing
     {
       get
       {
-        return Color.FromArgb(0xd0, 0x5d, 0x00);
+        return Color.FromArgb(0x88, 0x18, 0x3f);
       }
     }
 
