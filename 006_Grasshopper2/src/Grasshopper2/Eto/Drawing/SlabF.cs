@@ -38,10 +38,10 @@ namespace Grasshopper2.Eto.Drawing
       Bounds = bounds.MakeIncreasing();
       Corners = corners.Clip(0, 0.5f * Math.Min(Bounds.Width, Bounds.Height));
 
-      // These use the radii as passed in, not the clipped Corners, to cap Thickness at the
-      // straight height left on the shorter side.
-      float da = Bounds.Height - corners.UpperLeft - corners.LowerLeft;
-      float db = Bounds.Height - corners.UpperRight - corners.LowerRight;
+      // These use the clipped Corners to cap Thickness at the straight height left on the
+      // shorter side.
+      float da = Bounds.Height - Corners.UpperLeft - Corners.LowerLeft;
+      float db = Bounds.Height - Corners.UpperRight - Corners.LowerRight;
       var max = Math.Min(da, db);
       Thickness = thickness.Clip(0, max);
     }
