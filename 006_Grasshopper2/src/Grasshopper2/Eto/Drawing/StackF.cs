@@ -85,15 +85,15 @@ namespace Grasshopper2.Eto.Drawing
 
     public RectangleF Bounds => _bounds;
 
-    public int Count => _split?.Length + 1 ?? 1;
+    public int Count => _split?.Length - 1 ?? 1;
 
 
     /// <summary>
-    /// Transition points span from bounds.Left to bounds.Right, returning the value of the nth +1 transition.
+    /// Transition points span from bounds.Left to bounds.Right, returning the value of the nth transition.
     /// For instance if transition(0) is requested, bounds.Left is returned; if transition(Count) is requested bounds.Right is returned.
-    /// If the index exceeds the transition range (index+1)>=Count the last transition is returned.
+    /// If the index exceeds the transition range index>Count the last transition is returned.
     /// </summary>
-    public float Transition(int index) => index == 0 ? Bounds.Left : index == Count ? Bounds.Right : _split[Math.Min(index + 1, Count - 1)];
+    public float Transition(int index) => index == 0 ? Bounds.Left : index == Count ? Bounds.Right : _split[Math.Min(index, Count)];
 
     public RectangleF this[int index]
     {
@@ -129,8 +129,8 @@ namespace Grasshopper2.Eto.Drawing
     }
 
     /// <summary>
-    /// Every edge from index onward moves right by width, so the cell before index grows and the
-    /// ones after it shift over.
+    /// Every edge after index moves right by width, so the cell at index grows and the ones after
+    /// it shift over.
     /// </summary>
     public StackF Grow(int index, float width)
     {
@@ -142,7 +142,7 @@ namespace Grasshopper2.Eto.Drawing
       }
 
       var work = _split.Duplicate();
-      for (int i = index; i < work.Length; i++)
+      for (int i = index + 1; i < work.Length; i++)
       {
         work[i] += width;
       }
@@ -153,10 +153,9 @@ namespace Grasshopper2.Eto.Drawing
     public StackF Append(float width)
     {
       var width2rect = Bounds.AdjustSides(0, 0, width, 0);
-      // A singular row gets only the old width as its split array, which is not laid out like the
-      // left and right edges used in other places.
-      if (Count == 1) return new StackF(width2rect, new[] {Bounds.Width});
-      return new StackF(width2rect, _split.Insert(_split.Length, width));
+      // A singular row gets its left and right edges and the new right edge as its split array.
+      if (Count == 1) return new StackF(width2rect, new[] {Bounds.Left, Bounds.Right, Bounds.Right + width});
+      return new StackF(width2rect, _split.Insert(_split.Length, _split[_split.Length - 1] + width));
     }
 
     public StackF Adjust(int index, float width)
@@ -174,7 +173,7 @@ namespace Grasshopper2.Eto.Drawing
       if (dx.Equals(0f)) return this;
 
       var work = _split.Duplicate();
-      for (int i = index; i < work.Length; i++)
+      for (int i = index + 1; i < work.Length; i++)
       {
         work[i] += dx;
       }
