@@ -80,7 +80,7 @@ namespace Grasshopper2.UI.Typography
       if (ratio < -1.0)
         return Aleph0;
 
-      double demerits = 100.0 * ratio * ratio * ratio;
+      double demerits = 100.0 * Math.Abs(ratio * ratio * ratio);
 
       if (demerits >= 1000000)
         return 999999;
