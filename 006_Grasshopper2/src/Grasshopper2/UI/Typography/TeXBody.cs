@@ -185,7 +185,7 @@ namespace Grasshopper2.UI.Typography
       do
       {
         string bite; @break = consumer.ChompToBreak(out bite);
-        if (!string.IsNullOrEmpty(bite)) { _list.Add(new TeXBox(bite, font, colour)); }
+        if (!string.IsNullOrEmpty(bite)) { BeginParagraph(spacing); _list.Add(new TeXBox(bite, font, colour)); }
       } while (HandleWhitespace(@break, spacing) || @break != '\0');
       // A closing newline has already ended the paragraph, so it is not ended a second time here.
       if (!WillBeginNewParagraph) { EndParagraph(spacing); }
@@ -258,6 +258,7 @@ namespace Grasshopper2.UI.Typography
           EndParagraph(spacing);
           return;
         }
+        if (bite.Length > 0) { BeginParagraph(spacing); }
         AppendText(bite, machine);
       }
     }
@@ -269,6 +270,7 @@ namespace Grasshopper2.UI.Typography
     private bool HandleWhitespace(char c, TeXSpacing spacing,
       TeXStateMachine machine = null)
     {
+      if (c == '\t' || c == '\n' || c == ' ') { BeginParagraph(spacing); }
       switch (c)
       {
         case '\t': // Tabs break at the same as whitespace but add extra space.
