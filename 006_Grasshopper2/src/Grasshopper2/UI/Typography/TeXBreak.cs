@@ -401,9 +401,7 @@ namespace Grasshopper2.UI.Typography
       System.Action<Context, TeXBox, RectangleF> customPainter = null)
     {
       var cache = ToTeXCache(anchor, layout);
-      context.Graphics.DrawRectangle(Colors.Crimson, cache.Bounds);
       cache.RenderTextBoxes(context);
-      if (customPainter != null) { cache.RenderEmptyBoxes(context, customPainter); }
       for (int i = 0; i < cache.Count; i++)
       {
         var (box, position) = cache[i];
