@@ -197,11 +197,11 @@ namespace Grasshopper2
     [Function(Unary.Cbrt)]
     public static double Cbrt(BigInteger x) { return Cbrt((double)x); }
     /// <summary>
-    /// Math.Pow gives NaN for any negative base with a fractional exponent. So Cbrt(-8) is NaN
-    /// here, not -2.
+    /// Math.Pow gives NaN for any negative base with a fractional exponent, so negatives take the
+    /// root of their magnitude: Cbrt(-8) is -2.
     /// </summary>
     [Function(Unary.Cbrt)]
-    public static double Cbrt(double x) { return Math.Pow(x, 1 / 3.0); }
+    public static double Cbrt(double x) { return x < 0 ? -Math.Pow(-x, 1 / 3.0) : Math.Pow(x, 1 / 3.0); }
     [Function(Unary.Cbrt)]
     public static Angle Cbrt(Angle x)
     {
@@ -273,7 +273,7 @@ namespace Grasshopper2
     [Function(Unary.Exp)]
     public static Function Exp(Function x) { return new UnaryArithmeticFunction(x, Unary.Exp); }
 
-    [Function(Unary.Cbrt)]
+    [Function(Unary.Exp)]
     public static Field Exp(Field x) { return new UnaryArithmeticField(x, Unary.Exp); }
     #endregion
 
