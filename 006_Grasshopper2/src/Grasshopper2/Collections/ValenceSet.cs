@@ -73,7 +73,7 @@ namespace Grasshopper2.Collections
         throw new ArgumentNullException(nameof(b));
 
       // The result takes a's comparer. Keys from b are matched by that comparer, not by b's.
-      var dic = new Dictionary<T, int>(a._set);
+      var dic = new Dictionary<T, int>(a._set, a._set.Comparer);
       foreach (var pair in b._set)
       {
         if (dic.ContainsKey(pair.Key))
