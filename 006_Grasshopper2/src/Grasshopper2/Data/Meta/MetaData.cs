@@ -1602,9 +1602,9 @@ public sealed class MetaData : IStorable
             break;
           case MetaType.Transform:
             val.Get(out Transform xform);
-            // The stored transform is multiplied by the incoming one in this operand order.
-            // Swapping the operands changes the meaning of the composed transform.
-            xform = xform * transform;
+            // The incoming transform is applied after the stored one, as for points, vectors and
+            // planes.
+            xform = transform * xform;
             val = xform;
             break;
           default:
