@@ -664,9 +664,8 @@ namespace Grasshopper2.Data.Meta
       if (other is null)
         return 1;
 
-      // Equal hashes are treated as equal order even if the elements differ, so a hash collision
-      // makes different names compare as 0.
-      if (_hash == other._hash)
+      // The same instance is taken as equal here, before any element is compared.
+      if (ReferenceEquals(this, other))
         return 0;
 
       // Count can't be 0 anyway
