@@ -19,6 +19,7 @@ namespace Grasshopper2.Data
     {
         private readonly ITwig[] _twigs;
         private (Type type, TypeFlavour flavour, ITypeAssistant assistant) _typeCache;
+        private volatile bool _typeCacheFilled;
         private MetaData _commonMeta;
         internal static Tree Empty { get; } = new Tree(Data.Paths.Empty, new ITwig[0]);
 
@@ -61,12 +62,11 @@ namespace Grasshopper2.Data
         {
             get
             {
-                // The first check runs without the lock so that later reads do not block. A
-                // non-null type is what marks the cache as filled, so the cache is never stored
-                // with a null type.
-                var cache1 = _typeCache;
-                if (cache1.type != null)
-                    return cache1;
+                // The first check runs without the lock so that later reads do not block. The
+                // flag is set only after the whole cache is stored, so this never sees a half-built
+                // cache.
+                if (_typeCacheFilled)
+                    return _typeCache;
 
                 // The lock is on the Paths instance. Trees made by the With* methods that reuse
                 // this tree's Paths share that lock with this tree.
@@ -121,6 +121,7 @@ namespace Grasshopper2.Data
                     var cache3 = (type, TypeUtility.DetermineFlavour(type), TypeAssistantServer.FindByType(type));
 
                     _typeCache = cache3;
+                    _typeCacheFilled = true;
                     return cache3;
                 }
             }
