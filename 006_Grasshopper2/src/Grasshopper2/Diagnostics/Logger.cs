@@ -397,15 +397,16 @@ public static class Logger
   public static Entry[] Diagnostics()
   {
     if (string.IsNullOrWhiteSpace(_path)) return Array.Empty<Entry>();
-    // The flush happens before the lock, so a write that is still queued may be missing from the
-    // result.
-    _stream?.Flush();
 
     if (!System.IO.File.Exists(_path)) return Array.Empty<Entry>();
 
     lock (_lock)
     {
       if (_stream is null) return Array.Empty<Entry>();
+      // Entries already queued on the task chain are written before reading; no new ones can be
+      // queued while the lock is held.
+      _task.ContinueWith(_ => { }).Wait();
+      _stream.Flush();
       long pos = _stream.Position;
       long len = _stream.Length;
 
