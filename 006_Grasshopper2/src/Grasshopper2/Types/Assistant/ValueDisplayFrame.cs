@@ -61,8 +61,8 @@ namespace Grasshopper2.Types.Assistant
 
       float right1 = Inner.Right;
       // Frame1 is right-aligned but never starts closer than 5 units after frame0; if both do not
-      // fit, frame1 narrows and may become empty or negative in width.
-      float left1 = Math.Max(right0 + 5, right1 - size1.Width);
+      // fit, frame1 narrows and may become empty, but never starts past the inner right edge.
+      float left1 = Math.Min(Math.Max(right0 + 5, right1 - size1.Width), right1);
 
       // Each frame is vertically centred independently on the inner frame's middle.
       float top0 = Inner.MiddleY - 0.5f * size0.Height;
