@@ -93,14 +93,14 @@ public sealed class PinAttributes : Attributes<Parameters.IParameter>, IParamete
 
             var good = false;
             // No target under the mouse detaches the pin; otherwise it is attached at the reported
-            // slot. Either way an undo record is pushed on every drag step that gets here.
+            // slot. Either way the collected actions are recorded as one undo step, if there are any.
             if (insert.Item1 is null)
             {
                 var actions = new ActionList();
                 good = Parameters.Pins.Unpin(Atts.Pin, actions);
 
                 if (Atts.Pin.Document is not null)
-                    Atts.Pin.Document.Undo.Do(new VerbNoun("Detach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"));
+                    Atts.Pin.Document.Undo.Do(new VerbNoun("Detach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"), actions);
             }
             else
             {
@@ -108,7 +108,7 @@ public sealed class PinAttributes : Attributes<Parameters.IParameter>, IParamete
                 good = Parameters.Pins.Pin(Atts.Pin, insert.Item1, insert.Item2, actions);
 
                 if (Atts.Pin.Document is not null)
-                    Atts.Pin.Document.Undo.Do(new VerbNoun("Attach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"));
+                    Atts.Pin.Document.Undo.Do(new VerbNoun("Attach", Atts.Pin.PinAttributes.Owner.Nomen.Name + " Pin"), actions);
             }
 
             // A detached pin follows the mouse freely; an attached one takes its place from the
