@@ -270,7 +270,7 @@ namespace Grasshopper2.Doc
 
       // Also unpin and disconnect all children of the children.
       foreach (var child in obj.ChildrenObjects)
-        IsolateObject(child, pins, inputs, outputs, actions);
+        IsolateObject(child, pins, inputs, outputs, omit, actions);
     }
 
     /// <summary>
