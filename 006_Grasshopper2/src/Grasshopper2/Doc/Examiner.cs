@@ -267,7 +267,11 @@ namespace Grasshopper2.Doc
                 {
                     // The bitmap is disposed when the using block ends, so the preview must stay
                     // modal. A non-modal window would go on painting with a disposed bitmap.
-                    using (var bmp = new Bitmap(data))
+                    // Data that failed to decode as an image opens no preview.
+                    Bitmap bmp;
+                    try { bmp = new Bitmap(data); }
+                    catch { return; }
+                    using (bmp)
                     {
 
                         Dialog win = new Dialog()
