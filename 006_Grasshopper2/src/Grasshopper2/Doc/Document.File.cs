@@ -753,11 +753,11 @@ namespace Grasshopper2.Doc
       {
         if (dictionaryCount > 0)
         {
-          // When this store holds no dictionary entries the other dictionary instance is adopted
-          // rather than copied, so both stores then share it until one replaces it.
+          // When this store holds no dictionary entries the other dictionary is copied rather than
+          // shared, so later Sets on either stay separate.
           if (_dictionary == null || _dictionary.Count == 0)
           {
-            _dictionary = other._dictionary;
+            _dictionary = new Dictionary<string, object>(other._dictionary, other._dictionary.Comparer);
             count += _dictionary.Count;
           }
           else
@@ -773,8 +773,7 @@ namespace Grasshopper2.Doc
 
         if (bagCount > 0)
         {
-          // Same adoption as the dictionary: an empty or missing bag takes over the other bag
-          // instance.
+          // An empty or missing bag takes over the other bag instance.
           if (_bag == null || _bag.Count == 0)
             _bag = other._bag;
           else
