@@ -413,10 +413,12 @@ namespace Grasshopper2.Doc
 
                 bool failedLocal = _failedLocal.TryGetValue(search, out var failhashset);
                 // A search that failed locally is never retried here until an add or rename clears
-                // it; with no parent document the answer is null at once.
+                // it; with no parent document the answer is null at once. The caller is recorded
+                // either way, so an add that clears the failure expires it.
+                if (failedLocal)
+                    failhashset.Add(caller.InstanceId);
                 if (failedLocal && Document.Parent == null)
                 {
-                    failhashset.Add(caller.InstanceId);
                     return null;
                 }
 
