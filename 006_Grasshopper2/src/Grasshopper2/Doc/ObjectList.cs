@@ -1333,7 +1333,8 @@ public class ObjectList : IStorable
 
       for (var i = 0; i < olds_obj.Count; i++)
       {
-        RemoveObjectHandlers(olds_obj[i]);
+        foreach (var item in olds_obj[i].EntireFamily)
+          RemoveObjectHandlers(item);
 
         // Only non-group objects are disposed. Groups and pins are just detached.
         if (olds_obj[i] is IDisposable disposable)
