@@ -109,8 +109,7 @@ namespace Grasshopper2.Doc
     private SolutionId(long id) => _counter = id;
 
     /// <summary>
-    /// A counter of zero is not valid. The == operator never treats None as equal, not even to
-    /// itself.
+    /// A counter of zero is not valid.
     /// </summary>
     public static SolutionId None => new SolutionId(0);
 
@@ -121,10 +120,9 @@ namespace Grasshopper2.Doc
     internal static SolutionId Next => new SolutionId(Interlocked.Add(ref _staticCounter, 1));
 
     /// <summary>
-    /// This differs from Equals, which compares the raw counters. Two None ids are Equal but not
-    /// ==, and != is still false for them.
+    /// Like Equals, this compares the raw counters, so two None ids are ==.
     /// </summary>
-    public static bool operator ==(SolutionId a, SolutionId b) => a.IsValid && b.IsValid && a._counter == b._counter;
+    public static bool operator ==(SolutionId a, SolutionId b) => a._counter == b._counter;
     public static bool operator !=(SolutionId a, SolutionId b) => a._counter != b._counter;
 
     public static bool operator <(SolutionId a, SolutionId b) => a._counter < b._counter;
