@@ -500,7 +500,7 @@ namespace Grasshopper2.Documentation
         nameLength = Math.Max(nameLength, preset.Name.Length);
         // nameLength is gathered here but the loop below does not use it. Values are padded to the
         // widest value.
-        valueLength = Math.Max(valueLength, preset.Value.ToString().Length);
+        valueLength = Math.Max(valueLength, (preset.Value?.ToString() ?? "null").Length);
       }
 
       var builder = new StringBuilder();
@@ -511,7 +511,7 @@ namespace Grasshopper2.Documentation
         // Values are left-padded with U+2007 figure spaces, which keep the digit width, so the
         // values line up. For example, with the values 5 and 120, 5 becomes two figure spaces
         // followed by 5.
-        builder.Append("`" + preset.Value.ToString().PadLeft(valueLength, '\u2007') + "`");
+        builder.Append("`" + (preset.Value?.ToString() ?? "null").PadLeft(valueLength, '\u2007') + "`");
         builder.Append(" → ");
         builder.AppendLine(preset.Name);
       }
