@@ -307,7 +307,7 @@ namespace Grasshopper2.Documentation
             // Promote makes the clicked item the sole selection.
             case SelectionMode.Promote:
               {
-                if (clickItem.Selected)
+                if (clickItem.Selected && SelectedIds().Count() == 1)
                   return false;
 
                 foreach (TocItem item in AllItems)
