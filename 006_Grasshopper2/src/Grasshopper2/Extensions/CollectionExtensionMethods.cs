@@ -24,9 +24,8 @@ public static class CollectionExtensionMethods
   /// <returns>True if collection had a common value or was empty, false if elements differed.</returns>
   public static bool CommonValue<T>(this IEnumerable<T> collection, out T commonValue)
   {
-    // This overload uses reference identity, so equal but separate value copies or boxes count as
-    // different.
-    return CommonValue<T>(collection, (a1, a2) => object.ReferenceEquals(a1, a2), out commonValue);
+    // This overload compares elements with the default equality comparer for T.
+    return CommonValue<T>(collection, (a1, a2) => EqualityComparer<T>.Default.Equals(a1, a2), out commonValue);
   }
 
   /// <summary>Checks all values of an collection according to a comparison. If all the comparisons return true then they have the same value.</summary>
