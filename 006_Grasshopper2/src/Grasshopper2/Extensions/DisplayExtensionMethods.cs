@@ -172,10 +172,10 @@ namespace Grasshopper2.Extensions
       size *= 1.4142135f;
       var path = new GraphicsPath();
 
-      // The angle is multiplied by pi/4 here but not in the other shapes, so a rotation of 1 turns
-      // the square 45 degrees.
-      float dx = (float)(Math.Cos(angle * 0.7853981633974483) * size / 2);
-      float dy = (float)(Math.Sin(angle * 0.7853981633974483) * size / 2);
+      // The angle is offset by pi/4, so the corners sit on the diagonals and a rotation of zero
+      // draws an upright square.
+      float dx = (float)(Math.Cos(angle + 0.7853981633974483) * size / 2);
+      float dy = (float)(Math.Sin(angle + 0.7853981633974483) * size / 2);
 
       path.AddLines(new[] {
         p.Move(  dx,  dy),
@@ -242,10 +242,9 @@ namespace Grasshopper2.Extensions
       float dy = (float)(Math.Sin(angle) * size);
 
       var pts = new PointF[4];
-      // Unlike the other shapes, the third vertex swaps dx and dy rather than negating one of
-      // them.
+      // The apex lies perpendicular to the base, like the corners of the other shapes.
       pts[0] = p.Move(dx * .5f, dy * .5f);
-      pts[ 1] = p.Move(dy, dx);
+      pts[ 1] = p.Move(-dy, dx);
       pts[ 2] = p.Move(-.5f * dx, -.5f * dy);
       pts[ 3] = pts[0];
       path.AddLines(pts);
