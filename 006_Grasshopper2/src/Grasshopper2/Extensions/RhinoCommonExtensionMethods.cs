@@ -56,7 +56,8 @@ namespace Grasshopper2.Extensions
           BackDiffuse = material.Diffuse,
           BackEmission = material.Emission,
           BackSpecular = material.Specular,
-          BackTransparency = material.Transparency
+          BackTransparency = material.Transparency,
+          IsTwoSided = true
         };
     }
 
