@@ -167,7 +167,7 @@ namespace Grasshopper2.Extensions {
       foreach (var ci in intersections) {
         parameters.Add(ci.ParameterA);
         if (ci.IsOverlap) {
-          parameters.Add(ci.ParameterB);
+          parameters.Add(ci.OverlapA.T1);
         }
       }
 
@@ -212,9 +212,9 @@ namespace Grasshopper2.Extensions {
         pushToAOrB(curve.Trim(parameters[i - 1], parameters[i]));
       }
 
-      // A closed curve skips this tail piece because the seam-joined piece above already covers
-      // it.
-      if (parameters.Last() < curve.Domain.Max - Rhino.RhinoMath.ZeroTolerance && !curve.IsClosed) {
+      // A closed curve skips this tail piece only when the seam-joined piece above covers it, that
+      // is when its first cut lies past the domain start.
+      if (parameters.Last() < curve.Domain.Max - Rhino.RhinoMath.ZeroTolerance && (!curve.IsClosed || parameters[0] <= curve.Domain.Min + Rhino.RhinoMath.ZeroTolerance)) {
         pushToAOrB(curve.Trim(parameters.Last(), curve.Domain.Max));
       }
 
