@@ -1944,6 +1944,8 @@ namespace Grasshopper2.Extensions
         {
           // [yt0] and [yt1] are both within [y0 --> y1]
           ps.Add(frame.ToBoundary(new Rhino.Geometry.Point2d(xt0, yt0)));
+          if (i == x.Length - 2)
+            ps.Add(frame.ToBoundary(new Rhino.Geometry.Point2d(xt1, yt1)));
         }
       }
 
