@@ -443,13 +443,15 @@ namespace Grasshopper2.Extensions
       }
       else if (bb > tl - 0.01)
       {
-        path.AddArcLowerLeft(rec, radii.LowerLeft, true);
+        if (!radii.LowerLeft.Equals(0.0f))
+          path.AddArcLowerLeft(rec, radii.LowerLeft, true);
         path.AddLine(new PointF(rec.Left, b), new PointF(rec.Left, bb));
       }
       else
       {
-        path.AddArcLowerLeft(rec, radii.LowerLeft, true);
-        path.AddLine(new PointF(rec.Left, b), new PointF(rec.Left, bb));
+        if (!radii.LowerLeft.Equals(0.0f))
+          path.AddArcLowerLeft(rec, radii.LowerLeft, true);
+        path.AddLine(new PointF(rec.Left, b), new PointF(rec.Left, tl));
         float y = CircleComplement(radii.UpperLeft, tl - bb);
         ArcF arcL = ArcF.CreateTangent(new PointF(rec.Left, tl),
                                       new PointF(rec.Left + radii.UpperLeft - y, bb),
