@@ -665,9 +665,16 @@ namespace Grasshopper2.Extensions
 
         for (int i = index; i < points.Count - 1; i++)
         {
-          if (IntersectLine(new Line(points[i], points[i + 1]), sphere, out double t, out var p))
+          // On the segment of the last hit the search starts at that hit, so the crossing behind
+          // it is not taken.
+          double t0 = i == index ? ts_list.Last() - i : 0.0;
+          if (t0 >= 1.0)
+            continue;
+
+          var start = i == index ? ps_list.Last() : points[i];
+          if (IntersectLine(new Line(start, points[i + 1]), sphere, out double t, out var p))
           {
-            ts_list.Add(i + t);
+            ts_list.Add(i + t0 + t * (1.0 - t0));
             ps_list.Add(p);
             // The search restarts on the segment that held the last hit, because the next crossing
             // may lie on that same segment.
