@@ -385,11 +385,10 @@ public static class StringExtensionMethods
 
       case TrimmingMethod.TrimMiddle:
       {
-        // Keeps the first start1 characters and the same number from the end. For example,
-        // original 10 and length 4 gives start1 = 3, start2 = 7, keeping "abc" and "hij" (6
-        // characters, not 4).
-        var start1 = original / 2 - length / 2;
-        var start2 = original - start1;
+        // Keeps the first start1 characters and the rest of length from the end. For example,
+        // original 10 and length 4 gives start1 = 2, start2 = 8, keeping "ab" and "ij".
+        var start1 = length / 2;
+        var start2 = original - (length - start1);
         return text.Substring(0, start1) + text.Substring(start2);
       }
 
@@ -408,9 +407,9 @@ public static class StringExtensionMethods
       case TrimmingMethod.EllipsisMiddle:
       {
         // Reserves one character for the ellipsis between the kept head and tail; original 10 and
-        // length 5 gives start1 = 2 and start2 = 7.
-        var start1 = original / 2 - length / 2 - 1;
-        var start2 = original - (start1 + 1);
+        // length 5 gives start1 = 2 and start2 = 8.
+        var start1 = (length - 1) / 2;
+        var start2 = original - (length - 1 - start1);
         return text.Substring(0, start1) + Ellipsis + text.Substring(start2);
       }
 
@@ -569,9 +568,9 @@ public static class StringExtensionMethods
       }
     }
 
-    // Returns the close index when found at depth zero; otherwise a non-positive value, so callers
-    // test for a negative result. A string that opens nothing and never closes returns 0.
-    return -levels;
+    // Returns the close index when found at depth zero; otherwise a negative value, so callers
+    // test for a negative result. A string that opens nothing and never closes returns -1.
+    return levels > 0 ? -levels : -1;
   }
 
   public static string RemoveSurroundingBraces(this string text, char open = '(', char close = ')', string replacement = null)
@@ -1030,9 +1029,9 @@ public static class StringExtensionMethods
     var end = 0;
     foreach (var s in sequences)
     {
-      // A sequence using any character absent from the text cannot occur, so it is skipped before
-      // searching.
-      if (!string.IsNullOrEmpty(s) && lookup.IsSupersetOf(s))
+      // With ordinal comparison, a sequence using any character absent from the text cannot occur,
+      // so it is skipped before searching.
+      if (!string.IsNullOrEmpty(s) && (comparison != StringComparison.Ordinal || lookup.IsSupersetOf(s)))
         usable[end++] = s;
     }
 
@@ -1547,9 +1546,10 @@ public static class StringExtensionMethods
 
       if (char.IsWhiteSpace(c))
       {
-        // With allowedRunLength 0 every whitespace character is dropped; otherwise a character is
-        // kept unless the next allowedRunLength - 1 characters repeat it.
-        var keep = allowedRunLength > 0;
+        // With allowedRunLength 0 every whitespace character is dropped and with 1 every one is
+        // kept; otherwise a character is kept only when another character follows within the
+        // next allowedRunLength - 1.
+        var keep = allowedRunLength == 1;
         var n = Math.Min(i + allowedRunLength, text.Length);
         for (var j = i + 1; j < n; ++j) {
           if (c != text[j])
