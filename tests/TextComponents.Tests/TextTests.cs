@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using AnnotationComponents.Analysis;
 using Grasshopper2.Components;
+using Grasshopper2.Extensions;
 using Grasshopper2.Framework;
 using Grasshopper2.Parameters;
 using Rhino.Geometry;
@@ -60,6 +61,15 @@ namespace TextComponentsTests
       lsys.In(1, "A->AB", "B->A");
       lsys.In(2, 4);
       Assert.Equal("ABAABABA", Solve.Run(lsys).Out<string>(0).Single());
+    }
+
+    // "Apricot, banana, lemon." trimmed to the default limit of 10 in the middle.
+    [Fact]
+    public void TextTrimmingInTheMiddleKeepsTheLimit()
+    {
+      var trim = new TextTrimming();
+      trim.In(2, (int)TrimmingMethod.TrimMiddle, (int)TrimmingMethod.EllipsisMiddle);
+      Assert.Equal(new[] { "Apricemon.", "Apri\u2026emon." }, Solve.Run(trim).Out<string>(0));
     }
 
     [Fact]
