@@ -43,9 +43,9 @@ namespace Grasshopper2.Extensions
 
       for (int i = 0; i < twig.LeafCount; i++)
       {
-        // Negative start indices are not wrapped here; with newStartIndex = -1 and 5 leaves, i = 0
-        // gives j = -1.
-        int j = (newStartIndex + i) % twig.LeafCount;
+        // Wrapping keeps negative start indices in range; with newStartIndex = -1 and 5 leaves,
+        // i = 0 gives j = 4.
+        int j = Maths.Wrap(newStartIndex + i, 0, twig.LeafCount);
 
         if (twig.NullAt(j))
         {
@@ -75,10 +75,9 @@ namespace Grasshopper2.Extensions
     /// </summary>
     public static IEnumerable<T> ItemsForwards<T>(this Twig<T> twig, int firstIndex)
     {
-      // Measured against ItemCount, not LeafCount; a twig whose leaves are all null yields
-      // nothing.
-      int nonNulls = twig.ItemCount - twig.NullCount;
-      if (nonNulls == 0)
+      // Measured against ItemCount, which already leaves out nulls; a twig whose leaves are all
+      // null yields nothing.
+      if (twig.ItemCount == 0)
         yield break;
 
       int n = twig.LeafCount;
@@ -103,8 +102,7 @@ namespace Grasshopper2.Extensions
     /// </summary>
     public static IEnumerable<T> ItemsBackwards<T>(this Twig<T> twig, int firstIndex)
     {
-      int nonNulls = twig.ItemCount - twig.NullCount;
-      if (nonNulls == 0)
+      if (twig.ItemCount == 0)
         yield break;
 
       int n = twig.LeafCount;
