@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Grasshopper2.Data;
 using Grasshopper2.Doc;
 using Grasshopper2.Framework;
 using Grasshopper2.Types.Coordinates;
@@ -151,6 +152,16 @@ namespace VectorComponentsTests
       c.In(2, 2);
       Solve.Run(c);
       Assert.Equal(new[] { 1, 3 }, c.Out<int>(1));
+    }
+
+    // Three corners of a triangle among as many nulls: the flattest corner is the right angle at leaf 3.
+    [Fact]
+    public void CyclePointsFindsTheFlattestCornerAmongNulls()
+    {
+      Solve.Start();
+      var corners = new[] { default, new Point3d(4, 0, 0), default, Point3d.Origin, default, new Point3d(0, 1, 0) };
+      var twig = Garden.TwigFromList(corners, null, new[] { true, false, true, false, true, false });
+      Assert.Equal(3, CyclePoints.FindIndex(twig, CycleRule.Flattest));
     }
   }
 }
