@@ -81,10 +81,10 @@ namespace Grasshopper2.Framework
                 return;
 
             var newItem = new PluginStoreScopedItem(e.Location);
-            // When the operators row is last, the new scoped row is inserted before the last two
-            // rows rather than appended. With five rows it goes in at index 3.
+            // When the operators row is last, the new scoped row is inserted before it and, with the
+            // loaded filter, before the install row too. With five rows it goes in at index 3.
             if (_pluginItems.Count > 0 && _pluginItems.Last() is PluginStoreArithmeticItem)
-                _pluginItems.Insert(_pluginItems.Count - 2, newItem);
+                _pluginItems.Insert(_pluginItems.Count - (Filter.HasFlag(PluginStoreFilter.LoadedPlugins) ? 2 : 1), newItem);
             else _pluginItems.Add(newItem);
             PluginStateChanged?.Invoke(this, new PluginStoreEventArgs(this, e.Location, null, newItem));
         }
