@@ -9,7 +9,7 @@ using GrasshopperIO.DataBase;
 namespace Grasshopper2
 {
 	/// <summary>
-	/// Preferences held in one node tree and backed by a single file; Set calls for simple values
+	/// Preferences held in one node tree and backed by a single file; Set calls
 	/// schedule a save about one second later instead of writing at once.
 	/// </summary>
 	public sealed class SettingsFile
@@ -249,30 +249,35 @@ namespace Grasshopper2
 			// the same name.
 			_node.RemoveItem(name);
 			_node.EtoColor(name, value);
+			_saveMethod.Kick();
 		}
 
 		public void Set(string name, SizeF value)
 		{
 			_node.RemoveItem(name);
 			_node.EtoSizeF(name, value);
+			_saveMethod.Kick();
 		}
 
 		public void Set(string name, PointF value)
 		{
 			_node.RemoveItem(name);
 			_node.EtoPointF(name, value);
+			_saveMethod.Kick();
 		}
 
 		public void Set(string name, RectangleF value)
 		{
 			_node.RemoveItem(name);
 			_node.EtoRectangleF(name, value);
+			_saveMethod.Kick();
 		}
 
 		public void Set(string name, IStorable value)
 		{
 			_node.RemoveNode(name);
 			_node.Storable(name, value);
+			_saveMethod.Kick();
 		}
 
 		public void Clear()
