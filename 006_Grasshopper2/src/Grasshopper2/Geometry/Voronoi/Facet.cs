@@ -20,6 +20,7 @@ namespace Grasshopper2.Geometry.Voronoi
         {
             if (Plane.FitPlaneToPoints(vertices, out _plane) != PlaneFitResult.Success)
                 throw new ArgumentException("vertices must be coplanar, but not collinear.");
+            _plane.Origin = origin;
             _vertices = vertices.ToArray();
             Centroid = ComputeCentre(_vertices);
             Radius = ComputeRadius(origin, _vertices);
