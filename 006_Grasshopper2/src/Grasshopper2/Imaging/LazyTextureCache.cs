@@ -163,6 +163,7 @@ namespace Grasshopper2.Imaging
         /// </summary>
         private void CacheHighQualityTexture(MultiResolutionTexture texture, TKey key, CancellationToken token)
         {
+            TextureState previousState;
             lock (texture)
             {
                 if (texture.State == TextureState.PrettyComputing || texture.State == TextureState.PrettyCached)
@@ -170,15 +171,18 @@ namespace Grasshopper2.Imaging
                     return;
                 }
 
+                previousState = texture.State;
                 texture.State = TextureState.PrettyComputing;
             }
 
+            // The task always runs, so a cancelled request can restore the previous state.
             Task.Factory.StartNew(CreateTextureThreaded, new Object[]
             {
         key,
         token,
-        texture
-            }, token);
+        texture,
+        previousState
+            }, CancellationToken.None);
         }
 
         private void CreateTextureThreaded(Object argumentArray)
@@ -187,12 +191,20 @@ namespace Grasshopper2.Imaging
             var key = (TKey)args[0];
             var token = (CancellationToken)args[1];
             var texture = (MultiResolutionTexture)args[2];
+            var previousState = (TextureState)args[3];
 
             var prettyTexture = InvokeCreateTexture(texture.PrettySize, texture.Padding, key, token);
 
-            // A cancelled render is discarded, and the texture keeps its quick image.
+            // A cancelled render is discarded, and the texture keeps its quick image and goes back
+            // to its previous state, so a later request can start a pretty render again.
             if (token.IsCancellationRequested)
             {
+                lock (texture)
+                {
+                    if (texture.State == TextureState.PrettyComputing)
+                        texture.State = previousState;
+                }
+
                 return;
             }
 
