@@ -307,7 +307,7 @@ namespace Grasshopper2.Imaging
 
                 if (!wx0.Equals(0.0))
                 {
-                    weight *= wx0;
+                    weight *= 1.0 - wx0;
                 }
             }
 
@@ -317,7 +317,7 @@ namespace Grasshopper2.Imaging
 
                 if (!wx1.Equals(0.0))
                 {
-                    weight *= wx1;
+                    weight *= 1.0 - wx1;
                 }
             }
 
