@@ -200,7 +200,7 @@ namespace Grasshopper2.Imaging
       {
         // The result is an offset relative to x, not an absolute coordinate. With origin 0 and
         // factor 2, pixel x = 10 gives 5 - 10 = -5, so it samples from column 5.
-        return _origin + ((_origin + x) * _factor) - x;
+        return _origin + ((x - _origin) * _factor) - x;
       }
     }
 
@@ -217,7 +217,7 @@ namespace Grasshopper2.Imaging
 
       public double Apply(int x, int y, double u, double v)
       {
-        return _origin + ((_origin + y) * _factor) - y;
+        return _origin + ((y - _origin) * _factor) - y;
       }
     }
 
@@ -476,9 +476,9 @@ namespace Grasshopper2.Imaging
       }
     }
 
-    private bool IsMinimumKnown => IsConstant || !double.IsNaN(_min);
-    private bool IsMaximumKnown => IsConstant || !double.IsNaN(_max);
-    private bool IsNaNCountKnown => IsConstant || _nanCount >= 0;
+    private bool IsMinimumKnown => !double.IsNaN(_min);
+    private bool IsMaximumKnown => !double.IsNaN(_max);
+    private bool IsNaNCountKnown => _nanCount >= 0;
 
     public int Width { get; }
     public int Height { get; }
@@ -1664,7 +1664,7 @@ namespace Grasshopper2.Imaging
       if (IsConstant)
         return this;
 
-      var samp = new MapSampler(this, vertical, SamplerTiling.Clip);
+      var samp = new MapSampler(this, SamplerTiling.Clip, vertical);
       var proc = new ParallelBlurVertical(this, radius, samp, profile);
       return proc.Perform(token);
     }
