@@ -42,9 +42,10 @@ namespace Grasshopper2.Imaging.Raycasting
           return global::Eto.Drawing.Colors.Transparent;
         if (Count == 1)
         {
-          // With one sample the sums hold premultiplied channels, so a half-transparent colour
-          // comes back darker here rather than restored.
-          var one = new global::Eto.Drawing.Color((float) _sumR, (float) _sumG, (float) _sumB, (float) _sumA);
+          // With one sample the sums hold premultiplied channels, so RGB is divided by alpha to
+          // restore the colour.
+          double s = _sumA > 0.0 ? 1.0 / _sumA : 0.0;
+          var one = new global::Eto.Drawing.Color((float) (_sumR * s), (float) (_sumG * s), (float) (_sumB * s), (float) _sumA);
           switch (Mapping)
           {
             case ColourMeanMapping.None: return one;
@@ -57,8 +58,8 @@ namespace Grasshopper2.Imaging.Raycasting
         }
 
         // Divides the premultiplied sums by total alpha to recover straight colour;
-        // all-transparent samples make this infinite or NaN.
-        double a = 1.0 / _sumA;
+        // all-transparent samples give transparent black.
+        double a = _sumA > 0.0 ? 1.0 / _sumA : 0.0;
         double r = (_sumR * a).Clip(0.0, 1.0);
         double g = (_sumG * a).Clip(0.0, 1.0);
         double b = (_sumB * a).Clip(0.0, 1.0);
