@@ -50,6 +50,8 @@ namespace Grasshopper2.Imaging.Raycasting
       {
         if (_running)
           throw new InvalidOperationException("ComputeImage() may not be called when a raycasting process is already in progress.");
+        // Set now, so a second start is refused while the coarse passes run too.
+        _running = true;
 
         for (int x = 0; x < _map.Length; x++)
         {
@@ -58,7 +60,10 @@ namespace Grasshopper2.Imaging.Raycasting
             _map[x][y] = new Pixel(x, y);
         }
         if (token.IsCancellationRequested)
+        {
+          _running = false;
           return;
+        }
 
         CurrentSamplingLevel = 0;
       }
@@ -76,7 +81,10 @@ namespace Grasshopper2.Imaging.Raycasting
         {
           // Perform next subsampling process.
           if (token.IsCancellationRequested)
+          {
+            _running = false;
             return;
+          }
 
           // Get next subsampling resolution.
           int i = subsampleResolutions[q];
@@ -93,13 +101,16 @@ namespace Grasshopper2.Imaging.Raycasting
           {
             settings.PassCompleted?.Invoke(this, settings, token);
             if (token.IsCancellationRequested)
+            {
+              _running = false;
               return;
+            }
           }
         }
       }
 
       // Proceed with ray casting.
-      ContinueImage(settings, token);
+      ContinueSampling(settings, token);
     }
 
     public void ContinueImage(RaycasterSettings settings, CancellationToken token)
@@ -113,8 +124,16 @@ namespace Grasshopper2.Imaging.Raycasting
           throw new InvalidOperationException("Only a single ContinueImage() call may be placed at the same time.");
 
         _running = true;
-        _settings = settings;
       }
+      ContinueSampling(settings, token);
+    }
+
+    /// <summary>
+    /// Runs the sampling passes of a process that has set the running flag, and clears it.
+    /// </summary>
+    private void ContinueSampling(RaycasterSettings settings, CancellationToken token)
+    {
+      _settings = settings;
       var process = new RaycastingProcess(this, settings);
 
       // Each loop iteration casts one more ray into every unfinished pixel, up to the pattern size
