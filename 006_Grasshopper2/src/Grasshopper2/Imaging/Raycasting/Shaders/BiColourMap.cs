@@ -21,7 +21,7 @@ public sealed class BiColourMap : ColourShader
 
       // The thresholds are stored in ascending order, and the colours are swapped with them so
       // each colour stays tied to its own threshold.
-      if (threshold0 < threshold1)
+      if (threshold0 <= threshold1)
       {
          _value0 = threshold0;
          _value1 = threshold1;
