@@ -28,7 +28,7 @@ public sealed class BiShaderMap : ColourShader
 
       // Sorting the thresholds swaps the shaders along with them, so each shader keeps its own
       // threshold.
-      if (threshold0 < threshold1)
+      if (threshold0 <= threshold1)
       {
          _value0 = threshold0;
          _value1 = threshold1;
