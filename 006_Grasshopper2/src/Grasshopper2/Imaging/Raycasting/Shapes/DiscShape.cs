@@ -69,9 +69,12 @@ namespace Grasshopper2.Imaging.Raycasting.Shapes
       bool i4 = (((box.X0 - _x) * (box.X0 - _x)) + ((box.Y1 - _y) * (box.Y1 - _y))) < _r2;
       if (i1 != i4) return Grasshopper2.Imaging.Raycasting.Overlap.Partial;
       // All four corners inside a disc means the box is fully contained, because a disc is convex.
-      // When all four are outside, the result is None even when the circle pokes into the box
-      // between corners.
-      return i1 ? Grasshopper2.Imaging.Raycasting.Overlap.Total :
+      // When all four are outside, the box still meets the disc if its point nearest to the centre
+      // lies inside.
+      if (i1) return Grasshopper2.Imaging.Raycasting.Overlap.Total;
+      double nx = Math.Max(box.X0, Math.Min(_x, box.X1));
+      double ny = Math.Max(box.Y0, Math.Min(_y, box.Y1));
+      return (((nx - _x) * (nx - _x)) + ((ny - _y) * (ny - _y))) < _r2 ? Grasshopper2.Imaging.Raycasting.Overlap.Partial :
         Grasshopper2.Imaging.Raycasting.Overlap.None;
     }
 
