@@ -137,7 +137,8 @@ namespace Grasshopper2.Imaging.Raycasting.Shapes
             y1 = Math.Max(y1, bb.Y1);
           }
         }
-        Bounds = new Box(x0, x1, y0, y1);
+        var half = Math.Max(0.0, 0.5 * width);
+        Bounds = new Box(x0 - half, x1 + half, y0 - half, y1 + half);
       }
     }
 
