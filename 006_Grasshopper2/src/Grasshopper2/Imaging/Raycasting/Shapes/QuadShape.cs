@@ -124,16 +124,32 @@ namespace Grasshopper2.Imaging.Raycasting.Shapes
 
       //If we don't find an edge, we call a full escape!
       bool i1 = IsCoincident(box.X0, box.Y0);
-      // Containment is sampled only at the corners; for a convex quad all four inside means Total,
-      // though edges may pass through the box while all corners fall outside.
+      // Containment is sampled at the corners first; for a convex quad all four inside means Total.
+      // When all corners fall outside, the quad edges are checked for one that separates the box.
       bool i2 = IsCoincident(box.X1, box.Y0);
       if (i1 != i2) return Grasshopper2.Imaging.Raycasting.Overlap.Partial;
       bool i3 = IsCoincident(box.X1, box.Y1);
       if (i1 != i3) return Grasshopper2.Imaging.Raycasting.Overlap.Partial;
       bool i4 = IsCoincident(box.X0, box.Y1);
       if (i1 != i4) return Grasshopper2.Imaging.Raycasting.Overlap.Partial;
+      if (!i1 && !IsSeparated(box)) return Grasshopper2.Imaging.Raycasting.Overlap.Partial;
       return i1 ? Grasshopper2.Imaging.Raycasting.Overlap.Total :
         Grasshopper2.Imaging.Raycasting.Overlap.None;
+    }
+
+    private bool IsSeparated(Box box)
+    {
+      var area = (_ax * _by - _bx * _ay) + (_bx * _cy - _cx * _by) + (_cx * _dy - _dx * _cy) + (_dx * _ay - _ax * _dy);
+      return IsOutside(box, area, _ax, _ay, _bx, _by) || IsOutside(box, area, _bx, _by, _cx, _cy)
+          || IsOutside(box, area, _cx, _cy, _dx, _dy) || IsOutside(box, area, _dx, _dy, _ax, _ay);
+    }
+    private static bool IsOutside(Box box, double area, double px, double py, double qx, double qy)
+    {
+      double ex = qx - px, ey = qy - py;
+      return area * (ex * (box.Y0 - py) - ey * (box.X0 - px)) < 0
+          && area * (ex * (box.Y0 - py) - ey * (box.X1 - px)) < 0
+          && area * (ex * (box.Y1 - py) - ey * (box.X0 - px)) < 0
+          && area * (ex * (box.Y1 - py) - ey * (box.X1 - px)) < 0;
     }
 
     /// <summary>Gets a box enclosing the bounding box of this shape.</summary>
