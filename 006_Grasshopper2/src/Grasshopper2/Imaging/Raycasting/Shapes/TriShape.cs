@@ -81,7 +81,8 @@ public sealed class TriShape : Shape
 
    /// <summary>
    /// Returns Partial as soon as two box corners disagree about being inside. If all four corners
-   /// agree, they decide between Total and None.
+   /// are inside, the result is Total; if all are outside, None only when a triangle edge
+   /// separates the box.
    /// </summary>
    public override Overlap Overlap(Box box)
    {
@@ -108,12 +109,30 @@ public sealed class TriShape : Shape
       if (coincide0 != coincide3)
          return Raycasting.Overlap.Partial;
 
-      // Box is either completely covered or completely outside.
+      // Box is either completely covered, or all its corners are outside.
 
       if (coincide0)
          return Raycasting.Overlap.Total;
 
-      return Raycasting.Overlap.None;
+      if (IsSeparated(box, _ax, _ay, _bx, _by, _cx, _cy) ||
+          IsSeparated(box, _bx, _by, _cx, _cy, _ax, _ay) ||
+          IsSeparated(box, _cx, _cy, _ax, _ay, _bx, _by))
+         return Raycasting.Overlap.None;
+
+      return Raycasting.Overlap.Partial;
+   }
+
+   private static bool IsSeparated(Box box, double px, double py, double qx, double qy, double rx, double ry)
+   {
+      double ex = qx - px;
+      double ey = qy - py;
+      int side = Transform2D.CrossSign(box.X0 - px, box.Y0 - py, ex, ey);
+      if (side == 0 || side == Transform2D.CrossSign(rx - px, ry - py, ex, ey))
+         return false;
+
+      return Transform2D.CrossSign(box.X1 - px, box.Y0 - py, ex, ey) == side
+         && Transform2D.CrossSign(box.X1 - px, box.Y1 - py, ex, ey) == side
+         && Transform2D.CrossSign(box.X0 - px, box.Y1 - py, ex, ey) == side;
    }
 
    public override Box Bounds => new Box
