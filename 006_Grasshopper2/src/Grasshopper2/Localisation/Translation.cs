@@ -133,9 +133,10 @@ namespace Grasshopper2.Localisation
           var tag  = line.Substring(0, 32);
           var word = line.Substring(33).DecodeWhitespace(WhitespaceType.All);
 
-          // Lines whose tag does not parse as a Guid are skipped.
+          // Lines whose tag does not parse as a Guid are skipped. A repeated tag keeps the last
+          // entry read.
           if (Guid.TryParse(tag, out var hash))
-            cached.Add(hash, word);
+            cached[hash] = word;
         }
 
         _table.Add(language, cached);
