@@ -76,10 +76,14 @@ public sealed class SurfacePicker : IDisposable
       if (go == GetResult.Nothing)
         return _items.Count > 0;
 
+      // Cancel aborts the picker.
+      if (go == GetResult.Cancel)
+        return false;
+
       if (go != GetResult.Object)
       {
-        // In multiple mode any other result, such as an option or cancellation, prompts again. In
-        // single mode it prompts again only while nothing has been collected yet.
+        // In multiple mode any other result, such as an option, prompts again. In single mode it
+        // prompts again only while nothing has been collected yet.
         if (AllowMultiple || _items.Count <= 0)
           continue;
 
