@@ -619,9 +619,8 @@ namespace Grasshopper2.Parameters
                 {
                     var pins = object2.Pins;
                     if (pins == null) { return false; }
-                    // Lookup is by type id, so the slot removed is the first slot of this pin's
-                    // type.
-                    if (!pins.IsPinned(pin.PinTypeId, out var index)) { return false; }
+                    // Lookup is by instance id, so the slot removed is this pin's own slot.
+                    if (!pins.IsPinned(pin, out var index)) { return false; }
                     actions?.Add(new PinDetachAction(pin.InstanceId, id, index));
                     if (index >= 0) { pins._above.Remove(index); }
                     else { pins._below.Remove(~index); }
