@@ -249,14 +249,13 @@ namespace Grasshopper2.Parameters.Special
 
         private static DataPanelColumn[] CreateColumns(bool showPaths, bool showIndex, bool showTypes, bool showItems, bool showMetas, params ITree[] trees)
         {
-            // This returns null for no trees, for an empty first tree, or when no value kind is
-            // shown. Callers must accept a null array; PopulateContent checks for it before
+            // This returns null for no trees, for trees without any paths, or when no value kind
+            // is shown. Callers must accept a null array; PopulateContent checks for it before
             // matching heights.
             if (trees.IsNullOrEmpty()) return null;
 
-            // Only the first tree is checked here. If the first tree is empty, the panel shows
-            // nothing even when later inputs have paths.
-            if (trees[0].PathCount == 0) return null;
+            // Nothing is shown only when none of the trees has any paths.
+            if (MaxPathCount(trees) == 0) return null;
 
             if (!showTypes && !showItems && !showMetas) return null;
 
