@@ -401,12 +401,13 @@ namespace Grasshopper2
           Minimum = sorted[0];
           Maximum = sorted[sorted.Length - 1];
           Mean = sorted.Average();
+          Q1 = Quantile(sorted, 0.25);
           Q2 = Quantile(sorted, 0.50);
           Q3 = Quantile(sorted, 0.75);
         }
         else
         {
-          Minimum = Maximum = Mean = Q2 = Q3 = double.NaN;
+          Minimum = Maximum = Mean = Q1 = Q2 = Q3 = double.NaN;
         }
       }
 
@@ -490,8 +491,9 @@ namespace Grasshopper2
       public double Maximum { get; }
       public double Mean { get; }
       /// <summary>
-      /// The second quartile (the median) and the third quartile of the values.
+      /// The first, second (the median) and third quartiles of the values.
       /// </summary>
+      public double Q1 { get; }
       public double Q2 { get; }
       public double Q3 { get; }
       public double Median => Q2;

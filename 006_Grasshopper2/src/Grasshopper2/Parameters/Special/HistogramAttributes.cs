@@ -442,7 +442,7 @@ public sealed class HistogramAttributes : ResizableAttributes<HistogramObject>, 
   }
 
   /// <summary>
-  /// Each tuple holds the min..Q2 whisker, the Q2..Q3 box, the Q3..max whisker, the median x, the
+  /// Each tuple holds the min..Q1 whisker, the Q1..Q3 box, the Q3..max whisker, the median x, the
   /// mean x and the colour.
   /// </summary>
   private (RectangleF, RectangleF, RectangleF, float, float, Color)[] CreateBoxes(HistogramBundle bundle, RectangleF frame)
@@ -474,7 +474,7 @@ public sealed class HistogramAttributes : ResizableAttributes<HistogramObject>, 
       }
 
       Histogram h = bundle.States[i].Histogram;
-      float xm = X(h.Minimum), x0 = X(h.Q2), x1 = X(h.Q3), xM = X(h.Maximum);
+      float xm = X(h.Minimum), x0 = X(h.Q1), x1 = X(h.Q3), xM = X(h.Maximum);
       RectangleF a = RectangleF.FromSides(xm, top, x0, bot), b = RectangleF.FromSides(x0, top, x1, bot), c = RectangleF.FromSides(x1, top, xM, bot);
       boxes[i] = (a, b, c, X(h.Median), X(h.Mean), bundle.States[i].Colour);
     }
