@@ -455,6 +455,7 @@ namespace Grasshopper2.Parameters.Special
       // Factor scales the swept rotation for the grabbed dial. Accuracy is the snap step used only
       // while Control alone is held, because the modifier test is an exact equality. Seximal steps
       // are 1/120° (30″) and 1/3600° (1″).
+      // Radians share the degree steps, converted to radians.
       void Track(double factor, double accuracy)
       {
         _tracker.Record(e.ContentLocation, Axis);
@@ -470,7 +471,7 @@ namespace Grasshopper2.Parameters.Special
               angle = Angle.FromSeximal(Maths.Multiple(angle.Degrees, accuracy));
               break;
             case AngleKind.Radian:
-              angle = Angle.FromRadians(Maths.Multiple(angle.Radians, accuracy));
+              angle = Angle.FromRadians(Maths.Multiple(angle.Radians, accuracy * Math.PI / 180));
               break;
             case AngleKind.Turn:
               angle = Angle.FromTurns(Maths.Multiple(angle.Turns, accuracy));
