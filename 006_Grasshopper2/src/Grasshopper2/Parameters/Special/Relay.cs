@@ -296,10 +296,9 @@ namespace Grasshopper2.Parameters.Special
         {
           Frozen= state;
 
-          if (state)
+          if (!state)
           {
-            // Freezing starts a new solution so the frozen look and the cached output take effect
-            // at once.
+            // Thawing starts a new solution so live data flows out again.
             Document?.Solution.Start(SolutionMode.Regular);
           }
 
