@@ -115,7 +115,7 @@ namespace Grasshopper2.Parameters.Special
     {
       if (_multiBoxes is null)
         return -1;
-      for (var i = 0; i < _multiBoxes.Length; i++)
+      for (var i = 0; i < _multiBoxes.Length && i < Owner.ItemCount; i++)
       {
         if (_multiBoxes[i].Contains(p))
           return i;
