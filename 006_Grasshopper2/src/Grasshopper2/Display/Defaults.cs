@@ -305,7 +305,7 @@ namespace Grasshopper2.Display
       set
       {
         // Assigning the same instance again does nothing: no file write and no redraw.
-        if (ReferenceEquals(_userDefault, value))
+        if (_userDefaultLoaded && ReferenceEquals(_userDefault, value))
         {
           return;
         }
