@@ -60,6 +60,15 @@ namespace Grasshopper2Tests
     }
 
     [Fact]
+    public void CancellingTheSurfacePromptEndsThePick()
+    {
+      // No answer to the prompt is a cancel (Escape).
+      var pick = System.Threading.Tasks.Task.Run(() => SurfaceParameter.PickSurfaces(false, false));
+      Assert.True(pick.Wait(TimeSpan.FromSeconds(60)));
+      Assert.Null(pick.Result);
+    }
+
+    [Fact]
     public void FileOfANewerFormatIsRefused()
     {
       var file = System.IO.Path.Combine(_dir, "newer.ghz");
