@@ -237,6 +237,9 @@ namespace Grasshopper2.Parameters.Standard
           // ResolveScalingFactor.
           if (factor < 1e-32)
             return Result<UnitSystem>.Fail("Unit system scaling factors may not be very close to zero.", text, nums.Head.Start, nums.Tail.Start);
+          // Infinite and NaN factors are refused too, as the constructor rejects them.
+          if (double.IsInfinity(factor) || double.IsNaN(factor))
+            return Result<UnitSystem>.Fail("Unit system scaling factors must be finite numbers.", text, nums.Head.Start, nums.Tail.Start);
 
           // With no word at all, the whole text is a bare number and maps to a unitless system.
           if (word < 0)
