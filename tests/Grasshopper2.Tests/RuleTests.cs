@@ -69,6 +69,13 @@ namespace Grasshopper2Tests
     }
 
     [Fact]
+    public void UnitSystemTextWithAnInfiniteFactorFailsToParse()
+    {
+      var result = UnitSystem.TryParse("inf mm");
+      Assert.False(result.Success);
+    }
+
+    [Fact]
     public void FileOfANewerFormatIsRefused()
     {
       var file = System.IO.Path.Combine(_dir, "newer.ghz");
