@@ -409,6 +409,9 @@ namespace Grasshopper2.SpecialObjects
       if (doc is null)
         return GroupValidity.Untestable;
 
+      if (id == InstanceId)
+        return GroupValidity.NestedGroup;
+
       // Adding a group that already contains this one, directly or deeply, would make a cycle and
       // endless recursion in the bounds and containment checks.
       var other = doc.Objects.FindGroup(id);
