@@ -204,6 +204,7 @@ public class NamedColourPaletteForm : Form
       SaveHandler(sender, eventArgs);
 
     _palette = new NamedPalette();
+    _overview.Palette = _palette;
     _modified = false;
     _filepath = null;
     UpdateList();
@@ -225,10 +226,9 @@ public class NamedColourPaletteForm : Form
     if (dlg.Show() != DialogResult.Ok)
       return;
 
-    _palette = NamedPalette.ReadFromFile(dlg.FileName);
-    // PushPalette is called after _palette was already set to the same instance, so it returns at
-    // once; the list and title are refreshed below instead.
-    PushPalette(_palette);
+    // The file is read and handed straight to PushPalette, which refreshes both the overview and
+    // the list.
+    PushPalette(NamedPalette.ReadFromFile(dlg.FileName));
 
     _modified = false;
     _filepath = dlg.FileName;
@@ -249,6 +249,7 @@ public class NamedColourPaletteForm : Form
     // Merge can return null, which becomes an empty palette rather than leaving the form without
     // one.
     _palette = NamedPalette.Merge(PaletteMergeBehaviour.Prompt, palettes) ?? new NamedPalette();
+    _overview.Palette = _palette;
 
     UpdateList();
     UpdateTitleBarText();
@@ -543,6 +544,7 @@ public class NamedColourPaletteForm : Form
       return;
 
     _palette = NamedPalette.X11Palette;
+    _overview.Palette = _palette;
     _filepath = null;
     _modified = false;
     UpdateList();
