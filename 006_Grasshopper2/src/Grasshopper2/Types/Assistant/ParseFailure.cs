@@ -34,7 +34,7 @@ public class ParseFailure
     /// Shifts the whole range by offset, which maps a failure found in a substring back to the full
     /// text.
     /// </summary>
-    public static ParseFailure operator +(ParseFailure failure, int offset) => new(failure.Message, failure.From + offset, failure.To + offset);
+    public static ParseFailure operator +(ParseFailure failure, int offset) => new(failure.Message, failure.From + offset, failure.To == int.MaxValue ? int.MaxValue : failure.To + offset);
 
     public string Message { get; }
     public int From { get; }
