@@ -169,13 +169,15 @@ namespace Grasshopper2.Types.Assistant
         return;
       }
 
-      // A match on a base class is added under the derived type so the next call hits the
-      // exact-type lookup; interface matches are not stored.
+      // A reimplementation of a match on a base class is added under the derived type so the next
+      // call hits the exact-type lookup; interface matches are not stored.
       for (Type clas = type.BaseType; clas != null; clas = clas.BaseType)
       {
         if (_curveAssistants.TryGet(clas, out assistant))
         {
-          _curveAssistants.Add(type, assistant);
+          var wrapped = ReimplementCurveAssistant(assistant, clas, type);
+          if (wrapped != null)
+            _curveAssistants.Add(type, wrapped);
           return;
         }
       }
