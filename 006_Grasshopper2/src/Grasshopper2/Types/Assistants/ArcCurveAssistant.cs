@@ -54,11 +54,11 @@ public sealed class ArcCurveAssistant : CurveAssistant<Arc>
 			points.Add(instance.PointAt(parameters[i]));
 		}
 
-		// When the last sampled parameter falls short of T1, the first point is appended to close
+		// When the last sampled parameter falls short of T1, the arc end point is appended to finish
 		// the polyline.
 		if (!parameters.Last().Equals(t1))
 		{
-			points.Add(points[0]); // periodic curve
+			points.Add(instance.PointAt(t1));
 		}
 		return points;
 	}
@@ -125,10 +125,15 @@ public sealed class ArcCurveAssistant : CurveAssistant<Arc>
 		}
 
 		// Chord length c on radius r spans an angle of 2·asin(c/2r); a distance above the diameter
-		// makes asin return NaN.
+		// makes asin return NaN, and only the start parameter is given then.
 		double angle = 2.0 * Math.Asin(0.5 * distance / instance.Radius);
 		double t0 = instance.AngleDomain.T0;
 		double t1 = instance.AngleDomain.T1;
+		if (double.IsNaN(angle))
+		{
+			return new[] { t0 };
+		}
+
 		return FloatingPointExtensionMethods.ArrayTo(t0, t1, angle);
 	}
 
