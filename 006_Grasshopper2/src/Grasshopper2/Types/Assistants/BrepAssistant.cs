@@ -241,8 +241,8 @@ namespace Grasshopper2.Types.Assistants
     public override IIcon Icon { get; } = StandardIcons.Parameters.Surface;
 
     /// <summary>
-    /// Nulls sort first. Area computation always reports success, so the -1 fallback is reached
-    /// only if that changes.
+    /// Nulls sort first, then breps whose area cannot be computed, which compare as equal to each
+    /// other.
     /// </summary>
     public override int Sort(Brep a, Brep b)
     {
@@ -253,10 +253,12 @@ namespace Grasshopper2.Types.Assistants
       else if (b is null)
         return 1;
 
-      if (Area(a, out var a0) && Area(b, out var a1))
+      var hasA = Area(a, out var a0);
+      var hasB = Area(b, out var a1);
+      if (hasA && hasB)
         return a0.CompareTo(a1);
       else
-        return -1;
+        return hasA.CompareTo(hasB);
     }
 
     public override bool Same(Brep a, Brep b)
@@ -275,8 +277,8 @@ namespace Grasshopper2.Types.Assistants
 
     public override Prose.Text Text(Brep instance)
     {
-      // Compute can return null for a degenerate Brep, and nothing here guards against that.
-      var area = AreaMassProperties.Compute(instance).Area;
+      // Compute can return null for a degenerate Brep; the area then reads as zero.
+      var area = AreaMassProperties.Compute(instance)?.Area ?? 0.0;
       var box = instance.GetBoundingBox(true);
       return Prose.Text.Create("area:", area, " min:", box.Min, " max:", box.Max, " n: ", instance.Faces.Count);
     }
@@ -402,6 +404,12 @@ namespace Grasshopper2.Types.Assistants
     public override bool Area(Brep instance, out double area)
     {
       var amp = AreaMassProperties.Compute(instance);
+      if (amp is null)
+      {
+        area = 0.0;
+        return false;
+      }
+
       area = amp.Area;
       return true;
     }
