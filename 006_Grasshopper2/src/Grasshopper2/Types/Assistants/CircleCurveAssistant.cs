@@ -132,6 +132,8 @@ namespace Grasshopper2.Types.Assistants {
       // A chord of length c on radius r spans 2*asin(c/2r). Distances above the diameter make the
       // argument exceed 1, and Asin then returns NaN.
       double dt = 2.0 * Math.Asin(0.5 * distance / instance.Radius);
+      if (double.IsNaN(dt))
+        return new double[1];
       return FloatingPointExtensionMethods.ArrayTo(0.0, Maths.TwoPi, dt);
     }
 
@@ -302,10 +304,10 @@ namespace Grasshopper2.Types.Assistants {
 
     /// <inheritdoc/>
     public override void FindPositionExtremes(Circle instance, Plane plane, out double minimum, out double maximum) {
-      Vector3d n = instance.Normal;
-      // The normal is projected into the plane. When it is parallel to the plane normal, every
-      // point sits at the same height and there are no extremes.
-      n.Transform(Transform.PlanarProjection(plane));
+      Vector3d n = plane.ZAxis;
+      // The plane normal is projected into the circle plane. When it is parallel to the circle
+      // normal, every point sits at the same height and there are no extremes.
+      n.Transform(Transform.PlanarProjection(instance.Plane));
 
       if (n.IsZero) {
         minimum = 0.0;
@@ -313,9 +315,9 @@ namespace Grasshopper2.Types.Assistants {
         return;
       }
 
-      // The point in the direction of the projected normal gives one extreme parameter; the
-      // opposite extreme lies half a turn away.
-      var p = instance.Center + n;
+      // The point against the projected normal gives the lowest parameter; the highest lies half
+      // a turn away.
+      var p = instance.Center - n;
       instance.ClosestParameter(p, out minimum);
       maximum = minimum + Math.PI;
 
