@@ -119,6 +119,11 @@ namespace Grasshopper2.Types.Assistants
     /// <inheritdoc/>
     public override string DescribeSecondary(Pear<Deform> pear)
     {
+      if (pear is null)
+      {
+        return string.Empty;
+      }
+
       return pear.Item.ToStringDetails();
     }
 
