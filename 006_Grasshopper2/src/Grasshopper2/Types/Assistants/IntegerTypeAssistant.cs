@@ -229,13 +229,13 @@ namespace Grasshopper2.Types.Assistants
     public override bool Area(int instance, out double area)
     {
       // The sign of the input is kept. Example: -3 gives -9.
-      area = Math.Sign(instance) * (instance * instance);
+      area = Math.Sign(instance) * ((double)instance * instance);
       return true;
     }
 
     public override bool Volume(int instance, out double volume)
     {
-      volume = instance * instance * instance;
+      volume = (double)instance * instance * instance;
       return true;
     }
   }
