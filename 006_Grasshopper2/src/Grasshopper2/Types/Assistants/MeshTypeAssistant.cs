@@ -47,15 +47,16 @@ namespace Grasshopper2.Types.Assistants
         return 1;
       }
 
-      // Meshes are ordered by area; when either area cannot be computed (an invalid mesh), the
-      // result is -1 whatever the argument order.
-      if (Area(a, out double areaA)
-        && Area(b, out double areaB))
+      // Meshes are ordered by area; invalid meshes, whose area cannot be computed, sort before
+      // valid ones and count as equal to each other.
+      bool hasA = Area(a, out double areaA);
+      bool hasB = Area(b, out double areaB);
+      if (hasA && hasB)
       {
         return areaA.CompareTo(areaB);
       }
 
-      return -1;
+      return hasA.CompareTo(hasB);
     }
 
     public override bool Same(Mesh? a, Mesh? b)
@@ -82,7 +83,7 @@ namespace Grasshopper2.Types.Assistants
     {
       var mass = AreaMassProperties.Compute(instance);
       var box = instance.GetBoundingBox(accurate: true);
-      return Prose.Text.Create("mesh area:", mass.Area, " min:", box.Min, " max:", box.Max, " n: ", instance.Faces.Count);
+      return Prose.Text.Create("mesh area:", mass?.Area ?? double.NaN, " min:", box.Min, " max:", box.Max, " n: ", instance.Faces.Count);
     }
 
     public override Mesh? Copy(Mesh instance)
