@@ -256,8 +256,12 @@ namespace Grasshopper2.Types.Assistants
 
         if (instance.IsClosed)
         {
-          area = AreaMassProperties.Compute(instance).Area;
-          return true;
+          var amp = AreaMassProperties.Compute(instance);
+          if (amp is not null)
+          {
+            area = amp.Area;
+            return true;
+          }
         }
       }
 
