@@ -279,13 +279,14 @@ namespace Grasshopper.Preview.UI {
         /// overwrites _internalDashes.
         /// </summary>
         void UpdateDashStates(Dashes dashes) {
+            var ignore = IgnoreEvents;
             IgnoreEvents = true;
             _dashesSolid.SetState(dashes == Dashes.Solid);
             _dashesShort.SetState(dashes == Dashes.Short);
             _dashesMedium.SetState(dashes == Dashes.Medium);
             _dashesLong.SetState(dashes == Dashes.Long);
             _dashesVary.SetState(dashes == Dashes.Varying);
-            IgnoreEvents = false;
+            IgnoreEvents = ignore;
         }
 
         public bool IgnoreEvents { get; set; }
