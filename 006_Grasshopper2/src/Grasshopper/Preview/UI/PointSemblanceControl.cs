@@ -300,13 +300,14 @@ namespace Grasshopper.Preview.UI
     {
       // Setting the option states raises their callbacks; muting events keeps them from
       // overwriting _internalSymbol and raising SemblanceChanged for each option.
+      var ignore = IgnoreEvents;
       IgnoreEvents = true;
       _symbolCross  .SetState(symbol == Symbol.Cross);
       _symbolCircle .SetState(symbol == Symbol.Circle);
       _symbolSquare .SetState(symbol == Symbol.Square);
       _symbolDiamond.SetState(symbol == Symbol.Diamond);
       _symbolPlus   .SetState(symbol == Symbol.Plus);
-      IgnoreEvents = false;
+      IgnoreEvents = ignore;
     }
 
     void Target_SymbolChanged(bool state, Symbol value)
