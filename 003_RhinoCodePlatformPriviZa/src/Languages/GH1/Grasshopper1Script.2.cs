@@ -1466,7 +1466,11 @@ End Class
                 // is dropped and only the bracketed item type is kept, so "List[float]" becomes
                 // "list[float]". This relies on the Replace calls above having already put a '['
                 // into the name.
-                if (marshInputs) typeName = $"list{typeName.Substring(typeName.IndexOf('['))}";
+                if (marshInputs)
+                {
+                  var bracket = typeName.IndexOf('[');
+                  typeName = bracket >= 0 ? $"list{typeName.Substring(bracket)}" : $"list[{typeName}]";
+                }
               }
               sb.Append(": ");
               sb.Append(typeName);
@@ -1684,7 +1688,8 @@ End Class
             {
               wroteComments = true;
               // A docstring that opens and closes on the same line does not start a block.
-              inComment = !line.TrimEnd().EndsWith(blockEnd);
+              var trimmed = line.TrimEnd();
+              inComment = !(trimmed.Length >= blockStart.Length + blockEnd.Length && trimmed.EndsWith(blockEnd));
               builder.AppendLine(line);
               continue;
             }
@@ -2517,7 +2522,7 @@ End Class
       var i = 0;
       foreach (var output in component.Params.Output)
       {
-        var key = output.Name;
+        var key = Outputs.ElementAt(i).Name;
         context.Outputs.Set(key);
 
         if (MarshGuids)
@@ -2531,7 +2536,7 @@ End Class
           if (Outputs.ElementAt(i).Expands ?? true) marshOut = expands ?? (expands = new GuidMarshOut(proxy, true));
           else marshOut = collapses ?? (collapses = new GuidMarshOut(proxy, false));
 
-          context.Outputs.SetConverter(output.Name, marshOut);
+          context.Outputs.SetConverter(key, marshOut);
         }
         i++;
       }
