@@ -72,7 +72,7 @@ namespace Grasshopper.Types.Assistants
             // These are Rotate's radian arguments, so param_u acts as longitude and param_v as
             // latitude.
             u.Rotate(param_u, plane.ZAxis); // u always rotates about the sphere's z
-            v.Rotate(param_v, plane.YAxis); // but v does not,
+            v.Rotate(-param_v, plane.YAxis); // but v does not,
             v.Rotate(param_u, plane.ZAxis); // v depends on param_u.
             return true;
         }
