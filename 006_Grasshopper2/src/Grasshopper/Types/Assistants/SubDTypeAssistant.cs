@@ -55,7 +55,7 @@ namespace Grasshopper.Types.Assistants
 
         public override Prose.Text Text(SubD instance)
         {
-            var area = AreaMassProperties.Compute(instance.ToBrep()).Area;
+            Area(instance, out var area);
             var box = instance.GetBoundingBox(true);
 
             return Prose.Text.Create("brep area:", area, " min:", box.Min, " max:", box.Max, " n: ", instance.Faces.Count);
@@ -150,12 +150,18 @@ namespace Grasshopper.Types.Assistants
         }
 
         /// <summary>
-        /// Area comes from a Brep conversion, and success is always reported without checking the
-        /// computation.
+        /// Area comes from a Brep conversion, and failure is reported when the conversion or the
+        /// computation fails.
         /// </summary>
         public override bool Area(SubD instance, out double area)
         {
-            var result = AreaMassProperties.Compute(instance.ToBrep());
+            var brep = instance.ToBrep();
+            var result = brep is null ? null : AreaMassProperties.Compute(brep);
+            if (result is null)
+            {
+                area = double.NaN;
+                return false;
+            }
 
             area = result.Area;
             return true;
@@ -163,7 +169,13 @@ namespace Grasshopper.Types.Assistants
 
         public override bool Volume(SubD instance, out double volume)
         {
-            var result = VolumeMassProperties.Compute(instance.ToBrep());
+            var brep = instance.ToBrep();
+            var result = brep is null ? null : VolumeMassProperties.Compute(brep);
+            if (result is null)
+            {
+                volume = double.NaN;
+                return false;
+            }
 
             volume = result.Volume;
             return true;
