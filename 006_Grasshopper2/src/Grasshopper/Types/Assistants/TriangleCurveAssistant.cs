@@ -84,7 +84,7 @@ namespace Grasshopper.Types.Assistants
                     yield return t1;
 
                 // A hit at 3.0 is the same point as parameter 0 at corner A, so it is dropped.
-                if (plane.IntersectWithLine(new Line(instance.C, instance.A), 2.0, 3.0, out double t2) is true && t2 != t1 && t2 != 3.0 && !double.IsNaN(t0))
+                if (plane.IntersectWithLine(new Line(instance.C, instance.A), 2.0, 3.0, out double t2) is true && t2 != t1 && t2 != 3.0 && !double.IsNaN(t2))
                     yield return t2;
             }
 
@@ -327,7 +327,7 @@ namespace Grasshopper.Types.Assistants
         {
             Vector3d Unit(Point3d from, Point3d to)
             {
-                Vector3d vector = to - from;
+                Vector3d vector = from - to;
                 vector.Unitize();
                 return vector;
             }
@@ -390,7 +390,7 @@ namespace Grasshopper.Types.Assistants
         public override Vector3d[] EvaluateDerivatives(Triangle instance, double parameter, CurveEvaluationSide side, int count)
         {
             int sub = (int)parameter % 3;
-            int add = sub++ % 3;
+            int add = (sub + 1) % 3;
 
             Point3d min = instance.PointAlongBoundary(sub);
             Point3d max = instance.PointAlongBoundary(add);
