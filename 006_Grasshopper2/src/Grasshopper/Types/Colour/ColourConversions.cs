@@ -2541,7 +2541,7 @@ namespace Grasshopper.Types.Colour
             return result;
         }
 
-        private static readonly char[] _channelNames = "abcghklmprsvxy".ToCharArray();
+        private static readonly char[] _channelNames = "abceghiklmprsvxyz".ToCharArray();
         private static readonly char[] _channelValues = "0123456789.+-%".ToCharArray();
 
         private static bool ChannelsEqual(List<char> channels, string pattern)
