@@ -539,12 +539,12 @@ namespace Grasshopper.Types.Colour
         {
           if (sides[0].Equals("type", StringComparison.OrdinalIgnoreCase))
           {
-            // An unknown type or space name throws from Enum.Parse instead of returning false.
-            type = (Progression)Enum.Parse(typeof(Progression), sides[1], true);
+            // An unknown type or space name, or a space gradients cannot hold, rejects the whole text.
+            if (!Enum.TryParse(sides[1], true, out type)) return false;
           }
           else if (sides[0].Equals("space", StringComparison.OrdinalIgnoreCase))
           {
-            space = (Space)Enum.Parse(typeof(Space), sides[1], true);
+            if (!Enum.TryParse(sides[1], true, out space) || space == Space.Cmyk) return false;
           }
           else
           {
@@ -570,7 +570,7 @@ namespace Grasshopper.Types.Colour
       // assign parameters to all the grips which did not have one
       for (var i = 0; i < grips.Count; i++)
         if (double.IsNaN(grips[i].Parameter))
-          grips[i] = grips[i].WithParameter(i / (grips.Count - 1d));
+          grips[i] = grips[i].WithParameter(grips.Count > 1 ? i / (grips.Count - 1d) : 0.0);
 
       grips.Sort();
       gradient = new GripGradient(type, space, grips.ToArray());
