@@ -272,6 +272,7 @@ namespace Grasshopper.Types.Colour
             if (!_selection.Contains(ModifiedGradient[i].Id)) grips.Add(ModifiedGradient[i]);
           }
           _selection.Clear();
+          _gradientBeforeChange = null;
 
           // A gradient is never left without grips. Deleting all of them leaves one grey grip in
           // the middle of the domain, for example at 0.5 for the domain 0..1.
@@ -282,6 +283,7 @@ namespace Grasshopper.Types.Colour
           return Response.Handled;
         #region Interpolation
         case Keys.G:
+          _gradientBeforeChange = null;
           ModifiedGradient = ModifiedGradient.WithInterpolation(Progression.Gaussian);
           GradientChanged?.Invoke(this, EventArgs.Empty);
           return Response.Handled;
@@ -592,6 +594,7 @@ namespace Grasshopper.Types.Colour
       // While the button is held, strength eases from 0.01 to 0.99 over SmoothDuration seconds.
       // Each drawn frame applies one more step to the already smoothed gradient, so the effect
       // builds up.
+      _gradientBeforeChange = null;
       _smooth = Animated<double>.CreateUnfinished(0.01, 0.99, new TimeSpan(0, 0, SmoothDuration), Motion.EaseInOut, Interpolators.Interpolate);
       floatingButton.Icon = StandardIcons.AnimatedCountDown((Kel)Colors.White, new TimeSpan(0, 0, SmoothDuration));
 
