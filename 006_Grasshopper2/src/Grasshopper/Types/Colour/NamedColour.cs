@@ -375,9 +375,9 @@ namespace Grasshopper.Types.Colour
 
     public NamedColour(IReader reader)
     {
-      // Names are read back in upper case, so a name that is stored and then read will not equal
+      // Names are read back exactly as stored, so a name that is stored and then read still equals
       // the original mixed-case name in TryMerge.
-      var name = reader.String(IoNameKey).ToUpperInvariant();
+      var name = reader.String(IoNameKey);
 
       Importance = ColourImportance.Primary;
       if (name.Contains("*"))
