@@ -570,8 +570,9 @@ namespace Grasshopper.Types.Colour
       {
         if (_tree is null)
         {
-          _tree = new SpatialTree<NamedColour>(Project);
-          _tree.AddRange(_colours.Values);
+          var tree = new SpatialTree<NamedColour>(Project);
+          tree.AddRange(_colours.Values);
+          _tree = tree;
         }
       }
     }
