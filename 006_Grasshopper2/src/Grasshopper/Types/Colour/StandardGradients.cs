@@ -2029,6 +2029,7 @@ namespace Grasshopper.Types.Colour
                 if (_presets.Count == 0)
                 {
                     var type = typeof(Gradient);
+                    var presets = new Dictionary<Nomen, Gradient>();
 
                     foreach (var p in typeof(StandardGradients).GetProperties())
                     {
@@ -2049,8 +2050,10 @@ namespace Grasshopper.Types.Colour
 
                         // Add throws on a duplicate key, so two attributes must never yield equal
                         // Nomens.
-                        _presets.Add(attributes.Nomen, gradient);
+                        presets.Add(attributes.Nomen, gradient);
                     }
+
+                    _presets = presets;
                 }
             }
         }
@@ -2287,7 +2290,7 @@ namespace Grasshopper.Types.Colour
 				// to be filled in below.
 				if (fragment.Contains('='))
 				{
-					var split = fragment.Split('=', 1);
+					var split = fragment.Split('=', 2);
 					if (split.Length != 2) { return false; }
 
 					// A position that fails to parse rejects the whole text; no fragment is
@@ -2570,13 +2573,13 @@ namespace Grasshopper.Types.Colour
 		///     'Green': Black to white via green.
 		/// </summary>
 		[Nomen("Green|B", "Black to white via green.", Standard, Monotone, 1)]
-		public static Gradient Green = Gradient.FromColour((Colour) StandardColours.Green);
+		public static Gradient Green { get; } = Gradient.FromColour((Colour) StandardColours.Green);
 
 		/// <summary>
 		///     'Blue': Black to white via blue.
 		/// </summary>
 		[Nomen("Blue|C", "Black to white via blue.", Standard, Monotone, 1)]
-		public static Gradient Blue = Gradient.FromColour((Colour) StandardColours.Blue);
+		public static Gradient Blue { get; } = Gradient.FromColour((Colour) StandardColours.Blue);
 
 		/// <summary>
 		///     'Purple': Black to white via purple.
@@ -2789,6 +2792,6 @@ namespace Grasshopper.Types.Colour
 		/// initialisers above. That is harmless only while no initialiser touches the dictionary.
 		/// </summary>
 		private static readonly object _lock = new object();
-		private static readonly Dictionary<Nomen, Gradient> _presets = new Dictionary<Nomen, Gradient>();
+		private static volatile Dictionary<Nomen, Gradient> _presets = new Dictionary<Nomen, Gradient>();
 	}
 }
