@@ -583,14 +583,18 @@ namespace Grasshopper.Types.Constraints
 
                     solved = solved.Iterate(Resolver.Empty, token, out var error);
                     UpdateCurrentSystem();
-                    // Convergence threshold. Once the error is this small, the iteration counter
-                    // is cleared, the stored source is released, and the result is returned.
+                    // Convergence threshold. Once the error is this small, the result is returned,
+                    // and unless a newer solve has started, the iteration counter is cleared and
+                    // the stored source is released.
                     if (error < 1e-8)
                     {
                         lock (_solverLock)
                         {
-                            _solverIteration = -1;
-                            _cancelSource = null;
+                            if (!token.IsCancellationRequested)
+                            {
+                                _solverIteration = -1;
+                                _cancelSource = null;
+                            }
                         }
                         return solved;
                     }
