@@ -181,6 +181,7 @@ namespace Grasshopper.Types.Constraints
           new LineF(B, Dots[1]).Extend(-8, +8),
           edge,
         };
+        Arcs = null;
 
         // Try to fit text into line.
         if (FitLabelIntoLine(Lines[2], Goal.Value.Text, out LineF arcA, out LineF arcB, out TextBox))
@@ -528,7 +529,7 @@ namespace Grasshopper.Types.Constraints
         default: return false;
       }
 
-      if (Dialogs.ShowEditBox(title, prompt, Goal.Value.Text, false, out string text) && string.Equals(Goal.Value.Text, text))
+      if (!Dialogs.ShowEditBox(title, prompt, Goal.Value.Text, false, out string text) || string.Equals(Goal.Value.Text, text))
         return false;
 
       value = Value.Create(text);
