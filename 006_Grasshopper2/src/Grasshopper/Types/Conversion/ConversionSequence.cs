@@ -58,6 +58,7 @@ namespace Grasshopper.Types.Conversion
             Merit merit = Merit.Direct;
             object currentValue = startValue;
             dynamic currentMerit;
+            message = null;
 
             for (int i = 0; i < _delegates.Length; i++)
             {
@@ -72,9 +73,8 @@ namespace Grasshopper.Types.Conversion
                   merit = (Merit)currentMerit;
             }
 
-            endValue = null;
-            message = null;
-            return Merit.Zilch;
+            endValue = currentValue;
+            return merit;
         }
 
         /// <summary>
