@@ -227,9 +227,9 @@ namespace Grasshopper.Types.ConversionMethods
                 for (int i = 0; i < from.SpanCount; i++)
                 {
                     var interval = from.SpanDomain(i);
-                    // Twenty steps of 0.05 cover [0, 0.95] of each span, and the remaining 20
-                    // steps fall beyond 1. This loop produces 40 samples per span.
-                    for (int j = 0; j < 40; j++)
+                    // Twenty-one steps of 0.05 cover [0, 1] of each span. This loop produces 21
+                    // samples per span.
+                    for (int j = 0; j <= 20; j++)
                     {
                         double t = interval.ParameterAt(j * 0.05);
                         polyline.Add(from.PointAt(t));
