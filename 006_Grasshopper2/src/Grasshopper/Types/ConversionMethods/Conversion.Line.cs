@@ -254,14 +254,14 @@ namespace Grasshopper.Types.ConversionMethods
       Point3d start, end;
 
       // The box is reduced to its axis through the centre along one of its directions. X wins only
-      // when it is strictly the shortest; otherwise Y is chosen if it is shorter than Z, else Z.
+      // when it is strictly the longest; otherwise Y is chosen if it is longer than Z, else Z.
       // Ties therefore fall through to the later axes.
-      if (lenX < lenY && lenX < lenZ)
+      if (lenX > lenY && lenX > lenZ)
       {
         start = from.PointAt(0, 0.5, 0.5);
         end = from.PointAt(1, 0.5, 0.5);
       }
-      else if (lenY < lenZ)
+      else if (lenY > lenZ)
       {
         start = from.PointAt(0.5, 0, 0.5);
         end = from.PointAt(0.5, 1, 0.5);
@@ -297,10 +297,10 @@ namespace Grasshopper.Types.ConversionMethods
       var points = new List<Point3d>();
       var domain_U = from.Domain(0);
       var domain_V = from.Domain(1);
-      // The sample count per direction is span count times degree, with no minimum added, unlike
-      // the curve case.
-      var bestCount_U = from.SpanCount(0) * from.Degree(0);
-      var bestCount_V = from.SpanCount(1) * from.Degree(1);
+      // The sample count per direction is span count times degree, with at least two samples so
+      // both ends of each direction are included.
+      var bestCount_U = Math.Max(2, from.SpanCount(0) * from.Degree(0));
+      var bestCount_V = Math.Max(2, from.SpanCount(1) * from.Degree(1));
       var param_U = FloatingPointExtensionMethods.ArrayTo(0.0, 1.0, bestCount_U);
       var param_V = FloatingPointExtensionMethods.ArrayTo(0.0, 1.0, bestCount_V);
       foreach (var p in param_U)
