@@ -155,7 +155,7 @@ namespace Grasshopper.Types.ConversionMethods
         {
             var xInterval = new Interval(from.Min.X, from.Max.X);
             var yInterval = new Interval(from.Min.Y, from.Max.Y);
-            var rectangle = new Rectangle3d(Plane.WorldXY, xInterval, yInterval);
+            var rectangle = new Rectangle3d(new Plane(new Point3d(0, 0, from.Min.Z), Vector3d.ZAxis), xInterval, yInterval);
             var curve = new PolylineCurve(rectangle.ToPolyline());
             curve.Domain = new Interval(0, 4);
 
@@ -181,10 +181,10 @@ namespace Grasshopper.Types.ConversionMethods
             // direction two of them coincide with a seam.
             var allEdges = new List<Curve>(4)
             {
-                from.IsoCurve(0, from.Domain(0).Min),
-                from.IsoCurve(0, from.Domain(0).Max),
-                from.IsoCurve(1, from.Domain(1).Min),
-                from.IsoCurve(1, from.Domain(1).Max)
+                from.IsoCurve(0, from.Domain(1).Min),
+                from.IsoCurve(0, from.Domain(1).Max),
+                from.IsoCurve(1, from.Domain(0).Min),
+                from.IsoCurve(1, from.Domain(0).Max)
             };
 
             // Drops null, invalid and near-zero-length edges, such as collapsed edges at a pole.
@@ -203,10 +203,10 @@ namespace Grasshopper.Types.ConversionMethods
                 return Merit.Fair;
             }
 
-            // The remaining edges are appended in list order with no joining step.
+            // The remaining edges are joined and the results appended in order.
             var poly = new PolyCurve();
 
-            foreach (var e in allEdges)
+            foreach (var e in Curve.JoinCurves(allEdges))
             {
                 poly.AppendSegment(e);
             }
@@ -323,7 +323,7 @@ namespace Grasshopper.Types.ConversionMethods
         {
             var nakedEdges = from.GetNakedEdges();
 
-            if (nakedEdges.Length == 0)
+            if (nakedEdges is null || nakedEdges.Length == 0)
             {
                 to = null;
                 message = NoEdgesMessage;
