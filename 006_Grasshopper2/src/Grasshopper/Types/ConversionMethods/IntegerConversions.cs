@@ -179,9 +179,9 @@ namespace Grasshopper.Types.ConversionMethods
     /// <returns>Success if the conversion was successful.</returns>
     public static Merit Convert(double from, out int to, out string message)
     {
-      // NaN fails both comparisons and reaches System.Convert.ToInt32, which throws
-      // OverflowException on NaN.
-      if (from > int.MaxValue || from < int.MinValue)
+      // NaN and values that round outside the int range are rejected before System.Convert.ToInt32,
+      // which would throw OverflowException on them.
+      if (double.IsNaN(from) || Math.Round(from) > int.MaxValue || Math.Round(from) < int.MinValue)
       {
         to = default;
         message = TooBigMessage;
@@ -189,8 +189,8 @@ namespace Grasshopper.Types.ConversionMethods
       }
 
       message = DecimalMessage;
-      // ToInt32 rounds half to even: 2.5 gives 2 and 3.5 gives 4. Values such as 2147483647.6 pass
-      // the range test but round above int.MaxValue, and ToInt32 then throws.
+      // ToInt32 rounds half to even: 2.5 gives 2 and 3.5 gives 4. Values such as 2147483647.6 round
+      // above int.MaxValue and fail the range test.
       to = System.Convert.ToInt32(from);
       return Merit.Plausible;
     }
@@ -535,9 +535,16 @@ namespace Grasshopper.Types.ConversionMethods
     /// </summary>
     public static Merit Convert(Surface from, out int to, out string message)
     {
-      // AreaMassProperties.Compute can return null for geometry it cannot measure, and reading
-      // Area then throws.
-      if (Convert(AreaMassProperties.Compute(from).Area, out to, out message) == Merit.Zilch)
+      // AreaMassProperties.Compute can return null for geometry it cannot measure, and the
+      // conversion then fails.
+      var area = AreaMassProperties.Compute(from);
+      if (area == null)
+      {
+        to = default;
+        message = "Area could not be computed.";
+        return Merit.Zilch;
+      }
+      if (Convert(area.Area, out to, out message) == Merit.Zilch)
         return Merit.Zilch;
 
       message = ShapeMessage;
@@ -549,7 +556,14 @@ namespace Grasshopper.Types.ConversionMethods
     /// </summary>
     public static Merit Convert(Brep from, out int to, out string message)
     {
-      if (Convert(AreaMassProperties.Compute(from).Area, out to, out message) == Merit.Zilch)
+      var area = AreaMassProperties.Compute(from);
+      if (area == null)
+      {
+        to = default;
+        message = "Area could not be computed.";
+        return Merit.Zilch;
+      }
+      if (Convert(area.Area, out to, out message) == Merit.Zilch)
         return Merit.Zilch;
 
       message = ShapeMessage;
@@ -560,7 +574,14 @@ namespace Grasshopper.Types.ConversionMethods
     /// </summary>
     public static Merit Convert(Mesh from, out int to, out string message)
     {
-      if (Convert(AreaMassProperties.Compute(from).Area, out to, out message) == Merit.Zilch)
+      var area = AreaMassProperties.Compute(from);
+      if (area == null)
+      {
+        to = default;
+        message = "Area could not be computed.";
+        return Merit.Zilch;
+      }
+      if (Convert(area.Area, out to, out message) == Merit.Zilch)
         return Merit.Zilch;
 
       message = ShapeMessage;
