@@ -309,8 +309,14 @@ namespace Grasshopper.Types.ConversionMethods
         from = newCurve;
       }
 
-      // The result is not checked for null before Centroid is read.
+      // A degenerate curve has no computable area, which gives an Unset point with Merit.Zilch.
       var mass = AreaMassProperties.Compute(from);
+      if (mass == null)
+      {
+        to = Point3d.Unset;
+        message = "Curve area centroid cannot be computed.";
+        return Merit.Zilch;
+      }
       to = mass.Centroid;
       return Merit.Strange;
     }
@@ -339,7 +345,7 @@ namespace Grasshopper.Types.ConversionMethods
       Convert(from.ToBrep(true), out to, out message);
     public static Merit Convert(Cylinder from, out Point3d to, out string message)
     {
-      to = from.Center;
+      to = from.BasePlane.PointAt(0, 0, 0.5 * (from.Height1 + from.Height2));
       message = ShapeMessage;
       return Merit.Strange;
     }
