@@ -37,7 +37,7 @@ namespace Grasshopper.Types.ConversionMethods
 
         public static Merit Convert(bool from, out Vector3d to, out string message)
         {
-            to      = from ? Vector3d.Zero : Vector3d.ZAxis;
+            to      = from ? Vector3d.ZAxis : Vector3d.Zero;
             message = BooleanMessage;
             return Merit.Strange;
         }
