@@ -56,10 +56,10 @@ namespace Grasshopper.Types.Fields.Standard
 		/// <returns></returns>
 		public override double ScalarAt(Point3d point)
 		{
-			// The value is zeroed when IsInside differs from _invert. Without inversion, points
-			// inside the region become zero and only points outside keep the field value. With
+			// The value is zeroed when IsInside equals _invert. Without inversion, points
+			// outside the region become zero and only points inside keep the field value. With
 			// inversion, it is the other way round.
-			return IsInside(point) != _invert ? 0 : _field.ScalarAt(point);
+			return IsInside(point) == _invert ? 0 : _field.ScalarAt(point);
 		}
 		/// <summary>
 		/// Solve the vectorial value of this field at the specified spatial point.
@@ -68,7 +68,7 @@ namespace Grasshopper.Types.Fields.Standard
 		/// <returns></returns>
 		public override Vector3d VectorAt(Point3d point)
 		{
-			return IsInside(point) != _invert ? Vector3d.Zero : _field.VectorAt(point);
+			return IsInside(point) == _invert ? Vector3d.Zero : _field.VectorAt(point);
 		}
 	}
 
