@@ -27,11 +27,11 @@ namespace Grasshopper.Types.Fields.Standard
         throw new ArgumentException("At least a single shape is required.");
 
       // The stored copy is taken before ResolveTypes runs, and that method replaces circles,
-      // surfaces and assistant-converted items inside the passed array, so the copy keeps the
+      // surfaces and assistant-converted items inside the copy, so the passed array keeps the
       // shapes as given.
       _shapes = shapes.Duplicate();
-      ResolveTypes(shapes, out _types);
-      ResolveMethods(shapes, _types, out _distance, out _project);
+      ResolveTypes(_shapes, out _types);
+      ResolveMethods(_shapes, _types, out _distance, out _project);
     }
 
     /// <summary>
@@ -271,6 +271,7 @@ namespace Grasshopper.Types.Fields.Standard
 
       // 0-1
       plane.YAxis = plane.ZAxis;
+      plane.ZAxis = Vector3d.CrossProduct(plane.XAxis, plane.YAxis);
       plane.Origin = c[0];
       pt = plane.ClosestPoint(point);
       search.Consider(pt.DistanceTo(point), (pt, +plane.ZAxis));
@@ -282,6 +283,7 @@ namespace Grasshopper.Types.Fields.Standard
 
       // 0-4
       plane.XAxis = plane.ZAxis;
+      plane.ZAxis = Vector3d.CrossProduct(plane.XAxis, plane.YAxis);
       plane.Origin = c[0];
       pt = plane.ClosestPoint(point);
       search.Consider(pt.DistanceTo(point), (pt, +plane.ZAxis));
