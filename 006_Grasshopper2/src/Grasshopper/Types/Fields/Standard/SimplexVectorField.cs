@@ -20,8 +20,8 @@ namespace Grasshopper.Types.Fields.Standard
     public SimplexVectorField() : this(Plane.WorldXY, 3, 1.0, 0.5, 1.0, 0.5) { }
     public SimplexVectorField(Plane plane, int layers, double φ, double Δφ, double λ, double Δλ)
     {
-      // At most 8 octaves are kept. With zero layers _φ[0] below throws.
-      layers = layers.Clip(0, 8);
+      // Between 1 and 8 octaves are kept.
+      layers = layers.Clip(1, 8);
 
       _plane = plane;
       _map = Transform.PlaneToPlane(plane, Plane.WorldXY);
@@ -90,9 +90,6 @@ namespace Grasshopper.Types.Fields.Standard
 
     private double SampleScalar(Point3d point)
     {
-      // _map is applied here as well, after the transform already done in VectorAt.
-      point.Transform(_map);
-
       var accumulator = 0.0;
       
       for (var i = 0; i < _φ.Length; i++)
