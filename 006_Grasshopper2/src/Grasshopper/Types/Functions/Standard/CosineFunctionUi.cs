@@ -17,10 +17,12 @@ namespace Grasshopper.Types.Functions.Standard
       var origin = new Nomen("Base", "Base vertex controlling the origin of the cosine wave.");
       var vh = new Nomen("Unit", "Unit vertex controlling the amplitude and frequency of the cosine wave.");
 
-      // The base handle marks the crest at x = B. The unit handle marks the trough, which
+      // The base handle marks the crest at x = B/D. The unit handle marks the trough, which
       // FromPoints turns back into amplitude and frequency.
-      var v = new Point2d(function.B, function.C + function.A);
-      var h = new Point2d(function.B + Constants.Pi * function.D, function.C - function.A);
+      // A zero frequency has no period, so both handles share x = 0.
+      var d = function.D.Equals(0.0) ? double.PositiveInfinity : function.D;
+      var v = new Point2d(function.B / d, function.C + function.A);
+      var h = new Point2d((function.B + Constants.Pi) / d, function.C - function.A);
 
       Arguments.AddVector(0, origin, v);
       Arguments.AddVector(1, 0, vh, h, GripShape.SolidDisc, GripFlourish.BoxFromParent);
