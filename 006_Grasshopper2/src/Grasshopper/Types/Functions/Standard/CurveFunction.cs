@@ -114,8 +114,9 @@ namespace Grasshopper.Types.Functions.Standard
           return v;
         }
 
-        // A vertical probe spanning the curve's full y extent, so every crossing at this x is hit.
-        var ln = new Line(new Point3d(x, _y0, 0), new Point3d(x, _y1, 0));
+        // A vertical probe reaching one unit past the curve's full y extent, so every crossing at
+        // this x is hit, even when the curve is flat.
+        var ln = new Line(new Point3d(x, _y0 - 1, 0), new Point3d(x, _y1 + 1, 0));
         var xs = Intersection.CurveCurve(Curve, new LineCurve(ln), 1e-8, 1e-8);
 
         if (xs.Count == 0)
