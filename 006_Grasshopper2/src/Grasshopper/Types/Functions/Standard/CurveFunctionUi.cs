@@ -247,7 +247,7 @@ namespace Grasshopper.Types.Functions.Standard
 
             // When the rebuild still cannot match the count, the previous curve is returned
             // unchanged instead of misplacing points.
-            if (nurbs.Points.Count != cp.Length)
+            if (nurbs == null || nurbs.Points.Count != cp.Length)
             {
                 return new CurveFunction(Curve);
             }
