@@ -96,9 +96,8 @@ namespace Grasshopper.Types.Functions.Standard
                     return 0;
 
                 double power = (x - X0) / HalfLife;
-                // Multiplies the decay term by a fixed negative constant; it does not divide by
-                // HalfLife.
-                return Y0 * -Log2Reciprocal * Math.Pow(2, -power);
+                // Multiplies the decay term by -ln2 / HalfLife.
+                return Y0 * (-1.0 / (Log2Reciprocal * HalfLife)) * Math.Pow(2, -power);
             }
         }
     }
