@@ -282,9 +282,9 @@ namespace Grasshopper.Types.Functions.Standard
     public Point2d[] ToPoints()
     {
       var poly = new MathNet.Numerics.Polynomial(_factors);
-      // One more sample than there are factors, at x = 0, 1, 2, ... For the default {0, −2, 1}
-      // this gives the points (0,0), (1,−1), (2,0) and (3,3).
-      var pts = new Point2d[_factors.Length + 1];
+      // One sample per factor, at x = 0, 1, 2, ... For the default {0, −2, 1}
+      // this gives the points (0,0), (1,−1) and (2,0).
+      var pts = new Point2d[_factors.Length];
       for (int i = 0; i < pts.Length; i++)
       {
         pts[i] = new Point2d(i, poly.Evaluate(i));
