@@ -32,7 +32,8 @@ namespace Grasshopper.Types.Functions.Standard
         public override double Y(double x)
         {
             // Math.Sign throws ArithmeticException when F.Y returns NaN.
-            return Math.Sign(F.Y(x));
+            double y = F.Y(x);
+            return double.IsNaN(y) ? double.NaN : Math.Sign(y);
         }
     }
 }
