@@ -133,14 +133,15 @@ namespace Grasshopper.Types.Functions.Standard
         /// </summary>
         public override double Y(double x)
         {
-            var p = x * x;
+            var u = F.D * x - F.B;
+            var p = u * u;
             if (Math.Abs(p) < 1.0e-64)
             {
                 return 0.0;
             }
 
-            var p1 = Math.Sin(F.B - F.D * x) + F.D * x * Math.Cos(F.B - F.D * x);
-            return F.A * p1 / p;
+            var p1 = u * Math.Cos(u) - Math.Sin(u);
+            return F.A * F.D * p1 / p;
         }
     }
 
@@ -153,11 +154,12 @@ namespace Grasshopper.Types.Functions.Standard
             Nomen vectorNomen1 = new Nomen("Base", "Base vertex controlling the position of the Sinc tip.");
             Nomen vectorNomen2 = new Nomen("Unit", "Unit vertex controlling the amplitude and frequency of the wave.");
 
-            // The grips are placed from A, B, C and D directly, but FromPoints derives the shift
-            // as a.X·frequency and the frequency from the grip spacing, so a round trip is exact
-            // only for unit frequency and zero shift.
-            Point2d point1 = new Point2d(function.B, function.C + function.A);
-            Point2d point2 = new Point2d(function.B + function.D, function.C);
+            // The grips are placed at the tip and the first zero crossing, which is how FromPoints
+            // derives the shift as a.X·frequency and the frequency from the grip spacing.
+            // With D at zero both grips sit at x = 0.
+            var d = function.D.Equals(0.0) ? double.PositiveInfinity : function.D;
+            Point2d point1 = new Point2d(function.B / d, function.C + function.A);
+            Point2d point2 = new Point2d((function.B + Math.PI) / d, function.C);
 
             Arguments.AddVector(0, vectorNomen1, point1);
             Arguments.AddVector(1, 0, vectorNomen2, point2, GripShape.SolidDisc, GripFlourish.BoxFromParent);
