@@ -114,7 +114,7 @@ namespace Grasshopper.Types.Functions.Standard
         {
             // The integral of A·sin(Dx - B) is -A/D·cos(Dx - B). D = 0 gives an infinite
             // coefficient.
-            CosineFunction c = new CosineFunction(-A / D, D, B - Math.PI / 2, 0);
+            CosineFunction c = new CosineFunction(-A / D, D, B, 0);
             // The coefficients are in ascending powers: 0 + C·x + (E/2)·x².
             PolynomialFunction q = new PolynomialFunction(new[] { 0.0, C, 0.5 * E });
             return c + q;
@@ -130,10 +130,12 @@ namespace Grasshopper.Types.Functions.Standard
             var vectorNomen1 = new Nomen("Base", "Base vertex controlling the origin of the sine wave.");
             var vectorNomen2 = new Nomen("Incline", "Unit vertex controlling the incline and frequency of the sine wave.");
             var vectorNomen3 = new Nomen("Amplitude", "Vertex controlling the amplitude of the sine wave.");
-            var vector1 = new Point2d(function.B, function.C);
-            Point2d vector2 = new Point2d(function.B + 2 * Math.PI * function.D, function.C + 2 * Math.PI * function.D * function
+            // With D at zero the base and incline grips share x = 0.
+            var d = function.D.Equals(0.0) ? double.PositiveInfinity : function.D;
+            var vector1 = new Point2d(function.B / d, function.C + function.E * function.B / d);
+            Point2d vector2 = new Point2d(vector1.X + 2 * Math.PI / d, vector1.Y + 2 * Math.PI / d * function
                 .E);
-            Point2d vector3 = new Point2d(function.B, function.C + function.A);
+            Point2d vector3 = new Point2d(vector1.X, vector1.Y + function.A);
             Arguments.AddVector(0, vectorNomen1, vector1);
             Arguments.AddVector(1, 0, vectorNomen2, vector2, GripShape.OpenArrow, GripFlourish.LineFromParent);
             Arguments.AddVector(2, 0, vectorNomen3, vector3, GripShape.SolidDisc, GripFlourish.LineFromParent);
