@@ -77,12 +77,13 @@ namespace Grasshopper.Types.Graphs {
 
         /// <summary>Merge two sets of edges. Any explicit node index beyond the length of the edges list gets adjusted by the indexBump amount.</summary>
         public static Edges Merge(Edges a, Edges b, int indexBump) {
-            // A null or empty side returns the other instance itself, not a copy.
+            // A null or empty side returns the other instance itself, not a copy, unless the
+            // second set's node indices still need bumping.
             if(a is null)
-                return b;
+                return indexBump>0 && !(b is null) ? Merge(new Edges(null, null), b, indexBump) : b;
             if(b is null)
                 return a;
-            if(a.Count==0)
+            if(a.Count==0 && indexBump<=0)
                 return b;
             if(b.Count==0)
                 return a;
@@ -90,8 +91,8 @@ namespace Grasshopper.Types.Graphs {
             Edge[] eL = b._edges;
 
             // well, first do the index bump
-            if(indexBump>0)
-                eL=b._edges.Convert(edge => new Edge(edge.A+indexBump, edge.B+indexBump, edge.Bidirectional, edge.Attributes<0?-1:edge.Attributes+a._attrs.Length));
+            if(indexBump>0 || a._attrs.Length>0)
+                eL=b._edges.Convert(edge => new Edge(edge.A+Math.Max(indexBump, 0), edge.B+Math.Max(indexBump, 0), edge.Bidirectional, edge.Attributes<0?-1:edge.Attributes+a._attrs.Length));
 
             var e = a._edges.Append(eL);
             var n = a._attrs.Append(b._attrs);
