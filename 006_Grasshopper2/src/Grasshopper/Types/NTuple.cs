@@ -76,7 +76,8 @@ namespace Grasshopper.Types
         _names[i] = reader.String(new Name("Name", i));
         // An element that fails to read becomes an error pear instead of a null. This keeps the
         // count and the names aligned with the stored data.
-        _pears[i] = Garden.ReadPear(reader.FindReader(new Name("Item", i)));
+        var itemReader = reader.FindReader(new Name("Item", i));
+        _pears[i] = itemReader == null ? Garden.IPearEmpty() : Garden.ReadPear(itemReader);
         if (_pears[i] == null)
           _pears[i] = Garden.Pear("Tuple element could not be read.");
       }
@@ -198,7 +199,7 @@ namespace Grasshopper.Types
         // the whole parse.
         if (index <= 0) return false;
 
-        string key = element.Substring(0, index);
+        string key = element.Substring(0, index).Trim();
         // The result of the interpretation is ignored, so a value that cannot be interpreted still
         // produces an element.
         ValueObject.Interpret(element.Substring(index + 1), parsers, out object val);
@@ -350,7 +351,7 @@ namespace Grasshopper.Types
         result = result ^ _names[i].GetHashCode();
         // XOR makes the hash independent of order, which is still consistent with order-sensitive
         // equality.
-        result = result ^ _pears[i].Item.GetHashCode();
+        result = result ^ (_pears[i].Item?.GetHashCode() ?? 0);
       }
       return result;
     }
