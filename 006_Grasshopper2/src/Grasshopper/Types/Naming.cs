@@ -61,7 +61,7 @@ namespace Grasshopper.Types
     {
       if (type == null)
         throw new ArgumentNullException(nameof(type));
-      // Read without the lock, like the lookup in Format.
+      // Read without the lock.
       return _table.ContainsKey(type);
     }
 
@@ -249,8 +249,12 @@ namespace Grasshopper.Types
       if (type == null)
         throw new ArgumentNullException(nameof(type));
 
-      // A missing type is added to the table without taking the lock, unlike AddName.
-      if (!_table.TryGetValue(type, out Name name))
+      // A missing type is added to the table under the lock, like AddName.
+      Name name;
+      bool found;
+      lock (_lock)
+        found = _table.TryGetValue(type, out name);
+      if (!found)
       {
         // Try pears first.
         if (typeof(IPear).IsAssignableFrom(type))
@@ -271,7 +275,9 @@ namespace Grasshopper.Types
           else
             name = new Name(type, type.Name, null, null);
 
-          _table.Add(type, name);
+          lock (_lock)
+            if (!_table.ContainsKey(type))
+              _table.Add(type, name);
         }
       }
 
