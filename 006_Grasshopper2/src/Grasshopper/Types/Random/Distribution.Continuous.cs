@@ -1120,7 +1120,7 @@ internal class DistributionGompertz : AbstractContinuousDistribution
     var a = shape;
     var b = scale;
 
-    return b * Math.Log(1.0 + Math.Log(2.0 / a));
+    return b * Math.Log(1.0 + Math.Log(2.0) / a);
   }
 
   private static double GompertzMean(double shape, double scale)
@@ -1128,10 +1128,7 @@ internal class DistributionGompertz : AbstractContinuousDistribution
     var a = shape;
     var b = scale;
 
-    if (a < 1.0)
-      return -b * Math.Log(a);
-
-    return 0.0;
+    return b * Math.Exp(a) * MathNet.Numerics.SpecialFunctions.ExponentialIntegral(a, 1);
   }
 
   private static double GompertzMode(double shape, double scale)
