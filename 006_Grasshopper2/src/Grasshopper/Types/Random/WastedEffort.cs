@@ -148,9 +148,8 @@ namespace Grasshopper.Types.Random {
                 // Discern left from right.
                 double sp = System.Math.Sqrt (0.63661977236758138243); // √(2/π) = 2/√(2π)
                 double t0 = System.Math.Exp (-(u * u) / (2 * d * d));
-                // Uses the CDF of the underlying normal evaluated at -u/d, not the standard
-                // normal.
-                double m0 = u * (1 - 2 * _normal.CumulativeDistribution (-u / d));
+                // Uses the CDF of the standard normal evaluated at -u/d.
+                double m0 = u * (1 - 2 * MathNet.Numerics.Distributions.Normal.CDF (0, 1, -u / d));
 
                 return d * sp * t0 + m0;
             }
@@ -167,7 +166,7 @@ namespace Grasshopper.Types.Random {
             }
         }
 
-        public override double StdDev => _normal.StdDev;
+        public override double StdDev => System.Math.Sqrt (Variance);
 
         public override double Density (double x) {
             if (x < 0) return 0;
