@@ -296,8 +296,8 @@ namespace Grasshopper.Types.Shapes
             switch (Kind)
             {
                 case SurfaceLocusKind.Parameter:
-                    // Only the upper bound is checked here; a negative Face is returned unchanged
-                    // as the face.
+                    // Only the upper bound is checked here; a negative Face is reported as
+                    // face 0.
                     if (Face >= brep.Faces.Count)
                     {
                         u = 0.0;
@@ -306,7 +306,7 @@ namespace Grasshopper.Types.Shapes
                         return false;
                     }
 
-                    face = Face;
+                    face = Math.Max(0, Face);
                     u = ((Point2d)Value).X;
                     v = ((Point2d)Value).Y;
 
@@ -340,9 +340,10 @@ namespace Grasshopper.Types.Shapes
                     if (component.ComponentIndexType == ComponentIndexType.BrepEdge)
                     {
                         var edge = brep.Edges[component.Index];
+                        face = edge.AdjacentFaces().First();
 
                         // Safe-ish.
-                        return brep.Faces[edge.AdjacentFaces().First()]
+                        return brep.Faces[face]
                           .ClosestPoint(
                             cp,
                             out u,
