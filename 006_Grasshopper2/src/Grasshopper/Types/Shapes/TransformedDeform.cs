@@ -18,7 +18,7 @@ namespace Grasshopper.Types.Shapes
             // so the non-linear deform is never wrapped twice.
             if (nonlinear is TransformedDeform composite)
             {
-                Linear = Transform.Multiply(composite.Linear, linear);
+                Linear = Transform.Multiply(linear, composite.Linear);
                 NonLinear = composite.NonLinear;
             }
             else
