@@ -174,7 +174,7 @@ namespace Grasshopper.Types.Shapes
         if (IsSolid) return outerArea + innerArea1 + innerArea2;
 
         // Only a hollow tube has a separate inner lateral surface.
-        double innerArea = ConeArea(Height, Radius1Inner, Radius2Inner);
+        double innerArea = ConeArea(Interior.Height, Interior.Radius1, Interior.Radius2);
         return innerArea + outerArea + innerArea1 + innerArea2;
       }
     }
@@ -804,7 +804,7 @@ namespace Grasshopper.Types.Shapes
       double ri = r2 - r1;
       double ex = e2 - e1;
       var N = new Vector3d(ex, 0, -ri);
-      N.Rotate(φ, Plane.ZAxis);
+      N.Rotate(φ, Vector3d.ZAxis);
       // The rotated local vector is mapped into world space by taking the difference of two plane
       // points, which leaves the translation out.
       N = (Plane.PointAt(N.X, N.Y, N.Z) - Plane.Origin);
@@ -1029,7 +1029,7 @@ namespace Grasshopper.Types.Shapes
           lines[3] = new Line(P2(Radius2), P2(Radius2Inner));
 
         // The inner cone runs from top to bottom in slot 0. When it narrows upward it is stored
-        // from the apex in slot 4 instead, matching the two inner ranges in AnnulusAt.
+        // from the top towards the apex in slot 4 instead, matching the two inner ranges in AnnulusAt.
         if (Radius1Inner > 0)
         {
           if (Radius2Inner.Equals(0))
@@ -1041,7 +1041,7 @@ namespace Grasshopper.Types.Shapes
         if (Radius2Inner > 0)
         {
           if (Radius1Inner.Equals(0))
-            lines[4] = new Line(ApexInner, P2(Radius2Inner));
+            lines[4] = new Line(P2(Radius2Inner), ApexInner);
         }
         
         return lines;
