@@ -51,8 +51,8 @@ namespace Grasshopper.Types
         if (!_dic.ContainsKey(key))
         {
           _dic.Add(key, value);
-          // Clears a cached miss for exactly this pair so the next lookup finds it.
-          _failed.Remove(key);
+          // Clears all cached misses, since the new pair may match pairs that failed before.
+          _failed.Clear();
           return true;
         }
 
