@@ -53,9 +53,8 @@ namespace Grasshopper.Types
         if (!_dic.ContainsKey(key))
         {
           _dic.Add(key, value);
-          // Only the exact triplet leaves the failure cache; cached misses of derived triplets
-          // remain.
-          _failed.Remove(key);
+          // A new registration may satisfy earlier misses, so the failure cache is emptied.
+          _failed.Clear();
           return true;
         }
 
