@@ -30,8 +30,8 @@ namespace Grasshopper.Types
         if (!_dic.ContainsKey(type))
         {
           _dic.Add(type, value);
-          // A type that failed before may match now, so it is taken out of the failure cache.
-          _failed.Remove(type);
+          // Types that failed before may match now, so they are taken out of the failure cache.
+          _failed.RemoveWhere(t => type.IsAssignableFrom(t));
           return true;
         }
 
@@ -81,8 +81,8 @@ namespace Grasshopper.Types
             return true;
           }
         }
-        // The miss is cached; later Add calls clear it only for the exact type added, not for
-        // types derived from it.
+        // The miss is cached; later Add calls clear it for the type added and types derived
+        // from it.
         _failed.Add(type);
         return false;
       }
@@ -90,14 +90,16 @@ namespace Grasshopper.Types
 
     public int Count
     {
-      get { return _dic.Count; }
+      get { lock (_dic) return _dic.Count; }
     }
 
     public IEnumerable<Type> All
     {
       get
       {
-        foreach (var type in _dic.Keys) yield return type;
+        Type[] keys;
+        lock (_dic) keys = _dic.Keys.ToArray();
+        foreach (var type in keys) yield return type;
       }
     }
 
@@ -108,9 +110,11 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _dic.Keys)
+        Type[] pure;
+        lock (_dic) pure = _dic.Keys.Where(t => !_derived.Contains(t)).ToArray();
+        foreach (var type in pure)
         {
-          if (!_derived.Contains(type)) yield return type;
+          yield return type;
         }
       }
     }
@@ -119,7 +123,9 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _derived) yield return type;
+        Type[] derived;
+        lock (_dic) derived = _derived.ToArray();
+        foreach (var type in derived) yield return type;
       }
     }
   }
