@@ -13,7 +13,7 @@ namespace Grasshopper.Types
   public sealed class TypeTripletServer<T>
   {
     /// <summary>
-    /// Writes take the lock but reads such as Has, Get and the counts do not.
+    /// Writes, Has, Get and the enumerations take the lock but the counts do not.
     /// </summary>
     private readonly Dictionary<TypeTriplet, T> _triplets = new Dictionary<TypeTriplet, T>();
     private readonly object _lock = new object();
@@ -76,7 +76,8 @@ namespace Grasshopper.Types
       get
       {
         // A copy, so callers can enumerate while triplets are added.
-        return _triplets.Keys.ToArray();
+        lock (_lock)
+          return _triplets.Keys.ToArray();
       }
     }
 
@@ -90,7 +91,10 @@ namespace Grasshopper.Types
       // Yields in order of exact type, then base classes, then interfaces, so closer matches come
       // first.
       var hierarchy = new TypeHierarchy(typeOfA);
-      foreach (var triplet in _triplets.Keys)
+      TypeTriplet[] keys;
+      lock (_lock)
+        keys = _triplets.Keys.ToArray();
+      foreach (var triplet in keys)
       {
         if (triplet.TypeA == hierarchy.Type)
           yield return triplet;
@@ -99,7 +103,7 @@ namespace Grasshopper.Types
       {
         foreach (var baseClass in hierarchy.BaseClasses)
         {
-          foreach (var triplet in _triplets.Keys)
+          foreach (var triplet in keys)
           {
             if (triplet.TypeA == baseClass)
               yield return triplet;
@@ -110,7 +114,7 @@ namespace Grasshopper.Types
       {
         foreach (var baseClass in hierarchy.Interfaces)
         {
-          foreach (var triplet in _triplets.Keys)
+          foreach (var triplet in keys)
           {
             if (triplet.TypeA == baseClass)
               yield return triplet;
@@ -119,8 +123,8 @@ namespace Grasshopper.Types
       }
     }
 
-    public bool Has(TypeTriplet triplet) => _triplets.ContainsKey(triplet);
-    public bool Get(TypeTriplet triplet, out T value) => _triplets.TryGetValue(triplet, out value);
+    public bool Has(TypeTriplet triplet) { lock (_lock) return _triplets.ContainsKey(triplet); }
+    public bool Get(TypeTriplet triplet, out T value) { lock (_lock) return _triplets.TryGetValue(triplet, out value); }
 
     public bool Add(TypeTriplet triplet, T value)
     {
