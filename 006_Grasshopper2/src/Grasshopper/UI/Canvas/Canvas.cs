@@ -318,11 +318,19 @@ namespace Grasshopper.UI.Canvas
           {
             Document = io.Document;
           }
+          else
+          {
+            return false;
+          }
         }
         else if (io.Open(file, DocumentStack.All))
         {
           // Non-active documents are only queued and do not replace what is displayed.
           DocumentStack.Queue(io.Document);
+        }
+        else
+        {
+          return false;
         }
 
         return true;
