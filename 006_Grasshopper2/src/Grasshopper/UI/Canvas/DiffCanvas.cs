@@ -179,7 +179,7 @@ namespace Grasshopper.UI.Canvas {
 
       // A shape is only picked when its distance is below 10000; the exact unit depends on
       // DistanceTo.
-      if (mDist.HasInstance && mDist.Instance < 10000) {
+      if (mDist.HasInstance && shapes[mDist.Instance].DistanceTo(this, loc) < 10000) {
         ShapeIndex = mDist.Instance;
         return;
       }
