@@ -158,12 +158,18 @@ namespace Grasshopper.UI.Canvas
         }
         catch // Cancelled or busy.
         {
-          return;
+          _cancel.Cancel();
         }
       }
 
       // Guard
-      if (_cancel.IsCancellationRequested) return;
+      if (_cancel.IsCancellationRequested)
+      {
+        image.Dispose();
+        _imageA.Dispose();
+        _imageB.Dispose();
+        return;
+      }
 
       // Only a completed, uncancelled pass replaces the shown image, so it never regresses to a
       // partial one.
