@@ -321,7 +321,7 @@ namespace Grasshopper.UI.Canvas
         return;
 
       var hasCreationInfo = obj.GetCreationInfo(out var createBy, out var createOn);
-      var hasModifiedInfo = obj.GetCreationInfo(out var changeBy, out var changeOn);
+      var hasModifiedInfo = obj.GetModificationInfo(out var changeBy, out var changeOn);
 
       var args = new List<LazyStrings>();
 
