@@ -166,10 +166,13 @@ namespace Grasshopper.UI.Canvas
 
         public void Clear()
         {
-            // Unlike the other members, Clear does not take the lock.
-            _guids.Clear();
-            _anims.Clear();
-            _flats.Clear();
+            // Like the other members, Clear takes the lock.
+            lock (_guids)
+            {
+                _guids.Clear();
+                _anims.Clear();
+                _flats.Clear();
+            }
         }
     }
 }
