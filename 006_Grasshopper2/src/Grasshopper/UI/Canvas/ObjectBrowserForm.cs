@@ -598,9 +598,10 @@ namespace Grasshopper.UI.Canvas
                         State = ReviewState.Unchecked;
                         break;
                 }
-                // Proxy is null on grouping items, so this line would throw for them. The only
+                // Proxy is null on grouping items, so nothing is saved for them. The only
                 // caller reaches it through the state column of any row.
-                ObjectBrowserForm.SaveReviewState(Proxy.Id, State);
+                if (Proxy != null)
+                    ObjectBrowserForm.SaveReviewState(Proxy.Id, State);
             }
             /// <summary>
             /// Checks only the current children and one level of grandchildren. That covers the
