@@ -169,7 +169,7 @@ namespace Grasshopper.UI.Canvas
       return Response.Release;
     }
 
-    public override Response RespondToKeyDown(KeyEventArgs e) => Response.Release;
+    public override Response RespondToKeyDown(KeyEventArgs e) => Response.Handled;
 
     public override Response RespondToKeyUp(KeyEventArgs e) => Response.Handled;
   }
