@@ -130,8 +130,8 @@ internal sealed class RewireInteraction : AbstractInteraction
 
     public override Response RespondToKeyDown(KeyEventArgs e)
     {
-        // D8 releases the interaction without calling Perform, so nothing is rewired or saved.
-        if (e.Key == Keys.D8)
+        // Escape releases the interaction without calling Perform, so nothing is rewired or saved.
+        if (e.Key == Keys.Escape)
             return Response.Release;
 
         // Modifier keys are swallowed so they do not reach other handlers while rewiring.
