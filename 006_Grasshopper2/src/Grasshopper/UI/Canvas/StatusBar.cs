@@ -82,11 +82,10 @@ namespace Grasshopper.UI.Canvas
             Canvas = editor.Canvas ?? throw new ArgumentNullException(nameof(Canvas));
 
             // The handlers for the document's solution events are attached in
-            // DocumentChangedHandler. Document is assigned directly here, so the first document
-            // seen is not subscribed until the canvas switches to a different one.
+            // DocumentChangedHandler, which also runs here for the document already on the canvas.
             Canvas.DocumentChanged       += DocumentChangedHandler;
             Canvas.DocumentModified      += DocumentModifiedHandler;
-            Document = Canvas.Document;
+            DocumentChangedHandler(Canvas, EventArgs.Empty);
 
             AllowPan = false;
             AllowZoom = false;
@@ -1045,13 +1044,13 @@ namespace Grasshopper.UI.Canvas
             icctx = icctx.Modify(PreviewMeshBox.ToInnerSquare().AdjustSides(-1), Back);
             _previewMesh?.Draw(icctx);
 
-            if (!Document.Preview.Enabled)
+            if (Document is null || !Document.Preview.Enabled)
                 Mask(context, PreviewBox);
 
-            if (!Document.Preview.DrawWires)
+            if (Document is null || !Document.Preview.DrawWires)
                 Mask(context, PreviewWireBox);
 
-            if (!Document.Preview.DrawMeshes)
+            if (Document is null || !Document.Preview.DrawMeshes)
                 Mask(context, PreviewMeshBox);
         }
 
