@@ -441,7 +441,7 @@ namespace Grasshopper.UI.Canvas
                 return;
 
             // To be safe, make sure the document is not empty.
-            if (!canvas.Document.IsEmpty)
+            if (!(canvas.Document is null) && !canvas.Document.IsEmpty)
                 Hide();
 
             // Check state.
