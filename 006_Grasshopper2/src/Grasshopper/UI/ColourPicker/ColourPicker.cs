@@ -669,8 +669,8 @@ namespace Grasshopper.UI.ColourPicker
                 // name.
                 string name = PaletteName ?? string.Empty;
                 // The cache starts with an empty name and a null palette, so an empty name returns
-                // null here rather than the empty palette.
-                if (string.Equals(name, _cachedPaletteName)) return _cachedPalette;
+                // the empty palette here.
+                if (string.Equals(name, _cachedPaletteName)) return _cachedPalette ?? NamedPalette.EmptyPalette;
 
                 NamedPalette pal = NamedPalette.ImpliedPalette(name);
                 // Unknown names return the shared empty palette and are not cached, so each access
@@ -1090,9 +1090,8 @@ namespace Grasshopper.UI.ColourPicker
 
         private static Image CreateColourImage(Color colour)
         {
-            // Every swatch shares the same static bitmap, so menu images reflect whatever colour
-            // was written last.
-            Bitmap swatch = _oneByOnePixel;
+            // Every swatch gets its own bitmap, so each menu image keeps its own colour.
+            Bitmap swatch = new Bitmap(1, 1, PixelFormat.Format32bppRgba);
             swatch.SetPixel(0, 0, colour);
             return swatch;
         }
