@@ -291,8 +291,9 @@ namespace Grasshopper.UI.ColourPicker.Models
                 get => 0 <= _selected && _selected < Colours.Length ? Colours[_selected] : SpecialColour.None;
                 set
                 {
-                    // A value absent from the grid turns every button off but keeps the previous
-                    // _selected, so the getter still reports the old choice.
+                    // A value absent from the grid turns every button off and clears _selected,
+                    // so the getter then reports None.
+                    _selected = -1;
                     for (Int32 i = 0; i < Colours.Length; i += 1)
                     {
                         if (Colours[i] == value)
