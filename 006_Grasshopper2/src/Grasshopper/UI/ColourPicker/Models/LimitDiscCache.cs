@@ -49,11 +49,11 @@ namespace Grasshopper.UI.ColourPicker.Models
                 double y0 = size.Height * .5;
                 double r = 2.0 / Math.Min(size.Width, size.Height);
 
-                // These loops run from padding to size - padding on the unpadded size, unlike the
-                // cube caches, which offset by padding.
-                for (int xp = padding; xp < size.Width - padding; ++xp)
+                // These loops run over the unpadded size and offset the written pixel by padding,
+                // like the cube caches.
+                for (int xp = 0; xp < size.Width; ++xp)
                 {
-                    for (int yp = padding; yp < size.Height - padding; ++yp)
+                    for (int yp = 0; yp < size.Height; ++yp)
                     {
                         double x = (xp - x0) * r;
                         double y = (yp - y0) * r;
@@ -70,7 +70,7 @@ namespace Grasshopper.UI.ColourPicker.Models
 
                         // Every sample passed in here satisfies x² + y² ≤ 1.
                         var colour = palette.ColourAtOrthogonal(x, y);
-                        bs.SetPixel(xp, yp, colour);
+                        bs.SetPixel(xp + padding, yp + padding, colour);
                     }
                 }
 
