@@ -302,7 +302,7 @@ namespace Grasshopper.UI
         var bounds = screen.Bounds.ToRectangle();
         // Clipping to the screen keeps the capture rectangle from reaching off-screen.
         bounds = Rectangle.Intersect(bounds, window.Bounds);
-        var image = Screen.PrimaryScreen.GetImage(bounds);
+        var image = screen.GetImage(new RectangleF(bounds.X - screen.Bounds.X, bounds.Y - screen.Bounds.Y, bounds.Width, bounds.Height));
 
         if (image is Bitmap bmp)
           return bmp;
