@@ -121,6 +121,8 @@ namespace Grasshopper.UI.EntryGrid
         {
             if (_undoStack.PerformUndo())
             {
+                if (HasName) NameText = CurrentName;
+                if (HasItem) ItemText = CurrentItem;
                 OnTextModified();
                 OnModified();
                 return true;
@@ -133,6 +135,8 @@ namespace Grasshopper.UI.EntryGrid
         {
             if (_undoStack.PerformRedo())
             {
+                if (HasName) NameText = CurrentName;
+                if (HasItem) ItemText = CurrentItem;
                 OnTextModified();
                 OnModified();
                 return true;
