@@ -91,9 +91,8 @@ namespace Grasshopper.UI
                 b.SetForeground(new Range<int>(fragmentStart, fragmentEnd), fragments[i].colour);
                 b.SetBold(new Range<int>(fragmentStart, fragmentEnd), (fragments[i].style & FontStyle.Bold) == FontStyle.Bold);
                 b.SetItalic(new Range<int>(fragmentStart, fragmentEnd), (fragments[i].style & FontStyle.Italic) == FontStyle.Italic);
-                // The next fragment starts where this one ended, so adjacent ranges share one
-                // character and the later fragment's style wins on it.
-                fragmentStart = fragmentEnd;
+                // The next fragment starts just after this fragment's last character.
+                fragmentStart += fragments[i].message.Length;
             }
         }
     }
