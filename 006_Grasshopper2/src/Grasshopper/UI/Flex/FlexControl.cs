@@ -770,10 +770,9 @@ namespace Grasshopper.UI.Flex
       }
 
       var record = _hoverRecord;
-      // A record already running at a different point is kept; only a move back to the exact
-      // recorded point restarts it. Moves elsewhere are ignored until the record fires or is
-      // ended.
-      if (record is not null && record.Point.Distance(point) > 0)
+      // A record already running at the same point is kept; any move to a different point
+      // restarts it.
+      if (record is not null && record.Point.Distance(point) <= 0)
         return;
 
       EndHoverRecord();
@@ -1626,7 +1625,7 @@ namespace Grasshopper.UI.Flex
       foreach (var sparkle in _sparkles)
         sparkle.Draw(_drawingGraphics);
 
-      _sparkles.RemoveAll(sparkle => !sparkle.Sparkling);
+      _sparkles = Array.FindAll(_sparkles, sparkle => sparkle.Sparkling);
     }
 
     #endregion
