@@ -161,6 +161,7 @@ namespace Grasshopper.UI.Flex
                 var bounds = button.BoundsUx;
                 bounds = RectangleF.FromCenter(point, bounds.Size);
                 button.BoundsUx = bounds;
+                button.MarginUx = bounds.AdjustSides(Growth);
             }
         }
 
