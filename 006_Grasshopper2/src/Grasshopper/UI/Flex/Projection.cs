@@ -176,12 +176,12 @@ namespace Grasshopper.UI.Flex
       if (distance_left <= 0.0f && distance_right <= 0.0f && distance_top <= 0.0f && distance_bottom <= 0.0f) { return this; }
 
       Double change_x = Origin.X;
-      if (distance_left > 0.0f) { change_x += 1.0 * Math.Sqrt(distance_left); }
-      if (distance_right > 0.0f) { change_x -= 1.0 * Math.Sqrt(distance_right); }
+      if (distance_left > 0.0f) { change_x -= 1.0 * Math.Sqrt(distance_left); }
+      if (distance_right > 0.0f) { change_x += 1.0 * Math.Sqrt(distance_right); }
 
       Double change_y = Origin.Y;
-      if (distance_top > 0.0f) { change_y += 1.0 * Math.Sqrt(distance_top); }
-      if (distance_bottom > 0.0f) { change_y -= 1.0 * Math.Sqrt(distance_bottom); }
+      if (distance_top > 0.0f) { change_y -= 1.0 * Math.Sqrt(distance_top); }
+      if (distance_bottom > 0.0f) { change_y += 1.0 * Math.Sqrt(distance_bottom); }
 
       // The zoom factor is not changed.
       return SetOrigin(new PointF((Single) change_x, (Single) change_y));
