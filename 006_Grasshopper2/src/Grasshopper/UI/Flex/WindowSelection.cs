@@ -90,10 +90,12 @@ namespace Grasshopper.UI.Flex
       RectangleF box = Box.AdjustSides(fuzz);
       if (IsCrossing)
       {
-        // The line point nearest the box centre is tested; if it lies inside, the line crosses the
-        // box.
-        PointF closest = line.ClosestPoint(box.Center, true);
-        return box.Contains(closest, 0.0f);
+        // A line wholly inside the box is selected; otherwise the line crosses the box only if it
+        // intersects the box edges.
+        RectangleF lineBounds = line.Bounds;
+        if (!box.Intersects(lineBounds)) { return false; }
+        if (box.Contains(lineBounds)) { return true; }
+        return line.Intersect(box, out _, out _) > 0;
       }
       return box.Contains(line.Bounds);
     }
