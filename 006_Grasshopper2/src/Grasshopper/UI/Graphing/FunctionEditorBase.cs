@@ -661,6 +661,9 @@ namespace Grasshopper.UI.Graphing
 			case FunctionEditorBase.Mode.Zooming:
 			case FunctionEditorBase.Mode.Dragging:
 			case FunctionEditorBase.Mode.Scrolling:
+			case FunctionEditorBase.Mode.AboutToDrag:
+			case FunctionEditorBase.Mode.AboutToScroll:
+			case FunctionEditorBase.Mode.AboutToLink:
 				this._mode = FunctionEditorBase.Mode.None;
 				this._elementUnderMouseDown = default(ValueTuple<FunctionUi, Argument>);
 				return Response.Release;
