@@ -487,6 +487,7 @@ public class OrthoGrid
         if (!elements.HasFlag(GridElements.Marks))
             return;
 
+        EnsureGridLines();
         EnsureGridLabels();
         _labels?.Draw(context, _frame);
     }
