@@ -134,6 +134,8 @@ namespace Grasshopper.UI.Icon
         _cache.Clear();
         // Any file that fails to load or has the wrong size is skipped, so one bad file does not
         // stop the rest from loading.
+        if (!Directory.Exists(this.Folder))
+          return;
         foreach (var file in Directory.EnumerateFiles(this.Folder, "*.png"))
           try
           {
