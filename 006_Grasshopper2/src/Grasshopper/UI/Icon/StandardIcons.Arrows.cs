@@ -34,8 +34,8 @@ namespace Grasshopper.UI.Icon
                 StandardIcons.ArrowDirection.W => ArrowStraight(frame, false, true),
 
                 StandardIcons.ArrowDirection.NE => ArrowNorthEast(frame, false, false),
-                StandardIcons.ArrowDirection.SE => ArrowNorthEast(frame, true, false),
-                StandardIcons.ArrowDirection.SW => ArrowNorthEast(frame, true, true),
+                StandardIcons.ArrowDirection.SE => ArrowNorthEast(frame, true, true),
+                StandardIcons.ArrowDirection.SW => ArrowNorthEast(frame, true, false),
                 StandardIcons.ArrowDirection.NW => ArrowNorthEast(frame, false, true),
 
                 _ => throw new InvalidOperationException("Unknown arrow direction: " + Direction),
@@ -48,7 +48,7 @@ namespace Grasshopper.UI.Icon
 
         /// <summary>
         /// The outline is defined on a 24x24 grid pointing east. rotate swaps X and Y (east becomes
-        /// south) and flip mirrors X around 24, then the points are scaled by 1/24 into the box.
+        /// south) and flip mirrors X around 24 before any swap, then the points are scaled by 1/24 into the box.
         /// </summary>
         private PointF[] ArrowStraight(RectangleF box, bool rotate, bool flip)
         {
@@ -64,11 +64,11 @@ namespace Grasshopper.UI.Icon
             };
 
             // Swapping coordinates mirrors across the diagonal, so the east arrow becomes a south
-            // arrow; flipping that as well gives north.
-            if (rotate)
-                for (int i = 0; i < cds.Length; i++) cds[i] = new PointF(cds[i].Y, cds[i].X);
+            // arrow; flipping before the swap as well gives north.
             if (flip)
                 for (int i = 0; i < cds.Length; i++) cds[i] = new PointF(-cds[i].X + 24, cds[i].Y);
+            if (rotate)
+                for (int i = 0; i < cds.Length; i++) cds[i] = new PointF(cds[i].Y, cds[i].X);
 
             const float ar = 1.0f / 24f;
             for (int i = 0; i < cds.Length; i++)
