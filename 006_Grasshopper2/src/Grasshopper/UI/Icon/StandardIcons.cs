@@ -97,8 +97,7 @@ namespace Grasshopper.UI.Icon
       if (start == default)
         start = DateTime.UtcNow;
 
-      // A null format becomes empty, so the countdown draws no visible number but never takes the
-      // null branch in drawing.
+      // A null format becomes empty, so the countdown draws no number.
       if (format == null)
         format = string.Empty;
 
@@ -1108,11 +1107,10 @@ namespace Grasshopper.UI.Icon
             context.Context.Graphics.DrawArc(pen, frm, 270, angle);
         }
 
-        if (Format != null)
+        if (!string.IsNullOrEmpty(Format))
         {
           // The remaining seconds never go below zero, so an expired countdown shows 0 in the
-          // chosen format. An empty format string is not null, so it still draws, but as empty
-          // text.
+          // chosen format. An empty format string draws no text.
           var txt = string.Format(Format, Math.Max(0, Duration.TotalSeconds - done));
 
           var fnt = SystemFonts.TitleBar(10);
