@@ -116,9 +116,9 @@ public abstract class Arc : IShape, IStateDependent, IStorable
     float finalX = arc.PointAt(startAngle + sweepAngle).X;
     float finalY = arc.PointAt(startAngle + sweepAngle).Y;
 
-    string Ms = includeM ? $"M {startX} {startY}" : "";
-    string Ws = $"A {arc.Radius} {arc.Radius}";
-    string Vs = $"{finalX} {finalY}";
+    string Ms = includeM ? FormattableString.Invariant($"M {startX} {startY}") : "";
+    string Ws = FormattableString.Invariant($"A {arc.Radius} {arc.Radius}");
+    string Vs = FormattableString.Invariant($"{finalX} {finalY}");
     // The SVG sweep flag is 1 for positive sweeps and 0 for negative sweeps.
     int    Xs = arc.Sweep < 0 ? 0 : 1;
 
