@@ -235,7 +235,7 @@ namespace Grasshopper.UI.Icon.Vector
       // With a state, the box is built around its centre, and its sizes are driven by that state
       // instead of being fixed.
       if (null == state) Box(Vector.Box.Make(box));
-      else Box(Vector.Box.Make(box.Center, Nem.Make(state, 0f, 1f, 0f, 0.5f * box.Width), Nem.Make(state, 0f, 1f, 0f, 0.5f * box.Height)));
+      else Box(Vector.Box.Make(box.Center, Nem.Make(state, 0f, 1f, 0f, box.Width), Nem.Make(state, 0f, 1f, 0f, box.Height)));
     }
     public void Box(Box box) {
       Element(box);
