@@ -149,7 +149,7 @@ namespace Grasshopper.UI.Icon.Vector
         // The untransformed value is used, so coordinates are in icon space rather than in screen
         // space.
         var l = Value;
-        return $"M {l.X0} {l.Y0} L {l.X1} {l.Y1}";
+        return FormattableString.Invariant($"M {l.X0} {l.Y0} L {l.X1} {l.Y1}");
       }
     }
 
@@ -252,7 +252,7 @@ namespace Grasshopper.UI.Icon.Vector
         if (State == null)
           return $"{ss}, {ee}";
 
-        return $"{nameof(Lin)}.{nameof(Make)}({ss}, {ee}, {CodeBuilder.Cs(State)})";
+        return $"{nameof(Lin)}.{nameof(Make)}({CodeBuilder.Cs(Line)}, {CodeBuilder.Cs(State)})";
       }
     }
   }
