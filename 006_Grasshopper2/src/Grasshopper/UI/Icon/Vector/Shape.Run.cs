@@ -126,6 +126,8 @@ namespace Grasshopper.UI.Icon.Vector
       get
       {
         var points    = Value;
+        if (points is null)
+          return string.Empty;
         // Needs at least one point; a single point gives just the move command.
         var pointsCode = new string[points.Length - 1];
         for (var i = 0; i < pointsCode.Length; i++)
@@ -249,7 +251,7 @@ namespace Grasshopper.UI.Icon.Vector
       {
         var coordinates = Value.Convert(p => CodeBuilder.Cs(p));
 
-        return $"{nameof(Icon.Vector.Box)}.Make({string.Join(", ", coordinates)})";
+        return $"{nameof(Icon.Vector.Run)}.Make({string.Join(", ", coordinates)})";
       }
     }
 
@@ -320,7 +322,7 @@ namespace Grasshopper.UI.Icon.Vector
       {
         var pointCode = Points.Convert(p => p.Constructor);
 
-        return $"{nameof(Icon.Vector.Box)}.Make({string.Join(", ", pointCode)})";
+        return $"{nameof(Icon.Vector.Run)}.Make({string.Join(", ", pointCode)})";
       }
     }
 
@@ -422,7 +424,7 @@ namespace Grasshopper.UI.Icon.Vector
         var stateCode  = CodeBuilder.Cs(State);
         var pointCode  = Points.Convert(p => CodeBuilder.Cs(p));
 
-        return $"{nameof(Icon.Vector.Box)}.Make({stateCode}, {string.Join(", ", pointCode)})";
+        return $"{nameof(Icon.Vector.Run)}.Make({stateCode}, {string.Join(", ", pointCode)})";
       }
     }
 
