@@ -23,7 +23,7 @@ internal static class SvgExtensionMethods
     // name suppresses it.
     alphaName ??= name + "-opacity";
     if (!string.IsNullOrWhiteSpace(alphaName))
-      node.SetAttribute(alphaName, $"{colour.A:0.###}");
+      node.SetAttribute(alphaName, FormattableString.Invariant($"{colour.A:0.###}"));
   }
   public static string ToCssValues(this Kel colour, string rgbName, string alphaName)
   {
@@ -40,7 +40,7 @@ internal static class SvgExtensionMethods
     if (colour.A.Equals(1.0f))
       return $"{rgbName}:{colour.ToHex(false)};";
 
-    return $"{rgbName}:{colour.ToHex(false)}; {alphaName}:{colour.A:0.###};";
+    return FormattableString.Invariant($"{rgbName}:{colour.ToHex(false)}; {alphaName}:{colour.A:0.###};");
   }
 
   public static void SetNumber(this XmlElement node, int number, string name)
@@ -50,11 +50,11 @@ internal static class SvgExtensionMethods
   public static void SetNumber(this XmlElement node, float number, string name)
   {
     // Up to five decimals keep SVG output short, e.g. 1.5 is written as "1.5".
-    node.SetAttribute(name, $"{number:0.#####}");
+    node.SetAttribute(name, FormattableString.Invariant($"{number:0.#####}"));
   }
   public static void SetNumber(this XmlElement node, Nem number, string name)
   {
-    node.SetAttribute(name, $"{number.Value:0.#####}");
+    node.SetAttribute(name, FormattableString.Invariant($"{number.Value:0.#####}"));
   }
 
   public static void SetPoint(this XmlElement node, Dot point, string xName, string yName)
