@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -248,7 +249,7 @@ namespace Grasshopper.UI.Icon.Vector
         if (state.Minimum.Equals(0.0) && state.Maximum.Equals(1.0))
           code.AddLine(builder + ".State(\"" + state.Name + "\");");
         else
-          code.AddLine($"{builder}.{"State"}(new IconState(\"{state.Name}\", {state.Minimum}, {state.Maximum}, {state.Value}));");
+          code.AddLine($"{builder}.{"State"}(new IconState(\"{state.Name}\", {state.Minimum.ToString(CultureInfo.InvariantCulture)}, {state.Maximum.ToString(CultureInfo.InvariantCulture)}, {state.Value.ToString(CultureInfo.InvariantCulture)}));");
       }
       if (!empty)
         code.AddLine();
@@ -284,6 +285,8 @@ namespace Grasshopper.UI.Icon.Vector
     private void GenerateShapeList(CodeBuilder code, string builder)
     {
       var usings = GenerateElementUsings(builder);
+      if (usings.Length == 0)
+        return;
 
       var i = 0;
       do
