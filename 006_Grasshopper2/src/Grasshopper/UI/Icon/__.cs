@@ -130,7 +130,7 @@ namespace Grasshopper.UI.Icon
     /// </summary>
     public void Move(double newValue, Duration duration, Motion motion)
     {
-      // Unlike Set, Value is not changed here; it follows the animation only as Solve is called.
+      // Like Set, Value is updated here at once; Solve then follows the animation.
       newValue = newValue.Clip(Minimum, Maximum);
 
       // Check if the object is actually moving or not!
@@ -140,6 +140,7 @@ namespace Grasshopper.UI.Icon
 
       // Chain continues from the current animation rather than restarting it, so retargeting
       // mid-move stays smooth.
+      Value = newValue;
       ValueUx = ValueUx.Chain(newValue, duration, motion);
 
       // Fire event.
