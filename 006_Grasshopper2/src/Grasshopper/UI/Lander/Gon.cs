@@ -109,10 +109,10 @@ public readonly struct Gon : IComparable<Gon>
     for (var i = x0; i <= x1; i++)
     for (var j = y0; j <= y1; j++)
     {
-      var a = new Point3d (x0 + i    , y0 + j, z0);
-      var b = new Point3d (x0 + i + 1, y0 + j, z0);
-      var c = new Point3d (x0 + i    , y0 + j, z0);
-      var d = new Point3d (x0 + i + 1, y0 + j, z0);
+      var a = new Point3d (i    , j    , z0);
+      var b = new Point3d (i + 1, j    , z0);
+      var c = new Point3d (i + 1, j + 1, z0);
+      var d = new Point3d (i    , j + 1, z0);
 
       var ra = Grasshopper.Types.Functions.Standard.SimplexNoise.Generate(0.2*a.X, 0.2*a.Y) + 0.25;
       var rb = Grasshopper.Types.Functions.Standard.SimplexNoise.Generate(0.2*b.X, 0.2*b.Y) + 0.25;
@@ -136,10 +136,10 @@ public readonly struct Gon : IComparable<Gon>
       }
       else if (r1 <= 0)
       {
-        a = new Point3d(x0 + i, y0 + j, z0);
-        b = new Point3d(x0 + i + 1, y0 + j, z0);
-        c = new Point3d(x0 + i, y0 + j, z0);
-        d = new Point3d(x0 + i + 1, y0 + j, z0);
+        a = new Point3d(i, j, z0);
+        b = new Point3d(i + 1, j, z0);
+        c = new Point3d(i + 1, j + 1, z0);
+        d = new Point3d(i, j + 1, z0);
         var col = gradient.ColourAt(Math.Min(r, -0.01));
         gons.Add(new Gon(col, a, b, c, d));
       }
