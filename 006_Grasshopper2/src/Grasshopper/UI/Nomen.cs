@@ -188,7 +188,7 @@ namespace Grasshopper.UI
     
     public Nomen WithName(string name)
     {
-      return new Nomen(name, Info, Chapter, Section, Slot, Rank, SortKey);
+      return new Nomen(name, Info, Chapter, Section, Slot, Rank, _key);
     }
 
     public Nomen WithSortKey(string key)
@@ -319,8 +319,8 @@ namespace Grasshopper.UI
     }
 
     /// <summary>
-    /// Values read here skip cleaning, and _composed and _hash are never assigned, so they keep
-    /// their defaults.
+    /// Values read here skip cleaning; _composed and _hash are built from them as in the main
+    /// constructor.
     /// </summary>
     public Nomen(IReader reader)
     {
@@ -334,6 +334,11 @@ namespace Grasshopper.UI
       _key = null;
       if (reader.HasItem((Name)"SortKey"))
         _key = reader.String((Name)"SortKey");
+
+      _composed = Compose(Name, SortKey, Chapter, Section, Rank);
+      _hash = _composed.GetHashCode()
+        ^ Info.GetHashCode()
+        ^ Slot;
     }
 
     /// <summary>
