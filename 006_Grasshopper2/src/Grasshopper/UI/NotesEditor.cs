@@ -49,6 +49,12 @@ namespace Grasshopper.UI
     }
 
     public Editor Editor { get; }
+
+    protected override void OnClosed(EventArgs e)
+    {
+      this.Editor.Canvas.DocumentChanged -= this.DocumentChangedHandler;
+      base.OnClosed(e);
+    }
     
     void DocumentChangedHandler(object sender, EventArgs e)
     {
