@@ -177,7 +177,7 @@ namespace Grasshopper.UI.Numberline
             // fallback.
             try
             {
-                GripColour = Eto.Drawing.SystemColors.ControlBackground;
+                GripColour = Eto.Drawing.SystemColors.Highlight;
             }
             catch
             {
@@ -384,9 +384,10 @@ namespace Grasshopper.UI.Numberline
                     case 2:
                     case 3:
                     case 4:
+                    case 5:
                         return Response.Handled;
                 }
-                // Only case 5, the decimal and period keys, reaches this throw while dragging.
+                // No recognised case reaches this throw while dragging.
                 throw new IndexOutOfRangeException("Unrecognised key-down slider case: " + caseSwitch);
             }
             return base.RespondToKeyDown(e);
