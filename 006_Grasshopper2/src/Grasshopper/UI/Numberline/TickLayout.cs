@@ -374,6 +374,9 @@ namespace Grasshopper.UI.Numberline {
 
     public SnapSpace ToInfiniteSnapSpace(int division = 1)
     {
+      // Fewer than two ticks define no step, so fall back to the finite snap space.
+      if (_ticks.Length < 2)
+        return ToSnapSpace();
       // Searches for the smallest tick value and a second value to take the step from. It relies
       // on ticks being in ascending order, as Create produces them.
       var t0 = decimal.MaxValue;
