@@ -118,8 +118,7 @@ namespace Grasshopper.UI.Preview
         }
 
         /// <summary>
-        /// Visibility is not stored and is not set here, so a loaded edge keeps the enum default
-        /// rather than being worked out from the normals.
+        /// Visibility is not stored; it is worked out again from the loaded normals.
         /// </summary>
         public CrystalEdge(IReader reader)
         {
@@ -127,6 +126,15 @@ namespace Grasshopper.UI.Preview
             Point1 = reader.SpatialVector(IoPoint1Key);
             Normal0 = reader.SpatialVector(IoNormal0Key);
             Normal1 = reader.SpatialVector(IoNormal1Key);
+
+            var visible0 = Normal0.Z >= 0.0;
+            var visible1 = Normal1.Z >= 0.0;
+            if (visible0 != visible1)
+                Visibility = CrystalVisibility.Silhouette;
+            else if (visible0)
+                Visibility = CrystalVisibility.Front;
+            else
+                Visibility = CrystalVisibility.Back;
         }
 
         #endregion Methods
