@@ -193,13 +193,20 @@ namespace Grasshopper.UI.Preview
         }
 
         /// <summary>
-        /// Visibility is not stored and is not set here, so a loaded face keeps the enum default.
+        /// Visibility is not stored; it is derived from the loaded normal here.
         /// </summary>
         public CrystalFace(IReader reader)
         {
             _points = reader.SpatialVectorArray("Points");
             Centre = reader.SpatialVector("Centre");
             Normal = reader.SpatialVector("Normal");
+
+            if (Normal.Z > 0.000001)
+                Visibility = CrystalVisibility.Front;
+            else if (Normal.Z < -0.000001)
+                Visibility = CrystalVisibility.Back;
+            else
+                Visibility = CrystalVisibility.Silhouette;
         }
 
         #endregion IStorable Members
