@@ -87,7 +87,10 @@ public sealed class RuleEditor : Form
 
     // Metadata can change with every solution, so the feed's dictionary is rebuilt each time one
     // completes.
-    document.Solution.SolutionCompleted += (sender, args) => UpdateMetaDictionary();
+    void OnSolutionCompleted(object? sender, EventArgs args) => UpdateMetaDictionary();
+    var solution = document.Solution;
+    solution.SolutionCompleted += OnSolutionCompleted;
+    Closed += (sender, e) => solution.SolutionCompleted -= OnSolutionCompleted;
   }
 
   private TextArea CreateHintArea()
@@ -280,7 +283,7 @@ public sealed class RuleEditor : Form
     int l0 = 0, l1 = text.Length;
     // Starts at no more than the last index, so a caret at the end of the text does not read past
     // it.
-    for (int i = Math.Min(caret, l1 - 1); i >= 0; i--)
+    for (int i = Math.Min(caret - 1, l1 - 1); i >= 0; i--)
       if (text[i] == '\n' || text[i] == '\r')
       {
         l0 = i + 1;
