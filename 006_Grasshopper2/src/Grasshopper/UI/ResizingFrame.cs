@@ -113,8 +113,8 @@ namespace Grasshopper.UI
       return true;
     }
     /// <summary>
-    /// Returns false when the clamped sides match Original exactly. A drag back to the start
-    /// therefore leaves Resized at its last changed value.
+    /// Returns false when the clamped sides match Original exactly and Resized already equals
+    /// Original. A drag back to the start therefore restores Resized to Original.
     /// </summary>
     public bool Continue(PointF mouse)
     {
@@ -174,7 +174,13 @@ namespace Grasshopper.UI
               // Frame array is original shape. Return false indicating that no
               // change was made to the rectangle during this iteration.
 
-              return false;
+              if (Resized.Equals(Original))
+              {
+                return false;
+              }
+
+              Resized = Original;
+              return true;
             }
           }
         }
