@@ -46,7 +46,7 @@ namespace Grasshopper.UI.Skinning
       else if (Hatch >= 1)
         _assigned = Colour1.A > 0.0f;
       else
-        _assigned = Colour0.A > 0 && Colour1.A > 0;
+        _assigned = Colour0.A > 0 || Colour1.A > 0;
     }
 
     public static FillDescription Solid(Color colour)
@@ -128,9 +128,8 @@ namespace Grasshopper.UI.Skinning
         _cache = m;
       }
 
-      // Passing Alpha here applies it a second time, on top of the alpha already multiplied into
-      // the faded colours.
-      var brush = new TextureBrush(m.Texture, Alpha);
+      // Full opacity here, as Alpha is already multiplied into the faded colours.
+      var brush = new TextureBrush(m.Texture, 1f);
       // The texture is drawn at quarter scale and then moved to origin, so neighbouring shapes can
       // line up their hatching.
       brush.Transform = Matrix.Multiply(
