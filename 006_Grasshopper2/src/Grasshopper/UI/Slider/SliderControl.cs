@@ -90,10 +90,13 @@ namespace Grasshopper.UI.Slider
           _slider.SliderValueChanged += OnSliderValueChanged;
           _slider.SliderDisplayChanged += OnSliderDisplayChanged;
         }
-        // The SliderEventArgs constructor throws on null, so assigning a null Slider throws here
-        // after the fields have already been cleared.
-        var args = new SliderEventArgs(_slider);
-        SliderValueChanged?.Invoke(this, args);
+        // The SliderEventArgs constructor throws on null, so no value change is raised when the
+        // slider is detached.
+        if (_slider != null)
+        {
+          var args = new SliderEventArgs(_slider);
+          SliderValueChanged?.Invoke(this, args);
+        }
         Invalidate();
       }
     }
