@@ -41,8 +41,8 @@ namespace Grasshopper.UI
 
           if (rdx < 0)
           {
-            l[s] = 0;
-            r[s] = text.Length;
+            l[s] = text.Length;
+            r[s] = -1;
           }
           else
           {
