@@ -52,6 +52,7 @@ namespace Grasshopper.UI.TabbedPanel
 			var store = new RuleSetDataStore(_owner);
 			_grid.DataStore = store;
 			_grid.SelectedItem = store.FindItem(LoadedName);
+			_editedItem = _grid.SelectedItem;
 			_grid.SelectedItemChanged += SelectedItemChangedHandler;
 
 			var currentRuleset = _owner.CurrentRuleSet;
@@ -66,6 +67,7 @@ namespace Grasshopper.UI.TabbedPanel
 			Closed += (a, b) => MakeCurrentRulesPermanent();
 		}
 		private     string   LoadedName { get; set; }
+		private     object   _editedItem;
 		private MenuBar CreateMenu()
 		{
 			var hide = new ButtonMenuItem(Cmd.Create("Hide", "Insert a 'Hide' command.",              MenuHideHandler));
@@ -150,10 +152,12 @@ namespace Grasshopper.UI.TabbedPanel
 		}
 		private void    ReloadStore()
 		{
+			_editedItem = null;
 			LoadedName = _owner.CurrentRuleSetName;
 			var store = new RuleSetDataStore(_owner);
 			_grid.DataStore = store;
 			_grid.SelectedItem = store.FindItem(_owner.CurrentRuleSetName);
+			_editedItem = _grid.SelectedItem;
 			_grid.Invalidate();
 		}
 		private void     PaintNameCell(Object sender, CellPaintEventArgs e)
@@ -274,6 +278,7 @@ namespace Grasshopper.UI.TabbedPanel
 				_text.Text = String.Empty;
 			}
 
+			_editedItem = item;
 			_text.TextChanged += EditorTextChangedHandler;
 		}
 		private void GridCellClickHandler(Object sender, GridCellMouseEventArgs e)
@@ -433,7 +438,7 @@ namespace Grasshopper.UI.TabbedPanel
 		}
 		private void MakeCurrentRulesPermanent()
 		{
-			if (_grid.SelectedItem is RuleSetInstanceItem item)
+			if (_editedItem is RuleSetInstanceItem item)
 			{
 				var rules = item.Rules;
 				// Predefined sets are never written back to the owner.
