@@ -331,7 +331,12 @@ namespace Grasshopper.UI.TabbedPanel
             SettingsFolder.SetText(name, null);
 
             if (CurrentRuleSetName.Equals(name, StringComparison.OrdinalIgnoreCase))
+            {
                 CurrentRuleSetName = "Default";
+                UpdateLoadedRules();
+                ApplyLoadedRules();
+                PerformTabLayout();
+            }
 
             return true;
         }
@@ -549,7 +554,7 @@ namespace Grasshopper.UI.TabbedPanel
                     menu.AddItem(Cmd.CreateCheck(
                         name,
                         $"Apply the '{name}' layout, as specified by the user.",
-                        _current.Equals(name, StringComparison.Ordinal), // Things are case sensitive.
+                        _current.Equals(file, StringComparison.Ordinal), // Things are case sensitive.
                         (_, __) => SelectRuleSet(file))
                         );
                 }
