@@ -316,9 +316,10 @@ namespace Grasshopper.UI.Toolbar
       // after index 3 leaves the target at index 2, so the element is inserted at 3.
       if (origin < target)
         target--;
-      // Only the list order changes; _dirty is not set, so positions update only once something
-      // else marks the layout dirty.
+      // The list order changes, so the layout is marked dirty and positions update on the next
+      // Layout call.
       _elements.Insert(target + 1, elementToMove);
+      _dirty = true;
       return true;
     }
 
