@@ -93,13 +93,14 @@ namespace Grasshopper.UI.Toolbar
     public event EventHandler<DropButtonSelectionChangedEventArgs>? SelectionChanged;
 
     /// <summary>
-    /// The index parameter is not stored; the selection starts at the default Index of 0.
+    /// The index parameter sets the initial selection, clipped to the range of the items.
     /// </summary>
     public DropButton(IIcon? icon, Nomen nomen, int index, params DropItem[] items)
       : base(icon, nomen, 3)
     {
       // Items must be non-null before LoadNewItems reads the previous selection.
       Items    = new DropItem[0];
+      Index    = index;
       LoadNewItems(false, items);
     }
 
