@@ -86,9 +86,9 @@ namespace Grasshopper.UI.Tooltip
       get
       {
         var H0 = HasIcon ? 48 + DoublePadding : 0;
-        // The caption's height counts only when a message exists. Without a message, the top row
+        // The caption's height counts only when a caption exists. Without a caption, the top row
         // is as tall as the icon or is 0.
-        var H2 = HasMessage ? CaptionSize.Height + DoublePadding : 0;
+        var H2 = HasCaption ? CaptionSize.Height + DoublePadding : 0;
         return Math.Max(H0, H2);
       }
     }
