@@ -225,8 +225,8 @@ namespace Grasshopper.UI
 
       if (value < 0)
       {
-        // The cast to int throws an OverflowException for values below int.MinValue.
-        lower = ((int)value).NextOrderOfMagnitude();
+        // The magnitude is computed on the positive counterpart and then negated.
+        lower = -(-value).NextOrderOfMagnitude();
         upper = 0;
         return;
       }
