@@ -387,9 +387,8 @@ namespace Grasshopper.UI
 
       if (text.Contains(".."))
       {
-        // Split on a single dot with a limit of 2 parts, so the 3-part branch below cannot be
-        // taken.
-        parts = text.Split('.', 2);
+        // Split on the double dot, so single dots inside decimal numbers stay intact.
+        parts = text.Split(new string[] { ".." }, StringSplitOptions.None);
         if (parts.Length == 2)
         {
           parts = new string[] { parts[0].Trim(), parts[1].Trim() };
