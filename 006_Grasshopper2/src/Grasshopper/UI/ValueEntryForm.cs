@@ -26,6 +26,7 @@ namespace Grasshopper.UI
             // _entries.
             _entries = ToList(tree);
 			_control = CreateList();
+			Content = _control;
 		}
 
 		/// <summary>
