@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Grasshopper.UI
 {
@@ -49,7 +50,7 @@ namespace Grasshopper.UI
 
 			// For example, Number 1.5 with Increment 0.1 and 3 steps gives "1.8".
 			var value = Number + steps * Increment;
-			return $"{Prefix}{value}{Suffix}";
+			return $"{Prefix}{value.ToString(CultureInfo.InvariantCulture)}{Suffix}";
 		}
 
 		public static Yanker Find(string text, int index)
@@ -92,7 +93,7 @@ namespace Grasshopper.UI
 				return null;
 			if (infix.IndexOf('+', 1) > 0)
 				return null;
-			if (!decimal.TryParse(infix, out var number))
+			if (!decimal.TryParse(infix, NumberStyles.Number, CultureInfo.InvariantCulture, out var number))
 				return null;
 			
 			var point = infix.IndexOf('.');
