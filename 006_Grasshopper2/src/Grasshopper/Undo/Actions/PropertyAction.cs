@@ -164,6 +164,9 @@ namespace Grasshopper.Undo.Actions
             return reader.String(location);
           return null;
 
+        case PropertyType.Color:
+          return reader.EtoColor(location);
+
         case PropertyType.Size:
           return reader.EtoSize(location);
 
@@ -217,6 +220,10 @@ namespace Grasshopper.Undo.Actions
           // Null strings are not written at all; ReadValue treats the absent item as null.
           if (value != null)
           	writer.String(location, (string)value);
+          break;
+
+        case PropertyType.Color:
+          writer.EtoColor(location, (Color)value);
           break;
 
         case PropertyType.Size:
