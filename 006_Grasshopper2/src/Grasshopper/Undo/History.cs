@@ -335,7 +335,7 @@ namespace Grasshopper.Undo
     {
       if (node == null) return;
       if (node.ChildIds == null) return;
-      if (node.ChildIds.Length <= 1) return;
+      if (!recursive && node.ChildIds.Length <= 1) return;
 
       lock (_lock)
       {
@@ -804,14 +804,15 @@ namespace Grasshopper.Undo
       int redones = 0;
 
       Effects response = Effects.None;
-      // The walk starts from whichever end is current (last undone step, else first redo step) and
+      // The walk starts from whichever end is current (last undone step, else the root) and
       // undoes or redoes every node on the path to the target, so the document passes through each
       // intermediate state in tree order.
-      Node[] nodes = FindShortestPath(FirstUndo ?? FirstRedo, node);
+      Node[] nodes = FindShortestPath(FirstUndo ?? Root, node);
       if (nodes.IsNullOrEmpty()) return;
 
       for (int i = 0; i < nodes.Length; i++)
       {
+        if (nodes[i].IsRoot) continue;
         switch (nodes[i].Record.State)
         {
           // Undo-state nodes that lie above the target on its own ancestry stay applied; only
