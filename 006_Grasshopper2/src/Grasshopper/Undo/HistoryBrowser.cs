@@ -488,7 +488,7 @@ namespace Grasshopper.Undo
                 {
                     // A plain click on empty space clears the selection before a new window
                     // selection starts; modifier clicks keep it.
-                    if (mode == SelectionMode.Include) this.Root?.DeselectAll();
+                    if (mode == SelectionMode.Promote) this.Root?.DeselectAll();
 
                     this.BeginWindowSelect();
                     this.Invalidate();
