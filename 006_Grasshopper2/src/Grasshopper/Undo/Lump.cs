@@ -282,8 +282,8 @@ namespace Grasshopper.Undo
         for (var i = 0; i < Node.ChildIds.Length; i++)
         {
           var childNode = Node.History.Find(Node.ChildIds[i]);
-          // A child id missing from the history leaves a null slot in the array, and later loops
-          // over Children do not skip null slots.
+          // A child id missing from the history leaves a null slot in the array, and null slots
+          // are dropped before the array is stored.
           if (childNode is null)
             continue;
 
@@ -294,7 +294,7 @@ namespace Grasshopper.Undo
             children[i].Parent = this;
         }
 
-        Children = children;
+        Children = children.Where(c => c is not null).ToArray();
       }
 
       // Update each child's hierarchy
