@@ -2253,9 +2253,9 @@ namespace Grasshopper2.Animation
 
     void ClosingHandler(object sender, System.ComponentModel.CancelEventArgs e)
     {
-      // The dialog cannot be closed while a run is in progress, except during shutdown. Its Close
-      // button is disabled while running.
-      if (_server.IsRunning && !_shuttingDown)
+      // The dialog cannot be closed while a run or an encode is in progress, except during
+      // shutdown. Its Close button is disabled while running.
+      if ((_server.IsRunning || _encoding) && !_shuttingDown)
       {
         e.Cancel = true;
         return;
