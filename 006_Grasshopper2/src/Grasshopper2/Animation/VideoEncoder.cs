@@ -128,14 +128,14 @@ namespace Grasshopper2.Animation
             using (var process = Process.Start(info))
             {
                if (process == null) return string.Empty;
-               // The output is read to its end before the wait, so a full pipe cannot hold the
+               // The output is read while the shell is waited for, so a full pipe cannot hold the
                // shell up while it is waited for.
-               var output = process.StandardOutput.ReadToEnd();
+               var reading = process.StandardOutput.ReadToEndAsync();
 
-               // A shell that hangs is not waited for.
-               if (!process.WaitForExit(3000)) { TryKill(process); return string.Empty; }
+               // A shell that hangs, or leaves its output open, is not waited for.
+               if (!process.WaitForExit(3000) || !reading.Wait(3000)) { TryKill(process); return string.Empty; }
 
-               output = (output ?? string.Empty).Trim();
+               var output = (reading.Result ?? string.Empty).Trim();
                // Only a path that exists is taken, so anything else the profile prints makes this
                // return an empty string.
                return output.Length > 0 && File.Exists(output) ? output : string.Empty;
