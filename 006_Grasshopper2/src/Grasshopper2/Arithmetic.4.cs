@@ -32,7 +32,7 @@ namespace Grasshopper2
             else if (Fallback(a, b, c, out a, out b, out c))
                 return Apply(fn, a, b, c);
             else
-                return new ArgumentException(string.Format("There is no defined behaviour for {0}.", string.Format(Format(fn), Naming.Format(a.GetType()), Naming.Format(b.GetType()), Naming.Format(c.GetType()))));
+                throw new ArgumentException(string.Format("There is no defined behaviour for {0}.", string.Format(Format(fn), Naming.Format(a.GetType()), Naming.Format(b.GetType()), Naming.Format(c.GetType()))));
         }
 
         public static ITree ApplyBulk(Operation op, ITree a, ITree b, CancellationToken token = default)
