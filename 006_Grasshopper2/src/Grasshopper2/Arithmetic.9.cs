@@ -288,11 +288,11 @@ namespace Grasshopper2
     [Function(Binary.Round)]
     public static BigInteger Round(BigInteger x, int digits) => x;
     /// <summary>
-    /// The digit count is clamped to 0 through 16 before use, because Math.Round throws for any
+    /// The digit count is clamped to 0 through 15 before use, because Math.Round throws for any
     /// value outside 0 to 15. Halves round away from zero, so 2.5 becomes 3 and -2.5 becomes -3.
     /// </summary>
     [Function(Binary.Round)]
-    public static double Round(double x, int digits) => Math.Round(x, Maths.Clip(digits, 0, 16), MidpointRounding.AwayFromZero);
+    public static double Round(double x, int digits) => Math.Round(x, Maths.Clip(digits, 0, 15), MidpointRounding.AwayFromZero);
     /// <summary>
     /// Rounding is applied to the value in the angle's own unit, so 2 digits on a degree angle
     /// rounds to hundredths of a degree.
