@@ -241,11 +241,14 @@ namespace Grasshopper2
 			aʹ = a; bʹ = b;
 			// Only one rewrite happens per call, and the single-value fallbacks take precedence. A
 			// BigInteger, Complex, Angle or function on either side is reduced before any pairwise
-			// widening is tried. The caller therefore has to retry until this returns false.
-			if (Fallback(a, out aʹ)) return true;
+			// widening is tried, except that a Complex paired with a plain double or int is kept
+			// so it can be widened. Two Complex values are reduced together, as reducing one alone
+			// would only widen it back. The caller therefore has to retry until this returns false.
+			if (a is Complex ca && b is Complex cb) { aʹ = ca.Real; bʹ = cb.Real; return true; }
+			if (!(a is Complex && (b is double || b is int)) && Fallback(a, out aʹ)) return true;
 			// When a was reduced, b is still the original value, because the first out assignment
 			// already set bʹ.
-			if (Fallback(b, out bʹ)) return true;
+			if (!(b is Complex && (a is double || a is int)) && Fallback(b, out bʹ)) return true;
 			
 			// Widening only ever lifts a plain double or int to the other operand's richer kind.
 			// Two plain numbers, or two rich values of different kinds, are left unchanged and
@@ -302,6 +305,8 @@ namespace Grasshopper2
 				// Values at or beyond 2^53 (9007199254740992) no longer hold every integer exactly
 				// as a double, so they are returned as BigInteger rather than double. Example:
 				// 1e16 becomes a BigInteger.
+				if (double.IsInfinity(dd))
+					return dd;
 				if (dd >= 9.007199254740992e15)
 					return (BigInteger)dd;
 				if (dd <= -9.007199254740992e15)
