@@ -385,9 +385,10 @@ namespace Grasshopper2.Bake
                 layerIndex = layerIndex.Clip(0, 1000);
                 if (document.Layers.FindIndex(layerIndex) == null)
                 {
-                    // This assumes each Add returns the next index in turn; if an add returns
-                    // something else, the loop keeps going.
-                    while (document.Layers.Add() != layerIndex) { }
+                    // Layers are added until an add reaches or passes the wanted index, or an
+                    // add fails.
+                    int added;
+                    do { added = document.Layers.Add(); } while (added >= 0 && added < layerIndex);
                 }
             }
             void EnsureLayerName(string pathOrName)
@@ -425,7 +426,8 @@ namespace Grasshopper2.Bake
                 {
                     // New filler layers are named after the current layer count, for example
                     // "Layer 3" when three layers already exist.
-                    while (file.AllLayers.AddLayer($"Layer {file.AllLayers.Count}", Grasshopper2.Eto.Drawing.OpenColor.Blue9.ToGdi()) != layerIndex) { }
+                    int added;
+                    do { added = file.AllLayers.AddLayer($"Layer {file.AllLayers.Count}", Grasshopper2.Eto.Drawing.OpenColor.Blue9.ToGdi()); } while (added >= 0 && added < layerIndex);
                 }
             }
             void EnsureLayerName(string pathOrName)
