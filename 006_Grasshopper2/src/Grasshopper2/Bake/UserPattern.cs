@@ -261,31 +261,31 @@ namespace Grasshopper2.Bake
                     break;
                 case StandardLineTypes.Solid:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Continuous").Index;
+                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Continuous")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Hidden:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Hidden").Index;
+                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Hidden")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Border:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Border").Index;
+                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Border")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Center:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Center").Index;
+                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Center")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Dashed:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Dashed").Index;
+                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Dashed")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Dots:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Dots").Index;
+                    attributes.LinetypeIndex = file.AllLinetypes.FindName("Dots")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.DashDot:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = file.AllLinetypes.FindName("DashDot").Index;
+                    attributes.LinetypeIndex = file.AllLinetypes.FindName("DashDot")?.Index ?? attributes.LinetypeIndex;
                     break;
             }
         }
