@@ -220,9 +220,8 @@ namespace Grasshopper2.Collections
         {
             for (var i = 0; i < Count; i++)
             {
-                // Equals is called on each stored element, so a null element of a reference type
-                // throws here.
-                if (_t1[i].Equals(item)) return true;
+                // The default equality comparer handles null elements of reference types.
+                if (EqualityComparer<T1>.Default.Equals(_t1[i], item)) return true;
             }
             return false;
         }
@@ -317,10 +316,12 @@ namespace Grasshopper2.Collections
         {
             if (Count == Capacity) return;
 
-            // Resizing creates new arrays but leaves the cached accessors pointing at the old
-            // ones.
+            // Resizing creates new arrays, so the cached accessors are cleared and rebuilt on
+            // next use.
             Array.Resize(ref _t1, Count);
             Array.Resize(ref _t2, Count);
+            _access1 = null;
+            _access2 = null;
         }
     }
 }
