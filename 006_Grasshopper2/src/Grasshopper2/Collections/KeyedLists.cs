@@ -278,13 +278,16 @@ namespace Grasshopper2.Collections
       {
         var index = 0;
 
-        // The search restarts at the found index itself, not one past it.
+        // The search restarts one past the found index.
         while (index >= 0)
         {
           index = pair.Value.IndexOf(value, index);
 
           if (index >= 0)
+          {
             yield return new Tuple<TKey, int>(pair.Key, index);
+            index++;
+          }
         }
       }
     }
@@ -303,7 +306,10 @@ namespace Grasshopper2.Collections
           index = pair.Value.FindIndex(index, match);
 
           if (index >= 0)
+          {
             yield return new Tuple<TKey, int>(pair.Key, index);
+            index++;
+          }
         }
       }
     }
