@@ -71,7 +71,7 @@ namespace Grasshopper2.Collections
       }
       _size = newSize;
 
-      for (int i = (_size - 2) / 4; i >= 0; i--)
+      for (int i = (_size - 2) / 4; _size > 1 && i >= 0; i--)
         MoveDown(_nodes[i], i);
     }
 
