@@ -298,10 +298,13 @@ namespace Grasshopper2.Collections
         {
             if (Count == Capacity) return;
 
-            // Resizing leaves the cached accessors pointing at the old arrays.
+            // Resizing allocates new arrays, so the cached accessors are dropped and rebuilt on next use.
             Array.Resize(ref _t1, Count);
             Array.Resize(ref _t2, Count);
             Array.Resize(ref _t3, Count);
+            _access1 = null;
+            _access2 = null;
+            _access3 = null;
         }
     }
 }
