@@ -23,7 +23,8 @@ namespace Grasshopper2.Collections
     private readonly object _lock = new object();
     /// <summary>
     /// Each write replaces _guids and _types with new arrays instead of changing them in place.
-    /// Readers take a local copy of the reference and never lock.
+    /// Readers that use only one array take a local copy of the reference and never lock; readers that
+    /// need both arrays together take the lock.
     /// </summary>
     private readonly Type _type = typeof(T);
     private Guid[] _guids;
@@ -53,21 +54,23 @@ namespace Grasshopper2.Collections
     }
 
     /// <summary>
-    /// This reads the _guids field twice without a local copy, so a concurrent Add can swap the
-    /// arrays between the Count check and the search.
+    /// This reads both _guids and _types, so it takes the lock to see them from the same write.
     /// </summary>
     public Type this[Guid id]
     {
       get
       {
-        if (Count == 0)
-          return null;
+        lock (_lock)
+        {
+          if (Count == 0)
+            return null;
 
-        int index = Array.BinarySearch(_guids, id);
-        if (index < 0)
-          return null;
+          int index = Array.BinarySearch(_guids, id);
+          if (index < 0)
+            return null;
 
-        return _types[index];
+          return _types[index];
+        }
       }
     }
 
