@@ -248,11 +248,12 @@ namespace Grasshopper2.Components {
     /// <returns>The requirement for the given id.</returns>
     [Pure]
     public Requirement Requirement(Guid id) {
-      // This throws when the id does match an input, and returns MayBeMissing for every other id.
-      if (IndexOfInput(id) >= 0) {
+      // This throws when the id does not match an input.
+      int index = IndexOfInput(id);
+      if (index < 0) {
         throw new IndexOutOfRangeException($"No input curve with id {id} is part of this component.");
       }
-      return Parameters.Requirement.MayBeMissing;
+      return _in[index].Requirement;
     }
     #endregion
 
