@@ -224,9 +224,15 @@ namespace Grasshopper2.Components.Descriptive
             _connect.Enabled = false;
             _cancel.Enabled = false;
 
-            var (ok, message) = await ValidateKey(_provider, keyToUse);
-            _connect.Enabled = true;
+            var provider = _provider;
+            var (ok, message) = await ValidateKey(provider, keyToUse);
             _cancel.Enabled = true;
+            if (_provider != provider)
+            {
+                // The provider changed during the request; its own UI state already applies.
+                return;
+            }
+            _connect.Enabled = true;
 
             if (!ok)
             {
