@@ -1145,6 +1145,19 @@ namespace Grasshopper2.Components.Descriptive
 
             this.Statistics.State = InteractionState.Compiling;
             this.Statistics.CompilationAttempts++;
+
+            // The source has to pass the access-level check before it is compiled
+            // and instantiated; its diagnostics go back into the same repair loop as
+            // ordinary compile errors.
+            var accessDiagnostics = AiAccessLevelChecker.Check(source);
+            if (accessDiagnostics.Length > 0)
+            {
+              compileFailures++;
+              this.Statistics.CompileFailures++;
+              history.Add(AiMessage.ToolResult(call, FormatCompileFeedback(source, accessDiagnostics, Array.Empty<CodeDiagnostic>())));
+              continue;
+            }
+
             var instance = TryCompileAndInstantiate(source,
               out var compiler, out var cilWarnings, out var cilErrors,
               out var shapeProblem, out var constructorException);
@@ -1154,18 +1167,6 @@ namespace Grasshopper2.Components.Descriptive
               compileFailures++;
               this.Statistics.CompileFailures++;
               history.Add(AiMessage.ToolResult(call, FormatCompileFeedback(source, cilErrors, cilWarnings)));
-              continue;
-            }
-
-            // Compiled cleanly, but the source still has to pass the access-level
-            // check; its diagnostics go back into the same repair loop as
-            // ordinary compile errors.
-            var accessDiagnostics = AiAccessLevelChecker.Check(source);
-            if (accessDiagnostics.Length > 0)
-            {
-              compileFailures++;
-              this.Statistics.CompileFailures++;
-              history.Add(AiMessage.ToolResult(call, FormatCompileFeedback(source, accessDiagnostics, cilWarnings)));
               continue;
             }
 
