@@ -255,8 +255,8 @@ namespace Grasshopper2.Components.Descriptive
 
       new Entry(
         fullName: "Grasshopper2.Parameters.Access",
-        signature: "public enum Access { Item, List, Tree }",
-        summary: "Controls how a parameter receives data. Item = single value per branch, List = array per branch, Tree = the whole tree at once. Pick the lowest level that suffices.",
+        signature: "public enum Access { Item, Twig, Tree }",
+        summary: "Controls how a parameter receives data. Item = single value per branch, Twig = array per branch, Tree = the whole tree at once. Pick the lowest level that suffices.",
         topics: new[] { "parameters", "access" }),
 
       new Entry(
