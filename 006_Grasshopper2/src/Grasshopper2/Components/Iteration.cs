@@ -461,13 +461,10 @@ namespace Grasshopper2.Components
       // Without an active Rhino document the fallback relative tolerance is 0.001.
       static double ToleranceFromRhino() => RhinoDoc.ActiveDoc?.ModelRelativeTolerance ?? 0.001;
 
-      // If the absolute tolerance came from the fallback, this returns false early and
-      // relativeTolerance stays NaN, so callers must check the result before using it.
+      // If the absolute tolerance came from the fallback, this returns false, but both
+      // tolerances are still set to usable values.
       relativeTolerance = double.NaN;
-      if (!GetTolerance(out absoluteTolerance))
-        return false;
-
-      bool found = true;
+      bool found = GetTolerance(out absoluteTolerance);
       if (!GetItem(RelativeTolerancePin.Id, out relativeTolerance))
       {
         relativeTolerance = ToleranceFromRhino();
