@@ -329,7 +329,7 @@ namespace Grasshopper2.Components
     {
       get
       {
-        for (int i = 0; i < Count; i++)
+        for (int i = 0; i < Math.Min(Count, _visible.Length); i++)
           if (IsVisible(i))
             yield return this[i];
       }
@@ -339,7 +339,7 @@ namespace Grasshopper2.Components
     {
       get
       {
-        for (int i = 0; i < Count; i++)
+        for (int i = 0; i < Math.Min(Count, _visible.Length); i++)
           if (!IsVisible(i))
             yield return this[i];
       }
@@ -353,7 +353,7 @@ namespace Grasshopper2.Components
     {
       get
       {
-        for (int i = 0; i < Count; i++)
+        for (int i = 0; i < Math.Min(Count, _optional.Length); i++)
           if (_optional[i])
             yield return this[i];
       }
