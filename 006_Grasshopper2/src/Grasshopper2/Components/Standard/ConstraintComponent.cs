@@ -66,7 +66,7 @@ namespace Grasshopper2.Components.Standard
         // what could be read.
         var parsed = Sketch.Parse(reader.String(SketchItem), out var problems);
         foreach (var problem in problems) Logger.Add(Level.Warning, $"Constraint sketch: {SketchConventions.Describe(problem)}");
-        _sketch = parsed;
+        RestoreSketch(parsed);
       }
       
       if (reader.HasItem(FigureItem)) 
