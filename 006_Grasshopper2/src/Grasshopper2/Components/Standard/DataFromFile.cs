@@ -28,9 +28,6 @@ namespace Grasshopper2.Components.Standard
     public DataFromFile() : base(new Nomen("Data From File", "Load the contents of a Grasshopper data file.", "Params", "Util", 5, Rank.Normal)) { }
     public DataFromFile(GrasshopperIO.IReader reader) : base(reader)
     {
-      // The active slot is stored as an int custom value; a value saved outside 0..2 casts to a
-      // FileSlot that GetFile maps to null.
-      _activeSlot = (FileSlot) CustomValues.Get("ActiveSlot", 0);
       // Older files stored the paths under Source keys; renaming them here lets the SlotA/B/C
       // properties find them.
       CustomValues.Rename("SourceA", "SlotA");
@@ -53,20 +50,23 @@ namespace Grasshopper2.Components.Standard
     public bool AutoUpdate
     {
       get => CustomValues.Get("AutoUpdate", true);
-      set => CustomValues.Set("AutoUpdate", value);
+      set
+      {
+        CustomValues.Set("AutoUpdate", value);
+        UpdateWatcher();
+      }
     }
-
-    private FileSlot _activeSlot;
 
     public FileSlot ActiveSlot
     {
-      get => _activeSlot;
+      // The active slot is stored as an int custom value; a value saved outside 0..2 casts to a
+      // FileSlot that GetFile maps to null.
+      get => (FileSlot) CustomValues.Get("ActiveSlot", 0);
       set
       {
         // Writing the custom value only on a real change avoids dirtying the stored state when the
         // same slot is picked again.
-        if (value == _activeSlot) return;
-        _activeSlot = value;
+        if (value == ActiveSlot) return;
         CustomValues.Set("ActiveSlot", (int) value);
       }
     }
@@ -347,10 +347,13 @@ namespace Grasshopper2.Components.Standard
       }
       if (string.IsNullOrWhiteSpace(currentFile))
         return;
-      // With AutoUpdate off, any old watcher has already been disposed above only if the path
-      // changed, so a watcher on an unchanged path stays alive.
+      // With AutoUpdate off, any remaining watcher is disposed so file edits no longer reload.
       if (!AutoUpdate)
+      {
+        _lastWatcher?.Dispose();
+        _lastWatcher = null;
         return;
+      }
       if (_lastWatcher is null)
       {
         // Every kind of file event, whatever it is, triggers the same reload.
