@@ -65,14 +65,14 @@ namespace Grasshopper2.Components.Standard
           // first hit is the topmost surface.
           ray = new Ray3d(new Point3d(x, y, meshBox.Max.Z + 1.0), -Rhino.Geometry.Plane.WorldXY.ZAxis);
           hit = Intersection.MeshRay(mesh, ray);
-          if (!double.IsNaN(hit) && !double.IsInfinity(hit))
+          if (!double.IsNaN(hit) && !double.IsInfinity(hit) && hit >= 0.0)
           {
             break;
           }
           x += rand.NextDouble(-1e-5, 1e-5);
           y += rand.NextDouble(-1e-5, 1e-5);
         }
-        if (double.IsNaN(hit) || double.IsInfinity(hit))
+        if (double.IsNaN(hit) || double.IsInfinity(hit) || hit < 0.0)
         {
           // Vertices with no hit after all tries add nothing to the lift.
           continue;
