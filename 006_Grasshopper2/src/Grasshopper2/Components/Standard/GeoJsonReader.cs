@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -19,7 +20,13 @@ namespace Grasshopper2.Components.Standard
       var result = new List<ImportedPoint>();
 
       // Invalid JSON throws from here to the caller.
-      var root = JToken.Parse(text);
+      JToken root;
+      using (var reader = new JsonTextReader(new StringReader(text)) { DateParseHandling = DateParseHandling.None })
+      {
+        root = JToken.ReadFrom(reader);
+        // As in JToken.Parse, any content after the root other than a comment throws.
+        while (reader.Read()) { }
+      }
       Collect(root, null, result);
 
       return result;
