@@ -814,6 +814,17 @@ namespace Grasshopper2.Components.Standard
                 _state = new GraphState(frame, constraints, size, pivot);
             }
 
+            public override void Store(IWriter writer)
+            {
+                base.Store(writer);
+                writer.Integer32("Kind", (int)_kind);
+                writer.EtoFrameF("Frame", _state.Frame);
+                _state.Constraints.Store(writer);
+                writer.Number64("Width", _state.Size.Width);
+                writer.Number64("Height", _state.Size.Height);
+                writer.EtoPointF("Pivot", _state.Pivot);
+            }
+
             // PerformUndo/PerformRedo swap rather than restore-only: after an undo, redo must
             // re-apply the post-change state, which we only have if we capture it first.
             protected override void PerformUndoInternalT(Document doc, GraphMapperComponent obj)
