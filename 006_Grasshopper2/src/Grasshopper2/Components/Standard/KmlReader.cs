@@ -74,7 +74,7 @@ internal static class KmlReader
       return pairs;
     }
 
-    foreach (var child in extended.Elements())
+    foreach (var child in extended.Descendants())
     {
       string localName = child.Name.LocalName;
       if (localName == "Data")
