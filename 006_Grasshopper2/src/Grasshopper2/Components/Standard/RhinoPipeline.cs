@@ -450,7 +450,7 @@ public sealed class RhinoPipeline : ModularComponent
           // either surface branch has to include them.
           if (IsVisible(Leaf.SurfaceSphere) || IsVisible(Leaf.SurfaceSingleFace)) type |= Rhino.DocObjects.ObjectType.Surface | Rhino.DocObjects.ObjectType.Extrusion;
           if (IsVisible(Leaf.SurfaceBox) || IsVisible(Leaf.SurfaceMultiFace)) type |= Rhino.DocObjects.ObjectType.Brep | Rhino.DocObjects.ObjectType.Extrusion;
-          if (IsVisible(Leaf.SurfaceSubD)) type |= Rhino.DocObjects.ObjectType.SubD;
+          if (IsVisible(Leaf.SurfaceSubD) || IsVisible(Leaf.SurfaceMultiFace)) type |= Rhino.DocObjects.ObjectType.SubD;
         }
 
         if (IsVisible(Leaf.Mesh)) type |= Rhino.DocObjects.ObjectType.Mesh;
