@@ -867,6 +867,7 @@ public static class Garden
         ITwig? conjoined = null;
         foreach (ITwig twig in twigs)
         {
+            if (twig is null) continue;
             if (conjoined is null) conjoined = twig;
             else conjoined = Conjoin(conjoined, twig);
         }
@@ -1267,9 +1268,12 @@ public static class Garden
 
             if (newpears is not null)
             {
-                modifiedtwigs ??= new Twig<T>[tree.PathCount];
-                for (int i = 0; i < tree.PathCount; i++)
-                    modifiedtwigs[i] = tree.Twigs[i];
+                if (modifiedtwigs is null)
+                {
+                    modifiedtwigs = new Twig<T>[tree.PathCount];
+                    for (int i = 0; i < tree.PathCount; i++)
+                        modifiedtwigs[i] = tree.Twigs[i];
+                }
                 modifiedtwigs[twigindex] = TwigFromPears(newpears!);
             }
         }
