@@ -128,6 +128,8 @@ namespace Grasshopper2.Data.Meta
         case float f32: meta = (double)f32; return true;
         case double f64: meta = f64; return true;
         case Angle an: meta = an; return true;
+        case Interval s2d: meta = s2d; return true;
+        case Function fn: meta = fn; return true;
         case string txt: meta = txt; return true;
         case Guid uid: meta = uid; return true;
         case DateTime dt: meta = dt; return true;
@@ -614,7 +616,7 @@ namespace Grasshopper2.Data.Meta
         case MetaType.IntegerX: return reader.IntegerXx(IoValueKey);
         case MetaType.Interval: return reader.Interval(IoValueKey);
         case MetaType.DateTime: return reader.DateTime(IoValueKey);
-        case MetaType.TimeSpan: return reader.TimeSpan(IoValueKey);
+        case MetaType.TimeSpan: return TimeSpan.FromTicks(reader.Integer64(IoValueKey));
         case MetaType.Guid: return reader.Guid128(IoValueKey);
         case MetaType.Number: return reader.Number64(IoValueKey);
         case MetaType.Function: return reader.Storable<Function>(IoValueKey);
@@ -1272,6 +1274,20 @@ namespace Grasshopper2.Data.Meta
       // The empty value hashes to a fixed -1.
       if (_value == null)
         return -1;
+      switch (_value)
+      {
+        case int s32: return ((double)s32).GetHashCode();
+        case BigInteger iX: return ((double)iX).GetHashCode();
+        case double f64: return f64.GetHashCode();
+        case byte[] bin:
+          unchecked
+          {
+            int hash = bin.Length;
+            foreach (byte x in bin)
+              hash = hash * 31 + x;
+            return hash;
+          }
+      }
       return (Type.GetHashCode() ^ _value.GetHashCode());
     }
     #endregion
@@ -1311,8 +1327,17 @@ namespace Grasshopper2.Data.Meta
       {
         // Serialised text is decoded on each access. If decoding fails, the raw prefixed string is
         // returned instead.
-        if (IsSerialisedData && TryDeserialise((string)_value, out IPear pear, out Message failure) && pear != null)
-          return pear;
+        if (IsSerialisedData)
+        {
+          try
+          {
+            if (TryDeserialise((string)_value, out IPear pear, out Message failure) && pear != null)
+              return pear;
+          }
+          catch (Exception)
+          {
+          }
+        }
 
         return _value;
       }
