@@ -15,7 +15,7 @@ namespace Grasshopper2.Data.Meta.Summary {
 
     public PointSummaryEntry(MetaName name, Guid objectId, Point3d point) : base(name) {
       this.IncludeObjectId(objectId);
-      this.IncludeMetaType(MetaType.Integer);
+      this.IncludeMetaType(MetaType.Point);
       if (point.IsValid) {
         this._data.Add(point);
         this._bounds = new BoundingBox(point, point);
