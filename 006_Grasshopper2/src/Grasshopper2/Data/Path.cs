@@ -112,8 +112,12 @@ namespace Grasshopper2.Data
             // Successful parses are cached by their exact text, so repeated parsing of the same
             // string returns the same instance. Failed parses are never cached and are
             // re-interpreted every time.
-            if (_parserCache.TryGetValue(text, out var path))
-                return Result<Path>.Succeed(path, text, 0, int.MaxValue);
+            Path path;
+            lock (_parserCache)
+            {
+                if (_parserCache.TryGetValue(text, out path))
+                    return Result<Path>.Succeed(path, text, 0, int.MaxValue);
+            }
 
             try
             {
@@ -123,10 +127,10 @@ namespace Grasshopper2.Data
                     return result;
 
                 path = result.Value!;
-                // Add would throw on a duplicate key; the cache lookup above makes that impossible
-                // on a single thread, and any exception here is turned into a failed result by the
-                // catch below.
-                _parserCache.Add(text, path);
+                // Another thread may have cached the same text in the meantime; the indexer
+                // overwrites that entry instead of throwing.
+                lock (_parserCache)
+                    _parserCache[text] = path;
                 return result;
             }
             catch (Exception e)
@@ -138,7 +142,7 @@ namespace Grasshopper2.Data
         }
 
         /// <summary>
-        /// Shared static state with no locking, and it is never cleared, so it grows with every
+        /// Shared static state guarded by locking on itself, and it is never cleared, so it grows with every
         /// distinct successfully parsed string.
         /// </summary>
         private static readonly SortedDictionary<string, Path> _parserCache = new SortedDictionary<string, Path>();
