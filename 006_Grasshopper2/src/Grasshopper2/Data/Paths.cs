@@ -223,13 +223,14 @@ namespace Grasshopper2.Data
     #region operators
 
     /// <summary>
-    /// These operators skip validation because adding the same suffix or prefix to every path is
-    /// assumed to keep the order and uniqueness.
+    /// The prefix operators skip validation because adding the same prefix to every path keeps the
+    /// order and uniqueness. The suffix operators re-sort their result, because a suffix can move a
+    /// path past a longer path it is a prefix of.
     /// </summary>
     public static Paths operator +(Paths paths, int suffix)
     {
       var concat = paths._paths.Convert(p => p + suffix);
-      return new Paths(false, concat);
+      return FromUnsorted(concat);
     }
 
     public static Paths operator +(Paths paths, Path suffix)
@@ -237,7 +238,7 @@ namespace Grasshopper2.Data
       if (suffix is null) { throw new ArgumentNullException(nameof(suffix)); }
 
       var concat = paths._paths.Convert(p => p + suffix);
-      return new Paths(false, concat);
+      return FromUnsorted(concat);
     }
 
     public static Paths operator +(int prefix, Paths paths)
@@ -639,8 +640,9 @@ namespace Grasshopper2.Data
 
       if (_paths.Length == 1)
       {
-        // Stripping all zeros from a single path. As with the multi-path case, this assumes the
-        // result is never left empty.
+        // Stripping all zeros from a single path. A path of only zeros keeps a single zero, so
+        // the result is never left empty.
+        if (_paths[0].OnlyZeroes) { return _paths[0].Length == 1 ? this : new Paths(false, new Path(0)); }
         if (_paths[0].RemoveElements(0) == _paths[0]) { return this; }
         return new Paths(false, _paths[0].RemoveElements(0));
       }
