@@ -172,13 +172,16 @@ namespace Grasshopper2.Data
     {
       if (Paths.Count == 0) return this;
 
-      return WithPaths(Paths + element);
+      // A suffix may reorder the paths, so the twigs are sorted along with them.
+      Paths paths = Paths.FromUnsorted(Paths.Select(p => p + element), AllTwigs, out Twig<T>[] twigs);
+      return Garden.TreeFromTwigs(paths, twigs);
     }
     public Tree<T> WithPathSuffix(Path path)
     {
       if (Paths.Count == 0) return this;
 
-      return WithPaths(Paths + path);
+      Paths paths = Paths.FromUnsorted(Paths.Select(p => p + path), AllTwigs, out Twig<T>[] twigs);
+      return Garden.TreeFromTwigs(paths, twigs);
     }
     ITree ITree.WithPathSuffix(int element) => WithPathSuffix(element);
     ITree ITree.WithPathSuffix(Path path) => WithPathSuffix(path);
@@ -258,22 +261,16 @@ namespace Grasshopper2.Data
     ITree ITree.WithoutEmptyTwigs() => WithoutEmptyTwigs();
 
     /// <summary>
-    /// Removes the listed item indices from twigs whose path matches a site. Twigs are identified
-    /// by reference to find their path, so two indices that hold the same twig instance resolve to
-    /// the first path.
+    /// Removes the listed item indices from twigs whose path matches a site. Twigs are paired with
+    /// their path by position, counting down as ModifyTwigs visits them from last to first.
     /// </summary>
     public Tree<T> WithoutSites(params Site[] sites)
     {
+      int twigIndex = PathCount;
       return ModifyTwigs(replace: twig =>
       {
-        Path path = null;
-        for (int i = 0; i < PathCount; i++)
-        {
-          if (!ReferenceEquals(Twigs[i], twig)) continue;
-
-          path = Paths[i];
-          break;
-        }
+        twigIndex--;
+        Path path = twigIndex >= 0 ? Paths[twigIndex] : null;
 
         // A twig not found among this tree's twigs is returned unchanged.
         if (path is null) return twig;
@@ -1554,9 +1551,9 @@ namespace Grasshopper2.Data
       public override Tree<T> Flatten(Path path)
       {
         if (Paths.Count == 0) return Tree<T>.Empty;
-        // Flattening passes every pear slot on, including slots of empty twigs, which hold default
+        // Flattening passes every pear slot on, except slots of empty twigs, which hold default
         // pears.
-        return new TreeOneTwig(path, Garden.TwigFromPears(_pears));
+        return new TreeOneTwig(path, Garden.TwigFromPears(_pears.Where((p, i) => !_empty[i])));
       }
 
       public override void ToArrays(out T[][] items)
@@ -1690,7 +1687,7 @@ namespace Grasshopper2.Data
           get
           {
             _tree.ValidateIndex(twigIndex, itemIndex);
-            return _tree._pears[twigIndex].Item;
+            return _tree._pears[twigIndex] is null ? default(T) : _tree._pears[twigIndex].Item;
           }
         }
         public T this[Path path, int itemIndex] => this[_tree.Paths.Index(path), itemIndex];
@@ -2009,7 +2006,7 @@ namespace Grasshopper2.Data
         }
 
         if (edited)
-          return new TreeOneTwig(path, _twig.RemovePattern(keep, RemovalMethod.RemoveWhenTrue));
+          return new TreeOneTwig(path, _twig.RemovePattern(keep, RemovalMethod.RemoveWhenFalse));
 
         return this;
       }
@@ -2033,8 +2030,8 @@ namespace Grasshopper2.Data
           }
         }
 
-        positive = new TreeOneTwig(path, _twig.RemovePattern(keep, RemovalMethod.RemoveWhenTrue));
-        negative = new TreeOneTwig(path, _twig.RemovePattern(keep, RemovalMethod.RemoveWhenFalse));
+        positive = new TreeOneTwig(path, _twig.RemovePattern(keep, RemovalMethod.RemoveWhenFalse));
+        negative = new TreeOneTwig(path, _twig.RemovePattern(keep, RemovalMethod.RemoveWhenTrue));
       }
 
       public override void ToArrays(out T[][] items)
