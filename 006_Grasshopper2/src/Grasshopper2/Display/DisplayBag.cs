@@ -288,13 +288,13 @@ namespace Grasshopper2.Display
                 _clip.Union(location);
 
                 // 2D points default to symbol 4 when they name no symbol. When the metadata is
-                // non-empty but has no symbol, it is replaced rather than extended, so its colour
-                // and size entries are not carried over.
+                // non-empty but has no symbol, it is extended rather than replaced, so its colour
+                // and size entries are carried over.
                 MetaData meta = point.Meta;
                 if (meta.IsNullOrEmpty())
                     meta = MetaData.Empty.Add(StandardNames.Display.Symbol, 4);
                 else if (!meta.ContainsName(StandardNames.Display.Symbol))
-                    meta = MetaData.Empty.Add(StandardNames.Display.Symbol, 4);
+                    meta = meta.Add(StandardNames.Display.Symbol, 4);
 
                 _points.Add(PointFromMeta(location, meta));
             }
