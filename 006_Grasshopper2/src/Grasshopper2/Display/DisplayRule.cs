@@ -286,10 +286,9 @@ namespace Grasshopper2.Display
           fragments.Add(new Fragment(text, index, index1, Token.None));
         }
 
-        // Offsets assume one separator character between consecutive parts, but parts are
-        // contiguous in the notation, so Index0/Index1 drift one further to the right after every
-        // part; for "a b" the parts get ranges 0-1, 2-3 and 4-5.
-        index = index1 + 1;
+        // Parts are contiguous in the notation, so each part starts where the previous one ended;
+        // for "a b" the parts get ranges 0-1, 1-2 and 2-3.
+        index = index1;
       }
 
       return fragments;
