@@ -302,6 +302,7 @@ namespace Grasshopper2.Display
         string name = Document.Display.UniqueName("unnamed");
         _nameBox.Text = name;
         Document.Display.RenameRules(oldName, name);
+        return;
       }
 
       // Check name conflict
@@ -410,9 +411,13 @@ namespace Grasshopper2.Display
     {
       _handleRuleChanges = false;
 
-      Document.Display.CurrentRuleSetName = name;
-      _nameBox.Text = name;
-      _ruleBox.Text = Document.Display.FindRuleSet(name)?.ToString();
+      // Like an import, the loaded set gets a unique name, so it never overwrites a document set.
+      string setName = Document.Display.UniqueName(Path.GetFileNameWithoutExtension(name));
+      string fileText = File.ReadAllText(name);
+      Document.Display.ModifyRules(setName, DisplayRules.Parse(fileText));
+      Document.Display.CurrentRuleSetName = setName;
+      _nameBox.Text = setName;
+      _ruleBox.Text = fileText;
 
       _handleRuleChanges = true;
     }
@@ -551,9 +556,9 @@ namespace Grasshopper2.Display
       int caret = _editCaret.Clip(0, text.Length);
 
       int keyBegin = 0;
-      // The caret may equal text.Length, which is not a valid index, so the backwards scan starts
-      // at the last character at most. For empty text the loop never runs and keyBegin stays 0.
-      for (int i = Math.Min(caret, text.Length - 1); i >= 0; i--)
+      // The backwards scan starts at the character before the caret. For empty text or a caret at
+      // the start the loop never runs and keyBegin stays 0.
+      for (int i = caret - 1; i >= 0; i--)
       {
         if (text[i] is '\n' or '\r')
         {
