@@ -68,8 +68,8 @@ public sealed class Guise : IStorable
   /// <param name="reader"></param>
   public Guise(IReader reader)
     {
-    // The reader constructor leaves Id at Guid.Empty, because Id is not stored and the constructor
-    // does not assign it.
+    // Id is not stored, so every deserialized instance gets a fresh Id.
+    Id = Guid.NewGuid();
     Points = reader.Storable<GuisePoint>("Points");
     Planes = reader.Storable<GuisePlane>("Planes");
     Curves = reader.Storable<GuiseCurve>("Curves");
