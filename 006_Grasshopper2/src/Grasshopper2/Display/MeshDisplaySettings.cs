@@ -21,7 +21,7 @@ internal struct MeshDisplaySettings : IComparable<MeshDisplaySettings>
                       OptionShift = 5, LmaxShift = 10;
     private const uint
                        OptionMask = 0b1_1111_00000,     // 5 bits
-                       LmaxMask = 0b111_0000_00000;     // 3 bits
+                       LmaxMask = 0b111_00000_00000;    // 3 bits
     /// <summary>
     /// Applied by InitShaderFlags; the Option default always overwrites, while the Lmax default
     /// applies only when its bits are zero.
