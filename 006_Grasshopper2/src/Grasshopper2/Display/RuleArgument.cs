@@ -299,7 +299,7 @@ namespace Grasshopper2.Display
         case ArgumentType.Colour: writer.EtoColor("Colour", (Color)Value); break;
         case ArgumentType.Gradient: writer.Storable("Gradient", (Grasshopper2.Types.Colour.Gradient)Value); break;
         case ArgumentType.Dashes: writer.Number32Array("Dashes", (float[])Value); break;
-        case ArgumentType.Symbol: writer.Integer32("Symbol", (int)(Symbol)Value); break;
+        case ArgumentType.Symbol: writer.Integer32("Symbol", Convert.ToInt32(Value is System.Runtime.CompilerServices.ITuple tuple ? tuple[0] : Value)); break;
         case ArgumentType.Expression: writer.Storable("Expression", (Grasshopper2.Expressions.Expression)Value); break;
       }
     }
