@@ -12,9 +12,9 @@ static class TokenExtensions
   internal static bool IsComparisonOperator(this Token token) => token is >= Token.Equal and <= Token.LargerOrEqual;
 
   /// <summary>
-  /// Same contiguity rule for Or through Xor.
+  /// Matches Or, And and Xor by name, so their declaration order does not matter.
   /// </summary>
-  internal static bool IsBooleanOperator(this Token token) => token is >= Token.Or and <= Token.Xor;
+  internal static bool IsBooleanOperator(this Token token) => token is Token.Or or Token.And or Token.Xor;
 
   internal static bool IsOperator(this Token token) => IsBooleanOperator(token) || IsComparisonOperator(token);
 
