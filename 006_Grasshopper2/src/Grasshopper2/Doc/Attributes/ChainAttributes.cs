@@ -52,8 +52,10 @@ public sealed class ChainAttributes : ComponentAttributes
 
   public override bool ShowTooltipAt(PointF point)
   {
-    // Assumes layout has already run; the boxes array is null for chains shorter than two.
-    for (int i = 0; i < _boxes!.Length; i++)
+    // The boxes array is null before layout and for chains shorter than two; use the base tooltip then.
+    if (_boxes is null)
+      return base.ShowTooltipAt(point);
+    for (int i = 0; i < _boxes.Length; i++)
     {
       if (_boxes[i].Contains(point))
       {
