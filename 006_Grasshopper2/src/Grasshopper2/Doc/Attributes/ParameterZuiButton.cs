@@ -108,13 +108,15 @@ namespace Grasshopper2.Doc.Attributes
         public string Directions(Grasshopper2.Components.Component component)
         {
             // Insert buttons have Index in 0..count, where count means after the last parameter;
-            // remove buttons need an existing Index in 0..count-1. Index 0 on an empty side reads
-            // Input(0) or Output(0).
+            // remove buttons need an existing Index in 0..count-1. Index 0 on an empty side names
+            // no neighbouring parameter.
             if (CreateParameter && Side == Side.Input)
             {
                 var maxInd = component.Parameters.InputCount;
 
-                if (Index == 0)
+                if (maxInd == 0)
+                    return "as the first input";
+                else if (Index == 0)
                     return "before the '" + component.Parameters.Input(0).DisplayName + "' input";
                 else if (Index == maxInd)
                     return "after the '" + component.Parameters.Input(maxInd - 1).DisplayName + "' input";
@@ -125,7 +127,9 @@ namespace Grasshopper2.Doc.Attributes
             {
                 var maxInd = component.Parameters.OutputCount;
 
-                if (Index == 0)
+                if (maxInd == 0)
+                    return "as the first output";
+                else if (Index == 0)
                     return "before the '" + component.Parameters.Output(0).DisplayName + "' output";
                 else if (Index == maxInd)
                     return "after the '" + component.Parameters.Output(maxInd - 1).DisplayName + "' output";
