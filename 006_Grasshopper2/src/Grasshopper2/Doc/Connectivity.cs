@@ -643,9 +643,8 @@ namespace Grasshopper2.Doc
     public IEnumerable<ConnectiveObject[]> FindConnections(ConnectiveObject upstream, ConnectiveObject downstream)
     {
       // Each queued entry is the full path from upstream, with the newest node on top; ToArray
-      // therefore returns paths ordered from downstream back to upstream. There is no visited set,
-      // so every distinct path is enumerated, and a cycle reachable before downstream keeps the
-      // loop running forever.
+      // therefore returns paths ordered from downstream back to upstream. A path never revisits a
+      // node it already holds, so every distinct path without repeated nodes is enumerated.
       var queue = new Queue<ImmutableStack<ConnectiveObject>>();
       queue.Enqueue(ImmutableStack.Create(upstream));
       while (queue.Count > 0)
@@ -661,7 +660,7 @@ namespace Grasshopper2.Doc
             // through downstream and return to it are not reported.
             if (next!.Id == downstream.Id)
               yield return newPath.ToArray();
-            else queue.Enqueue(newPath);
+            else if (!path.Any(p => p.Id == next!.Id)) queue.Enqueue(newPath);
           }
         }
       }
@@ -743,11 +742,9 @@ namespace Grasshopper2.Doc
         {
           // The set is not convex if a path leaves the set and later comes back into it, in either
           // direction. FindFirstOutput searches all downstream nodes, not only the immediate ones.
-          var upstream = FindFirstOutput(obj!, o => !inner.Contains(o.Id));
-          if (upstream != null)
+          foreach (var upstream in FindAllOutputs(obj!))
           {
-            upstream = FindFirstOutput(upstream!, o => inner.Contains(o.Id));
-            if (upstream != null)
+            if (!inner.Contains(upstream.Id) && FindFirstOutput(upstream, o => inner.Contains(o.Id)) != null)
               return false;
           }
 
@@ -774,10 +771,8 @@ namespace Grasshopper2.Doc
     public bool IsLinear(IEnumerable<Guid> ids, out ConnectiveObject? first, out ConnectiveObject? last)
     {
       List<Guid> failures = new List<Guid>();
-      // FindNodes runs lazily, so failures is only filled in when objs is enumerated. At this
-      // check it is always empty, and unknown ids are skipped later instead of making the call
-      // return false.
-      var objs = FindNodes(ids, failures);
+      // FindNodes runs lazily, so it is enumerated here to fill in failures before the check.
+      var objs = FindNodes(ids, failures).ToArray();
       if (failures.Count > 0)
       {
         first = null;
