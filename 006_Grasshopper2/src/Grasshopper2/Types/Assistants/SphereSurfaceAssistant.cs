@@ -65,7 +65,7 @@ namespace Grasshopper2.Types.Assistants
 
       // but then rotate them according to the point being evaluated
       u.Rotate(par_u, instance.EquatorialPlane.ZAxis);
-      v.Rotate(par_v, instance.EquatorialPlane.YAxis);
+      v.Rotate(-par_v, instance.EquatorialPlane.YAxis);
       v.Rotate(par_u, instance.EquatorialPlane.ZAxis);
 
       return true;
