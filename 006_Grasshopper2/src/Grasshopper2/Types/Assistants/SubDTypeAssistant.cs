@@ -68,7 +68,7 @@ namespace Grasshopper2.Types.Assistants
     public override Text Text(SubD instance)
     {
       // Converts straight to a Brep here instead of using the shared cache.
-      var area = AreaMassProperties.Compute(instance.ToBrep(SubDToBrepOptions.DefaultPacked)).Area;
+      var area = AreaMassProperties.Compute(instance.ToBrep(SubDToBrepOptions.DefaultPacked))?.Area ?? double.NaN;
       var bbox = instance.GetBoundingBox(true);
       return $"area:{area} min:{bbox.Min} max:{bbox.Max} n: {instance.Faces.Count}";
     }
@@ -177,11 +177,10 @@ namespace Grasshopper2.Types.Assistants
     /// <inheritdoc/>
     public override bool Area(SubD instance, out double area)
     {
-      // Area is always reported as successful, even when the mass computation result is not
-      // checked.
+      // Failure is reported when the conversion or the mass computation fails.
       var mass = AreaMassProperties.Compute(SubDSurfaceAssistant.RiskyCache.ToBrep(instance));
-      area = mass.Area;
-      return true;
+      area = mass?.Area ?? double.NaN;
+      return mass is object;
     }
 
 
@@ -189,8 +188,8 @@ namespace Grasshopper2.Types.Assistants
     public override bool Volume(SubD instance, out double volume)
     {
       var mass = VolumeMassProperties.Compute(SubDSurfaceAssistant.RiskyCache.ToBrep(instance));
-      volume = mass.Volume;
-      return true;
+      volume = mass?.Volume ?? double.NaN;
+      return mass is object;
     }
 
 
