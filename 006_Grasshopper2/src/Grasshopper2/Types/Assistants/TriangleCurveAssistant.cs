@@ -153,7 +153,7 @@ namespace Grasshopper2.Types.Assistants
                 // A hit at C duplicates BC's end, and a hit at 3 is the same point as 0 at A, so
                 // both are dropped here.
                 if (plane.IntersectWithLine(new Line(instance.C, instance.A), 2, 3, out double caParam)
-                    && caParam != bcParam && caParam != 3 && !double.IsNaN(abParam))
+                    && caParam != bcParam && caParam != 3 && !double.IsNaN(caParam))
                     yield return caParam;
             }
 
@@ -491,7 +491,7 @@ namespace Grasshopper2.Types.Assistants
         {
             Vector3d Unit(Point3d from, Point3d to)
             {
-                var v = to - from;
+                var v = from - to;
                 v.Unitize();
                 return v;
             }
