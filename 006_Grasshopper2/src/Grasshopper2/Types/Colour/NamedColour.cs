@@ -530,9 +530,9 @@ namespace Grasshopper2.Types.Colour
 
     public NamedColour(IReader reader)
     {
-      // The name is upper-cased on load, so a stored "Teal" comes back as "TEAL" and no longer
-      // merges ordinally with "Teal".
-      var name = reader.String(IoNameKey).ToUpperInvariant();
+      // The name is read back exactly as stored, so a stored "Teal" still merges ordinally with
+      // "Teal".
+      var name = reader.String(IoNameKey);
 
       // Get importance level.
       Importance = ColourImportance.Primary;
