@@ -480,8 +480,9 @@ namespace Grasshopper2.Types.Colour
       lock (_lock)
         if (_tree == null)
         {
-          _tree = new SpatialTree<NamedColour>(Project);
-          _tree.AddRange(_colours.Values);
+          var tree = new SpatialTree<NamedColour>(Project);
+          tree.AddRange(_colours.Values);
+          _tree = tree;
         }
     }
 
