@@ -29,7 +29,7 @@ namespace Grasshopper2.Types.Colour
         #endregion
 
         private static readonly object _lock = new object();
-        private static readonly Dictionary<Nomen, Gradient> _presets = new Dictionary<Nomen, Gradient>();
+        private static volatile Dictionary<Nomen, Gradient> _presets = new Dictionary<Nomen, Gradient>();
         /// <summary>
         /// This is a shorthand for grip gradients that have one colour per grip. Each (parameter,
         /// colour) pair becomes a GradientGrip.
@@ -2097,8 +2097,8 @@ namespace Grasshopper2.Types.Colour
             {
                 return;
             }
-            // Readers test Count without the lock. A thread may see a partly filled dictionary
-            // while another is still adding to it.
+            // Readers test Count without the lock, so the dictionary is filled aside and only then
+            // published.
             lock (_lock)
             {
                 // This is the second half of a double-checked build. A thread that waited on the
@@ -2106,6 +2106,7 @@ namespace Grasshopper2.Types.Colour
                 if (_presets.Count == 0) // false alarm if two threads tested simultaneously.
                 {
                     var type = typeof(Gradient);
+                    var presets = new Dictionary<Nomen, Gradient>();
                     var props = typeof(StandardGradients).GetProperties();
                     foreach (var prop in props)
                     {
@@ -2128,11 +2129,13 @@ namespace Grasshopper2.Types.Colour
                                     // Dictionary.Add throws on a duplicate key. Every preset's
                                     // Nomen must therefore be distinct under Nomen's equality, or
                                     // the build fails while holding the lock.
-                                    _presets.Add(category.Nomen, gradient);
+                                    presets.Add(category.Nomen, gradient);
                                 }
                             }
                         }
                     }
+
+                    _presets = presets;
                 }
             }
         }
