@@ -624,8 +624,11 @@ namespace Grasshopper2.Types.Constraints
           {
             lock (_solverLock)
             {
-              _solverIteration = -1;
-              _cancelSource = null;
+              if (!token.IsCancellationRequested)
+              {
+                _solverIteration = -1;
+                _cancelSource = null;
+              }
             }
 
             return system;
