@@ -182,6 +182,7 @@ public sealed class GoalDim
         new LineF(b, this.Dots[1]).Extend(-Extend, +Extend),
         line
       ];
+      this.Arcs = null;
       if (FitLabelIntoLine(this.Lines[2], goal.Value.Text, out var lineA, out var lineB, out this.TextBox))
       {
         Lines[2] = lineA;
