@@ -66,6 +66,7 @@ namespace Grasshopper2.Types.Conversion
             var result = Merit.Direct;
 
             var currentValue = startValue;
+            message = default;
             for (int i = 0; i < _delegates.Length; i++)
             {
                 // Each step reads the value the previous step produced and writes its output back
@@ -74,9 +75,8 @@ namespace Grasshopper2.Types.Conversion
                 if (milestone > result) result = milestone;
             }
 
-            endValue = default;
-            message = default;
-            return Merit.Zilch;
+            endValue = currentValue;
+            return result;
         }
         /// <summary>
         /// Attempts to convert a source value into an output value.
