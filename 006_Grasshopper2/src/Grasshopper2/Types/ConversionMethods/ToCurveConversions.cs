@@ -392,14 +392,14 @@ public class ToCurveConversions : ConversionRepository
         // below removes the unusable ones.
         bool openu = !from.IsClosed(0), openv = !from.IsClosed(1);
         if (!openu && !openv) { throw CustomError(typeof(Surface), typeof(Curve), "The shape has no edges to be extracted."); }
-        var crvs = new List<Curve>(4) { from.IsoCurve(0, from.Domain(0).Min), from.IsoCurve(0, from.Domain(0).Max), from.IsoCurve(1, from.Domain(1).Min), from.IsoCurve(1, from.Domain(1).Max) };
+        var crvs = new List<Curve>(4) { from.IsoCurve(0, from.Domain(1).Min), from.IsoCurve(0, from.Domain(1).Max), from.IsoCurve(1, from.Domain(0).Min), from.IsoCurve(1, from.Domain(0).Max) };
         RemoveUnusableCurves(crvs);
         if (crvs.Count == 0) { throw CustomError(typeof(Surface), typeof(Curve), "The shape has no edges to be extracted."); }
         if (crvs.Count == 1) { to = crvs[0]; return; }
-        // More than one remaining edge is appended into a single PolyCurve in the order min-u,
-        // max-u, min-v, max-v, without joining or reordering them.
+        // More than one remaining edge is joined, and the results are appended into a single
+        // PolyCurve.
         var pc = new PolyCurve();
-        foreach (var c in crvs) { pc.AppendSegment(c); }
+        foreach (var c in Curve.JoinCurves(crvs)) { pc.AppendSegment(c); }
         to = pc;
     }
     /// <summary>
@@ -476,7 +476,7 @@ public class ToCurveConversions : ConversionRepository
             // Exactly one naked-edge polyline is accepted. None, or more than one loop, raises an
             // error.
             var pls = from.GetNakedEdges();
-            if (pls.Length == 0) { throw CustomError(typeof(Mesh), typeof(Curve), "The shape has no edges to be extracted."); }
+            if (pls is null || pls.Length == 0) { throw CustomError(typeof(Mesh), typeof(Curve), "The shape has no edges to be extracted."); }
             if (pls.Length == 1) { to = new PolylineCurve(pls[0]); return; }
             throw CustomError(typeof(Mesh), typeof(Curve), "The shape has multiple naked loops.");
         }
