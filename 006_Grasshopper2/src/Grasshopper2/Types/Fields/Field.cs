@@ -442,7 +442,7 @@ namespace Grasshopper2.Types.Fields
     {
       var k1 = d * VectorAt(p);
       var k2 = d * VectorAt(p + 0.5 * k1);
-      var k3 = d * VectorAt(p + k2);
+      var k3 = d * VectorAt(p - k1 + 2 * k2);
       // These are Kutta's third-order weights: 1/6, 2/3 and 1/6.
       return (OneOverSix * k1) + (TwoOverThree * k2) + (OneOverSix * k3);
     }
