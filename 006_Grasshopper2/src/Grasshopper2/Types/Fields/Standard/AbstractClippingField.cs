@@ -8,8 +8,8 @@ using GrasshopperIO;
 namespace Grasshopper2.Types.Fields.Standard
 {
   /// <summary>
-  /// Base for fields that return zero wherever IsInside holds, or, when inverted, wherever it does
-  /// not.
+  /// Base for fields that return zero wherever IsInside does not hold, or, when inverted, wherever
+  /// it does.
   /// </summary>
   public abstract class AbstractClippingField : Field
   {
@@ -40,14 +40,14 @@ namespace Grasshopper2.Types.Fields.Standard
 
     public override double ScalarAt(Point3d point)
     {
-      // XOR with _invert: clip inside normally, clip outside when inverted.
-      bool clip = this.IsInside(point) != this._invert;
+      // Clip outside normally, clip inside when inverted.
+      bool clip = this.IsInside(point) == this._invert;
       return clip ? 0 : this._field.ScalarAt(point);
     }
 
     public override Vector3d VectorAt(Point3d point)
     {
-      bool clip = this.IsInside(point) != this._invert;
+      bool clip = this.IsInside(point) == this._invert;
       return clip ? Vector3d.Zero : this._field.VectorAt(point);
     }
   }
