@@ -48,10 +48,10 @@ namespace Grasshopper2.Types.Fields.Standard
             }
 
             // ResolveTypes may replace entries in the array it is given, so it runs on the
-            // caller's array; the stored duplicate keeps the shapes as they were passed in.
+            // stored duplicate; the caller's array keeps the shapes as they were passed in.
             _shapes = shapes.Duplicate();
-            ResolveTypes(shapes, out _types);
-            ResolveMethods(shapes, _types, out _distance, out _project);
+            ResolveTypes(_shapes, out _types);
+            ResolveMethods(_shapes, _types, out _distance, out _project);
         }
 
         /// <summary>
