@@ -122,8 +122,9 @@ public class CurveFunction : FunctionWithCaching
         return ys;
       }
 
-      // Intersect a vertical line spanning the height of the curve.
-      var domLine = new Line(x, _y0, 0.0, x, _y1, 0.0);
+      // Intersect a vertical line reaching one unit past the height of the curve, so a flat
+      // curve is hit too.
+      var domLine = new Line(x, _y0 - 1.0, 0.0, x, _y1 + 1.0, 0.0);
       var icc = Rhino.Geometry.Intersect.Intersection.CurveCurve(curve, new LineCurve(domLine), 1e-8, 1e-8);
       if (icc.Count == 0)
       {
