@@ -279,7 +279,7 @@ class CurveFunctionUi : FunctionUi<CurveFunction>
 
     // It's still mismatched so the attempt to match didn't work
     // and we need to bail...
-    if(nurb.Points.Count != points.Length)
+    if(nurb == null || nurb.Points.Count != points.Length)
       return new CurveFunction(Curve);
 
     // Config match.
