@@ -100,8 +100,7 @@ public class DecayFunction : FunctionWithCaching
   public sealed class DecayDerivative: FunctionWithCaching
     {
     /// <summary>
-    /// This equals 1/ln 2. It is the factor in the slope of Y0*2^(-t) with respect to t, where t is
-    /// measured in half-lives.
+    /// This equals 1/ln 2, so the slope factor ln 2 / HalfLife is 1/(Log2Reciprocal*HalfLife).
     /// </summary>
     const double Log2Reciprocal = 1.4426950408889634;
 
@@ -153,9 +152,8 @@ public class DecayFunction : FunctionWithCaching
       // The slope is zero before the start, matching the flat part of the decay function.
       if(x<=X0) return 0.0;
       var t = (x-X0)/HalfLife;
-      // The result is the slope per half-life, not per unit of x, because there is no division by
-      // HalfLife. With HalfLife=1 the two are the same.
-      return Y0*-Log2Reciprocal*Math.Pow(2.0,-t);
+      // The slope per unit of x is -ln 2 / HalfLife times the value.
+      return Y0*(-1.0/(Log2Reciprocal*HalfLife))*Math.Pow(2.0,-t);
       }
     }
   }
