@@ -167,13 +167,13 @@ namespace Grasshopper2.Types.Functions.Standard
     #endregion
 
     /// <summary>
-    /// Samples the polynomial at x = 0..n, one more point than there are coefficients. The editor
-    /// uses these as draggable samples, and refitting them gives back the same degree.
+    /// Samples the polynomial at x = 0..n-1, one point per coefficient. The editor uses these as
+    /// draggable samples, and refitting them gives back the same degree.
     /// </summary>
     public Point2d[] ToPoints()
     {
       var p = new MathNet.Numerics.Polynomial(_factors);
-      var rs = new Point2d[_factors.Length + 1];
+      var rs = new Point2d[_factors.Length];
 
       for (int i = 0; i < rs.Length; i++)
       {
