@@ -32,7 +32,12 @@ public sealed class SignFunction : FunctionF<Function>
     public override string Notation => $"Sign({F.Notation})";
 
     /// <inheritdoc/>
-    public override double Y(double x) => Math.Sign(F.Y(x));
+    public override double Y(double x)
+    {
+        // Math.Sign throws on NaN, so a NaN value is passed on as NaN.
+        double y = F.Y(x);
+        return double.IsNaN(y) ? double.NaN : Math.Sign(y);
+    }
 
     /// <inheritdoc/>
     public override Pole[]? Poles(double x0, double x1)
