@@ -138,11 +138,13 @@ namespace Grasshopper2.Types.Functions.Standard
 
     public override double Y(double x)
     {
-      double z = x * x;
+      // Quotient rule on A·sin(u)/u with u = D·x − B.
+      double u = F.D * x - F.B;
+      double z = u * u;
       if (Math.Abs(z) < 1e-64) return 0.0;
 
-      double y = Math.Sin(F.B - F.D * x) + F.D * x * Math.Cos(F.B - F.D * x);
-      return F.A * y / z;
+      double y = u * Math.Cos(u) - Math.Sin(u);
+      return F.A * F.D * y / z;
     }
   }
 
