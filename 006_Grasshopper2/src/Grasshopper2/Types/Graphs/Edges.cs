@@ -127,25 +127,25 @@ public sealed class Edges : IStorable, IEquatable<Edges>
 	/// <param name="a">The first collection of edges to merge. May be null. If <paramref name="b"/> is null, this incoming instance is returned.</param>
 	/// <param name="b">The second collection of edges to merge. May be null. If <paramref name="a"/> is null, this instance is returned.</param>
 	/// <param name="indexBump">An offset to add to node indices in <paramref name="b"/> before merging, to avoid collisions with indices in <paramref name="a"/>. Use zero to merge without offsetting.</param>
-	/// <returns>An <see cref="Edges"/> instance containing all edges from both <paramref name="a"/> and <paramref name="b"/>, with node indices and attributes appropriately merged. If either input is null or empty, the other input is returned as it is.</returns>
+	/// <returns>An <see cref="Edges"/> instance containing all edges from both <paramref name="a"/> and <paramref name="b"/>, with node indices and attributes appropriately merged. If either input is null or empty, the other input is returned as it is, unless the node indices of <paramref name="b"/> still need bumping.</returns>
 	public static Edges Merge(Edges a, Edges b, int indexBump) {
 		if(a == null)
-			return b;
+			return indexBump > 0 && b != null ? Merge(new Edges(null, null), b, indexBump) : b;
 		if(b == null)
 			return a;
-		if(a.Count == 0)
+		if(a.Count == 0 && indexBump <= 0)
 			return b;
 		if(b.Count == 0)
 			return a;
 
 		#region Bump indices
 		var bb = b._edges;
-		if(indexBump > 0) {
+		if(indexBump > 0 || a._attrs.Length > 0) {
 #pragma warning disable IDE0299 // It's not, this won't compile otherwise
 			bb = b._edges.Convert(edge =>
 				new Edge(
-					edge.A + indexBump,
-					edge.B + indexBump,
+					edge.A + Math.Max(indexBump, 0),
+					edge.B + Math.Max(indexBump, 0),
 					edge.Bidirectional,
 					edge.Attributes < 0 ? -1 : edge.Attributes + a._attrs.Length
 				));
