@@ -82,7 +82,7 @@ namespace Grasshopper2.Types.Random
         private static double GompertzMedian(double shape, double scale)
         {
             double a = shape;
-            return scale * Math.Log(1.0 + Math.Log(2.0 / a));
+            return scale * Math.Log(1.0 + Math.Log(2.0) / a);
         }
 
         private static double GompertzMean(double shape, double scale)
@@ -90,10 +90,7 @@ namespace Grasshopper2.Types.Random
             double a = shape;
             double b = scale;
 
-            if (a < 1.0)
-                return -b * Math.Log(a);
-
-            return 0.0;
+            return b * Math.Exp(a) * MathNet.Numerics.SpecialFunctions.ExponentialIntegral(a, 1);
         }
 
         private static double GompertzMode(double shape, double scale)
@@ -356,9 +353,8 @@ namespace Grasshopper2.Types.Random
                 double σ = _normal.StdDev;
                 double sqrt2pi = Math.Sqrt(2.0 / Math.PI);
                 double expt = Math.Exp(-(μ * μ) / (2.0 * σ * σ));
-                // Computes μ(1 - 2Φ(-μ/σ)). _normal has mean μ, not 0, so its CDF here is taken at
-                // -μ/σ under that shifted normal.
-                double ccdf = μ * (1.0 - 2.0 * (_normal.CumulativeDistribution(-μ / σ)));
+                // Computes μ(1 - 2Φ(-μ/σ)) with Φ the standard normal CDF.
+                double ccdf = μ * (1.0 - 2.0 * (MathNet.Numerics.Distributions.Normal.CDF(0.0, 1.0, -μ / σ)));
                 return σ * sqrt2pi * expt + ccdf;
             }
         }
@@ -375,7 +371,7 @@ namespace Grasshopper2.Types.Random
             }
         }
 
-        public override double StdDev => _normal.StdDev;
+        public override double StdDev => Math.Sqrt(Variance);
 
         public override double Density(double x)
         {
