@@ -17,7 +17,7 @@ namespace Grasshopper2.Types.Shapes
       // part is combined with the new one into a single matrix.
       if (nonlinear is TransformedDeform deform)
       {
-        Linear   = Transform.Multiply(deform.Linear, linear);
+        Linear   = Transform.Multiply(linear, deform.Linear);
         NonLinear = deform.NonLinear;
       }
       else
@@ -26,9 +26,9 @@ namespace Grasshopper2.Types.Shapes
         NonLinear = nonlinear;
       }
 
-      // The inverse is taken from the argument, not from the combined Linear, so after flattening
-      // it need not undo Linear. Unset marks a non-invertible transform and makes IsValid fail.
-      if (linear.TryGetInverse(out var inverse))
+      // The inverse undoes the combined Linear. Unset marks a non-invertible transform and makes
+      // IsValid fail.
+      if (Linear.TryGetInverse(out var inverse))
         Inverse = inverse;
       else
         Inverse = Transform.Unset;
