@@ -170,7 +170,8 @@ namespace Grasshopper2.Types.Shapes
         double annulus2 = AnnulusArea(Radius2Inner, Radius2);
         if (IsSolid) return face + annulus1 + annulus2;
         // Inner face, outer face and both end rings. A solid has no inner face.
-        return ConeArea(Height, Radius1Inner, Radius2Inner) + face + annulus1 + annulus2;
+        Tube interior = Interior;
+        return ConeArea(interior.Height, interior.Radius1, interior.Radius2) + face + annulus1 + annulus2;
       }
     }
 
@@ -965,7 +966,7 @@ namespace Grasshopper2.Types.Shapes
         if (Radius2Inner > 0.0)
         {
           if (Radius1Inner.Equals(0.0))
-            lines[4] = new Line(ApexInner, P2(Radius2Inner));
+            lines[4] = new Line(P2(Radius2Inner), ApexInner);
         }
 
         return lines;
