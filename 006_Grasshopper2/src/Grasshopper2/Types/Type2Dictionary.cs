@@ -37,8 +37,8 @@ namespace Grasshopper2.Types
           if (!_dic.ContainsKey(key))
           {
             _dic.Add(key, value);
-            // Clears the negative cache so the new pair is found by later lookups.
-            _failed.Remove(key);
+            // Clears all cached misses, since the new pair may match pairs that failed before.
+            _failed.Clear();
             return true;
           }
           return false;
