@@ -36,8 +36,8 @@ namespace Grasshopper2.Types
           if (!_dic.ContainsKey(key))
           {
             _dic.Add(key, value);
-            // Clears the negative cache so this triplet is found by later lookups.
-            _failed.Remove(key);
+            // A new registration may satisfy earlier misses, so the failure cache is emptied.
+            _failed.Clear();
             return true;
           }
           return false;
