@@ -1,6 +1,7 @@
 using Grasshopper2.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Grasshopper2.Types
 {
@@ -37,8 +38,9 @@ namespace Grasshopper2.Types
           if (!_dic.ContainsKey(type))
           {
             _dic.Add(type, value);
-            // Clears the negative cache so a later TryGet finds this type.
-            _failed.Remove(type);
+            // Clears the negative cache for this type and types derived from it, so a later
+            // TryGet finds them.
+            _failed.RemoveWhere(t => type.IsAssignableFrom(t));
             return true;
           }
           return false;
@@ -92,11 +94,14 @@ namespace Grasshopper2.Types
           return false;
         }
       }
-      public int Count => _dic.Count;
+      public int Count
+      { get { lock (_dic) return _dic.Count; } }
       public IEnumerable<Type> All
       { get
         {
-          foreach (var key in _dic.Keys)
+          Type[] keys;
+          lock (_dic) keys = _dic.Keys.ToArray();
+          foreach (var key in keys)
           { yield return key; }
         }
       }
@@ -106,17 +111,18 @@ namespace Grasshopper2.Types
       public IEnumerable<Type> Pure
       { get
         {
-          foreach (var key in _dic.Keys)
-          {
-            if (!_derived.Contains(key))
-            { yield return key; }
-          }
+          Type[] pure;
+          lock (_dic) pure = _dic.Keys.Where(t => !_derived.Contains(t)).ToArray();
+          foreach (var key in pure)
+          { yield return key; }
         }
       }
       public IEnumerable<Type> Derived
       { get
         {
-          foreach (var key in _derived)
+          Type[] derived;
+          lock (_dic) derived = _derived.ToArray();
+          foreach (var key in derived)
           { yield return key; }
         }
       }
