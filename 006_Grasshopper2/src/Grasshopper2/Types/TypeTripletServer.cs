@@ -12,7 +12,7 @@ namespace Grasshopper2.Types
     public sealed class TypeTripletServer<T>
     {
       /// <summary>
-      /// Only Add takes _lock; counts, lookups and enumerations read without it.
+      /// Add, lookups and enumerations take _lock; counts read without it.
       /// </summary>
       private readonly Dictionary<TypeTriplet, T> _triplets = new Dictionary<TypeTriplet, T>();
       private readonly object _lock = new object();
@@ -53,7 +53,10 @@ namespace Grasshopper2.Types
       /// <summary>
       /// Copied to an array, so the caller iterates a snapshot of the keys.
       /// </summary>
-      public IEnumerable<TypeTriplet> All => _triplets.Keys.ToArray();
+      public IEnumerable<TypeTriplet> All
+      {
+        get { lock (_lock) { return _triplets.Keys.ToArray(); } }
+      }
 
       /// <summary>
       /// Gets all the triplets sharing the given first <paramref name="typeOfA"/>.
@@ -64,7 +67,9 @@ namespace Grasshopper2.Types
         // Yields exact matches on TypeA first, then base classes, then interfaces. Within each
         // group, order follows the dictionary.
         var hierarchy = new TypeHierarchy(typeOfA);
-        foreach (var key in _triplets.Keys)
+        TypeTriplet[] keys;
+        lock (_lock) { keys = _triplets.Keys.ToArray(); }
+        foreach (var key in keys)
         {
           if (key.TypeA == hierarchy.Type)
           { yield return key; }
@@ -72,7 +77,7 @@ namespace Grasshopper2.Types
 
         foreach (var baseClass in hierarchy.BaseClasses)
         {
-          foreach (var key in _triplets.Keys)
+          foreach (var key in keys)
           {
             if (key.TypeA == baseClass)
             { yield return key; }
@@ -80,7 +85,7 @@ namespace Grasshopper2.Types
         }
         foreach (var baseClass in hierarchy.Interfaces)
         {
-          foreach (var key in _triplets.Keys)
+          foreach (var key in keys)
           {
             if (key.TypeA == baseClass)
             { yield return key; }
@@ -88,10 +93,16 @@ namespace Grasshopper2.Types
         }
       }
 
-      public bool Has(TypeTriplet triplet) => _triplets.ContainsKey(triplet);
+      public bool Has(TypeTriplet triplet)
+      {
+        lock (_lock) { return _triplets.ContainsKey(triplet); }
+      }
 
       /// <param name="triplet">Cannot be null.</param>
-      public bool Get(TypeTriplet triplet, out T value) => _triplets.TryGetValue(triplet, out value);
+      public bool Get(TypeTriplet triplet, out T value)
+      {
+        lock (_lock) { return _triplets.TryGetValue(triplet, out value); }
+      }
 
       /// <summary>
       /// A duplicate triplet returns false and keeps the first value.
