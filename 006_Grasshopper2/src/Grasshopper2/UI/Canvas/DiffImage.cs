@@ -114,10 +114,13 @@ namespace Grasshopper2.UI.Canvas {
             }
           });
         } catch {
-          return;
+          _cancel.Cancel();
         }
       }
       if (_cancel.IsCancellationRequested) {
+        bmpX.Dispose();
+        _imageA.Dispose();
+        _imageB.Dispose();
         return;
       }
 
