@@ -69,9 +69,7 @@ internal sealed class DiffShapeObject : DiffShape<ObjectDifference> {
 
     // Get info for the object we're hovering over.
     var hasCreation = obj.GetCreationInfo(out var creationUser, out var creationTime);
-    // This reads the creation info again, so modifying user and time always equal the creation
-    // values.
-    var hasModification = obj.GetCreationInfo(out var modifyingUser, out var modificationTime);
+    var hasModification = obj.GetModificationInfo(out var modifyingUser, out var modificationTime);
 
     // Get deletion info from the *other* document.
     // We hover over this object in one document, to see when and by whom the object was deleted in the other.
@@ -89,8 +87,7 @@ internal sealed class DiffShapeObject : DiffShape<ObjectDifference> {
 
     // Modification info.
     if (hasModification) {
-      // The changer is listed only when they differ from the creator; with the values above that
-      // never happens.
+      // The changer is listed only when they differ from the creator.
       if (hasCreation && !string.Equals(modifyingUser, creationUser)) {
         items.Add(new LazyStrings("Changed By:", modifyingUser));
       }
