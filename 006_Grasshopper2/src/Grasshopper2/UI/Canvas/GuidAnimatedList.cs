@@ -112,13 +112,16 @@ namespace Grasshopper2.UI.Canvas
         }
 
         /// <summary>
-        /// Unlike the other members, this does not take the lock.
+        /// Like the other members, this takes the lock.
         /// </summary>
         public void Clear()
         {
-            _guids.Clear();
-            _anims.Clear();
-            _flats.Clear();
+            lock (_guids)
+            {
+                _guids.Clear();
+                _anims.Clear();
+                _flats.Clear();
+            }
         }
     }
 }
