@@ -238,7 +238,7 @@ namespace Grasshopper2.UI.Canvas
           case ReviewState.None:
 #pragma warning disable CA1508
             // Can't toggle, leave as is.
-            break;
+            return;
 #pragma warning restore CA1508
           // Finished and any unknown value wrap round to Unchecked, completing the cycle
           // Unchecked, InProgress, Review, Finished.
