@@ -522,8 +522,8 @@ namespace Grasshopper2.UI.Canvas
 					}
 				}
 
-				// Any other key ends the drag without recording undo.
-				return Response.Release;
+				// Any other key is swallowed, so the drag goes on until the mouse is released.
+				return Response.Handled;
 			}
 
 			public override Response KeyUp(KeyEventArgs e)
