@@ -81,6 +81,15 @@ public sealed class StatusBar : FlexControl
     Canvas.DocumentChanged += DocumentChangedHandler;
     Canvas.DocumentModified += DocumentModifiedHandler;
     Document = Canvas.Document;
+    // The document already on the canvas gets the solution handlers DocumentChangedHandler attaches.
+    if ( Document != null )
+      {
+      Document.Solution.SolutionStarted += SolutionStartedHandler;
+      Document.Solution.SolutionStopped += SolutionStoppedHandler;
+      Document.Solution.SolutionCompleted += SolutionCompletedHandler;
+      Document.Solution.SolutionFaulted += SolutionExceptionHandler;
+      Document.Solution.SolutionCancelled += SolutionCancelledHandler;
+      }
 
     AllowPan = false;
     AllowZoom = false;
