@@ -877,8 +877,8 @@ namespace Grasshopper2.UI.ColourPicker
 
     private static Image CreateColourImage(Color colour)
     {
-      // A single shared bitmap is recoloured and returned for every menu image.
-      var bmp = _oneByOnePixel;
+      // Every menu image gets its own bitmap, so each keeps its own colour.
+      var bmp = new Bitmap(1, 1, PixelFormat.Format32bppRgba);
       bmp.SetPixel(0,0, colour);
       return bmp;
     }
