@@ -174,10 +174,10 @@ namespace Grasshopper2.UI.ColourPicker.Models
       {
         // Returns None while nothing has been picked.
         get => (_selected >= 0 && _selected < Colours.Length) ? Colours[_selected] : SpecialColour.None;
-        // An unknown value (such as None) turns every button off but leaves _selected at its
-        // previous index.
+        // An unknown value (such as None) turns every button off and clears _selected.
         set
         {
+          _selected = -1;
           for (int i = 0; i < Colours.Length; i++)
           {
             if (Colours[i] == value)
