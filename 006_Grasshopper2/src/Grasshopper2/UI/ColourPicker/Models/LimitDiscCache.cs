@@ -29,9 +29,9 @@ namespace Grasshopper2.UI.ColourPicker.Models
                 // maps to radius 1.
                 double ux = 2d / Math.Min(size.Width, size.Height);
 
-                for (int i = padding; i < size.Width - padding; i++)
+                for (int i = 0; i < size.Width; i++)
                 {
-                    for (int j = padding; j < size.Height - padding; j++)
+                    for (int j = 0; j < size.Height; j++)
                     {
                         double dx = (i - cx) * ux;
                         double dy = (j - cy) * ux;
@@ -48,7 +48,7 @@ namespace Grasshopper2.UI.ColourPicker.Models
 
                         var color = palette.ColourAtOrthogonal(dx, dy);
 
-                        data.SetPixel(i, j, color);
+                        data.SetPixel(i + padding, j + padding, color);
                     }
                 }
 
