@@ -280,7 +280,7 @@ namespace Grasshopper2.UI
         // screen when the window extends beyond it.
         rect = Rectangle.Intersect(rect, window.Bounds);
 
-        var image = Screen.PrimaryScreen.GetImage(rect);
+        var image = screen.GetImage(new RectangleF(rect.X - screen.Bounds.X, rect.Y - screen.Bounds.Y, rect.Width, rect.Height));
         if (image is Bitmap bitmap) return bitmap;
 
         // When the platform returns a non-Bitmap image, it is copied into a 24-bit RGB bitmap and
