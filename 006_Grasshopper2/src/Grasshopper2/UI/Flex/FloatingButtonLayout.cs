@@ -164,6 +164,7 @@ namespace Grasshopper2.UI.Flex
         span = RectangleF.FromCenter(center, span.Size);
         
         button.BoundsUx = span;
+        button.MarginUx = span.AdjustSides(Growth);
       }
     }
 
