@@ -323,11 +323,11 @@ namespace Grasshopper2.UI.Flex
 
       // Shifts by the square root of each gap, so repeated calls ease content toward the edges; a
       // 16-pixel gap moves 4 pixels.
-      if (cushion_l > 0.0f) targetOriginX += N * Math.Sqrt(cushion_l);
-      if (cushion_r > 0.0f) targetOriginX -= N * Math.Sqrt(cushion_r);
+      if (cushion_l > 0.0f) targetOriginX -= N * Math.Sqrt(cushion_l);
+      if (cushion_r > 0.0f) targetOriginX += N * Math.Sqrt(cushion_r);
 
-      if (cushion_t > 0.0f) targetOriginY += N * Math.Sqrt(cushion_t);
-      if (cushion_b > 0.0f) targetOriginY -= N * Math.Sqrt(cushion_b);
+      if (cushion_t > 0.0f) targetOriginY -= N * Math.Sqrt(cushion_t);
+      if (cushion_b > 0.0f) targetOriginY += N * Math.Sqrt(cushion_b);
 
       return this.SetOrigin(new PointF((float) targetOriginX, (float) targetOriginY));
     }
