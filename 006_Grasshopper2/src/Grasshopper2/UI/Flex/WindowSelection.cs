@@ -133,9 +133,11 @@ public class WindowSelection
     var box = Box.AdjustSides(fuzz);
     if (IsCrossing)
     {
-      // In crossing mode only the line point nearest the box centre is tested against the box.
-      PointF near = line.ClosestPoint(box.Center, true);
-      return box.Contains(near, 0.0f);
+      // A line wholly inside the box is selected; otherwise it must cross one of the box edges.
+      RectangleF bounds = line.Bounds;
+      if (!box.Intersects(bounds)) return false;
+      if (box.Contains(bounds)) return true;
+      return line.Intersect(box, out _, out _) > 0;
     }
     return box.Contains(line.Bounds);
   }
