@@ -1328,6 +1328,13 @@ namespace Grasshopper2.UI.Graphing
 
           case InteractionMode.Panning:
           case InteractionMode.Zooming:
+          case InteractionMode.AboutToDrag:
+          case InteractionMode.AboutToLink:
+          case InteractionMode.AboutToScroll:
+          case InteractionMode.AboutToPan:
+          case InteractionMode.AboutToZoom:
+          case InteractionMode.AboutToScaleX:
+          case InteractionMode.AboutToScaleY:
             Mode = InteractionMode.None;
             ElementUnderMouseDown = default;
             return Response.Release;
@@ -1342,8 +1349,7 @@ namespace Grasshopper2.UI.Graphing
             ElementUnderMouseDown = default;
             return Response.Release;
 
-          // A mouse-up from an AboutTo state, such as a click without a drag, resets the state and
-          // reports Ignored.
+          // A mouse-up with nothing pending resets the state and reports Ignored.
           case InteractionMode.None:
           default:
             Mode = InteractionMode.None;
