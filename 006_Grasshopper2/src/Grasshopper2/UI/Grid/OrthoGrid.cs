@@ -451,6 +451,7 @@ namespace Grasshopper2.UI.Grid
         {
             if (elements.HasFlag(GridElements.Marks))
             {
+                EnsureGridLines();
                 EnsureGridLabels();
                 _labels?.Draw(context, _frame);
             }
