@@ -31,8 +31,8 @@ namespace Grasshopper2.UI.Icon
       Continent = continent;
       char slash = Path.DirectorySeparatorChar;
       Folder = Folders.LocalAppDataFolder + $"Icon Caches{slash}{continent}{slash}";
-      // A failure to create the folder is ignored here; LoadFromDisk may then throw from the
-      // constructor.
+      // A failure to create the folder is ignored here; LoadFromDisk then loads nothing and the
+      // atlas works as an in-memory cache.
       try { Directory.CreateDirectory(Folder); }
       catch { }
 
@@ -101,6 +101,8 @@ namespace Grasshopper2.UI.Icon
       lock (_lock)
       {
         _cache.Clear();
+        if (!Directory.Exists(Folder))
+          return;
         var files = Directory.EnumerateFiles(Folder, "*.png");
         foreach (var file in files)
         {
