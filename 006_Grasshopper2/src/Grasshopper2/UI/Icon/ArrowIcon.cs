@@ -48,10 +48,10 @@ namespace Grasshopper2.UI.Icon
           points = ArrowNorthEast(frame, false, false);
           break;
         case StandardIcons.ArrowDirection.SE:
-          points = ArrowNorthEast(frame, true, false);
+          points = ArrowNorthEast(frame, true, true);
           break;
         case StandardIcons.ArrowDirection.SW:
-          points = ArrowNorthEast(frame, true, true);
+          points = ArrowNorthEast(frame, true, false);
           break;
         case StandardIcons.ArrowDirection.NW:
           points = ArrowNorthEast(frame, false, true);
@@ -78,19 +78,19 @@ namespace Grasshopper2.UI.Icon
       points[5] = new PointF(11, 16);
       points[6] = new PointF(3, 16);
 
-      // Post-processing.
-      if (rotate)
-      {
-        // Swapping X and Y mirrors the shape across the grid diagonal.
-        for (int i = 0; i < points.Length; i++)
-          points[i] = new PointF(points[i].Y, points[i].X);
-      }
-
+      // Post-processing. The flip comes before the swap, so flip and rotate together give north.
       if (flip)
       {
         // Mirrors about x = 12, e.g. the tip at x 21 moves to x 3.
         for (int i = 0; i < points.Length; i++)
           points[i] = new PointF(-points[i].X + 24, points[i].Y);
+      }
+
+      if (rotate)
+      {
+        // Swapping X and Y mirrors the shape across the grid diagonal.
+        for (int i = 0; i < points.Length; i++)
+          points[i] = new PointF(points[i].Y, points[i].X);
       }
 
       // Scale and translate points into box
