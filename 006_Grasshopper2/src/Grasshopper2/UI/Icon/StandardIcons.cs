@@ -39,7 +39,7 @@ namespace Grasshopper2.UI.Icon {
     public static IIcon AnimatedCountDown(Kel colour, TimeSpan duration, DateTime start = default, string format = "{0:0.0}") {
       // A default start means now in UTC, so the countdown begins when the icon is created.
       if (start == default) { start = DateTime.UtcNow; }
-      // A null format becomes empty, so an empty text is drawn rather than the text being skipped.
+      // A null format becomes empty, so the countdown draws no number.
       if (format == null) { format = string.Empty; }
 
       return new CountDownIcon(colour, duration, start, format);
@@ -1343,7 +1343,7 @@ namespace Grasshopper2.UI.Icon {
           }
         }
 
-        if (Format != null) {
+        if (!string.IsNullOrEmpty(Format)) {
           var text = string.Format(Format, Math.Max(0, Duration.TotalSeconds - passed));
           var font = OsFonts.TitleBar(10);
           var size = context.Context.Graphics.MeasureString(font, text);
