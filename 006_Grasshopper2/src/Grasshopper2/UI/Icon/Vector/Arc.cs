@@ -164,9 +164,9 @@ namespace Grasshopper2.UI.Icon.Vector
         float x1 = arc.PointAt(ang + sweep).X;
         float y1 = arc.PointAt(ang + sweep).Y;
 
-        string head = includeM ? $"M {x0} {y0}" : string.Empty;
-        string radii = $"A {arc.Radius} {arc.Radius}";
-        string tail = $"{x1} {y1}";
+        string head = includeM ? FormattableString.Invariant($"M {x0} {y0}") : string.Empty;
+        string radii = FormattableString.Invariant($"A {arc.Radius} {arc.Radius}");
+        string tail = FormattableString.Invariant($"{x1} {y1}");
         // The large-arc flag is always 0 here because the sweep is at most 180; the sweep flag is
         // 1 for positive sweeps.
         int dir = arc.Sweep < 0 ? 0 : 1;
