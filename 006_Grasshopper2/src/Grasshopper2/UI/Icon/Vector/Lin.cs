@@ -143,9 +143,8 @@ namespace Grasshopper2.UI.Icon.Vector
             get
             {
                 LineF clean = this.Value;
-                // Written in untransformed shape coordinates, with ToString using the current
-                // culture's number format.
-                return $"M {clean.X0} {clean.Y0} L {clean.X1} {clean.Y1}";
+                // Written in untransformed shape coordinates, with the invariant number format.
+                return FormattableString.Invariant($"M {clean.X0} {clean.Y0} L {clean.X1} {clean.Y1}");
             }
         }
 
