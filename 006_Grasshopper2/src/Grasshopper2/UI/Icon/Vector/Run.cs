@@ -80,12 +80,13 @@ namespace Grasshopper2.UI.Icon.Vector
             get
             {
                 var v = Value;
+                if (v is null) return string.Empty;
                 // Needs at least one point; the first becomes the move-to and each later point a
-                // line-to. The numbers are written with the current culture's formatting.
+                // line-to. The numbers are written with the invariant formatting.
                 var segments = new string[v.Length - 1];
-                for (var i = 0; i < segments.Length; i++) segments[i] = $"L {v[i + 1].X} {v[i + 1].Y}";
+                for (var i = 0; i < segments.Length; i++) segments[i] = FormattableString.Invariant($"L {v[i + 1].X} {v[i + 1].Y}");
 
-                return $"M {v[0].X} {v[0].Y} {string.Join(" ", segments)}";
+                return FormattableString.Invariant($"M {v[0].X} {v[0].Y} {string.Join(" ", segments)}");
             }
         }
 
@@ -243,7 +244,7 @@ namespace Grasshopper2.UI.Icon.Vector
             // name skips the alpha attribute.
             if (alphaName is null) alphaName = name + "-opacity";
             if (!string.IsNullOrWhiteSpace(alphaName))
-                node.SetAttribute(alphaName, $"{colour.A:0.###}");
+                node.SetAttribute(alphaName, FormattableString.Invariant($"{colour.A:0.###}"));
         }
 
         public static string ToCssValues(this Kel colour, string rgbName, string alphaName)
@@ -257,7 +258,7 @@ namespace Grasshopper2.UI.Icon.Vector
             // to three decimals, e.g. 0.5.
             if (colour.A.Equals(1)) return rgbName + ":" + colour.ToHex(false) + ";";
 
-            return $"{rgbName}:{colour.ToHex(false)}; {alphaName}:{colour.A:0.###};";
+            return FormattableString.Invariant($"{rgbName}:{colour.ToHex(false)}; {alphaName}:{colour.A:0.###};");
         }
 
         public static void SetNumber(this XmlElement node, int number, string name)
@@ -268,12 +269,12 @@ namespace Grasshopper2.UI.Icon.Vector
         public static void SetNumber(this XmlElement node, float number, string name)
         {
             // Up to five decimals are kept, and trailing zeros are dropped.
-            node.SetAttribute(name, $"{number:0.#####}");
+            node.SetAttribute(name, FormattableString.Invariant($"{number:0.#####}"));
         }
 
         public static void SetNumber(this XmlElement node, Nem number, string name)
         {
-            node.SetAttribute(name, $"{number.Value:0.#####}");
+            node.SetAttribute(name, FormattableString.Invariant($"{number.Value:0.#####}"));
         }
 
         public static void SetPoint(this XmlElement node, Dot point, string xName, string yName)
