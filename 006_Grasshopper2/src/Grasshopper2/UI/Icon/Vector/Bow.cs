@@ -80,7 +80,7 @@ namespace Grasshopper2.UI.Icon.Vector
         var bw = this.Value;
         // The SVG code always starts with its own move to P0, so consecutive bows are never joined
         // into one subpath.
-        return $"M {bw.P0.X} {bw.P0.Y} C {bw.P1.X} {bw.P1.Y}, {bw.P2.X} {bw.P2.Y}, {bw.P3.X} {bw.P3.Y}";
+        return FormattableString.Invariant($"M {bw.P0.X} {bw.P0.Y} C {bw.P1.X} {bw.P1.Y}, {bw.P2.X} {bw.P2.Y}, {bw.P3.X} {bw.P3.Y}");
       }
     }
 
