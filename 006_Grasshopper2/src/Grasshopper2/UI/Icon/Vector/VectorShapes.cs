@@ -75,7 +75,7 @@ namespace Grasshopper2.UI.Icon.Vector {
         var v = Value;
         // The path runs clockwise in untransformed icon units, from the top-left corner back to
         // it, and is closed with Z.
-        return $"M {v.Left} {v.Top} L {v.Right} {v.Top} L {v.Right} {v.Bottom} L {v.Left} {v.Bottom} Z";
+        return FormattableString.Invariant($"M {v.Left} {v.Top} L {v.Right} {v.Top} L {v.Right} {v.Bottom} L {v.Left} {v.Bottom} Z");
       }
     }
 
