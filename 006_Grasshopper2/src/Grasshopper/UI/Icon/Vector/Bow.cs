@@ -41,7 +41,7 @@ public abstract class Bow : IShape, IStateDependent, IStorable
     {
       var bezier = Value;
       return
-        $"M {bezier.P0.X} {bezier.P0.Y} C {bezier.P1.X} {bezier.P1.Y}, {bezier.P2.X} {bezier.P2.Y}, {bezier.P3.X} {bezier.P3.Y}";
+        FormattableString.Invariant($"M {bezier.P0.X} {bezier.P0.Y} C {bezier.P1.X} {bezier.P1.Y}, {bezier.P2.X} {bezier.P2.Y}, {bezier.P3.X} {bezier.P3.Y}");
     }
   }
 
