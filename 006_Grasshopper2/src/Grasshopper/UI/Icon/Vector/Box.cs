@@ -88,7 +88,7 @@ namespace Grasshopper.UI.Icon.Vector
       get
       {
         var rec = Value;
-        return string.Format("M {0} {1} L {2} {3} L {4} {5} L {6} {7} Z",
+        return string.Format(System.Globalization.CultureInfo.InvariantCulture, "M {0} {1} L {2} {3} L {4} {5} L {6} {7} Z",
           rec.Left, rec.Top,
           rec.Right, rec.Top,
           rec.Right, rec.Bottom,
