@@ -131,9 +131,9 @@ namespace Grasshopper.UI.Icon.Vector
         // Needs at least one point; a single point gives just the move command.
         var pointsCode = new string[points.Length - 1];
         for (var i = 0; i < pointsCode.Length; i++)
-          pointsCode[i] = $"L {points[i + 1].X} {points[i + 1].Y}";
+          pointsCode[i] = FormattableString.Invariant($"L {points[i + 1].X} {points[i + 1].Y}");
 
-        return $"M {points[0].X} {points[0].Y} {string.Join(" ", pointsCode)}";
+        return FormattableString.Invariant($"M {points[0].X} {points[0].Y} {string.Join(" ", pointsCode)}");
       }
     }
 
