@@ -244,10 +244,10 @@ namespace Grasshopper2.UI.Icon.Vector {
     /// <param name="state">Optional state dependency.</param>
     public void Box(RectangleF box, string state = null) {
       if (box.IsZero) return;
-      // With a state, the half-sizes are handed to Nem.Make as the box grows from its centre; how
+      // With a state, the full sizes are handed to Nem.Make as the box grows from its centre; how
       // they vary with the state is set there.
       if (state == null) Box(UI.Icon.Vector.Box.Make(box));
-      else Box(UI.Icon.Vector.Box.Make(box.Center, Nem.Make(state, 0, 1, 0, 0.5f * box.Width), Nem.Make(state, 0, 1, 0, 0.5f * box.Height)));
+      else Box(UI.Icon.Vector.Box.Make(box.Center, Nem.Make(state, 0, 1, 0, box.Width), Nem.Make(state, 0, 1, 0, box.Height)));
     }
 
     /// <inheritdoc cref="Element(IShape)"/>
