@@ -142,7 +142,7 @@ namespace Grasshopper2.UI.Icon.Vector {
 
     /// <inheritdoc/>
     public override void Store(IWriter writer) {
-      // This override does not call base.Store, so Value is not written under its own key here.
+      base.Store(writer);
       writer.Storable(nameof(Centre), Centre);
       writer.Storable(nameof(Radius), Radius);
     }
@@ -181,6 +181,7 @@ namespace Grasshopper2.UI.Icon.Vector {
 
     /// <inheritdoc/>
     public override void Store(IWriter writer) {
+      base.Store(writer);
       writer.Storable(nameof(Centre), Centre);
       writer.Storable(nameof(Point), Point);
     }
@@ -219,6 +220,7 @@ namespace Grasshopper2.UI.Icon.Vector {
 
     /// <inheritdoc/>
     public override void Store(IWriter writer) {
+      base.Store(writer);
       writer.Storable(nameof(A), A);
       writer.Storable(nameof(B), B);
     }
@@ -262,6 +264,7 @@ namespace Grasshopper2.UI.Icon.Vector {
 
     /// <inheritdoc/>
     public override void Store(IWriter writer) {
+      base.Store(writer);
       writer.Storable(nameof(A), A);
       writer.Storable(nameof(B), B);
       writer.Storable(nameof(C), C);
