@@ -66,7 +66,7 @@ namespace Grasshopper2.UI
         /// </summary>
         /// <param name="name">The new name.</param>
         /// <returns>A new nomen.</returns>
-        public Nomen WithName(string name) => new Nomen(name, Info, Chapter, Section, Slot, Rank, SortKey);
+        public Nomen WithName(string name) => new Nomen(name, Info, Chapter, Section, Slot, Rank, string.Equals(Name, SortKey, StringComparison.Ordinal) ? null : SortKey);
 
         /// <summary>
         /// Create a new nomen based on this one but with a new sort key.
@@ -507,8 +507,7 @@ namespace Grasshopper2.UI
 
         /// <summary>
         /// Fields are read as stored, without Clean, without the rank check and without clipping.
-        /// _composed and _hash are not set here, so ToString returns null and hashing and Equals
-        /// act on the default values.
+        /// _composed and _hash are built from them as in the main constructor.
         /// </summary>
         public Nomen(GrasshopperIO.IReader reader)
         {
@@ -522,6 +521,9 @@ namespace Grasshopper2.UI
                 SortKey = reader.String("SortKey");
             else
                 SortKey = Name;
+
+            _composed = Compose(Name, SortKey, Chapter, Section, Rank);
+            _hash = _composed.GetHashCode() ^ Info.GetHashCode() ^ Slot;
         }
 
         #endregion
