@@ -43,8 +43,8 @@ namespace Grasshopper2.UI
             Owner = owner;
             Editor = owner;
 
-            // When the document changes the text is reloaded. The window subscribes to the canvas
-            // event and never unsubscribes.
+            // When the document changes the text is reloaded. The window unsubscribes from the
+            // canvas event when it closes.
             owner.Canvas.DocumentChanged += DocumentChangedHandler;
         }
 
@@ -52,6 +52,12 @@ namespace Grasshopper2.UI
         /// Gets the editor instance.
         /// </summary>
         public Editor Editor { get; }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            Editor.Canvas.DocumentChanged -= DocumentChangedHandler;
+            base.OnClosed(e);
+        }
 
         private void DocumentChangedHandler(object sender, EventArgs e)
         {
