@@ -530,6 +530,8 @@ public sealed class TickLayout {
     /// </summary>
     /// <returns>A snap space.</returns>
     public SnapSpace ToInfiniteSnapSpace(int division = 1) {
+      // Fewer than two ticks define no step, so fall back to the finite snap space.
+      if (_ticks.Length < 2) { return ToSnapSpace(); }
       var lower = decimal.MaxValue;
       var upper = decimal.MaxValue;
       // The first tick seeds lower; after that, any tick not below the current lower only competes
