@@ -86,14 +86,11 @@ namespace Grasshopper2.UI.Crystallography
     }
 
     /// <summary>
-    /// Visibility is not stored and is not set here, so a read edge keeps the default value.
+    /// Visibility is not stored; the main constructor works it out again from the read normals.
     /// </summary>
     public CrystalEdge(IReader reader)
-    {
-      Point0 = reader.SpatialVector(IoPoint0Key);
-      Point1 = reader.SpatialVector(IoPoint1Key);
-      Normal0 = reader.SpatialVector(IoNormal0Key);
-      Normal1 = reader.SpatialVector(IoNormal1Key);
-    }
+      : this(reader.SpatialVector(IoPoint0Key), reader.SpatialVector(IoPoint1Key),
+             reader.SpatialVector(IoNormal0Key), reader.SpatialVector(IoNormal1Key))
+    { }
   }
 }
