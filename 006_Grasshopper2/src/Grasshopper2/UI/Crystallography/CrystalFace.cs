@@ -155,13 +155,10 @@ namespace Grasshopper2.UI.Crystallography
     }
 
     /// <summary>
-    /// Visibility is not stored and is not set here, so a read face keeps the default value.
+    /// Visibility is not stored; the main constructor works it out again from the read normal.
     /// </summary>
     public CrystalFace(IReader reader)
-    {
-      _points = reader.SpatialVectorArray("Points");
-      Centre = reader.SpatialVector("Centre");
-      Normal = reader.SpatialVector("Normal");
-    }
+      : this(reader.SpatialVector("Centre"), reader.SpatialVector("Normal"), reader.SpatialVectorArray("Points"))
+    { }
   }
 }
