@@ -131,9 +131,10 @@ namespace Grasshopper2.Display
         _settings.Set("FeedHeight", splitLayout.Panel2.Height);
         _settings.TrySaveSettingsToFile();
 
-        // The handler is detached on close so a closed editor stops following document changes on
-        // the canvas.
+        // The handlers are detached on close so a closed editor stops following document changes on
+        // the canvas and solutions of its document.
         canvas.DocumentChanged -= DocumentChangedHandler;
+        if (_document != null) Document.Solution.SolutionCompleted -= SolutionCompletedHandler;
       };
 
       UpdateMetaDictionary();
