@@ -45,9 +45,9 @@ namespace Grasshopper2.UI.Skinning
       }
 
       // A fill counts as assigned only if the colours that can show are visible. With no hatch
-      // only Colour0 counts, with full hatch only Colour1, and in between both must have some
-      // alpha. Zero alpha never counts.
-      _assigned = Alpha <= 0.0f ? false : Hatch <= 0.0f ? Colour0.A > 0.0f : Hatch >= 1.0f ? Colour1.A > 0.0f : Colour0.A > 0.0f && Colour1.A > 0.0f;
+      // only Colour0 counts, with full hatch only Colour1, and in between at least one must have
+      // some alpha. Zero alpha never counts.
+      _assigned = Alpha <= 0.0f ? false : Hatch <= 0.0f ? Colour0.A > 0.0f : Hatch >= 1.0f ? Colour1.A > 0.0f : Colour0.A > 0.0f || Colour1.A > 0.0f;
     }
     #endregion
 
@@ -111,8 +111,8 @@ namespace Grasshopper2.UI.Skinning
       Motif motif = _cache ??= new Motif(MotifFlavour.Lines, Hatch, _faded1, _faded0);
 
       // The texture is drawn at a quarter scale and moved by origin, so hatches line up with the
-      // shape rather than the canvas.
-      return new TextureBrush(motif.Texture, Alpha)
+      // shape rather than the canvas. Full opacity, as Alpha is already in the faded colours.
+      return new TextureBrush(motif.Texture, 1.0f)
       {
         Transform = Matrix.Multiply(
           Matrix.FromScale(0.25f, 0.25f),
