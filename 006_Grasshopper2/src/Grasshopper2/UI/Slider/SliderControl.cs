@@ -93,10 +93,13 @@ namespace Grasshopper2.UI.Slider
           _slider.SliderDisplayChanged += OnSliderDisplayChanged;
         }
 
-        // Raised on every swap so listeners pick up the new slider's values; SliderEventArgs
-        // throws if value is null, so setting null fails at this point.
-        SliderEventArgs arg = new(_slider);
-        SliderValueChanged?.Invoke(this, arg);
+        // Raised on every swap to a slider so listeners pick up the new slider's values;
+        // SliderEventArgs throws on null, so no value change is raised when the slider is detached.
+        if (_slider is not null)
+        {
+          SliderEventArgs arg = new(_slider);
+          SliderValueChanged?.Invoke(this, arg);
+        }
         Invalidate();
       }
     }
