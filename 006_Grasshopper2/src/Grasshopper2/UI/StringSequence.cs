@@ -33,10 +33,10 @@ namespace Grasshopper2.UI
 
           if (radixIndex < 0)
           {
-            // Without a radix the whole element counts as the right part, so it lines up as if the
-            // radix came just before it.
-            lefts[j] = 0;
-            rights[j] = element.Length;
+            // Without a radix the whole element counts as the left part, so it lines up as if the
+            // radix came just after it.
+            lefts[j] = element.Length;
+            rights[j] = -1;
           }
 
           else
