@@ -52,6 +52,7 @@ namespace Grasshopper2.UI.TabbedPanel
       var store = new RuleSetDataStore(_owner);
       _grid.DataStore = store;
       _grid.SelectedItem = store.FindItem(LoadedName);
+      _editedItem = _grid.SelectedItem;
       _grid.SelectedItemChanged += SelectedItemChangedHandler;
 
       var rules = _owner.CurrentRuleSet;
@@ -67,6 +68,7 @@ namespace Grasshopper2.UI.TabbedPanel
     }
 
     private string LoadedName { get; set; }
+    private object _editedItem;
 
     private sealed class RuleSetDataStore : ITreeGridStore<TreeGridItem>
     {
@@ -327,10 +329,12 @@ namespace Grasshopper2.UI.TabbedPanel
     /// </summary>
     void ReloadStore()
     {
+      _editedItem = null;
       LoadedName = _owner.CurrentRuleSetName;
       var store = new RuleSetDataStore(_owner);
       _grid.DataStore = store;
       _grid.SelectedItem = store.FindItem(_owner.CurrentRuleSetName);
+      _editedItem = _grid.SelectedItem;
       _grid.Invalidate();
     }
 
@@ -460,8 +464,8 @@ namespace Grasshopper2.UI.TabbedPanel
 
     private void SelectedItemChangedHandler(object sender, EventArgs e)
     {
-      // This runs before the selection is read. In the tests shown, this method and the category
-      // text below both go through _grid.SelectedItem.
+      // The set edited so far is saved first, because the grid's selection already points at the
+      // new item by the time this runs.
       MakeCurrentRulesPermanent();
       // The handler is detached for the same reason as on load: the text is swapped for the newly
       // selected item without counting as an edit. It is reattached at the end of this method on
@@ -497,6 +501,7 @@ namespace Grasshopper2.UI.TabbedPanel
         _text.Text = string.Empty;
       }
 
+      _editedItem = item;
       _text.TextChanged += EditorTextChangedHandler;
     }
 
@@ -705,12 +710,12 @@ namespace Grasshopper2.UI.TabbedPanel
     }
 
     /// <summary>
-    /// This stores the selected custom rule set on the owner. It runs when the selection changes
+    /// This stores the edited custom rule set on the owner. It runs when the selection changes
     /// and when the form closes. Predefined sets and category rows are never stored.
     /// </summary>
     private void MakeCurrentRulesPermanent()
     {
-      if (_grid.SelectedItem is RuleSetInstanceItem item)
+      if (_editedItem is RuleSetInstanceItem item)
       {
         var rls = item.Rules;
 
