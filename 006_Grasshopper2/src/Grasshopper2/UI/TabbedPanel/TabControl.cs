@@ -245,7 +245,13 @@ namespace Grasshopper2.UI.TabbedPanel
       if (string.IsNullOrWhiteSpace(name)) return false;
 
       SettingsFolder.SetText(name, null);
-      if (CurrentRuleSetName.Equals(name, StringComparison.OrdinalIgnoreCase)) CurrentRuleSetName = "Default";
+      if (CurrentRuleSetName.Equals(name, StringComparison.OrdinalIgnoreCase))
+      {
+        CurrentRuleSetName = "Default";
+        UpdateLoadedRules();
+        ApplyLoadedRules();
+        PerformTabLayout();
+      }
       return true;
     }
 
@@ -410,7 +416,7 @@ namespace Grasshopper2.UI.TabbedPanel
       if (!files.IsNullOrEmpty()) foreach (var file in files)
         {
           var name = Path.GetFileNameWithoutExtension(file);
-          menu.AddItem(Cmd.CreateCheck(name, "Apply the '" + name + "' layout, as specified by the user.", curr.Equals(name, StringComparison.Ordinal), (_, _) => ApplyRuleSet(file)));
+          menu.AddItem(Cmd.CreateCheck(name, "Apply the '" + name + "' layout, as specified by the user.", curr.Equals(file, StringComparison.Ordinal), (_, _) => ApplyRuleSet(file)));
         }
 
       menu.AddSeparator();
