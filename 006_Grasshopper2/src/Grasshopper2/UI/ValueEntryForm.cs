@@ -24,6 +24,7 @@ namespace Grasshopper2.UI
       _entries = ToList(tree);
 
       _control = CreateList();
+      Content = _control;
     }
 
     public Data.ITree OriginalTree { get; }
