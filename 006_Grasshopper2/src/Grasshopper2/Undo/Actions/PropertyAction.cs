@@ -272,6 +272,9 @@ namespace Grasshopper2.Undo.Actions
         case PropertyType.Guid:
           return reader.Guid128(location);
 
+        case PropertyType.Color:
+          return reader.EtoColor(location);
+
         case PropertyType.Size:
           return reader.EtoSize(location);
 
@@ -334,6 +337,10 @@ namespace Grasshopper2.Undo.Actions
 
         case PropertyType.Guid:
           writer.Guid128(location, (Guid)value);
+          break;
+
+        case PropertyType.Color:
+          writer.EtoColor(location, (Color)value);
           break;
 
         case PropertyType.Size:
