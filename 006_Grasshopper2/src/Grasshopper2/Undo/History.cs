@@ -265,7 +265,7 @@ public class History : IStorable
 	{
 		if (node is null) return;
 		if (node.ChildIds is null) return;
-		if (node.ChildIds.Length <= 1) return;
+		if (!recursive && node.ChildIds.Length <= 1) return;
 
 		lock (_lock)
 		{
@@ -669,8 +669,8 @@ public class History : IStorable
 		var ir = 0;
 		var response = Effects.None;
 
-		//Though FirstUndo and FirstRedo are *usually* parts of separate nodes, they are both ancestors of this node so ok to use as a root.
-		var path = FindShortestPath(FirstUndo ?? FirstRedo, node);
+		// The walk starts from the last done step, else from the root, which stays done.
+		var path = FindShortestPath(FirstUndo ?? Root, node);
 		if (path.IsNullOrEmpty()) return;
 
 		for (var i = 0; i < path.Length; i++)
