@@ -453,13 +453,13 @@ namespace Grasshopper2.Undo
     {
       if (DangerMode)
       {
-        // A click on empty space starts a window selection. In Include mode the old selection is
-        // cleared first, so a plain drag replaces it.
+        // A click on empty space starts a window selection. A plain click (Promote) clears the old
+        // selection first, so a plain drag replaces it; modifier clicks keep it.
         var mode    = this.SelectionMode ();
 
         if (lump == null)
         {
-          if (mode == SelectionMode.Include)
+          if (mode == SelectionMode.Promote)
             Root?.DeselectAll ();
 
           BeginWindowSelect ();
