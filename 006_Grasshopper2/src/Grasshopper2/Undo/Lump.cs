@@ -274,7 +274,8 @@ namespace Grasshopper2.Undo
                     var find = Node.ChildIds[i];
                     var node = Node.History.Find(find);
 
-                    // Ids that no longer resolve in the history leave a null slot in the array.
+                    // Ids that no longer resolve in the history leave a null slot in the array, and
+                    // null slots are dropped before the array is stored.
                     if (ReferenceEquals(node, null))
                         continue;
 
@@ -288,7 +289,7 @@ namespace Grasshopper2.Undo
                         list[i].Parent = this; // in case previous parent was non-primary
                 }
 
-                Children = list;
+                Children = Array.FindAll(list, lump => lump is not null);
             }
 
             // Recurses even when this level was valid, since deeper levels may have changed.
