@@ -235,7 +235,7 @@ namespace Grasshopper2.Collections
         {
             for (var i = 0; i < Count; i++)
             {
-                if (_t2[i].Equals(item)) return true;
+                if (EqualityComparer<T2>.Default.Equals(_t2[i], item)) return true;
             }
             return false;
         }
