@@ -218,31 +218,31 @@ namespace Grasshopper2.Bake
                     break;
                 case StandardLineTypes.Solid:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = document.Linetypes.FindName("Continuous").Index;
+                    attributes.LinetypeIndex = document.Linetypes.FindName("Continuous")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Hidden:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = document.Linetypes.FindName("Hidden").Index;
+                    attributes.LinetypeIndex = document.Linetypes.FindName("Hidden")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Border:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = document.Linetypes.FindName("Border").Index;
+                    attributes.LinetypeIndex = document.Linetypes.FindName("Border")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Center:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = document.Linetypes.FindName("Center").Index;
+                    attributes.LinetypeIndex = document.Linetypes.FindName("Center")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Dashed:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = document.Linetypes.FindName("Dashed").Index;
+                    attributes.LinetypeIndex = document.Linetypes.FindName("Dashed")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.Dots:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = document.Linetypes.FindName("Dots").Index;
+                    attributes.LinetypeIndex = document.Linetypes.FindName("Dots")?.Index ?? attributes.LinetypeIndex;
                     break;
                 case StandardLineTypes.DashDot:
                     attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-                    attributes.LinetypeIndex = document.Linetypes.FindName("DashDot").Index;
+                    attributes.LinetypeIndex = document.Linetypes.FindName("DashDot")?.Index ?? attributes.LinetypeIndex;
                     break;
             }
         }
