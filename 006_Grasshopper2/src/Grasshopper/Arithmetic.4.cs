@@ -28,7 +28,7 @@ namespace Grasshopper
         if (Fallback(a, b, c, out a, out b, out c))
           return Apply(fn, a, b, c);
         else
-          return
+          throw
             new ArgumentException(string.Format(
               "There is no defined behaviour for {0}.", string.Format(Format(fn), Naming.Format(a.GetType()), Naming.Format(b.GetType()), Naming.Format(c.GetType()))));
       }
