@@ -249,17 +249,24 @@ namespace Grasshopper
 
     /// <summary>
     /// Steps run in order and the first one that succeeds returns. So at most one operand changes
-    /// per call, and the other comes back as given.
+    /// per call, and the other comes back as given, except that two Complex values both change.
     /// </summary>
     private static bool Fallback(object a, object b, out object aʹ, out object bʹ)
     {
       aʹ = a;
       bʹ = b;
 
-      // first convert individually.
-      if (Fallback(a, out aʹ))
+      // first convert individually. A Complex paired with a real is kept so it can be widened
+      // below, and two Complex values are reduced together, as one alone would be widened back.
+      if (a is Complex ca && b is Complex cb)
+      {
+        aʹ = ca.Real;
+        bʹ = cb.Real;
         return true;
-      if (Fallback(b, out bʹ))
+      }
+      if (!(a is Complex && (b is double || b is int)) && Fallback(a, out aʹ))
+        return true;
+      if (!(b is Complex && (a is double || a is int)) && Fallback(b, out bʹ))
         return true;
 
       // convert real to complex
