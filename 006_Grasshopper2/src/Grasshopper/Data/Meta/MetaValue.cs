@@ -38,8 +38,8 @@ namespace Grasshopper.Data.Meta
     public static MetaValue Null => new MetaValue(MetaType.None, null);
 
     /// <summary>
-    /// Accepts a few types that TryCreate rejects (Interval, Function, Gradient, float goes through
-    /// double), so passing this check does not guarantee TryCreate succeeds.
+    /// Accepts a few types that TryCreate rejects (Gradient, float goes through double), so passing
+    /// this check does not guarantee TryCreate succeeds.
     /// </summary>
     public static bool IsSupportedType(object value)
     {
@@ -100,6 +100,8 @@ namespace Grasshopper.Data.Meta
         case float f: meta = f; return true;
         case double d: meta = d; return true;
         case Angle d: meta = d; return true;
+        case Interval n: meta = n; return true;
+        case Function fn: meta = fn; return true;
         case string t: meta = t; return true;
         case Guid g: meta = g; return true;
         case DateTime t: meta = t; return true;
@@ -219,8 +221,7 @@ namespace Grasshopper.Data.Meta
         case MetaType.Integer: writer.Integer32(IoValueKey, (int)_value); break;
         case MetaType.IntegerX: writer.IntegerXx(IoValueKey, (BigInteger)_value); break;
         case MetaType.DateTime: writer.DateTime(IoValueKey, (DateTime)_value); break;
-        // TimeSpan is stored as ticks, while Restore reads it via reader.TimeSpan; both must agree
-        // on that encoding.
+        // TimeSpan is stored as ticks, and Restore reads it back as ticks.
         case MetaType.TimeSpan: writer.Integer64(IoValueKey, ((TimeSpan)_value).Ticks); break;
         case MetaType.Guid: writer.Guid128(IoValueKey, (Guid)_value); break;
         case MetaType.Number: writer.Number64(IoValueKey, (double)_value); break;
@@ -251,7 +252,7 @@ namespace Grasshopper.Data.Meta
         case MetaType.IntegerX: return reader.IntegerXx(IoValueKey);
         case MetaType.Interval: return reader.Interval(IoValueKey);
         case MetaType.DateTime: return reader.DateTime(IoValueKey);
-        case MetaType.TimeSpan: return reader.TimeSpan(IoValueKey);
+        case MetaType.TimeSpan: return TimeSpan.FromTicks(reader.Integer64(IoValueKey));
         case MetaType.Guid: return reader.Guid128(IoValueKey);
         case MetaType.Number: return reader.Number64(IoValueKey);
         case MetaType.Function: return reader.Storable<Function>(IoValueKey);
@@ -372,6 +373,30 @@ namespace Grasshopper.Data.Meta
       }
 
       return a._value.Equals(b._value);
+    }
+
+    /// <summary>
+    /// Hashes numbers by their double value and byte arrays by content, so values that Equals calls
+    /// equal share a hash.
+    /// </summary>
+    public override int GetHashCode()
+    {
+      switch (_value)
+      {
+        case null: return -1;
+        case int i: return ((double)i).GetHashCode();
+        case BigInteger bi: return ((double)bi).GetHashCode();
+        case double d: return d.GetHashCode();
+        case byte[] bytes:
+          unchecked
+          {
+            var hash = bytes.Length;
+            foreach (var x in bytes)
+              hash = hash * 31 + x;
+            return hash;
+          }
+      }
+      return _type.GetHashCode() ^ _value.GetHashCode();
     }
 
     public int CompareTo(MetaValue other) =>
