@@ -59,7 +59,7 @@ namespace Grasshopper.Data
 
     /// <summary>
     /// Shared static caches keyed by text; they only grow, and SortedDictionary is not safe for
-    /// concurrent writers, so concurrent parsing needs outside locking.
+    /// concurrent writers, so each is accessed under a lock on itself.
     /// </summary>
     private static readonly SortedDictionary<string, PatternData> _patternCache = new SortedDictionary<string, PatternData>();
     /// <summary>
@@ -162,10 +162,11 @@ namespace Grasshopper.Data
 
       // Checked only after the null and blank tests, because a null key would make the dictionary
       // throw.
-      if (_parserCache.TryGetValue(text, out Path p))
-      {
-        return p;
-      }
+      lock (_parserCache)
+        if (_parserCache.TryGetValue(text, out Path p))
+        {
+          return p;
+        }
 
       try
       {
@@ -213,9 +214,10 @@ namespace Grasshopper.Data
 
         // Create path and return success
         Path unique = new Path(path);
-        // Add rather than indexer: a second thread adding the same text between the lookup and
-        // here would throw, and that exception is not inside the try.
-        _parserCache.Add(text, unique);
+        // Another thread may have cached the same text in the meantime; the indexer overwrites
+        // that entry instead of throwing.
+        lock (_parserCache)
+          _parserCache[text] = unique;
 
         return unique;
       }
@@ -259,14 +261,15 @@ namespace Grasshopper.Data
       }
 
       // The cache key is the trimmed text, unlike the parser cache above.
-      if (_patternCache.TryGetValue(text, out PatternData data))
-      {
-        // Clone arrays/strings just in case someone tampers with our cache.
-        pathElements = data.PathElements.Duplicate();
-        itemElement = data.ItemElement;
+      lock (_patternCache)
+        if (_patternCache.TryGetValue(text, out PatternData data))
+        {
+          // Clone arrays/strings just in case someone tampers with our cache.
+          pathElements = data.PathElements.Duplicate();
+          itemElement = data.ItemElement;
 
-        return;
-      }
+          return;
+        }
 
       // First divide text into two parts: the path notation part and the branch notation.
       ParsePathAndItem(text, out string pathPart, out string itemPart);
@@ -281,7 +284,8 @@ namespace Grasshopper.Data
         ItemElement = itemPart
       };
 
-      _patternCache.Add(text, newData);
+      lock (_patternCache)
+        _patternCache[text] = newData;
 
       // Clone arrays/strings just in case someone tampers with our cache.
       pathElements = pathElementArray.Duplicate();
