@@ -447,7 +447,9 @@ namespace Grasshopper2.Data
         /// <returns>A modified tree including <paramref name="element"/> as a suffix on all paths.</returns>
         public ITree WithPathSuffix(int element)
         {
-            return new Tree(Paths + element, _twigs);
+            // A suffix may reorder the paths, so the twigs are sorted along with them.
+            var paths = Paths.FromUnsorted(Paths.Select(p => p + element), _twigs, out ITwig[] twigs);
+            return new Tree(paths, twigs);
         }
 
         /// <summary>
@@ -459,7 +461,8 @@ namespace Grasshopper2.Data
         /// <returns>A modified tree including <paramref name="path"/> as a suffix on all paths.</returns>
         public ITree WithPathSuffix(Path path)
         {
-            return new Tree(Paths + path, _twigs);
+            var paths = Paths.FromUnsorted(Paths.Select(p => p + path), _twigs, out ITwig[] twigs);
+            return new Tree(paths, twigs);
         }
 
         /// <summary>
