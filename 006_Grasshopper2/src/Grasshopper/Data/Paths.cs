@@ -236,10 +236,10 @@ namespace Grasshopper.Data
         /// <returns></returns>
         public static Paths operator +(Paths paths, int suffix)
         {
-            // Validation is skipped because adding the same suffix to every path keeps their
-            // relative order and distinctness.
+            // A suffix can move a path past a longer path it is a prefix of, so the result is
+            // re-sorted.
             var arrP = paths._paths.Convert(p => p + suffix);
-            return new Paths(false, arrP);
+            return FromUnsorted(arrP);
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Grasshopper.Data
                 throw new ArgumentNullException(nameof(suffix));
 
             var arrP = paths._paths.Convert(p => p + suffix);
-            return new Paths(false, arrP);
+            return FromUnsorted(arrP);
         }
 
         /// <summary>
@@ -712,7 +712,9 @@ namespace Grasshopper.Data
             if (_paths.Length == 1)
             {
                 // Calls RemoveElements(0) twice; the first call only tests whether it changes the
-                // path.
+                // path. A path of only zeros keeps a single zero.
+                if (_paths[0].OnlyZeroes)
+                    return _paths[0].Length == 1 ? this : new Paths(false, new Path(0));
                 if (_paths[0].RemoveElements(0) == _paths[0])
                     return this;
                 return new Paths(false, _paths[0].RemoveElements(0));
