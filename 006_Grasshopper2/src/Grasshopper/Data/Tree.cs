@@ -408,10 +408,17 @@ namespace Grasshopper.Data
     { return new Tree(element + Paths, _twigs); }
 
     public ITree WithPathSuffix(int element)
-    { return new Tree(Paths + element, _twigs); }
+    {
+      // A suffix may reorder the paths, so the twigs are sorted along with them.
+      var paths = Paths.FromUnsorted(Paths.Select(p => p + element), _twigs, out ITwig[] twigs);
+      return new Tree(paths, twigs);
+    }
 
     public ITree WithPathSuffix(Path path)
-    { return new Tree(Paths + path, _twigs); }
+    {
+      var paths = Paths.FromUnsorted(Paths.Select(p => p + path), _twigs, out ITwig[] twigs);
+      return new Tree(paths, twigs);
+    }
 
     public ITree WithPaths(Paths paths)
     {
