@@ -72,7 +72,12 @@ internal sealed class ParameterZuiButton
       if (CreateParameter && Side == Side.Input)
       {
         var inputCount = component.Parameters.InputCount;
-        // Add slots assume at least one existing parameter, since every branch reads a neighbour.
+        // An empty side names no neighbouring parameter.
+        if (inputCount == 0)
+        {
+          return "as the first input";
+        }
+
         if (Index==0)
         {
           return $"before the '{component.Parameters.Input(0).DisplayName}' input";
@@ -89,6 +94,11 @@ internal sealed class ParameterZuiButton
       if (CreateParameter && Side == Side.Output)
       {
         var outputCount = component.Parameters.OutputCount;
+        if (outputCount == 0)
+        {
+          return "as the first output";
+        }
+
         if (Index==0)
         {
           return $"before the '{component.Parameters.Output(0).DisplayName}' output";
