@@ -28,6 +28,7 @@ namespace Grasshopper.UI.Icon.Vector
 
     public override void Store(IWriter writer)
     {
+      base.Store(writer);
       writer.Storable(nameof(this.A), this.A);
       writer.Storable(nameof(this.B), this.B);
     }
