@@ -131,9 +131,10 @@ namespace Grasshopper2.Display
         _settings.Set("FeedHeight", splitLayout.Panel2.Height);
         _settings.TrySaveSettingsToFile();
 
-        // The handler is detached on close so a closed editor stops following document changes on
-        // the canvas.
+        // The handlers are detached on close so a closed editor stops following document changes on
+        // the canvas and solutions of its document.
         canvas.DocumentChanged -= DocumentChangedHandler;
+        if (_document != null) Document.Solution.SolutionCompleted -= SolutionCompletedHandler;
       };
 
       UpdateMetaDictionary();
@@ -302,6 +303,7 @@ namespace Grasshopper2.Display
         string name = Document.Display.UniqueName("unnamed");
         _nameBox.Text = name;
         Document.Display.RenameRules(oldName, name);
+        return;
       }
 
       // Check name conflict
@@ -410,9 +412,13 @@ namespace Grasshopper2.Display
     {
       _handleRuleChanges = false;
 
-      Document.Display.CurrentRuleSetName = name;
-      _nameBox.Text = name;
-      _ruleBox.Text = Document.Display.FindRuleSet(name)?.ToString();
+      // Like an import, the loaded set gets a unique name, so it never overwrites a document set.
+      string setName = Document.Display.UniqueName(Path.GetFileNameWithoutExtension(name));
+      string fileText = File.ReadAllText(name);
+      Document.Display.ModifyRules(setName, DisplayRules.Parse(fileText));
+      Document.Display.CurrentRuleSetName = setName;
+      _nameBox.Text = setName;
+      _ruleBox.Text = fileText;
 
       _handleRuleChanges = true;
     }
@@ -551,9 +557,9 @@ namespace Grasshopper2.Display
       int caret = _editCaret.Clip(0, text.Length);
 
       int keyBegin = 0;
-      // The caret may equal text.Length, which is not a valid index, so the backwards scan starts
-      // at the last character at most. For empty text the loop never runs and keyBegin stays 0.
-      for (int i = Math.Min(caret, text.Length - 1); i >= 0; i--)
+      // The backwards scan starts at the character before the caret. For empty text or a caret at
+      // the start the loop never runs and keyBegin stays 0.
+      for (int i = caret - 1; i >= 0; i--)
       {
         if (text[i] is '\n' or '\r')
         {
