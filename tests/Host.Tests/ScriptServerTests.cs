@@ -13,9 +13,26 @@ using RhinoCodePlatform.Projects.Surrogates;
 // rhinocode program (part 037) calls for its list and script commands.
 public class ScriptServerTests
 {
-    /// <summary>The script server of the host running in <paramref name="folder"/> (its working folder), as rhinocode list finds it.</summary>
+    /// <summary>The script server of the host running in <paramref name="folder"/> (its working folder), as rhinocode list finds it
+    /// (asked again while its thread does not listen: the client waits 50 ms to connect).</summary>
     static PipeClient ServerOfHostIn(string folder)
-        => new PipeClient(PipeClient.GetServerInstances().Single(i => new DirectoryInfo($"/proc/{i.ProcessId}/cwd").LinkTarget == folder).Id);
+    {
+        for (int i = 0; i < 600; i++)
+        {
+            var server = PipeClient.GetServerInstances().SingleOrDefault(s => new DirectoryInfo($"/proc/{s.ProcessId}/cwd").LinkTarget == folder);
+            if (server != null)
+                return new PipeClient(server.Id);
+            System.Threading.Thread.Sleep(100);
+        }
+        throw new TimeoutException("No script server of the host in " + folder);
+    }
+
+    /// <summary>Sends the script as rhinocode does, again while the server thread does not listen.</summary>
+    static void Execute(PipeClient server, string script)
+    {
+        for (int i = 0; i < 600 && server.Execute(new ScriptExecRequest { Location = script }) is null; i++)
+            System.Threading.Thread.Sleep(100);
+    }
 
     [Fact]
     public void StartScriptServerServesScriptsThatRunWhenTheHostIsIdle()
@@ -26,7 +43,7 @@ public class ScriptServerTests
         using var host = new HostSession(folder);
 
         Assert.Contains("Script server is ready", host.Type("StartScriptServer"));
-        ServerOfHostIn(folder).Execute(new ScriptExecRequest { Location = script });
+        Execute(ServerOfHostIn(folder), script);
 
         // The host runs the script when it waits for input again.
         Assert.Contains("Hello from 42", host.Type(""));
@@ -40,7 +57,7 @@ public class ScriptServerTests
         File.WriteAllText(script, "// #! csharp\nConsole.WriteLine(undeclared);\n");
         using var host = new HostSession(folder);
 
-        ServerOfHostIn(folder).Execute(new ScriptExecRequest { Location = script });
+        Execute(ServerOfHostIn(folder), script);
 
         var output = host.Type("");
         Assert.Contains("Script server execute error", output);
@@ -59,9 +76,9 @@ public class ScriptServerTests
         using var host = new HostSession(folder);
 
         var server = ServerOfHostIn(folder);
-        server.Execute(new ScriptExecRequest { Location = script });
+        Execute(server, script);
         Assert.Contains("Hello from Python 42", host.Type(""));
-        server.Execute(new ScriptExecRequest { Location = failing });
+        Execute(server, failing);
         var output = host.Type("");
         Assert.Contains("ExecuteException: name 'undefined' is not defined", output);
         Assert.Contains($"File \"{failing}\", line 2", output);
@@ -88,7 +105,7 @@ public class ScriptServerTests
         using var host = new HostSession(folder);
 
         Assert.Contains("Unknown command: Hello", host.Type("Hello"));
-        ServerOfHostIn(folder).Execute(new ScriptExecRequest { Location = load });
+        Execute(ServerOfHostIn(folder), load);
         var loaded = host.Type("");
         Assert.Contains("Registered Commmand: 'Hello'", loaded);
         Assert.Contains("Loaded: True", loaded);
