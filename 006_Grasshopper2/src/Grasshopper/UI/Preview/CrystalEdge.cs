@@ -118,24 +118,12 @@ namespace Grasshopper.UI.Preview
         }
 
         /// <summary>
-        /// Visibility is not stored; it is worked out again from the loaded normals.
+        /// Visibility is not stored; the main constructor works it out again from the loaded normals.
         /// </summary>
         public CrystalEdge(IReader reader)
-        {
-            Point0 = reader.SpatialVector(IoPoint0Key);
-            Point1 = reader.SpatialVector(IoPoint1Key);
-            Normal0 = reader.SpatialVector(IoNormal0Key);
-            Normal1 = reader.SpatialVector(IoNormal1Key);
-
-            var visible0 = Normal0.Z >= 0.0;
-            var visible1 = Normal1.Z >= 0.0;
-            if (visible0 != visible1)
-                Visibility = CrystalVisibility.Silhouette;
-            else if (visible0)
-                Visibility = CrystalVisibility.Front;
-            else
-                Visibility = CrystalVisibility.Back;
-        }
+            : this(reader.SpatialVector(IoPoint0Key), reader.SpatialVector(IoPoint1Key),
+                   reader.SpatialVector(IoNormal0Key), reader.SpatialVector(IoNormal1Key))
+        { }
 
         #endregion Methods
 

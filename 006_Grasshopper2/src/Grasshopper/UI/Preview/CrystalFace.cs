@@ -193,21 +193,11 @@ namespace Grasshopper.UI.Preview
         }
 
         /// <summary>
-        /// Visibility is not stored; it is derived from the loaded normal here.
+        /// Visibility is not stored; the main constructor derives it from the loaded normal.
         /// </summary>
         public CrystalFace(IReader reader)
-        {
-            _points = reader.SpatialVectorArray("Points");
-            Centre = reader.SpatialVector("Centre");
-            Normal = reader.SpatialVector("Normal");
-
-            if (Normal.Z > 0.000001)
-                Visibility = CrystalVisibility.Front;
-            else if (Normal.Z < -0.000001)
-                Visibility = CrystalVisibility.Back;
-            else
-                Visibility = CrystalVisibility.Silhouette;
-        }
+            : this(reader.SpatialVector("Centre"), reader.SpatialVector("Normal"), reader.SpatialVectorArray("Points"))
+        { }
 
         #endregion IStorable Members
     }
