@@ -780,7 +780,7 @@ namespace Grasshopper2.Doc
             var a = boxB.ClosestPointOn(boxA.Center);
             var b = boxA.ClosestPointOn(a);
             a = boxB.ClosestPointOn(b);
-            var connection = new LineF(a, b);
+            var connection = new LineF(b, a);
             // Reserves 7 units for arrowheads. Example: for a length of 70 the ratio is 0.1, so
             // the end is pulled back by 7 units; a zero length would give an infinite ratio.
             float arrowRatio = 7f / connection.Length;
