@@ -1589,7 +1589,7 @@ namespace Grasshopper2.Doc
       catch (Exception ex)
       {
         Logger.Add(ex, "DocumentIO.TryWriteFile()");
-        return false;
+        throw;
       }
     }
 
