@@ -526,7 +526,7 @@ namespace Grasshopper2.Doc
                     string[] expressions = _suspiciousExpressions.ToArray();
                     // Array.Sort is not stable, so entries of equal length may appear in any order
                     // between runs. The shortest entries are listed first.
-                    Array.Sort(expressions, (a, b) => a.Length.CompareTo(b.Length));
+                    Array.Sort(expressions, (a, b) => (a?.Length ?? 0).CompareTo(b?.Length ?? 0));
                     foreach (string expr in expressions)
                     {
                         t.Children.Add(new SecurityItem("Expression", SecurityType.Code, expr));
@@ -971,7 +971,7 @@ namespace Grasshopper2.Doc
             /// Keeps 39 characters plus an ellipsis so the cell holds at most 40. The full text
             /// stays available in Data for the double-click dialog.
             /// </summary>
-            static string Abbreviate(string message) => message.Length <= 40 ? message : message.Substring(0, 39) + "…";
+            static string Abbreviate(string message) => message == null ? "(none)" : message.Length <= 40 ? message : message.Substring(0, 39) + "…";
 
             public SecurityItem(string threat, SecurityType type, string message) : base(threat, TypeToText(type), Abbreviate(message))
             {
