@@ -310,7 +310,7 @@ namespace Grasshopper2.Doc
           writer.String(nameKey, _keys[i]);
 
           // Data must be stored in either item or sub-node format.
-          if (_types[i] == 0)
+          if (_types[i] == 0 || _values[i] is null)
             writer.Integer32(nameTyp, NULL);
           else
           {
