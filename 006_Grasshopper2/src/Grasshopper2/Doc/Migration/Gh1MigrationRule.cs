@@ -315,6 +315,23 @@ public sealed class Gh1MigrationRule : IMigrateComponent
                 if (_outputAides.ContainsKey(pair.Gh1Output)) aidedOutputs.Add(pair.Gh1Output);
             }
 
+        // Aides are created and checked before any Grasshopper 1 wiring moves, so a missing or
+        // incomplete aide fails the migration without touching the document.
+        var builtAides = new Dictionary<int, (Component Aide, int Input, int Output)>();
+        foreach (var out_ in aidedOutputs)
+        {
+            var entry = _outputAides[out_];
+            var aide = Framework.ObjectProxies.TryEmit<Component>(entry.Aide)
+                ?? throw new MigrationException($"Migration aide {entry.Aide} could not be created.");
+            // An aide must name its pass-through input and output in its custom values; -1
+            // marks a missing name and aborts the migration.
+            var inputIndex = aide.CustomValues.Get("MigrationRelayInput", -1);
+            var outputIndex = aide.CustomValues.Get("MigrationRelayOutput", -1);
+            if (inputIndex < 0 || outputIndex < 0)
+                throw new MigrationException($"Migration aide {entry.Aide} does not name its pass-through parameters.");
+            builtAides[out_] = (aide, inputIndex, outputIndex);
+        }
+
         // Inputs that also feed an aide go through a shared fan-out instead of
         // being transferred directly.
         var feedingInputs = new HashSet<int>();
@@ -481,14 +498,7 @@ public sealed class Gh1MigrationRule : IMigrateComponent
         foreach (var pair in _outputs)
             if (aidedOutputs.Contains(pair.Gh1Output) && _outputAides.TryGetValue(pair.Gh1Output, out var entry))
             {
-                var aide = Framework.ObjectProxies.TryEmit<Component>(entry.Aide)
-                    ?? throw new MigrationException($"Migration aide {entry.Aide} could not be created.");
-                // An aide must name its pass-through input and output in its custom values; -1
-                // marks a missing name and aborts the migration.
-                var inputIndex = aide.CustomValues.Get("MigrationRelayInput", -1);
-                var outputIndex = aide.CustomValues.Get("MigrationRelayOutput", -1);
-                if (inputIndex < 0 || outputIndex < 0)
-                    throw new MigrationException($"Migration aide {entry.Aide} does not name its pass-through parameters.");
+                var (aide, inputIndex, outputIndex) = builtAides[pair.Gh1Output];
                 var aideId = $"aide{pair.Gh1Output}";
                 group.Add(aideId, aide);
                 // The main output drives the aide's pass-through input, and the aide's
