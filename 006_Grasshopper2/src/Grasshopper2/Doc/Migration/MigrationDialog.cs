@@ -84,7 +84,8 @@ namespace Grasshopper2.Doc.Migration
         Width = ContentWidth,
       };
 
-      _levels = new ChoiceRegions(CreateRegions(verb)) { CancelChoice = Abandon };
+      UI.ChoiceRegion[] regions = CreateRegions(verb);
+      _levels = new ChoiceRegions(regions) { CancelChoice = Abandon };
       _levels.FocusedChanged += (s, e) => ShowDetail();
       _levels.Activated += OnActivated;
 
@@ -120,13 +121,14 @@ namespace Grasshopper2.Doc.Migration
         _levels.FocusOn(2);
         ShowDetail();
       };
-      // Enter closes with no level, the same result as abandoning, instead of activating the
-      // focused option.
+      // Enter closes with the focused option's level, or with no level when the focused option
+      // is the abandon choice or nothing is focused.
       KeyDown += (s, e) =>
       {
         if (e.Key != Keys.Enter) return;
         e.Handled = true;
-        Close(null);
+        int index = Array.IndexOf(regions, _levels.Focused);
+        Close(index >= 0 && index <= 2 ? (MigrationLevel)index : (MigrationLevel?)null);
       };
     }
 
