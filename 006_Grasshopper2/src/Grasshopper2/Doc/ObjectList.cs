@@ -1307,6 +1307,8 @@ public class ObjectList : IStorable
       _objects = System.Collections.Immutable.ImmutableList<IDocumentObject>.Empty;
       _timers = System.Collections.Immutable.ImmutableList<TimerObject>.Empty;
 
+      _displayObjects = null;
+
       // Clear lookup tables
       _cache1.Clear();
       _cache2.Clear();
@@ -1337,7 +1339,7 @@ public class ObjectList : IStorable
           RemoveObjectHandlers(item);
 
         // Only non-group objects are disposed. Groups and pins are just detached.
-        if (olds_obj[i] is IDisposable disposable)
+        if (olds_obj[i].Document == _document && olds_obj[i] is IDisposable disposable)
           disposable.Dispose();
 
         if (olds_obj[i].Document == _document)
@@ -1812,6 +1814,7 @@ public class ObjectList : IStorable
     _groups = _groups.RemoveAt(index);
     _cache1.Remove(kill.InstanceId);
     RemoveObjectHandlers(kill);
+    kill.Document = null;
 
     ObjectRemoved?.Invoke(this, new AfterRemoveObjectEventArgs(kill, _document));
     return true;
