@@ -1857,9 +1857,9 @@ namespace Grasshopper2.Documentation
       var unspecifiedObjectIds = new HashSet<Guid>();
       foreach (var spec in Database.Specs)
       {
-        // This marker string differs from the text written by CreateAutomaticSpec, so specs
-        // generated there also count as documented.
-        if (!spec.ContentSimple.Contains("This content is auto-generated from tooltips."))
+        // This marker string is part of the text written by CreateAutomaticSpec, so specs
+        // generated there do not count as documented.
+        if (!spec.ContentSimple.Contains("This content is auto-generated"))
           unspecifiedObjectIds.Add(spec.Id);
       }
 
