@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -305,9 +306,9 @@ namespace Grasshopper2.Documentation
       string alphaFile = Path.Combine(Path.GetDirectoryName(colourFile), stem + ".alpha.jpg");
       if (!File.Exists(alphaFile)) { return null; }
 
-      // The merged png goes into the temporary folder under the colour file's stem, so two images
-      // sharing a stem in different folders share one cache file.
-      string mergedFile = Path.Combine(Path.GetTempPath(), stem + ".png");
+      // The merged png goes into the temporary folder under the colour file's stem and a hash of its
+      // full path, so two images sharing a stem in different folders keep separate cache files.
+      string mergedFile = Path.Combine(Path.GetTempPath(), stem + "." + PathHash(colourFile) + ".png");
       // A cached merge is reused only when it is newer than the colour file; changes to the alpha
       // file alone are not checked.
       if (File.Exists(mergedFile) && File.GetLastWriteTime(mergedFile) > File.GetLastWriteTime(colourFile))
@@ -321,6 +322,15 @@ namespace Grasshopper2.Documentation
         Extensions.BitmapExtensionMethods.Save(image, mergedFile);
       }
       return mergedFile;
+    }
+
+    private static string PathHash(string file)
+    {
+      using (var sha = SHA256.Create())
+      {
+        byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(Path.GetFullPath(file)));
+        return BitConverter.ToString(hash, 0, 8).Replace("-", string.Empty);
+      }
     }
 
     private static string ContentTypeOf(string file)
