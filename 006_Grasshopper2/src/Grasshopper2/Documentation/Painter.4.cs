@@ -665,6 +665,7 @@ namespace Grasshopper2.Documentation
           int left = padding;
           for (int i = 0; i < nodes.Length; i++)
           {
+            if (nodes[i] is null) continue;
             int right = left + (int)boxes[i].Width;
             int centre = (left + right) / 2;
             nodes[i].Layout(new PointF(centre, 765), new PointF(centre, 550), 150, 450);
