@@ -821,7 +821,7 @@ namespace Grasshopper2.DocumentationEditor
 
         // The alternates and I.P.A. are not carried over to the new word, so they are passed as
         // null here.
-        term = new Term(word, term.Definition, null, term.Class, null, term.Internal, term.External, term.Author, term.Notes, term.AutoLink);
+        term = new Term(word, term.Definition, null, term.Class, null, term.Internal, term.External, term.Author, term.Notes, term.AutoLink, term.State);
 
         var folder = GetFolder(term);
         if (folder == null) return false;
