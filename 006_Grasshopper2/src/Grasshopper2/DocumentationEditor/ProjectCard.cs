@@ -244,6 +244,11 @@ namespace Grasshopper2.DocumentationEditor
         Grasshopper2.Eto.Drawing.FontSize.Normal,
         isActive ? FontStyle.Bold : FontStyle.None);
 
+      // The name field follows the project, and is only set when it differs so the caret is not
+      // moved while the text already matches.
+      if (!string.Equals(name.Text ?? string.Empty, value.Name ?? string.Empty, StringComparison.Ordinal))
+        name.Text = value.Name;
+
       // Checked once per show, since Paint runs far more often than this.
       folderExists = !string.IsNullOrWhiteSpace(value.Folder) && Directory.Exists(value.Folder);
       // The card's tooltip is the folder tree, rebuilt on every show so it follows the folder as
