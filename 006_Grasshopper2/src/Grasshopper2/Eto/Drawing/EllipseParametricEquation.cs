@@ -44,12 +44,12 @@ namespace Grasshopper2.Eto.Drawing
     /// <param name="radiusY"></param>
     public EllipseParametricEquation(float x, float y, float angle, float radiusX, float radiusY)
     {
-      // The angle is folded into [0, π) the same way as in the implicit form. A rotation by π maps
-      // t to t + π on the same curve, so the shape is unchanged.
+      // The angle is folded into [0, 2π), so every parameter t keeps its point on the curve.
+      const float twoPi = 2 * OnePi;
       if (angle >= 0)
-        angle %= OnePi;
+        angle %= twoPi;
       else
-        angle = (angle % OnePi + OnePi) % OnePi; // additional modulus to handle negative values
+        angle = (angle % twoPi + twoPi) % twoPi; // additional modulus to handle negative values
 
       // Exact zero uses the aligned form, whose sin is 0 and cos is 1.
       if (angle.Equals(0f))
