@@ -101,7 +101,7 @@ namespace Grasshopper2.Eto.Drawing
 
     public SlabF WithCorners(CornerRadii corners)
     {
-      return new SlabF(corners, Thickness, Bounds);
+      return new SlabF(Bounds, Thickness, corners);
     }
 
 
