@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 using Grasshopper2.Extensions;
@@ -256,17 +257,17 @@ namespace Grasshopper2.Expressions
         // with no "f" suffix. Other values are written with up to two decimals and an "f" suffix.
         // For example, 3.0 gives "3" and 0.125 gives "0.13f".
         var diff = Math.Abs((int)number - number);
-        if (diff < 0.00000001) { return string.Format("{0:0}", number); }
-        return string.Format("{0:0.##}f", number);
+        if (diff < 0.00000001) { return string.Format(CultureInfo.InvariantCulture, "{0:0}", number); }
+        return string.Format(CultureInfo.InvariantCulture, "{0:0.##}f", number);
       }
 
       // Accuracy zero rounds to a whole number and omits the "f" suffix.
       if (accuracy == 0)
-        return string.Format("{0:0}", number);
+        return string.Format(CultureInfo.InvariantCulture, "{0:0}", number);
 
       // For example, accuracy 6 on 0.5 gives "0.5f", because trailing zeros are dropped by the "#"
       // placeholders.
-      return string.Format(DecimalFormat(0, accuracy) + "f", number);
+      return string.Format(CultureInfo.InvariantCulture, DecimalFormat(0, accuracy) + "f", number);
     }
     /// <summary>
     /// Converts an Eto.Drawing.Color instance into a C# snippet for embedding colour constructors in code.
