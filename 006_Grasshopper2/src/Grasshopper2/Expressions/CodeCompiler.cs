@@ -524,11 +524,16 @@ namespace Grasshopper2.Expressions
       }
       else
       {
-        // The .pdb and .xml files sit beside OutputPath, with its extension swapped.
-        var pdbPath = Path.ChangeExtension(OutputPath, "pdb");
-        var xmlPath = Path.ChangeExtension(OutputPath, "xml");
+        // Files are named after Name plus '_' and the first index not yet used in OutputPath.
+        // The .pdb and .xml files sit beside the assembly file.
+        var index = 0;
+        string basePath;
+        do { basePath = Path.Combine(OutputPath, Name + "_" + index++); } while (File.Exists(basePath + ".dll"));
+        var dllPath = basePath + ".dll";
+        var pdbPath = basePath + ".pdb";
+        var xmlPath = basePath + ".xml";
 
-        result = compilation.Emit(OutputPath, pdbPath, xmlPath);
+        result = compilation.Emit(dllPath, pdbPath, xmlPath);
       }
 
       // Semantic models are built for every tree whether or not emit succeeded, so callers can
