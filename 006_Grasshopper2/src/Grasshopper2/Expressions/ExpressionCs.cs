@@ -320,7 +320,8 @@ namespace Grasshopper2.Expressions
       // unaltered, with no semicolon appended.
       if (SmellsLikeValidCSharp(code))
         return code;
-      if (!code.StartsWith("return", StringComparison.Ordinal))
+      if (!code.StartsWith("return", StringComparison.Ordinal) ||
+        (code.Length > 6 && (char.IsLetterOrDigit(code[6]) || code[6] == '_')))
         code = "return " + code;
       if (!code.EndsWith(";", StringComparison.Ordinal))
         code = code + ";";
@@ -875,7 +876,15 @@ namespace Grasshopper2.Expressions
 
       public override SyntaxNode VisitIdentifierName(IdentifierNameSyntax node)
       {
+        // A member name must stay a simple name; its markers are applied to the whole member access.
+        if (node.Parent is MemberAccessExpressionSyntax access && access.Name == node)
+          return base.VisitIdentifierName(node);
         return ReplaceExotic(base.VisitIdentifierName(node));
+      }
+
+      public override SyntaxNode VisitMemberAccessExpression(MemberAccessExpressionSyntax node)
+      {
+        return ReplaceExotic(base.VisitMemberAccessExpression(node));
       }
     }
 
