@@ -360,6 +360,9 @@ namespace Grasshopper2.Expressions
     /// <returns></returns>
     public static object Round(object value, object decimals)
     {
+      if (value == null)
+        return null;
+
       // Decimals outside 0..16 are clipped rather than rejected. The value must still convert to a
       // whole integer, or ToInteger throws.
       int d = ToInteger(decimals).Clip(0, 16);
