@@ -77,7 +77,7 @@ namespace Grasshopper2.Extensions
 
         // When i is 0 the clip gives 16, so the empty starting array grows on the first value.
         if (result.Length == i)
-          Array.Resize(ref result, IntegerExtensionMethods.Clip(i * 2, 16, 65536));
+          Array.Resize(ref result, i + IntegerExtensionMethods.Clip(i, 16, 65536));
 
         result[i++] = value;
       }
@@ -101,7 +101,7 @@ namespace Grasshopper2.Extensions
           continue;
 
         if (result.Length == i)
-          Array.Resize(ref result, Math.Min(i * 2, 65536));
+          Array.Resize(ref result, i + Math.Min(i, 65536));
 
         result[i++] = element;
       }
@@ -710,6 +710,7 @@ namespace Grasshopper2.Extensions
       if (l == 1)
         return new T[0];
 
+      array = array.Duplicate();
       Array.Copy(array, 1, array, 0, l - 1);
       Array.Resize(ref array, l - 1);
 
@@ -1981,7 +1982,7 @@ namespace Grasshopper2.Extensions
 
       // With one item or fewer and a smaller newCount, the result stays filled with default
       // values.
-      if (array.Length <= 1)
+      if (array.Length <= 1 && newCount < oldCount)
         return result;
 
       if (newCount == oldCount)
@@ -2125,7 +2126,7 @@ namespace Grasshopper2.Extensions
           array.CopyLastItems(result, oldCount);
           break;
         case ExpandMethod.RepeatTrailing:
-          array.CopyFirstItems(result, array.Length);
+          array.CopyFirstItems(result, oldCount);
           for (int i = oldCount; i < newCount; i++)
             result[i] = array[oldCount - 1];
           break;
