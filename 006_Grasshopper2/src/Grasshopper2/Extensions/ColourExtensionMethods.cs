@@ -1053,7 +1053,7 @@ namespace Grasshopper2.Extensions
                     return palette.Hint;
 
                 case SpecialColour.Success:
-                    return palette.Hint;
+                    return palette.Success;
 
                 case SpecialColour.Warning:
                     return palette.Warning;
