@@ -231,6 +231,8 @@ namespace Grasshopper2.Extensions
 			// "R" gives round-trip text, so the digits after the point are exactly those of the
 			// stored value. Example: 12.375 gives ".375", which parses back to 0.375.
 			var d = value.ToString("R", NumberFormatInfo.InvariantInfo);
+			if (d.IndexOf('E') >= 0)
+				return value - Math.Truncate(value);
 
 			for (var i = 0; i < d.Length; i++)
 			{
@@ -681,8 +683,9 @@ namespace Grasshopper2.Extensions
 		{
 			bool neg = exponent[0] == '-';
 			// This strips the sign and leading zeros, so "+005" becomes "5" and "-012" becomes
-			// "-12". An exponent of all zeros ends up as an empty string.
+			// "-12". An exponent of all zeros ends up as "0".
 			exponent = exponent.TrimStart('-', '+', '0');
+			if (exponent.Length == 0) return "0";
 			if (neg) exponent = "-" + exponent;
 
 			return exponent;
