@@ -93,9 +93,8 @@ namespace Grasshopper2.Extensions
       // point arrays.
       n = n.Clip(2, 360);
       PointF[] points = new PointF[n];
-      // The step is 1/n while i stops at n - 1, so the last point is at fraction (n - 1)/n of the
-      // domain, short of the arc's end.
-      double t = 1.0 / n;
+      // The step is 1/(n - 1), so the last point (i = n - 1) lands on the arc's end.
+      double t = 1.0 / (n - 1);
       Interval domain = arc.AngleDomain;
       for (int i = 0; i < points.Length; i++)
       {
@@ -124,9 +123,9 @@ namespace Grasshopper2.Extensions
         }
 
         Interval domain = nurbs.Domain;
-        // One step per five units of span length; when this is 0 the loop adds nothing for that
-        // span.
-        int steps = (int)(nurbs.GetLength() * 0.2);
+        // One step per five units of span length, with at least one step so the span's end point
+        // is always added.
+        int steps = Math.Max(1, (int)(nurbs.GetLength() * 0.2));
         for (int j = 1; j <= steps; j++)
         {
           if (j == steps)
@@ -239,6 +238,12 @@ namespace Grasshopper2.Extensions
         // domain.
         bool ahit = arc.AngleDomain.IncludesParameter(a, true);
         bool bhit = arc.AngleDomain.IncludesParameter(b, true);
+        if (ahit && bhit && b < a)
+        {
+          double swap = a;
+          a = b;
+          b = swap;
+        }
 
         Point3d A = arc.PointAt(a);
         Point3d B = arc.PointAt(b);
