@@ -848,7 +848,7 @@ public static class IntegerExtensionMethods
       // bucket and a new one is started with this value.
       if (totalSoFar > int.MaxValue || totalSoFar < int.MinValue)
       {
-        buckets.Add(new NumberBucket(total, count));
+        buckets.Add(new NumberBucket((double)total / count, count));
         total = integer;
         count = 1;
       }
@@ -863,7 +863,7 @@ public static class IntegerExtensionMethods
     // is only known after enumerating it.
     if (count == 0) throw new InvalidOperationException("Collection must contain at least one number");
 
-    buckets.Add(new NumberBucket(total, count));
+    buckets.Add(new NumberBucket((double)total / count, count));
 
     while (true)
     {
