@@ -275,6 +275,11 @@ namespace Grasshopper2.Extensions
     }
     public static bool EdgeTouchesVertex(this Mesh mesh, int edgeIndex, int vertexIndex)
     {
+      var topo = mesh.TopologyVertices.TopologyVertexIndex(vertexIndex);
+      var ends = mesh.TopologyEdges.GetTopologyVertices(edgeIndex);
+      if (ends.I != topo && ends.J != topo)
+        return false;
+
       var edge = mesh.TopologyEdges.GetConnectedFaces(edgeIndex);
       foreach (var faceIndex in edge)
       {
