@@ -41,7 +41,7 @@ namespace Grasshopper2.Extensions
       if (type is null)
         throw new ArgumentNullException(nameof(type));
 
-      ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
+      ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
       if (constructor is null)
         return false;
 
