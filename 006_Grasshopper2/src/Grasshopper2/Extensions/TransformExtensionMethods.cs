@@ -170,9 +170,9 @@ namespace Grasshopper2.Extensions
         dirs.Add(Vector3d.VectorAngle(m, n));
       }
 
-      // At most two samples may fail to give a circle; with fewer circles the evidence is too
-      // thin.
-      if (cirs.Count < x.Length - 2) return false;
+      // At most two samples may fail to give a circle (or, for a half-turn, a chord midpoint);
+      // with fewer the evidence is too thin.
+      if (cirs.Count < x.Length - 2 && (cirs.Count > 0 || pnts.Count < x.Length - 2)) return false;
 
       // Every orbit centre and half-turn midpoint must be collinear; that line is the rotation
       // axis.
@@ -193,7 +193,7 @@ namespace Grasshopper2.Extensions
 
       // VectorAngle is unsigned, so the angle found lies in [0, 180] degrees and carries no
       // direction.
-      angle = Angle.FromDegrees(360 / (2 * Math.PI) * dirs.Average());
+      angle = Angle.FromDegrees(dirs.Count == 0 ? 180.0 : 360 / (2 * Math.PI) * dirs.Average());
       return true;
     }
 
