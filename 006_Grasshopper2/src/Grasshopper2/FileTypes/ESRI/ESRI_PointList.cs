@@ -105,8 +105,8 @@ namespace Grasshopper2.FileTypes.ESRI
     }
 
     /// <summary>
-    /// Each index in segmentIndices starts a new segment. If index 0 is listed, the first segment
-    /// stays empty. The segments are returned in point order.
+    /// Each index in segmentIndices starts a new segment. Index 0 always starts the first segment,
+    /// whether listed or not. The segments are returned in point order.
     /// </summary>
     public List<ESRI_PointList> ToSegments(HashSet<int> segmentIndices)
     {
@@ -116,7 +116,7 @@ namespace Grasshopper2.FileTypes.ESRI
 
       for (int i = 0; i < Count; i++)
       {
-        if (segmentIndices.Contains(i))
+        if (i > 0 && segmentIndices.Contains(i))
         {
           currentSegment = new ESRI_PointList();
           segments.Add(currentSegment);
