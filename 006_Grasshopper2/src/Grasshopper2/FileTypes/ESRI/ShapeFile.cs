@@ -131,12 +131,12 @@ namespace Grasshopper2.FileTypes.ESRI
 
             // Fast path for files whose record numbers match list positions; otherwise a linear
             // search, returning null if absent.
-            if (index < _shapes.Count && _shapes[index].Index == index)
+            if (index < _shapes.Count && _shapes[index] != null && _shapes[index].Index == index)
                 return _shapes[index];
 
             foreach (var shape in _shapes)
             {
-                if (shape.Index == index)
+                if (shape != null && shape.Index == index)
                     return shape;
             }
 
