@@ -340,6 +340,7 @@ namespace Grasshopper2.FileTypes.OpenStreetMap
       OsmNode[] nodes = new OsmNode[nodeIds.Length];
       for (int i = 0; i < nodeIds.Length; i++)
         nodes[i] = FindNode(nodeIds[i]);
+      nodes = Array.FindAll(nodes, n => n != null);
 
       double d = 0;
       // The length is in degrees, not meters. A way with fewer than two nodes has length 0.
@@ -424,7 +425,7 @@ namespace Grasshopper2.FileTypes.OpenStreetMap
         bool anyMerge = false;
 
         // For 2 ways to be merged, they will have the same node id.
-        foreach (long key in table.Keys)
+        foreach (long key in table.Keys.ToArray())
         {
           OsmWay[] values = table.TryGetAll(key);
           if (values.Length == 2) // A node shared by exactly 2 ways.
@@ -448,11 +449,14 @@ namespace Grasshopper2.FileTypes.OpenStreetMap
             // test == -1 means the ways cannot be merged.
             if (test < 0)
             {
-              // The originals are restored, and break leaves the foreach with anyMerge still
-              // false, which also ends the outer loop.
+              // The originals are restored, and the search moves on to the next shared node.
               _ways.Add(wayA.Id, wayA);
               _ways.Add(wayB.Id, wayB);
-              break;
+              table.Add(wayA.FirstNode, wayA);
+              table.Add(wayA.LastNode, wayA);
+              table.Add(wayB.FirstNode, wayB);
+              table.Add(wayB.LastNode, wayB);
+              continue;
             }
 
             // test ==  0 means leave wayA alone, remove wayB
@@ -497,7 +501,7 @@ namespace Grasshopper2.FileTypes.OpenStreetMap
       if (retainDirection)
       {
         // Check that last id of one is first id of other.
-        if (wayA.FirstNode != wayB.LastNode || wayB.FirstNode != wayA.LastNode)
+        if (wayA.FirstNode != wayB.LastNode && wayB.FirstNode != wayA.LastNode)
           return -1;
       }
       else
