@@ -149,7 +149,7 @@ namespace Grasshopper2.FileTypes.OpenStreetMap
         Plane rectangle = new Plane(new Point3d(100, 0, 0), Vector3d.YAxis, Vector3d.ZAxis);
         // Latitude is rotated before longitude. Swapping the order would tilt the plane about a
         // different axis.
-        rectangle.Rotate(latitude, Vector3d.YAxis, Point3d.Origin);
+        rectangle.Rotate(-latitude, Vector3d.YAxis, Point3d.Origin);
         rectangle.Rotate(longitude, Vector3d.ZAxis, Point3d.Origin);
 
         // Radius 100 matches the distance of the plane origin at (100,0,0), so the plane touches
