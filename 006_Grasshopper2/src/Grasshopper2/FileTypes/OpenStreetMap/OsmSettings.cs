@@ -41,9 +41,25 @@ namespace Grasshopper2.FileTypes.OpenStreetMap
 
     /// <summary>
     /// Gets a 'maximal' set of import settings, they tries to import as much
-    /// as possible. This is the same as Default.
+    /// as possible. Untagged nodes, untagged ways and way nodes are all included.
     /// </summary>
-    public static OsmSettings Maximal => Default;
+    public static OsmSettings Maximal
+    {
+      get
+      {
+        return (
+          new OsmSettings
+          {
+            IncludeWays = true,
+            IncludeWayNodes = true,
+            IncludeLooseNodes = true,
+            IncludeWaysWithoutTags = true,
+            IncludeNodesWithoutTags = true,
+            IncludeEntities = OsmEntity.All,
+            TagAttachment = OsmTagAttachment.AsName
+          });
+      }
+    }
 
     /// <summary>
     /// When false, ValidateNode rejects every node before tags or filters are checked.
