@@ -17,16 +17,30 @@ namespace Grasshopper2.Framework
   public static class FunctionProxies
   {
     /// <summary>Number of known function proxies.</summary>
-    public static int Count => _proxies.Count;
+    public static int Count
+    {
+      get
+      {
+        lock (_lock)
+          return _proxies.Count;
+      }
+    }
 
     /// <summary>Whether an id belongs to a registered function type.</summary>
-    public static bool IsKnownId(Guid id) => _proxies.ContainsKey(id);
+    public static bool IsKnownId(Guid id)
+    {
+      lock (_lock)
+        return _proxies.ContainsKey(id);
+    }
 
     /// <summary>The proxy for an id, or null if the id is unknown.</summary>
     public static FunctionProxy FindById(Guid id)
     {
-      if (_proxies.TryGetValue(id, out FunctionProxy proxy))
-        return proxy;
+      lock (_lock)
+      {
+        if (_proxies.TryGetValue(id, out FunctionProxy proxy))
+          return proxy;
+      }
       return null;
     }
 
@@ -35,10 +49,13 @@ namespace Grasshopper2.Framework
     /// </summary>
     public static FunctionProxy FindByType(Type type)
     {
-      foreach (FunctionProxy candidate in _proxies.Values)
+      lock (_lock)
       {
-        if (candidate.Type == type)
-          return candidate;
+        foreach (FunctionProxy candidate in _proxies.Values)
+        {
+          if (candidate.Type == type)
+            return candidate;
+        }
       }
       return null;
     }
@@ -48,7 +65,9 @@ namespace Grasshopper2.Framework
     {
       get
       {
-        FunctionProxy[] array = _proxies.Values.ToArray();
+        FunctionProxy[] array;
+        lock (_lock)
+          array = _proxies.Values.ToArray();
         foreach (FunctionProxy proxy in array)
         {
           if (IsBrowsable(proxy))
@@ -128,7 +147,9 @@ namespace Grasshopper2.Framework
         throw new ArgumentException($"'{nameof(maxResults)}' parameter must be strictly positive.");
       }
       string[] keys = query.Split(new[] { ' ', '\t', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-      FunctionProxy[] array = _proxies.Values.ToArray();
+      FunctionProxy[] array;
+      lock (_lock)
+        array = _proxies.Values.ToArray();
       ProxySearchProcess search = new(keys, false);
       // Sorts ascending by score; reversing puts the best matches first. Excluded proxies score
       // int.MinValue and sink to the end, but they can still appear when results are few.
