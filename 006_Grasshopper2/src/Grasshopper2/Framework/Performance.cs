@@ -31,7 +31,7 @@ namespace Grasshopper2.Framework
         private void CreateCounters()
         {
             _processorTime = new PerformanceCounter("Processor Information", "% Processor Time");
-            _elapsedTime = new PerformanceCounter("Processor Information", "Elapsed Time");
+            _elapsedTime = new PerformanceCounter("Process", "Elapsed Time", Process.GetCurrentProcess().ProcessName);
         }
 
         private void ClearCounters()
