@@ -490,13 +490,14 @@ namespace Grasshopper2.Framework
 
             // Order matters: Execute nulls out the entries it consumes, so a type taken by an
             // earlier step is skipped by later ones.
-            HarvestIoTypes(_types);
-            HarvestMigrators(_types);
-            HarvestArithmetic(_types);
-            HarvestConversions(_types);
-            HarvestAssistants(_types);
-            HarvestFunctions(_types);
-            HarvestObjects(_types);
+            Type[] pending = _types.Duplicate();
+            HarvestIoTypes(pending);
+            HarvestMigrators(pending);
+            HarvestArithmetic(pending);
+            HarvestConversions(pending);
+            HarvestAssistants(pending);
+            HarvestFunctions(pending);
+            HarvestObjects(pending);
 
             try
             {
