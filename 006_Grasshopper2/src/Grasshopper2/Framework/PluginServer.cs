@@ -158,6 +158,15 @@ namespace Grasshopper2.Framework
     }
 
     /// <summary>
+    /// Derives the new <see cref="State"/> from the current one while holding the lock.
+    /// </summary>
+    private static bool ModifyState(Func<Plugins, Plugins> change)
+    {
+      lock (_lock)
+        return ModifyState(change(State));
+    }
+
+    /// <summary>
     /// Resets and discovers all standard Grasshopper plugins.
     /// </summary>
     public static int ScopeStandardPlugins()
@@ -390,7 +399,7 @@ namespace Grasshopper2.Framework
       var failure = new FailureInfo(candidate.Location, reason, FailureKind.WrongRuntime);
       Diagnostics.Logger.Add(Diagnostics.Level.Error, "Plugin load failure: " + reason);
 
-      ModifyState(State.AddFailedLocation(candidate.Location, failure));
+      ModifyState(s => s.AddFailedLocation(candidate.Location, failure));
       OnPluginFailed(candidate.Location, failure.Reason);
       return failure;
     }
@@ -446,7 +455,7 @@ namespace Grasshopper2.Framework
           var failure = new FailureInfo(other.Location, conflict.Describe(), FailureKind.ConflictingPluginId, conflict);
 
           Diagnostics.Logger.Add(Diagnostics.Level.Error, "Plugin load failure: " + failure.Reason);
-          ModifyState(State.AddFailedLocation(other.Location, failure));
+          ModifyState(s => s.AddFailedLocation(other.Location, failure));
           OnPluginFailed(other.Location, failure.Reason);
 
           // Removing from candidates is fine here because the loop iterates group, not candidates.
@@ -589,7 +598,7 @@ namespace Grasshopper2.Framework
     /// </summary>
     public static bool ScopePlugin(string location)
     {
-      if (ModifyState(State.AddScopedLocation(location)))
+      if (ModifyState(s => s.AddScopedLocation(location)))
       {
         OnPluginScoped(location);
         return true;
@@ -603,7 +612,7 @@ namespace Grasshopper2.Framework
     /// </summary>
     public static bool ForgetPlugin(string location)
     {
-      if (ModifyState(State.ForgetScopedLocation(location)))
+      if (ModifyState(s => s.ForgetScopedLocation(location)))
       {
         OnPluginForgotten(location);
         return true;
@@ -616,7 +625,7 @@ namespace Grasshopper2.Framework
     /// </summary>
     public static bool RemovePlugin(string location)
     {
-      if (ModifyState(State.RemoveLocation(location)))
+      if (ModifyState(s => s.RemoveLocation(location)))
       {
         // Objects belonging to the removed plugin are cleared before subscribers learn of the
         // removal.
@@ -643,7 +652,8 @@ namespace Grasshopper2.Framework
           string missing = $"There is no plugin file at '{location}'.";
           Diagnostics.Logger.Add(Diagnostics.Level.Error, missing);
           failure = new FailureInfo(location, missing, FailureKind.MissingFile, new FileNotFoundException(location));
-          ModifyState(State.AddFailedLocation(location, failure));
+          var missingFailure = failure;
+          ModifyState(s => s.AddFailedLocation(location, missingFailure));
           OnPluginFailed(location, failure.Reason);
           return false;
         }
@@ -654,7 +664,8 @@ namespace Grasshopper2.Framework
         Diagnostics.Logger.Add(Diagnostics.Level.Error, denied);
         Diagnostics.Logger.Add(e, $"{nameof(PluginServer)}.{nameof(LoadPlugin)}()");
         failure = new FailureInfo(location, denied, FailureKind.NoFileAccess, e);
-        ModifyState(State.AddFailedLocation(location, failure));
+        var deniedFailure = failure;
+        ModifyState(s => s.AddFailedLocation(location, deniedFailure));
         OnPluginFailed(location, failure.Reason);
         return false;
       }
@@ -791,7 +802,8 @@ namespace Grasshopper2.Framework
         const string nonull = "Assembly may not be null.";
         Diagnostics.Logger.Add(Diagnostics.Level.Error, $"{nonull} {location}");
         failure = new FailureInfo(location, nonull, FailureKind.AssemblyNull, new NullReferenceException(nameof(assembly)));
-        ModifyState(State.AddFailedLocation(location, failure));
+        var nullFailure = failure;
+        ModifyState(s => s.AddFailedLocation(location, nullFailure));
         OnPluginFailed(location, failure.Reason);
         return false;
       }
