@@ -86,7 +86,8 @@ namespace Grasshopper2
                     _native = IntPtr.Zero;
                     // Releases exactly the pressure added in AppendMeshes, keeping the runtime's
                     // count balanced.
-                    GC.RemoveMemoryPressure((long)_memory);
+                    if (_memory > 0)
+                        GC.RemoveMemoryPressure((long)_memory);
                     _memory = 0;
                 }
                 finally
@@ -127,7 +128,7 @@ namespace Grasshopper2
                 var current = UnsafeNativeMethods.RHC_GH2_G2MeshConduitMemory(_native);
                 // If native usage shrank, no pressure is removed; _memory still takes the lower
                 // value.
-                if (_memory <= current)
+                if (_memory < current)
                     GC.AddMemoryPressure((long)(current - _memory));
 
                 _memory = current;
