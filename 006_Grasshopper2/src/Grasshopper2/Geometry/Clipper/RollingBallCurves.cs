@@ -127,7 +127,7 @@ static class RollingBallCurves
       curve = curve.DuplicateCurve();
       // The first kept boundary is made counter-clockwise and every later one clockwise, so the
       // first reads as the outer loop and the rest as holes.
-      var wanted = i == 0 ? CurveOrientation.CounterClockwise : CurveOrientation.Clockwise;
+      var wanted = curves.Count == 0 ? CurveOrientation.CounterClockwise : CurveOrientation.Clockwise;
       if (curve.ClosedCurveOrientation(Plane.WorldXY) != wanted)
         curve.Reverse();
       curves.Add(curve);
