@@ -212,7 +212,7 @@ static class RollingBallPipeline
   }
 
   /// <summary>
-  /// A node and its direct children, as a tree in its own right.
+  /// A node and everything nested under it, as a tree in its own right.
   /// </summary>
   static PolyTree64 Wrap(PolyPathBase node)
   {
@@ -220,11 +220,16 @@ static class RollingBallPipeline
     if (node is PolyPath64 root && root.Polygon is not null)
     {
       var loop = tree.AddChild(root.Polygon);
-      foreach (var child in node)
-        if (child is PolyPath64 path && path.Polygon is not null)
-          loop.AddChild(path.Polygon);
+      CopyChildren(node, loop);
     }
     return tree;
+  }
+
+  static void CopyChildren(PolyPathBase source, PolyPathBase target)
+  {
+    foreach (var child in source)
+      if (child is PolyPath64 path && path.Polygon is not null)
+        CopyChildren(path, target.AddChild(path.Polygon));
   }
 
   /// <summary>
