@@ -364,15 +364,37 @@ namespace Grasshopper2.Geometry.Clustering
                 throw new DimensionalityMismatchException(this, point);
 
             double[] coordinates = point.ToArray();
+            bool inside = true;
             for (int i = 0; i < dim; i++)
             {
-                // This picks the nearer face per axis, never the point itself. A point strictly
-                // inside still maps onto a corner. For example, box [0, 10] with x = 3 gives 0.
-                double m = (0.5 * Min[i]) + (0.5 * Max[i]);
-                if (coordinates[i] < m)
-                    coordinates[i] = Min[i];
-                else
-                    coordinates[i] = Max[i];
+                double c = coordinates[i].Clip(Min[i], Max[i]);
+                if (c != coordinates[i])
+                    inside = false;
+                coordinates[i] = c;
+            }
+
+            if (inside)
+            {
+                // A point inside the box moves only along the axis whose nearer face is closest.
+                // For example, box [0, 10] x [0, 10] with (3, 5) gives (0, 5).
+                int axis = -1;
+                double face = 0.0;
+                double best = double.PositiveInfinity;
+                for (int i = 0; i < dim; i++)
+                {
+                    double m = (0.5 * Min[i]) + (0.5 * Max[i]);
+                    double f = coordinates[i] < m ? Min[i] : Max[i];
+                    double d = Math.Abs(coordinates[i] - f);
+                    if (d < best)
+                    {
+                        best = d;
+                        axis = i;
+                        face = f;
+                    }
+                }
+
+                if (axis >= 0)
+                    coordinates[axis] = face;
             }
 
             return new PointN(coordinates);
