@@ -436,6 +436,8 @@ namespace Grasshopper2.Geometry.Clustering
           // that exclude points.
           if (filter.Contains(Indices[i]))
             continue;
+          if (quads[i] < min || quads[i] > max)
+            continue;
 
           // Strict less-than keeps the first found index on ties.
           if (quads[i] < quadrance)
@@ -499,6 +501,8 @@ namespace Grasshopper2.Geometry.Clustering
         for (int i = 0; i < indices.Length; i++)
         {
           if (filter.Contains(indices[i]))
+            continue;
+          if (quads[i] < min || quads[i] > max)
             continue;
 
           results.AddResult(indices[i], quads[i]);
