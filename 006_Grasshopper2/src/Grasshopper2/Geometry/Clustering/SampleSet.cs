@@ -340,7 +340,7 @@ namespace Grasshopper2.Geometry.Clustering
                 for (int j = 0; j < xs.Length; j++)
                 {
                     double x = xs[j][d];
-                    x = (x - gmin) * delta;
+                    x = gmax > gmin ? (x - gmin) * delta : 0.5;
                     x = min + x * range;
                     xs[j][d] = x;
                 }
