@@ -224,10 +224,10 @@ namespace Grasshopper2.Geometry.SpatialTree
             {
                 Locus alpha = Tree.Coordinates(index);
                 double distance = locus.QuadranceTo(alpha);
-                // Individual items are not checked against min and max here, only against the
-                // current best, so an item outside the range can still win when the region
-                // overlaps it.
-                if (distance > result._metric) result = new FarResult(distance, index);
+                // Individual items are checked against min and max as well as against the
+                // current best, so an item outside the range never wins.
+                if (distance >= minQuadrance && distance <= maxQuadrance && distance > result._metric)
+                    result = new FarResult(distance, index);
             }
         }
         internal override void FarSearch(Locus locus, double minQuadrance, double maxQuadrance, FarResults results)
@@ -244,9 +244,10 @@ namespace Grasshopper2.Geometry.SpatialTree
             {
                 Locus alpha = Tree.Coordinates(index);
                 double distance = locus.QuadranceTo(alpha);
-                // Insert itself rejects items that do not beat the weakest kept result, so no test
-                // is needed here.
-                results.Insert(new FarResult(distance, index));
+                // Insert itself rejects items that do not beat the weakest kept result, so only
+                // the range is tested here.
+                if (distance >= minQuadrance && distance <= maxQuadrance)
+                    results.Insert(new FarResult(distance, index));
             }
         }
         #endregion
