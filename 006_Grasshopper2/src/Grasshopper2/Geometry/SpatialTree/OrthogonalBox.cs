@@ -371,9 +371,10 @@ namespace Grasshopper2.Geometry.SpatialTree
       {
         if (edge.CrossingPoint (line, out double edgeParameter, out double lineParameter))
         {
-          // Clipping keeps the edge point on the edge itself; the line parameter is left
-          // unclipped.
+          // Clipping keeps the edge point on the edge itself and the line point on the segment
+          // itself.
           edgeParameter = edgeParameter.Clip (0, 1);
+          lineParameter = lineParameter.Clip (0, 1);
           var a = edge.Evaluate (edgeParameter);
           var b = line.Evaluate (lineParameter);
           double dist = a.QuadranceTo (b);
