@@ -158,6 +158,8 @@ namespace Grasshopper2.Geometry.SpatialTree
     public void ForgetAbout(int index)
     {
       Locus locus = _items[index].Locus;
+      if (_root is null)
+        BuildTree();
       _root?.RemoveItem(index, locus);
     }
 
