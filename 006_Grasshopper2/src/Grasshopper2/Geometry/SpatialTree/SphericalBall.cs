@@ -24,10 +24,11 @@ namespace Grasshopper2.Geometry.SpatialTree
         Centre = Locus.Infinite;
         Radius = double.PositiveInfinity;
         Norm = double.PositiveInfinity;
+        return;
       }
 
-      // These assignments also run after the infinite branch, which has no return, so the centre
-      // and radius given by the caller are what the ball keeps.
+      // These assignments run only for a finite centre and radius, since the infinite branch
+      // returns early.
       Centre = centre;
       Radius = Math.Abs(radius);
       // Norm is the squared radius, so that containment tests compare quadrances; for example,
