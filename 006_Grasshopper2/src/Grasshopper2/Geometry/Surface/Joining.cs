@@ -246,9 +246,9 @@ namespace Grasshopper2.Geometry.Surface
 					{
 						if (k < in_subd_inlined_breps.Length && in_subd_inlined_breps[k] != null)
 						{
-							// The SubD-derived Breps were appended after the inline Breps in
-							// all_breps, so SubD k sits at offset inlineBreps_count + k.
-							int brepIdx = inlineBreps_count + k;
+							// The non-null SubD-derived Breps were appended after the inline Breps in
+							// all_breps, so SubD k sits after the inline Breps and the non-null ones before it.
+							int brepIdx = inlineBreps_count + in_subd_inlined_breps.Take(k).Count(b => b != null);
 							int joinedIdx = mapping2[brepIdx];
 
 							// Look for any brep that maps to joined index that isn't the subd.
@@ -259,7 +259,7 @@ namespace Grasshopper2.Geometry.Surface
 								if (mapping2[brep_check] == joinedIdx)
 								{
 									subd_to_brep_combine.Add(k); // k is the subd
-									subd_to_joined_brep[k] = joinedIdx;
+									subd_to_joined_brep[k] = brep_check;
 
 									inlineBreps[brep_check] = joinedBreps2[joinedIdx]; // The inline brep gets replaced by the joined one.
 									break;
@@ -426,9 +426,9 @@ namespace Grasshopper2.Geometry.Surface
 		{
 			if (o is Types.Shapes.Tube tube)
 			{
-				// Only Radius1 is used, and the cylinder is capped at both ends.
+				// Only Radius1 is used, and the cylinder is capped at both ends unless the tube is a shell.
 				var cyl = new Cylinder(new Circle(tube.Plane, tube.Radius1), tube.Height);
-				return Brep.CreateFromCylinder(cyl, true, true);
+				return Brep.CreateFromCylinder(cyl, !tube.IsShell, !tube.IsShell);
 			}
 			else if (o is Triangle triangle)
 			{
