@@ -564,7 +564,7 @@ namespace Grasshopper2.Geometry.Surface
 
 		internal static Rhino.Geometry.Brep LooseSurfaceOffset(Rhino.Geometry.Surface surface, double distance, double tolerance, bool solid, List<Message> messages)
 		{
-			if (LikelyEmpty(SampleSurfacePoints(surface), distance, tolerance)) return null;
+			if (surface.IsSolid && LikelyEmpty(SampleSurfacePoints(surface), distance, tolerance)) return null;
 
 			var nurbsLoose = LooseOffsetSurface(surface, distance, messages);
 			if (nurbsLoose is null) return null;
@@ -585,7 +585,7 @@ namespace Grasshopper2.Geometry.Surface
 
 		internal static Rhino.Geometry.Brep LooseBrepOffset(Brep input, double distance, double tolerance, bool solid, List<Message> messages)
 		{
-			if (LikelyEmpty(SampleBrepPoints(input), distance, tolerance)) return null;
+			if (input.IsSolid && LikelyEmpty(SampleBrepPoints(input), distance, tolerance)) return null;
 
 			var offsets = new List<Brep>();
 
@@ -670,8 +670,8 @@ namespace Grasshopper2.Geometry.Surface
 
 			// For each naked edge curve on the bottom, pair it with the closest naked edge on the top
 			// by midpoint proximity and loft a wall surface between them.
-			var curvesA = bottom.DuplicateNakedEdgeCurves(true, false);
-			var curvesB = top.DuplicateNakedEdgeCurves(true, false);
+			var curvesA = bottom.DuplicateNakedEdgeCurves(true, true);
+			var curvesB = top.DuplicateNakedEdgeCurves(true, true);
 
 			if (curvesA is not null && curvesB is not null && curvesA.Length > 0 && curvesB.Length > 0)
 			{
