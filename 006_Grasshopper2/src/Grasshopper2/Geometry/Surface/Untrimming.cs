@@ -220,9 +220,9 @@ namespace Grasshopper2.Geometry.Surface
         {
           if (faceHasOuterTrimRemovals)
           {
-            // When every edged trim of the outer loop is either removed or not
-            // an outer trim, no outer boundary curve is rebuilt at all.
-            if (!outerLoop.Trims.Cast<BrepTrim>().Where(t => t.Edge != null).All(t => edgesToRemove.Contains(t.Edge.EdgeIndex) || ClassifyTrim(t) != EdgeClass.OuterTrim))
+            // When every edged trim of the outer loop is removed, no outer boundary curve is
+            // rebuilt at all.
+            if (!outerLoop.Trims.Cast<BrepTrim>().Where(t => t.Edge != null).All(t => edgesToRemove.Contains(t.Edge.EdgeIndex)))
             {
               var merged = RebuildOuterLoop(outerLoop, edgesToRemove, domU, domV, tolerance);
               if (merged != null) curves2D.Add(merged);
