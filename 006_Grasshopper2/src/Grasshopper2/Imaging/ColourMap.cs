@@ -604,10 +604,10 @@ namespace Grasshopper2.Imaging
     /// <returns>A new colour map.</returns>
     public static ColourMap SetChannel(ColourMap map, float newValue, Channel channel)
     {
-      NumberMap r = map.R;
-      NumberMap g = map.G;
-      NumberMap b = map.B;
-      NumberMap a = map.A;
+      NumberMap r = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.R) : map.R;
+      NumberMap g = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.G) : map.G;
+      NumberMap b = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.B) : map.B;
+      NumberMap a = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.A) : map.A;
 
       // The replacement channel is a constant map, so if the other channels are also constant the
       // result collapses to the single-colour form.
@@ -876,10 +876,10 @@ namespace Grasshopper2.Imaging
     /// <returns>A new colour map.</returns>
     public ColourMap SubMap(int x0, int x1, int y0, int y1)
     {
-      NumberMap r = R.SubMap(x0, x1, y0, y1);
-      NumberMap g = G.SubMap(x0, x1, y0, y1);
-      NumberMap b = B.SubMap(x0, x1, y0, y1);
-      NumberMap a = A.SubMap(x0, x1, y0, y1);
+      NumberMap r = (IsConstant ? new NumberMap(Width, Height, Constant.R) : R).SubMap(x0, x1, y0, y1);
+      NumberMap g = (IsConstant ? new NumberMap(Width, Height, Constant.G) : G).SubMap(x0, x1, y0, y1);
+      NumberMap b = (IsConstant ? new NumberMap(Width, Height, Constant.B) : B).SubMap(x0, x1, y0, y1);
+      NumberMap a = (IsConstant ? new NumberMap(Width, Height, Constant.A) : A).SubMap(x0, x1, y0, y1);
 
       return new ColourMap(r, g, b, a);
     }
