@@ -41,16 +41,16 @@ namespace Grasshopper2.Imaging
       // Each call writes only its own row index in every column of _matrix, so rows can be
       // processed in parallel.
       IInterpolation interpolation = CreateInterpolator(rowIndex, _scheme);
-      // This is an integer count of source columns per output column. 100 columns resampled to 25
-      // gives 4, so column i integrates the span [4i, 4i + 4].
-      int block = _original.Width / _matrix.Length;
+      // This is the (possibly fractional) count of source columns per output column. 100 columns
+      // resampled to 25 gives 4, so column i integrates the span [4i, 4i + 4].
+      double block = (double)_original.Width / _matrix.Length;
       for (int i = 0; i < _matrix.Length; i++)
       {
         double l = block * i;
         double r = block * (i + 1);
-        // The stored value is the integral over the span, not its mean. A constant row of value v
-        // gives v times block.
-        _matrix[i][rowIndex] = interpolation.Integrate(l, r);
+        // The stored value is the mean over the span. A constant row of value v
+        // gives v.
+        _matrix[i][rowIndex] = interpolation.Integrate(l, r) / block;
       }
     }
 
