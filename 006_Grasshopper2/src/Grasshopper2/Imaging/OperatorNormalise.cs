@@ -18,11 +18,12 @@ internal class OperatorNormalise : UnaryMapOperator
         _target0 = target0;
         _factor0 = source1 - source0;
         _factor1 = target1 - target0;
-        // An empty source range would divide by zero, so its factor becomes 0.5 and every pixel
+        // An empty source range would divide by zero, so its factor becomes 0 and every pixel
         // maps to the middle of the target range.
         if (_factor0.Equals(0.0))
         {
-            _factor0 = 0.5;
+            _factor0 = 0.0;
+            _target0 += 0.5 * _factor1;
             return;
         }
         _factor0 = 1.0 / _factor0;
