@@ -8,6 +8,7 @@ namespace Grasshopper2.Imaging.Raycasting
 {
   partial class Raycaster
   {
+    private readonly object _computeAsyncLock = new object();
     public int CurrentSamplingLevel
     {
       get;
@@ -28,7 +29,8 @@ namespace Grasshopper2.Imaging.Raycasting
       // In case the caller thread is not reliable, offload a new thread.
       var thread = new Thread(() =>
       {
-        ComputeImageInternal(settings, token);
+        lock (_computeAsyncLock)
+          ComputeImageInternal(settings, token);
       });
       thread.Name = "Raycaster Setup";
       thread.IsBackground = true;
