@@ -53,8 +53,8 @@ namespace Grasshopper2.Imaging.Raycasting.Shaders
             // Every other column is shifted by half a cell, which staggers the cells into a
             // hexagonal layout.
             y += (Math.Floor(x) % 2d) * 0.5;
-            x = Math.Abs(x % 1d - 0.5);
-            y = Math.Abs(y % 1d - 0.5);
+            x = Math.Abs(x - Math.Floor(x) - 0.5);
+            y = Math.Abs(y - Math.Floor(y) - 0.5);
 
             // The measure equals 1 on the hexagon border. Values within _thickness of 1 are drawn
             // as edge.
