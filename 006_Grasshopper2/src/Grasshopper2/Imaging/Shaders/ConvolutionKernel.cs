@@ -289,7 +289,7 @@ namespace Grasshopper2.Imaging.Shaders
           // The weight drops linearly from 1 at the centre to 0 at distance radius. For radius 2 a
           // direct neighbour gets 0.5, while the edge midpoints at distance 2 and the corners get
           // 0, so the effective footprint is narrower than the grid.
-          float linear = 1.0f - origin.Distance(location) / radius;
+          float linear = radius == 0 ? 1.0f : 1.0f - origin.Distance(location) / radius;
           data[x][y] = Math.Max(0.0f, linear);
         }
       }
