@@ -42,7 +42,7 @@ namespace Grasshopper2.Imaging.Shaders
       for (int i = 0; i < _shapes.Length; i++)
       {
         // Shapes are sampled at the integer pixel coordinates x and y.
-        _shapes[i].ElevationAt(x, y, out var z);
+        if (!_shapes[i].ElevationAt(x, y, out var z)) continue;
         // The test is written as !(z > height) so that a NaN elevation, as a box miss reports,
         // never wins.
         if (!(z > height)) continue;
