@@ -90,8 +90,8 @@ namespace Grasshopper2.Imaging.Shaders
 
       // Diffusion uses cone-blur convolutions with the system's tiling: radius 2 for a and radius
       // 1 for b. With dA and dB both 1, the difference in spread comes only from the kernel radii.
-      NumberMap laplaceA = a.Convolve(HorizontalTiling, VerticalTiling, ConvolutionKernel.CreateConeBlur(2));
-      NumberMap laplaceB = b.Convolve(HorizontalTiling, VerticalTiling, ConvolutionKernel.CreateConeBlur(1));
+      NumberMap laplaceA = a.Convolve(HorizontalTiling, VerticalTiling, ConvolutionKernel.CreateConeBlur(2)) - a;
+      NumberMap laplaceB = b.Convolve(HorizontalTiling, VerticalTiling, ConvolutionKernel.CreateConeBlur(1)) - b;
       NumberMap reaction = a * b * b;
       const float dA = 1.0f;
       const float dB = 1.0f;
