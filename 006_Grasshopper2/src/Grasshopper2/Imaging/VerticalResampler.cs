@@ -40,16 +40,16 @@ namespace Grasshopper2.Imaging
     {
       // Each call writes only its own column of _matrix, so columns can be processed in parallel.
       IInterpolation interpolation = CreateInterpolator(columnIndex, _scheme);
-      // This is an integer count of source rows per output row. 100 rows resampled to 25 gives 4,
+      // This is the possibly fractional count of source rows per output row. 100 rows resampled to 25 gives 4,
       // so row i integrates the span [4i, 4i + 4].
-      int block = _original.Height / _matrix[0].Length;
+      double block = (double)_original.Height / _matrix[0].Length;
       for (int i = 0; i < _matrix[0].Length; i++)
       {
         double l = block * i;
         double r = block * (i + 1);
-        // The stored value is the integral over the span, not its mean. A constant column of value
-        // v gives v times block.
-        _matrix[columnIndex][i] = interpolation.Integrate(l, r);
+        // The stored value is the mean over the span, not its integral. A constant column of value
+        // v gives v.
+        _matrix[columnIndex][i] = interpolation.Integrate(l, r) / block;
       }
     }
 
