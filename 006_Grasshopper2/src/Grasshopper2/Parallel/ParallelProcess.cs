@@ -13,6 +13,9 @@ namespace Grasshopper2.Parallel
     public void Perform(T1[] data1) => Perform(data1, CancellationToken.None);
     public void Perform(T1[] data1, CancellationToken token)
     {
+      if (data1.Length == 0)
+        return;
+
       // Any CountOverride of -1 or below means "use the array length".
       int times = Math.Max(-1, CountOverride);
       if (times == -1)
@@ -26,7 +29,7 @@ namespace Grasshopper2.Parallel
         Process(data1[0], token);
 
       else
-        ParallelBudget.For(0, times, Threads, Budget, token, (i) => Process(data1[i], token));
+        ParallelBudget.For(0, times, Threads, Budget, token, (i) => Process(data1[Math.Min(i, data1.Length - 1)], token));
     }
   }
   public abstract class ParallelProcess<TResult, T1> : AbstractProcess
@@ -39,6 +42,9 @@ namespace Grasshopper2.Parallel
     /// </summary>
     public TResult[] Perform(T1[] data1, CancellationToken token)
     {
+      if (data1.Length == 0)
+        return new TResult[0];
+
       int times = Math.Max(-1, CountOverride);
       if (times == -1)
         times = data1.Length;
@@ -54,7 +60,7 @@ namespace Grasshopper2.Parallel
 
       var result = new TResult[times];
       // Each index writes only its own slot, so parallel writes never collide.
-      ParallelBudget.For(0, times, Threads, Budget, token, (i) => result[i] = Process(data1[i], token));
+      ParallelBudget.For(0, times, Threads, Budget, token, (i) => result[i] = Process(data1[Math.Min(i, data1.Length - 1)], token));
       return result;
     }
   }
