@@ -110,6 +110,7 @@ namespace Grasshopper2.Parameters
           // the target index is clipped to Count - 1. For example, with three connections the
           // largest valid index after withdrawal is 2.
           index = index.Clip(0, Count - 1);
+          if (index == oldIndex) { return false; }
           var temp = ToArray();
           temp.Withdraw(oldIndex);
           temp.Inject(index, parameter);
@@ -299,8 +300,8 @@ namespace Grasshopper2.Parameters
         // Only the downstream parameter is expired, because only its data depends on the new wire.
         target.Expire();
       }
-      // The undo action is recorded even when the connection already existed and nothing changed.
-      undo?.Add(new ConnectAction(source, target));
+      // The undo action is recorded only when something changed.
+      if (result) { undo?.Add(new ConnectAction(source, target)); }
       return result;
     }
 
