@@ -362,7 +362,7 @@ public abstract class Parameter<T> : AbstractParameter, IParameter<T>
 
       // A null at the same position in the solved tree means the item was already pruned from
       // output.
-      return twig.NullAt(itemIndex);
+      return !twig.NullAt(itemIndex);
     }
 
     // begin building the new twig array
