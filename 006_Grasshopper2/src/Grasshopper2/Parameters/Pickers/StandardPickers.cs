@@ -1494,10 +1494,11 @@ namespace Grasshopper2.Parameters.Pickers
             }
           case GetResult.Undo:
             {
+              // Only a segment ending at the removed point goes; a chain start point has no segment.
+              if (lines2.Count > 0 && points.Count > 1 && lines2.Last().From == points[points.Count - 2] && lines2.Last().To == points.Last())
+                lines2.RemoveAt(lines2.Count - 1);
               if (points.Count > 0)
                 points.RemoveAt(points.Count - 1);
-              if (lines2.Count > 0)
-                lines2.RemoveAt(lines2.Count - 1);
               continue;
             }
           case GetResult.Option:
@@ -1551,6 +1552,9 @@ namespace Grasshopper2.Parameters.Pickers
           return Result.Nothing;
 
         case GetResult.Point:
+          if (!pickO.IsValid)
+            pickO = originRunner.View().ActiveViewport.ConstructionPlane();
+          pickO.Origin = originRunner.Point();
           Plane pickX = pickO;
 
           var xAxisRunner = new GetPoint();
@@ -1689,8 +1693,7 @@ namespace Grasshopper2.Parameters.Pickers
         switch (getter.Get())
         {
           case GetResult.Nothing:
-            // The custom display is disposed only in Finalise; leaving the loop any other way
-            // never disposes it.
+            // Finalise clears and disposes the custom display.
             return Finalise(out tree, ref pears, ref display);
 
           case GetResult.Undo:
@@ -1708,6 +1711,8 @@ namespace Grasshopper2.Parameters.Pickers
         break;
       }
 
+      display.Clear();
+      display.Dispose();
       tree = null!;
       return Result.Cancel;
 
@@ -1810,6 +1815,8 @@ namespace Grasshopper2.Parameters.Pickers
               continue;
           }
 
+          display.Clear();
+          display.Dispose();
           tree = null!;
           return Result.Cancel;
         }
@@ -1847,6 +1854,8 @@ namespace Grasshopper2.Parameters.Pickers
               continue;
           }
 
+          display.Clear();
+          display.Dispose();
           tree = null!;
           return Result.Cancel;
         }
@@ -1938,6 +1947,13 @@ namespace Grasshopper2.Parameters.Pickers
 
           case GetResult.Point:
             // The stored point is the grid-projected location, not the raw pick.
+            picked = getter.Point();
+            pulled = picked;
+            if (grid != null)
+            {
+              pulled = grid.ProjectToSpace(pulled);
+              pulled = grid.ProjectToVertex(pulled);
+            }
             ps = ps.Append(pulled);
             continue;
 
