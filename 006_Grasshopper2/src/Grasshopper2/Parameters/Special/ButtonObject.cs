@@ -279,6 +279,7 @@ public sealed class ButtonObject : Parameter
                       {
                         Document?.Undo.Do(new VerbNoun("Edit", "Up Data"), new PropertyAction(this, nameof(UpTree), Effects.None));
                         this.UpTree = grid.ModifiedTree;
+                        this.Document?.Solution.DelayedExpire(this);
                       }
                     else
                       {
