@@ -80,9 +80,9 @@ namespace Grasshopper2.Parameters.Special
 
     protected override Response HostMouseDown(ResponseMouseArgs e)
     {
-      // Only clicks on the axis labels are handled here, and every other click is ignored.
-      if (!Owner.Editor.XLabelBox.Contains(e.ContentLocation) && !Owner.Editor.YLabelBox.Contains(e.ContentLocation)) return Response.Ignored;
-      if (e.Buttons == MouseButtons.Alternate)
+      // Alternate clicks on the axis labels open the axis menu, and primary clicks go to the graph.
+      var onLabel = Owner.Editor.XLabelBox.Contains(e.ContentLocation) || Owner.Editor.YLabelBox.Contains(e.ContentLocation);
+      if (e.Buttons == MouseButtons.Alternate && onLabel)
       {
         // The axis menu is deferred until mouse up, and the drags in between are swallowed so the
         // graph does not respond to them.
