@@ -324,7 +324,7 @@ namespace Grasshopper2.Parameters.Special
       // Files without a constraints section keep the default constraints.
       if (constraintsReader != null) Editor.Constraints = new GraphConstraints(constraintsReader);
 
-      Editor.Add(reader.StorableArray<FunctionUi>((Name)"Functions"));
+      Editor.Add(reader.StorableArray<FunctionUi>((Name)"Functions").RemoveAll(f => f is null));
     }
 
     public override void Store(IWriter writer)
