@@ -445,10 +445,15 @@ namespace Grasshopper2.Parameters.Special
 
         private void ColourAndAssign(Maths.Histogram[]? histograms)
         {
-            // Null or empty results leave the previous bundle on the attributes, so the display is
-            // not cleared.
+            // Null or empty results clear the bundle on the attributes, so the display is
+            // cleared.
             if (histograms.IsNullOrEmpty())
             {
+                if (Attributes is HistogramAttributes empty)
+                {
+                    empty.Bundle = null;
+                    empty.InvalidateLayout();
+                }
                 return;
             }
 
@@ -831,11 +836,11 @@ namespace Grasshopper2.Parameters.Special
                 var existingRange = BucketRange;
                 if (!double.IsNaN(existingRange.T0))
                 {
-                    lower = existingRange.T0.ToString("R");
+                    lower = existingRange.T0.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (!double.IsNaN(existingRange.T1))
                 {
-                    upper = existingRange.T1.ToString("R");
+                    upper = existingRange.T1.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 var text = new TextField(null, rCount, lower + " to " + upper)
