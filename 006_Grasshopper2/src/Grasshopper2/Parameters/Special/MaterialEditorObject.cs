@@ -29,7 +29,7 @@ namespace Grasshopper2.Parameters.Special
       {
         // Only a different instance triggers a data reset; mutating the current material in place
         // does not expire the solution.
-        if (ReferenceEquals(value, _material)) { return; }
+        if (value != null && ReferenceEquals(value, _material)) { return; }
 
         _material      = value;
         // Stores the material as a single item at path zero, replacing any previous persistent
