@@ -146,7 +146,7 @@ namespace Grasshopper2.Parameters.Special
           break;
         case AngleKind.Turn:
           radius = 100f;
-          Dial1 = new Dial(new CircleF(Axis, radius), Angle.FromTurns(0.01), true);
+          Dial1 = new Dial(new CircleF(Axis, radius), Angle.FromTurns(0.1), true);
           radius += dx2;
           Dial2 = new Dial(new CircleF(Axis, radius), Angle.FromTurns(0.01), false);
           radius += dx3;
