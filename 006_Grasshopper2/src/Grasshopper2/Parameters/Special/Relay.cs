@@ -181,7 +181,8 @@ namespace Grasshopper2.Parameters.Special
         // Each upstream relay is resolved first so its _displayNames is current before it is
         // merged in.
         relay.ResolveDisplayName();
-        init.AddRange(relay._displayNames);
+        if (relay._displayNames != null)
+          init.AddRange(relay._displayNames);
       }
 
       if (init.Count == 0)
