@@ -494,9 +494,8 @@ namespace Grasshopper2.Parameters.Special {
       if (StreamData) {
         var messages = new List<Message>();
 
-        // The stream task runs without being awaited, so messages it adds after this point are
-        // never copied onto the result; the loop below usually sees an empty list.
-        System.Threading.Tasks.Task.Run(() => StreamToFile(intermediateResult.Tree(), intermediateResult.Id, messages));
+        // The stream task is waited on, so all messages it adds are copied onto the result below.
+        System.Threading.Tasks.Task.Run(() => StreamToFile(intermediateResult.Tree(), intermediateResult.Id, messages)).Wait();
 
         foreach (var message in messages)
           intermediateResult.AddMessage(message);
