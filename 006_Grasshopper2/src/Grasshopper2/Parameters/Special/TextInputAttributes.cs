@@ -165,6 +165,7 @@ public sealed class TextInputAttributes : UserInputAttributes<TextInputObject>, 
     var point = new PointF(rectLeft + 2, bounds.Top - ScrollOffsetY);
 
     using var textBrush = new SolidBrush(brush.Text);
+    text.ForegroundBrush = textBrush;
     context.Graphics.DrawText(text, point);
   }
 }
