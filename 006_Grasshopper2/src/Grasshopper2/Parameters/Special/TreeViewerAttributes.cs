@@ -537,7 +537,7 @@ public sealed partial class TreeViewerAttributes : ResizableAttributes<TreeViewe
         int lastMinor = 9;
 
         // Starts by comparing with the first path itself, so the first branch always counts as
-        // equal at bottom and takes family 11, shade 9.
+        // equal at bottom and takes family 12, shade 9.
         Path last = tree.Paths[0];
 
         for (int i = 0; i < tree.PathCount; i++)
@@ -547,15 +547,15 @@ public sealed partial class TreeViewerAttributes : ResizableAttributes<TreeViewe
             List<bool> dark = [true];
             List<string> fragments = ["{"];
 
-            // Equal at bottom means the same colour group as the previous path, so the family
+            // A change at bottom means a new colour group after the previous path, so the family
             // steps down and wraps from 1 back to 12. The shade resets to 9.
-            if (PathsEqualAt(path, last, bottom))
+            if (!PathsEqualAt(path, last, bottom))
             {
                 lastMajor--;
                 if (lastMajor < 1) lastMajor = 12;
                 lastMinor = 9;
             }
-            else if (PathsEqualAt(path, last, top))
+            else if (!PathsEqualAt(path, last, top))
                 lastMinor--;
 
             // lastMinor can drop below 2 in a long run, so it is clipped to the 2..9 shade range
