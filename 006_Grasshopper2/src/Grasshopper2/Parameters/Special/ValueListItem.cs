@@ -47,6 +47,7 @@ namespace Grasshopper2.Parameters.Special
         // Non-empty text is interpreted as a single value, and its detected notation picks the
         // icon.
         var result = Interpret.Sniff(fragments, Notation.SingleValue, out var notation);
+        Notation = notation;
         TypeIcon = notation.AsIcon();
         Item = result.Value;
       }
