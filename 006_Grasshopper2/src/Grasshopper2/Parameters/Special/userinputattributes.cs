@@ -297,6 +297,7 @@ where T : IParameter
         {
             // Each press starts from no state. Any earlier capture is dropped unless it is
             // re-established below.
+            var previous = Atts._state;
             Atts._state = null;
 
             // The button is checked before the grip and the host, so it takes priority wherever
@@ -352,14 +353,15 @@ where T : IParameter
 
             // A host capture is ended when the user presses outside the node; a press inside keeps
             // it.
-            if (Atts._state != null)
+            if (previous != null)
             {
-                if (Atts._state.Mode == Mode.Host && !Atts.Bounds.Contains(e.ContentLocation))
+                if (previous.Mode == Mode.Host && !Atts.Bounds.Contains(e.ContentLocation))
                 {
                     Atts._state = null;
                     return Response.Release;
                 }
 
+                Atts._state = previous;
                 return Response.Capture;
             }
 
