@@ -68,7 +68,7 @@ namespace Grasshopper2.Parameters.Standard
       var tree = PersistentData;
       // A single picker cannot edit several stored colours, so no control is offered when there is
       // more than one.
-      if (tree.ItemCount > 1)
+      if (tree?.ItemCount > 1)
         return null!;
 
       // Extract an existing colour value or create a new one.
