@@ -564,9 +564,9 @@ namespace Grasshopper2.Parameters.Standard
 
                     case Box box:
                     {
-                        // Only length domains turn a box into a brep. A box is solid, so flipping
-                        // never applies, and the other domain modes leave it as a box.
-                        if (_normal == CurveParameter.NormalisationMethod.Length)
+                        // Only unit or length domains turn a box into a brep. A box is solid, so
+                        // flipping never applies, and the other domain modes leave it as a box.
+                        if (_normal == CurveParameter.NormalisationMethod.Unit || _normal == CurveParameter.NormalisationMethod.Length)
                         {
                             var brp = box.ToBrep();
 
