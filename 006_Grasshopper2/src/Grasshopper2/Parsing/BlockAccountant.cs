@@ -99,7 +99,7 @@ namespace Grasshopper2.Parsing
                     SingleQuoteStart = -1;
                     return true;
                 }
-                else if (c == '\\' && parser[parser.Position + 1] == '\'')
+                else if (c == '\\' && (parser[parser.Position + 1] == '\'' || parser[parser.Position + 1] == '\\'))
                 {
                     parser.Advance();
                     return true;
@@ -114,7 +114,7 @@ namespace Grasshopper2.Parsing
                     DoubleQuoteStart = -1;
                     return true;
                 }
-                else if (c == '\\' && parser[parser.Position + 1] == '"')
+                else if (c == '\\' && (parser[parser.Position + 1] == '"' || parser[parser.Position + 1] == '\\'))
                 {
                     parser.Advance();
                     return true;
