@@ -1097,19 +1097,19 @@ public static class Interpret
         // Easing.
         Limited("smooth", 1, 3, a => a.Length == 1
             ? Maths.SmoothStep(a[0])
-            : Maths.SmoothStep(a[0], a[1], a[2]), table);
+            : a.Length == 2 ? double.NaN : Maths.SmoothStep(a[0], a[1], a[2]), table);
         Limited("smoother", 1, 3, a => a.Length == 1
             ? Maths.SmootherStep(a[0])
-            : Maths.SmootherStep(a[0], a[1], a[2]), table);
+            : a.Length == 2 ? double.NaN : Maths.SmootherStep(a[0], a[1], a[2]), table);
         Limited("smoothest", 1, 3, a => a.Length == 1
             ? Maths.SmoothestStep(a[0])
-            : Maths.SmoothestStep(a[0], a[1], a[2]), table);
+            : a.Length == 2 ? double.NaN : Maths.SmoothestStep(a[0], a[1], a[2]), table);
         Limited("logit", 1, 3, a => a.Length == 1
             ? Maths.Logit(a[0])
-            : Maths.Logit(a[0], a[1], 1d, a[2]), table);
+            : a.Length == 2 ? double.NaN : Maths.Logit(a[0], a[1], 1d, a[2]), table);
         Limited("logistic", 1, 3, a => a.Length == 1
             ? Maths.Logistic(a[0])
-            : Maths.Logistic(a[0], a[1], 1d, a[2]), table);
+            : a.Length == 2 ? double.NaN : Maths.Logistic(a[0], a[1], 1d, a[2]), table);
 
         // Polar notation has no real counterpart.
         table["cis"] = new("cis", 1, 1, _ => double.NaN, a => System.Numerics.Complex.Exp(System.Numerics.Complex.ImaginaryOne * a[0]));
