@@ -1413,10 +1413,10 @@ public sealed class Parser
 
     if (leading.Success)
     {
+      lead = leading.Value;
+
       if (sign < 0)
         leading = leading.WithValue (-leading.Value);
-
-      lead = leading.Value;
     }
 
     // A constant needs a non-letter, or the range end, after it, so "e" does not match at the
@@ -1770,10 +1770,14 @@ public sealed class Parser
 
       Result<double> number = null!;
 
-      using (TrailingState (false))
-        number = ReadNumber();
+      char next = this [AdvancePastWhitespace (Position)];
+      if (multiplied || (next != '+' && next != '-'))
+      {
+        using (TrailingState (false))
+          number = ReadNumber();
+      }
 
-      if (number.Success)
+      if (number != null && number.Success)
       {
         state.Forget ();
         var result0 = Success (state.Position, new Complex (0, sign * number.Value));
@@ -2318,9 +2322,9 @@ public sealed class Parser
     if (AutoSkipWhitespace)
       SkipWhitespace ();
 
-    // There must be more than 32 characters left from Position, counting hyphens. The check uses
-    // >=, so exactly 32 remaining characters are refused.
-    if (Position + 32 >= After)
+    // There must be at least 32 characters left from Position, counting hyphens. The check uses
+    // >, so exactly 32 remaining characters are accepted.
+    if (Position + 32 > After)
       return Failure<Guid> (Position, "A Guid requires at least 32 hexadecimal digits.");
 
     // 01234567-0123-4567-2345-ABCDEF012345
