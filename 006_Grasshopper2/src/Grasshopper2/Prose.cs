@@ -1747,16 +1747,20 @@ namespace Grasshopper2
       if (allowSign && indexer.SignAt(index, false, false, true))
         index++;
 
+      bool found = false;
       while (index <= text.Length)
       {
         if (!indexer.DigitAt(index, false, false, true))
         {
+          if (!found) return false;
+
           nextIndex = index;
           string s = text.Substring(startIndex, index - startIndex);
           integer = BigInteger.Parse(UndoSuperscript(s), NumberStyles.Integer, NumberFormatInfo.InvariantInfo);
           return true;
         }
 
+        found = true;
         index++;
       }
 
@@ -5196,6 +5200,13 @@ namespace Grasshopper2
       {
         get
         {
+          if (_mask == null)
+          {
+            if (MaskedCount > 0)
+              yield return (0, Length);
+            yield break;
+          }
+
           for (int i = 0; i < _mask.Length; i++)
           {
             if (!_mask[i]) continue;
@@ -5222,6 +5233,13 @@ namespace Grasshopper2
       {
         get
         {
+          if (_mask == null)
+          {
+            if (UnmaskedCount > 0)
+              yield return (0, Length);
+            yield break;
+          }
+
           for (int i = 0; i < _mask.Length; i++)
           {
             if (_mask[i]) continue;
