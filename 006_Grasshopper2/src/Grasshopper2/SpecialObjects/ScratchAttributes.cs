@@ -463,8 +463,12 @@ public sealed class ScratchAttributes : Attributes<ScratchObject>, IResponsive, 
     {
       if (e.Key == global::Eto.Forms.Keys.Escape && Atts._gripEdit && Atts._gripIndex >= 0)
       {
-        // Escape only releases mouse capture; the modified list is kept and no commit happens
-        // here.
+        // Escape releases mouse capture and drops the modified list; no commit happens here.
+        Atts._gripIndex = -1;
+        Atts._gripConstraint = LineF.Unset;
+        Atts._gripInitialPoint = PointF.Empty;
+        Atts._gripModifiedList = null;
+        Atts.Owner.OnLayoutChanged();
         return Response.Release;
       }
 
