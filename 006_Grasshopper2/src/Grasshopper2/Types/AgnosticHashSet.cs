@@ -157,10 +157,10 @@ public sealed class AgnosticHashSet
         if (_int.HasValue && other._int.HasValue)
         { return _int.GetValueOrDefault() == other._int.GetValueOrDefault(); }
 
-        // Once the integer shortcut fails, differing types are unequal. Without an assistant no
-        // value comparison is made, so two such blobs are never equal.
+        // Once the integer shortcut fails, differing types are unequal. Without an assistant the
+        // items' own equality is used, matching their own hash codes.
         if (other.Pear.Type != Pear.Type) { return false; }
-        if (_assistant is null) { return false; }
+        if (_assistant is null) { return object.Equals(Pear.Item, other.Pear.Item); }
 
         return _assistant.Same(Pear.Item, other.Pear.Item);
       }
