@@ -145,7 +145,7 @@ namespace Grasshopper2.Types.Assistant
 
       // Measurements are cached per font instance; a different font object, even an equal one,
       // triggers a full remeasure.
-      if (!ReferenceEquals(font, _measuredFont))
+      if (!ReferenceEquals(font, _measuredFont) || _measures is null || _measures.Length != _ranges.Count)
       {
         MeasureDetails(font, primary);
         _measuredFont = font;
