@@ -37,9 +37,9 @@ namespace Grasshopper2.Types.Assistants
       ArgumentSyntax.
         Required("box width", "x", "w", "width"),
       ArgumentSyntax.
-        Required("box depth", "y", "h", "height"),
+        Required("box depth", "y", "d", "depth"),
       ArgumentSyntax.
-        Required("box height", "z", "d", "depth")
+        Required("box height", "z", "h", "height")
     };
 
     public override bool Same(Box a, Box b) =>
