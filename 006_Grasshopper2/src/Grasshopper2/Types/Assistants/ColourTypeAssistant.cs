@@ -62,8 +62,8 @@ namespace Grasshopper2.Types.Assistants
       };
 
 
-      // The builder collects channel descriptions, but the result ignores it, so once past the
-      // null check the test always passes.
+      // The builder collects channel descriptions, and any collected description makes the test
+      // fail with that description as the reason.
       Sentence builder = new Sentence();
 
       Validity.Describe(builder, instance[0], "colour " + chans[0] + " channel");
@@ -79,8 +79,14 @@ namespace Grasshopper2.Types.Assistants
 
       Validity.Describe(builder, instance.Alpha, "colour alpha channel");
 
-      invalidReason = null;
-      return true;
+      invalidReason = builder.ToString();
+      if (string.IsNullOrEmpty(invalidReason))
+      {
+        invalidReason = null;
+        return true;
+      }
+
+      return false;
     }
 
     /// <inheritdoc/>>
