@@ -101,7 +101,7 @@ public sealed class GradientTypeAssistant : TypeAssistant<Gradient>
     var (min, max) = instance.ApparentDomain;
 
     // A gradient has extent only along x, between the ends of its apparent domain.
-    return new(min, 0, 0, max, 0, 0);
+    return new(Math.Min(min, max), 0, 0, Math.Max(min, max), 0, 0);
   }
 
   /// <inheritdoc/>
