@@ -21,9 +21,9 @@ namespace Grasshopper2.Types.Assistants
         {
             NurbsCurve nurbsCurve = instance.ToNurbsCurve();
 
-            // The ON_PolylineCurve domain would otherwise follow vertex indices; forcing 0..1
-            // gives a normalized parameter space that no longer matches GetDomain.
-            nurbsCurve.Domain = new Interval(0, 1);
+            // The domain is set explicitly to 0..SegmentCount, so the parameter space matches
+            // GetDomain.
+            nurbsCurve.Domain = new Interval(0, instance.SegmentCount);
 
             return nurbsCurve;
         }
@@ -151,8 +151,8 @@ namespace Grasshopper2.Types.Assistants
             }
             else
             {
-                below = instance.Trim(0, parameter);
-                above = instance.Trim(parameter, instance.SegmentCount);
+                below = new Polyline(instance.Trim(0, parameter));
+                above = new Polyline(instance.Trim(parameter, instance.SegmentCount));
             }
         }
 
