@@ -73,7 +73,7 @@ namespace Grasshopper2.Types.Assistants
       segments.InsertRange(index, Segments);
 
       //Evaluate the InsertedAt(index) indices
-      for(int i = index + Segments.Length; i >= index; --i)
+      for(int i = index + Segments.Length - 1; i >= index; --i)
         ExplodeRecursive(segments, i);
     }
 
