@@ -41,7 +41,7 @@ namespace Grasshopper2.Types.Assistants
                 return -1;
             if (b is null)
                 return 1;
-            // Area always returns true here, so in practice this compares computed areas.
+            // Area returns true whenever mass properties can be computed, and then this compares computed areas.
             if (Area(a, out double aArea) && Area(b, out double bArea))
                 return aArea.CompareTo(bArea);
             // Reached only if an area cannot be computed. Then a sorts first in either argument
@@ -244,12 +244,22 @@ namespace Grasshopper2.Types.Assistants
         public override bool Area(Surface instance, out double area)
         {
             var mp = AreaMassProperties.Compute(instance);
+            if (mp is null)
+            {
+                area = 0.0;
+                return false;
+            }
             area = mp.Area;
             return true;
         }
         public override bool Volume(Surface instance, out double volume)
         {
             var mp = VolumeMassProperties.Compute(instance);
+            if (mp is null)
+            {
+                volume = 0.0;
+                return false;
+            }
             volume = mp.Volume;
             return true;
         }
