@@ -67,7 +67,7 @@ namespace Grasshopper2.Types.Assistants
             // 02:03:04".
             var text = instance.ToString("hh':'mm':'ss");
             if (instance.Days == 0)
-                return text;
+                return instance < TimeSpan.Zero ? "-" + text : text;
             return instance.Days.ToString() + " days " + text;
         }
 
