@@ -218,9 +218,13 @@ namespace Grasshopper2.Types.Assistants
             
             // Unequal in-plane scales, or X and Y no longer perpendicular, would turn circles into
             // ellipses, which a Tube cannot hold. The result becomes a transformed Brep instead.
-            if (Math.Abs(dist1 - dist2) > 1e-4 || Math.Abs(dist1 - distAngle) > 1e-4)  
+            if (Math.Abs(dist1 - dist2) > 1e-4 || Math.Abs(dist1 - distAngle) > 1e-4 ||
+                Math.Abs((transformed[1] - transformed[0]) * (transformed[3] - transformed[0])) > 1e-4 ||
+                Math.Abs((transformed[2] - transformed[0]) * (transformed[3] - transformed[0])) > 1e-4)
             {
                 var brep = instance.ToBrep();
+                if (brep == null)
+                    return null;
                 brep.Transform(matrix);
                 // A negative determinant mirrors the geometry, which turns face normals inward.
                 // The brep is flipped to undo that.
@@ -248,8 +252,10 @@ namespace Grasshopper2.Types.Assistants
 
         public override object Deform(Tube instance, SpaceMorph morph)
         {
-            // The result is always a Brep and never a Tube, or null when the morph fails.
+            // The result is always a Brep and never a Tube, or null when no brep exists or the morph fails.
             var brep = instance.ToBrep();
+            if (brep == null)
+                return null;
             if (morph.Morph(brep))
                 return brep;
             return null;
