@@ -48,7 +48,7 @@ namespace Grasshopper2.Types.Assistants
 
         public override BoundingBox BoundingBox(ViewportInfo instance)
         {
-            return new BoundingBox(instance.CameraLocation, instance.TargetPoint);
+            return new BoundingBox(new Point3d[] { instance.CameraLocation, instance.TargetPoint });
         }
 
         public override string DescribePrimary(Pear<ViewportInfo> pear)
