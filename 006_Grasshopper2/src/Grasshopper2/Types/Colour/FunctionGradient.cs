@@ -65,6 +65,11 @@ namespace Grasshopper2.Types.Colour
             F2 = reader.Storable<Function>(new Name("F", 2)) ?? (Function)0.0;
             F3 = reader.Storable<Function>(new Name("F", 3)) ?? (Function)0.0;
             FA = reader.Storable<Function>(new Name("F", 4)) ?? (Function)1.0;
+
+            F1.DomainEstimate(out double x1, out double y1, out double y2, out double y3);
+            F2.DomainEstimate(out double x2, out double y12, out double y23, out double y13);
+            F3.DomainEstimate(out double x3, out double y14, out double y24, out double y34);
+            IntrinsicDomain = (Function.AutoMinDomain(x1, x2, x3), Function.AutoMaxDomain(y1, y12, y14));
         }
 
         #endregion IStorable
