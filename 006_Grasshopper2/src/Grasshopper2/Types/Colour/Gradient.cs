@@ -279,8 +279,8 @@ namespace Grasshopper2.Types.Colour
         /// <param name="t1">New upper world limit.</param>
         public Gradient Remap(double t0, double t1)
         {
-            (double lower, double upper) = ApparentDomain;
-            // The current apparent domain becomes the gradient side of the new mapping, and t0..t1
+            (double lower, double upper) = (Mapping.GradientLower, Mapping.GradientUpper);
+            // The current gradient limits become the gradient side of the new mapping, and t0..t1
             // becomes the world side. The auto flags are kept.
             GradientMapping mapping = new GradientMapping(lower, upper, t0, t1, Mapping.AutoLower, Mapping.AutoUpper);
             return Remap(mapping);
@@ -360,7 +360,7 @@ namespace Grasshopper2.Types.Colour
             {
                 ColourAt(lower.Prev(64), out colour);
                 ColourAt(lower.Next(64), out Colour other);
-                return colour.Equals(other);
+                return !(colour is null) && colour.Equals(other);
             }
 
             colour = null;
