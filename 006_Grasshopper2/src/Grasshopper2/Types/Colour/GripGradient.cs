@@ -437,7 +437,7 @@ namespace Grasshopper2.Types.Colour
     public GripGradient InsertGrip(GradientGrip grip)
     {
       if (grip == null) throw new ArgumentNullException("grip");
-      var grips = _grips.Insert(GripCount, grip);
+      var grips = StableSortGrips(_grips.Insert(GripCount, grip));
       return new GripGradient(Progression, Space, grips, Mapping, null);
     }
     public GripGradient RemoveGrip(int index)
@@ -461,7 +461,7 @@ namespace Grasshopper2.Types.Colour
         throw new IndexOutOfRangeException("Grip index must be smaller than grip count");
       var grips = _grips.Duplicate();
       grips[index] = newGrip;
-      return new GripGradient(Progression, Space, grips, Mapping, null);
+      return new GripGradient(Progression, Space, StableSortGrips(grips), Mapping, null);
     }
     public void SurroundingGrips(double parameter, out GradientGrip left, out GradientGrip right)
     {
@@ -778,6 +778,13 @@ namespace Grasshopper2.Types.Colour
         _y = y.Duplicate();
         // Array.Sort(keys, items) reorders _y together with _x, so stored pairs stay aligned.
         Array.Sort(_x, _y); // mutates _x and _y
+        // Unsorted samples are interpolated from the sorted copies. Sorted ones are kept as given,
+        // since Array.Sort may swap the In and Out samples at a shared parameter.
+        if (!x.SequenceEqual(_x))
+        {
+          x = _x.Duplicate();
+          y = _y.Duplicate();
+        }
         
         switch (progression)
         {
