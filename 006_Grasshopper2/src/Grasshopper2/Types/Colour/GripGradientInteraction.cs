@@ -908,13 +908,16 @@ namespace Grasshopper2.Types.Colour
             this.Owner.GradientChanged?.Invoke(this, EventArgs.Empty);
             return Response.Handled;
           case Keys.Left:
+            if (this._mode == Mode.None) { this._gradientBeforeChange = this.Owner.ModifiedGradient; this._keyShift = 0.0; }
             this._keyShift -= 0.01;
             this.MoveSelectedGrips(this._keyShift, false);
             return Response.Handled;
           case Keys.Right:
-            // _keyShift is a running total that MoveSelectedGrips applies to the captured
-            // gradient. Three presses give an offset of 0.03, not three separate 0.01 moves.
-            // MouseUp sets it back to zero.
+            // While a grip is held, _keyShift is a running total that MoveSelectedGrips applies
+            // to the captured gradient. Three presses give an offset of 0.03, not three separate
+            // 0.01 moves. MouseUp sets it back to zero; without a press each key moves from the
+            // current gradient.
+            if (this._mode == Mode.None) { this._gradientBeforeChange = this.Owner.ModifiedGradient; this._keyShift = 0.0; }
             this._keyShift += 0.01;
             this.MoveSelectedGrips(this._keyShift, false);
             return Response.Handled;
@@ -925,7 +928,7 @@ namespace Grasshopper2.Types.Colour
       /// <summary>
       /// Offsets are always applied to _gradientBeforeChange, not to the current gradient. A drag's
       /// dx is therefore the total distance from the press point, and repeated calls do not build
-      /// up. With no captured gradient (no press on a grip), this throws on the first line.
+      /// up.
       /// </summary>
       private void MoveSelectedGrips(double dx, bool snap)
       {
