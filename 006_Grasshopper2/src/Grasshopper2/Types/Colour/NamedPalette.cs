@@ -456,10 +456,9 @@ namespace Grasshopper2.Types.Colour
           if (colour != null)
             assembled.Add(entry.Key, colour);  // Intentionally avoiding collision owing to enumerable input.
         }
-        // ToImmutableDictionary() here uses the default comparer, not NameComparer. Keys are still
-        // unique by case-insensitive name, but later lookups on this palette become
-        // case-sensitive.
-        return new NamedPalette(assembled.ToImmutableDictionary());
+        // ToImmutableDictionary() here keeps NameComparer, so keys stay unique by case-insensitive
+        // name and later lookups on this palette stay case-insensitive.
+        return new NamedPalette(assembled.ToImmutableDictionary(assembled.Comparer));
       }
       catch { return default; }
     }
