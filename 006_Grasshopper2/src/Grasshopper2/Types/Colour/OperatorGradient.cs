@@ -60,12 +60,11 @@ namespace Grasshopper2.Types.Colour
 
     protected override Colour? ColourAtInternal(double gradientParameter)
     {
-      // One parameter, unmapped through A's mapping only, is used to sample both A and B, so B is
-      // read at A's local parameter rather than its own.
-      double t = A.Mapping.InverseMap(gradientParameter);
-      if (!A.ColourAt(t, out Colour? a)) { return null; }
-      if (!B.ColourAt(t, out Colour? b)) { return null; }
-      // If either gradient has no colour at t, or the operator is not one of the four listed, the
+      // The combined mapping spans both apparent domains, so the parameter is a world value of
+      // both operands and each is sampled there through its own mapping.
+      if (!A.ColourAt(gradientParameter, out Colour? a)) { return null; }
+      if (!B.ColourAt(gradientParameter, out Colour? b)) { return null; }
+      // If either gradient has no colour there, or the operator is not one of the four listed, the
       // result is null.
       switch (Operator)
       {
