@@ -442,14 +442,17 @@ internal sealed partial class Sketch
                 .Add(new Dimension(Length(end), radius));
             carrier = (Line?)end;
         }
-        foreach (var point in halves)
+        // When the origin is among the merged points, everything joins the origin instead, because
+        // the origin can't be substituted away.
+        var anchor = halves.Any(point => point.Id == Origin.Id) ? Origin : kept;
+        foreach (var point in halves.Append(kept))
         {
-            if (point.Id != kept.Id && pruned.Find(point.Id) is Point left)
+            if (point.Id != anchor.Id && pruned.Find(point.Id) is Point left)
             {
-                pruned = pruned.Substitute(left, kept);
+                pruned = pruned.Substitute(left, anchor);
             }
         }
-        foreach (var constraint in pruned.Constraints.Where(constraint => SaysNothing(constraint, kept.Id)).ToArray())
+        foreach (var constraint in pruned.Constraints.Where(constraint => SaysNothing(constraint, anchor.Id)).ToArray())
         {
             pruned = pruned.Remove(constraint);
         }
