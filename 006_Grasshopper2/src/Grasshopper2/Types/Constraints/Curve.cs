@@ -43,9 +43,12 @@ public sealed class Curve {
     /// <param name="b">End point.</param>
     /// <param name="c">Any point on the arc between <paramref name="a"/> and <paramref name="b"/>.</param>
     public static Curve CreateArc(Rhino.Geometry.Point2d a, Rhino.Geometry.Point2d b, Rhino.Geometry.Point2d c) {
-        // Coincident start and end points give a NaN bulge, so the constructor below classifies
-        // the result as a circle rather than an arc.
+        // Coincident start and end points give a NaN bulge, so the result is a circle through
+        // the start point with the interior point diametrically opposite.
         double bulge = ComputeBulgeFlexible(a, b, c);
+        if (double.IsNaN(bulge)) {
+            return CreateCircle(0.5 * a + 0.5 * c, a);
+        }
         return new Curve(a, b, bulge);
     }
 
