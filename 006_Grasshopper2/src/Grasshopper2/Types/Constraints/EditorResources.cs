@@ -153,6 +153,7 @@ internal sealed class EditorResources
           this.ButtonParallel.Enabled = false;
           this.ButtonCoincident.Enabled = false;
           this.ButtonPerpendicular.Enabled = false;
+          this.ButtonEqualLength.Enabled = false;
           this.ButtonLength.Enabled = false;
           this.ButtonRadius.Enabled = false;
           this.ButtonLocation.Enabled = false;
