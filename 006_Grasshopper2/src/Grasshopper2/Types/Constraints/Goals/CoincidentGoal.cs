@@ -70,10 +70,10 @@ public sealed class CoincidentGoal : Goal
     {
       case EdgeType.Line:
         {
-          // The lookups are not null-checked; a missing end node records a failure message and its
-          // Point is then read from a null reference.
+          // A missing end node records a failure message and the goal then proposes nothing.
           var ia = iteration.FindNode(closestCurve.NodeA, this);
           var ib = iteration.FindNode(closestCurve.NodeB, this);
+          if (ia is null || ib is null) return false;
           var pa = ia.Point;
           var pb = ib.Point;
 
@@ -90,6 +90,7 @@ public sealed class CoincidentGoal : Goal
         {
           var ia = iteration.FindNode(closestCurve.NodeA, this);
           var ib = iteration.FindNode(closestCurve.NodeB, this);
+          if (ia is null || ib is null) return false;
           var pa = ia.Point;
           var pb = ib.Point;
 
@@ -106,6 +107,7 @@ public sealed class CoincidentGoal : Goal
           var ia = iteration.FindNode(closestCurve.NodeA, this);
           var ib = iteration.FindNode(closestCurve.NodeB, this);
           var is_ = iteration.FindScalar(closestCurve.Scalar, this);
+          if (ia is null || ib is null || is_ is null) return false;
           var pa = ia.Point;
           var pb = ib.Point;
           var ps = is_.Value;
