@@ -118,12 +118,11 @@ namespace Grasshopper2.Types.Constraints.Goals
             SolveAlign(ref a, ref b, representative.Direction.To2d());
             SolveAlign(ref c, ref d, representative.Direction.To2d());
 
-            // Projects the original positions captured above, not the rotated ones, so the
-            // rotation only matters where it is kept by projection.
-            a = representative.ClosestPoint(aa, false).To2d();
-            b = representative.ClosestPoint(bb, false).To2d();
-            c = representative.ClosestPoint(cc, false).To2d();
-            d = representative.ClosestPoint(dd, false).To2d();
+            // Projects the rotated positions, so the rotation is kept by projection.
+            a = representative.ClosestPoint(a.To3d(), false).To2d();
+            b = representative.ClosestPoint(b.To3d(), false).To2d();
+            c = representative.ClosestPoint(c.To3d(), false).To2d();
+            d = representative.ClosestPoint(d.To3d(), false).To2d();
 
             return true;
         }
@@ -592,15 +591,13 @@ namespace Grasshopper2.Types.Constraints.Goals
 
         private static bool FindTangentPoint(Circle circle, Line line, out Point2d point)
         {
-            // If the line misses the circle there is no point to aim at and the step fails.
+            // If the line misses the circle the circle point nearest to the line is aimed at.
             LineCircleIntersection inter = Intersection.LineCircle(line, circle, out _, out Point3d pa, out _, out Point3d pb);
             if (inter == LineCircleIntersection.None)
             {
-                point = Point2d.Unset;
-                return false;
+                pa = circle.ClosestPoint(line.ClosestPoint(circle.Center, false));
             }
-
-            if (inter == LineCircleIntersection.Multiple)
+            else if (inter == LineCircleIntersection.Multiple)
                 pa = circle.ClosestPoint(0.5 * pa + 0.5 * pb);
 
             pb = line.ClosestPoint(pa, false);
@@ -661,9 +658,9 @@ namespace Grasshopper2.Types.Constraints.Goals
             // The distance is measured on the input circles, not the moved ones, so the radius
             // scale uses the original centre separation.
             double dist = circleB.Center.DistanceTo(circleA.Center);
-            // Scaling both radii by sumR / dist makes their sum equal the original centre
+            // Scaling both radii by dist / sumR makes their sum equal the original centre
             // distance, e.g. radii 1 and 2 at distance 6 become 2 and 4.
-            double mult = sumR / dist;
+            double mult = dist / sumR;
             ca.Radius *= mult;
             cb.Radius *= mult;
 
@@ -784,13 +781,13 @@ namespace Grasshopper2.Types.Constraints.Goals
 
             if (a.IsFixed && b.IsFixed)
             {
-                cc = Math.Sign(bulge) * SolveArcBulgeRadius(aa.DistanceTo(bb), bulge, radius);
+                cc = SolveArcBulgeRadius(aa.DistanceTo(bb), bulge, radius);
                 return true;
             }
             
             if (curve.Type == EdgeType.Line)
             {
-                cc = Math.Sign(bulge) * SolveArcBulgeRadius(aa.DistanceTo(bb), bulge, radius);
+                cc = SolveArcBulgeRadius(aa.DistanceTo(bb), bulge, radius);
                 return true;
             }
 
