@@ -42,9 +42,11 @@ namespace Grasshopper2.Types.Constraints.Goals
 		/// </summary>
 		internal static bool SolveEdgeLengthConstraint(Goal source, IIteration iteration, Edge edge, double length)
 		{
-			// Unlike the other goals, the nodes are not checked for null here.
+			// As with the other goals, the nodes are checked for null here.
 			IndexedNode nodeA = iteration.FindNode(edge.NodeA, source);
 			IndexedNode nodeB = iteration.FindNode(edge.NodeB, source);
+			if (nodeA == null || nodeB == null)
+				return false;
 
 			switch (edge.Type)
 			{
