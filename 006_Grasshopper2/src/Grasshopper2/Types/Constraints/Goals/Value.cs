@@ -63,7 +63,7 @@ namespace Grasshopper2.Types.Constraints.Goals
 		/// </summary>
 		/// <param name="value"></param>
 		/// <returns></returns>
-		public static Value CreateNumber(decimal value) => new Value(ValueKind.Number, value.ToString(), value, value, null);
+		public static Value CreateNumber(decimal value) => new Value(ValueKind.Number, value.ToString(CultureInfo.InvariantCulture), value, value, null);
 
 		/// <summary>
 		/// Creates a <see cref="Value"/> from the given coordinate pair.
@@ -71,7 +71,7 @@ namespace Grasshopper2.Types.Constraints.Goals
 		/// <param name="x"></param>
 		/// <param name="y"></param>
 		/// <returns></returns>
-		public static Value CreateCoordinate(decimal x, decimal y) => new Value(ValueKind.Coordinate, $"{x},{y}", x, y, null);
+		public static Value CreateCoordinate(decimal x, decimal y) => new Value(ValueKind.Coordinate, FormattableString.Invariant($"{x},{y}"), x, y, null);
 
 		/// <summary>
 		/// Creates a <see cref="Value"/> from an expression.
