@@ -134,7 +134,7 @@ namespace Grasshopper2.Types.Constraints
         // A closed chain is turned to run counter-clockwise, each of its curves then running the
         // other way.
 
-        if (closed && segments.Count > 1 && SignedArea (sketch, segments) < 0)
+        if (closed && SignedArea (sketch, segments) < 0)
         {
           // Reversing the order alone would join ends wrongly, so each curve's direction flips as
           // well.
