@@ -140,8 +140,8 @@ internal sealed class SketchConstraintTable : FlexControl
         CanFocus = true;
         BackgroundColor = OsColours.WindowBackground;
 
-        _canvas.StateChanged += (sender, e) => Refresh(edited: true);
-        _canvas.Previewed += (sender, e) => Refresh(edited: false);
+        _canvas.StateChanged += CanvasStateChangedHandler;
+        _canvas.Previewed += CanvasPreviewedHandler;
 
         Refresh(edited: true);
 
@@ -186,11 +186,20 @@ internal sealed class SketchConstraintTable : FlexControl
             Owner = owner
         };
 
-        window.Closed += (sender, e) => table.Unfocus();
+        window.Closed += (sender, e) =>
+        {
+            table.Unfocus();
+            table._canvas.StateChanged -= table.CanvasStateChangedHandler;
+            table._canvas.Previewed -= table.CanvasPreviewedHandler;
+        };
         window.Show();
 
         return window;
     }
+
+    private void CanvasStateChangedHandler(object? sender, EventArgs e) => Refresh(edited: true);
+
+    private void CanvasPreviewedHandler(object? sender, EventArgs e) => Refresh(edited: false);
 
     /// <summary>Fills the rows from the sketch, rebuilding the sort where the list changed.</summary>
     private void Refresh(bool edited)
