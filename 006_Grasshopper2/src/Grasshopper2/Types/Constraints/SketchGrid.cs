@@ -25,9 +25,15 @@ namespace Grasshopper2.Types.Constraints
         return value;
 
       var snapped = Math.Round(value / spacing) * spacing;
-      // Decimals the spacing needs: 0.1 gives 1 and 0.25 gives 1; the 1e-9 keeps 0.01 at 2 rather
-      // than 3.
-      var decimals = (int)Math.Ceiling(-Math.Log10(spacing) - 1e-9);
+      // Decimals the spacing needs: 0.1 gives 1 and 0.25 gives 2; the 1e-9 tolerance absorbs floating
+      // point noise in the scaled spacing.
+      var decimals = 0;
+      var scaled = spacing;
+      while (decimals < 15 && Math.Abs(scaled - Math.Round(scaled)) > 1e-9 * scaled)
+      {
+        decimals++;
+        scaled *= 10;
+      }
 
       if (decimals > 0)
         snapped = Math.Round(snapped, Math.Min(decimals, 15));
