@@ -42,7 +42,7 @@ namespace Grasshopper2.Types.Constraints {
         bool starLeads = term[0] == '*', starTrails = term[term.Length - 1] == '*';
         // A star before a sign makes the term a factor, so "*-2" is a factor of minus two, not an
         // offset.
-        bool sign = (term[0] == '+' || term[0] == '-') && !starLeads;
+        bool sign = (term[0] == '+' || term[0] == '-') && !starLeads && !starTrails;
         string body = starLeads ? term.Substring(1) : starTrails ? term.Substring(0, term.Length - 1) : term;
         if (body.Length == 0) { return Result<(double, double)>.Fail("A sign needs a number after it.", text); }
         // an angular offset: a bare number means degrees, anything else is read as an angle
@@ -144,7 +144,7 @@ namespace Grasshopper2.Types.Constraints {
         }
         // "2e-3" keeps its minus, but so would a unit ending in e, such as "1 deg-2"... the check
         // only looks at the previous character.
-        bool signing = c == '-' && current.Length > 0 && (current[current.Length - 1] == 'e' || current[current.Length - 1] == 'E');
+        bool signing = c == '-' && current.Length > 0 && (current[current.Length - 1] == 'e' || current[current.Length - 1] == 'E' || current.Length == 1 && current[0] == '*');
         // Once a term starts with "=", every following character starts a new term, so "=" always
         // stands alone.
         if (current.Length > 0 && !signing && (c == '+' || c == '-' || c == '*' && HasStar(current) || c == '=' || current[0] == '=')) {
