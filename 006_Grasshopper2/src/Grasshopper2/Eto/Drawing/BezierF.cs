@@ -192,10 +192,10 @@ public readonly struct BezierF
     static global::Eto.Drawing.SizeF EvaluateTangent(float t, global::Eto.Drawing.PointF p0, global::Eto.Drawing.PointF p1, global::Eto.Drawing.PointF p2, global::Eto.Drawing.PointF p3)
     {
         if (t.Equals(0.0f))
-            return p0.SizeTo(p1);
+            return 3.0f * p0.SizeTo(p1);
         
         if (t.Equals(1.0f))
-            return p2.SizeTo(p3);
+            return 3.0f * p2.SizeTo(p3);
 
         var a = 1.0f - t;
         var aa = 3.0d * a * a;
@@ -665,8 +665,10 @@ public readonly struct BezierF
             
         if (count == 2)
         {
-            // The range check applies only to t1 here. Callers are expected to leave t0 already
-            // valid when count is 2.
+            // An out-of-range or NaN t0 is dropped, leaving t1 to be checked as a single root.
+            if (float.IsNaN(t0) || t0 < 0.0f || t0 > 1.0f)
+                return ParametersToArray(1, t1, float.NaN);
+
             if (t1.Equals(t0))
                 return new[] { t0 };
 
