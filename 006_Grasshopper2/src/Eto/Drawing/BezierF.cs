@@ -211,13 +211,12 @@ namespace Eto.Drawing
         }
 
         /// <summary>
-        /// This is the raw derivative, not unit length. At the ends it returns the control leg, P1
-        /// - P0 or P3 - P2, without the factor 3 used inside.
+        /// This is the raw derivative, not unit length.
         /// </summary>
         static SizeF EvaluateTangent(float t, PointF p0, PointF p1, PointF p2, PointF p3)
         {
-            if (t.Equals(0.0f)) return p0.SizeTo(p1);
-            if (t.Equals(1.0f)) return p2.SizeTo(p3);
+            if (t.Equals(0.0f)) return 3.0f * p0.SizeTo(p1);
+            if (t.Equals(1.0f)) return 3.0f * p2.SizeTo(p3);
 
             double A = 1.0f - t;
             double B = 3.0 * A * A;
@@ -732,6 +731,7 @@ namespace Eto.Drawing
             }
             if (count == 2)
             {
+                if (float.IsNaN(t0) || t0 < 0.0f || t0 > 1.0f) return ParametersToArray(1, t1, float.NaN);
                 if (t1.Equals(t0)) return new float[] { t0 };
                 if (float.IsNaN(t1)) return new float[] { t0 };
 
