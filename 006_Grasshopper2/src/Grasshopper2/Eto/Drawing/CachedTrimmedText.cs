@@ -134,22 +134,23 @@ namespace Grasshopper2.Eto.Drawing
             var x = 0f;
             var y = 0f;
             // A negative alignment value means left or top; zero centers, and a positive value
-            // means right. For vertical, any non-zero value aligns to the bottom.
+            // means right. For vertical, a positive value aligns to the bottom.
             if (horizontal == 0)
                 x = 0.5f * (frame.Width - TrimmedSize.Width);
             else if (horizontal > 0)
                 x = 1f * (frame.Width - TrimmedSize.Width);
             if (vertical == 0)
                 y = 0.5f * (frame.Height - TrimmedSize.Height);
-            else y = 1f * (frame.Height - TrimmedSize.Height);
+            else if (vertical > 0)
+                y = 1f * (frame.Height - TrimmedSize.Height);
 
             // When an index prefix is present it is drawn at half opacity in front of the rest.
-            if (_index < 0)
+            if (_index < 0 || _index >= TrimmedText.Length)
                 graphics.DrawText(font, fill, new PointF(frame.X + x, frame.Y + y), TrimmedText);
             else
             {
-                // If trimming cuts into the prefix the substring calls can throw, since _index
-                // refers to the untrimmed text.
+                // _index refers to the untrimmed text; when trimming cuts into the prefix the text
+                // is drawn plainly above instead.
                 var prefix = TrimmedText.Substring(0, _index + 1);
                 var suffix = TrimmedText.Substring(_index + 1);
 
