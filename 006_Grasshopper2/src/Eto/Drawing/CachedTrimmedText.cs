@@ -145,8 +145,8 @@ public class CachedTrimmedText
 
     float dx = 0, dy = 0;
 
-    // Negative values align left, zero centres and positive values align right. Vertically, only
-    // zero centres; any other value aligns to the bottom.
+    // Negative values align left (or top), zero centres and positive values align right (or
+    // bottom).
     if (horizontal == 0)
     {
       dx = 0.5f * (frame.Width - TrimmedSize.Width);
@@ -162,7 +162,7 @@ public class CachedTrimmedText
       dy = 0.5f * (frame.Height - TrimmedSize.Height);
     }
 
-    else
+    else if (vertical > 0)
     {
       dy = 1.0f * (frame.Height - TrimmedSize.Height);
     }
