@@ -224,8 +224,8 @@ namespace Grasshopper2.Eto.Drawing
       EllipseParametricEquation param = ParametericEquation;
 
       // About one point per 2 degrees of sweep, clipped to 5 to 180 points; sweep 90 gives 45. A
-      // negative sweep always gives 5.
-      int count = (int)(sweep / 2f).Clip(5f, 180f);
+      // negative sweep uses its magnitude.
+      int count = (int)(Math.Abs(sweep) / 2f).Clip(5f, 180f);
       PointF[] points = new PointF[count];
 
       for (int i = 0; i < count; i++)
