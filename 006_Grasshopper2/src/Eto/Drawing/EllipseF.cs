@@ -292,8 +292,8 @@ namespace Eto.Drawing {
             var path = new GraphicsPath();
             var equation = ParametericEquation;
             // Uses one point per two degrees of sweep, held between 5 and 180 points. For a sweep
-            // of 90 this gives 45 points. A negative sweep gives 5 points.
-            var n = (int)Grasshopper2.Extensions.FloatingPointExtensionMethods.Clip(sweep / 2F, 5F, 180F);
+            // of 90 this gives 45 points. A negative sweep uses its magnitude.
+            var n = (int)Grasshopper2.Extensions.FloatingPointExtensionMethods.Clip(System.Math.Abs(sweep) / 2F, 5F, 180F);
 
             var points = new PointF[n];
             // i/(n-1) reaches 1 on the last point, so it sits on angle + sweep, and the
