@@ -918,7 +918,7 @@ namespace Grasshopper.Doc
       catch (Exception e)
       {
         Logger.Add(e, $"DocumentIO.{nameof(TryWriteFile)}()");
-        return false;
+        throw;
       }
     }
 
