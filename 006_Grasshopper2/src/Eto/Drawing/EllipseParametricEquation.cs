@@ -28,14 +28,14 @@ namespace Eto.Drawing {
         }
 
         /// <summary>
-        /// The angle is in radians and is folded into [0, π), because a half-turn rotation gives
-        /// the same point set. The parameter t is therefore measured from the folded axis.
+        /// The angle is in radians and is folded into [0, 2π), so every parameter t keeps its point
+        /// on the curve.
         /// </summary>
         public EllipseParametricEquation(float x, float y, float angle, float radiusX, float radiusY) {
             if (angle >= 0) {
-                angle %= OnePi;
+                angle %= 2 * OnePi;
             } else {
-                angle = ((angle % OnePi) + OnePi) % OnePi;
+                angle = ((angle % (2 * OnePi)) + 2 * OnePi) % (2 * OnePi);
             }
 
             // An angle that folds to exactly zero uses the aligned form, which skips the sine and
