@@ -193,7 +193,7 @@ namespace Grasshopper.Doc
           var expr = _suspiciousExpressions.ToArray();
           // Shortest first, so brief expressions appear at the top of the alert and long scripts
           // sink to the bottom; ties keep no guaranteed order because Array.Sort is unstable.
-          Array.Sort(expr, delegate (string a, string b) { return a.Length.CompareTo(b.Length); });
+          Array.Sort(expr, delegate (string a, string b) { return (a?.Length ?? 0).CompareTo(b?.Length ?? 0); });
           foreach (var s in expr)
             alert.Children.Add(new SecurityItem("Expression", SecurityType.Code, s));
           var text = _suspiciousStrings.ToArray();
@@ -653,10 +653,11 @@ namespace Grasshopper.Doc
       public SecurityType Type { get; }
       /// <summary>
       /// Messages over 40 characters are cut to 39 plus an ellipsis, giving exactly 40 characters;
-      /// a null message would throw here before the Data fallback is reached.
+      /// a null message shows as "(none)", as in Data.
       /// </summary>
       static string Abbreviate(string message)
       {
+        if (message == null) return "(none)";
         if (message.Length <= 40) return message;
         return message.Substring(0, 39) + "…";
       }
