@@ -572,12 +572,12 @@ namespace Grasshopper.Doc
       boxB = boxB.AdjustSides(-2.0F);
 
       // Three alternating closest-point steps settle on facing points on the two shrunken boxes.
-      // The line runs from B towards A.
+      // The line runs from A towards B.
       var pt1 = boxB.ClosestPointOn(boxA.Center);
       var pt2 = boxA.ClosestPointOn(pt1);
       pt1 = boxB.ClosestPointOn(pt2);
 
-      var line = new LineF(pt1, pt2);
+      var line = new LineF(pt2, pt1);
       // Trims 7 units from the end of the line. A one-way arrow is also stretched 7 units past the
       // start. For a 70-unit line qt is 0.1. Boxes that touch give a length of zero, and the
       // division then produces infinity or NaN.
