@@ -139,6 +139,11 @@ namespace Grasshopper.Framework {
       }
     }
 
+    static bool ModifyState(Func<Plugins, Plugins> change) {
+      lock (_lock)
+        return ModifyState(change(State));
+    }
+
     #endregion
 
     #region loading
@@ -225,7 +230,7 @@ namespace Grasshopper.Framework {
     /// </returns>
     static public bool ScopePlugin(string location) {
       // An event is raised only when the snapshot actually changed.
-      if (ModifyState(State.AddScopedLocation(location))) {
+      if (ModifyState(s => s.AddScopedLocation(location))) {
         OnPluginScoped(location);
         return true;
       }
@@ -239,7 +244,7 @@ namespace Grasshopper.Framework {
     /// A file path pointing to a Grasshopper plug-in assembly.
     /// </param>
     static public bool ForgetPlugin(string location) {
-      if (ModifyState(State.ForgetScopedLocation(location))) {
+      if (ModifyState(s => s.ForgetScopedLocation(location))) {
         OnPluginForgotten(location);
         return true;
       }
@@ -254,7 +259,7 @@ namespace Grasshopper.Framework {
     /// A file path pointing to a Grasshopper plug-in assembly.
     /// </param>
     static public bool RemovePlugin(string location) {
-      if (ModifyState(State.RemoveLocation(location))) {
+      if (ModifyState(s => s.RemoveLocation(location))) {
         // Runs only after the state has changed, so objects from the removed plug-in are dropped
         // before subscribers hear of it.
         ObjectProxies.RemoveUninstalledObjects();
@@ -275,7 +280,8 @@ namespace Grasshopper.Framework {
         // AlreadyFailed check.
         if (!System.IO.File.Exists(location)) {
           failure = new FailureInfo(location, $"There is no plug-in file at '{location}'.", FailureKind.MissingFile, new System.IO.FileNotFoundException(location));
-          ModifyState(State.AddFailedLocation(location, failure));
+          var failed = failure;
+          ModifyState(s => s.AddFailedLocation(location, failed));
           OnPluginFailed(location, failure.Reason);
           return false;
         }
@@ -283,7 +289,8 @@ namespace Grasshopper.Framework {
       catch (Exception e) {
         Logger.Add(e, "PluginServer.LoadPlugin()");
         failure = new FailureInfo(location, $"Grasshopper cannot access '{location}'.", FailureKind.NoFileAccess, e);
-        ModifyState(State.AddFailedLocation(location, failure));
+        var failed = failure;
+        ModifyState(s => s.AddFailedLocation(location, failed));
         OnPluginFailed(location, failure.Reason);
         return false;
       }
@@ -335,7 +342,8 @@ namespace Grasshopper.Framework {
     static public bool LoadPlugin(string location, Assembly assembly, out FailureInfo failure) {
       if (assembly == null) {
         failure = new FailureInfo(location, "Assembly may not be null.", FailureKind.AssemblyNull, new NullReferenceException("assembly"));
-        ModifyState(State.AddFailedLocation(location, failure));
+        var failed = failure;
+        ModifyState(s => s.AddFailedLocation(location, failed));
         OnPluginFailed(location, failure.Reason);
         return false;
       }
