@@ -37,7 +37,7 @@ namespace Grasshopper.Framework
     {
       // Throws when the "Processor Information" category is not available on the machine.
       _processorTime = new PerformanceCounter("Processor Information", @"% Processor Time");
-      _elapsedTime = new PerformanceCounter("Processor Information", "Elapsed Time");
+      _elapsedTime = new PerformanceCounter("Process", "Elapsed Time", Process.GetCurrentProcess().ProcessName);
     }
 
     private void ClearCounters()
