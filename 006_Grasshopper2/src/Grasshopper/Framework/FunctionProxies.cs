@@ -18,8 +18,7 @@ namespace Grasshopper.Framework
     {
 
         /// <summary>
-        /// Only registration takes the lock. Lookups, Count and Search read the dictionary without
-        /// it.
+        /// Guards every read and write of the dictionary.
         /// </summary>
         private static readonly object _lock = new object();
         private static readonly Dictionary<Guid, FunctionProxy> _proxies = new Dictionary<Guid, FunctionProxy>();
@@ -27,13 +26,19 @@ namespace Grasshopper.Framework
         /// <summary>
         /// Gets the total number of function objects.
         /// </summary>
-        public static int Count => _proxies.Count;
+        public static int Count
+        {
+            get { lock (_lock) return _proxies.Count; }
+        }
 
         /// <summary>
         /// Returns true iff the specified id corresponds to an object that is
         /// already known to the grasshopper core ecosystem.
         /// </summary>
-        public static bool IsKnownId(Guid id) => _proxies.ContainsKey(id);
+        public static bool IsKnownId(Guid id)
+        {
+            lock (_lock) return _proxies.ContainsKey(id);
+        }
 
         /// <summary>
         /// Attempts to find the proxy registered under the specified id.
@@ -41,8 +46,9 @@ namespace Grasshopper.Framework
         /// <returns>A well-known function proxy, or null.</returns>
         public static FunctionProxy FindById(Guid id)
         {
-            if (_proxies.TryGetValue(id, out var holder))
-                return holder;
+            lock (_lock)
+                if (_proxies.TryGetValue(id, out var holder))
+                    return holder;
 
             return null;
         }
@@ -53,11 +59,12 @@ namespace Grasshopper.Framework
         /// <returns>A well-known function object, or null.</returns>
         public static FunctionProxy FindByType(Type type)
         {
-            foreach (var proxy in _proxies.Values)
-            {
-                if (proxy.Type == type)
-                    return proxy;
-            }
+            lock (_lock)
+                foreach (var proxy in _proxies.Values)
+                {
+                    if (proxy.Type == type)
+                        return proxy;
+                }
 
             return null;
         }
@@ -70,7 +77,9 @@ namespace Grasshopper.Framework
             get
             {
                 // The values are copied first so that enumeration works on a snapshot.
-                var array = _proxies.Values.ToArray();
+                FunctionProxy[] array;
+                lock (_lock)
+                    array = _proxies.Values.ToArray();
                 foreach (var result in array)
                     yield return result;
             }
@@ -213,7 +222,9 @@ namespace Grasshopper.Framework
                 throw new ArgumentException("'maxResults' parameter must be strictly positive.");
 
             var keys = query.Split(new[] { ' ', '\t', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-            var proxies = _proxies.Values.ToArray();
+            FunctionProxy[] proxies;
+            lock (_lock)
+                proxies = _proxies.Values.ToArray();
 
             var search = new ProxySearchProcess(keys);
             var penalties = search.Perform(proxies);
