@@ -124,17 +124,17 @@ namespace Grasshopper2.Imaging
             Double xt = x - x0;
             Double yt = y - y0;
 
-            x0 = ProjectX(x0);
-            x1 = ProjectX(x1);
-            y0 = ProjectY(y0);
-            y1 = ProjectY(y1);
-
-            // The outer neighbours are taken from the already projected inner indices. With Tile
-            // or Flip, x0 - 1 can therefore be negative again and is projected once more.
+            // The outer neighbours are taken from the inner indices before they are projected, so
+            // Tile and Flip map each neighbour on its own.
             Int32 x_1 = ProjectX(x0 - 1);
             Int32 x2 = ProjectX(x1 + 1);
             Int32 y_1 = ProjectY(y0 - 1);
             Int32 y2 = ProjectY(y1 + 1);
+
+            x0 = ProjectX(x0);
+            x1 = ProjectX(x1);
+            y0 = ProjectY(y0);
+            y1 = ProjectY(y1);
 
             Double z0 = Cubic(_map[x_1][y_1], _map[x0][y_1], _map[x1][y_1], _map[x2][y_1], xt);
             Double z1 = Cubic(_map[x_1][y0], _map[x0][y0], _map[x1][y0], _map[x2][y0], xt);
@@ -181,15 +181,15 @@ namespace Grasshopper2.Imaging
             Double xt = x - x0;
             Double yt = y - y0;
 
-            x0 = ProjectX(x0);
-            x1 = ProjectX(x1);
-            y0 = ProjectY(y0);
-            y1 = ProjectY(y1);
-
             Int32 x_1 = ProjectX(x0 - 1);
             Int32 x2 = ProjectX(x1 + 1);
             Int32 y_1 = ProjectY(y0 - 1);
             Int32 y2 = ProjectY(y1 + 1);
+
+            x0 = ProjectX(x0);
+            x1 = ProjectX(x1);
+            y0 = ProjectY(y0);
+            y1 = ProjectY(y1);
 
             Double z0 = Hermite(_map[x_1][y_1], _map[x0][y_1], _map[x1][y_1], _map[x2][y_1], xt);
             Double z1 = Hermite(_map[x_1][y0], _map[x0][y0], _map[x1][y0], _map[x2][y0], xt);
