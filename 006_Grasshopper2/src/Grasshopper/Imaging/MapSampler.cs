@@ -127,17 +127,17 @@ namespace Grasshopper.Imaging
             double tx = x - minX;
             double ty = y - minY;
 
+            // Neighbours are projected from the unprojected indices, so Tile and Flip map each
+            // neighbour on its own.
+            int i0 = ProjectX(minX - 1);
+            int i3 = ProjectX(maxX + 1);
+            int j0 = ProjectY(minY - 1);
+            int j3 = ProjectY(maxY + 1);
+
             minX = ProjectX(minX);
             maxX = ProjectX(maxX);
             minY = ProjectY(minY);
             maxY = ProjectY(maxY);
-
-            // Neighbours are projected from the already projected indices, so they stay inside the
-            // grid under any tiling.
-            int i0 = ProjectX(minX - 1); // take care of double tiling
-            int i3 = ProjectX(maxX + 1);
-            int j0 = ProjectY(minY - 1);
-            int j3 = ProjectY(maxY + 1);
 
             double tmp0 = Cubic(_map[i0][j0], _map[minX][j0], _map[maxX][j0], _map[i3][j0], tx);
             double tmp1 = Cubic(_map[i0][minY], _map[minX][minY], _map[maxX][minY], _map[i3][minY], tx);
@@ -179,17 +179,17 @@ namespace Grasshopper.Imaging
             double tx = x - minX;
             double ty = y - minY;
 
-            minX = ProjectX(minX);
-            maxX = ProjectX(maxX);
-            minY = ProjectY(minY);
-            maxY = ProjectY(maxY);
-
             // Same neighbour projection as the cubic case, so edge handling matches between the
             // two.
             int i0 = ProjectX(minX - 1);
             int i3 = ProjectX(maxX + 1);
             int j0 = ProjectY(minY - 1);
             int j3 = ProjectY(maxY + 1);
+
+            minX = ProjectX(minX);
+            maxX = ProjectX(maxX);
+            minY = ProjectY(minY);
+            maxY = ProjectY(maxY);
 
             double tmp0 = Hermite(_map[i0][j0], _map[minX][j0], _map[maxX][j0], _map[i3][j0], tx);
             double tmp1 = Hermite(_map[i0][minY], _map[minX][minY], _map[maxX][minY], _map[i3][minY], tx);
