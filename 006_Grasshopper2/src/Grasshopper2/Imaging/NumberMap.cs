@@ -1150,7 +1150,7 @@ namespace Grasshopper2.Imaging
         // is strict.
         double value = table[0];
         double delta = double.MaxValue;
-        for (int i = 1; i < table.Length; i++)
+        for (int i = 0; i < table.Length; i++)
         {
           double d = Math.Abs(table[i] - Constant);
           if (d < delta)
@@ -1277,8 +1277,8 @@ namespace Grasshopper2.Imaging
           double ycc = cc[y];
           double ycp = cp[y];
           double ycn = cn[y];
-          double pyc = cp[_sampler.ProjectY(y - 1)];
-          double nyc = cp[_sampler.ProjectY(y + 1)];
+          double pyc = cc[_sampler.ProjectY(y - 1)];
+          double nyc = cc[_sampler.ProjectY(y + 1)];
 
           double rx = (_factor * (ycc - ycn - (ycc - ycp)));
           double ry = (_factor * (ycc - pyc - (ycc - nyc)));
