@@ -709,10 +709,10 @@ namespace Grasshopper.Imaging
         /// <returns>Modified map.</returns>
         public static ColourMap SetChannel(ColourMap map, float newValue, Channel channel)
         {
-            NumberMap r = map.R;
-            NumberMap g = map.G;
-            NumberMap b = map.B;
-            NumberMap a = map.A;
+            NumberMap r = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.R) : map.R;
+            NumberMap g = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.G) : map.G;
+            NumberMap b = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.B) : map.B;
+            NumberMap a = map.IsConstant ? new NumberMap(map.Width, map.Height, map.Constant.A) : map.A;
             // R, G, B and A are handled by swapping in a constant channel. The constructor then
             // collapses the map if the other channels are constant too.
             NumberMap c = new NumberMap(map.Width, map.Height, newValue);
@@ -1000,10 +1000,10 @@ namespace Grasshopper.Imaging
         public ColourMap SubMap(int x0, int x1, int y0, int y1)
         {
             // Each channel is cut with the same bounds, so the sub-map keeps its channels aligned.
-            var r = R.SubMap(x0, x1, y0, y1);
-            var g = G.SubMap(x0, x1, y0, y1);
-            var b = B.SubMap(x0, x1, y0, y1);
-            var a = A.SubMap(x0, x1, y0, y1);
+            var r = (IsConstant ? new NumberMap(Width, Height, Constant.R) : R).SubMap(x0, x1, y0, y1);
+            var g = (IsConstant ? new NumberMap(Width, Height, Constant.G) : G).SubMap(x0, x1, y0, y1);
+            var b = (IsConstant ? new NumberMap(Width, Height, Constant.B) : B).SubMap(x0, x1, y0, y1);
+            var a = (IsConstant ? new NumberMap(Width, Height, Constant.A) : A).SubMap(x0, x1, y0, y1);
 
             return new ColourMap(r, g, b, a);
         }
