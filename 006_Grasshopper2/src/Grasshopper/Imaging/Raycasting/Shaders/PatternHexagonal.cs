@@ -47,8 +47,8 @@ namespace Grasshopper.Imaging.Raycasting.Shaders
       x *= 1.1547; // 2 / Math.Sqrt(3), converts x to a y range if it's thought of as a skewed square.
       // Odd columns shift by half a cell; e.g. x in [1, 2) adds 0.5 to y.
       y += (Math.Floor(x) % 2) * 0.5; // Offset y by half pixel every other square.
-      x = Math.Abs(x % 1 - 0.5);
-      y = Math.Abs(y % 1 - 0.5);
+      x = Math.Abs(x - Math.Floor(x) - 0.5);
+      y = Math.Abs(y - Math.Floor(y) - 0.5);
 
       // Both fold distances are measured from the cell centre; values near 1 lie on the hexagon
       // boundary.
