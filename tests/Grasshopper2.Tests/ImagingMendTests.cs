@@ -22,14 +22,14 @@ namespace Grasshopper2Tests
       // Column-wise constant rows: value y + 1 in every column.
       var map = new NumberMap(new[] { new[] { 1.0, 2.0 }, new[] { 1.0, 2.0 }, new[] { 1.0, 2.0 }, new[] { 1.0, 2.0 } }, true);
 
-      var narrow = map.Resize(2, 2, ResizingInterpolation.Block);
+      var narrow = map.Resize(2, 2, ResizingInterpolation.Linear);
       Assert.Equal(1.0, narrow[0, 0], 9);
       Assert.Equal(2.0, narrow[1, 1], 9);
 
-      var wide = map.Resize(8, 2, ResizingInterpolation.Block);
+      var wide = map.Resize(8, 2, ResizingInterpolation.Linear);
       Assert.Equal(1.0, wide[7, 0], 9);
 
-      var flat = map.Resize(4, 1, ResizingInterpolation.Block);
+      var flat = map.Resize(4, 1, ResizingInterpolation.Linear);
       Assert.Equal(1.5, flat[0, 0], 9);
     }
 
