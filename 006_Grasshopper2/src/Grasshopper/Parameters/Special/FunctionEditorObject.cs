@@ -67,7 +67,7 @@ public sealed class FunctionEditorObject : Parameter<Function>, ISolutionPriorit
         // The stored frame is normalised on load. No frame limits are set here, unlike the default
         // constructor.
         Editor = new FunctionEditorBase { Frame = reader.EtoFrameF("Frame").Normalise() };
-        Editor.Add(reader.StorableArray<FunctionUi>("Functions"));
+        Editor.Add(System.Array.FindAll(reader.StorableArray<FunctionUi>("Functions"), f => f != null));
     }
     public override void Store(IWriter writer)
     {
