@@ -558,15 +558,16 @@ public sealed class ArcCurveAssistant : CurveAssistant<Arc>
 	public override void FindPositionExtremes(Arc instance, Plane plane, out double minimum, out double maximum)
 	{
 		var curve = new ArcCurve(instance);
-		// Extremes are found along the plane normal; without any, the arc's end angles remain the
-		// result.
+		// Extremes are found along the plane normal and compared with the arc's end points.
 		double[] positions = curve.ExtremeParameters(plane.Normal);
-		minimum = instance.StartAngle;
-		maximum = instance.EndAngle;
+		double d0 = plane.DistanceTo(instance.StartPoint);
+		double d1 = plane.DistanceTo(instance.EndPoint);
+		minimum = d0 <= d1 ? instance.StartAngle : instance.EndAngle;
+		maximum = d0 <= d1 ? instance.EndAngle : instance.StartAngle;
 
 		// evaluate and compare:
-		var min = double.PositiveInfinity;
-		var max = double.NegativeInfinity;
+		var min = Math.Min(d0, d1);
+		var max = Math.Max(d0, d1);
 		foreach (double parameter in positions)
 		{
 			var pt = curve.PointAt(parameter);
