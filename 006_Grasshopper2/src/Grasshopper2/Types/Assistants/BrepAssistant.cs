@@ -417,6 +417,12 @@ namespace Grasshopper2.Types.Assistants
     public override bool Volume(Brep instance, out double volume)
     {
       var vmp = VolumeMassProperties.Compute(instance);
+      if (vmp is null)
+      {
+        volume = 0.0;
+        return false;
+      }
+
       volume = vmp.Volume;
       return true;
     }
