@@ -18,11 +18,10 @@ namespace Grasshopper.Types.Assistants
   {
     public override NurbsCurve ConvertToNurbsCurve(Polyline instance)
     {
-      // Converts through a NURBS curve and then forces the domain to [0,1], so the result does not
-      // share the polyline's segment-count parameterisation; a parameter of 2 on a four-segment
-      // polyline corresponds to 0.5 here.
+      // Converts through a NURBS curve and sets the domain to 0..SegmentCount, so the result shares
+      // the polyline's segment-count parameterisation of GetDomain.
       var curve = instance.ToNurbsCurve();
-      curve.Domain = new Interval(0.0, 1.0);
+      curve.Domain = new Interval(0.0, instance.SegmentCount);
       return curve;
     }
 
@@ -157,8 +156,8 @@ namespace Grasshopper.Types.Assistants
         return;
       }
 
-      below = instance.Trim(0.0, parameter);
-      above = instance.Trim(parameter, (double)instance.SegmentCount);
+      below = new Polyline(instance.Trim(0.0, parameter));
+      above = new Polyline(instance.Trim(parameter, (double)instance.SegmentCount));
     }
 
     public override object Extend(Polyline instance, CurveExtension start, CurveExtension end)
