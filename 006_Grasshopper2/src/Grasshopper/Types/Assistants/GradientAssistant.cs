@@ -167,7 +167,7 @@ namespace Grasshopper.Types.Assistants
         public override BoundingBox BoundingBox(Gradient instance)
         {
             (double min, double max) = instance.Domain;
-            return new BoundingBox(min, 0.0, 0.0, max, 0.0, 0.0);
+            return new BoundingBox(Math.Min(min, max), 0.0, 0.0, Math.Max(min, max), 0.0, 0.0);
         }
 
         /// <summary>
