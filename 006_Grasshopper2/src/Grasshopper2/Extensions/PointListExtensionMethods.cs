@@ -59,7 +59,7 @@ namespace Grasshopper2.Extensions
       {
         if (IsClosed(points))
           return Maths.Wrap(parameter, 0, last);
-        else if (parameter >= Math.Max(((double)last).Next(16), last + Tolerance))
+        else if (parameter <= Math.Max(((double)last).Next(16), last + Tolerance))
           return (double)last;
         else
           return double.NaN;
@@ -387,7 +387,7 @@ namespace Grasshopper2.Extensions
 
         if (!IsClosed(points))
         {
-          if (length < Tolerance)
+          if (residual < Tolerance)
             return (points.Count - 1);
           else
             return double.NaN;
@@ -415,9 +415,11 @@ namespace Grasshopper2.Extensions
         else
           return double.NaN;
       }
-      else if (parameter > last && !IsClosed(points))
+      else if (parameter > last)
       {
-        if (parameter <= Math.Max(last + Tolerance, ((double)last).Next(16)))
+        if (IsClosed(points))
+          parameter = Maths.Wrap(parameter, 0, last);
+        else if (parameter <= Math.Max(last + Tolerance, ((double)last).Next(16)))
           return points.Perimeter();
         else
           return double.NaN;
@@ -847,8 +849,8 @@ namespace Grasshopper2.Extensions
         {
           if (previous.Y < y0 && p1.Y > y1 || previous.Y > y1 && p1.Y < y0)
           {
-            var start = SegmentLimitIntersection(previous, p1, y0, y1);
-            var end = SegmentLimitIntersection(p1, previous, y0, y1);
+            var start = SegmentLimitIntersection(previous, p1, previous.Y < y0 ? y0 : double.NegativeInfinity, y1);
+            var end = SegmentLimitIntersection(p1, previous, p1.Y < y0 ? y0 : double.NegativeInfinity, y1);
 
             var n = new Polyline(2);
             n.Add(start);
