@@ -113,7 +113,7 @@ public static class StringExtensionMethods
     {
       // Blank lines and lines too short to contain the index are flagged with -1 and left
       // untouched; they also stay out of min and max.
-      if (string.IsNullOrWhiteSpace(lines[i]) || lines[i].Length <= charIndices[i])
+      if (string.IsNullOrWhiteSpace(lines[i]) || charIndices[i] < 0 || lines[i].Length <= charIndices[i])
       {
         widths[i] = -1;
         continue;
@@ -353,18 +353,18 @@ public static class StringExtensionMethods
         break;
 
       case TrimmingMethod.QuoteEllipsisStart:
-        // Quote ellipses need three characters, so shorter texts fall back to the single-character
-        // ellipsis methods.
-        if (original == 3)
+        // Quote ellipses need three characters, so shorter target lengths fall back to the
+        // single-character ellipsis methods.
+        if (length == 3)
           return QuoteEllipses;
-        if (original < 3)
+        if (length < 3)
           return text.Trim(length, TrimmingMethod.EllipsisStart);
         break;
 
       case TrimmingMethod.QuoteEllipsisEnd:
-        if (original == 3)
+        if (length == 3)
           return QuoteEllipses;
-        if (original < 3)
+        if (length < 3)
           return text.Trim(length, TrimmingMethod.EllipsisEnd);
         break;
 
@@ -2176,7 +2176,7 @@ public static class StringExtensionMethods
 
     caret--; // Always move at least 1 position backward
 
-    for (; caret >= 0; caret--)
+    for (; caret > 0; caret--)
     {
       var cur = TransitionType(text.CharAt(caret - 1));
 
