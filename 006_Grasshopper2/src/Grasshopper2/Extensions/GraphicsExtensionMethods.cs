@@ -1902,7 +1902,12 @@ namespace Grasshopper2.Extensions
         // NaN or infinite values end the current run, so the plot shows a gap instead of a line to
         // infinity.
         if (double.IsNaN(yt0) || double.IsNaN(yt1) || double.IsInfinity(yt0) || double.IsInfinity(yt1))
+        {
+          // An open run ends on this sample, so its last point is added before it is stroked.
+          if (ps.Count > 0)
+            ps.Add(frame.ToBoundary(new Rhino.Geometry.Point2d(xt0, yt0)));
           DrawPartialFunction();
+        }
 
         else if (yt0 < y0 && yt1 < y0)
           DrawPartialFunction();
