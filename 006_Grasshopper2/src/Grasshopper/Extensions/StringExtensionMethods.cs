@@ -232,13 +232,13 @@ namespace Grasshopper.Extensions
           break;
 
         case TrimmingMethod.QuoteEllipsisStart:
-          if (n == 3) return QuoteEllipses;
-          if (n < 3) return Trim(text, length, TrimmingMethod.EllipsisStart);
+          if (length == 3) return QuoteEllipses;
+          if (length < 3) return Trim(text, length, TrimmingMethod.EllipsisStart);
           break;
 
         case TrimmingMethod.QuoteEllipsisEnd:
-          if (n == 3) return QuoteEllipses;
-          if (n < 3) return Trim(text, length, TrimmingMethod.EllipsisEnd);
+          if (length == 3) return QuoteEllipses;
+          if (length < 3) return Trim(text, length, TrimmingMethod.EllipsisEnd);
           break;
       }
 
