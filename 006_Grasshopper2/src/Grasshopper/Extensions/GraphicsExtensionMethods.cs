@@ -1847,6 +1847,8 @@ namespace Grasshopper.Extensions
 
                 if (double.IsNaN(y) || double.IsNaN(y1t) || double.IsInfinity(y) || double.IsInfinity(y1t))
                 {
+                    if (vertices.Count > 0)
+                        vertices.Add(frame.ToBoundary(new Rhino.Geometry.Point2d(x, y)));
                     DrawPartialFunction();
                     continue;
                 }
