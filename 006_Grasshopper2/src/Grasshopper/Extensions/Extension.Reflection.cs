@@ -36,7 +36,7 @@ namespace Grasshopper.Extensions
       if (type == null)
         throw new ArgumentNullException("type");
 
-      ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
+      ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
       if (ctor is null) return false;
       if (ctor.IsPublic) return true; //All public constructors should be OK.
       // Non-public parameterless constructors are accepted only for types in the same assembly as
