@@ -839,8 +839,7 @@ namespace Grasshopper.Extensions
         case SpecialColour.Unselected: return palette.Unselected;
         case SpecialColour.Selected: return palette.Selected;
         case SpecialColour.Hint: return palette.Hint;
-        // Success currently resolves to the palette hint colour, not a separate success entry.
-        case SpecialColour.Success: return palette.Hint;
+        case SpecialColour.Success: return palette.Success;
         case SpecialColour.Warning: return palette.Warning;
         case SpecialColour.Error: return palette.Error;
 
