@@ -133,7 +133,7 @@ namespace Grasshopper2.Types.Conversion
       return "No conversion is defined between " + sourceName + " and " + targetName;
     }
 
-    private static (Type sourceType, Type targetType, ConversionAction action) _mostRecent;
+    private static Tuple<Type, Type, ConversionAction?>? _mostRecent;
 
     /// <summary>
     /// Query: convert a value using the typed conversion action defined between the two types.
@@ -449,14 +449,14 @@ namespace Grasshopper2.Types.Conversion
         // Reads the one-entry cache as a single tuple copy. A pair of lookups that alternate never
         // hits it. A cached null also returns null at once, so a pair that failed before is not
         // searched again until another pair replaces the cache.
-        var (item1, item2, item3) = _mostRecent;
-        if (item1 == sourceType && item2 == targetType)
-          return item3;
+        var recent = _mostRecent;
+        if (recent != null && recent.Item1 == sourceType && recent.Item2 == targetType)
+          return recent.Item3;
       } // Test the usual case first
 
       if (_methods.TryGetValue((sourceType, targetType), out var action))
       {
-        _mostRecent = (sourceType, targetType, action);
+        _mostRecent = new Tuple<Type, Type, ConversionAction?>(sourceType, targetType, action);
         return action;
       }
 
@@ -467,7 +467,7 @@ namespace Grasshopper2.Types.Conversion
         var action2 = FindCompatibleConversion(sourceType, targetType);
         if (action2 != null)
           _methods.TryAdd((sourceType, targetType), action2);
-        _mostRecent = (sourceType, targetType, action2);
+        _mostRecent = new Tuple<Type, Type, ConversionAction?>(sourceType, targetType, action2);
         return action2;
       }
     }
