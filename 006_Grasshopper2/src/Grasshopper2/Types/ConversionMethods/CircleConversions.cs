@@ -55,9 +55,9 @@ namespace Grasshopper2.Types.ConversionMethods
         [Explanation("Convert circular curves to proper circles.")]
         public static void Convert(Curve from, out Circle to)
         {
-            // An arc is tried first, so a curve that reads as an arc also yields a full circle
-            // through its plane and radius. That includes a partial arc, not only a closed one.
-            if (from.TryGetArc(out Arc arc, CircularTolerance))
+            // An arc is tried first, so a curve that reads as a full arc yields a circle
+            // through its plane and radius. A partial arc is not accepted here.
+            if (from.TryGetArc(out Arc arc, CircularTolerance) && arc.IsCircle)
             {
                 to = new Circle(arc.Plane, arc.Radius);
                 return;
