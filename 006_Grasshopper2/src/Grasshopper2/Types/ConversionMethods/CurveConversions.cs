@@ -62,9 +62,9 @@ namespace Grasshopper2.Types.ConversionMethods
     [Explanation("Converts the polyline into a curve representation.")]
     public static void Convert(Polyline from, out Curve to)
     {
-      // Sets a domain from 0 to the point count. For 5 points that is 0 to 5, which is one more
-      // than the segment count of 4.
-      to = Remap(new PolylineCurve(from), new Interval(0.0, from.Count));
+      // Sets a domain from 0 to the segment count. For 5 points that is 0 to 4, so each segment
+      // spans one unit of domain.
+      to = Remap(new PolylineCurve(from), new Interval(0.0, from.SegmentCount));
     }
 
     [Merit(Merit.Direct)]
