@@ -477,7 +477,7 @@ namespace Grasshopper2.Types.ConversionMethods
       if (!t.IsValid || t.IsZero)
         PlaneConversions.Convert(from.From, out to);
       else
-        to = new Plane(from.PointAt(0.5), t, t.CreatePerpendicular());
+        to = new Plane(from.PointAt(0.5), t);
     }
 
 
