@@ -34,8 +34,8 @@ public class ViewConversions : ConversionRepository
     [Merit(Merit.Strange), Explanation("Extract the projection transformation from world to clip coordinates.")]
     public static void Convert(ViewportInfo from, out Transform to)
     {
-        // The result maps world coordinates into camera coordinates.
-        to = from.GetXform(CoordinateSystem.World, CoordinateSystem.Camera);
+        // The result maps world coordinates into clip coordinates.
+        to = from.GetXform(CoordinateSystem.World, CoordinateSystem.Clip);
     }
 
     [Merit(Merit.Strange), Explanation("Create the smallest box containing the view frustum.")]
