@@ -43,7 +43,7 @@ namespace Grasshopper2.Types.Fields.Standard
 
       var magnitude = vector.Length;
       if (magnitude.Equals(0.0))
-        return Vector3d.Unset;
+        return Vector3d.Zero;
 
       if (magnitude < min)
         vector *= min / magnitude;
