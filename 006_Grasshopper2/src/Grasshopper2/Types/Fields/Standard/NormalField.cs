@@ -134,6 +134,9 @@ namespace Grasshopper2.Types.Fields.Standard
         case ShapeType.Mesh:
           _shape = (Mesh) reader.CommonObject(name2);
           break;
+        case ShapeType.Curve:
+          _shape = (Curve) reader.CommonObject(name2);
+          break;
         default:
           throw new ArgumentException($"Unrecognised shape type: {type}");
       }
@@ -163,6 +166,9 @@ namespace Grasshopper2.Types.Fields.Standard
           break;
         case ShapeType.Mesh:
           writer.CommonObject(name2, (Mesh) _shape);
+          break;
+        case ShapeType.Curve:
+          writer.CommonObject(name2, (Curve) _shape);
           break;
         default:
           throw new ArgumentException($"Unrecognised shape type: {_type}");
