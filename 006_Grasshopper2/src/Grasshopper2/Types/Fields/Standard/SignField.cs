@@ -25,15 +25,20 @@ namespace Grasshopper2.Types.Fields.Standard
 
         public override double ScalarAt(Point3d point)
         {
-            // Math.Sign gives -1, 0 or 1 and throws on NaN.
-            return Math.Sign(Underlying.ScalarAt(point));
+            // Math.Sign gives -1, 0 or 1 and throws on NaN, so NaN is passed through.
+            return SignOf(Underlying.ScalarAt(point));
+        }
+
+        private static double SignOf(double value)
+        {
+            return double.IsNaN(value) ? double.NaN : Math.Sign(value);
         }
 
         public override Vector3d VectorAt(Point3d point)
         {
             Vector3d v = Underlying.VectorAt(point);
 
-            return new Vector3d(Math.Sign(v.X), Math.Sign(v.Y), Math.Sign(v.Z));
+            return new Vector3d(SignOf(v.X), SignOf(v.Y), SignOf(v.Z));
         }
     }
 }
