@@ -46,12 +46,12 @@ namespace Grasshopper2.Types.Functions
       // Move all pole locations to the fields of this sampler.
       Pole[] poles = function.Poles(x0, x1);
       if (poles.IsNullOrEmpty())
-        _p = new[] { x1 + 1.0 };
+        _p = new[] { X1 + 1.0 };
       else
       {
         poles = poles.RemoveAll(pole => pole.Location <= x0 || pole.Location >= x1);
         if (poles.IsNullOrEmpty())
-          _p = new[] { x1 + 1.0 };
+          _p = new[] { X1 + 1.0 };
         else
         {
           _p = poles.Convert(pole => pole.Location);
@@ -80,7 +80,7 @@ namespace Grasshopper2.Types.Functions
       _s = new byte[_x.Length];
       // The default of "no pole" is replaced by the Function-based constructor when it finds
       // poles.
-      _p = new[] { x1 + 1.0 };
+      _p = new[] { X1 + 1.0 };
 
       // Level 0 means nothing has been sampled yet. Every GraphSegments call before the first
       // ComputeNextSampling would throw on the unsampled states.
@@ -118,7 +118,7 @@ namespace Grasshopper2.Types.Functions
       {
         if (Level <= 0)
           ComputeInitialSampling();
-        else
+        else if (Level > 1)
           ComputeProgressiveSampling();
       }
 
@@ -226,8 +226,8 @@ namespace Grasshopper2.Types.Functions
               pole = double.PositiveInfinity;
           }
 
-          var sx = (float)(x0 + _x[i] * mx);
-          var sy = (float)(y0 + _y[i] * my);
+          var sx = (float)(x0 + (_x[i] - X0) * mx);
+          var sy = (float)(y0 + (_y[i] - Y0) * my);
           points.Add(new PointF(sx, sy));
         }
         else if (_s[i] is Undefined)
