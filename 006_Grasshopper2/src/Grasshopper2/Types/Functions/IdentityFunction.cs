@@ -36,7 +36,7 @@ namespace Grasshopper2.Types.Functions
 
     public override double Integrate(double x0, double x1)
     {
-      return x1 - x0;
+      return 0.5 * (x1 * x1 - x0 * x0);
     }
 
     public override Function Derivative => 1;
