@@ -255,7 +255,7 @@ namespace Grasshopper2.Types.Functions
 
         // If the marked range cannot be narrowed down any further,
         // then classify this section from x_start to x_end as "a pole"
-        if (FloatingPointExtensionMethods.NumbersBetween(x[i_start], x[i_end]) <= DiscreteAccuracy || x[i_end] - x[i_start] < AbsoluteAccuracy)
+        if (FloatingPointExtensionMethods.NumbersBetween(x[x_start], x[x_end]) <= DiscreteAccuracy || x[x_end] - x[x_start] < AbsoluteAccuracy)
         {
           // If the range spans at most DiscreteAccuracy floating point units, then we found ourselves a pole.
           list.Add(new Pole(x[x_start], x[x_end]));
