@@ -77,7 +77,7 @@ sealed class BernsteinDerivative : FunctionWithCaching
   public BernsteinDerivative( BernsteinBasisFunction basis ) : base(new Nomen("Bernstein derivative", "Derivative of a Bernstein basis function."))
   {
     Basis = basis ?? throw new ArgumentNullException(nameof(basis));
-    // Uses the identity B'(i,d) = d * (B(i-1,d-1) - B(i,d-1)); Basis.Coefficient multiplies the
+    // Uses the identity B'(i,d) = d * (B(i-1,d-1) - B(i,d-1)); Basis.Degree multiplies the
     // difference of the two lower-degree bases.
     A = new BernsteinBasisFunction(basis.Degree - 1, basis.Index - 1);
     // Index - 1 may be -1 and Degree - 1 may be -1; the clipping in the constructor turns these
@@ -102,9 +102,9 @@ sealed class BernsteinDerivative : FunctionWithCaching
 
   public override Double Y(Double x)
   {
-    var Av = A.Y(x);
-    var Bv = B.Y(x);
-    return Basis.Coefficient * (Av - Bv);
+    var Av = Basis.Index == 0 ? 0.0 : A.Y(x);
+    var Bv = Basis.Index == Basis.Degree ? 0.0 : B.Y(x);
+    return Basis.Degree * (Av - Bv);
   }
 }
 
@@ -146,7 +146,7 @@ sealed class BernsteinIntegral : FunctionWithCaching
       s += t.Y(x);
     }
 
-    // Divides by Basis.Coefficient + 1.
-    return s / (Basis.Coefficient + 1);
+    // Divides by Basis.Degree + 1.
+    return s / (Basis.Degree + 1);
   }
 }
