@@ -119,6 +119,8 @@ internal class BlockFunctionUi : FunctionUi<BlockWaveFunction>
     // always steps forward.
     if (a > b) { Maths.Swap(ref a, ref b); Maths.Swap(ref r0, ref r1); t = 1 - t; }
     var f = b - a; // wave wavelength.
+    // A zero-width period makes Y return the first level everywhere.
+    if (f <= 0) { yield return new Point2d[] { new(x0, r0), new(x1, r0) }; yield break; }
     var l = new List<Point2d>();
     // i is the index of the period containing the left frame edge; starting at n=-1 draws one
     // period before it so the left edge is covered.
