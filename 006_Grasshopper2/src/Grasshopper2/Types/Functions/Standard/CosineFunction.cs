@@ -82,7 +82,7 @@ public class CosineFunction : FunctionABCD
     if (A.Equals(0.0))
       return 0.0;
     // The derivative of A·cos(u) is -A·D·sin(u), written as a cosine shifted by a quarter period.
-    return new CosineFunction(-A * D, D, B - Math.PI / 2.0, 0.0);
+    return new CosineFunction(-A * D, D, B + Math.PI / 2.0, 0.0);
   }
 
   protected override Function EmitIntegral()
