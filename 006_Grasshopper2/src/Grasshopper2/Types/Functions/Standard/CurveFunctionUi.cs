@@ -270,7 +270,7 @@ class CurveFunctionUi : FunctionUi<CurveFunction>
       var p = Arguments[i].ToVector();
       points[i] = p.To3d();
       }
-    var nurb = Curve as NurbsCurve ?? Curve.ToNurbsCurve();
+    var nurb = (Curve as NurbsCurve)?.Duplicate() as NurbsCurve ?? Curve.ToNurbsCurve();
 
     // If grips were added or removed, the curve is first rebuilt to the new point count with the
     // same degree, and the grip positions are then copied in.
