@@ -221,6 +221,12 @@ namespace Grasshopper2.Types.Functions.Standard
             {
                 string result = string.Empty;
 
+                string xTerm = "x";
+                if (_xOffset != 0.0)
+                    xTerm = "(x" + Num(_xOffset, true, true) + ")";
+                if (_xScale != 1.0)
+                    xTerm = xTerm + "·" + Num(_xScale, false, false);
+
                 for (int i = 0; i < Frequencies.Length; i++)
                 {
                     FourierFrequency freq = Frequencies[i];
@@ -234,10 +240,18 @@ namespace Grasshopper2.Types.Functions.Standard
                         nFreq = Num(freq.Normalised, false, false) + "·";
 
                     if (result.Length == 0)
-                        result = Num(freq.Amplitude, false, false) + "·cos(" + nFreq + "x" + Num(freq.Phase, true, true) + ")";
+                        result = Num(freq.Amplitude, false, false) + "·cos(" + nFreq + xTerm + Num(freq.Phase, true, true) + ")";
                     else
-                        result = result + Num(freq.Amplitude, false, true) + "·cos(" + nFreq + "x" + Num(freq.Phase, true, true) + ")";
+                        result = result + Num(freq.Amplitude, false, true) + "·cos(" + nFreq + xTerm + Num(freq.Phase, true, true) + ")";
                 }
+
+                if (result.Length == 0)
+                    return Num(_yOffset, false, false);
+
+                if (_yScale != 1.0)
+                    result = Num(_yScale, false, false) + "·(" + result + ")";
+                if (_yOffset != 0.0)
+                    result = result + Num(_yOffset, false, true);
 
                 return result;
             }
@@ -305,11 +319,14 @@ namespace Grasshopper2.Types.Functions.Standard
             IgnoreNegativeFrequencies = function.IgnoreNegativeFrequencies;
 
             var frequencies = function.Frequencies;
-            for (int i = 0; i < frequencies.Length; i++)
+            // The first term has frequency 1/n, which gives back the sample count n.
+            int sampleCount = (int)Math.Round(1.0 / frequencies[0].Frequency);
+            for (int i = 0; i < sampleCount; i++)
             {
-                // The grips start at index-based x positions. Their y is taken from the frequency
-                // term, and FixGripLocations then re-spaces the x positions.
-                var pt = new Point2d(function.Origin.X + function.Scale.X * i, frequencies[i].Frequency);
+                // The grips start at the sample positions anchor.X + i·spacing. Their y is taken
+                // from the function, and FixGripLocations then re-spaces the x positions.
+                double x = -function.Origin.X + i / function.Scale.X;
+                var pt = new Point2d(x, function.Y(x));
                 Arguments.AddVector(i, GripNomen, pt);
             }
 
