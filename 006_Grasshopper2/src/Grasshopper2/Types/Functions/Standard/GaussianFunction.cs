@@ -57,15 +57,19 @@ namespace Grasshopper2.Types.Functions.Standard
         /// </summary>
         public GaussianFunction(double mean, double deviation, double factor) : base(_nomen)
         {
-            // A NaN deviation or factor makes the mean NaN as well, so the function is
+            // A NaN deviation or factor makes the mean and factor NaN as well, so the function is
             // consistently undefined.
-            if (double.IsNaN(deviation) || double.IsNaN(factor))
+            bool undefined = double.IsNaN(deviation) || double.IsNaN(factor);
+            if (undefined)
+            {
                 mean = double.NaN;
+                factor = double.NaN;
+            }
 
             Mean = mean;
             Factor = factor;
             Deviation = deviation;
-            _normal = new Normal(mean, deviation);
+            _normal = undefined ? new Normal(0.0, 1.0) : new Normal(mean, deviation);
         }
 
         /// <inheritdoc/>
