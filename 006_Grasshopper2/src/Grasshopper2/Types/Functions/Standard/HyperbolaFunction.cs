@@ -76,8 +76,7 @@ namespace Grasshopper2.Types.Functions.Standard
     }
 
     /// <summary>
-    /// Only the four coefficients are read; Origin, Asymptote and Intersect keep their default
-    /// values here.
+    /// Only the four coefficients are read; Origin, Asymptote and Intersect are derived from them.
     /// </summary>
     public HyperbolaFunction(IReader reader) : base(_nomen)
     {
@@ -85,6 +84,10 @@ namespace Grasshopper2.Types.Functions.Standard
       B = reader.Number64("b");
       C = reader.Number64("c");
       D = reader.Number64("d");
+
+      Origin = new Point2d(C, C * A + B);
+      Asymptote = new Point2d(Origin.X + 1, Origin.Y + A);
+      Intersect = new Point2d(Asymptote.X, Y(Asymptote.X));
     }
 
     public Point2d Origin { get; }
