@@ -34,10 +34,9 @@ namespace Grasshopper2.Types.Functions.Standard
             double g = F.G.Y(x);
             double h = F.H.Y(x);
 
-            // With both limits absent, this defers to the parent's own Derivative rather than to
-            // F.
+            // With both limits absent, this defers to the Derivative of the base function F.
             if (double.IsNaN(g) && double.IsNaN(h))
-                return F.Derivative.Y(x);
+                return F.F.Derivative.Y(x);
 
             if (double.IsNaN(g))
             {
