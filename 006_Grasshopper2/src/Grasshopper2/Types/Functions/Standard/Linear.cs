@@ -74,6 +74,9 @@ namespace Grasshopper2.Types.Functions.Standard
                         a = Num(A, false, false) + "·";
                 }
 
+                if (A.Equals(0.0))
+                    return Num(B, false, false);
+
                 return a + "x" + Num(B, true, true);
             }
         }
