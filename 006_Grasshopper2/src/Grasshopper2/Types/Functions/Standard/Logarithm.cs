@@ -80,6 +80,8 @@ namespace Grasshopper2.Types.Functions.Standard
             get
             {
                 string arg = $"x{Num(B, true, true)}";
+                if (C - B != 1)
+                    arg = $"({arg})/{Num(C - B, false, false)}";
                 // Exact comparison is enough because the menu assigns these exact constants.
                 if (A == Math.E)
                     return $"ln({arg})";
