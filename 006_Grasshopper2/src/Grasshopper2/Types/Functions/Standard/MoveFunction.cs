@@ -32,16 +32,16 @@ public sealed class MoveFunction : FunctionF<Function>
   public Point2d Handle { get; }
   double Factor { get; }
   /// <summary>
-  /// Unlike Y, this does not check Factor; a zero Factor divides by zero here.
+  /// Unlike Y, this does not check Factor; a zero Factor collapses the domain onto Origin here.
   /// </summary>
   public override void DomainEstimate(out double x0, out double x1, out double y0, out double y1)
   {
     F.DomainEstimate(out x0, out x1, out y0, out y1);
 
-    // x is mapped as in ToInner, yet Poles and Holes map back with ToOuter, which adds Origin.X; y
+    // x is mapped as in ToOuter, matching how Poles and Holes map back; y
     // is scaled outward from Origin.Y.
-    x0 = (x0 - Origin.X) / Factor;
-    x1 = (x1 - Origin.X) / Factor;
+    x0 = Origin.X + x0 * Factor;
+    x1 = Origin.X + x1 * Factor;
     y0 = Origin.Y + y0 * Factor;
     y1 = Origin.Y + y1 * Factor;
   }
