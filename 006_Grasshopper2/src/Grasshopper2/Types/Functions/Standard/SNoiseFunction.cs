@@ -285,7 +285,7 @@ namespace Grasshopper2.Types.Functions.Standard
 
             // Width sets frequency and half the height sets amplitude; handles sharing an x give
             // infinite frequency.
-            return new SNoiseFunction(cx, cy, 1.0 / sx, 0.5 * sy, oct, dec, ang);
+            return new SNoiseFunction(cx, cy, 2.0 / sx, 0.5 * sy, oct, dec, ang);
         }
     }
 }
