@@ -133,7 +133,7 @@ public sealed class SequenceFunction : FunctionWithCaching
         // boundaries {0, 5, 9} and x = 3, i = 1 is returned.
         for (var i = 1; i < count - 1; i++)
         {
-            if (_boundaries[i] >= x)
+            if (_boundaries[i] > x)
             {
                 // The result is remembered so that repeated evaluation at the same x skips the
                 // scan.
