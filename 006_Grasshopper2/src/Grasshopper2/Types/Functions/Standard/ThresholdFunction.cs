@@ -100,7 +100,7 @@ public sealed class ThresholdFunction : FunctionWithCaching
       // This line is zero at Threshold and has slope Constant on the side left of Threshold.
       lo = LinearFunction.FromPoints(new Point2d(Threshold, 0), new Point2d(Threshold + 1, Constant));
       // Constant tail used to the right of the threshold.
-      hi = new ConstantFunction(Threshold * Constant);
+      hi = new ConstantFunction(0d);
     }
     // A single breakpoint at Threshold means lo applies below it and hi above it.
     return new SequenceFunction(new[] { Threshold }, new Function[] { lo, hi });
