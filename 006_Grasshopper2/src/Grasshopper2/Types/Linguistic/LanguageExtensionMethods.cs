@@ -507,13 +507,14 @@ namespace Grasshopper2.Types.Linguistic
       switch (region)
       {
         case LanguageRegion.Africa:
-          // WesternAfrica is not part of this concatenation, so its languages do not appear when
-          // enumerating Africa. They are still found by FindRegion through the WesternAfrica pair.
+          // Every African micro region is part of this concatenation, matching the pairs that
+          // FindRegion searches.
           foreach (var item in
                    Languages(LanguageRegion.CentralAfrica)
                      .Concat(Languages(LanguageRegion.EasternAfrica))
                      .Concat(Languages(LanguageRegion.NorthernAfrica))
-                     .Concat(Languages(LanguageRegion.SouthernAfrica)))
+                     .Concat(Languages(LanguageRegion.SouthernAfrica))
+                     .Concat(Languages(LanguageRegion.WesternAfrica)))
             yield return item;
           yield break;
 
