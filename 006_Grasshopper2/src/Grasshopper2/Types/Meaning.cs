@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.Text;
@@ -147,7 +148,7 @@ namespace Grasshopper2.Types
         if (GlyphCount == 0)
           return false;
 
-        if (Double.TryParse(Glyphs.ToString(), out double value))
+        if (Double.TryParse(Glyphs.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
         {
           if (!MantissaA.HasValue)
             MantissaA = value;
@@ -169,7 +170,7 @@ namespace Grasshopper2.Types
         if (GlyphCount == 0)
           return false;
 
-        if (Double.TryParse(Glyphs.ToString(), out double value))
+        if (Double.TryParse(Glyphs.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
           Exponent = value;
         Glyphs.Clear();
         return Exponent.HasValue;
@@ -241,10 +242,10 @@ namespace Grasshopper2.Types
         if (MantissaA.HasValue)
           mantissa = mantissa * MantissaA.Value;
 
-        if (IsNegative)
-          mantissa = -mantissa;
         if (IsFactorial)
           mantissa = Maths.Factorial(mantissa);
+        if (IsNegative)
+          mantissa = -mantissa;
 
         return true;
       }
@@ -1218,14 +1219,20 @@ namespace Grasshopper2.Types
         c = MoveChar();
       }
 
-      if (c == '.')
+      if (c == '.' && !IsBreak())
         return NumberDecimalPoint(data);
       if (c == '!')
       {
         if (IsBreak(1))
         {
+          if (!data.AllowFactorial)
+          {
+            data.Failure = new ParseFailure("Factorials are not a valid part of number notation in this context.", Caret, Caret);
+            return false;
+          }
           data.GlyphsToMantissa();
           data.IsFactorial = true;
+          Move();
           return true;
         }
 
@@ -1276,8 +1283,14 @@ namespace Grasshopper2.Types
       {
         if (IsBreak(1))
         {
+          if (!data.AllowFactorial)
+          {
+            data.Failure = new ParseFailure("Factorials are not a valid part of number notation in this context.", Caret, Caret);
+            return false;
+          }
           data.GlyphsToMantissa();
           data.IsFactorial = true;
+          Move();
           return true;
         }
 
@@ -1333,6 +1346,7 @@ namespace Grasshopper2.Types
         return false;
       }
 
+      Move();
       return NumberPostFraction(data);
     }
     private bool NumberPostFraction(NumberData data)
@@ -1407,6 +1421,11 @@ namespace Grasshopper2.Types
     }
     private bool NumberExponent(NumberData data, bool scientific)
     {
+      if (!data.AllowExponent)
+      {
+        data.Failure = new ParseFailure("Exponents are not allowed in this context.", Caret, Caret);
+        return false;
+      }
       data.IsScientific = scientific;
 
       var c = Char();
