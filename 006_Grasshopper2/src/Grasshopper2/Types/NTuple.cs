@@ -534,7 +534,7 @@ namespace Grasshopper2.Types
                 if (p.Item is int)
                 {
                     int integer = (int)p.Item;
-                    value = (T)(object)integer;
+                    value = (T)(object)(double)integer;
                     return true;
                 }
             }
