@@ -11,7 +11,7 @@ public sealed class Notation
 
     public static Notation TryParse(string notation, out ParseFailure failure, int firstChar = 0, int lastChar = int.MaxValue)
     {
-        if (firstChar > 0)
+        if (firstChar > 0 || (firstChar == 0 && lastChar < notation.Length - 1))
         {
             notation = notation.Substring(firstChar, lastChar.Clip(firstChar, notation.Length - 1), true);
         }
@@ -53,6 +53,11 @@ public sealed class Notation
                 // A name runs back from its colon to the nearest whitespace, or to the start of
                 // the text.
                 int start = StartOfName(notation, idx);
+                if (i == 0 && start > 0)
+                {
+                    NotationString leading = notation.Substring(0, start - 1, true);
+                    fragments.Add(new NotationFragment(string.Empty, string.Empty, leading));
+                }
                 int end = notation.Length;
                 if (i < named.Count - 1)
                 {
@@ -70,9 +75,11 @@ public sealed class Notation
         else if (commas.Count > 0)
         {
             var values = notation.SplitAtIndex(commas, SplitOptions.SegmentsBetweenIndices);
+            string separator = string.Empty;
             foreach (string value in values)
             {
-                fragments.Add(new NotationFragment(string.Empty, string.Empty, (NotationString)value));
+                fragments.Add(new NotationFragment(string.Empty, separator, (NotationString)value));
+                separator = ",";
             }
         }
         else
