@@ -102,10 +102,13 @@ public readonly struct Fraction : IStorable
 
     public override int GetHashCode()
     {
-        // Hashes the unreduced parts, so equal values with different parts, such as 1/2 and 2/4,
-        // can hash differently.
-        return (Maths.NthPrime(167) * Numerator.GetHashCode() ^
-               Maths.NthPrime(834) * Denominator.GetHashCode());
+        // Hashes the reduced parts with a positive denominator, so equal values with different
+        // parts, such as 1/2 and 2/4, hash the same.
+        var r = Reduce();
+        var hn = r.Denominator < 0 ? -r.Numerator : r.Numerator;
+        var hd = BigInteger.Abs(r.Denominator);
+        return (Maths.NthPrime(167) * hn.GetHashCode() ^
+               Maths.NthPrime(834) * hd.GetHashCode());
     }
 
     public override bool Equals(object obj)
@@ -122,8 +125,7 @@ public readonly struct Fraction : IStorable
         if (a.IsUndefined || b.IsUndefined) return false;
 
         // Cross-multiplication compares values without reducing, so 1/2 == 2/4. The ordering
-        // operators below rely on the same product and are only consistent with the values when
-        // the denominators are positive.
+        // operators below rely on the same product, scaled by the sign of the denominators.
         var lhs = a.Numerator * b.Denominator;
         var rhs = b.Numerator * a.Denominator;
         return lhs == rhs;
@@ -146,7 +148,8 @@ public readonly struct Fraction : IStorable
 
         var lhs = a.Numerator * b.Denominator;
         var rhs = b.Numerator * a.Denominator;
-        return lhs < rhs;
+        var s = a.Denominator.Sign * b.Denominator.Sign;
+        return lhs * s < rhs * s;
     }
 
     public static bool operator >(Fraction a, Fraction b)
@@ -156,7 +159,8 @@ public readonly struct Fraction : IStorable
 
         var lhs = a.Numerator * b.Denominator;
         var rhs = b.Numerator * a.Denominator;
-        return lhs > rhs;
+        var s = a.Denominator.Sign * b.Denominator.Sign;
+        return lhs * s > rhs * s;
     }
 
     public static bool operator <=(Fraction a, Fraction b)
@@ -166,7 +170,8 @@ public readonly struct Fraction : IStorable
 
         var lhs = a.Numerator * b.Denominator;
         var rhs = b.Numerator * a.Denominator;
-        return lhs <= rhs;
+        var s = a.Denominator.Sign * b.Denominator.Sign;
+        return lhs * s <= rhs * s;
     }
 
     public static bool operator >=(Fraction a, Fraction b)
@@ -176,7 +181,8 @@ public readonly struct Fraction : IStorable
 
         var lhs = a.Numerator * b.Denominator;
         var rhs = b.Numerator * a.Denominator;
-        return lhs >= rhs;
+        var s = a.Denominator.Sign * b.Denominator.Sign;
+        return lhs * s >= rhs * s;
     }
 
     /// <summary>
