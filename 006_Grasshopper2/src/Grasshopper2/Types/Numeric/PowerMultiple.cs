@@ -139,7 +139,7 @@ namespace Grasshopper2.Types.Numeric
     /// the exact binary value, e.g. 0.1 becomes 1×10⁻¹.
     /// </summary>
     public static implicit operator PowerMultiple(double value)
-      => FromFloatingPoint(value, 10, 6);
+      => FromFloatingPoint(value, 6, 10);
 
     public static PowerMultiple operator +(PowerMultiple a)
       => a;
