@@ -352,11 +352,11 @@ namespace Grasshopper2.Types.Random
             // as an extreme log-gamma value.
             var u = random.NextDouble();
 
-            double logGammaA = MathNet.Numerics.SpecialFunctions.GammaLn(a);
+            double logGammaA = Math.Log(Gamma.Sample(random, a + 1.0, 1.0));
 
-            // Computes (ln u + ln a + ln Γ(a)) / a, which equals ln(u^(1/a) * Γ(a+1)^(1/a)).
-            // Example: a = 1 gives ln u, the log of an exponential-style draw.
-            return (Math.Log(u) + Math.Log(a) + logGammaA) / a;
+            // Computes ln G + (ln u) / a with G a gamma(a+1) draw, which equals ln(G * u^(1/a)),
+            // the log of a gamma(a) draw.
+            return logGammaA + Math.Log(u) / a;
         }
 
         /// <summary>
