@@ -52,7 +52,7 @@ namespace Grasshopper2.Types.Shapes
       {
         if (!File.Exists(uri))
           return null;
-        using var stream = new FileStream(uri, FileMode.Open);
+        using var stream = new FileStream(uri, FileMode.Open, FileAccess.Read, FileShare.Read);
         using var reader = new BinaryReader(stream);
         return new AssetMesh(reader);
       }
