@@ -264,7 +264,7 @@ namespace Grasshopper2.Types.Shapes
         {
           var brep = ToBrep();
           // AreaMassProperties.Compute can return null for geometry it cannot measure.
-          area = brep is not null ? AreaMassProperties.Compute(brep).Area : 0;
+          area = brep is not null ? AreaMassProperties.Compute(brep)?.Area ?? 0 : 0;
           _area = area;
         }
 
@@ -286,7 +286,7 @@ namespace Grasshopper2.Types.Shapes
         if (volume < 0)
         {
           var brep = ToBrep();
-          volume = brep is not null ? VolumeMassProperties.Compute(brep).Volume : 0;
+          volume = brep is not null ? VolumeMassProperties.Compute(brep)?.Volume ?? 0 : 0;
           _volume = volume;
         }
 
@@ -617,7 +617,7 @@ namespace Grasshopper2.Types.Shapes
           {
             // These three sides are reversed in the first direction so all six share one outward
             // orientation before joining.
-            if (i == 2 || i == 3 || i == 5)
+            if (i == 0 || i == 1 || i == 4)
             {
               side = (NurbsSurface)side.Reverse(0);
             }
