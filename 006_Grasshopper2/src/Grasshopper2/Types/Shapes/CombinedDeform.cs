@@ -60,7 +60,11 @@ namespace Grasshopper2.Types.Shapes
     /// <param name="reasonWhyNot">The reason why not.</param>
     public override bool IsValid(out string reasonWhyNot)
     {
-      // Validity of First and Second is not checked here.
+      // The combination is valid only when both First and Second are valid.
+      if (!First.IsValid(out reasonWhyNot))
+        return false;
+      if (!Second.IsValid(out reasonWhyNot))
+        return false;
       reasonWhyNot = null;
       return true;
     }
