@@ -516,8 +516,18 @@ namespace Grasshopper2.Types.Shapes
     public bool ResolveToParameter(Arc curve,
       out double parameter)
     {
-      // The arc resolves as its full circle, so a ratio or length counts from the plane's x-axis
-      // over the whole circumference, not over the arc's own span.
+      // A ratio or length counts over the arc's own span from its start angle. Other kinds resolve
+      // on the arc's full circle.
+      switch (Kind)
+      {
+        case CurveLocusKind.Ratio:
+          parameter = curve.AngleDomain.ParameterAt(N);
+          return true;
+
+        case CurveLocusKind.Length:
+          parameter = curve.AngleDomain.T0 + N / curve.Radius;
+          return true;
+      }
       var circle = new Circle(curve.Plane, curve.Radius);
       return ResolveToParameter(circle, out parameter);
     }
@@ -678,8 +688,8 @@ namespace Grasshopper2.Types.Shapes
       if (unknownCurve is Polyline polyline
         && rhinoCurve is PolylineCurve)
       {
-        // This range is 0 to the point count, not to the segment count.
-        return LinearMap(new Interval(0, polyline.Count), rhinoCurve.Domain, parameter);
+        // This range is 0 to the segment count.
+        return LinearMap(new Interval(0, polyline.SegmentCount), rhinoCurve.Domain, parameter);
       }
 
       if (unknownCurve is Triangle && rhinoCurve is PolylineCurve)
