@@ -58,13 +58,7 @@ public sealed class FieldDeform : Deform
 
   public override bool IsValid(out string? reasonWhyNot)
   {
-    // Only infinity is rejected; a NaN distance passes this check.
-    if (Double.IsInfinity(Distance))
-    {
-      reasonWhyNot = "Distance is not a valid number.";
-      return false;
-    }
-
+    // Infinity and NaN (a missing distance) are both allowed and select free stepping.
     reasonWhyNot = null;
     return true;
   }
