@@ -179,7 +179,7 @@ namespace Grasshopper2.Types.Shapes
           // on the boundary drops it.
           var pi = curve.PointAtStart;
           var containment = boundary.Contains(pi, Plane.WorldXY, 1e-6);
-          if (containment == PointContainment.Inside)
+          if (containment == PointContainment.Inside && !InsideHole(curve, holes))
             yield return curve;
           continue;
         }
@@ -191,10 +191,28 @@ namespace Grasshopper2.Types.Shapes
             break;
 
           case TileBoundaryBehaviour.Trim:
-            yield return curve;
+            var pieces = curve.Split(intersections.Select(e => e.ParameterB)) ?? new[] { curve };
+            foreach (var piece in pieces)
+              if (boundary.Contains(piece.PointAt(piece.Domain.Mid), Plane.WorldXY, 1e-6) == PointContainment.Inside)
+                yield return piece;
             break;
         }
       }
+    }
+
+    private static bool InsideHole(Curve curve, Curve[] holes)
+    {
+      if (holes == null)
+        return false;
+      foreach (var hole in holes)
+      {
+        var events = Intersection.CurveCurve(hole, curve, 1e-6, 0.0001);
+        if (events != null && events.Count > 0)
+          continue;
+        if (hole.Contains(curve.PointAtStart, Plane.WorldXY, 1e-6) == PointContainment.Inside)
+          return true;
+      }
+      return false;
     }
 
     private struct Attributes
