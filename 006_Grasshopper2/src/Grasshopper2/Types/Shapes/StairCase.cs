@@ -483,7 +483,10 @@ namespace Grasshopper2.Types.Shapes
                             wall.Add(result[i]);
                         else
                         {
+                            Point3d previous = wall.Last;
                             yield return CloseWall(ref wall);
+                            wall.Add(previous);
+                            wall.Add(result[i]);
                             continue;
                         }
                     }
@@ -760,8 +763,6 @@ namespace Grasshopper2.Types.Shapes
 
                 pln.Add(flightEdge.To);
                 pln.Add(flightEdge.From);
-
-                RhinoDoc.ActiveDoc.Objects.AddPolyline(pln);
 
                 pln.DeleteShortSegments(1e-6);
 
