@@ -226,15 +226,14 @@ namespace Grasshopper2.Types.Shapes
         double bc = BC.Length;
         double ca = CA.Length;
 
-        // Both the relative comparison and the absolute difference must agree before the sides
-        // count as equal.
-        if (Precision.CompareToNumbersBetween(ab, bc, 8) != 0) return false;
-        if (Precision.CompareToNumbersBetween(ab, ca, 8) != 0) return false;
-        if (Precision.CompareToNumbersBetween(bc, ca, 8) != 0) return false;
-
-        if (Math.Abs(ab - bc) > 1e-32) return false;
-        if (Math.Abs(ab - ca) > 1e-32) return false;
-        if (Math.Abs(bc - ca) > 1e-32) return false;
+        // Sides count as equal when either the relative comparison or the absolute difference
+        // agrees.
+        if (Precision.CompareToNumbersBetween(ab, bc, 8) != 0 &&
+            Math.Abs(ab - bc) > 1e-32) return false;
+        if (Precision.CompareToNumbersBetween(ab, ca, 8) != 0 &&
+            Math.Abs(ab - ca) > 1e-32) return false;
+        if (Precision.CompareToNumbersBetween(bc, ca, 8) != 0 &&
+            Math.Abs(bc - ca) > 1e-32) return false;
 
         return true;
       }
@@ -647,6 +646,8 @@ namespace Grasshopper2.Types.Shapes
       // The radius is capped at the inradius, because a larger corner arc cannot fit.
       double inscribedCircle = 2.0 * Area / Perimeter;
       radius = Math.Min(radius, inscribedCircle);
+      if (radius >= inscribedCircle)
+        return new ArcCurve(new Circle(new Plane(InCentre, CircumCircle.Normal), inscribedCircle));
 
       // The corners of the shrunk triangle are the centres of the corner arcs; their feet on the
       // two adjacent sides give the tangent points.
