@@ -411,6 +411,7 @@ public sealed class VoxelSpace
 
     for (var iteration = 0; iteration < maxIterations; iteration++)
     {
+      token.ThrowIfCancellationRequested();
       Blur6(_grid, target);
       // Two passes per iteration leave the result back in _grid.
       Blur6(target, _grid);
