@@ -99,7 +99,9 @@ namespace Grasshopper2.Types
       {
         get
         {
-          foreach (var key in _dic.Keys)
+          List<Type3> keys;
+          lock (_dic) { keys = new List<Type3>(_dic.Keys); }
+          foreach (var key in keys)
           { yield return (key.A, key.B, key.C); }
         }
       }
@@ -107,9 +109,16 @@ namespace Grasshopper2.Types
       {
         get
         {
-          foreach (var key in _dic.Keys)
+          List<Type3> keys;
+          HashSet<Type3> derived;
+          lock (_dic)
           {
-            if (!_derived.Contains(key))
+            keys = new List<Type3>(_dic.Keys);
+            derived = new HashSet<Type3>(_derived);
+          }
+          foreach (var key in keys)
+          {
+            if (!derived.Contains(key))
             { yield return (key.A, key.B, key.C); }
           }
         }
@@ -118,7 +127,9 @@ namespace Grasshopper2.Types
       {
         get
         {
-          foreach (var key in _derived)
+          List<Type3> derived;
+          lock (_dic) { derived = new List<Type3>(_derived); }
+          foreach (var key in derived)
           { yield return (key.A, key.B, key.C); }
         }
       }
