@@ -661,8 +661,8 @@ namespace Grasshopper2.UI.Canvas
         return;
       }
 
-      // Character keys get their own handling; in this branch Delete and Backspace delete without
-      // the wire and object filters of DeleteSelection.
+      // Character keys get their own handling; in this branch Delete and Backspace go through
+      // DeleteSelection.
       if (e.IsChar)
       {
         switch (e.Key)
@@ -674,11 +674,8 @@ namespace Grasshopper2.UI.Canvas
             return;
           case Keys.Delete:
           case Keys.Backspace:
-            if (Document.Methods.DeleteSelection() > 0)
-            {
-              Document?.Solution.Start(SolutionMode.Regular);
-            }
             e.Handled = true;
+            DeleteSelection();
             return;
         }
         return;
