@@ -209,9 +209,8 @@ public sealed class BreadCrumbList : FlexControl
         }
         else
         {
-          // Always navigates within the first stack of the bag, regardless of which stack is
-          // shown.
-          var stack = Bag[0];
+          // Navigates within the stack currently shown by this list.
+          var stack = Stack ?? Bag[0];
           foreach (var doc in stack.Documents)
           {
             if (doc == crumb.Document)
