@@ -463,9 +463,10 @@ namespace Grasshopper2.UI.Canvas
 
                 if (this._undoHistoryForm == null)
                     return;
-                this._undoHistoryForm.Close();
-                this._undoHistoryForm.Dispose();
+                var form = this._undoHistoryForm;
                 this._undoHistoryForm = null;
+                form.Close();
+                form.Dispose();
             }
         }
 
