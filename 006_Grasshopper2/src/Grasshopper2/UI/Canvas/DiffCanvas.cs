@@ -221,7 +221,7 @@ namespace Grasshopper2.UI.Canvas {
       }
       // The shape closest to the pointer wins. Shapes report +Infinity when the pointer is outside
       // them, so a value under the threshold means the pointer is over at least one shape.
-      if (ms.HasInstance && ms.Instance < 10000f) {
+      if (ms.HasInstance && shapes[ms.Instance].DistanceTo(this, pt) < 10000f) {
         ShapeIndex = ms.Instance;
       } else {
         ShapeIndex = -1;
