@@ -902,7 +902,8 @@ public sealed class DocumentBag
             {
                 // The callback pushes too; the Push after it is then a reorder no-op when the
                 // document is already in front.
-                if (docIO.Open(file, All.Select(s => s.Root), (doc) => Push(doc)))
+                bool alreadyOpen = false;
+                if (docIO.Open(file, All.Select(s => s.Root), (doc) => { alreadyOpen = true; Push(doc); }))
                 {
                     if (options.HasFlag(OpenDocumentOptions.Detach))
                     {
@@ -913,6 +914,10 @@ public sealed class DocumentBag
                         docIO.Document.File.FallbackName = filename;
                     }
                     Push(docIO.Document);
+                }
+                else
+                {
+                    return alreadyOpen;
                 }
             }
             else
@@ -927,10 +932,13 @@ public sealed class DocumentBag
                     }
                     Queue(docIO.Document);
                 }
+                else
+                {
+                    return false;
+                }
             }
 
-            // Also returns true when Open reports failure without throwing; only exceptions
-            // produce false.
+            // Reached only when Open succeeded; failures and exceptions produce false.
             return true;
         }
         catch (UnauthorizedAccessException ex)
