@@ -485,8 +485,10 @@ namespace Grasshopper2.UI.Canvas
 				switch (e.Key)
 				{
 					case Keys.Escape: // release the control to cancel the current flex action
-						// Release here does not record undo or restore pivots, so the objects stay
-						// wherever they were dragged.
+						// Release here does not record undo; the pivots are put back to where
+						// they were before the drag.
+						Owner.RestoreOriginals();
+						Editor.Instance.Canvas.Invalidate();
 						return Response.Release;
 
 					case Keys.S: // toggle snapping to objects
