@@ -367,6 +367,10 @@ namespace Grasshopper2.UI.Canvas
 					return;
 				}
 
+				// Write the current notes to the outgoing proxy before the pending save could
+				// resolve to the new one.
+				UpdateCommentFile();
+
 				_proxy = value;
 				_index = string.Empty;
 
