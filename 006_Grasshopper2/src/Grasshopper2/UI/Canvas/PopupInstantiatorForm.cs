@@ -563,7 +563,7 @@ namespace Grasshopper2.UI.Canvas
       }
 
       if (double.TryParse(text, NumberStyles.Float, NumberFormatInfo.InvariantInfo,
-                          out double doubleVal))
+                          out double doubleVal) && Math.Abs(doubleVal) < (double)decimal.MaxValue)
       {
         decimals = Maths.EstimateDecimals(text).Clip(0, 12);
         value = (decimal)doubleVal;
