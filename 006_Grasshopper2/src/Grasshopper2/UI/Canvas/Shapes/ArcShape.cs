@@ -50,7 +50,7 @@ namespace Grasshopper2.UI.Canvas.Shapes
     public Nomen Nomen { get; }
     public RectangleF Bounds(Style style)
     {
-      var bounds = Arc.Bounds;
+      var bounds = Arc.IsUnset ? Flat.Bounds : Arc.Bounds;
 
       foreach (var line in ArrowStart(style) ?? Array.Empty<LineF>())
         bounds.Union(line.Bounds);
