@@ -306,6 +306,7 @@ namespace Grasshopper2.UI.Canvas
       alignT.CheckedChanged += build;
       alignB.CheckedChanged += build;
       alignM.CheckedChanged += build;
+      alignW.CheckedChanged += build;
       spaceV.CheckedChanged += build;
       spaceH.CheckedChanged += build;
       sliderV.SliderValueChanged += build;
