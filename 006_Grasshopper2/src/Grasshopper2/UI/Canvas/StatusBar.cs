@@ -81,6 +81,7 @@ public sealed class StatusBar : FlexControl
     Canvas.DocumentChanged += DocumentChangedHandler;
     Canvas.DocumentModified += DocumentModifiedHandler;
     Document = Canvas.Document;
+    UpdateTestWarnFailLists();
     // The document already on the canvas gets the solution handlers DocumentChangedHandler attaches.
     if ( Document != null )
       {
@@ -163,6 +164,8 @@ public sealed class StatusBar : FlexControl
       newDocument.Solution.SolutionCancelled += SolutionCancelledHandler;
       }
 
+    _solution = null;
+    _solutionStart = DateTime.MinValue;
     Document = newDocument;
     UpdateTestWarnFailLists();
     PerformLayout();
@@ -606,7 +609,7 @@ public sealed class StatusBar : FlexControl
       {
       // The solution restarts only if at least one object was deleted. The key is marked handled
       // either way.
-      if ( Document.Methods.DeleteSelection() > 0 )
+      if ( Document?.Methods.DeleteSelection() > 0 )
         Document?.Solution.Start();
       e.Handled = true;
       }
@@ -1163,6 +1166,8 @@ public sealed class StatusBar : FlexControl
 
     var iconContextMesh = iconContext.Modify( newFrame: DisplayMeshBox.ToInnerSquare().AdjustSides( -1 ), newBackground: Back );
     _displayMesh?.Draw( iconContextMesh );
+
+    if ( Document == null ) return;
 
     // Each display toggle is dimmed on its own, so wires and meshes can show as off while display
     // is on.
