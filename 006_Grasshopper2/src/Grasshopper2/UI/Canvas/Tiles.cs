@@ -820,7 +820,7 @@ public sealed partial class TileSet : IDisposable
     if (canvas is null)
       return;
 
-    if (!canvas.Document.IsEmpty)
+    if (canvas.Document is not null && !canvas.Document.IsEmpty)
       Hide();
 
     var state = context.Animate(State);
