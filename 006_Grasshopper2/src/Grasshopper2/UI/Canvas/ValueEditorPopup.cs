@@ -80,10 +80,10 @@ namespace Grasshopper2.UI.Canvas
             _form.Content = null;
             BorderlessPopup.Dress(_form, _content, clientSize, CardRadius, CardInset);
 
-            // The first placement uses ClientSize, while later placements in UpdatePosition use
+            // The first placement, like later placements in UpdatePosition, uses
             // the full Size including the shadow bleed. Example: with a 100-wide window and a
             // ShadowMargin of 8, x is the inlet X minus 96.
-            _form.Location = ComputeLocation(_form.ClientSize);
+            _form.Location = ComputeLocation(_form.Size);
             _form.Show();
             // Focus goes to the editor after the form is shown, so the form's LostFocus fires only
             // when the user leaves the popup.
