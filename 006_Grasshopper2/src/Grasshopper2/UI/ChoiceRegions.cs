@@ -263,7 +263,7 @@ namespace Grasshopper2.UI
           int direction = e.Shift ? -1 : 1;
           // Adding the length keeps the value positive for Shift+Tab from row 0, e.g. (0 - 1 + 3)
           // % 3 = 2.
-          int wrapped = (_focus + direction + _actions.Length) % _actions.Length;
+          int wrapped = _actions.Length == 0 ? 0 : (_focus + direction + _actions.Length) % _actions.Length;
           this.FocusedIndex = wrapped;
           e.Handled = true;
           break;
