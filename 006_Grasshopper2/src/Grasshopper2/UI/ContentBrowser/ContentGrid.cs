@@ -244,9 +244,14 @@ namespace Grasshopper2.UI.ContentBrowser
 
         case Keys.Escape:
           {
-            // Clears hidden items too, and raises no SelectionChanged and no redraw.
+            // Clears hidden items too.
+            int n = SelectedItems.Length;
             foreach (var item in AllItems)
               item.Selected = false;
+
+            if (n > 0)
+              SelectionChanged?.Invoke(this, new ContentGridSelectionArgs(null));
+            Invalidate();
 
             e.Handled = true;
           }
