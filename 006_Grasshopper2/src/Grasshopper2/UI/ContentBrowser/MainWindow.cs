@@ -191,7 +191,7 @@ namespace Grasshopper2.UI.ContentBrowser
 
       var rect = RectangleF.FromCenter(frame.Center, new SizeF(IconSize, IconSize));
       var iconContext = new Icon.IconContext(context, rect, fillColour);
-      filter.Icon.Draw(iconContext);
+      filter.Icon?.Draw(iconContext);
 
       // The outline is drawn only while a hover animation is above zero, fading in with uxEdge.
       if (uxEdge > 0)
