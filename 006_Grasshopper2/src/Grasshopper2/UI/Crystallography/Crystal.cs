@@ -164,7 +164,7 @@ namespace Grasshopper2.UI.Crystallography
     {
       // The filter reads only Brep objects, so files with other geometry besides the Brep still
       // pass the single-object check.
-      File3dm file = File3dm.Read(filePath, File3dm.TableTypeFilter.ViewList, File3dm.ObjectTypeFilter.Brep);
+      File3dm file = File3dm.Read(filePath, File3dm.TableTypeFilter.ViewList | File3dm.TableTypeFilter.ObjectTable, File3dm.ObjectTypeFilter.Brep);
 
       if (file.Objects.Count != 1)
       { throw new InvalidDataException("Crystals can only be loaded from 3dm files with a single Brep."); }
