@@ -607,14 +607,17 @@ namespace Grasshopper2.UI
           DisplayOnlySelected.Checked = document.Display.OnlySelected;
           DisplayOnlySelected.Enabled = true;
         }
+        DisplayRules.Enabled = document != null;
         DisplayNewShader.Checked = Settings.DisplayNewShader.Value;
       };
 
       DisplayRules.Opening += (sender, e) =>
       {
-        // Dereferences Canvas.Document without a null check. Items are rebuilt on every open, with
+        // Does nothing when there is no document. Items are rebuilt on every open, with
         // the rule editor kept first.
-        Doc.Document doc = Canvas.Document;
+        Doc.Document doc = Document;
+        if (doc is null)
+          return;
         string currentName = doc.Display.CurrentRuleSetName ?? string.Empty;
         DisplayRules.Items.Clear();
 
@@ -684,10 +687,11 @@ namespace Grasshopper2.UI
               var existingRules = doc.Display.FindRuleSet(name);
               // If a document rule set with the same name but different content exists, the
               // standard rules are stored under a unique name, so the user's set is not
-              // overwritten. Identical sets are reused.
-              if (existingRules is not null && !existingRules.EqualsFunctional(newRules))
+              // overwritten. Identical sets are reused, and missing sets are stored under the name.
+              if (existingRules is null || !existingRules.EqualsFunctional(newRules))
               {
-                name = doc.Display.UniqueName(name);
+                if (existingRules is not null)
+                  name = doc.Display.UniqueName(name);
                 doc.Display.ModifyRules(name, newRules);
               }
               doc.Display.CurrentRuleSetName = name;
