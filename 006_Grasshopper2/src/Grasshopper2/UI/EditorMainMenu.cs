@@ -224,9 +224,10 @@ namespace Grasshopper2.UI
       {
         DocumentIO io = new DocumentIO(Document);
         io.SaveCopy(FileContents.All);
-        // Unlike Save As, the autosave file is deleted after the copy is written, whether or not
-        // the save succeeded.
-        Document.File.DeleteAutoSaveFile();
+        // The copy does not save the active document, so its autosave file is deleted only when
+        // the document has no unsaved changes.
+        if (!Document.Modified)
+          Document.File.DeleteAutoSaveFile();
       });
     /// <summary>
     /// The Canvas null check stands in for "no editor content". Only stacks with unsaved changes
