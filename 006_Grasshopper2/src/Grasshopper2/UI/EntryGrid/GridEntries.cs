@@ -645,6 +645,7 @@ internal sealed class GridEntries
       this.Block = new Pos(index, Field.Item, 0);
     }
 
+    this.UpdateMakeEntries();
     this.OnModified();
     return true;
   }
@@ -1006,10 +1007,9 @@ internal sealed class GridEntries
     caret = 0;
     block = 0;
 
-    if (index < 0)
+    if (index < 0 || index >= text.Length)
       return false;
-    // Throws when index is beyond the text, for instance when the point lands past the last
-    // character.
+    // A point past the last character gives no word.
     var ch = text[index];
 
     (int b, int e) result;
@@ -1020,10 +1020,10 @@ internal sealed class GridEntries
     else
       result = text.FindSymbolRegion(index);
 
-    // The region ends are read as inclusive, so these are widened by one on each side. The caret
-    // is placed after the word and the block before it.
+    // The region ends are read as inclusive, so the end is widened by one. The caret is placed
+    // after the word and the block at its start.
     caret = result.e + 1;
-    block = result.b - 1;
+    block = result.b;
     return true;
   }
 
@@ -1279,7 +1279,10 @@ internal sealed class GridEntries
           Eto.Forms.Clipboard.Instance.Text = selection;
           e.Handled = true;
         }
-        return this.DeleteSelectedText();
+        bool deleted = this.DeleteSelectedText();
+        if (deleted)
+          this.OnModified();
+        return deleted;
       }
       case Eto.Forms.Keys.A: return this.SelectAllText();
       case Eto.Forms.Keys.D: return this.DeselectAllText();
@@ -1289,7 +1292,8 @@ internal sealed class GridEntries
 
   /// <summary>
   /// Joins the text before the start of the selection with the text after its end into the start
-  /// field, then removes all the entries in between together with the end entry. The text is
+  /// field (a selection from a name into the item of the same entry keeps each part in its own
+  /// field), then removes all the entries in between together with the end entry. The text is
   /// counted in graphemes, not code units.
   /// </summary>
   private bool DeleteSelectedText()
@@ -1327,7 +1331,14 @@ internal sealed class GridEntries
     int caretResult;
 
     caretResult = s.GraphemeCount();
-    if (a.Field == Field.Name)
+    if (a.Field == Field.Name && b.Field == Field.Item && a.Entry == b.Entry)
+    {
+      entryA.SetName(s);
+      entryA.SetItem(t);
+      this.Caret = new Pos(a.Entry, Field.Name, caretResult);
+      this.Block = this.Caret;
+    }
+    else if (a.Field == Field.Name)
     {
       entryA.SetName(st);
       this.Caret = new Pos(a.Entry, Field.Name, caretResult);
@@ -1353,10 +1364,6 @@ internal sealed class GridEntries
   private void HandleArrowKey(Eto.Forms.KeyEventArgs e)
   {
     e.Handled = true;
-
-    var hasShift = e.Modifiers.HasShift();
-    if (!hasShift)
-      this.DeselectAllText();
 
     switch (e.Key)
     {
@@ -1514,7 +1521,7 @@ internal sealed class GridEntries
   private Pos MovePosRight(Pos pos, bool word, bool line)
   {
     // Defensive
-    if (pos.Entry >= _list.Count)
+    if (pos.Entry < 0 || pos.Entry >= _list.Count)
       return pos;
     var entry = _list[pos.Entry];
     var managed = pos.Field;
@@ -1648,7 +1655,7 @@ internal sealed class GridEntries
       // Behaviour focus middle of data
       if (caret.Char > 0)
       {
-        if (this.BackSpaceInteriorField(caret, entry))
+        if (this.DeleteInteriorField(caret, entry))
           this.OnModified();
         return;
       }
@@ -1667,6 +1674,14 @@ internal sealed class GridEntries
         return;
       }
     }
+  }
+
+  private bool DeleteInteriorField(Pos caret, GridEntry entry)
+  {
+    string text = (caret.Field == Field.Name) ? entry.Name!.Text : entry.Item!.Text;
+    if (caret.Char >= text.GraphemeCount())
+      return false;
+    return this.BackSpaceInteriorField(new Pos(caret.Entry, caret.Field, caret.Char + 1), entry);
   }
 
   /// <summary>
@@ -1741,6 +1756,10 @@ internal sealed class GridEntries
       this.Block = this.Caret;
       return true;
     }
+
+    // Item text is never merged into a path entry
+    if (previous is PathEntry)
+      return false;
 
     // Merge what we are left with into prev value
     int caretChar = previous.Item!.Text.GraphemeCount();
