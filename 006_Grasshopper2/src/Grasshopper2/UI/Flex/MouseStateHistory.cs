@@ -160,6 +160,8 @@ namespace Grasshopper2.UI.Flex
       // The first state is always kept as the anchor. With times [0,5,10,15] and time 10, index is
       // 2 and only the state at 5 is removed.
       var index = this.FindIndexAfter(time);
+      if (index < 0)
+        index = this._states.Count;
       if (index < 1)
         return; // We're not removing and overwriting the head.
 
