@@ -835,7 +835,7 @@ namespace Grasshopper2.UI.Graphing
     }
 
     /// <summary>
-    ///   Removes all selected functions, and all selected grips of functions with visible grips.
+    ///   Removes all selected functions (only if AllowDelete), and all selected grips of functions with visible grips.
     /// </summary>
     public void DeleteSelection()
     {
@@ -844,7 +844,7 @@ namespace Grasshopper2.UI.Graphing
       var changedUis = new List<FunctionUi>();
       foreach (var ui in items)
       {
-        if (ui.Selected)
+        if (ui.Selected && AllowDelete)
         {
           changedUis.Add(ui);
           // Remove raises its own event for each function; the combined event below reports them
