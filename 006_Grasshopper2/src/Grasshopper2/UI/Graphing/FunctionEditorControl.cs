@@ -481,7 +481,8 @@ namespace Grasshopper2.UI.Graphing
 
     private void DragEnterHandler(object sender, DragEventArgs e)
     {
-      // Once creation is disabled, Effects is not touched in this handler.
+      // Once creation is disabled, the drop is refused.
+      e.Effects = DragEffects.None;
       if (!AllowCreate)
         return;
 
@@ -497,8 +498,11 @@ namespace Grasshopper2.UI.Graphing
 
     private void DragDropHandler(object sender, DragEventArgs e)
     {
-      // The drop resolves the type again instead of relying on DragEnter. AllowCreate is not
-      // checked here.
+      // The drop resolves the type again instead of relying on DragEnter. AllowCreate is
+      // checked here as well.
+      if (!AllowCreate)
+        return;
+
       var type = ResolveDropType(e.Data);
       if (type is null)
         return;
