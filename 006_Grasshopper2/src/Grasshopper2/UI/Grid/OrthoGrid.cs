@@ -116,7 +116,7 @@ namespace Grasshopper2.UI.Grid
 
             // Distances are measured from the first line only, so this is the nearest spacing from
             // element 0, not the minimum over all adjacent pairs.
-            double x0 = xl[0].Value.ToDouble();
+            double x0 = xl.Length > 0 ? xl[0].Value.ToDouble() : 0.0;
             for (int i = 1;
                  i < xl.Length;
                  i++)
@@ -124,7 +124,7 @@ namespace Grasshopper2.UI.Grid
                 x = Math.Min(x, Math.Abs(x0-xl[i].Value.ToDouble()));
             }
 
-            double y0 = yl[0].Value.ToDouble();
+            double y0 = yl.Length > 0 ? yl[0].Value.ToDouble() : 0.0;
             for (int i = 1;
                  i < yl.Length;
                  i++)
