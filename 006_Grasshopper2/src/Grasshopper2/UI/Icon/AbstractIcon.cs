@@ -37,7 +37,7 @@ namespace Grasshopper2.UI.Icon
     {
       try
       {
-        using var stream = new FileStream(fileName, FileMode.Open);
+        using var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
         return FromStream(stream);
       }
       catch (Exception e)
