@@ -49,9 +49,8 @@ namespace Grasshopper2.UI.Icon
     { }
 
     /// <summary>
-    /// Only this constructor leaves _hash at zero, so a palette read from a reader hashes
-    /// differently from an equal one built from colours, and dictionaries or hash sets may fail to
-    /// find it.
+    /// The hash is taken from an equal palette built from colours, so a palette read from a reader
+    /// hashes the same as one built directly.
     /// </summary>
     public IconPalette(IReader reader)
     {
@@ -77,6 +76,7 @@ namespace Grasshopper2.UI.Icon
       this.SymbolicDark = reader.EtoColor((Name)"SymbolicDark");
       this.SymbolicLight = reader.EtoColor((Name)"SymbolicLight");
       this.SymbolicShine = reader.EtoColor((Name)"SymbolicShine");
+      this._hash = this.Modify().GetHashCode();
     }
 
     /// <summary>
