@@ -45,6 +45,7 @@ namespace Grasshopper2.UI.Icon
       IIcon icon = Icon;
       if (icon?.States == null)
       {
+        ReplaceControls(_stateSliders.ToArray());
         return;
       }
 
@@ -53,6 +54,7 @@ namespace Grasshopper2.UI.Icon
 
       if (_stateNames.Count == 0)
       {
+        ReplaceControls(_stateSliders.ToArray());
         return;
       }
 
