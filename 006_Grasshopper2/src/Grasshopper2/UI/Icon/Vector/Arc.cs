@@ -304,8 +304,8 @@ namespace Grasshopper2.UI.Icon.Vector
       this.B.Update(name, value);
       this.T.Update(name, value);
 
-      // The tangent point goes to CreateTangent as a size instead of a point.
-      var tt = new SizeF(this.T.Value.X, this.T.Value.Y);
+      // The tangent point goes to CreateTangent as a point, the same as in the constructor.
+      var tt = this.T;
       this.Value = ArcF.CreateTangent(this.A, this.B, tt);
     }
   }
