@@ -275,6 +275,15 @@ namespace Grasshopper2.UI.Icon.Vector {
         }
       }
       float Num() => float.Parse(tokens[i++], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+      // An arc flag is a single 0 or 1 digit and may run straight into the next number.
+      bool Flag() {
+        string t = tokens[i];
+        if (t.Length > 1 && (t[0] == '0' || t[0] == '1')) {
+          tokens[i] = t.Substring(1);
+          return t[0] == '1';
+        }
+        return Num() != 0f;
+      }
       // Every token is either one command letter or a number, so a single letter marks a command.
       bool NextIsNumber() => i < tokens.Count && (tokens[i].Length != 1 || !char.IsLetter(tokens[i][0]));
       PointF Reflect(PointF ctrl, PointF about) => new PointF(2 * about.X - ctrl.X, 2 * about.Y - ctrl.Y);
@@ -385,15 +394,16 @@ namespace Grasshopper2.UI.Icon.Vector {
           case 'A': {
             if (!NextIsNumber())
               break;
-            Num();
-            Num();
-            Num();
-            Num();
-            Num();
+            float arx = Num();
+            float ary = Num();
+            float rot = Num();
+            bool large = Flag();
+            bool sweep = Flag();
             float ex = Num();
             float ey = Num();
             var p = rel ? new PointF(cur.X + ex, cur.Y + ey) : new PointF(ex, ey);
-            segs.Add(Lin.Make(new Grasshopper2.Eto.Drawing.LineF(cur, p)));
+            foreach (var bz in ArcToCubics(cur, arx, ary, rot, large, sweep, p))
+              segs.Add(Bow.Make(bz));
             cur = p;
             break;
           }
@@ -425,6 +435,55 @@ namespace Grasshopper2.UI.Icon.Vector {
       float x = num();
       float y = num();
       return rel ? new PointF(cur.X + x, cur.Y + y) : new PointF(x, y);
+    }
+
+    static List<BezierF> ArcToCubics(PointF p0, float rx, float ry, float angleDeg, bool large, bool sweep, PointF p1) {
+      var result = new List<BezierF>();
+      if (p0.Equals(p1))
+        return result;
+      double r1 = Math.Abs(rx), r2 = Math.Abs(ry);
+      if (r1 == 0 || r2 == 0) {
+        result.Add(new BezierF(p0, p0, p1, p1));
+        return result;
+      }
+      double phi = angleDeg * Math.PI / 180.0, cos = Math.Cos(phi), sin = Math.Sin(phi);
+      double dx = (p0.X - p1.X) / 2.0, dy = (p0.Y - p1.Y) / 2.0;
+      double x1 = cos * dx + sin * dy, y1 = -sin * dx + cos * dy;
+      double lambda = x1 * x1 / (r1 * r1) + y1 * y1 / (r2 * r2);
+      if (lambda > 1) {
+        double s = Math.Sqrt(lambda);
+        r1 *= s;
+        r2 *= s;
+      }
+      double rxs = r1 * r1, rys = r2 * r2;
+      double num = rxs * rys - rxs * y1 * y1 - rys * x1 * x1;
+      double den = rxs * y1 * y1 + rys * x1 * x1;
+      double coef = Math.Sqrt(Math.Max(0, num / den)) * (large == sweep ? -1 : 1);
+      double cxp = coef * r1 * y1 / r2, cyp = -coef * r2 * x1 / r1;
+      double cx = cos * cxp - sin * cyp + (p0.X + p1.X) / 2.0;
+      double cy = sin * cxp + cos * cyp + (p0.Y + p1.Y) / 2.0;
+      double theta1 = Math.Atan2((y1 - cyp) / r2, (x1 - cxp) / r1);
+      double theta2 = Math.Atan2((-y1 - cyp) / r2, (-x1 - cxp) / r1);
+      double delta = theta2 - theta1;
+      if (sweep && delta < 0)
+        delta += 2 * Math.PI;
+      else if (!sweep && delta > 0)
+        delta -= 2 * Math.PI;
+      int n = Math.Max(1, (int)Math.Ceiling(Math.Abs(delta) / (Math.PI / 2) - 1e-9));
+      double step = delta / n;
+      double k = 4.0 / 3.0 * Math.Tan(step / 4);
+      PointF Map(double lx, double ly) => new PointF((float)(cx + cos * lx - sin * ly), (float)(cy + sin * lx + cos * ly));
+      PointF from = p0;
+      for (int j = 0; j < n; j++) {
+        double a0 = theta1 + j * step, a1 = a0 + step;
+        double ca0 = Math.Cos(a0), sa0 = Math.Sin(a0), ca1 = Math.Cos(a1), sa1 = Math.Sin(a1);
+        var c1 = Map(r1 * ca0 - k * r1 * sa0, r2 * sa0 + k * r2 * ca0);
+        var c2 = Map(r1 * ca1 + k * r1 * sa1, r2 * sa1 - k * r2 * ca1);
+        var to = j == n - 1 ? p1 : Map(r1 * ca1, r2 * sa1);
+        result.Add(new BezierF(from, c1, c2, to));
+        from = to;
+      }
+      return result;
     }
 
     /// <summary>
