@@ -53,6 +53,7 @@ namespace Grasshopper2.UI
       PropertyAccessor accessor = new PropertyAccessor(instance, typeof(int), typeof(bool), typeof(float), typeof(double), typeof(string), typeof(decimal), typeof(global::Eto.Drawing.Color));
       if (accessor.Count == 0)
       {
+        ReplaceControls([]);
         Height = 1;
         return;
       }
@@ -287,7 +288,7 @@ namespace Grasshopper2.UI
       }
       else
       {
-        slider.Values.Assign((decimal)property.Value);
+        slider.Values.Assign(Convert.ToDecimal(property.Value));
       }
     }
   }
