@@ -203,8 +203,7 @@ public static class Layout
       // Extra padding for empty boxes in vertical layouts is useful and relatively invisible
       // in the context of determining overall node dimensions.
       // Also see comment in horizontal layout function above...
-      if (!h.Equals(0f))
-        y += h + padding.Between;
+      y += h + padding.Between;
     }
 
     return result;
