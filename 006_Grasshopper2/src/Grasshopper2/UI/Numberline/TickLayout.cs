@@ -31,11 +31,23 @@ public sealed class TickLayout {
       // Evaluate and Project use only X, so a slanted axis would map values to the wrong places. A
       // zero-length axis would divide by zero when projecting.
       if (axis.Start.Y != axis.End.Y) { throw new ArgumentException("Axis must be exactly horizontal."); }
-      if (axis.Start.X == axis.End.X) { throw new ArgumentException("Axis may not be zero-length."); }
+      if (axis.Start.X == axis.End.X && ticks.Length > 0) { throw new ArgumentException("Axis may not be zero-length."); }
       Axis = axis;
       T0 = t0;
       T1 = t1;
       _ticks = ticks;
+
+      float left = float.MaxValue, top = float.MaxValue, right = float.MinValue, bottom = float.MinValue;
+      foreach (var tick in ticks) {
+        foreach (var box in new[] { tick.TickBox, tick.LabelBox }) {
+          if (box.Width <= 0 && box.Height <= 0) { continue; }
+          left = Math.Min(left, box.Left);
+          top = Math.Min(top, box.Top);
+          right = Math.Max(right, box.Right);
+          bottom = Math.Max(bottom, box.Bottom);
+        }
+      }
+      Bounds = left <= right ? new RectangleF(left, top, right - left, bottom - top) : RectangleF.Empty;
     }
 
     static readonly Dictionary<(string, float), SizeF> _labelSizes = new Dictionary<(string, float), SizeF>();
@@ -320,7 +332,7 @@ public sealed class TickLayout {
       // Rounds up so ticks are never closer than the requested spacing. The epsilon keeps exact
       // powers of ten from being bumped up by floating error. Example: range 100, width 500,
       // spacing 50 gives log10(10) = 1, so the result is 1.
-      return (int)Math.Ceiling(Math.Log10((double)range / approxCount) + Epsilon);
+      return (int)Math.Ceiling(Math.Log10((double)range / approxCount) - Epsilon);
     }
 
     static SizeF MeasureLabel(Font font, string text) {
