@@ -85,9 +85,8 @@ namespace Grasshopper2.UI.Skinning
       pen.LineCap = Cap;
       pen.LineJoin = PenLineJoin.Bevel;
 
-      // A solid edge leaves the pen's existing dash style as it is.
-      if (Dash is not null)
-        pen.DashStyle = Dash;
+      // A solid edge resets the pen to a solid dash style.
+      pen.DashStyle = Dash ?? DashStyles.Solid;
     }
 
     public EdgeDescription Interpolate(EdgeDescription other, float factor)
