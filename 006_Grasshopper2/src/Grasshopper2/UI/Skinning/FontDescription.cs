@@ -236,9 +236,9 @@ public sealed class FontDescription : IStorable
       throw new IOException("Font descriptor name is not valid.");
     }
 
-    // A Size of zero or less is rejected. This rejects Small, the zero member of FontSize, even
-    // though Store writes it as zero.
-    if ((int)Size <= 0)
+    // A negative Size is rejected. Small, the zero member of FontSize, is accepted, since Store
+    // writes it as zero.
+    if ((int)Size < 0)
     {
       throw new IOException("Font descriptor size is not valid.");
     }
