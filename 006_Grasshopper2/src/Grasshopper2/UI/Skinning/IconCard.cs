@@ -102,10 +102,9 @@ namespace Grasshopper2.UI.Skinning
 
         private void ReplaceModifier(int index, Modifier? modifier)
         {
-            // Filter returns the resolved array itself, so the slot is overwritten in place before
-            // SetFilter stores it again; a null modifier or an index past the end leaves the
-            // filter untouched.
-            var modifiers = Filter;
+            // Filter is copied, so the slot is overwritten in the copy before SetFilter stores
+            // it; a null modifier or an index past the end leaves the filter untouched.
+            var modifiers = Filter.ToArray();
             if (modifier == null || index >= modifiers.Length) { return; }
             modifiers[index] = modifier;
             SetFilter(modifiers);
