@@ -427,7 +427,12 @@ namespace Grasshopper2.UI.Skinning
                 builder.Append(text, at, open - at);
 
                 int close = text.IndexOf("*/", open + 2, StringComparison.Ordinal);
-                if (close < 0) break;
+                if (close < 0)
+                {
+                    // An unclosed block is kept as text, so its lines are read and reported.
+                    builder.Append(text, open, text.Length - open);
+                    break;
+                }
 
                 // Only the line breaks inside a block are kept, so the line numbers after it do
                 // not shift.
