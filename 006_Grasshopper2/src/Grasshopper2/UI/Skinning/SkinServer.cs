@@ -42,6 +42,9 @@ namespace Grasshopper2.UI.Skinning
     /// </summary>
     static bool _subscribed;
 
+    /// <summary>Set once the standard skins have been copied into the real folder.</summary>
+    static bool _seeded;
+
     /// <summary>Folder holding the files, created as needed.</summary>
     internal static string Folder
     {
@@ -85,8 +88,9 @@ namespace Grasshopper2.UI.Skinning
     static void SeedStandardSkins()
     {
       // Standard skins are copied only into the real folder, never into a folder set from outside.
-      if (_folder != null)
+      if (_folder != null || _seeded)
         return;
+      _seeded = true;
 
       try
       {
