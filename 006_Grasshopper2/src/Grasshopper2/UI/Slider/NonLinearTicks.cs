@@ -157,9 +157,9 @@ namespace Grasshopper2.UI.Slider
     public UiNumber Map(long tick)
     {
       var prev = Prev(tick);
-      // An exact hit returns the stored value with that tick's own decimals, with no interpolation
-      // or rounding.
-      if (prev.LinearTick == tick)
+      // An exact hit, or a tick below the first, returns the stored value with that tick's own
+      // decimals, with no interpolation or rounding.
+      if (prev.LinearTick >= tick)
         return new UiNumber(prev.Decimals, prev.Value, MinValue, MaxValue);
 
       var next = Next(tick);
@@ -184,7 +184,7 @@ namespace Grasshopper2.UI.Slider
     public long Map(decimal value)
     {
       var prev = Prev(value);
-      if (prev.Value == value)
+      if (prev.Value >= value)
         return prev.LinearTick;
 
       var next = Next(value);
