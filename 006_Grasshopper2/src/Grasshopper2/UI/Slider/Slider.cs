@@ -454,10 +454,11 @@ public sealed class Slider : IResponsive, IBundleAware
   {
     if (!_restrictToPresets) return;
     if (Values.State == PluralityState.Empty) return;
-    var values = Values.Values.ToArray();
+    var values = Values.AllValues.ToArray();
     for (var i = 0; i < values.Length; i++)
       if (SnapToPreset(values[i], out var preset))
         values[i] = preset;
+    Values.Assign(values);
   }
 
   private void ClearCaches()
