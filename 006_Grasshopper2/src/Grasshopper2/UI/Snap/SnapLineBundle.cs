@@ -160,7 +160,15 @@ namespace Grasshopper2.UI.Snap
       yPrime = y;
 
       var locus = new Locus(x, y, 0);
-      var t = Line.ClosestParameter(locus);
+
+      // Offset to the nearest bundle line, measured perpendicular to the initial line.
+      var length = Math.Sqrt(Line.Span.X * Line.Span.X + Line.Span.Y * Line.Span.Y);
+      var nx = -Line.Span.Y / length;
+      var ny = Line.Span.X / length;
+      var steps = Math.Round(((x - Line.Point.X) * nx + (y - Line.Point.Y) * ny) / Spacing);
+      var offset = steps.Equals(0) ? 0 : steps * Spacing;
+
+      var t = Line.ClosestParameter(new Locus(x - offset * nx, y - offset * ny, 0));
 
 
       // A finite line is clamped to its own segment, so points beyond either end project onto the
@@ -168,7 +176,8 @@ namespace Grasshopper2.UI.Snap
       if (!Infinite)
         t = t.Clip(0, 1);
 
-      var projection = Line.Evaluate(t);
+      var onLine = Line.Evaluate(t);
+      var projection = new Locus(onLine.X + offset * nx, onLine.Y + offset * ny, 0);
 
       // If we are told to limit the projection to the radius
       // and the projection is outside the radius, we report
