@@ -229,8 +229,8 @@ namespace Grasshopper2.UI.TabbedPanel;
 
       using (graphics.SaveTransformState())
       {
-        // The title text is drawn under a vertical flip of the transform.
-        graphics.ScaleTransform(1, -1);
+        // The title text is drawn under an unflipped transform, in this control's coordinates.
+        graphics.ScaleTransform(1, 1);
 
         using (var textBrush = new SolidBrush(textColour))
         {
