@@ -76,6 +76,7 @@ namespace Grasshopper2.UI.TabbedPanel
         public static Selector TryParse(string pattern)
         {
             pattern = pattern.Trim();
+            if (pattern.Length == 0) return null;
             // A pattern wrapped in braces, such as one containing spaces, is unwrapped before
             // parsing so it parses like an unwrapped one.
             if (pattern[0] == BeginBlock && pattern[pattern.Length - 1] == EndBlock)
