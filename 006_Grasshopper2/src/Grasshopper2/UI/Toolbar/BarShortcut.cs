@@ -92,11 +92,6 @@ namespace Grasshopper2.UI.Toolbar
             if (Keys != Keys.None)
             {
                 var keys = e.KeyData;
-                // F1 to F10 in the incoming event are remapped by a fixed offset onto another
-                // range before comparing, so a shortcut stored in that range matches those
-                // function keys.
-                if (keys >= Keys.F1 && keys <= Keys.F10)
-                    keys = (Keys)(39 + (keys - Keys.F1));
                 return Keys == keys;
             }
             // A '\0' Char never matches, even if the event also carries '\0'.
