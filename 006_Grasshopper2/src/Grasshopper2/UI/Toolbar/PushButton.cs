@@ -94,8 +94,9 @@ namespace Grasshopper2.UI.Toolbar
 
                 return Response.Release;
             }
-            // Releases of other buttons, or on a disabled button, leave the capture in place.
-            return Response.Ignored;
+            // Releases of other buttons, or on a disabled button, end the press without firing.
+            SetHoverFocus(IsEnabled() && Bounds.Contains(e.Location), false);
+            return Response.Release;
         }
 
         public override Response MouseLeave(MouseEventArgs e)
