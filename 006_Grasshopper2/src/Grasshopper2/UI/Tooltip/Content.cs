@@ -224,6 +224,12 @@ sealed class Content
     var font = StandardFonts.Sans(FontSize.Large, FontStyle.Italic);
 
     var size = FitString(Caption, font, width);
+    // A translated caption is stacked above the original with a 4 px gap, as drawn.
+    if (!string.IsNullOrWhiteSpace(CaptionLocalised))
+    {
+      var localised = FitString(CaptionLocalised, font, width);
+      size = new Size(Math.Max(size.Width, localised.Width), size.Height + localised.Height + 4);
+    }
     if (size.Height < 1 && !string.IsNullOrWhiteSpace(Caption))
       LogEmptyPane("caption", Caption);
 
