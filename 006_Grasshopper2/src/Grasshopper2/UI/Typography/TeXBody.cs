@@ -345,6 +345,7 @@ namespace Grasshopper2.UI.Typography
         AppendInvalid(@"\" + bite, machine);
         // The bite is cleared so the unknown macro is not also added later as normal text.
         bite = string.Empty;
+        return false;
       }
       // Returning true leaves escape mode on, so the next break character is treated as escaped.
       return true;
