@@ -151,8 +151,10 @@ namespace Grasshopper2.UI.Typography
       _lines = lines.ToArray();
 
       Anchor = anchor;
-      // If no boxes were placed at all, the bounds are built from the MaxValue and MinValue seeds.
-      Bounds = RectangleF.FromSides(minX, minY, maxX, maxY);
+      // If no boxes were placed at all, the bounds collapse to an empty rectangle at the anchor.
+      Bounds = boxes.Count == 0
+        ? new RectangleF(anchor, SizeF.Empty)
+        : RectangleF.FromSides(minX, minY, maxX, maxY);
     }
 
     /// <summary>
