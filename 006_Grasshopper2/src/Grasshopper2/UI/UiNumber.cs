@@ -435,7 +435,7 @@ namespace Grasshopper2.UI
     /// <summary>
     /// Upper is always above Lower after construction, so the divisor is never zero.
     /// </summary>
-    public decimal NormalisedValue => (Value - Lower) / (Upper - Lower);
+    public decimal NormalisedValue => (0.25M * Value - 0.25M * Lower) / (0.25M * Upper - 0.25M * Lower);
 
     /// <summary>
     /// Computes how many discrete steps in <see cref="Decimals"/> precision can be inserted between the
@@ -602,7 +602,7 @@ namespace Grasshopper2.UI
       {
         value = 1.0M;
       }
-      value = Lower + value * (Upper - Lower);
+      value = (1.0M - value) * Lower + value * Upper;
       return WithValue(value);
     }
 
