@@ -98,7 +98,7 @@ namespace Grasshopper2.Undo.Actions
 
       // First remove all connections in the target parameters
       // We may have to leave this parameter alone if the connection is retained. 
-      for (int i = 0; i < source.Outputs.Count; i++)
+      for (int i = source.Outputs.Count - 1; i >= 0; i--)
       {
         var targetId = source.Outputs[i];
         var target = doc.Objects.FindParameter(targetId);
