@@ -163,6 +163,10 @@ namespace RhinoGreet.Controls
                     Artist.DrawPromptButton(gx, m_theme, m_btn, btnText, m_hover);
                 }
             }
+            else
+            {
+                m_btn = Rectangle.Empty;
+            }
 
             // Working status at bottom-left while working.
             var status = vm.StatusMessage;
