@@ -474,9 +474,9 @@ namespace RhinoGreet.Layers
       // Falls back to the primary screen when no screen is given.
       if (screen is null) screen = Screen.PrimaryScreen;
       var scalar = screen.Scale;
-      // The line height is multiplied by the screen scale, so at scale 2 a 16 pixel line returns
-      // 32.
-      return font.LineHeight * scalar;
+      // The line height is already in logical units, like MeasureString, so the screen scale is
+      // not applied.
+      return font.LineHeight;
     }
 
     /// <summary>
