@@ -14,6 +14,7 @@ namespace RhinoGreet.Models
 		protected readonly object m_gate = new object();
 		protected readonly Queue<Action> m_pending = new Queue<Action>();
 		protected bool m_ready = false;
+		private bool m_flushing = false;
 
 		public bool IsReady
 		{
@@ -30,16 +31,28 @@ namespace RhinoGreet.Models
 		{
 			lock (m_gate)
 			{
-				if (m_ready)
+				if (m_ready || m_flushing)
 				{
 					return;
 				}
-				m_ready = true;
+				m_flushing = true;
 			}
 
 			// Flush runs outside the lock, so a command that posts another command cannot deadlock
 			// on the gate.
-			Flush();
+			while (true)
+			{
+				lock (m_gate)
+				{
+					if (m_pending.Count == 0)
+					{
+						m_ready = true;
+						m_flushing = false;
+						return;
+					}
+				}
+				Flush();
+			}
 		}
 
 		public void Post(Action? command)
