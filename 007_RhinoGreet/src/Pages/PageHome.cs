@@ -394,9 +394,9 @@ namespace RhinoGreet.Pages
       else if (m_tab3Hover) hover = m_tab3;
       else if (m_tab4Hover) hover = m_tab4;
 
-      int x1 = clip.X, y1 = clip.Y + Ruler.NavbarHeight;
-      int x2 = clip.X + Ruler.PrimaryPanelWidth, y2 = clip.Bottom;
-      int w = Ruler.PrimaryPanelWidth, h = clip.Height;
+      int x1 = 0, y1 = Ruler.NavbarHeight;
+      int x2 = Ruler.PrimaryPanelWidth, y2 = Height;
+      int w = Ruler.PrimaryPanelWidth, h = Height;
 
       using (var back = new Eto.Drawing.SolidBrush(m_theme.Paper))
       using (var baak = new Eto.Drawing.SolidBrush(m_theme.NavBarHover))
