@@ -248,7 +248,9 @@ namespace dotnetstart
         }
         foreach (var version in desiredNetVersions)
         {
-          managedLibraryPaths.Add(Path.Combine(startupAssemblyDir, "runtimes", "unix", "lib", version));
+          managedLibraryPaths.Add(Path.Combine(rhinoAssemblyDir, "runtimes", $"{platform}-{arch}", "lib", version));
+          managedLibraryPaths.Add(Path.Combine(rhinoAssemblyDir, "runtimes", platform, "lib", version));
+          managedLibraryPaths.Add(Path.Combine(rhinoAssemblyDir, "runtimes", "unix", "lib", version));
         }
         // The startup folder is probed last, so libraries in the runtimes folders take precedence.
         managedLibraryPaths.Add(baseLibraryPath);
