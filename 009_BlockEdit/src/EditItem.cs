@@ -147,7 +147,7 @@ namespace BlockEdit
 
     private void SortChildrenLogical()
     {
-      var items = Children.OfType<EditItem>().OrderBy(item => item);
+      var items = Children.OfType<EditItem>().OrderBy(item => item).ToList();
       Children.Clear();
       foreach (var item in items)
       {
@@ -286,6 +286,8 @@ namespace BlockEdit
       }
       if (!string.IsNullOrEmpty(notEditable))
         RhinoApp.WriteLine(notEditable);
+      if (!canEdit)
+        return false;
       //  Create edit environment
       editor.PrepareModelForInPlaceEdit();
       editor.Modified = false;
@@ -337,14 +339,15 @@ namespace BlockEdit
       bool result = false;
       if (Editor.SourceArchiveIsRhinoFile(refObj.InstanceDefinition))
       {
-        // The default Cancel means nothing is launched unless the Yes/No prompt below is shown and
-        // answered Yes. For linked-and-embedded definitions, the form's choice replaces that
-        // prompt, so r stays Cancel.
-        ShowMessageResult r = ShowMessageResult.Cancel;
+        // The default Yes means the linked file is launched unless the Yes/No prompt below is shown
+        // and answered No. For linked-and-embedded definitions, the form's choice replaces that
+        // prompt.
+        ShowMessageResult r = ShowMessageResult.Yes;
         if(rdef != null && rdef.UpdateType == InstanceDefinitionUpdateType.LinkedAndEmbedded)
         {
-          if (EditLinkedAndEmbeddedForm.ShowForm(null, doc, rdef, out editEmbeddedBlock) != Rhino.Commands.Result.Success)
+          if (EditLinkedAndEmbeddedForm.ShowForm(null, doc, rdef, out bool editLinkedFile) != Rhino.Commands.Result.Success)
             return false;
+          editEmbeddedBlock = !editLinkedFile;
           if (editEmbeddedBlock)
             return true;
         }
