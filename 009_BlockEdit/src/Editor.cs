@@ -1813,7 +1813,7 @@ namespace BlockEdit
       RemapInstanceRef remap = null;
       // The remap chain is followed to its end. For example, with A→B and B→C, looking up A
       // returns the B→C record.
-      for (RemapInstanceRef map = GetRemap(uuid, isRemapId); map != null; map = GetRemap(map.Remap, isRemapId))
+      for (RemapInstanceRef map = GetRemap(uuid, isRemapId); map != null; map = GetRemap(map.Remap, false))
         remap = map;
       return remap;
     }
