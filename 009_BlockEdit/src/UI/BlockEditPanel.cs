@@ -79,6 +79,8 @@ namespace BlockEdit.UI
     {
       base.Dispose(disposing);
 
+      DisableCommandEventWatchers();
+
       if (null != m_form)
       {
         // Clear the editor's reference only if it still points at this instance.
@@ -302,8 +304,8 @@ namespace BlockEdit.UI
 
       m_timer = new UITimer();
       m_timer.Elapsed += (object sender, EventArgs e) => { UpdateInCommandState(0); };
-      // Interval is in seconds: 1000.0 is about 16.7 minutes between polls.
-      m_timer.Interval = 1000.0;
+      // Interval is in seconds: 1.0 polls once a second.
+      m_timer.Interval = 1.0;
       m_timer.Start();
     }
 
