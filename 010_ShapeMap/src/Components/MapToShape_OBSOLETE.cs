@@ -145,9 +145,7 @@ namespace ShapeMap.Components
             }
             else
             {
-                // This branch runs only when result is null, so reading result.IsError here would
-                // throw; the outputs are set to null.
-                if (result.IsError) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"One or more geometries failed to map to the target.");
+                // This branch runs only when result is null; the outputs are set to null.
                 DA.SetData(0, null);
                 DA.SetData(1, null);
             }
