@@ -24,7 +24,7 @@ namespace ShapeMap.Components
         private double _fineness = 1; // Fineness.
         private double _tolerance = 0.001; // Tolerance.
         /// <summary>
-        /// These flags are never reset except in InitData, which runs from the constructor.
+        /// These flags are reset in InitData and at the start of every solution.
         /// </summary>
         private bool _existClosedGeo;
         private bool _existInvalidGeo;
@@ -148,6 +148,10 @@ namespace ShapeMap.Components
             // Info is rebuilt at the start of every solution so the version line is never
             // duplicated.
             ComponentInfo = new List<GH_String>();
+            _existClosedGeo = false;
+            _existInvalidGeo = false;
+            _existSolveError = false;
+            _needOutputWarn = false;
             GetAndSetCurrentVersion();
         }
 
@@ -180,8 +184,8 @@ namespace ShapeMap.Components
         }
 
         /// <summary>
-        /// This only turns _needOutputWarn on, so warnings keep appearing in later solutions until
-        /// InitData runs.
+        /// This only turns _needOutputWarn on; it is turned off again at the start of every
+        /// solution.
         /// </summary>
         private void GenerateWarningInfo()
         {
