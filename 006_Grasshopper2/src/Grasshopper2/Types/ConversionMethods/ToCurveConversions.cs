@@ -214,9 +214,9 @@ public class ToCurveConversions : ConversionRepository
     [Explanation("Convert circular curves to proper circles.")]
     public static void Convert(Curve from, out Circle to) //Curve -> Circle
     {
-        // Any arc found within CircularTolerance gives the full circle on the same plane and
-        // radius.
-        if (from.TryGetArc(out Arc a, CircularTolerance))
+        // An arc found within CircularTolerance that spans a full turn gives the circle on the
+        // same plane and radius.
+        if (from.TryGetArc(out Arc a, CircularTolerance) && a.IsCircle)
         {
             to = new Circle(a.Plane, a.Radius);
             return;
