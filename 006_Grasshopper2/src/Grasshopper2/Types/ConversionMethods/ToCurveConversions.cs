@@ -317,9 +317,9 @@ public class ToCurveConversions : ConversionRepository
     [Explanation("Converts the polyline into a curve representation.")]
     public static void Convert(Polyline from, out Curve to) //Polyline -> Curve
     {
-        // The domain is set to run from 0 to the point count. For example, a closed rectangle
-        // polyline of five points gives [0, 5].
-        to = Remap(new PolylineCurve(from), new Interval(0.0, from.Count));
+        // The domain is set to run from 0 to the segment count. For example, a closed rectangle
+        // polyline of five points gives [0, 4].
+        to = Remap(new PolylineCurve(from), new Interval(0.0, from.SegmentCount));
     }
     /// <summary>
     /// Convert a <see cref="Circle"/> to a Curve.
