@@ -63,8 +63,8 @@ namespace Grasshopper.Types.ConversionMethods
 
         public static Merit Convert(Polyline from, out Curve? to, out string? message)
         {
-            // The domain length equals the point count.
-            return CreateCurve(new PolylineCurve(from), new Interval(0, from.Count), out to, out message);
+            // The domain length equals the segment count.
+            return CreateCurve(new PolylineCurve(from), new Interval(0, from.SegmentCount), out to, out message);
         }
 
         public static Merit Convert(Circle from, out Curve? to, out string? message)
