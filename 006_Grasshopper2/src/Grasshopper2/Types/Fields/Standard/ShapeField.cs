@@ -404,6 +404,11 @@ namespace Grasshopper2.Types.Fields.Standard
 
                 writer.Integer32(typeName, (int)_types[i]);
 
+                if (_shapes[i] is null)
+                {
+                    continue;
+                }
+
                 // Meta is written only when present; the reader requests it unconditionally for
                 // every index.
                 if (Data.Pear.HasMeta(_shapes[i]))
@@ -430,7 +435,7 @@ namespace Grasshopper2.Types.Fields.Standard
         public ShapeField(IReader reader)
         {
             // Shapes are rebuilt from their stored type tags, then types and delegates are
-            // resolved again just as the other constructor does. A stored None tag throws here.
+            // resolved again just as the other constructor does. A stored None tag becomes a null entry.
             int count = reader.Integer32("ShapeCount");
             _shapes = new Data.IPear[count];
 
@@ -453,6 +458,7 @@ namespace Grasshopper2.Types.Fields.Standard
                     case ShapeType.Box: _shapes[i] = Data.Garden.Pear(reader.Box(shapeName), meta); break;
                     case ShapeType.Brep: _shapes[i] = Data.Garden.Pear((Brep)reader.CommonObject(shapeName), meta); break;
                     case ShapeType.Mesh: _shapes[i] = Data.Garden.Pear((Mesh)reader.CommonObject(shapeName), meta); break;
+                    case ShapeType.None: _shapes[i] = null; break;
                     default: throw new ArgumentException("Unrecognised shape type: " + type.ToString());
                 }
             }
