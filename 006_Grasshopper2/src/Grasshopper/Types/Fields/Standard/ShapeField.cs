@@ -417,6 +417,9 @@ namespace Grasshopper.Types.Fields.Standard
           case ShapeType.Mesh:
             _shapes[i] = Data.Garden.Pear((Mesh) reader.CommonObject(nameShape), meta);
             break;
+          case ShapeType.None:
+            _shapes[i] = Data.Pear<object>.Null;
+            break;
           default:
             throw new ArgumentException("Unrecognised shape type: " + shapeType);
         }
