@@ -14,9 +14,11 @@ namespace Grasshopper.Types.Fields.Standard
     public override string Name => "Sign(" + Underlying.Name + ")";
 
     /// <summary>
-    /// Math.Sign gives -1, 0 or 1, and zero input stays zero.
+    /// Math.Sign gives -1, 0 or 1, and zero input stays zero. NaN is passed through, as Math.Sign throws on it.
     /// </summary>
-    public override double ScalarAt(Point3d point) => Math.Sign(Underlying.ScalarAt(point));
+    public override double ScalarAt(Point3d point) => SignOf(Underlying.ScalarAt(point));
+
+    private static double SignOf(double value) => double.IsNaN(value) ? double.NaN : Math.Sign(value);
 
     /// <summary>
     /// Each component is signed independently, so the result is not unit length. For example, (-3,
@@ -25,7 +27,7 @@ namespace Grasshopper.Types.Fields.Standard
     public override Vector3d VectorAt(Point3d point)
     {
       var val = Underlying.VectorAt(point);
-      return new Vector3d(Math.Sign(val.X), Math.Sign(val.Y), Math.Sign(val.Z));
+      return new Vector3d(SignOf(val.X), SignOf(val.Y), SignOf(val.Z));
     }
   }
 }
