@@ -232,7 +232,7 @@ namespace Grasshopper.Types.Functions.Standard
                 cp[c] = point.To3d();
             }
 
-            NurbsCurve nurbs = Curve as NurbsCurve;
+            NurbsCurve nurbs = (Curve as NurbsCurve)?.Duplicate() as NurbsCurve;
             if (nurbs == null)
             {
                 nurbs = Curve.ToNurbsCurve();
