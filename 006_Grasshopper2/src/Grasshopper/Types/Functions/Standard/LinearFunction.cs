@@ -64,12 +64,11 @@ namespace Grasshopper.Types.Functions.Standard
     {
       get
       {
-        var leftSide = string.Empty;
-        // A slope of zero leaves out the coefficient but still writes the x term.
-        if (!A.Equals(0.0))
-          leftSide = Num(A, false, false) + "·";
+        // A slope of zero leaves out the x term.
+        if (A.Equals(0.0))
+          return Num(B, false, false);
 
-        return leftSide + "x" + Num(B, true, true);
+        return Num(A, false, false) + "·x" + Num(B, true, true);
       }
     }
 
