@@ -101,8 +101,8 @@ namespace Grasshopper.Types.Functions.Standard
 
         /// <summary>
         /// Returns the index of the function that covers x, or -1 for NaN. A value exactly on a
-        /// boundary belongs to the function on its left, except at the last boundary, which belongs
-        /// to the last function. For example, with boundaries {0, 1} and x = 1, the result is 2.
+        /// boundary belongs to the function on its right. For example, with boundaries {0, 1} and
+        /// x = 1, the result is 2.
         /// </summary>
         internal int Index(double x)
         {
@@ -124,7 +124,7 @@ namespace Grasshopper.Types.Functions.Standard
             // The range checks above guarantee that x lies between the first and last boundary, so
             // the scan only needs the interior indices.
             for (var i = 1; i < n - 1; i++)
-                if (_boundaries[i] >= x)
+                if (_boundaries[i] > x)
                 {
                     _last = (x, i);
                     return i;
