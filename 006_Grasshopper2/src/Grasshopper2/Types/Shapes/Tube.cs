@@ -559,7 +559,7 @@ namespace Grasshopper2.Types.Shapes
         AroundAt(around), NormalAt(around, along));
       // The plane is rebuilt from X and the normal so its Z axis is the surface normal. The first
       // constructor takes those two vectors as the X and Y axes.
-      return new Plane(plane.Origin, plane.XAxis, plane.ZAxis);
+      return new Plane(plane.Origin, plane.XAxis, -plane.ZAxis);
     }
 
     /// <summary>
@@ -1523,8 +1523,8 @@ namespace Grasshopper2.Types.Shapes
 
           var ring0 = new Circle(Plane, Radius1);
           var ring1 = new Circle(Plane.Move(Height), Radius2);
-          var outer0 = new Circle(s.Plane, Radius1);
-          var outer1 = new Circle(s.Plane.Move(Height), Radius2);
+          var outer0 = new Circle(s.Plane, s.Radius1);
+          var outer1 = new Circle(s.Plane.Move(s.Height), s.Radius2);
 
           // Cap the inner ends.
           if (Radius1 > 0 && s.Radius1 > 0)
@@ -1602,7 +1602,7 @@ namespace Grasshopper2.Types.Shapes
           break;
       }
       // A point just off the outer face tells the curve offset which side is outward.
-      var resulting = curve2d.Offset(pt0 + normalAtPt0, Plane.YAxis, amount, 1e-8, corners);
+      var resulting = curve2d.Offset(pt0 + normalAtPt0, Vector3d.YAxis, amount, 1e-8, corners);
       if (resulting.IsNullOrEmpty()) return true;
       // More than one offset curve cannot be revolved into one brep.
       if (resulting.Length > 1) return false;
@@ -1631,7 +1631,7 @@ namespace Grasshopper2.Types.Shapes
       }
 
       // Offset and revolve.
-      RevSurface rev = RevSurface.Create(curve2d, new Line(Plane.Origin, Plane.Normal));
+      RevSurface rev = RevSurface.Create(curve2d, new Line(square.Plane.Origin, square.Plane.Normal));
       result = rev.ToBrep();
       result.Faces.SplitKinkyFaces(0.001, true);
       result.Faces.SplitFacesAtTangents();
