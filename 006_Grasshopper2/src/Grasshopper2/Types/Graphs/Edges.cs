@@ -276,8 +276,12 @@ public sealed class Edges : IStorable, IEquatable<Edges>
 		if(c is null) {
 			lock(_edges) {
 				c = _2wayCache;
-				if(c is null)
-					BuildTopologyCache(out _1wayInCache, out _1wayOutCache, out _2wayCache);
+				if(c is null) {
+					BuildTopologyCache(out var in1, out var out1, out var two);
+					_1wayInCache = in1;
+					_1wayOutCache = out1;
+					_2wayCache = two;
+				}
 				c = _2wayCache;
 			}
 		}
@@ -288,8 +292,12 @@ public sealed class Edges : IStorable, IEquatable<Edges>
 		if(c is null) {
 			lock(_edges) {
 				c = _1wayInCache;
-				if(c is null)
-					BuildTopologyCache(out _1wayInCache, out _1wayOutCache, out _2wayCache);
+				if(c is null) {
+					BuildTopologyCache(out var in1, out var out1, out var two);
+					_1wayInCache = in1;
+					_1wayOutCache = out1;
+					_2wayCache = two;
+				}
 				c = _1wayInCache;
 			}
 		}
@@ -300,8 +308,12 @@ public sealed class Edges : IStorable, IEquatable<Edges>
 		if(c is null) {
 			lock(_edges) {
 				c = _1wayOutCache;
-				if(c is null)
-					BuildTopologyCache(out _1wayInCache, out _1wayOutCache, out _2wayCache);
+				if(c is null) {
+					BuildTopologyCache(out var in1, out var out1, out var two);
+					_1wayInCache = in1;
+					_1wayOutCache = out1;
+					_2wayCache = two;
+				}
 				c = _1wayOutCache;
 			}
 		}
