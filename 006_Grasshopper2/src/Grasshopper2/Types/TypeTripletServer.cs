@@ -12,17 +12,18 @@ namespace Grasshopper2.Types
     public sealed class TypeTripletServer<T>
     {
       /// <summary>
-      /// Add, lookups and enumerations take _lock; counts read without it.
+      /// Add, lookups, enumerations and counts take _lock.
       /// </summary>
       private readonly Dictionary<TypeTriplet, T> _triplets = new Dictionary<TypeTriplet, T>();
       private readonly object _lock = new object();
 
-      public int Count => _triplets.Count;
+      public int Count { get { lock (_lock) { return _triplets.Count; } } }
 
       public int CountA(Type a)
       {
         if (a is null) { throw new ArgumentNullException(nameof(a)); }
         int count = 0;
+        lock (_lock)
         foreach (var t in _triplets.Keys)
         {
           if (t.TypeA == a) { count++; }
@@ -33,6 +34,7 @@ namespace Grasshopper2.Types
       {
         if (b is null) { throw new ArgumentNullException(nameof(b)); }
         int count = 0;
+        lock (_lock)
         foreach (var t in _triplets.Keys)
         {
           if (t.TypeB == b) { count++; }
@@ -43,6 +45,7 @@ namespace Grasshopper2.Types
       {
         if (c is null) { throw new ArgumentNullException(nameof(c)); }
         int count = 0;
+        lock (_lock)
         foreach (var t in _triplets.Keys)
         {
           if (t.TypeC == c) { count++; }
