@@ -97,7 +97,9 @@ namespace Grasshopper2.Types
       {
         get
         {
-          foreach (var key in _dic.Keys)
+          List<Type2> keys;
+          lock (_dic) { keys = new List<Type2>(_dic.Keys); }
+          foreach (var key in keys)
           { yield return (key.A, key.B); }
         }
       }
@@ -105,9 +107,16 @@ namespace Grasshopper2.Types
       {
         get
         {
-          foreach (var key in _dic.Keys)
+          List<Type2> keys;
+          HashSet<Type2> derived;
+          lock (_dic)
           {
-            if (!_derived.Contains(key))
+            keys = new List<Type2>(_dic.Keys);
+            derived = new HashSet<Type2>(_derived);
+          }
+          foreach (var key in keys)
+          {
+            if (!derived.Contains(key))
             { yield return (key.A, key.B); }
           }
         }
@@ -116,7 +125,9 @@ namespace Grasshopper2.Types
       {
         get
         {
-          foreach (var key in _derived)
+          List<Type2> derived;
+          lock (_dic) { derived = new List<Type2>(_derived); }
+          foreach (var key in derived)
           { yield return (key.A, key.B); }
         }
       }
