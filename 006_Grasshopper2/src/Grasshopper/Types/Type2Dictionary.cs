@@ -119,7 +119,9 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _dic.Keys) yield return (type.A, type.B);
+        Type2[] keys;
+        lock (_dic) keys = _dic.Keys.ToArray();
+        foreach (var type in keys) yield return (type.A, type.B);
       }
     }
 
@@ -127,9 +129,11 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _dic.Keys)
+        Type2[] pure;
+        lock (_dic) pure = _dic.Keys.Where(t => !_derived.Contains(t)).ToArray();
+        foreach (var type in pure)
         {
-          if (!_derived.Contains(type)) yield return (type.A, type.B);
+          yield return (type.A, type.B);
         }
       }
     }
@@ -138,7 +142,9 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _derived) yield return (type.A, type.B);
+        Type2[] derived;
+        lock (_dic) derived = _derived.ToArray();
+        foreach (var type in derived) yield return (type.A, type.B);
       }
     }
   }
