@@ -121,7 +121,9 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _dic.Keys) yield return (type.A, type.B,type.C);
+        Type3[] keys;
+        lock (_dic) keys = _dic.Keys.ToArray();
+        foreach (var type in keys) yield return (type.A, type.B,type.C);
       }
     }
 
@@ -129,9 +131,11 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _dic.Keys)
+        Type3[] pure;
+        lock (_dic) pure = _dic.Keys.Where(t => !_derived.Contains(t)).ToArray();
+        foreach (var type in pure)
         {
-          if (!_derived.Contains(type)) yield return (type.A, type.B, type.C);
+          yield return (type.A, type.B, type.C);
         }
       }
     }
@@ -140,7 +144,9 @@ namespace Grasshopper.Types
     {
       get
       {
-        foreach (var type in _derived) yield return (type.A, type.B, type.C);
+        Type3[] derived;
+        lock (_dic) derived = _derived.ToArray();
+        foreach (var type in derived) yield return (type.A, type.B, type.C);
       }
     }
   }
