@@ -13,7 +13,7 @@ namespace Grasshopper.Types
   public sealed class TypeTripletServer<T>
   {
     /// <summary>
-    /// Writes, Has, Get and the enumerations take the lock but the counts do not.
+    /// Writes, Has, Get, the enumerations and the counts take the lock.
     /// </summary>
     private readonly Dictionary<TypeTriplet, T> _triplets = new Dictionary<TypeTriplet, T>();
     private readonly object _lock = new object();
@@ -22,7 +22,7 @@ namespace Grasshopper.Types
     /// Gets the number of triplets in this server.
     /// </summary>
     /// <since>0.9.90</since>
-    public int Count => _triplets.Count;
+    public int Count { get { lock (_lock) return _triplets.Count; } }
 
     /// <summary>
     /// Gets the number of type triplets associated with a specific type A.
@@ -33,6 +33,7 @@ namespace Grasshopper.Types
       // Counts only exact TypeA matches; base classes and interfaces are not counted.
       if (a == null) throw new ArgumentNullException(nameof(a));
       var count = 0;
+      lock (_lock)
       foreach (var triplet in _triplets.Keys)
         if (triplet.TypeA == a)
           count++;
@@ -47,6 +48,7 @@ namespace Grasshopper.Types
     {
       if (b == null) throw new ArgumentNullException(nameof(b));
       var count = 0;
+      lock (_lock)
       foreach (var triplet in _triplets.Keys)
         if (triplet.TypeB == b)
           count++;
@@ -61,6 +63,7 @@ namespace Grasshopper.Types
     {
       if (c == null) throw new ArgumentNullException(nameof(c));
       var count = 0;
+      lock (_lock)
       foreach (var triplet in _triplets.Keys)
         if (triplet.TypeC == c)
           count++;
