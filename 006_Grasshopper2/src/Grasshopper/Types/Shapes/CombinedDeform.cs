@@ -40,10 +40,14 @@ namespace Grasshopper.Types.Shapes
     }
 
     /// <summary>
-    /// The parts are not checked, so this reports valid even when First or Second is not.
+    /// The combination is valid only when both First and Second are valid.
     /// </summary>
     public override bool IsValid(out string reasonWhyNot)
     {
+      if (!First.IsValid(out reasonWhyNot))
+        return false;
+      if (!Second.IsValid(out reasonWhyNot))
+        return false;
       reasonWhyNot = null;
       return true;
     }
