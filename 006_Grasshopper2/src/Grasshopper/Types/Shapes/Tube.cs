@@ -594,10 +594,10 @@ namespace Grasshopper.Types.Shapes
     public Plane TangentAt(double around, double along)
     {
       // The first plane uses the around direction as X and the normal as Y. The second keeps X and
-      // takes the first plane's Z as Y, so the result's Y is perpendicular to both the around
-      // direction and the normal and runs along the profile.
+      // takes the first plane's reversed Z as Y, so the result's Y is perpendicular to both the
+      // around direction and the normal and runs along the profile, and its Z is the normal.
       Plane unstraight = new Plane(PointAt(around, along), AroundAt(around), NormalAt(around, along));
-      Plane plane = new Plane(unstraight.Origin, unstraight.XAxis, unstraight.ZAxis);
+      Plane plane = new Plane(unstraight.Origin, unstraight.XAxis, -unstraight.ZAxis);
       return plane;
     }
 
