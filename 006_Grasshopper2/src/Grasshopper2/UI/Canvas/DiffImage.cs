@@ -73,6 +73,8 @@ namespace Grasshopper2.UI.Canvas {
         return;
       }
       if (_cancel.IsCancellationRequested) {
+        _imageA.Dispose();
+        _imageB.Dispose();
         return;
       }
       int w = _imageA.Width;
