@@ -94,8 +94,8 @@ internal sealed class DiffShapeObject : DiffShape<ObjectDifference> {
       if (hasCreation) {
         var delta = modificationTime - creationTime;
         delta = delta.Duration();
-        // Change time is shown only within one minute of creation; a longer gap shows nothing.
-        if (delta.TotalMinutes < 1) {
+        // Change time is shown only when it is more than one minute after creation.
+        if (delta.TotalMinutes > 1) {
           items.Add(new LazyStrings("Changed At:", modificationTime.ToString(format)));
         }
       }
