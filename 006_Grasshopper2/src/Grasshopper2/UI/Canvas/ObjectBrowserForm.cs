@@ -641,6 +641,7 @@ namespace Grasshopper2.UI.Canvas
     }
     private static void SaveReviewState(Guid id, ReviewState state)
     {
+      LoadReviewState(id);
       lock (_states)
       {
         if (_states.ContainsKey(id))
