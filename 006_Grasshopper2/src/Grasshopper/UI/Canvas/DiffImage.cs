@@ -102,7 +102,12 @@ namespace Grasshopper.UI.Canvas
     {
       // Guard
       if (reduction < 1) return; // End of the diff compute loop.
-      if (_cancel.IsCancellationRequested) return;
+      if (_cancel.IsCancellationRequested)
+      {
+        _imageA.Dispose();
+        _imageB.Dispose();
+        return;
+      }
 
       var ww = _imageA.Width;
       var hh = _imageA.Height;
