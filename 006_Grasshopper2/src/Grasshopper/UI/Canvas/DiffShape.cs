@@ -348,8 +348,8 @@ namespace Grasshopper.UI.Canvas
         {
           var dt = (changeOn - createOn).Duration();
 
-          // Change time is only shown when it lies within a minute of creation.
-          if (dt.TotalMinutes < 1.0)
+          // Change time is only shown when it lies more than a minute after creation.
+          if (dt.TotalMinutes > 1.0)
             args.Add(new LazyStrings(@"Changed At:", changeOn.ToString(format)));
         }
       }
