@@ -495,11 +495,11 @@ namespace Grasshopper.UI.Canvas
           return;
         }
 
-        // Closing from code disposes the form and clears the field. The Closing handler then finds
-        // the field already null.
-        _undoHistoryForm.Close();
-        _undoHistoryForm.Dispose();
+        // The field is cleared before Close, whose Closing handler clears it as well.
+        var form = _undoHistoryForm;
         _undoHistoryForm = null;
+        form.Close();
+        form.Dispose();
       }
     }
 
