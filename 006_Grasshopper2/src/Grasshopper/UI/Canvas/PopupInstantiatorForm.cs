@@ -375,7 +375,7 @@ namespace Grasshopper.UI.Canvas
         decimals = value.DecimalPrecision().Clip(0, 12);
         return true;
       }
-      if (double.TryParse(text, out var fvalue))
+      if (double.TryParse(text, out var fvalue) && Math.Abs(fvalue) < (double)decimal.MaxValue)
       {
         decimals = Maths.EstimateDecimals(text).Clip(0, 12);
         value = (decimal) fvalue;
