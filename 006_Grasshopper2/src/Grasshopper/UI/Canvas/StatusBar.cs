@@ -143,6 +143,8 @@ namespace Grasshopper.UI.Canvas
                 active.Solution.SolutionCancelled += SolutionCancelledHandler;
             }
 
+            _solution = null;
+            _solutionUx += 0f;
             // Document must be updated before the lists are rebuilt, because
             // UpdateTestWarnFailLists reads Document.
             Document = active;
