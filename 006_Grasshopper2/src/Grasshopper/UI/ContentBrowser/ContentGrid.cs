@@ -272,7 +272,7 @@ namespace Grasshopper.UI.ContentBrowser
         }
         /// <summary>
         /// Enter accepts the selection only when it is non-empty. Escape clears selection on all
-        /// items, including hidden ones, and raises no SelectionChanged and no repaint.
+        /// items, including hidden ones.
         /// </summary>
         private void KeyDownHandler(object sender, KeyEventArgs e)
         {
@@ -287,10 +287,16 @@ namespace Grasshopper.UI.ContentBrowser
                     e.Handled = true;
                     return;
                 case Keys.Escape:
+                    int n = this.SelectedItems.Length;
                     foreach (var needle in this.AllItems)
                     {
                         needle.Selected = false;
                     }
+                    if (n > 0)
+                    {
+                        this.SelectionChanged?.Invoke(this, new ContentGridSelectionArgs(null));
+                    }
+                    this.Invalidate();
                     e.Handled = true;
                     return;
             }
