@@ -182,7 +182,10 @@ namespace Grasshopper.UI
           {
             var io = new DocumentIO(Document);
             io.SaveCopy(FileContents.All);
-            Document.File.DeleteAutoSaveFile();
+            // The copy does not save the active document, so its autosave file is deleted only
+            // when the document has no unsaved changes.
+            if (!Document.Modified)
+              Document.File.DeleteAutoSaveFile();
           });
 
           public ButtonMenuItem FileSaveAll { get; } = Click("Save All", "Save all active and inactive files.", () =>
