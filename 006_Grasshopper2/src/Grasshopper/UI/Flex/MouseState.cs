@@ -228,6 +228,7 @@ namespace Grasshopper.UI.Flex
     public void Clear(DateTime time)
     {
       Int32 index = FindIndexAfter(time);
+      if (index < 0) { index = _states.Count; }
       if (index < 1) { return; }
       _states.RemoveRange(1, index - 1);
       _times.RemoveRange(1, index - 1);
