@@ -816,7 +816,8 @@ namespace Grasshopper.UI.Graphing
 
 		/// <summary>
 		/// Iterates a snapshot, because Remove changes the list. A selected function is removed as
-		/// a whole; otherwise only its selected grips are removed, and only when its grips are on.
+		/// a whole (only if AllowDelete); otherwise only its selected grips are removed, and only
+		/// when its grips are on.
 		/// </summary>
 		public void DeleteSelection()
 		{
@@ -824,7 +825,7 @@ namespace Grasshopper.UI.Graphing
 			List<FunctionUi> cradle = new List<FunctionUi>();
 			foreach (FunctionUi function in functions)
 			{
-				if (function.Selected)
+				if (function.Selected && this.AllowDelete)
 				{
 					cradle.Add(function);
 					this.Remove(function);
