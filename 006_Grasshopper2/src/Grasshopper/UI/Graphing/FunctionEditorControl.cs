@@ -294,11 +294,10 @@ namespace Grasshopper.UI.Graphing
 
     private void DragEnterHandler(object sender, Eto.Forms.DragEventArgs e)
     {
-      // When creation is not allowed, Effects is left untouched.
+      // When creation is not allowed, the drop is refused.
+      e.Effects = Eto.Forms.DragEffects.None;
       if (!this.AllowCreate)
         return;
-
-      e.Effects = Eto.Forms.DragEffects.None;
 
       // Only link drops are offered. Copy or move requests are refused.
       if (!e.AllowedEffects.HasFlag(Eto.Forms.DragEffects.Link))
@@ -310,7 +309,9 @@ namespace Grasshopper.UI.Graphing
 
     private void DragDropHandler(object sender, Eto.Forms.DragEventArgs e)
     {
-      // AllowCreate is not checked again here, so it relies on DragEnter having refused the drop.
+      if (!this.AllowCreate)
+        return;
+
       var type = this.ResolveDropType(e.Data);
       if (type == null)
         return;
