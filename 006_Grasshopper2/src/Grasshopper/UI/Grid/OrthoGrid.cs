@@ -107,13 +107,11 @@ public class OrthoGrid
         if (xLines == null || yLines == null)
             return false;
 
-        // This indexes the first element without a length check, so an empty line array would
-        // throw here.
-        var xa = xLines[0].Value.ToDouble();
+        var xa = xLines.Length > 0 ? xLines[0].Value.ToDouble() : 0.0;
         for (var i = 1; i < xLines.Length; i++)
             x = Math.Min(x, Math.Abs(xa - xLines[i].Value.ToDouble()));
 
-        var ya = yLines[0].Value.ToDouble();
+        var ya = yLines.Length > 0 ? yLines[0].Value.ToDouble() : 0.0;
         for (var i = 1; i < yLines.Length; i++)
             y = Math.Min(y, Math.Abs(ya - yLines[i].Value.ToDouble()));
 
