@@ -275,8 +275,8 @@ internal sealed class ArcTangent : Arc
     B.Update(name, value);
     T.Update(name, value);
 
-    // The tangent point's coordinates are used as a direction size.
-    var tangent = new SizeF(T.Value.X, T.Value.Y);
+    // The tangent point goes to CreateTangent as a point, the same as in the constructor.
+    var tangent = T;
     Value = ArcF.CreateTangent(A, B, tangent);
   }
 
