@@ -221,13 +221,19 @@ namespace Grasshopper.UI.Icon
 
       var icon = Icon;
       if (icon?.States is null)
+      {
+        ReplaceControls();
         return;
+      }
 
       // States are snapshotted by name; later lookups go through FindState, so names must be
       // unique for each slider to reach its own state.
       _stateNames.AddRange(icon.States.ToArray().Convert(s => s.Name));
       if (_stateNames.Count == 0)
+      {
+        ReplaceControls();
         return;
+      }
 
       SliderControl g = null;
       foreach (var name in _stateNames)
