@@ -48,7 +48,7 @@ namespace Grasshopper.UI
             var accessor = new PropertyAccessor(instance, typeof(int), typeof(bool), typeof(float), typeof(double), typeof(string), typeof(decimal), typeof(Eto.Drawing.Color));
             if (accessor.Count == 0)
             {
-                // Unlike the null case, the existing controls are left in place here.
+                ReplaceControls();
                 Height = 1;
                 return;
             }
