@@ -29,13 +29,28 @@ namespace Grasshopper.UI.Numberline {
       if (!axis.Start.Y.Equals(axis.End.Y))
         throw new ArgumentException("Axis must be exactly horizontal.");
       // A zero-length axis would make Project divide by zero.
-      if (axis.Start.X.Equals(axis.End.X))
+      if (axis.Start.X.Equals(axis.End.X) && ticks.Length > 0)
         throw new ArgumentException("Axis may not be zero-length.");
 
       this.Axis  = axis;
       this.T0    = t0;
       this.T1    = t1;
       _ticks = ticks;
+
+      float left = float.MaxValue, top = float.MaxValue, right = float.MinValue, bottom = float.MinValue;
+      foreach (var tick in ticks)
+      {
+        foreach (var box in new[] { tick.TickBox, tick.LabelBox })
+        {
+          if (box.Width <= 0 && box.Height <= 0)
+            continue;
+          left = Math.Min(left, box.Left);
+          top = Math.Min(top, box.Top);
+          right = Math.Max(right, box.Right);
+          bottom = Math.Max(bottom, box.Bottom);
+        }
+      }
+      this.Bounds = left <= right ? new RectangleF(left, top, right - left, bottom - top) : RectangleF.Empty;
     }
 
     public static TickLayout Create(RectangleF bounds, decimal t0, decimal t1, Properties properties)
