@@ -169,6 +169,7 @@ namespace Grasshopper2.UI.TabbedPanel
         rank,
         move,
         sort,
+        tint,
         cite,
         help,
       });
