@@ -80,7 +80,7 @@ namespace Grasshopper.UI.TabbedPanel
 			var mute = new ButtonMenuItem(Cmd.Create("Cite", "Insert a 'Cite' command.",              MenuCiteHandler));
 			var help = new ButtonMenuItem(Cmd.Create("Help", "Show the layout rules documentation.",  MenuHelpHandler));
 
-			return new MenuBar(hide, show, slot, rank, move, sort, mute, help);
+			return new MenuBar(hide, show, slot, rank, move, sort, tint, mute, help);
 		}
 		private void  MenuHideHandler  (Object sender, EventArgs e) { InsertCommand("Hide Tab.Panel.*"); }
 		private void  MenuShowHandler  (Object sender, EventArgs e) { InsertCommand("Show Tab.Panel.*"); }
