@@ -59,8 +59,7 @@ namespace Grasshopper.UI.Skinning
       // Joins are always round, whatever the cap style.
       pen.LineJoin = PenLineJoin.Round;
 
-      if (Dash != null)
-        pen.DashStyle = Dash;
+      pen.DashStyle = Dash ?? DashStyles.Solid;
     }
 
     public EdgeDescription Interpolate(EdgeDescription other, float factor)
