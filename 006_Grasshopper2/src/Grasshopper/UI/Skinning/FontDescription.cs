@@ -178,7 +178,7 @@ namespace Grasshopper.UI.Skinning
         throw new System.IO.IOException("Font descriptor name is not valid.");
 
       // Invalid stored values make loading fail rather than producing a broken font.
-      if (Size <= 0)
+      if (Size < 0)
         throw new System.IO.IOException("Font descriptor size is not valid.");
     }
 
