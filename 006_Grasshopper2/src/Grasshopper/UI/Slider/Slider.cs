@@ -672,13 +672,14 @@ namespace Grasshopper.UI.Slider
         return;
       if (Values.State == PluralityState.Empty)
         return;
-      decimal[] localValues = Values.Values.ToArray();
+      decimal[] localValues = Values.AllValues.ToArray();
       for (int i = 0; i < localValues.Length; i++)
       {
         decimal pulled;
         if (SnapToPreset(localValues[i], out pulled))
           localValues[i] = pulled;
       }
+      Values.Assign(localValues);
     }
 
     /// <summary>
