@@ -564,7 +564,7 @@ namespace Grasshopper.UI
     /// <summary>
     /// Gets the normalised value of the instance, in the range [0..1].
     /// </summary>
-    public decimal NormalisedValue => (Value - Lower) / (Upper - Lower);
+    public decimal NormalisedValue => (0.25M * Value - 0.25M * Lower) / (0.25M * Upper - 0.25M * Lower);
 
     /// <summary>
     /// Gets the number of values between the instance's <see cref="Lower"/> and <see cref="Upper"/> limits,
@@ -716,7 +716,7 @@ namespace Grasshopper.UI
       // Input is clipped to 0..1, so the result always lies within the limits; e.g. 0.5 on -10..10
       // gives 0.
       if (value <= decimal.Zero) { value = 0; } else if (value >= decimal.One) { value = decimal.One; }
-      value = Lower + (value * (Upper - Lower));
+      value = (1.0M - value) * Lower + value * Upper;
       return WithValue(value);
     }
     /// <summary>
