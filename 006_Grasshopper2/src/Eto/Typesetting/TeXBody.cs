@@ -630,6 +630,7 @@ namespace Eto.Typesetting
                         // in the invalid colour as an indication of failure.
                         AppendInvalid("\\" + bite, machine);
                         bite = string.Empty;
+                        return false;
                     }
 
                     // The escape toggle will be switched-on, should there be an 
