@@ -156,9 +156,10 @@ namespace Eto.Typesetting
             _points = points.ToArray();
             _lines = lines.ToArray();
             Anchor = anchor;
-            // With no boxes at all, the bounds are built from float.MaxValue and float.MinValue
-            // and are not a valid rectangle.
-            Bounds = RectangleF.FromSides(bx0, by0, bx1, by1);
+            // With no boxes at all, the bounds collapse to an empty rectangle at the anchor.
+            Bounds = boxes.Count == 0
+                ? new RectangleF(anchor, SizeF.Empty)
+                : RectangleF.FromSides(bx0, by0, bx1, by1);
         }
 
         /// <summary>
