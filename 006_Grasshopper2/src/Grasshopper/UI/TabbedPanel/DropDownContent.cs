@@ -270,7 +270,7 @@ namespace Grasshopper.UI.TabbedPanel
 
       using (graphics.SaveTransformState())
       {
-        graphics.ScaleTransform(1, -1);
+        graphics.ScaleTransform(1, 1);
         using (var text_brush = new SolidBrush(SystemColors.Control))
         {
           graphics.DrawText(TabPanel.PanelFont, text_brush, text.AdjustSides(-2, 0), Panel.DisplayName, FormattedTextWrapMode.None, FormattedTextAlignment.Center, FormattedTextTrimming.CharacterEllipsis);
