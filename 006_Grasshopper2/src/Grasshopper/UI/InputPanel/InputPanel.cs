@@ -355,12 +355,6 @@ namespace Grasshopper.UI.InputPanel
                 char keyChar = e.IsChar ? e.KeyChar : '\0';
 
                 var keyData = e.KeyData;
-                if (keyData >= Keys.F1 && keyData <= Keys.F10)
-                {
-                    // F1..F10 are remapped to another Keys value by offset from F1, so elements
-                    // can declare a KeyCode that these function keys then match.
-                    keyData = (Keys)(39 + (keyData - Keys.F1));
-                }
 
                 BarElement match = null;
 
