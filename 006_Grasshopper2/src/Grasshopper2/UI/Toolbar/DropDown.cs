@@ -200,7 +200,9 @@ namespace Grasshopper2.UI.Toolbar
         }
         return Response.Release;
       }
-      return Response.Ignored;
+      // Releases of other buttons, or on a disabled item, end the press without opening the menu.
+      SetHoverFocus(IsEnabled() && Bounds.Contains(e.Location), false);
+      return Response.Release;
     }
 
     public override Response MouseLeave(MouseEventArgs e)
