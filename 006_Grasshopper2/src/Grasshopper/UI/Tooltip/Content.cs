@@ -170,6 +170,12 @@ namespace Grasshopper.UI.Tooltip
 
 			var font  = StandardFonts.Sans(FontSize.Large, FontStyle.Italic);
 			var size  = FitString(Caption, font, maximum);
+			// A translated caption is stacked above the original with a 4 pixel gap, as drawn.
+			if (!string.IsNullOrWhiteSpace(CaptionLocalised))
+			{
+				var localised = FitString(CaptionLocalised, font, maximum);
+				size = new Size(Math.Max(size.Width, localised.Width), size.Height + localised.Height + 4);
+			}
 
 			Layout = Layout.WithCaptionSize(size);
 		}
