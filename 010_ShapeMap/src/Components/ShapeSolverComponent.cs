@@ -26,7 +26,7 @@ namespace ShapeMap.Components
         private double _fineness = 1; // Fineness.
         private double _tolerance = 0.001; // Tolerance.
         /// <summary>
-        /// Each flag adds one warning in GenerateWarningInfo. Only InitData resets them.
+        /// Each flag adds one warning in GenerateWarningInfo. InitData and every new solution reset them.
         /// </summary>
         private bool _existClosedGeo;
         private bool _existInvalidGeo;
@@ -164,6 +164,11 @@ namespace ShapeMap.Components
         {
             base.BeforeSolveInstance();
             IsInvalidInput = false; // reset global value.
+            _existClosedGeo = false;
+            _existInvalidGeo = false;
+            _existSolveError = false;
+            _existMapError = false;
+            _needOutputWarn = false;
 
             ShapeMapInfo.AddDocumentToHandledDocList(Grasshopper.Instances.ActiveDocument);
             // This must run before any SolveInstance call, because solving reads IsInvalidInput.
@@ -268,8 +273,8 @@ namespace ShapeMap.Components
         }
 
         /// <summary>
-        /// The list is rebuilt on every solution. _needOutputWarn is only ever switched on here,
-        /// and only InitData switches it off.
+        /// The list is rebuilt on every solution. _needOutputWarn is only ever switched on here;
+        /// it is switched off again at the start of every solution.
         /// </summary>
         private void GenerateWarningInfo()
         {
