@@ -144,6 +144,10 @@ namespace ShapeMap.Components
             // Recreated here rather than cleared so that each solution starts with only this run's
             // lines.
             ComponentInfo = new List<GH_String>();
+            _existClosedGeo = false;
+            _existInvalidGeo = false;
+            _existSolveError = false;
+            _needOutputWarn = false;
             GetAndSetCurrentVersion();
         }
 
