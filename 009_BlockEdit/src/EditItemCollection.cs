@@ -298,7 +298,7 @@ namespace BlockEdit
         // originally requested item.
         if (has_changed_state)
         {
-          if (new_item.EditLinked(true, out _))
+          if (new_item.EditLinked(true, out bool editEmbeddedBlock) && editEmbeddedBlock)
           {
             // Changed from linked to embedded?
             if (item != null && item.DestroySourceArchive())
