@@ -73,6 +73,11 @@ namespace ShapeMap
       }
       else
       {
+        if (!curve.IsClosed)
+        {
+          breakTemp.Add(curve.Domain.Max);
+        }
+
         for (int i = 0; i < breakTemp.Count - 1; i++)
         {
           // 对曲线进行修剪、切开，或从曲线的某范围复制
