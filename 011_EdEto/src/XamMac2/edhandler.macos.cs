@@ -615,8 +615,8 @@ namespace Ed.Eto.XamMac2
                     signatures = signatures?.Select((s) => new SignatureInformation()
                     {
                         activeParameter = s.Item1,
-                        description = s.Item2,
-                        label = s.Item3,
+                        label = s.Item2,
+                        description = s.Item3,
                         parameters = s.Item4.Select((p) => new ParameterInformation()
                         {
                             documentation = p.Item1,
