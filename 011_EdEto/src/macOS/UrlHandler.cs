@@ -38,7 +38,10 @@ class UrlHandler : NSObject, IWKUrlSchemeHandler
         {
             var text = EdProxy.GetContent(uri);
             if (text == null)
+            {
+                task.DidFailWithError(new NSError(NSError.NSUrlErrorDomain, (int)NSUrlError.FileDoesNotExist));
                 return;
+            }
 
             data = NSData.FromString(text);
         }

@@ -60,6 +60,7 @@ namespace WebKit
     void DidReceiveResponse(NSUrlResponse response);
     void DidReceiveData(NSData data);
     void DidFinish();
+    void DidFailWithError(NSError error);
   }
 
   public static class WKWebsiteDataType
