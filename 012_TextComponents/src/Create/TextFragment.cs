@@ -51,7 +51,7 @@ namespace TextComponents.Create
       {
         // The end is clipped too, so an overlong or negative length is cut to fit, e.g. "Bananas"
         // with start 1 and length 3 gives "ana", and a negative length gives an empty string.
-        var end = (start + length).Clip(0, text.Length);
+        var end = (start + length).Clip(begin, text.Length);
         access.SetItem(0, text.Substring(begin, end - begin));
       }
 
