@@ -309,7 +309,14 @@ namespace TextComponents.Create
         tunnels[i + 2] = tunnel.ToBrep();
       }
 
-      return Brep.JoinBreps(tunnels, 0.01)[0];
+      Brep[] joined = Brep.JoinBreps(tunnels, 0.01);
+      if (joined is null || joined.Length == 0)
+        return null;
+
+      Brep result = joined[0];
+      for (int i = 1; i < joined.Length; ++i)
+        result.Append(joined[i]);
+      return result;
     }
   }
 }
