@@ -1443,7 +1443,7 @@ namespace Export_OBJ
           ngon_modes,
           (int)Instance.NgonMode);
         // The n-gon detail options appear only in this mode.
-        if (FileObjWriteOptions.NGons.NgonPreserveMeshFaceCount == Instance.NgonMode)
+        if ((FileObjWriteOptions.NGons)2 == Instance.NgonMode)
         {
           opt_ngon_min_count_idx = get_opt.AddOptionInteger(Localization.LocalizeCommandOptionName("MinFaceCount", 68), ref ngon_min_count);
           opt_unwelded_edges_idx = get_opt.AddOptionToggle(Localization.LocalizeCommandOptionName("IncludeUnWeldedEdges", 69), ref toggle_include_unwelded_edges);
