@@ -149,7 +149,8 @@ namespace RhinoInstallRepair
     {
       bool dryRun = HasFlag(args, "--dry-run");
       bool diagnose = HasFlag(args, "--diagnose");
-      bool force = HasFlag(args, "--force-download");
+      // The default download folder, the user's temp, is open to unelevated processes: no installer found there is reused.
+      bool force = HasFlag(args, "--force-download") || GetOption(args, "--download-dir") == null;
       bool clearPendingReboot = HasFlag(args, "--clear-pending-reboot");
       string locale = GetOption(args, "--locale") ?? "en-us";
       string downloadDir = GetOption(args, "--download-dir") ?? Path.GetTempPath();
