@@ -1241,17 +1241,22 @@ namespace export_IGES
                     int i, count;
 
                     // Load controls with settings
+                    int selectAt = 0;
                     for (i = 0, count = options_table.Count; i < count; i++)
                     {
                         if (!options_table[i].Deleted)
+                        {
                             dlg.OptionsList.Items.Add(options_table[i].Name);
+                            if (options_table.OptionIndex == i)
+                                selectAt = dlg.OptionsList.Items.Count - 1;
+                        }
                     }
                     dlg.UnitsList.SelectedIndex = (int)Units - 1;
 
-                    dlg.OptionsList.SelectedIndex = Instance.OptionsTable.OptionIndex;
+                    dlg.OptionsList.SelectedIndex = selectAt;
                     dlg.StringList.SelectedIndex = IgesStringType;
 
-                    dlg.OptionsList.SelectedIndex = options_table.OptionIndex;
+                    dlg.OptionsList.SelectedIndex = selectAt;
                     dlg.CheckDontShowDialog.Checked = Instance.Settings.GetBool("DontShowDialog", false);
 
                     var oldDontShowDialog = Instance.Settings.GetBool("DontShowDialog", false);
