@@ -74,10 +74,11 @@ namespace export_IGES
           else
             m_n_current = value;
           // Runs on every assignment, even when the value is unchanged, and on every
-          // ReadFromSettings, so loading settings also applies a preset to the export library. The
-          // table must hold at least one entry at this point, because OptionAt returns null for an
-          // empty table.
-          OptionAt(m_n_current).SetOptionInLib();
+          // ReadFromSettings, so loading settings also applies a preset to the export library. On
+          // an empty table OptionAt returns null and no preset is applied.
+          IgesOptions current = OptionAt(m_n_current);
+          if (null != current)
+            current.SetOptionInLib();
         }
       }
 
@@ -256,7 +257,7 @@ namespace export_IGES
             }
             return -1;
           }
-          else if (!OptionAt(index).Deleted)
+          else if (0 <= FindOption(optionName, false))
           {
             if (!bQuiet)
             {
