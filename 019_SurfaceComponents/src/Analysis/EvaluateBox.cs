@@ -51,7 +51,8 @@ namespace SurfaceComponents.Analysis {
 
             // The plane uses the unclipped parameters, so values outside 0..1 give a point outside
             // the box; its axes copy the box orientation.
-            access.SetItem(0, new Plane(box.PointAt(xt, yt, zt), box.Plane.XAxis, box.Plane.YAxis));
+            Point3d pte = box.PointAt(xt, yt, zt);
+            access.SetItem(0, new Plane(pte, box.Plane.XAxis, box.Plane.YAxis));
 
             // Clipping then rounding snaps each parameter to 0 or 1, choosing the nearest corner.
             // Example: 0.49 becomes 0, 0.5 becomes 0 under banker's rounding, 0.7 becomes 1.
@@ -68,11 +69,11 @@ namespace SurfaceComponents.Analysis {
             double minD = double.MaxValue;
             Line minE = default;
 
-            // ptm is always a corner, so the distance is zero for the three edges meeting there
-            // and the first of them in call order is returned.
+            // Distances are measured from the evaluated point, so the edge nearest to it is
+            // returned.
             void Consider(int a, int b) {
                 var l = new Line(corners[a], corners[b]);
-                double d = l.MinimumDistanceTo(ptm);
+                double d = l.MinimumDistanceTo(pte);
                 if (d < minD) { minD = d; minE = l; }
             }
 
