@@ -391,10 +391,10 @@ namespace SurfaceComponents.Analysis
           if (!locus.ResolveToParameter(brep, out double bu, out double bv, out int index)) { access.AddError("Failed Locus", "Surface locus cannot be resolved to a valid face (u,v) coordinate."); return; }
 
           var face = brep.Faces[index];
-          // U intervals are measured along the isocurve at constant bu, so they are compared
-          // against bu below; the V intervals use bv the same way.
-          var uIntervals = face.TrimAwareIsoIntervals(0, bu); // Faces get 'locked' to the parameter of the locus.
-          var vIntervals = face.TrimAwareIsoIntervals(1, bv);
+          // U intervals are measured along the isocurve at constant bv, so they span U and are
+          // compared against bu below; the V intervals are taken at constant bu and use bv.
+          var uIntervals = face.TrimAwareIsoIntervals(0, bv); // Faces get 'locked' to the parameter of the locus.
+          var vIntervals = face.TrimAwareIsoIntervals(1, bu);
 
           // Get nearest intervals.
           var umin = new Grasshopper2.Maths.MinimumSearch<int>();
