@@ -282,7 +282,7 @@ namespace SurfaceComponents.Analysis
 
                     if (density > 1)
                     {
-                        // For example, density 3 on span [0, 1] gives the parameters 0, 0.5 and 1,
+                        // For example, density 2 on span [0, 1] gives the parameters 0, 0.5 and 1,
                         // and only the inner 0.5 is used. In general density - 1 curves are added
                         // per span, so the span ends are not repeated.
                         double[] uss = us[i].ArrayTo(us[i + 1], density);
