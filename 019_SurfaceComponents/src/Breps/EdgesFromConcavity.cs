@@ -230,8 +230,8 @@ namespace SurfaceComponents.Breps
             access.SetTwig(4, naked.TwigFromList());
         }
         /// <summary>
-        /// Returns the unsigned angle between the two faces' directions away from the crease at one
-        /// end, made negative when the summed face normals point away from the summed directions.
+        /// Returns how far the two faces' directions away from the crease at one end deviate from a
+        /// straight line, made negative when the summed face normals point away from the summed directions.
         /// </summary>
         private double GetAngleAtVertex(SubDEdge edge, int vertexIndex)
         {
@@ -259,7 +259,7 @@ namespace SurfaceComponents.Breps
             var faceSum = v1 + v2;
             var normalSum = n1 + n2;
 
-            double angle = Vector3d.VectorAngle(v1, v2);
+            double angle = Math.PI - Vector3d.VectorAngle(v1, v2);
 
             // If normals generally point away from the combined tangent
             if (normalSum.IsParallelTo(faceSum, Math.PI / 2) < 0)
