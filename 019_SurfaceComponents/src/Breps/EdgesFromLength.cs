@@ -72,11 +72,11 @@ public sealed class EdgesFromLength : Component {
 
     switch (SurfaceBroker.CastOrConvert(csf, out var srf, out var brp, out var sub)) {
       case SurfaceLikeType.Surf:
-        // A plain surface has four boundary isocurves, numbered West 0, East 1, South 2, North 3.
+        // A plain surface has four boundary isocurves, numbered West 0, South 1, East 2, North 3.
         // A null isocurve is skipped by Measure.
         Measure(srf!.IsoCurve(IsoStatus.West), 0);
-        Measure(srf.IsoCurve(IsoStatus.East), 1);
-        Measure(srf.IsoCurve(IsoStatus.South), 2);
+        Measure(srf.IsoCurve(IsoStatus.East), 2);
+        Measure(srf.IsoCurve(IsoStatus.South), 1);
         Measure(srf.IsoCurve(IsoStatus.North), 3);
         // Each supported case falls through to default so the outputs are written in one place.
         goto default;
