@@ -97,15 +97,15 @@ namespace SurfaceComponents.Breps
           max = Math.Max(max, d);
         }
 
-        // In a normal range every vertex deviation must lie within [lower, upper]; for example,
+        // In a normal range the largest vertex deviation must lie within [lower, upper]; for example,
         // limits 0 and 1 with deviations 0.2 to 0.8 match.
         if (lower < upper)
-          return min >= lower && max <= upper;
+          return max >= lower && max <= upper;
 
-        // With reversed limits the test becomes an exclusion: a face passes if all deviations are
-        // at most upper or all are at least lower. For example, upper 1 and lower 3 keep 0 to 0.5
+        // With reversed limits the test becomes an exclusion: a face passes if the largest deviation
+        // is at most upper or at least lower. For example, upper 1 and lower 3 keep 0 to 0.5
         // and 4 to 5, but reject 0.5 to 2.
-        return max <= upper || min >= lower;
+        return max <= upper || max >= lower;
       }
 
       var faces = new List<object>();
