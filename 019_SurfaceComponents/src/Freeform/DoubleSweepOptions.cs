@@ -88,7 +88,7 @@ namespace SurfaceComponents.Freeform
             rebuild = -1;
             refit = double.NaN;
             align = false;
-            // Preserve is never read from the tuple here; it always comes back false.
+            // Preserve stays false when the tuple has no preserve key.
             preserve = false;
             p0 = R::Geometry.Point3d.Unset;
             p1 = R::Geometry.Point3d.Unset;
@@ -96,6 +96,7 @@ namespace SurfaceComponents.Freeform
             // ParseClosed always returns true, so this method always returns true too.
             opts |= ParseClosed(options, ref closed);
             opts |= ParseAlign(options, ref align);
+            opts |= options.TryGet("preserve", StringComparison.OrdinalIgnoreCase, ref preserve);
 
             opts |= LoftOptions.ParseRebuild(options, ref rebuild);
             opts |= LoftOptions.ParseRefit(options, ref refit);
