@@ -133,8 +133,8 @@ namespace SurfaceComponents.Freeform
                         }
                     }
 
-                    // A closed rail brings the profile back onto itself, so the start face is left
-                    // out.
+                    // A closed rail brings the profile back onto itself, so the start and end faces
+                    // are left out.
                     if (!rail_.IsClosed)
                         breps.Add(srf);
 
@@ -142,7 +142,8 @@ namespace SurfaceComponents.Freeform
                     // The end face sits at the rail's end point because a sum surface moves the
                     // profile by rail end minus rail start.
                     _ = srf.Translate(rail_.PointAtEnd - rail_.PointAtStart);
-                    breps.Add(srf);
+                    if (!rail_.IsClosed)
+                        breps.Add(srf);
 
                     Brep[] result = Brep.JoinBreps(breps, tol);
                     if (result.Length == 1)
