@@ -100,7 +100,7 @@ namespace SurfaceComponents.Freeform
             // Fillet edges.
             var radii = ArrayEx.Create(radius, filtered.Length);
             // Equal start and end radii give a constant fillet along every chosen edge.
-            var results = Brep.CreateFilletEdges(brp, filtered, radii, radii, BlendType.Chamfer, fType, setback, tol, ang.Radians);
+            var results = Brep.CreateFilletEdges(brp, filtered, radii, radii, BlendType.Fillet, fType, setback, tol, ang.Radians);
             if (results.IsNullOrEmpty())
             {
                 access.AddError("Failed Fillet", "The fillet operation did not yield a result.");
