@@ -93,16 +93,21 @@ namespace SurfaceComponents.Freeform
                 return;
             }
             var srf = Rhino.Geometry.NurbsSurface.CreateFromPoints(cp, countU, countV, degreeU, degreeV);
+            if (srf == null)
+            {
+                access.AddError("Invalid inputs.", "These points and knots do not describe a valid NURBS surface.");
+                return;
+            }
             if (wt != null)
             {
-                // Weights fill the net in the same row order as the points: k runs along U and
-                // wraps to the next V row l.
+                // Weights fill the net in the same order as the surface stores the points: k runs
+                // along V and wraps to the next U row l.
                 int k = 0, l = 0;
                 for (int i = 0; i < wt.Length; i++)
                 {
-                    srf.Points.SetWeight(k, l, wt[i]);
+                    srf.Points.SetWeight(l, k, wt[i]);
                     k++;
-                    if (k >= countU)
+                    if (k >= countV)
                     {
                         k = 0;
                         l++;
