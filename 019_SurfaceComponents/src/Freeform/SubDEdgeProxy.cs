@@ -233,7 +233,8 @@ internal sealed class SubDEdgeProxy
             list = new System.Collections.Generic.List<System.Double>();
             splits.Add(e, list);
           }
-          list.Add(parameter);
+          if (!list.Exists(p => System.Math.Abs(p - parameter) <= tolerance))
+            list.Add(parameter);
         }
       }
     }
