@@ -92,6 +92,11 @@ public sealed class SurfaceFromEdges : Component, IPinCushion
         // Two to four curves go to the edge-surface constructor. Kinked faces are then split so
         // that each face is smooth.
         Brep edgeSurface = Brep.CreateEdgeSurface(curves);
+        if (edgeSurface == null)
+        {
+          access.AddError("Edge surface failed.", "A surface could not be created from the supplied edge curves.");
+          break;
+        }
         edgeSurface.Faces.SplitKinkyFaces();
         access.SetItem(0, edgeSurface);
         break;
