@@ -117,7 +117,7 @@ namespace SurfaceComponents.Spheres
             // clip. The u direction gets twice the points because it spans the full turn while v
             // spans half.
             int divs = density.Clip(4, 1000);
-            return rational.Rebuild(3, 3, divs, 2 * divs);
+            return rational.Rebuild(3, 3, 2 * divs, divs);
         }
 
         /// <summary>
@@ -186,13 +186,13 @@ namespace SurfaceComponents.Spheres
                 new Point3d(-s3,-s3, s3),
             };
 
-            // Tetrahedron faces - 4 triangles, CCW from outside.
+            // Tetrahedron faces - 4 triangles, CW from outside, as subdivision reverses the winding.
             Triangle[] faces =
             {
-                new Triangle(vertices[0], vertices[1], vertices[2]),
-                new Triangle(vertices[0], vertices[3], vertices[1]),
-                new Triangle(vertices[0], vertices[2], vertices[3]),
-                new Triangle(vertices[3], vertices[2], vertices[1]),
+                new Triangle(vertices[0], vertices[2], vertices[1]),
+                new Triangle(vertices[0], vertices[1], vertices[3]),
+                new Triangle(vertices[0], vertices[3], vertices[2]),
+                new Triangle(vertices[3], vertices[1], vertices[2]),
             };
 
             Mesh sphere4 = new Mesh();
