@@ -93,8 +93,8 @@ namespace SurfaceComponents.Tubes
         normals[i] = new Vector3d[rev.Points.CountV];
         for (int j = 0; j < rev.Points.CountV; j++)
         {
-          // Indices are wrapped by the count minus 5 when reading Greville points.
-          var gp = rev.Points.GetGrevillePoint(i % (rev.Points.CountU - 5), j % (rev.Points.CountV - 5));
+          // Greville points are read at each control point's own indices.
+          var gp = rev.Points.GetGrevillePoint(i, j);
           normals[i][j] = rev.NormalAt(gp.X, gp.Y);
         }
       }
