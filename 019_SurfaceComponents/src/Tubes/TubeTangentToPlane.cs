@@ -51,7 +51,7 @@ namespace SurfaceComponents.Tubes
             if (Intersection.LinePlane(ax, tp, out var t) && t > 0.0 && t < 1.0)
             {
                 access.AddWarning("Intersecting axis.", "Axis ought not intersect the tangent plane.");
-                ax = t <= 0.5 ? new Line(ax.From, ax.PointAt(t)) : new Line(ax.PointAt(t), ax.To);
+                ax = t <= 0.5 ? new Line(ax.PointAt(t), ax.To) : new Line(ax.From, ax.PointAt(t));
             }
 
             var pl1 = new Plane(ax.From, ax.Direction);
