@@ -106,7 +106,7 @@ namespace SurfaceComponents.Tubes
             // example, a span of 0.4 is extended by 0.3 at each end.
             if (dist < 1.0)
             {
-                double s = (1.0 - dist) / 2.0;
+                double s = (ta <= tb ? 1.0 : -1.0) * (1.0 - dist) / 2.0;
                 ca -= s * axis.UnitTangent;
                 cb += s * axis.UnitTangent;
             }
