@@ -48,7 +48,6 @@ namespace RhinoWindows.ViewModels
         {
             var window = Window.FromNib(windowNibName, this);
 
-            window.ShowModal();
             return window;
         }
 
@@ -57,7 +56,6 @@ namespace RhinoWindows.ViewModels
         {
             var window = Window.FromApplicationNib(windowNibName, this);
 
-            window.ShowModal();
             return window;
         }
 
