@@ -761,7 +761,7 @@ namespace RhinoMac.Runtime
       {
         var array = new string[nsArray.Count];
         for (nuint ui = 0, count = nsArray.Count; ui < count; ui++)
-          array[ui] = nsArray.GetItem<NSString>(ui).ToString();
+          array[ui] = nsArray.GetItem<NSString>(ui)?.ToString() ?? string.Empty;
         persistentSettings.SetStringList(settingsKey, array);
         return true;
       }
@@ -841,7 +841,7 @@ namespace RhinoMac.Runtime
       try
       {
         userDefaults = RhinoUserDefaults;
-        var prefix = KeyPrefixFromPlugInId(persistentSettings.Parent.PlugInId, KeyPrefixTypeFromSettings(persistentSettings), out _);
+        var prefix = PlistKeyFromPersistentSettings(persistentSettings).TrimEnd('.') + ".";
         var removeKey = prefix + key;
         userDefaults.RemoveObject(removeKey);
         userDefaults.Synchronize();
@@ -862,7 +862,7 @@ namespace RhinoMac.Runtime
       try
       {
         var keys = KeysForPlugIn(persistentSettings.Parent.PlugInId, null);
-        var removeKeyPrefix = PlistKeyFromPersistentSettings(persistentSettings) + "." + key + ".";
+        var removeKeyPrefix = PlistKeyFromPersistentSettings(persistentSettings).TrimEnd('.') + "." + key + ".";
         var count = 0;
         foreach (var plistKey in keys)
         {
