@@ -114,7 +114,7 @@ namespace RhinoSplash
           return string.Format(Rhino.UI.Localization.LocalizeString("{0} minutes ago", 8), (int)Math.Abs(ts.TotalMinutes));
         if(d.DayOfYear == DateTime.Now.DayOfYear)
           return string.Format(Rhino.UI.Localization.LocalizeString("Today at {0}", 9), d.ToShortTimeString());
-        if(ts.TotalDays < 2)
+        if(d.Date == DateTime.Now.Date.AddDays(-1))
           return string.Format(Rhino.UI.Localization.LocalizeString("Yesterday at {0}", 10), d.ToShortTimeString());
         return d.ToString();
       }
