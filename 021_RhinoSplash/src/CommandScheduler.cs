@@ -19,11 +19,30 @@ namespace RhinoSplash
         public static CommandScheduler Instance => instance;
 
         /// <summary>
-        /// Queued behind _SaveAs so the flag is cleared only after the save command returns.
+        /// Queued behind _SaveAs so the flag is cleared only after the save command succeeds.
         /// </summary>
         private class SetDocModifiedFalse : ISplashCommand
         {
+            private static bool s_saveSucceeded;
+
+            public static void Track()
+            {
+                s_saveSucceeded = false;
+                Rhino.Commands.Command.EndCommand -= OnEndCommand;
+                Rhino.Commands.Command.EndCommand += OnEndCommand;
+            }
+
+            private static void OnEndCommand(object sender, Rhino.Commands.CommandEventArgs e)
+            {
+                if (e.CommandEnglishName == "SaveAs")
+                    s_saveSucceeded = e.CommandResult == Rhino.Commands.Result.Success;
+            }
+
             public void Execute() {
+                Rhino.Commands.Command.EndCommand -= OnEndCommand;
+                if (!s_saveSucceeded)
+                    return;
+                s_saveSucceeded = false;
                 RhinoDoc.ActiveDoc.Modified = false;
             }
         }
@@ -108,6 +127,7 @@ namespace RhinoSplash
         public void SaveModifiedDoc()
         {
             var command = $"_SaveAs";
+            SetDocModifiedFalse.Track();
             EnqueueCommand(new CmdRunScript(command));
 
             // We need to set Modified = false, but after saving of course
