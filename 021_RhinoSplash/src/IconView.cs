@@ -111,7 +111,7 @@ namespace RhinoSplash
         return new Rectangle(0, 0, 0, 0);
       Control first = Controls[0];
       Control last = Controls[Controls.Count - 1];
-      return new Rectangle(first.Left, first.Top, last.Bottom, last.Right);
+      return Rectangle.FromLTRB(first.Left, first.Top, last.Right, last.Bottom);
     }
 
 
