@@ -44,7 +44,7 @@ namespace RhinoSplash
           if (value)
             options_key.SetValue(key_path + " Shown", "yes");
           else
-            options_key.DeleteValue(key_path + " Shown");
+            options_key.DeleteValue(key_path + " Shown", false);
         }
       }
     }
