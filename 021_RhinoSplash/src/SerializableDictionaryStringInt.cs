@@ -49,7 +49,11 @@ namespace RhinoSplash
       // Steps inside the wrapper element that XmlSerializer is positioned on, so the next element
       // must be the <dictionary> written by WriteXml.
       reader.Read();
+      reader.MoveToContent();
+      bool isEmpty = reader.IsEmptyElement;
       reader.ReadStartElement("dictionary");
+      if (isEmpty)
+        return;
       while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
       {
         reader.ReadStartElement("item");
