@@ -1199,12 +1199,15 @@ namespace RhinoSplash
 
         if (isCloudZoo)
         {
-          // The previous avatar is disposed before it is replaced.
-          m_userAvatar.Image?.Dispose();
-          m_userAvatar.Image = await Task.Run(() =>
+          // The previous avatar is disposed after it is replaced, unless the same object comes back.
+          var new_avatar = await Task.Run(() =>
           {
             return RhinoApp.LoggedInUserAvatar;
           });
+          var old_avatar = m_userAvatar.Image;
+          m_userAvatar.Image = new_avatar;
+          if (old_avatar != null && !ReferenceEquals(old_avatar, new_avatar))
+            old_avatar.Dispose();
           // Remove then add, so repeated refreshes keep exactly one click handler.
           m_userAvatar.Click -= UserAvatarBox_Click;
           m_userAvatar.Click += UserAvatarBox_Click;
