@@ -46,6 +46,8 @@ public readonly struct ContentId: IEquatable<ContentId>, IComparable<ContentId>
      /// </summary>
      public bool IsTopicIdentifier => !string.IsNullOrWhiteSpace(Topic);
 
+     private bool HasNoKind => !IsTermIdentifier && !IsSpecIdentifier && !IsTopicIdentifier;
+
      /// <summary>
      /// Initializes a new instance of the <see cref="ContentId"/> class.
      /// </summary>
@@ -146,9 +148,8 @@ public readonly struct ContentId: IEquatable<ContentId>, IComparable<ContentId>
                return string.Equals(Topic, other.Topic, StringComparison.InvariantCulture);
           }
 
-          // Identifiers with no kind are never equal, not even to themselves, so
-          // default(ContentId) does not equal itself.
-          return false;
+          // Identifiers with no kind are equal to each other, so default(ContentId) equals itself.
+          return other.HasNoKind;
      }
 
      /// <inheritdoc />
@@ -164,7 +165,7 @@ public readonly struct ContentId: IEquatable<ContentId>, IComparable<ContentId>
                }
                else
                {
-                    return -1;
+                    return other.HasNoKind ? 1 : -1;
                }
           }
 
@@ -178,7 +179,7 @@ public readonly struct ContentId: IEquatable<ContentId>, IComparable<ContentId>
                }
                else
                {
-                    return -1;
+                    return other.HasNoKind ? 1 : -1;
                }
           }
 
@@ -194,8 +195,8 @@ public readonly struct ContentId: IEquatable<ContentId>, IComparable<ContentId>
                }
           }
 
-          // An identifier with no kind sorts before everything, including another identifier with
-          // no kind, so comparing it with itself gives -1.
-          return -1;
+          // An identifier with no kind sorts before everything else, and compares equal to another
+          // identifier with no kind.
+          return other.HasNoKind ? 0 : -1;
      }
 }
