@@ -71,8 +71,8 @@ namespace DocumentationPlatform
             string oldHash = _contentHash;
             string newHash = GetFileHash(Path);
             
-            // Quick out for no change
-            if (oldHash == newHash)
+            // Quick out for no change, or for a resource (resources are never hashed)
+            if (oldHash == newHash || _content is Resource)
                 return false;
 
             // Load and update
@@ -91,7 +91,12 @@ namespace DocumentationPlatform
             }
             else
             {
-                record.RemoveFile(content);
+                string failedHash = GetFileHash(Path);
+                lock (this)
+                {
+                    _contentHash = failedHash;
+                }
+                record.RemoveFile(_content);
             }
 
             return true;
