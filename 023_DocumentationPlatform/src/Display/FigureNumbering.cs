@@ -87,9 +87,17 @@ namespace DocumentationPlatform.Display
         
         public string NextTable
         {
-            // The letter is 'A' plus the number of tables so far: 0 gives A, 1 gives B and 25
-            // gives Z.
-            get => ((char)('A' + _tableNames.Count)).ToString();
+            // The letters follow the number of tables so far: 0 gives A, 1 gives B, 25 gives Z
+            // and 26 gives AA.
+            get => ToLetters(_tableNames.Count);
+        }
+
+        private static string ToLetters(int index)
+        {
+            string letters = string.Empty;
+            for (int n = index + 1; n > 0; n = (n - 1) / 26)
+                letters = (char)('A' + (n - 1) % 26) + letters;
+            return letters;
         }
 
         /// <summary>
