@@ -27,7 +27,8 @@ namespace DocumentationPlatform.Display
 
             for (var position = 0; position < html.Length; position++)
             {
-                if (html[position] != '<')
+                if (html[position] != '<'
+                    || (depth > 0 && IsRawTextLessThan(html, position, protectedTag)))
                 {
                     // depth counts nested open tags of the same name as the verbatim element, so
                     // an inner one does not end protection early.
@@ -109,6 +110,17 @@ namespace DocumentationPlatform.Display
             // A tag ending in "/>" closes itself, e.g. "<code/>" opens no protection.
             empty = last > start && html[last] == '/';
             return true;
+        }
+
+        // Inside script or style, a '<' is text unless it begins the element's closing tag.
+        static bool IsRawTextLessThan(string html, int position, string tag)
+        {
+            if (!string.Equals(tag, "script", StringComparison.OrdinalIgnoreCase)
+                && !string.Equals(tag, "style", StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            return string.Compare(html, position, "</" + tag, 0, tag.Length + 2, StringComparison.OrdinalIgnoreCase) != 0;
         }
 
         static bool IsVerbatim(string html, int start, int end, string name)
