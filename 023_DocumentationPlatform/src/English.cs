@@ -732,7 +732,7 @@ namespace DocumentationPlatform
         private static bool ToPluralLatinateLigatures(string word, out string plural)
         {
             plural = null;
-            if (!word.EndsWith("A"))
+            if (!word.EndsWith("A", StringComparison.OrdinalIgnoreCase))
                 return false;
 
             foreach (string text in _latinates)
