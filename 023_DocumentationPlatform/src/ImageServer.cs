@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace DocumentationPlatform
@@ -79,11 +80,19 @@ namespace DocumentationPlatform
         /// <param name="ar">The <see cref="IAsyncResult"/> of the operation.</param>
         private void ListenerCallback(IAsyncResult ar)
         {
-            // Re-invoke the method in order to receive the next context.
-            _listener.BeginGetContext(new AsyncCallback(ListenerCallback), null);
+            HttpListenerContext context;
+            try
+            {
+                // Re-invoke the method in order to receive the next context.
+                _listener.BeginGetContext(new AsyncCallback(ListenerCallback), null);
 
-            // Wait for the context.
-            var context = _listener.EndGetContext(ar);
+                // Wait for the context.
+                context = _listener.EndGetContext(ar);
+            }
+            catch(Exception) when (_disposed)
+            {
+                return;
+            }
 
             // Get the requested relative URI.
             var userPath = context.Request.RawUrl;
@@ -165,7 +174,8 @@ namespace DocumentationPlatform
             // The content type is resolved from the file extension, so the
             // merged file is written as a .png. An existing merged file is
             // re-used as long as it is newer than the original.
-            string outputPath = Path.GetTempPath() + baseSource + ".png";
+            string outputPath = Path.GetTempPath() + baseSource + "."
+                + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Path.GetFullPath(imageUri)))) + ".png";
             if(File.Exists(outputPath)
                 && File.GetLastWriteTime(outputPath) > File.GetLastWriteTime(imageUri))
             {
@@ -234,9 +244,9 @@ namespace DocumentationPlatform
 
         public static string Decrypt(string text)
         {
-            if(text.Contains("%20"))
+            if(text.Contains('%'))
             {
-                text = text.Replace("%20", " ");
+                text = Uri.UnescapeDataString(text);
             }
 
             return Xxcrypt(text, Key1, Key0);
