@@ -109,8 +109,8 @@ namespace DocumentationPlatform
 			return direction;
 		}
 
-		/// <summary>Hash code for this instance is the hash code of <see cref="Word"/>.</summary>
-		public override int GetHashCode() => Word.GetHashCode();
+		/// <summary>Hash code for this instance is the case-insensitive hash code of <see cref="Word"/>.</summary>
+		public override int GetHashCode() => StringComparer.InvariantCultureIgnoreCase.GetHashCode(Word);
 
 		/// <summary>
 		/// Compare to a different glossary union term by comparing only the words with a case-insensitive comparison.
