@@ -68,7 +68,7 @@ namespace DocumentationPlatform
         /// <returns><see langword="true"/> if the <see cref="Trigram"/>s are equal; <see langword="false"/> otherwise.</returns>
         bool IEquatable<Trigram>.Equals(Trigram other)
         {
-            return Hash == other.Hash;
+            return A == other.A && B == other.B && C == other.C;
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace DocumentationPlatform
         /// <returns><see langword="true"/> if the <see cref="Trigram"/>s are equal; <see langword="false"/> otherwise.</returns>
         public override bool Equals(object obj)
         {
-            return obj is Trigram trigram && Hash == trigram.Hash;
+            return obj is Trigram trigram && A == trigram.A && B == trigram.B && C == trigram.C;
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace DocumentationPlatform
                     k++;
                 }
 
-                if(ch3 == default)
+                if(ch3 == default || k >= source.Length)
                 {
                     yield break;
                 }
