@@ -166,13 +166,13 @@ namespace RhinoScriptCompiler
       get { return _minimumRhinoVersion; }
       set
       {
-        if (double.TryParse(value, out double d))
+        if (decimal.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal d))
         {
           var major = (int)d;
           // The minor part keeps only the first decimal digit: "6.5" gives 6.5 and "7.25" gives
           // 7.2 (10 × 0.25 = 2.5, truncated to 2). Values that don't parse, or whose major part is
           // below 6, leave the current value unchanged.
-          var minor = (int)(10.0 * (d - (int)d));
+          var minor = (int)(10m * (d - (int)d));
           if (major >= 6)
             _minimumRhinoVersion = string.Format("{0}.{1}", major, minor);
         }
@@ -878,7 +878,7 @@ namespace RhinoScriptCompiler
         UI.WriteLine();
         UI.GetKey("Press any key to continue");
       }
-      return true;
+      return !results.Errors.HasErrors;
     }
 
     string SafeString(string text)
@@ -889,6 +889,7 @@ namespace RhinoScriptCompiler
       // doubled again. For example, "a\b" becomes "a\\b". Only Environment.NewLine sequences are
       // converted, so a lone line feed on Windows passes through unchanged.
       text = text.Replace("\\", "\\\\");
+      text = text.Replace("\"", "\\\"");
       text = text.Replace("\t", "\\t");
       text = text.Replace(Environment.NewLine, "\\n");
       return text;
