@@ -30,8 +30,8 @@ namespace RhinoScriptCompiler
       if (!Directory.Exists(yak_build_dir))
         Directory.CreateDirectory(yak_build_dir);
 
-      // Without overwrite, File.Copy throws if the .rhp is already in the yakbuild folder.
-      File.Copy(rhpPath, Path.Combine(yak_build_dir, Path.GetFileName(rhpPath)));
+      // With overwrite, an earlier copy of the .rhp in the yakbuild folder is replaced.
+      File.Copy(rhpPath, Path.Combine(yak_build_dir, Path.GetFileName(rhpPath)), true);
       CreateManifest(yak_build_dir, project);
 
       var si = new ProcessStartInfo()
