@@ -186,7 +186,7 @@ namespace Yak.Helpers
 
     public bool Equals(VersionNumber other)
     {
-      return CompareTo(other) == 0;
+      return !ReferenceEquals(other, null) && CompareTo(other) == 0;
     }
 
     public override int GetHashCode()
