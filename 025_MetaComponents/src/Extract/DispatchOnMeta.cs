@@ -32,8 +32,8 @@ namespace MetaComponents.Extract
         private bool _retainTopology;     // Keep nulls
 
         /// <summary>
-        /// One tuple holds the rule tree, its parse errors and the filters, so readers always see a
-        /// consistent triple by copying a single field.
+        /// One tuple holds the rule tree, its parse errors and the filters; readers copy it under
+        /// the lock so they always see a consistent triple.
         /// </summary>
         private (ITree tree, string[] errors, RuleFilter[] filter) _cache;
         private readonly object _cacheLock = new();
@@ -163,8 +163,12 @@ namespace MetaComponents.Extract
 
             access.GetTree(1, out Tree<string> tree);
 
-            // Copy reference onto stack.
-            var cache = _cache;
+            // Copy value onto stack under the lock, as a tuple copy is not atomic.
+            (ITree, string[], RuleFilter[]) cache;
+            lock (_cacheLock)
+            {
+                cache = _cache;
+            }
             // The cache is keyed by reference identity of the rule tree, not by its contents.
             var (refTree, errArr, filArr) = cache;
 
