@@ -62,8 +62,8 @@ public sealed class AssignDisplayColour : Component, IPinCushion
 		if (access.GetItem(DisplayGradientPin.Id, out Gradient? gradient) && gradient is not null)
 		{
 			// This maps the iteration to 0..1. For example, with 5 iterations, index 2 gives t =
-			// 0.5. With a single iteration the division is 0/0, so t is NaN.
-			double t = access.Index / (access.Iterations-1.0);
+			// 0.5. With a single iteration t is 0.
+			double t = access.Iterations > 1 ? access.Index / (access.Iterations-1.0) : 0.0;
 			var (t0, t1) = gradient.IntrinsicDomain;
 			// A gradient with an effectively zero-width domain cannot be interpolated, so its
 			// start colour is used for every item.
