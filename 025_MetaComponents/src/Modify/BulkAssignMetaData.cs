@@ -599,12 +599,12 @@ public sealed class BulkAssignMetaData : ModularComponent
             if (!access.GetItem(i, out object dashes))
               break;
 
-            // Plot dashes are written under the display dashes key, so when both dash inputs yield
-            // a value the one processed later in input order decides what ends up under that key.
+            // Plot dashes are written under their own plot dashes key, separate from the display
+            // dashes key.
             if (dashes is string xs)
-              metaData += (StandardNames.Display.Dashes, xs);
+              metaData += (StandardNames.Rhino.PlotDashes, xs);
             else if (dashes is double xd)
-              metaData += (StandardNames.Display.Dashes, xd);
+              metaData += (StandardNames.Rhino.PlotDashes, xd);
             else
               access.AddError("Invalid curve dashes value.", $"The '{access.NameIn(i)}' input contains an invalid curve dash pattern value.");
 
