@@ -44,7 +44,7 @@ namespace DisplayComponents.Analysis
       access.SetItem(2, c.Bb);
       // The boolean passed to ToHex selects a formatting option of Eto's hex output, which is
       // shown as the HTML descriptor.
-      access.SetItem(3, c.ToHex(true));
+      access.SetItem(3, c.ToHex(false));
     }
   }
 }
