@@ -402,10 +402,10 @@ namespace DisplayComponents.Analysis
             break;
           case CurvatureKind.Gaussian:
             // The Gaussian range is made symmetric about zero, so a zero value sits at the
-            // gradient's centre. For example, a minimum of -0.2 and a deviation of 0.05 give -0.3
+            // gradient's centre. For example, an average of -0.2 and a deviation of 0.05 give -0.3
             // to 0.3.
-            double l0 = Math.Abs(min+2*dev);
-            double l1 = Math.Abs(min-2*dev);
+            double l0 = Math.Abs(avg+2*dev);
+            double l1 = Math.Abs(avg-2*dev);
             a0 = -Math.Max(l0,l1);
             a1 = Math.Max(l0,l1);
             break;
