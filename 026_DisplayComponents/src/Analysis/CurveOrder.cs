@@ -431,9 +431,9 @@ public sealed class CurveOrder : Component, Grasshopper2.Parameters.IPinCushion
         }
         else if (_displays[i]._solution == current_solution)
         {
-          // The colour and stroke come from the guise. The gradient colour stored in the entry is
-          // not used in this call.
-          _displays[i].Draw(pipeline, stroke, width);
+          // The stroke comes from the guise. The gradient colour stored in the entry is used when
+          // present and the component is not selected, otherwise the guise colour.
+          _displays[i].Draw(pipeline, this.Selected ? stroke : _displays[i]._colour ?? stroke, width);
         }
       }
     }
