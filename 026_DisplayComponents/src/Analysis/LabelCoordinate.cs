@@ -18,6 +18,7 @@ using Grasshopper2.UI;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using IoAttribute = GrasshopperIO.IoIdAttribute;
 using WinColor = System.Drawing.Color;
@@ -102,7 +103,7 @@ namespace DisplayComponents.Analysis
             foreach (var pear in points.NonNullPears)
             {
                 var pt = pear.Item;
-                string label = string.Format(coordinateFormat, pt.X, pt.Y, pt.Z);
+                string label = string.Format(CultureInfo.InvariantCulture, coordinateFormat, pt.X, pt.Y, pt.Z);
 
                 WinColor? colour = null;
                 // Both metadata keys are tried in turn; the first one found supplies the colour,
