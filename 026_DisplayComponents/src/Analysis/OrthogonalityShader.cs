@@ -182,9 +182,9 @@ namespace DisplayComponents.Analysis
         var uv = new Point2d(dom_0.ParameterAt(mpt.X), dom_1.ParameterAt(mpt.Y));
         surface.EvaluateUvDirections(uv, out var du, out var dv);
         var angle = Vector3d.VectorAngle(du, dv);
-        // Signed deviation from a right angle in radians: perpendicular directions give 0, a 60
-        // degree angle gives about +0.52, and 120 degrees about -0.52.
-        os[i] = (Math.PI / 2) - angle;
+        // Signed deviation from a right angle in degrees: perpendicular directions give 0, a 60
+        // degree angle gives +30, and 120 degrees -30.
+        os[i] = ((Math.PI / 2) - angle) * (180.0 / Math.PI);
       }
     }
 
@@ -194,6 +194,8 @@ namespace DisplayComponents.Analysis
       access.GetItem(1, out Gradient gradient);
 
       var mesh = ShapeToMesh(shape, out var os);
+      if (mesh is null || os is null)
+        throw new MessageException("Invalid Shape", "Mesh shapes cannot be analysed for orthogonality.");
 
       if (gradient.Mapping.HasAutomaticBounds)
       {
