@@ -272,7 +272,7 @@ namespace DisplayComponents.Analysis
     /// <summary>
     /// Greedy search for an x-by-y grid near targetCount with roughly square cells. It starts from
     /// one cell per unit length, adds or removes a row or column along the longer cell side, and
-    /// stops on an exact match or when a step would move further from the target. Example: a 10x10
+    /// stops on an exact match or when a step would not move closer to the target. Example: a 10x10
     /// boundary with target 50 starts at 10x10=100 and shrinks one axis at a time until reaching
     /// 10x5=50.
     /// </summary>
@@ -311,8 +311,8 @@ namespace DisplayComponents.Analysis
         }
 
         int blissDeviation = Math.Abs(newXCells * newYCells - targetCount);
-        // Stop when the step makes the deviation worse. Equal deviation keeps searching.
-        if (blissDeviation > newDeviation) return (xCells, yCells);
+        // Stop when the step does not reduce the deviation.
+        if (blissDeviation >= newDeviation) return (xCells, yCells);
 
         xCells = newXCells;
         yCells = newYCells;
