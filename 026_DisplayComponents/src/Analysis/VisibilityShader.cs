@@ -149,7 +149,7 @@ namespace DisplayComponents.Analysis
           // The ray direction spans observer to vertex, so t = 1 reaches the vertex. A smaller t
           // means the mesh was hit first.
           var t = Intersection.MeshRay(Mesh,ray);
-          if(t < 1.0)
+          if(t >= 0.0 && t < 1.0)
           {
             // A hit within 0.01 of the vertex counts as the vertex itself, so faces touching it
             // don't hide it.
