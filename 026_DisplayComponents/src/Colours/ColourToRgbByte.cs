@@ -55,7 +55,7 @@ public sealed class ColourToRgbByte : Component {
     access.SetItem(0, col.Rb);
     access.SetItem(1, col.Gb);
     access.SetItem(2, col.Bb);
-    // The descriptor is produced by Eto's ToHex, called with true.
-    access.SetItem(3, col.ToHex(true));
+    // The descriptor is produced by Eto's ToHex, called with false.
+    access.SetItem(3, col.ToHex(false));
   }
 }
