@@ -94,11 +94,13 @@ namespace DisplayComponents.Cycles
                     return Number.ToString();
                 case CyclesShaderType.Colour:
                     return Colour.ToString();
-                // Addition and subtraction do not bracket their operands, so "a - (b + c)" reads
-                // as "a - b + c".
+                // Addition does not bracket its operands; subtraction brackets a right operand that
+                // is itself a sum or difference, so "a - (b + c)" keeps its brackets.
                 case CyclesShaderType.Addition:
                     return $"{A} + {B}";
                 case CyclesShaderType.Subtraction:
+                    if (B != null && (B.Type == CyclesShaderType.Addition || B.Type == CyclesShaderType.Subtraction))
+                        return $"{A} - ({B})";
                     return $"{A} - {B}";
                 case CyclesShaderType.Multiplication:
                     // Multiplication and division put brackets around any operand whose text
