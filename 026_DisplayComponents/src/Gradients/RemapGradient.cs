@@ -47,7 +47,7 @@ namespace DisplayComponents.Gradients
       else if (target.Length.Equals(0))
       {
         access.AddWarning("Zero-length interval.", $"The '{access.NameIn(2)}' input contains a zero length interval, which cannot be mapperd into.");
-        access.SetItem(0, target);
+        access.SetItem(0, gradient);
       }
       else
       {
