@@ -350,7 +350,7 @@ namespace DisplayComponents
       {
         // Silhouettes are also projected onto the page plane, so they lie flat even when
         // FlattenDrawing is off.
-        var xfpln = xform * Transform.PlanarProjection(page.Plane);
+        var xfpln = Transform.PlanarProjection(page.Plane) * xform;
         var sils = new List<Curve>();
 
         foreach (var seg in hiddenCalc.Segments)
