@@ -68,9 +68,9 @@ namespace DisplayComponents
       var ww = 0.5 * frame.Width;
       var hh = 0.5 * frame.Height;
 
-      // The frustum half-sizes match the frame, so the view shows exactly the rectangle. Near and
-      // far are fixed at 0.1 and 1000.
-      view.SetFrustum(-ww, ww, -hh, hh, 0.1, 1000);
+      // The frustum half-sizes match the frame, so the view shows exactly the rectangle. Near is
+      // fixed at 0.1 and far is at least 1000, extended to reach well past the frame.
+      view.SetFrustum(-ww, ww, -hh, hh, 0.1, System.Math.Max(1000, 2 * System.Math.Abs(dist)));
       view.SetCameraUp(frame.Plane.YAxis);
 
       access.SetItem(0, view);
