@@ -72,9 +72,9 @@ namespace DisplayComponents.Time
           Grasshopper2.Maths.Wrap(longitude.Degrees, -180, 180),
           date
         );
-        // The vector is subtracted from the world origin, not from the sphere centre, so a dome
-        // whose centre is moved does not move the curve.
-        points.Add(Point3d.Origin - v);
+        // The vector is subtracted from the sphere centre, so a dome whose centre is moved
+        // moves the curve with it.
+        points.Add(sky_dome.Center - v);
         date = date.AddDays(1);
       }
       while (date.Year == year);
