@@ -49,9 +49,9 @@ public sealed class ConstructMesh : Component
         access.AddError($"The '{access.NameIn(0)}' and '{access.NameIn(2)}' inputs are mismatched.", $"An equal number of vertices and normals must be provided.");
       else
       {
-        // The array is sized by leaf count but filled only from non-null items. count tracks the
-        // next free slot.
-        var normalsArr = new Rhino.Geometry.Vector3f[normals.LeafCount];
+        // The array is sized by the non-null item count and filled only from non-null items. count
+        // tracks the next free slot.
+        var normalsArr = new Rhino.Geometry.Vector3f[normals.ItemCount];
         int count = 0;
         foreach (var normal in normals.NonNullItems)
         {
