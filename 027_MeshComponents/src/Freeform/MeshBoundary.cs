@@ -51,6 +51,11 @@ namespace MeshComponents.Freeform
       }
 
       var m = Mesh.CreateFromClosedPolyline(pl);
+      if (m == null)
+      {
+        access.AddError("Mesh creation failed", "A mesh could not be created from the boundary polyline.");
+        return;
+      }
       // Normals are computed so the returned mesh shades without a later step.
       m.Normals.ComputeNormals();
 
