@@ -242,7 +242,7 @@ namespace MeshComponents.Freeform
       access.GetITwig(0, out var points);
       // Only points from the original input trigger the duplicate warning; coincident points from
       // constraints are merged silently.
-      var originalCount = points.LeafCount;
+      var originalCount = points?.LeafCount ?? 0;
 
       access.GetTolerance(out double tol);
 
