@@ -115,7 +115,7 @@ namespace MeshComponents.Freeform
             var skips = new List<int>();
 
             // The plane only supplies vertex and face topology; every vertex position is
-            // overwritten below, so the interval sizes do not matter.
+            // overwritten or removed below, so the interval sizes do not matter.
             Mesh mesh = Mesh.CreateFromPlane(Plane.WorldXY, new Interval(-100, 100), new Interval(-100,100), width, height);
             mesh.Vertices.UseDoublePrecisionVertices = true;
 
@@ -146,6 +146,32 @@ namespace MeshComponents.Freeform
                     mesh.Vertices.SetVertex(index, point);
                 }
             }
+
+            if (closeU)
+                for (int r = 0; r <= height; r++)
+                {
+                    int first = (width + 1) * r;
+                    if (skips.Contains(first))
+                        skips.Add(first + width);
+                    else
+                        mesh.Vertices.SetVertex(first + width, mesh.Vertices.Point3dAt(first));
+                }
+
+            if (closeV)
+                for (int c = 0; c <= width; c++)
+                {
+                    int last = (width + 1) * height + c;
+                    if (skips.Contains(c))
+                        skips.Add(last);
+                    else
+                        mesh.Vertices.SetVertex(last, mesh.Vertices.Point3dAt(c));
+                }
+
+            if (skips.Count > 0)
+                mesh.Vertices.Remove(skips, true);
+
+            if (closeU || closeV)
+                mesh.Vertices.CombineIdentical(true, true);
 
             mesh.RebuildNormals();
             return Garden.Pear(mesh);
