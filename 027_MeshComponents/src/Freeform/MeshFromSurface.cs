@@ -114,8 +114,8 @@ namespace MeshComponents.Freeform
             if (hasGMax) access.RectifyDomain(ref gMax, (gMin, 1000000), "maximum grid count");
 
             bool hasDens = access.GetItem(12, out int dens);
-            // Density is limited to 0..6. It is also passed directly to the SubD mesher below,
-            // where an omitted value arrives as the default int, 0.
+            // Density is limited to 0..6. It sets the SubD display parameters used by the SubD
+            // mesher below.
             if (hasDens) access.RectifyDomain(ref dens, (0, 6), "subdivision density");
             
             // Prepare standard reconstruction parameters.
@@ -228,7 +228,7 @@ namespace MeshComponents.Freeform
                 {
                     u  = (int)Math.Ceiling(Math.Max(tb.Radius1, tb.Radius2) * Math.PI / eMax);
                     v  = (int)Math.Ceiling(tb.SlantHeight / eMax);
-                    vc = (int)Math.Ceiling(Math.Min(tb.Wall, Math.Max(tb.Radius1, tb.Radius2) / eMax));
+                    vc = Math.Max(1, (int)Math.Ceiling(Math.Min(tb.Wall, Math.Max(tb.Radius1, tb.Radius2)) / eMax));
                 }
 
                 u = Math.Max(u, 4);
@@ -259,7 +259,7 @@ namespace MeshComponents.Freeform
                     break;
                 
                 case SurfaceLikeType.SubD:
-                    var mshd = Mesh.CreateFromSubD(sub, dens);
+                    var mshd = Mesh.CreateFromSubD(sub, (int)sp.DisplayDensity(sub));
                     access.SetItem(0, mshd);
                     break;
             
