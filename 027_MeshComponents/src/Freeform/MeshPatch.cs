@@ -66,6 +66,11 @@ namespace MeshComponents.Freeform
             // The boundary is converted to a polyline with an absolute tolerance of 1% of its
             // length.
             var mesh = Mesh.CreatePatch(ToPolyline(boundary, 0.01 * boundary.GetLength(), tolerance.Radians), tolerance.Radians, null, holes, edges, points, false, 1);
+            if (mesh is null)
+            {
+                access.AddWarning("Patch Failed", "A mesh patch could not be created from the supplied constraints.");
+                return;
+            }
             mesh.Normals.ComputeNormals();
 
             access.SetItem(0, mesh);
