@@ -152,17 +152,17 @@ namespace MeshComponents.Freeform
 
             if (constructor.Count > 0)
             {
-                // The array spans up to the highest key, so gaps in the keys stay 0 for indices or
-                // default points, e.g. keys 0 and 2 leave slot 1 at index 0.
-                var indices = new int[maxIndex + 1];
+                // The array spans up to the highest key, so gaps in the keys stay -1 and are
+                // dropped by the constructor, e.g. keys 0 and 2 leave slot 1 at -1.
+                var indices = Enumerable.Repeat(-1, maxIndex + 1).ToArray();
                 foreach (var pair in constructor)
                     indices[pair.Key] = pair.Value;
                 return new TesselationLimit((LimitType)type, indices);
             } else if (points.Count > 0)
             {
-                // Gaps stay as default points, which are valid and therefore kept by the
+                // Gaps stay as unset points, which are invalid and therefore dropped by the
                 // constructor.
-                var realPoints = new Point3d[maxIndex + 1];
+                var realPoints = Enumerable.Repeat(Point3d.Unset, maxIndex + 1).ToArray();
                 foreach (var pair in points)
                     realPoints[pair.Key] = pair.Value;
                 return new TesselationLimit((LimitType)type, realPoints);
