@@ -163,9 +163,9 @@ namespace MeshComponents.Freeform
                     lineList.Add(new Line(untransform * cc, untransform * far));
                     indexA.Add(trace[intA]);
                     indexB.Add(trace[intB]);
-                    // meta can be null after a vertex mismatch, in which case this throws.
-                    lineMeta.Add(meta[intA]);
-                    lineMeta2.Add(meta[intB]);
+                    // meta can be null after a vertex mismatch, in which case no metadata is added.
+                    lineMeta.Add(meta?[intA]);
+                    lineMeta2.Add(meta?[intB]);
                 }
                 else if (faces.Length == 2)
                 {
@@ -178,8 +178,8 @@ namespace MeshComponents.Freeform
 
                     indexA.Add(trace[intA]);
                     indexB.Add(trace[intB]);
-                    lineMeta.Add(meta[intA]);
-                    lineMeta2.Add(meta[intB]);
+                    lineMeta.Add(meta?[intA]);
+                    lineMeta2.Add(meta?[intB]);
                 }
                 else
                 {
