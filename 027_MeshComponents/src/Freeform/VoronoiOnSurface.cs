@@ -132,10 +132,6 @@ namespace MeshComponents.Freeform
                 // Ignore isolated mesh vertices.
                 if (connectedEdges.IsNullOrEmpty())
                 {
-                    // This adds a dot to the active Rhino document as a side effect, outside the
-                    // component's outputs.
-                    var obj = new TextDot(mesh.TopologyVertices.MeshVertexIndices(i)[0].ToString(), mesh.TopologyVertices[i]);
-                    _ = RhinoDoc.ActiveDoc.Objects.AddTextDot(obj);
                     continue;
                 }
 
