@@ -79,13 +79,15 @@ namespace MeshComponents
       }
 
       var polylines = new List<Polyline>();
-      // Tracing always starts at topology vertex 120, so a mesh with 120 or fewer topology
-      // vertices will fail. Paths with two points or fewer are dropped because they cannot form a
-      // useful polyline.
-      foreach (var item in TraceShore(mesh, 120))
+      // Tracing starts at each potential shore vertex. Paths with two points or fewer are dropped
+      // because they cannot form a useful polyline.
+      foreach (var start in v)
       {
-        if (item.IsNullOrEmpty() || item.Length <= 2) continue;
-        polylines.Add(new Polyline(item.Convert(t => t.P)));
+        foreach (var item in TraceShore(mesh, start))
+        {
+          if (item.IsNullOrEmpty() || item.Length <= 2) continue;
+          polylines.Add(new Polyline(item.Convert(t => t.P)));
+        }
       }
 
       access.SetTwig(1, polylines.ToArray());
