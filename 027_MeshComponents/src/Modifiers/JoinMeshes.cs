@@ -52,8 +52,8 @@ namespace MeshComponents.Modifiers
 
       if (match)
       {
-        // Starts at infinity; each shorter edge lowers it, and each step also shrinks the running
-        // value by 1%, so the tolerance ends below the shortest edge.
+        // Starts at infinity; each shorter edge lowers it, and the final value is shrunk by 1%,
+        // so the tolerance ends just below the shortest edge.
         double maxEdge = double.PositiveInfinity;
         for (int i = 0; i < m.TopologyEdges.Count; i++)
         {
@@ -63,12 +63,12 @@ namespace MeshComponents.Modifiers
           if (len < 0.000001)
             continue;
 
-          // Example: edges of 0.2 then 0.5 give min(inf, 0.2) = 0.2, then min(0.198, 0.5) = 0.198.
-          maxEdge = Math.Min(maxEdge * 0.99, len);
+          // Example: edges of 0.2 then 0.5 give min(inf, 0.2) = 0.2, then min(0.2, 0.5) = 0.2.
+          maxEdge = Math.Min(maxEdge, len);
         }
 
         // If every edge is degenerate, or there are none, the tolerance stays infinite.
-        m.MatchEdges(maxEdge, true);
+        m.MatchEdges(maxEdge * 0.99, true);
       }
 
       access.SetItem(0, m);
