@@ -79,15 +79,14 @@ public sealed class QuadRemeshOptions : Component
 
     var tuple = NTuple.Empty;
 
-    // Adaptive keys are written only in count mode. An adaptive size of zero writes no key, so
+    // Adaptive keys are written only in count mode. A negative adaptive size writes no key, so
     // Parse keeps the parameter default.
     if (valueSet)
     {
       tuple += ("count", Garden.Pear(size, null));
-      if (adaptiveCount)
-        tuple += ("adaptive-count", Garden.Pear(true, null));
+      tuple += ("adaptive-count", Garden.Pear(adaptiveCount, null));
 
-      if (adaptiveSize > 0)
+      if (adaptiveSize >= 0)
         tuple += ("adaptive-size", Garden.Pear(adaptiveSize, null));
     }
     else
@@ -104,10 +103,8 @@ public sealed class QuadRemeshOptions : Component
         break;
     }
 
-    // Only true is written. When the key is absent, Parse leaves DetectHardEdges at its default
-    // rather than setting false.
-    if (maintainCreases)
-      tuple += ("maintain-creases", Garden.Pear(true, null));
+    // Both true and false are written, so Parse sets DetectHardEdges either way.
+    tuple += ("maintain-creases", Garden.Pear(maintainCreases, null));
 
     // None writes no key, so Parse leaves the symmetry axis at its default.
     switch (symmetry)
