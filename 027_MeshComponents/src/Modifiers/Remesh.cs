@@ -53,6 +53,11 @@ public sealed class Remesh : Component
     };
     // QuadRemesh returns a new mesh, so the input mesh is left untouched.
     mesh = mesh.QuadRemesh(options);
+    if (mesh is null)
+    {
+      access.AddError("Failed Remesh", "The remeshing failed to yield a result.");
+      return;
+    }
 
     // Normals are rebuilt only when the remeshed result carries none.
     if (mesh.Normals.Count == 0)
