@@ -33,7 +33,7 @@ namespace MeshComponents.Topology
 
             // Edge indices are checked against the topology edge count before any lookup, so the
             // topology call below only receives an in-range index.
-            access.VerifyDomain(edgeIndex, (0, mesh.TopologyEdges.Count), "edge index");
+            access.VerifyDomain(edgeIndex, (0, mesh.TopologyEdges.Count - 1), "edge index");
 
             // An interior manifold edge yields two facets, a naked edge one, and a non-manifold
             // edge more.
