@@ -38,7 +38,7 @@ namespace MeshComponents.Topology
 
             // The index is validated first because the topology lookups below index directly into
             // the mesh's topology tables.
-            access.VerifyDomain(edgeIndex, (0, mesh.TopologyEdges.Count), "edge index");
+            access.VerifyDomain(edgeIndex, (0, mesh.TopologyEdges.Count - 1), "edge index");
 
             IndexPair vertices = mesh.TopologyEdges.GetTopologyVertices(edgeIndex);
             var startEdges = new List<int>();
