@@ -43,7 +43,7 @@ namespace MeshComponents.Topology
             access.GetItem(1, out int index);
 
             // The index must lie within the vertex count before any vertex lookup.
-            access.VerifyDomain(index, (0, mesh.Vertices.Count), "vertex index");
+            access.VerifyDomain(index, (0, mesh.Vertices.Count - 1), "vertex index");
             var point = mesh.Vertices.Point3dAt(index);
             access.SetItem(0, point);
 
