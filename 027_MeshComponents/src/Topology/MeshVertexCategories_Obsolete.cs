@@ -47,7 +47,7 @@ namespace MeshComponents.Topology
 
             // In topological mode each group of coincident vertices is reported once; otherwise
             // each mesh vertex is reported.
-            if (topological)
+            if (!topological)
             {
                 for (int i = 0; i < mesh.TopologyVertices.Count; ++i)
                     Categorise(mesh, -1, i, Wv, mWv, Uv, mUv, Nv, mNv, Xv, mXv);
