@@ -47,7 +47,7 @@ namespace MeshComponents.Topology
 
                 // In geometrical mode only faces and edges that reference this exact mesh vertex
                 // are kept, so items across an unwelded seam are dropped.
-                if (!topological)
+                if (topological)
                 {
                     fi = fi.RemoveAll(fi => !mesh.Faces[fi].Touches(i));
                     ei = ei.RemoveAll(ei => !mesh.EdgeTouchesVertex(ei, i));
