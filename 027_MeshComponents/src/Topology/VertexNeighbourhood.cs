@@ -87,10 +87,10 @@ namespace MeshComponents.Topology
             // Triangles fan from the centre across consecutive outline points. With n points this
             // gives n-1 faces, and a closed fan adds one more to join the last point back to the
             // first.
-            for (var i = 1; i < polyline.Count - 1; i++)
+            for (var i = 1; i < polyline.Count; i++)
                 output.Faces.AddFace(new MeshFace(0, i, i + 1));
             if (!fan.Open)
-                output.Faces.AddFace(new MeshFace(0, polyline.Count - 1, 1));
+                output.Faces.AddFace(new MeshFace(0, polyline.Count, 1));
             output.Normals.ComputeNormals();
 
             // An open outline runs from one border edge to the other. Adding the centre point
