@@ -45,8 +45,10 @@ namespace Rhino.Toolbars
       ruiFile = null;
       try
       {
+        var start = stream.Position;
         if (!TryGetVersion(stream, out var version)) return false;
         if (version.Major <= 0) return false;
+        stream.Position = start;
         if (version.Major > 5)
         {
           return RuiSerialization.TryDeserialize(stream, out ruiFile);
