@@ -33,6 +33,7 @@ namespace Rhino.Toolbars.IO.Legacy
             toolbar = null;
             // Strips from a previously read document must not be cut into icons for this one.
             BitmapBits.Clear();
+            Textures.Clear();
 
             if (doc == null)
             {
