@@ -299,8 +299,8 @@ namespace Rhino.Toolbars.IO.Legacy
             DeserializeWithInstructions(node,
                 new()
                 {
-                    {"major_ver", (a) => { workspaceFile.Version = a.GetVersion(); } },
-                    {"minor_ver", (a) => { workspaceFile.Version = a.GetVersion(); } },
+                    {"major_ver", (a) => { } },     // the section's own version, not the file's
+                    {"minor_ver", (a) => { } },
                 }, new()
                 {
                     {"dock_site", (n) => { LoadDockSite(n, workspaceFile); } }
@@ -368,8 +368,8 @@ namespace Rhino.Toolbars.IO.Legacy
             DeserializeWithInstructions(macrosNode,
                 new()
                 {
-                    {"major_ver", (a) => { workspaceFile.Version = a.GetVersion(); } },
-                    {"minor_ver", (a) => { workspaceFile.Version = a.GetVersion(); } },
+                    {"major_ver", (a) => { } },     // the section's own version, not the file's
+                    {"minor_ver", (a) => { } },
                 },
                 new()
                 {
