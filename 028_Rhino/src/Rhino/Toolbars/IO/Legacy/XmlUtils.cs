@@ -17,7 +17,7 @@ namespace Rhino.Toolbars.IO.Legacy
     public static LegacyLocaleText GetLocaleText(this XmlNode node, string key) => GetLocaleText(node?.SelectSingleNode(key));
 
     /// <summary>
-    /// A node with no children is treated as plain English (US) text. Otherwise each child named
+    /// A node with no child elements is treated as plain English (US) text. Otherwise each child named
     /// "locale_N" is stored under locale N.
     /// </summary>
     public static LegacyLocaleText GetLocaleText(this XmlNode textNode)
@@ -25,9 +25,9 @@ namespace Rhino.Toolbars.IO.Legacy
       var ret = new LegacyLocaleText();
       if (textNode == null)
         return ret;
-      if (!textNode.HasChildNodes)
+      if (!textNode.ChildNodes.OfType<XmlElement>().Any())
       {
-        // A node with no children always yields exactly one English (US) entry, empty when the
+        // A node with no child elements always yields exactly one English (US) entry, empty when the
         // node has no text.
         ret.TryAddLocale(LegacyLocale.English_US, textNode?.InnerText ?? string.Empty);
         return ret;
@@ -37,10 +37,10 @@ namespace Rhino.Toolbars.IO.Legacy
         // Child names that do not parse as an integer after "locale_" is stripped, such as
         // "locale_x", are skipped. An element named "1033" also parses and is accepted.
         if (int.TryParse(node.Name.Replace("locale_", ""), out var key)) ret.TryAddLocale((LegacyLocale)key, node?.InnerText ?? string.Empty);
-        // Runs once per child and only adds an empty English (US) entry when TryAddLocale refuses
-        // duplicates. Which entry survives for a locale read twice depends on TryAddLocale.
-        ret.TryAddLocale(LegacyLocale.English_US, string.Empty);
       }
+      // Runs once after all children and only adds an empty English (US) entry when TryAddLocale refuses
+      // duplicates. Which entry survives for a locale read twice depends on TryAddLocale.
+      ret.TryAddLocale(LegacyLocale.English_US, string.Empty);
       return ret;
     }
 

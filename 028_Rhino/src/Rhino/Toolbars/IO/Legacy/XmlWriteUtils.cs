@@ -44,9 +44,7 @@ namespace Rhino.Toolbars.IO.Legacy
     };
 
     /// <summary>
-    /// One "locale_N" child per text, English (US) first: GetLocaleText adds an empty English text
-    /// after the first child it reads, which would shadow a later English one. Empty text is left
-    /// out.
+    /// One "locale_N" child per text, English (US) first. Empty text is left out.
     /// </summary>
     public static void AddLocaleText(this XmlNode parent, string name, LegacyLocaleText text)
     {
