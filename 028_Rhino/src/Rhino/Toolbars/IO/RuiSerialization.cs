@@ -15,10 +15,13 @@ namespace Rhino.Toolbars.IO
         {
             try
             {
-                // The file is opened with OpenOrCreate. Any exception from opening or writing is
-                // caught, and the method returns false.
+                // The file is opened with OpenOrCreate and cut to the length written once the write
+                // succeeds, so a serializer that fails before writing leaves an existing file as it
+                // was. Any exception from opening or writing is caught, and the method returns false.
                 using var stream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
-                return TrySerialize(stream, ruiFile);
+                if (!TrySerialize(stream, ruiFile)) return false;
+                stream.SetLength(stream.Position);
+                return true;
             }
             catch
             {
@@ -82,7 +85,7 @@ namespace Rhino.Toolbars.IO
             XmlDocument document = new XmlDocument();
             document.ReadNode(reader);
 
-            XmlSerializer serializer = new XmlSerializer(typeof(int));
+            XmlSerializer serializer = new XmlSerializer(typeof(RuiFile));
             ruiFile = serializer.Deserialize(reader) as RuiFile;
 
             return ruiFile != null;
@@ -121,7 +124,7 @@ namespace Rhino.Toolbars.IO
             workspaceFile = null;
 
             using var reader = XmlReader.Create(stream);
-            XmlSerializer serializer = new XmlSerializer(typeof(int));
+            XmlSerializer serializer = new XmlSerializer(typeof(WorkspaceData));
             workspaceFile = serializer.Deserialize(reader) as WorkspaceData;
 
             return workspaceFile != null;
