@@ -19,6 +19,8 @@ namespace Rhino.Toolbars.IO.Structures
         public IToolbarNode Parent { get => new NonExistantNode(); set { } }
         public IReadOnlyCollection<IToolbarNode> Children => new List<IToolbarNode>();
 
+        public override string ToString() => nameof(NonExistantNode);
+
         public IToolbarNode ReturnCopy(bool recursive)
         {
             return new NonExistantNode();
