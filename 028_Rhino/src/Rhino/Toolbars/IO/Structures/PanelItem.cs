@@ -24,11 +24,11 @@ namespace Rhino.Toolbars.IO.Structures
         }
 
         /// <summary>
-        /// The id argument is ignored, so ReturnCopy produces a panel with a different Id.
+        /// The id argument becomes the Id, so ReturnCopy produces a panel with the same Id.
         /// </summary>
         private PanelItem(Guid id) : base()
         {
-            Id = Guid.NewGuid();
+            Id = id;
             Children = new ReadOnlyCollection<IToolbarNode>(new List<IToolbarNode>());
         }
 
