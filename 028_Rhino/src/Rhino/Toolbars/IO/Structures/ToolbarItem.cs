@@ -51,11 +51,19 @@ namespace Rhino.Toolbars.IO.Structures
         }
 
         /// <summary>
-        /// Only the Id is kept. Icons, Name and Visible are not copied.
+        /// The Id, Name and Visible are kept. Icons are copied when recursive is set.
         /// </summary>
         public IToolbarNode ReturnCopy(bool recursive)
         {
-            return new ToolbarItem(Id);
+            var copy = new ToolbarItem(Id) { Name = Name, Visible = Visible };
+            if (recursive)
+            {
+                foreach (var icon in InternalChildren)
+                {
+                    copy.TryAdd((ToolbarIcon)icon.ReturnCopy(recursive));
+                }
+            }
+            return copy;
         }
     }
 }
