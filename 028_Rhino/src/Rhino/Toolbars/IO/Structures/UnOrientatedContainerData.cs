@@ -45,8 +45,8 @@ namespace Rhino.Toolbars.IO.Structures
         }
 
         /// <summary>
-        /// The index must be between 0 and Count inclusive. Unlike the single-argument add, this
-        /// does not set the node's Parent.
+        /// The index must be between 0 and Count inclusive. Like the single-argument add, this
+        /// sets the node's Parent.
         /// </summary>
         public bool TryAdd(IToolbarOrPanel node, int index)
         {
@@ -61,6 +61,7 @@ namespace Rhino.Toolbars.IO.Structures
             }
 
             InternalChildren.Insert(index, node);
+            node.Parent = this;
             return true;
         }
 
@@ -90,7 +91,10 @@ namespace Rhino.Toolbars.IO.Structures
             var copy = new UnOrientatedContainerData(Id);
 
             var children = Copier.CopyMany(InternalChildren, recursive);
-            copy.InternalChildren.AddRange(children);
+            foreach (var child in children)
+            {
+                copy.TryAdd(child);
+            }
 
             return copy;
         }
