@@ -95,11 +95,13 @@ namespace Rhino.Toolbars.IO.Structures
                 Right = recursive ? (VerticalContainerData)Right.ReturnCopy(recursive) : new VerticalContainerData(this),
                 Bottom = recursive ? (HorizontalContainerData)Bottom.ReturnCopy(recursive) : new HorizontalContainerData(this),
             };
+            foreach (IToolbarNode sidebar in new IToolbarNode[] { copy.Left, copy.Top, copy.Right, copy.Bottom })
+                sidebar.Parent = copy;
             // A shallow copy gets no floating containers; only a recursive copy brings them
             // across.
             if (recursive)
                 foreach (var item in Copier.CopyMany(FloatingData.Values, recursive))
-                    copy.FloatingData.Add(item.Id, item);
+                    copy.TryAddFloatingContainer(item);
             return copy;
         }
 
