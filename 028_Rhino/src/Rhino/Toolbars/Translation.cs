@@ -58,7 +58,7 @@ namespace Rhino.Toolbars
         }
       }
 
-      return false;
+      return true;
     }
 
     public static bool Translate(LegacyWorkspaceFile legacyFile, out WorkspaceData newFile)
