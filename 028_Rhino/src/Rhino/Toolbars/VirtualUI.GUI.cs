@@ -62,7 +62,7 @@ namespace Rhino.Toolbars
       for (var i = 0; i < all.Count; i++)
       {
         var c = all[i];
-        var location = isHorizontalBand ? new Point(divide, 0) : new Point(0, divide);
+        var location = isHorizontalBand ? new Point(divide * i, 0) : new Point(0, divide * i);
         Pixel.Move(c, location);
       }
 
@@ -133,7 +133,7 @@ namespace Rhino.Toolbars
       for (var i = 0; i < all.Count; i++)
       {
         var c = all[i];
-        var location = new Point(divide, 0);
+        var location = new Point(divide * i, 0);
         Pixel.Move(c, location);
       }
 
@@ -171,7 +171,7 @@ namespace Rhino.Toolbars
       for (var i = 0; i < all.Count; i++)
       {
         var c = all[i];
-        var location = new Point(0, divide);
+        var location = new Point(0, divide * i);
         Pixel.Move(c, location);
       }
 
@@ -199,7 +199,7 @@ namespace Rhino.Toolbars
     protected override bool InitialiseLayout()
     {
       if (HasBeenShown == false) return false;
-      if (Layout != null) return false;
+      if (Layout == null) return false;
 
       Padding = 2;
       Content = Layout;
@@ -530,8 +530,8 @@ namespace Rhino.Toolbars
     }
 
     /// <summary>
-    /// Runs once. It builds the layout, attaches events, then performs any control rebuild deferred
-    /// because RecalculateControls does nothing before the panel is shown.
+    /// Runs once. It performs any control rebuild deferred because RecalculateControls does nothing
+    /// before the panel is shown, then builds the layout and attaches events.
     /// </summary>
     protected override void OnShown(EventArgs e)
     {
@@ -539,15 +539,16 @@ namespace Rhino.Toolbars
       if (HasBeenShown) return;
 
       HasBeenShown = true;
-      InitialiseLayout();
-
-      DeRegisterEvents();
-      RegisterEvents();
 
       if (OutOfDate)
       {
         RecalculateControls();
       }
+
+      InitialiseLayout();
+
+      DeRegisterEvents();
+      RegisterEvents();
     }
 
     protected virtual bool InitialiseLayout()
@@ -613,7 +614,7 @@ namespace Rhino.Toolbars
       for (var i = 0; i < all.Count; i++)
       {
         var c = all[i];
-        var location = new Point(divide, 0);
+        var location = new Point(divide * i, 0);
         Pixel.Move(c, location);
       }
 
