@@ -963,7 +963,7 @@ namespace Toolbars
       {
         foreach (var ext in filter.Extensions)
         {
-          if (!ext.StartsWith("*") && fileName.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase))
+          if (!ext.StartsWith("*") && fileName.EndsWith(ext.StartsWith(".") ? ext : "." + ext, StringComparison.OrdinalIgnoreCase))
             return fileName;
         }
       }
