@@ -111,9 +111,12 @@ namespace Toolbars.Commands
                   // match only the first item.
                   string text = "/" + node.Name + "[@text=" + XPathLiteral(sOldMenuString) + "]";
                   for (System.Xml.XmlNode parentNode = node.ParentNode; (object)rhinoMenusTemp != (object)parentNode && parentNode != null; parentNode = parentNode.ParentNode)
-                    text = "/" + parentNode.Name + text;
-                  // The leading "//" searches from the old document's root.
-                  string sQuery = "/" + text;
+                  {
+                    System.Xml.XmlAttribute parentText = parentNode.Attributes == null ? null : parentNode.Attributes["text"];
+                    text = "/" + parentNode.Name + (parentText == null ? "[not(@text)]" : "[@text=" + XPathLiteral(parentText.Value) + "]") + text;
+                  }
+                  // The query is anchored at the old document's root menus element.
+                  string sQuery = "/" + rhinoMenusTemp.Name + text;
                   System.Xml.XmlNode tempRhinoMenuItem = doc.SelectSingleNode(sQuery);
                   if (tempRhinoMenuItem != null)
                   {
