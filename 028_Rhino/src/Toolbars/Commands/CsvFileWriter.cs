@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 
 
 namespace Toolbars.Commands
@@ -45,7 +46,8 @@ namespace Toolbars.Commands
     {
       // Every value is quoted, and line breaks are escaped as literal \r and \n, so each row stays
       // on one physical line for ReadLine. For example, a"b followed by a newline is written as
-      // "a""b\n".
+      // "a""b\n". Backslashes right before an r, an n or a line break are doubled, so a value holding
+      // a backslash followed by r or n (C:\new) reads back as it was.
       StringBuilder builder = new StringBuilder();
       bool firstColumn = true;
       foreach (string value in row)
@@ -54,7 +56,7 @@ namespace Toolbars.Commands
         if (!firstColumn)
           builder.Append(',');
         // Enclose in quotes and double up any double quotes
-        builder.AppendFormat("\"{0}\"", value.Replace("\"", "\"\"").Replace("\r", "\\r").Replace("\n", "\\n"));
+        builder.AppendFormat("\"{0}\"", Regex.Replace(value.Replace("\"", "\"\""), @"\\+(?=[\r\nrn])", "$0$0").Replace("\r", "\\r").Replace("\n", "\\n"));
         firstColumn = false;
       }
 
@@ -112,9 +114,10 @@ namespace Toolbars.Commands
             pos++;
           }
           value = row.LineText.Substring(start, pos - start);
-          // This reverses the writer's escaping. A value that really contained a backslash
-          // followed by r or n also turns into a line break.
-          value = value.Replace("\"\"", "\"").Replace("\\r", "\r").Replace("\\n", "\n");
+          // This reverses the writer's escaping: before an r or n, an even run of backslashes is
+          // halved, and an odd run is halved with its last backslash and the letter becoming a line break.
+          value = Regex.Replace(value.Replace("\"\"", "\""), @"(\\+)([rn])",
+            m => new string('\\', m.Groups[1].Length / 2) + (m.Groups[1].Length % 2 == 0 ? m.Groups[2].Value : m.Groups[2].Value == "r" ? "\r" : "\n"));
         }
         else
         {
