@@ -259,7 +259,7 @@ namespace Toolbars
       // buttonCancel
       // 
       resources.ApplyResources(this.buttonCancel, "buttonCancel");
-      this.buttonCancel.DialogResult = System.Windows.Forms.DialogResult.OK;
+      this.buttonCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
       this.buttonCancel.Name = "buttonCancel";
       this.buttonCancel.UseVisualStyleBackColor = true;
       this.buttonCancel.Click += new System.EventHandler(this.button1_Click);
