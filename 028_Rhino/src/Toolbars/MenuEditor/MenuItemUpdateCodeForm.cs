@@ -87,7 +87,7 @@ namespace Toolbars.MenuEditor
       string sMenuVariableName = (null == menu_treeview || null == menu_treeview.RhinoMenus) ? "" : menu_treeview.RhinoMenus.m_sMenuString;
       sMenuVariableName = ConvertToVariableName(sMenuVariableName);
 
-      string sMenuItemVariableName = m_edit_menu_item.RuiCreateMenu.m_sMenuString;
+      string sMenuItemVariableName = (null == m_edit_menu_item.RuiCreateMenu) ? "" : m_edit_menu_item.RuiCreateMenu.m_sMenuString;
       sMenuItemVariableName = ConvertToVariableName(sMenuItemVariableName);
 
       // The item's own ID is used when RuiCreateMenu is null or has no item ID.
@@ -142,7 +142,7 @@ namespace Toolbars.MenuEditor
   protected override LoadReturnCode OnLoad(ref string errorMessage)
   {
     // Override your plug-ins OnLoad method and add this call
-    Rhino.UI.RuiUpdateUi.RegisterMenuItem(m_idFile, m_idnMenu" + sMenu + ", m_idItem" + sMenuItem + ", OnUpdateMenuItem" + sMenuItem + @")
+    Rhino.UI.RuiUpdateUi.RegisterMenuItem(m_idFile, m_idMenu" + sMenu + ", m_idItem" + sMenuItem + @", UpdateMenuItem);
     // Your code....
     return 1;
   }
@@ -156,7 +156,7 @@ namespace Toolbars.MenuEditor
   void UpdateMenuItem(object sender, Rhino.UI.RuiUpdateUi cmdui)
   {
     // Enable menu item
-    if (cmdui.MenuItemID == m_idItem)
+    if (cmdui.MenuItemID == m_idItem" + sMenuItem + @")
       cmdui.Enabled = true;
   }
 }
