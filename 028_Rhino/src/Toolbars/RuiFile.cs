@@ -1187,7 +1187,7 @@ namespace Toolbars
 
                             it.m_ImportedFromFile = fileSrc.ID;
                             it.m_ImportedFromItem = importtemp.ID;
-                            it.BitmapId = Guid.Empty;
+                            it.BitmapId = dictBitmaps.ContainsKey(importtemp.BitmapId) ? dictBitmaps[importtemp.BitmapId] : Guid.Empty;
 
                             if (!importtemp.BitmapId.Equals(Guid.Empty) && !dictBitmaps.ContainsKey(importtemp.BitmapId))
                             {
