@@ -692,6 +692,7 @@ namespace Toolbars
     internal delegate IntPtr RhinoUiFileBitmapSizesCallback(ref int count);
     static readonly RhinoUiFileBitmapSizesCallback g_rhino_ui_file_bitmap_sizes = OnRhinoUiFileBitmapSizes;
     private static Point2d[] g_rui_file_sizes;
+    private static System.Runtime.InteropServices.GCHandle g_rui_file_sizes_handle;
     /// <summary>
     /// Builds the table once and reuses it on later calls. Slot 0 is Small, 1 is Medium and 2 is
     /// Large, and native code reads the slots in that order, so count is always 3.
@@ -713,12 +714,10 @@ namespace Toolbars
         size = BitmapCollections.BitmapSize(BitmapCollections.CollectionImageSize.Large);
         g_rui_file_sizes[2].X = size.Width;
         g_rui_file_sizes[2].Y = size.Height;
+        g_rui_file_sizes_handle = System.Runtime.InteropServices.GCHandle.Alloc(g_rui_file_sizes, System.Runtime.InteropServices.GCHandleType.Pinned);
       }
       count = g_rui_file_sizes.Length;
-      fixed (Point2d* pPoint = &g_rui_file_sizes[0])
-      {
-        return new IntPtr(pPoint);
-      }
+      return g_rui_file_sizes_handle.AddrOfPinnedObject();
     }
 
     internal delegate void RhinoUiPopUpToolBarCallback(IntPtr sToolbar);
