@@ -28,8 +28,10 @@ public static class AssemblyResources
     {
         string cacheKey = GetCacheKey(key, IconSize.Default);
 
-        if (s_imageCache.TryGetValue(cacheKey, out System.Drawing.Image bitmap))
-            return (System.Drawing.Bitmap)bitmap;
+        if (s_imageCache.TryGetValue(cacheKey, out System.Drawing.Image bitmap)
+            && bitmap is System.Drawing.Bitmap cachedBitmap
+            && (cachedBitmap.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed) == 0)
+            return cachedBitmap;
 
         System.Drawing.Image image = GetImage(assembly, key);
         // Clone the image to avoid "A Graphics object cannot be created from an image that has an indexed pixel format."
@@ -96,7 +98,10 @@ public static class AssemblyResources
         {
             using (Stream stream = assembly.GetManifestResourceStream($"{assemblyName}.Icons.{key}.png"))
             {
-                var assemblyIcon = System.Drawing.Image.FromStream(stream);
+                var memory = new MemoryStream();
+                stream.CopyTo(memory);
+                memory.Position = 0;
+                var assemblyIcon = System.Drawing.Image.FromStream(memory);
                 s_imageCache[cacheKey] = assemblyIcon;
 
                 return assemblyIcon;
