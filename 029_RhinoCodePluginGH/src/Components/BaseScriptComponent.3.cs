@@ -558,9 +558,10 @@ namespace RhinoCodePluginGH.Components
           scriptParamCount = UsingLibraryInputParam ? ++scriptParamCount : scriptParamCount;
           return index > scriptParamCount;
         case GH_ParameterSide.Output:
-          // Only the standard output is considered here; this check does not account for a script
-          // output param at index 0.
-          int outScriptParamCount = UsingStandardOutputParam ? 0 : -1;
+          // Counts the leading special outputs minus one, so insertion is blocked at or before
+          // them.
+          int outScriptParamCount = UsingScriptOutputParam ? 0 : -1;
+          outScriptParamCount = UsingStandardOutputParam ? ++outScriptParamCount : outScriptParamCount;
           return index > outScriptParamCount;
       }
 
