@@ -101,10 +101,7 @@ where TLibraryParam : BaseScriptLibraryParam, new()
         }
         else
         {
-          return stack.WithTextChange (() =>
-          {
-            return ExecuteTransform ((string) code.Text, code.Id, out var t1) ? t1 : Task.CompletedTask;
-          });
+          return ExecuteTransform ((string) code.Text, code.Id, out var t1) ? t1 : Task.CompletedTask;
         }
       }
 
