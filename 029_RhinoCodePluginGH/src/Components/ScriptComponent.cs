@@ -211,7 +211,7 @@ namespace RhinoCodePluginGH.Components
           }
 
           // Keep state if true
-          anypressed &= state.Pressed;
+          anypressed |= state.Pressed;
         }
 
         // On Mouse Down migth be too soon, we want mouse up
