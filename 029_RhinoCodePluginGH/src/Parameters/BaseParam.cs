@@ -115,8 +115,9 @@ namespace RhinoCodePluginGH.Parameters
 
     private void DocumentServer_DocumentRemoved(GH_DocumentServer sender, GH_Document doc)
     {
-      // Unsubscribes on the first document removal of any document, not only this parameter's own
-      // document.
+      // Unsubscribes only when this parameter's own document is removed.
+      if (!ReferenceEquals(doc, OnPingDocument()))
+        return;
       Instances.DocumentServer.DocumentRemoved -= DocumentServer_DocumentRemoved;
       EndWatch();
     }
