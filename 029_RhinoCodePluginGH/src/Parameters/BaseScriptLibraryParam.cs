@@ -129,10 +129,11 @@ namespace RhinoCodePluginGH.Parameters
           {
             try
             {
-              // Set before the undo record; if the constructor throws, no undo event is recorded
+              // Built before the undo record; if the constructor throws, no undo event is recorded
               // and no solution runs.
-              SetPersistentData(new ScriptLibraryType(new Grasshopper1ScriptLibrary(path, menuStorage.Language)));
+              var libraryData = new ScriptLibraryType(new Grasshopper1ScriptLibrary(path, menuStorage.Language));
               RecordUndoEvent("Set " + Name);
+              SetPersistentData(libraryData);
               ExpireSolution(true);
             }
             catch
