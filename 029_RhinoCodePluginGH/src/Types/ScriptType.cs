@@ -133,7 +133,7 @@ public sealed class ScriptType : BaseType<Grasshopper1Script>
     /// </summary>
     public override bool CastTo<Q>(ref Q target)
     {
-        if (typeof(Q).IsAssignableFrom(typeof(ScriptLibraryType)))
+        if (Value != null && typeof(Q).IsAssignableFrom(typeof(ScriptLibraryType)))
         {
             var lib = new Grasshopper1ScriptLibrary(Value.LanguageSpec);
             lib.Add(Value);
