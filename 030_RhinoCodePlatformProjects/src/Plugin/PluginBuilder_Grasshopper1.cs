@@ -354,12 +354,12 @@ namespace RhinoCodePlatform.Projects.Plugin
             buffer.Append("new Param_GenericObject(), \"");
           }
 
-          // These names and descriptions are placed inside C# string literals without escaping.
-          buffer.Append(param.VariableName);
+          // These names and descriptions are placed inside C# string literals through GetSafeString.
+          buffer.Append(GetSafeString(param.VariableName));
           buffer.Append("\", \"");
-          buffer.Append(param.PrettyName);
+          buffer.Append(GetSafeString(param.PrettyName));
           buffer.Append("\", \"");
-          buffer.Append(param.Description);
+          buffer.Append(GetSafeString(param.Description));
           buffer.Append("\", (GH_ParamAccess)");
           // The access level is written as its numeric value and cast back to GH_ParamAccess, so
           // the two enums must keep the same numbering.
@@ -397,11 +397,11 @@ namespace RhinoCodePlatform.Projects.Plugin
       code = code.Replace("/*[[COMPONENT-CLASS]]*/", classGuid);
       code = code.Replace("/*[[COMPONENT-EXPOSURE]]*/", ConvertToGHExposure(script.Exposure));
       code = code.Replace("/*[[COMPONENT-OBSOLETE]]*/", obsoleteBool);
-      code = code.Replace("[[COMPONENT-NAME]]", script.Name);
-      code = code.Replace("[[COMPONENT-NICKNAME]]", script.NickName);
-      code = code.Replace("[[COMPONENT-DESCRIPTION]]", script.Description);
-      code = code.Replace("[[COMPONENT-CATEGORY]]", projectIdentity.Name);
-      code = code.Replace("[[COMPONENT-SUBCATEGORY]]", script.SubCategory);
+      code = code.Replace("[[COMPONENT-NAME]]", GetSafeString(script.Name));
+      code = code.Replace("[[COMPONENT-NICKNAME]]", GetSafeString(script.NickName));
+      code = code.Replace("[[COMPONENT-DESCRIPTION]]", GetSafeString(script.Description));
+      code = code.Replace("[[COMPONENT-CATEGORY]]", GetSafeString(projectIdentity.Name));
+      code = code.Replace("[[COMPONENT-SUBCATEGORY]]", GetSafeString(script.SubCategory));
 
       // For example, "ProjectComponent.cs" with class id prefix "1a2b3c4d" becomes
       // "ProjectComponent_1a2b3c4d.cs", which keeps each component's file name distinct.
