@@ -58,9 +58,9 @@ namespace RhinoCodePlatform.Projects.Plugin
         var name = Path.GetFileName(p);
         var dir = Path.GetFileNameWithoutExtension(p);
         projBuilder.Append("Project(\"{");
-        // The project type slot is filled with the build's project id rather than a fixed type
-        // GUID, so every entry shares it.
-        projBuilder.Append(m_buildInfo.Project.Id);
+        // The project type slot is filled with the fixed C# project type GUID, so every entry
+        // shares it.
+        projBuilder.Append("FAE04EC0-301F-11D3-BF4B-00C04F79EFBC");
         projBuilder.Append("}\") = \"");
         projBuilder.Append(dir);
         projBuilder.Append("\", \"");
