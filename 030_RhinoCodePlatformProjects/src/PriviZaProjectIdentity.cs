@@ -49,7 +49,7 @@ namespace RhinoCodePlatform.Projects
     {
       // Nothing is written when neither the base images nor the toolbar icons hold an image, which
       // keeps empty identities out of the file.
-      if (m_image.HasImage || ((PriviZaProjectIdentityImageSet) m_image).ToolbarIcons.HasImage)
+      if (m_image.HasImage || ((PriviZaProjectIdentityImageSet) m_image).ToolbarIcons?.HasImage == true)
         writer.Write(name, m_image);
     }
   }
