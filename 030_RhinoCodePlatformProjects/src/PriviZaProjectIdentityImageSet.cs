@@ -36,11 +36,14 @@ namespace RhinoCodePlatform.Projects
     }
 
     /// <summary>
-    /// Copies only the base images; the four icon members stay null. Identity writes reach
-    /// ToolbarIcons.HasImage without a null check.
+    /// Copies only the base images; the four icon members start empty.
     /// </summary>
     public PriviZaProjectIdentityImageSet(ImageSet imageSet) : base(imageSet)
     {
+      PackageIcon = RenderedSet.Empty;
+      ProjectIcon = RenderedSet.Empty;
+      GH1Icon = RenderedSet.Empty;
+      ToolbarIcons = LegacyBitmapSet.Empty;
     }
 
     public PriviZaProjectIdentityImageSet(PriviZaProjectIdentityImageSet imageSet) : base(imageSet)
