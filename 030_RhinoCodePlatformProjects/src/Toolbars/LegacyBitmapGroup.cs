@@ -132,12 +132,15 @@ namespace RhinoCodePlatform.Projects.Toolbars
 
 
     /// <summary>
-    /// _index is not read back here, so after deserialization it stays at its current value. A
+    /// _index is not stored, so after deserialization it is set to the highest index read back. A
     /// newly built group starts at -1.
     /// </summary>
     public override void Read(IReader reader)
     {
       _indices = new HashSet<GuidIndex>(reader.ReadArray<GuidIndex>("guidMap"));
+      _index = -1;
+      foreach (var guidIndex in _indices)
+        _index = Math.Max(_index, guidIndex.Index);
       S = reader.Read<TBitmapSection>("small");
       N = reader.Read<TBitmapSection>("normal");
       L = reader.Read<TBitmapSection>("large");
