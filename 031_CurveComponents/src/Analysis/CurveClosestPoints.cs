@@ -46,9 +46,9 @@ public sealed class CurveClosestPoints : Component
     else
     {
       access.AddWarning("Unresolvable pair.", "Closest point pair could not be resolved with the standard algorithm. Reverting to the deviation finder.");
-      // The value 20 is the sample count for the deviation finder; only the minimum-distance
+      // The third argument is the distance tolerance for the deviation finder; only the minimum-distance
       // parameters are kept.
-      if (!Curve.GetDistancesBetweenCurves(curve_a, curve_b, 20, out _, out _, out _, out _, out t_a, out t_b))
+      if (!Curve.GetDistancesBetweenCurves(curve_a, curve_b, Rhino.RhinoMath.SqrtEpsilon, out _, out _, out _, out _, out t_a, out t_b))
       {
         access.AddWarning("Unresolvable pair.", "Closest point pair could not be resolved with the deviation finder either.");
         // Returning here leaves every output unset for this pair.
