@@ -49,9 +49,10 @@ namespace CurveComponents.Analysis
         return;
       }
 
-      // The tolerance passed here is 20. The reported maximum distance is discarded; only the two
+      // The tolerance passed here is the document absolute tolerance. The reported maximum distance is discarded; only the two
       // parameters of the maximum are kept.
-      Curve.GetDistancesBetweenCurves(rhino_crvA, rhino_crvB, 20, out var _, out var t0, out var t1, out var _, out var _, out var _);
+      access.GetTolerance(out double tolerance);
+      Curve.GetDistancesBetweenCurves(rhino_crvA, rhino_crvB, tolerance, out var _, out var t0, out var t1, out var _, out var _, out var _);
       var distPoint0 = assistantA.EvaluatePosition(crvA, t0);
       var distPoint1 = assistantB.EvaluatePosition(crvB, t1);
 
