@@ -74,6 +74,12 @@ namespace CurveComponents.Analysis
 
       var crv = assistant.ConvertToRhinoCurve(input);
       var doms = new List<Interval>();
+      if (crv == null)
+      {
+        access.SetTwig(0, doms.ToArray());
+        access.SetItem(1, doms.Count);
+        return;
+      }
 
       foreach (var domain in crv.FindCollinearDomains(absTol, angTol.Radians))
       {
