@@ -208,7 +208,11 @@ public sealed class CurveProximity
     }
 
     // shapeIndex is a position in shapeList, not a leaf index; Ix reports it as it is.
-    curve.ClosestPoints(shapeList, out var pointOnCrv, out var pointOnShape, out var shapeIndex);
+    if (!curve.ClosestPoints(shapeList, out var pointOnCrv, out var pointOnShape, out var shapeIndex))
+    {
+      access.AddError("No Closest Points", "Closest points could not be found for the supplied shapes.");
+      return;
+    }
     // The parameter is found on the original curve instead of the converted Rhino curve, so the
     // locus follows the input's own parameter space.
     var parameterAtClosestApproach = curveAssistant.FindClosestParameter(curvePear.Item, pointOnCrv);
