@@ -208,7 +208,7 @@ namespace CurveComponents.Analysis
         var p1 = rframes[i];
         // The angle is signed using the preceding plane, so it measures twist around that plane's
         // normal.
-        var rang = Vector3d.VectorAngle(p1.XAxis, p0.XAxis, p0);
+        var rang = Vector3d.VectorAngle(p0.XAxis, p1.XAxis, p0);
         angs[i] = Angle.FromDegrees(RhinoMath.ToDegrees(rang));
       }
 
