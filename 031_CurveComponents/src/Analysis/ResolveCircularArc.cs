@@ -68,7 +68,7 @@ namespace CurveComponents.Analysis
       }
 
       // Process.
-      double tol = 0.1;
+      double tol = Rhino.RhinoMath.ZeroTolerance;
       var rescode = rcurve.TryGetArc(out var rarc, tol) ? 0 : -1;
 
       // Set output data
