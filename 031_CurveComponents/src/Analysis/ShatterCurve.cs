@@ -115,8 +115,8 @@ namespace CurveComponents.Analysis
       }
 
       // Open curves get their domain ends added so the first and last fragments reach the curve
-      // ends. Closed curves get no wrap-around piece, so the span from the last split back to the
-      // first is not output.
+      // ends. Closed curves instead get a wrap-around piece from the last split back across the
+      // seam to the first.
       if (!isClosed)
       {
         if (splits[0] != domain.T0) splits.Insert(0, domain.T0);
@@ -132,6 +132,11 @@ namespace CurveComponents.Analysis
         double t1 = splits[i];
         subdomains.Add(new Interval(t0, t1));
       }
+
+      // On a closed curve the last fragment runs from the last split across the seam to the first,
+      // unless splits at both domain ends already close the loop.
+      if (isClosed && (splits[0] != domain.T0 || splits.Last() != domain.T1))
+        subdomains.Add(new Interval(splits.Last(), splits[0]));
 
       var fragments = new List<object?>();
       foreach (var sub in subdomains)
