@@ -665,7 +665,7 @@ public sealed class PullCurve : Component, IPinCushion
             var hit = Intersection.MeshRay(mesh, eye);
 
             // MeshRay returns a negative value for a miss; a hit past the curve is not in the way.
-            return hit < 0 || hit > facade.Length;
+            return hit < 0 || hit >= 1 - 0.0001;
         }
 
         // Hits within two tolerances of the pulled point are its own surface contact and do not
