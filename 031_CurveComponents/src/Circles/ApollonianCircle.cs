@@ -121,9 +121,9 @@ public sealed class ApollonianCircle : Component
     double w12 = a2 / a1;
     double w13 = a3 / a1;
     double w14 = a4 / a1;
-    double w22 = b2 / b1 - w12;
-    double w23 = b3 / b1 - w13;
-    double w24 = b4 / b1 - w14;
+    double w22 = b2 - b1 * w12;
+    double w23 = b3 - b1 * w13;
+    double w24 = b4 - b1 * w14;
     // P and Q express y as P + Q·r, and M and N below express x as M + N·r, where r is the unknown
     // radius.
     double P = -w23 / w22;
