@@ -58,7 +58,9 @@ namespace CurveComponents.Circles
         {
             _ = access.GetTwig(0, out Twig<Circle> circles);
             _ = access.GetTwig(1, out Twig<double> weights);
-            _ = access.GetItem(2, out Plane plane);
+            _ = access.GetItem(2, out object boundary);
+            // Circles fall toward a boundary point, or toward the origin of a boundary plane.
+            var target = boundary switch { Point3d point => point, Plane plane => plane.Origin, _ => Point3d.Origin };
 
             Circle[] cs = circles.ToItemArray(ToArrayMethod.Always);
             // The pull step shrinks by 5% every iteration, starting at 0.475 and falling to about
@@ -72,7 +74,7 @@ namespace CurveComponents.Circles
                 // A snapshot is taken before moving, so Deviation can measure how far this
                 // iteration moved the circles.
                 Circle[] last = cs.Duplicate();
-                Fall(cs, Point3d.Origin, factor);
+                Fall(cs, target, factor);
                 Bump(cs);
 
                 double dev = Deviation(last, cs);
