@@ -119,7 +119,7 @@ namespace CurveComponents.Circles
           var mpb = b.Arc.ClosestPoint(Arc.MidPoint);
 
           max = Maths.Max(spb.DistanceTo(Arc.StartPoint), epb.DistanceTo(Arc.EndPoint), mpb.DistanceTo(Arc.MidPoint));
-          if (max <= epsilon) return TangentCoincidence.BSubsetOfA;
+          if (max <= epsilon) return TangentCoincidence.ASubsetOfB;
         }
 
         return TangentCoincidence.None;
