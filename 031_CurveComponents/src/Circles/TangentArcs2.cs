@@ -294,7 +294,7 @@ public sealed class TangentArcs2 : Component, IPinCushion
       d = Maths.Max(pa.DistanceTo(this.Arc.StartPoint), pb.DistanceTo(this.Arc.EndPoint),
                     pc.DistanceTo(this.Arc.MidPoint));
 
-      if (d <= epsilon) { return TangentCoincidence.BSubsetOfA; }
+      if (d <= epsilon) { return TangentCoincidence.ASubsetOfB; }
      }
 
     return TangentCoincidence.None;
