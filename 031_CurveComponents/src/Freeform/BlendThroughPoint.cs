@@ -74,6 +74,11 @@ public sealed class BlendThroughPoint : Component
 
     var nurbsA = assistantA.ConvertToNurbsCurve(valueA);
     var nurbsB = assistantB.ConvertToNurbsCurve(valueB);
+    if (nurbsA is null || nurbsB is null)
+    {
+      access.AddError("Degenerate guide.", "The guide curves could not be converted to make a blend curve.");
+      return;
+    }
 
     // First a minimiser over bulge 0..2; the sampled search below runs only when it neither
     // converges nor reaches 1e-6.
@@ -123,6 +128,12 @@ public sealed class BlendThroughPoint : Component
       }
     }
 
+    if (double.IsNaN(factor))
+    {
+      access.AddError("Degenerate guide.", "No blend curve could be made between the guide curves.");
+      return;
+    }
+
     // The closest blend is still output, with a warning, when the point is not met.
     if (deviation > 1e-6)
       access.AddWarning("Poor Blend.", "The best blend is not coincident with the given point.");
@@ -133,8 +144,10 @@ public sealed class BlendThroughPoint : Component
   private static double MeasureBlend(Curve nurbsA, Curve nurbsB, Point3d point, BlendContinuity continuity, double factor)
   {
     using var blend = BlendCurveMaths.CreateBlend(nurbsA, nurbsB, continuity, factor, factor);
-    // Assumes CreateBlend succeeds for every factor the minimiser tries.
-    blend!.ClosestPoint(point, out var blendFactor);
+    // A factor for which CreateBlend fails gives no number, which the searches treat as a failure.
+    if (blend is null)
+      return double.NaN;
+    blend.ClosestPoint(point, out var blendFactor);
 
     var closest = blend.PointAt(blendFactor);
     return Math.Max(closest.DistanceTo(point), 0);
