@@ -55,7 +55,7 @@ namespace CurveComponents.Freeform
       Vector3d[] tangentArray = new Vector3d[points.ItemCount];
 
       int head = 0;
-      for (int i = 0; i < points.LeafCount; i++)
+      for (int i = 0; i < Math.Min(points.LeafCount, tangents.LeafCount); i++)
       {
         if (! points.NullAt(i) && ! tangents.NullAt(i))
         {
@@ -78,6 +78,10 @@ namespace CurveComponents.Freeform
       }
 
       Curve? curve = null;
+
+      // A degree 5 polygon needs at least three pairs, so two pairs use the cubic fit.
+      if (method == TangentFitMethod.Degree5 && pointArray.Length == 2)
+        method = TangentFitMethod.Degree3;
 
       switch (method)
       {
@@ -210,7 +214,8 @@ namespace CurveComponents.Freeform
         PointConstraint = pointConstraint;
         TangentConstraint = tangentConstraint;
 
-        var line = new Line(pointConstraint - (span * tangentConstraint), pointConstraint + (span * tangentConstraint));
+        var unitTangent = tangentConstraint; unitTangent.Unitize();
+        var line = new Line(pointConstraint - (span * unitTangent), pointConstraint + (span * unitTangent));
 
         ControlPoints = new Point3d[3];
         // The points are sampled at line parameters 0, 0.5 and 1: one span behind, on the point,
