@@ -197,7 +197,7 @@ namespace CurveComponents.Freeform
                     if (nurb.TryGetPolyline(out var pts))
                         return AppendCurveSegments(new PolylineCurve(pts), segments, tolerance, out error);
                 }
-                else if (nurb.Points.ValidateSpacing(tolerance, RhinoMath.ZeroTolerance, out int[] _, out int[] incr))
+                else if (nurb.Points.ValidateSpacing(tolerance, RhinoMath.ZeroTolerance, out int[] _, out int[] incr) && incr.Length > 0)
                 {
                     int first = incr[0];
                     int run = 1;
@@ -243,6 +243,8 @@ namespace CurveComponents.Freeform
 
                 a = t;
             }
+            if (end - a > 1e-32)
+                segments.Add(a == domainD[0] ? c.DuplicateCurve() : c.Trim(new Interval(a, end)));
             return true;
 
         }
