@@ -190,8 +190,8 @@ public sealed class JoinCurves : Component, IPinCushion
           if (i < 0) break;
 
           curve = curves[i];
-          // Reverse builds a Crv with null metadata and no end data, so a flipped segment adds
-          // null to metas below and has Unset ends if it becomes the next seed.
+          // Reverse keeps the metadata and re-evaluates the end data that was computed, so a
+          // flipped segment can serve as the next seed.
           if (flip) curve = curve.Reverse();
 
           curves.RemoveAt(i);
@@ -433,7 +433,11 @@ public sealed class JoinCurves : Component, IPinCushion
     public Crv Reverse()
     {
       // If the assistant cannot flip the curve, the unflipped curve is used.
-      return new Crv(Garden.IPear(Assistant.FlipDirection(Curve) ?? Curve, null), Assistant);
+      var flipped = new Crv(Garden.IPear(Assistant.FlipDirection(Curve) ?? Curve, Meta), Assistant);
+      if (Point0.IsValid) flipped.ComputeG0();
+      if (Tangent0.IsValid) flipped.ComputeG1();
+      if (Curvature0.IsValid) flipped.ComputeG2();
+      return flipped;
     }
 
     /// <summary>
