@@ -58,8 +58,8 @@ public sealed class Lorenz : Component
   }
 
   /// <summary>
-  /// Static, so these counts keep growing across every solution and every instance of the component
-  /// instead of being reset on each run.
+  /// Static and shared across every solution and every instance of the component; Process keeps
+  /// its own counts for each run instead.
   /// </summary>
   private static int[] totalReasons = new int[12];
 
@@ -108,6 +108,7 @@ public sealed class Lorenz : Component
     // Keeps the delegate alive until the solver call has returned.
     GC.KeepAlive(getField);
 
+    var totalReasons = new int[12];
     foreach(var i in reasons)
     {
       // Only reason codes 0 to 11 are counted; codes outside that range are dropped.
