@@ -215,6 +215,11 @@ namespace CurveComponents.Freeform
         direction = rhinoCurve.PointAtNormalizedLength(0.5);
         var instDir = direction - plane.PointAt(0.5 * bounds.Min.X + 0.5 * bounds.Max.X,
                                                 0.5 * bounds.Min.Y + 0.5 * bounds.Max.Y);
+        if(instDir.Length <= absTol)
+        {
+          rhinoCurve.NormalizedLengthParameter(0.5, out double midT);
+          instDir = Vector3d.CrossProduct(plane.Normal, rhinoCurve.TangentAt(midT));
+        }
         instDir.Unitize();
         direction += instDir * bounds.Diagonal.Length;
       }
