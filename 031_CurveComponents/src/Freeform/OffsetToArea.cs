@@ -77,7 +77,13 @@ public sealed class OffsetToArea : Component, IPinCushion
             rhino = rhino.DuplicateCurve();
         rhino.Transform(Transform.PlanarProjection(plane));
 
-        double initialArea = AreaMassProperties.Compute(rhino).Area;
+        var initialProps = AreaMassProperties.Compute(rhino);
+        if (initialProps == null)
+        {
+            access.AddError("Invalid Curve", "The area of the curve could not be computed, make sure it is closed.");
+            return;
+        }
+        double initialArea = initialProps.Area;
         bool shrink = goal < initialArea;
 
         // Targets within 1% of the tolerance of the current area return the projected curve with
