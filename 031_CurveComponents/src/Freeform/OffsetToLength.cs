@@ -171,7 +171,7 @@ public sealed class OffsetToLength : ModularComponent, IPinCushion
         "Line offsets always retain the initial length and thus do not allow for a solution.");
       return true;
     }
-    else if (style == OffsetStyle.Sharp && curve.TryGetPolyline(out _))
+    else if (style == OffsetStyle.Segment && curve.TryGetPolyline(out _))
     {
       access.AddError(
         "Incompatible Constraints",
