@@ -158,7 +158,7 @@ namespace CurveComponents.Freeform
         }
 
         /// <summary>
-        /// Finds the smallest control-point count in the range [2, ∞) whose rebuild stays within τ.
+        /// Finds the smallest control-point count in the range [max(2, degree + 1), ∞) whose rebuild stays within τ.
         /// It doubles first to bound the count, then bisects.
         /// </summary>
         static Curve RebuildSegment(Curve γ, double τ, int d)
@@ -175,7 +175,7 @@ namespace CurveComponents.Freeform
             if (d <= 0)
                 d = γ.Degree;
 
-            int a = 2, b = 16;
+            int a = Math.Max(2, d + 1), b = 16;
             // Doubling runs 16, 32, 64… until a count fits. After the loop, count a is known or
             // assumed to fail and count b fits. There is no upper cap, so a deviation that no
             // count can meet keeps this loop going.
