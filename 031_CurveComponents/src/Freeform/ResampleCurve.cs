@@ -152,9 +152,9 @@ namespace CurveComponents.Freeform
                 var token = access.Solution.Token;
                 token.ThrowIfCancellationRequested();
 
-                // The degree is held at least two below the control-point count. Example: m=5 with
-                // d=3 gives degree 3, while m=4 would give degree 2.
-                Γ_ = γ_.Rebuild(m, Math.Min(d, m - 2), b);
+                // The degree is held at least two below the control-point count, but never below 1.
+                // Example: m=5 with d=3 gives degree 3, while m=4 would give degree 2.
+                Γ_ = γ_.Rebuild(m, Math.Max(1, Math.Min(d, m - 2)), b);
 
                 Curve.GetDistancesBetweenCurves(γ_, Γ_, 1e-6, out dmax, out _, out _, out _, out _, out _);
                 // Reaching either bound stops the search. The last rebuild and its deviation are
