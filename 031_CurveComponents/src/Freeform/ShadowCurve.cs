@@ -309,7 +309,7 @@ public class ShadowCurve
       var start = TrimSideFromUpwardsHit(Curve.Domain.Min, other, tolerance);
       var end = TrimSideFromUpwardsHit(Curve.Domain.Max, other, tolerance);
 
-      if (start == TrimSide.Neither && end == TrimSide.Neither)
+      if (start == TrimSide.Neither || end == TrimSide.Neither)
         return [ this ];
 
       return [ ];
