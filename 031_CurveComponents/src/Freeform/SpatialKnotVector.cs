@@ -255,8 +255,8 @@ public sealed class SpatialKnotVector : Component
   }
 
   /// <summary>
-  /// Interior parameters are copied as-is; degree knots on each side continue the first and last
-  /// spacing. Parameters [0,.5,1] at degree 2 give [-1,-.5,.5,1].
+  /// Interior parameters are copied as-is; the degree knots before them continue the first spacing
+  /// and the last knot continues the last one. Parameters [0,.5,1] at degree 2 give [-.5,0,.5,1].
   /// </summary>
   private static double[] PeriodicFromParameters(double[] parameters, int degree)
   {
@@ -270,8 +270,8 @@ public sealed class SpatialKnotVector : Component
     for (var i = 0; i < degree; ++i) result[degree - 1 - i] = result[degree - i] - firstDistance;
 
     var lastDistance = parameters[n] - parameters[n - 1];
-    var start = length - degree - 1;
-    for (var i = 1; i <= degree; ++i) result[start + i] = result[start + i - 1] + lastDistance;
+    var start = degree + n - 2;
+    for (var i = 1; start + i < length; ++i) result[start + i] = result[start + i - 1] + lastDistance;
 
     return result;
   }
