@@ -47,6 +47,8 @@ namespace CurveComponents.Freeform
       // matches the slider.
       access.RectifyDomain(ref ptC, (2, 100000), "control point count");
       access.RectifyDomain(ref degr, (1, 11), "degree");
+      if (!periodic)
+        access.RectifyDomain(ref degr, (1, ptC - 1), "degree");
 
       // The knot count is degree + points - 1. Example: 5 points at degree 3 give 7 knots.
       var kCount = degr + ptC - 1;
