@@ -73,23 +73,23 @@ public sealed class LineImplicit : Component
     // guide's direction and closest point are used afterwards.
     if (a == 0.0)
     {
-      before = plane.PointAt(-c / b, 0.0);
-      after = plane.PointAt(-c / b, 1.0);
+      before = plane.PointAt(0.0, -c / b);
+      after = plane.PointAt(1.0, -c / b);
     }
     else if (b == 0.0)
     {
-      before = plane.PointAt(0.0, -c / a);
-      after = plane.PointAt(1.0, -c / a);
+      before = plane.PointAt(-c / a, 0.0);
+      after = plane.PointAt(-c / a, 1.0);
     }
     else if (c == 0.0)
     {
-      before = plane.PointAt(-a, b);
-      after = plane.PointAt(a, -b);
+      before = plane.PointAt(-b, a);
+      after = plane.PointAt(b, -a);
     }
     else
     {
-      before = plane.PointAt(-c / b, 0.0);
-      after = plane.PointAt(0.0, -c / a);
+      before = plane.PointAt(-c / a, 0.0);
+      after = plane.PointAt(0.0, -c / b);
     }
 
     var guide = new Line(before, after);
