@@ -97,9 +97,10 @@ public sealed class NonCrossingLines : Component
             l1.Transform(project);
             if (Intersection.LineLine(l0, l1, out var t0, out var t1))
             {
-                // Parameters in [0,1] on both lines mean the segments really meet, endpoints
-                // included, so lines sharing an endpoint also count as crossing.
-                if (t0 >= 0 && t0 <= 1 && t1 >= 0 && t1 <= 1)
+                // Parameters strictly inside (0,1) on both lines mean the segments really cross,
+                // so lines that only touch at an endpoint do not count as crossing.
+                if (t0 > RhinoMath.ZeroTolerance && t0 < 1 - RhinoMath.ZeroTolerance &&
+                    t1 > RhinoMath.ZeroTolerance && t1 < 1 - RhinoMath.ZeroTolerance)
                 {
                     return true;
                 }
