@@ -198,9 +198,9 @@ namespace CurveComponents.Lines
         if (step <= 0.0) return this;
 
         var domain = curve.Domain;
-        // The search moves in the direction where the curve tangent agrees with the line's
-        // direction.
-        double bias = curve.TangentAt(A).IsParallelTo(Line.UnitTangent) > 0 ? step : -step;
+        // The search moves against the line's direction, so the tangent point slides back towards
+        // the source point over any part of the curve the line overlaps.
+        double bias = curve.TangentAt(A).IsParallelTo(Line.UnitTangent) > 0 ? -step : step;
 
         double a = A;
         var curr = this;
@@ -222,8 +222,8 @@ namespace CurveComponents.Lines
           // Checks within line bounds
           {
             // The probe line is rebuilt from this line's start point, so From is always that start
-            // point. The test checks whether its start still projects onto this segment.
-            double l = Line.ClosestParameter(it.Line.From);
+            // point. The test checks whether its end on the curve still projects onto this segment.
+            double l = Line.ClosestParameter(it.Line.To);
 
             if (l < 0 || l > 1)
             {
