@@ -295,6 +295,7 @@ sealed class TangentSystem
                 else if (dupe == TangentCoincidence.BSubsetOfA)
                 {
                     tangents.RemoveAt(j);
+                    i--;
                     j--;
                 }
             }
