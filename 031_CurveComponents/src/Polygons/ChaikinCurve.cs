@@ -43,9 +43,9 @@ public sealed class ChaikinCurve : Component
         access.GetItem(2, out double s1) &&
         access.GetItem(3, out double s2))
     {
-      // Iterations are clamped to 0 through 200 because each pass roughly doubles the vertex
+      // Iterations are clamped to 0 through 10 because each pass roughly doubles the vertex
       // count.
-      access.RectifyDomain(ref iterations, (0, 200), "iterations");
+      access.RectifyDomain(ref iterations, (0, 10), "iterations");
 
       if (s1 <= 0.0 || s1 >= 1.0)
         access.AddWarning("Excessive S1", "Chaikin subdivision parameters work best when they are strictly between zero and one.");
