@@ -741,10 +741,10 @@ namespace Ed.Eto.XamMac2
                 // all other ed:/// urls are resolved to their web content at runtime
                 var content = JsInterop.WebContentAsString(edSchemeUrl);
 
-                // When no web content exists for the URL, no response, data or finish is sent for
-                // this task.
+                // When no web content exists for the URL, the task fails, so the load does not hang.
                 if (content == null) 
                 {
+                    urlSchemeTask.DidFailWithError(new NSError(NSError.NSUrlErrorDomain, (int)NSUrlError.FileDoesNotExist));
                     return;
                 }
 
