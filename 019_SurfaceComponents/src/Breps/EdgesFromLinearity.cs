@@ -87,10 +87,10 @@ public sealed class EdgesFromLinearity : Component {
 
     switch (SurfaceBroker.CastOrConvert(csf, out var srf, out var brp, out var sub)) {
       case SurfaceLikeType.Surf:
-        // Isocurve indices match the other edge components: West 0, East 1, South 2, North 3.
+        // Isocurve indices match the other edge components: West 0, South 1, East 2, North 3.
         Measure(srf!.IsoCurve(IsoStatus.West), 0);
-        Measure(srf.IsoCurve(IsoStatus.East), 1);
-        Measure(srf.IsoCurve(IsoStatus.South), 2);
+        Measure(srf.IsoCurve(IsoStatus.East), 2);
+        Measure(srf.IsoCurve(IsoStatus.South), 1);
         Measure(srf.IsoCurve(IsoStatus.North), 3);
         goto default;
       case SurfaceLikeType.Brep:
