@@ -73,8 +73,8 @@ public sealed class EdgesFromPoints : Component, IPinCushion {
         // Isocurves are added as they are, without duplication, since they are new curves here;
         // each keeps its boundary index 0 to 3.
         if (Coincident(srfW)) { crvs.Add(srfW!); ixs.Add(0); }
-        if (Coincident(srfE)) { crvs.Add(srfE!); ixs.Add(1); }
-        if (Coincident(srfS)) { crvs.Add(srfS!); ixs.Add(2); }
+        if (Coincident(srfE)) { crvs.Add(srfE!); ixs.Add(2); }
+        if (Coincident(srfS)) { crvs.Add(srfS!); ixs.Add(1); }
         if (Coincident(srfN)) { crvs.Add(srfN!); ixs.Add(3); }
         goto default;
       case SurfaceLikeType.Brep:
