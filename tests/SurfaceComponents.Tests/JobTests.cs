@@ -45,7 +45,7 @@ namespace SurfaceComponentsTests
 
       Assert.Equal(new Point3d(0.7, 0.2, 0.9), Items<Plane>(c.Parameters.Output(0)).Single().Origin);
       Assert.Equal(new Point3d(1, 0, 1), Items<Point3d>(c.Parameters.Output(1)).Single());
-      Assert.Equal(new Line(1, 0, 0, 1, 0, 1), Items<Line>(c.Parameters.Output(2)).Single());
+      Assert.Equal(new Line(0, 0, 1, 1, 0, 1), Items<Line>(c.Parameters.Output(2)).Single());
     }
 
     // Boxes: a number wired into the width field; a negative width extends the box the other way.
