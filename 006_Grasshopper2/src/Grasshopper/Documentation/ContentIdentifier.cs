@@ -70,7 +70,7 @@ namespace Grasshopper.Documentation
         }
         /// <summary>
         /// Equality checks only this instance's own kind, in order term, spec, topic; an empty
-        /// identifier equals nothing, not even itself.
+        /// identifier equals another empty one.
         /// </summary>
         public bool Equals(ContentIdentifier other)
         {
@@ -78,7 +78,7 @@ namespace Grasshopper.Documentation
             if (IsSpecIdentifier) return Spec == other.Spec;
             if (IsTopicIdentifier) return string.Equals(Topic, other.Topic, StringComparison.InvariantCulture);
 
-            return false;
+            return !(other.IsTermIdentifier || other.IsSpecIdentifier || other.IsTopicIdentifier);
         }
 
         /// <summary>
