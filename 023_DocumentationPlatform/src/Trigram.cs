@@ -36,11 +36,6 @@ namespace DocumentationPlatform
         /// </returns>
         int IComparable<Trigram>.CompareTo(Trigram other)
         {
-            if(Hash == other.Hash)
-            {
-                return 0;
-            }
-
             int result = A.CompareTo(other.A);
             if(result != 0)
             {
