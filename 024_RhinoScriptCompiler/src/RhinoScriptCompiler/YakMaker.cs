@@ -76,7 +76,7 @@ namespace RhinoScriptCompiler
         min_rhino_version_parsed = 7.0; //  Minimum version for GH RhinoScriptCommands is Rhino 7.0
       // Major version plus the first decimal digit, e.g. 7.5 gives "-rh7_5" and 6.0 gives "-any".
       int rh_v = (int)min_rhino_version_parsed;
-      int rh_sr = (int)(10 * (min_rhino_version_parsed - (int)min_rhino_version_parsed));
+      int rh_sr = (int)Math.Round(10 * (min_rhino_version_parsed - (int)min_rhino_version_parsed));
 
       // 4. Gather Rhino version compatibility
       if (rh_v == 6 && rh_sr == 0)
