@@ -74,14 +74,14 @@ namespace RhinoCodePlatform.Projects.Plugin
     }
 
     ///// <summary>
-    ///// Replaces double quote chars with escaped double quote chars.
+    ///// Escapes backslashes, double quote chars and line breaks for a C# string literal.
     ///// </summary>
     protected static string GetSafeString(string text)
     {
       // Null input is treated as empty text.
       text = text ?? string.Empty;
-      // Only double quotes are escaped, so backslashes in the input pass through unchanged.
-      return text.Replace(@"""", @"\""");
+      // Backslashes are escaped first, so the backslashes added for the others are not doubled.
+      return text.Replace(@"\", @"\\").Replace(@"""", @"\""").Replace("\r", @"\r").Replace("\n", @"\n");
     }
 
     /// <summary>
