@@ -57,6 +57,7 @@ namespace MetaComponents.Extract
         /// when a different tree instance arrives.
         /// </summary>
         private (ITree Cache, string[] names) _cache;
+        private readonly object _cacheLock = new();
 
         /// <summary>
         /// Each item goes to exactly one of the two outputs.
@@ -67,14 +68,22 @@ namespace MetaComponents.Extract
 
             access.GetTree<string>(1, out Tree<string> names);
 
-            var cache = _cache;
+            // The tuple is copied and replaced under the lock, as a tuple copy is not atomic.
+            (ITree Cache, string[] names) cache;
+            lock (_cacheLock)
+            {
+                cache = _cache;
+            }
             var target = cache.names;
             // Reference comparison only: a new tree holding equal patterns still rebuilds the
             // array, and the same tree instance reuses it.
             if (!ReferenceEquals(cache.Item1, names))
             {
                 target = names.NonNullItems.ToArray();
-                _cache = (names, target);
+                lock (_cacheLock)
+                {
+                    _cache = (names, target);
+                }
             }
 
             var meta = data?.Meta;
