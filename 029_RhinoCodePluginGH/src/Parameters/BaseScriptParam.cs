@@ -171,8 +171,8 @@ namespace RhinoCodePluginGH.Parameters
                   return;
               }
               
-              SetPersistentData(new ScriptType(new Grasshopper1Script(script_source)));
               RecordUndoEvent("Set " + Name);
+              SetPersistentData(new ScriptType(new Grasshopper1Script(script_source)));
               ExpireSolution(true);
             }
           }
