@@ -150,13 +150,10 @@ namespace MeshComponents.Freeform
                 // Put edges in a well-defined order.
                 mesh.TopologyVertices.SortEdges(i);
 
-                // A vertex with no edges gets no cell. Its index is shown as a text dot in the
-                // active document.
+                // A vertex with no edges gets no cell.
                 var dangly = mesh.TopologyVertices.ConnectedEdges(i);
                 if (dangly.IsNullOrEmpty())
                 {
-                    var td = new TextDot(mesh.TopologyVertices.MeshVertexIndices(i)[0].ToString(), mesh.TopologyVertices[i]);
-                    Rhino.RhinoDoc.ActiveDoc.Objects.AddTextDot(td);
                     continue;
                 }
                 
