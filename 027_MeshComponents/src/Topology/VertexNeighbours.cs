@@ -171,7 +171,7 @@ public sealed class VertexNeighbours_Obsolete : Component
   {
     access.GetItem(0, out Mesh mesh);
     access.GetItem(1, out int vi);
-    access.VerifyDomain(vi, (0, mesh.Vertices.Count), "vertex index");
+    access.VerifyDomain(vi, (0, mesh.Vertices.Count - 1), "vertex index");
 
     int ti = mesh.TopologyVertices.TopologyVertexIndex(vi);
 
