@@ -39,7 +39,7 @@ namespace MeshComponents.Topology
             access.GetItem(3, out EdgeDirection direction);
 
             // Valid indices run from 0 up to, but not including, the vertex count.
-            access.VerifyDomain(vi, (0, mesh.Vertices.Count), "vertex index");
+            access.VerifyDomain(vi, (0, mesh.Vertices.Count - 1), "vertex index");
 
             var ti = mesh.TopologyVertices.TopologyVertexIndex(vi);
             var ei = SortedVertexEdges(mesh, ti);
