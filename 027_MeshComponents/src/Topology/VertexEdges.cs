@@ -40,7 +40,7 @@ public sealed class VertexEdges : Component
     access.GetItem(1, out int vi);
     // The index must fall within the mesh's vertex list before it is mapped to a topology vertex
     // below.
-    access.VerifyDomain(vi, (0, mesh.Vertices.Count), "vertex index");
+    access.VerifyDomain(vi, (0, mesh.Vertices.Count - 1), "vertex index");
 
     var directEdges = new List<int>();
     var indirectEdges = new List<int>();
