@@ -37,7 +37,7 @@ public sealed class VertexFacets : Component
   {
     access.GetItem(0, out Mesh mesh);
     access.GetItem(1, out int vi);
-    access.VerifyDomain(vi, (0, mesh.Vertices.Count), "vertex index");
+    access.VerifyDomain(vi, (0, mesh.Vertices.Count - 1), "vertex index");
 
     var directFacets = new List<int>();
     var indirectFacets = new List<int>();
