@@ -43,7 +43,7 @@ namespace MeshComponents.Topology
       access.GetItem(1, out int edge_index);
 
       // Verify values:
-      access.VerifyDomain(edge_index, (0, mesh.TopologyEdges.Count), "edge index");
+      access.VerifyDomain(edge_index, (0, mesh.TopologyEdges.Count - 1), "edge index");
       // Compute values:
       var edge_line = mesh.TopologyEdges.EdgeLine(edge_index);
 
