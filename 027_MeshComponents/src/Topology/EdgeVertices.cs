@@ -33,7 +33,7 @@ namespace MeshComponents.Topology
             access.GetItem(0, out Mesh mesh);
             access.GetItem(1, out int edgeIndex);
 
-            access.VerifyDomain(edgeIndex, (0, mesh.TopologyEdges.Count), "edge index");
+            access.VerifyDomain(edgeIndex, (0, mesh.TopologyEdges.Count - 1), "edge index");
 
             // Topology vertices merge coincident mesh vertices, so each end can map to several
             // mesh vertex indices, one per welded copy.
