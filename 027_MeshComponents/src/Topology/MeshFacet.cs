@@ -45,7 +45,7 @@ namespace MeshComponents.Topology
       access.GetItem(1, out int facet_index);
 
       // Verify values:
-      access.VerifyDomain(facet_index, (0, mesh.Faces.Count), "facet index");
+      access.VerifyDomain(facet_index, (0, mesh.Faces.Count - 1), "facet index");
 
       // Output values:
       access.SetItem(0, mesh.Faces[facet_index]);
