@@ -53,12 +53,19 @@ namespace Rhino.Toolbars.IO.Structures
         }
 
         /// <summary>
-        /// Only the Id is kept. Items, Name and Visible are not copied, whatever the value of
-        /// recursive.
+        /// The Id, Name and Visible are kept. Items are copied when recursive is set.
         /// </summary>
         public IToolbarNode ReturnCopy(bool recursive)
         {
-            return new Toolbar(Id);
+            var copy = new Toolbar(Id) { Name = Name, Visible = Visible };
+            if (recursive)
+            {
+                foreach (var item in InternalChildren)
+                {
+                    copy.TryAdd((ToolbarItem)item.ReturnCopy(recursive));
+                }
+            }
+            return copy;
         }
     }
 }
