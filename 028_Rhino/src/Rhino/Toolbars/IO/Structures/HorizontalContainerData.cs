@@ -32,11 +32,11 @@ namespace Rhino.Toolbars.IO.Structures
         }
 
         /// <summary>
-        /// The id argument is ignored, and a fresh Guid is always assigned.
+        /// The id argument becomes the Id, so copies share this container's Id.
         /// </summary>
         private HorizontalContainerData(Guid id) : base()
         {
-            Id = Guid.NewGuid();
+            Id = id;
             Bands = new PercentageContainer<BandRow>();
         }
 
@@ -72,7 +72,6 @@ namespace Rhino.Toolbars.IO.Structures
 
         /// <summary>
         /// Rows are re-added at their original indices, and a row that fails to copy is skipped.
-        /// The copy ends up with a new Id.
         /// </summary>
         public IToolbarNode ReturnCopy(bool recursive)
         {

@@ -29,7 +29,7 @@ namespace Rhino.Toolbars.IO.Structures
         }
 
         /// <summary>
-        /// Unlike the horizontal container, this keeps the given id, so copies share this
+        /// Like the horizontal container, this keeps the given id, so copies share this
         /// container's Id.
         /// </summary>
         private VerticalContainerData(Guid id) : base()
