@@ -26,11 +26,11 @@ namespace Rhino.Toolbars.IO.Structures
         }
 
         /// <summary>
-        /// The id argument is ignored, so copies made through ReturnCopy get a new Id.
+        /// The id argument becomes the Id, so copies made through ReturnCopy keep the Id.
         /// </summary>
         private UnOrientatedContainerData(Guid id) : base()
         {
-            Id = Guid.NewGuid();
+            Id = id;
             InternalChildren = new List<IToolbarOrPanel>();
         }
 
