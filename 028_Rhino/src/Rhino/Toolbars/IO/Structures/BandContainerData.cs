@@ -19,14 +19,17 @@ namespace Rhino.Toolbars.IO.Structures
 
         /// <summary>
         /// The copy keeps the same Id. Children are copied through Copier.CopyMany, and their
-        /// Parent is not reset to the copy.
+        /// Parent becomes the copy.
         /// </summary>
         public IToolbarNode ReturnCopy(bool recursive)
         {
             var copy = new BandContainerData(Id);
 
             var children = Copier.CopyMany(InternalChildren, recursive);
-            copy.InternalChildren.AddRange(children);
+            foreach (var child in children)
+            {
+                copy.TryAdd(child);
+            }
 
             return copy;
         }
