@@ -57,7 +57,7 @@ namespace Rhino.Toolbars.IO.Structures
             var children = Copier.CopyMany(InternalChildren.Values, recursive);
             foreach (var child in children)
             {
-                copy.InternalChildren.Add(child.Id, child);
+                copy.TryAdd(child);
             }
 
             return copy;
