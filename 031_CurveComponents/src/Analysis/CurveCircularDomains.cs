@@ -53,6 +53,12 @@ public sealed class CurveCircularDomains : Component, IPinCushion
 
     var locus = assist.ConvertToRhinoCurve(goo);
     var domains = new List<Interval>();
+    if (locus is null)
+    {
+      access.SetTwig(0, domains.ToArray());
+      access.SetItem(1, domains.Count);
+      return;
+    }
     foreach (var domain in locus.FindCocircularDomains(atol, aatol.Radians))
     {
       var t0 = domain.T0;
