@@ -94,6 +94,11 @@ namespace CurveComponents.Analysis
 
       // Check contents.
       var rcurve = assistant.ConvertToRhinoCurve(curve);
+      if (rcurve is null)
+      {
+        access.AddError("Unknown curve type.", "Curve value could not be converted into a Rhino compliant curve.");
+        return;
+      }
       var cdom = rcurve.Domain;
       var rparams = new List<double>(loci.LeafCount);
       foreach (var locus in loci.NonNullItems)
