@@ -85,6 +85,11 @@ namespace CurveComponents.Freeform
       access.GetItem(8, out int subSegmentCount);
 
       Curve curve = assistant.ConvertToRhinoCurve(data);
+      if (curve is null)
+      {
+        access.AddError("Invalid Curve", "Curve could not be converted into a Rhino compliant curve.");
+        return;
+      }
 
       // Negative values are clamped to zero, which keeps zero as the lowest value passed on.
       if (angleDeviation <= 0.0)
