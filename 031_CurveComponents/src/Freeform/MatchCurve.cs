@@ -82,6 +82,11 @@ namespace CurveComponents.Freeform
       //Is the guide curve continuity at the start or at the end of the curve?
       var curve_ = cAsst.ConvertToRhinoCurve(curve);
       var guide_ = gAsst.ConvertToRhinoCurve(guideCurve);
+      if (curve_ is null || guide_ is null)
+      {
+        access.AddError("Invalid Curve", "Curve could not be converted into a Rhino compliant curve.");
+        return;
+      }
 
       var ptC_start = curve_.PointAtStart;
       var ptC_end   = curve_.PointAtEnd;
