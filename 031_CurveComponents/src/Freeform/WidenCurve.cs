@@ -85,6 +85,11 @@ public sealed class WidenCurve : Component, IPinCushion
     // centre, so both offsets share one reference side and the sign of each width picks the side.
     var pt = curve.PointAtNormalizedLength(0.5);
     var dt = pt - plane.PointAt(0.5 * dims.Min.X + 0.5 * dims.Max.X, 0.5 * dims.Min.Y + 0.5 * dims.Max.Y);
+    if (dt.Length <= atol)
+    {
+      curve.NormalizedLengthParameter(0.5, out double mt);
+      dt = Vector3d.CrossProduct(plane.Normal, curve.TangentAt(mt));
+    }
     dt.Unitize();
     pt += dt * dims.Diagonal.Length;
     // A curve no longer than the absolute tolerance is passed to Offset as the collinear case.
