@@ -55,9 +55,9 @@ namespace MeshComponents.Freeform
             access.GetItem(2, out bool retainCrease);
             access.GetItem(3, out Angle cornerAngle);
 
-            // The domain allows 0..16, which is wider than the 1..8 UI hint, so wired values can
-            // exceed the slider. Each step roughly quadruples the face count.
-            access.RectifyDomain(ref steps, (0, 16), "subdivision steps");
+            // The domain allows 0..8, which shares the upper bound of the 1..8 UI hint, so wired
+            // values cannot exceed the slider. Each step roughly quadruples the face count.
+            access.RectifyDomain(ref steps, (0, 8), "subdivision steps");
 
             // Zero steps passes the input mesh through unchanged.
             if (steps == 0)
