@@ -615,8 +615,8 @@ namespace Ed.Eto.XamMac2
                     signatures = signatures?.Select((s) => new SignatureInformation()
                     {
                         activeParameter = s.Item1,
-                        description = s.Item2,
-                        label = s.Item3,
+                        label = s.Item2,
+                        description = s.Item3,
                         parameters = s.Item4.Select((p) => new ParameterInformation()
                         {
                             documentation = p.Item1,
@@ -741,10 +741,10 @@ namespace Ed.Eto.XamMac2
                 // all other ed:/// urls are resolved to their web content at runtime
                 var content = JsInterop.WebContentAsString(edSchemeUrl);
 
-                // When no web content exists for the URL, no response, data or finish is sent for
-                // this task.
+                // When no web content exists for the URL, the task fails, so the load does not hang.
                 if (content == null) 
                 {
+                    urlSchemeTask.DidFailWithError(new NSError(NSError.NSUrlErrorDomain, (int)NSUrlError.FileDoesNotExist));
                     return;
                 }
 

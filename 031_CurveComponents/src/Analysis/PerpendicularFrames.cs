@@ -94,6 +94,11 @@ namespace CurveComponents.Analysis
 
       // Check contents.
       var rcurve = assistant.ConvertToRhinoCurve(curve);
+      if (rcurve is null)
+      {
+        access.AddError("Unknown curve type.", "Curve value could not be converted into a Rhino compliant curve.");
+        return;
+      }
       var cdom = rcurve.Domain;
       var rparams = new List<double>(loci.LeafCount);
       foreach (var locus in loci.NonNullItems)
@@ -208,7 +213,7 @@ namespace CurveComponents.Analysis
         var p1 = rframes[i];
         // The angle is signed using the preceding plane, so it measures twist around that plane's
         // normal.
-        var rang = Vector3d.VectorAngle(p1.XAxis, p0.XAxis, p0);
+        var rang = Vector3d.VectorAngle(p0.XAxis, p1.XAxis, p0);
         angs[i] = Angle.FromDegrees(RhinoMath.ToDegrees(rang));
       }
 
