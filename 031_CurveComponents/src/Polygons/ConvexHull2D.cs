@@ -40,8 +40,11 @@ public sealed class ConvexHull2D : Component
     // Points are projected into the supplied plane, or into a best-fit plane when none is given;
     // the 2D points keep the same indexing as the 3D points.
     access.GetPointsInPlane(0, 1, out Plane plane, out Point3d[]? points, out Point2d[]? points2d);
-    if (points2d is null)
+    if (points2d is null || points2d.Length == 0)
+    {
       access.VerifyNonEmpty(points2d, "points");
+      return;
+    }
 
     // Boundary holds indices into the input list, so hull vertices are taken from the original 3D
     // points.
