@@ -188,7 +188,7 @@ public sealed class PolyarcNPoints : Component
 		{
 			// Each segment starts from the curve's actual end, not the previous input point, so
 			// skipped points don't leave gaps.
-			Point3d p0 = curve.PointAtEnd, p1 = pts[i];
+			Point3d p0 = curve.SegmentCount == 0 ? pts[0] : curve.PointAtEnd, p1 = pts[i];
 
 			// Points within SqrtEpsilon of the current end are skipped to avoid zero-length
 			// segments.
