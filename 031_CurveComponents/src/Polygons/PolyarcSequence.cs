@@ -78,8 +78,12 @@ namespace CurveComponents.Polygons
           default:
             return;
         }
-        // After a lone vertex the tangent is still Unset, so the segment is built from an unset
-        // vector.
+        // After a lone vertex the tangent is still Unset, so there is no direction for the segment.
+        if (!tangent.IsValid)
+        {
+          access.AddError("Invalid constraint order.", "A length constraint needs a known direction from a previous segment or tangent constraint.");
+          return;
+        }
         var line = new Line(point, point + tangent * length);
         polyarc.Append(line);
         constraint = Constraint.Length;
