@@ -23,9 +23,9 @@ namespace CurveComponents.Polygons
       multi.Add("poly", replacement);
 
       replacement.Parameters.Output(0);
-      // Old output 1 with targets keeps a direct output transfer; otherwise the polygon output is
+      // Old output 1 without targets keeps a direct output transfer; otherwise the polygon output is
       // extracted and a length parameter is added 30 units along.
-      if (component.Output(1).TargetCount > 0)
+      if (component.Output(1).TargetCount == 0)
       {
         component.TransferOutputs(replacement, (0, 0));
       }
@@ -34,6 +34,7 @@ namespace CurveComponents.Polygons
         multi.Extract($"poly[{0}]", component.Output(0));
 
         NumberParameter length = new NumberParameter();
+        component.Output(1).Transfer(length);
         multi.Add("length", length);
         multi.Connect("poly[0]", "length", Fixed.Left, 30);
       }
@@ -41,8 +42,8 @@ namespace CurveComponents.Polygons
       // The result is discarded, so old input 3 has no effect on the upgrade.
       IsTrivial(component.Input(3));
 
-      // With exactly two objects only the polygon itself is returned, not the wrapper.
-      if (multi.Objects.Length == 2)
+      // With exactly one object only the polygon itself is returned, not the wrapper.
+      if (multi.Objects.Length == 1)
         return multi.Objects[0];
 
       return multi;
