@@ -76,7 +76,7 @@ namespace CurveComponents.Polygons
         int j = Math.Min(i, angles.LeafCount - 1);
         // A null length or angle skips the segment, and its angle is not added to the running
         // total.
-        if (lengths.NullAt(i) || angles.NullAt(j))
+        if (j < 0 || lengths.NullAt(i) || angles.NullAt(j))
           continue;
         double newLength = lengths.ItemAt(i);
         double newAngle = angles.ItemAt(j).Radians;
@@ -86,7 +86,7 @@ namespace CurveComponents.Polygons
         double sin = Math.Sin(totalAngle);
         // This gives a plane-space direction of the given length; plane.PointAt minus the origin
         // removes the plane's offset.
-        Vector3d xAxis = newLength * plane.PointAt(cos, sin) - plane.Origin;
+        Vector3d xAxis = newLength * (plane.PointAt(cos, sin) - plane.Origin);
         point += xAxis;
         polyline.Add(point);
       }
