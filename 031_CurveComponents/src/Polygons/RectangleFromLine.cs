@@ -68,6 +68,11 @@ namespace CurveComponents.Polygons
       // The plane's Y axis is the part of the hint perpendicular to the edge, so height extrudes
       // towards the hint's side.
       var plane = new Plane(edge.From, edge.Direction, direction);
+      if (!plane.IsValid)
+      {
+        access.AddWarning("Parallel Direction.", "The direction hint is parallel to the edge line, so no rectangle can be oriented.");
+        return;
+      }
       var rectangle = new Rectangle3d(plane, edge.Length, height);
 
       access.SetItem(0, rectangle);
