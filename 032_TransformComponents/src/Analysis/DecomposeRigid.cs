@@ -44,7 +44,7 @@ namespace TransformComponents.Analysis
             if (rd.DecomposeRigid(out var translation, out var rotation, 0.0001) == TransformRigidType.Rigid)
             {
                 // Output.
-                access.SetItem(0, translation);
+                access.SetItem(0, Transform.Translation(translation));
                 // Both outputs are transforms, so recombining them yields the input again.
                 access.SetItem(1, rotation);
             }
