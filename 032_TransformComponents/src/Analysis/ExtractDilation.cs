@@ -75,14 +75,37 @@ namespace TransformComponents.Analysis
             var cd = Meet(pointC, newC, pointD, newD);
 
             // Average edge points into a single point.
-            var vertex = ab / 6 + ac / 6 + ad / 6 + bc / 6 + bd / 6 + cd / 6;
+            var vertex = Point3d.Origin;
+            var count = 0;
+            foreach (var meet in new[] { ab, ac, ad, bc, bd, cd })
+                if (meet.IsValid)
+                {
+                    vertex += meet;
+                    count++;
+                }
 
-            // Calculate scaling factors.
-            var factorA = vertex.DistanceTo(newA) / System.Math.Max(0.000000000001, vertex.DistanceTo(pointA));
-            var factorB = vertex.DistanceTo(newB) / System.Math.Max(0.000000000001, vertex.DistanceTo(pointB));
-            var factorC = vertex.DistanceTo(newC) / System.Math.Max(0.000000000001, vertex.DistanceTo(pointC));
-            var factorD = vertex.DistanceTo(newD) / System.Math.Max(0.000000000001, vertex.DistanceTo(pointD));
-            var factor = factorA / 4 + factorB / 4 + factorC / 4 + factorD / 4;
+            if (count == 0)
+            {
+                access.AddWarning(
+                    "No pivot.",
+                    $"The '{access.NameIn(0)}' input does not have a finite dilation pivot.");
+
+                return;
+            }
+
+            vertex /= count;
+
+            // Calculate scaling factors; a point at the pivot gives no factor and is left out.
+            var factor = 0.0;
+            var factorCount = 0;
+            foreach (var (point, image) in new[] { (pointA, newA), (pointB, newB), (pointC, newC), (pointD, newD) })
+                if (vertex.DistanceTo(point) > 0.000000000001)
+                {
+                    factor += vertex.DistanceTo(image) / vertex.DistanceTo(point);
+                    factorCount++;
+                }
+
+            factor /= factorCount;
 
             // Output.
             access.SetItem(0, vertex);
