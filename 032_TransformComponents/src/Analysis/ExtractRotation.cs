@@ -92,11 +92,13 @@ namespace TransformComponents.Analysis
             }
 
             var circle = new Circle(a, b, c);
+            // For a half-turn the third point returns onto the first, so the pivot lies midway between the first two.
+            var center = circle.IsValid ? circle.Center : (a + b) * 0.5;
             // The axis vector is anchored at the circle centre so it is drawn through the pivot.
-            var axisPear = Garden.Pear(axis, MetaData.Empty.Add(StandardNames.Display.Anchor, circle.Center));
+            var axisPear = Garden.Pear(axis, MetaData.Empty.Add(StandardNames.Display.Anchor, center));
 
             // Output.
-            access.SetItem(0, circle.Center);
+            access.SetItem(0, center);
             access.SetPear(1, axisPear);
             access.SetItem(2, Angle.FromRadians(angle));
         }
