@@ -142,6 +142,8 @@ namespace TransformComponents.Exotic
         // parameter space, not as fractions of its domain; the default 0.1 to 0.9 suits only a
         // surface whose domain holds that range.
         Surface srf0 = surface.Trim(u, v);
+        if (srf0 is null)
+          return;
         // A negative height offsets to the other side; the blend normals are flipped below to face
         // across either way.
         Surface srf1 = srf0.Offset(height, 0.0);
