@@ -83,9 +83,10 @@ namespace TransformComponents.Rigid
       // Dividing into count - 1 segments with end points included yields count parameters, e.g.
       // count 5 gives 5 parameters at 0, 1/4, 1/2, 3/4 and 1 of the length.
       var raiLParameters = rail.DivideByCount(count - 1, true);
-      if (rail.IsClosed)
+      if (rail.IsClosed && raiLParameters.Length > 1 &&
+          rail.PointAt(raiLParameters[0]).DistanceTo(rail.PointAt(raiLParameters[raiLParameters.Length - 1])) <= Rhino.RhinoMath.ZeroTolerance)
       {
-        // On a closed rail the last division point coincides with the first, so it is dropped to
+        // On a closed rail the last division point may coincide with the first; if so it is dropped to
         // avoid two copies in one spot; a closed rail therefore gives count - 1 copies.
         raiLParameters = raiLParameters.RemoveAt(raiLParameters.Length - 1);
       }
