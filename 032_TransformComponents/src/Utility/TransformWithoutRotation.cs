@@ -91,11 +91,11 @@ namespace TransformComponents.Utility
         wMean = 1.0;
 
       // The scale is taken in a world-aligned plane at the centre, so orientation is kept. The
-      // combined transform Z * zV translates first and then scales about the original centre.
+      // combined transform zV * Z scales about the original centre first and then translates.
       var Z = Transform.Scale(new Plane(shapeBBoxCenter, Vector3d.XAxis, Vector3d.YAxis), uMean, vMean, wMean);
       var zV = Transform.Translation(control[0] - shapeBBoxCenter);
 
-      transformation = Z * zV;
+      transformation = zV * Z;
 
       access.SetPear(0, access.TryTransform(shape, transformation));
     }
