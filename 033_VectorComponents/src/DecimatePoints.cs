@@ -95,6 +95,9 @@ namespace VectorComponents
                     // that point is taken out, so the loop still makes progress.
                     if ( double.IsNaN( radius ) || radius < 0.0 ) {
                         tree.RemoveAt( currIndex );
+                        if ( tree.Count == 0 )
+                            break;
+                        currIndex = rnd.Next( tree.Count );
                     }
                     else {
                         // The radius is floored at 1e-8 so the sphere always contains the current
