@@ -145,7 +145,7 @@ public sealed class HexagonGrid : StructuredGridComponent
         for (int k = 0; k < poly.Count - 1; k++)
         {
           var node = poly[k];
-          string key = $"{node.X:0.00000000},{node.Y:0.00000000},{node.Z:0.00000000}";
+          string key = $"{Math.Round(node.X, 8) + 0.0:0.00000000},{Math.Round(node.Y, 8) + 0.0:0.00000000},{Math.Round(node.Z, 8) + 0.0:0.00000000}";
           if (check.Add(key))
           {
             // Odd columns sit half a row higher, so their vertices use V offsets one larger.
