@@ -75,7 +75,7 @@ namespace VectorComponents.Distribution
                     return;
             }
 
-            var xform = Transform.Scale(Point3d.Origin, boundary.Radius) * Transform.PlaneToPlane(Plane.WorldXY, boundary.EquatorialPlane);
+            var xform = Transform.PlaneToPlane(Plane.WorldXY, boundary.EquatorialPlane) * Transform.Scale(Point3d.Origin, boundary.Radius);
             for (int i = 0; i < points.Length; i++)
             {
                 points[i].Transform(xform);
