@@ -160,7 +160,7 @@ namespace VectorComponents.Distribution
                 points[i] = new Point3d(xDomain.T0 + resize * xs[i], yDomain.T0 + resize * ys[i], 0);
             }
 
-            PseudoRandom.DilatePointsWithinRectangle(ref points, count, xDomain, yDomain, Point3d.Origin);
+            PseudoRandom.DilatePointsWithinRectangle(ref points, count, xDomain, yDomain, new Point3d(xDomain.T0, yDomain.T0, 0));
             return points;
         }
         internal static Point3d[] FibonacciHarmony(int count, Interval xDomain, Interval yDomain)
