@@ -43,7 +43,7 @@ public sealed class FieldLineDisplay : Component {
     // clustering them.
     Maths.PseudoRandom.VanDerCorputUnitCube(seeds.Length, out var xs, out var ys, out var zs);
     for (var i = 0; i < seeds.Length; i++) {
-      seeds[i] = new Point3d(xs[i], ys[i], zs[i]);
+      seeds[i] = slice.PointAt(xs[i], ys[i], zs[i]);
     }
 
     (int, Vector3d) Query(Point3d p) {
