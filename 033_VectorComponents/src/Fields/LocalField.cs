@@ -100,8 +100,14 @@ namespace VectorComponents.Fields
                 return true;
             }
 
-            // Leaves are iterated by the point count; the value twig is assumed to have at least
+            // Leaves are iterated by the point count; the value twig must have at least
             // as many leaves.
+            if (twig.LeafCount < points.LeafCount)
+            {
+                access.AddError("Input mismatch.", "Each point requires a matching value.");
+                return;
+            }
+
             for (int i = 0; i < points.LeafCount; ++i)
             {
                 bool null_point = points.NullAt(i);
