@@ -41,10 +41,12 @@ namespace VectorComponents.Graphs.Geodata
                         long length = response.Content.Headers.ContentLength ?? -1;
                         using (var stream = response.Content.ReadAsStreamAsync().GetAwaiter().GetResult())
                         using (var bytes = new System.IO.MemoryStream(length > 0 ? (int)length : 65536))
+                        using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(token))
                         {
+                            timeout.CancelAfter(Client.Timeout);
                             var buffer = new byte[65536];
                             int read;
-                            while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                            while ((read = stream.ReadAsync(buffer, 0, buffer.Length, timeout.Token).GetAwaiter().GetResult()) > 0)
                             {
                                 token.ThrowIfCancellationRequested();
                                 bytes.Write(buffer, 0, read);
