@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -112,8 +113,8 @@ namespace VectorComponents.Graphs.Geodata
                 if (!byte.TryParse(Field(record, record_speed), out byte speed) || speed == 0)
                     continue;
                 // A missing or unparsable VAN or NAAR counts as 0.
-                double.TryParse(Field(record, record_from), out double from);
-                double.TryParse(Field(record, record_to), out double to);
+                double.TryParse(Field(record, record_from), NumberStyles.Float, CultureInfo.InvariantCulture, out double from);
+                double.TryParse(Field(record, record_to), NumberStyles.Float, CultureInfo.InvariantCulture, out double to);
                 // Every record weighs at least 1, so a point record still counts. For example, VAN
                 // 120 and NAAR 80 give a weight of 40.
                 double length = Math.Max(Math.Abs(to - from), 1);
