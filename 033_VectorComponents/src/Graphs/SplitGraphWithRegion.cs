@@ -68,10 +68,10 @@ namespace VectorComponents.Graphs
             for (int i = 0; i < inputGraph.Nodes.Count; i++)
             {
                 Point3d pt = new Point3d();
-                pt = inputGraph.Nodes[i].Location;
+                pt = region.Plane.ClosestPoint(inputGraph.Nodes[i].Location);
                 var isContains = region.Contains(pt);
-                // Boundary points count as interior. Any other relation, including points off the
-                // region plane, goes to the exterior.
+                // Boundary points count as interior. Any other relation, with points first
+                // projected onto the region plane, goes to the exterior.
                 if (isContains == RegionRelation.Inside | isContains == RegionRelation.OnOuter | isContains == RegionRelation.OnInner)
                 {
                     // An inside node is removed from the exterior graph.
