@@ -31,10 +31,16 @@ public readonly struct HyLine
     /// <returns>The point located at the given parameter.</returns>
     public HyPoint PointAt(double parameter)
     {
-        // Linear interpolation in half-plane coordinates. This matches the geodesic only at
-        // parameters 0 and 1, not in between.
-        double x = (1 - parameter) * A.X + parameter * B.X;
-        double y = (1 - parameter) * A.Y + parameter * B.Y;
+        // Interpolation along the geodesic on the hyperboloid: the weights sinh((1-t)d) and
+        // sinh(t d) over sinh(d), with d the distance between the endpoints.
+        double d = A.DistanceTo(B);
+        if (!(d > 1e-12))
+            return A;
+
+        double wa = Math.Sinh((1 - parameter) * d) / Math.Sinh(d);
+        double wb = Math.Sinh(parameter * d) / Math.Sinh(d);
+        double x = wa * A.X + wb * B.X;
+        double y = wa * A.Y + wb * B.Y;
         return new HyPoint(x, y);
     }
 
