@@ -129,33 +129,44 @@ namespace VectorComponents.Hyperbolic
 
             // The boost is applied along the unit direction (ux, uy) with rapidity d, and T is
             // recomputed by the constructor. For a pure X move this matches TranslateX.
-            double x = (sd * T) * ux + cd * X;
-            double y = (sd * T) * uy + cd * Y;
+            double along = (cd - 1) * (ux * X + uy * Y) + sd * T;
+            double x = X + along * ux;
+            double y = Y + along * uy;
 
             return new HyPoint(x, y);
+        }
+
+        private static void RapidityOf(HyPoint p, out double rx, out double ry)
+        {
+            double r = System.Math.Sqrt(p.X * p.X + p.Y * p.Y);
+            double s = r < 1e-12 ? 1.0 : System.Math.Log(r + p.T) / r;
+            rx = s * p.X;
+            ry = s * p.Y;
         }
 
         public HyPoint Dilate(HyPoint centre, double factor)
         {
             // Moves the centre to the origin, scales the X and Y coordinates there, then moves the
             // point back.
-            HyPoint relative = Translate(-centre.X, -centre.Y);
+            RapidityOf(centre, out double rx, out double ry);
+            HyPoint relative = Translate(-rx, -ry);
             double x = factor * relative.X;
             double y = factor * relative.Y;
             HyPoint scaled = new HyPoint(x, y);
-            return scaled.Translate(centre.X, centre.Y);
+            return scaled.Translate(rx, ry);
         }
 
         public HyPoint Rotate(HyPoint centre, double angle)
         {
             // Rotation is done about the origin after moving the centre there, then the point is
-            // translated back by the centre coordinates.
-            HyPoint relative = Translate(-centre.X, -centre.Y);
+            // translated back to the centre.
+            RapidityOf(centre, out double rx, out double ry);
+            HyPoint relative = Translate(-rx, -ry);
             var cos = System.Math.Cos(angle);
             var sin = System.Math.Sin(angle);
             double x = relative.X * cos - relative.Y * sin;
             double y = relative.X * sin + relative.Y * cos;
-            return new HyPoint(x, y).Translate(centre.X, centre.Y);
+            return new HyPoint(x, y).Translate(rx, ry);
         }
 
         #endregion
