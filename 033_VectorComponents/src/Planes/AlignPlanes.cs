@@ -141,7 +141,7 @@ public sealed class AlignPlanes : Component
 
     // When the reference X axis is perpendicular to this plane it has no in-plane direction, so
     // the plane is returned unchanged.
-    if (Math.Abs(u) < 1e-64 && Math.Abs(v) < 1e-64)
+    if (Math.Abs(u) < Rhino.RhinoMath.ZeroTolerance && Math.Abs(v) < Rhino.RhinoMath.ZeroTolerance)
     {
       angle = Angle.FromDegrees(0.0);
       return plane;
