@@ -261,7 +261,7 @@ namespace VectorComponents.Planes
     }
 
     /// <summary>
-    /// Computes the least square root (i.e. least sum of Euclidean norms)
+    /// Computes the least square root (i.e. least sum of square roots of Euclidean norms)
     /// </summary>
     /// <param name="points"></param>
     /// <returns></returns>
@@ -287,7 +287,7 @@ namespace VectorComponents.Planes
           // The length is clamped to 1e-10 so a point sitting on the estimate cannot cause a
           // division by zero.
           var distance = Math.Max(difference.Length, 1e-10);
-          gradExp += difference / (2 * Math.Sqrt(distance));
+          gradExp += difference / (2 * distance * Math.Sqrt(distance));
         }
 
         var gradient = -(learningRate * Math.Exp(-0.01 * iterations)) * gradExp / points.Length;
