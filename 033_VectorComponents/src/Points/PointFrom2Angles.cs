@@ -62,10 +62,10 @@ namespace VectorComponents.Points
 				return;
 			}
 
-			// Directions are built from the angle alone, with zero Z, so they lie in world XY and
-			// not in the base plane.
-			var direction1 = new Vector3d(Math.Cos(angle1.Radians), Math.Sin(angle1.Radians), 0);
-			var direction2 = new Vector3d(Math.Cos(angle2.Radians), Math.Sin(angle2.Radians), 0);
+			// Directions are built from the angle along the plane axes, so they lie in the base
+			// plane.
+			var direction1 = plane.XAxis * Math.Cos(angle1.Radians) + plane.YAxis * Math.Sin(angle1.Radians);
+			var direction2 = plane.XAxis * Math.Cos(angle2.Radians) + plane.YAxis * Math.Sin(angle2.Radians);
 
 			// The tolerance is one hundredth of a degree in radians; rays closer than that to
 			// parallel are rejected.
