@@ -46,7 +46,7 @@ namespace VectorComponents.Points
       var rnd = new Random();
       for (int i=0; i<pts.Length; i++)
         pts[i] = new Point3d(rnd.NextDouble(-5, 5), rnd.NextDouble(-5, 5), rnd.NextDouble(-5, 5));
-      inputs.AddPoint("Points", "Pt", "Points to group.", access: Access.Item).Set(pts);
+      inputs.AddPoint("Points", "Pt", "Points to group.", access: Access.Twig).Set(pts);
       inputs.AddPlane("Planes", "Pl", "Separator planes", access: Access.Twig).Set(Plane.WorldXY);
       // The default points come from a random source, which is why the point input is marked as
       // volatile data.
