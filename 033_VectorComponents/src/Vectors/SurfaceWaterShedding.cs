@@ -97,8 +97,7 @@ namespace VectorComponents.Vectors
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddMesh("Mesh", "Ms", "Mesh to evaluate.", Access.Item, Requirement.MustExist);
-      // Read from the input but not passed to the flow solver below, which receives null for
-      // inflows.
+      // Read from the input and passed to the flow solver below as the inflows.
       inputs.AddNumber("Face inflows", "Is", "The external inflow per face - most often, the rain. If not specified, vertically projected face areas", Access.Twig, Requirement.MayBeMissing);
       inputs.AddBoolean("Integral streamlines", "Is", "A boolean flag to enable global streamline visualisation", Access.Item, Requirement.MustExist)
         .Set(new bool[] { false });
@@ -155,15 +154,15 @@ namespace VectorComponents.Vectors
         }
       }
 
-      // The count is checked against topology vertices, not faces, and a mismatch falls back to
+      // The count is checked against the mesh faces, and a mismatch falls back to
       // null inflows.
-      if (inflow is not null && inflow.ItemCount != 0 && inflow.ItemCount != rawMesh.TopologyVertices.Count)
+      if (inflow is not null && inflow.ItemCount != 0 && inflow.ItemCount != mesh.Faces.Count)
       {
-        access.AddWarning("Wrong inflows count", "The inflows are expected to have the same length as the mesh's topology vertices.");
+        access.AddWarning("Wrong inflows count", "The inflows are expected to have the same length as the mesh's faces.");
         inflow = null;
       }
 
-      var results = Flow.MeshPerFaceFlow(mesh, null, integralStreamlines, false, access.Solution.Token);
+      var results = Flow.MeshPerFaceFlow(mesh, inflow is null || inflow.ItemCount == 0 ? null : inflow.Items.ToArray(), integralStreamlines, false, access.Solution.Token);
       (_, _, double[] flows, _, _, List<int> drains, List<(Polyline polyline, List<double> flowValues)> lines) = results;
       // Automatic gradient bounds are taken only from finite flows, so NaN or infinity cannot
       // stretch the colour range.
