@@ -354,6 +354,7 @@ namespace SolbeLor
                   doJobComplete = false;
                   Log.Error("BITS Job Error ({0}:{1}) without matching DownloadManager job.\r\nCancelling job {2} for {3} -> {4}", job.Error.ErrorCode, job.Error.Description, job.JobId, remote, local);
                   job.Cancel();
+                  break;
                  }
                 
                 // Any description containing "404" becomes FileNotFound. Every other error becomes
@@ -403,6 +404,7 @@ namespace SolbeLor
                   doJobComplete = false;
                   Log.Warning("BITS Job transferred without matching DownloadManager job.\r\nCancelling job {0} for {1} -> {2}", job.JobId, remote, local);
                   job.Cancel();
+                  break;
                 }
                 
                 // Save we're now downloaded.
