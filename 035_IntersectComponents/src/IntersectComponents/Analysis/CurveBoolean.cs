@@ -142,11 +142,12 @@ public sealed class CurveBoolean : Component, IPinCushion
             p_to_x.Add(validPointIndices[j]);
         }
 
-        // A region with seeds but no matching point still gets a pear and curve map, but no point
-        // map or sort key.
+        // A region with seeds but no matching point is skipped and its curve map is withdrawn.
         if (p_to_x.Count == 0)
         {
           access.AddWarning("Invalid Region", "An invalid region disassociated from any point was returned and will be ignored.");
+          curveMaps.RemoveAt(curveMaps.Count - 1);
+          continue;
         }
         else
         {
