@@ -51,7 +51,7 @@ public sealed class CarveRegion : Component
     // Cut lines run perpendicular to the given direction, so the ordering axis lies along the cut
     // lines rotated a quarter turn.
     along.Rotate(-Math.PI / 2, plane.ZAxis);
-    var axis = new Line(plane.Origin, along);
+    var axis = new Line(plane.Origin, direction);
 
     Point3d[] cutters = points.NonNullItems.ToArray();
     // Sorting by negated parameter orders cutters descending along the axis, so each slice
