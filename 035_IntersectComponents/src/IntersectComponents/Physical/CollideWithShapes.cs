@@ -422,6 +422,7 @@ namespace IntersectComponents.Physical
                 (ShapeKind.Mesh, _) => CollideMeshMesh((Mesh) a.Data, b.TryGetMesh(), tolerance),
                 (ShapeKind.Brep, ShapeKind.Brep) => CollideBrepBrep((Brep) a.Data, (Brep) b.Data, tolerance),
                 (ShapeKind.Brep, ShapeKind.Region) => CollideBrepRegion((Brep) a.Data, (Brep[]) b.Data, tolerance),
+                (ShapeKind.Region, ShapeKind.Region) => Array.Exists((Brep[]) a.Data, brep => CollideBrepRegion(brep, (Brep[]) b.Data, tolerance)),
                 _ => false
             };
         }
@@ -571,7 +572,8 @@ namespace IntersectComponents.Physical
         private static bool CollideMeshMesh(Mesh a, Mesh b, double tol)
         {
             // Mesh mesh intersection
-            if (Intersection.MeshMeshPredicate(new[] { a, b }, MeshIntersectionTolerance, out _, null))
+            if (Intersection.MeshMeshPredicate(new[] { a, b }, MeshIntersectionTolerance, out var clashingPairs, null) &&
+                clashingPairs is not null && clashingPairs.Length > 0)
                 return true;
 
             // Detect containment if solid
