@@ -206,8 +206,8 @@ public sealed class CurveCurveIntersection : Component, IPinCushion
     else // fallback for the anything else and anything not covered above
     {
       Process(access,
-        CurveBroker.ToRhinoCurve(crvA),
-        CurveBroker.ToRhinoCurve(crvB),
+        ToRhinoCurve(crvA),
+        ToRhinoCurve(crvB),
         tolerance);
     }
   }
