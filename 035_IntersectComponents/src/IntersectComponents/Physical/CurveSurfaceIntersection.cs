@@ -147,14 +147,14 @@ public sealed class CurveSurfaceIntersection : Component, IPinCushion
             break;
       }
 
-      // With no hits, every output is set to an empty twig with a count of zero, so downstream
-      // consumers never see unset data.
+      // With no hit points, every point-based output is set to an empty twig with a count of zero
+      // and any overlaps are still passed on, so downstream consumers never see unset data.
       if (points.Count == 0)
       {
          access.SetItem(0, 0);
 
          access.SetTwig(1, Garden.TwigEmpty<Point3d>());
-         access.SetTwig(2, Garden.ITwigEmpty());
+         access.SetTwig(2, overlaps.ToArray());
          access.SetTwig(3, Garden.TwigEmpty<CurveLocus>());
          access.SetTwig(4, Garden.TwigEmpty<SurfaceLocus>());
          return;
