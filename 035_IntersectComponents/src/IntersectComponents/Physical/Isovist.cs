@@ -387,7 +387,7 @@ internal static class Isovist
       var seriesTerm = tSq * advance + t * advSq + (1.0 / 3.0 - tSq / fadeSq) * advCb
                  + (-1.5 * t / fadeSq + 0.5 * tSq / fadeCb) * advQuad
                  + (-0.6 / fadeSq + 0.8 * t / fadeCb) * advQuint
-                 + 1.0 / (3.0 * fadeCb) * advSep;
+                 + 1.0 / (3.0 * fadeCb) * advSext;
       return t * t * t / 3.0 + seriesTerm;
    }
 }
