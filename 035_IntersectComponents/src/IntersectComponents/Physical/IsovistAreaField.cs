@@ -159,15 +159,14 @@ namespace IntersectComponents.Physical
             double total = 0.0;
             for (int i = 0; i < distances.Length; i++)
             {
-                // Rays that reach the horizon are skipped here and add nothing to the total.
-                if (distances[i] >= _radius)
-                    continue;
-                double radial = Isovist.Radial2D(distances[i], weight, _transition, _radius);
+                // Rays that reach the horizon contribute their value at the full radius.
+                double distance = Math.Min(distances[i], _radius);
+                double radial = Isovist.Radial2D(distance, weight, _transition, _radius);
                 total += normalise ? radial / normaliser : stepAngle * radial;
             }
 
             // Dividing by count rather than by the number of hits averages over all rays, with
-            // skipped rays counting as zero.
+            // open rays counting at the full radius.
             if (normalise)
                 total /= _count;
 
