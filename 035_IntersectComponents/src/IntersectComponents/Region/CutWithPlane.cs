@@ -259,14 +259,14 @@ namespace IntersectComponents.Region
           curves.Add(curve.Trim(minPar, maxPar));
       }
 
-      if (!close)
+      if (!close || curves.Count == 0)
       {
         list.AddRange(curves);
         return;
       }
 
       // Kept pieces are joined with straight bridges in parameter order; if every piece was
-      // dropped, curves is empty and Last throws.
+      // dropped, nothing is added.
       var pline = new PolyCurve();
 
       for (int i = 0; i < curves.Count - 1; i++)
