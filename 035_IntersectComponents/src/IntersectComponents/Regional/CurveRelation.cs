@@ -227,15 +227,15 @@ namespace IntersectComponents.Regional
 			}
 
 			// If A is reported inside B and also B inside A, for example through different slice
-			// curves, the result is treated as crossing. Crossing comes first, then disjoint, then
-			// containment, so any disjoint piece hides a containment reported by another piece.
+			// curves, the result is treated as crossing. Crossing comes first, then containment,
+			// so a containment reported by any piece outranks a disjoint piece.
 			if (crossing || aInB && bInA)
 			{
 				access.SetItem(0, Crossing);
 				access.SetItem(1, false);
 				access.SetItem(2, false);
 			}
-			else if (disjoint)
+			else if (disjoint && !aInB && !bInA)
 			{
 				access.SetItem(0, Disjoint);
 				access.SetItem(1, false);
