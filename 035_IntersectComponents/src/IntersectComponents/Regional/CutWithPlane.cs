@@ -225,7 +225,7 @@ namespace IntersectComponents.Regional
             res.Add(curve.Trim(a, b));
         }
 
-        if (!close)
+        if (!close || res.Count == 0)
         {
           list.AddRange(res);
         }
