@@ -88,7 +88,11 @@ namespace IntersectComponents.Regional
         // contribute their end parameters too.
         CurveIntersections ci = Intersection.CurveSurface(curve, sf, tol, tol);
         if (ci is null) continue;
-        for (int i = 0; i < ci.Count; i++) ts.Add(ci[i].ParameterA);
+        for (int i = 0; i < ci.Count; i++)
+        {
+          ts.Add(ci[i].ParameterA);
+          if (ci[i].IsOverlap) ts.Add(ci[i].OverlapA.T1);
+        }
       }
 
       foreach (Brep bp in breps)
