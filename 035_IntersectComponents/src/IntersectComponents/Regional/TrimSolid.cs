@@ -97,7 +97,11 @@ namespace IntersectComponents.Regional
           access.AddWarning("Open Cutter", $"The '{(i + 1).ToEnglishOrdinal()}' cutter is not a closed solid. Trimming may be unreliable.");
 
       // Fracturing of the input surface against the cutter:
-      Brep[] fragments = SurfaceBroker.ToBrep(sfP.Item).Split(sfBrep, tol);
+      Brep sourceBrep = SurfaceBroker.ToBrep(sfP.Item);
+      Brep[] fragments = sourceBrep.Split(sfBrep, tol);
+      // A surface the cutters do not cross is classified whole.
+      if (fragments.IsNullOrEmpty())
+        fragments = new[] { sourceBrep };
 
       var outsideFragments = new List<Brep>();
       var insideFragments = new List<Brep>();
