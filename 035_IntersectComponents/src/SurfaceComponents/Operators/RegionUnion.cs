@@ -187,8 +187,9 @@ namespace SurfaceComponents.Operators
 				// dropped, the survivors at positions 0 and 1 report as 0 and 2.
 				var inds = reg.RegionIndices(i, ind);
 				indices[i] = string.Join(",", inds);
-				foreach (var j in inds)
+				foreach (var k in inds)
 				{
+					var j = ind.ToList().IndexOf(k);
 					// Only non-empty metadata counts; the first is taken as is and later ones are
 					// merged into it, so a region with no tagged inputs gets null meta.
 					if (!pears[j].Meta.IsNullOrEmpty())
