@@ -69,9 +69,10 @@ namespace SurfaceComponents.Operators
 			foreach (var c in ccs.NonNullItems)
 			{
 				var crv = CurveBroker.ToRhinoCurve(c);
-				// Curves that fail to convert are added as null here and are passed on to the
+				// Curves that fail to convert are skipped here and are not passed on to the
 				// union.
-				crvs?.Add(crv);
+				if (crv != null)
+					crvs.Add(crv);
 			}
 			
 			// No curves gives no output and no error, unlike the fixed-input RegionUnion.
