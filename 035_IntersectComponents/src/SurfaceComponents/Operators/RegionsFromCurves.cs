@@ -87,6 +87,11 @@ namespace SurfaceComponents.Operators
       
       // The first curve is tested both alone and as part of the list; curves[0] requires at least
       // one convertible curve.
+      if (curves.Count == 0)
+      {
+        access.AddError ("No Curves", "There are no valid input curves.");
+        return;
+      }
       if (!RegionDifference.ResolvePlane (curves[0], curves, out var plane))
       {
         access.AddError ("Non-planar Inputs", "There is no unambiguous plane through all the input curves.");
@@ -97,7 +102,7 @@ namespace SurfaceComponents.Operators
       
       // Seeds limit output to regions containing a point; without them every region is returned.
       if (seedInput != null && seedInput.ItemCount > 0)
-        result = Curve.CreateBooleanRegions (curves, plane, seedInput.NonNullItems, merge, tolerance);
+        result = Curve.CreateBooleanRegions (curves, plane, points, merge, tolerance);
       else
         result = Curve.CreateBooleanRegions (curves, plane, merge, tolerance);
       
@@ -121,16 +126,17 @@ namespace SurfaceComponents.Operators
         {
           // SegmentDetails gives an index into the filtered list; cmap turns it into the input
           // index.
-          var map = cmap[result.SegmentDetails (i, j, k, ref p, ref rf)];
+          var idx = result.SegmentDetails (i, j, k, ref p, ref rf);
+          var map = cmap[idx];
           curveIdx.Add (map);
-          if (!meta[map].IsNullOrEmpty ())
+          if (!meta[idx].IsNullOrEmpty ())
           {
             // Metadata from the first contributing item wins on conflicts, since CopyFront keeps
             // the front value.
             if (surfMeta == null)
-              surfMeta = meta[map];
+              surfMeta = meta[idx];
             else
-              surfMeta = MetaData.Merge (MergeBehaviour.CopyFront, surfMeta, meta[map]);
+              surfMeta = MetaData.Merge (MergeBehaviour.CopyFront, surfMeta, meta[idx]);
           }
         }
         
@@ -140,12 +146,12 @@ namespace SurfaceComponents.Operators
           if (result.RegionPointIndex (j) != i) continue;
           var map = pmap[j];
           pointIdx.Add (map);
-          if (!pmeta[map].IsNullOrEmpty ())
+          if (!pmeta[j].IsNullOrEmpty ())
           {
             if (surfMeta == null)
-              surfMeta = pmeta[map];
+              surfMeta = pmeta[j];
             else
-              surfMeta = MetaData.Merge (MergeBehaviour.CopyFront, surfMeta, pmeta[map]);
+              surfMeta = MetaData.Merge (MergeBehaviour.CopyFront, surfMeta, pmeta[j]);
           }
         }
         
