@@ -96,6 +96,8 @@ namespace SurfaceComponents.Operators
 				return;
 			}
 			
+			if (pear == null)
+				return;
 			var brep = SurfaceBroker.ToBrep(pear.Item);
 			var diff = Brep.CreateBooleanDifference(new[] { brep }, breps, tol);
 			// An empty difference is ambiguous: if no subtrahend bounding box touches the surface,
