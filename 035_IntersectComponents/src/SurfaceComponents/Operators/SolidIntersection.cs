@@ -81,8 +81,8 @@ namespace SurfaceComponents.Operators
 			if (access.AccessIn(0) == Access.Item)
 			{
 				access.GetIPear(0, out var pearA);
-				pearsA = new[] { pearA };
-				breps1 = new[] { SurfaceBroker.ToBrep(pearA.Item) };
+				pearsA = pearA == null ? new IPear[0] : new[] { pearA };
+				breps1 = pearA == null ? new Brep[0] : new[] { SurfaceBroker.ToBrep(pearA.Item) };
 			}
 			else
 			{
@@ -96,8 +96,8 @@ namespace SurfaceComponents.Operators
 			if (access.AccessIn(1) == Access.Item)
 			{
 				access.GetIPear(1, out var pearB);
-				pearsB = new[] { pearB };
-				breps2 = new[] { SurfaceBroker.ToBrep(pearB.Item) };
+				pearsB = pearB == null ? new IPear[0] : new[] { pearB };
+				breps2 = pearB == null ? new Brep[0] : new[] { SurfaceBroker.ToBrep(pearB.Item) };
 			}
 			else
 			{
