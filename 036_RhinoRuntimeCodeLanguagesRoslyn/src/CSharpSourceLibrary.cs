@@ -73,7 +73,7 @@ internal sealed class CSharpSourceLibrary : Rhino.Runtime.Code.Languages.CSharpS
 
 			if (options.BuildKind > 0)
 			{
-				script = CSharpCodeTracerTransformer.Transform(options, code, LanguageVersion, code.Text).ToString();
+				script = CSharpCodeTracerTransformer.Transform(options, code, LanguageVersion, script).ToString();
 			}
 
 			yield return new CompileSource(script, code.Uri);
