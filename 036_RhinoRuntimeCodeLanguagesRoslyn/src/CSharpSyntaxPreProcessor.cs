@@ -245,7 +245,7 @@ internal sealed class CSharpSyntaxPreProcessor : CSharpSyntaxRewriter
 				}
 			}
 
-			return node;
+			return base.VisitMemberAccessExpression(node);
 		}
 
 		return base.VisitMemberAccessExpression(node);
