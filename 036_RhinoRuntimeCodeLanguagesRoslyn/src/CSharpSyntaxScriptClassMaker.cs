@@ -250,8 +250,8 @@ static class CSharpSyntaxScriptClassMaker
 			case LocalFunctionStatementSyntax: return false;
 			// A using or foreach with the await keyword makes the method async even when there is
 			// no await expression in it.
-			case UsingStatementSyntax us: return !us.AwaitKeyword.IsKind(SyntaxKind.None);
-			case ForEachStatementSyntax fs: return !fs.AwaitKeyword.IsKind(SyntaxKind.None);
+			case UsingStatementSyntax us when !us.AwaitKeyword.IsKind(SyntaxKind.None): return true;
+			case ForEachStatementSyntax fs when !fs.AwaitKeyword.IsKind(SyntaxKind.None): return true;
 			case AwaitExpressionSyntax _: return true;
 			default:
 			{
