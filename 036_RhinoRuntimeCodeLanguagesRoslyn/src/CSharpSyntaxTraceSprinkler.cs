@@ -492,6 +492,7 @@ internal sealed class CSharpSyntaxTraceSprinkler : CSharpSyntaxRewriter
 				BlockSyntax body = ConvertFunctionExpressionToBlock(node, expressionBody, isVoid: true);
 				node = node
 					.WithExpressionBody(expressionBody: null)
+					.WithSemicolonToken(SyntaxFactory.Token(SyntaxKind.None))
 					.WithBody(body);
 			}
 		}
