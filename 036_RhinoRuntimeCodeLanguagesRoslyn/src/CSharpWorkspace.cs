@@ -124,9 +124,19 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
         {
             lock (m_lock)
             {
+                var previous = m_references.ToArray();
                 m_references.Clear();
                 m_references.UnionWith(paths);
-                m_proj = NewProject();
+                try
+                {
+                    m_proj = NewProject();
+                }
+                catch
+                {
+                    m_references.Clear();
+                    m_references.UnionWith(previous);
+                    throw;
+                }
                 ResetAdhoc();
             }
         }
@@ -139,14 +149,19 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
         {
             lock (m_lock)
             {
-                var edited = false;
+                var added = paths.Where(m_references.Add).ToArray();
 
-                foreach (var path in paths)
-                    edited |= m_references.Add(path);
-
-                if (edited)
+                if (added.Length > 0)
                 {
-                    m_proj = NewProject();
+                    try
+                    {
+                        m_proj = NewProject();
+                    }
+                    catch
+                    {
+                        m_references.ExceptWith(added);
+                        throw;
+                    }
                     ResetAdhoc();
                 }
             }
@@ -158,7 +173,15 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
             {
                 if (m_references.Add(name))
                 {
-                    m_proj = NewProject();
+                    try
+                    {
+                        m_proj = NewProject();
+                    }
+                    catch
+                    {
+                        m_references.Remove(name);
+                        throw;
+                    }
                     ResetAdhoc();
                 }
             }
