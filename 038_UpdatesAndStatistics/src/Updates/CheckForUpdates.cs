@@ -160,7 +160,7 @@ namespace UpdatesAndStatistics.Updates
 
         // DeleteValue without the throw flag raises an exception if the value is already absent.
         if (!value)
-          key.DeleteValue("EnableDailyBuilds");
+          key.DeleteValue("EnableDailyBuilds", false);
         else
           key.SetValue("EnableDailyBuilds", value.ToString());
       }
