@@ -645,16 +645,11 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     }
 
     /// <summary>
-    /// Returns without changing m_current while no controls are attached. BeginDebugControls
-    /// refreshes from the old m_current later.
+    /// Stores the new code in m_current even while no controls are attached. BeginDebugControls
+    /// refreshes from that m_current later.
     /// </summary>
     protected async Task OnCurrentCodeChanged(Code code)
     {
-      if (m_controls == null)
-      {
-        return;
-      }
-
       // Cancels any refresh for the previous code before the switch, so its results cannot
       // overwrite this one.
       m_refreshTokens.Cancel();
@@ -669,7 +664,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       if (m_current != null)
       {
         m_current.TitleSet += OnCurrentCodeTitleChanged;
-        await RefreshBreakpoints(m_controls.Breakpoints, m_current, m_refreshTokens.NextToken());
+        await RefreshBreakpoints();
       }
       else
       {
