@@ -407,8 +407,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
       var tcontext = GetDebuggerThread();
 
       var ctxs = new List<BaseContextItem>();
-      // A context can be yielded once per matching thread and once per matching test on the same
-      // thread, so one context may produce several items here.
+      // A context is yielded at most once, on its first matching thread, so each context produces
+      // a single item here.
       foreach(var context in GetCodeContexts(results,runs,contexts,tcontext.CurrentFrame)) {
         var item = CreateItem(controlstate,results,context,results.GetThreads(runs,context).ToArray());
         ctxs.Add(item);
@@ -438,16 +438,19 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
         foreach(var thread in results.GetThreads(runs,context)) {
           if(thread.Frames.Length==0) {
             yield return context;
+            break;
           }
           // A thread with a single frame equal to ExecFrame.Empty has no real location, so its
           // context is listed just like a thread with no frames.
           if(thread.Frames.Length==1&&thread.CurrentFrame==ExecFrame.Empty) {
             yield return context;
+            break;
           }
           // Otherwise a context is listed only if one of its frames references the frame the
           // debugger thread is currently on.
           if(thread.Frames.Any(f => f.Reference.References(frame))) {
             yield return context;
+            break;
           }
         }
       }
@@ -589,9 +592,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
           }
         default:
           switch(controlState) {
-            // While running, only the current thread counts as stopped on the breakpoint; the
+            // While paused, only the current thread counts as stopped on the breakpoint; the
             // others are shown as plain Paused.
-            case DebugControlsState.Running: return !current?CallStackTaskState.Paused:CallStackTaskState.PausedOnBreakPoint;
+            case DebugControlsState.Paused: return !current?CallStackTaskState.Paused:CallStackTaskState.PausedOnBreakPoint;
             case DebugControlsState.Stopped: return CallStackTaskState.Stopped;
             case DebugControlsState.Disconnected: return CallStackTaskState.Disconnected;
             default: return CallStackTaskState.Paused;

@@ -9,4 +9,5 @@ public enum DebugControlsState
   Active,
   StoppingForever,
   Disconnected,
+  Paused,
 }
