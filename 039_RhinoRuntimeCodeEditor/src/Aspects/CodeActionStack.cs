@@ -50,15 +50,14 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     }
 
     /// <summary>
-    /// Listening resumes as soon as the task is returned, not when it completes, so later async
-    /// edits are still seen.
+    /// Listening resumes when the task completes, so its async edits are not seen.
     /// </summary>
-    public Task WithTextChangeAsync(Func<Task> action)
+    public async Task WithTextChangeAsync(Func<Task> action)
     {
       try
       {
         PauseListen();
-        return action();
+        await action();
       }
       finally
       {
@@ -66,12 +65,12 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       }
     }
 
-    public Task<T> WithTextChangeAsync<T>(Func<Task<T>> action)
+    public async Task<T> WithTextChangeAsync<T>(Func<Task<T>> action)
     {
       try
       {
         PauseListen();
-        return action();
+        return await action();
       }
       finally
       {
