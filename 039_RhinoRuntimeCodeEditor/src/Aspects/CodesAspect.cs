@@ -2350,43 +2350,53 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     public void Remove(IEnumerable<ICode> codes)
     {
       var indexes = new List<int>();
+      var items = new List<TItem>();
       foreach (var code in codes)
       {
-        if(TryFind(code, out TItem item))
+        if(TryFind(code, out TItem item) && !items.Contains(item))
         {
-          var fe = m_items.IndexOf(item);
-          OnRemoving(item);
-          m_items.Remove(item);
-          OnRemoved(item);
-          indexes.Add(fe);
+          indexes.Add(m_items.IndexOf(item));
+          items.Add(item);
         }
+      }
+      foreach (var item in items)
+      {
+        OnRemoving(item);
+        m_items.Remove(item);
+        OnRemoved(item);
       }
       if (indexes.Count > 0)
       {
         // Batch removal reports the lowest index and the count as if the removed indices were
-        // contiguous. Each index is recorded after the earlier removals, so it is a position in
-        // the already shortened list.
-        SetCurrentAfterRemove(indexes.Min(), indexes.Count, indexes.Contains(m_selected));
+        // contiguous. Each index is recorded before any removal, so it is a position in the
+        // original list.
+        var removedSelected = indexes.Contains(m_selected);
+        SetCurrentAfterRemove(indexes.Min(), removedSelected ? indexes.Count : indexes.Count(i => i < m_selected), removedSelected);
       }
     }
 
     public void Remove(IEnumerable<Guid> ids)
     {
       var indexes = new List<int>();
+      var items = new List<TItem>();
       foreach (var id in ids)
       {
-        if (TryFind(id, out TItem item))
+        if (TryFind(id, out TItem item) && !items.Contains(item))
         {
-          var fe = m_items.IndexOf(item);
-          OnRemoving(item);
-          m_items.Remove(item);
-          OnRemoved(item);
-          indexes.Add(fe);
+          indexes.Add(m_items.IndexOf(item));
+          items.Add(item);
         }
+      }
+      foreach (var item in items)
+      {
+        OnRemoving(item);
+        m_items.Remove(item);
+        OnRemoved(item);
       }
       if (indexes.Count > 0)
       {
-        SetCurrentAfterRemove(indexes.Min(), indexes.Count, indexes.Contains(m_selected));
+        var removedSelected = indexes.Contains(m_selected);
+        SetCurrentAfterRemove(indexes.Min(), removedSelected ? indexes.Count : indexes.Count(i => i < m_selected), removedSelected);
       }
     }
 
@@ -2558,6 +2568,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
           // This is an error creating the code, not a code error.
           item.ResetResult(RunResult.ErroredOnRestore(contextId, buildKind, exception));
           OnRestoreError(exception);
+          keepLocked = false;
           return false;
         }
         finally
@@ -3202,16 +3213,16 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     }
 
     /// <summary>
-    /// The terminal stream is preferred. The platform stream is used only when the configuration
-    /// asks for it, and null means no output stream.
+    /// The terminal stream is preferred. The platform stream is used only when this aspect's
+    /// setting asks for it, and null means no output stream.
     /// </summary>
     protected virtual Stream GetStdout(BuildKind buildKind)
     {
-      var stream = m_terminal?.GetStdout(buildKind, m_configs.PlatformWriteOutputs);
+      var stream = m_terminal?.GetStdout(buildKind, PlatformWriteOutputs);
 
       if (!(stream is null)) return stream;
 
-      if (m_configs.PlatformWriteOutputs)
+      if (PlatformWriteOutputs)
       {
         return PlatformStream.CreateOutput();
       }
@@ -3221,11 +3232,11 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
     protected virtual Stream GetStderr(BuildKind buildKind)
     {
-      var stream = m_terminal?.GetStderr(buildKind, m_configs.PlatformWriteErrors);
+      var stream = m_terminal?.GetStderr(buildKind, PlatformWriteErrors);
 
       if (!(stream is null)) return stream;
 
-      if (m_configs.PlatformWriteErrors)
+      if (PlatformWriteErrors)
       {
         return PlatformStream.CreateError();
       }
