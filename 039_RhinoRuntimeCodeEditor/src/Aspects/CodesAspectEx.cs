@@ -192,7 +192,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         public async Task DiagnoseAll()
         {
             IsDiagnosing = true;
-            foreach (var item in m_items)
+            foreach (var item in m_items.ToArray())
                 await item.Editor.Diagnose();
             IsDiagnosing = false;
         }
@@ -350,6 +350,12 @@ namespace Rhino.Runtime.Code.Editor.Aspects
             // DropPreviewContext.
             if (HasPreview && CanCreatePreviewContext(m_preview))
             {
+                if (m_previewCtx is IPreviewItem oldCtx)
+                {
+                    oldCtx.Clear();
+                    m_previewCtx = null;
+                    DropPreviewContext(oldCtx);
+                }
                 var preview = m_preview;
                 m_previewCtx = CreatePreviewContext(preview);
                 PreparePreviewContext(preview, m_previewCtx);
