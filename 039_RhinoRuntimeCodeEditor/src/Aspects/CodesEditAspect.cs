@@ -401,9 +401,16 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         protected override Task OnPreviewChanged()
         {
             // A new preview context is created each time the preview changes and it can be shown.
-            // The old context is not dropped in this branch, only in the else branch.
+            // Any old context is dropped in both branches before it is replaced or cleared.
             if (HasPreview && CanCreatePreviewContext(m_preview))
             {
+                var old = m_previewCtx;
+                if (old != null)
+                {
+                    old.Clear();
+                    m_previewCtx = null;
+                    DropPreviewContext(old);
+                }
                 var preview = m_preview;
                 m_previewCtx = CreatePreviewContext(preview);
                 PreparePreviewContext(preview, m_previewCtx);
