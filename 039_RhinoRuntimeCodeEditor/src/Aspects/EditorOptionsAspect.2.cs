@@ -323,7 +323,13 @@ public abstract class EditorOptionsAspect<
       DiagnosticsHintsAspect.ValueOrDefault = editorOptions.DiagnoseOptions.Hints;
       DiagnosticsHintsAspect.Apply();
 
-      // Formatting and hover are not loaded from the stored options.
+      // Formatting and hover are loaded from the stored options.
+      FormattingAspect.ValueOrDefault = editorOptions.Formatting;
+      FormattingAspect.Apply();
+
+      HoverAspect.ValueOrDefault = editorOptions.Hover;
+      HoverAspect.Apply();
+
       CompletionsAspect.ValueOrDefault = editorOptions.Completion;
       CompletionsAspect.Apply();
 
