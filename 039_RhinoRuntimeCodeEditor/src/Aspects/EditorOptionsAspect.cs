@@ -174,6 +174,8 @@ public abstract class EditorOptionsAspect : OptionsGroupAspect, IEditorOptionsAs
             DiagnosticsWarningsAspect.Dispose();
             DiagnosticsInfosAspect.Dispose();
             DiagnosticsHintsAspect.Dispose();
+            FormattingAspect.Dispose();
+            HoverAspect.Dispose();
             CompletionsAspect.Dispose();
             CompletionsWordBasedAspect.Dispose();
             CompletionsNestedAspect.Dispose();
