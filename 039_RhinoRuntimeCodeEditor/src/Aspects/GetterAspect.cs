@@ -44,7 +44,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects {
     /// </summary>
     public bool TryGetValue(out V value) {
       value = default;
-      if (TryGetValue(m_input, out V x).Success) {
+      if (HasInput && TryGetValue(m_input, out V x).Success) {
         value = x;
         return true;
       }
