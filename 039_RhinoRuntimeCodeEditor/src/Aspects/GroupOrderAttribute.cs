@@ -5,8 +5,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 {
 
 /// <summary>
-/// Applies only to interfaces, yet GetOrder reads the object's concrete type, so an attribute
-/// placed on an interface is not found by it.
+/// Applies only to interfaces; GetOrder looks through the interfaces implemented by the object's
+/// type to find it.
 /// </summary>
 [AttributeUsage( AttributeTargets.Interface, Inherited = true, AllowMultiple = false )]
 public class GroupOrderAttribute : Attribute
@@ -14,7 +14,16 @@ public class GroupOrderAttribute : Attribute
 	/// <summary>
 	/// -1 when obj is null or has no attribute.
 	/// </summary>
-	public static int GetOrder( object obj ) => obj?.GetType( ).GetCustomAttribute<GroupOrderAttribute>( )?.Order ?? -1;
+	public static int GetOrder( object obj )
+	{
+		if ( obj is null ) return -1;
+		foreach ( Type iface in obj.GetType( ).GetInterfaces( ) )
+		{
+			GroupOrderAttribute attr = iface.GetCustomAttribute<GroupOrderAttribute>( );
+			if ( attr != null ) return attr.Order;
+		}
+		return -1;
+	}
 
 	public int Order { get; }
 
