@@ -52,7 +52,7 @@ public class KeyBinding : Binder
 	{
 		Keys = RegisteredKeys.IsReadOnly ? RegisteredKeys : keys;
 		// IsAssigned marks a pending change that Apply commits or Skip drops.
-		IsAssigned = !RegisteredKeys.Equals( Keys );
+		IsAssigned = !BoundKeys.Equals( Keys );
 	}
 
 	public void Apply( )
