@@ -109,9 +109,9 @@ public abstract class LanguageOptionsAspect<TAppearance, TFont, TColor, TBool> :
 
     options.LineNumbers = LineNumbersAspect.Value;
     options.WhiteSpaces = WhiteSpacesAspect.Value;
-    // The inner toggle reads as a "tabs" style choice, so its value is inverted for the editor; an
-    // unset (null) value stays null so the editor keeps its own default.
-    options.WhiteSpaceIndent = WhiteSpaceIndentAspect.Value.HasValue ? !WhiteSpaceIndentAspect.Value.Value : null;
+    // The toggle value is passed as is; an unset (null) value stays null so the editor keeps its
+    // own default.
+    options.WhiteSpaceIndent = WhiteSpaceIndentAspect.Value;
     options.IndentationGuides = IndentationGuidesAspect.Value;
     options.MiniMap = MiniMapAspect.Value;
     options.Formatting = FormattingAspect.Value;
