@@ -380,6 +380,12 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         DiagnosticsHintsAspect.ValueOrDefault = options.DiagnoseOptions.Hints;
         DiagnosticsHintsAspect.Apply();
 
+        FormattingAspect.ValueOrDefault = options.Formatting;
+        FormattingAspect.Apply();
+
+        HoverAspect.ValueOrDefault = options.Hover;
+        HoverAspect.Apply();
+
         CompletionsAspect.ValueOrDefault = options.Completion;
         CompletionsAspect.Apply();
 
