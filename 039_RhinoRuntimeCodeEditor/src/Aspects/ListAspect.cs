@@ -29,9 +29,18 @@ public class ListAspectSortedList<T> : ListProxy<List<T>, T>, IListAspectList<T>
 	public T this[ int index ]
 	{
 		get => m_items[ index ];
-		// The indexer setter writes directly, with no re-sort and no notification, so the sort
-		// order and listeners can go stale.
-		set => m_items[ index ] = value;
+		// The indexer setter re-sorts and raises a Replace event carrying the pre-sort slot.
+		set
+		{
+			var oldItem = m_items[ index ];
+			m_items[ index ] = value;
+			TrySortGroups( );
+
+			OnCollectionItemsChanged( );
+			OnCollectionChanged( new NotifyCollectionChangedEventArgs(
+				NotifyCollectionChangedAction.Replace,
+				value, oldItem, index ) );
+		}
 	}
 
 	#endregion
