@@ -140,10 +140,10 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         this.Items.Insert(removeIndex, newItem);
 
         OnCollectionItemsChanged();
-        // Raises a Replace event and then a Move event, with the Move carrying the requested
-        // newIndex rather than the actual insert position.
+        // Raises a Replace event and then a Move event, with the Move carrying the actual insert
+        // position.
         OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, oldItem, newItem));
-        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, newItem, index, newIndex));
+        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, newItem, removeIndex, index));
       }
     }
 
@@ -171,6 +171,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       CheckReentrancy();
 
       var list    = this.Items.ToArray();
+      // Materialised before clearing, so newItems may be derived from this list's own contents.
+      var newItemsList = newItems.ToArray();
 
       this.Items.Clear();
 
@@ -178,8 +180,6 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       OnCollectionItemsChanged();
       SafeTriggerCollectionChanged(NotifyCollectionChangedAction.Remove, list, list.Length is 0 ? -1 : 0);
       
-      // Read only after the clear, so a lazy sequence over this list would yield nothing.
-      var newItemsList = newItems.ToArray();
       ReAddItems(this.Items, newItemsList);
 
       OnCollectionCountChanged();
