@@ -229,9 +229,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       {
         try
         {
-          // Only AddPackage installs; upgrades and reference-only actions skip to inserting
+          // AddPackage and UpgradePackage install; reference-only actions skip to inserting
           // directives.
-          if (AddActionKind.AddPackage == AddActionKind)
+          if (AddActionKind is AddActionKind.AddPackage or AddActionKind.UpgradePackage)
           {
             IsBusy = true;
             foreach (var directive in directives)
