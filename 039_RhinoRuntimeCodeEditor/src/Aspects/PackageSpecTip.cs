@@ -50,7 +50,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
       // The family strings must match those in UpdateTip(IEnvirons) so the placeholder agrees with
       // the tip shown.
-      switch (environs.Id.Taxon.Family)
+      switch (environs?.Id.Taxon.Family)
       {
         case "nuget":
           searchPlaceholder = m_nuGetExample;
