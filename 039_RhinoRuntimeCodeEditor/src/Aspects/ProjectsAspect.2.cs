@@ -137,7 +137,14 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
         public void OpenProject(IProject project,bool readOnly)
         {
+            TItem previous = m_project;
+
             Current = CreateProjectItem(project, readOnly);
+
+            if (!ReferenceEquals(previous, m_project))
+            {
+                previous?.Dispose();
+            }
         }
 
         public void CloseProject()
