@@ -917,6 +917,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
         public override void Write(IWriter writer)
         {
+            base.Write(writer);
+
             // Writes nothing when there are no known publishers. Read then leaves the existing
             // list untouched, since the array is missing.
             if (Identity.Authors.KnownPublishers.Count > 0)
