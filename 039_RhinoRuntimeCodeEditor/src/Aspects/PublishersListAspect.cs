@@ -17,7 +17,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
   {
     /// <summary>
     /// Starts at 0 even while the list is empty, so reading the selection before any publisher is
-    /// added throws.
+    /// added returns null.
     /// </summary>
     protected int m_selected = 0;
 
@@ -25,9 +25,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
     public PublisherAspect GetSelectedPublisher()
     {
-      // ElementAt throws when m_selected is out of range, for example on an empty list; it does
-      // not return null.
-      return m_items.ElementAt(m_selected);
+      // Returns null when m_selected is out of range, for example on an empty list.
+      return m_items.ElementAtOrDefault(m_selected);
     }
 
     public PublisherIdentity GetSelectedIdentity()
@@ -82,6 +81,11 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     }
 
     protected PublishersCollection m_items = new PublishersCollection();
+
+    public PublishersListAspect()
+    {
+      m_items.CollectionChanged += (s, e) => OnCollectionChanged(e);
+    }
 
     /// <summary>
     /// Provides observability on the inner collection.
