@@ -1219,6 +1219,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
                     for (int i = 0; i < codes.Length; i++)
                     {
+                        if (token.IsCancellationRequested)
+                            return;
+
                         var code = codes[i];
                         var ci = CreateItem(code);
 
@@ -1241,6 +1244,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
                             citems.Add(ci);
                         }
                     }
+
+                    if (token.IsCancellationRequested)
+                        return;
 
                     m_items.Reset(citems);
 
@@ -1280,6 +1286,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
                     {
                         await AppendMatch(ci, m, code.Text, token);
                     }
+
+                    if (token.IsCancellationRequested)
+                        return;
 
                     // No matches clears the list instead of showing an empty code entry.
                     if (ci.Matches.Any())
@@ -1322,6 +1331,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
                 {
                     await AppendMatch(ci, m, m_preview.Text, token);
                 }
+
+                if (token.IsCancellationRequested)
+                    return;
 
                 if (ci.Matches.Any())
                 {
