@@ -181,14 +181,15 @@ public abstract class SiteAspect<
         {
             m_deferred = null;
             // The continuation runs on the caller's synchronization context, so a UI thread sees
-            // the property change there. Without a current context
-            // FromCurrentSynchronizationContext throws.
+            // the property change there. Without a current context the current scheduler is used.
             return await deferred.ReadNowAsync().ContinueWith(t =>
             {
                 OnPropertyChanged(nameof(CanOrHasLibrary));
                 // Result rethrows, wrapped, any failure of the deferred read.
                 return t.Result;
-            }, TaskScheduler.FromCurrentSynchronizationContext());
+            }, SynchronizationContext.Current is null
+                ? TaskScheduler.Current
+                : TaskScheduler.FromCurrentSynchronizationContext());
         }
         return false;
     }
