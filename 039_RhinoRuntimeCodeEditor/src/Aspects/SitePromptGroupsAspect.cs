@@ -32,6 +32,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     /// <summary>The selected group index.</summary>
     protected int m_selectedGroup = -1;
 
+    /// <summary>The commands owned by array groups.</summary>
+    private readonly HashSet<ICommand> m_arrayCommands = new HashSet<ICommand>();
+
     #endregion
 
     #region Protected constructors
@@ -185,9 +188,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     {
       // With no selected group the existing items are left untouched and nothing is queried.
       if (!TryGetGroupAspect(out var groupAspect)) return;
-      // Old commands are disposed before the list is reset, since the list owns the commands it
-      // shows.
-      m_items.ForEach(c => c.Dispose());
+      // Old commands are disposed before the list is reset, except those owned by an array group,
+      // which disposes them itself.
+      m_items.ForEach(c => { if (!m_arrayCommands.Contains(c)) c.Dispose(); });
       m_items.Reset();
 
       try
@@ -301,6 +304,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         string title) : base(editor, promptAspect, title)
       {
         m_commands = commands;
+        promptAspect.m_arrayCommands.UnionWith(commands);
       }
 
       #endregion
