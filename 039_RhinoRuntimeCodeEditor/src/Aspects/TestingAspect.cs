@@ -527,6 +527,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         GetModel().BeginItemCancel();
         m_job?.Cancel();
         m_job = null;
+        foreach (var child in m_childs)
+          ((INested)child).CancelCurrent();
 
         return Task.CompletedTask;
       }
