@@ -233,7 +233,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     /// <summary>
     /// Gets a hidden <see cref="TipAspect"/>.
     /// </summary>
-    public static TipAspect Empty { get; } = new TipAspect();
+    public static TipAspect Empty { get; } = new TipAspect { HasTip = false };
 
     #endregion
   }
