@@ -386,9 +386,11 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     {
       if (m_enabled)
       {
-        // Uses reference identity, so an equal but separate instance still counts as a custom
-        // value.
-        if (ReferenceEquals(value, m_defaultValue))
+        // Reference types use identity, so an equal but separate instance still counts as a custom
+        // value; value types are compared by value.
+        if (typeof(T).IsValueType
+          ? object.Equals(value, m_defaultValue)
+          : ReferenceEquals(value, m_defaultValue))
         {
           m_customValue = default;
           SetSelectedFromValue(
