@@ -27,11 +27,10 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         #region IListAspect
 
         /// <summary>
-        /// This cast succeeds only if the underlying sequence really holds ExecExpression values,
-        /// not WatchItem wrappers.
+        /// Projects each WatchItem wrapper to its ExecExpression.
         /// </summary>
         IEnumerable<ExecExpression> IListAspect<ExecExpression>.CastEnumerable()
-            => (IEnumerable<ExecExpression>)this.CastEnumerable();
+            => this.GetItems().Select(i => i.Expression);
 
         /// <summary>
         /// Exposes just the expressions, so list consumers never see the evaluated values.
