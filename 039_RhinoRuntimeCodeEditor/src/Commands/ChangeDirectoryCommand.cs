@@ -90,17 +90,15 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
     protected ChangeDirectoryCommand () { }
 
-    public override Task Execute (TParent parent, CancellationToken token) {
+    public override async Task Execute (TParent parent, CancellationToken token) {
       try {
-        // Only synchronous throws are caught here. Faults after the first await propagate through
-        // the returned task.
-        return NextDirectory(parent, token);
+        // Faults raised before or after any await are caught here.
+        await NextDirectory(parent, token);
       }
       catch (Exception exc) {
         RhinoCode.Logger.Error($"Error changing directory | {exc}");
         m_editor.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
       }
-      return Task.CompletedTask;
     }
 
     protected virtual IRecentPathsAspect? GetRecentsAspect () => null;
