@@ -69,9 +69,8 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
     protected virtual void OnModelChanged()
     {
-      CanExecute =
-          m_editor.Codes.TryGetCurrent(out ICodeItem code) &&
-          !code.Locked;
+      // Without an unlocked current code, Execute closes the editor instead, so it stays enabled.
+      CanExecute = true;
     }
   }
 }
