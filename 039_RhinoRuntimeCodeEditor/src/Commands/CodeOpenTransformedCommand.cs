@@ -40,6 +40,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             base.Bind(editor);
 
             Bind(OnModelChanged, m_editor.Codes, nameof(ICodesAspect.HasCodes));
+            Bind(OnModelChanged, m_editor.Preview, nameof(IPreviewAspect.IsViewing));
         }
 
         /// <summary>
@@ -104,8 +105,8 @@ namespace Rhino.Runtime.Code.Editor.Commands
         /// </summary>
         protected virtual void OnModelChanged()
         {
-            // This enables when there are codes, or also when no preview is shown.
-            CanExecute = m_editor.Codes.HasCodes || !m_editor.Preview.IsViewing;
+            // This enables when there are codes and no preview is shown.
+            CanExecute = m_editor.Codes.HasCodes && !m_editor.Preview.IsViewing;
         }
     }
 }
