@@ -2,6 +2,7 @@ using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Models;
 using Rhino.Runtime.Code.Text;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 
@@ -15,6 +16,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
         where TEditor:IEditor
     {
         protected ICodesList m_codes;
+        private readonly List<Code> m_hooked = new List<Code>();
 
         protected EditorTextCommand()
         {}
@@ -47,6 +49,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
             if (m_codes == c) return;
             if (m_codes != null)
                 ((INotifyCollectionChanged)m_codes).CollectionChanged -= OnCodesChanged;
+            RemoveCodes(m_hooked.ToList());
             m_codes = c;
             if (m_codes != null)
             {
@@ -60,8 +63,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
         protected void OnCodesChanged(
             object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Reset and Move are not handled, so after a Reset the codes that were cleared keep
-            // their handlers.
+            // Move is not handled, since it leaves the same codes in the list.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -74,6 +76,11 @@ namespace Rhino.Runtime.Code.Editor.Commands
                     RemoveCodes(e.OldItems);
                     AddCodes(e.NewItems);
                     break;
+                case NotifyCollectionChangedAction.Reset:
+                    RemoveCodes(m_hooked.ToList());
+                    if (m_codes != null)
+                        AddCodes(m_codes.GetItems());
+                    break;
             }
         }
 
@@ -83,14 +90,20 @@ namespace Rhino.Runtime.Code.Editor.Commands
             // are skipped.
             if (items == null) return;
             foreach (var code in items.OfType<Code>())
+            {
                 code.Text.Changed += OnCodeTextChanged;
+                m_hooked.Add(code);
+            }
         }
 
         protected void RemoveCodes(IEnumerable items)
         {
             if (items == null) return;
             foreach (var code in items.OfType<Code>())
+            {
                 code.Text.Changed -= OnCodeTextChanged;
+                m_hooked.Remove(code);
+            }
         }
 
         #endregion
