@@ -40,10 +40,10 @@ namespace Rhino.Runtime.Code.Editor.Commands
       TryGetUri(m_item, out Uri? uri) ? Execute(uri, token) : Task.CompletedTask;
 
     /// <summary>
-    /// This uses the bound m_item, not args.Argument.
+    /// This uses args.Argument, falling back to the bound m_item.
     /// </summary>
     public override Task Execute (CommandArgs<ILibraryItem> args, CancellationToken token) =>
-      TryGetUri(m_item, out Uri? uri) ? Execute(uri, token) : Task.CompletedTask;
+      TryGetUri(args.Argument ?? m_item, out Uri? uri) ? Execute(uri, token) : Task.CompletedTask;
 
     /// <summary>
     /// Library paths are resolved against the current site library. Code items qualify only when
