@@ -22,6 +22,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
       base.Bind(editor);
       Bind(OnModeChanged, editor.Publisher.Identity.Authors, nameof(editor.Publisher.Identity.Authors.CanGroup));
       Bind(OnModeChanged, editor.Publisher.Identity.Authors, nameof(editor.Publisher.Identity.Authors.IsGroup));
+      Bind(OnModeChanged, editor.Publisher, nameof(editor.Publisher.IsBusy));
     }
 
     public override Task Switch(bool mode, CancellationToken token)
