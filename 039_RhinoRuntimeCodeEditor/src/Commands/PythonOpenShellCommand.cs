@@ -57,7 +57,7 @@ clear
 cat <<EOF
 {0}
 EOF
-envDir={1}
+envDir=""{1}""
 cd ""$envDir""
 export PIP_CONFIG_FILE=""{2}""
 export PYTHONNOUSERSITE=""1""
@@ -67,8 +67,8 @@ rm $0
     /// The activate line is appended after the bootstrap script. It starts a new interactive shell
     /// that sources the environment's activate script, so the exported variables are inherited.
     /// </summary>
-    const string BOOTSTRAP_SCRIPT_ZSH = "zsh -c \"source $envDir/bin/activate;zsh -i\"";
-    const string BOOTSTRAP_SCRIPT_FISH = "fish -i -C \"source $envDir/bin/activate.fish\"";
+    const string BOOTSTRAP_SCRIPT_ZSH = "zsh -c \"source \\\"$envDir/bin/activate\\\";zsh -i\"";
+    const string BOOTSTRAP_SCRIPT_FISH = "fish -i -C \"source \\\"$envDir/bin/activate.fish\\\"\"";
 
     protected ILanguagesAspect? m_languages;
 
@@ -140,7 +140,7 @@ rm $0
           FileName = "open",
           WorkingDirectory = cwd,
           UseShellExecute = false,
-          Arguments = $"-b com.apple.terminal {script}"
+          Arguments = $"-b com.apple.terminal \"{script}\""
         };
       }
     }
