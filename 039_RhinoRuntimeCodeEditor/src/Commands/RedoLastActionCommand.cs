@@ -23,12 +23,12 @@ public abstract class RedoLastActionCommand<TEditor> : EditorActionCommand<TEdit
     Bind<IActionsAspect>(a => OnModelChanged(a), editor, nameof(editor.Actions));
   }
 
-  public override Task Execute(CancellationToken token)
+  public override async Task Execute(CancellationToken token)
   {
     try
     {
-      // RedoLast is not awaited, so only synchronous failures reach this catch.
-      m_editor.Actions.RedoLast(token);
+      // RedoLast is awaited, so both synchronous and asynchronous failures reach this catch.
+      await m_editor.Actions.RedoLast(token);
     }
     catch (Exception x)
     {
@@ -36,8 +36,6 @@ public abstract class RedoLastActionCommand<TEditor> : EditorActionCommand<TEdit
 
       m_editor.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
     }
-
-    return Task.CompletedTask;
   }
 
   protected override void OnActionsChanged(IActionStack? action) => OnModelChanged();
