@@ -137,6 +137,9 @@ namespace Rhino.Runtime.Code.Editor.Commands
             }
 
           // Fallback when no action was created, so the replace is not recorded as its own action.
+          if (undo_stack is null)
+            return await mi.ReplaceMatch(token);
+
           return await undo_stack.WithTextChangeAsync(() => mi.ReplaceMatch(token));
         }
 
