@@ -5,7 +5,7 @@ using Rhino.Runtime.Code.Editor.Aspects;
 namespace Rhino.Runtime.Code.Editor.Commands
 {
 	/// <summary>
-	/// Toggles one fixed result kind: switching on sets it, switching off clears the kind entirely.
+	/// Toggles one fixed result kind: switching on sets it, switching off clears it when it is the current kind.
 	/// </summary>
 	public abstract class ToggleTestsResultFilterCommand<TEditor> : EditorToggleCommand<TEditor> where TEditor : IMainEditor
 	{
@@ -27,9 +27,11 @@ namespace Rhino.Runtime.Code.Editor.Commands
 		{
 			try
 			{
-				// Switching off clears whichever kind is current, even one this command did not
-				// set.
-				m_editor.Tests.FiltersAspect.Kind = mode ? m_filter : null;
+				// Switching off clears the current kind only when it is the one this command sets.
+				if (mode)
+					m_editor.Tests.FiltersAspect.Kind = m_filter;
+				else if (object.Equals(m_editor.Tests.FiltersAspect.Kind, m_filter))
+					m_editor.Tests.FiltersAspect.Kind = null;
 			}
 			catch (Exception e)
 			{
@@ -42,9 +44,8 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
 		protected virtual void OnModelChanged()
 		{
-			// Mode follows any filtering, so this toggle can appear on while a different kind is
-			// selected.
-			Mode = m_editor.Tests.FiltersAspect.IsFiltering;
+			// Mode is on only while filtering by the kind this command sets.
+			Mode = m_editor.Tests.FiltersAspect.IsFiltering && object.Equals(m_editor.Tests.FiltersAspect.Kind, m_filter);
 			CanExecute = m_editor.Tests.HasLibrary;
 		}
 	}
