@@ -331,14 +331,14 @@ public abstract class Console
           }
           else
           {
-            builder.AppendLine(line);
+            builder.Append(line);
             continue;
           }
         }
         if (regex.IsMatch(line))
         {
           write = true;
-          builder.AppendLine(line);
+          builder.Append(line);
         }
       }
       text = builder.ToString();
