@@ -26,7 +26,7 @@ namespace Rhino.Runtime.Code.Editor
             this.m_scripts = value;
             this.OnPropertyChanged(nameof(Scripts));
 
-            this.SetSelected((int)SelectionIndex.Editor);
+            this.SetSelected((int)SelectionIndex.Code);
         }}
         public ICodesAspect EditorScripts { get => this.m_editorScripts; set
         {
