@@ -30,10 +30,10 @@ namespace Rhino.Runtime.Code.Editor.Models
 
         #region Ctor
         /// <summary>
-        /// Id is never assigned here, so it keeps its default Guid value.
+        /// Id is assigned a new unique Guid value here.
         /// </summary>
         public LaunchOptions()
-        { }
+        { Id = Guid.NewGuid(); }
 
         #endregion
     }
