@@ -375,8 +375,7 @@ namespace Rhino.Runtime.Code.Editor.Models
     {
       // Against a plain criteria object the base comparison decides, ignoring the whole-word flag.
       return ReferenceEquals(other, this) ||
-             other is SearchCriteria criteria && Equals(criteria) ||
-             base.Equals(other);
+             (other is SearchCriteria criteria ? Equals(criteria) : base.Equals(other));
     }
 
     #endregion
