@@ -123,7 +123,7 @@ namespace Rhino.Runtime.Code.Editor.Models
     protected readonly StoredTestCase[] m_testCases;
 
     /// <summary>
-    /// Whether or not the test has multiple test cases.
+    /// Whether or not the test has any test cases.
     /// </summary>
     public bool HasTestCases { get; }
 
@@ -141,8 +141,8 @@ namespace Rhino.Runtime.Code.Editor.Models
       this.m_testCases = Array.Empty<StoredTestCase>();
       this.Title = Path.GetFileNameWithoutExtension(this.Title);
       this.Description = this.Uri.ToPath();
-      // A single test case counts as none; only two or more are listed separately.
-      this.HasTestCases = this.m_testCases.Length > 1;
+      // Without test cases, the test runs as a whole.
+      this.HasTestCases = this.m_testCases.Length > 0;
     }
 
     /// <summary>
@@ -157,7 +157,7 @@ namespace Rhino.Runtime.Code.Editor.Models
       // copied.
       this.Title = $"{Path.GetFileNameWithoutExtension(this.Title)} ({testCases.Length})";
       this.Description = this.Uri.ToPath();
-      this.HasTestCases = this.m_testCases.Length > 1;
+      this.HasTestCases = this.m_testCases.Length > 0;
     }
 
     /// <summary>
@@ -184,13 +184,13 @@ namespace Rhino.Runtime.Code.Editor.Models
     }
 
     /// <summary>
-    /// Yields the test cases of this instance, if multiple exist.
+    /// Yields the test cases of this instance, if any exist.
     /// </summary>
     public IEnumerable<StoredTestCase> GetTestCases()
     {
-      // Matches HasTestCases: with zero or one case, nothing is yielded and the test runs as a
+      // Matches HasTestCases: with no case, nothing is yielded and the test runs as a
       // whole.
-      if (this.m_testCases.Length > 1)
+      if (this.m_testCases.Length > 0)
       {
         foreach (var testCase in this.m_testCases)
         {
