@@ -100,7 +100,7 @@ public abstract class PhysicsProcessor<TTimer> : Processor<IBody>
         // and 0.01 s carries over.
         var time1 = GetTimerElapsed().TotalSeconds;
         var carry = 0d;
-        while (m_isMoving)
+        while (m_isMoving && m_physThread == Thread.CurrentThread)
         {
             var time2 = GetTimerElapsed().TotalSeconds;
             var delta = time2 - time1;
@@ -108,7 +108,15 @@ public abstract class PhysicsProcessor<TTimer> : Processor<IBody>
             carry += delta;
             for (; carry >= m_interval; carry -= m_interval)
             {
-                TryMoveQueue();
+                lock (m_lock)
+                {
+                    // A newer movement thread owns the queue once this one has been replaced.
+                    if (m_physThread != Thread.CurrentThread)
+                    {
+                        break;
+                    }
+                    TryMoveQueue();
+                }
             }
             // Yields the rest of the time slice instead of spinning without pause.
             Thread.Sleep(0);
