@@ -86,7 +86,7 @@ namespace Rhino.Runtime.Code.Editor.UI
         /// <summary>
         /// The interval is in milliseconds, as it is compared with TotalMilliseconds in the loop.
         /// </summary>
-        public static PhysicsProcessor Instance { get; } = new PhysicsProcessor(0.008333333333333333);
+        public static PhysicsProcessor Instance { get; } = new PhysicsProcessor(0.008333333333333333 * 1000d);
 
         protected PhysicsProcessor(double interval)
         {
@@ -163,7 +163,7 @@ namespace Rhino.Runtime.Code.Editor.UI
             StartTimer();
             var lastElapsed = GetTimerElapsed().TotalMilliseconds;
             var accumulator = 0d;
-            while (m_isMoving)
+            while (m_isMoving && m_physThread == Thread.CurrentThread)
             {
                 var elapsedTotal = GetTimerElapsed().TotalMilliseconds;
                 var elapsedFrame = elapsedTotal - lastElapsed;
@@ -171,7 +171,11 @@ namespace Rhino.Runtime.Code.Editor.UI
                 accumulator += elapsedFrame;
                 while (accumulator >= m_interval)
                 {
-                    TryMoveQueue();
+                    lock (m_lock)
+                    {
+                        if (m_physThread != Thread.CurrentThread) { return; }
+                        TryMoveQueue();
+                    }
                     accumulator -= m_interval;
                 }
                 // Sleep(0) yields the rest of the time slice, but the loop still spins while
