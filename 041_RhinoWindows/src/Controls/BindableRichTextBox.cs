@@ -292,10 +292,10 @@ namespace RhinoWindows.Controls
         "UpdateOnTextChangedChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> UpdateOnTextChangedChanged
+    public event RoutedPropertyChangedEventHandler<bool> UpdateOnTextChangedChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnUpdateOnTextChangedChangedEvent, value); }
+      remove { RemoveHandler(OnUpdateOnTextChangedChangedEvent, value); }
     }
 
     protected virtual void OnUpdateOnTextChangedChanged(bool oldValue, bool newValue)
@@ -435,10 +435,10 @@ namespace RhinoWindows.Controls
         "IsSelectionBoldChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionBoldChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionBoldChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionBoldChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionBoldChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionBoldChanged(bool oldValue, bool newValue)
@@ -475,10 +475,10 @@ namespace RhinoWindows.Controls
         "IsSelectionItalicChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionItalicChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionItalicChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionItalicChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionItalicChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionItalicChanged(bool oldValue, bool newValue)
@@ -515,10 +515,10 @@ namespace RhinoWindows.Controls
         "IsSelectionUnderlinedChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionUnderlinedChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionUnderlinedChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionUnderlinedChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionUnderlinedChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionUnderlinedChanged(bool oldValue, bool newValue)
@@ -556,10 +556,10 @@ namespace RhinoWindows.Controls
         "IsSelectionJustifiedLeftChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionJustifiedLeftChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionJustifiedLeftChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionJustifiedLeftChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionJustifiedLeftChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionJustifiedLeftChanged(bool oldValue, bool newValue)
@@ -597,10 +597,10 @@ namespace RhinoWindows.Controls
         "IsSelectionJustifiedCenterChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionJustifiedCenterChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionJustifiedCenterChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionJustifiedCenterChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionJustifiedCenterChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionJustifiedCenterChanged(bool oldValue, bool newValue)
@@ -638,10 +638,10 @@ namespace RhinoWindows.Controls
         "IsSelectionJustifiedRightChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionJustifiedRightChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionJustifiedRightChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionJustifiedRightChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionJustifiedRightChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionJustifiedRightChanged(bool oldValue, bool newValue)
@@ -678,10 +678,10 @@ namespace RhinoWindows.Controls
         "IsSelectionJustifiedChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionJustifiedChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionJustifiedChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionJustifiedChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionJustifiedChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionJustifiedChanged(bool oldValue, bool newValue)
@@ -718,10 +718,10 @@ namespace RhinoWindows.Controls
         "IsSelectionBulletListChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionBulletListChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionBulletListChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionBulletListChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionBulletListChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionBulletListChanged(bool oldValue, bool newValue)
@@ -758,10 +758,10 @@ namespace RhinoWindows.Controls
         "IsSelectionNumberListChanged", RoutingStrategy.Bubble,
         typeof(RoutedPropertyChangedEventHandler<bool>), typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> IsSelectionNumberListChanged
+    public event RoutedPropertyChangedEventHandler<bool> IsSelectionNumberListChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnIsSelectionNumberListChangedEvent, value); }
+      remove { RemoveHandler(OnIsSelectionNumberListChangedEvent, value); }
     }
 
     protected virtual void OnIsSelectionNumberListChanged(bool oldValue, bool newValue)
@@ -799,10 +799,10 @@ namespace RhinoWindows.Controls
         "RichTextAsXamlChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<bool>),
         typeof(BindableRichTextBox));
 
-    public event RoutedPropertyChangedEventHandler<string> RichTextAsXamlChanged
+    public event RoutedPropertyChangedEventHandler<bool> RichTextAsXamlChanged
     {
-      add { AddHandler(RichTextChangedEvent, value); }
-      remove { RemoveHandler(RichTextChangedEvent, value); }
+      add { AddHandler(OnRichTextAsXamlChangedEvent, value); }
+      remove { RemoveHandler(OnRichTextAsXamlChangedEvent, value); }
     }
 
     protected virtual void OnRichTextAsXamlChanged(bool oldValue, bool newValue)
