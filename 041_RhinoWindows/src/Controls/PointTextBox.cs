@@ -340,7 +340,7 @@ namespace RhinoWindows.Controls
     {
       base.OnGotFocus(e);
       var control = GetTemplateChild(PART_XTextBox) as DecimalTextBox;
-      if (control == null || !control.Focusable) return;
+      if (e.OriginalSource != this || control == null || !control.Focusable) return;
       control.Focus();
     }
 
