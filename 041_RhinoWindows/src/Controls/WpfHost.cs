@@ -118,10 +118,10 @@ namespace RhinoWindows.Controls
         return;
       }
 
-      // Converts the client size back to WPF units; the right margin is taken off so the element
-      // fits inside the control.
+      // Converts the client size back to WPF units; the right and vertical margins are taken off so
+      // the element fits inside the control.
       FrameworkElement.Width = ScaleWpfValue(ClientRectangle.Width, false, true) - FrameworkElement.Margin.Right;
-      FrameworkElement.Height = ScaleWpfValue(ClientRectangle.Height, false, false);
+      FrameworkElement.Height = Math.Max(0, ScaleWpfValue(ClientRectangle.Height, false, false) - (FrameworkElement.Margin.Top + FrameworkElement.Margin.Bottom));
     }
 
     protected override void OnBackColorChanged(EventArgs e)
