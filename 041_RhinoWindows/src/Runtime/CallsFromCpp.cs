@@ -167,7 +167,7 @@ namespace RhinoWindows.Runtime
       }
 
       // Button results are the Win32 IDOK (1), IDCANCEL (2), IDABORT (3), IDRETRY (4),
-      // IDIGNORE (5), IDYES (6), IDNO (7) and IDCONTINUE (11) values
+      // IDIGNORE (5), IDYES (6), IDNO (7), IDTRYAGAIN (10) and IDCONTINUE (11) values
       switch (type & 0x0000000F)
       {
         case 0x00000000: // MB_OK
@@ -201,7 +201,7 @@ namespace RhinoWindows.Runtime
           break;
         case 0x00000006: // MB_CANCELTRYCONTINUE
           dlg.AddButton(Localization.LocalizeString("Continue", 28), 11, def == 2, false);
-          dlg.AddButton(Localization.LocalizeString("Retry", 29), 4, def == 1, false);
+          dlg.AddButton(Localization.LocalizeString("Retry", 29), 10, def == 1, false);
           dlg.AddButton(Localization.LocalizeString("Cancel", 30), 2, def == 0, true);
           break;
       }
