@@ -63,7 +63,16 @@ namespace RhinoWindows.Runtime
       {
         // Clipboard access needs an STA thread and can throw if another process holds the
         // clipboard.
-        System.Windows.Clipboard.SetText(AnalysisText);
+        try
+        {
+          System.Windows.Clipboard.SetText(AnalysisText);
+        }
+        catch (System.Runtime.InteropServices.ExternalException)
+        {
+        }
+        catch (System.Threading.ThreadStateException)
+        {
+        }
       }
 
       public string AnalysisText
