@@ -25,6 +25,6 @@ public static class WinFormExtensions
   {
     if (parent is null || collection is null || Localization.RunningAsEnglish)
       return;
-    LocalizationUtils.LocalizeToolStripItemCollection(collection.GetType().Assembly, Localization.CurrentLanguageId, parent, collection);
+    LocalizationUtils.LocalizeToolStripItemCollection(parent.GetType().Assembly, Localization.CurrentLanguageId, parent, collection);
   }
 }
