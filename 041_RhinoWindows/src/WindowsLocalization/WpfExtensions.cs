@@ -107,7 +107,7 @@ public static class WpfExtensions
       if (frameworkElement.ToolTip is not null)
       {
         // Falling back to walking the tooltip as an element happens only when reflection finds no
-        // string-compatible property or dependency property.
+        // string-compatible property or dependency property, or the tooltip value is not a string.
         if (!LocalizeFrameworkElementString(assemblyFromObject, frameworkElement, elementParent, nameof(frameworkElement.ToolTip), nameof(FrameworkElement.ToolTipProperty)))
         {
           LocalizeUiElement(assemblyFromObject, parent, frameworkElement.ToolTip as UIElement);
@@ -165,7 +165,7 @@ public static class WpfExtensions
 
   /// <summary>
   /// Returns true whenever a string-compatible property and its static dependency property field
-  /// exist, even if a binding means nothing was changed. Callers treat false as the cue to recurse
+  /// exist and its value is null or a string, even if a binding means nothing was changed. Callers treat false as the cue to recurse
   /// into the value as an element.
   /// </summary>
   private static bool LocalizeFrameworkElementString(object assemblyFromObject, System.Windows.FrameworkElement element, string key, string propertyName, string dependencyProperty)
@@ -198,9 +198,15 @@ public static class WpfExtensions
       return false;
     }
 
+    var value = propertyInfo.GetValue(element, null);
+    if (value is not null && value is not string)
+    {
+      return false;
+    }
+
     if (ShouldLocalize(element, dp))
     {
-      var text = propertyInfo.GetValue(element, null) as string;
+      var text = value as string;
       propertyInfo.SetValue(element, LocalizeElementString(assemblyFromObject, key, propertyName, element.Uid, text), null);
     }
     return true;
