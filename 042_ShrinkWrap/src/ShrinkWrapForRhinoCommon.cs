@@ -145,8 +145,10 @@ namespace ShrinkWrap
         {
             PointCloud pointCloud = null;
             // When the input fails, ProcessInputGeometry returns null for both the mesh and the
-            // point cloud, and the chosen overload then receives null.
+            // point cloud, and null is returned without calling either overload.
             var mesh = ProcessInputGeometry(geometryBases, parameters, meshingParameters, out pointCloud);
+            if (mesh == null)
+                return null;
             // With inflation on, only the point cloud is wrapped. It already holds the meshed
             // parts' vertices, so the mesh itself is not used.
             return parameters.InflateVerticesAndPoints ? ShrinkWrap(pointCloud, parameters) : ShrinkWrap(mesh, parameters);
@@ -164,6 +166,8 @@ namespace ShrinkWrap
         {
             PointCloud pointCloud = null;
             var mesh = ProcessInputGeometry(geometryBases, parameters, meshingParameters, out pointCloud);
+            if (mesh == null)
+                return null;
             return parameters.InflateVerticesAndPoints ? ShrinkWrap(pointCloud, parameters, token) : ShrinkWrap(mesh, parameters, token);
         }
 
