@@ -512,7 +512,7 @@ namespace ShrinkWrap.UI
             var v = InputCloud.ClosestPoint(shrinkWrapMeshOutputVertices.FirstOrDefault());
             if (v >= 0)
                 if (InputCloud.ElementAt(v)?.Location is { } point3d)
-                    maxDistance = point3d.DistanceTo(shrinkWrapMeshOutputVertices.FirstOrDefault() * 1.2);
+                    maxDistance = point3d.DistanceTo(shrinkWrapMeshOutputVertices.FirstOrDefault()) * 1.2;
 
             var closestPoints = RTree.PointCloudClosestPoints(pointCloud, shrinkWrapMeshOutputVertices, maxDistance)
                 .Select(c => c.FirstOrDefault()).ToArray();
@@ -1122,9 +1122,11 @@ namespace ShrinkWrap.UI
                                             splitMeshes.Add(splitInstance);
                                         }
                                     }
+                                    else
+                                        splitMeshes.Add(m);
                                 }
 
-                                // The split parts are used if any were produced. Otherwise the
+                                // The split parts and unsplit meshes are used if any were collected. Otherwise the
                                 // meshes are used as they came, untransformed by splitting.
                                 meshList.AddRange(splitMeshes.Any() ? splitMeshes.ToArray() : meshes);
 
