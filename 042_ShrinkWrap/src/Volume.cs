@@ -92,10 +92,10 @@ namespace ShrinkWrap
             
             IntPtr ptrSrc = NonConstPointer();
             IntPtr ptrOtherSrc = volume.ConstPointer();
-            // This runs before the native call. Only the caller's own reference to volume keeps it
-            // alive through the call.
+            var rc = UnsafeNativeMethods.VDB_FloatGrid_BooleanUnion(ptrSrc, ptrOtherSrc);
+            // This runs after the native call, so volume stays alive through the call.
             GC.KeepAlive(volume);
-            return UnsafeNativeMethods.VDB_FloatGrid_BooleanUnion(ptrSrc, ptrOtherSrc);
+            return rc;
         }
 
         public bool BooleanDifference(Volume volume)
@@ -105,8 +105,9 @@ namespace ShrinkWrap
 
             IntPtr ptrSrc = NonConstPointer();
             IntPtr ptrOtherSrc = volume.ConstPointer();
+            var rc = UnsafeNativeMethods.VDB_FloatGrid_BooleanDifference(ptrSrc, ptrOtherSrc);
             GC.KeepAlive(volume);
-            return UnsafeNativeMethods.VDB_FloatGrid_BooleanDifference(ptrSrc, ptrOtherSrc);
+            return rc;
         }
 
         public bool BooleanIntersection(Volume volume)
@@ -116,8 +117,9 @@ namespace ShrinkWrap
 
             IntPtr ptrSrc = NonConstPointer();
             IntPtr ptrOtherSrc = volume.ConstPointer();
+            var rc = UnsafeNativeMethods.VDB_FloatGrid_BooleanIntersection(ptrSrc, ptrOtherSrc);
             GC.KeepAlive(volume);
-            return UnsafeNativeMethods.VDB_FloatGrid_BooleanIntersection(ptrSrc, ptrOtherSrc);
+            return rc;
         }
         #endregion
 
