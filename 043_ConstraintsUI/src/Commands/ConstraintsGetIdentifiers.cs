@@ -31,6 +31,7 @@ namespace ConstraintsUI.Commands
     {
       // Phantom is added to the geometry filter on top of the base curve filter; the filter is
       // widened, not replaced.
+      this.GeometryFilter = ObjectType.Curve;
       this.GeometryFilter |= ObjectType.Phantom;
       AcceptNothing(true);
       this.docContext = doc;
