@@ -120,7 +120,7 @@ namespace ConstraintsUI.Commands
       var radii = Enumerable.Repeat(radius, count);
 
       RhinoApp.WriteLine("Filleting edges");
-      return Brep.CreateFilletEdges(geo, edgeIndices, radii, radii, BlendType.Chamfer, RailType.RollingBall,
+      return Brep.CreateFilletEdges(geo, edgeIndices, radii, radii, BlendType.Fillet, RailType.RollingBall,
                                 false, doc.ModelAbsoluteTolerance, doc.ModelAngleToleranceRadians);
     }
 
