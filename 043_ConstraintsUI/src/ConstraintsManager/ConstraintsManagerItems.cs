@@ -71,10 +71,11 @@ namespace ConstraintsUI.ConstraintsManager
             {
                 index = Document.GetConstraintsViewModel().ConstraintsCollection.IndexOf(this);
                 count = Document.GetConstraintsViewModel().ConstraintsCollection.Count;
+                return true;
             }
 
-            // This top-level branch fills in index and count but still returns false. As a result
-            // FirstInPanel and LastInPanel are false and IndexInPanel is -1 for such items.
+            // No containing list was found, so FirstInPanel and LastInPanel are false and
+            // IndexInPanel is -1 for such items.
             return false;
         }
 
