@@ -112,10 +112,10 @@ namespace ConstraintsUI.ConstraintsManager
 
             if (item.IsDimension)
             {
-                // A one-way binding only shows the value. The new value is sent on focus loss
+                // A two-way binding shows the value and writes edits back. The new value is sent on focus loss
                 // through the control's update mode, and each edit re-solves and adds an undo
                 // step.
-                upDown.ValueBinding.BindDataContext((ConstraintsManagerItemBase x) => x.DimensionValue, DualBindingMode.OneWay);
+                upDown.ValueBinding.BindDataContext((ConstraintsManagerItemBase x) => x.DimensionValue, DualBindingMode.TwoWay);
                 upDown.DataContext = item;
                 upDown.Suffix = item.DimensionSuffix;
                 upDown.MinValue = item.DimensionMinimum;
