@@ -181,10 +181,17 @@ namespace ConstraintsUI.ConstraintsManager
 				toBeRefreshed.Add(id);
 			ConstraintsForSelection.Clear();
 
-			// The returned array is discarded and nothing in this method adds to
-			// ConstraintsForSelection, so only the previously selected ids end up in
-			// toBeRefreshed.
-			IdsForSelection(doc);
+			// Constraints tied to any selected object are added to ConstraintsForSelection, so
+			// both old and new selections end up in toBeRefreshed.
+			HashSet<Guid> selectedObjectIds = new HashSet<Guid>(IdsForSelection(doc).Select(sel => sel.ObjectId));
+			foreach (SketchPlaneObject spo in SketchPlaneObject.FindAllSketchPlaneObjects(doc))
+			{
+				foreach (Constraint c in spo.SketchConstraints)
+				{
+					if (c.AssociatedIdentifiers.Any(ci => selectedObjectIds.Contains(ci.ObjectId)))
+						ConstraintsForSelection.Add(c.Id);
+				}
+			}
 			foreach (var id in ConstraintsForSelection)
 				toBeRefreshed.Add(id);
 
@@ -264,7 +271,7 @@ namespace ConstraintsUI.ConstraintsManager
 				ConstraintsManagerConstraintsItem conItem = null;
 				// The constraint is placed only when the sketch row and all three of its category
 				// rows exist. Otherwise the event is dropped.
-				if (GetConstraintsItemAndDimensionItem(parentSet, out conItem, out dimsItem, out objItem))
+				if (parentSet != null && GetConstraintsItemAndDimensionItem(parentSet, out conItem, out dimsItem, out objItem))
 				{
 					
 					if (e.Constraint.IsDimension)
