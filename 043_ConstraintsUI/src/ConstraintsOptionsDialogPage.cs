@@ -81,7 +81,8 @@ namespace ConstraintsUI
         {
             // A new view model is built on every activation, so the Cancel snapshot reflects the
             // settings at the time the page was last shown, not when it was created.
-            SetState(ConstraintsSettings.GetCurrentState());
+            if (active)
+                SetState(ConstraintsSettings.GetCurrentState());
             return true;
         }
         public override void OnCancel()
@@ -98,6 +99,15 @@ namespace ConstraintsUI
         private void SetState(ConstraintsSettingsState state)
         {
             var vm = new ConstraintsOptionsViewModel(state);
+            // The bound controls are loaded from the state first, so the values pushed below match it.
+            pageControl.ConstraintsColorPicker.Value = state.ConstraintsColor.ToEto();
+            pageControl.ConstraintsFailureColorPicker.Value = state.ConstraintsFailureColor.ToEto();
+            pageControl.ShowHaloCheck.Checked = state.ShowHaloOnConstrainedCurves;
+            pageControl.ShowViewportIconsCheck.Checked = state.ShowViewportIcons;
+            pageControl.ShowViewportIconsHorizontalToViewCheck.Checked = state.ShowViewportIconsHorizontalToView;
+            pageControl.AutoCoincident.Checked = state.AutomaticallyCreateCoincidentConstraints;
+            pageControl.AutoVerticalHorizontal.Checked = state.AutomaticallyCreateVerticalHorizontalConstraints;
+            pageControl.AutoVerticalHorizontalTolerance.Value = RhinoMath.ToDegrees(state.AutomaticVerticalHorizontalAngleToleranceRadians);
             // Assigning the data context makes the one-way-to-source bindings push the controls'
             // current values into the new view model. Those writes go to the host settings.
             pageControl.DataContext = vm;
