@@ -35,9 +35,8 @@ namespace ConstraintsUI.ConstraintsSDK
             }
             set
             {
-                // The setter passes the const pointer, unlike the other setters in this SDK, which
-                // pass the non-const pointer.
-                UnsafeNativeMethods.AlignedLengthConstraintSetAlignmentVector(ConstPointer(), ref value);
+                // The setter passes the non-const pointer, like the other setters in this SDK.
+                UnsafeNativeMethods.AlignedLengthConstraintSetAlignmentVector(NonConstPointer(), ref value);
             }
         }
     }
