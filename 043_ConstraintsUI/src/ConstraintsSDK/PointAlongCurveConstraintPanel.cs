@@ -48,12 +48,13 @@ namespace ConstraintsUI.ConstraintsSDK
                     // write it back to the constraint.
                     parameterSlider.PropertyChanged -= ParameterSlider_PropertyChanged;
                     parameterSlider.Value1 = constraint.LineParameter;
+                    parameterSlider.Enabled = true;
                     parameterSlider.PropertyChanged += ParameterSlider_PropertyChanged;
                     return;
                 }
             }
-            // No matching constraint: labels cleared and slider disabled. Nothing here enables it
-            // again later.
+            // No matching constraint: labels cleared and slider disabled. A later refresh with a
+            // matching constraint enables it again.
             curveLabel.Text = "";
             pointLabel.Text = "";
             parameterSlider.Enabled = false;
