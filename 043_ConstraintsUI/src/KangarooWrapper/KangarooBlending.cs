@@ -100,8 +100,8 @@ namespace ConstraintsUI.KangarooWrapper
       var currAligned = alignedLength.CurrentAlignedLength(SystemWrapper);
 
       // Scales the target into unaligned length so the blend test and step count use the real
-      // distance. This divides by zero when the current aligned length is 0.
-      double ratio = currUnaligned / currAligned;
+      // distance. A ratio of 1 is used when the current aligned length is 0.
+      double ratio = currAligned != 0.0 ? currUnaligned / currAligned : 1.0;
 
       unalignedInterval = new Interval(currUnaligned, alignedLength.TargetLength * ratio);
     }
