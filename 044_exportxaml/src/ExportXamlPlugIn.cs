@@ -528,7 +528,7 @@ namespace export_xaml
     /// </summary>
     private BoundingBox GetDocBoundingBox()
     {
-      var bbox = new BoundingBox();
+      var bbox = BoundingBox.Empty;
       var oes = new ObjectEnumeratorSettings { SelectedObjectsFilter = m_options.WriteSelectedObjectsOnly };
       var rhino_objects = new List<RhinoObject>(m_rhino_doc.Objects.GetObjectList(oes));
       int i, cnt = rhino_objects.Count;
@@ -1354,7 +1354,9 @@ namespace export_xaml
             {
               var elem = m_xmldoc.CreateElement("GeometryModel3D");
               var nm3d = model3DGroup.AppendChild(elem);
-              if (!WriteMesh(ref nm3d, instance.Mesh, ro.Attributes, false))
+              var mesh = instance.Mesh.DuplicateMesh();
+              mesh.Transform(instance.Transform);
+              if (!WriteMesh(ref nm3d, mesh, ro.Attributes, false))
               {
                 return false;
               }
@@ -1529,9 +1531,9 @@ namespace export_xaml
 
           attribute = m_xmldoc.CreateAttribute("OuterConeAngle");
           var angle = light.SpotAngleRadians;
-          // The spot angle is treated as degrees and converted to radians here. The outer cone is
+          // The spot angle is converted from radians to degrees here. The outer cone is
           // written as twice the angle, and the inner cone as that value scaled by HotSpot.
-          angle = angle * Math.PI / 180.0; // change to rad
+          angle = RhinoMath.ToDegrees(angle); // change to deg
           attribute.InnerText = string.Format("{0}", 2.0 * angle); // angle is only output of inner cone - outer cone angle is double of it
           xmllight.Attributes.Append(attribute);
 
@@ -1572,7 +1574,7 @@ namespace export_xaml
     /// Names are kept unique across the whole export because x:Name values must not repeat on one
     /// page. m_unique_name_list is kept sorted with ordinal comparison so that BinarySearch works.
     /// Suffixes start at _2, for example "Box", then "Box_2", then "Box_3". The suffix is appended
-    /// to the raw nameIn, not to the cleaned-up name.
+    /// to the cleaned-up name, not to the raw nameIn.
     /// </summary>
     public string GetUniqueName(ref string nameIn)
     {
@@ -1581,11 +1583,17 @@ namespace export_xaml
       string sUniqueName = CleanUpString(nameIn);
       while (0 <= m_unique_name_list.BinarySearch(sUniqueName, m_cmp))
       {
-        sUniqueName = string.Format("{0}_{1}", nameIn, cnt++);
+        sUniqueName = string.Format("{0}_{1}", CleanUpString(nameIn), cnt++);
       }
       m_unique_name_list.Add(sUniqueName);
       m_unique_name_list.Sort(m_cmp);
       return sUniqueName;
+    }
+
+    private static double FractionalTexCoord(double v)
+    {
+      // 1.0 is kept so coordinates on the upper edge of the normalized range stay there.
+      return 1.0 == v ? v : v - Math.Truncate(v);
     }
 
     public bool WriteMesh(ref XmlNode geometryModel3D, Mesh mesh, ObjectAttributes attribs, bool bIsDef)
@@ -1717,11 +1725,11 @@ namespace export_xaml
 
           for (i = 0; i < cnt; i++)
           {
-            // Only the fractional part of each texture coordinate is kept, and V is flipped so
-            // that it runs from the top. For example, (1.25, 0.3) becomes (0.25, 0.7).
-            sbMesh.Append(mesh.TextureCoordinates[i].X - Math.Truncate(mesh.TextureCoordinates[i].X));
+            // Only the fractional part of each texture coordinate is kept (1.0 stays 1.0), and V is
+            // flipped so that it runs from the top. For example, (1.25, 0.3) becomes (0.25, 0.7).
+            sbMesh.Append(FractionalTexCoord(mesh.TextureCoordinates[i].X));
             sbMesh.Append(',');
-            sbMesh.Append(1.0 - (mesh.TextureCoordinates[i].Y - Math.Truncate(mesh.TextureCoordinates[i].Y)));
+            sbMesh.Append(1.0 - FractionalTexCoord(mesh.TextureCoordinates[i].Y));
             if (i < cnt - 1)
             {
               sbMesh.Append(' ');

@@ -93,19 +93,18 @@ namespace Rhino.DocObjects
     public Mesh[] GetMeshes(MeshType meshType) => Geometry is Mesh mesh ? new[] { mesh } : new Mesh[0];
 
     /// <summary>
-    /// The render meshes (copies): a mesh object's mesh, a block instance's objects' meshes placed by
-    /// its transform; other geometry has none here (meshing it is the host kernel's work).
+    /// The render meshes (copies): a mesh object's mesh, a block instance's objects' meshes in their
+    /// definition's space with the transform that places them; other geometry has none here (meshing
+    /// it is the host kernel's work).
     /// </summary>
     public Render.CustomRenderMeshes.RenderMeshes RenderMeshes(MeshType meshType, ViewportInfo viewport, Display.DisplayPipeline pipeline, ref Render.CustomRenderMeshes.RenderMeshProvider.Flags flags, PlugIns.PlugIn requestingPlugIn, RhinoDoc doc) =>
       new Render.CustomRenderMeshes.RenderMeshes(PlacedMeshes(Transform.Identity));
 
-    IEnumerable<Mesh> PlacedMeshes(Transform xform)
+    IEnumerable<(Mesh, Transform)> PlacedMeshes(Transform xform)
     {
       if (Geometry is Mesh mesh)
       {
-        var copy = mesh.DuplicateMesh();
-        copy.Transform(xform);
-        yield return copy;
+        yield return (mesh.DuplicateMesh(), xform);
       }
       else if (this is InstanceObject instance)
       {

@@ -1,5 +1,5 @@
 // Stand-in for the host SDK: Rhino.Render.CustomRenderMeshes.RenderMeshes, the render meshes of an
-// object, one instance per mesh.
+// object, one instance per mesh, each with the transform that places it.
 using System.Collections;
 using System.Collections.Generic;
 using Rhino.Geometry;
@@ -10,17 +10,19 @@ namespace Rhino.Render.CustomRenderMeshes
   {
     public class Instance
     {
-      internal Instance(Mesh mesh) { Mesh = mesh; }
+      internal Instance(Mesh mesh, Transform transform) { Mesh = mesh; Transform = transform; }
 
       public Mesh Mesh { get; }
+
+      public Transform Transform { get; }
     }
 
     readonly List<Instance> m_instances = new List<Instance>();
 
-    internal RenderMeshes(IEnumerable<Mesh> meshes)
+    internal RenderMeshes(IEnumerable<(Mesh Mesh, Transform Transform)> meshes)
     {
-      foreach (var mesh in meshes)
-        m_instances.Add(new Instance(mesh));
+      foreach (var (mesh, transform) in meshes)
+        m_instances.Add(new Instance(mesh, transform));
     }
 
     public IEnumerator<Instance> GetEnumerator() => m_instances.GetEnumerator();
