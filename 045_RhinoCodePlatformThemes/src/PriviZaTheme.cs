@@ -334,7 +334,7 @@ namespace RhinoCodePlatform.Themes
             Appearance.Dark : Appearance.Light;
 
         /// <inheritdoc />
-        public override Color PaperColor => m_inkColor;
+        public override Color PaperColor => m_paperColor;
 
         /// <inheritdoc />
         public override Color InkColor => m_inkColor;
