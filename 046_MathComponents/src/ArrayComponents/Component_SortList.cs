@@ -49,9 +49,9 @@ namespace MathComponents.ArrayComponents
         protected override void BeforeSolveInstance()
         {
             base.BeforeSolveInstance();
-            // Only value inputs with data from a connected source (DataType above local) make
+            // Only value inputs holding data, local or from a connected source, make
             // SolveResults build an index permutation. Otherwise just the keys are sorted.
-            Indexed = Params.Input.Skip(1).Any(x => x.DataType > Grasshopper.Kernel.GH_ParamData.local);
+            Indexed = Params.Input.Skip(1).Any(x => x.DataType >= Grasshopper.Kernel.GH_ParamData.local);
         }
 
         protected override void SolveInstance(Grasshopper.Kernel.IGH_DataAccess DA)
