@@ -396,13 +396,12 @@ namespace XformComponents.Widget
     {
       // The component label shows the current unit.
       Message = GetAngleDisplayModeName(AngleMode);
-      // With all five inputs wired but not yet holding data there is nothing to build, so solving
-      // stops early.
-      if (Params.Input[0].DataType == GH_ParamData.remote &&
-          Params.Input[1].DataType == GH_ParamData.remote &&
-          Params.Input[2].DataType == GH_ParamData.remote &&
-          Params.Input[3].DataType == GH_ParamData.remote &&
-          Params.Input[4].DataType == GH_ParamData.remote)
+      // With all five inputs empty there is nothing to build, so solving stops early.
+      if (Params.Input[0].DataType == GH_ParamData.@void &&
+          Params.Input[1].DataType == GH_ParamData.@void &&
+          Params.Input[2].DataType == GH_ParamData.@void &&
+          Params.Input[3].DataType == GH_ParamData.@void &&
+          Params.Input[4].DataType == GH_ParamData.@void)
       {
         return;
       }
