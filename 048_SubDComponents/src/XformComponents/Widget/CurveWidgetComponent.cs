@@ -46,12 +46,10 @@ namespace XformComponents.Widget
         public override BoundingBox GetBoundingBox(RhinoViewport vp, double dpiscale)
         {
             var bbox = new BoundingBox();
-            // Looks up indices 0 to DragCurveCount - 1, so this relies on the keys being
-            // contiguous from zero.
-            for (var i = 0; i < DragCurveCount; i++)
+            // Takes every stored drag curve, whatever its index, so gaps in the keys are fine.
+            foreach (var c in dragCurve.Values)
             {
-                var c = GetDragCurve(i);
-                if (c.IsValid)
+                if (c != null && c.IsValid)
                     bbox.Union(c.GetBoundingBox(false));
             }
             return bbox;
