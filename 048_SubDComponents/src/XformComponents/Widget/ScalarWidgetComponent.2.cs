@@ -241,6 +241,7 @@ namespace XformComponents.Widget
           widgetComponent.SliderDigits = digits;
           Interval parameterInterval = new Interval((double)sliderToSetup.Slider.Minimum, (double)sliderToSetup.Slider.Maximum);
           widgetComponent.ParameterInterval = parameterInterval;
+          widgetComponent.Parameter = (double)sliderToSetup.Slider.Value;
         }
 
 
