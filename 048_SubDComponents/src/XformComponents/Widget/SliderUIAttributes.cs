@@ -72,8 +72,10 @@ namespace XformComponents.Widget
 
             if (channel == GH_CanvasChannel.Objects)
             {
+                int boundsIndex = 0;
                 for (int i = 0; i < widgetComponent.SliderCount(); i++)
                 {
+                    if (widgetComponent.GetSlider(i) == null) continue;
                     // Slider capsules follow the component's state: hidden, warning or error.
                     var level = widgetComponent.RuntimeMessageLevel;
                     var sliderPalette = widgetComponent.Hidden ? GH_Palette.Hidden : GH_Palette.Normal;
@@ -98,7 +100,7 @@ namespace XformComponents.Widget
                         round_corner[3] = 3;
                     }
 
-                    var capsule = GH_Capsule.CreateCapsule(m_sliderBounds[i], sliderPalette, round_corner, 5);
+                    var capsule = GH_Capsule.CreateCapsule(m_sliderBounds[boundsIndex++], sliderPalette, round_corner, 5);
                     capsule.Render(graphics, Selected, Owner.Locked, false);
                     capsule.Dispose();
 
@@ -173,10 +175,10 @@ namespace XformComponents.Widget
             // Locked components take no slider input.
             if (Owner.Locked) return GH_ObjectResponse.Ignore;
 
-            for (int j = 0; j < m_sliderBounds.Count; j++)
+            for (int j = 0, boundsIndex = 0; j < widgetComponent.SliderCount() && boundsIndex < m_sliderBounds.Count; j++)
             {
-
-                if (m_sliderBounds[j].Contains(e.CanvasLocation))
+                if (widgetComponent.GetSlider(j) == null) continue;
+                if (m_sliderBounds[boundsIndex++].Contains(e.CanvasLocation))
                 {
                     if (widgetComponent.GetSlider(j).Slider.MouseDown(e.WinFormsEventArgs, e.CanvasLocation))
                     {
