@@ -32,6 +32,7 @@ internal static class Functions
 
         if (iCode.EndsWith("new")) //so can handle 'a = '
             iCode = iCode.Substring(0, iCode.Length - 3).TrimEnd();
+        if (iCode.Length == 0) return default; //nothing left before "new"
         // Drops the last character, expected to be '='; with only "new" at the end this removes
         // whatever came before it.
         iCode = iCode.Substring(0, iCode.Length - 1).TrimEnd(); //chomp off '='
