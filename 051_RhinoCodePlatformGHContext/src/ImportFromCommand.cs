@@ -79,7 +79,7 @@ namespace RhinoCodePlatform.GH.Context
 
                 if (!m_editor.Actions.TryGetStack(code.Id, out var stack))
                 {
-                    await stack.WithTextChange(() => SetImportedText(code, imported));
+                    await SetImportedText(code, imported);
                     return;
                 }
 
