@@ -31,7 +31,7 @@ public class ScriptExecAltCommand : EditorCommand<ScriptEditorVM>
   {
     // When debugging is available this alternate command runs without breakpoints; otherwise it
     // falls back to a debug build.
-    var buildKind = m_editor.Codes.CanDebug ? BuildKind.CompileRun : BuildKind.CompileRunNoDebug;
+    var buildKind = m_editor.Codes.CanDebug ? BuildKind.CompileRunNoDebug : BuildKind.CompileRun;
     try
     {
       await m_editor.ExecuteCode(buildKind);
