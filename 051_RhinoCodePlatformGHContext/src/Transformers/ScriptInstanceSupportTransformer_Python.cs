@@ -51,10 +51,10 @@ namespace RhinoCodePlatform.GH.Context.Transformers
             var match = _instanceMatcher.Match(text);
             if (match.Success)
             {
-                // The import is joined to the declaration with ";" on the same line, so the line
-                // count stays the same for the background parse.
+                // The import is placed on its own line right before the declaration, since a
+                // class declaration cannot follow ";" on the same line in Python.
                 xformedText = _instanceMatcher.Replace(text,
-                  $"import {_instanceBaseRoot};$1({_instanceBase}):");
+                  $"import {_instanceBaseRoot}\n$1({_instanceBase}):");
 
                 // because top level position will not work
                 var keywordCapture = match.Groups[0].Captures[0];
