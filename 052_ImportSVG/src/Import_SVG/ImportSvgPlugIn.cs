@@ -187,9 +187,9 @@ namespace Import_SVG
           {
             if (bInCommand == false)
             {
-              // Compares the stored flag (defaulting to true) with the new checkbox; a change
+              // Compares the stored flag (defaulting to false) with the new checkbox; a change
               // outside the Options path explains where the options moved.
-              if (Settings.GetBool(nameof(DoNotShowDialog), true) != dialog.CheckShowDialog.Checked.GetValueOrDefault())
+              if (Settings.GetBool(nameof(DoNotShowDialog), false) != dialog.CheckShowDialog.Checked.GetValueOrDefault())
               {
                 var d = new ImportSvgDisableDialogDialog();
                 d.ShowModal(RhinoEtoApp.MainWindow);
