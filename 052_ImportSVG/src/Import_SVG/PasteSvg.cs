@@ -34,7 +34,7 @@ namespace Import_SVG
           // falling back to text.
           if (url.AbsolutePath.Contains(".svg"))
           {
-            svgData = System.IO.File.ReadAllText(url.AbsolutePath);
+            svgData = System.IO.File.ReadAllText(url.LocalPath);
           }
         }
         else
