@@ -1333,7 +1333,7 @@ namespace Import_SVG
     /// </summary>
     protected List<SvgRhinoObject> Read_circle_Node(XmlNode node)
     {
-      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes);
+      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
@@ -1446,7 +1446,7 @@ namespace Import_SVG
 
     protected List<SvgRhinoObject> Read_ellipse_Node(XmlNode node)
     {
-      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes);
+      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
@@ -1518,7 +1518,7 @@ namespace Import_SVG
     /// </summary>
     protected List<SvgRhinoObject> Read_g_Node(XmlNode node)
     {
-      SvgAttributes attribs = ReadSvgAttributes(node.Attributes);
+      SvgAttributes attribs = ReadSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
@@ -1552,7 +1552,7 @@ namespace Import_SVG
 
     protected List<SvgRhinoObject> Read_line_Node(XmlNode node)
     {
-      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes);
+      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
@@ -2583,7 +2583,7 @@ namespace Import_SVG
     /// </summary>
     protected List<SvgRhinoObject> Read_path_Node(XmlNode node)
     {
-      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes);
+      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
@@ -2614,7 +2614,7 @@ namespace Import_SVG
         if (0 != attribs.FillColorIsSet && 0 != m_options.ObjectType)
         {
           CurveIntersections self_intersections = Intersection.CurveSelf(crv_list[p], m_model_absolute_tolerance);
-          if (0 < self_intersections.Count)
+          if ((null != self_intersections) && (0 < self_intersections.Count))
           {
             Curve[] tempCurves = Curve.CreateBooleanUnion(new Curve[] { crv_list[p] }, m_model_absolute_tolerance);
             if (tempCurves.Length > 0)
@@ -2650,7 +2650,7 @@ namespace Import_SVG
     /// </summary>
     protected List<SvgRhinoObject> Read_polygon_Node(XmlNode node)
       {
-      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes);
+      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
@@ -3356,7 +3356,7 @@ namespace Import_SVG
 
     protected List<SvgRhinoObject> Read_polyline_Node(XmlNode node)
       {
-      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes);
+      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
@@ -3524,7 +3524,7 @@ namespace Import_SVG
 
     protected List<SvgRhinoObject> Read_rect_Node(XmlNode node)
       {
-      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes);
+      SvgAttributes attribs = GetStackedSvgAttributes(node.Attributes, node.Name);
       if (null == attribs)
         return (null);
 
