@@ -86,9 +86,9 @@ namespace GrasshopperPlugin
             if (ofd.Show(null) != DialogResult.Ok)
                 return Result.Cancel;
 
-            // File.OpenWrite does not truncate, so a shorter asset written over a longer file
-            // leaves old bytes at the end.
-            using (var str = File.OpenWrite(ofd.FileName))
+            // File.Create truncates an existing file, so a shorter asset written over a longer file
+            // leaves no old bytes at the end.
+            using (var str = File.Create(ofd.FileName))
             {
                 using (var wtr = new BinaryWriter(str))
                 {
