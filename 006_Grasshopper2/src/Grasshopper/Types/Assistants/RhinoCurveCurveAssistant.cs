@@ -174,9 +174,9 @@ namespace Grasshopper.Types.Assistants
 		public override double[] DivideByCount(Rhino.Geometry.Curve instance, int count)
 		{
 			double[] ts = instance.DivideByCount(count, true);
-			// On closed curves the last division parameter coincides with the start point, so it
+			// On closed curves the last division parameter may coincide with the start point; if so it
 			// is dropped.
-			if (instance.IsClosed)
+			if (instance.IsClosed && ts.Length > 1 && Math.Abs(instance.Domain.T1 - ts[ts.Length - 1]) < 1e-12)
 				ts = ts.RemoveAt(ts.Length - 1);
 			return ts;
 		}
