@@ -107,7 +107,7 @@ namespace VectorComponents.Distribution
             // Neighbouring triangles share corners. Points are keyed by coordinates to 8 decimals,
             // so each shared corner is output once, by the first cell that reaches it.
             var nodeSet = new HashSet<string>();
-            bool IsUnique(Point3d point) => nodeSet.Add($"{point.X:0.00000000},{point.Y:0.00000000},{point.Z:0.00000000}");
+            bool IsUnique(Point3d point) => nodeSet.Add($"{Math.Round(point.X, 8) + 0.0:0.00000000},{Math.Round(point.Y, 8) + 0.0:0.00000000},{Math.Round(point.Z, 8) + 0.0:0.00000000}");
 
             for (int u = c0u; u <= c1u; u++)
             {
