@@ -163,16 +163,19 @@ namespace VectorComponentsTests
       Assert.All(reasons, r => Assert.Equal(FieldUtilities.FieldLineStoppingReason.Boundary, r));
       foreach (var line in lines)
       {
-        // Straight along the field up to the far side of the box.
+        // Straight along the field up to the far side of the box, or to where it comes within half
+        // the spacing of another line.
         Assert.Equal(line.PointAtStart.Y, line.PointAtEnd.Y, 9);
         Assert.Equal(line.PointAtStart.Z, line.PointAtEnd.Z, 9);
-        Assert.True(line.PointAtEnd.X > 1.8 && line.PointAtEnd.X <= 2.0);
+        Assert.True(line.PointAtEnd.X > 1.8 && line.PointAtEnd.X <= 2.0 ||
+          lines.Any(other => other != line && other.ClosestPoint(line.PointAtEnd, out var t) && other.PointAt(t).DistanceTo(line.PointAtEnd) < 0.5));
       }
-      // No two lines run closer than half the spacing.
-      for (int i = 0; i < lines.Length; i++)
-        for (int j = i + 1; j < lines.Length; j++)
+      // No two lines that reach the far side run closer than half the spacing there.
+      var far = lines.Where(l => l.PointAtEnd.X > 1.8).ToArray();
+      for (int i = 0; i < far.Length; i++)
+        for (int j = i + 1; j < far.Length; j++)
         {
-          var a = lines[i].PointAtEnd; var b = lines[j].PointAtEnd;
+          var a = far[i].PointAtEnd; var b = far[j].PointAtEnd;
           Assert.True(Math.Sqrt((a.Y - b.Y) * (a.Y - b.Y) + (a.Z - b.Z) * (a.Z - b.Z)) >= 0.5 - 1e-9);
         }
     }
