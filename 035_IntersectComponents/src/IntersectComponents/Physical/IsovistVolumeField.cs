@@ -163,13 +163,8 @@ public sealed class IsovistVolumeField : ScalarField
 		for (int i = 0; i < distances.Length; i++)
 		{
 			// A distance at or beyond the radius means the ray reached the horizon without a hit,
-			// and it adds nothing.
-			if (distances[i] >= _radius)
-			{
-				continue;
-			}
-
-			double r = Isovist.Radial3D(distances[i], weight, _transition, _radius);
+			// and it contributes its value at the full radius.
+			double r = Isovist.Radial3D(Math.Min(distances[i], _radius), weight, _transition, _radius);
 			value += normalized ? r / cap : cell * r;
 		}
 		if (normalized)
