@@ -85,6 +85,7 @@ namespace IntersectComponents.Regional {
         if(isos is not null) {
           for(int i = 0; i < isos.Count; i++) {
             pars.Add(isos[i].ParameterA);
+            if(isos[i].IsOverlap) pars.Add(isos[i].OverlapA.T1);
           }
         }
       }
