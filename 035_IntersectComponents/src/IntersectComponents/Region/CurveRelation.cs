@@ -236,7 +236,7 @@ namespace IntersectComponents.Region
 
       // Sections both inside and containing A cannot be summarised as one containment, so this is
       // also reported as disjoint.
-      if (overlap || (a_cin_b && b_cin_a))
+      if ((overlap && !a_cin_b && !b_cin_a) || (a_cin_b && b_cin_a))
       {
         access.SetItem(0, 0);
         access.SetItem(1, false);
