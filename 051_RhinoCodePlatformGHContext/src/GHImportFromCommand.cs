@@ -68,7 +68,7 @@ namespace RhinoCodePlatform.GH.Context
               // once and can be undone back to undoText.
               await with.TryExecute(() => stack.WithTextChange(() => SetImportedText(code, imported)));
             }
-            else await stack.WithTextChange(() => SetImportedText(code, imported));
+            else await SetImportedText(code, imported);
           }
         }
       }
