@@ -1806,9 +1806,9 @@ End Class
         var match = s_ghScriptInstanceMatcher.Match(text);
         if (match.Success)
         {
-          // "import RhinoCodePlatform;" is put in front of the header on the same line so that the
-          // new base name resolves without adding a line.
-          xformedText = s_ghScriptInstanceMatcher.Replace(text, "import RhinoCodePlatform;$1(RhinoCodePlatform.PriviZa.Languages.GH1.Grasshopper1ScriptInstance):");
+          // "import RhinoCodePlatform" is put on its own line before the header so that the new
+          // base name resolves; a class header cannot follow ";" on the same line in Python.
+          xformedText = s_ghScriptInstanceMatcher.Replace(text, "import RhinoCodePlatform\n$1(RhinoCodePlatform.PriviZa.Languages.GH1.Grasshopper1ScriptInstance):");
           var capture = match.Groups[0].Captures[0];
           int xformedOffset = capture.Index + capture.Value.Length;
           // The cursor moves only when it lies at or after the end of the replaced header.
