@@ -76,7 +76,7 @@ public sealed class MiniMesh
 
   public static void WriteToFile(Mesh mesh, string filename)
   {
-    using (var fs = File.OpenWrite(filename))
+    using (var fs = File.Create(filename))
     using (var bw = new BinaryWriter(fs))
     {
       bw.Write(Tag1);
