@@ -45,7 +45,7 @@ namespace XformComponents.Widget
         /// </summary>
         public override BoundingBox GetBoundingBox(RhinoViewport vp, double dpiscale)
         {
-            var bbox = new BoundingBox();
+            var bbox = BoundingBox.Empty;
             // Takes every stored drag curve, whatever its index, so gaps in the keys are fine.
             foreach (var c in dragCurve.Values)
             {
