@@ -45,7 +45,7 @@ namespace XformComponents.Widget
     /// <returns></returns>
     public override BoundingBox GetBoundingBox(RhinoViewport vp, double dpiscale)
     {
-      var box = new BoundingBox();
+      var box = BoundingBox.Empty;
       for (int i = 0; i < DragArcCount; i++)
       {
         var arc = GetDragArc(i);
