@@ -762,6 +762,8 @@ public abstract class TestsAspect<TItem> : SiteAspect<IStoredTestsLibrary, Tests
                 model.BeginItemCancel();
                 m_job?.Cancel();
                 m_job = null;
+                foreach (TItem child in m_childs)
+                    ((IParentOnly)child).CancelCurrent();
             }
 
             return Task.CompletedTask;
