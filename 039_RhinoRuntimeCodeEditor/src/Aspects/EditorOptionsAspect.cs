@@ -223,6 +223,10 @@ public abstract class EditorOptionsAspect : OptionsGroupAspect, IEditorOptionsAs
             DiagnosticsInfosAspect.Apply();
             DiagnosticsHintsAspect.ValueOrDefault = editorOptions.DiagnoseOptions.Hints;
             DiagnosticsHintsAspect.Apply();
+            FormattingAspect.ValueOrDefault = editorOptions.Formatting;
+            FormattingAspect.Apply();
+            HoverAspect.ValueOrDefault = editorOptions.Hover;
+            HoverAspect.Apply();
             CompletionsAspect.ValueOrDefault = editorOptions.Completion;
             CompletionsAspect.Apply();
             // Completion sub-toggles likewise come from the nested CompleteOptions object.
