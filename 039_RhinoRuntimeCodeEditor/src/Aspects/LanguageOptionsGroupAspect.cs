@@ -327,6 +327,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         DiagnosticsWarningsAspect.Dispose();
         DiagnosticsInfosAspect.Dispose();
         DiagnosticsHintsAspect.Dispose();
+        FormattingAspect.Dispose();
+        HoverAspect.Dispose();
         CompletionsAspect.Dispose();
         CompletionsWordBasedAspect.Dispose();
         CompletionsNestedAspect.Dispose();
