@@ -256,9 +256,6 @@ public abstract class EditorOptionsAspect<
     CompletionsSnippetsAspect.Reset();
   }
 
-  /// <summary>
-  /// FormattingAspect and HoverAspect are not disposed here, unlike the other fourteen toggles.
-  /// </summary>
   protected override void Dispose(bool disposing)
   {
     if (disposing)
@@ -274,6 +271,9 @@ public abstract class EditorOptionsAspect<
       DiagnosticsWarningsAspect.Dispose();
       DiagnosticsInfosAspect.Dispose();
       DiagnosticsHintsAspect.Dispose();
+
+      FormattingAspect.Dispose();
+      HoverAspect.Dispose();
 
       CompletionsAspect.Dispose();
       CompletionsWordBasedAspect.Dispose();
