@@ -238,6 +238,7 @@ public class ListAspectSortedList<T> : ListProxy<List<T>, T>, IListAspectList<T>
 	public void ReplaceAny( IEnumerable<T> items )
 	{
 		var oldItems = m_items.ToArray( );
+		var newItems = items.ToArray( );
 		m_items.Clear( );
 
 		OnCollectionCountChanged( );
@@ -245,7 +246,6 @@ public class ListAspectSortedList<T> : ListProxy<List<T>, T>, IListAspectList<T>
 		int oldIndex = oldItems.Length == 0 ? -1 : 0;
 		SafeTriggerCollectionChanged( NotifyCollectionChangedAction.Remove, oldItems, oldIndex );
 
-		var newItems = items.ToArray( );
 		m_items.AddRange( newItems );
 		TrySortGroups( );
 
