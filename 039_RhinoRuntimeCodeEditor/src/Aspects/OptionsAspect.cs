@@ -277,16 +277,13 @@ public abstract class OptionsAspect<TGroup, TGeneral, TLanguage, TKeys>
         public void ReplaceAny(IEnumerable<TGroup> items)
         {
             var oldItems = m_items.ToArray();
+            var itemsList = items.ToArray();
 
             m_items.Clear();
 
             OnCollectionCountChanged();
             OnCollectionItemsChanged();
             OnCollectionChanged(new(NotifyCollectionChangedAction.Remove, oldItems));
-
-            // The new items are copied only after the old ones are cleared, so an enumerable built
-            // over this list would see it empty.
-            var itemsList = items.ToArray();
 
             m_items.AddRange(itemsList);
 
