@@ -135,11 +135,11 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       public void ReplaceAny(IEnumerable<TGroup> items)
       {
         var oldItems = m_groups.ToArray();
+        var newItems = items.ToArray();
         m_groups.Clear();
         OnCollectionCountChanged();
         OnCollectionItemsChanged();
         OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, oldItems));
-        var newItems = items.ToArray();
         m_groups.AddRange(newItems);
         TrySortGroups();
         OnCollectionCountChanged();
