@@ -41,9 +41,8 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
     protected virtual void OnModelChanged()
     {
-      // Because of the OR, this is enabled with no codes open as long as no preview shows, and
-      // also during a preview when codes are open.
-      CanExecute = m_editor.Codes.HasCodes || (!(m_editor.Preview.IsViewing));
+      // This enables when there are codes and no preview is shown.
+      CanExecute = m_editor.Codes.HasCodes && (!(m_editor.Preview.IsViewing));
     }
 
     protected CodeToggleBreakpointCommand() {  }
