@@ -24,12 +24,12 @@ public abstract class UndoLastActionCommand<TEditor> : EditorActionCommand<TEdit
     Bind<IActionsAspect>(a => OnModelChanged(a), editor, nameof(editor.Actions));
   }
 
-  public override Task Execute(CancellationToken token)
+  public override async Task Execute(CancellationToken token)
   {
     try
     {
-      // UndoLast is not awaited, so only synchronous failures reach this catch.
-      m_editor.Actions.UndoLast(token);
+      // UndoLast is awaited, so both synchronous and asynchronous failures reach this catch.
+      await m_editor.Actions.UndoLast(token);
     }
     catch (Exception x)
     {
@@ -37,8 +37,6 @@ public abstract class UndoLastActionCommand<TEditor> : EditorActionCommand<TEdit
 
       m_editor.Messages.Push(new Message(m_msgId, GetErrorMessage(), MessageKind.Error));
     }
-
-    return Task.CompletedTask;
   }
 
   protected override void OnActionsChanged(IActionStack? action) => OnModelChanged();
