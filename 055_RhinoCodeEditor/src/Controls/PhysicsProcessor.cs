@@ -89,7 +89,7 @@ namespace RhinoCodeEditor.Controls
 
             // A fixed-step accumulator. With a 1/60 s interval, a 50 ms gap runs three steps and
             // carries the remaining 0.0167 s forward.
-            while (m_isMoving)
+            while (m_isMoving && m_physThread == Thread.CurrentThread)
             {
                 double now = m_timer.Elapsed.TotalSeconds;
                 double frameTime = now - lastTime;
@@ -100,7 +100,12 @@ namespace RhinoCodeEditor.Controls
                 //Note: Costs huge CPU, if move interval is less than our movement to execution speed
                 while (accumulator >= m_interval)
                 {
-                    TryMoveQueue();
+                    lock (m_lock)
+                    {
+                        // A newer movement thread owns the queue once this one has been replaced.
+                        if (m_physThread != Thread.CurrentThread) { return; }
+                        TryMoveQueue();
+                    }
                     accumulator -= m_interval;
                 }
 
