@@ -166,7 +166,7 @@ namespace Grasshopper2.UI.Icon.Vector
             char pathSeparator = Path.DirectorySeparatorChar;
             // The iconset ignores the chosen file name and always writes to an "icon.iconset"
             // folder inside the chosen directory.
-            var outputDir = saveFileDialog.Directory.AbsolutePath;
+            var outputDir = saveFileDialog.Directory.LocalPath;
             if (!outputDir.EndsWith(pathSeparator.ToString()))
               outputDir += pathSeparator.ToString();
             outputDir += $"icon.iconset{pathSeparator}";
