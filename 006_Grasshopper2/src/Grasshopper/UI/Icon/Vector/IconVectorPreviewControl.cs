@@ -115,7 +115,7 @@ namespace Grasshopper.UI.Icon.Vector
           else if (dialog.CurrentFilterIndex is 2 or 3)
           {
             var separator = Path.DirectorySeparatorChar;
-            var root = dialog.Directory.AbsolutePath;
+            var root = dialog.Directory.LocalPath;
             if (!root.EndsWith(separator.ToString()))
               root += separator.ToString();
             // The files always go into a folder named "icon.iconset" inside the chosen directory,
