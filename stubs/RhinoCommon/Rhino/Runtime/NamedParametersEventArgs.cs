@@ -20,6 +20,7 @@ namespace Rhino.Runtime
     public void Set(string name, string value) => m_values[name] = value;
     public void Set(string name, Guid value) => m_values[name] = value;
     public void Set(string name, Arc value) => m_values[name] = value;
+    public void Set(string name, Vector3d value) => m_values[name] = value;
     public void Set(string name, IEnumerable<Guid> values) => m_values[name] = values.ToArray();
     public void Set(string name, IEnumerable<uint> values) => m_values[name] = values.ToArray();
     public void Set(string name, IEnumerable<Point3d> values) => m_values[name] = values.ToArray();
