@@ -174,6 +174,8 @@ public abstract class EditorOptionsAspect : OptionsGroupAspect, IEditorOptionsAs
             DiagnosticsWarningsAspect.Dispose();
             DiagnosticsInfosAspect.Dispose();
             DiagnosticsHintsAspect.Dispose();
+            FormattingAspect.Dispose();
+            HoverAspect.Dispose();
             CompletionsAspect.Dispose();
             CompletionsWordBasedAspect.Dispose();
             CompletionsNestedAspect.Dispose();
@@ -221,6 +223,10 @@ public abstract class EditorOptionsAspect : OptionsGroupAspect, IEditorOptionsAs
             DiagnosticsInfosAspect.Apply();
             DiagnosticsHintsAspect.ValueOrDefault = editorOptions.DiagnoseOptions.Hints;
             DiagnosticsHintsAspect.Apply();
+            FormattingAspect.ValueOrDefault = editorOptions.Formatting;
+            FormattingAspect.Apply();
+            HoverAspect.ValueOrDefault = editorOptions.Hover;
+            HoverAspect.Apply();
             CompletionsAspect.ValueOrDefault = editorOptions.Completion;
             CompletionsAspect.Apply();
             // Completion sub-toggles likewise come from the nested CompleteOptions object.

@@ -327,6 +327,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         DiagnosticsWarningsAspect.Dispose();
         DiagnosticsInfosAspect.Dispose();
         DiagnosticsHintsAspect.Dispose();
+        FormattingAspect.Dispose();
+        HoverAspect.Dispose();
         CompletionsAspect.Dispose();
         CompletionsWordBasedAspect.Dispose();
         CompletionsNestedAspect.Dispose();
@@ -379,6 +381,12 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
         DiagnosticsHintsAspect.ValueOrDefault = options.DiagnoseOptions.Hints;
         DiagnosticsHintsAspect.Apply();
+
+        FormattingAspect.ValueOrDefault = options.Formatting;
+        FormattingAspect.Apply();
+
+        HoverAspect.ValueOrDefault = options.Hover;
+        HoverAspect.Apply();
 
         CompletionsAspect.ValueOrDefault = options.Completion;
         CompletionsAspect.Apply();

@@ -29,9 +29,18 @@ public class ListAspectSortedList<T> : ListProxy<List<T>, T>, IListAspectList<T>
 	public T this[ int index ]
 	{
 		get => m_items[ index ];
-		// The indexer setter writes directly, with no re-sort and no notification, so the sort
-		// order and listeners can go stale.
-		set => m_items[ index ] = value;
+		// The indexer setter re-sorts and raises a Replace event carrying the pre-sort slot.
+		set
+		{
+			var oldItem = m_items[ index ];
+			m_items[ index ] = value;
+			TrySortGroups( );
+
+			OnCollectionItemsChanged( );
+			OnCollectionChanged( new NotifyCollectionChangedEventArgs(
+				NotifyCollectionChangedAction.Replace,
+				value, oldItem, index ) );
+		}
 	}
 
 	#endregion
@@ -229,6 +238,7 @@ public class ListAspectSortedList<T> : ListProxy<List<T>, T>, IListAspectList<T>
 	public void ReplaceAny( IEnumerable<T> items )
 	{
 		var oldItems = m_items.ToArray( );
+		var newItems = items.ToArray( );
 		m_items.Clear( );
 
 		OnCollectionCountChanged( );
@@ -236,7 +246,6 @@ public class ListAspectSortedList<T> : ListProxy<List<T>, T>, IListAspectList<T>
 		int oldIndex = oldItems.Length == 0 ? -1 : 0;
 		SafeTriggerCollectionChanged( NotifyCollectionChangedAction.Remove, oldItems, oldIndex );
 
-		var newItems = items.ToArray( );
 		m_items.AddRange( newItems );
 		TrySortGroups( );
 
