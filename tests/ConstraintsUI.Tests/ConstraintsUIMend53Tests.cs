@@ -4,6 +4,9 @@ using System.Threading.Tasks;
 using Rhino.Geometry;
 using Rhino.Runtime;
 
+// The Kangaroo callbacks keep their systems in one shared table, as the host calls them one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>Mends of issue 53 in part 043 (Kangaroo blending).</summary>
 public class ConstraintsUIMend53Tests
 {
