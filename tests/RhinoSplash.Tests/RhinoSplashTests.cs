@@ -36,7 +36,8 @@ public class RhinoSplashTests
     start.EnvironmentVariables["HOME"] = folder; // the user's settings (Mono's registry) start empty
     start.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:9"; // news and settings requests stay on this machine
     // Mono's Windows Forms under Xvfb now and then cannot open a display that is still starting, or fails while
-    // it closes: such a run is tried again (a job that breaks fails every time).
+    // it closes: such a run is tried again after a pause, as a busy machine can refuse displays for a while (a job
+    // that breaks fails every time).
     for (int attempt = 1; ; attempt++)
     using (var process = Process.Start(start))
     {
@@ -44,6 +45,7 @@ public class RhinoSplashTests
       Assert.True(process.WaitForExit(120000));
       if (process.ExitCode != 0 && attempt < 3)
       {
+        Thread.Sleep(2000);
         start.Arguments = $"-a -n {new Random().Next(200, 30000)} " + start.Arguments.Substring(start.Arguments.IndexOf(" mono ") + 1);
         continue;
       }
