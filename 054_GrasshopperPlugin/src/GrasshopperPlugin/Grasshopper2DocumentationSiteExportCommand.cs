@@ -115,6 +115,18 @@ namespace GrasshopperPlugin
       {
         var dir = Path.Combine(outputFolder, stale);
         if (!Directory.Exists(dir)) continue;
+        if (!live)
+        {
+          // A folder that is, or lies inside, or contains the source folder belongs to the sources.
+          var sep = Path.DirectorySeparatorChar.ToString();
+          var fullDir = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + sep;
+          var fullSource = Path.GetFullPath(source).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + sep;
+          if (fullDir.StartsWith(fullSource, StringComparison.OrdinalIgnoreCase) || fullSource.StartsWith(fullDir, StringComparison.OrdinalIgnoreCase))
+          {
+            Log($"  WARNING: \"{stale}\" overlaps the source folder and was not purged.");
+            continue;
+          }
+        }
         // Only these five generated folders are removed; other files in the output folder are left
         // in place.
         try { Directory.Delete(dir, recursive: true); Log($"  Purged stale \"{stale}\" folder from a previous export."); }
