@@ -153,9 +153,9 @@ namespace GrasshopperPlugin
             // When t lies before the second Greville parameter, i0 and i1 can both be 0.
             i0 = Math.Max(0, i - 1);
             i1 = i;
-            // Example: Greville values 0 and 1 with t = 0.25 give w0 = 0.25 and w1 = 0.75.
-            w0 = (t - greville0) / (greville_lb - greville0);
-            w1 = 1.0 - w0;
+            // Example: Greville values 0 and 1 with t = 0.25 give w0 = 0.75 and w1 = 0.25.
+            w1 = (t - greville0) / (greville_lb - greville0);
+            w0 = 1.0 - w1;
             return;
           }
           greville0 = greville_lb;
