@@ -74,7 +74,7 @@ namespace GrasshopperPlugin.IconTools {
 
     internal static bool GetBool(RhinoDoc doc, string key, out bool value) {
       if (doc == null) throw new ArgumentNullException(nameof(doc));
-      key = Prefix + key;
+      if (!key.StartsWith(Prefix, StringComparison.Ordinal)) key = Prefix + key;
       value = false;
       for (int i = 0; i < doc.Strings.Count; i++) {
         // Key matching ignores case, so keys differing only in case are treated as the same entry.
@@ -97,13 +97,13 @@ namespace GrasshopperPlugin.IconTools {
 
     internal static void SetBool(RhinoDoc doc, string key, bool value) {
       if (doc == null) throw new ArgumentNullException(nameof(doc));
-      key = Prefix + key;
+      if (!key.StartsWith(Prefix, StringComparison.Ordinal)) key = Prefix + key;
       doc.Strings.SetString(key, value ? Enabled : Disabled);
     }
 
     internal static bool GetInteger(RhinoDoc doc, string key, out int value) {
       if (doc == null) throw new ArgumentNullException(nameof(doc));
-      key = Prefix + key;
+      if (!key.StartsWith(Prefix, StringComparison.Ordinal)) key = Prefix + key;
       value = 0;
       for (int i = 0; i < doc.Strings.Count; i++) {
         if (!string.Equals(doc.Strings.GetKey(i), key, StringComparison.OrdinalIgnoreCase)) continue;
@@ -116,7 +116,7 @@ namespace GrasshopperPlugin.IconTools {
 
     internal static void SetInteger(RhinoDoc doc, string key, int value) {
       if (doc == null) throw new ArgumentNullException(nameof(doc));
-      key = Prefix + key;
+      if (!key.StartsWith(Prefix, StringComparison.Ordinal)) key = Prefix + key;
       doc.Strings.SetString(key, value.ToString());
     }
 
