@@ -34,7 +34,7 @@ namespace GrasshopperPlugin.IconTools {
           DisplayPipeline.CalculateBoundingBox += DisplayPipelineOnCalculateBoundingBox;
           Reevaluate();
         }
-        RhinoDoc.ActiveDoc.RedrawAndReturnImmediately();
+        RhinoDoc.ActiveDoc?.RedrawAndReturnImmediately();
       }
     }
 
