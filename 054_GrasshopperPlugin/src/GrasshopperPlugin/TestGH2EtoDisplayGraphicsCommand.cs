@@ -497,7 +497,7 @@ namespace GrasshopperPlugin
         var panel = _panel;
         // The panel lies on top of the canvas, so its rectangle goes to the panel's own controls
         // and not to the canvas.
-        if (panel is not null && panel.Bounds(mouse.View).Contains(location))
+        if (panel is not null && panel.Bounds(mouse.View).Contains(mouse.Location))
           return false;
 
         var canvas = Canvas;
@@ -573,8 +573,14 @@ namespace GrasshopperPlugin
         }
       }
 
-      // The mouse location is used as Rhino reports it, without DpiScale conversion.
-      private static PointF Point(MouseState mouse) => mouse.Location;
+      // The mouse location is converted from pixels to the canvas's device-independent units by DpiScale.
+      private static PointF Point(MouseState mouse)
+      {
+        PointF location = mouse.Location;
+        var display = mouse.View?.DisplayPipeline;
+        float scale = display is not null && display.DpiScale > 0f ? display.DpiScale : 1f;
+        return new PointF(location.X / scale, location.Y / scale);
+      }
 
       /// <summary>
       /// The lower bound is inclusive and the upper exclusive: on a 400-wide canvas X runs from 0

@@ -12,6 +12,7 @@ namespace Rhino.Display
     {
       Document = doc;
       MainViewport = new RhinoViewport(this, name, cameraLocation, cameraDirection, parallel);
+      DisplayPipeline = new DisplayPipeline(MainViewport);
       RuntimeSerialNumber = ++g_last_serial_number;
     }
 
@@ -28,6 +29,8 @@ namespace Rhino.Display
     public RhinoViewport MainViewport { get; }
     public RhinoViewport ActiveViewport => MainViewport;
     public Guid ActiveViewportID => MainViewport.Id;
+    /// <summary>The pipeline that draws this view.</summary>
+    public DisplayPipeline DisplayPipeline { get; }
 
     public void Redraw() => DisplayConduit.DrawAll(new DisplayPipeline(ActiveViewport));
 
