@@ -13,10 +13,10 @@ namespace RhinoCodeEditor.Aspects
         /// The base constructor copies these into the option texts. A subclass that wants different
         /// text has to set the properties again after construction.
         /// </summary>
-        protected string m_defaultOptionText;
-        protected string m_yesOptionText;
-        protected string m_noOptionText;
-        protected string m_notSupportedOptionText;
+        protected string m_defaultOptionText = "Default";
+        protected string m_yesOptionText = "Yes";
+        protected string m_noOptionText = "No";
+        protected string m_notSupportedOptionText = "Not Supported";
 
         #endregion
 
