@@ -177,8 +177,9 @@ public class MainEditorState<TEditor> : AspectState<TEditor>
     /// </summary>
     protected static bool TryReadV1(TEditor editor, JsonStreamReader reader)
     {
-        // The synchronous path throws, so the synchronous load cannot port legacy settings.
-        throw new NotSupportedException("Reading editor settings synchronously is not supported");
+        // The synchronous path reads nothing and reports failure, so the synchronous load cannot
+        // port legacy settings.
+        return false;
     }
 
     /// <summary>
