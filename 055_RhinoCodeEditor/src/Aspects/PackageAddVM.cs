@@ -80,7 +80,7 @@ namespace RhinoCodeEditor.Aspects
     #endregion
                              
     public PackageAddVM(Rhino.Runtime.Code.Code code)
-      : base(code, new PackageSpecVM(code, new TipCardVM()), new TipAspect(MessageKind.Error, Localization.LocalizeString("In-Script Package References", 166), Localization.LocalizeString("Scripts carry information about their required packages and can automatically install if packages are missing", 412)))
+      : base(code, new PackageSpecVM(code, new TipCardVM()), new TipAspect(MessageKind.Information, Localization.LocalizeString("In-Script Package References", 166), Localization.LocalizeString("Scripts carry information about their required packages and can automatically install if packages are missing", 412)))
     {
       // The dialog shares its tip card with the spec view model, so both show the same card.
       TipCard = m_spec.TipCard;
