@@ -25,6 +25,8 @@ public sealed class RegexBrowserPathFilter : BrowserFilter
 
     public BrowserFilterAction Action { get; private set; } = BrowserFilterAction.Include;
 
+    private string _unparsedPattern;
+
     public RegexBrowserPathFilter(Regex regex, bool excludePath = false)
     {
         Expression = regex;
@@ -64,12 +66,14 @@ public sealed class RegexBrowserPathFilter : BrowserFilter
         try
         {
             Expression = new Regex(pattern);
+            _unparsedPattern = null;
         }
         catch
         {
-            // A pattern that fails to compile becomes ".*", which matches every path, so loading
-            // does not fail.
-            Expression = new Regex(@".*");
+            // A pattern that fails to compile becomes one that matches no path, so loading
+            // does not fail. The stored pattern is kept as written.
+            Expression = new Regex(@"(?!)");
+            _unparsedPattern = pattern;
         }
         
         Action = excludePath ? BrowserFilterAction.Exclude : BrowserFilterAction.Include;
@@ -77,7 +81,7 @@ public sealed class RegexBrowserPathFilter : BrowserFilter
 
     public override void Write(IWriter writer)
     {
-        writer.WriteString(@"pattern", Expression.ToString());
+        writer.WriteString(@"pattern", _unparsedPattern ?? Expression.ToString());
 
         // excludePath is written only when true, which matches Read treating a missing key as
         // include.
