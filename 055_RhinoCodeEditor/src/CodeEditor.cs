@@ -421,12 +421,12 @@ namespace RhinoCodeEditor
         }
 
         /// <summary>
-        /// This reads the selection from the Templates browser, the same source as
-        /// TryGetSelectedTemplateCode, not from Explorer.
+        /// This reads the selection from the Explorer browser. With no explorer, it returns false.
         /// </summary>
         public bool TryGetSelectedExplorerCode<TCode>(out TCode code) where TCode : ICode
         {
-            return _rce.Browser.Templates.TryGetSelectedCode(out code);
+            code = default;
+            return _rce.Browser.Explorer?.TryGetSelectedCode(out code) == true;
         }
 
         public bool TryGetSelectedTemplateCode<TCode>(out TCode code) where TCode : ICode
