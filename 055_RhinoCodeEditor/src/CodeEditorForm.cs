@@ -32,6 +32,7 @@ public abstract class CodeEditorForm<TEditor> : BaseForm
     /// </summary>
     protected bool m_skipBoundsUpdate = false;
     protected TEditor m_cachedvm = null;
+    private bool m_closeConfirmed = false;
     public override bool Visible { get => base.Visible; set { base.Visible = value; OnPropertyChanged(nameof(Visible)); } }
 
     public BindableBinding<CodeEditorForm<TEditor>, IEditorTipCard> CardBinding => new(this, Binding.Property<IEditorTipCard>(nameof(Card)));
@@ -165,9 +166,21 @@ public abstract class CodeEditorForm<TEditor> : BaseForm
     protected override async void OnClosing(CancelEventArgs e)
     {
         var vm = GetModel();
-        if (vm != null)
+        if (vm != null && !m_closeConfirmed)
         {
-            var ans = await vm.Codes.PromptStopDebug();
+            var prompt = vm.Codes.PromptStopDebug();
+            if (!prompt.IsCompleted)
+            {
+                // Closing is held while the prompt is open and requested again on a Yes.
+                e.Cancel = true;
+                if (await prompt == QuestionResponse.Yes && !IsDisposed)
+                {
+                    m_closeConfirmed = true;
+                    Close();
+                }
+                return;
+            }
+            var ans = await prompt;
             // The prompt is awaited, so the form may be disposed meanwhile; closing goes ahead
             // only on an explicit Yes.
             if (ans != QuestionResponse.Yes || IsDisposed)
@@ -176,6 +189,7 @@ public abstract class CodeEditorForm<TEditor> : BaseForm
                 return;
             }
         }
+        m_closeConfirmed = false;
         base.OnClosing(e);
         if (m_hideOnClose)
         {
