@@ -9,10 +9,10 @@ using RhinoCodeEditor.UI;
 namespace RhinoCodeEditor.Commands.Main
 {
   /// <summary>
-  /// This class copies the path, yet it carries the same command identity as the reveal command
-  /// below. Both ids are "editor.projectRevealOne", so the two commands can't be told apart by id.
+  /// This class copies the path of the item, and carries its own command identity,
+  /// distinct from the reveal command below.
   /// </summary>
-  [CommandIdentity("editor.projectRevealOne")]
+  [CommandIdentity("editor.projectCopyPathOne")]
   public class ProjectCopyPathOneCommand<TEditor> :
     Rhino.Runtime.Code.Editor.Commands.ProjectCopyPathOneCommand<TEditor>
   where TEditor : IMainEditor
