@@ -20,7 +20,7 @@ abstract class BaseBrowserPanelWithTree : BaseBrowserPanel
     /// <summary>
     /// Content exists only while the tree holds at least one root item; ClearTree makes this false.
     /// </summary>
-    public override bool HasContent => m_treeControl.DataStore.Count > 0;
+    public override bool HasContent => m_treeControl.DataStore?.Count > 0;
 
     protected BaseBrowserPanelWithTree()
     {
