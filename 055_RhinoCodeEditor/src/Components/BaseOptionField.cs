@@ -17,7 +17,12 @@ namespace RhinoCodeEditor.Components
     {
       get
       {
-        return new BindableBinding<BaseOptionField, IEditorTipCard>(this, c => c.Card);
+        return new BindableBinding<BaseOptionField, IEditorTipCard>(
+          this,
+          c => c.Card,
+          (c, v) => c.Card = v,
+          (c, h) => Binding.AddPropertyEvent(c, nameof(Card), h),
+          (c, h) => Binding.RemovePropertyEvent(c, h));
       }
     }
     public IEditorTipCard Card
@@ -37,7 +42,12 @@ namespace RhinoCodeEditor.Components
     {
       get
       {
-        return new BindableBinding<BaseOptionField, bool>(this, c => c.ShowTipDots);
+        return new BindableBinding<BaseOptionField, bool>(
+          this,
+          c => c.ShowTipDots,
+          (c, v) => c.ShowTipDots = v,
+          (c, h) => Binding.AddPropertyEvent(c, nameof(ShowTipDots), h),
+          (c, h) => Binding.RemovePropertyEvent(c, h));
       }
     }
     public bool ShowTipDots
