@@ -248,8 +248,8 @@ namespace RhinoCodeEditor.Components
           if (UI.Extensions.TryHandleDigitShortcut(e, cmds) || cmds == e.Key)
           {
             // Passes when the pressed modifiers are a subset of the command's modifiers. With no
-            // modifiers pressed this always passes.
-            if (mods.HasFlag(e.Modifiers))
+            // modifiers pressed this passes only for commands that need no modifier.
+            if (mods.HasFlag(e.Modifiers) && (mods == Keys.None || e.Modifiers != Keys.None))
             {
               model.Current = command;
               e.Handled = true;
