@@ -30,7 +30,7 @@ namespace RhinoCodeEditor.Components
 			m_location = location;
 			m_height = height;
 			// A positive height switches to a thin strip along the top or bottom edge; zero or
-			// less fills the whole bounds.
+			// less uses the full height of the bounds.
 			m_drawThinBar = m_height > 0;
 		}
 		public override ControlBoardTrayStyle GetTrayStyle(ControlBoardTraySide side)
@@ -73,7 +73,7 @@ namespace RhinoCodeEditor.Components
 			}
 			else
 			{
-				rectangle = bounds;
+				rectangle = new RectangleF(bounds.X, bounds.Y, bounds.Width * m_position, bounds.Height);
 			}
 			graphics.FillRectangle(m_color, rectangle);
 			DrawMessage(graphics, bounds, padding);
