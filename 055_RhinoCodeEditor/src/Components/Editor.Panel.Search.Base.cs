@@ -199,10 +199,10 @@ internal abstract class EditorSearchPanel : BaseBrowserPanelWithTree
 
   void CacheVM(IEditor vm)
   {
-    DropVM();
+    if (m_cachedvm is not null) m_cachedvm.Search.Tree.CollectionChanged -= OnModelDataExpanded;
     m_cachedvm = vm;
-    // Subscribed once per model; DropVM runs first so a previous model's handler is always
-    // detached and the panel never holds two subscriptions.
+    // Subscribed once per model; a previous model's handler is always detached first so the
+    // panel never holds two subscriptions.
     m_cachedvm.Search.Tree.CollectionChanged += OnModelDataExpanded;
   }
 
