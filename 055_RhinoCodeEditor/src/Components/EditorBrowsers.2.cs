@@ -9,7 +9,7 @@ namespace RhinoCodeEditor.Components;
 abstract class EditorBrowsers : BaseTrayContainer, ISplitterTray
 {
     protected readonly Padding m_padding;
-    protected readonly Panel m_container;
+    protected readonly Panel m_container = new();
 
     protected BrowserTray m_browser;
 
