@@ -41,7 +41,7 @@ public class EditorConsoleSplitter: TraySplitter<TrayTabs>
       defaultGetValue: false, defaultSetValue: false);
     this.BindDataContext(b4, Binding.Property((IEditor m) => m.Codes.HasPreview), DualBindingMode.TwoWay, false, false);
 
-    ExpandedBinding.BindDataContext<IEditor>(m => m.ShowConsole, DualBindingMode.OneWay);
+    ExpandedBinding.BindDataContext<IEditor>(m => m.ShowConsole, DualBindingMode.TwoWay);
 
     // Expanded is applied again once the tray has its size, so the bound console state is not lost
     // during the first layout; it runs on the UI thread.
