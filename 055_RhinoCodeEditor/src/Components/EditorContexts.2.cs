@@ -68,6 +68,8 @@ public abstract class EditorContexts : BasePanel, IPicture
     {
       if (Equals(vm, m_cachedvm))
         return;
+      if (m_cachedvm is not null)
+        EndEdit(m_cachedvm.Codes);
       CacheVM(vm);
       BeginEdit(vm.Codes);
     }
@@ -248,7 +250,7 @@ public abstract class EditorContexts : BasePanel, IPicture
     {
       // The help page is used only when a HelpURL exists and is not empty. Otherwise the view
       // falls back to the current editor.
-      if (!(entry.Card.HelpURL?.Equals(UriSet.Empty) ?? true))
+      if (!(entry.Card?.HelpURL?.Equals(UriSet.Empty) ?? true))
       {
         SetControl(PrepareHelpPreview(entry));
         return;
