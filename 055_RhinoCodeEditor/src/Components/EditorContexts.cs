@@ -146,6 +146,7 @@ namespace RhinoCodeEditor.Components
                 // Rebinding the same model would subscribe twice and hook the context menu twice
                 // on every item.
                 if (ReferenceEquals(vm, m_cachedvm)) return;
+                if (m_cachedvm is IEditor oldvm) EndEdit(oldvm.Codes.GetItems().OfType<ICodeEditItem>());
                 DropVM();
                 CacheVM(vm);
                 // Hooks items that already exist; later additions arrive through
