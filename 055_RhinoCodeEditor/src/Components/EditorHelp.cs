@@ -262,8 +262,9 @@ namespace RhinoCodeEditor.Components
 			if (m_cachedvm is not null)
 			{
 				m_cachedvm.Tree.CollectionChanged -= OnModelDataExpanded;
+				if (ReferenceEquals(m_tree.DataStore, m_cachedvm.Tree))
+					m_tree.DataStore = default;
 				m_cachedvm = default;
-				m_tree.DataStore = default;
 			}
 		}
 	}
