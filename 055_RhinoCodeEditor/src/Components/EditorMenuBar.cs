@@ -56,6 +56,7 @@ namespace RhinoCodeEditor.Components
 				// Drop before caching so the key handler is never attached to two view models at
 				// once, even when the same one is set again.
 				DropVM();
+				this.RemoveMenus();
 				CacheVM(vm);
 				CreateMenus(vm.MenuBar);
 				return;
