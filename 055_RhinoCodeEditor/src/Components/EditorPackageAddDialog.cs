@@ -104,6 +104,7 @@ public class EditorPackageAddDialog : BaseDialog
           },
           ScaleHeight = true,
         },
+        m_examples,
         options,
         panel3,
       },
