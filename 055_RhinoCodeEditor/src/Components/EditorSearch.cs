@@ -142,6 +142,7 @@ namespace RhinoCodeEditor.Components
                 // pointing at this panel.
                 DropVM();
                 CacheVM(vm);
+                m_tree.DataStore = vm.Tree;
             }
             else
             {
