@@ -248,7 +248,7 @@ public class EditorStatusBarCanvas : ControlBoardCanvas
   protected L Layout(Graphics graphics, RectangleF bounds, Padding padding, Padding border)
   {
     var openspace = GetOpenSpace(padding);
-    var statwidth = Convert.ToInt16(m_statIconSize.Width / 2f);
+    var statwidth = Convert.ToInt16(m_statIconSize.Width);
     var hiSize = (Size)graphics.MeasureString(m_font, m_hostInfo);
     // Reserves a slot for every mapped spec or every loaded language, whichever is more.
     var statics = Math.Max(m_specs.Values.Count, RhinoCode.Languages.Count);
@@ -259,7 +259,7 @@ public class EditorStatusBarCanvas : ControlBoardCanvas
       statwidth +
       (statics + 1) * ICON_SPACING;
 
-    var hostiwidth = dynamics * statwidth + (dynamics + 1) * ICON_SPACING + hiSize.Width;
+    var hostiwidth = dynamics * m_iconSize.Width + (dynamics + 1) * ICON_SPACING + hiSize.Width;
     var totalwidth = (Math.Max(hostiwidth, staticwidth) * 2) + m_iconSize.Width + ((m_iconSize.Width + ICON_SPACING) * 2);
     // When the full board does not fit, the host text is dropped and an icon slot takes its place;
     // an empty HostInfoSize tells DrawL to skip the text.
