@@ -120,6 +120,7 @@ namespace RhinoCodeEditor.Components
 				// The old view model is dropped first so its Tree never keeps a handler pointing
 				// at this panel.
 				CacheVM(vm);
+				m_tree.DataStore = vm.Tree;
 				m_boardCard.DataContext = vm.Card;
 			}
 			else
