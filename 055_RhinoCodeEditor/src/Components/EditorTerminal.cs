@@ -191,9 +191,9 @@ namespace RhinoCodeEditor.Components
 		{
 			if (e.Modifiers.HasFlag(UI.Extensions.Modifier))
 			{
-				// Modifier with Add zooms in and with D1 zooms out.
+				// Modifier with Add zooms in and with Subtract or Minus zooms out.
 				var add = e.Key == Keys.Add;
-				var dec = e.Key == Keys.D1;
+				var dec = e.Key == Keys.Subtract || e.Key == Keys.Minus;
 				if (add || dec)
 				{
 					ZoomStep(add);
