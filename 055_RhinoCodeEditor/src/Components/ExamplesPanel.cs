@@ -178,7 +178,8 @@ namespace RhinoCodeEditor.Components
     {
       // Unsubscribes from the previous model before subscribing to the new one, so an old tree
       // never keeps this panel alive.
-      DropVM();
+      if (m_cachedvm != null)
+        m_cachedvm.Tree.CollectionChanged -= OnModelDataExpanded;
       m_cachedvm = vm;
 
       m_cachedvm.Tree.CollectionChanged += OnModelDataExpanded;
