@@ -41,7 +41,7 @@ namespace RhinoCodeEditor.Components
           if (gv.DataStore is null || !gv.DataStore.Any()) { return; }
           // Negative indices clear the selection; a matching index is skipped to avoid re-raising
           // selection change.
-          if (i >= 0 && gv.SelectedRow != i) { gv.SelectRow(i); gv.ScrollToRow(i); }
+          if (i >= 0) { if (gv.SelectedRow != i) { gv.SelectRow(i); gv.ScrollToRow(i); } }
           else gv.UnselectAll();
         },
         (pg, h) => pg.SelectedRowsChanged += h,
