@@ -122,6 +122,7 @@ namespace RhinoCodeEditor.Components
 
     protected override void OnDataContextChanged(EventArgs e)
     {
+      if (!ReferenceEquals(this.DataContext as IMainExplorer, this.m_cachedvm)) this.DropVM();
       base.OnDataContextChanged(e);
       if (this.DataContext is IMainExplorer vm)
       {
