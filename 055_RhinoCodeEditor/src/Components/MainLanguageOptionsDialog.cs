@@ -189,9 +189,9 @@ public class MainLanguageOptionsDialog : EditorDialog
   {
     if (e.PropertyName == nameof(IEditorLanguageOptions.Title))
     {
-      // The title is read from the model, not from the sender, and becomes empty when there is no
-      // model.
-      Title = GetModel()?.Title ?? string.Empty;
+      // The title is read from the sender, and becomes empty when the sender is not language
+      // options.
+      Title = (sender as IEditorLanguageOptions)?.Title ?? string.Empty;
     }
   }
   #endregion
