@@ -146,9 +146,10 @@ namespace RhinoCodeEditor.Components
           return;
         }
         // The old model is released first, which unhooks its tree handler and clears the data
-        // store before the new one is bound.
+        // store; the new model's tree is then set on the tree again.
         DropVM();
         CacheVM(vm);
+        m_tree.DataStore = vm.Tree;
 
         m_boardCard.DataContext = vm.Card;
         m_testCard.DataContext = vm.TestCard;
@@ -790,9 +791,8 @@ namespace RhinoCodeEditor.Components
           else
           {
             m_testCardVM?.Hide();
-            // Item.LastResult is read without a null check; the HasItem check above guards only
-            // the icon branch.
-            if (m_imageAnim is null && Item.LastResult.Failure)
+            // Item.LastResult is read only when the row has an item.
+            if (m_imageAnim is null && HasItem && Item.LastResult.Failure)
             {
               // Starts a bounce of two pings, 100 long and moving 0 to 4, repeating after a 1000
               // delay; it runs only for failed results and only if no bounce is running yet.
