@@ -267,9 +267,10 @@ namespace RhinoCodeEditor.Components
       {
         m_cachedvm.Tree.CollectionChanged -= OnModelDataExpanded;
         m_cachedvm = null;
-        // The store is cleared and the tree reloaded so that no rows from the dropped model remain
-        // on screen.
-        m_treeControl.DataStore = null;
+        // Unless a new model already supplies the store, it is cleared, and the tree is reloaded so
+        // that no rows from the dropped model remain on screen.
+        if (DataContext is not MainTestingVM)
+          m_treeControl.DataStore = null;
         m_treeControl.ReloadData();
       }
     }
