@@ -83,7 +83,7 @@ namespace RhinoCodeEditor.Components
 
       // Images are embedded after the markdown is placed in the page, so relative sources in the
       // rendered markdown become data URIs.
-      page = EmbedImages(page, @"/Users/jdoe/gits/rhinocodetests/files-ui/test_explorer");
+      page = EmbedImages(page, string.Empty);
 
       this.LoadHtml(page, null);
 
@@ -101,9 +101,9 @@ namespace RhinoCodeEditor.Components
 
     protected override void OnDocumentLoading(WebViewLoadingEventArgs e)
     {
-      // Any navigation that is not a data URI goes to the system browser and is cancelled here, so
-      // the check below only sees data URIs.
-      if (e.Uri is Uri { Scheme: not "data" } uri)
+      // Any navigation that is neither a data URI nor an open-code link goes to the system browser
+      // and is cancelled here.
+      if (e.Uri is Uri { Scheme: not "data" } uri && !uri.AbsoluteUri.Contains(m_mdOpenUri.AbsoluteUri))
       {
         uri.AbsoluteUri.OpenUrl();
         e.Cancel = true;
@@ -112,6 +112,7 @@ namespace RhinoCodeEditor.Components
 
       if (e.Uri?.AbsoluteUri is string url && url.Contains(m_mdOpenUri.AbsoluteUri))
       {
+        e.Cancel = true;
         try
         {
           // The query holds the language spec, title and text used to build the code that is
