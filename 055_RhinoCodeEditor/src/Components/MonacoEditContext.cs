@@ -70,6 +70,12 @@ namespace RhinoCodeEditor.Components
         /// </summary>
         private bool? _isReady;
 
+        /// <summary>
+        /// Set once OnEditorInitialized starts, so disposal knows whether initialization will
+        /// still complete the pending task.
+        /// </summary>
+        private bool _isInitializing;
+
         ////////////////////////////////
         // Constructors
         ////////////////////////////////
@@ -1023,6 +1029,7 @@ namespace RhinoCodeEditor.Components
         private async Task OnEditorInitialized()
         {
             RhinoCode.Logger.Debug($"Begin init monaco for {Code.Title}");
+            _isInitializing = true;
             if (null != m_ed && !m_ed.IsDisposed)
             {
                 if (m_theme.Font is { } font) await SetMonacoFont(font);
@@ -1065,7 +1072,8 @@ namespace RhinoCodeEditor.Components
                 // Add completions
                 if (m_options.Completion ?? true) await BeginSupport();
 
-                _isReady = true;
+                // Stays false if this context was disposed while initializing.
+                _isReady ??= true;
             }
             else
             {
@@ -1090,6 +1098,8 @@ namespace RhinoCodeEditor.Components
                 // and dispatcher work stop touching the editor.
                 _isReady = false;
                 m_ed.EditorInitialized -= OnEditorInitialized;
+                // Initialization will no longer run, so callers waiting in Yield are released.
+                if (!_isInitializing) _isInitd.TrySetResult(false);
                 // Not awaited, because Dispose is synchronous. Teardown runs after base.Dispose
                 // has already returned.
                 DisposeAsync();
@@ -1101,7 +1111,7 @@ namespace RhinoCodeEditor.Components
         {
             // Waits for initialization first, so events are never detached before
             // BeginEditorEvents and BeginCodeEvents have attached them.
-            await Yield();
+            await _isInitd.Task;
             await EndSupport();
             EndEditorEvents();
             EndCodeEvents();
