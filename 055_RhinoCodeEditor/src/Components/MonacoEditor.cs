@@ -32,6 +32,7 @@ namespace RhinoCodeEditor.Components
     private readonly AutoTokenSource _pushBreakpointTask = new();
     private readonly TaskCompletionSource<bool> _isInitd = new();
     private bool? _isReady;
+    private bool _hasProviders;
 
     public void ToggleDevMode()
     {
@@ -378,9 +379,9 @@ namespace RhinoCodeEditor.Components
       if (!await Yield())
         return;
 
-      // Completion counts as on only when support exists and can complete; each toggle registers
+      // Completion counts as on only while providers are registered; each toggle registers
       // or removes all providers, hover included.
-      var hasSupport = m_hasSupport && m_support.Capabilities.CanComplete;
+      var hasSupport = _hasProviders;
       if (completion)
       {
         if (!hasSupport)
@@ -480,6 +481,7 @@ namespace RhinoCodeEditor.Components
         return;
 
       m_support.BeginSupport(Code);
+      _hasProviders = true;
 
       if (m_support.Capabilities.CanComplete)
       {
@@ -495,6 +497,7 @@ namespace RhinoCodeEditor.Components
 
     protected async Task EndSupport()
     {
+      _hasProviders = false;
       await m_ed.RemoveCompletionsProviderAsync();
       await m_ed.RemoveSignatureProviderAsync();
       await m_ed.RemoveHoverInfoProviderAsync();
@@ -939,12 +942,15 @@ namespace RhinoCodeEditor.Components
 
         // Code and editor events are hooked only after the initial text and breakpoints are
         // pushed, so that seeding does not echo back into Code.
-        BeginCodeEvents();
-        BeginEditorEvents();
+        if (_isReady == null)
+        {
+          BeginCodeEvents();
+          BeginEditorEvents();
 
-        if (m_options.Completion ?? true)
-          await BeginSupport();
-        _isReady = true;
+          if (m_options.Completion ?? true)
+            await BeginSupport();
+          _isReady ??= true;
+        }
       }
       else
       {
