@@ -306,9 +306,17 @@ public class PromptScrollable<TListItem> : BaseScrollable
         public int Count => _control.Items.Count;
         public bool IsReadOnly { get; }
 
-        public bool Contains(TListItem item) => _control.Items.Contains(item);
+        public bool Contains(TListItem item) => IndexOf(item) >= 0;
         public void Add(TListItem item) => _control.Items.Add(item);
-        public bool Remove(TListItem item) => _control.Items.Remove(item);
+        public bool Remove(TListItem item)
+        {
+            var index = IndexOf(item);
+            if (index < 0)
+                return false;
+
+            RemoveAt(index);
+            return true;
+        }
         public void Clear() => _control.Items.Clear();
         /// <summary>
         /// Goes through a temporary list because the layout's entries are not TListItem instances.
