@@ -101,7 +101,7 @@ namespace RhinoCodeEditor.Components
     public class SimpleSwapPanel : BasePanel
     {
         protected readonly Control m_primary;
-        protected bool m_isToggled = true;
+        protected bool m_isToggled = false;
         protected readonly Control m_toggled;
 
         public BindableBinding<SimpleSwapPanel, bool> ToggledBinding => new BindableBinding<SimpleSwapPanel, bool>(this,
@@ -123,8 +123,8 @@ namespace RhinoCodeEditor.Components
         {
             m_primary = primary;
             m_toggled = toggled;
-            // The constructor shows the primary content while m_isToggled starts true, so the
-            // first set to true does nothing. Setting it to false also keeps the primary.
+            // The constructor shows the primary content, matching m_isToggled starting false.
+            // Setting it to false also keeps the primary.
             Content = m_primary;
         }
     }
