@@ -90,19 +90,18 @@ public class ThreeWayToggle : BaseTableLayout, INotifyPropertyChanged
 
     dot.ThemeBinding.Bind(this, c => c.Theme);
 
-    // One-way only: the view model drives the dropdown, and nothing here writes the dropdown's
-    // state back into the model.
+    // One-way only: the view model drives the dropdown's enabled state, and nothing here writes
+    // it back into the model.
     m_values.BindDataContext(
       c => c.Enabled,
       (ThreeWayToggleVM m) => m.Enabled,
       DualBindingMode.OneWay);
 
-    // The selection is also one-way, so a user's pick changes the model only through code
-    // elsewhere that calls Set.
+    // The selection is two-way, so a user's pick is written back into the model.
     m_values.BindDataContext(
       c => c.SelectedIndex,
       (ThreeWayToggleVM m) => m.CurrentIndex,
-      DualBindingMode.OneWay);
+      DualBindingMode.TwoWay);
 
     // Items in the data store are ThreeWayToggleState entries, shown by their Text.
     m_values.ItemTextBinding = Binding.Delegate(
