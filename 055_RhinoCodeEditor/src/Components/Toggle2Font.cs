@@ -31,8 +31,8 @@ namespace RhinoCodeEditor.Components
       dot.TipBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.Tip);
       // Visibility needs both the model's Enabled and ShowTipDots; each binding re-checks the
       // other value, so either change updates the dot.
-      dot.VisibleBinding.Convert(v => v && ShowTipDots).BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.Enabled);
-      dot.VisibleBinding.Convert(v => v && GetModel()?.Enabled == true).Bind(this, c => c.ShowTipDots);
+      dot.VisibleBinding.Convert(v => v && ShowTipDots, v => v && ShowTipDots).BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.Enabled);
+      dot.VisibleBinding.Convert(v => v && GetModel()?.Enabled == true, v => v && GetModel()?.Enabled == true).Bind(this, c => c.ShowTipDots);
       dot.ThemeBinding.Bind(this, c => c.Theme);
 
       label.TextBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<Rhino.Runtime.Code.Display.Font?> m) => m.Title);
