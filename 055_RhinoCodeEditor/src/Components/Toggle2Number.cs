@@ -33,8 +33,8 @@ namespace RhinoCodeEditor.Components
       dot.TipBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Tip);
       // The dot shows only when the model is enabled and tip dots are on; this binding reacts to
       // the model's Enabled, and the next one re-checks the same rule when ShowTipDots changes.
-      dot.VisibleBinding.Convert(v => v && ShowTipDots).BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Enabled);
-      dot.VisibleBinding.Convert(v => v && GetModel()?.Enabled == true).Bind(this, c => c.ShowTipDots);
+      dot.VisibleBinding.Convert(v => v && ShowTipDots, v => v && ShowTipDots).BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Enabled, DualBindingMode.OneWay);
+      dot.VisibleBinding.Convert(v => v && GetModel()?.Enabled == true, v => v && GetModel()?.Enabled == true).Bind(this, c => c.ShowTipDots, DualBindingMode.OneWay);
       dot.ThemeBinding.Bind(this, c => c.Theme);
 
       label.TextBinding.BindDataContext((Rhino.Runtime.Code.Editor.Aspects.IToggle2WayAspect<int?> m) => m.Title);
