@@ -199,8 +199,8 @@ namespace RhinoCodeEditor.Components
 
       OnTraySized();
 
-      SetTabTrayMinSize();
-      RelativePosition = 0;
+      var tabMinSize = SetTabTrayMinSize();
+      RelativePosition = tabMinSize;
     }
 
     protected int GetTabTrayMinSize()
@@ -235,9 +235,8 @@ namespace RhinoCodeEditor.Components
 
     protected void OnTraySized()
     {
-      // Null after the first call, so later calls do nothing and the task completes once.
-      m_readyTask?.SetResult(true);
-      m_readyTask = null;
+      // Completed on the first call; later calls do nothing, so the task completes once.
+      m_readyTask?.TrySetResult(true);
     }
   }
 }
