@@ -389,8 +389,9 @@ public class UpsideDownPanel : BaseDrawable, IPicture
   protected override void Dispose(bool disposing)
   {
     if (disposing) {
-      // Drops the animation so HasFrames reports no frames for a disposed panel.
+      // Drops the animations so HasFrames reports no frames for a disposed panel.
       m_caretAnim = null;
+      m_errorAnim = null;
       Content = null;
     }
 
