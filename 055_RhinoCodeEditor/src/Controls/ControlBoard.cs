@@ -382,9 +382,9 @@ namespace RhinoCodeEditor.Controls
     {
       get
       {
-        // False for any ICanvas that does not derive from ControlBoardProgress, and also after
-        // SetCanvas(null).
-        return m_canvas is ControlBoardProgress;
+        // False for the background canvas set by Clear, for any ICanvas that does not derive from
+        // ControlBoardProgress, and also after SetCanvas(null).
+        return m_canvas is ControlBoardProgress and not BG;
       }
     }
 
@@ -714,9 +714,9 @@ namespace RhinoCodeEditor.Controls
     protected override void OnPaint(PaintEventArgs e)
     {
       var g = e.Graphics;
-      // The clip rectangle is passed as the bounds, so canvases size what they draw from the area
-      // being repainted.
-      var b = e.ClipRectangle;
+      // The full control area is passed as the bounds, so canvases size what they draw from the
+      // whole board.
+      var b = new RectangleF(0, 0, Width, Height);
       var p = new Padding(LeftTraysPadding, 0, RightTraysPadding, 0);
       var r = new Padding(LeftBorderThickness, TopBorderThickness, RightBorderThickness, BottomBorderThickness);
       OnPaint(g, b, p, r);
