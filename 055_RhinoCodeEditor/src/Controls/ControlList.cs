@@ -136,7 +136,7 @@ namespace RhinoCodeEditor.Controls
         if (highTry < highShown)
         {
           int target = ScrollPosition.Y - Math.Abs(highShown - highTry);
-          ScrollPosition = new Point(0, (target <= cBounds.Top) ? cBounds.Top : target);
+          ScrollPosition = new Point(0, (target <= 0) ? 0 : target);
         }
         else if (lowShown < lowTry)
         {
@@ -214,7 +214,7 @@ namespace RhinoCodeEditor.Controls
       public TListItem this[int index]
       {
         get => (TListItem)_control.Items[index].Control;
-        set => Insert(index, value);
+        set { RemoveAt(index); Insert(index, value); }
       }
 
       public int IndexOf(TListItem item)
