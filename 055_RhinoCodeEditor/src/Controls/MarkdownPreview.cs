@@ -48,6 +48,7 @@ namespace RhinoCodeEditor.Controls
       Uri uri = e.Uri;
       if (uri is not null && uri.AbsoluteUri.Contains(_markdownOpenUri.AbsoluteUri))
       {
+        e.Cancel = true;
         try
         {
           NameValueCollection query = HttpUtility.ParseQueryString(uri.Query);
