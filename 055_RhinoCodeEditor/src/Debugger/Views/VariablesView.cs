@@ -49,7 +49,7 @@ internal sealed class VariablesView : ExpressionView<DebugExpressionExecVariable
         var results = frame.Evaluate().OfType<DebugExpressionExecVariableResult>().ToArray();
         // Previous rows are captured before clearing so each new row can tell whether its variable
         // was already shown.
-        var oldChildren = m_root.Children.OfType<VariableItem>().ToArray();
+        var oldChildren = GetVariableItems(m_root.Children).ToArray();
         // Expand states are read before the tree is rebuilt, then reapplied to the new rows.
         var states = m_root.GetExpandStates();
 
@@ -139,5 +139,23 @@ internal sealed class VariablesView : ExpressionView<DebugExpressionExecVariable
         // Expand states are reapplied asynchronously, after the reload below has built the rows.
         SetExpandStatesAsync(states, m_root);
         ReloadData();
+    }
+
+    static IEnumerable<VariableItem> GetVariableItems(System.Collections.IEnumerable items)
+    {
+        foreach (var child in items)
+        {
+            if (child is VariableItem variable)
+            {
+                yield return variable;
+            }
+            else if (child is ExpressionViewItem group)
+            {
+                foreach (var nested in GetVariableItems(group.Children))
+                {
+                    yield return nested;
+                }
+            }
+        }
     }
 }
