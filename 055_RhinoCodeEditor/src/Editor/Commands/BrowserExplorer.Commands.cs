@@ -362,7 +362,7 @@ internal sealed class ExplorerOpenItemCommand : WithExplorerCommand
       addAfterActive = args.AddAfterActive ?? addAfterActive;
     }
 
-    if (rce.Browser.Explorer.TryGetSelectedCode(out Template? item))
+    if (rce.Browser.Explorer.TryGetSelectedCode(out ICode? item))
     {
       await rce.GetModel().Prompts.WaitLanguageReadyAsync(item, out IProject? project2);
       try
