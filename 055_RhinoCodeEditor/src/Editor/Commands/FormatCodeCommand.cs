@@ -23,7 +23,7 @@ namespace RhinoCodeEditor.Editor.Commands {
 
         public override async Task ExecuteWith(RCE rce) {
             var active = rce.ActiveState.ActiveCode;
-            // With no active code there is nothing to format, and the editor is closed instead.
+            // With no active code there is nothing to format, and the command does nothing.
             if(active != null) {
                 try {
                     await rce.Codes.Editors.Format(active.Code);
@@ -34,7 +34,7 @@ namespace RhinoCodeEditor.Editor.Commands {
                     rce.NotifyError(Localization.LocalizeString("Error formatting code", 171));
                 }
             } else {
-                rce.Close();
+                return;
             }
         }
 
