@@ -22,8 +22,8 @@ sealed class ToggleNestedCompleteCommand : WithCodeCommand
     {
       var current = rce.ActiveOptions.GetEditorOptions(code.Language.Id).CompleteOptions.Nested;
 
-      // !null is null, so an unset option is passed as false.
-      rce.ActiveOptions.ToggleNestedComplete(!current ?? false);
+      // An unset option counts as off, so it is toggled on.
+      rce.ActiveOptions.ToggleNestedComplete(!(current ?? false));
     }
 
     return Task.CompletedTask;
