@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 namespace RhinoCodeEditor.Editor.Commands;
 
-[CommandId("editor.transformSelectedToLower")]
+[CommandId("editor.transformSelectedToTitle")]
 sealed class TransformSelectedToTitleCommand : WithCodeCommand
 {
   public override OptionsScope OptionsScope { get; protected set; }
