@@ -60,10 +60,10 @@ internal abstract class WithProjectCommand : WithEditorReadyNotEmbeddedCommand
                     var code = project.Add(path, entry);
                     var entry0 = RhinoCode.Languages.QueryRegistered().QueryLatest(code.LanguageSpec);
 
-                    // The code is already in the project here; returning only skips opening it and
-                    // ends the loop, so later entries in the batch are not added.
+                    // The code is already in the project here; continuing only skips opening it,
+                    // so later entries in the batch are still added.
                     if (entry0 is { Capabilities.EditorKind: EditorKind.ExternalProcess } && !rce.ActiveOptions.AutoOpenExternEditors)
-                        return;
+                        continue;
 
                     // Opens the new script next to the current one so it becomes visible right
                     // away.
