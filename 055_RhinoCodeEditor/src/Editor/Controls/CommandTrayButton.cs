@@ -29,6 +29,6 @@ internal abstract class CommandTrayButton : RhinoCodeEditor.Controls.CommandTray
         Size compactSize = theme.GetIconSize(IconSize.Compact);
         Size normalSize = theme.GetIconSize(IconSize.Default);
 
-        this.Width = Button.Compact ? normalSize.Width : compactSize.Width;
+        this.Width = Button.Compact ? compactSize.Width : normalSize.Width;
     }
 }
