@@ -61,6 +61,22 @@ internal sealed class ProjectBuildInfoBox : ProjectContainer
             }
           }
         },
+        new TableRow
+        {
+          Cells =
+          {
+            new Label
+            {
+              Text = "Publish Target",
+              Style = "publishDialog.leftLabel"
+            },
+            new TableCell
+            {
+              ScaleWidth = true,
+              Control = PublishTargets
+            }
+          }
+        },
       }
     });
 
