@@ -21,9 +21,9 @@ internal sealed class ProjectBuildTargetSelector : ProjectDropDown
 
   public ProjectBuildTarget SelectedTarget
   {
-    // Null while targets are loading or if no title matches. The getter throws if it is called
+    // Null while targets are loading or if no title matches. The getter returns null if it is called
     // before _targets is assigned.
-    get => _targets.FirstOrDefault(bt => bt.Title == SelectedKey);
+    get => _targets?.FirstOrDefault(bt => bt.Title == SelectedKey);
     set => SelectedKey = value.Title;
   }
 
