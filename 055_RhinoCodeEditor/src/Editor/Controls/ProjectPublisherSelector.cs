@@ -62,6 +62,7 @@ internal sealed class ProjectPublisherSelector : ProjectDropDown
     selected ??= SelectedPublisher;
     Items.Clear();
     Items.AddRange(RCE.Publishers.Select(p => new PublisherSelectorItem(p)));
+    Enabled = Items.Any();
     if (!Items.Any())
     {
       // With no publishers the list is disabled and shows a single "No Author" placeholder.
