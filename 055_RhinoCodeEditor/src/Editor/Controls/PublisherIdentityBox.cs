@@ -102,12 +102,12 @@ internal sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext,
 
     /// <summary>
     /// These handlers dereference _vm, so Publisher must be set before any edit. ValidationResult
-    /// always takes the result of the field edited last.
+    /// takes the combined Result whichever field is edited.
     /// </summary>
     private void OnEmailEdited(IValidatedContext field)
     {
         _vm.Email = _email.Text;
-        _vm.ValidationResult = _email.Result;
+        _vm.ValidationResult = Result;
 
         Edited?.Invoke(this);
     }
@@ -115,7 +115,7 @@ internal sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext,
     private void OnNameEdited(IValidatedContext field)
     {
         _vm.Name = _name.Text;
-        _vm.ValidationResult = _name.Result;
+        _vm.ValidationResult = Result;
 
         Edited?.Invoke(this);
     }
@@ -123,7 +123,7 @@ internal sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext,
     private void OnCompanyEdited(IValidatedContext field)
     {
         _vm.Company = _company.Text;
-        _vm.ValidationResult = _company.Result;
+        _vm.ValidationResult = Result;
 
         Edited?.Invoke(this);
     }
@@ -131,7 +131,7 @@ internal sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext,
     private void OnPhoneEdited(IValidatedContext field)
     {
         _vm.Phone = _phone.Text;
-        _vm.ValidationResult = _phone.Result;
+        _vm.ValidationResult = Result;
 
         Edited?.Invoke(this);
     }
@@ -139,7 +139,7 @@ internal sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext,
     private void OnAddressEdited(IValidatedContext field)
     {
         _vm.Address = _address.Text;
-        _vm.ValidationResult = _address.Result;
+        _vm.ValidationResult = Result;
 
         Edited?.Invoke(this);
     }
@@ -147,7 +147,7 @@ internal sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext,
     private void OnCountryEdited(IValidatedContext field)
     {
         _vm.Country = _country.Text;
-        _vm.ValidationResult = _country.Result;
+        _vm.ValidationResult = Result;
 
         Edited?.Invoke(this);
     }
@@ -155,7 +155,7 @@ internal sealed class PublisherIdentityBox : BaseTableLayout, IValidatedContext,
     private void OnWebsiteEdited(IValidatedContext field)
     {
         _vm.Url = _website.Url;
-        _vm.ValidationResult = _website.Result;
+        _vm.ValidationResult = Result;
 
         Edited?.Invoke(this);
     }
