@@ -43,7 +43,8 @@ sealed class EditPathDialog : BaseRCEDialog
                  {
                      Cells =
                      {
-                         null
+                         null,
+                         _okButton
                      }
                  },
             }
