@@ -239,6 +239,10 @@ internal sealed class EditScriptDialog : BaseRCEDialog
 
             _baseUri = uri;
         }
+        else
+        {
+            _baseUri = library.Base;
+        }
 
         _filePathBox.Text = code.Title;
 
