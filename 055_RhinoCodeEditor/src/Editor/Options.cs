@@ -104,6 +104,8 @@ namespace RhinoCodeEditor.Editor
     private Options(Options options)
     {
       MaxRecentFiles = options.MaxRecentFiles;
+      UseEditorCulture = options.UseEditorCulture;
+      AdvancedFlags = new HashSet<OptionsFlag>(options.AdvancedFlags);
 
       EmbeddedOptions = options.EmbeddedOptions;
 
