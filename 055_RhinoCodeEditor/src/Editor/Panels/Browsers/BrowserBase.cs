@@ -64,7 +64,7 @@ abstract class BaseBrowserTreeTray : BaseBrowserTray
 
     public event EventHandler SelectionChanged;
 
-    public override bool HasContent => m_treeControl.DataStore.Count > 0;
+    public override bool HasContent => m_treeControl.DataStore?.Count > 0;
 
     public override void UpdateStyle(RCE rce)
     {
