@@ -381,14 +381,17 @@ sealed class ProjectTray : BaseBrowserPanelWithLibrary, IOptionsControl, IStated
         // its better responsiveness if the user waits a bit for load at the front
         // than trying to hide the load time behind the refresh.
         Enabled = false;
-        // The filtered expand runs on a worker thread. The flag is set only after Expand returns
-        // without throwing, so an exception skips the unfiltered traverse and lands in the catch.
-        await Task.Run(() =>
-        {
-          fastLib.Expand(item.Path, filter);
-          haveUsedFilter = true;
-        });
-        Enabled = true;
+        try {
+          // The filtered expand runs on a worker thread. The flag is set only after Expand returns
+          // without throwing, so an exception skips the unfiltered traverse and lands in the catch.
+          await Task.Run(() =>
+          {
+            fastLib.Expand(item.Path, filter);
+            haveUsedFilter = true;
+          });
+        } finally {
+          Enabled = true;
+        }
       }
 
       // When the fast library has already expanded with the filter, the shelf is traversed
