@@ -76,10 +76,10 @@ namespace RhinoCodeEditor.Editor.Panels.Browsers
     }
 
     /// <summary>
-    /// The result of the inner lookup is always wrapped, even when that lookup finds nothing.
+    /// The result of the inner lookup is wrapped; null is returned when that lookup finds nothing.
     /// </summary>
-    public override StoredTemplate FindCode(ICode code) => new StoredTemplate(m_library.FindCode(code));
+    public override StoredTemplate FindCode(ICode code) => m_library.FindCode(code) is ICode c ? new StoredTemplate(c) : null;
 
-    public override StoredTemplate FindCode(Guid id) => new StoredTemplate(m_library.FindCode(id));
+    public override StoredTemplate FindCode(Guid id) => m_library.FindCode(id) is ICode c ? new StoredTemplate(c) : null;
   }
 }
