@@ -10,6 +10,8 @@ internal sealed partial class MonacoEditContext : CodeEditContext<Ed.Eto.Ed>, IW
 
   private bool _isReadonly;
 
+  private bool _completionsEnded;
+
   /// <summary>
   /// Each skip counter counts self-caused events still to come; the matching handler takes one off
   /// and returns instead of echoing the change back. A missed decrement drops the next real change,
@@ -361,8 +363,8 @@ internal sealed partial class MonacoEditContext : CodeEditContext<Ed.Eto.Ed>, IW
   }
 
   /// <summary>
-  /// Completion is switched on or off only when the support's CanComplete state differs from what
-  /// is asked, so a repeated request does nothing.
+  /// Completion is switched off, or back on after being switched off, only when the support can
+  /// complete and its current state differs from what is asked, so a repeated request does nothing.
   /// </summary>
   protected override async Task SetCompletion(bool completion)
   {
@@ -371,13 +373,19 @@ internal sealed partial class MonacoEditContext : CodeEditContext<Ed.Eto.Ed>, IW
       var completions = m_hasSupport && m_support.Capabilities.CanComplete;
       if (completion)
       {
-        if (!completions)
+        if (completions && _completionsEnded)
+        {
           BeginCompletions();
+          _completionsEnded = false;
+        }
       }
       else
       {
-        if (completions)
+        if (completions && !_completionsEnded)
+        {
           EndCompletions();
+          _completionsEnded = true;
+        }
       }
     }
   }
