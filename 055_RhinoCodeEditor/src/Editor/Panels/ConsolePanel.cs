@@ -72,6 +72,8 @@ namespace RhinoCodeEditor.Editor.Panels
                 Spacing = Theme.CommandSpacing
             };
 
+            Content = layout;
+
             Terminal = new TerminalTray(rce);
             Diagnostics = new DiagnosticsTray(rce);
             Breakpoints = new BreakpointsTray();
