@@ -80,12 +80,12 @@ internal abstract class Property<TScope, TChange> :
     
     protected void TriggerWith(Action action)
     {
-        if (!_allowTrigger)
-            return;
-        
         try
         {
-            OnPropertyChangedWith(action, nameof(TriggerProperty));
+            if (_allowTrigger)
+                OnPropertyChangedWith(action, nameof(TriggerProperty));
+            else
+                Application.Instance.Invoke(action);
         }
         catch (Exception e)
         {
