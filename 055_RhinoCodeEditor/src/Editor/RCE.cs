@@ -448,7 +448,7 @@ namespace RhinoCodeEditor.Editor
             BeginLanguageStatusChanged(waitings);
             // Reports readiness from the shared _waitings set rather than from this call's result,
             // so languages still pending from an earlier check also count as not ready.
-            return !_waitings.Any();
+            lock (_waitingLock) return !_waitings.Any();
         }
         private bool AreLanguagesReady(LanguageSpec spec)
         {
@@ -456,7 +456,7 @@ namespace RhinoCodeEditor.Editor
                     .Where(l => !l.Status.IsReady)
                 .ToHashSet().ToArray();
             BeginLanguageStatusChanged(waitings);
-            return !_waitings.Any();
+            lock (_waitingLock) return !_waitings.Any();
         }
 
         /// <summary>
@@ -467,7 +467,7 @@ namespace RhinoCodeEditor.Editor
         {
             foreach (var waiting in waitings)
             {
-                _waitings.Add(waiting.Id);
+                lock (_waitingLock) _waitings.Add(waiting.Id);
                 waiting.Status.StatusChanged += OnLanguageStatusChanged;
             }
         }
@@ -486,7 +486,7 @@ namespace RhinoCodeEditor.Editor
                     // Runs only when the set empties through this handler; if every language was
                     // already ready at startup, InitWorkspace borrowed the workspace directly
                     // instead.
-                    if (_waitings.Count == 0) InitWorkspaceOnLanguagesReady();
+                    if (_waitings.Count == 0) Application.Instance.AsyncInvoke(InitWorkspaceOnLanguagesReady);
                 }
             }
         }
@@ -530,6 +530,8 @@ namespace RhinoCodeEditor.Editor
         /// </remarks>
         public bool HideOnClose { get; set; }
 
+        bool _closeConfirmed;
+
         public void Show()
         {
             base.Show();
@@ -572,16 +574,19 @@ namespace RhinoCodeEditor.Editor
         {
             ActiveState.TriggerEndDebug();
             var exitCmd = ActiveCommands.Find<CloseEditorCommand>();
-            if (exitCmd.HasBoundCommand)
+            if (exitCmd.HasBoundCommand && !_closeConfirmed)
             {
+                e.Cancel = true;
                 var args = new CommandArgs();
                 await exitCmd.BoundCommand.ExecuteWithArgs(this, args);
-                if (args.Cancel)
+                if (!args.Cancel)
                 {
-                    e.Cancel = true;
-                    return;
+                    _closeConfirmed = true;
+                    Close();
                 }
+                return;
             }
+            _closeConfirmed = false;
             // With HideOnClose the close is cancelled and the window hidden on the next UI cycle,
             // so its contents and stored bounds survive; HideOnClosed is raised first.
             if (HideOnClose)
@@ -654,7 +659,7 @@ namespace RhinoCodeEditor.Editor
             if (!RhinoCode.Platforms.WherePasses(p => p.Status.IsReady).Any())
             {
                 Close();
-                ShutDown();
+                if (HideOnClose) ShutDown();
             }
         }
 
@@ -1443,7 +1448,7 @@ namespace RhinoCodeEditor.Editor
         {
             LaunchOptions = options;
             // The editor kind decides whether the model is built as embedded.
-            _model = new Editor.Models.Editor(options.Editor, EditorKind.EmbeddedEditor == options.Editor.Kind);
+            _model = new Editor.Models.Editor(options.Editor, RCEEditorKind.EmbeddedEditor == options.Editor.Kind);
             // Completed immediately in the constructor, so Yield never blocks once an instance
             // exists.
             _isInitd.SetResult(true);
