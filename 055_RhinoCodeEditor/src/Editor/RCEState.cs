@@ -601,9 +601,15 @@ internal class RCEState : WorkspaceProperty<StateScope, IStateChange>, IState
 
       if (codeItem is null)
       {
-        frame.Reference.TryCreateCode(out var code);
-        m_model.Codes.TryAddAfterCurrent(code!, AddOptions.Debugging(), out var newCodeItem);
-        codeItem = (CodeItem)newCodeItem!;
+        if (!frame.Reference.TryCreateCode(out var code)
+            || !m_model.Codes.TryAddAfterCurrent(code!, AddOptions.Debugging(), out var newCodeItem)
+            || newCodeItem is null)
+        {
+          RhinoCode.Logger.Warn($"Could not open code for paused frame \"{frame.Reference}\"");
+          return;
+        }
+
+        codeItem = (CodeItem)newCodeItem;
         codeItem.SetAsDependencyOf(stateCodeId);
         _change.StateChanged = true;
       }
