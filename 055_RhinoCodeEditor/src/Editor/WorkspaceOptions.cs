@@ -104,8 +104,8 @@ class WorkspaceOptions : IEquatable<WorkspaceOptions>, ISerializable
         return doj;
     }
     /// <summary>
-    /// Equality compares hash codes, so BrowserFilters play no part in it. Two different option
-    /// sets whose hashes collide also compare equal.
+    /// Equality compares the toggles and hash codes, so BrowserFilters play no part in it. Two
+    /// option sets with equal toggles whose hashes collide also compare equal.
     /// </summary>
     public bool Equals(WorkspaceOptions other)
     {
@@ -113,7 +113,10 @@ class WorkspaceOptions : IEquatable<WorkspaceOptions>, ISerializable
         {
             return false;
         }
-        return GetHashCode() == other.GetHashCode();
+        return ShowBrowser == other.ShowBrowser
+            && ShowConsole == other.ShowConsole
+            && AutoOpenExternEditors == other.AutoOpenExternEditors
+            && GetHashCode() == other.GetHashCode();
     }
     public override bool Equals(object obj)
     {
