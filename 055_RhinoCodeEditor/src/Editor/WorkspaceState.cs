@@ -87,9 +87,8 @@ class WorkspaceState : IEquatable<WorkspaceState>, ISerializable
         return new WorkspaceState(unique);
     }
     /// <summary>
-    /// The snapshot check is one-way: it fails only if this instance has codes the other lacks. A
-    /// with {x} therefore differs from B with {x, y}, but B equals A. LanguageSpec and the trays
-    /// are not compared.
+    /// The snapshot check requires both instances to hold the same set of codes. LanguageSpec and
+    /// the trays are not compared.
     /// </summary>
     public bool Equals(WorkspaceState other)
     {
@@ -109,7 +108,7 @@ class WorkspaceState : IEquatable<WorkspaceState>, ISerializable
         {
             if (other.Project is null || Project != other.Project) return false;
         }
-        if (Codes.Except(other.Codes).Any())
+        if (!_codes.SetEquals(other._codes))
         {
             return false;
         }
@@ -136,12 +135,12 @@ class WorkspaceState : IEquatable<WorkspaceState>, ISerializable
         return Equals(obj as WorkspaceState);
     }
     /// <summary>
-    /// The hash uses only LanguageSpec, which Equals ignores. Two states that compare equal can
-    /// therefore have different hashes when their languages differ.
+    /// The hash uses only the active index, the project and the snapshot count, all of which
+    /// Equals compares, so states that compare equal have the same hash.
     /// </summary>
     public override int GetHashCode()
     {
-        return LanguageSpec.GetHashCode();
+        return HashCode.Combine(ActiveCodeIndex, Project, _codes.Count);
     }
 
     public void Read(IReader reader)
