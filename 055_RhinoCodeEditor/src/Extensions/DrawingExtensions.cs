@@ -52,13 +52,13 @@ namespace RhinoCodeEditor.Extensions
         }
 
         /// <summary>
-        /// With enhanced set, small text needs 4.5 and other text 7; otherwise 3 and 4.5. Both
+        /// With enhanced set, small text needs 7 and other text 4.5; otherwise 4.5 and 3. Both
         /// thresholds are inclusive.
         /// </summary>
         public static bool PassesWCAGContrast(this Eto.Drawing.Color color, Eto.Drawing.Color other, bool smallText = true, bool enhanced = true)
         {
-            var reqSmallText = enhanced ? 4.5 : 3;
-            var reqText = enhanced ? 7 : 4.5;
+            var reqSmallText = enhanced ? 7 : 4.5;
+            var reqText = enhanced ? 4.5 : 3;
             var ratio = color.ComputeContrast(other);
             return smallText
                 ? ratio >= reqSmallText
@@ -90,7 +90,7 @@ namespace RhinoCodeEditor.Extensions
             return vertical switch
             {
                 Eto.Forms.VerticalAlignment.Top => rect.TopLeft,
-                Eto.Forms.VerticalAlignment.Bottom => rect.BottomLeft - size.Height,
+                Eto.Forms.VerticalAlignment.Bottom => new Eto.Drawing.PointF(rect.X, rect.BottomLeft.Y - size.Height),
                 Eto.Forms.VerticalAlignment.Center or _ => new Eto.Drawing.PointF(rect.X, rect.Y + (rect.Height - size.Height) / 2)
             };
         }
@@ -125,7 +125,7 @@ namespace RhinoCodeEditor.Extensions
             return vertical switch
             {
                 Eto.Forms.VerticalAlignment.Top => rect.TopLeft,
-                Eto.Forms.VerticalAlignment.Bottom => rect.BottomLeft - size.Height,
+                Eto.Forms.VerticalAlignment.Bottom => new Eto.Drawing.Point(rect.X, rect.BottomLeft.Y - size.Height),
                 Eto.Forms.VerticalAlignment.Center or _ => new Eto.Drawing.Point(rect.X, (int)(rect.Y + (rect.Height - size.Height) / 2f))
             };
         }
@@ -278,7 +278,7 @@ namespace RhinoCodeEditor.Extensions
             if (image is not Eto.Drawing.Bitmap etoBitmap)
                 return null;
 
-            using var ms = new System.IO.MemoryStream();
+            var ms = new System.IO.MemoryStream();
             // TIFF is used for the round trip through a memory stream into a System.Drawing
             // bitmap.
             etoBitmap.Save(ms, Eto.Drawing.ImageFormat.Tiff);
