@@ -34,10 +34,11 @@ public class CommandContextMenu : BaseContextMenu
 
 			if (m_datastore is INotifyCollectionChanged oldCollection)
 			{
-				// Items are cleared only when the old list was observable; a plain old list leaves
-				// its items in place.
-				oldCollection.CollectionChanged -= OnDataStoreChanged; Items.Clear();
+				// An observable old list stops being followed before the items are cleared.
+				oldCollection.CollectionChanged -= OnDataStoreChanged;
 			}
+
+			Items.Clear();
 
 			m_datastore = value;
 
