@@ -25,6 +25,7 @@ public class Options : IEquatable<Options>, ISerializable
 		EditorTheme = options.EditorTheme;
 		EditorLayout = options.EditorLayout;
 		_languageOptions = new HashSet<LanguageOptions>(options._languageOptions);
+		UseEditorCulture = options.UseEditorCulture;
 	}
 
 	/// <summary>
