@@ -87,8 +87,8 @@ public class WorkspaceEditorWindow : ISerializable
   {
     if (other is null)
       return false;
-    // Equality compares hash codes of Location and Size only.
-    return GetHashCode() == other.GetHashCode();
+    // Equality compares Location and Size only.
+    return Location == other.Location && Size == other.Size;
   }
 
   public override bool Equals(object? obj)
