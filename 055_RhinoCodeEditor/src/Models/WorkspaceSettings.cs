@@ -412,9 +412,9 @@ namespace RhinoCodeEditor.Models
       {
         if (other.Project is null || Project != other.Project) { return false; }
       }
-      // This is one-sided. Extra codes in other do not make the states unequal, so Equals is not
-      // symmetric. LanguageSpec, the trays and order are ignored.
-      if (Codes.Except(other.Codes).Any()) { return false; }
+      // The codes must match as sets in both directions. LanguageSpec, the trays and order are
+      // ignored.
+      if (!_codes.SetEquals(other._codes)) { return false; }
 
       // If the codes are equal, they may have been just moved around;
       // thus, check the folders as well.
