@@ -225,9 +225,9 @@ namespace RhinoCodeEditor.UI {
       // Deltas are halved before combining, so a delta of (6, 8) gives (3, 4), magnitude 5, times
       // speed.
       var magnitude = M.Sqrt(M.Abs(M.Pow(offsetX, 2) + M.Pow(offsetY, 2)));
-      // The magnitude takes its sign from either axis, so any negative component makes the whole
-      // offset negative, even if the other axis is positive.
-      if (primaryOffset < 0 || secondaryOffset < 0) magnitude = -magnitude;
+      // The magnitude takes its sign from the main axis, falling back to the other axis only when
+      // the main axis has no movement.
+      if (primaryOffset < 0 || (primaryOffset == 0 && secondaryOffset < 0)) magnitude = -magnitude;
       return Convert.ToInt32(magnitude * speed);
     }
 
@@ -244,11 +244,12 @@ namespace RhinoCodeEditor.UI {
       if (image is Eto.Drawing.Bitmap etoBitmap) {
         using (var memStream = new IO.MemoryStream()) {
           // Round-tripping through a PNG stream moves pixels between drawing systems without
-          // matching formats by hand; the stream can be disposed afterward because the constructed
-          // bitmap is used as-is.
+          // matching formats by hand; the stream can be disposed afterward because the returned
+          // bitmap is a copy that does not depend on it.
           etoBitmap.Save(memStream, ImageFormat.Png);
           memStream.Position = 0;
-          sdBitmap = new Dsp.Bitmap(memStream);
+          using (var streamBitmap = new Dsp.Bitmap(memStream))
+            sdBitmap = new Dsp.Bitmap(streamBitmap);
         }
       } else return null;
       return sdBitmap;
@@ -471,9 +472,11 @@ namespace RhinoCodeEditor.UI {
       var args = fullPath;
       // When the path is an existing file, the folder opens with that file selected; otherwise the
       // path itself is opened.
-      if (IO.File.Exists(fullPath)) args = $"/select,\"{fullPath}\"";
+      var isMac = TargetOS.Mac == Rhino.Runtime.Code.RhinoCode.TargetOS;
+      if (IO.File.Exists(fullPath)) args = isMac ? $"-R \"{fullPath}\"" : $"/select,\"{fullPath}\"";
+      else if (isMac) args = $"\"{fullPath}\"";
       new SD.Process {
-        StartInfo = new SD.ProcessStartInfo("explorer.exe", args) { UseShellExecute = true }
+        StartInfo = new SD.ProcessStartInfo(isMac ? "open" : "explorer.exe", args) { UseShellExecute = !isMac }
       }.Start();
     }
 
