@@ -17,7 +17,7 @@ namespace RhinoCodeEditor.UI
     public virtual void Reload(IEnumerable<ITreeGridItem> items)
     {
       // Clears without disposing, so the caller keeps ownership of the old items.
-      Items.Clear();
+      Clear();
       AddRange(items);
     }
 
