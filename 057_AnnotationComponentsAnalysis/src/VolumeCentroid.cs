@@ -117,9 +117,9 @@ namespace AnnotationComponents.Analysis
 
             double scale = UnitSystem.ResolveScalingFactor(unit.System, Rhino.UnitSystem.Meters);
             // Rhino volumes are in document units cubed. Cubing the length factor to metres gives
-            // cubic metres, and 0.001 turns that into litres. With density in kg per litre this
+            // cubic metres, and 1000 turns that into litres. With density in kg per litre this
             // yields kilograms, e.g. 1000 cm³ at density 1 gives 1.
-            scale = 0.001 * Math.Pow(scale, 3.0);
+            scale = 1000.0 * Math.Pow(scale, 3.0);
 
             //Update the mass parameter information if we need to.
             bool imperial = unit.System.IsImperial();
