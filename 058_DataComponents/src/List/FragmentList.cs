@@ -198,6 +198,11 @@ namespace DataComponents.List
           if (indices[0] == 0)
             indices.RemoveAt(0);
           break;
+        case FragmentationMethod.BetweenIndices:
+          // Index -1 sits before item 0 and has no item to drop, so it is removed.
+          if (indices[0] == -1)
+            indices.RemoveAt(0);
+          break;
       }
     }
   }
