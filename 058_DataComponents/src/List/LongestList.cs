@@ -368,7 +368,7 @@ namespace DataComponents.List
       for (int i = 0; i < trees.Length; ++i)
       {
         ITree tree = trees[i];
-        if (tree != null)
+        if (tree != null && tree.PathCount > 0)
           for (int p = 0; p < counts.Length; ++p)
           {
             ITwig twig = tree.Twigs[Math.Min(p, tree.PathCount - 1)];
