@@ -83,7 +83,8 @@ namespace DataComponents.List
                         access.SetTwig(0, Garden.ITwigFromPears(result));
                         break;
                     case RepeatRule.OverStep:
-                        result.AddRange(items);
+                        if (result.Count < targetLen)
+                            result.AddRange(items);
                         access.SetTwig(0, Garden.ITwigFromPears(result));
                         break;
                     // An unrecognised rule keeps looping without setting any output.
