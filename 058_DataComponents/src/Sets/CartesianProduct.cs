@@ -35,8 +35,8 @@ namespace DataComponents.Sets
     }
 
     /// <summary>
-    /// Items are paired by index, not every A with every B. With A = [1,2,3] and B = [x], the
-    /// result is (1,x), (2,x), (3,x).
+    /// Every A is paired with every B. With A = [1,2,3] and B = [x,y], the
+    /// result is (1,x), (1,y), (2,x), (2,y), (3,x), (3,y).
     /// </summary>
     protected override void Process(IDataAccess access)
     {
@@ -52,25 +52,20 @@ namespace DataComponents.Sets
       // This tool doesn't rely on matching sizes.
       int countA = twA.LeafCount;
       int countB = twB.LeafCount;
-      if (countA != countB)
+
+      // The output always has countA * countB entries, one for each pair of items.
+      var accum = new List<NTuple>(countA * countB);
+      for (int indexA = 0; indexA < countA; indexA++)
       {
-        access.AddWarning("Misatched Sets", "Cartesian products require sets of equal size. The final item in the shorter one will be repeated.");
-      }
+        for (int indexB = 0; indexB < countB; indexB++)
+        {
+          var tuple = new NTuple(
+            (nameA, twA[indexA]),
+            (nameB, twB[indexB])
+            );
 
-      // The output always has max(countA, countB) entries. Each index is clamped to the last item
-      // of the shorter list.
-      var accum = new List<NTuple>(Math.Max(countA, countB));
-      for (int i = 0; i < Math.Max(countA, countB); i++)
-      {
-        int indexA = Math.Min(i, countA - 1);
-        int indexB = Math.Min(i, countB - 1);
-
-        var tuple = new NTuple(
-          (nameA, twA[indexA]),
-          (nameB, twB[indexB])
-          );
-
-        accum.Add(tuple);
+          accum.Add(tuple);
+        }
       }
 
       // Output the product.
