@@ -17,7 +17,7 @@ using Grasshopper2.Types;
 namespace DataComponents.Sets
 {
     /// <summary>
-    /// Values in at least two of three lists, taken only from A's items.
+    /// Values in at least two of three lists.
     /// </summary>
     [IoId("00000000-30fc-4d23-985d-b7d60f5e0a1c")]
     [Author("ObleDor")]
@@ -51,15 +51,20 @@ namespace DataComponents.Sets
             ITwig C;
             access.GetITwig(2, out C);
 
+            var A_set = new AgnosticHashSet(A);
             var B_set = new AgnosticHashSet(B);
             var C_set = new AgnosticHashSet(C);
 
-            // Only A is iterated, so a value shared by B and C alone never reaches the output.
+            // A is iterated first, then B supplies values shared by B and C but absent from A.
             var result = new List<IPear>(A.LeafCount);
             foreach (var item in A.Pears) {
                 // A value in A counts once it also occurs in B or C; duplicates within A are all
                 // kept.
                 if (B_set.Contains(item) || C_set.Contains(item))
+                    result.Add(item);
+            }
+            foreach (var item in B.Pears) {
+                if (C_set.Contains(item) && !A_set.Contains(item))
                     result.Add(item);
             }
             access.SetTwig(0, Garden.ITwigFromPears(result));
