@@ -114,9 +114,9 @@ namespace DataComponents.Tree
                 }
                 var newLCount = twig.LeafCount;
 
-                // This is the new count minus the old, so it is zero or negative: a twig of 5
-                // leaves that loses 2 nulls adds -2.
-                itemDif += (newLCount - lcount);
+                // This is the old count minus the new, so it is zero or positive: a twig of 5
+                // leaves that loses 2 nulls adds 2.
+                itemDif += (lcount - newLCount);
                 // Paths and twigs are parallel lists; each path must be added together with its
                 // twig so the rebuilt tree keeps each twig at its own path.
                 paths.Add(tree.Paths[i]);
