@@ -164,7 +164,7 @@ namespace DataComponents.Tuples
       added = 0;
       removed = 0;
 
-      if (names.Id != id)
+      if (names == null || names.Id != id)
         return false;
 
       // Removes from the end, so lower outputs and their connections are kept.
