@@ -23,7 +23,7 @@ public abstract class IronPythonEditorLibrary : EditorLibrary
         Name = name;
 
         // The root path is an empty-URI library entry with no card or attributes.
-        m_root = new EditorLibraryPath(EditorLibraryKind.Library, StorageExtensions.EmptyUri, EditorLibraryCard.Empty, EditorLibraryAttribute.None);
+        m_root = new EditorLibraryPath(EditorLibraryKind.LibraryRoot, StorageExtensions.EmptyUri, EditorLibraryCard.Empty, EditorLibraryAttribute.None);
     }
 
     public IronPythonEditorLibrary(IronPythonRuntime runtime, Uri baseUri, string name) : this(baseUri, name)
