@@ -426,6 +426,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
 
             if (runGroup.HasContext)
             {
+                this.UpdateSearchPaths();
                 // Group runs share the cached scope; with no cache yet nothing is prepared or
                 // traced here.
                 var scope = m_cache?.ScopeCache.Scope;
