@@ -64,7 +64,7 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
       // refusal.
       if (!(data is IEnumerable enumerable))
       {
-        throw new ParamConvertException(data.GetType(), this);
+        throw data is null ? new ParamConvertException("null", this) : new ParamConvertException(data.GetType(), this);
       }
 
       // The list is created from the target type, so it is always an IronPython list.
