@@ -235,9 +235,11 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
       if (!IsReady)
         return false;
 
-      // The name is pasted into source unquoted, so it must be a module name that is in scope for
-      // the statement, not a string.
+      // The name is pasted into source unquoted, so it must be an importable module name, not a
+      // string.
       var builder = new StringBuilder();
+      builder.Append("import ");
+      builder.AppendLine(name);
       builder.Append("reload(");
       builder.Append(name);
       builder.AppendLine(")");
