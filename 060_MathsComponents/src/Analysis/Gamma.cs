@@ -83,14 +83,14 @@ namespace MathsComponents.Analysis
     }
     private static object Process(double argument, CancellationToken token)
     {
-      // At or above this threshold, the argument is truncated to an integer and the exact
-      // factorial is returned, dropping the fraction.
+      // At or above this threshold, whole numbers return the exact factorial and other
+      // arguments scale the factorial of the integer part below them.
       if (argument >= 169.74674727499752)
       {
         if (argument >= int.MaxValue)     // Absolutely Huge
           return double.PositiveInfinity;
 
-        return Process((int) argument, token);
+        return argument.IsInteger32() ? Process((int) argument, token) : ScaledFactorial(argument, token);
       }
       
       // Whole-number doubles take the exact factorial path, which keeps the poles at zero and the
@@ -101,19 +101,13 @@ namespace MathsComponents.Analysis
         return i <= 0 ? double.NaN : Process(i, token);
       }
 
-      // Above this threshold, the result linearly interpolates between neighbouring factorials.
-      // For x = 20.5 it returns 19! + 0.5·(20! − 19!).
+      // Above this threshold, the result scales the factorial below the argument by the
+      // gamma ratio Gamma(x) / Gamma(floor(x)).
       if (argument > 19.116860762619822)
       {
-        // Get the Difference Between Sequential Factorials
         int integer = (int) Math.Floor(argument);
-        double fractional = argument - integer;
-
         BigInteger factLow = Maths.Factorial(integer - 1, token);
-        BigInteger factHi = Maths.Factorial(integer, token);
-
-        BigInteger diff = factHi - factLow;
-        double result = fractional * (double) diff;
+        double result = (Math.Exp(Maths.GammaLn(argument) - Maths.GammaLn(integer)) - 1.0) * (double) factLow;
 
         // Return the Integer Value Plus Whatever was Leftover
         BigInteger remainingResult = new BigInteger(result);
@@ -122,6 +116,14 @@ namespace MathsComponents.Analysis
 
       // Smaller non-integer arguments use the floating-point gamma.
       return Maths.Gamma(argument);
+    }
+
+    private static BigInteger ScaledFactorial(double argument, CancellationToken token)
+    {
+      int integer = (int) Math.Floor(argument);
+      double ratio = Math.Exp(Maths.GammaLn(argument) - Maths.GammaLn(integer));
+      BigInteger factLow = Maths.Factorial(integer - 1, token);
+      return (factLow * new BigInteger(ratio * (double) (1L << 52))) >> 52;
     }
 
     Action<Grasshopper2.Eto.Drawing.Context, Eto.Drawing.Rectangle> ICustomTooltipPainter.TooltipPainter => 
