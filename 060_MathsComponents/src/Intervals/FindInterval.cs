@@ -91,7 +91,7 @@ namespace MathsComponents.Intervals
       else
       {
         access.SetPear(0, Pear<int>.Create(-1));
-        access.SetPear(1, Pear<int>.Create(nearest, domains.MetaAt(nearest)));
+        access.SetPear(1, nearest >= 0 ? Pear<int>.Create(nearest, domains.MetaAt(nearest)) : Pear<int>.Create(-1));
       }
     }
 
