@@ -39,8 +39,9 @@ namespace MathsComponents.Intervals
     protected override void Process(IDataAccess access)
     {
       _ = access.GetTwig(0, out Twig<double> numbers);
-      var intervals = new Interval[numbers.LeafCount - 1];
-      var nulls = new bool[numbers.LeafCount - 1];
+      var count = numbers.LeafCount > 0 ? numbers.LeafCount - 1 : 0;
+      var intervals = new Interval[count];
+      var nulls = new bool[count];
       for (var i = 0; i < numbers.LeafCount - 1; i++)
       {
         // A null at either end makes the interval slot null rather than dropping it. This keeps
