@@ -110,7 +110,7 @@ public sealed class Abzolute : Component
     {
       parameters.Add(i.ParameterA);
       // An overlap covers a range of parameters, so both its start and end become split points.
-      if (i.IsOverlap) parameters.Add(i.ParameterB);
+      if (i.IsOverlap) parameters.Add(i.OverlapA.T1);
     }
 
     var p = new PolyCurve();
