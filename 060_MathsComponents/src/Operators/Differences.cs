@@ -83,12 +83,13 @@ namespace MathsComponents.Operators
           return;
         }
 
-        var pears = new IPear[unifier.Count];
+        var pears = new IPear[values.LeafCount];
+        int unifiedIndex = 0;
 
-        for (int i = 0; i < unifier.Count; i++)
+        for (int i = 0; i < values.LeafCount; i++)
         {
           // Nulls keep their positions so that differences stay aligned with the original list.
-          pears[i] = values.NullAt(i) ? null : Garden.Pear(unifier[i], values.MetaAt(i));
+          pears[i] = values.NullAt(i) ? null : Garden.Pear(unifier[unifiedIndex++], values.MetaAt(i));
         }
 
         values = Garden.ITwigFromPears(pears);
