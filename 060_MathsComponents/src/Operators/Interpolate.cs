@@ -300,7 +300,14 @@ public sealed class Interpolate : Component
 
     if (type == typeof(Mesh))
     {
-      var m = InterpolateMesh(indices.Convert(i => (Mesh)twig.ItemAt(i)), weights, token);
+      var meshes = indices.Convert(i => (Mesh)twig.ItemAt(i));
+      if (!ValidateMeshes(meshes, out var meshFailure))
+      {
+        failure = Message.Error("Incompatible Meshes", meshFailure);
+        return false;
+      }
+
+      var m = InterpolateMesh(meshes, weights, token);
       pear = Garden.Pear(m, common);
       return true;
     }
