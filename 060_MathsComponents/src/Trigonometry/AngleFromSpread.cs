@@ -34,7 +34,7 @@ public sealed class AngleFromSpread : Component
   /// <inheritdoc />
   protected override void AddInputs(InputAdder inputs)
   {
-    inputs.AddNumber("Spread", "Sp", "Spread metric for the angle.").Set(2.0);
+    inputs.AddNumber("Spread", "Sp", "Spread metric for the angle.").Set(0.5);
   }
 
   /// <inheritdoc />
@@ -49,7 +49,7 @@ public sealed class AngleFromSpread : Component
     // An absent spread leaves the output empty.
     if (!access.GetItem(0, out double v))
       return;
-    // The default spread is 2.0, handed to the angle type as it stands.
+    // The default spread is 0.5, handed to the angle type as it stands.
     access.SetItem(0, Angle.FromSpread(v));
   }
 }
