@@ -89,7 +89,7 @@ public sealed class ScriptParameter : GH.IScriptParameter
     return new GH.ScriptParam
     (
         this.VariableName,
-        this.Converter.TargetType ?? Rhino.Runtime.Code.ParamType.Any,
+        this.Converter?.TargetType ?? Rhino.Runtime.Code.ParamType.Any,
         this.PrettyName,
         this.Description,
         this.Access,
