@@ -71,7 +71,8 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH2.Converters
       {
         // Load the recorded assembly first so the lookup below can find the type. If the name is
         // still not found, TargetType keeps its current value and Read returns true.
-        Assembly.Load(new AssemblyName(reader.String((Name)"Assembly")));
+        try { Assembly.Load(new AssemblyName(reader.String((Name)"Assembly"))); }
+        catch (Exception) { }
         if (ParamType.TryGetType(typeName, out var paramType))
         {
           TargetType = paramType;
