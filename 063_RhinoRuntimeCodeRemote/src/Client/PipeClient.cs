@@ -119,6 +119,10 @@ namespace Rhino.Runtime.Code.Remote.Client
           return JsonSerializer.Deserialize<ScriptExecResponse>(payload);
         else if (typeData.ResponseType == "job")
           return JsonSerializer.Deserialize<JobResponse>(payload);
+        else if (typeData.ResponseType == "error")
+          return JsonSerializer.Deserialize<ErrorResponse>(payload);
+        else if (typeData.ResponseType == "exec")
+          return JsonSerializer.Deserialize<ExecResponse>(payload);
         else
           return ExecResponse.OK;
       }
