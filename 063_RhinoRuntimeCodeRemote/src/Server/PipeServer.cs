@@ -107,17 +107,24 @@ namespace Rhino.Runtime.Code.Remote.Server
           {
             pipe.WaitForConnection();
             m_logger.Info($"RhinoCode server client connected");
-            var reader = new StreamReader(pipe);
-            var writer = new StreamWriter(pipe);
-            var payload = reader.ReadLine();
-            var request = GetRequest(payload);
-            var response = TakeOneRequest(request);
-
-            if (response != null)
+            try
             {
-              var payloadOut = JsonSerializer.Serialize(response, response.GetType(), s_jsonOpts);
-              writer.WriteLine(payloadOut);
-              writer.Flush();
+              var reader = new StreamReader(pipe);
+              var writer = new StreamWriter(pipe);
+              var payload = reader.ReadLine();
+              var request = GetRequest(payload);
+              var response = TakeOneRequest(request);
+
+              if (response != null)
+              {
+                var payloadOut = JsonSerializer.Serialize(response, response.GetType(), s_jsonOpts);
+                writer.WriteLine(payloadOut);
+                writer.Flush();
+              }
+            }
+            catch (Exception ex)
+            {
+              m_logger.Error($"RhinoCode server client error: {ex}");
             }
           }
         }
