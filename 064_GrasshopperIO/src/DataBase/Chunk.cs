@@ -90,11 +90,12 @@ namespace GrasshopperIO.DataBase
           if (chnk is null)
           {
             chnk = new Chunk(item.Location);
-            _chunks.Add(chnk);
+            AddChunk(chnk);
           }
           chnk.Merge(item, overwrite);
         }
       }
+      WipeHash();
     }
 
     public Archive Archive { get; }
@@ -658,7 +659,8 @@ namespace GrasshopperIO.DataBase
       ChunkMethod chunkMethod = null,
       EntryMethod entryMethod = null)
     {
-      if (!chunkMethod(this, incomingToken, out object outgoingToken))
+      object outgoingToken = incomingToken;
+      if (chunkMethod != null && !chunkMethod(this, incomingToken, out outgoingToken))
         return;
       if (entryMethod != null)
       {
