@@ -310,14 +310,14 @@ namespace GrasshopperIO.DataBase
             string item_f = ((float)raw).ToString("R");
             // "R" formatting of a whole number has no decimal point, so ".0" is appended to keep
             // it recognisable as floating point. For example, 3 becomes 3.0.
-            if (!item_f.Contains('e') && !item_f.Contains('.'))
+            if (!item_f.Contains('e') && !item_f.Contains('E') && !item_f.Contains('.'))
               item_f += ".0";
             Add(item_f);
             break;
 
           case DataType.Float64:
             string item_d = ((double)raw).ToString("R");
-            if (!item_d.Contains('e') && !item_d.Contains('.'))
+            if (!item_d.Contains('e') && !item_d.Contains('E') && !item_d.Contains('.'))
               item_d += ".0";
             Add(item_d);
             break;
