@@ -357,11 +357,11 @@ namespace GrasshopperIO
     {
       int hashCode = -1209562843;
 
-      // EqualityComparer over the array hashes by reference, and strings hash with case. Equal
-      // paths can therefore get different hashes, so this hash is not reliable for keyed lookup.
-      hashCode = (hashCode * -1521134295) + EqualityComparer<string[]>.Default.GetHashCode(Folders);
-      hashCode = (hashCode * -1521134295) + EqualityComparer<string>.Default.GetHashCode(File);
-      hashCode = (hashCode * -1521134295) + EqualityComparer<string>.Default.GetHashCode(Extension);
+      // Folders are hashed element by element and all strings ignore case, matching Equals.
+      foreach (string folder in Folders)
+        hashCode = (hashCode * -1521134295) + StringComparer.OrdinalIgnoreCase.GetHashCode(folder);
+      hashCode = (hashCode * -1521134295) + StringComparer.OrdinalIgnoreCase.GetHashCode(File);
+      hashCode = (hashCode * -1521134295) + StringComparer.OrdinalIgnoreCase.GetHashCode(Extension);
       return hashCode;
     }
 
@@ -419,9 +419,9 @@ namespace GrasshopperIO
       if (!ContainsFile)
         return this;
 
-      // Gives null file and extension, which ValidateNulls rejects. This is used as a transient
-      // origin inside MakeAbsolute, where ToString treats the nulls as empty.
-      return new FileSystemPath(Folders, null, null);
+      // Gives empty file and extension, the same as a folder path parsed from text. This is also
+      // used as the origin inside MakeAbsolute.
+      return new FileSystemPath(Folders, string.Empty, string.Empty);
     }
 
     public FileSystemPath WithFile(string name, string extension)
