@@ -127,6 +127,7 @@ namespace GrasshopperIO
 
     #region Type linkage
     private static readonly Dictionary<Type, Guid> _typeIdCache = new Dictionary<Type, Guid>();
+    private static readonly Dictionary<Type, Guid> _typeIdCacheInherit = new Dictionary<Type, Guid>();
     private static readonly Dictionary<Guid, Type> _restorableTypes = new Dictionary<Guid, Type>();
 
     /// <summary>
@@ -143,10 +144,11 @@ namespace GrasshopperIO
 
     public static bool TryGetIoId(this Type type, out Guid id, bool inherit = false)
     {
+      var cache = inherit ? _typeIdCacheInherit : _typeIdCache;
       lock (_typeIdCache)
       {
         // A cached Guid.Empty marks a type known to have no identifier.
-        if (_typeIdCache.TryGetValue(type, out id))
+        if (cache.TryGetValue(type, out id))
           return id != Guid.Empty;
 
         // The attribute takes precedence over ICustomIoId.
@@ -154,7 +156,7 @@ namespace GrasshopperIO
         if (att != null)
         {
           id = att.Id;
-          _typeIdCache.Add(type, id);
+          cache.Add(type, id);
           return true;
         }
 
@@ -173,11 +175,11 @@ namespace GrasshopperIO
             id = Guid.Empty;
           }
 
-          _typeIdCache.Add(type, id);
+          cache.Add(type, id);
           return id != Guid.Empty;
         }
 
-        _typeIdCache.Add(type, Guid.Empty);
+        cache.Add(type, Guid.Empty);
       }
 
       id = Guid.Empty;
