@@ -85,9 +85,9 @@ namespace RhinoCodePlatform.GH.Constraints
             // Only filters that differ from long.MaxValue are written, so an unrestricted
             // constraint produces no keys.
             if (long.MaxValue != ObjectTypeFilter) 
-                writer.WriteDouble("objects", ObjectTypeFilter);
+                writer.WriteInt64("objects", ObjectTypeFilter);
             if (long.MaxValue != AnnotationTypeFilter)
-                writer.WriteDouble("annotations", AnnotationTypeFilter);
+                writer.WriteInt64("annotations", AnnotationTypeFilter);
         }
     }
 }

@@ -7,6 +7,7 @@ public interface IWriter : IDisposable
   void WriteString(string name, string value);
   void WriteBoolean(string name, bool value);
   void WriteInt32(string name, int value);
+  void WriteInt64(string name, long value);
   void WriteDouble(string name, double value);
   void WriteEnum<T>(string name, T value) where T : struct, Enum;
   void WriteGuid(string name, Guid value);

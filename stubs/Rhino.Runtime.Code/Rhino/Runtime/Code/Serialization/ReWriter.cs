@@ -12,6 +12,7 @@ public class ReWriter : IWriter
   public virtual void WriteString(string name, string value) => m_writer.WriteString(name, value);
   public virtual void WriteBoolean(string name, bool value) => m_writer.WriteBoolean(name, value);
   public virtual void WriteInt32(string name, int value) => m_writer.WriteInt32(name, value);
+  public virtual void WriteInt64(string name, long value) => m_writer.WriteInt64(name, value);
   public virtual void WriteDouble(string name, double value) => m_writer.WriteDouble(name, value);
   public virtual void WriteEnum<T>(string name, T value) where T : struct, Enum => m_writer.WriteEnum(name, value);
   public virtual void WriteGuid(string name, Guid value) => m_writer.WriteGuid(name, value);

@@ -80,6 +80,7 @@ public sealed class JsonStreamWriter : IWriter
   public void WriteString(string name, string value) => Named.WriteString(name, value);
   public void WriteBoolean(string name, bool value) => Named.WriteBoolean(name, value);
   public void WriteInt32(string name, int value) => Named.WriteNumber(name, value);
+  public void WriteInt64(string name, long value) => Named.WriteNumber(name, value);
   public void WriteDouble(string name, double value) => Named.WriteNumber(name, value);
   public void WriteEnum<T>(string name, T value) where T : struct, Enum => Named.WriteString(name, value.ToString());
   public void WriteGuid(string name, Guid value) => Named.WriteString(name, value.ToString());
