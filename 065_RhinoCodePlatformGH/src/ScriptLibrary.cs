@@ -139,9 +139,8 @@ public abstract class ScriptLibrary
       throw new StorageSiteException($"Error querying library from {basePath}", basePath);
     }
 
-    // Returns the property, which is still unset while the constructor runs, not the langSpec
-    // argument.
-    return LanguageSpec;
+    // Falls back to the langSpec argument when no code has a specific language.
+    return langSpec;
   }
 
   #region Enumeration
