@@ -91,7 +91,12 @@ namespace RhinoCodeEditor.Components
     {
       get
       {
-        return new BindableBinding<KeysGridView<TModel>, KeysVM>(this, c => c.KeysAspect);
+        return new BindableBinding<KeysGridView<TModel>, KeysVM>(
+          this,
+          c => c.KeysAspect,
+          (c, v) => c.KeysAspect = v,
+          (c, h) => Binding.AddPropertyEvent(c, nameof(KeysAspect), h),
+          (c, h) => Binding.RemovePropertyEvent(c, h));
       }
     }
 
@@ -223,7 +228,12 @@ namespace RhinoCodeEditor.Components
       {
         get
         {
-          return new BindableBinding<ItemDrawable, KeysVM>(this, c => c.KeysAspect);
+          return new BindableBinding<ItemDrawable, KeysVM>(
+            this,
+            c => c.KeysAspect,
+            (c, v) => c.KeysAspect = v,
+            (c, h) => Binding.AddPropertyEvent(c, nameof(KeysAspect), h),
+            (c, h) => Binding.RemovePropertyEvent(c, h));
         }
       }
 
