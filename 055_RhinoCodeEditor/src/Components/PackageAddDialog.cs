@@ -112,6 +112,11 @@ public class PackageAddDialog : BaseDialog
         Rows =
         {
           new TableRow { Cells = { m_specBox }, ScaleHeight = true },
+          new StackLayout
+          {
+            Style = "dialogs.horizStackLayout",
+            Items = { m_examplesHeader, m_examples }
+          },
           controls,
           dash
         }
