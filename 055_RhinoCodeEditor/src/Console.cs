@@ -158,12 +158,12 @@ public class Console : BaseForm {
   }
 
   /// <summary>
-  /// Ctrl+U zooms in and Ctrl+D1 zooms out.
+  /// Ctrl+U zooms in and Ctrl+Subtract or Ctrl+Minus zooms out.
   /// </summary>
   protected void HandleKeyUp(KeyEventArgs e) {
     if (e.Modifiers.HasFlag(Keys.Control)) {
       var upPressed = Keys.U == e.Key;
-      var downPressed = Keys.D1 == e.Key;
+      var downPressed = Keys.Subtract == e.Key || Keys.Minus == e.Key;
       if (upPressed || downPressed) {
         ZoomStep(upPressed);
         e.Handled = true;
