@@ -606,10 +606,11 @@ namespace RhinoCodeEditor.Components
       if (m_cachedvm is not null)
       {
         m_cachedvm.Tree.CollectionChanged -= OnModelDataExpanded;
-        m_cachedvm = null;
         // Clearing the data store stops the tree from showing items of a view model it no longer
         // observes.
-        m_tree.DataStore = default;
+        if (ReferenceEquals(m_tree.DataStore, m_cachedvm.Tree))
+          m_tree.DataStore = default;
+        m_cachedvm = null;
       }
     }
 
