@@ -218,8 +218,9 @@ namespace RhinoCodeEditor.Components
       // Must mirror CacheVM, otherwise the old model keeps a reference to this panel through the
       // event.
       m_cachedvm.Tree.CollectionChanged -= OnModelDataExpanded;
+      if (ReferenceEquals(m_tree.DataStore, m_cachedvm.Tree))
+        m_tree.DataStore = null;
       m_cachedvm = null;
-      m_tree.DataStore = null;
     }
 
     #endregion
