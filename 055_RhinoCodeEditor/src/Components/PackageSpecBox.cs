@@ -157,14 +157,14 @@ public class PackageSpecBox : BaseTableLayout
           if (gv.DataStore is null || !gv.DataStore.Any())
             return;
 
-          // A non-negative index different from the current row is applied to the grid; a negative
-          // index, or one equal to the current row, clears the selection instead.
+          // A non-negative index different from the current row is applied to the grid; one equal
+          // to the current row is skipped, and a negative index clears the selection instead.
           if (i >= 0 && gv.SelectedRow != i)
           {
             gv.SelectRow(i);
             gv.ScrollToRow(i);
           }
-          else
+          else if (i < 0)
             gv.UnselectAll();
 
         },
