@@ -64,14 +64,14 @@ namespace RhinoCodeEditor.Components
 				// the index is ignored.
 				if (gv.DataStore != null && gv.DataStore.Any())
 				{
-					// A negative index clears the selection; so does an index equal to the current
-					// row, which leaves nothing selected.
+					// A negative index clears the selection; an index equal to the current row is
+					// skipped.
 					if (i >= 0 && gv.SelectedRow != i)
 					{
 						gv.SelectRow(i);
 						gv.ScrollToRow(i);
 					}
-					else
+					else if (i < 0)
 					{
 						gv.UnselectAll();
 					}
