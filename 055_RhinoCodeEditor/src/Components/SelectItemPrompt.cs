@@ -86,15 +86,14 @@ namespace RhinoCodeEditor.Components
                 if (gv.DataStore is null || !gv.DataStore.Any())
                     return;
 
-                // A negative index clears the selection. Re-selecting the row that is already
-                // selected also falls through to UnselectAll, so a repeated write of the same
-                // index deselects it.
+                // A negative index clears the selection. A repeated write of the row that is
+                // already selected is skipped.
                 if (i >= 0 && gv.SelectedRow != i)
                 {
                     gv.SelectRow(i);
                     gv.ScrollToRow(i);
                 }
-                else
+                else if (i < 0)
                 {
                     gv.UnselectAll();
                 }
