@@ -76,6 +76,8 @@ namespace RhinoCodeEditor.Components
         /// </summary>
         private bool _isInitializing;
 
+        private bool _hasProviders;
+
         ////////////////////////////////
         // Constructors
         ////////////////////////////////
@@ -442,9 +444,8 @@ namespace RhinoCodeEditor.Components
         {
             if (!await Yield()) return;
 
-            // Whether support is running is inferred from the capabilities alone, not from whether
-            // BeginSupport actually ran.
-            var support = m_hasSupport && m_support.Capabilities.CanComplete;
+            // Support counts as running only while BeginSupport has registered the providers.
+            var support = _hasProviders;
             if (completion && !support)
             {
                 await BeginSupport();
@@ -701,6 +702,7 @@ namespace RhinoCodeEditor.Components
             if (!m_hasSupport) return;
             if (!m_support.Capabilities.CanComplete && !m_support.Capabilities.CanHover) return;
             m_support.BeginSupport(Code);
+            _hasProviders = true;
 
             if(m_support.Capabilities.CanComplete)
             {
@@ -717,6 +719,7 @@ namespace RhinoCodeEditor.Components
         {
             // Providers are removed even when there is no support. Only EndSupport on the support
             // object depends on m_hasSupport.
+            _hasProviders = false;
             await m_ed.RemoveCompletionsProviderAsync();
             await m_ed.RemoveSignatureProviderAsync();
             await m_ed.RemoveHoverInfoProviderAsync();
