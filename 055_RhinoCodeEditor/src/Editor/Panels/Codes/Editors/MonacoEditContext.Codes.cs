@@ -203,14 +203,18 @@ partial class MonacoEditContext
       if (Code.HasDebugControls)
         await UpdateBreakpointsAsync(Code.DebugControls.Breakpoints, _pullBreakpointTask.NextToken());
 
-      BeginCodeEvents();
-      BeginEditorEvents();
-      if (m_options.Completion ?? true)
-        BeginCompletions();
+      // Skipped when disposed meanwhile, so nothing is attached after teardown.
+      if (_isReady == null)
+      {
+        BeginCodeEvents();
+        BeginEditorEvents();
+        if (m_options.Completion ?? true)
+          BeginCompletions();
 
-      // Readiness is set only after the handlers and completions are in place, so no queued caller
-      // runs against a half-set-up editor.
-      _isReady = true;
+        // Readiness is set only after the handlers and completions are in place, so no queued caller
+        // runs against a half-set-up editor; it stays false if disposed meanwhile.
+        _isReady ??= true;
+      }
     }
     else
       _isReady = false;
