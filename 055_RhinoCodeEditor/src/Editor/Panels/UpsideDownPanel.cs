@@ -385,7 +385,8 @@ new B{R = new Rectangle(372, 126, 12, 12), C = BlockColor.L},
             if (disposing)
             {
                 _caretAnim = null;
-                // Drops the content reference on dispose along with the caret animation.
+                _errorAnim = null;
+                // Drops the content reference on dispose along with the animations.
                 Content = null;
             }
             base.Dispose(disposing);
