@@ -678,7 +678,8 @@ namespace RhinoCodeEditor.Components
         protected override void OnPaint(PaintEventArgs e)
         {
             var graphics = e.Graphics;
-            var bounds = e.ClipRectangle;
+            // The whole board, not the repainted area, so a partial repaint draws at full size.
+            var bounds = new RectangleF(0, 0, Width, Height);
             // Only the side tray paddings are passed to the canvas. The layout's top and bottom
             // padding is not included.
             var padding = new Padding(LeftTraysPadding, 0, RightTraysPadding, 0);
