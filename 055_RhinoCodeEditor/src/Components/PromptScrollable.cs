@@ -207,9 +207,9 @@ public class PromptScrollable<TListItem> : BaseScrollable
         if (stackTop < visibleRectTop)
         {
             // Scrolls up by exactly the hidden part so the item's top lines up with the view's
-            // top, and never scrolls above the control's own top.
+            // top, and never above the start of the content.
             var top = ScrollPosition.Y - Math.Abs(visibleRectTop - stackTop);
-            ScrollPosition = new Point(0, top <= bounds.Top ? bounds.Top : top);
+            ScrollPosition = new Point(0, top <= 0 ? 0 : top);
         }
         else if (visibleRectBottom < stackBottom)
         {
@@ -274,9 +274,8 @@ public class PromptScrollable<TListItem> : BaseScrollable
             // Assumes every layout entry holds a TListItem; anything else added to the stack
             // throws here and during enumeration.
             get => (TListItem)_control.Items[index].Control;
-            // Setting by index inserts rather than replaces, so the old item stays and moves down
-            // by one.
-            set => Insert(index, value);
+            // Setting by index replaces the item at that index.
+            set { RemoveAt(index); Insert(index, value); }
         }
 
         public int IndexOf(TListItem item)
