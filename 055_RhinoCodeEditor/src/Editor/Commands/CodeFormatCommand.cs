@@ -34,10 +34,9 @@ sealed class CodeFormatCommand : WithCodeCommand
   /// <inheritdoc />
   public override async Task ExecuteWith(RCE rce)
   {
-    // With no active script there is nothing to format, and the editor is closed.
+    // With no active script there is nothing to format, and the command does nothing.
     if (rce.GetModel().Codes.Current is not { } current)
     {
-      rce.Close();
       return;
     }
 
