@@ -22,8 +22,8 @@ sealed class ToggleSnippetsCompleteCommand : WithCodeCommand
     {
       var current = rce.ActiveOptions.GetEditorOptions(code.Language.Id).CompleteOptions.Snippets;
 
-      // !null is null, so an unset option is passed as false.
-      rce.ActiveOptions.ToggleSnippetsComplete(!current ?? false);
+      // An unset option counts as off, so it is toggled on.
+      rce.ActiveOptions.ToggleSnippetsComplete(!(current ?? false));
     }
 
     return Task.CompletedTask;
