@@ -22,8 +22,8 @@ sealed class ToggleWordBasedCompleteCommand : WithCodeCommand
     {
       var current = rce.ActiveOptions.GetEditorOptions(code.Language.Id).CompleteOptions.WordBased;
 
-      // !null is null, so an unset option is passed as false.
-      rce.ActiveOptions.ToggleWordBasedComplete(!current ?? false);
+      // An unset option counts as off, so it is toggled on.
+      rce.ActiveOptions.ToggleWordBasedComplete(!(current ?? false));
     }
 
     return Task.CompletedTask;
