@@ -12,7 +12,7 @@ namespace RhinoCodeEditor.Editor.Commands;
 /// <summary>
 /// Clears current templates directory.
 /// </summary>
-[CommandId("editor.explorerClearDir", showInOptions: true)]
+[CommandId("editor.templatesClearDir", showInOptions: true)]
 internal sealed class TemplatesClearDirectoryCommand : WithEditorReadyNotEmbeddedCommand
 {
   public override StateScope StateScope { get; protected set; } =
