@@ -26,6 +26,7 @@ public class Options : IEquatable<Options>, ISerializable
 		EditorLayout = options.EditorLayout;
 		_languageOptions = new HashSet<LanguageOptions>(options._languageOptions);
 		UseEditorCulture = options.UseEditorCulture;
+		AdvancedFlags = new HashSet<OptionsFlag>(options.AdvancedFlags);
 	}
 
 	/// <summary>
