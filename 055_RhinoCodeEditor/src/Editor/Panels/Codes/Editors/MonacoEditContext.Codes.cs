@@ -210,6 +210,8 @@ partial class MonacoEditContext
         BeginEditorEvents();
         if (m_options.Completion ?? true)
           BeginCompletions();
+        else
+          _completionsEnded = true;
 
         // Readiness is set only after the handlers and completions are in place, so no queued caller
         // runs against a half-set-up editor; it stays false if disposed meanwhile.
