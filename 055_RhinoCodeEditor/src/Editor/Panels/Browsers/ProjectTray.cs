@@ -352,8 +352,11 @@ sealed class ProjectTray : BaseBrowserPanelWithLibrary, IOptionsControl, IStated
           // its better responsiveness if the user waits a bit for load at the front
           // than trying to hide the load time behind the refresh.
           Enabled = false;
-          await fastLib.Expand(item.Path);
-          Enabled = true;
+          try {
+            await fastLib.Expand(item.Path);
+          } finally {
+            Enabled = true;
+          }
         }
       }
 
