@@ -211,9 +211,12 @@ namespace RhinoCodeEditor.Models
     {
       if (other is null) { return false; }
 
-      // Equality here is hash equality over all flags, options, theme and layout. BrowserFilters
-      // is not part of the hash, so it does not affect equality.
-      return GetHashCode() == other.GetHashCode();
+      // Equality compares the flags and the hash over all flags, options, theme and layout.
+      // BrowserFilters is not part of the hash, so it does not affect equality.
+      return ShowBrowser == other.ShowBrowser
+        && ShowConsole == other.ShowConsole
+        && AutoOpenExternEditors == other.AutoOpenExternEditors
+        && GetHashCode() == other.GetHashCode();
     }
 
     public override bool Equals(object obj)
