@@ -436,9 +436,9 @@ namespace RhinoCodeEditor.Models
 
     public override int GetHashCode()
     {
-      // Hashes only LanguageSpec, which Equals does not compare. States that are equal may still
-      // hash differently.
-      return LanguageSpec.GetHashCode();
+      // Hashes only the active index, the project and the code count, all of which Equals
+      // compares, so equal states hash alike.
+      return HashCode.Combine(ActiveCodeIndex, Project, _codes.Count);
     }
 
     public void Read(IReader reader)
