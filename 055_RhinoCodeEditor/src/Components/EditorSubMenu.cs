@@ -76,15 +76,14 @@ namespace RhinoCodeEditor.Components
 
     protected void EndDataStore(IEnumerable<IMenu> datastore)
     {
-      // Items are disposed and cleared only for a notifying store; a plain sequence's items stay
-      // in place.
+      // A notifying store stops being followed; the items of any store are disposed and cleared.
       if (datastore is INotifyCollectionChanged incc)
       {
         incc.CollectionChanged -= OnDataStoreChanged;
-
-        foreach (MenuItem menu in Items) { menu.Dispose(); }
-        Items.Clear();
       }
+
+      foreach (MenuItem menu in Items) { menu.Dispose(); }
+      Items.Clear();
     }
 
     protected override void Dispose(bool disposing)
