@@ -73,12 +73,11 @@ namespace RhinoCodeEditor.Components
       if (datastore is INotifyCollectionChanged incc)
       {
         incc.CollectionChanged -= OnDataStoreChanged;
-
-        // Items are disposed only when the old store was notifying; a plain sequence leaves them
-        // untouched.
-        foreach (MenuItem menu in Items) { menu.Dispose(); }
-        Items.Clear();
       }
+
+      // The items of any store are disposed, a plain sequence's as well as a notifying one's.
+      foreach (MenuItem menu in Items) { menu.Dispose(); }
+      Items.Clear();
     }
 
     protected override void Dispose(bool disposing)
