@@ -105,9 +105,10 @@ public sealed class CastConverter : ParamValueCastConverter, GH_ISerializable, I
       if (!reader.TryGetString("assembly", ref assemblyName))
         assemblyName = reader.GetString("Assembly");
 
-      // A missing assembly throws here. A name that still does not resolve leaves TargetType
+      // A name that does not resolve, or whose assembly is missing, leaves TargetType
       // unchanged, and Read returns true either way.
-      System.Reflection.Assembly.Load(new System.Reflection.AssemblyName(assemblyName));
+      try { System.Reflection.Assembly.Load(new System.Reflection.AssemblyName(assemblyName)); }
+      catch (Exception) { }
 
       if (ParamType.TryGetType(fullyQualifiedName, out var type))
         base.TargetType = type;
