@@ -562,10 +562,10 @@ public class Script_Instance : GH_ScriptInstance
           {
             BlockSyntax xbdSyntax = lfSyntax.Body;
 
-            xbdSyntax = xbdSyntax.WithOpenBraceToken(xbdSyntax.OpenBraceToken.
+            xbdSyntax = xbdSyntax?.WithOpenBraceToken(xbdSyntax.OpenBraceToken.
               WithLeadingTrivia(s_indent));
 
-            xbdSyntax = xbdSyntax.WithCloseBraceToken(xbdSyntax.CloseBraceToken.
+            xbdSyntax = xbdSyntax?.WithCloseBraceToken(xbdSyntax.CloseBraceToken.
               WithLeadingTrivia(s_indent));
 
             var exprSyntax = SyntaxFactory.MethodDeclaration(lfSyntax.ReturnType.
@@ -573,7 +573,8 @@ public class Script_Instance : GH_ScriptInstance
               WithParameterList(lfSyntax.ParameterList).
               AddModifiers(SyntaxFactory.Token(SyntaxKind.PrivateKeyword)
               .WithTrailingTrivia(SyntaxFactory.Space)).
-              WithBody(xbdSyntax).WithLeadingTrivia(newline, s_indent).
+              WithBody(xbdSyntax).WithExpressionBody(lfSyntax.ExpressionBody).
+              WithSemicolonToken(lfSyntax.SemicolonToken).WithLeadingTrivia(newline, s_indent).
               WithTrailingTrivia(newline);
 
             collidingTypes.Add(exprSyntax);
@@ -866,11 +867,12 @@ public class Script_Instance : GH_ScriptInstance
       new Regex(@"def RunScript\(.*?\)", RegexOptions.Singleline);
 
     /// <summary>
-    /// Matches print not followed by an opening parenthesis; the word boundary keeps names such as
+    /// Matches comments and string literals so they can be skipped, and in the print group matches
+    /// print not followed by an opening parenthesis; the word boundary keeps names such as
     /// printer from matching.
     /// </summary>
     protected static readonly Regex s_legacyPrintFinder =
-      new Regex(@"\bprint\b(?!\s*\()");
+      new Regex(@"""""""[\s\S]*?""""""|'''[\s\S]*?'''|""(?:\\.|[^""\\\n])*""|'(?:\\.|[^'\\\n])*'|#[^\n]*|(?<print>\bprint\b(?!\s*\())");
     #region overrides
 
     public static ScriptParam DocumentParam { get; } =
@@ -1364,6 +1366,10 @@ public class Script_Instance : GH_ScriptInstance
       {
         string text = code.Text;
         var match = s_legacyPrintFinder.Match(text);
+        while (match.Success && !match.Groups["print"].Success)
+        {
+          match = match.NextMatch();
+        }
         if (match.Success)
         {
           if (text.TryGetPosition(match.Index, out var position))
