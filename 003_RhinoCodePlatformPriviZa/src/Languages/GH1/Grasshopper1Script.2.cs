@@ -1337,7 +1337,7 @@ End Class
           {
             var funcDeclarationBlock = function.Body;
             funcDeclarationBlock = funcDeclarationBlock
-              .WithOpenBraceToken(funcDeclarationBlock.OpenBraceToken.WithLeadingTrivia(s_indent))
+              ?.WithOpenBraceToken(funcDeclarationBlock.OpenBraceToken.WithLeadingTrivia(s_indent))
               .WithCloseBraceToken(funcDeclarationBlock.CloseBraceToken.WithLeadingTrivia(s_indent));
 
             // We convert local functions, to methods of the class
@@ -1345,6 +1345,8 @@ End Class
               .WithParameterList(function.ParameterList)
               .AddModifiers(SyntaxFactory.Token(SyntaxKind.PrivateKeyword).WithTrailingTrivia(SyntaxFactory.Space))
               .WithBody(funcDeclarationBlock)
+              .WithExpressionBody(function.ExpressionBody)
+              .WithSemicolonToken(function.SemicolonToken)
               .WithLeadingTrivia(newline, s_indent)
               .WithTrailingTrivia(newline);
             methods.Add(method);
