@@ -1400,7 +1400,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
           if (statement.Statement is LocalFunctionStatementSyntax localFunction)
           {
             var lfBlock = localFunction.Body;
-            var cLfBlock = lfBlock.WithOpenBraceToken(
+            var cLfBlock = lfBlock?.WithOpenBraceToken(
               lfBlock.OpenBraceToken.WithLeadingTrivia(s_indent)
             ).WithCloseBraceToken(
               lfBlock.CloseBraceToken.WithLeadingTrivia(s_indent)
@@ -1412,7 +1412,8 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1
             sysMethod = sysMethod.AddModifiers(
                 SyntaxFactory.Token(SyntaxKind.PrivateKeyword)
                   .WithTrailingTrivia(SyntaxFactory.Space)
-            ).WithBody(cLfBlock).WithLeadingTrivia(newline, s_indent).WithTrailingTrivia(newline);
+            ).WithBody(cLfBlock).WithExpressionBody(localFunction.ExpressionBody)
+              .WithSemicolonToken(localFunction.SemicolonToken).WithLeadingTrivia(newline, s_indent).WithTrailingTrivia(newline);
             sysCodeNodes.Add(sysMethod);
           }
           else
