@@ -70,6 +70,14 @@ namespace RhinoCodeEditor.Components
         /// </summary>
         private bool? _isReady;
 
+        /// <summary>
+        /// Set once OnEditorInitialized starts, so disposal knows whether initialization will
+        /// still complete the pending task.
+        /// </summary>
+        private bool _isInitializing;
+
+        private bool _hasProviders;
+
         ////////////////////////////////
         // Constructors
         ////////////////////////////////
@@ -436,9 +444,8 @@ namespace RhinoCodeEditor.Components
         {
             if (!await Yield()) return;
 
-            // Whether support is running is inferred from the capabilities alone, not from whether
-            // BeginSupport actually ran.
-            var support = m_hasSupport && m_support.Capabilities.CanComplete;
+            // Support counts as running only while BeginSupport has registered the providers.
+            var support = _hasProviders;
             if (completion && !support)
             {
                 await BeginSupport();
@@ -695,6 +702,7 @@ namespace RhinoCodeEditor.Components
             if (!m_hasSupport) return;
             if (!m_support.Capabilities.CanComplete && !m_support.Capabilities.CanHover) return;
             m_support.BeginSupport(Code);
+            _hasProviders = true;
 
             if(m_support.Capabilities.CanComplete)
             {
@@ -711,6 +719,7 @@ namespace RhinoCodeEditor.Components
         {
             // Providers are removed even when there is no support. Only EndSupport on the support
             // object depends on m_hasSupport.
+            _hasProviders = false;
             await m_ed.RemoveCompletionsProviderAsync();
             await m_ed.RemoveSignatureProviderAsync();
             await m_ed.RemoveHoverInfoProviderAsync();
@@ -1023,6 +1032,7 @@ namespace RhinoCodeEditor.Components
         private async Task OnEditorInitialized()
         {
             RhinoCode.Logger.Debug($"Begin init monaco for {Code.Title}");
+            _isInitializing = true;
             if (null != m_ed && !m_ed.IsDisposed)
             {
                 if (m_theme.Font is { } font) await SetMonacoFont(font);
@@ -1065,7 +1075,8 @@ namespace RhinoCodeEditor.Components
                 // Add completions
                 if (m_options.Completion ?? true) await BeginSupport();
 
-                _isReady = true;
+                // Stays false if this context was disposed while initializing.
+                _isReady ??= true;
             }
             else
             {
@@ -1090,6 +1101,8 @@ namespace RhinoCodeEditor.Components
                 // and dispatcher work stop touching the editor.
                 _isReady = false;
                 m_ed.EditorInitialized -= OnEditorInitialized;
+                // Initialization will no longer run, so callers waiting in Yield are released.
+                if (!_isInitializing) _isInitd.TrySetResult(false);
                 // Not awaited, because Dispose is synchronous. Teardown runs after base.Dispose
                 // has already returned.
                 DisposeAsync();
@@ -1101,7 +1114,7 @@ namespace RhinoCodeEditor.Components
         {
             // Waits for initialization first, so events are never detached before
             // BeginEditorEvents and BeginCodeEvents have attached them.
-            await Yield();
+            await _isInitd.Task;
             await EndSupport();
             EndEditorEvents();
             EndCodeEvents();

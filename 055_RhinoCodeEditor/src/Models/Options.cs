@@ -25,6 +25,8 @@ public class Options : IEquatable<Options>, ISerializable
 		EditorTheme = options.EditorTheme;
 		EditorLayout = options.EditorLayout;
 		_languageOptions = new HashSet<LanguageOptions>(options._languageOptions);
+		UseEditorCulture = options.UseEditorCulture;
+		AdvancedFlags = new HashSet<OptionsFlag>(options.AdvancedFlags);
 	}
 
 	/// <summary>

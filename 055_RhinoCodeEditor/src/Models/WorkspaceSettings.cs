@@ -211,9 +211,12 @@ namespace RhinoCodeEditor.Models
     {
       if (other is null) { return false; }
 
-      // Equality here is hash equality over all flags, options, theme and layout. BrowserFilters
-      // is not part of the hash, so it does not affect equality.
-      return GetHashCode() == other.GetHashCode();
+      // Equality compares the flags and the hash over all flags, options, theme and layout.
+      // BrowserFilters is not part of the hash, so it does not affect equality.
+      return ShowBrowser == other.ShowBrowser
+        && ShowConsole == other.ShowConsole
+        && AutoOpenExternEditors == other.AutoOpenExternEditors
+        && GetHashCode() == other.GetHashCode();
     }
 
     public override bool Equals(object obj)
@@ -412,9 +415,9 @@ namespace RhinoCodeEditor.Models
       {
         if (other.Project is null || Project != other.Project) { return false; }
       }
-      // This is one-sided. Extra codes in other do not make the states unequal, so Equals is not
-      // symmetric. LanguageSpec, the trays and order are ignored.
-      if (Codes.Except(other.Codes).Any()) { return false; }
+      // The codes must match as sets in both directions. LanguageSpec, the trays and order are
+      // ignored.
+      if (!_codes.SetEquals(other._codes)) { return false; }
 
       // If the codes are equal, they may have been just moved around;
       // thus, check the folders as well.
@@ -433,9 +436,9 @@ namespace RhinoCodeEditor.Models
 
     public override int GetHashCode()
     {
-      // Hashes only LanguageSpec, which Equals does not compare. States that are equal may still
-      // hash differently.
-      return LanguageSpec.GetHashCode();
+      // Hashes only the active index, the project and the code count, all of which Equals
+      // compares, so equal states hash alike.
+      return HashCode.Combine(ActiveCodeIndex, Project, _codes.Count);
     }
 
     public void Read(IReader reader)
