@@ -104,15 +104,7 @@ namespace MathsComponents.Analysis
       // Above this threshold, the result scales the factorial below the argument by the
       // gamma ratio Gamma(x) / Gamma(floor(x)).
       if (argument > 19.116860762619822)
-      {
-        int integer = (int) Math.Floor(argument);
-        BigInteger factLow = Maths.Factorial(integer - 1, token);
-        double result = (Math.Exp(Maths.GammaLn(argument) - Maths.GammaLn(integer)) - 1.0) * (double) factLow;
-
-        // Return the Integer Value Plus Whatever was Leftover
-        BigInteger remainingResult = new BigInteger(result);
-        return factLow + remainingResult;
-      }
+        return ScaledFactorial(argument, token);
 
       // Smaller non-integer arguments use the floating-point gamma.
       return Maths.Gamma(argument);
