@@ -8,10 +8,10 @@ using Rhino.Runtime;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>Mends of issue 53 in part 043 (Kangaroo blending).</summary>
-public class ConstraintsUIMend53Tests
+public class AlignedLengthSolveTests
 {
     // The plug-in registers its Kangaroo callbacks when the host loads it (ConstraintsUITests does that once).
-    static ConstraintsUIMend53Tests() => RuntimeHelpers.RunClassConstructor(typeof(ConstraintsUITests).TypeHandle);
+    static AlignedLengthSolveTests() => RuntimeHelpers.RunClassConstructor(typeof(ConstraintsUITests).TypeHandle);
 
     [Fact]
     public void AlignedLengthAcrossTheAlignmentSolvesInAFewBlendSteps()

@@ -12,7 +12,7 @@ using Rhino.Geometry;
 namespace CurveComponentsTests
 {
   /// <summary>Mends of issue 51 in part 031 (analysis, circles, freeform curves).</summary>
-  public class CurveAnalysisMend51Tests
+  public class CurveAnalysisTests
   {
     static void Set(Component c, int index, params object[] values) => ((Parameter)c.Parameters.Input(index)).Set(values);
     static object[] Get(Component c, int index) => c.Parameters.Output(index).State.Data.Tree().AllItems.ToArray();

@@ -9,7 +9,7 @@ using Rhino.Geometry;
 namespace CurveComponentsTests
 {
   /// <summary>Cases for the issue 51 mends of part 031's Freeform and Lines components.</summary>
-  public class CurveFreeformLinesMend51Tests
+  public class CurveFreeformLinesTests
   {
     static object[] Curves(Component c) => c.Parameters.Output(0).State.Data.Tree().AllItems.ToArray();
 

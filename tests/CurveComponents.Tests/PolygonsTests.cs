@@ -9,7 +9,7 @@ using Rhino.Geometry;
 namespace CurveComponentsTests
 {
   /// <summary>Mends of issue 53 in part 031 (polygons and polylines).</summary>
-  public class PolygonsMend53Tests
+  public class PolygonsTests
   {
     static object[] Get(Component c, int index) => c.Parameters.Output(index).State.Data.Tree().AllItems.ToArray();
 

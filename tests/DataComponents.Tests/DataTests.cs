@@ -8,7 +8,7 @@ using Grasshopper2.Types;
 namespace DataComponentsTests
 {
   /// <summary>Cases of issue 55's mends in part 058.</summary>
-  public class DataMend55Tests
+  public class DataTests
   {
     static void In(Grasshopper2.Components.Component c, int index, params object[] values)
       => ((Parameter)c.Parameters.Input(index)).Set(values);

@@ -13,7 +13,7 @@ using Rhino.Geometry;
 namespace DisplayComponentsTests
 {
   /// <summary>Part 026's components on plain input, for the faults mended in issue 51.</summary>
-  public class DisplayMend51Tests
+  public class DisplayTests
   {
     [Fact]
     public void DensityBarGraphWithOnlyATotalCountFinishes()

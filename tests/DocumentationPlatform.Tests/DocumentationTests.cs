@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using DocumentationPlatform;
 
-public class DocumentationMend51Tests
+public class DocumentationTests
 {
     // An image beside the topics is a resource: updating the folder reports nothing removed.
     [Fact]

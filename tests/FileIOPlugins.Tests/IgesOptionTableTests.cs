@@ -1,7 +1,7 @@
 using export_IGES;
 
 // Part 017's table of IGES export types, as its Edit Types dialog adds and deletes them.
-public class IgesOptionTableMend51Tests
+public class IgesOptionTableTests
 {
     static int Add(IgesOptionTable table, string name) => table.AddOption(new IgesOptions { Name = name }, true);
 

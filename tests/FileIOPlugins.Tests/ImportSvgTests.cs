@@ -10,7 +10,7 @@ using Rhino.DocObjects;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Part 052's SVG import: stylesheet rules by element name, and the import dialog's first confirmation.
-public class ImportSvgMend53Tests
+public class ImportSvgTests
 {
     static string RunHost(params string[] lines)
     {

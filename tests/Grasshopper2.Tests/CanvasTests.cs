@@ -12,9 +12,9 @@ using Grasshopper2.UI.Flex;
 namespace Grasshopper2Tests
 {
   /// <summary>Canvas keys, drags and windows, canvas shapes, snapping settings and choice regions (issue 49).</summary>
-  public class CanvasMend49Tests
+  public class CanvasTests
   {
-    public CanvasMend49Tests() => Core.Start();
+    public CanvasTests() => Core.Start();
 
     static Canvas EditorCanvas() => (Editor.Instance ?? Editor.ShowEditor(true, null)).Canvas;
 

@@ -9,9 +9,9 @@ using Rhino.Geometry;
 namespace Grasshopper2Tests
 {
   /// <summary>Conversions between curve shapes and fields that evaluate, store and read back.</summary>
-  public class ConversionAndFieldMend49Tests
+  public class ConversionAndFieldTests
   {
-    public ConversionAndFieldMend49Tests() => Core.Start();
+    public ConversionAndFieldTests() => Core.Start();
 
     [Fact]
     public void OnlyAFullArcCurveBecomesACircle()

@@ -14,9 +14,9 @@ using Rhino.Geometry;
 namespace Grasshopper2Tests
 {
   /// <summary>Entry grid editing, mouse history and function editor deletion (issue 49).</summary>
-  public class EditorUiMend49Tests
+  public class EditorUiTests
   {
-    public EditorUiMend49Tests() => Core.Start();
+    public EditorUiTests() => Core.Start();
 
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 

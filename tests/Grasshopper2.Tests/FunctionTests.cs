@@ -10,9 +10,9 @@ using Rhino.Geometry;
 namespace Grasshopper2Tests
 {
   /// <summary>Functions of issue 49 on plain input.</summary>
-  public class FunctionMend49Tests
+  public class FunctionTests
   {
-    public FunctionMend49Tests() => Core.Start();
+    public FunctionTests() => Core.Start();
 
     /// <summary>An even pole, 1/(x - 0.303)², which never leaves ±1e6 on a coarse grid.</summary>
     sealed class Spike : FunctionWithCaching

@@ -9,9 +9,9 @@ using GrasshopperIO;
 namespace Grasshopper2Tests
 {
   /// <summary>Vector icons, icon palettes, box stacks and numberlines on plain input.</summary>
-  public class IconAndLayoutMend49Tests
+  public class IconAndLayoutTests
   {
-    public IconAndLayoutMend49Tests() => Core.Start();
+    public IconAndLayoutTests() => Core.Start();
 
     [Fact]
     public void SvgArcWithRunTogetherFlagsImportsAsACurve()

@@ -15,9 +15,9 @@ using SliderModel = Grasshopper2.UI.Slider.Slider;
 namespace Grasshopper2Tests
 {
   /// <summary>Skins, sliders, toolbar input and typesetting (issue 49, group G).</summary>
-  public class SkinAndTypographyMend49Tests
+  public class SkinAndTypographyTests
   {
-    public SkinAndTypographyMend49Tests() => Core.Start();
+    public SkinAndTypographyTests() => Core.Start();
 
     [Fact]
     public void FontDescriptionOfTheSmallestSizeLoadsBack()

@@ -11,7 +11,7 @@ using Rhino.Geometry;
 namespace Grasshopper2Tests
 {
   /// <summary>Number text, numeric values, notation, curve loci and shapes (issue 49).</summary>
-  public class TypeAndShapeMend49Tests
+  public class TypeAndShapeTests
   {
     // A dot is the decimal point whatever the culture; a dot ending a sentence ends the number;
     // the factorial binds before the sign and is refused where factorials are not allowed.

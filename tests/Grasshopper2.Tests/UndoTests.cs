@@ -6,9 +6,9 @@ using Grasshopper2.Undo.Actions;
 namespace Grasshopper2Tests
 {
   /// <summary>Undo actions (issue 49).</summary>
-  public class UndoMend49Tests
+  public class UndoTests
   {
-    public UndoMend49Tests() => Core.Start();
+    public UndoTests() => Core.Start();
 
     [Fact]
     public void UndoingOutputsRemovesEveryWireAddedSince()

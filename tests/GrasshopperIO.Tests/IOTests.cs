@@ -10,7 +10,7 @@ namespace GrasshopperIOTests
   public sealed class Derived55 : Base55 { }
 
   /// <summary>Issue 55: faults of part 064 that a plain run shows.</summary>
-  public class IOMend55Tests
+  public class IOTests
   {
     [Fact]
     public void NumbersInExponentFormAreWrittenAsTheyParse()

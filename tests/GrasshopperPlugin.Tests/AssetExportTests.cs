@@ -7,7 +7,7 @@ using Rhino.Geometry;
 using Rhino.Input;
 
 /// <summary>Issue 53: the asset export, run the way the host runs it (the plug-in loaded as CommandTests loads it).</summary>
-public class AssetExportMend53Tests : IDisposable
+public class AssetExportTests : IDisposable
 {
   readonly CommandTests _host = new CommandTests();
 

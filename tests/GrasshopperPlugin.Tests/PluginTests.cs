@@ -6,7 +6,7 @@ using Rhino.Commands;
 using Rhino.Input;
 
 /// <summary>Issue 55: faults of part 054 that a plain run shows (the plug-in loaded as CommandTests loads it).</summary>
-public class PluginMend55Tests : IDisposable
+public class PluginTests : IDisposable
 {
   readonly CommandTests _host = new CommandTests();
   readonly string _dir = Directory.CreateTempSubdirectory("mend55-").FullName;

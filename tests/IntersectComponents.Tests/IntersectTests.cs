@@ -8,7 +8,7 @@ using Rhino.Geometry;
 namespace IntersectComponentsTests
 {
   /// <summary>Mends of issue 53 in part 035, solved through part 006's document.</summary>
-  public class IntersectMend53Tests
+  public class IntersectTests
   {
     static object[] Items(Grasshopper2.Components.Component c, int index)
       => c.Parameters.Output(index).State.Data.Tree().AllItems.ToArray();

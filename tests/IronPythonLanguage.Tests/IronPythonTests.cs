@@ -8,7 +8,7 @@ using Rhino.Runtime.Code.Storage.Local;
 
 namespace IronPythonLanguage.Tests;
 
-public class IronPythonMend55Tests
+public class IronPythonTests
 {
   [Fact]
   public void ExpandingTheHelpRootListsItsGroups()

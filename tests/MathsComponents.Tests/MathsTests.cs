@@ -13,7 +13,7 @@ using Rhino.Geometry;
 namespace MathsComponentsTests
 {
   /// <summary>Cases of issue 55's mends in part 060.</summary>
-  public class MathsMend55Tests
+  public class MathsTests
   {
     [Theory]
     [InlineData(20.5)]

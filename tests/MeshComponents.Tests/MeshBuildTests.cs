@@ -12,7 +12,7 @@ using Rhino.Geometry;
 
 namespace MeshComponentsTests
 {
-  public class MeshMend51Tests
+  public class MeshBuildTests
   {
     static Mesh Grid(int count) => Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0, count), new Interval(0, count), count, count);
 

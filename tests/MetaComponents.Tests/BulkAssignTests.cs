@@ -4,7 +4,7 @@ using MetaComponents.Modify;
 
 namespace MetaComponentsTests
 {
-  public class BulkAssignMend51Tests
+  public class BulkAssignTests
   {
     // Plot dashes go under their own key and leave the display dashes as given.
     [Fact]

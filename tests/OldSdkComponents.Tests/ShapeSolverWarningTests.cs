@@ -7,7 +7,7 @@ using ShapeMap.Components;
 namespace OldSdkComponents.Tests
 {
   /// <summary>Shape solvers solved twice (issue 49).</summary>
-  public class ShapeMapMend49Tests
+  public class ShapeSolverWarningTests
   {
     private static Mesh OpenQuad()
     {

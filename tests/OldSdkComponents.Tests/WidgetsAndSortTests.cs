@@ -10,7 +10,7 @@ using XformComponents.Widget;
 namespace OldSdkComponents.Tests
 {
   /// <summary>Mends of issue 53 in parts 046 and 048 (sort list, angular and curve widgets).</summary>
-  public class WidgetsAndSortMend53Tests
+  public class WidgetsAndSortTests
   {
     [Fact]
     public void SortListSortsStoredValuesWithTheirKeys()

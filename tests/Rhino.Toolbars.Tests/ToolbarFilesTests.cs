@@ -7,7 +7,7 @@ using Rhino.Toolbars.IO.Structures;
 
 namespace Rhino.Toolbars.Tests
 {
-  public class ToolbarFilesMend51Tests
+  public class ToolbarFilesTests
   {
     [Fact]
     public void LegacyFileOpensThroughTheVersionChoosingReader()

@@ -9,7 +9,7 @@ using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
 
-public class AspectsMend55Tests
+public class AspectsTests
 {
   // A project opened in the window (as its Open Project command does) while no code runs: its tray is enabled; it is
   // locked only while code runs.

@@ -3,7 +3,7 @@ using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
 
-public class CommandsMend53Tests
+public class CommandsTests
 {
   // The logs console (part 055's ConsoleVM on part 039's Console) with its "errors only" toggle switched on: the error
   // entries are shown with their continuation lines, each line once, and no blank lines between them.

@@ -6,7 +6,7 @@ using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
 
-public class ComponentsMend55Tests
+public class ComponentsTests
 {
   // A browser panel (help, search, templates) moved from one editor window's model to another's shows the other model's tree.
   [Fact]

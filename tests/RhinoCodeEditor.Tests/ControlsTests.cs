@@ -6,7 +6,7 @@ using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
 
-public class ControlsMend55Tests
+public class ControlsTests
 {
   // The publish dialog's author field (ProjectIdentityBox) sets Toggled to the model's IsGroup once it is bound: the
   // swap panel then shows the toggled (multi-author grid) content.

@@ -10,7 +10,7 @@ using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
 
-public class WorkspaceMend55Tests
+public class WorkspaceTests
 {
   sealed class Separator : SeparatorMenu
   {

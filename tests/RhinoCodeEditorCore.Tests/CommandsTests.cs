@@ -11,7 +11,7 @@ using Rhino.Runtime.Code.Storage.Local;
 
 namespace RhinoCodeEditorCore.Tests;
 
-public class CommandsMend53Tests
+public class CommandsTests
 {
   // The tests panel's library: a test script that defines exactly one test case lists that case, and running it runs
   // the script with the case's settings.

@@ -6,7 +6,7 @@ using ScriptComponents.Components;
 
 namespace RhinoCodePlatformTests;
 
-public class Grasshopper2ScriptMend55Tests
+public class Grasshopper2ScriptTests
 {
   [Fact]
   public void CSharpLocalFunctionWithAnExpressionBodyBecomesAMethodOfTheScriptInstance()

@@ -5,7 +5,7 @@ using RhinoCodePlatform.GH.Constraints;
 
 namespace RhinoCodePlatformGH.Tests;
 
-public class ConstraintGeometryMend55Tests
+public class ConstraintGeometryTests
 {
   // Every object type but meshes (flag 32), saved and loaded again.
   [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RhinoCodePlatformGH1.Tests;
 
-public class ScriptParameterMend55Tests
+public class ScriptParameterTests
 {
   // A parameter wrapped without a converter gives a script param of any type.
   [Fact]

@@ -17,7 +17,7 @@ using Grasshopper.Kernel;
 
 namespace RhinoCodePlatformProjects.Tests;
 
-public class PluginBuildMend51Tests
+public class PluginBuildTests
 {
   // A component whose description holds quotes, a backslash and a line break builds and keeps that text.
   [Fact]

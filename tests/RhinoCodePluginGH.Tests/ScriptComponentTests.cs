@@ -5,7 +5,7 @@ using RhinoCodePluginGH.Types;
 namespace RhinoCodePluginGHTests;
 
 /// <summary>Part 029's script component and script data on plain input, for the faults mended in issue 51.</summary>
-public class ScriptComponentMend51Tests
+public class ScriptComponentTests
 {
   [Fact]
   public void NoOutputGoesBetweenTheScriptAndStandardOutputs()

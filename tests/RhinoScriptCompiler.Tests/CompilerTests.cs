@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 
-public class CompilerMend51Tests
+public class CompilerTests
 {
     // A description with double quotes compiles into the plug-in's description.
     [Fact]

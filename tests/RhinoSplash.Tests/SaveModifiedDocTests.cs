@@ -7,7 +7,7 @@ using RhinoSplash;
 /// A recent file chosen on the splash while the document is modified and unsaved first runs _SaveAs
 /// (CommandScheduler.SaveModifiedDoc), then marks the document unmodified, so that the open does not ask.
 /// </summary>
-public class SaveModifiedDocMend51Tests
+public class SaveModifiedDocTests
 {
   class SaveAs : Command
   {

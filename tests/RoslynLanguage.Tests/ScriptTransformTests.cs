@@ -8,7 +8,7 @@ using Rhino.Runtime.Code.Languages.Roslyn;
 namespace RoslynLanguage.Tests;
 
 // Issue 53: scripts and libraries as the C# language rewrites them before compiling.
-public class ScriptTransformMend53Tests
+public class ScriptTransformTests
 {
   // A reference to a missing file is refused without spoiling the editor support's later reference edits.
   [Fact]

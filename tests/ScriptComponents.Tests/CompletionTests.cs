@@ -3,7 +3,7 @@ using CSharpCompletionProvider;
 namespace ScriptComponents.Tests
 {
   // Issue 53: the C# script editor's completion, as the editor asks for it while the user types.
-  public class CompletionMend53Tests
+  public class CompletionTests
   {
     // Only "new" typed at the start of the editor: completions are offered, none preselected.
     [Fact]

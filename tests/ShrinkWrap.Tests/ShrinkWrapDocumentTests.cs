@@ -9,7 +9,7 @@ using ShrinkWrap;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Part 042's scripting service, as the host hands it out through the plug-in's GetPlugInObject.
-public class ShrinkWrapMend53Tests
+public class ShrinkWrapDocumentTests
 {
     [Fact]
     public void InflatedWrapWithoutActiveDocumentGivesNoMesh()

@@ -13,7 +13,7 @@ using static SurfaceComponentsTests.Solve;
 namespace SurfaceComponentsTests
 {
   /// <summary>Cases for the mends of issue 51, each on the components' plain inputs.</summary>
-  public class SurfaceMend51Tests
+  public class SurfaceTests
   {
     static void Set(IParameter p, params object[] values) => ((Parameter)p).Set(values);
 

@@ -3,7 +3,7 @@ using TextComponents.Create;
 
 namespace TextComponentsTests
 {
-  public class TextFragmentMend51Tests
+  public class TextFragmentTests
   {
     static TextFragment Fragment(string text, int start, int length)
     {

@@ -5,7 +5,7 @@ using Rhino.Geometry;
 
 namespace TextComponentsTests
 {
-  public class VolumeCentroidMend55Tests
+  public class VolumeCentroidTests
   {
     // A cube of 10 cm in a document in metres: one litre, one kilogram at the default density.
     [Fact]

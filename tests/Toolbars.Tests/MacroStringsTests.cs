@@ -3,7 +3,7 @@ using System.Text;
 using Toolbars.Commands;
 
 /// <summary>The CSV of TestExtractToolbarMacroStrings, read back by TestImportToolbarMacroStrings.</summary>
-public class MacroStringsMend51Tests
+public class MacroStringsTests
 {
   [Fact]
   public void ValuesWithBackslashesReadBackAsWritten()

@@ -7,7 +7,7 @@ using TransformComponents.Utility;
 namespace TransformComponentsTests
 {
   /// <summary>Mends of issue 53 in part 032 (analysis, array along curve, transform without rotation).</summary>
-  public class AnalysisMend53Tests
+  public class AnalysisTests
   {
     [Fact]
     public void DecomposeRigidGivesATranslationTransform()

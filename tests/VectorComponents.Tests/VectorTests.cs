@@ -16,7 +16,7 @@ using VectorComponents.Vectors;
 namespace VectorComponentsTests
 {
   /// <summary>Part 033's mends of issue 53, each on plain input through part 006's document.</summary>
-  public class VectorMend53Tests
+  public class VectorTests
   {
     [Fact]
     public void DecimateKeepsEveryPointWhenTheRadiusIsNegative()
