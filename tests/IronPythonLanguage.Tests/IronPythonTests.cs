@@ -24,9 +24,9 @@ public class IronPythonTests
   public void ScriptRunInAGroupImportsAModuleFromItsFolder()
   {
     var folder = Directory.CreateTempSubdirectory("ipy-group-").FullName;
-    File.WriteAllText(Path.Combine(folder, "mend55_helper.py"), "x = 42\n");
+    File.WriteAllText(Path.Combine(folder, "group_helper.py"), "x = 42\n");
     var script = Path.Combine(folder, "main.py");
-    File.WriteAllText(script, "import mend55_helper\nb = mend55_helper.x\n");
+    File.WriteAllText(script, "import group_helper\nb = group_helper.x\n");
     var language = TestPython2.Start();
     var code = language.CreateCode(Guid.NewGuid(), new FileStorage(script));
     code.Outputs.Add("b");

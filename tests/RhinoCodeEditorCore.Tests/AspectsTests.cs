@@ -11,7 +11,7 @@ using Rhino.Runtime.Code.Editor.Models;
 
 namespace RhinoCodeEditorCore.Tests;
 
-// Mends of issue 53 in part 039's aspects, run through the editor core's own classes.
+// Part 039's aspects, run through the editor core's own classes.
 public class AspectsTests
 {
   // The history's own async edit (as replace-all makes it) is not taken for an outside edit, so the

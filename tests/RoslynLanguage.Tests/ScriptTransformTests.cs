@@ -7,7 +7,7 @@ using Rhino.Runtime.Code.Languages.Roslyn;
 
 namespace RoslynLanguage.Tests;
 
-// Issue 53: scripts and libraries as the C# language rewrites them before compiling.
+// Scripts and libraries as the C# language rewrites them before compiling.
 public class ScriptTransformTests
 {
   // A reference to a missing file is refused without spoiling the editor support's later reference edits.
@@ -18,7 +18,7 @@ public class ScriptTransformTests
     code.BeginSupport();
     Assert.NotNull(code.Workspace);
 
-    Assert.ThrowsAny<IOException>(() => code.References.Add(CompileReference.FromPath(Path.Combine(Path.GetTempPath(), "missing-mend53.dll"))));
+    Assert.ThrowsAny<IOException>(() => code.References.Add(CompileReference.FromPath(Path.Combine(Path.GetTempPath(), "missing-reference.dll"))));
     code.References.Add(CompileReference.FromAssembly(typeof(System.Xml.XmlDocument)));
 
     code.EndSupport();
