@@ -1167,8 +1167,7 @@ internal sealed class CSharpSyntaxTraceSprinkler : CSharpSyntaxRewriter
 			new SyntaxList<CatchClauseSyntax>(catchClauses),
 			@finally: null);
 
-		var captureStatements = SyntaxFactory.List<StatementSyntax>([tryStatement]);
-		return captureStatements;
+		return SyntaxFactory.List<StatementSyntax>([tryStatement]);
 	}
 
 	/// <summary>
@@ -1199,8 +1198,7 @@ internal sealed class CSharpSyntaxTraceSprinkler : CSharpSyntaxRewriter
 			new SyntaxList<CatchClauseSyntax>(catchClauses),
 			@finally: null);
 
-		var captureStatements = SyntaxFactory.List<StatementSyntax>([tryStatement]);
-		return captureStatements;
+		return SyntaxFactory.List<StatementSyntax>([tryStatement]);
 	}
 
 	SyntaxList<StatementSyntax> ConvertStatements(

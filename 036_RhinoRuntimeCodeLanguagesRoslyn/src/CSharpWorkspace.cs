@@ -308,8 +308,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
             try
             {
                 var defaultAssemblies = MefHostServices.DefaultAssemblies;
-                var host = MefHostServices.Create(defaultAssemblies);
-                return host;
+                return MefHostServices.Create(defaultAssemblies);
             }
             catch (Exception ex)
             {

@@ -40,8 +40,7 @@ namespace Rhino.Runtime.Code.Languages.Roslyn
             // The output name comes from the code Id in lower case, so each script compiles to its
             // own assembly name.
             var outputName = Id.ToString().ToLower() + ".dll";
-            var r = VBCompiler.TryCompile(new VBCompileRequest(context, LanguageVersion, outputName, sources, compileRefs, null, optimize), out data, out diagnosis);
-            return r;
+            return VBCompiler.TryCompile(new VBCompileRequest(context, LanguageVersion, outputName, sources, compileRefs, null, optimize), out data, out diagnosis);
         }
     }
 

@@ -885,8 +885,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
       protected virtual string GetLanguageDescription()
       {
-        var str = m_model.GetLanguageDescription(Code.Language.Id);
-        return str;
+        return m_model.GetLanguageDescription(Code.Language.Id);
       }
 
       protected virtual string GetStorageDescription()

@@ -47,8 +47,7 @@ class ProxyCommand : Command
         try
         {
             // RunCommand is protected in Rhino.Command; reflect to call it
-            var result = (Rhino.Commands.Result)s_runCommand.Invoke(m_inner, new object[] { doc, mode })!;
-            return result;
+            return (Rhino.Commands.Result)s_runCommand.Invoke(m_inner, new object[] { doc, mode })!;
         }
         catch (TargetInvocationException tex)
         {
