@@ -422,37 +422,37 @@ public class CSharpCompletionProvider : ICSharpCompletionProvider, ICSharpComple
       // `= $` in variable, parameter, field and property declarations
       case EqualsValueClauseSyntax:
 
-        if (node.FirstAncestorOrSelf<VariableDeclarationSyntax>() is { Type: { } type2 } vd2 && vd2.Variables.Select(v => v.Identifier) is { } ids2)
+        if (node.FirstAncestorOrSelf<VariableDeclarationSyntax>() is { Type: { } initType } initVd && initVd.Variables.Select(v => v.Identifier) is { } initIds)
         {
-          if (!type2.IsVar)
-            return GetAssignProvider(context, type2, ids2);
+          if (!initType.IsVar)
+            return GetAssignProvider(context, initType, initIds);
           else
-            return GetAssignProvider(context, ids2);
+            return GetAssignProvider(context, initIds);
         }
 
         // `string foo(int a = $`
-        if (node.FirstAncestorOrSelf<ParameterSyntax>() is { Type: { } type3 } ps)
+        if (node.FirstAncestorOrSelf<ParameterSyntax>() is { Type: { } parameterType } ps)
         {
-          if (!type3.IsVar)
-            return GetAssignProvider(context, type3, ps.Identifier);
+          if (!parameterType.IsVar)
+            return GetAssignProvider(context, parameterType, ps.Identifier);
           else
             return GetAssignProvider(context, ps.Identifier);
         }
 
         // `string foo = $;` as a field
-        if (node.FirstAncestorOrSelf<FieldDeclarationSyntax>() is { Declaration: { Type: { } type4 } fieldDecl } && fieldDecl.Variables.Select(v => v.Identifier) is { } ids4)
+        if (node.FirstAncestorOrSelf<FieldDeclarationSyntax>() is { Declaration: { Type: { } fieldType } fieldDecl } && fieldDecl.Variables.Select(v => v.Identifier) is { } fieldIds)
         {
-          if (!type4.IsVar)
-            return GetAssignProvider(context, type4, ids4);
+          if (!fieldType.IsVar)
+            return GetAssignProvider(context, fieldType, fieldIds);
           else
-            return GetAssignProvider(context, ids4);
+            return GetAssignProvider(context, fieldIds);
         }
 
         // `string Foo { get; } = $`
-        if (node.FirstAncestorOrSelf<PropertyDeclarationSyntax>() is { Type: { } type5 } propDecl)
+        if (node.FirstAncestorOrSelf<PropertyDeclarationSyntax>() is { Type: { } propertyType } propDecl)
         {
-          if (!type5.IsVar)
-            return GetAssignProvider(context, type5, propDecl.Identifier);
+          if (!propertyType.IsVar)
+            return GetAssignProvider(context, propertyType, propDecl.Identifier);
           else
             return GetAssignProvider(context, propDecl.Identifier);
         }

@@ -68,10 +68,10 @@ namespace RhinoCodePlatform.Themes
       // any style flags.
       if (isZen)
       {
-        var trueKey2 = superBase + baseBase + key;
-        if (s_resources.Contains(trueKey2))
+        var fallbackKey = superBase + baseBase + key;
+        if (s_resources.Contains(fallbackKey))
         {
-          correctedkey = trueKey2;
+          correctedkey = fallbackKey;
           return true;
         }
       }
@@ -93,10 +93,10 @@ namespace RhinoCodePlatform.Themes
 
         if (isZen)
         {
-          var trueKey2 = superBase + baseBase + key;
-          if (s_resources.Contains(trueKey2))
+          var fallbackKey = superBase + baseBase + key;
+          if (s_resources.Contains(fallbackKey))
           {
-            correctedkey = trueKey2;
+            correctedkey = fallbackKey;
             return true;
           }
         }
@@ -119,10 +119,10 @@ namespace RhinoCodePlatform.Themes
 
         if (isZen)
         {
-          var trueKey2 = superBase + baseBase + key;
-          if (s_resources.Contains(trueKey2))
+          var fallbackKey = superBase + baseBase + key;
+          if (s_resources.Contains(fallbackKey))
           {
-            correctedkey = trueKey2;
+            correctedkey = fallbackKey;
             return true;
           }
         }

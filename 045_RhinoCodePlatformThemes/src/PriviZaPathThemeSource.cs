@@ -90,10 +90,10 @@ namespace RhinoCodePlatform.Themes
 
       if (isZen)
       {
-        var trueKey2 = System.IO.Path.Combine(m_folder, key);
-        if (File.Exists(trueKey2))
+        var fallbackKey = System.IO.Path.Combine(m_folder, key);
+        if (File.Exists(fallbackKey))
         {
-          correctedkey = trueKey2;
+          correctedkey = fallbackKey;
           return true;
         }
       }
@@ -115,10 +115,10 @@ namespace RhinoCodePlatform.Themes
 
         if (isZen)
         {
-          var trueKey2 = System.IO.Path.Combine(m_folder, key);
-          if (File.Exists(trueKey2))
+          var fallbackKey = System.IO.Path.Combine(m_folder, key);
+          if (File.Exists(fallbackKey))
           {
-            correctedkey = trueKey2;
+            correctedkey = fallbackKey;
             return true;
           }
         }
@@ -138,10 +138,10 @@ namespace RhinoCodePlatform.Themes
 
         if (isZen)
         {
-          var trueKey2 = System.IO.Path.Combine(m_folder, key);
-          if (File.Exists(trueKey2))
+          var fallbackKey = System.IO.Path.Combine(m_folder, key);
+          if (File.Exists(fallbackKey))
           {
-            correctedkey = trueKey2;
+            correctedkey = fallbackKey;
             return true;
           }
         }

@@ -272,9 +272,9 @@ namespace Rhino.Runtime.Code.Languages.IronPython2
           CompletionKind kind = CompletionKind.Module;
           try
           {
-            if (nsTracker[k] is object member && TryGetCompletionKind(member, out var k0))
+            if (nsTracker[k] is object member && TryGetCompletionKind(member, out var memberKind))
             {
-              kind = k0;
+              kind = memberKind;
             }
           }
           catch { }

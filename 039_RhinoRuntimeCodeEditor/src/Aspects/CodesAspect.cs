@@ -3952,9 +3952,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       item = default;
       if (TryGetCurrent(out TItem current))
       {
-        if (TryFind(current.GroupId, out TItem item0))
+        if (TryFind(current.GroupId, out TItem groupOwner))
         {
-          item = item0;
+          item = groupOwner;
         }
         else
         {

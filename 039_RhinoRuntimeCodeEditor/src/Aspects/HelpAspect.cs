@@ -574,8 +574,8 @@ public abstract class HelpAspect
 			libraries = libraries.Concat(libs);
 		}
 
-		var libs2 = await CreatePlatformLibrariesAsync();
-		libraries = libraries.Concat(libs2);
+		var platformLibs = await CreatePlatformLibrariesAsync();
+		libraries = libraries.Concat(platformLibs);
 
 		return libraries.ToArray();
 	}
@@ -783,15 +783,15 @@ public abstract class HelpAspect
 		var criteria = SearchCriteria.None;
 
 		// basic
-		if (reader.TryReadBoolean("hasLegacyLibs", out var v0)) m_hasLegacyLibs = v0;
+		if (reader.TryReadBoolean("hasLegacyLibs", out var hasLegacyLibs)) m_hasLegacyLibs = hasLegacyLibs;
 		// A missing criteria entry leaves SearchCriteria.None, so an empty search is restored
 		// rather than the current one.
-		if (reader.TryRead<SearchCriteria>("criteria", out var v1)) criteria = v1;
-		if (reader.TryRead<HelpExpanded>("tree", out var v2))
+		if (reader.TryRead<SearchCriteria>("criteria", out var storedCriteria)) criteria = storedCriteria;
+		if (reader.TryRead<HelpExpanded>("tree", out var expanded))
 		{
 			await RefreshWithCriteria(
 				criteria,
-				v2,
+				expanded,
 				Lock.NextToken());
 		}
 		else

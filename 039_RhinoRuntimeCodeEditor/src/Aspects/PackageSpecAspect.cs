@@ -461,8 +461,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       SetQueryStatusMessage(QueryStatus);
 
       // Step 4: Concatenate and reset
-      var results2 = results.Where(q => !existing.Contains(q));
-      var concat = existing.Concat(results2);
+      var newResults = results.Where(q => !existing.Contains(q));
+      var concat = existing.Concat(newResults);
       m_candidates.Reset(concat);
     }
 
