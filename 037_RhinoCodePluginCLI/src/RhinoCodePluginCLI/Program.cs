@@ -20,8 +20,8 @@ namespace RhinoCodePluginCLI
 {
   sealed class Program
   {
-    static readonly Assembly m_assembly = typeof(Program).Assembly;
-    public static Version Version { get; } = m_assembly.GetName().Version;
+    static readonly Assembly s_assembly = typeof(Program).Assembly;
+    public static Version Version { get; } = s_assembly.GetName().Version;
 
     static readonly Command[] s_commands = new Command[]
     {
@@ -228,7 +228,7 @@ Options:
     static IEnumerable<string> GetSearchPaths()
     {
       //Grab the standard paths and loop them...
-      string path = Path.GetDirectoryName(m_assembly.Location);
+      string path = Path.GetDirectoryName(s_assembly.Location);
       string systemPath = Path.GetDirectoryName(path);
       yield return path;
       yield return systemPath;
