@@ -33,10 +33,10 @@ namespace RhinoCodeEditor.Components
 					Graphics graphics = e.Graphics;
 					Size bounds = GetBounds();
 					Font fontPrimary = Theme.FontPrimary;
-					float num = fontPrimary.GetVisuallyAlignedY(bounds.Height);
+					float y = fontPrimary.GetVisuallyAlignedY(bounds.Height);
 					int itemPadding = Ruler.ItemPadding;
 					using SolidBrush brush = new SolidBrush(IsSelected ? Theme.TextAccentActiveColor : Theme.TextActiveColor);
-					graphics.DrawText(fontPrimary, brush, itemPadding, num, Item.Title);
+					graphics.DrawText(fontPrimary, brush, itemPadding, y, Item.Title);
 				}
 			}
 		}

@@ -78,19 +78,19 @@ namespace RhinoCodeEditor.Components
 		protected virtual void DrawCommand(Graphics graphics, RectangleF bounds, Padding padding, Padding border)
 		{
 			SizeF sizeF = graphics.MeasureString(m_font, m_command.Title);
-			float num = (bounds.Height - sizeF.Height) / 2f;
+			float textY = (bounds.Height - sizeF.Height) / 2f;
 			// Layout runs right to left from the inner right edge: icon first, then spacing, then
 			// the title to its left.
-			float num2 = bounds.Right - (float)padding.Right;
+			float x = bounds.Right - (float)padding.Right;
 			if (m_command != null && Theme.TryGetIcon(m_command, out var icon, IconStyle.Default, IconSize.Compact))
 			{
-				float num3 = (bounds.Height - icon.Size.Height) / 2f;
-				num2 -= (float)icon.Size.Width;
-				graphics.DrawImage(icon, new PointF(num2, num3));
-				num2 -= (float)Ruler.Spacing;
+				float iconY = (bounds.Height - icon.Size.Height) / 2f;
+				x -= (float)icon.Size.Width;
+				graphics.DrawImage(icon, new PointF(x, iconY));
+				x -= (float)Ruler.Spacing;
 			}
-			num2 -= sizeF.Width;
-			graphics.DrawText(m_font, m_textColor, num2, num, m_command.Title);
+			x -= sizeF.Width;
+			graphics.DrawText(m_font, m_textColor, x, textY, m_command.Title);
 		}
 		protected virtual void OnCommandChanged()
 		{

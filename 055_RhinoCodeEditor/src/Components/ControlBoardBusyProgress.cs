@@ -61,32 +61,32 @@ namespace RhinoCodeEditor.Components
 		public override void Draw(Graphics graphics, RectangleF bounds, Padding padding, Padding border)
 		{
 			float height;
-			float num;
+			float top;
 			if (m_drawThinBar)
 			{
 				DrawBorders(graphics, bounds, border);
 				height = m_height;
-				num = ((m_location == ControlBoardLocation.Top) ? 0f : (bounds.Height - (float)m_height));
+				top = ((m_location == ControlBoardLocation.Top) ? 0f : (bounds.Height - (float)m_height));
 			}
 			else
 			{
 				height = bounds.Height;
-				num = 0f;
+				top = 0f;
 			}
 			// One period is a block plus its gap, 128 + 6 = 134 px with the defaults; the offset
 			// wraps at that length so it stays bounded.
-			float num2 = m_width + m_spacing;
-			if (m_offset >= num2)
+			float period = m_width + m_spacing;
+			if (m_offset >= period)
 			{
 				m_offset = 0;
 			}
 			// Starting one period to the left leaves no empty gap at the left edge while blocks
 			// slide in.
-			float num3 = m_offset - num2;
-			while (num3 < bounds.Width)
+			float x = m_offset - period;
+			while (x < bounds.Width)
 			{
-				graphics.FillRectangle(m_color, new RectangleF(num3, num, m_width, height));
-				num3 += num2;
+				graphics.FillRectangle(m_color, new RectangleF(x, top, m_width, height));
+				x += period;
 			}
 			// The offset advances inside Draw, so the animation speed follows the frame rate.
 			m_offset += m_speed;

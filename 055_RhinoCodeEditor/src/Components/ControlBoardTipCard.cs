@@ -69,24 +69,24 @@ namespace RhinoCodeEditor.Components
 		{
 			// Widths come from the current client size and are clamped at zero, so the card must
 			// be sized before its content changes.
-			int num = base.ClientSize.Width - m_padding.Horizontal;
-			num = ((num >= 0) ? num : 0);
+			int maxWidth = base.ClientSize.Width - m_padding.Horizontal;
+			maxWidth = ((maxWidth >= 0) ? maxWidth : 0);
 			return new FormattedText
 			{
 				Text = header,
-				MaximumWidth = num,
+				MaximumWidth = maxWidth,
 				Wrap = FormattedTextWrapMode.None,
 				Font = m_headerFont
 			};
 		}
 		protected FormattedText FormatMessage(string message)
 		{
-			int num = base.ClientSize.Width - m_padding.Horizontal;
-			num = ((num >= 0) ? num : 0);
+			int maxWidth = base.ClientSize.Width - m_padding.Horizontal;
+			maxWidth = ((maxWidth >= 0) ? maxWidth : 0);
 			return new FormattedText
 			{
 				Text = message,
-				MaximumWidth = num,
+				MaximumWidth = maxWidth,
 				Wrap = FormattedTextWrapMode.Word,
 				Font = m_msgFont
 			};
