@@ -81,13 +81,13 @@ namespace RhinoCodeEditor.Components
 			float textY = (bounds.Height - sizeF.Height) / 2f;
 			// Layout runs right to left from the inner right edge: icon first, then spacing, then
 			// the title to its left.
-			float x = bounds.Right - (float)padding.Right;
+			float x = bounds.Right - padding.Right;
 			if (m_command != null && Theme.TryGetIcon(m_command, out var icon, IconStyle.Default, IconSize.Compact))
 			{
 				float iconY = (bounds.Height - icon.Size.Height) / 2f;
-				x -= (float)icon.Size.Width;
+				x -= icon.Size.Width;
 				graphics.DrawImage(icon, new PointF(x, iconY));
-				x -= (float)Ruler.Spacing;
+				x -= Ruler.Spacing;
 			}
 			x -= sizeF.Width;
 			graphics.DrawText(m_font, m_textColor, x, textY, m_command.Title);

@@ -66,7 +66,7 @@ namespace RhinoCodeEditor.Components
 			{
 				DrawBorders(graphics, bounds, border);
 				height = m_height;
-				top = ((m_location == ControlBoardLocation.Top) ? 0f : (bounds.Height - (float)m_height));
+				top = ((m_location == ControlBoardLocation.Top) ? 0f : (bounds.Height - m_height));
 			}
 			else
 			{
@@ -99,7 +99,7 @@ namespace RhinoCodeEditor.Components
 		protected virtual void DrawMessage(Graphics graphics, RectangleF bounds, Padding padding)
 		{
 			SizeF sizeF = graphics.MeasureString(m_font, m_adjustedText);
-			float x = bounds.Right - sizeF.Width - (float)padding.Right;
+			float x = bounds.Right - sizeF.Width - padding.Right;
 			float y = (bounds.Height - sizeF.Height) / 2f;
 			graphics.DrawText(m_font, m_textColor, x, y, m_adjustedText);
 		}

@@ -68,7 +68,7 @@ namespace RhinoCodeEditor.Components
 				DrawBorders(graphics, bounds, border);
 				float width = bounds.Width * m_position;
 				// Bottom placement starts the strip m_height above the lower edge.
-				float y = ((m_location == ControlBoardLocation.Top) ? 0f : (bounds.Height - (float)m_height));
+				float y = ((m_location == ControlBoardLocation.Top) ? 0f : (bounds.Height - m_height));
 				rectangle = new RectangleF(bounds.X, y, width, m_height);
 			}
 			else
@@ -85,7 +85,7 @@ namespace RhinoCodeEditor.Components
 		protected virtual void DrawMessage(Graphics graphics, RectangleF bounds, Padding padding)
 		{
 			SizeF sizeF = graphics.MeasureString(m_font, m_adjustedText);
-			float x = bounds.Right - sizeF.Width - (float)padding.Right;
+			float x = bounds.Right - sizeF.Width - padding.Right;
 			float y = (bounds.Height - sizeF.Height) / 2f;
 			graphics.DrawText(m_font, m_textColor, x, y, m_adjustedText);
 		}
