@@ -108,7 +108,6 @@ public abstract class TipDot<TCard> : BaseDrawable
       width: this.Width - 2,
       height: this.Height - 2);
 
-    var isHit = rect.Contains(mouseLocation);
-    return isHit;
+    return rect.Contains(mouseLocation);
   }
 }

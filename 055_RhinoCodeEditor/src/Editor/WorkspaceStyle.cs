@@ -34,8 +34,7 @@ class WorkspaceStyle : IEquatable<WorkspaceStyle>, ISerializable
         {
             return left ?? right;
         }
-        var style = new WorkspaceStyle();
-        return style;
+        return new WorkspaceStyle();
     }
     public static WorkspaceStyle operator |(WorkspaceStyle left, WorkspaceStyle right)
     {
@@ -43,8 +42,7 @@ class WorkspaceStyle : IEquatable<WorkspaceStyle>, ISerializable
         {
             return left ?? right;
         }
-        var style = new WorkspaceStyle();
-        return style;
+        return new WorkspaceStyle();
     }
     /// <summary>
     /// Equality rests on the hash of Window alone.
