@@ -29,7 +29,7 @@ namespace RhinoCodeEditor.Components
 			TitleBinding.BindDataContext<IEditorHelpCard>(m => m.Title);
 
 			m_container.Content = new Panel() {
-				Padding = new Padding((int)Ruler.Spacing, (int)Ruler.Spacing),
+				Padding = new Padding(Ruler.Spacing, Ruler.Spacing),
 				Content = m_description
 			};
 		}

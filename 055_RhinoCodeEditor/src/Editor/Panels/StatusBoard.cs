@@ -138,8 +138,8 @@ namespace RhinoCodeEditor.Editor.Panels
                     int y = border.Top;
                     // The fill spans dx on each side of the center, so its width is twice the
                     // tween value.
-                    int width = (int)Convert.ToInt16(dx * 2);
-                    int height = (int)Convert.ToInt16(bounds.Height - border.Vertical);
+                    int width = Convert.ToInt16(dx * 2);
+                    int height = Convert.ToInt16(bounds.Height - border.Vertical);
 
                     Eto.Drawing.Rectangle fill = new Eto.Drawing.Rectangle(x, y, width, height);
                     graphics.FillRectangle(_sbBackground, fill);
@@ -185,7 +185,7 @@ namespace RhinoCodeEditor.Editor.Panels
             _font = SystemFonts.Default(RhinoCode.TargetOS == TargetOS.Mac ? 11 : null);
             _sbBackground = theme.TabColor;
             _iconSize = theme.GetIconSize(IconSize.Compact);
-            _statIconSize = new Eto.Drawing.Size((int)Convert.ToInt16(_iconSize.Width / 2f), _iconSize.Height);
+            _statIconSize = new Eto.Drawing.Size(Convert.ToInt16(_iconSize.Width / 2f), _iconSize.Height);
 
             foreach (var icons in _specs.Values)
                 icons.UpdateTheme(theme, _statIconSize);
