@@ -30,16 +30,16 @@ public class EditorConsoleSplitter: TraySplitter<TrayTabs>
     Orientation = Orientation.Vertical;
     // Both flags feed the same handler, which reads the model again, so a change to either one
     // decides which codes panel to show.
-    var b3 = Binding.Delegate<EditorConsoleSplitter, bool>(
+    var hasCodesBinding = Binding.Delegate<EditorConsoleSplitter, bool>(
       null, (_, c) => { OnModelChanged(); },
       defaultGetValue: false, defaultSetValue: false);
     // The values passed in are ignored; OnModelChanged always reads the current flags from the
     // model.
-    this.BindDataContext(b3, Binding.Property((IEditor m) => m.Codes.HasCodes), DualBindingMode.TwoWay, false, false);
-    var b4 = Binding.Delegate<EditorConsoleSplitter, bool>(
+    this.BindDataContext(hasCodesBinding, Binding.Property((IEditor m) => m.Codes.HasCodes), DualBindingMode.TwoWay, false, false);
+    var hasPreviewBinding = Binding.Delegate<EditorConsoleSplitter, bool>(
       null, (_, c) => { OnModelChanged(); },
       defaultGetValue: false, defaultSetValue: false);
-    this.BindDataContext(b4, Binding.Property((IEditor m) => m.Codes.HasPreview), DualBindingMode.TwoWay, false, false);
+    this.BindDataContext(hasPreviewBinding, Binding.Property((IEditor m) => m.Codes.HasPreview), DualBindingMode.TwoWay, false, false);
 
     ExpandedBinding.BindDataContext<IEditor>(m => m.ShowConsole, DualBindingMode.TwoWay);
 
