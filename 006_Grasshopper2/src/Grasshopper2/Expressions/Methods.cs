@@ -120,16 +120,16 @@ namespace Grasshopper2.Expressions
       }
       if (value is decimal)
       {
-        decimal num1 = (decimal) value;
+        decimal num = (decimal) value;
         // The range is checked before truncating, so the final cast to int cannot overflow.
-        if (num1 < int.MinValue || num1 > int.MaxValue)
+        if (num < int.MinValue || num > int.MaxValue)
           throw new OverflowException("Number is too large for a 32-bit integer");
-        decimal num2 = decimal.Truncate(num1);
+        decimal truncated = decimal.Truncate(num);
         // A value such as 2.5m truncates to 2, which differs from the input, so it is rejected
         // instead of being silently rounded.
-        if (num2 != num1)
+        if (truncated != num)
           throw new InvalidCastException("Numbers with decimal parts cannot be converted into integers.");
-        return (int) num2;
+        return (int) truncated;
       }
       string singular = Naming.Format(value.GetType(), GrammarNumber.Plural, GrammarArticle.None, GrammarCasing.Lower);
       throw new MessageException("Non-Numeric Data", singular + " are not numeric.");

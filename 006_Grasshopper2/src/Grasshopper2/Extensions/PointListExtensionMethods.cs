@@ -598,13 +598,13 @@ namespace Grasshopper2.Extensions
       ts[0] = 0;
       ps[0] = points[0];
       int targetIndex = 1;
-      double num2 = segment;
+      double offset = segment;
 
       for (int i = 0; i < points.Count - 1; i++)
       {
-        num2 = DivideLine(points, i, segment, num2, ref targetIndex, ts, ps);
+        offset = DivideLine(points, i, segment, offset, ref targetIndex, ts, ps);
         
-        if (double.IsInfinity(num2))
+        if (double.IsInfinity(offset))
           break;
       }
     }
@@ -713,19 +713,19 @@ namespace Grasshopper2.Extensions
           p = line.PointAt(t);
           return true;
         case LineSphereIntersection.Multiple:
-          double num1 = line.ClosestParameter(p1);
-          double num2 = line.ClosestParameter(p2);
-          Maths.Sort(ref num1, ref num2);
+          double t1 = line.ClosestParameter(p1);
+          double t2 = line.ClosestParameter(p2);
+          Maths.Sort(ref t1, ref t2);
 
-          if (num1 > 0.0 && num1 <= 1.0)
+          if (t1 > 0.0 && t1 <= 1.0)
           {
-            t = num1;
+            t = t1;
             p = line.PointAt(t);
             return true;
           }
-          else if (num2 > 0.0 && num2 <= 1.0)
+          else if (t2 > 0.0 && t2 <= 1.0)
           {
-            t = num2;
+            t = t2;
             p = line.PointAt(t);
             return true;
           }

@@ -75,7 +75,7 @@ namespace Grasshopper2.UI.Tooltip
             if (string.IsNullOrWhiteSpace(name))
                 name = _object?.Nomen.Name;
 
-            var text2 = new StackLayout
+            var textLayout = new StackLayout
             {
                 Orientation = Orientation.Vertical,
                 Spacing = 2,
@@ -85,7 +85,7 @@ namespace Grasshopper2.UI.Tooltip
 
             if (!string.IsNullOrWhiteSpace(name))
             {
-                text2.Items.Add(new Label
+                textLayout.Items.Add(new Label
                 {
                     Text = $"Reported by '{name}'.",
                     TextColor = SystemColors.DisabledText,
@@ -93,7 +93,7 @@ namespace Grasshopper2.UI.Tooltip
             }
 
             if (icon is null)
-                return text2;
+                return textLayout;
 
             var image = new ImageView { Image = icon, Size = new Size(32, 32) };
 
@@ -104,7 +104,7 @@ namespace Grasshopper2.UI.Tooltip
                 {
                     new TableRow(
                         new TableCell(image, false),
-                        new TableCell(text2, true))
+                        new TableCell(textLayout, true))
                 }
             };
         }
