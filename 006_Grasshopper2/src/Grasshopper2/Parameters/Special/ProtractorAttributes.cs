@@ -224,13 +224,13 @@ namespace Grasshopper2.Parameters.Special
       if (Dial4.Disc.Radius > Dial3.Disc.Radius + 0.1f)
       {
         Dial4.DrawDisc(context.Graphics, edge, fill, 3);
-        Dial4.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dam(α.Degrees));
+        Dial4.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => ArcSecondsLabel(α.Degrees));
       }
 
       if (Dial3.Disc.Radius > Dial2.Disc.Radius + 0.1f)
       {
         Dial3.DrawDisc(context.Graphics, edge, fill, 2);
-        Dial3.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dal(α.Degrees));
+        Dial3.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => ArcMinutesLabel(α.Degrees));
       }
 
       if (Dial2.Disc.Radius > Dial1.Disc.Radius + 0.1f)
@@ -250,25 +250,25 @@ namespace Grasshopper2.Parameters.Special
       if (Dial4.Disc.Radius > Dial3.Disc.Radius + 0.1f)
       {
         Dial4.DrawDisc(context.Graphics, edge, fill, 3);
-        Dial4.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dan(α.Radians, 4));
+        Dial4.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => PiMultipleLabel(α.Radians, 4));
       }
 
       if (Dial3.Disc.Radius > Dial2.Disc.Radius + 0.1f)
       {
         Dial3.DrawDisc(context.Graphics, edge, fill, 2);
-        Dial3.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dan(α.Radians, 3));
+        Dial3.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => PiMultipleLabel(α.Radians, 3));
       }
 
       if (Dial2.Disc.Radius > Dial1.Disc.Radius + 0.1f)
       {
         Dial2.DrawDisc(context.Graphics, edge, fill, 1);
-        Dial2.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dan(α.Radians, 2));
+        Dial2.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => PiMultipleLabel(α.Radians, 2));
       }
 
       if (Dial1.Disc.Radius > 1)
       {
         Dial1.DrawDisc(context.Graphics, edge, fill, 0);
-        Dial1.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dan(α.Radians, 1));
+        Dial1.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => PiMultipleLabel(α.Radians, 1));
       }
     }
     private void DrawFractionalTurns(Grasshopper2.Eto.Drawing.Context context, RectangleF bounds, Color fill, Color edge)
@@ -276,25 +276,25 @@ namespace Grasshopper2.Parameters.Special
       if (Dial4.Disc.Radius > Dial3.Disc.Radius + 0.1f)
       {
         Dial4.DrawDisc(context.Graphics, edge, fill, 3);
-        Dial4.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dap(α.Turns, 6, "{0:0} μt"));
+        Dial4.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => FractionalTurnLabel(α.Turns, 6, "{0:0} μt"));
       }
 
       if (Dial3.Disc.Radius > Dial2.Disc.Radius + 0.1f)
       {
         Dial3.DrawDisc(context.Graphics, edge, fill, 2);
-        Dial3.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dap(α.Turns, 3, "{0:0} mt"));
+        Dial3.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => FractionalTurnLabel(α.Turns, 3, "{0:0} mt"));
       }
 
       if (Dial2.Disc.Radius > Dial1.Disc.Radius + 0.1f)
       {
         Dial2.DrawDisc(context.Graphics, edge, fill, 1);
-        Dial2.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dap(α.Turns, 2, "{0:0} ct"));
+        Dial2.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => FractionalTurnLabel(α.Turns, 2, "{0:0} ct"));
       }
 
       if (Dial1.Disc.Radius > 1)
       {
         Dial1.DrawDisc(context.Graphics, edge, fill, 0);
-        Dial1.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => dao(α.Turns));
+        Dial1.DrawLabels(context.Graphics, bounds, Owner.Angle, StandardFonts.Sans(), edge, Owner.Mode, α => TenthTurnsLabel(α.Turns));
       }
     }
 
@@ -302,18 +302,18 @@ namespace Grasshopper2.Parameters.Special
     /// Arc-minutes of the fractional degree, ignoring sign. For example, 12.5° gives 0.5 × 60 =
     /// "30′".
     /// </summary>
-    internal static string dal(double degrees)
+    internal static string ArcMinutesLabel(double degrees)
       => ((int)System.Math.Round(60 * System.Math.Abs(degrees).FractionalPart())).ToString() + "′";
     /// <summary>
     /// Arc-seconds taken modulo 60. For example, 0.0125° gives 0.0125 × 3600 = 45, shown as "45″".
     /// </summary>
-    internal static string dam(double degrees)
+    internal static string ArcSecondsLabel(double degrees)
       => ((int)System.Math.Round(3600 * System.Math.Abs(degrees).FractionalPart()) % 60).ToString() + "″";
     /// <summary>
     /// Shows the value as a multiple of π. For example, π/2 with 2 decimals gives "0.50π". Any
     /// decimals value outside 0 to 4 uses up to eight decimals.
     /// </summary>
-    internal static string dan(double rad, int decimals)
+    internal static string PiMultipleLabel(double rad, int decimals)
     {
       rad /= System.Math.PI;
       switch (decimals)
@@ -334,21 +334,21 @@ namespace Grasshopper2.Parameters.Special
     }
     /// <summary>
     /// Only values whose tenth is within 0.05 of a whole number get a label, and all others return
-    /// an empty string. For example, 3 passes, since 10 × 3 = 30, and formats as dap(0.3, 1, …) =
+    /// an empty string. For example, 3 passes, since 10 × 3 = 30, and formats as FractionalTurnLabel(0.3, 1, …) =
     /// "+3.0 t". A value of 0.25 gives 2.5 and is skipped.
     /// </summary>
-    internal static string dao(double turns)
+    internal static string TenthTurnsLabel(double turns)
     {
       if (System.Math.Abs(10 * turns - System.Math.Round(10 * turns)) > 0.05)
         return string.Empty;
 
-      return dap(0.1 * turns, 1, "{0:0.0} t");
+      return FractionalTurnLabel(0.1 * turns, 1, "{0:0.0} t");
     }
     /// <summary>
     /// The sign is taken before whole turns are discarded, and zero counts as "+". Only the
     /// fractional turn is scaled by 10^power. For example, -1.25 turns with power 2 gives "-25 ct".
     /// </summary>
-    internal static string dap(double turns, int power, string mask)
+    internal static string FractionalTurnLabel(double turns, int power, string mask)
     {
       var sign = turns >= 0 ? "+" : "-";
       turns = System.Math.Abs(turns);
