@@ -67,13 +67,13 @@ public sealed class ToggleObject : Parameter<bool>, ISolutionPriority
         {
           if (preset.Value == true)
           {
-            if (!dct(preset.Name, ref true_name)) return;
-            if (!dct(preset.Info, ref true_info)) return;
+            if (!MatchOrAssign(preset.Name, ref true_name)) return;
+            if (!MatchOrAssign(preset.Info, ref true_info)) return;
           }
           else
           {
-            if (!dct(preset.Name, ref false_name)) return;
-            if (!dct(preset.Info, ref false_info)) return;
+            if (!MatchOrAssign(preset.Name, ref false_name)) return;
+            if (!MatchOrAssign(preset.Info, ref false_info)) return;
           }
         }
       }
@@ -172,7 +172,7 @@ public sealed class ToggleObject : Parameter<bool>, ISolutionPriority
   /// Fills target on first use when it is null or empty. After that, returns false if a later text
   /// differs ignoring case, e.g. "On" then "on" passes, "On" then "Off" fails.
   /// </summary>
-  internal static bool dct(string? text, ref string? target)
+  internal static bool MatchOrAssign(string? text, ref string? target)
   {
     if (string.IsNullOrEmpty(target))
     {

@@ -708,13 +708,13 @@ namespace Grasshopper2.Types.Constraints.Goals
 
             // Finds which line end and arc end are closest and orients both so that the line ends
             // where the arc starts.
-            if (cio(da, db, dc, dd))
+            if (IsSmallest(da, db, dc, dd))
             {
                 ll.Flip();
                 SolveLineArcTangent(ref ll, ref aa);
                 ll.Flip();
             }
-            else if (cio(db, da, dc, dd))
+            else if (IsSmallest(db, da, dc, dd))
             {
                 ll.Flip();
                 aa.Reverse();
@@ -722,7 +722,7 @@ namespace Grasshopper2.Types.Constraints.Goals
                 ll.Flip();
                 aa.Reverse();
             }
-            else if (cio(dc, da, db, dd))
+            else if (IsSmallest(dc, da, db, dd))
                 SolveLineArcTangent(ref ll, ref aa);
             else
             {
@@ -850,7 +850,7 @@ namespace Grasshopper2.Types.Constraints.Goals
         /// True only when test is not greater than any of the values, that is, it is the smallest
         /// or tied.
         /// </summary>
-        internal static bool cio(double test, params double[] values)
+        internal static bool IsSmallest(double test, params double[] values)
         {
             for (int i = 0; i < values.Length; i++)
             {
