@@ -658,7 +658,7 @@ namespace Grasshopper2.UI.Canvas
       return false;
     }
 
-    internal static bool dqe(string uri, out string? f)
+    internal static bool TryResolveEncryptedUri(string uri, out string? file)
     {
       uri = DocumentationPlatform.Database.DecryptUri(uri);
       var idx = uri.IndexOf("file=");
@@ -671,11 +671,11 @@ namespace Grasshopper2.UI.Canvas
         uri = Grasshopper2.Documentation.Docs.Database.FindFile(uri);
         if (System.IO.File.Exists(uri))
         {
-          f = uri;
+          file = uri;
           return true;
         }
       }
-      f = null;
+      file = null;
       return false;
     }
 
@@ -725,7 +725,7 @@ namespace Grasshopper2.UI.Canvas
         var embeddedImagePath = docs?.EncryptedImagePath(text);
         if (embeddedImagePath is not null)
         {
-          return dqe(embeddedImagePath, out file);
+          return TryResolveEncryptedUri(embeddedImagePath, out file);
         }
 
         text = docs?.ContentLinkFor(text) ?? text;
@@ -737,7 +737,7 @@ namespace Grasshopper2.UI.Canvas
           var q = text.IndexOf("?", "spec://".Length + 32);
           // q is never 0 here because the search starts after the prefix; q > 0 excludes the -1
           // returned when there is no '?'.
-          if(q > 0) return dqe(text.Substring(q + 1), out file);
+          if(q > 0) return TryResolveEncryptedUri(text.Substring(q + 1), out file);
         }
       }
       catch { }
