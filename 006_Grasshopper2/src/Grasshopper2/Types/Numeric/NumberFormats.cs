@@ -520,7 +520,7 @@ namespace Grasshopper2.Types.Numeric
 
   public struct NumericIntent
   {
-    private readonly double cne;
+    private readonly double _number;
     private bool _fracKnown;
     private Fraction _fraction;
     private bool _rootKnown;
@@ -529,7 +529,7 @@ namespace Grasshopper2.Types.Numeric
 
     public NumericIntent(double number)
     {
-      this.cne = number;
+      this._number = number;
       this._fracKnown = false;
       this._rootKnown = false;
       this._fraction = Fraction.Unset;
@@ -537,7 +537,7 @@ namespace Grasshopper2.Types.Numeric
       this._rootOrder = 0;
     }
 
-    public readonly double Number => cne;
+    public readonly double Number => _number;
 
     public bool IsValid => !double.IsNaN(Number);
     public bool IsFinite => IsValid && !double.IsInfinity(Number);
