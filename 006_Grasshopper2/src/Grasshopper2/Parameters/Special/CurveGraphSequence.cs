@@ -266,7 +266,7 @@ namespace Grasshopper2.Parameters.Special
       // Also catches a NaN length, because the comparison is false and epsilon becomes 1e-12.
       if (epsilon <= 0) epsilon = 1e-12;
 
-      double imp(double t)
+      double EvaluateInside(double t)
       {
         double tt = t;
         // Parameters are pulled strictly inside the span, so the boundary samples evaluate this
@@ -281,7 +281,7 @@ namespace Grasshopper2.Parameters.Special
       for (int i = 0; i <= InitialSamplesPerSpan; i++)
       {
         double t = spanDomain.ParameterAt(i / (double)InitialSamplesPerSpan);
-        ts.Add((t, imp(t)));
+        ts.Add((t, EvaluateInside(t)));
       }
 
       // y-range estimated over the initial samples
@@ -302,7 +302,7 @@ namespace Grasshopper2.Parameters.Special
       output.Add(ts[0]);
       for (int i = 0; i < ts.Count - 1; i++)
       {
-        Refine(imp, ts[i], ts[i + 1], MaxSubdivisionDepth, yTolerance, output);
+        Refine(EvaluateInside, ts[i], ts[i + 1], MaxSubdivisionDepth, yTolerance, output);
         output.Add(ts[i + 1]);
         // The cap is checked only between initial intervals. Once it is reached, the remaining
         // initial samples are not appended and the span's data ends early.

@@ -778,7 +778,7 @@ namespace Grasshopper2.Parameters.Special
 									var name = string.Format("{0}::{1} {2}", family, family, i);
 									var colour = OpenColor.Create(family, i);
 									var preset = new Preset<Types.Colour.Colour>(name, string.Empty, colour, (Types.Colour.Colour)colour);
-									ity(p: preset);
+									AddPreset(p: preset);
 								}
 							}
 						}
@@ -793,7 +793,7 @@ namespace Grasshopper2.Parameters.Special
 									// section can act as the category part of the name.
 									var category = nom.Section + "::" + nom.Name;
 									var preset = new Preset<Types.Colour.Gradient>(category, nom.Info, AverageColour(gradient: gr), gr);
-									ity(p: preset);
+									AddPreset(p: preset);
 								}
 							}
 						}
@@ -801,7 +801,7 @@ namespace Grasshopper2.Parameters.Special
 					}
 					foreach (var preset in ps.AllPresets)
 					{
-						ity(p: preset);
+						AddPreset(p: preset);
 					}
 					// Fallback names are the presets whose value equals an item in the parameter's
 					// persistent data, each name at most once and only the first match per item,
@@ -833,7 +833,7 @@ namespace Grasshopper2.Parameters.Special
 				// Returns 1 when a preset with the same name and an equal value is already listed,
 				// -1 when the name exists with a different value, and 0 when the name is new.
 				// Names compare ordinally, so "Red" and "red" are distinct.
-				int itx(IPreset p)
+				int CompareToListed(IPreset p)
 				{
 					foreach (var p0 in presets)
 					{
@@ -853,9 +853,9 @@ namespace Grasshopper2.Parameters.Special
 				}
 				// Only new names are added; equal duplicates from several connected parameters
 				// collapse into one entry, and the first parameter's preset keeps its position.
-				void ity(IPreset p)
+				void AddPreset(IPreset p)
 				{
-					var i = itx(p: p);
+					var i = CompareToListed(p: p);
 					switch (i)
 					{
 						case -1:

@@ -213,7 +213,7 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Boolean,
 					"Numeric.Booleans//Try and interpret contents as a boolean value. Possible constants include 'true', 'false', 'yes', and 'no'.",
 					On(Parsing.Notation.Boolean),
-					state => ddp(state, Parsing.Notation.Boolean),
+					state => SetNotation(state, Parsing.Notation.Boolean),
 					null);
 				style.OnColour = Eto.Drawing.OpenColor.Cyan5;
 
@@ -221,14 +221,14 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Numeric,
 					"Numeric.Numbers//Try and interpret contents as a numeric value. Use decimal points to force non-integer numbers.",
 					On(Parsing.Notation.Decimal),
-					state => ddp(state, Parsing.Notation.Decimal));
+					state => SetNotation(state, Parsing.Notation.Decimal));
 				type.OnColour = Eto.Drawing.OpenColor.Cyan4;
 
 				var angle = bar.AddRadioToggle(
 					StandardIcons.Parameters.Angle,
 					"Numeric.Angles//Try and interpret contents as an angle value. Suffix a number with an angular unit such as 'deg', 'degrees' or 'rad'.",
 					On(Parsing.Notation.Angle),
-					state => ddp(state, Parsing.Notation.Angle));
+					state => SetNotation(state, Parsing.Notation.Angle));
 				angle.OnColour = Eto.Drawing.OpenColor.Cyan3;
 
 				bar.AddSpacer("Numeric", "Spacer");
@@ -237,7 +237,7 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Function,
 					"Numeric.Functions//Try and interpret contents as a univariate function of x. For example 'sin(x)' or '0.3*x*x'",
 					On(Parsing.Notation.Function),
-					state => ddp(state, Parsing.Notation.Function));
+					state => SetNotation(state, Parsing.Notation.Function));
 				function.OnColour = Eto.Drawing.OpenColor.Cyan2;
 
 				panel.Add(new BarControl(bar));
@@ -248,7 +248,7 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Interval,
 					"Vectors.Intervals//Try and interpret contents as a numeric interval. Intervals must be written in the form '2 to 5.5'.",
 					On(Parsing.Notation.Interval),
-					state => ddp(state, Parsing.Notation.Interval));
+					state => SetNotation(state, Parsing.Notation.Interval));
 				interval.OnColour = Eto.Drawing.OpenColor.Teal5;
 
 				bar.AddSpacer("Vectors", "Spacer");
@@ -257,21 +257,21 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Vector,
 					"Vectors.Vectors//Try and interpret contents as a three-dimensional vector. The standard world vectors 'x', '-y', etc. are supported, as well as vectors in the form '(4 6 -2)' and 'v(0.2, 0.1, 0.0)'.",
 					On(Parsing.Notation.Vector),
-					state => ddp(state, Parsing.Notation.Vector));
+					state => SetNotation(state, Parsing.Notation.Vector));
 				vector.OnColour = Eto.Drawing.OpenColor.Teal4;
 
 				var point = bar.AddRadioToggle(
 					StandardIcons.Parameters.Point,
 					"Vectors.Points//Try and interpret contents as a three-dimensional point. Points are denoted using three separated numbers, optionally surrounded by parentheses.",
 					On(Parsing.Notation.Point),
-					state => ddp(state, Parsing.Notation.Point));
+					state => SetNotation(state, Parsing.Notation.Point));
 				point.OnColour = Eto.Drawing.OpenColor.Teal3;
 
 				var plane = bar.AddRadioToggle(
 					StandardIcons.Parameters.Plane,
 					"Vectors.Planes//Try and interpret contents as a three-dimensional plane. Only the standard word planes 'XY', 'YZ' etc. are supported.",
 					On(Parsing.Notation.Plane),
-					state => ddp(state, Parsing.Notation.Plane));
+					state => SetNotation(state, Parsing.Notation.Plane));
 				plane.OnColour = Eto.Drawing.OpenColor.Teal2;
 
 				panel.Add(new BarControl(bar));
@@ -282,14 +282,14 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Time,
 					"Time.Times//Try and interpret contents as a time duration value.",
 					On(Parsing.Notation.TimeSpan),
-					state => ddp(state, Parsing.Notation.TimeSpan));
+					state => SetNotation(state, Parsing.Notation.TimeSpan));
 				times.OnColour = Eto.Drawing.OpenColor.Lime5;
 
 				var dates = bar.AddRadioToggle(
 					StandardIcons.Parameters.Date,
 					"Time.Dates//Try and interpret contents as a date value.",
 					On(Parsing.Notation.DateTime),
-					state => ddp(state, Parsing.Notation.DateTime));
+					state => SetNotation(state, Parsing.Notation.DateTime));
 				dates.OnColour = Eto.Drawing.OpenColor.Lime4;
 
 				bar.AddSpacer();
@@ -299,7 +299,7 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Guid,
 					"ID.Identifiers//Try and interpret contents as a 128-bit identifier.",
 					On(Parsing.Notation.Guid),
-					state => ddp(state, Parsing.Notation.Guid));
+					state => SetNotation(state, Parsing.Notation.Guid));
 				ids.OnColour = Eto.Drawing.OpenColor.Lime2;
 
 				panel.Add(new BarControl(bar));
@@ -310,14 +310,14 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Colour,
 					"Colour.Colours//Try and interpret contents as a colour.",
 					On(Parsing.Notation.Colour),
-					state => ddp(state, Parsing.Notation.Colour));
+					state => SetNotation(state, Parsing.Notation.Colour));
 				colour.OnColour = Eto.Drawing.OpenColor.Yellow5;
 
 				var gradient = bar.AddRadioToggle(
 					StandardIcons.Parameters.Gradient,
 					"Colour.Gradients//Try and interpret contents as a colour gradient.",
 					On(Parsing.Notation.Gradient),
-					state => ddp(state, Parsing.Notation.Gradient));
+					state => SetNotation(state, Parsing.Notation.Gradient));
 				gradient.OnColour = Eto.Drawing.OpenColor.Yellow4;
 
 				bar.AddSpacer();
@@ -326,7 +326,7 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Constructor,
 					"Custom.Constructors//Try and interpret contents as a custom type constructor.",
 					On(Parsing.Notation.Constructor),
-					state => ddp(state, Parsing.Notation.Constructor));
+					state => SetNotation(state, Parsing.Notation.Constructor));
 				ctor.OnColour = Eto.Drawing.OpenColor.Orange5;
 
 				// The checked state reads the List bit, but the toggle adds or removes the whole
@@ -335,7 +335,7 @@ namespace Grasshopper2.Parameters.Special
 					StandardIcons.Parameters.Lambda,
 					"Sets.Lists and Ranges//Try and interpret contents as several values at once. Lists are comma separated values surrounded by square brackets such as '[3, 5, true, yellow]', ranges are numbers separated by double dots such as '1..10' or '0..1..#5'.",
 					On(Parsing.Notation.List),
-					state => ddp(state, Parsing.Notation.Sets));
+					state => SetNotation(state, Parsing.Notation.Sets));
 				sets.OnColour = Eto.Drawing.OpenColor.Orange4;
 
 				panel.Add(new BarControl(bar));
@@ -366,22 +366,22 @@ namespace Grasshopper2.Parameters.Special
 		}
 
 
-		void ddo(VerbNoun name) => Document?.Undo.Do(name, new Undo.Actions.PropertyAction(this, nameof(Notations), Effects.ExpireSolution, true));
+		void RecordNotationsUndo(VerbNoun name) => Document?.Undo.Do(name, new Undo.Actions.PropertyAction(this, nameof(Notations), Effects.ExpireSolution, true));
 
 		/// <summary>
 		/// The undo record is made before the flag changes. The text is then parsed again under the
 		/// new notations, and a new solution is started.
 		/// </summary>
-		void ddp(bool state, Parsing.Notation flag)
+		void SetNotation(bool state, Parsing.Notation flag)
 		{
 			if (state)
 			{
-				ddo(("Enable", flag.ToString()));
+				RecordNotationsUndo(("Enable", flag.ToString()));
 				Notations |= flag;
 			}
 			else
 			{
-				ddo(("Disable", flag.ToString()));
+				RecordNotationsUndo(("Disable", flag.ToString()));
 				Notations &= ~flag;
 			}
 

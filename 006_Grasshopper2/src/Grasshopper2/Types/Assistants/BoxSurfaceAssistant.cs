@@ -214,11 +214,11 @@ public sealed class BoxSurfaceAssistant : SurfaceAssistant<Box>
         var faces = new List<Surface>();
         for (var i = 0; i < 6; i++)
         {
-            crn(Corners(instance, i));
+            AddFace(Corners(instance, i));
         }
         return faces.ToArray();
 
-        void crn((Point3d, Point3d, Point3d, Point3d) c)
+        void AddFace((Point3d, Point3d, Point3d, Point3d) c)
         {
             // Validate the face has nonzero geometry
             if (c.Item1.DistanceTo(c.Item2) < 1e-32) return;

@@ -602,7 +602,7 @@ namespace Grasshopper2.Types.Shapes
         v.Unitize();
         return v;
       }
-      Vector3d hm(Vector3d v0, Vector3d v1)
+      Vector3d Bisector(Vector3d v0, Vector3d v1)
       {
         var v = v0 + v1;
         v.Unitize();
@@ -620,19 +620,19 @@ namespace Grasshopper2.Types.Shapes
 
       var ab = u(B, A);
       var ac = u(C, A);
-      var bis = hm(ab, ac);
+      var bis = Bisector(ab, ac);
       bis *= amount / Math.Sin(AngleA.Radians / 2.0);
       var pta = A + bis;
 
       var ba = u(A, B);
       var bc = u(C, B);
-      bis = hm(ba, bc);
+      bis = Bisector(ba, bc);
       bis *= amount / Math.Sin(AngleB.Radians / 2.0);
       var ptb = B + bis;
 
       var ca = u(A, C);
       var cb = u(B, C);
-      bis = hm(ca, cb);
+      bis = Bisector(ca, cb);
       bis *= amount / Math.Sin(AngleC.Radians / 2.0);
       var ptc = C + bis;
 

@@ -727,7 +727,7 @@ namespace Grasshopper2.UI.TabbedPanel
       }
     }
 
-    void dma(object a, EventArgs b)
+    void MakePermanentHandler(object a, EventArgs b)
     {
       MakeCurrentRulesPermanent();
     }
