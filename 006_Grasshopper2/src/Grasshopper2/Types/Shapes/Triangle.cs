@@ -415,13 +415,13 @@ namespace Grasshopper2.Types.Shapes
       // The simplest case is built directly, and its normals are computed rather than assigned.
       if (density == 1)
       {
-        var mmm = new Mesh()
+        var mesh = new Mesh()
         {
           Vertices = { A, B, C }
         };
-        mmm.Faces.AddFace(0, 1, 2);
-        mmm.Normals.ComputeNormals();
-        return mmm;
+        mesh.Faces.AddFace(0, 1, 2);
+        mesh.Normals.ComputeNormals();
+        return mesh;
       }
       else
       {
