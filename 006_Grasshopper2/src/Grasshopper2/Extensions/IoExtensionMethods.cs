@@ -855,8 +855,7 @@ namespace Grasshopper2.Extensions
       if (fs.Length != 13)
         throw new StorableException("Tube not stored as an array of 13 doubles.");
 
-      var tube = new Tube(new Plane(new Point3d(fs[0], fs[1], fs[2]), new Vector3d(fs[3], fs[4], fs[5]), new Vector3d(fs[6], fs[7], fs[8])), fs[9], fs[10], fs[11], fs[12]);
-      return tube;
+      return new Tube(new Plane(new Point3d(fs[0], fs[1], fs[2]), new Vector3d(fs[3], fs[4], fs[5]), new Vector3d(fs[6], fs[7], fs[8])), fs[9], fs[10], fs[11], fs[12]);
     }
 
     /// <summary>

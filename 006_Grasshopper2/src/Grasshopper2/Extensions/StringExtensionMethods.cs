@@ -277,8 +277,7 @@ public static class StringExtensionMethods
     // Every removed occurrence shortens the text by exactly the segment length, so the length
     // difference divided by it gives the count of non-overlapping matches. For example, "abab"
     // with "ab" gives (4 - 0) / 2 = 2.
-    var count = (whole - removed) / length;
-    return count;
+    return (whole - removed) / length;
   }
 
   /// <summary>

@@ -484,8 +484,7 @@ namespace Grasshopper2.Framework
             {
                 var path = Folders.TryFindResourceUri(null, "DefaultComponentLayout.txt")!;
                 var str = Folders.GetResourceAsString(null, path);
-                var rules = Rules.FromString(str!, out _);
-                return rules;
+                return Rules.FromString(str!, out _);
             }
         }
 

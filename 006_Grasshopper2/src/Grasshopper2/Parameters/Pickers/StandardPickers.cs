@@ -3048,8 +3048,7 @@ namespace Grasshopper2.Parameters.Pickers
           return Result.Nothing;
 
         case GetResult.Point:
-          var q = GetTubeAxis(out tube, basePoint.Point());
-          return q;
+          return GetTubeAxis(out tube, basePoint.Point());
       }
 
       tube = default;

@@ -266,8 +266,7 @@ namespace Grasshopper2.Types.Colour
     /// </summary>
     public Function[] Interpolators()
     {
-      var channels = _functions.Duplicate();
-      return channels;
+      return _functions.Duplicate();
     }
 
     #region Equality

@@ -99,8 +99,7 @@ namespace Grasshopper2.Types.Fields
         return new ConstantVectorField(v0.VectorAt(Point3d.Origin) + v1.VectorAt(Point3d.Origin));
 
       // Mixed or non-constant operands are kept as a lazy node that is evaluated point by point.
-      var field = new AdditionField(a, b);
-      return field;
+      return new AdditionField(a, b);
     }
 
     public static Field operator -(Field a, Field b)
@@ -111,8 +110,7 @@ namespace Grasshopper2.Types.Fields
       if (a is ConstantVectorField v0 && b is ConstantVectorField v1)
         return new ConstantVectorField(v0.VectorAt(Point3d.Origin) - v1.VectorAt(Point3d.Origin));
 
-      var field = new SubtractionField(a, b);
-      return field;
+      return new SubtractionField(a, b);
     }
 
     public static Field operator *(Field a, Field b)
@@ -127,8 +125,7 @@ namespace Grasshopper2.Types.Fields
       if (a is ConstantVectorField v1 && b is ConstantScalarField x1)
         return new ConstantVectorField(v1.VectorAt(Point3d.Origin) * x1.ScalarAt(Point3d.Origin));
 
-      var field = new MultiplicationField(a, b);
-      return field;
+      return new MultiplicationField(a, b);
     }
 
     public static Field operator /(Field a, Field b)
@@ -137,8 +134,7 @@ namespace Grasshopper2.Types.Fields
       if (a is ConstantScalarField w0 && b is ConstantScalarField w1)
         return new ConstantScalarField(w0.ScalarAt(Point3d.Origin) / w1.ScalarAt(Point3d.Origin));
 
-      var field = new DivisionField(a, b);
-      return field;
+      return new DivisionField(a, b);
     }
     #endregion
 

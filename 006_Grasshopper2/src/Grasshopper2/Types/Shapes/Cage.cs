@@ -500,8 +500,7 @@ namespace Grasshopper2.Types.Shapes
       var k = (s - 1).Clip(1, 11);
       var m = (t - 1).Clip(1, 11);
 
-      var surface = NurbsSurface.CreateFromPoints(points, s, t, k, m);
-      return surface;
+      return NurbsSurface.CreateFromPoints(points, s, t, k, m);
     }
 
     /// <summary>

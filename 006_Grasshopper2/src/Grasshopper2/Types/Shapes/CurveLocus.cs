@@ -97,8 +97,7 @@ namespace Grasshopper2.Types.Shapes
     {
       get
       {
-        var value = (double)Value;
-        return value;
+        return (double)Value;
       }
     }
 
@@ -109,8 +108,7 @@ namespace Grasshopper2.Types.Shapes
     {
       get
       {
-        var value = (Point3d)Value;
-        return value;
+        return (Point3d)Value;
       }
     }
     #endregion

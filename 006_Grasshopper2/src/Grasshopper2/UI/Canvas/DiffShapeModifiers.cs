@@ -64,8 +64,7 @@ internal sealed class DiffShapeModifiers : DiffShape<ModifierDifference> {
     Line(a.RemoveInvalidItems, b.RemoveInvalidItems, " removes invalid items");
     Line(a.RemoveMetaData, b.RemoveMetaData, " removes metadata");
 
-    var text = String.Join(Environment.NewLine, items);
-    return text;
+    return String.Join(Environment.NewLine, items);
   }
 
   (IParameter?, IParameter?) GetObjects(DiffCanvas canvas) {

@@ -545,8 +545,7 @@ namespace Grasshopper2.UI.Canvas
       if (number is null)
         return null;
 
-      var slider = new NumberSliderObject("x", number);
-      return slider;
+      return new NumberSliderObject("x", number);
     }
 
     /// <summary>

@@ -82,8 +82,7 @@ namespace Grasshopper2.UI.Flex
         // described on Origin.
         var mscale = Matrix.FromScale(Zoom, Zoom);
         var mtran = Matrix.FromTranslation(Origin);
-        var msum = Matrix.Multiply(mscale, mtran);
-        return msum;
+        return Matrix.Multiply(mscale, mtran);
       }
     }
 

@@ -212,8 +212,7 @@ namespace Grasshopper2.UI.Skinning
     public static Skin LoadFromFile(string file)
     {
       var reader = IO.ReadNodeFromFile(file);
-      var skin = new Skin(reader);
-      return skin;
+      return new Skin(reader);
     }
 
     public static void SaveToFile(string file, Skin skin)

@@ -110,8 +110,7 @@ public class DayStrip : TemporalStrip {
       }
 
       // The label joins the weekday name and the day of the month, such as a name followed by 7.
-      var ans = new StripItem((float)x0, (float)x1, DayNames[day] + " " + t0.Day);
-      return ans;
+      return new StripItem((float)x0, (float)x1, DayNames[day] + " " + t0.Day);
     }
   }
 }
