@@ -56,10 +56,9 @@ namespace Grasshopper2.Types.Random
             x -= Mean;
             // CDF is 1/2 + x·sqrt(R² - x²)/(πR²) + asin(x/R)/π, taken after centring. It gives 0.5
             // at the mean.
-            var eax1 = x * Math.Sqrt(Radius * Radius - (x * x)) * PiR2ʹ;
-            var eax2 = Math.Asin(x / Radius) * Constants.InvPi;
-            var eax3 = 0.5 + eax1 + eax2;
-            return eax3;
+            var chordTerm = x * Math.Sqrt(Radius * Radius - (x * x)) * PiR2ʹ;
+            var angleTerm = Math.Asin(x / Radius) * Constants.InvPi;
+            return 0.5 + chordTerm + angleTerm;
         }
     }
 
