@@ -37,7 +37,7 @@ namespace Grasshopper2.Geometry.Clustering
     private static double GsDistance(KohonenNeuron a, KohonenNeuron b, double diagonal, double progress)
     {
       var d1 = KohonenNeuron.UvDistance(a, b) / diagonal;
-      var d2 = Math.Exp(2.718281828459045 * progress);
+      var d2 = Math.Exp(Math.E * progress);
       return Math.Exp(-d1 * d2);
     }
 
