@@ -30,8 +30,6 @@ using Grasshopper2.Eto.Drawing;
 using Rhino.FileIO;
 using Rhino.DocObjects;
 
-using gg = Grasshopper2.Eto.Drawing.Context;
-
 namespace Grasshopper2.Parameters.Special {
 
   /// <summary>
@@ -861,7 +859,7 @@ namespace Grasshopper2.Parameters.Special {
     /// <parameters name="context"></parameters>
     /// <parameters name="skin"></parameters>
     /// <since>9.3</since>
-    public override void Draw(gg context, Skin skin) {
+    public override void Draw(Context context, Skin skin) {
       var displayName = (Owner as IDocumentObject).DisplayName;
       // Layout is redone only when the displayed name changes, since its width depends on the
       // text.
@@ -887,7 +885,7 @@ namespace Grasshopper2.Parameters.Special {
     /// <parameters name="box"></parameters>
     /// <parameters name="obj"></parameters>
     /// <since>1.0</since>
-    private void DrawCustomName(gg context, Skin skin, Shade shade, RectangleF box, IDocumentObject obj) {
+    private void DrawCustomName(Context context, Skin skin, Shade shade, RectangleF box, IDocumentObject obj) {
       if (obj is Shout p) {
         p.ResolveBinomial(out string prefix, out string suffix);
 
