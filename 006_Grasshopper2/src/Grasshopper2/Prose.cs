@@ -318,14 +318,14 @@ namespace Grasshopper2
         // The number part before the unit and the unit part after it are both trimmed, so "1.5 MB"
         // and "1.5MB" parse the same way.
         int i0 = i;
-        string str = s.Substring(0, i0).Trim();
-        string str1 = s.Substring(i0, s.Length - i0).Trim();
-        if (!Maths.Parse(str, out double val))
+        string numberText = s.Substring(0, i0).Trim();
+        string unitText = s.Substring(i0, s.Length - i0).Trim();
+        if (!Maths.Parse(numberText, out double val))
           throw new FormatException($"No number found in value '{s}'.");
 
         // Unit matching is case-sensitive. "b" means bits, "B" means bytes, and for the larger
         // units only the listed spellings are accepted.
-        switch (str1)
+        switch (unitText)
         {
           case BitSymbol:
             // Bits must be whole; 1.5b throws.
@@ -355,7 +355,7 @@ namespace Grasshopper2
             return ByteSize.FromPetaBytes(val);
           default:
             throw new FormatException(
-              $"Bytes of magnitude '{str1}' is not supported.");
+              $"Bytes of magnitude '{unitText}' is not supported.");
         }
       }
 
@@ -1954,7 +1954,7 @@ namespace Grasshopper2
         if (!char.IsWhiteSpace(indexer[index]))
           break;
 
-      if (!Prose.TryParseNumber(text, index, out int i2, out double num))
+      if (!Prose.TryParseNumber(text, index, out int i2, out double x))
         return false;
 
       for (; i2 < terminus; i2++)
@@ -1970,11 +1970,11 @@ namespace Grasshopper2
         if (!char.IsWhiteSpace(indexer[i2]))
           break;
 
-      if (!Prose.TryParseNumber(text, i2, out int i3, out double num2))
+      if (!Prose.TryParseNumber(text, i2, out int i3, out double y))
         return false;
 
       endIndex = i3;
-      point = new Point3d(num, num2, 0);
+      point = new Point3d(x, y, 0);
 
       for (; i3 < terminus; i3++)
         if (!char.IsWhiteSpace(indexer[i3]))
@@ -1986,7 +1986,7 @@ namespace Grasshopper2
           if (!char.IsWhiteSpace(indexer[i3]))
             break;
 
-        if (Prose.TryParseNumber(text, i3, out int i4, out double num3))
+        if (Prose.TryParseNumber(text, i3, out int i4, out double z))
         {
           // With three coordinates inside brackets, endIndex moves past the closing bracket. With
           // two, it stays after Y even when a bracket follows.
@@ -1995,7 +1995,7 @@ namespace Grasshopper2
           else
             endIndex = i4;
 
-          point = new Point3d(num, num2, num3);
+          point = new Point3d(x, y, z);
         }
       }
 
