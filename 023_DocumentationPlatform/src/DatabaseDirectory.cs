@@ -144,7 +144,7 @@ namespace DocumentationPlatform
             var list = new List<DatabaseFile>(existingFiles);
             // Full paths of every matching file now on disk. Matching against loaded paths is an
             // exact, case-sensitive string comparison.
-            var list2 = new HashSet<string>();
+            var pathsOnDisk = new HashSet<string>();
             int count = 0;
 
             // Get a list of applicable files that have not been loaded, and purge removed files
@@ -154,7 +154,7 @@ namespace DocumentationPlatform
                 {
                     if (FileFilter.Contains(System.IO.Path.GetExtension(fullPath).ToLowerInvariant()))
                     {
-                        list2.Add(fullPath);
+                        pathsOnDisk.Add(fullPath);
                     }
                 }
             }
@@ -165,7 +165,7 @@ namespace DocumentationPlatform
             {
                 // A loaded path no longer on disk counts as a removal and is reported to the
                 // record.
-                if (!list2.Contains(list[i].Path))
+                if (!pathsOnDisk.Contains(list[i].Path))
                 {
                     // File disappeared - remove it
                     record.RemoveFile(list[i].Content);
@@ -175,7 +175,7 @@ namespace DocumentationPlatform
                 else
                 {
                     // It stuck around - we don't need to load it, but if it changed exists as unloaded file - update it
-                    list2.Remove(list[i].Path);
+                    pathsOnDisk.Remove(list[i].Path);
                     // Counts only when the file's time and size signature differs from the one
                     // stored at load time.
                     if (list[i].Update(record))
@@ -186,16 +186,16 @@ namespace DocumentationPlatform
             }
 
             // What's left in the list are new files. Create them
-            foreach (string fullPath in list2)
+            foreach (string fullPath in pathsOnDisk)
             {
                 // A new file that fails to load is neither added, reported nor counted.
-                DatabaseFile file2 = DatabaseFile.LoadFromFile(fullPath);
+                DatabaseFile newFile = DatabaseFile.LoadFromFile(fullPath);
 
                 // If file created new content then track it - if file load failed then don't worry about it
-                if (file2 is object)
+                if (newFile is object)
                 {
-                    list.Add(file2);
-                    record.AddFile(file2.Content);
+                    list.Add(newFile);
+                    record.AddFile(newFile.Content);
                     count++;
                 }
             }
