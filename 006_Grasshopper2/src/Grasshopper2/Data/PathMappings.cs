@@ -110,18 +110,18 @@ namespace Grasshopper2.Data
         siteFails.Add(s);
       }
 
-      void SetPear1(Path path, IPear pear, int index)
+      void SetPearAtPath(Path path, IPear pear, int index)
       {
-        if (dic.TryGetValue(path, out var list1))
-          SetPear2(list1, pear, index);
+        if (dic.TryGetValue(path, out var pears))
+          SetPearInList(pears, pear, index);
         else
         {
-          list1 = new List<IPear>();
-          SetPear2(list1, pear, index);
-          dic.Add(path, list1);
+          pears = new List<IPear>();
+          SetPearInList(pears, pear, index);
+          dic.Add(path, pears);
         }
       }
-      void SetPear2(List<IPear> list, IPear pear, int index)
+      void SetPearInList(List<IPear> list, IPear pear, int index)
       {
         // A negative index appends the item. Otherwise the list is padded with nulls up to the
         // index. If two items map to the same site, the later one overwrites the earlier.
@@ -150,7 +150,7 @@ namespace Grasshopper2.Data
           if (Apply(path, i, out Path rPathB, out int rIndexB))
           {
             success = true;
-            SetPear1(rPathB, twig[i], rIndexB);
+            SetPearAtPath(rPathB, twig[i], rIndexB);
           }
 
           if (!success)
@@ -158,7 +158,7 @@ namespace Grasshopper2.Data
             FailPath(path);
             FailSite(new Site(path, i));
             if (!omitUnaffected)
-              SetPear1(path, twig[i], -1);
+              SetPearAtPath(path, twig[i], -1);
           }
         }
       }
