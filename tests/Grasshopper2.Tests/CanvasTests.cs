@@ -11,7 +11,7 @@ using Grasshopper2.UI.Flex;
 
 namespace Grasshopper2Tests
 {
-  /// <summary>Canvas keys, drags and windows, canvas shapes, snapping settings and choice regions (issue 49).</summary>
+  /// <summary>Canvas keys, drags and windows, canvas shapes, snapping settings and choice regions.</summary>
   public class CanvasTests
   {
     public CanvasTests() => Core.Start();

@@ -13,7 +13,7 @@ using Rhino.Geometry;
 
 namespace Grasshopper2Tests
 {
-  /// <summary>Entry grid editing, mouse history and function editor deletion (issue 49).</summary>
+  /// <summary>Entry grid editing, mouse history and function editor deletion.</summary>
   public class EditorUiTests
   {
     public EditorUiTests() => Core.Start();

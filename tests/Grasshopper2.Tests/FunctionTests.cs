@@ -9,7 +9,7 @@ using Rhino.Geometry;
 
 namespace Grasshopper2Tests
 {
-  /// <summary>Functions of issue 49 on plain input.</summary>
+  /// <summary>Functions on plain input.</summary>
   public class FunctionTests
   {
     public FunctionTests() => Core.Start();

@@ -14,7 +14,7 @@ using SliderModel = Grasshopper2.UI.Slider.Slider;
 
 namespace Grasshopper2Tests
 {
-  /// <summary>Skins, sliders, toolbar input and typesetting (issue 49, group G).</summary>
+  /// <summary>Skins, sliders, toolbar input and typesetting.</summary>
   public class SkinAndTypographyTests
   {
     public SkinAndTypographyTests() => Core.Start();

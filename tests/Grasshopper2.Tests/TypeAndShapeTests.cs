@@ -10,7 +10,7 @@ using Rhino.Geometry;
 
 namespace Grasshopper2Tests
 {
-  /// <summary>Number text, numeric values, notation, curve loci and shapes (issue 49).</summary>
+  /// <summary>Number text, numeric values, notation, curve loci and shapes.</summary>
   public class TypeAndShapeTests
   {
     // A dot is the decimal point whatever the culture; a dot ending a sentence ends the number;

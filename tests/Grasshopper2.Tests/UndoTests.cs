@@ -5,7 +5,7 @@ using Grasshopper2.Undo.Actions;
 
 namespace Grasshopper2Tests
 {
-  /// <summary>Undo actions (issue 49).</summary>
+  /// <summary>Undo actions.</summary>
   public class UndoTests
   {
     public UndoTests() => Core.Start();

@@ -9,7 +9,7 @@ namespace GrasshopperIOTests
   public class Base55 { }
   public sealed class Derived55 : Base55 { }
 
-  /// <summary>Issue 55: faults of part 064 that a plain run shows.</summary>
+  /// <summary>Faults of part 064 that a plain run shows.</summary>
   public class IOTests
   {
     [Fact]
