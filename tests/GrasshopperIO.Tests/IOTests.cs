@@ -6,8 +6,8 @@ using GrasshopperIO.DataBase;
 namespace GrasshopperIOTests
 {
   [IoId("6d0c1f2e-8a4b-4c3d-9e5f-7a1b2c3d4e5f")]
-  public class Base55 { }
-  public sealed class Derived55 : Base55 { }
+  public class IdentifiedBase { }
+  public sealed class IdentifiedDerived : IdentifiedBase { }
 
   /// <summary>Faults of part 064 that a plain run shows.</summary>
   public class IOTests
@@ -38,9 +38,9 @@ namespace GrasshopperIOTests
     [Fact]
     public void InheritedIdIsFoundAfterAPlainLookupOfTheSameType()
     {
-      Assert.False(typeof(Derived55).TryGetIoId(out _, false));
-      Assert.True(typeof(Derived55).TryGetIoId(out var id, true));
-      Assert.Equal(typeof(Base55).GetIoId(), id);
+      Assert.False(typeof(IdentifiedDerived).TryGetIoId(out _, false));
+      Assert.True(typeof(IdentifiedDerived).TryGetIoId(out var id, true));
+      Assert.Equal(typeof(IdentifiedBase).GetIoId(), id);
     }
   }
 }
