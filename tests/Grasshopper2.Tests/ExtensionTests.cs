@@ -4,7 +4,7 @@ using Rhino.Geometry;
 namespace Grasshopper2Tests
 {
   /// <summary>Extension methods on plain numbers, arrays, texts and point lists.</summary>
-  public class ExtensionMendTests
+  public class ExtensionTests
   {
     [Fact]
     public void AverageOfTwoIntegersIsTheirMean()

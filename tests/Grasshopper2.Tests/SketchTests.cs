@@ -11,11 +11,11 @@ using Curve = Grasshopper2.Types.Constraints.Curve;
 namespace Grasshopper2Tests
 {
   /// <summary>Constraint curves, values and solver steps, and the sketch's collapse and relation text.</summary>
-  public class SketchMendTests
+  public class SketchTests
   {
     static readonly Assembly s_core = typeof(Curve).Assembly;
 
-    public SketchMendTests() => Core.Start();
+    public SketchTests() => Core.Start();
 
     [Fact]
     public void AFullCircleArcBecomesTheCircleItRunsRound()

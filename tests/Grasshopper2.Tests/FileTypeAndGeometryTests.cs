@@ -6,7 +6,7 @@ using Grasshopper2.Geometry.SpatialTree;
 namespace Grasshopper2Tests
 {
   /// <summary>Shape file rings, box projection and spatial tree removal.</summary>
-  public class FileTypeAndGeometryMendTests
+  public class FileTypeAndGeometryTests
   {
     // A shape record lists 0 among its part starts; the first ring must hold the first points,
     // not be an empty spurious ring.

@@ -12,9 +12,9 @@ using Colour = Grasshopper2.Types.Colour.Colour;
 namespace Grasshopper2Tests
 {
   /// <summary>Curve and tube assistants, gradient mappings, grips and palettes on plain input.</summary>
-  public class AssistantAndGradientMendTests
+  public class AssistantAndGradientTests
   {
-    public AssistantAndGradientMendTests() => Core.Start();
+    public AssistantAndGradientTests() => Core.Start();
 
     static void Close(Color expected, Color actual)
     {

@@ -6,9 +6,9 @@ using GrasshopperIO;
 namespace Grasshopper2Tests
 {
   /// <summary>Stored key values and the drawing curves on plain input.</summary>
-  public class DocumentMendTests
+  public class DocumentTests
   {
-    public DocumentMendTests() => Core.Start();
+    public DocumentTests() => Core.Start();
 
     [Fact]
     public void KeyedValuesWithANullStorableReadBack()

@@ -6,9 +6,9 @@ using Grasshopper2.Undo;
 namespace Grasshopper2Tests
 {
   /// <summary>Wires and default data of parameters.</summary>
-  public class ParameterMendTests
+  public class ParameterTests
   {
-    public ParameterMendTests() => Core.Start();
+    public ParameterTests() => Core.Start();
 
     [Fact]
     public void ConnectingAnExistingWireAgainChangesNothingAndRecordsNoUndo()

@@ -8,9 +8,9 @@ using Rhino.Geometry;
 namespace Grasshopper2Tests
 {
   /// <summary>Number and literal parsing, sets of unassisted values, and Brep/arc assistants.</summary>
-  public class ParsingAndAssistantMendTests
+  public class ParsingAndAssistantTests
   {
-    public ParsingAndAssistantMendTests() => Core.Start();
+    public ParsingAndAssistantTests() => Core.Start();
 
     [Fact]
     public void NegativeCoefficientBeforeAConstantStaysNegative()

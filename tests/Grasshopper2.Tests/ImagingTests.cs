@@ -5,7 +5,7 @@ using Grasshopper2.Imaging.Shaders;
 
 namespace Grasshopper2Tests
 {
-  public class ImagingMendTests
+  public class ImagingTests
   {
     [Fact]
     public void ShapeMapKeepsTheBackgroundOutsideEveryShape()
