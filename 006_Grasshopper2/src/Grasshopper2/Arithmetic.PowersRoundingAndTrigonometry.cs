@@ -3,14 +3,8 @@ using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Functions;
 using Grasshopper2.Types.Functions.Standard;
-using RhinoCommonComplex = System.Numerics.Complex;
-using RhinoCommonDouble = System.Double;
-using RhinoCommonInteger = System.Int32;
-using RhinoCommonInterval2 = Rhino.Geometry.Interval;
-using RhinoCommonPoint = Rhino.Geometry.Point3d;
-using RhinoCommonVector = Rhino.Geometry.Vector3d;
-using UnitAngle = Grasshopper2.Types.Numeric.Angle;
-using UnitAngleKind = Grasshopper2.Types.Numeric.AngleKind;
+using System.Numerics;
+using Grasshopper2.Types.Numeric;
 
 namespace Grasshopper2
 {
@@ -21,20 +15,20 @@ namespace Grasshopper2
 		/// An int exponent is widened to double and sent to the double overload.
 		/// </summary>
 		[Function(Binary.Pow)]
-		public static RhinoCommonVector Pow(RhinoCommonVector x, RhinoCommonInteger exponent) => Pow(x, (RhinoCommonDouble)exponent);
+		public static Vector3d Pow(Vector3d x, int exponent) => Pow(x, (double)exponent);
 		[Function(Binary.Pow)]
 
-		public static Function Pow(Function x, RhinoCommonInteger exponent) => Pow(x, (RhinoCommonDouble)exponent);
+		public static Function Pow(Function x, int exponent) => Pow(x, (double)exponent);
 		[Function(Binary.Pow)]
 
-		public static Field Pow(Field x, RhinoCommonInteger exponent) => Pow(x, (RhinoCommonDouble)exponent);
+		public static Field Pow(Field x, int exponent) => Pow(x, (double)exponent);
 		#endregion
 
 		// Exponentiation only works two directions for integers: If the exponent is positive, we get an integer
 		// out. If the exponent is negative, we get a floating point out.
 		#region int
 		[Function(Binary.Pow)]
-		public static object Pow(RhinoCommonInteger x, RhinoCommonInteger exponent) => exponent >= 0
+		public static object Pow(int x, int exponent) => exponent >= 0
 		? System.Numerics.BigInteger.Pow(x, exponent).Simplify()
 		: System.Math.Pow(x, exponent);
 		/// <summary>
@@ -44,16 +38,16 @@ namespace Grasshopper2
 		/// </summary>
 		[Function(Binary.Pow)]
 
-		public static object Pow(RhinoCommonInteger x, RhinoCommonDouble exponent) => exponent.IsInteger32() ? Pow(x, (RhinoCommonInteger)exponent) : System.Math.Pow(x, exponent);
+		public static object Pow(int x, double exponent) => exponent.IsInteger32() ? Pow(x, (int)exponent) : System.Math.Pow(x, exponent);
 		#endregion
 
 		// Exponentiation only works two directions for BigIntegers: If the exponent is positive, we get a BigInteger
 		// out. If the exponent is negative, we get a floating point out.
 		#region System.Numerics.BigInteger
 		[Function(Binary.Pow)]
-		public static object Pow(System.Numerics.BigInteger x, RhinoCommonInteger exponent) => exponent >= 0
+		public static object Pow(System.Numerics.BigInteger x, int exponent) => exponent >= 0
 		? System.Numerics.BigInteger.Pow(x, exponent).Simplify()
-		: System.Math.Pow((RhinoCommonDouble)x, exponent);
+		: System.Math.Pow((double)x, exponent);
 		/// <summary>
 		/// The exact route is taken only for exponents from 0 to int.MaxValue, since BigInteger.Pow
 		/// takes an int exponent. Negative or larger exponents fall back to doubles, and there a
@@ -62,7 +56,7 @@ namespace Grasshopper2
 		[Function(Binary.Pow)]
 
 		public static object Pow(System.Numerics.BigInteger x, System.Numerics.BigInteger exponent) => exponent >= 0 && exponent <= int.MaxValue ?
-		Pow(x, (RhinoCommonInteger)exponent) : System.Math.Pow((RhinoCommonDouble)x, (RhinoCommonDouble)exponent);
+		Pow(x, (int)exponent) : System.Math.Pow((double)x, (double)exponent);
 		/// <summary>
 		/// A whole double exponent within int range takes the exact BigInteger route. A fractional
 		/// or out-of-range exponent converts the base to double, which can overflow to infinity for
@@ -70,12 +64,12 @@ namespace Grasshopper2
 		/// </summary>
 		[Function(Binary.Pow)]
 
-		public static object Pow(System.Numerics.BigInteger x, RhinoCommonDouble exponent) => exponent.IsInteger32() ? Pow(x, (RhinoCommonInteger)exponent) : System.Math.Pow((RhinoCommonDouble)x, exponent);
+		public static object Pow(System.Numerics.BigInteger x, double exponent) => exponent.IsInteger32() ? Pow(x, (int)exponent) : System.Math.Pow((double)x, exponent);
 		#endregion
 
 		#region double
 		[Function(Binary.Pow)]
-		public static RhinoCommonDouble Pow(RhinoCommonDouble x, RhinoCommonDouble exponent) => System.Math.Pow(x, exponent);
+		public static double Pow(double x, double exponent) => System.Math.Pow(x, exponent);
 		#endregion
 
 		#region Angle
@@ -86,35 +80,35 @@ namespace Grasshopper2
 		/// radians. Any kind not listed is worked in degrees.
 		/// </summary>
 		[Function(Binary.Pow)]
-		public static UnitAngle Pow(UnitAngle x, RhinoCommonDouble exponent) => x.Kind switch
+		public static Angle Pow(Angle x, double exponent) => x.Kind switch
 		{
-			UnitAngleKind.Radian or UnitAngleKind.Spread => UnitAngle.FromRadians(Pow(x.Radians, exponent)),
-			UnitAngleKind.Turn => UnitAngle.FromTurns(Pow(x.Turns, exponent)),
-			_ => UnitAngle.FromDegrees(Pow(x.Degrees, exponent)),
+			AngleKind.Radian or AngleKind.Spread => Angle.FromRadians(Pow(x.Radians, exponent)),
+			AngleKind.Turn => Angle.FromTurns(Pow(x.Turns, exponent)),
+			_ => Angle.FromDegrees(Pow(x.Degrees, exponent)),
 		};
 		#endregion
 
 		#region Complex
 		[Function(Binary.Pow)]
-		public static RhinoCommonComplex Pow(RhinoCommonComplex x, RhinoCommonDouble exponent) => RhinoCommonComplex.Pow(x, exponent);
+		public static Complex Pow(Complex x, double exponent) => Complex.Pow(x, exponent);
 		[Function(Binary.Pow)]
 
-		public static RhinoCommonComplex Pow(RhinoCommonComplex x, RhinoCommonComplex exponent) => RhinoCommonComplex.Pow(x, exponent);
+		public static Complex Pow(Complex x, Complex exponent) => Complex.Pow(x, exponent);
 		#endregion
 
 		#region Interval
 		[Function(Binary.Pow)]
-		public static RhinoCommonInterval2 Pow(RhinoCommonInterval2 x, RhinoCommonDouble exponent) => new RhinoCommonInterval2(Pow(x.T0, exponent), Pow(x.T1, exponent));
+		public static Interval Pow(Interval x, double exponent) => new Interval(Pow(x.T0, exponent), Pow(x.T1, exponent));
 		#endregion
 
 		#region Point
 		[Function(Binary.Pow)]
-		public static RhinoCommonPoint Pow(RhinoCommonPoint x, RhinoCommonDouble exponent) => new RhinoCommonPoint(Pow(x.X, exponent), Pow(x.Y, exponent), Pow(x.Z, exponent));
+		public static Point3d Pow(Point3d x, double exponent) => new Point3d(Pow(x.X, exponent), Pow(x.Y, exponent), Pow(x.Z, exponent));
 		#endregion
 
 		#region Vector
 		[Function(Binary.Pow)]
-		public static RhinoCommonVector Pow(RhinoCommonVector x, RhinoCommonDouble exponent) => new RhinoCommonVector(Pow(x.X, exponent), Pow(x.Y, exponent), Pow(x.Z, exponent));
+		public static Vector3d Pow(Vector3d x, double exponent) => new Vector3d(Pow(x.X, exponent), Pow(x.Y, exponent), Pow(x.Z, exponent));
 		#endregion
 
 		#region Function
@@ -123,7 +117,7 @@ namespace Grasshopper2
 		/// expression and is not computed here.
 		/// </summary>
 		[Function(Binary.Pow)]
-		public static Function Pow(Function x, RhinoCommonDouble exponent) => new ExponentiationFunction(x, (Function)exponent);
+		public static Function Pow(Function x, double exponent) => new ExponentiationFunction(x, (Function)exponent);
 		[Function(Binary.Pow)]
 
 		public static Function Pow(Function x, Function exponent) => new ExponentiationFunction(x, exponent);
@@ -135,7 +129,7 @@ namespace Grasshopper2
 		/// evaluated.
 		/// </summary>
 		[Function(Binary.Pow)]
-		public static Field Pow(Field x, RhinoCommonDouble exponent) => new ExponentiationField(x, (Field)exponent);
+		public static Field Pow(Field x, double exponent) => new ExponentiationField(x, (Field)exponent);
 		[Function(Binary.Pow)]
 
 		public static Field Pow(Field x, Field exponent) => new ExponentiationField(x, exponent);
@@ -165,11 +159,11 @@ namespace Grasshopper2
 		/// stays 540. Spread is worked in radians, and any kind not listed in degrees.
 		/// </summary>
 		[Function(Unary.Floor)]
-		public static UnitAngle Floor(UnitAngle x) => x.Kind switch
+		public static Angle Floor(Angle x) => x.Kind switch
 		{
-			UnitAngleKind.Radian or UnitAngleKind.Spread => UnitAngle.FromRadians(Floor(x.Radians)),
-			UnitAngleKind.Turn => UnitAngle.FromTurns(Floor(x.Turns)),
-			_ => UnitAngle.FromDegrees(Floor(x.Degrees)),
+			AngleKind.Radian or AngleKind.Spread => Angle.FromRadians(Floor(x.Radians)),
+			AngleKind.Turn => Angle.FromTurns(Floor(x.Turns)),
+			_ => Angle.FromDegrees(Floor(x.Degrees)),
 		};
 		#endregion
 
@@ -179,7 +173,7 @@ namespace Grasshopper2
 		/// -1).
 		/// </summary>
 		[Function(Unary.Floor)]
-		public static RhinoCommonComplex Floor(RhinoCommonComplex x) => new RhinoCommonComplex(Floor(x.Real), Floor(x.Imaginary));
+		public static Complex Floor(Complex x) => new Complex(Floor(x.Real), Floor(x.Imaginary));
 		#endregion
 
 		#region Interval
@@ -188,17 +182,17 @@ namespace Grasshopper2
 		/// direction.
 		/// </summary>
 		[Function(Unary.Floor)]
-		public static RhinoCommonInterval2 Floor(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Floor(x.T0), Floor(x.T1));
+		public static Interval Floor(Interval x) => new Interval(Floor(x.T0), Floor(x.T1));
 		#endregion
 
 		#region Point
 		[Function(Unary.Floor)]
-		public static RhinoCommonPoint Floor(RhinoCommonPoint x) => new RhinoCommonPoint(Floor(x.X), Floor(x.Y), Floor(x.Z));
+		public static Point3d Floor(Point3d x) => new Point3d(Floor(x.X), Floor(x.Y), Floor(x.Z));
 		#endregion
 
 		#region Vector
 		[Function(Unary.Floor)]
-		public static RhinoCommonVector Floor(RhinoCommonVector x) => new RhinoCommonVector(Floor(x.X), Floor(x.Y), Floor(x.Z));
+		public static Vector3d Floor(Vector3d x) => new Vector3d(Floor(x.X), Floor(x.Y), Floor(x.Z));
 		#endregion
 
 		#region Function
@@ -234,32 +228,32 @@ namespace Grasshopper2
 		/// becomes 73 degrees. Spread is worked in radians, and any kind not listed in degrees.
 		/// </summary>
 		[Function(Unary.Ceiling)]
-		public static UnitAngle Ceiling(UnitAngle x) => x.Kind switch
+		public static Angle Ceiling(Angle x) => x.Kind switch
 		{
-			UnitAngleKind.Radian or UnitAngleKind.Spread => UnitAngle.FromRadians(Ceiling(x.Radians)),
-			UnitAngleKind.Turn => UnitAngle.FromTurns(Ceiling(x.Turns)),
-			_ => UnitAngle.FromDegrees(Ceiling(x.Degrees)),
+			AngleKind.Radian or AngleKind.Spread => Angle.FromRadians(Ceiling(x.Radians)),
+			AngleKind.Turn => Angle.FromTurns(Ceiling(x.Turns)),
+			_ => Angle.FromDegrees(Ceiling(x.Degrees)),
 		};
 		#endregion
 
 		#region Complex
 		[Function(Unary.Ceiling)]
-		public static RhinoCommonComplex Ceiling(RhinoCommonComplex x) => new RhinoCommonComplex(Ceiling(x.Real), Ceiling(x.Imaginary));
+		public static Complex Ceiling(Complex x) => new Complex(Ceiling(x.Real), Ceiling(x.Imaginary));
 		#endregion
 
 		#region Interval
 		[Function(Unary.Ceiling)]
-		public static RhinoCommonInterval2 Ceiling(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Ceiling(x.T0), Ceiling(x.T1));
+		public static Interval Ceiling(Interval x) => new Interval(Ceiling(x.T0), Ceiling(x.T1));
 		#endregion
 
 		#region Point
 		[Function(Unary.Ceiling)]
-		public static RhinoCommonPoint Ceiling(RhinoCommonPoint x) => new RhinoCommonPoint(Ceiling(x.X), Ceiling(x.Y), Ceiling(x.Z));
+		public static Point3d Ceiling(Point3d x) => new Point3d(Ceiling(x.X), Ceiling(x.Y), Ceiling(x.Z));
 		#endregion
 
 		#region Vector
 		[Function(Unary.Ceiling)]
-		public static RhinoCommonVector Ceiling(RhinoCommonVector x) => new RhinoCommonVector(Ceiling(x.X), Ceiling(x.Y), Ceiling(x.Z));
+		public static Vector3d Ceiling(Vector3d x) => new Vector3d(Ceiling(x.X), Ceiling(x.Y), Ceiling(x.Z));
 		#endregion
 
 		#region Function
@@ -292,32 +286,32 @@ namespace Grasshopper2
 		/// -1 turn. Spread is worked in radians, and any kind not listed in degrees.
 		/// </summary>
 		[Function(Unary.Truncate)]
-		public static UnitAngle Truncate(UnitAngle x) => x.Kind switch
+		public static Angle Truncate(Angle x) => x.Kind switch
 		{
-			UnitAngleKind.Radian or UnitAngleKind.Spread => UnitAngle.FromRadians(Truncate(x.Radians)),
-			UnitAngleKind.Turn => UnitAngle.FromTurns(Truncate(x.Turns)),
-			_ => UnitAngle.FromDegrees(Truncate(x.Degrees)),
+			AngleKind.Radian or AngleKind.Spread => Angle.FromRadians(Truncate(x.Radians)),
+			AngleKind.Turn => Angle.FromTurns(Truncate(x.Turns)),
+			_ => Angle.FromDegrees(Truncate(x.Degrees)),
 		};
 		#endregion
 
 		#region Complex
 		[Function(Unary.Truncate)]
-		public static RhinoCommonComplex Truncate(RhinoCommonComplex x) => new RhinoCommonComplex(Truncate(x.Real), Truncate(x.Imaginary));
+		public static Complex Truncate(Complex x) => new Complex(Truncate(x.Real), Truncate(x.Imaginary));
 		#endregion
 
 		#region Interval
 		[Function(Unary.Truncate)]
-		public static RhinoCommonInterval2 Truncate(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Truncate(x.T0), Truncate(x.T1));
+		public static Interval Truncate(Interval x) => new Interval(Truncate(x.T0), Truncate(x.T1));
 		#endregion
 
 		#region Point
 		[Function(Unary.Truncate)]
-		public static RhinoCommonPoint Truncate(RhinoCommonPoint x) => new RhinoCommonPoint(Truncate(x.X), Truncate(x.Y), Truncate(x.Z));
+		public static Point3d Truncate(Point3d x) => new Point3d(Truncate(x.X), Truncate(x.Y), Truncate(x.Z));
 		#endregion
 
 		#region Vector
 		[Function(Unary.Truncate)]
-		public static RhinoCommonVector Truncate(RhinoCommonVector x) => new RhinoCommonVector(Truncate(x.X), Truncate(x.Y), Truncate(x.Z));
+		public static Vector3d Truncate(Vector3d x) => new Vector3d(Truncate(x.X), Truncate(x.Y), Truncate(x.Z));
 		#endregion
 
 		#region Function
@@ -331,7 +325,7 @@ namespace Grasshopper2
 		#endregion
 		#region int
 		[Function(Unary.Tan)]
-		public static RhinoCommonDouble Tan(int x) => System.Math.Tan(x);
+		public static double Tan(int x) => System.Math.Tan(x);
 		#endregion
 
 		#region System.Numerics.BigInteger
@@ -339,12 +333,12 @@ namespace Grasshopper2
 		/// A BigInteger beyond double range converts to infinity, and tan of infinity is NaN.
 		/// </summary>
 		[Function(Unary.Tan)]
-		public static RhinoCommonDouble Tan(System.Numerics.BigInteger x) => System.Math.Tan((RhinoCommonDouble)x);
+		public static double Tan(System.Numerics.BigInteger x) => System.Math.Tan((double)x);
 		#endregion
 
 		#region double
 		[Function(Unary.Tan)]
-		public static RhinoCommonDouble Tan(RhinoCommonDouble x) => System.Math.Tan(x);
+		public static double Tan(double x) => System.Math.Tan(x);
 		#endregion
 
 		#region Angle
@@ -353,12 +347,12 @@ namespace Grasshopper2
 		/// tangent.
 		/// </summary>
 		[Function(Unary.Tan)]
-		public static RhinoCommonDouble Tan(UnitAngle x) => Tan(x.Radians);
+		public static double Tan(Angle x) => Tan(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Tan)]
-		public static RhinoCommonComplex Tan(RhinoCommonComplex x) => RhinoCommonComplex.Tan(x);
+		public static Complex Tan(Complex x) => Complex.Tan(x);
 		#endregion
 
 		#region Interval
@@ -368,7 +362,7 @@ namespace Grasshopper2
 		/// pole inside is not reflected.
 		/// </summary>
 		[Function(Unary.Tan)]
-		public static RhinoCommonInterval2 Tan(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Tan(x.T0), Tan(x.T1));
+		public static Interval Tan(Interval x) => new Interval(Tan(x.T0), Tan(x.T1));
 		#endregion
 
 		#region Function
@@ -382,27 +376,27 @@ namespace Grasshopper2
 		#endregion
 		#region int
 		[Function(Unary.Sin)]
-		public static RhinoCommonDouble Sin(int x) => System.Math.Sin(x);
+		public static double Sin(int x) => System.Math.Sin(x);
 		#endregion
 
 		#region System.Numerics.BigInteger
 		[Function(Unary.Sin)]
-		public static RhinoCommonDouble Sin(System.Numerics.BigInteger x) => System.Math.Sin((RhinoCommonDouble)x);
+		public static double Sin(System.Numerics.BigInteger x) => System.Math.Sin((double)x);
 		#endregion
 
 		#region double
 		[Function(Unary.Sin)]
-		public static RhinoCommonDouble Sin(RhinoCommonDouble x) => System.Math.Sin(x);
+		public static double Sin(double x) => System.Math.Sin(x);
 		#endregion
 
 		#region Angle
 		[Function(Unary.Sin)]
-		public static RhinoCommonDouble Sin(UnitAngle x) => Sin(x.Radians);
+		public static double Sin(Angle x) => Sin(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Sin)]
-		public static RhinoCommonComplex Sin(RhinoCommonComplex x) => RhinoCommonComplex.Sin(x);
+		public static Complex Sin(Complex x) => Complex.Sin(x);
 		#endregion
 
 		#region Interval
@@ -411,7 +405,7 @@ namespace Grasshopper2
 		/// [0, 0], although sin reaches 1 between them.
 		/// </summary>
 		[Function(Unary.Sin)]
-		public static RhinoCommonInterval2 Sin(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Sin(x.T0), Sin(x.T1));
+		public static Interval Sin(Interval x) => new Interval(Sin(x.T0), Sin(x.T1));
 		#endregion
 
 		#region Function
@@ -425,27 +419,27 @@ namespace Grasshopper2
 		#endregion
 		#region int
 		[Function(Unary.Cos)]
-		public static RhinoCommonDouble Cos(int x) => System.Math.Cos(x);
+		public static double Cos(int x) => System.Math.Cos(x);
 		#endregion
 
 		#region System.Numerics.BigInteger
 		[Function(Unary.Cos)]
-		public static RhinoCommonDouble Cos(System.Numerics.BigInteger x) => System.Math.Cos((RhinoCommonDouble)x);
+		public static double Cos(System.Numerics.BigInteger x) => System.Math.Cos((double)x);
 		#endregion
 
 		#region double
 		[Function(Unary.Cos)]
-		public static RhinoCommonDouble Cos(RhinoCommonDouble x) => System.Math.Cos(x);
+		public static double Cos(double x) => System.Math.Cos(x);
 		#endregion
 
 		#region Angle
 		[Function(Unary.Cos)]
-		public static RhinoCommonDouble Cos(UnitAngle x) => Cos(x.Radians);
+		public static double Cos(Angle x) => Cos(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Cos)]
-		public static RhinoCommonComplex Cos(RhinoCommonComplex x) => RhinoCommonComplex.Cos(x);
+		public static Complex Cos(Complex x) => Complex.Cos(x);
 		#endregion
 
 		#region Interval
@@ -454,7 +448,7 @@ namespace Grasshopper2
 		/// result.
 		/// </summary>
 		[Function(Unary.Cos)]
-		public static RhinoCommonInterval2 Cos(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Cos(x.T0), Cos(x.T1));
+		public static Interval Cos(Interval x) => new Interval(Cos(x.T0), Cos(x.T1));
 		#endregion
 
 		#region Function
@@ -468,27 +462,27 @@ namespace Grasshopper2
 		#endregion
 		#region int
 		[Function(Unary.Cot)]
-		public static RhinoCommonDouble Cot(int x) => MathNet.Numerics.Trig.Cot((RhinoCommonDouble)x);
+		public static double Cot(int x) => MathNet.Numerics.Trig.Cot((double)x);
 		#endregion
 
 		#region System.Numerics.BigInteger
 		[Function(Unary.Cot)]
-		public static RhinoCommonDouble Cot(System.Numerics.BigInteger x) => MathNet.Numerics.Trig.Cot((RhinoCommonDouble)x);
+		public static double Cot(System.Numerics.BigInteger x) => MathNet.Numerics.Trig.Cot((double)x);
 		#endregion
 
 		#region double
 		[Function(Unary.Cot)]
-		public static RhinoCommonDouble Cot(RhinoCommonDouble x) => MathNet.Numerics.Trig.Cot(x);
+		public static double Cot(double x) => MathNet.Numerics.Trig.Cot(x);
 		#endregion
 
 		#region Angle
 		[Function(Unary.Cot)]
-		public static RhinoCommonDouble Cot(UnitAngle x) => Cot(x.Radians);
+		public static double Cot(Angle x) => Cot(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Cot)]
-		public static RhinoCommonComplex Cot(RhinoCommonComplex x) => MathNet.Numerics.Trig.Cot(x);
+		public static Complex Cot(Complex x) => MathNet.Numerics.Trig.Cot(x);
 		#endregion
 
 		#region Interval
@@ -497,7 +491,7 @@ namespace Grasshopper2
 		/// follows what MathNet gives there.
 		/// </summary>
 		[Function(Unary.Cot)]
-		public static RhinoCommonInterval2 Cot(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Cot(x.T0), Cot(x.T1));
+		public static Interval Cot(Interval x) => new Interval(Cot(x.T0), Cot(x.T1));
 		#endregion
 
 		#region Function
@@ -511,32 +505,32 @@ namespace Grasshopper2
 		#endregion
 		#region int
 		[Function(Unary.Sec)]
-		public static RhinoCommonDouble Sec(int x) => MathNet.Numerics.Trig.Sec((RhinoCommonDouble)x);
+		public static double Sec(int x) => MathNet.Numerics.Trig.Sec((double)x);
 		#endregion
 
 		#region System.Numerics.BigInteger
 		[Function(Unary.Sec)]
-		public static RhinoCommonDouble Sec(System.Numerics.BigInteger x) => MathNet.Numerics.Trig.Sec((RhinoCommonDouble)x);
+		public static double Sec(System.Numerics.BigInteger x) => MathNet.Numerics.Trig.Sec((double)x);
 		#endregion
 
 		#region double
 		[Function(Unary.Sec)]
-		public static RhinoCommonDouble Sec(RhinoCommonDouble x) => MathNet.Numerics.Trig.Sec(x);
+		public static double Sec(double x) => MathNet.Numerics.Trig.Sec(x);
 		#endregion
 
 		#region Angle
 		[Function(Unary.Sec)]
-		public static RhinoCommonDouble Sec(UnitAngle x) => Sec(x.Radians);
+		public static double Sec(Angle x) => Sec(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Sec)]
-		public static RhinoCommonComplex Sec(RhinoCommonComplex x) => MathNet.Numerics.Trig.Sec(x);
+		public static Complex Sec(Complex x) => MathNet.Numerics.Trig.Sec(x);
 		#endregion
 
 		#region Interval
 		[Function(Unary.Sec)]
-		public static RhinoCommonInterval2 Sec(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Sec(x.T0), Sec(x.T1));
+		public static Interval Sec(Interval x) => new Interval(Sec(x.T0), Sec(x.T1));
 		#endregion
 
 		#region Function
@@ -550,32 +544,32 @@ namespace Grasshopper2
 		#endregion
 		#region int
 		[Function(Unary.Csc)]
-		public static RhinoCommonDouble Csc(int x) => MathNet.Numerics.Trig.Csc((RhinoCommonDouble)x);
+		public static double Csc(int x) => MathNet.Numerics.Trig.Csc((double)x);
 		#endregion
 
 		#region System.Numerics.BigInteger
 		[Function(Unary.Csc)]
-		public static RhinoCommonDouble Csc(System.Numerics.BigInteger x) => MathNet.Numerics.Trig.Csc((RhinoCommonDouble)x);
+		public static double Csc(System.Numerics.BigInteger x) => MathNet.Numerics.Trig.Csc((double)x);
 		#endregion
 
 		#region double
 		[Function(Unary.Csc)]
-		public static RhinoCommonDouble Csc(RhinoCommonDouble x) => MathNet.Numerics.Trig.Csc(x);
+		public static double Csc(double x) => MathNet.Numerics.Trig.Csc(x);
 		#endregion
 
 		#region Angle
 		[Function(Unary.Csc)]
-		public static RhinoCommonDouble Csc(UnitAngle x) => Csc(x.Radians);
+		public static double Csc(Angle x) => Csc(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Csc)]
-		public static RhinoCommonComplex Csc(RhinoCommonComplex x) => MathNet.Numerics.Trig.Csc(x);
+		public static Complex Csc(Complex x) => MathNet.Numerics.Trig.Csc(x);
 		#endregion
 
 		#region Interval
 		[Function(Unary.Csc)]
-		public static RhinoCommonInterval2 Csc(RhinoCommonInterval2 x) => new RhinoCommonInterval2(Csc(x.T0), Csc(x.T1));
+		public static Interval Csc(Interval x) => new Interval(Csc(x.T0), Csc(x.T1));
 		#endregion
 
 		#region Function
@@ -592,17 +586,17 @@ namespace Grasshopper2
 		/// Every real input gives a result, returned in radians as an Angle within (-pi/2, pi/2).
 		/// </summary>
 		[Function(Unary.Atan)]
-		public static UnitAngle Atan(int x) => UnitAngle.FromRadians(System.Math.Atan(x));
+		public static Angle Atan(int x) => Angle.FromRadians(System.Math.Atan(x));
 		#endregion
 
 		#region System.Numerics.BigInteger
 		[Function(Unary.Atan)]
-		public static UnitAngle Atan(System.Numerics.BigInteger x) => UnitAngle.FromRadians(System.Math.Atan((RhinoCommonDouble)x));
+		public static Angle Atan(System.Numerics.BigInteger x) => Angle.FromRadians(System.Math.Atan((double)x));
 		#endregion
 
 		#region double
 		[Function(Unary.Atan)]
-		public static UnitAngle Atan(RhinoCommonDouble x) => UnitAngle.FromRadians(System.Math.Atan(x));
+		public static Angle Atan(double x) => Angle.FromRadians(System.Math.Atan(x));
 		#endregion
 
 		#region Angle
@@ -611,12 +605,12 @@ namespace Grasshopper2
 		/// input.
 		/// </summary>
 		[Function(Unary.Atan)]
-		public static UnitAngle Atan(UnitAngle x) => Atan(x.Radians);
+		public static Angle Atan(Angle x) => Atan(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Atan)]
-		public static RhinoCommonComplex Atan(RhinoCommonComplex x) => MathNet.Numerics.Trig.Atan(x);
+		public static Complex Atan(Complex x) => MathNet.Numerics.Trig.Atan(x);
 		#endregion
 
 		#region Interval
@@ -625,7 +619,7 @@ namespace Grasshopper2
 		/// radians and are not wrapped in an Angle, unlike the scalar overloads.
 		/// </summary>
 		[Function(Unary.Atan)]
-		public static RhinoCommonInterval2 Atan(RhinoCommonInterval2 x) => new RhinoCommonInterval2(System.Math.Atan(x.T0), System.Math.Atan(x.T1));
+		public static Interval Atan(Interval x) => new Interval(System.Math.Atan(x.T0), System.Math.Atan(x.T1));
 		#endregion
 
 		#region Function
@@ -643,27 +637,27 @@ namespace Grasshopper2
 		/// System.Math.Asin.
 		/// </summary>
 		[Function(Unary.Asin)]
-		public static UnitAngle Asin(int x) => UnitAngle.FromRadians(System.Math.Asin(x));
+		public static Angle Asin(int x) => Angle.FromRadians(System.Math.Asin(x));
 		#endregion
 
 		#region System.Numerics.BigInteger
 		[Function(Unary.Asin)]
-		public static UnitAngle Asin(System.Numerics.BigInteger x) => UnitAngle.FromRadians(System.Math.Asin((RhinoCommonDouble)x));
+		public static Angle Asin(System.Numerics.BigInteger x) => Angle.FromRadians(System.Math.Asin((double)x));
 		#endregion
 
 		#region double
 		[Function(Unary.Asin)]
-		public static UnitAngle Asin(RhinoCommonDouble x) => UnitAngle.FromRadians(System.Math.Asin(x));
+		public static Angle Asin(double x) => Angle.FromRadians(System.Math.Asin(x));
 		#endregion
 
 		#region Angle
 		[Function(Unary.Asin)]
-		public static UnitAngle Asin(UnitAngle x) => Asin(x.Radians);
+		public static Angle Asin(Angle x) => Asin(x.Radians);
 		#endregion
 
 		#region Complex
 		[Function(Unary.Asin)]
-		public static RhinoCommonComplex Asin(RhinoCommonComplex x) => MathNet.Numerics.Trig.Asin(x);
+		public static Complex Asin(Complex x) => MathNet.Numerics.Trig.Asin(x);
 		#endregion
 
 		#region Interval
@@ -671,7 +665,7 @@ namespace Grasshopper2
 		/// Ends outside [-1, 1] give NaN from System.Math.Asin. The results are raw radians.
 		/// </summary>
 		[Function(Unary.Asin)]
-		public static RhinoCommonInterval2 Asin(RhinoCommonInterval2 x) => new RhinoCommonInterval2(System.Math.Asin(x.T0), System.Math.Asin(x.T1));
+		public static Interval Asin(Interval x) => new Interval(System.Math.Asin(x.T0), System.Math.Asin(x.T1));
 		#endregion
 
 		#region Function
@@ -689,7 +683,7 @@ namespace Grasshopper2
 		/// Angle.
 		/// </summary>
 		[Function(Unary.Acos)]
-		public static UnitAngle Acos(int x) => UnitAngle.FromRadians(System.Math.Acos(x));
+		public static Angle Acos(int x) => Angle.FromRadians(System.Math.Acos(x));
 		#endregion
 	}
 }
