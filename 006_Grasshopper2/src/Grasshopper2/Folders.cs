@@ -419,8 +419,7 @@ namespace Grasshopper2
       {
         LoadCustomDocFolders();
         // Returns a copy, so callers may add or remove folders while enumerating the result.
-        var array = _customFolders.ToArray();
-        return array;
+        return _customFolders.ToArray();
       }
     }
 

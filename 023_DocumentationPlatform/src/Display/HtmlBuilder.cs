@@ -209,8 +209,7 @@ namespace DocumentationPlatform.Display
         {
             // The onload handler calls altTextToImageCaption, a name no script in this builder
             // defines; captions come from ghCaptionImages via the load listener.
-            var span = MultiSpan("body", ("onload", $@"altTextToImageCaption();"));
-            return span;
+            return MultiSpan("body", ("onload", $@"altTextToImageCaption();"));
         }
         private void AppendCompatibilityMeta()
         {

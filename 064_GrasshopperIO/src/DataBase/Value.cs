@@ -1365,8 +1365,7 @@ namespace GrasshopperIO.DataBase
         object item = formatter.Deserialize(memstream);
         if (item is T)
         {
-          var value = (T)item;
-          return value;
+          return (T)item;
         }
       }
 #pragma warning restore SYSLIB0011

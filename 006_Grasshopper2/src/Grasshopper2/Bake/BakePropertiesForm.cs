@@ -234,8 +234,7 @@ namespace Grasshopper2.Bake {
           if (layer.FullPath.Equals(layerName)) { index = options.Count - 1; }
         }
       }
-      var drop = new DropDown() { DataStore = options, SelectedIndex = index, ToolTip = "Layer of baked objects." };
-      return drop;
+      return new DropDown() { DataStore = options, SelectedIndex = index, ToolTip = "Layer of baked objects." };
     }
 
     private static EnabledControl<ColourLabel> CreateObjectColour(System.Drawing.Color? colour) {
@@ -248,8 +247,7 @@ namespace Grasshopper2.Bake {
         Enabled = colour.HasValue,
         ToolTip = "Display colour of baked objects. If not set, the layer controls the object colour."
       };
-      var pick = new EnabledControl<ColourLabel>(label, true, "Assign a custom colour to objects to override the layer colour.");
-      return pick;
+      return new EnabledControl<ColourLabel>(label, true, "Assign a custom colour to objects to override the layer colour.");
     }
 
     private static EnabledControl<ColourLabel> CreatePlotColour(System.Drawing.Color? colour) {
@@ -260,8 +258,7 @@ namespace Grasshopper2.Bake {
         Enabled = colour.HasValue,
         ToolTip = "Plot colour of baked objects. If not set, the layer controls the plot colour."
       };
-      var pick = new EnabledControl<ColourLabel>(label, true, "Assign a custom plotting colour to objects to override the layer plotting colour.");
-      return pick;
+      return new EnabledControl<ColourLabel>(label, true, "Assign a custom plotting colour to objects to override the layer plotting colour.");
     }
 
     /// <summary>
@@ -302,8 +299,7 @@ namespace Grasshopper2.Bake {
         DataStore = options, SelectedIndex = index,
         ToolTip = "Line type of baked objects."
       };
-      var control = new EnabledControl<DropDown>(drop, true, "Assign a custom line type to objects to override the layer line type.");
-      return control;
+      return new EnabledControl<DropDown>(drop, true, "Assign a custom line type to objects to override the layer line type.");
     }
 
     private static EnabledControl<SliderControl> CreateLineWeight(double? weight) {
@@ -327,8 +323,7 @@ namespace Grasshopper2.Bake {
       slider.Slider.SetLimits(new(precision, cachedLimit, lowerLimit, upperLimit));
       slider.Slider.AddPreset(decimal.Zero, name: "Hairline");
 
-      var control = new EnabledControl<SliderControl>(slider, true, "Assign a custom plotting weight to objects to override the layer plot weight.");
-      return control;
+      return new EnabledControl<SliderControl>(slider, true, "Assign a custom plotting weight to objects to override the layer plot weight.");
     }
 
     private static EnabledControl<DropDown> CreateSectionHatch(int? sectionHatch) {
@@ -370,8 +365,7 @@ namespace Grasshopper2.Bake {
         DataStore = options, SelectedIndex = index,
         ToolTip = "Section hatch pattern of baked objects."
       };
-      var control = new EnabledControl<DropDown>(drop, true, "Assign a custom section hatch fill to override the default hatch.");
-      return control;
+      return new EnabledControl<DropDown>(drop, true, "Assign a custom section hatch fill to override the default hatch.");
     }
 
     private static EnabledControl<SliderControl> CreateSectionAngle(Angle? angle) {
@@ -395,8 +389,7 @@ namespace Grasshopper2.Bake {
       slider.Slider.AddPreset(new decimal(360), name: "Full");
       slider.Slider.AddPreset(new decimal(180), name: "Half");
 
-      var control = new EnabledControl<SliderControl>(slider, true, "Assign a custom section hatch angle in degrees. This is only relevant if the 'Section Hatch' is a per-object value.");
-      return control;
+      return new EnabledControl<SliderControl>(slider, true, "Assign a custom section hatch angle in degrees. This is only relevant if the 'Section Hatch' is a per-object value.");
     }
 
     private static EnabledControl<SliderControl> CreateSectionScale(double? scale) {
@@ -416,8 +409,7 @@ namespace Grasshopper2.Bake {
       slider.Slider.SetLimits(new(precision, cachedLimit, lowerLimit, upperLimit));
 
 
-      var control = new EnabledControl<SliderControl>(slider, true, "Assign a custom section hatch scale. This is only relevant if the 'Section Hatch' is a per-object value.");
-      return control;
+      return new EnabledControl<SliderControl>(slider, true, "Assign a custom section hatch scale. This is only relevant if the 'Section Hatch' is a per-object value.");
     }
 
     private static CheckBox CreateCheck(string text, string tooltip, bool @checked) {

@@ -52,8 +52,7 @@ namespace Grasshopper2.Components
         /// </summary>
         protected override IAttributes CreateAttributes()
         {
-            var a = new ModularComponentAttributes(this);
-            return a;
+            return new ModularComponentAttributes(this);
         }
 
         /// <summary>

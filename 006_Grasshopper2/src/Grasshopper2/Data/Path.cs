@@ -1079,8 +1079,7 @@ namespace Grasshopper2.Data
 
             var result = new int[length];
             Array.Copy(_path, start, result, 0, length);
-            var path = new Path(result, false);
-            return path;
+            return new Path(result, false);
         }
 
         /// <summary>

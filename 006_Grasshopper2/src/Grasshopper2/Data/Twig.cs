@@ -1417,8 +1417,7 @@ public abstract class Twig<T> : ITwig
     {
       // For an all-null twig, the result rests on one call with default, not on vacuous truth as
       // for an empty twig.
-      var result = predicate(default);
-      return result;
+      return predicate(default);
     }
 
     foreach (var item in Items)
@@ -1437,8 +1436,7 @@ public abstract class Twig<T> : ITwig
 
     if (NullCount == LeafCount)
     {
-      var result = predicate(null);
-      return result;
+      return predicate(null);
     }
 
     foreach (var pear in Pears)

@@ -431,8 +431,7 @@ namespace Grasshopper2.Doc
           throw new Exception("Migrating objects may not already be in the target document.");
       }
 
-      var ret = new Dictionary<Guid, Guid>();
-      return ret;
+      return new Dictionary<Guid, Guid>();
     }
 
     /// <summary>
