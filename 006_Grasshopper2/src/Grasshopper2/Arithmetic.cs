@@ -10,9 +10,6 @@ using Grasshopper2.Types.Fields.Standard;
 using Grasshopper2.Types.Functions.Standard;
 using Grasshopper2.Extensions;
 
-using GH3N = Grasshopper2.Types.Numeric;
-using GH3T = Grasshopper2.Types;
-
 namespace Grasshopper2
 {
 	public static partial class Arithmetic
@@ -230,7 +227,7 @@ namespace Grasshopper2
 		{
 			if (a is BigInteger bigInt) { aʹ = (double)bigInt; return true; }
 			if (a is Complex complex) { aʹ = complex.Real; return true; }
-			if (a is GH3N.Angle angle) { aʹ = angle.Radians; return true; }
+			if (a is Types.Numeric.Angle angle) { aʹ = angle.Radians; return true; }
 			if (a is ScalarFunction func) { aʹ = func.A; return true; }
 			if (a is ConstantFunction cns) { aʹ = cns.Constant; return true; }
 			aʹ = a; return false;

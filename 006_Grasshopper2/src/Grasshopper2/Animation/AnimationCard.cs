@@ -8,7 +8,6 @@ using Grasshopper2.UI;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Icon;
 using Grasshopper2.UI.Tooltip;
-using DocumentObject = Grasshopper2.Doc.IDocumentObject;
 
 namespace Grasshopper2.Animation
 {
@@ -40,7 +39,7 @@ namespace Grasshopper2.Animation
         private const float FocusThickness = 3f;
 
         private readonly Document _document;
-        private readonly DocumentObject _object;
+        private readonly IDocumentObject _object;
         private readonly IIcon? _icon;
         private readonly global::Eto.Forms.PixelLayout _layout;
         private readonly bool _missing;
