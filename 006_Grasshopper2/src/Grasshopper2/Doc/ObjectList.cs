@@ -37,12 +37,12 @@ public class ObjectList : IStorable
   /// Primary lookup keyed by InstanceId. It holds groups and top-level objects only. Find consults
   /// it before the subsidiary table, so a top-level object wins on an id shared with a sub-object.
   /// </summary>
-  private readonly IdList<IDocumentObject> _cache1 = new IdList<IDocumentObject>(O => O.InstanceId);
+  private readonly IdList<IDocumentObject> _primaryTable = new IdList<IDocumentObject>(O => O.InstanceId);
   /// <summary>
   /// Subsidiary lookup keyed by InstanceId. It holds every family member of a top-level object
   /// except the object itself, such as component parameters.
   /// </summary>
-  private readonly IdList<IDocumentObject> _cache2 = new IdList<IDocumentObject>(O => O.InstanceId);
+  private readonly IdList<IDocumentObject> _subsidiaryTable = new IdList<IDocumentObject>(O => O.InstanceId);
   private readonly Document _document;
   /// <summary>
   /// These lists are immutable and are swapped out whole on change. Readers copy the field to a
@@ -170,8 +170,8 @@ public class ObjectList : IStorable
   /// </summary>
   private void ObjectInstanceIdChangedHandler(object sender, ObjectGuidEventArgs e)
   {
-    _cache1.Update(e.OldId);
-    _cache2.Update(e.OldId);
+    _primaryTable.Update(e.OldId);
+    _subsidiaryTable.Update(e.OldId);
 
     ObjectInstanceIdChanged?.Invoke(this, e);
   }
@@ -189,9 +189,9 @@ public class ObjectList : IStorable
   {
     // A new parameter is only tracked when its component belongs to this list. Parameters of
     // components outside the document are not registered here.
-    if (_cache1.Contains(e.Component.InstanceId))
+    if (_primaryTable.Contains(e.Component.InstanceId))
     {
-      if (_cache2.Contains(e.Parameter.InstanceId))
+      if (_subsidiaryTable.Contains(e.Parameter.InstanceId))
       {
         // Instance ids must be unique across the whole document, including parameters added after
         // the component was inserted.
@@ -200,7 +200,7 @@ public class ObjectList : IStorable
           $"added to component '{e.Component.Nomen.Name}' has a non-unique ID.");
       }
 
-      _cache2.Add(e.Parameter);
+      _subsidiaryTable.Add(e.Parameter);
       AddSubObjectHandlers(e.Parameter);
     }
 
@@ -210,7 +210,7 @@ public class ObjectList : IStorable
 
   private void ComponentParameterRemovedHandler(object sender, ParameterEventArgs e)
   {
-    _cache2.Remove(e.Parameter.InstanceId);
+    _subsidiaryTable.Remove(e.Parameter.InstanceId);
     RemoveObjectHandlers(e.Parameter);
 
     ClearDisplayCaches();
@@ -1310,8 +1310,8 @@ public class ObjectList : IStorable
       _displayObjects = null;
 
       // Clear lookup tables
-      _cache1.Clear();
-      _cache2.Clear();
+      _primaryTable.Clear();
+      _subsidiaryTable.Clear();
 
       // Ensure that all objects are unhinged from this document
       for (var i = 0; i < olds_pin.Count; i++)
@@ -1359,22 +1359,22 @@ public class ObjectList : IStorable
   {
     lock (_lock)
     {
-      _cache1.Clear();
-      _cache2.Clear();
+      _primaryTable.Clear();
+      _subsidiaryTable.Clear();
 
       var groups = _groups;
       var objects = _objects;
 
       foreach (var item in groups)
-        _cache1.Add(item);
+        _primaryTable.Add(item);
       foreach (var obj in objects)
       {
-        _cache1.Add(obj);
+        _primaryTable.Add(obj);
         foreach (var sub in obj.EntireFamily)
         {
           if (sub == obj)
             continue;
-          _cache2.Add(sub);
+          _subsidiaryTable.Add(sub);
         }
       }
     }
@@ -1427,7 +1427,7 @@ public class ObjectList : IStorable
     {
       // Uniqueness is checked after any id rewrite and against both tables. Only the top-level id
       // is checked here, not the ids of sub-objects.
-      if (_cache1.Contains(obj.InstanceId) || _cache2.Contains(obj.InstanceId))
+      if (_primaryTable.Contains(obj.InstanceId) || _subsidiaryTable.Contains(obj.InstanceId))
         throw new LoggedException("ObjectList.Insert", $"An object InstanceId can only occur once within one document.");
 
       if (obj.Attributes == null)
@@ -1448,12 +1448,12 @@ public class ObjectList : IStorable
         if (item == obj)
         {
           AddTopObjectHandlers(obj);
-          _cache1.Add(obj);
+          _primaryTable.Add(obj);
         }
         else
         {
           AddSubObjectHandlers(item);
-          _cache2.Add(item);
+          _subsidiaryTable.Add(item);
         }
       }
 
@@ -1676,12 +1676,12 @@ public class ObjectList : IStorable
         if (item == obj)
         {
           AddTopObjectHandlers(obj);
-          _cache1.Add(obj);
+          _primaryTable.Add(obj);
         }
         else
         {
           AddSubObjectHandlers(item);
-          _cache2.Add(item);
+          _subsidiaryTable.Add(item);
         }
       }
 
@@ -1812,7 +1812,7 @@ public class ObjectList : IStorable
 
     var kill = _groups[index];
     _groups = _groups.RemoveAt(index);
-    _cache1.Remove(kill.InstanceId);
+    _primaryTable.Remove(kill.InstanceId);
     RemoveObjectHandlers(kill);
     kill.Document = null;
 
@@ -1833,7 +1833,7 @@ public class ObjectList : IStorable
     if (kill is TimerObject timer)
       _timers = _timers.Remove(timer);
 
-    _cache1.Remove(kill.InstanceId);
+    _primaryTable.Remove(kill.InstanceId);
     RemoveFromDisplayCache(kill);
 
     // Every family member, including the object itself, is unhooked, removed from the subsidiary
@@ -1841,7 +1841,7 @@ public class ObjectList : IStorable
     foreach (var item in kill.EntireFamily)
     {
       RemoveObjectHandlers(item);
-      _cache2.Remove(item.InstanceId);
+      _subsidiaryTable.Remove(item.InstanceId);
       item.Document = null;
     }
 
@@ -1865,9 +1865,9 @@ public class ObjectList : IStorable
       switch (level)
       {
         case ObjectLevel.None: return false;
-        case ObjectLevel.Primary: return _cache1.Contains(instanceId);
-        case ObjectLevel.Subsidiary: return _cache2.Contains(instanceId);
-        case ObjectLevel.Both: return _cache1.Contains(instanceId) || _cache2.Contains(instanceId);
+        case ObjectLevel.Primary: return _primaryTable.Contains(instanceId);
+        case ObjectLevel.Subsidiary: return _subsidiaryTable.Contains(instanceId);
+        case ObjectLevel.Both: return _primaryTable.Contains(instanceId) || _subsidiaryTable.Contains(instanceId);
         default: throw new ArgumentOutOfRangeException(nameof(level), level, null);
       }
     }
@@ -2044,9 +2044,9 @@ public class ObjectList : IStorable
   /// </summary>
   public IDocumentObject Find(Guid instanceId)
   {
-    if (_cache1.Find(instanceId, out var obj1))
+    if (_primaryTable.Find(instanceId, out var obj1))
       return obj1;
-    if (_cache2.Find(instanceId, out var obj2))
+    if (_subsidiaryTable.Find(instanceId, out var obj2))
       return obj2;
     return null;
   }
@@ -2291,8 +2291,8 @@ public class ObjectList : IStorable
   {
     lock (_lock)
     {
-      _cache1.Clear();
-      _cache2.Clear();
+      _primaryTable.Clear();
+      _subsidiaryTable.Clear();
       try
       {
         var idMap = new Dictionary<Guid, Guid>();
