@@ -29,8 +29,8 @@ namespace MigrationComponents.Core {
       // The old object is only reachable through dynamic, so a member missing on it fails at run
       // time here rather than at compile time.
       dynamic gh1 = wrapper.UnderlyingObject;
-      string text1 = gh1.ExpressionNormal;
-      string text2 = gh1.ExpressionPressed;
+      string normalExpression = gh1.ExpressionNormal;
+      string pressedExpression = gh1.ExpressionPressed;
       object gh1Normal = null;
       object gh1Pressed = null;
       // If evaluating or reading the values throws, both values stay null and the trees are built
@@ -46,20 +46,20 @@ namespace MigrationComponents.Core {
       catch { }
       // The up tree comes from the normal expression and the down tree from the pressed
       // expression.
-      var obj3 = new Grasshopper2.Parameters.Special.ButtonObject {
+      var button = new Grasshopper2.Parameters.Special.ButtonObject {
         Action = Grasshopper2.Parameters.Special.ButtonAction.Double,
-        UpTree = TreeFor(text1, gh1Normal),
-        DownTree = TreeFor(text2, gh1Pressed)
+        UpTree = TreeFor(normalExpression, gh1Normal),
+        DownTree = TreeFor(pressedExpression, gh1Pressed)
       };
       var userName = wrapper.UserName;
       // A blank or whitespace user name keeps the default up and down captions.
       if (!string.IsNullOrWhiteSpace(userName)) {
-        obj3.UpText = userName;
-        obj3.DownText = userName;
+        button.UpText = userName;
+        button.DownText = userName;
       }
       // This marks the new object so that its persistent data is not migrated again.
-      obj3.CustomValues.Set("DoNotMigratePersistent",value: true);
-      return obj3;
+      button.CustomValues.Set("DoNotMigratePersistent",value: true);
+      return button;
     }
 
     /// <summary>

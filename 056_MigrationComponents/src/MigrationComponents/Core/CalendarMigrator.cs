@@ -25,16 +25,16 @@ namespace MigrationComponents.Core {
     /// <returns>The migrated Grasshopper 2 component.</returns>
     IDocumentObject IMigrateParameter.Migrate(Grasshopper2.Interop.IGH_Param wrapper) {
       // The local date is read through dynamic, so a missing member throws at run time.
-      DateTime obj2 = ((dynamic)wrapper.UnderlyingObject).LocalDate;
-      Grasshopper2.Parameters.Special.TemporalPickerObject obj3 =
+      DateTime date = ((dynamic)wrapper.UnderlyingObject).LocalDate;
+      Grasshopper2.Parameters.Special.TemporalPickerObject picker =
         new Grasshopper2.Parameters.Special.TemporalPickerObject {
-          Date = obj2
+          Date = date
         };
       // This stores the custom value "VerticalUnits" as 3 on the new picker.
-      obj3.CustomValues.Set("VerticalUnits", value: 3);
+      picker.CustomValues.Set("VerticalUnits", value: 3);
       // This marks the picker so that its persistent data is not migrated again.
-      obj3.CustomValues.Set("DoNotMigratePersistent",value: true);
-      return obj3;
+      picker.CustomValues.Set("DoNotMigratePersistent",value: true);
+      return picker;
     }
   }
 }
