@@ -45,25 +45,25 @@ namespace MathComponents.ExpressionComponents
         return;
       }
 
-      int num1 = code.IndexOf('(');
-      int num2 = code.IndexOf(')', num1);
-      if (num2 < num1)
-        num2 = code.Length;
+      int openIndex = code.IndexOf('(');
+      int closeIndex = code.IndexOf(')', openIndex);
+      if (closeIndex < openIndex)
+        closeIndex = code.Length;
 
-      int num3 = code.IndexOf('=', num2);
+      int equalsIndex = code.IndexOf('=', closeIndex);
       // Blank entries are skipped, so "f(x,,y)" creates two inputs. Duplicate names are not
       // checked here.
-      string[] strArray = code.Substring(num1 + 1, num2 - num1 - 1).Split(',');
+      string[] names = code.Substring(openIndex + 1, closeIndex - openIndex - 1).Split(',');
       this.Expression = string.Empty;
 
-      if (num3 > num2)
-        this.Expression = code.Substring(num3 + 1).Trim();
+      if (equalsIndex > closeIndex)
+        this.Expression = code.Substring(equalsIndex + 1).Trim();
       // Every existing input is removed first, so the init text fully replaces the inputs.
       while (this.Params.Input.Count > 0)
         this.Params.UnregisterInputParameter(this.Params.Input[0]);
-      for (int index = 0; index < strArray.Length; ++index)
+      for (int index = 0; index < names.Length; ++index)
       {
-        string Name = strArray[index];
+        string Name = names[index];
         if (!string.IsNullOrWhiteSpace(Name))
         {
           Grasshopper.Kernel.IGH_Param param = this.CreateParameter(GH_ParameterSide.Input, this.Params.Input.Count);
@@ -110,12 +110,12 @@ namespace MathComponents.ExpressionComponents
     protected override void BeforeSolveInstance()
     {
       this.m_variables = new List<string>();
-      this.m_parser = (GH_ExpressionParser) null;
+      this.m_parser = null;
       this.m_valid = true;
       checked
       {
-        int num1 = this.Params.Input.Count - 1;
-        for (int Index = 0; Index <= num1; ++Index)
+        int lastIndex = this.Params.Input.Count - 1;
+        for (int Index = 0; Index <= lastIndex; ++Index)
         {
           string variableName = GH_Convert.ToVariableName(this.Params.Input[Index].NickName);
           if (!GH_ExpressionParser.IsValidVariableName(variableName))
@@ -150,10 +150,10 @@ namespace MathComponents.ExpressionComponents
       {
         checked
         {
-          int num1 = this.Params.Input.Count - 1;
-          for (int Index = 0; Index <= num1; ++Index)
+          int lastIndex = this.Params.Input.Count - 1;
+          for (int Index = 0; Index <= lastIndex; ++Index)
           {
-            GH_Variant v = (GH_Variant) null;
+            GH_Variant v = null;
             DA.GetData<GH_Variant>(Index, ref v);
             // A missing optional input is evaluated as an empty variant rather than skipping the
             // iteration.
@@ -246,7 +246,7 @@ namespace MathComponents.ExpressionComponents
       string expression = this.Expression;
       this.Expression = newExpression;
       if (this.Expression.Length == 0)
-        this.Expression = (string)null;
+        this.Expression = null;
       this.ExpireSolution(true);
       this.Expression = expression;
     }
