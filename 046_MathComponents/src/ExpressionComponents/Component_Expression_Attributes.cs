@@ -151,30 +151,30 @@ namespace MathComponents.ExpressionComponents
             GH_ComponentAttributes.RenderComponentParameters(canvas, graphics, base.Owner, impliedStyle);
             // The alpha fades from 0 at zoom 0.5 to 255 at zoom 0.8. At 5 or less the text box is
             // not drawn.
-            int num = GH_GraphicsUtil.BlendInteger(0.5, 0.8, 0, byte.MaxValue, (double) canvas.Viewport.Zoom);
-            if (num > 5)
+            int alpha = GH_GraphicsUtil.BlendInteger(0.5, 0.8, 0, byte.MaxValue, canvas.Viewport.Zoom);
+            if (alpha > 5)
             {
               // The fill uses 30% of that alpha, so full alpha 255 gives Convert.ToInt32(76.5) =
               // 76.
-              var windowPen2 = new SolidBrush(Color.FromArgb(System.Convert.ToInt32(0.3 * (double)num), Color.White));
-              var pen1 = new Pen(Color.FromArgb(num, impliedStyle.Edge));
-              var brush1 = new SolidBrush(Color.FromArgb(num, impliedStyle.Text));
+              var fillBrush = new SolidBrush(Color.FromArgb(System.Convert.ToInt32(0.3 * alpha), Color.White));
+              var edgePen = new Pen(Color.FromArgb(alpha, impliedStyle.Edge));
+              var textBrush = new SolidBrush(Color.FromArgb(alpha, impliedStyle.Text));
               checked
               {
                 Rectangle rectangle = this.ExpressionBounds;
-                graphics.FillRectangle(windowPen2, rectangle);
-                graphics.DrawRectangle(pen1, rectangle);
+                graphics.FillRectangle(fillBrush, rectangle);
+                graphics.DrawRectangle(edgePen, rectangle);
                 // Crisp text is used only at exactly 100% zoom. Any other zoom uses smooth text.
-                if ((double) canvas.Viewport.Zoom == 1.0)
+                if (canvas.Viewport.Zoom == 1.0)
                   graphics.TextRenderingHint = GH_TextRenderingConstants.GH_CrispText;
                 else
                   graphics.TextRenderingHint = GH_TextRenderingConstants.GH_SmoothText;
                 var font = this.ExpressionFont();
-                graphics.DrawString(Component.Expression, font, brush1, rectangle, GH_TextRenderingConstants.CenterCenter);
+                graphics.DrawString(Component.Expression, font, textBrush, rectangle, GH_TextRenderingConstants.CenterCenter);
                 font.Dispose();
-                windowPen2.Dispose();
-                pen1.Dispose();
-                brush1.Dispose();
+                fillBrush.Dispose();
+                edgePen.Dispose();
+                textBrush.Dispose();
               }
             }
             gh_Capsule.Dispose();
