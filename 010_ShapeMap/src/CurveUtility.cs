@@ -139,7 +139,7 @@ namespace ShapeMap
     {
       // Tangents that stay parallel within the document angle tolerance are treated as smooth, so
       // only real corners become break parameters.
-      double result = RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
+      double angleTolerance = RhinoDoc.ActiveDoc.ModelAngleToleranceRadians;
       double start = curve.Domain.Min;
       double end = curve.Domain.Max;
       double d = start;
@@ -150,7 +150,7 @@ namespace ShapeMap
       {
         Vector3d vector3dTempStart = curve.TangentAt(start);
         Vector3d vector3dTempEnd = curve.TangentAt(end);
-        if (vector3dTempStart.IsParallelTo(vector3dTempEnd, result) != 1)
+        if (vector3dTempStart.IsParallelTo(vector3dTempEnd, angleTolerance) != 1)
         {
           DisContinueParam.Add(start);
         }
@@ -162,22 +162,22 @@ namespace ShapeMap
 
       while (true)
       {
-        double num2;
+        double discontinuity;
         // The loop stops when no further C1 discontinuity exists or the next one falls at the
         // domain end, so the end is never counted as an interior corner.
-        if (!curve.GetNextDiscontinuity(Continuity.C1_continuous, start, end, out num2) || Math.Abs(end - num2) < 4.9407e-320)
+        if (!curve.GetNextDiscontinuity(Continuity.C1_continuous, start, end, out discontinuity) || Math.Abs(end - discontinuity) < 4.9407e-320)
         {
           break;
         }
 
-        d = num2;
+        d = discontinuity;
         start = d;
         // Index 1 of the derivative array is the first derivative; comparing the left and right
         // values tells a real corner from a parameterization-only discontinuity.
-        Vector3d vector3d = curve.DerivativeAt(d, 1, CurveEvaluationSide.Below)[1];
-        Vector3d vector3d2 = curve.DerivativeAt(d, 1, CurveEvaluationSide.Above)[1];
-        bool flag = vector3d.IsParallelTo(vector3d2, result) == 1;
-        if (!flag)
+        Vector3d tangentBelow = curve.DerivativeAt(d, 1, CurveEvaluationSide.Below)[1];
+        Vector3d tangentAbove = curve.DerivativeAt(d, 1, CurveEvaluationSide.Above)[1];
+        bool parallel = tangentBelow.IsParallelTo(tangentAbove, angleTolerance) == 1;
+        if (!parallel)
         {
           DisContinueParam.Add(d);
         }
