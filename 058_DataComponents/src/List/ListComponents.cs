@@ -65,7 +65,7 @@ namespace DataComponents.List
             IPear[] pears = list.ToPearArray(ToArrayMethod.Always);
 
             // What we want to have when we're done
-            List<IPear> list2 = new List<IPear>();
+            List<IPear> resized = new List<IPear>();
 
             // Amount of repeats for each pear
             int y = targetLength / pears.Length;
@@ -75,8 +75,8 @@ namespace DataComponents.List
                 case RepeatRule.Exact:
                     if (repeatList)
                         // List repetition
-                        while (list2.Count < targetLength)
-                            list2.AddRange(pears);
+                        while (resized.Count < targetLength)
+                            resized.AddRange(pears);
                     else
                     {
                         // Element repetition
@@ -87,14 +87,14 @@ namespace DataComponents.List
                             // the counts add up to the target. Example: 3 items, target 8 gives y
                             // = 2 and y2 = 2, so the counts are 3, 3, 2.
                             int num = y + ((j < y2) ? 1 : 0);
-                            list2.AddRange(Enumerable.Repeat(pears[j], num));
+                            resized.AddRange(Enumerable.Repeat(pears[j], num));
                         }
                     }
                     // Both branches can overshoot the target, so the surplus is cut from the end.
                     // Example: 3 items, target 8, list repetition adds 3 at a time to reach 9, and
                     // one is removed to leave 8. Element repetition gives exactly the target, so
                     // the removal count there is zero.
-                    list2.RemoveRange(targetLength, list2.Count - targetLength);
+                    resized.RemoveRange(targetLength, resized.Count - targetLength);
                     break;
                 case RepeatRule.OverStep:
                     // Rounds the repeat count up so the result is at least the target length.
@@ -109,20 +109,20 @@ namespace DataComponents.List
                     if (repeatList)
                         // List repetition
                         for (int j = 0; j < y; j++)
-                            list2.AddRange(pears);
+                            resized.AddRange(pears);
                     else
                     {
                         // Element repetition
                         for (int i = 0; i < pears.Length; i++)
                             for (int j = 0; j < y; j++)
-                                list2.Add(pears[i]);
+                                resized.Add(pears[i]);
                     }
                     break;
                 default:
                     break;
             }
 
-            access.SetTwig(0, Garden.ITwigFromPears(list2));
+            access.SetTwig(0, Garden.ITwigFromPears(resized));
         }
     }
 
