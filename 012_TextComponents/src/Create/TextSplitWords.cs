@@ -47,13 +47,13 @@ namespace TextComponents.Create
       _ = access.GetItem(0, out string text);
       _ = access.GetItem(1, out bool vect);
 
-      Prose.Text text1 = Prose.Text.Parse(text, vect);
+      Prose.Text parsed = Prose.Text.Parse(text, vect);
 
       List<object> results = new List<object>();
-      for (int i = 0; i < text1.Count; ++i)
+      for (int i = 0; i < parsed.Count; ++i)
       {
         // Fragments other than strings are parsed values and are passed through unchanged.
-        object fragment = text1.ValueFragment(i);
+        object fragment = parsed.ValueFragment(i);
         switch (fragment)
         {
           case string frag:
