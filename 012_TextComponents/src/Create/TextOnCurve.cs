@@ -101,8 +101,7 @@ namespace TextComponents.Create
         throw new InvalidOperationException("Invalid font specification.");
 
       DimensionStyle dims = new DimensionStyle();
-      Brep[] glyphs = entity.CreateSurfaces(dims, 1.0, 0.0);
-      return glyphs;
+      return entity.CreateSurfaces(dims, 1.0, 0.0);
     }
 
     /// <summary>
@@ -275,8 +274,7 @@ namespace TextComponents.Create
       Transform place = Transform.PlaneToPlane(new Plane(axis.PointAt(t), Vector3d.XAxis, Vector3d.YAxis), target);
       _ = glyph.Transform(place);
 
-      Brep extruded = ExtrudeGlyph(glyph, depth.ScalarAt(point), normlz);
-      return extruded;
+      return ExtrudeGlyph(glyph, depth.ScalarAt(point), normlz);
     }
 
     /// <summary>

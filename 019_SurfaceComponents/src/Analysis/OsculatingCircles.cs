@@ -126,8 +126,7 @@ namespace SurfaceComponents.Analysis
                 // The arc spans ±half around the plane's x axis, and that axis points from the
                 // centre back toward the locus. This keeps the point at the middle of the arc.
                 // With r = 200 and limit 1000, half = 2.5 rad, which gives an arc length of 1000.
-                var arc = new Arc(circleForArc, new Interval(-half, half));
-                return arc;
+                return new Arc(circleForArc, new Interval(-half, half));
             }
         }
         #endregion
