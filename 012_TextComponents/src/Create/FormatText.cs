@@ -34,7 +34,7 @@ namespace TextComponents.Create
       inputs.AddText("Text", "Tx", "Text with bracketed indices.", Access.Item, Requirement.MustExist)
             .Set("PI approximately equals {0:0.00}, as Archimedes figured out in {1} B.C.");
       inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MustExist)
-            .Set(3.141592653589793);
+            .Set(Math.PI);
       inputs.AddGeneric(string.Empty, string.Empty, string.Empty, Access.Item, Requirement.MustExist)
             .Set(250);
     }
