@@ -164,11 +164,11 @@ namespace MathComponents.ExpressionComponents
           GH_Variant v1 = this.m_parser.Evaluate();
           if (v1.Type == GH_VariantType.Null)
           {
-            DA.SetData(0, (object) null);
+            DA.SetData(0, null);
             this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Expression failed to return a value for: " + string.Join(", ", (IEnumerable<string>)this.m_variables));
           }
           else
-            DA.SetData(0, (object) v1.ToGoo());
+            DA.SetData(0, v1.ToGoo());
         }
       }
       catch (Exception ex)
@@ -177,10 +177,10 @@ namespace MathComponents.ExpressionComponents
         // With no inputs, a failed evaluation outputs the expression text itself as a string
         // instead of an error.
         if (this.Params.Input.Count == 0)
-          DA.SetData(0, (object) new GH_String(this.Expression));
+          DA.SetData(0, new GH_String(this.Expression));
         else
         {
-          DA.SetData(0, (object) null);
+          DA.SetData(0, null);
           this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Expression generated an error for (" + string.Join(", ", (IEnumerable<string>)this.m_variables) + "): " + e.Message);
         }
       }
@@ -321,7 +321,7 @@ namespace MathComponents.ExpressionComponents
           current.Optional = true;
           current.Access = GH_ParamAccess.item;
           current.Name = GH_Convert.ToVariableName(current.NickName);
-          current.Description = string.Format("'{0}' value used to evaluate '{1}'", (object) current.Name, (object) this.m_expression);
+          current.Description = string.Format("'{0}' value used to evaluate '{1}'", current.Name, this.m_expression);
         }
       }
     }
@@ -337,7 +337,7 @@ namespace MathComponents.ExpressionComponents
       }
       Grasshopper.Kernel.IGH_Param param = this.Params.Input[e.ParameterIndex];
       param.Name = GH_Convert.ToVariableName(param.NickName);
-      param.Description = string.Format("'{0}' value used to evaluate '{1}'", (object) param.Name, (object) this.m_expression);
+      param.Description = string.Format("'{0}' value used to evaluate '{1}'", param.Name, this.m_expression);
       // A Name change schedules a re-solve 1000 ms later. A NickName change expires the solution
       // at once.
       if (e.OriginalArguments.Type == GH_ObjectEventType.Name)
