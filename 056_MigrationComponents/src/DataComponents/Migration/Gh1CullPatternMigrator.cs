@@ -24,13 +24,13 @@ namespace DataComponents.Migration
             component.TransferOutputs(cullByPattern, ValueTuple.Create(0, 0));
             // The cast fails when input 1 is not a boolean parameter, and migration then stops
             // instead of producing an uninverted pattern.
-            BooleanParameter booleanParameter = ((Grasshopper2.Components.Component)cullByPattern).Parameters.Input(1) as BooleanParameter;
+            BooleanParameter booleanParameter = cullByPattern.Parameters.Input(1) as BooleanParameter;
             if (booleanParameter == null)
                 throw new MigrationException("Cull By Pattern does not have a boolean pattern input.");
             // Toggled rather than set to true, so a negation the input already carries after
             // transfer is flipped as well.
             booleanParameter.NegateValues = !booleanParameter.NegateValues;
-            return (IDocumentObject)cullByPattern;
+            return cullByPattern;
         }
     }
 }

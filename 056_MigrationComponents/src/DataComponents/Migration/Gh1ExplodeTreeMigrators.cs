@@ -20,7 +20,7 @@ namespace DataComponents.Migration
         {
             // Outputs are not checked; zero old outputs simply produces a node with none.
             if (component.InputCount < 1)
-                throw new MigrationException(string.Format("Grasshopper 1 component {0} has no tree input.", (object)Grasshopper1Id));
+                throw new MigrationException(string.Format("Grasshopper 1 component {0} has no tree input.", Grasshopper1Id));
             int outputCount = component.OutputCount;
             // AutoUpdate is turned off first, so the output list built below stays as made here.
             ExplodeTree explodeTree = new ExplodeTree()
@@ -29,10 +29,10 @@ namespace DataComponents.Migration
             };
             // All default outputs are removed and then one is added per old output, so every old
             // output index has a matching new one.
-            while (((Grasshopper2.Components.Component)explodeTree).Parameters.OutputCount > 0)
-                ((Grasshopper2.Components.Component)explodeTree).Parameters.RemoveOutput(((Grasshopper2.Components.Component)explodeTree).Parameters.OutputCount - 1, (ActionList)null);
-            while (((Grasshopper2.Components.Component)explodeTree).Parameters.OutputCount < outputCount)
-                ((Grasshopper2.Components.Component)explodeTree).Parameters.AddOutput((IParameter)new GenericParameter(Grasshopper2.UI.Nomen.Empty, Access.Twig), (ActionList)null);
+            while (explodeTree.Parameters.OutputCount > 0)
+                explodeTree.Parameters.RemoveOutput(explodeTree.Parameters.OutputCount - 1, null);
+            while (explodeTree.Parameters.OutputCount < outputCount)
+                explodeTree.Parameters.AddOutput(new GenericParameter(Grasshopper2.UI.Nomen.Empty, Access.Twig), null);
             // An identity map of the same length as the old outputs, such as (0,0), (1,1), (2,2)
             // for three.
             ValueTuple<int, int>[] outputMap = new ValueTuple<int, int>[outputCount];
@@ -40,7 +40,7 @@ namespace DataComponents.Migration
                 outputMap[index] = ValueTuple.Create(index, index);
             component.TransferInputs(explodeTree, ValueTuple.Create(0, 0));
             component.TransferOutputs(explodeTree, outputMap);
-            return (IDocumentObject)explodeTree;
+            return explodeTree;
         }
     }
 

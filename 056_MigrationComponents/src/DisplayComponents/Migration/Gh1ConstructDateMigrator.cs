@@ -23,14 +23,14 @@ namespace DisplayComponents.Migration
             Time.CombineDateAndTime combineDateAndTime = new Time.CombineDateAndTime();
             component.TransferOutputs(combineDateAndTime, ValueTuple.Create(0, 0));
             Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
-            multiObjectWrapper.Add("date", (IDocumentObject)dateFromYmd);
-            multiObjectWrapper.Add("time", (IDocumentObject)timeFromHms);
-            multiObjectWrapper.Add("combine", (IDocumentObject)combineDateAndTime);
+            multiObjectWrapper.Add("date", dateFromYmd);
+            multiObjectWrapper.Add("time", timeFromHms);
+            multiObjectWrapper.Add("combine", combineDateAndTime);
             // The date node feeds combine input 0 and the time node combine input 1; the trailing
             // false on the second call is passed as the code has it.
             multiObjectWrapper.Connect("date[0]", "combine[0]", 0);
             multiObjectWrapper.Connect("time[0]", "combine[1]", 0, false);
-            return (IDocumentObject)multiObjectWrapper;
+            return multiObjectWrapper;
         }
     }
 }

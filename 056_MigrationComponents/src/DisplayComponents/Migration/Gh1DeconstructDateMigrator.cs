@@ -17,22 +17,22 @@ namespace DisplayComponents.Migration
             component.TransferOutputs(dissectDate, ValueTuple.Create(0, 0), ValueTuple.Create(1, 1), ValueTuple.Create(2, 2));
             // Old outputs 3 to 5 carry the time parts; a second node is only built when at least
             // one of them has a target.
-            bool flag = false;
+            bool timeUsed = false;
             for (int index = 3; index < 6; ++index)
-                flag |= component.Output(index).TargetCount > 0;
+                timeUsed |= component.Output(index).TargetCount > 0;
             // With nothing attached to the time outputs, a single node is enough and the unused
             // outputs are dropped.
-            if (!flag)
-                return (IDocumentObject)dissectDate;
+            if (!timeUsed)
+                return dissectDate;
             Time.DissectTime dissectTime = new Time.DissectTime();
             // Old outputs 3, 4 and 5 go to time outputs 1, 2 and 3; time input 0 is fed from date
             // output 3 below.
             component.TransferOutputs(dissectTime, ValueTuple.Create(3, 1), ValueTuple.Create(4, 2), ValueTuple.Create(5, 3));
             Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
-            multiObjectWrapper.Add("date", (IDocumentObject)dissectDate);
-            multiObjectWrapper.Add("time", (IDocumentObject)dissectTime);
+            multiObjectWrapper.Add("date", dissectDate);
+            multiObjectWrapper.Add("time", dissectTime);
             multiObjectWrapper.Connect("date[3]", "time[0]", 0);
-            return (IDocumentObject)multiObjectWrapper;
+            return multiObjectWrapper;
         }
     }
 }

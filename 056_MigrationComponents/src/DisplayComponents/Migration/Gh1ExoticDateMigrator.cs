@@ -24,8 +24,8 @@ namespace DisplayComponents.Migration
             // Falls back to 0 when the field is absent, and the value becomes the persistent data
             // of new input 0, overwriting whatever that input held.
             int persistent = MigrationComponents.Core.Gh1Fields.Read<int>(component, "_LocalCalendar", 0);
-            Grasshopper2.Interop.IGH_Param.SetPersistent(((Grasshopper2.Components.Component)dateFromCalendar).Parameters.Input(0), (object)persistent);
-            return (IDocumentObject)dateFromCalendar;
+            Grasshopper2.Interop.IGH_Param.SetPersistent(dateFromCalendar.Parameters.Input(0), persistent);
+            return dateFromCalendar;
         }
     }
 }

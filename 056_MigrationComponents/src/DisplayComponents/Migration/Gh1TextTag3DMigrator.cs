@@ -26,26 +26,26 @@ namespace DisplayComponents.Migration
             {
                 int persistent = Gh1Persistent.Read<int>(input, 7);
                 JustificationSplitMigration.Split(persistent, out AlignH align, out AlignV align1);
-                IGH_Param.SetPersistent(((Grasshopper2.Components.Component)drawText3D).Parameters.Input(3), (object)(int)align);
-                IGH_Param.SetPersistent(((Grasshopper2.Components.Component)drawText3D).Parameters.Input(4), (object)(int)align1);
+                IGH_Param.SetPersistent(drawText3D.Parameters.Input(3), (int)align);
+                IGH_Param.SetPersistent(drawText3D.Parameters.Input(4), (int)align1);
                 // The two alignment inputs are shown so the stored values stay visible on the
                 // node.
                 IGH_Component.ShowModularInput(drawText3D, 3);
                 IGH_Component.ShowModularInput(drawText3D, 4);
-                return (IDocumentObject)drawText3D;
+                return drawText3D;
             }
             // A wired justification needs a splitter node between the old source and the two
             // alignment inputs.
             JustificationSplitMigration justificationSplitMigration = new JustificationSplitMigration();
             component.TransferInputs(justificationSplitMigration, ValueTuple.Create(4, 0));
             Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
-            multiObjectWrapper.Add("split", (IDocumentObject)justificationSplitMigration);
-            multiObjectWrapper.Add("text", (IDocumentObject)drawText3D);
+            multiObjectWrapper.Add("split", justificationSplitMigration);
+            multiObjectWrapper.Add("text", drawText3D);
             // Split output 0 feeds text input 3 and output 1 feeds text input 4; the trailing
             // false on the second call is passed as the code has it.
             multiObjectWrapper.Connect("split[0]", "text[3]", 0);
             multiObjectWrapper.Connect("split[1]", "text[4]", 0, false);
-            return (IDocumentObject)multiObjectWrapper;
+            return multiObjectWrapper;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace DisplayComponents.Migration
         {
             // The colour input is optional; only location and text must exist.
             if (component.InputCount < 2)
-                throw new MigrationException(string.Format("Grasshopper 1 component {0} does not have a location and a text.", (object)Grasshopper1Id));
+                throw new MigrationException(string.Format("Grasshopper 1 component {0} does not have a location and a text.", Grasshopper1Id));
             DotFromText dotFromText = new DotFromText();
             // Text goes to dot input 1; the location is transferred later, either straight to the
             // dot or through the colour node.
@@ -30,17 +30,17 @@ namespace DisplayComponents.Migration
             if (colourInput is null || colourInput.SourceCount == 0 && Gh1Persistent.IsEmpty(colourInput))
             {
                 component.TransferInputs(dotFromText, ValueTuple.Create(0, 0));
-                return (IDocumentObject)dotFromText;
+                return dotFromText;
             }
             AssignDisplayColour assignDisplayColour = new AssignDisplayColour();
             // The colour node takes the location on input 0 and the old colour on input 1; its
             // output 0 becomes the dot's location.
             component.TransferInputs(assignDisplayColour, ValueTuple.Create(0, 0), ValueTuple.Create(2, 1));
             Grasshopper2.Doc.Migration.MultiObjectWrapper multiObjectWrapper = new Grasshopper2.Doc.Migration.MultiObjectWrapper(component.Name, Array.Empty<IDocumentObject>());
-            multiObjectWrapper.Add("assign", (IDocumentObject)assignDisplayColour);
-            multiObjectWrapper.Add("dot", (IDocumentObject)dotFromText);
+            multiObjectWrapper.Add("assign", assignDisplayColour);
+            multiObjectWrapper.Add("dot", dotFromText);
             multiObjectWrapper.Connect("assign[0]", "dot[0]", 0);
-            return (IDocumentObject)multiObjectWrapper;
+            return multiObjectWrapper;
         }
     }
 
