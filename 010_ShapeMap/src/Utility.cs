@@ -40,7 +40,7 @@ namespace ShapeMap
     /// </summary>
     public static void ClearCacheData()
     {
-      var few = new List<Guid>();
+      var cacheIds = new List<Guid>();
       foreach (GH_Document doc in Instances.DocumentServer)
       {
         foreach (IGH_DocumentObject obj in doc.Objects)
@@ -50,7 +50,7 @@ namespace ShapeMap
             ShapeSolverComponent tmp = obj as ShapeSolverComponent;
             if (tmp != null)
             {
-              few.AddRange(tmp.UuidList);
+              cacheIds.AddRange(tmp.UuidList);
             }
           }
           if (obj.ComponentGuid == ShapeMapComponent_OBSOLETE.StaticId)
@@ -58,7 +58,7 @@ namespace ShapeMap
             ShapeMapComponent_OBSOLETE tmp = obj as ShapeMapComponent_OBSOLETE;
             if (tmp != null)
             {
-              few.AddRange(tmp.UuidList);
+              cacheIds.AddRange(tmp.UuidList);
             }
           }
           if (obj.ComponentGuid == MapToShape.StaticId)
@@ -66,7 +66,7 @@ namespace ShapeMap
             MapToShape tmp = obj as MapToShape;
             if (tmp != null)
             {
-              few.AddRange(tmp.UuidList);
+              cacheIds.AddRange(tmp.UuidList);
             }
           }
           if (obj.ComponentGuid == MapToShape_OBSOLETE.StaticId)
@@ -74,7 +74,7 @@ namespace ShapeMap
             MapToShape_OBSOLETE tmp = obj as MapToShape_OBSOLETE;
             if (tmp != null)
             {
-              few.AddRange(tmp.UuidList);
+              cacheIds.AddRange(tmp.UuidList);
             }
           }
 
@@ -82,7 +82,7 @@ namespace ShapeMap
       }
 
       // The native array is disposed right after the call because the managed wrapper owns it.
-      var guidlist = new SimpleArrayGuid(few);
+      var guidlist = new SimpleArrayGuid(cacheIds);
       UnsafeNativeMethods.SM_CleanCacheData(guidlist.NonConstPointer());
       guidlist.Dispose();
     }
