@@ -137,7 +137,7 @@ public sealed class Untrim : Component, IPinCushion
 
                 (string, string)[] warnings = default;
                 (string, string) error = default;
-                var result2 = 
+                var untrimmed = 
                     Untrimming.PartialUntrim(brep, indexSet, tol, out warnings, out error);
 
                 // Warnings are reported even when an error follows, so the user sees both.
@@ -158,23 +158,23 @@ public sealed class Untrim : Component, IPinCushion
                     access.SetItem(0, surface);
                     return;
                 }
-                if(result2 is null)
+                if(untrimmed is null)
                 {
                     access.AddError("Untrim Failed", "The untrim operation failed to return a result.");
                     access.SetItem(0, surface);
                     return;
                 }
-                if(!result2.IsValid)
+                if(!untrimmed.IsValid)
                 {
                     // An invalid result gets one repair attempt and is output even if still
                     // invalid, with a warning.
-                    result2.Repair(tol);
-                    if (!result2.IsValid)
+                    untrimmed.Repair(tol);
+                    if (!untrimmed.IsValid)
                     {
                         access.AddWarning("Imperfect Result", "The untrim operation failed to return a valid result.");
                     }
                 }
-                access.SetItem(0, result2);
+                access.SetItem(0, untrimmed);
 
                 return;
             case SurfaceLikeType.Surf:
