@@ -588,10 +588,10 @@ public sealed class DisplayMetaAttributes : UserInputAttributes<DisplayMetaObjec
     {
       for (int x = 0; x <= width; ++x)
       {
-        double num = Math.Pow(3.0 * map[x, y], 1);
+        double scaledIntensity = Math.Pow(3.0 * map[x, y], 1);
         // Gradient position is glow × 3 × intensity. A white pixel at glow 0.5 lands on 1.5, the
         // Yellow5 grip.
-        var colour = _glowGradient.ColourAt(glow * num);
+        var colour = _glowGradient.ColourAt(glow * scaledIntensity);
         data.SetPixel(x, y, colour);
       }
     }
