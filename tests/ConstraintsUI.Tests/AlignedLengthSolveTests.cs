@@ -7,7 +7,7 @@ using Rhino.Runtime;
 // The Kangaroo callbacks keep their systems in one shared table, as the host calls them one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Mends of issue 53 in part 043 (Kangaroo blending).</summary>
+/// <summary>Part 043's Kangaroo blending: an aligned length goal solved in a few steps.</summary>
 public class AlignedLengthSolveTests
 {
     // The plug-in registers its Kangaroo callbacks when the host loads it (ConstraintsUITests does that once).

@@ -6,7 +6,7 @@ using Rhino.Commands;
 using Rhino.Geometry;
 using Rhino.Input;
 
-/// <summary>Issue 53: the asset export, run the way the host runs it (the plug-in loaded as CommandTests loads it).</summary>
+/// <summary>The asset export, run the way the host runs it (the plug-in loaded as CommandTests loads it).</summary>
 public class AssetExportTests : IDisposable
 {
   readonly CommandTests _host = new CommandTests();
@@ -24,7 +24,7 @@ public class AssetExportTests : IDisposable
   public void ExportOverALargerFileLeavesOnlyTheNewAsset()
   {
     var id = RhinoDoc.ActiveDoc.Objects.AddMesh(Mesh.CreateFromBox(new BoundingBox(0, 0, 0, 1, 1, 1), 1, 1, 1));
-    var file = Path.Combine(Path.GetTempPath(), $"mend53-{Guid.NewGuid():N}.ghasset");
+    var file = Path.Combine(Path.GetTempPath(), $"asset-export-{Guid.NewGuid():N}.ghasset");
     File.WriteAllBytes(file, new byte[100000]);
     Eto.Headless.Platform.DialogAnswer = title => file;
     try

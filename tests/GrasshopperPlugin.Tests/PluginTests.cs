@@ -5,11 +5,11 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.Input;
 
-/// <summary>Issue 55: faults of part 054 that a plain run shows (the plug-in loaded as CommandTests loads it).</summary>
+/// <summary>Part 054 on plain runs (the plug-in loaded as CommandTests loads it).</summary>
 public class PluginTests : IDisposable
 {
   readonly CommandTests _host = new CommandTests();
-  readonly string _dir = Directory.CreateTempSubdirectory("mend55-").FullName;
+  readonly string _dir = Directory.CreateTempSubdirectory("grasshopper-plugin-").FullName;
 
   public void Dispose()
   {
