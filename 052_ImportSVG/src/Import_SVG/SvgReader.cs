@@ -3003,19 +3003,19 @@ namespace Import_SVG
         return (true);
         }
 
-      if ((0 == string.Compare("x", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_2))
+      if ((0 == string.Compare("x", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_x))
         {
-        attribs.X = d_2;
+        attribs.X = d_x;
         return (true);
         }
-      if ((0 == string.Compare("x1", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_3))
+      if ((0 == string.Compare("x1", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_x1))
         {
-        attribs.X1 = d_3;
+        attribs.X1 = d_x1;
         return (true);
         }
-      if ((0 == string.Compare("x2", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_4))
+      if ((0 == string.Compare("x2", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_x2))
         {
-        attribs.X2 = d_4;
+        attribs.X2 = d_x2;
         return (true);
         }
       if ((0 == string.Compare("y", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_y))
@@ -3023,37 +3023,37 @@ namespace Import_SVG
         attribs.Y = d_y;
         return (true);
         }
-      if ((0 == string.Compare("y1", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_5))
+      if ((0 == string.Compare("y1", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_y1))
         {
-        attribs.Y1 = d_5;
+        attribs.Y1 = d_y1;
         return (true);
         }
-      if ((0 == string.Compare("y2", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_6))
+      if ((0 == string.Compare("y2", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_y2))
         {
-        attribs.Y2 = d_6;
+        attribs.Y2 = d_y2;
         return (true);
         }
       if (0 == string.Compare("width", name, StringComparison.OrdinalIgnoreCase))
         {
         var width_units = UnitSystem.None;
-        if (ConvertStringToNumber(value, out double d_13, ref width_units, false))
+        if (ConvertStringToNumber(value, out double d_width, ref width_units, false))
           {
           // Units from width/height are only taken on the root svg element, while bCheckForUnits
           // is set.
           if (bCheckForUnits && (UnitSystem.None != width_units))
             attribs.Units = width_units;
-          attribs.Width = d_13;
+          attribs.Width = d_width;
           return (true);
           }
         }
       if (0 == string.Compare("height", name, StringComparison.OrdinalIgnoreCase))
         {
         var height_units = UnitSystem.None;
-        if (ConvertStringToNumber(value, out double d_14, ref height_units, false))
+        if (ConvertStringToNumber(value, out double d_height, ref height_units, false))
           {
           if (bCheckForUnits && (UnitSystem.None != height_units))
             attribs.Units = height_units;
-          attribs.Height = d_14;
+          attribs.Height = d_height;
           return (true);
           }
         }
@@ -3082,9 +3082,9 @@ namespace Import_SVG
         attribs.Id = value;
         return (true);
         }
-      if ((0 == string.Compare("cx", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_7))
+      if ((0 == string.Compare("cx", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_cx))
         {
-        attribs.Cx = d_7;
+        attribs.Cx = d_cx;
         return (true);
         }
       if ((0 == string.Compare("fx", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double fx))
@@ -3098,39 +3098,39 @@ namespace Import_SVG
         return (true);
         }
       // fr is only read on gradient nodes, so the name cannot clash with other elements.
-      if (gradientNode && (0 == string.Compare("fr", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_8))
+      if (gradientNode && (0 == string.Compare("fr", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_fr))
         {
-        attribs.Fr = d_8;
+        attribs.Fr = d_fr;
         return (true);
         }
-      if ((0 == string.Compare("cy", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_9))
+      if ((0 == string.Compare("cy", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_cy))
         {
-        attribs.Cy = d_9;
+        attribs.Cy = d_cy;
         return (true);
         }
-      if ((0 == string.Compare("dx", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_10))
+      if ((0 == string.Compare("dx", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_dx))
         {
-        attribs.Dx = d_10;
+        attribs.Dx = d_dx;
         return (true);
         }
-      if ((0 == string.Compare("dy", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_11))
+      if ((0 == string.Compare("dy", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_dy))
         {
-        attribs.Dy = d_11;
+        attribs.Dy = d_dy;
         return (true);
         }
-      if ((0 == string.Compare("r", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_12))
+      if ((0 == string.Compare("r", name, StringComparison.OrdinalIgnoreCase)) && ReadCoordinate(ref attribs, name, value, gradientNode, out double d_r))
         {
-        attribs.R = d_12;
+        attribs.R = d_r;
         return (true);
         }
-      if ((0 == string.Compare("rx", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_16))
+      if ((0 == string.Compare("rx", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_rx))
         {
-        attribs.Rx = d_16;
+        attribs.Rx = d_rx;
         return (true);
         }
-      if ((0 == string.Compare("ry", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_17))
+      if ((0 == string.Compare("ry", name, StringComparison.OrdinalIgnoreCase)) && ConvertStringToNumber(value, out double d_ry))
         {
-        attribs.Ry = d_17;
+        attribs.Ry = d_ry;
         return (true);
         }
 
@@ -3209,16 +3209,16 @@ namespace Import_SVG
         if (0 == string.Compare("square", value, StringComparison.OrdinalIgnoreCase))
           { attribs.LineCap = LineCapStyle.Square; return (true); }
         };
-      double d_18;
-      if (0 == string.Compare("stroke-width", name, StringComparison.OrdinalIgnoreCase) && ConvertStringToNumber(value, out d_18))
+      double d_stroke_width;
+      if (0 == string.Compare("stroke-width", name, StringComparison.OrdinalIgnoreCase) && ConvertStringToNumber(value, out d_stroke_width))
         {
-        attribs.StrokeWidth = d_18;
+        attribs.StrokeWidth = d_stroke_width;
         return (true);
         }
-      double d_19;
-      if (0 == string.Compare("opacity", name, StringComparison.OrdinalIgnoreCase) && ConvertStringToNumber(value, out d_19))
+      double d_opacity;
+      if (0 == string.Compare("opacity", name, StringComparison.OrdinalIgnoreCase) && ConvertStringToNumber(value, out d_opacity))
         {
-        attribs.Opacity = d_19;
+        attribs.Opacity = d_opacity;
         return (true);
         }
       if (0 == string.Compare("fill-opacity", name, StringComparison.OrdinalIgnoreCase)
