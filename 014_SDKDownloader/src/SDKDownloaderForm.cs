@@ -59,17 +59,17 @@ namespace SDKDownloader
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value2 = btnCancel_Click;
+				EventHandler handler = btnCancel_Click;
 				Button btnCancel = _btnCancel;
 				if (btnCancel != null)
 				{
-					btnCancel.Click -= value2;
+					btnCancel.Click -= handler;
 				}
 				_btnCancel = value;
 				btnCancel = _btnCancel;
 				if (btnCancel != null)
 				{
-					btnCancel.Click += value2;
+					btnCancel.Click += handler;
 				}
 			}
 		}
@@ -83,17 +83,17 @@ namespace SDKDownloader
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value2 = tmrProgress_Tick;
+				EventHandler handler = tmrProgress_Tick;
 				System.Windows.Forms.Timer tmrProgress = _tmrProgress;
 				if (tmrProgress != null)
 				{
-					tmrProgress.Tick -= value2;
+					tmrProgress.Tick -= handler;
 				}
 				_tmrProgress = value;
 				tmrProgress = _tmrProgress;
 				if (tmrProgress != null)
 				{
-					tmrProgress.Tick += value2;
+					tmrProgress.Tick += handler;
 				}
 			}
 		}
@@ -113,14 +113,14 @@ namespace SDKDownloader
 
 		public SDKDownloaderForm()
 		{
-			Load += frmGHSDKDL_Load;
+			Load += SDKDownloaderForm_Load;
 			m_sdkdocs_progress = 0;
 			m_sdkdocs_bytes = 0L;
 			InitializeComponent();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
-		private void frmGHSDKDL_Load(object sender, EventArgs e)
+		private void SDKDownloaderForm_Load(object sender, EventArgs e)
 		{
 			if (!MyProject.Computer.Network.IsAvailable)
 			{
@@ -253,10 +253,10 @@ namespace SDKDownloader
 
 		private void WebClientProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 		{
-			int num = e.ProgressPercentage;
-			num = Math.Min(num, 99);
-			num = Math.Max(num, 1);
-			m_sdkdocs_progress = num;
+			int percent = e.ProgressPercentage;
+			percent = Math.Min(percent, 99);
+			percent = Math.Max(percent, 1);
+			m_sdkdocs_progress = percent;
 			m_sdkdocs_bytes = e.BytesReceived;
 		}
 
