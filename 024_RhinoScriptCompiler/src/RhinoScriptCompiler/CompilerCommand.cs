@@ -14,7 +14,7 @@ namespace RhinoScriptCompiler
     private string _filename;
 
     public CompilerCommand()
-      : this(CommandType.Normal, (string) null)
+      : this(CommandType.Normal, null)
     {
     }
 
@@ -115,24 +115,24 @@ namespace RhinoScriptCompiler
 
     public static string ValidateName(string name, bool replaceSpaces)
     {
-      string str1 = string.Empty;
+      string validName = string.Empty;
       foreach (char ch in name)
       {
-        string str2 = ch.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-        if (str2 == " ")
+        string character = ch.ToString(CultureInfo.InvariantCulture);
+        if (character == " ")
         {
           if (replaceSpaces)
-            str2 = "_";
+            character = "_";
           else
           {
-            str1 += str2;
+            validName += character;
             continue;
           }
         }
-        if ((!(str2 == "_") || str1.Length != 0) && "ABCDEFGHIJKLMNOPQRSTUVWXYZ_0123456789".Contains(str2.ToUpperInvariant()))
-          str1 += str2;
+        if ((!(character == "_") || validName.Length != 0) && "ABCDEFGHIJKLMNOPQRSTUVWXYZ_0123456789".Contains(character.ToUpperInvariant()))
+          validName += character;
       }
-      return str1;
+      return validName;
     }
 
     public void WriteToXml(XmlWriter writer, CompilerProject parentProject)
@@ -149,18 +149,18 @@ namespace RhinoScriptCompiler
     {
       try
       {
-        XmlNode xmlNode1 = node.SelectSingleNode("Name");
-        XmlNode xmlNode2 = node.SelectSingleNode("Path");
-        XmlNode xmlNode3 = node.SelectSingleNode("Type");
-        if (xmlNode2 == null)
+        XmlNode nameNode = node.SelectSingleNode("Name");
+        XmlNode pathNode = node.SelectSingleNode("Path");
+        XmlNode typeNode = node.SelectSingleNode("Type");
+        if (pathNode == null)
           return false;
-        this._filename = xmlNode2.InnerText;
+        this._filename = pathNode.InnerText;
         this.Name = this.InventName();
         this.Type = CommandType.Normal;
-        if (xmlNode1 != null)
-          this.Name = CompilerCommand.ValidateName(xmlNode1.InnerText, true);
-        if (xmlNode3 != null)
-          this.Type = (CommandType) Enum.Parse(typeof (CommandType), xmlNode3.InnerText, true);
+        if (nameNode != null)
+          this.Name = CompilerCommand.ValidateName(nameNode.InnerText, true);
+        if (typeNode != null)
+          this.Type = (CommandType) Enum.Parse(typeof (CommandType), typeNode.InnerText, true);
         return true;
       }
       catch (Exception ex)
