@@ -1845,8 +1845,7 @@ namespace BlockEdit
           return Result.Nothing;
         }
         
-        Result rc = proc(mode, currentItem);
-        return rc;
+        return proc(mode, currentItem);
       }
     }
     private Result PickInsertionPointHelper(RunMode mode, EditItem currentItem)

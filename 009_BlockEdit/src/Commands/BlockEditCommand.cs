@@ -166,8 +166,7 @@ namespace BlockEdit.Commands
       var editor = Editor.GetOrCreateEditor(doc?.RuntimeSerialNumber ?? 0);
       if (editor != null)
       {
-        var rc = editor.BeginInPlaceEdit(mode, forceEditLinkedBlock, ref instanceObjectId);
-        return rc;
+        return editor.BeginInPlaceEdit(mode, forceEditLinkedBlock, ref instanceObjectId);
       }
       return Result.Failure;
     }

@@ -13,8 +13,7 @@ namespace RhinoWindows.Runtime
     /// </summary>
     public static Size ToolBarButtonSize(bool applyDpiScale)
     {
-      Size toolBarButtonSize = new Size(24,24);
-      return toolBarButtonSize;
+      return new Size(24,24);
     }
   }
 }

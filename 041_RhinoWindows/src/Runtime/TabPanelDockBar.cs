@@ -360,8 +360,7 @@ namespace RhinoWindows.Runtime
 
     public override Size AvailableExtraSpace(bool horizontal, Size size)
     {
-      var result = base.AvailableExtraSpace(horizontal, size);
-      return result;
+      return base.AvailableExtraSpace(horizontal, size);
     }
 
     public override Rectangle DockingTrackingRectangle(bool horizontal, Rectangle rectangle)

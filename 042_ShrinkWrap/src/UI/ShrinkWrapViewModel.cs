@@ -811,8 +811,7 @@ namespace ShrinkWrap.UI
                 return null;
             // The point-sphere isosurface is turned back into a volume, so the vertex path returns
             // the same kind of result as the mesh path.
-            var result = Volume.CreateFromMesh(mesh_from_vol, true, settings, CancelToken.Token);
-            return result;
+            return Volume.CreateFromMesh(mesh_from_vol, true, settings, CancelToken.Token);
         }
 
         //Runs In Background

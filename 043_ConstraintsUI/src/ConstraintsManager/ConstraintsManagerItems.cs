@@ -242,8 +242,7 @@ namespace ConstraintsUI.ConstraintsManager
             {
                 if (Document != null && Constraint != null)
                 {
-                    var c = ConstraintsSDK.Constraints.FindConstraintsById(Document, Constraint.ConstraintsSetId) as SketchConstraints;
-                    return c;
+                    return ConstraintsSDK.Constraints.FindConstraintsById(Document, Constraint.ConstraintsSetId) as SketchConstraints;
                 }
                 return null;
             }

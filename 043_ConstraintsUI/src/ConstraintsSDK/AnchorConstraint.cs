@@ -73,8 +73,7 @@ namespace ConstraintsUI.ConstraintsSDK
 
     public override ConstraintPanel UserInterfacePanel()
     {
-      var panel = new AnchorConstraintPanel();
-      return panel;
+      return new AnchorConstraintPanel();
     }
   }
 

@@ -62,8 +62,7 @@ namespace ConstraintsUI.ConstraintsSDK
 
     public override ConstraintPanel UserInterfacePanel()
     {
-      var panel = new AngleConstraintPanel();
-      return panel;
+      return new AngleConstraintPanel();
     }
   }
 

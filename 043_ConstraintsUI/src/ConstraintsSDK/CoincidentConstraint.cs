@@ -31,8 +31,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.CoincidentConstraintGetIdentifierOne(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -50,8 +49,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.CoincidentConstraintGetIdentifierTwo(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {

@@ -53,8 +53,7 @@ namespace ConstraintsUI.ConstraintsSDK
 
     public override ConstraintPanel UserInterfacePanel()
     {
-      var panel = new CollinearConstraintPanel();
-      return panel;
+      return new CollinearConstraintPanel();
     }
   }
 

@@ -126,8 +126,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.LineAngleIdentifierGetLineOneIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -144,8 +143,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.LineAngleIdentifierGetLineTwoIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -181,8 +179,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.ArcAngleIdentifierGetArcIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -218,8 +215,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.ThreePointAngleIdentifierGetStartPointIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -234,8 +230,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.ThreePointAngleIdentifierGetCenterPointIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -250,8 +245,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.ThreePointAngleIdentifierGetEndPointIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {

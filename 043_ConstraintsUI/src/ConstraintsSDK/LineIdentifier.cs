@@ -122,8 +122,7 @@ namespace ConstraintsUI.ConstraintsSDK
         // Empty id and unset component remain if the native side sets nothing.
         var comp = ComponentIndex.Unset;        
         UnsafeNativeMethods.CurveLineIdentifierGetLineIdentifier(ConstPointer(), ref objId, ref comp);
-        var ret = new ConstraintObjectIdentifier(objId, comp);
-        return ret;
+        return new ConstraintObjectIdentifier(objId, comp);
       }
       set
       {
@@ -161,8 +160,7 @@ namespace ConstraintsUI.ConstraintsSDK
         var objId = Guid.Empty;
         var comp = ComponentIndex.Unset;
         UnsafeNativeMethods.PointPointLineIdentifierGetPointOneIdentifier(ConstPointer(), ref objId, ref comp);
-        var ret = new ConstraintObjectIdentifier(objId, comp);
-        return ret;
+        return new ConstraintObjectIdentifier(objId, comp);
       }
       set
       {
@@ -177,8 +175,7 @@ namespace ConstraintsUI.ConstraintsSDK
         var objId = Guid.Empty;
         var comp = ComponentIndex.Unset;
         UnsafeNativeMethods.PointPointLineIdentifierGetPointTwoIdentifier(ConstPointer(), ref objId, ref comp);
-        var ret = new ConstraintObjectIdentifier(objId, comp);
-        return ret;
+        return new ConstraintObjectIdentifier(objId, comp);
       }
       set
       {

@@ -30,8 +30,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.OffsetConstraintGetIdentifierOne(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -46,8 +45,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.OffsetConstraintGetIdentifierTwo(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {

@@ -32,8 +32,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.PointOnCurveConstraintGetPointIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {
@@ -48,8 +47,7 @@ namespace ConstraintsUI.ConstraintsSDK
                 var objId = Guid.Empty;
                 var comp = ComponentIndex.Unset;
                 UnsafeNativeMethods.PointOnCurveConstraintGetCurveIdentifier(ConstPointer(), ref objId, ref comp);
-                var ret = new ConstraintObjectIdentifier(objId, comp);
-                return ret;
+                return new ConstraintObjectIdentifier(objId, comp);
             }
             set
             {

@@ -66,8 +66,7 @@ namespace ConstraintsUI.ConstraintsSDK
 
     public override ConstraintPanel UserInterfacePanel()
     {
-      var panel = new RadiusConstraintPanel();
-      return panel;
+      return new RadiusConstraintPanel();
     }
   }
 

@@ -45,8 +45,7 @@ namespace ConstraintsUI.ConstraintsSDK
         {
             get
             {
-                var l = m__parent as SketchPlaneObject;
-                return l;
+                return m__parent as SketchPlaneObject;
             }
         }
     }
