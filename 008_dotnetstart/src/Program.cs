@@ -22,13 +22,13 @@ namespace dotnetstart
 
     public static int Start(IntPtr arg, int argLength)
     {
-      string str = string.Empty;
+      string cmdLine = string.Empty;
       if (arg != IntPtr.Zero)
       {
         // On macOS this reads the pointer as a UTF-8, null-terminated string.
-        str = Marshal.PtrToStringAuto(arg);
+        cmdLine = Marshal.PtrToStringAuto(arg);
       }
-      return DotNetInitialization.Start(str);
+      return DotNetInitialization.Start(cmdLine);
     }
   }
 
