@@ -220,7 +220,7 @@ namespace RhinoInstallRepair
                 case 1619: return "the package could not be opened (1619 ERROR_INSTALL_PACKAGE_OPEN_FAILED)";
                 case 1620: return "not a valid installer database (1620 ERROR_INSTALL_PACKAGE_INVALID)";
                 // ERROR_NO_MORE_ITEMS here means the view ran but found no ProductCode row.
-                case 259:  return "the database has no ProductCode property";
+                case ERROR_NO_MORE_ITEMS: return "the database has no ProductCode property";
                 default:   return "Windows Installer error " + rc;
             }
         }
