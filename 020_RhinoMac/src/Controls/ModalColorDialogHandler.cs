@@ -36,13 +36,13 @@ namespace RhinoMac.Controls
 			var success = false;
 			var assembly = GetType().Assembly;
 			var acceptBtn = new Button { Text = Rhino.UI.LOC.STR("Accept", assembly)};
-			acceptBtn.Click += (s1, s2) =>
+			acceptBtn.Click += (sender, e) =>
 			{
 				success = true;
 				Control.Close();
 			};
 			var cancelBtn = new Button { Text = Rhino.UI.LOC.STR("Cancel", assembly) };
-			cancelBtn.Click += (s2, e2) =>
+			cancelBtn.Click += (sender, e) =>
 			{
 				success = false;
 				Control.Close();
