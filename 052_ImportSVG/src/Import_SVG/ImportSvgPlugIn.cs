@@ -234,7 +234,7 @@ namespace Import_SVG
         TableLayout choicesTableLayout = new TableLayout
         {
           Padding = new Padding(0, 10, 0, 0),
-          Width = (int)50,
+          Width = 50,
           Rows = { new TableRow(null, null, DefaultButton) }
         };
 
