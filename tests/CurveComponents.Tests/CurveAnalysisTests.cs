@@ -11,7 +11,7 @@ using Rhino.Geometry;
 
 namespace CurveComponentsTests
 {
-  /// <summary>Mends of issue 51 in part 031 (analysis, circles, freeform curves).</summary>
+  /// <summary>Part 031's analysis, circle and freeform curve components on plain input.</summary>
   public class CurveAnalysisTests
   {
     static void Set(Component c, int index, params object[] values) => ((Parameter)c.Parameters.Input(index)).Set(values);

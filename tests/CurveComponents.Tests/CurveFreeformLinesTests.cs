@@ -8,7 +8,7 @@ using Rhino.Geometry;
 
 namespace CurveComponentsTests
 {
-  /// <summary>Cases for the issue 51 mends of part 031's Freeform and Lines components.</summary>
+  /// <summary>Part 031's Freeform and Lines components on plain input.</summary>
   public class CurveFreeformLinesTests
   {
     static object[] Curves(Component c) => c.Parameters.Output(0).State.Data.Tree().AllItems.ToArray();

@@ -8,7 +8,7 @@ using Rhino.Geometry;
 
 namespace CurveComponentsTests
 {
-  /// <summary>Mends of issue 53 in part 031 (polygons and polylines).</summary>
+  /// <summary>Part 031's polygon and polyline components on plain input.</summary>
   public class PolygonsTests
   {
     static object[] Get(Component c, int index) => c.Parameters.Output(index).State.Data.Tree().AllItems.ToArray();

@@ -7,7 +7,7 @@ using Grasshopper2.Types;
 
 namespace DataComponentsTests
 {
-  /// <summary>Cases of issue 55's mends in part 058.</summary>
+  /// <summary>Part 058's components on plain input.</summary>
   public class DataTests
   {
     static void In(Grasshopper2.Components.Component c, int index, params object[] values)

@@ -12,7 +12,7 @@ using Rhino.Geometry;
 
 namespace DisplayComponentsTests
 {
-  /// <summary>Part 026's components on plain input, for the faults mended in issue 51.</summary>
+  /// <summary>Part 026's components on plain input.</summary>
   public class DisplayTests
   {
     [Fact]

@@ -7,7 +7,7 @@ using Rhino.Geometry;
 
 namespace IntersectComponentsTests
 {
-  /// <summary>Mends of issue 53 in part 035, solved through part 006's document.</summary>
+  /// <summary>Part 035's components, solved through part 006's document.</summary>
   public class IntersectTests
   {
     static object[] Items(Grasshopper2.Components.Component c, int index)

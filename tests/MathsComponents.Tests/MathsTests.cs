@@ -12,7 +12,7 @@ using Rhino.Geometry;
 
 namespace MathsComponentsTests
 {
-  /// <summary>Cases of issue 55's mends in part 060.</summary>
+  /// <summary>Part 060's components on plain input.</summary>
   public class MathsTests
   {
     [Theory]

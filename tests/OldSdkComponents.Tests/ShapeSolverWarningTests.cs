@@ -6,7 +6,7 @@ using ShapeMap.Components;
 
 namespace OldSdkComponents.Tests
 {
-  /// <summary>Shape solvers solved twice (issue 49).</summary>
+  /// <summary>Shape solvers solved twice.</summary>
   public class ShapeSolverWarningTests
   {
     private static Mesh OpenQuad()

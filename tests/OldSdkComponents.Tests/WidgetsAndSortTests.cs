@@ -9,7 +9,7 @@ using XformComponents.Widget;
 
 namespace OldSdkComponents.Tests
 {
-  /// <summary>Mends of issue 53 in parts 046 and 048 (sort list, angular and curve widgets).</summary>
+  /// <summary>Parts 046 and 048: sort list, angular and curve widgets.</summary>
   public class WidgetsAndSortTests
   {
     [Fact]

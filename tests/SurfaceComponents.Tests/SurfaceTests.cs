@@ -12,7 +12,7 @@ using static SurfaceComponentsTests.Solve;
 
 namespace SurfaceComponentsTests
 {
-  /// <summary>Cases for the mends of issue 51, each on the components' plain inputs.</summary>
+  /// <summary>Part 019's components, each on plain inputs.</summary>
   public class SurfaceTests
   {
     static void Set(IParameter p, params object[] values) => ((Parameter)p).Set(values);

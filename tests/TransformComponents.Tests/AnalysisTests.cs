@@ -6,7 +6,7 @@ using TransformComponents.Utility;
 
 namespace TransformComponentsTests
 {
-  /// <summary>Mends of issue 53 in part 032 (analysis, array along curve, transform without rotation).</summary>
+  /// <summary>Part 032's analysis, array along curve and transform without rotation.</summary>
   public class AnalysisTests
   {
     [Fact]

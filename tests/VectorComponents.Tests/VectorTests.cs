@@ -15,7 +15,7 @@ using VectorComponents.Vectors;
 
 namespace VectorComponentsTests
 {
-  /// <summary>Part 033's mends of issue 53, each on plain input through part 006's document.</summary>
+  /// <summary>Part 033's components, each on plain input through part 006's document.</summary>
   public class VectorTests
   {
     [Fact]
