@@ -96,28 +96,28 @@ public sealed class LineTypeAssistant : TypeAssistant<Line>
 		InvalidCount(instance, out var nans, out var infs);
 		if (nans > 0 && infs > 0)
 		{
-			string text = nans.ToEnglishNumeral(" ");
-			string text2 = infs.ToEnglishNumeral(" ");
+			string invalidCount = nans.ToEnglishNumeral(" ");
+			string infiniteCount = infs.ToEnglishNumeral(" ");
 			if (nans == 1 && infs == 1)
 			{
-				invalidReason = "Line contains " + text + " invalid and " + text2 + " infinite coordinate.";
+				invalidReason = "Line contains " + invalidCount + " invalid and " + infiniteCount + " infinite coordinate.";
 			}
 			else
 			{
 				// The smaller count is named first, so 1 NaN and 3 infinities gives "one invalid
 				// and three infinite coordinates".
-				invalidReason = ((nans <= infs) ? ("Line contains " + text + " invalid and " + text2 + " infinite coordinates.") : ("Line contains " + text2 + " infinite and " + text + " invalid coordinates."));
+				invalidReason = ((nans <= infs) ? ("Line contains " + invalidCount + " invalid and " + infiniteCount + " infinite coordinates.") : ("Line contains " + infiniteCount + " infinite and " + invalidCount + " invalid coordinates."));
 			}
 		}
 		else if (nans > 0)
 		{
-			string text3 = ((nans == 1) ? "coordinate" : "coordinates");
-			invalidReason = "Line contains " + nans.ToEnglishNumeral(" ") + " invalid " + text3 + ".";
+			string noun = ((nans == 1) ? "coordinate" : "coordinates");
+			invalidReason = "Line contains " + nans.ToEnglishNumeral(" ") + " invalid " + noun + ".";
 		}
 		else if (infs > 0)
 		{
-			string text3 = ((infs == 1) ? "coordinate" : "coordinates");
-			invalidReason = "Line contains " + infs.ToEnglishNumeral(" ") + " infinite " + text3 + ".";
+			string noun = ((infs == 1) ? "coordinate" : "coordinates");
+			invalidReason = "Line contains " + infs.ToEnglishNumeral(" ") + " infinite " + noun + ".";
 		}
 		else if (!instance.From.IsValid)
 		{
@@ -199,22 +199,22 @@ public sealed class LineTypeAssistant : TypeAssistant<Line>
 	{
 		// Text splits at the first " to ", case-insensitive, and each side must parse as a point,
 		// for example "0,0,0 to 1,2,3".
-		int num = text.IndexOf(" to ", StringComparison.OrdinalIgnoreCase);
-		if (num >= 0)
+		int separator = text.IndexOf(" to ", StringComparison.OrdinalIgnoreCase);
+		if (separator >= 0)
 		{
-			string text2 = text.Substring(0, num);
-			string text3 = text.Substring(num + 4);
-			if (!Point3TypeAssistant.TryParse(text2, out var point, out failure))
+			string fromText = text.Substring(0, separator);
+			string toText = text.Substring(separator + 4);
+			if (!Point3TypeAssistant.TryParse(fromText, out var point, out failure))
 			{
 				instance = default(Line);
 				return false;
 			}
 			Point3d point2;
-			if (!Point3TypeAssistant.TryParse(text3, out point2, out failure))
+			if (!Point3TypeAssistant.TryParse(toText, out point2, out failure))
 			{
 				// Shifts the second point's failure position by the prefix length plus the four
 				// characters of " to ", so the error points into the full text.
-				failure += num + 4;
+				failure += separator + 4;
 				instance = default(Line);
 				return false;
 			}
@@ -290,11 +290,11 @@ public sealed class LineTypeAssistant : TypeAssistant<Line>
 			site = Point3d.Origin;
 			return false;
 		}
-		double num = instance.From.DistanceToSquared(locus);
-		double num2 = instance.To.DistanceToSquared(locus);
+		double fromSquared = instance.From.DistanceToSquared(locus);
+		double toSquared = instance.To.DistanceToSquared(locus);
 		// Picks the endpoint farther from the locus; when both are the same distance away, the end
 		// point wins.
-		site = ((num > num2) ? instance.From : instance.To);
+		site = ((fromSquared > toSquared) ? instance.From : instance.To);
 		return true;
 	}
 
