@@ -143,8 +143,7 @@ public sealed class LineTypeAssistant : TypeAssistant<Line>
 		double[] array = new double[6] { line.FromX, line.FromY, line.FromZ, line.ToX, line.ToY, line.ToZ };
 		nans = 0;
 		infs = 0;
-		double[] array2 = array;
-		foreach (double num in array2)
+		foreach (double num in array)
 		{
 			if (double.IsNaN(num) || num.Equals(-1.2343210123432099E+308))
 			{
