@@ -19,20 +19,20 @@ namespace Grasshopper.Parameters.Special
 
     IDocumentObject IUpgradeGh1Parameter.Upgrade(IGH_Param wrapper)
     {
-      int num = (int)wrapper.UnderlyingObject.Slider.DecimalPlaces;
+      int decimalPlaces = (int)wrapper.UnderlyingObject.Slider.DecimalPlaces;
       decimal min = (decimal)wrapper.UnderlyingObject.Slider.Minimum;
       decimal max = (decimal)wrapper.UnderlyingObject.Slider.Maximum;
       decimal val = (decimal)wrapper.UnderlyingObject.Slider.Value;
 
-      NumberSliderObject num1 = new NumberSliderObject();
-      UiNumber uiNumber = new UiNumber(num, val, min, max);
+      NumberSliderObject slider = new NumberSliderObject();
+      UiNumber uiNumber = new UiNumber(decimalPlaces, val, min, max);
 
       // Precision, value and limits go in as one UiNumber so the slider never holds a value
       // outside its new range.
-      num1.InternalSlider.SetLimits(uiNumber);
+      slider.InternalSlider.SetLimits(uiNumber);
       // Marks the new slider so it is not put through the persistent-data upgrade again.
-      num1.CustomValues.Set("DoNotUpgradePersistent", true);
-      return (IDocumentObject)num1;
+      slider.CustomValues.Set("DoNotUpgradePersistent", true);
+      return slider;
     }
   }
 }
