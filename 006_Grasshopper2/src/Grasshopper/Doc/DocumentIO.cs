@@ -422,27 +422,27 @@ namespace Grasshopper.Doc
       var parameters = new Dictionary<Guid, IParameter>();
       var idmap      = new Dictionary<Guid, Guid>();
 
-      foreach (var obj1 in temp.Objects)
+      foreach (var legacyObject in temp.Objects)
       {
-        var kin2 = obj1.Upgrade();
+        var upgrades = legacyObject.Upgrade();
 
-        foreach (var obj2 in kin2)
+        foreach (var upgraded in upgrades)
         {
-          doc.Objects.Add(obj2);
+          doc.Objects.Add(upgraded);
 
-          foreach (var obj3 in obj2.EntireFamily)
+          foreach (var member in upgraded.EntireFamily)
           {
             // Upgraded objects carry their legacy id in a custom value. It is removed here and
             // used to map old ids to new instance ids. A duplicate legacy id makes Dictionary.Add
             // throw, which aborts the open.
-            var originalId = obj3.CustomValues.Get("Grasshopper1InstanceId", Guid.Empty);
+            var originalId = member.CustomValues.Get("Grasshopper1InstanceId", Guid.Empty);
             if (originalId == Guid.Empty)
               continue;
 
-            obj3.CustomValues.Delete("Grasshopper1InstanceId");
-            idmap.Add(originalId, obj3.InstanceId);
+            member.CustomValues.Delete("Grasshopper1InstanceId");
+            idmap.Add(originalId, member.InstanceId);
 
-            if (obj3 is IParameter par)
+            if (member is IParameter par)
               parameters.Add(originalId, par);
           }
         }

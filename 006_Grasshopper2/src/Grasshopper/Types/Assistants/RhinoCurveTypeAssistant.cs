@@ -33,9 +33,9 @@ namespace Grasshopper.Types.Assistants
             // Equality compares the JSON serialisation of both curves ordinally, so two curves
             // count as the same only if every serialised field matches, not just their shape.
             var options = new Rhino.FileIO.SerializationOptions();
-            string text = a.ToJSON(options);
-            string text2 = b.ToJSON(options);
-            return string.Equals(text, text2, StringComparison.Ordinal);
+            string jsonA = a.ToJSON(options);
+            string jsonB = b.ToJSON(options);
+            return string.Equals(jsonA, jsonB, StringComparison.Ordinal);
         }
 
         public override int Sort(Curve a, Curve b)

@@ -712,9 +712,9 @@ namespace Grasshopper.UI.Canvas
           // Ids that are not known plugin proxies are offered to the GH1 host. A failure there is
           // logged and detection continues with the file and text checks.
           var gh1 = Grasshopper1.Instance;
-          if (gh1.CreateObject(id) is IGH_Component obj1)
+          if (gh1.CreateObject(id) is IGH_Component component)
           {
-            var convert = new GH1InteropComponent(obj1);
+            var convert = new GH1InteropComponent(component);
             _dropData = DropData.FromObject(convert);
             e.Effects = e.AllowedEffects;
             return;
@@ -722,10 +722,10 @@ namespace Grasshopper.UI.Canvas
 
           // Objects that cannot be wrapped as a component are created and upgraded into native
           // objects instead. An empty result falls through to the next check.
-          var obj2 = gh1.CreateAndUpgrade(id, PointF.Empty);
-          if (!obj2.IsNullOrEmpty())
+          var upgraded = gh1.CreateAndUpgrade(id, PointF.Empty);
+          if (!upgraded.IsNullOrEmpty())
           {
-            _dropData = DropData.FromObject(obj2);
+            _dropData = DropData.FromObject(upgraded);
             e.Effects = e.AllowedEffects;
             return;
           }
@@ -1771,9 +1771,9 @@ namespace Grasshopper.UI.Canvas
 
       // Foreground objects are laid out every frame, but only those near the window are drawn and
       // used for wires, labels and message icons.
-      foreach (var obj0 in doc.Objects.ObjectsAboveWires(hideStrays))
+      foreach (var foreground in doc.Objects.ObjectsAboveWires(hideStrays))
       {
-        var attr = obj0.Attributes;
+        var attr = foreground.Attributes;
         attr.Layout(skin.Shape);
         if (window.Contains(attr.Pivot, 0f) || window.Intersects(attr.Bounds))
         {
@@ -1784,9 +1784,9 @@ namespace Grasshopper.UI.Canvas
       // Groups are laid out with the frame start time, so their animated outlines advance
       // consistently within one frame.
       var time = ((IFlexControl)this).DrawStartTime.Ticks;
-      foreach (var obj1 in doc.Objects.ObjectsBelowWires(true))
+      foreach (var background in doc.Objects.ObjectsBelowWires(true))
       {
-        var attr = obj1.Attributes;
+        var attr = background.Attributes;
         if (attr is GroupAttributes ga)
         {
           ga.Layout(skin.Shape, time);
@@ -2044,13 +2044,13 @@ namespace Grasshopper.UI.Canvas
       var ib = graphics.AssociatedControl.InnerBounds;
       ib = ib.AdjustSides(-5f);
 
-      var text1 = $"Objects: {doc.Objects.Count}";
-      var text3 = $"Running: {doc.Solution.State}[{doc.Solution.CurrentlyRunning?.Id}]";
+      var objectCount = $"Objects: {doc.Objects.Count}";
+      var runningState = $"Running: {doc.Solution.State}[{doc.Solution.CurrentlyRunning?.Id}]";
 
       var b1 = SystemFonts.Bold();
 
-      graphics.Control.DrawAnchoredText(b1, Colors.Black, text1, TextAnchor.LowerLeft, ib.BottomLeft);
-      graphics.Control.DrawAnchoredText(b1, Colors.Black, text3, TextAnchor.LowerRight, ib.BottomRight);
+      graphics.Control.DrawAnchoredText(b1, Colors.Black, objectCount, TextAnchor.LowerLeft, ib.BottomLeft);
+      graphics.Control.DrawAnchoredText(b1, Colors.Black, runningState, TextAnchor.LowerRight, ib.BottomRight);
 
       var fill = new Color(0f, 0f, 0f, 0.3f);
       foreach (var o in doc.Objects.Objects)
