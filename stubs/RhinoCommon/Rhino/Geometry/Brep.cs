@@ -312,8 +312,7 @@ namespace Rhino.Geometry
       var loops = Curve.JoinCurves(naked, Math.Max(tolerance, 1e-9)).Where(c => c.IsClosed).ToList();
       var caps = CreatePlanarBreps(loops, tolerance);
       if (caps == null || caps.Length == 0) return null;
-      var b = FromRecipes(_recipes.Select(r => r.Copy()).Concat(caps.SelectMany(c => c._recipes)));
-      return b;
+      return FromRecipes(_recipes.Select(r => r.Copy()).Concat(caps.SelectMany(c => c._recipes)));
     }
 
     /// <summary>JSON of the faces: surface, outer and inner trimming curves, orientation.</summary>

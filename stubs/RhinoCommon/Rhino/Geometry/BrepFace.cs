@@ -43,8 +43,7 @@ namespace Rhino.Geometry
 
     public Brep DuplicateFace(bool duplicateMeshes)
     {
-      var b = Brep.FromRecipes(new[] { _recipe.Copy() });
-      return b;
+      return Brep.FromRecipes(new[] { _recipe.Copy() });
     }
 
     public int[] AdjacentEdges() => _brep._edges.Where(e => e._faces.Contains(FaceIndex)).Select(e => e.EdgeIndex).ToArray();

@@ -298,8 +298,7 @@ namespace Rhino.Geometry
       var nc = profile?.ToNurbsCurve();
       if (nc == null || direction.IsTiny(1e-14)) return null;
       var line = NurbsCurve.Create(false, 1, new[] { Point3d.Origin, Point3d.Origin + direction });
-      var ns = NurbsSurface.FromCurves(nc, line, (p, q) => p + new Vector3d(q));
-      return ns;
+      return NurbsSurface.FromCurves(nc, line, (p, q) => p + new Vector3d(q));
     }
 
     /// <summary>Cone-like surface from a profile curve to an apex point.</summary>
