@@ -1637,8 +1637,7 @@ namespace Grasshopper
       }
       if (x is double)
       {
-        double d = (double)x;
-        return d;
+        return (double)x;
       }
       if (x is int[])
         return ((int[])x).Convert(y => (double)y);

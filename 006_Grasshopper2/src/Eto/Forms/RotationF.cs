@@ -66,14 +66,12 @@ namespace Eto.Forms
 
         public Transform ToTransform()
         {
-            var ζ = ToTransform(0, 180, 0);
-            return ζ;
+            return ToTransform(0, 180, 0);
         }
 
         public Transform ToTransform(int minimumAngle, int maximumAngle, double perspective = 0)
         {
-            var ζ = ToTransform(AngleMapping(minimumAngle, maximumAngle), perspective);
-            return ζ;
+            return ToTransform(AngleMapping(minimumAngle, maximumAngle), perspective);
         }
 
         public Transform ToTransform(Function angleMap, double perspective = 0)
@@ -100,8 +98,7 @@ namespace Eto.Forms
 
         public Transform ToTransform(int minimumAngle, int maximumAngle, RectangleF frame, double diagonal, double perspective = 0)
         {
-            var ζ = ToTransform(AngleMapping(minimumAngle, maximumAngle), frame, diagonal, perspective);
-            return ζ;
+            return ToTransform(AngleMapping(minimumAngle, maximumAngle), frame, diagonal, perspective);
         }
 
         /// <summary>

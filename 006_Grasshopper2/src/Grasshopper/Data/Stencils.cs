@@ -163,8 +163,7 @@ namespace Grasshopper.Data
             var ctype = typeof(StencilForItems<>).MakeGenericType(type);
             // The constructor is chosen at runtime by its arguments, so the StencilForItems<T>
             // constructor signature must keep matching (Paths, int[]).
-            var stencil = Activator.CreateInstance(ctype, paths, lengths) as IStencil;
-            return stencil;
+            return Activator.CreateInstance(ctype, paths, lengths) as IStencil;
         }
 
         /// <summary>
@@ -173,8 +172,7 @@ namespace Grasshopper.Data
         public static IStencil TypeConstrainedTwigStencil(Type type, Paths paths)
         {
             var ctype = typeof(StencilForTwigs<>).MakeGenericType(type);
-            var stencil = Activator.CreateInstance(ctype, paths) as IStencil;
-            return stencil;
+            return Activator.CreateInstance(ctype, paths) as IStencil;
         }
 
         /// <summary>
@@ -183,8 +181,7 @@ namespace Grasshopper.Data
         public static IStencil TypeConstrainedTreeStencil(Type type, Paths paths)
         {
             var ctype = typeof(StencilForTrees<>).MakeGenericType(type);
-            var stencil = Activator.CreateInstance(ctype, paths) as IStencil;
-            return stencil;
+            return Activator.CreateInstance(ctype, paths) as IStencil;
         }
     }
 }

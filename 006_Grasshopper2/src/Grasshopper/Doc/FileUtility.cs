@@ -324,8 +324,7 @@ namespace Grasshopper.Doc
 
       // Compares against the fallback form, so clearing a custom format back to blank counts as a
       // change only if it differs from the default.
-      bool changedStyle = !string.Equals(BackupTimestampWithFallback, oldFormat);
-      return changedStyle;
+      return !string.Equals(BackupTimestampWithFallback, oldFormat);
     }
 
 

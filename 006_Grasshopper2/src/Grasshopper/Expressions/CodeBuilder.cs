@@ -89,8 +89,7 @@ namespace Grasshopper.Expressions
         var bigger = new char[single.Length * Depth];
         for (var i = 0; i < Depth; ++i)
           Array.Copy(single, 0, bigger, i * single.Length, single.Length);
-        var prefix = new string(bigger);
-        return prefix;
+        return new string(bigger);
       }
     }
 

@@ -78,8 +78,7 @@ namespace Grasshopper.UI {////The new primary Grasshopper editor window, with a 
         SettingsFolder folder = new("ComponentTabs");
         SettingsSection layoutRuleSetting = folder.GetSettings("CurrentRuleSet");
         // Returns an empty string when no rule set has been saved.
-        string lastUsedLayout = layoutRuleSetting.Get("None", string.Empty);
-        return lastUsedLayout;
+        return layoutRuleSetting.Get("None", string.Empty);
       }
     }
 
@@ -238,8 +237,7 @@ namespace Grasshopper.UI {////The new primary Grasshopper editor window, with a 
     }
 
     private Composition CreateCurrentLayout() {
-      var p = Composition.FromItems(ObjectProxies.Proxies, p => p.Nomen, p => p.Icon, p => p.Id);
-      return p;
+      return Composition.FromItems(ObjectProxies.Proxies, p => p.Nomen, p => p.Icon, p => p.Id);
     }
 
     /// <summary>

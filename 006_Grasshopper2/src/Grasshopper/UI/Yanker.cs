@@ -131,8 +131,7 @@ namespace Grasshopper.UI
 					increment = 0.00001m;
 			}
 
-			var ya = new Yanker(text.Substring(0, a), text.Substring(b), infix, number, increment);
-			return ya;
+			return new Yanker(text.Substring(0, a), text.Substring(b), infix, number, increment);
 		}
 	}
 }

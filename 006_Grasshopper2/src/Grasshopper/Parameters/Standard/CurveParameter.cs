@@ -201,20 +201,15 @@ namespace Grasshopper.Parameters.Standard
           case CurveType.Line:
             return line;
           case CurveType.Triangle:
-            var polylineCurveTriangle = new PolylineCurve(triangle.ToPolyline()) { Domain = new Interval(0, 1) };
-            return polylineCurveTriangle;
+            return new PolylineCurve(triangle.ToPolyline()) { Domain = new Interval(0, 1) };
           case CurveType.Rectangle:
-            var polylineCurveRectangle = new PolylineCurve(rectangle.ToPolyline()) { Domain = new Interval(0, 1) };
-            return polylineCurveRectangle;
+            return new PolylineCurve(rectangle.ToPolyline()) { Domain = new Interval(0, 1) };
           case CurveType.Polyline:
-            var polylineCurve = new PolylineCurve(polyline) { Domain = new Interval(0, 1) };
-            return polylineCurve;
+            return new PolylineCurve(polyline) { Domain = new Interval(0, 1) };
           case CurveType.Circle:
-            var arcCurveCircle = new ArcCurve(circle) { Domain = new Interval(0, 1) };
-            return arcCurveCircle;
+            return new ArcCurve(circle) { Domain = new Interval(0, 1) };
           case CurveType.Arc:
-            var arcCurveArc = new ArcCurve(arc) { Domain = new Interval(0, 1) };
-            return arcCurveArc;
+            return new ArcCurve(arc) { Domain = new Interval(0, 1) };
           case CurveType.Curve:
             curve = curve.DuplicateCurve();
             curve.Domain = new Interval(0, 1);

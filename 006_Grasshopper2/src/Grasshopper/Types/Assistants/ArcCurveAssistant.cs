@@ -426,8 +426,7 @@ namespace Grasshopper.Types.Assistants
     /// <inheritdoc />
     public override object SetDomain(Arc instance, Interval domain)
     {
-      var curve = new ArcCurve(instance) { Domain = domain };
-      return curve;
+      return new ArcCurve(instance) { Domain = domain };
     }
 
     /// <inheritdoc />

@@ -197,8 +197,7 @@ namespace Grasshopper.Types.Assistants
       
       // The arc is built from the start point, the start tangent and the end point. The centre and
       // radius are then copied back from the circle.
-      var arc = new Arc ( instance.PointAt ( min ), instance.TangentAt ( min ), instance.PointAt ( max ) ) {Center = instance.Center, Radius = instance.Radius};
-      return arc;
+      return new Arc ( instance.PointAt ( min ), instance.TangentAt ( min ), instance.PointAt ( max ) ) {Center = instance.Center, Radius = instance.Radius};
     }
 
     public override void Split ( Circle instance, double parameter, out object below, out object above )
@@ -289,8 +288,7 @@ namespace Grasshopper.Types.Assistants
 
       // Any domain other than exactly 0 to 2π turns the circle into an ArcCurve carrying that
       // domain.
-      var arc = new ArcCurve ( instance ) { Domain = domain };
-      return arc;
+      return new ArcCurve ( instance ) { Domain = domain };
     }
 
     public override Interval [] GetSpans ( Circle instance )

@@ -168,8 +168,7 @@ namespace Grasshopper.Types.Assistants
             string directrixString = _formatLow.Format(instance.Center.Y);
             string directorString = _formatLow.Format(instance.Center.Z);
             string radiusString = _formatMid.Format(instance.Radius);
-            string result = $"centre:({focusString}, {directrixString}, {directorString}) radius:{radiusString}";
-            return result;
+            return $"centre:({focusString}, {directrixString}, {directorString}) radius:{radiusString}";
         }
 
         /// <summary>

@@ -222,8 +222,7 @@ namespace Grasshopper.Types.Conversion
                 return false;
 
             // Register delegate
-            bool success = ConversionServer.AddConversionDelegate(argStart, argFinish, method);
-            return success;
+            return ConversionServer.AddConversionDelegate(argStart, argFinish, method);
         }
     }
 }

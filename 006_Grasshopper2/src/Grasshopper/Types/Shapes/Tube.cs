@@ -569,8 +569,7 @@ namespace Grasshopper.Types.Shapes
       // AnnulusAt reduces the [-2, 3] parameter to [0, 1] on one surface and gives that surface's
       // end radii and elevations.
       along = AnnulusAt(along, out double r1, out double r2, out double e1, out double e2);
-      var pt = PointAt(around, along, r1, r2, e1, e2);
-      return pt;
+      return PointAt(around, along, r1, r2, e1, e2);
     }
 
     /// <summary>
@@ -597,8 +596,7 @@ namespace Grasshopper.Types.Shapes
       // takes the first plane's reversed Z as Y, so the result's Y is perpendicular to both the
       // around direction and the normal and runs along the profile, and its Z is the normal.
       Plane unstraight = new Plane(PointAt(around, along), AroundAt(around), NormalAt(around, along));
-      Plane plane = new Plane(unstraight.Origin, unstraight.XAxis, -unstraight.ZAxis);
-      return plane;
+      return new Plane(unstraight.Origin, unstraight.XAxis, -unstraight.ZAxis);
     }
 
     /// <summary>

@@ -154,8 +154,7 @@ namespace Grasshopper.UI.Flex
       Rhino.Geometry.Vector2d p = new Rhino.Geometry.Vector2d(start.X - Origin.X, start.Y - Origin.Y) * (zoom.Zoom / Zoom);
       Single x = (Single) (start.X - p.X);
       Single y = (Single) (start.Y - p.Y);
-      Projection translation = new Projection(new PointF(x, y), zoom.Zoom);
-      return translation;
+      return new Projection(new PointF(x, y), zoom.Zoom);
     }
 
     /// <summary>

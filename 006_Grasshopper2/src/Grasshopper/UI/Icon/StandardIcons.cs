@@ -445,8 +445,7 @@ namespace Grasshopper.UI.Icon
     /// <param name="sizeHint">Width to height ratio. Valid range between 1.0 (square) to 2.0 (very thin).</param>
     public static IIcon Capsule(Kel colour, IIcon content, float sizeHint)
     {
-      var capsule = new CapsuleIcon(content, colour, sizeHint);
-      return capsule;
+      return new CapsuleIcon(content, colour, sizeHint);
     }
 
     #endregion
@@ -475,8 +474,7 @@ namespace Grasshopper.UI.Icon
     /// <param name="colour">Colour for info message.</param>
     public static IIcon Message(Color colour)
     {
-      var message = new MessageIcon(colour);
-      return message;
+      return new MessageIcon(colour);
     }
 
     #endregion
@@ -489,8 +487,7 @@ namespace Grasshopper.UI.Icon
     /// <param name="function">Colour generator.</param>
     public static IIcon ColourGrid(Func<double, Color> function)
     {
-      var icon = new ColourGridIcon(function);
-      return icon;
+      return new ColourGridIcon(function);
     }
 
     /// <summary>
@@ -499,8 +496,7 @@ namespace Grasshopper.UI.Icon
     /// <param name="colour">Colour to draw.</param>
     public static IIcon ColourSwatch(Color colour)
     {
-      var swatch = new ColourSwatchIcon(colour);
-      return swatch;
+      return new ColourSwatchIcon(colour);
     }
 
     /// <summary>
@@ -893,8 +889,7 @@ namespace Grasshopper.UI.Icon
 
     public static IIcon Text(string text, Kel colour, float scale, bool bold, bool italic)
     {
-      var icon = new TextIcon(text, colour, bold, italic, scale);
-      return icon;
+      return new TextIcon(text, colour, bold, italic, scale);
     }
 
     #endregion

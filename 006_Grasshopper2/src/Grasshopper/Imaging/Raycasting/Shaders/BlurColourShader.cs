@@ -48,8 +48,7 @@ namespace Grasshopper.Imaging.Raycasting.Shaders
             // keeps the blur centred on the original location.
             var c1 = stack.Sample(ray.NudgeAndContinue(nx, ny));
             var c2 = stack.Sample(ray.NudgeAndContinue(-nx, -ny));
-            var c3 = c1.MoveTo(c2, 0.5f, true);
-            return c3;
+            return c1.MoveTo(c2, 0.5f, true);
         }
     }
 }

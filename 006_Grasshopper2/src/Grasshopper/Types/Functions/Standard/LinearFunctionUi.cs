@@ -38,8 +38,7 @@ namespace Grasshopper.Types.Functions.Standard
       var rv1 = Arguments.FindVector(1);
       var p0 = rv0.Location;
       var p1 = rv1.Location;
-      var l = new Line(p0.X, p0.Y, 0.0, p1.X, p1.Y, 0.0);
-      return l;
+      return new Line(p0.X, p0.Y, 0.0, p1.X, p1.Y, 0.0);
     }
 
     public override double EstimateDistance(Point2d locus, double radius)
