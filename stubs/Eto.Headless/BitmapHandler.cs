@@ -42,7 +42,7 @@ namespace Eto.Headless
         case "Clone":
           var area = (Rectangle?)args[0] ?? new Rectangle(0, 0, width, height);
           var copy = new Bitmap(area.Width, area.Height, PixelFormat.Format32bppRgba);
-          var target = (BitmapHandler)(object)copy.Handler;
+          var target = (BitmapHandler)copy.Handler;
           for (var y = 0; y < area.Height; y++)
             Array.Copy(pixels, (area.Y + y) * width + area.X, target.pixels, y * area.Width, area.Width);
           return copy;

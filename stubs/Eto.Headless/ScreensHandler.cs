@@ -30,7 +30,7 @@ namespace Eto.Headless
         if (primary != null)
           return primary;
         primary = new Screen();
-        var values = ((Handler)(object)primary.Handler).Values;
+        var values = ((Handler)primary.Handler).Values;
         values["Bounds"] = new RectangleF(0, 0, 1920, 1080);
         values["WorkingArea"] = new RectangleF(0, 0, 1920, 1040);
         values["Scale"] = 1f;
