@@ -11,9 +11,9 @@ namespace Grasshopper.Kernel
     {
       base.Write(writer);
       for (int i = 0; i < Params.Input.Count; i++)
-        ((GH_ISerializable)Params.Input[i]).Write(writer.CreateChunk("param_input", i));
+        Params.Input[i].Write(writer.CreateChunk("param_input", i));
       for (int i = 0; i < Params.Output.Count; i++)
-        ((GH_ISerializable)Params.Output[i]).Write(writer.CreateChunk("param_output", i));
+        Params.Output[i].Write(writer.CreateChunk("param_output", i));
       return true;
     }
 
@@ -22,10 +22,10 @@ namespace Grasshopper.Kernel
       base.Read(reader);
       for (int i = 0; i < Params.Input.Count; i++)
         if (reader.FindChunk("param_input", i) is GH_IReader chunk)
-          ((GH_ISerializable)Params.Input[i]).Read(chunk);
+          Params.Input[i].Read(chunk);
       for (int i = 0; i < Params.Output.Count; i++)
         if (reader.FindChunk("param_output", i) is GH_IReader chunk)
-          ((GH_ISerializable)Params.Output[i]).Read(chunk);
+          Params.Output[i].Read(chunk);
       return true;
     }
   }

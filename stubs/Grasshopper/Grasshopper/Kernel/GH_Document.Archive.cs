@@ -63,7 +63,7 @@ namespace Grasshopper.Kernel
     {
       chunk.SetGuid("GUID", obj.ComponentGuid);
       chunk.SetString("Name", obj.Name);
-      ((GH_ISerializable)obj).Write(chunk.CreateChunk("Container"));
+      obj.Write(chunk.CreateChunk("Container"));
     }
 
     /// <summary>A new object of the chunk's type with the chunk's data, or null when its type is unknown.</summary>
