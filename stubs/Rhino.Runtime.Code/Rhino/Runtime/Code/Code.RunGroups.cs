@@ -19,13 +19,13 @@ public abstract partial class Code
   /// <summary>Begins <paramref name="group"/> on this code for runs with <paramref name="context"/>.</summary>
   public TGroup RunWith<TGroup>(TGroup group, RunContext context) where TGroup : RunGroup => RunWith(group, context.Id);
 
-  public DebugGroup DebugWith(DebugGroup group, ContextIdentity contextId) => (DebugGroup)RunWith(group, contextId);
+  public DebugGroup DebugWith(DebugGroup group, ContextIdentity contextId) => RunWith(group, contextId);
 
-  public DebugGroup DebugWith(DebugGroup group, DebugContext context) => (DebugGroup)RunWith(group, context.Id);
+  public DebugGroup DebugWith(DebugGroup group, DebugContext context) => RunWith(group, context.Id);
 
-  public ProfileGroup ProfileWith(ProfileGroup group, ContextIdentity contextId) => (ProfileGroup)RunWith(group, contextId);
+  public ProfileGroup ProfileWith(ProfileGroup group, ContextIdentity contextId) => RunWith(group, contextId);
 
-  public ProfileGroup ProfileWith(ProfileGroup group, ProfileContext context) => (ProfileGroup)RunWith(group, context.Id);
+  public ProfileGroup ProfileWith(ProfileGroup group, ProfileContext context) => RunWith(group, context.Id);
 
   /// <summary>Runs the code under the profiler; without a profiler engine this is a plain run.</summary>
   public void Profile(ProfileContext context) => Run(context);
