@@ -28,7 +28,7 @@ namespace Rhino.Geometry
     /// <summary>The loop's edges joined into one 3d curve.</summary>
     public Curve To3dCurve()
     {
-      var curves = _trims.Where(t => t.Edge != null).Select(t => (Curve)t.Edge.DuplicateCurve()).ToList();
+      var curves = _trims.Where(t => t.Edge != null).Select(t => t.Edge.DuplicateCurve()).ToList();
       if (curves.Count == 0) return null;
       var joined = Curve.JoinCurves(curves, 1e-6);
       return joined.Length == 1 ? joined[0] : null;
