@@ -4,7 +4,7 @@ using RhinoCodePluginGH.Types;
 
 namespace RhinoCodePluginGHTests;
 
-/// <summary>Part 029's script component and script data on plain input, for the faults mended in issue 51.</summary>
+/// <summary>Part 029's script component and script data on plain input.</summary>
 public class ScriptComponentTests
 {
   [Fact]

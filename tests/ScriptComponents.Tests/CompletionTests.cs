@@ -2,7 +2,7 @@ using CSharpCompletionProvider;
 
 namespace ScriptComponents.Tests
 {
-  // Issue 53: the C# script editor's completion, as the editor asks for it while the user types.
+  // The C# script editor's completion, as the editor asks for it while the user types.
   public class CompletionTests
   {
     // Only "new" typed at the start of the editor: completions are offered, none preselected.
