@@ -84,29 +84,29 @@ namespace ScriptComponents.Components
             IScriptObject scriptObject;
             // Only components whose underlying object is a script object can be migrated; anything
             // else stops the migration with an error.
-            if ((scriptObject = (((IGH_DocumentObject)gh1Component).UnderlyingObject as IScriptObject)) == null)
+            if ((scriptObject = (gh1Component.UnderlyingObject as IScriptObject)) == null)
             {
-                throw new MigrationException("'" + ((IGH_DocumentObject)gh1Component).Name + "' is not a RhinoCode script component.");
+                throw new MigrationException("'" + gh1Component.Name + "' is not a RhinoCode script component.");
             }
             // A blank nickname falls back to the component name, so the title is never empty while
             // the name is not.
-            string title = string.IsNullOrWhiteSpace(scriptObject.NickName) ? ((IGH_DocumentObject)gh1Component).Name : scriptObject.NickName;
+            string title = string.IsNullOrWhiteSpace(scriptObject.NickName) ? gh1Component.Name : scriptObject.NickName;
             string text = scriptObject.Text ?? string.Empty;
-            BaseScriptComponent meh = (BaseScriptComponent)((object)this.CreateComponent(scriptObject.LanguageSpec, title, text));
-            ((IScriptComponent)meh).MarshInputs = scriptObject.MarshInputs;
-            ((IScriptComponent)meh).MarshOutputs = scriptObject.MarshOutputs;
-            ((IScriptComponent)meh).MarshGuids = scriptObject.MarshGuids;
-            ((IScriptObject)meh).CaptureOutput = scriptObject.CaptureOutput;
-            ((IScriptObject)meh).GraftOutput = scriptObject.GraftOutput;
+            BaseScriptComponent component = (BaseScriptComponent)this.CreateComponent(scriptObject.LanguageSpec, title, text);
+            ((IScriptComponent)component).MarshInputs = scriptObject.MarshInputs;
+            ((IScriptComponent)component).MarshOutputs = scriptObject.MarshOutputs;
+            ((IScriptComponent)component).MarshGuids = scriptObject.MarshGuids;
+            ((IScriptObject)component).CaptureOutput = scriptObject.CaptureOutput;
+            ((IScriptObject)component).GraftOutput = scriptObject.GraftOutput;
             // Parameters are copied only after the marshalling settings are set on the new
             // component.
-            MigrateGh1ScriptVariableParameter.TransferParameters(gh1Component, meh, Side.Input, scriptObject.LanguageSpec);
-            MigrateGh1ScriptVariableParameter.TransferParameters(gh1Component, meh, Side.Output, scriptObject.LanguageSpec);
+            MigrateGh1ScriptVariableParameter.TransferParameters(gh1Component, component, Side.Input, scriptObject.LanguageSpec);
+            MigrateGh1ScriptVariableParameter.TransferParameters(gh1Component, component, Side.Output, scriptObject.LanguageSpec);
             // Run after both sides are copied so the variable parameters match the new inputs and
             // outputs.
-            meh.VariableParameterMaintenance();
-            ((IGH_DocumentObject)gh1Component).TransferObjectName(meh);
-            return meh;
+            component.VariableParameterMaintenance();
+            gh1Component.TransferObjectName(component);
+            return component;
         }
 
         protected abstract Guid GetGuid();
@@ -118,12 +118,12 @@ namespace ScriptComponents.Components
     {
         public static void TransferParameters(IGH_Component gh1Component, BaseScriptComponent gh2Component, Side side, LanguageSpec langSpec)
         {
-            bool flag = side == Side.Input;
+            bool isInput = side == Side.Input;
             // Script variable parameters that the new component already has are removed first, so
             // the copied ones replace them and are not added to them.
             foreach (ScriptVariableParameter scriptVariableParameter in MigrateGh1ScriptVariableParameter.GetParams(gh2Component, side))
             {
-                if (flag)
+                if (isInput)
                 {
                     gh2Component.Parameters.RemoveInput(gh2Component.Parameters.IndexOfInput(scriptVariableParameter), null);
                 }
@@ -134,30 +134,29 @@ namespace ScriptComponents.Components
             }
             // The older component's parameters are copied in their own order, each one appended at
             // the current end.
-            int num = flag ? gh1Component.InputCount : gh1Component.OutputCount;
-            for (int i = 0; i < num; i++)
+            int count = isInput ? gh1Component.InputCount : gh1Component.OutputCount;
+            for (int i = 0; i < count; i++)
             {
-                IGH_Param igh_Param = flag ? gh1Component.Input(i) : gh1Component.Output(i);
+                IGH_Param gh1Param = isInput ? gh1Component.Input(i) : gh1Component.Output(i);
                 IScriptParameter scriptParameter;
                 // Parameters that are not script parameters are skipped, so the new component can
                 // end up with fewer parameters than the old one.
-                if ((scriptParameter = (((IGH_DocumentObject)igh_Param).UnderlyingObject as IScriptParameter)) != null)
+                if ((scriptParameter = (gh1Param.UnderlyingObject as IScriptParameter)) != null)
                 {
-                    ScriptVariableParameter scriptVariableParameter2;
+                    ScriptVariableParameter scriptVariableParameter;
                     // Only the first object the migration returns is used, and only when it is a
                     // script variable parameter.
-                    if ((scriptVariableParameter2 = (((IGH_DocumentObject)igh_Param).Migrate().FirstOrDefault<IDocumentObject>() as ScriptVariableParameter)) != null)
+                    if ((scriptVariableParameter = (gh1Param.Migrate().FirstOrDefault<IDocumentObject>() as ScriptVariableParameter)) != null)
                     {
-                        ((IScriptParameter)scriptVariableParameter2).Converter = MigrateConverter(langSpec, scriptParameter.Converter);
-                        ScriptVariableParameter scriptVariableParameter = scriptVariableParameter2;
-                        int num2 = flag ? gh2Component.Parameters.InputCount : gh2Component.Parameters.OutputCount;
-                        if (flag)
+                        ((IScriptParameter)scriptVariableParameter).Converter = MigrateConverter(langSpec, scriptParameter.Converter);
+                        int index = isInput ? gh2Component.Parameters.InputCount : gh2Component.Parameters.OutputCount;
+                        if (isInput)
                         {
-                            gh2Component.Parameters.AddInput(scriptVariableParameter, num2, null);
+                            gh2Component.Parameters.AddInput(scriptVariableParameter, index, null);
                         }
                         else
                         {
-                            gh2Component.Parameters.AddOutput(scriptVariableParameter, num2, null);
+                            gh2Component.Parameters.AddOutput(scriptVariableParameter, index, null);
                         }
                     }
                 }
@@ -225,12 +224,11 @@ namespace ScriptComponents.Components
         {
             ScriptVariableParameter newParam = new ScriptVariableParameter();
             IScriptParameter scriptParameter;
-            if ((scriptParameter = (((IGH_DocumentObject)parameter).UnderlyingObject as IScriptParameter)) != null)
+            if ((scriptParameter = (parameter.UnderlyingObject as IScriptParameter)) != null)
             {
-                ScriptVariableParameter scriptVariableParameter = newParam;
                 ((IScriptParameter)newParam).VariableName = (scriptParameter.VariableName ?? string.Empty);
-                ((IScriptParameter)scriptVariableParameter).Access = scriptParameter.Access;
-                ((IScriptParameter)scriptVariableParameter).Converter = MigrateConverter(null, scriptParameter.Converter);
+                ((IScriptParameter)newParam).Access = scriptParameter.Access;
+                ((IScriptParameter)newParam).Converter = MigrateConverter(null, scriptParameter.Converter);
                 newParam.ExpandsItems = scriptParameter.ExpandsItems;
             }
             return newParam;
@@ -438,45 +436,45 @@ namespace ScriptComponents.Components
             SolutionData solutionData = SolutionData.Empty(solution.Id);
             // An empty tree starts as false, so it never shows PASS; a non-empty tree starts true
             // and is cleared by any false item.
-            bool flag = tree.ItemCount > 0;
-            Tree<bool> tree2;
+            bool allTrue = tree.ItemCount > 0;
+            Tree<bool> bools;
             // If the input cannot be read as booleans, no messages are added, the returned data
             // stays empty and the flag keeps its starting value.
-            if ((tree2 = tree.TryConvert<bool>()) != null)
+            if ((bools = tree.TryConvert<bool>()) != null)
             {
-                List<Message> list = new List<Message>();
+                List<Message> messages = new List<Message>();
                 foreach (Path path in tree.Paths)
                 {
-                    Twig<bool> twig = tree2.Twigs[path];
-                    int num = 0;
-                    foreach (bool flag2 in twig.Items)
+                    Twig<bool> twig = bools.Twigs[path];
+                    int index = 0;
+                    foreach (bool item in twig.Items)
                     {
-                        if (!flag2)
+                        if (!item)
                         {
-                            string text = base.UserName + ": ";
+                            string prefix = base.UserName + ": ";
                             // The index is added to the path to name the failing item, so the
                             // message points at a single item rather than the whole branch.
-                            string obj = string.Format("Expected True, Received False - {0}", path + num);
+                            string message = string.Format("Expected True, Received False - {0}", path + index);
                             // The default user name is left out of the message, and only a name
                             // the user typed is added as a prefix.
                             if (base.UserName == AssertParameter.DefaultUserName)
                             {
-                                text = string.Empty;
+                                prefix = string.Empty;
                             }
-                            list.Add(Message.Error(text + obj, string.Empty));
+                            messages.Add(Message.Error(prefix + message, string.Empty));
                         }
                         // Every item is still checked after the first false, so each failing item
                         // gets its own error message.
-                        flag &= flag2;
-                        num++;
+                        allTrue &= item;
+                        index++;
                     }
                 }
                 // The converted boolean tree is passed on, not the raw input, and the elapsed time
                 // covers only the conversion and checks.
-                solutionData = SolutionData.FromData(solution.Id, DateTime.UtcNow - utcNow, tree2);
-                solutionData.AddMessages(list.ToArray());
+                solutionData = SolutionData.FromData(solution.Id, DateTime.UtcNow - utcNow, bools);
+                solutionData.AddMessages(messages.ToArray());
             }
-            this.AssertTrue = flag;
+            this.AssertTrue = allTrue;
             // PASS or FAIL is drawn from AssertTrue, so the display is expired after the flag
             // changes to make it redraw.
             base.ExpireDisplay();
@@ -550,15 +548,15 @@ namespace ScriptComponents.Components
                 Font font = skin.Shape.FontWord;
                 // Both the resized font and the brush are disposable and are freed after this
                 // single draw.
-                using (Font font2 = font.Resize(font.Size * 2f).Italicize())
+                using (Font largeFont = font.Resize(font.Size * 2f).Italicize())
                 using (SolidBrush brush = new SolidBrush(Colors.White))
                 {
-                    SizeF sizeF = context.Graphics.MeasureString(font2, text);
+                    SizeF sizeF = context.Graphics.MeasureString(largeFont, text);
                     // Centres the label in the bounds. For example, a 40-wide label in the 128
                     // width starts 44 from the left edge.
-                    float num = base.Bounds.X + (base.Bounds.Width - sizeF.Width) / 2f;
-                    float num2 = base.Bounds.Y + (base.Bounds.Height - sizeF.Height) / 2f;
-                    context.Graphics.DrawText(font2, brush, num, num2, text);
+                    float x = base.Bounds.X + (base.Bounds.Width - sizeF.Width) / 2f;
+                    float y = base.Bounds.Y + (base.Bounds.Height - sizeF.Height) / 2f;
+                    context.Graphics.DrawText(largeFont, brush, x, y, text);
                 }
             }
 
