@@ -174,16 +174,16 @@ internal static class Functions
     internal static int ActiveParameterIndex(IEnumerable<(int index0, int index1)> spans, int position)
     {
         // First finds a parameter set whose inclusive [index0, index1] span holds the cursor.
-        var i1 = spans.Select((s, idx) => (idx, range: (position >= s.index0 && position <= s.index1)))
+        var match = spans.Select((s, idx) => (idx, range: (position >= s.index0 && position <= s.index1)))
                       .FirstOrDefault(t => t.range);
         // Otherwise checks the gaps between consecutive spans; a gap after span i yields i + 1,
         // e.g. spans (0,5),(10,15) and position 7 give 1. No match at all gives 0.
-        if (!i1.range)
-            i1 = spans.Zip(spans.Skip(1), (f, s) => (f, s))
+        if (!match.range)
+            match = spans.Zip(spans.Skip(1), (f, s) => (f, s))
                       .Select(pair => (index0: pair.f.index1, index1: pair.s.index0))
                       .Select((s, idx) => (idx + 1, range: (position >= s.index0 && position <= s.index1)))
                       .FirstOrDefault(t => t.range);
-        return i1.idx;
+        return match.idx;
     }
 
         /// <summary>
