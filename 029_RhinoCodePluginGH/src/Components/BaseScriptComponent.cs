@@ -203,7 +203,7 @@ namespace RhinoCodePluginGH.Components
     /// Inputs are rebuilt in their original order so wire positions stay the same; legacy script
     /// variables are swapped for ScriptVariableParam and all others are kept.
     /// </summary>
-    private void UpgradeLegacyScriptParams(GH_IReader c)
+    private void UpgradeLegacyScriptParams(GH_IReader reader)
     {
       // repair all parameters to use ScriptParam
       var inputParams = Params.Input.ToArray();
@@ -280,7 +280,7 @@ namespace RhinoCodePluginGH.Components
       }
     }
 
-    private void UpgradeLegacyCSharpGuidMarshalling(GH_IReader c)
+    private void UpgradeLegacyCSharpGuidMarshalling(GH_IReader reader)
     {
       if (!Context.HasScript)
         return;
