@@ -399,8 +399,8 @@ public sealed class Grasshopper1ScriptCTX : Script, IGrasshopper1Script, IGH_Con
 
   private void SetOutputs(GH_Component component, IGH_DataAccess dataAccess)
   {
-    int num = component.Params.Output.Count;
-    for (int i = 0; i < num; i++)
+    int count = component.Params.Output.Count;
+    for (int i = 0; i < count; i++)
     {
       GH_ScriptParamCTX p = (GH_ScriptParamCTX)Outputs.ElementAt(i);
       p.SetTo(component, dataAccess, i);

@@ -74,18 +74,18 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Attributes
         graphics.ResetTransform();
       }
       int radius = framed ? 4 : 2;
-      int h2 = framed ? 8 : 6;
+      int barHeight = framed ? 8 : 6;
       // Framed bar keeps 150 px margins on both sides, e.g. a 1000 px canvas gives a 700 px bar
       // starting at x 150.
-      int w2 = framed ? ((int)bounds.Width - 300) : (int)bounds.Width;
+      int barWidth = framed ? ((int)bounds.Width - 300) : (int)bounds.Width;
       // Too narrow a canvas leaves no room for a framed bar, so nothing is drawn.
-      if (framed && w2 < 100) return;
+      if (framed && barWidth < 100) return;
       int bx = framed ? (int)bounds.Left + 150 : (int)bounds.Left;
       int by = framed ? (int)bounds.Bottom - 50 : (int)bounds.Bottom + 4;
-      System.Drawing.Rectangle r_outer = new System.Drawing.Rectangle(bx, by, w2, h2);
+      System.Drawing.Rectangle r_outer = new System.Drawing.Rectangle(bx, by, barWidth, barHeight);
       // Fill width scales with progress, e.g. 0.25 of a 120 px bar fills 30 px before the 1 px
       // inset.
-      System.Drawing.Rectangle r_inner = new System.Drawing.Rectangle(bx, by, (int)(w2 * m_progress), h2);
+      System.Drawing.Rectangle r_inner = new System.Drawing.Rectangle(bx, by, (int)(barWidth * m_progress), barHeight);
       r_inner.Inflate(-1, -1);
       using (GraphicsPath path_outer = CreateRoundedRectanglePath(r_outer, radius))
       using (GraphicsPath path_inner = CreateRoundedRectanglePath(r_inner, radius - 1))
@@ -104,7 +104,7 @@ namespace RhinoCodePlatform.PriviZa.Languages.GH1.Attributes
           // enabled.
           float txt_x = framed || !s_centerProgress ? bx + 1 : bx + (bounds.Width - txtsize.Width) / 2;
           // Framed text sits above the bar, unframed text below it.
-          float txt_y = framed ? (by - txtsize.Height - 5) : (by + h2 + 4);
+          float txt_y = framed ? (by - txtsize.Height - 5) : (by + barHeight + 4);
           graphics.DrawString(m_progressMessage, txtfont, brush_background, txt_x, txt_y);
         }
       }
