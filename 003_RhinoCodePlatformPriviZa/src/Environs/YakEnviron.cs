@@ -246,8 +246,7 @@ namespace RhinoCodePlatform.PriviZa.Environs
         var result = await dedicatedClient.InstallPackageAsync(package.Name, package.Version, true, progress, token);
         if (result.IsSuccessStatusCode)
         {
-          var installed = new YakPackage(dedicatedClient.PackageFolder, package, filter);
-          return installed;
+          return new YakPackage(dedicatedClient.PackageFolder, package, filter);
         }
       }
 

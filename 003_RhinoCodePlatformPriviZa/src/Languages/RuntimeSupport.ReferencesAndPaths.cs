@@ -5,7 +5,6 @@ using Rhino.Runtime.Code.Execution;
 using Rhino.Runtime.Code.Languages.IronPython2;
 using Rhino.Runtime.Code.Languages.PythonNet;
 using Rhino.Runtime.Code;
-using Rino = Rhino;
 
 namespace RhinoCodePlatform.PriviZa.Languages;
 
