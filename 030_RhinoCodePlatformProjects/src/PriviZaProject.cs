@@ -994,8 +994,7 @@ namespace RhinoCodePlatform.Projects
         var storageAbsPath = Storage.TryGetAbsolute(Settings.BuildPath);
         // The target slug is appended so each build target gets its own folder, for example
         // <build>/rh8-win.
-        var tempPath = Path.Combine(storageAbsPath.ToNormPath(), build.Slug);
-        return tempPath;
+        return Path.Combine(storageAbsPath.ToNormPath(), build.Slug);
       }
 
       var unsafePath = Path.Combine(Settings.BuildPath.ToNormPath(), build.Slug);

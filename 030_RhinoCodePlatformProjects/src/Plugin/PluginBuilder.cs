@@ -223,9 +223,9 @@ namespace RhinoCodePlatform.Projects.Plugin
 
       // The first 8 characters of the Guid, e.g. "3f2a9c1b" from "3f2a9c1b-...", name the command
       // class and the file.
-      string id1 = command.Id.ToString().Substring(0, 8);
+      string shortId = command.Id.ToString().Substring(0, 8);
       source = source.Replace("[[COMMAND-ID]]", command.Id.ToString());
-      source = source.Replace("/*[[COMMAND-CLASS]]*/", id1);
+      source = source.Replace("/*[[COMMAND-CLASS]]*/", shortId);
       source = source.Replace("[[COMMAND-NAME]]", command.Title);
       source = source.Replace("[[COMMAND-HELPURL]]", GetSafeString(command.HelpURL.Light.ToString()));
       RhinoCode.Logger.Trace($"Command \"{command.Title}\" kind: {command.Kind}");
@@ -254,7 +254,7 @@ namespace RhinoCodePlatform.Projects.Plugin
       source = source.Replace("/*[[COMMAND-STYLE]]*/", style);
       // E.g. "ProjectCommand.cs" becomes "ProjectCommand_3f2a9c1b.cs" so each command has its own
       // file name.
-      fileName = fileName.Replace(".cs", "_" + id1 + ".cs");
+      fileName = fileName.Replace(".cs", "_" + shortId + ".cs");
       RhinoCode.Logger.Trace("Command \"" + command.Title + "\" class id: " + fileName);
       return new CompileSource(source, fileName);
     }
@@ -590,12 +590,12 @@ namespace RhinoCodePlatform.Projects.Plugin
       var id   = command.Id.ToString();
       // Legacy buttons link to their macro by command id, newer ones by box id; this must match
       // PrepareToolbarMacro.
-      var box1 = legacy ? id : command.Box.Id.ToString();
+      var macroId = legacy ? id : command.Box.Id.ToString();
       var output = GetTemplateSource("Toolbar.ToolbarItem.xml");
 
       output = output.Replace("[[TOOLBAR-ITEM-ID]]", id);
       output = output.Replace("[[TOOLBAR-ITEM-TITLE]]", command.Title);
-      output = output.Replace("[[TOOLBAR-ITEM-MACRO-ID]]", box1);
+      output = output.Replace("[[TOOLBAR-ITEM-MACRO-ID]]", macroId);
 
       return output;
     }
