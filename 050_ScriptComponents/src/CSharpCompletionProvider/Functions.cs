@@ -106,7 +106,7 @@ internal static class Functions
     /// The leading underscore sorts these keys before plain labels, e.g. ("b","Rhino") gives
     /// "_b_Rhino".
     /// </summary>
-    private static string nl2(string s, string label) => $"_{s}_{label}"; //forces items to sort to the top
+    private static string sortKey(string s, string label) => $"_{s}_{label}"; //forces items to sort to the top
 
     private static string sortUsing(string u)
     {  //sorts ordering of the using directive below
@@ -114,11 +114,11 @@ internal static class Functions
         {
             // Fixed order for using completions: System, Rhino, Grasshopper, Eto, then all others
             // alphabetically.
-            case "System": return nl2("a", "System");
-            case "Rhino": return nl2("b", "Rhino");
-            case "Grasshopper": return nl2("c", "Grasshopper");
-            case "Eto": return nl2("d", "Eto");
-            default: return nl2("z", u);
+            case "System": return sortKey("a", "System");
+            case "Rhino": return sortKey("b", "Rhino");
+            case "Grasshopper": return sortKey("c", "Grasshopper");
+            case "Eto": return sortKey("d", "Eto");
+            default: return sortKey("z", u);
         }
     }
 
@@ -135,13 +135,13 @@ internal static class Functions
         if (isUsingDirective && details.Contains("namespace")) return sortUsing(label);
         // The args parameter of Main is demoted to the bottom group, ahead of the general
         // parameter rule.
-        if (details == "(parameter) string[] args") return nl2("z", label);
+        if (details == "(parameter) string[] args") return sortKey("z", label);
                                                                                      //other variables, parameters
-        else if (details.Contains("(local variable)") || details.Contains("(parameter)")) return nl2("_a", label);
-        else if (details.Contains("snippet")) return nl2("b", label);
+        else if (details.Contains("(local variable)") || details.Contains("(parameter)")) return sortKey("_a", label);
+        else if (details.Contains("snippet")) return sortKey("b", label);
         /*RHINO or outside item */
-        else if (details.Contains("rhino")) return nl2("c", label);
-        else return nl2("z", label);
+        else if (details.Contains("rhino")) return sortKey("c", label);
+        else return sortKey("z", label);
 
     }
 
