@@ -197,14 +197,14 @@ namespace RhinoCodePlatform.Projects
                 Description = description;
             }
 
-            if (reader.TryRead("helpUri", out UriSet uri0))
+            if (reader.TryRead("helpUri", out UriSet helpUri))
             {
-                HelpURL = uri0;
+                HelpURL = helpUri;
             }
 
-            if (reader.TryReadBoolean("doNotRepeat", out bool repeat))
+            if (reader.TryReadBoolean("doNotRepeat", out bool doNotRepeat))
             {
-                DoNotRepeat = repeat;
+                DoNotRepeat = doNotRepeat;
             }
 
             // A generic Grasshopper spec is narrowed to Grasshopper1 after loading.
