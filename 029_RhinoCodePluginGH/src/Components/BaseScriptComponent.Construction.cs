@@ -91,17 +91,17 @@ where TLibraryParam : BaseScriptLibraryParam, new()
             // The returned task is taken from ExecuteTransform whatever its bool result;
             // cancellation is checked only after the call, so an already started transform is not
             // stopped.
-            ExecuteTransform (text, code.Id, out var t1);
+            ExecuteTransform (text, code.Id, out var task);
 
             if (token.IsCancellationRequested)
               return Task.CompletedTask;
 
-            return t1;
+            return task;
           });
         }
         else
         {
-          return ExecuteTransform ((string) code.Text, code.Id, out var t1) ? t1 : Task.CompletedTask;
+          return ExecuteTransform ((string) code.Text, code.Id, out var task) ? task : Task.CompletedTask;
         }
       }
 
