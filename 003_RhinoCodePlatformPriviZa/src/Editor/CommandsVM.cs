@@ -59,7 +59,7 @@ public class CommandsVM : MainCommandsVM
 
   public override ICommand? GetProjectRevealOneCommand(IProjectItem item) => new R3DRevealOneCommand(m_editor, item);
 
-#if OTHER_VERSION // R3DRelinkOneCommand (.cs, .2) is written against other versions of the component source, project and editor
+#if OTHER_VERSION // R3DRelinkOneCommand (.cs, .ExecuteAsync.cs) is written against other versions of the component source, project and editor
   public override ICommand? GetProjectRelinkOneCommand(IProjectItem item) => new R3DRelinkOneCommand(m_editor, item);
 #endif
 
