@@ -885,8 +885,7 @@ namespace Rhino.Runtime.Code.Editor.Aspects
 
       protected virtual string GetLanguageDescription()
       {
-        var str = m_model.GetLanguageDescription(Code.Language.Id);
-        return str;
+        return m_model.GetLanguageDescription(Code.Language.Id);
       }
 
       protected virtual string GetStorageDescription()
@@ -3953,9 +3952,9 @@ namespace Rhino.Runtime.Code.Editor.Aspects
       item = default;
       if (TryGetCurrent(out TItem current))
       {
-        if (TryFind(current.GroupId, out TItem item0))
+        if (TryFind(current.GroupId, out TItem groupOwner))
         {
-          item = item0;
+          item = groupOwner;
         }
         else
         {

@@ -45,25 +45,25 @@ namespace MathComponents.ExpressionComponents
         return;
       }
 
-      int num1 = code.IndexOf('(');
-      int num2 = code.IndexOf(')', num1);
-      if (num2 < num1)
-        num2 = code.Length;
+      int openIndex = code.IndexOf('(');
+      int closeIndex = code.IndexOf(')', openIndex);
+      if (closeIndex < openIndex)
+        closeIndex = code.Length;
 
-      int num3 = code.IndexOf('=', num2);
+      int equalsIndex = code.IndexOf('=', closeIndex);
       // Blank entries are skipped, so "f(x,,y)" creates two inputs. Duplicate names are not
       // checked here.
-      string[] strArray = code.Substring(num1 + 1, num2 - num1 - 1).Split(',');
+      string[] names = code.Substring(openIndex + 1, closeIndex - openIndex - 1).Split(',');
       this.Expression = string.Empty;
 
-      if (num3 > num2)
-        this.Expression = code.Substring(num3 + 1).Trim();
+      if (equalsIndex > closeIndex)
+        this.Expression = code.Substring(equalsIndex + 1).Trim();
       // Every existing input is removed first, so the init text fully replaces the inputs.
       while (this.Params.Input.Count > 0)
         this.Params.UnregisterInputParameter(this.Params.Input[0]);
-      for (int index = 0; index < strArray.Length; ++index)
+      for (int index = 0; index < names.Length; ++index)
       {
-        string Name = strArray[index];
+        string Name = names[index];
         if (!string.IsNullOrWhiteSpace(Name))
         {
           Grasshopper.Kernel.IGH_Param param = this.CreateParameter(GH_ParameterSide.Input, this.Params.Input.Count);
@@ -110,12 +110,12 @@ namespace MathComponents.ExpressionComponents
     protected override void BeforeSolveInstance()
     {
       this.m_variables = new List<string>();
-      this.m_parser = (GH_ExpressionParser) null;
+      this.m_parser = null;
       this.m_valid = true;
       checked
       {
-        int num1 = this.Params.Input.Count - 1;
-        for (int Index = 0; Index <= num1; ++Index)
+        int lastIndex = this.Params.Input.Count - 1;
+        for (int Index = 0; Index <= lastIndex; ++Index)
         {
           string variableName = GH_Convert.ToVariableName(this.Params.Input[Index].NickName);
           if (!GH_ExpressionParser.IsValidVariableName(variableName))
@@ -150,10 +150,10 @@ namespace MathComponents.ExpressionComponents
       {
         checked
         {
-          int num1 = this.Params.Input.Count - 1;
-          for (int Index = 0; Index <= num1; ++Index)
+          int lastIndex = this.Params.Input.Count - 1;
+          for (int Index = 0; Index <= lastIndex; ++Index)
           {
-            GH_Variant v = (GH_Variant) null;
+            GH_Variant v = null;
             DA.GetData<GH_Variant>(Index, ref v);
             // A missing optional input is evaluated as an empty variant rather than skipping the
             // iteration.
@@ -164,11 +164,11 @@ namespace MathComponents.ExpressionComponents
           GH_Variant v1 = this.m_parser.Evaluate();
           if (v1.Type == GH_VariantType.Null)
           {
-            DA.SetData(0, (object) null);
+            DA.SetData(0, null);
             this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Expression failed to return a value for: " + string.Join(", ", (IEnumerable<string>)this.m_variables));
           }
           else
-            DA.SetData(0, (object) v1.ToGoo());
+            DA.SetData(0, v1.ToGoo());
         }
       }
       catch (Exception ex)
@@ -177,10 +177,10 @@ namespace MathComponents.ExpressionComponents
         // With no inputs, a failed evaluation outputs the expression text itself as a string
         // instead of an error.
         if (this.Params.Input.Count == 0)
-          DA.SetData(0, (object) new GH_String(this.Expression));
+          DA.SetData(0, new GH_String(this.Expression));
         else
         {
-          DA.SetData(0, (object) null);
+          DA.SetData(0, null);
           this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Expression generated an error for (" + string.Join(", ", (IEnumerable<string>)this.m_variables) + "): " + e.Message);
         }
       }
@@ -246,7 +246,7 @@ namespace MathComponents.ExpressionComponents
       string expression = this.Expression;
       this.Expression = newExpression;
       if (this.Expression.Length == 0)
-        this.Expression = (string)null;
+        this.Expression = null;
       this.ExpireSolution(true);
       this.Expression = expression;
     }
@@ -321,7 +321,7 @@ namespace MathComponents.ExpressionComponents
           current.Optional = true;
           current.Access = GH_ParamAccess.item;
           current.Name = GH_Convert.ToVariableName(current.NickName);
-          current.Description = string.Format("'{0}' value used to evaluate '{1}'", (object) current.Name, (object) this.m_expression);
+          current.Description = string.Format("'{0}' value used to evaluate '{1}'", current.Name, this.m_expression);
         }
       }
     }
@@ -337,7 +337,7 @@ namespace MathComponents.ExpressionComponents
       }
       Grasshopper.Kernel.IGH_Param param = this.Params.Input[e.ParameterIndex];
       param.Name = GH_Convert.ToVariableName(param.NickName);
-      param.Description = string.Format("'{0}' value used to evaluate '{1}'", (object) param.Name, (object) this.m_expression);
+      param.Description = string.Format("'{0}' value used to evaluate '{1}'", param.Name, this.m_expression);
       // A Name change schedules a re-solve 1000 ms later. A NickName change expires the solution
       // at once.
       if (e.OriginalArguments.Type == GH_ObjectEventType.Name)
