@@ -92,8 +92,7 @@ namespace SolbeLor
             }
           }
           else if (s.DownloadStatus == DownloadStatus.Downloaded &&
-                   s.ValidateDigitalSignature &&
-                   s.DigitalSignatureStatus == DigitalSignatureStatus.Unknown)
+                   s.ValidateDigitalSignature)
           {
             // To prevent an attack on the system by replacing the downloaded msi with
             // a malicious one sitting in the cache
@@ -106,7 +105,7 @@ namespace SolbeLor
               s.DigitalSignatureStatus = DigitalSignatureStatus.NotValid;
               s.DownloadStatus = DownloadStatus.DigitalSignatureNotValid;                            
             }
-            // The result is persisted, so the signature is checked once per download. NotValid
+            // The signature is checked again on each query, and the result is persisted. NotValid
             // also changes DownloadStatus so callers see the failure.
             s.Save();
           }
