@@ -351,6 +351,7 @@ namespace RhinoCodePlatform.PriviZa.Editor
         m_types.Current = m_types.First(k => k.Type == cmd.Kind);
         m_imageSet = cmd.Image?.ToSvgSet() ?? SvgSet.Empty;
         m_description = cmd.Description ?? string.Empty;
+        m_helpUrlStr = cmd.HelpURL.Light?.ToString() ?? string.Empty;
         m_doNotRepeat = cmd.DoNotRepeat;
       }
 
@@ -371,8 +372,8 @@ namespace RhinoCodePlatform.PriviZa.Editor
         cmd.Description = Description;
         cmd.IsExcluded = Excluded;
         cmd.DoNotRepeat = DoNotRepeat;
-        if (HelpUrlString.ToUri() is Uri url)
-          cmd.HelpURL = new UriSet(url, url);
+        // An emptied field clears the stored link.
+        cmd.HelpURL = HelpUrlString.ToUri() is Uri url ? new UriSet(url, url) : UriSet.Empty;
 
         // When relinked, the open editor copy is reloaded from the new storage; otherwise only an
         // edit notification is raised.
