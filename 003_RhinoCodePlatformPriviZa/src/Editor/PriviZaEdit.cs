@@ -21,6 +21,8 @@ public class PriviZaCommandEditVM : ProjectCodeEditVM
 {
     #region Members
 
+    protected readonly ProjectCode m_code;
+
     public override string LabelNameText { get; protected set; }
     public override string ButtonText { get; protected set; }
 
@@ -30,6 +32,7 @@ public class PriviZaCommandEditVM : ProjectCodeEditVM
 
     public PriviZaCommandEditVM(ProjectCode code) : base(code)
     {
+        m_code = code;
         // Component items get component wording; every other code item, commands included, gets
         // command wording.
         if (code is PriviZaComponentEditable)
@@ -49,13 +52,16 @@ public class PriviZaCommandEditVM : ProjectCodeEditVM
     #region Functions
 
     /// <summary>
-    /// Whatever kind of code is being edited, this returns a new plain command with an empty source
-    /// uri and the edited title.
+    /// Returns the edited code itself with the edited title, keeping its kind, source uri and other
+    /// settings.
     /// </summary>
     public override ProjectCode GetScript()
     {
-        var command = new PriviZaCommand(PriviZaCommandKind.Command, StorageExtensions.EmptyUri, CodeTitle);
-        return new PriviZaCommandEditable(command);
+        if (m_code is PriviZaComponentEditable component)
+            component.Title = CodeTitle;
+        else if (m_code is PriviZaCommandEditable command)
+            command.Title = CodeTitle;
+        return m_code;
     }
     #endregion
 }
