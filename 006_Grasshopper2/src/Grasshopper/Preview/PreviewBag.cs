@@ -182,12 +182,12 @@ namespace Grasshopper.Preview
 
         var data = point.Meta;
 
-        // A 2D point always ends up with a symbol entry of 4. When the metadata lacks a symbol, it
-        // is replaced by metadata holding only that entry, so its other entries are not passed on.
+        // A 2D point always ends up with a symbol entry of 4. When the metadata lacks a symbol, the
+        // entry is added to it, so its other entries are passed on.
         if (data.IsNullOrEmpty())
           data = MetaData.Empty.Add(StandardNames.Display.Symbol, 4);
         else if (!data.ContainsName(StandardNames.Display.Symbol))
-          data = MetaData.Empty.Add(StandardNames.Display.Symbol, 4);
+          data = data.Add(StandardNames.Display.Symbol, 4);
 
         _points.Add(PointFromMeta(pt3d, data));
       }
