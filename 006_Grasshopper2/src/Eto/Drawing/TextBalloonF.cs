@@ -110,7 +110,7 @@ public class TextBalloonF : IDisposable
         }
 
         outline.AddArcUpperRight(bounds, 5f, true);
-        if (side == 3)
+        if (side == 2)
         {
             var mid = bounds.MiddleRight;
             outline.AddLines(
@@ -130,7 +130,7 @@ public class TextBalloonF : IDisposable
         }
 
         outline.AddArcLowerLeft(bounds, 5f, true);
-        if (side == 2)
+        if (side == 3)
         {
             var mid = bounds.MiddleLeft;
             outline.AddLines(

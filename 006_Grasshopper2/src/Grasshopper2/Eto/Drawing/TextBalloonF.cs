@@ -83,7 +83,7 @@ namespace Grasshopper2.Eto.Drawing
         path.AddLines(point.Move(-spike, 0), point.Move(0, -spike), point.Move(spike, 0));
       }
       path.AddArcUpperRight(bounds, 5f, true);
-      if (side == 3) // east
+      if (side == 2) // west
       {
         PointF point = bounds.MiddleRight;
         path.AddLines(point.Move(0, -spike), point.Move(spike, 0), point.Move(0, spike));
@@ -95,7 +95,7 @@ namespace Grasshopper2.Eto.Drawing
         path.AddLines(point.Move(spike, 0), point.Move(0, spike), point.Move(-spike, 0));
       }
       path.AddArcLowerLeft(bounds, 5f, true);
-      if (side == 2) // west
+      if (side == 3) // east
       {
         PointF point = bounds.MiddleLeft;
         path.AddLines(point.Move(0, spike), point.Move(-spike, 0), point.Move(0, -spike));

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Eto.Drawing;
+using Grasshopper2.Eto.Drawing;
+
+namespace Grasshopper2Tests
+{
+  /// <summary>Where a text balloon points, and which type assistants claim to bake.</summary>
+  public class BalloonAndBakeSupportTests
+  {
+    public BalloonAndBakeSupportTests() => Core.Start();
+
+    /// <summary>A headless path that keeps the points of each AddLines call.</summary>
+    public class PathRecorder : Eto.Headless.Handler
+    {
+      public static readonly List<PointF[]> Lines = new List<PointF[]>();
+
+      protected override object Call(string name, MethodInfo method, object[] args)
+      {
+        if (name == "AddLines")
+          Lines.Add(((IEnumerable<PointF>)args[0]).ToArray());
+        return base.Call(name, method, args);
+      }
+    }
+
+    [Fact]
+    public void BalloonBesideItsTipPointsAtTheTip()
+    {
+      var platform = Eto.Platform.Instance;
+      // The platform keeps the path factory it found first, so that copy is set aside too.
+      var cached = typeof(Eto.Platform).GetField("createGraphicsPath", BindingFlags.Instance | BindingFlags.NonPublic);
+      var kept = cached.GetValue(platform);
+      platform.Add<GraphicsPath.IHandler>(DispatchProxy.Create<GraphicsPath.IHandler, PathRecorder>);
+      cached.SetValue(platform, null);
+      try
+      {
+        var tip = new PointF(100, 50);
+        foreach (var side in new[] { 2, 3 })
+        {
+          PathRecorder.Lines.Clear();
+          using (TextBalloonF.Create(StandardFonts.Sans(FontSize.Small, FontStyle.Italic), tip, side, 200, "Profiler"))
+            Assert.Contains(PathRecorder.Lines.SelectMany(p => p), p => Math.Abs(p.X - tip.X) < 0.01 && Math.Abs(p.Y - tip.Y) < 0.01);
+        }
+      }
+      finally
+      {
+        platform.Add<GraphicsPath.IHandler>(DispatchProxy.Create<GraphicsPath.IHandler, Eto.Headless.Handler>);
+        cached.SetValue(platform, kept);
+      }
+    }
+  }
+}
