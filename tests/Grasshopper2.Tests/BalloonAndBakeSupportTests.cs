@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using Eto.Drawing;
 using Grasshopper2.Eto.Drawing;
+using Grasshopper2.Types.Assistant;
+using Rhino.Geometry;
 
 namespace Grasshopper2Tests
 {
@@ -49,6 +51,13 @@ namespace Grasshopper2Tests
         platform.Add<GraphicsPath.IHandler>(DispatchProxy.Create<GraphicsPath.IHandler, Eto.Headless.Handler>);
         cached.SetValue(platform, kept);
       }
+    }
+
+    [Fact]
+    public void OnlyAssistantsThatMakeGeometryClaimToBake()
+    {
+      Assert.False(TypeAssistantServer.FindByType(typeof(double)).ZupportsBake);
+      Assert.True(TypeAssistantServer.FindByType(typeof(Point3d)).ZupportsBake);
     }
   }
 }

@@ -64,7 +64,7 @@ namespace Grasshopper2.Types.Assistant
         ZupportsReadWrite = true;
 
       ZupportsDraw = IsImplemented(methods, baseType, nameof(Draw));
-      ZupportsBake = IsImplemented(methods, baseType, "Bake");
+      ZupportsBake = IsImplemented(methods, baseType, nameof(ToGeometry));
       ZupportsTransform = IsImplemented(methods, baseType, nameof(Transform));
       ZupportsDeform = IsImplemented(methods, baseType, nameof(Deform));
       ZupportsLength = IsImplemented(methods, baseType, nameof(Length));
