@@ -53,6 +53,31 @@ namespace Grasshopper2Tests
       }
     }
 
+    /// <summary>A headless graphics that keeps where each text is drawn.</summary>
+    public class TextRecorder : Eto.Headless.GraphicsHandler
+    {
+      public static readonly List<float> Lefts = new List<float>();
+
+      protected override object Call(string name, MethodInfo method, object[] args)
+      {
+        if (name == "DrawText")
+          Lefts.Add(args.OfType<float>().First());
+        return base.Call(name, method, args);
+      }
+    }
+
+    [Fact]
+    public void BalloonBesideItsTipDrawsItsTextInside()
+    {
+      TextRecorder.Lefts.Clear();
+      var graphics = new Graphics(DispatchProxy.Create<Graphics.IHandler, TextRecorder>());
+      using (var balloon = TextBalloonF.Create(StandardFonts.Sans(FontSize.Small, FontStyle.Italic), new PointF(100, 50), 2, 200, "Profiler"))
+      {
+        balloon.Draw(graphics, new Grasshopper2.UI.Skinning.Shade(Colors.White));
+        Assert.Equal(balloon.InnerBounds.Left, Assert.Single(TextRecorder.Lefts), 3);
+      }
+    }
+
     [Fact]
     public void OnlyAssistantsThatMakeGeometryClaimToBake()
     {

@@ -59,9 +59,8 @@ public class TextBalloonF : IDisposable
         var outerBounds = CreateBounds(tip, side, width + 6f, height + 2f);
         var innerBounds = outerBounds.AdjustSides(-3f, -1f);
 
-        // Text is centred on the tip's X, which lines up with the box only for sides 0 and 1; for
-        // sides 2 and 3 the box is offset sideways from the tip.
-        var x = tip.X - width / 2f;
+        // Text starts at the inner left edge, which for sides 0 and 1 centres it on the tip's X.
+        var x = innerBounds.Left;
         // The +1 padding and the -1 cancel, so text starts at the outer top edge.
         var y = outerBounds.Top + 1f - 1f;
 

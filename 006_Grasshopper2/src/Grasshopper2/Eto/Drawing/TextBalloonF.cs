@@ -44,9 +44,9 @@ namespace Grasshopper2.Eto.Drawing
       var outerBounds = CreateBounds(tip, side, width + 6f, height + 2f);
       var innerBounds = outerBounds.AdjustSides(-3f, -1f);
       var boxes = new RectangleF[sizes.Count];
-      // Text is centred horizontally on the tip, so for west or east balloons it does not follow
-      // the shifted box.
-      float x = tip.X - width / 2f;
+      // Text starts at the inner left edge, so for south or north balloons it is centred on the
+      // tip.
+      float x = innerBounds.X;
       // Top padding is added and then removed, so the first line starts at the outer top edge.
       float y = outerBounds.Y + 1f - 1f;
       for (int i = 0; i < sizes.Count; i++)
