@@ -147,7 +147,7 @@ namespace Grasshopper.Data.Meta
         {
           // Integer symbols are accepted only when they name a defined point style, so the parser
           // is reused here with its results discarded.
-          if (!Display.ParsePointSymbolMetaValue(args.Value, out _, out _))
+          if (!Display.ParsePointSymbolMetaValue(args.Value.InternalData, out _, out _))
           {
             args.FlagAsInvalid($"The integer {args.Value} is not a valid value for the '{args.Name}' meta name.");
             return;
@@ -156,7 +156,7 @@ namespace Grasshopper.Data.Meta
         else if (args.Value.Type == MetaType.Text)
         {
           // Must be a supported text value.
-          if (!Display.ParsePointSymbolMetaValue(args.Value, out _, out _))
+          if (!Display.ParsePointSymbolMetaValue(args.Value.InternalData, out _, out _))
           {
             args.FlagAsInvalid($"The text '{args.Value}' is not a valid value for the '{args.Name}' meta name.");
             return;
