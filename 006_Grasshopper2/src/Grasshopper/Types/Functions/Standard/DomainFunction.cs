@@ -48,6 +48,19 @@ namespace Grasshopper.Types.Functions.Standard
 
         public DomainFunction(IReader reader) : base(reader)
         {
+            Domains = new Interval[reader.HasItem("DomainCount") ? reader.Integer32("DomainCount") : 0];
+            for (int d = 0; d < Domains.Length; d++)
+                Domains[d] = reader.Interval(new Name("Domain", d));
+            Region = reader.Storable<Region1>("Region");
+        }
+
+        public override void Store(IWriter writer)
+        {
+            writer.Integer32("DomainCount", Domains.Length);
+            for (int d = 0; d < Domains.Length; d++)
+                writer.Interval(new Name("Domain", d), Domains[d]);
+            writer.Storable("Region", Region);
+            base.Store(writer);
         }
 
         public override FunctionUi Ui

@@ -49,7 +49,22 @@ public sealed class DomainFunction : FunctionF<Function>
   //***************************************************************************
   public DomainFunction(IReader reader)
     : base(reader)
-    { }
+    {
+    Domains = new Rhino.Geometry.Interval[reader.HasItem("DomainCount") ? reader.Integer32("DomainCount") : 0];
+    for(int i=0;i<Domains.Length;i++)
+      Domains[i] = reader.Interval(new Name("Domain",i));
+    Region = reader.Storable<Region1>("Region");
+    }
+
+  //***************************************************************************
+  public override void Store(IWriter writer)
+    {
+    writer.Integer32("DomainCount",Domains.Length);
+    for(int i=0;i<Domains.Length;i++)
+      writer.Interval(new Name("Domain",i),Domains[i]);
+    writer.Storable("Region",Region);
+    base.Store(writer);
+    }
 
   //***************************************************************************
   static readonly Nomen _nomen = new("Domain","Limit the valid domain of a function.",chapter:"Operators",section:"Limits",4,Rank.Obscure);
