@@ -26,5 +26,12 @@ namespace Grasshopper2Tests
       Assert.True(double.IsNaN(loaded.Y(1.5)));
       Assert.Equal(4, loaded.Ui.Arguments.AllVectors.Count());
     }
+
+    [Fact]
+    public void LoadedLogisticMapKeepsItsMaximum()
+    {
+      var logistic = new LogisticMapFunction(4, new LinearFunction(1, 0));
+      Assert.Equal(logistic.Y(1), Loaded(logistic).Y(1), 9);
+    }
   }
 }

@@ -28,7 +28,15 @@ namespace Grasshopper.Types.Functions.Standard
         }
 
         public LogisticMapFunction(IReader reader) : base(reader)
-        { }
+        {
+            if (reader.HasItem("Maximum")) Maximum = reader.Number64("Maximum");
+        }
+
+        public override void Store(IWriter writer)
+        {
+            writer.Number64("Maximum", Maximum);
+            base.Store(writer);
+        }
 
         public override FunctionUi Ui => new LogisticMapFunctionUi(this);
 
