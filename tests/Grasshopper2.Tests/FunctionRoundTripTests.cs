@@ -33,5 +33,12 @@ namespace Grasshopper2Tests
       var logistic = new LogisticMapFunction(4, new LinearFunction(1, 0));
       Assert.Equal(logistic.Y(1), Loaded(logistic).Y(1), 9);
     }
+
+    [Fact]
+    public void LoadedMoveFunctionKeepsItsOriginAndHandle()
+    {
+      var move = new MoveFunction(new Point2d(2, 1), new Point2d(4, 1), new LinearFunction(1, 0));
+      Assert.Equal(move.Y(4), Loaded(move).Y(4), 9);
+    }
   }
 }

@@ -1,4 +1,5 @@
 using GrasshopperIO;
+using Grasshopper.Extensions;
 using Rhino.Geometry;
 using Grasshopper.UI.Graphing;
 using Grasshopper.UI;
@@ -25,7 +26,18 @@ namespace Grasshopper.Types.Functions.Standard
         }
 
         public MoveFunction(IReader reader) : base(reader)
-        { }
+        {
+            if (reader.HasItem("Origin")) Origin = reader.Point2d("Origin");
+            if (reader.HasItem("Handle")) Handle = reader.Point2d("Handle");
+            Factor = Origin.DistanceTo(Handle);
+        }
+
+        public override void Store(IWriter writer)
+        {
+            writer.Point2d("Origin", Origin);
+            writer.Point2d("Handle", Handle);
+            base.Store(writer);
+        }
 
         public override FunctionUi Ui => new MoveFunctionUi(this);
 

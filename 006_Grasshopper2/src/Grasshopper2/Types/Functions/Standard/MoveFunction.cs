@@ -1,3 +1,4 @@
+using Grasshopper2.Extensions;
 using Grasshopper2.UI;
 using Grasshopper2.UI.Graphing;
 using GrasshopperIO;
@@ -25,7 +26,18 @@ public sealed class MoveFunction : FunctionF<Function>
     var deltaY = origin.Y - handle.Y;
     Factor = Math.Sqrt(deltaX * deltaX + deltaY * deltaY);
   }
-  public MoveFunction(IReader reader) : base(reader) { }
+  public MoveFunction(IReader reader) : base(reader)
+  {
+    if (reader.HasItem("Origin")) Origin = reader.Point2d("Origin");
+    if (reader.HasItem("Handle")) Handle = reader.Point2d("Handle");
+    Factor = Origin.DistanceTo(Handle);
+  }
+  public override void Store(IWriter writer)
+  {
+    writer.Point2d("Origin", Origin);
+    writer.Point2d("Handle", Handle);
+    base.Store(writer);
+  }
 
   public override FunctionUi Ui => new MoveFunctionUi(this);
   public Point2d Origin { get; }
