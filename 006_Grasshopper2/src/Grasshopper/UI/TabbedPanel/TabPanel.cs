@@ -131,8 +131,8 @@ namespace Grasshopper.UI.TabbedPanel
 
             void NextSlot()
             {
-                // row 0 means the last cell just wrapped to a new column, so x has already moved
-                // past that column and only one extra gap is added.
+                // row 0 means the last cell just wrapped to a new column, so x and col have already
+                // moved past that column and only one extra gap is added.
                 if (row == 0)
                 {
                     x += ItemGap;
@@ -146,10 +146,10 @@ namespace Grasshopper.UI.TabbedPanel
                     // adds the two-gap slot spacing.
                     x += ItemGap; // slot-gap is two item-gaps
                     y = ItemGap;
+                    col++;
                 }
 
                 row = 0;
-                col++;
             }
 
             void NextCell()

@@ -118,12 +118,11 @@ namespace Grasshopper2.UI.TabbedPanel
       void NextSlot()
       {
         // A slot change adds an extra gap. If the previous column filled up, NextCell has already
-        // advanced x, so only the gap is added. Otherwise x moves past the partly filled column as
-        // well.
-        if (row == 0) { x += Layout.ItemGap; } else { x += Layout.ItemSize + Layout.ItemGap + Layout.ItemGap; }
+        // advanced x and col, so only the gap is added. Otherwise x and col move past the partly
+        // filled column as well.
+        if (row == 0) { x += Layout.ItemGap; } else { x += Layout.ItemSize + Layout.ItemGap + Layout.ItemGap; col++; }
         y = Layout.ItemGap;
         row = 0;
-        col++;
       }
       void NextCell()
       {
