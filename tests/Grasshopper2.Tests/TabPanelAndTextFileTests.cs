@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Grasshopper2.Components.Standard;
+using Grasshopper2.Doc;
+using Grasshopper2.Parameters.Standard;
 using Grasshopper2.UI;
 using Grasshopper2.UI.TabbedPanel;
 
@@ -24,6 +27,22 @@ namespace Grasshopper2Tests
 
       var columns = typeof(TabPanel).GetProperty("ColumnCount", BindingFlags.NonPublic | BindingFlags.Instance);
       Assert.Equal(2, (int)columns.GetValue(panel));
+    }
+
+    [Fact]
+    public void EmptyTextWritesAnEmptyFile()
+    {
+      var file = Path.Combine(_dir, "kept.txt");
+      File.WriteAllText(file, "old");
+      var doc = Document.NewInactiveDocument();
+      var write = new WriteTextFile();
+      ((TextParameter)write.Parameters.Input(0)).Set("");
+      ((TextParameter)write.Parameters.Input(1)).Set(file);
+      doc.Objects.Add(write);
+
+      Assert.Equal(SolutionPhase.Completed, doc.Solution.StartWait().Phase);
+      Assert.True(File.Exists(file));
+      Assert.Equal("", File.ReadAllText(file));
     }
   }
 }

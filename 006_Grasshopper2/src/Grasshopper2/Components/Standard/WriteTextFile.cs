@@ -74,9 +74,9 @@ namespace Grasshopper2.Components.Standard
     {
       try
       {
-        // Empty or null text deletes the file instead of writing a zero-length one; File.Delete
+        // Null text deletes the file, while empty text writes a zero-length one; File.Delete
         // does not throw when the file is already missing.
-        if (string.IsNullOrEmpty(text))
+        if (text is null)
         {
           File.Delete(filePath);
         }
