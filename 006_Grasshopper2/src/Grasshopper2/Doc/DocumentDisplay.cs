@@ -494,9 +494,11 @@ namespace Grasshopper2.Doc
       var current = FindRuleSet(oldName);
       if (current == null)
         return;
+      // A name that another rule set already uses is refused, so neither set is lost.
+      if (_namedRules.ContainsKey(newName))
+        return;
 
-      // Add throws if newName is already taken, after oldName has been removed, which loses that
-      // entry. An empty trimmed name is stored too, although FindRuleSet can never find it.
+      // An empty trimmed name is stored too, although FindRuleSet can never find it.
       _namedRules.Remove(oldName);
       _namedRules.Add(newName, current);
 
