@@ -9,7 +9,7 @@ namespace Grasshopper2.FileTypes.ESRI
   public class MultiPointShape
     : Shape
   {
-    public MultiPointShape(ESRI_TypeCode code, int index, BinaryReader reader)
+    public MultiPointShape(ESRI_TypeCode code, int index, BinaryReader reader, long recordEnd)
       : base(code, index)
     {
       // Skips the record's bounding box, which is four doubles. BoundingBox recomputes it from the
@@ -54,6 +54,9 @@ namespace Grasshopper2.FileTypes.ESRI
           reader.ReadBytes(16);
           for (int i = 0; i < nPts; i++)
             Points.SetElevation(i, reader.ReadDouble());
+          // The M section is optional in Z records; a record that ends here has none.
+          if (canSeek && stream.Position >= recordEnd)
+            break;
           reader.ReadBytes(16);
           for (int i = 0; i < nPts; i++)
             Points.SetMeasurement(i, reader.ReadDouble());

@@ -14,7 +14,7 @@ namespace Grasshopper2.FileTypes.ESRI
     /// </summary>
     public class PolygonShape : Shape
     {
-        public PolygonShape(ESRI_TypeCode code, int index, BinaryReader reader) : base(code, index)
+        public PolygonShape(ESRI_TypeCode code, int index, BinaryReader reader, long recordEnd) : base(code, index)
         {
             var waste = reader.ReadBytes(32); // bounding box
             int polyCount = reader.ReadInt32Little();
@@ -58,6 +58,9 @@ namespace Grasshopper2.FileTypes.ESRI
                     waste = reader.ReadBytes(16); // Elevation bounds
                     for (int i = 0; i < totalPointCounts; i++)
                         world.SetElevation(i, reader.ReadDouble());
+                    // The measurement section is optional in Z records; a record that ends here has none.
+                    if (reader.BaseStream.Position >= recordEnd)
+                        break;
                     waste = reader.ReadBytes(16); // Measurement bounds
                     for (int i = 0; i < totalPointCounts; i++)
                         world.SetMeasurement(i, reader.ReadDouble());
