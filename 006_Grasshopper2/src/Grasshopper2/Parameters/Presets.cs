@@ -61,7 +61,8 @@ namespace Grasshopper2.Parameters {
 
       writer.Integer32("Count", Count);
       for (int i = 0; i < Count; i++) {
-        writer.String(new Name("name", i), _list[i].Name);
+        // A category goes back in front of the name, as "category::name", which the reader splits again.
+        writer.String(new Name("name", i), string.IsNullOrWhiteSpace(_list[i].Category) ? _list[i].Name : _list[i].Category + "::" + _list[i].Name);
         // Blank info and a missing tint are left out, and the reader treats an absent item as
         // null, so the round trip keeps them.
         if (!string.IsNullOrWhiteSpace(_list[i].Info)) writer.String(new Name("info", i), _list[i].Info!);
