@@ -40,9 +40,10 @@ namespace Grasshopper2.FileTypes.ESRI
         {
             // The record header is big endian while the shape type that follows is little endian.
             int recordIndex = reader.ReadInt32Big();
-            // The content length counts 16-bit words from the shape type on, so it gives the record's end.
             int footerLength = reader.ReadInt32Big();
             ESRI_TypeCode code = (ESRI_TypeCode)reader.ReadInt32Little();
+            // The content length counts 16-bit words from the shape type on, so it gives the record's end.
+            long recordEnd = reader.BaseStream.CanSeek ? reader.BaseStream.Position - 4 + footerLength * 2L : long.MaxValue;
 
             // Unknown type codes fall through and return null rather than throwing.
             switch (code)
@@ -56,15 +57,15 @@ namespace Grasshopper2.FileTypes.ESRI
                 case ESRI_TypeCode.MultiPoint:
                 case ESRI_TypeCode.MultiPointZ:
                 case ESRI_TypeCode.MultiPointM:
-                    return new MultiPointShape(code, recordIndex, reader, reader.BaseStream.CanSeek ? reader.BaseStream.Position - 4 + footerLength * 2L : long.MaxValue);
+                    return new MultiPointShape(code, recordIndex, reader, recordEnd);
                 case ESRI_TypeCode.Polyline:
                 case ESRI_TypeCode.PolylineZ:
                 case ESRI_TypeCode.PolylineM:
-                    return new PolylineShape(code, recordIndex, reader, reader.BaseStream.Position - 4 + footerLength * 2L);
+                    return new PolylineShape(code, recordIndex, reader, recordEnd);
                 case ESRI_TypeCode.Polygon:
                 case ESRI_TypeCode.PolygonZ:
                 case ESRI_TypeCode.PolygonM:
-                    return new PolygonShape(code, recordIndex, reader, reader.BaseStream.Position - 4 + footerLength * 2L);
+                    return new PolygonShape(code, recordIndex, reader, recordEnd);
                 case ESRI_TypeCode.MultiPatch:
                     // MultiPatch records are not parsed, so the reader is left inside this
                     // record's body.
