@@ -42,7 +42,7 @@ public sealed class GradientEditorObject : Parameter<Gradient>, ISolutionPriorit
         {
             // Setting the same instance again does nothing, which avoids subscribing twice and
             // expiring for no reason.
-            if (ReferenceEquals(value, _interaction)) return;
+            if (value is not null && ReferenceEquals(value, _interaction)) return;
 
             // The handler is removed from the old interaction, so its later edits no longer change
             // this parameter.

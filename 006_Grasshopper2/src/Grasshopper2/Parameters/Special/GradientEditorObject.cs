@@ -96,7 +96,7 @@ namespace Grasshopper2.Parameters.Special
       set
       {
         // Setting the same object again does nothing, so the handler is never subscribed twice.
-        if (ReferenceEquals(value, _interaction))
+        if (value is not null && ReferenceEquals(value, _interaction))
         {
           return;
         }
