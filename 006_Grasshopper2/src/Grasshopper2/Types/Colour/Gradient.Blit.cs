@@ -50,6 +50,18 @@ namespace Grasshopper2.Types.Colour
         /// </summary>
         public virtual void Draw(Graphics graphics, RectangleF rectangle, double lower, double upper)
         {
+            // The texture runs from low to high, so reversed limits draw it mirrored about the
+            // rectangle's middle, keeping lower at the left.
+            if (upper < lower)
+            {
+                graphics.SaveTransform();
+                graphics.TranslateTransform(rectangle.Left + rectangle.Right, 0);
+                graphics.ScaleTransform(-1, 1);
+                Draw(graphics, rectangle, upper, lower);
+                graphics.RestoreTransform();
+                return;
+            }
+
             GradientTexture texture = _texture;
             if (texture == null)
             {
