@@ -91,7 +91,7 @@ namespace Grasshopper.Parameters.Standard
         /// Must match the Grasshopper 1 colour parameter id, or old files no longer map to this
         /// class.
         /// </summary>
-        Guid IUpgradeGh1Parameter.Grasshopper1Id => new Guid("339C0EE1-CF11-444f-8E10-65C9150EA755");
+        Guid IUpgradeGh1Parameter.Grasshopper1Id => new Guid("203A91C3-287A-43b6-A9C5-EBB96240A650");
 
         IDocumentObject IUpgradeGh1Parameter.Upgrade(IGH_Param wrapper)
         {

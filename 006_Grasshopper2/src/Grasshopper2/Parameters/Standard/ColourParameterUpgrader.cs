@@ -7,7 +7,7 @@ namespace Grasshopper2.Parameters.Standard;
 /// </summary>
 public sealed class ColourParameterUpgrader : IUpgradeGh1Parameter
 {
-  Guid IUpgradeGh1Parameter.Grasshopper1Id => new Guid("339C0EE1-CF11-444f-8E10-65C9150EA755");
+  Guid IUpgradeGh1Parameter.Grasshopper1Id => new Guid("203A91C3-287A-43b6-A9C5-EBB96240A650");
 
   IDocumentObject IUpgradeGh1Parameter.Upgrade(IGH_Param wrapper)
   {
