@@ -8,7 +8,7 @@ namespace Grasshopper2.Undo.Actions
   /// Object that models the changing of an active objects colour.
   /// See <see cref="BaseUndoAction"/> for more information about undo operations.
   /// </summary>
-  [IoId("00000000-1d7c-4884-ad63-cb3f8741ab78")]
+  [IoId("00000000-72e5-4ba9-8173-3a229daf4e9d")]
   public sealed class ObjectColourOverrideAction : ObjectAction<ActiveObject>
   {
     /// <summary>
