@@ -111,13 +111,12 @@ public sealed class ConstraintSystem
     if (index < 0 || index >= _nodes.Length) throw new IndexOutOfRangeException();
 
     var nodes = _nodes.Duplicate();
-    Node n = null;
+    Node n = nodes[index];
     if (nodes[index].Type == NodeType.Fixed)
       n = nodes[index].WithType(NodeType.Free);
     else if (nodes[index].Type == NodeType.Free)
       n = nodes[index].WithType(NodeType.Fixed);
-    // An Origin node is neither Fixed nor Free, so n stays null here and a null is stored at that
-    // index.
+    // An Origin node is neither Fixed nor Free, so it is stored back unchanged.
     nodes[index] = n;
 
     return new ConstraintSystem(_scalars, nodes, _edges, _goals);
