@@ -15,5 +15,13 @@ namespace Grasshopper2Tests
       Assert.Equal(0, system.NodeAt(Point2d.Origin, 1.0, out Node node));
       Assert.Equal(NodeType.Origin, node.Type);
     }
+
+    // Text with neither a name nor a comma is not read, and the caller is told so.
+    [Fact]
+    public void OnePlainValueReportsAFailure()
+    {
+      Notation.TryParse("5", out var failure);
+      Assert.NotNull(failure);
+    }
   }
 }

@@ -42,6 +42,7 @@ public sealed class Notation
             }
         }
 
+        failure = null;
         List<NotationFragment> fragments = new();
         // Any unmasked colon selects the named form, and commas are then not treated as
         // separators.
@@ -87,7 +88,6 @@ public sealed class Notation
             failure = new ParseFailure("I'm not yet smart enough to parse notation with mixed comma-separated and named values.", firstChar, firstChar + notation.Length);
         }
 
-        failure = null;
         // Offset is firstChar, so fragment ranges map back to positions in the full original text.
         return new Notation(firstChar, fragments.ToArray());
     }
