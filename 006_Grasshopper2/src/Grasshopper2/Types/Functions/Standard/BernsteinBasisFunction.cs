@@ -34,7 +34,18 @@ public class BernsteinBasisFunction : FunctionWithCaching
   }
 
   public BernsteinBasisFunction(IReader reader) : base(reader)
-  { }
+  {
+    if (reader.HasItem("Degree")) Degree = reader.Integer32("Degree");
+    if (reader.HasItem("Index")) Index = reader.Integer32("Index");
+    Coefficient = (double)Maths.BinomialCoefficient(Degree, Index, CancellationToken.None);
+  }
+
+  public override void Store(IWriter writer)
+  {
+    writer.Integer32("Degree", Degree);
+    writer.Integer32("Index", Index);
+    base.Store(writer);
+  }
 
   public override void DomainEstimate( out double x0, out double x1, out double y0, out double y1 )
   {
