@@ -26,5 +26,14 @@ namespace Grasshopper2Tests
       Assert.Equal(basis.Derivative.Y(0.3), Loaded(basis.Derivative).Y(0.3), 9);
       Assert.Equal(basis.Integral.Y(0.3), Loaded(basis.Integral).Y(0.3), 9);
     }
+
+    [Fact]
+    public void ExpressionEditorKeepsTheReferentsOfItsParameters()
+    {
+      var function = new ExpressionFunction(Expression.TryCreate("x + a"), ("a", new LinearFunction(2, 0)));
+      var ui = function.Ui;
+      ui.Arguments.OnArgumentsChanged();
+      Assert.Equal(3, ui.Function.Y(1), 9);
+    }
   }
 }

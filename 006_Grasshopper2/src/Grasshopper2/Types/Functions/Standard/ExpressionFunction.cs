@@ -151,6 +151,8 @@ namespace Grasshopper2.Types.Functions.Standard
             base(function, UI.Icon.AbstractIcon.FromResource(typeof(ExpressionFunction)))
         {
             _expression = function.Expression;
+            for (int i = 0; i < function._parameters.Length; i++)
+                Arguments.AddReferent(i, i - 1, new Nomen(function._parameters[i], "Expression parameter"), UiNumber.Standard(-10, 10, 0, 2), function._referents[i]);
         }
 
         public ExpressionFunctionUi(IReader reader) : base(reader)
