@@ -35,5 +35,11 @@ namespace Grasshopper2Tests
       ui.Arguments.OnArgumentsChanged();
       Assert.Equal(3, ui.Function.Y(1), 9);
     }
+
+    [Fact]
+    public void LoadedNumberFormatKeepsItsRounding()
+    {
+      Assert.Equal(NumberFormat.Minimal.Format(0.1234567), Loaded(NumberFormat.Minimal).Format(0.1234567));
+    }
   }
 }

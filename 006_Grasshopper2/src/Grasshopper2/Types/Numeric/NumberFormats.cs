@@ -26,6 +26,7 @@ namespace Grasshopper2.Types.Numeric
     private const string IoSpecialCaseIntegralRootKey = "DetectIntegralRoots";
     private const string IoMinimumDecimalsKey = "MinimumDecimals";
     private const string IoMaximumDecimalsKey = "MaximumDecimals";
+    private const string IoRoundLastDecimalKey = "RoundLastDecimal";
     private const string IoMantissaMinimumDecimalsKey = "EMinimumDecimals";
     private const string IoMantissaMaximumDecimalsKey = "EMaximumDecimals";
     private const string IoScientificNotationUpperThresholdKey = "EUpperThreshold";
@@ -486,6 +487,7 @@ namespace Grasshopper2.Types.Numeric
 
       MinimumDecimals = reader.Integer32(IoMinimumDecimalsKey);
       MaximumDecimals = reader.Integer32(IoMaximumDecimalsKey);
+      if (reader.HasItem(IoRoundLastDecimalKey)) RoundLastDecimal = reader.Boolean(IoRoundLastDecimalKey);
 
       MantissaMinimumDecimals = reader.Integer32(IoMantissaMinimumDecimalsKey);
       MantissaMaximumDecimals = reader.Integer32(IoMantissaMaximumDecimalsKey);
@@ -508,6 +510,7 @@ namespace Grasshopper2.Types.Numeric
 
       writer.Integer32(IoMinimumDecimalsKey, MinimumDecimals);
       writer.Integer32(IoMaximumDecimalsKey, MaximumDecimals);
+      writer.Boolean(IoRoundLastDecimalKey, RoundLastDecimal);
 
       writer.Integer32(IoMantissaMinimumDecimalsKey, MantissaMinimumDecimals);
       writer.Integer32(IoMantissaMaximumDecimalsKey, MantissaMaximumDecimals);
