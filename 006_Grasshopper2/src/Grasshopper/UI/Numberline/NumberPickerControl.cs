@@ -1,3 +1,4 @@
+using Eto.Drawing;
 using Eto.Forms;
 
 namespace Grasshopper.UI.Numberline
@@ -39,6 +40,7 @@ namespace Grasshopper.UI.Numberline
             // change because each assignment raises a display event.
             if (Picker.BackColour != BackgroundColor)
                 Picker.BackColour = BackgroundColor;
+            Picker.Draw(Context.CreateFromGraphics(e.Graphics, BackgroundColor));
             base.OnPaint(e);
         }
     }

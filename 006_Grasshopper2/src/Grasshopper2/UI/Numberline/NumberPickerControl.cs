@@ -1,5 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Slider;
@@ -69,6 +70,7 @@ public sealed class NumberPickerControl : Drawable
       Picker.BackColour = BackgroundColor;
     }
 
+    Picker.Draw(Context.CreateFromGraphics(e.Graphics, BackgroundColor));
     base.OnPaint(e);
   }
 }
