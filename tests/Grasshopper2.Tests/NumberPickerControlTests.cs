@@ -36,5 +36,35 @@ namespace Grasshopper2Tests
       // The centre marker at least is a line.
       Assert.NotEmpty(LineRecorder.Calls);
     }
+
+    /// <summary>A headless drawable that counts the repaints asked of it.</summary>
+    public class RepaintRecorder : Eto.Headless.Handler
+    {
+      public static int Count;
+
+      protected override object Call(string name, MethodInfo method, object[] args)
+      {
+        if (name == "Invalidate")
+          Count++;
+        return base.Call(name, method, args);
+      }
+    }
+
+    [Fact]
+    public void StepThroughTheKeyboardRepaints()
+    {
+      var platform = Eto.Platform.Instance;
+      platform.Add<Drawable.IHandler>(DispatchProxy.Create<Drawable.IHandler, RepaintRecorder>);
+      NumberPickerControl control;
+      try { control = new NumberPickerControl(); }
+      finally { platform.Add<Drawable.IHandler>(DispatchProxy.Create<Drawable.IHandler, Eto.Headless.Handler>); }
+
+      RepaintRecorder.Count = 0;
+      var callback = (Drawable.ICallback)((Eto.ICallbackSource)control).Callback;
+      callback.OnKeyDown(control, new KeyEventArgs(Keys.Up, KeyEventType.KeyDown));
+
+      Assert.True(control.Picker.Value > 0);
+      Assert.True(RepaintRecorder.Count > 0);
+    }
   }
 }

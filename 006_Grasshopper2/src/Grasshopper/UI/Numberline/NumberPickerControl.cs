@@ -13,6 +13,7 @@ namespace Grasshopper.UI.Numberline
         public NumberPickerControl()
         {
             Picker = new NumberPicker(new UiNumber(6, 0, -1000000, 1000000));
+            Picker.PickerDisplayChanged += (sender, e) => Invalidate();
             MouseDown += MouseDownHandler;
             MouseMove += MouseMoveHandler;
             MouseUp += MouseUpHandler;

@@ -20,6 +20,7 @@ public sealed class NumberPickerControl : Drawable
   {
     // Starts with a picker whose range is ±1,000,000 and whose initial value is zero.
     Picker = new NumberPicker(new UiNumber(6, 0, -1000000, +1000000));
+    Picker.PickerDisplayChanged += (_, _) => Invalidate();
 
     MouseDown += MouseDownHandler;
     MouseMove += MouseMoveHandler;
