@@ -34,7 +34,7 @@ namespace TextComponents.Create
     protected override void AddInputs(InputAdder inputs)
     {
       inputs.AddText("Text", "Tx", "Text block to split.", Access.Item, Requirement.MustExist).Set("ABC.def.UVW.xyz");
-      inputs.AddText("Separator", "Sp", "Separator used for splitting.", Access.Item, Requirement.MustExist).Set(".").AccessVariability = AccessVariability.None;
+      inputs.AddText("Separator", "Sp", "Separator used for splitting.", Access.Item, Requirement.MustExist).Set(".").AccessVariability = AccessVariability.ItemsAndTwigs;
     }
 
     protected override void AddOutputs(OutputAdder outputs)
