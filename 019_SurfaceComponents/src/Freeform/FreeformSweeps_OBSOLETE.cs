@@ -213,10 +213,16 @@ public sealed class SweepFromRail_OBSOLETE : Grasshopper2.Components.Component, 
 
         var shape = CurveBroker.ToRhinoCurve( shape_obj );
         var rail = CurveBroker.ToRhinoCurve( rail_obj );
+        if ( rail is null )
+        {
+            access.AddError( "The '" + access.NameIn( 1 ) + "' input contains the wrong data.",
+                "Sweep rails must be a recognised type of curve." );
+            return;
+        }
 
         access.GetTolerance( out double abs_tol );
-        // Shape and rail conversions are not checked for null here, and the sweep is closed only
-        // when the rail is closed.
+        // The shape conversion is not checked for null here, and the sweep is closed only when the
+        // rail is closed.
         var breps = Brep.CreateFromSweepSegmented( rail, shape, rail.IsClosed, abs_tol );
 
         if ( Grasshopper2.Extensions.ArrayEx.IsNullOrEmpty( breps ) )
@@ -455,9 +461,23 @@ public sealed class SweepFromRails_OBSOLETE : Grasshopper2.Components.Component,
         var rail1 = CurveBroker.ToRhinoCurve( rail1_obj );
         var rail2 = CurveBroker.ToRhinoCurve( rail2_obj );
 
+        if ( rail1 is null )
+        {
+            access.AddError( "The '" + access.NameIn( 1 ) + "' input contains the wrong data.",
+                "Sweep rails must be a recognised type of curve." );
+            return;
+        }
+
+        if ( rail2 is null )
+        {
+            access.AddError( "The '" + access.NameIn( 2 ) + "' input contains the wrong data.",
+                "Sweep rails must be a recognised type of curve." );
+            return;
+        }
+
         access.GetTolerance( out double abs_tol );
-        // The sweep is closed only when both rails are closed; conversions are not checked for
-        // null here.
+        // The sweep is closed only when both rails are closed; the shape conversion is not checked
+        // for null here.
         var breps = Brep.CreateFromSweep( rail1, rail2, shape, rail1.IsClosed && rail2.IsClosed, abs_tol );
 
         if ( Grasshopper2.Extensions.ArrayEx.IsNullOrEmpty( breps ) )
