@@ -30,5 +30,15 @@ namespace SurfaceComponentsTests
         Assert.Contains($"The '{sweep.Parameters.Input(1).DisplayName}' input contains the wrong data.", Messages(sweep));
       }
     }
+
+    [Fact]
+    public void PatchEdgesWarnsWhenNoBoundaryTakesTheDefaultTangency()
+    {
+      var patch = new PatchEdges();
+      Set(patch.Parameters.Input(0), new Rectangle3d(new Plane(new Point3d(0, 0, 5), Vector3d.ZAxis), 1, 1));
+      Set(patch.Parameters.Input(1), Rhino.Geometry.NurbsSurface.CreateFromCorners(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(1, 1, 0), new Point3d(0, 1, 0)));
+      Document(patch);
+      Assert.Contains("No Edges Matched", Messages(patch));
+    }
   }
 }

@@ -188,9 +188,9 @@ namespace SurfaceComponents.Freeform
             List<Rhino.Geometry.Brep.CurveConstraint> boundary =
                 VariationalPatching.BoundaryConstraints(boundaryCurves, made, VariationalPatching.ToRhino(continuity), settings.Tolerance, out int matched, out int unmatched);
 
-            // Match diagnostics are reported only for continuity other than tangency; a tangency
-            // request with no matched edges passes silently.
-            if (continuity != PatchContinuity.Tangency)
+            // Match diagnostics are reported only for continuity other than position, which asks
+            // nothing of the surface edges.
+            if (continuity != PatchContinuity.Position)
             {
                 if (matched == 0)
                 {
