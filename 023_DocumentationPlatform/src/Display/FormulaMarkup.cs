@@ -195,8 +195,11 @@ namespace DocumentationPlatform.Display
                 case FormulaKind.Error:
                     markup.Append("<mtext class=\"formula-error\">").Append(Escape(node.Text)).Append("</mtext>");
                     break;
-                // Style nodes fall through here and write nothing, so neither their body nor
-                // anything inside it is written.
+                case FormulaKind.Style:
+                    markup.Append(node.Display ? "<mstyle displaystyle=\"true\">" : "<mstyle displaystyle=\"false\">");
+                    Write(node.Body, markup);
+                    markup.Append("</mstyle>");
+                    break;
                 default:
                     break;
             }
