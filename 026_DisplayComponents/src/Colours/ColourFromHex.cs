@@ -33,16 +33,13 @@ namespace DisplayComponents.Colours
     /// <param name="inputs">An object containing methods for adding input parameters.</param>
     protected override void AddInputs(InputAdder inputs)
     {
-      var pr = inputs.AddInteger("Red", "R", "Optional red channel byte value.", access: Access.Item, requirement: Requirement.MayBeMissing);
-      pr.Set(255);
+      inputs.AddInteger("Red", "R", "Optional red channel byte value.", access: Access.Item, requirement: Requirement.MayBeMissing);
       
-      var pg = inputs.AddInteger("Green", "G", "Optional blue channel byte value.", access: Access.Item, requirement: Requirement.MayBeMissing);
-      pg.Set(255);
+      inputs.AddInteger("Green", "G", "Optional blue channel byte value.", access: Access.Item, requirement: Requirement.MayBeMissing);
       
-      var pb = inputs.AddInteger("Blue", "B", "Optional green channel byte value.", access: Access.Item, requirement: Requirement.MayBeMissing);
-      pb.Set(255);
+      inputs.AddInteger("Blue", "B", "Optional green channel byte value.", access: Access.Item, requirement: Requirement.MayBeMissing);
 
-      // The hex text has no default, so it counts as set only when the user supplies it.
+      // No input has a default, so each counts as set only when the user supplies it.
       inputs.AddText("Hex", "X", "Optional hexadecimal colour descriptor.", access: Access.Item, requirement: Requirement.MayBeMissing);
     }
 
