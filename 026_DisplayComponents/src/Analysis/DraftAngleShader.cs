@@ -78,8 +78,8 @@ namespace DisplayComponents.Analysis
             if (accuracy > 0)
               mp.MaximumEdgeLength = accuracy;
             var pieces = b.ToMeshSafe(mp);
-            // Brep pieces are joined into one mesh, and this assumes at least one piece came back.
-            mesh = pieces[0];
+            // Brep pieces are joined into one mesh; when none came back the mesh stays null.
+            mesh = pieces.Length > 0 ? pieces[0] : null;
             for (var i = 1; i < pieces.Length; i++)
               mesh.Append(pieces[i]);
           }
