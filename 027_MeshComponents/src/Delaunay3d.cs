@@ -71,10 +71,10 @@ namespace MeshComponents
     {
       outputs.AddMesh("Tetrahedra", "Ts", "Delaunay tetrahedra meshes.", "Geometry", OpenColor.Orange6, Access.Twig);
       outputs.AddLine("Edges", "Ed", "Delaunay edges as lines.", "Geometry", OpenColor.Orange5, Access.Twig); 
-      outputs.AddHiddenInteger("Edge Indices", "Ei", "Indices of the edge ends in the input point list.", "Topology", OpenColor.Cyan6);
-      outputs.AddHiddenInteger("Vertex Neighbours", "Vn", "Indices of the neighbouring vertices for each vertex in the input point list.", "Topology", OpenColor.Cyan5);
-      outputs.AddHiddenInteger("Tetrahedron Vertex Indices", "Ti", "Indices of the vertices of each tetrahedron in the input point list.", "Topology", OpenColor.Cyan4);
-      outputs.AddHiddenInteger("Tetrahedron Neighbours", "Tn", "For each tetrahedron, the indices of the four neighbouring tetrahedra, or -1 if it is a boundary face.", "Topology", OpenColor.Cyan3);
+      outputs.AddHiddenInteger("Edge Indices", "Ei", "Indices of the edge ends in the input point list.", "Topology", OpenColor.Cyan6, Access.Tree);
+      outputs.AddHiddenInteger("Vertex Neighbours", "Vn", "Indices of the neighbouring vertices for each vertex in the input point list.", "Topology", OpenColor.Cyan5, Access.Tree);
+      outputs.AddHiddenInteger("Tetrahedron Vertex Indices", "Ti", "Indices of the vertices of each tetrahedron in the input point list.", "Topology", OpenColor.Cyan4, Access.Tree);
+      outputs.AddHiddenInteger("Tetrahedron Neighbours", "Tn", "For each tetrahedron, the indices of the four neighbouring tetrahedra, or -1 if it is a boundary face.", "Topology", OpenColor.Cyan3, Access.Tree);
       
       outputs[2].CustomValues.Set("__icon", "DelaunayEdgeIndices");
       outputs[3].CustomValues.Set("__icon", "DelaunayVertexNeighbours");
