@@ -103,7 +103,7 @@ namespace MeshComponents
       var input_point_list = new List<Point3d>(pts.ItemCount);
       var input_index_list = new List<int>(pts.ItemCount);
       // Null or invalid points are skipped, so the compacted list can be shorter than the twig.
-      // All topology outputs then index into this compacted list, not the original twig.
+      // The topology outputs are mapped back to twig indices through input_index_list.
       for(var i = 0; i < pts.LeafCount; i++)
       {
         var pt = pts[i];
@@ -132,6 +132,11 @@ namespace MeshComponents
         var result = DelaunayGeometry.DelaunayVoronoi3d.Compute(input_point_list, tolerance,
           default, outputs, quality_threshold, access.Solution.Token);
 
+        // Topology indices refer to merged points; each maps to the twig index of its first point.
+        var twig_indices = new int[result.Vertices.Length];
+        for (var i = result.OriginalToMerged.Length - 1; i >= 0; i--)
+          twig_indices[result.OriginalToMerged[i]] = input_index_list[i];
+
         if(ModularOutputs.IsVisible(0) && result.DelaunayMeshes != null)
         {
           access.SetTwig(0, Garden.TwigFromList(result.DelaunayMeshes)); // Delaunay meshes
@@ -147,21 +152,22 @@ namespace MeshComponents
           // Only the two end indices of each edge record are kept, giving one branch of two
           // integers per edge.
           var start_indices = Array.ConvertAll(result.DelaunayEdgeTopology, item => 
-            new int[] { item[0], item[1] });
+            new int[] { twig_indices[item[0]], twig_indices[item[1]] });
           var tree = Garden.TreeFromArrays(start_indices);
           access.SetTree(2, tree); // Delaunay edge start indices
         }
         
         if(ModularOutputs.IsVisible(3) && result.Adjacency != null)
         {
-          var tree = Garden.TreeFromArrays(result.Adjacency);
+          var tree = Garden.TreeFromArrays(new Paths(twig_indices.Select(i => new Path(i))),
+            Array.ConvertAll(result.Adjacency, item => Array.ConvertAll(item, i => twig_indices[i])));
           access.SetTree(3, tree); // Vertex neighbours
         }
         
         if (ModularOutputs.IsVisible(4) && result.Tets != null)
         {
           var start_indices = Array.ConvertAll(result.Tets, item =>
-            new int[] { item.A, item.B, item.C, item.D });
+            new int[] { twig_indices[item.A], twig_indices[item.B], twig_indices[item.C], twig_indices[item.D] });
           var tree = Garden.TreeFromArrays(start_indices);
           access.SetTree(4, tree); // Tetrahedron vertex indices
         }
