@@ -1,3 +1,4 @@
+using Eto.Drawing;
 using Eto.Forms;
 
 namespace Grasshopper.UI.Numberline
@@ -12,6 +13,7 @@ namespace Grasshopper.UI.Numberline
         public NumberPickerControl()
         {
             Picker = new NumberPicker(new UiNumber(6, 0, -1000000, 1000000));
+            Picker.PickerDisplayChanged += (sender, e) => Invalidate();
             MouseDown += MouseDownHandler;
             MouseMove += MouseMoveHandler;
             MouseUp += MouseUpHandler;
@@ -39,6 +41,7 @@ namespace Grasshopper.UI.Numberline
             // change because each assignment raises a display event.
             if (Picker.BackColour != BackgroundColor)
                 Picker.BackColour = BackgroundColor;
+            Picker.Draw(Context.CreateFromGraphics(e.Graphics, BackgroundColor));
             base.OnPaint(e);
         }
     }

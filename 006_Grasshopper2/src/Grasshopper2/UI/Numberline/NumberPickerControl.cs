@@ -1,5 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
+using Grasshopper2.Eto.Drawing;
 using Grasshopper2.UI.Animation;
 using Grasshopper2.UI.Flex;
 using Grasshopper2.UI.Slider;
@@ -19,6 +20,7 @@ public sealed class NumberPickerControl : Drawable
   {
     // Starts with a picker whose range is ±1,000,000 and whose initial value is zero.
     Picker = new NumberPicker(new UiNumber(6, 0, -1000000, +1000000));
+    Picker.PickerDisplayChanged += (_, _) => Invalidate();
 
     MouseDown += MouseDownHandler;
     MouseMove += MouseMoveHandler;
@@ -69,6 +71,7 @@ public sealed class NumberPickerControl : Drawable
       Picker.BackColour = BackgroundColor;
     }
 
+    Picker.Draw(Context.CreateFromGraphics(e.Graphics, BackgroundColor));
     base.OnPaint(e);
   }
 }
