@@ -575,8 +575,8 @@ internal sealed class CSharpSyntaxTraceSprinkler : CSharpSyntaxRewriter
 
 	public override SyntaxNode VisitParenthesizedLambdaExpression(ParenthesizedLambdaExpressionSyntax node)
 	{
-		// Lambdas whose body is a single call are left untouched and are not visited inside.
-		if (node.ExpressionBody is not InvocationExpressionSyntax)
+		// Lambdas whose body is a single call or assignment are left untouched and are not visited inside.
+		if (node.ExpressionBody is not (InvocationExpressionSyntax or AssignmentExpressionSyntax))
 		{
 			Scope scope = PushScope();
 			CollectVariables(node.ParameterList, scope);
@@ -598,7 +598,7 @@ internal sealed class CSharpSyntaxTraceSprinkler : CSharpSyntaxRewriter
 
 	public override SyntaxNode VisitSimpleLambdaExpression(SimpleLambdaExpressionSyntax node)
 	{
-		if (node.ExpressionBody is not InvocationExpressionSyntax)
+		if (node.ExpressionBody is not (InvocationExpressionSyntax or AssignmentExpressionSyntax))
 		{
 			Scope scope = PushScope();
 			CollectVariable(node.Parameter.Identifier, VariableKind.Default, scope);
