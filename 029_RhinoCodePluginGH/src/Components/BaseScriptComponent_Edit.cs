@@ -372,17 +372,14 @@ namespace RhinoCodePluginGH.Components
       public virtual void InitLanguages(GH_Document document, LanguageSpec languageSpec)
       {
         var messenger = CreateProgressReporter(document);
-        // Languages are only initialized when some registered language is still waiting to load;
-        // if none is waiting, no error is reported here.
+        // Languages are only initialized when some registered language is still waiting to load.
         var awaiting = RhinoCode.Languages.QueryRegistered().QueryAwaiting();
         if(awaiting.Any())
-        {
           InitLanguages(messenger, languageSpec);
 
-          // If it is still not loaded, and HAS a spec the language does not exist
-          if (RhinoCode.Languages.QueryLatest(languageSpec) == null)
-            m_owner.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Language {languageSpec} is not registered");
-        }
+        // If it is still not loaded, and HAS a spec the language does not exist
+        if (RhinoCode.Languages.QueryLatest(languageSpec) == null)
+          m_owner.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Language {languageSpec} is not registered");
       }
 
       public virtual void SetLanguageSpec(LanguageSpec languageSpec)

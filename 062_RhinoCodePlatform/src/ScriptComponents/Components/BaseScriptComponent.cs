@@ -835,14 +835,14 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 			if (RhinoCode.Languages.QueryRegistered().QueryAwaiting().Any())
 			{
 				InitLanguages(CreateProgressReporter(document), languageSpec);
-
-				if (RhinoCode.Languages.QueryLatest(languageSpec) is not null)
-				{
-					return;
-				}
-
-				m_owner.AddError($"Language {languageSpec} is not registered", string.Empty);
 			}
+
+			if (RhinoCode.Languages.QueryLatest(languageSpec) is not null)
+			{
+				return;
+			}
+
+			m_owner.AddError($"Language {languageSpec} is not registered", string.Empty);
 		}
 
 		public virtual Task InitLanguagesAsync(Document document)
@@ -855,14 +855,14 @@ public partial class BaseScriptComponent : Component, IScriptObject, IScriptComp
 			if (RhinoCode.Languages.QueryRegistered().QueryAwaiting().Any())
 			{
 				await InitLanguagesAsync(CreateProgressReporter(document), languageSpec);
-
-				if (RhinoCode.Languages.QueryLatest(languageSpec) is not null)
-				{
-					return;
-				}
-
-				m_owner.AddError($"Language {languageSpec} is not registered", string.Empty);
 			}
+
+			if (RhinoCode.Languages.QueryLatest(languageSpec) is not null)
+			{
+				return;
+			}
+
+			m_owner.AddError($"Language {languageSpec} is not registered", string.Empty);
 		}
 
 		/// <summary>
