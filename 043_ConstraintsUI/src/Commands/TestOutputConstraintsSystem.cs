@@ -25,7 +25,7 @@ namespace ConstraintsUI.Commands
       if (!GetConstraintsSet(doc, out var constraintsGuid, true))
         return Result.Cancel;
 
-      Constraints constraints = null;
+      Constraints constraints = Constraints.FindConstraintsById(doc, constraintsGuid);
       if (constraints == null)
         return Result.Failure;
 
