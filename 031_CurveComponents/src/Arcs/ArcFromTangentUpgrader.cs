@@ -9,7 +9,7 @@ using System;
 namespace CurveComponents.Arcs
 {
   /// <summary>
-  /// Rebuilt on ArcFrom3Points, so old inputs 1 and 2 swap into new slots 2 and 1.
+  /// Rebuilt on ArcFromTangent, so old inputs 1 and 2 swap into new slots 2 and 1.
   /// </summary>
   public sealed class ArcFromTangentUpgrader : IUpgradeGh1Component
   {
@@ -17,7 +17,7 @@ namespace CurveComponents.Arcs
 
     IDocumentObject? IUpgradeGh1Component.Upgrade(IGH_Component component)
     {
-      ArcFrom3Points replacement = new ArcFrom3Points();
+      ArcFromTangent replacement = new ArcFromTangent();
 
       component.TransferInputs(replacement, (0, 0), (1, 2), (2, 1));
       // With neither extra output wired, the bare arc node is returned.
