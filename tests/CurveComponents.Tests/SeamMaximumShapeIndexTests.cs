@@ -11,6 +11,16 @@ namespace CurveComponentsTests
   /// <summary>A maximum at a closed curve's seam, the closest shape's index, and the tangent arc upgrade.</summary>
   public class SeamMaximumShapeIndexTests
   {
+    [Fact]
+    public void MaximumAtTheSeamIsReportedOnce()
+    {
+      var c = new CurveLocalMaxima();
+      ((Parameter)c.Parameters.Input(0)).Set(new object[] { new ArcCurve(new Circle(1.0)) });
+      c.In(1, Vector3d.XAxis);
+      var max = Assert.Single(Solve.Run(c).Out<Point3d>(0));
+      Assert.True(max.EpsilonEquals(new Point3d(1, 0, 0), 1e-9));
+    }
+
     public sealed class OldParam { public List<object> Recipients = new(); }
     public sealed class OldParams
     {

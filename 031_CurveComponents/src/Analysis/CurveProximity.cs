@@ -207,7 +207,7 @@ public sealed class CurveProximity
       access.AddWarning("Invalid Shape", $"{name} are not a supported type of shape for curve proximity.");
     }
 
-    // shapeIndex is a position in shapeList, not a leaf index; Ix reports it as it is.
+    // shapeIndex is a position in shapeList, not a leaf index; Ix reports the leaf index it came from.
     if (!curve.ClosestPoints(shapeList, out var pointOnCrv, out var pointOnShape, out var shapeIndex))
     {
       access.AddError("No Closest Points", "Closest points could not be found for the supplied shapes.");
@@ -227,7 +227,7 @@ public sealed class CurveProximity
     // Uses the saved leaf index so the shape point keeps the metadata of the shape it came from.
     access.SetPear(1, Garden.Pear(pointOnShape, shapePear.MetaAt(indexForSmuggledDataHack[shapeIndex]))); // Point on shape at closest approach
     access.SetPear(2, Garden.Pear(curveLocus, curvePear.Meta)); // Parameter of closest approach
-    access.SetItem(3, shapeIndex); // Closest shape index
+    access.SetItem(3, indexForSmuggledDataHack[shapeIndex]); // Closest shape index
     access.SetItem(4, pointOnCrv.DistanceTo(pointOnShape)); // Closest distance
   }
 }
