@@ -21,6 +21,14 @@ namespace CurveComponentsTests
       Assert.True(max.EpsilonEquals(new Point3d(1, 0, 0), 1e-9));
     }
 
+    [Fact]
+    public void IndexCountsSkippedShapes()
+    {
+      var c = new CurveProximity();
+      ((Parameter)c.Parameters.Input(1)).Set(new object[] { "no shape", new Point3d(3, 0, 0) });
+      Assert.Equal(1, Assert.Single(Solve.Run(c).Out<int>(3)));
+    }
+
     public sealed class OldParam { public List<object> Recipients = new(); }
     public sealed class OldParams
     {

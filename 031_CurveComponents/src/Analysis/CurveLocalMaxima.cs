@@ -97,11 +97,12 @@ namespace CurveComponents.Analysis
       }
 
       double[] ts = crv.ExtremeParameters(dir);
-      // On a closed curve that starts with the seam, the first and last extreme parameters are
-      // both dropped.
+      // On a closed curve that starts with the seam, the seam is kept once, at the start, and only
+      // if the curve also falls away towards the end; the copy at the end is dropped.
       if (crv.IsClosed && ts[0].Equals(domain.Min))
       {
-        ts = ts.RemoveAt(0);
+        if (!isMaximum(domain.Max))
+          ts = ts.RemoveAt(0);
         ts = ts.RemoveAt(ts.Length - 1);
       }
 
