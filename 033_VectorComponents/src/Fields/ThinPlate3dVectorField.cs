@@ -1,5 +1,6 @@
 using Grasshopper2.Components;
 using Grasshopper2.Data;
+using Grasshopper2.Data.Meta;
 using Grasshopper2.Parameters.Standard;
 using Grasshopper2.Types.Fields;
 using Grasshopper2.Types.Fields.Standard;
@@ -50,17 +51,23 @@ public sealed class ThinPlate3dVectorField : Component
     access.GetTwig(0, out Twig<Rhino.Geometry.Point3d> pointTwig);
     access.GetTwig(1, out Twig<Rhino.Geometry.Vector3d> valueTwig);
 
-    // Points and vectors are paired by index, so the counts must match before filtering.
-    access.VerifyEqualTwigItemCount(pointTwig, valueTwig, "points", "values");
+    // Points and vectors are paired by index, so the counts must match before filtering. Without
+    // points, each vector's anchor meta data is its sample point.
+    if (pointTwig != null)
+      access.VerifyEqualTwigItemCount(pointTwig, valueTwig, "points", "values");
 
     var points2 = new List<Rhino.Geometry.Point3d>();
     var values2 = new List<Rhino.Geometry.Vector3d>();
-    for (int i = 0; i < pointTwig.LeafCount; i++)
+    for (int i = 0; i < (pointTwig?.LeafCount ?? valueTwig.LeafCount); i++)
     {
-      // A null on either side drops the whole pair, keeping the two lists aligned.
-      if (pointTwig.NullAt(i) || valueTwig.NullAt(i))
+      // A null on either side, or a missing anchor, drops the whole pair, keeping the two lists aligned.
+      if ((pointTwig?.NullAt(i) ?? false) || valueTwig.NullAt(i))
         continue;
-      var point = pointTwig.ItemAt(i);
+      Rhino.Geometry.Point3d point;
+      if (pointTwig != null)
+        point = pointTwig.ItemAt(i);
+      else if (!valueTwig.MetaAt(i).HasVectorAnchor(out point))
+        continue;
       var vector = valueTwig.ItemAt(i);
       // Invalid points or vectors are skipped silently; only the remaining pairs seed the field.
       if (!point.IsValid || !vector.IsValid)
