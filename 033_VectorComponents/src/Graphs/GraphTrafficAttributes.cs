@@ -32,16 +32,16 @@ namespace VectorComponents.Graphs
     protected override void AddInputs(ModularInputAdder inputs)
     {
       inputs.RegularAdder.AddGraph("Graph", "Gf", "Graph to modify.");
-      inputs.AddMetaData("Isolated Nodes", "Xx", "Optional meta data to assign to nodes without edges.", "Nodes", OpenColor.Pink5);
-      inputs.AddHiddenMetaData("Source Nodes", "So", "Optional meta data to assign to nodes which can be left but not entered.", "Nodes", OpenColor.Grape5);
-      inputs.AddHiddenMetaData("Transit Nodes", "Tr", "Optional meta data to assign to nodes which can be both entered and left.", "Nodes", OpenColor.Violet5);
-      inputs.AddHiddenMetaData("Sink Nodes", "Si", "Optional meta data to assign to nodes which can be entered but not left.", "Nodes", OpenColor.Indigo5);
-      inputs.AddHiddenMetaData("Cul-de-sac Nodes", "Cs", "Optional meta data to assign to nodes connected by only a single two-way edge. Layered over the transit node meta data.", "Nodes", OpenColor.Indigo3);
-      inputs.AddHiddenMetaData("One-Way Edges", "1W", "Optional meta data to assign to one-way edges.", "Edges", OpenColor.Blue5);
-      inputs.AddHiddenMetaData("Two-Way Edges", "2W", "Optional meta data to assign to two-way edges.", "Edges", OpenColor.Cyan5);
-      inputs.AddHiddenMetaData("Dead-end Edges", "De", "Optional meta data to assign to one-way edges which lead into a sink. Layered over the one-way edge meta data.", "Edges", OpenColor.Blue3);
-      inputs.AddHiddenMetaData("Circuit Edges", "Ci", "Optional meta data to assign to edges that are part of a circuit.", "Edges", OpenColor.Teal5);
-      inputs.AddHiddenMetaData("Spur Edges", "Sp", "Optional meta data to assign to edges that are not part of any circuit.", "Edges", OpenColor.Lime5);
+      inputs.AddMetaData("Isolated Nodes", "Xx", "Optional meta data to assign to nodes without edges.", "Nodes", OpenColor.Pink5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Source Nodes", "So", "Optional meta data to assign to nodes which can be left but not entered.", "Nodes", OpenColor.Grape5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Transit Nodes", "Tr", "Optional meta data to assign to nodes which can be both entered and left.", "Nodes", OpenColor.Violet5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Sink Nodes", "Si", "Optional meta data to assign to nodes which can be entered but not left.", "Nodes", OpenColor.Indigo5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Cul-de-sac Nodes", "Cs", "Optional meta data to assign to nodes connected by only a single two-way edge. Layered over the transit node meta data.", "Nodes", OpenColor.Indigo3, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("One-Way Edges", "1W", "Optional meta data to assign to one-way edges.", "Edges", OpenColor.Blue5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Two-Way Edges", "2W", "Optional meta data to assign to two-way edges.", "Edges", OpenColor.Cyan5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Dead-end Edges", "De", "Optional meta data to assign to one-way edges which lead into a sink. Layered over the one-way edge meta data.", "Edges", OpenColor.Blue3, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Circuit Edges", "Ci", "Optional meta data to assign to edges that are part of a circuit.", "Edges", OpenColor.Teal5, Access.Item, Requirement.MayBeMissing);
+      inputs.AddHiddenMetaData("Spur Edges", "Sp", "Optional meta data to assign to edges that are not part of any circuit.", "Edges", OpenColor.Lime5, Access.Item, Requirement.MayBeMissing);
       inputs[1].CustomValues.Set("__icon", "NodeIsolated");
       inputs[2].CustomValues.Set("__icon", "NodeSource");
       inputs[3].CustomValues.Set("__icon", "NodeTransit");
@@ -65,8 +65,8 @@ namespace VectorComponents.Graphs
         return;
 
       var fixer = new ModularInputAdder(new InputAdder(this));
-      fixer.AddHiddenMetaData("Cul-de-sac Nodes", "Cs", "Optional meta data to assign to nodes connected by only a single two-way edge. Layered over the transit node meta data.", "Nodes", OpenColor.Indigo3);
-      fixer.AddHiddenMetaData("Dead-end Edges", "De", "Optional meta data to assign to one-way edges which lead into a sink. Layered over the one-way edge meta data.", "Edges", OpenColor.Blue3);
+      fixer.AddHiddenMetaData("Cul-de-sac Nodes", "Cs", "Optional meta data to assign to nodes connected by only a single two-way edge. Layered over the transit node meta data.", "Nodes", OpenColor.Indigo3, Access.Item, Requirement.MayBeMissing);
+      fixer.AddHiddenMetaData("Dead-end Edges", "De", "Optional meta data to assign to one-way edges which lead into a sink. Layered over the one-way edge meta data.", "Edges", OpenColor.Blue3, Access.Item, Requirement.MayBeMissing);
       fixer[9].CustomValues.Set("__icon", "NodeCulDeSac");
       fixer[10].CustomValues.Set("__icon", "EdgeDeadEnd");
       Parameters.SortInputs(new[] { 0, 1, 2, 3, 4, 6, 7, 9, 10, CulDeSacIndex, DeadEndIndex });
