@@ -42,5 +42,22 @@ namespace VectorComponentsTests
       Assert.True(graph.Nodes.Attributes(graph.Nodes[1].Attributes).Get("K", out string value));
       Assert.Equal("transit", value);
     }
+
+    [Fact]
+    public void CulDeSacAndDeadEndAreLayeredOverTransitAndOneWay()
+    {
+      var c = new GraphTrafficAttributes();
+      c.In(0, Roads());
+      c.In(3, MetaData.Empty.Add("K", "transit"));
+      c.In(5, MetaData.Empty.Add("K", "cul-de-sac"));
+      c.In(6, MetaData.Empty.Add("K", "one-way"));
+      c.In(8, MetaData.Empty.Add("K", "dead-end"));
+      Solve.Run(c);
+      var graph = Assert.Single(c.Out<Graph>(0));
+      Assert.True(graph.Nodes.Attributes(graph.Nodes[0].Attributes).Get("K", out string node));
+      Assert.Equal("cul-de-sac", node);
+      Assert.True(graph.Edges.Attributes(graph.Edges[2].Attributes).Get("K", out string edge));
+      Assert.Equal("dead-end", edge);
+    }
   }
 }

@@ -130,7 +130,7 @@ namespace VectorComponents.Graphs
           isCulDeSac[i] = true;
         }
         else if (inDeg + outDeg == 0 && bthDeg == 1)
-          md = MetaData.Merge(MergeBehaviour.Overwrite, culDeSac, transit);
+          md = MetaData.Merge(MergeBehaviour.Overwrite, transit, culDeSac);
         else
           md = transit;
         var originalNode = graph.Nodes[i];
@@ -153,9 +153,9 @@ namespace VectorComponents.Graphs
           md = MetaData.Merge(MergeBehaviour.Keep, md, bothWay);
         else
         {
-          md = MetaData.Merge(MergeBehaviour.Keep, md, oneWay);
           if (isCulDeSac[edge.B])
             md = MetaData.Merge(MergeBehaviour.Keep, md, deadEnd);
+          md = MetaData.Merge(MergeBehaviour.Keep, md, oneWay);
         }
 
         newEdges[i] = new Edge(edge.A, edge.B, edge.Bidirectional, edgeMeta.Add(md));
