@@ -153,9 +153,9 @@ namespace IntersectComponents.Physical
         // Line parameter 0 is the start and 1 the end, so with a line of length 2, lt = -0.5 lies
         // 1 unit before the start (0), lt = 1.5 lies 1 unit past the end (2).
         if (lt < -epsilon)
-          _type.Add(0);
-        else if (lt > 1.0 + epsilon)
           _type.Add(2);
+        else if (lt > 1.0 + epsilon)
+          _type.Add(0);
         else
           _type.Add(1);
       }
