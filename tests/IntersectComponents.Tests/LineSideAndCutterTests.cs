@@ -19,5 +19,17 @@ namespace IntersectComponentsTests
       // Presets: 0 Trailing (after the segment), 2 Leading (before it).
       Assert.Equal(new[] { 2, 0 }, c.Out<int>(3));
     }
+
+    [Fact]
+    public void TrimWithSeveralClosedMeshesClassifiesAgainstAllOfThem()
+    {
+      var c = new TrimWithClosedSurfaces();
+      var around = Mesh.CreateFromBox(new BoundingBox(-1, -1, -1, 1, 1, 1), 1, 1, 1);
+      var away = Mesh.CreateFromBox(new BoundingBox(20, -1, -1, 22, 1, 1), 1, 1, 1);
+      ((Parameter)c.Parameters.Input(1)).Set(around, away);
+      Solve.Run(c);
+      Assert.Empty(c.Out<Curve>(0));
+      Assert.Single(c.Out<Curve>(1));
+    }
   }
 }

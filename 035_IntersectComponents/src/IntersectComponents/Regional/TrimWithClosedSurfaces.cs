@@ -32,10 +32,10 @@ namespace IntersectComponents.Regional {
       inputs.AddCurve("Curve", "Cr", "Curve to trim.", Access.Item).Set(
         new LineCurve(new Point3d(-5, 0, 0), new Point3d(5, 0, 0)));
 
-      var cutters = inputs.AddSurface("Cutters", "Sf", "Closed surface or mesh cutters.", Access.Item);
+      var cutters = inputs.AddSurface("Cutters", "Sf", "Closed surface or mesh cutters.", Access.Twig);
       cutters.Set(new Sphere(Point3d.Origin, 2));
       cutters.AcceptMeshes = true;
-      // Access is fixed to item, yet CollectCutters also reads a list when access is not item.
+      // Access is fixed to twig, so all cutters of a branch trim the curve together.
       cutters.AccessVariability = AccessVariability.None;
     }
 
