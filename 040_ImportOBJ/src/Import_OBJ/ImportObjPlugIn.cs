@@ -78,21 +78,21 @@ namespace Import_OBJ
 
     static Result RunCommandLine()
     {
-      // The command-line lists order the choices Nothing, Groups, Layers, ObjectNames. The chosen
+      // The command-line lists order the choices Nothing, Layers, Groups, ObjectNames. The chosen
       // list index is cast straight to the enum, so the order here decides which value gets
       // stored.
       var use_obj_props_list = new[]
       {
         Localization.LocalizeCommandOptionValue("Nothing", 29),
-        Localization.LocalizeCommandOptionValue("Groups", 31),
         Localization.LocalizeCommandOptionValue("Layers", 30),
+        Localization.LocalizeCommandOptionValue("Groups", 31),
         Localization.LocalizeCommandOptionValue("ObjectNames", 32),
       };
       var use_obj_groups_as_list = new[]
       {
         Localization.LocalizeCommandOptionValue("Nothing", 29),
-        Localization.LocalizeCommandOptionValue("Groups", 31),
         Localization.LocalizeCommandOptionValue("Layers", 30),
+        Localization.LocalizeCommandOptionValue("Groups", 31),
         Localization.LocalizeCommandOptionValue("ObjectNames", 32),
       }; 
       var ignore_textures_bool = new OptionToggle(Instance.IgnoreTextures, Localization.LocalizeCommandOptionValue("No", 35), Localization.LocalizeCommandOptionValue("Yes", 36));

@@ -4,10 +4,10 @@ namespace Rhino.FileIO
   public class FileObjReadOptions
   {
     /// <summary>What OBJ groups become (in the order of the importer's option list).</summary>
-    public enum UseObjGsAs { Nothing = 0, Groups = 1, Layers = 2, ObjectNames = 3 }
+    public enum UseObjGsAs { Nothing = 0, Layers = 1, Groups = 2, ObjectNames = 3 }
 
     /// <summary>What OBJ objects become (in the order of the importer's option list).</summary>
-    public enum UseObjOsAs { Nothing = 0, Groups = 1, Layers = 2, ObjectNames = 3 }
+    public enum UseObjOsAs { Nothing = 0, Layers = 1, Groups = 2, ObjectNames = 3 }
 
     public FileObjReadOptions(FileReadOptions readOptions) { }
 
