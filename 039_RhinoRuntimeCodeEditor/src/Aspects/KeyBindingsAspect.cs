@@ -288,8 +288,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
     }
 
     /// <summary>
-    /// Bound bindings are written first; keys from the previously read element that were not
-    /// written are copied through, so settings for commands not registered here survive a save.
+    /// Bound bindings are written first; keys from the previously read element for commands not
+    /// registered here are copied through, so their settings survive a save.
     /// </summary>
     public override void Write(IWriter writer)
     {
@@ -300,8 +300,8 @@ namespace Rhino.Runtime.Code.Editor.Aspects
         if (registered.IsBound)
         {
           writer.Write(registered.Command.Id, registered.BoundKeys);
-          written.Add(registered.Command.Id);
         }
+        written.Add(registered.Command.Id);
       }
       var reader = m_element?.ToReader();
       if (reader is not null)
