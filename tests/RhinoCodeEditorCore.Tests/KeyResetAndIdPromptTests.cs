@@ -1,8 +1,10 @@
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using Rhino.Runtime.Code.Editor;
 using Rhino.Runtime.Code.Editor.Aspects;
 using Rhino.Runtime.Code.Editor.Commands;
 using Rhino.Runtime.Code.Serialization;
@@ -27,6 +29,50 @@ public class KeyResetAndIdPromptTests
       keys.Write(writer);
 
     Assert.Equal("""{"test.other":{"keys":"F5"}}""", Encoding.UTF8.GetString(stream.ToArray()));
+  }
+
+  // The view-scoped prompts stay alive until the user answers the confirmation.
+  [Fact]
+  public async Task ChangeProjectId_PromptIsKeptUntilAnswered()
+  {
+    var prompts = DispatchProxy.Create<IPromptsAspect, Fake>();
+    var editor = DispatchProxy.Create<IMainEditor, Fake>();
+    ((Fake)(object)editor).Prompts = prompts;
+    var command = new ResetIdCommand(editor);
+
+    var running = command.Execute(new object(), CancellationToken.None);
+    Assert.False(((Fake)(object)prompts).Disposed);
+    ((Fake)(object)prompts).Answer.SetResult(QuestionResponse.Yes);
+    await running;
+
+    Assert.True(((Fake)(object)prompts).Disposed);
+    Assert.True(command.IsReset);
+  }
+
+  public class Fake : DispatchProxy
+  {
+    public object Prompts;
+    public bool Disposed;
+    public readonly TaskCompletionSource<QuestionResponse> Answer = new();
+
+    protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+    {
+      "get_Prompts" => Prompts,
+      "WithView" => this,
+      "PromptQuestionAsync" => Answer.Task,
+      "Dispose" => Disposed = true,
+      _ => null,
+    };
+  }
+
+  sealed class ResetIdCommand : ChangeProjectIdCommand<IMainEditor, object>
+  {
+    public bool IsReset;
+    public ResetIdCommand(IMainEditor editor) { m_editor = editor; }
+    protected override void ResetId() => IsReset = true;
+    protected override string GetPromptMessage() => "Reset the id?";
+    protected override string GetPromptCaption() => "Project id";
+    protected override string GetErrorMessage() => "Failed";
   }
 
   [CommandIdentity("test.run")]

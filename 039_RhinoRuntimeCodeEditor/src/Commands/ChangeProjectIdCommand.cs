@@ -38,13 +38,12 @@ namespace Rhino.Runtime.Code.Editor.Commands
         RhinoCode.Logger.Error($"Error changing project id | {ex}");
       }
     }
-    protected virtual Task<QuestionResponse> PromptConfirmResetAsync(TParent parent, string message, string caption)
+    protected virtual async Task<QuestionResponse> PromptConfirmResetAsync(TParent parent, string message, string caption)
     {
-      // The scoped prompt is disposed when this method returns, which can be before the returned
-      // task completes.
+      // The scoped prompt is disposed once the question is answered.
       using (var prompt = m_editor.Prompts.WithView(parent))
       {
-        return prompt.PromptQuestionAsync(message, caption, false, false);
+        return await prompt.PromptQuestionAsync(message, caption, false, false);
       }
     }
     protected virtual void OnModelChanged()

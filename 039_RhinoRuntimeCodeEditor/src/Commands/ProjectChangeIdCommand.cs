@@ -53,16 +53,15 @@ namespace Rhino.Runtime.Code.Editor.Commands
     protected abstract string GetPromptCaption();
     
     /// <summary>
-    /// The prompt scope is disposed when this method returns, while the returned task may still be
-    /// pending.
+    /// The prompt scope is disposed once the question is answered.
     /// </summary>
-    protected virtual Task<QuestionResponse> PromptConfirmResetAsync(
+    protected virtual async Task<QuestionResponse> PromptConfirmResetAsync(
       TParent parent, string message, string caption)
     {
       // Use WithView for the UI parent
       using (var prompt = m_editor.Prompts.WithView(parent))
       {
-        return prompt.PromptQuestionAsync(
+        return await prompt.PromptQuestionAsync(
           message,
           caption);
       }
