@@ -39,9 +39,9 @@ namespace Rhino.Runtime.Code.Editor.Commands
           if (project is not null)
           {
             var result = await PromptSaveBeforeCloseAsync(parent, project, true);
-            // A skipped or failed save aborts the close so unsaved work is kept open; any other
+            // A canceled or failed save aborts the close so unsaved work is kept open; any other
             // result goes on to close.
-            if (result is SaveResult.SaveSkipped || SaveResult.SaveFailed == result)
+            if (result is SaveResult.SaveCanceled || SaveResult.SaveFailed == result)
               return;
           }
         }
