@@ -35,9 +35,56 @@ public class ProjectCloseSaveTests
     Assert.Equal(0, stored);
   }
 
+  // Publishing saves the project first: backing out of the location dialog of a project never saved stops publishing.
+  [Fact]
+  public async Task PublishProject_SaveLocationCanceled_DoesNotPublish()
+  {
+    var project = Fake<IProject>.Of(m => null);
+    var projects = Fake<IProjectsAspect>.Of(m => m.Name == "get_Current" ? project : null);
+    var prompts = Fake<IPromptsAspect>.Of(m => m.Name == "PromptQuestionAsync" ? Task.FromResult(QuestionResponse.Yes)
+      : m.Name == "SelectStorageSite" ? Task.FromResult<IStorageSite>(null) : null);
+    var messages = new Rhino.Runtime.Code.Editor.Models.MessageStack();
+    var editor = Fake<IMainEditor>.Of(m => m.Name switch
+    { "get_Projects" => projects, "get_Prompts" => prompts, "get_Messages" => messages, _ => null });
+
+    var command = new PublishCommand(editor);
+    await command.Execute(null, CancellationToken.None);
+
+    Assert.False(command.Published);
+  }
+
   sealed class CloseCommand : ProjectCloseCommand<IMainEditor, object>
   {
     public CloseCommand(IMainEditor editor) => m_editor = editor;
+    protected override StorageSiteTheme GetStorageSiteTheme() => null;
+    protected override string GetSaveExpiredPromptQuestion(IProject project) => "";
+    protected override string GetSaveExpiredPromptCaption(IProject project) => "";
+    protected override string GetSaveDeletedPromptQuestion(IProject project) => "";
+    protected override string GetSaveDeletedPromptCaption(IProject project) => "";
+    protected override string GetSitePrompt(IProject project) => "";
+    protected override string GetSavePrompt(IProject project) => "";
+    protected override string GetSavePromptQuestion(IProject project) => "";
+    protected override string GetSavePromptCaption(IProject project) => "";
+    protected override string GetErrorMessage() => "";
+  }
+
+  sealed class PublishCommand : ProjectPublishCommand<IMainEditor, object, IPublisherAspect, IEditorDialog>
+  {
+    public bool Published;
+    public PublishCommand(IMainEditor editor) => m_editor = editor;
+    protected override bool IsFocusingOnTests() => false;
+    protected override void FocusOnTests() { }
+    protected override IPublisherAspect GetPublisherAspect(IMainEditor editor) { Published = true; return null; }
+    protected override IEditorCommand CreateIdResetCommand(IPublisherAspect aspect) => null;
+    protected override IEditorCommand CreateIdPasteCommand(IPublisherAspect aspect) => null;
+    protected override IEditorCommand CreateIdCopyCommand(IPublisherAspect aspect) => null;
+    protected override IEditorToggleCommand CreateToggleAuthorGroupCommand(IPublisherAspect aspect) => null;
+    protected override IEditorCommand CreateAuthorsEditCommand(IPublisherAspect aspect) => null;
+    protected override IEditorDialog BeginDialog(object parent, IPublisherAspect aspect) => null;
+    protected override string GetSkipPromptMessage() => "";
+    protected override string GetSkipPromptCaption() => "";
+    protected override string GetTestInspectPromptMessage() => "";
+    protected override string GetTestInspectPromptCaption() => "";
     protected override StorageSiteTheme GetStorageSiteTheme() => null;
     protected override string GetSaveExpiredPromptQuestion(IProject project) => "";
     protected override string GetSaveExpiredPromptCaption(IProject project) => "";

@@ -82,7 +82,7 @@ namespace Rhino.Runtime.Code.Editor.Commands
 
           // do an async save visit
           var result = await SaveProjectAsync(parent, project, true, true, false);
-          if (SaveResult.SaveSkipped == result || SaveResult.SaveFailed == result)
+          if (SaveResult.SaveSuccess != result)
             return;
         }
 
