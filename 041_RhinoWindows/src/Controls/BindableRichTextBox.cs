@@ -91,8 +91,8 @@ namespace RhinoWindows.Controls
       TextPointer docStart = this.Document.ContentStart;
       if (docStart != null)
       {
-        // The text is inserted at the start of the document, and the existing content stays.
-        docStart.InsertTextInRun(text);
+        // The text replaces the whole content of the document.
+        new TextRange(docStart, this.Document.ContentEnd).Text = text;
       }
     }
 
