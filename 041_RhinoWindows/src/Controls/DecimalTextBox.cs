@@ -1194,13 +1194,14 @@ namespace RhinoWindows.Controls
             get { return _textBox; }
             set
             {
-                // The old box is cleared and its handlers removed so a template swap leaves no
-                // stale subscriptions. KeyDown and GotKeyboardFocus are not removed here.
+                // The old box's handlers are removed before it is cleared, so a template swap leaves
+                // no stale subscriptions and the clearing does not reach Text. KeyDown and
+                // GotKeyboardFocus are not removed here.
                 if (_textBox != null)
                 {
-                    _textBox.Text = string.Empty;
                     TextBox.LostFocus -= TextBoxLostFocus;
                     TextBox.TextChanged -= TextBoxTextChanged;
+                    _textBox.Text = string.Empty;
                 }
 
                 _textBox = value;
