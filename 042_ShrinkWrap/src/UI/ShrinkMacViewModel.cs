@@ -412,13 +412,16 @@ namespace ShrinkWrap.UI
 
     /// <summary>
     /// Settings is replaced first so the setters below write into the new object. Its
-    /// UseMeshVertices is read from "UseVerts".
+    /// UseMeshVertices is read from "UseVerts"; its offset and smoothing start from the current
+    /// ones, which the setters copy only when they change.
     /// </summary>
     void LoadSettings() 
     {
       Settings = new VolumeSettings()
       {
-        UseMeshVertices = ShrinkWrapPlugin.Instance.Settings.GetBool("UseVerts", false)
+        UseMeshVertices = ShrinkWrapPlugin.Instance.Settings.GetBool("UseVerts", false),
+        OffsetAmount = m_offset,
+        SmoothAmount = m_smoothing_iterations
       };
       AdaptiveInt = ShrinkWrapPlugin.Instance.Settings.GetInteger("Adaptivity", 10);
       VoxelSize = ShrinkWrapPlugin.Instance.Settings.GetDouble("Resolution", 0.5);
