@@ -158,8 +158,8 @@ namespace CurveComponents.Freeform
         }
 
         /// <summary>
-        /// Finds the smallest control-point count in the range [max(2, degree + 1), ∞) whose rebuild stays within τ.
-        /// It doubles first to bound the count, then bisects.
+        /// Finds the smallest control-point count in the range [max(2, degree + 1), 1024] whose rebuild stays within τ,
+        /// or gives the 1024-point rebuild when none does. It doubles first to bound the count, then bisects.
         /// </summary>
         static Curve RebuildSegment(Curve γ, double τ, int d)
         {
@@ -176,10 +176,10 @@ namespace CurveComponents.Freeform
                 d = γ.Degree;
 
             int a = Math.Max(2, d + 1), b = 16;
-            // Doubling runs 16, 32, 64… until a count fits. After the loop, count a is known or
-            // assumed to fail and count b fits. There is no upper cap, so a deviation that no
-            // count can meet keeps this loop going.
-            while (!IsWithinTolerance(γ.Rebuild(b, d, preserveTangents: true)))
+            // Doubling runs 16, 32, 64… until a count fits or reaches the cap of 1024. After the
+            // loop, count a is known or assumed to fail and count b fits or is the cap, so a
+            // deviation that no count can meet ends with the 1024-point rebuild.
+            while (b < 1024 && !IsWithinTolerance(γ.Rebuild(b, d, preserveTangents: true)))
             {
                 a = b;
                 b *= 2;
