@@ -56,6 +56,18 @@ public class CSharpLanguageTests
     Assert.Equal(7, b);
   }
 
+  // A debug build traces the script's lines before the script is wrapped, and runs as a plain build does.
+  [Fact]
+  public void ScriptIsBuiltAndRunForDebugging()
+  {
+    var code = new TestCSharp().CreateCode("using System;\nint a = 6;\nConsole.WriteLine(a * 7);\n");
+    var output = new MemoryStream();
+
+    code.Run(new Rhino.Runtime.Code.Execution.Debugging.DebugContext(false, false) { OutputStream = output });
+
+    Assert.Equal("42", System.Text.Encoding.UTF8.GetString(output.ToArray()).Trim());
+  }
+
   // The compiler sees the script wrapped in a generated class: its errors are mapped back to the script's lines.
   [Fact]
   public void CompileErrorPointsAtTheScriptLine()

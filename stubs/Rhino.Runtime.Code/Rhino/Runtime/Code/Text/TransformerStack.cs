@@ -1,4 +1,4 @@
-// Stand-in for the host scripting core (Rhino.Runtime.Code): the text transformers of a code, applied in order for a build, with position conversion back.
+// Stand-in for the host scripting core (Rhino.Runtime.Code): the text transformers of a code, the last pushed applied first for a build, with position conversion back.
 using Rhino.Runtime.Code.Diagnostics;
 
 namespace Rhino.Runtime.Code.Text;
@@ -10,7 +10,7 @@ public sealed class TransformerStack
 
   public SupportTransformerStack Support { get; } = new SupportTransformerStack();
 
-  public void Push(SourceGroup group, ITextTransformer transformer) => m_transformers.Add((group, transformer));
+  public void Push(SourceGroup group, ITextTransformer transformer) => m_transformers.Insert(0, (group, transformer));
 
   static bool Applies(SourceGroup group, BuildKind kind)
     => group != SourceGroup.ScriptTrace || kind != BuildKind.Run;
