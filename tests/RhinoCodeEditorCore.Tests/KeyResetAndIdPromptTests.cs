@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -35,34 +34,21 @@ public class KeyResetAndIdPromptTests
   [Fact]
   public async Task ChangeProjectId_PromptIsKeptUntilAnswered()
   {
-    var prompts = DispatchProxy.Create<IPromptsAspect, Fake>();
-    var editor = DispatchProxy.Create<IMainEditor, Fake>();
-    ((Fake)(object)editor).Prompts = prompts;
+    bool disposed = false;
+    var answer = new TaskCompletionSource<QuestionResponse>();
+    IPromptsAspect prompts = null;
+    prompts = ProjectCloseSaveTests.Fake<IPromptsAspect>.Of(m => m.Name switch
+    { "WithView" => prompts, "PromptQuestionAsync" => answer.Task, "Dispose" => disposed = true, _ => null });
+    var editor = ProjectCloseSaveTests.Fake<IMainEditor>.Of(m => m.Name == "get_Prompts" ? prompts : null);
     var command = new ResetIdCommand(editor);
 
     var running = command.Execute(new object(), CancellationToken.None);
-    Assert.False(((Fake)(object)prompts).Disposed);
-    ((Fake)(object)prompts).Answer.SetResult(QuestionResponse.Yes);
+    Assert.False(disposed);
+    answer.SetResult(QuestionResponse.Yes);
     await running;
 
-    Assert.True(((Fake)(object)prompts).Disposed);
+    Assert.True(disposed);
     Assert.True(command.IsReset);
-  }
-
-  public class Fake : DispatchProxy
-  {
-    public object Prompts;
-    public bool Disposed;
-    public readonly TaskCompletionSource<QuestionResponse> Answer = new();
-
-    protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
-    {
-      "get_Prompts" => Prompts,
-      "WithView" => this,
-      "PromptQuestionAsync" => Answer.Task,
-      "Dispose" => Disposed = true,
-      _ => null,
-    };
   }
 
   sealed class ResetIdCommand : ChangeProjectIdCommand<IMainEditor, object>
