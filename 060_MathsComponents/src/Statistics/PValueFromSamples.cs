@@ -59,10 +59,8 @@ public sealed class PValueFromSamples : Component
             access.AddError("Invalid Samples.", "The standard deviation of the samples must not be zero.");
             return;
         }
-        // This is the one-sample t statistic, not a probability. Samples 1, 2, 3 against 0, with a
-        // deviation of 1, give t = 2 / (1 / sqrt 3) ≈ 3.46; the output is labelled P-value but
-        // holds t.
+        // The one-sample t statistic, turned into the two-sided P-value with n - 1 degrees of freedom.
         var t = (avg - expect) / (sigma / Math.Sqrt(n));
-        access.SetItem(0, t);
+        access.SetItem(0, 2.0 * (1.0 - MathNet.Numerics.Distributions.StudentT.CDF(0.0, 1.0, n - 1, Math.Abs(t))));
     }
 }
