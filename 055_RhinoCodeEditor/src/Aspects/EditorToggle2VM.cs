@@ -16,9 +16,9 @@ namespace RhinoCodeEditor.Aspects
         /// These are read in the constructor before any subclass could set them, so a subclass has
         /// to assign them through its own constructor after this one runs.
         /// </summary>
-        protected string m_defaultOptionText;
-        protected string m_customOptionText;
-        protected string m_notSupportedOptionText;
+        protected string m_defaultOptionText = "Default";
+        protected string m_customOptionText = "Custom";
+        protected string m_notSupportedOptionText = "Not Supported";
 
         #endregion
 
