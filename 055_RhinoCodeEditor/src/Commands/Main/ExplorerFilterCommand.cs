@@ -44,22 +44,22 @@ public class ExplorerFilterCommand<TEditor> : SiteFilterCommand<TEditor, IMainEx
 		base.AppendAdditionalMenus(menu);
 
 		var filters = GetSiteLibraryAspect(m_editor).FiltersAspect;
-		// The toggle shows as checked when the kind is OnlyCommands, and this value is captured
-		// once when the menu is built.
+		// The toggle shows as checked when projects are listed (any kind but Exclude), and this
+		// value is captured once when the menu is built.
 		bool includesProjects = filters.EnumerateProjectsKind
-			== EnumerateProjectKind.Only;
+			!= EnumerateProjectKind.Exclude;
 
 		// The toggle is enabled only when the filters report that projects can be enumerated.
 		var includeProjects = CreateToggleMenu(
 			m_includeProjectsTitle, m_includeProjectsDesc,
 			filters.CanEnumerateProjects, includesProjects, () =>
 		{
-			// Clicking flips from the captured state: OnlyCommands becomes Any, and anything else
-			// becomes OnlyCommands. The menu is rebuilt on the next open, so the captured value
+			// Clicking flips from the captured state: listed projects become Exclude, and Exclude
+			// becomes Include. The menu is rebuilt on the next open, so the captured value
 			// stays current.
 			filters.EnumerateProjectsKind = includesProjects
-				? EnumerateProjectKind.Include
-				: EnumerateProjectKind.Only;
+				? EnumerateProjectKind.Exclude
+				: EnumerateProjectKind.Include;
 		});
 
 		// The item is inserted just before the last existing item, so the base's final entry stays
