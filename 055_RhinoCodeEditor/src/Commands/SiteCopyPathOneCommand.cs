@@ -11,7 +11,7 @@ namespace RhinoCodeEditor.Commands
   // <summary>
   // Command to copy path of item
   // </summary>
-  [CommandIdentity("editor.siteRevealOne", CommandExposure.Public)]
+  [CommandIdentity("editor.siteCopyPathOne", CommandExposure.Public)]
   public class SiteCopyPathOneCommand<TEditor> : Rhino.Runtime.Code.Editor.Commands.SiteCopyPathOneCommand<TEditor, ISiteAspect> where TEditor : IMainEditor
   {
     /// <summary>
