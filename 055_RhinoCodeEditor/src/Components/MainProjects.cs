@@ -158,11 +158,11 @@ namespace RhinoCodeEditor.Components
 
       var storeMarkerDot = new MarkerDot();
 
-      // The marker's IsModified is bound to the inverse of the status check, so it is true
-      // whenever the stored status is anything other than Modified.
+      // The marker's IsModified is bound to the status check, so it is true only while the
+      // project differs from its storage.
       storeMarkerDot
         .IsModifiedBinding
-        .Convert<StorageStatus>(null, s => StorageStatus.Stored != s)
+        .Convert<StorageStatus>(null, s => StorageStatus.Stored == s)
         .BindDataContext<IMainProjects>(m => m.StoredStatus, DualBindingMode.OneWay);
       storeMarkerDot
         .ThemeBinding
