@@ -6,16 +6,16 @@ namespace RhinoCodeEditor.Components
 {
   public class PushButtonWithArg<TArg> : BaseCommandButtonWithArgs<TArg>
   {
-    protected readonly TArg m_arg;
+    protected readonly System.Func<TArg> m_arg;
 
-    public PushButtonWithArg(TArg arg, bool compact) : base(compact)
+    public PushButtonWithArg(System.Func<TArg> arg, bool compact) : base(compact)
     {
       m_arg = arg;
     }
 
     protected override System.Threading.Tasks.Task ExecuteCommandAsync()
     {
-      return this.Command.Execute(m_arg);
+      return this.Command.Execute(m_arg());
     }
   }
 }

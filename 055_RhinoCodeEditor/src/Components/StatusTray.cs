@@ -39,8 +39,8 @@ namespace RhinoCodeEditor.Components
       if (showOpenLogsButton)
       {
         // This runs in the constructor, before the tray has been added to any parent, so the owner
-        // is looked up at that point.
-        var openLogsBtn = new PushButtonWithArg<Window>(FindParent<Dialog>(), true);
+        // is looked up when the button is clicked.
+        var openLogsBtn = new PushButtonWithArg<Window>(() => FindParent<Dialog>(), true);
         // Bound rather than copied, so a command assigned after construction still reaches the
         // button.
         openLogsBtn.Bind(c => c.Command, this, t => t.OpenLogsCommand);
