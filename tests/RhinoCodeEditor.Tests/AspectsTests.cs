@@ -11,8 +11,8 @@ namespace RhinoCodeEditor.Tests;
 
 public class AspectsTests
 {
-  // A project opened in the window (as its Open Project command does) while no code runs: its tray is enabled; it is
-  // locked only while code runs.
+  // A project opened in the window (as its Open Project command does) while no code runs: its tray is enabled (the
+  // model's Enabled, which the tray binds inverted, is clear); it is locked only while code runs.
   [Fact]
   public async Task OpenProject_WhileIdle_ProjectTrayIsEnabled()
   {
@@ -29,7 +29,7 @@ public class AspectsTests
       Assert.True(await OnUI(() => window.Model.Projects.Open(new Uri(file))));
 
       Assert.False(OnUI(() => window.Model.Codes.IsRunning));
-      Assert.True(OnUI(() => window.Model.Projects.Enabled));
+      Assert.False(OnUI(() => window.Model.Projects.Enabled));
     }
     finally
     {

@@ -126,9 +126,9 @@ namespace RhinoCodeEditor.Aspects
       // ---> Project
       // Pass down any settings changes.
       Bind<bool>(v => m_projects.ShowPanelTipDots = v, m_options.GeneralOptionsAspect, nameof(m_options.GeneralOptionsAspect.ShowTipDots));
-      // The projects panel follows the inverse of IsRunning, so it is disabled while code is
-      // running.
-      Bind<bool>(v => m_projects.Enabled = !v, m_codes, nameof(m_codes.IsRunning));
+      // The projects panel's Enabled (a lock, as the panel binds it inverted) follows IsRunning,
+      // so the panel is disabled while code is running.
+      Bind<bool>(v => m_projects.Enabled = v, m_codes, nameof(m_codes.IsRunning));
       Bind<bool>(v => m_projects.WatchLibrary = v, m_options.GeneralOptionsAspect, nameof(m_options.GeneralOptionsAspect.WatchLibraries));
       Bind<bool>(v => m_projects.PromptExpiredStorage = v, m_options.GeneralOptionsAspect, nameof(m_options.GeneralOptionsAspect.PromptExpired));
 
