@@ -35,14 +35,15 @@ internal sealed class ProjectSaveCommand : WithProjectCommand
       return;
     }
 
-    // Asks for a site on every save; cancelling the prompt leaves the project unsaved.
-    var site = await prompts.SelectStorageSiteWhereCanOpen<Form>();
-    if (site == null)
+    // Asks for a site only when the project has no writable storage to save to; cancelling the
+    // prompt leaves the project unsaved.
+    var site = project.Storage is { IsReadOnly: false } ? null : await prompts.SelectStorageSiteWhereCanOpen<Form>();
+    if (site == null && project.Storage is not { IsReadOnly: false })
     {
       return;
     }
 
-    SaveProject(rce, site, project);
+    SaveProject(rce, site!, project);
   }
 
   public override void UpdateState(RCE rce)
