@@ -483,8 +483,8 @@ internal sealed class HelpTray : BaseBrowserPanelWithLibrary, IStatedControl
   }
 
   private readonly BrowserTreeItem _root = new("RhinoCode Help", UI.Theme.GetIconPath(IconKey.BrowserRoot));
-  private readonly SearchBox _searchBox;
-  private readonly ControlBoard _searchTextTray;
+  private readonly SearchBox _searchBox = new();
+  private readonly ControlBoard _searchTextTray = new();
   private HelpTrayCriteria? _criteriaOptions;
 
   public void FocusSearchBox() => _searchBox.Focus();
