@@ -1,18 +1,21 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Eto.Forms;
 using Rhino.Runtime.Code.Serialization.Json;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodePlatform.PriviZa.Projects;
+using RhinoCodeEditor.Components;
 using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
 
 public class AspectsTests
 {
-  // A project opened in the window (as its Open Project command does) while no code runs: its tray is enabled (the
-  // model's Enabled, which the tray binds inverted, is clear); it is locked only while code runs.
+  // A project opened in the window (as its Open Project command does) while no code runs: its tray is enabled; it is
+  // locked only while code runs.
   [Fact]
   public async Task OpenProject_WhileIdle_ProjectTrayIsEnabled()
   {
@@ -29,7 +32,7 @@ public class AspectsTests
       Assert.True(await OnUI(() => window.Model.Projects.Open(new Uri(file))));
 
       Assert.False(OnUI(() => window.Model.Codes.IsRunning));
-      Assert.False(OnUI(() => window.Model.Projects.Enabled));
+      Assert.True(OnUI(() => new MainProjects { DataContext = window.Model.Projects }.Children.OfType<TreeGridView>().Single().Enabled));
     }
     finally
     {

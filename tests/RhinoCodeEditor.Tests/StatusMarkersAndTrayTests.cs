@@ -1,10 +1,6 @@
-using System;
-using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Eto.Forms;
 using Rhino.Runtime.Code.Storage;
-using RhinoCodePlatform.PriviZa.Projects;
 using RhinoCodeEditor.Aspects;
 using RhinoCodeEditor.Components;
 using static RhinoCodeEditor.Tests.EditorWindow;
@@ -32,25 +28,6 @@ public class StatusMarkersAndTrayTests
       });
 
       Assert.Equal((true, false), marked);
-    }
-    finally
-    {
-      a.Close();
-    }
-  }
-
-  // With a project open and no code running, the projects panel's tree takes clicks.
-  [Fact]
-  public async Task ProjectsPanel_Tree_IsEnabledWhileIdle()
-  {
-    var file = Path.Combine(Directory.CreateTempSubdirectory("rhproj_").FullName, "Tools.rhproj");
-    var a = Open();
-    try
-    {
-      OnUI(() => new PriviZaProjectEditable().Store(new Uri(file).GetStorage()));
-      Assert.True(await OnUI(() => a.Model.Projects.Open(new Uri(file))));
-
-      Assert.True(OnUI(() => new MainProjects { DataContext = a.Model.Projects }.Children.OfType<TreeGridView>().Single().Enabled));
     }
     finally
     {
