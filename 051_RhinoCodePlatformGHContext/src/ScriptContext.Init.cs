@@ -28,8 +28,9 @@ namespace RhinoCodePlatform.GH.Context
       // Reads Result only after completion, so this never blocks; a completion with false reads as
       // not initialized.
       get => m_initLock.Task.IsCompleted && m_initLock.Task.Result;
-      // SetResult throws if the task has already completed, so this may only be assigned once.
-      set => m_initLock.SetResult(value);
+      // Only the first assignment completes the task; later ones (a retry after a failed
+      // initialization) leave it as it is.
+      set => m_initLock.TrySetResult(value);
     }
 
     public void InitLanguages(StatusResponder responder = null)
@@ -62,13 +63,14 @@ namespace RhinoCodePlatform.GH.Context
       }
 
       // Success is judged by whether the language is now registered, not by the loader call
-      // itself; on failure the lock stays pending, so LanguagesReady() never completes.
+      // itself; on failure LanguagesReady() completes with false.
       if (RhinoCode.Languages.QueryLatest(languageSpec) != null)
       {
         IsInitialized = true;
       }
       else
       {
+        IsInitialized = false;
         m_scriptObj.AddError(new Diagnosis(new Diagnostic(DiagnosticSeverity.Error, $"Language {languageSpec} is not registered")));
       }
     }
@@ -108,6 +110,7 @@ namespace RhinoCodePlatform.GH.Context
       }
       else
       {
+        IsInitialized = false;
         m_scriptObj.AddError(new Diagnosis(new Diagnostic(DiagnosticSeverity.Error, $"Language {languageSpec} is not registered")));
       }
     }

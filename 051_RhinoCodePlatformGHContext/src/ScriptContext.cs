@@ -27,8 +27,8 @@ namespace RhinoCodePlatform.GH.Context
     protected readonly IScriptObject m_scriptObj;
     
     /// <summary>
-    /// Completed with true once a language matching the requested spec is registered; SetResult can
-    /// only succeed once, so a second completion attempt throws.
+    /// Completed with true once a language matching the requested spec is registered, or with false
+    /// when the first initialization leaves it unregistered; only the first completion counts.
     /// </summary>
     protected readonly TaskCompletionSource<bool> m_initLock = new TaskCompletionSource<bool>();
 
