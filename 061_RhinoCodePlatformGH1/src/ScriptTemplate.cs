@@ -80,15 +80,15 @@ public class ScriptTemplate : ScriptGH, IScriptArchive
     if (!string.IsNullOrEmpty(Description))
       writer.WriteString("description", Description);
 
-    // Only false values are written. On read, a missing key falls back to the language default
-    // from PrepareMarshByLanguage, so a non-Python script that turns a flag on does not keep it.
-    if (!MarshInputs)
+    // Only values that differ from the language default are written (all on for Python, all off
+    // otherwise); on read, a missing key falls back to that default from PrepareMarshByLanguage.
+    if (MarshInputs != LanguageSpec.Python.Matches(LanguageSpec))
       writer.WriteBoolean("marshInputs", MarshInputs);
 
-    if (!MarshOutputs)
+    if (MarshOutputs != LanguageSpec.Python.Matches(LanguageSpec))
       writer.WriteBoolean("marshOutputs", MarshOutputs);
 
-    if (!MarshGuids)
+    if (MarshGuids != LanguageSpec.Python.Matches(LanguageSpec))
       writer.WriteBoolean("marshGuids", MarshGuids);
 
     IScriptArchive archive = this;
