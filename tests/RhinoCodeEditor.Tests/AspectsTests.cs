@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Eto.Forms;
 using Rhino.Runtime.Code.Serialization.Json;
 using Rhino.Runtime.Code.Storage;
 using RhinoCodePlatform.PriviZa.Projects;
+using RhinoCodeEditor.Components;
 using static RhinoCodeEditor.Tests.EditorWindow;
 
 namespace RhinoCodeEditor.Tests;
@@ -29,7 +32,7 @@ public class AspectsTests
       Assert.True(await OnUI(() => window.Model.Projects.Open(new Uri(file))));
 
       Assert.False(OnUI(() => window.Model.Codes.IsRunning));
-      Assert.True(OnUI(() => window.Model.Projects.Enabled));
+      Assert.True(OnUI(() => new MainProjects { DataContext = window.Model.Projects }.Children.OfType<TreeGridView>().Single().Enabled));
     }
     finally
     {
